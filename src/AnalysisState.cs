@@ -198,9 +198,9 @@ internal partial class AnalysisState
 
     internal void LoadGeneralSettings(IniFile ini, string defaultPoiFile)
     {
-        PoiFilePath = ini.method_5("General", "POI file", defaultPoiFile);
-        FlickrName = ini.method_5("General", "Flickr Name", "");
-        FlickrTag = ini.method_5("General", "Flickr Tag", "");
+        PoiFilePath = ini.ReadSetting("General", "POI file", defaultPoiFile);
+        FlickrName = ini.ReadSetting("General", "Flickr Name", "");
+        FlickrTag = ini.ReadSetting("General", "Flickr Tag", "");
     }
 
     /// <summary>
@@ -210,14 +210,14 @@ internal partial class AnalysisState
     /// </summary>
     internal void LoadEventFiles(IniFile ini, StringBuilder errors)
     {
-        EventFilePath = ini.method_5("General", "Event File", "");
-        ReadPlottingPosition((string key, string defaultValue) => ini.method_5("Graph", key, defaultValue));
+        EventFilePath = ini.ReadSetting("General", "Event File", "");
+        ReadPlottingPosition((string key, string defaultValue) => ini.ReadSetting("Graph", key, defaultValue));
         SourceFiles.Clear();
         int keyNumber = 0;
         while (true)
         {
             string value = $"Path{keyNumber + 1}";
-            string path = ini.method_5("Graph", value, "");
+            string path = ini.ReadSetting("Graph", value, "");
             // num goes up before the checks run, so the value stored for a path is its 1-based key
             // number. For example, "Path3" is stored as 3.
             keyNumber++;

@@ -23,7 +23,7 @@ internal class AquiferUpgradeStep : UpgradeStep
 			}
 			if (items.Count > 0)
 			{
-				string caption = Project().Project().vmethod_42(28) + AppConstants.ColonSeparator() + string.Format(Project().Header(), FormAquifer.EditorColumns()[13].CaptionText, Project().Title());
+				string caption = Project().Project().GetListDisplayName(28) + AppConstants.ColonSeparator() + string.Format(Project().Header(), FormAquifer.EditorColumns()[13].CaptionText, Project().Title());
 				Project().WriteTable(caption, items);
 				Project().AddItem(this);
 			}

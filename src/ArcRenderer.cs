@@ -50,50 +50,50 @@ internal class ArcRenderer : ShapeArrowRenderer
 		return result;
 	}
 
-	protected override void RenderArrow(PointF[] pointF_1)
+	protected override void RenderArrow(PointF[] points)
 	{
 		if (this.renderMode == 4)
 		{
-			this.DrawCircularArrow(pointF_1);
+			this.DrawCircularArrow(points);
 		}
 		else
 		{
 			if (this.renderMode == 5)
 			{
-				this.DrawDoubleArrow(pointF_1);
+				this.DrawDoubleArrow(points);
 			}
 			else
 			{
 				if (this.renderMode == 3)
 				{
-					base.RenderArrow(pointF_1);
+					base.RenderArrow(points);
 				}
 			}
 		}
 	}
 
-	private void DrawCircularArrow(PointF[] pointF_1)
+	private void DrawCircularArrow(PointF[] triangle)
 	{
 		// The triangle is halved first and then drawn in black over the circle, so it has to fit
 		// inside it.
-		pointF_1 = this.ShrinkTriangle(pointF_1);
-		float x = (pointF_1[1].X + pointF_1[2].X) / 2f;
-		float y = (pointF_1[1].Y + pointF_1[2].Y) / 2f;
-		PointF pointF = new PointF(x, y);
-		PointF pointF2 = pointF_1[0];
-		float num = AppHelpers.GetPointFDistance(pointF, pointF2);
+		triangle = this.ShrinkTriangle(triangle);
+		float x = (triangle[1].X + triangle[2].X) / 2f;
+		float y = (triangle[1].Y + triangle[2].Y) / 2f;
+		PointF baseCenter = new PointF(x, y);
+		PointF tip = triangle[0];
+		float num = AppHelpers.GetPointFDistance(baseCenter, tip);
 		// This works out to a quarter of the tip-to-base distance: for a distance of 8 it gives 6
 		// - 4 = 2.
-		float num2 = num * 3f / 4f - num / 2f;
+		float offset = num * 3f / 4f - num / 2f;
 		// Both ends are pushed outward, so the segment grows from length d to 1.5d and its
 		// midpoint becomes the circle's centre.
-		pointF2 = FlowLineBuilder.ExtendPointF(pointF2, pointF, num - num2);
-		pointF = FlowLineBuilder.ExtendPointF(pointF, pointF2, num + num2);
-		PointF pointF3 = new PointF((pointF2.X + pointF.X) / 2f, (pointF2.Y + pointF.Y) / 2f);
+		tip = FlowLineBuilder.ExtendPointF(tip, baseCenter, num - offset);
+		baseCenter = FlowLineBuilder.ExtendPointF(baseCenter, tip, num + offset);
+		PointF center = new PointF((tip.X + baseCenter.X) / 2f, (tip.Y + baseCenter.Y) / 2f);
 		// The radius is the distance from the centre to the moved base point, which is half the
 		// stretched segment.
-		num = AppHelpers.GetPointFDistance(pointF, pointF3);
-		Rectangle rect = Rectangle.Round(new RectangleF(pointF3.X - num, pointF3.Y - num, num * 2f, num * 2f));
+		num = AppHelpers.GetPointFDistance(baseCenter, center);
+		Rectangle rect = Rectangle.Round(new RectangleF(center.X - num, center.Y - num, num * 2f, num * 2f));
 		if (this.shape.Params.Line.OutlineWidth > 0)
 		{
 			this.renderer.CanvasPen.Style = TGIS_PenStyle.Solid;
@@ -108,85 +108,85 @@ internal class ArcRenderer : ShapeArrowRenderer
 		double x2;
 		// The arrowhead is filled with the pen cleared, and its edges are stroked separately only
 		// when the line has an outline width.
-		PointF[] array = this.BuildArrowHead(pointF, pointF3, num, out x2);
+		PointF[] arrowHead = this.BuildArrowHead(baseCenter, center, num, out x2);
 		this.renderer.CanvasPen.Style = TGIS_PenStyle.Clear;
-		ViewerExtensions.DrawCanvasPolygonF(this.renderer, array);
+		ViewerExtensions.DrawCanvasPolygonF(this.renderer, arrowHead);
 		if (this.shape.Params.Line.OutlineWidth > 0)
 		{
 			this.renderer.CanvasPen.Style = TGIS_PenStyle.Solid;
-			ViewerExtensions.DrawCanvasLineF(this.renderer, array[1], Point.Round(pointF2));
-			ViewerExtensions.DrawCanvasLineF(this.renderer, array[2], array[1]);
-			ViewerExtensions.DrawCanvasLineF(this.renderer, array[2], array[3]);
+			ViewerExtensions.DrawCanvasLineF(this.renderer, arrowHead[1], Point.Round(tip));
+			ViewerExtensions.DrawCanvasLineF(this.renderer, arrowHead[2], arrowHead[1]);
+			ViewerExtensions.DrawCanvasLineF(this.renderer, arrowHead[2], arrowHead[3]);
 		}
 		this.renderer.CanvasPen.Style = TGIS_PenStyle.Clear;
 		this.renderer.CanvasBrush.Color = TGIS_Color.Black;
-		ViewerExtensions.DrawCanvasPolygonF(this.renderer, pointF_1);
+		ViewerExtensions.DrawCanvasPolygonF(this.renderer, triangle);
 		if (this.shape.IsSelected)
 		{
 			this.renderer.CanvasBrush.Color = this.GetSelectionColor();
 			GraphicsPath graphicsPath = new GraphicsPath();
 			graphicsPath.AddEllipse(rect);
-			graphicsPath.AddPolygon(array);
+			graphicsPath.AddPolygon(arrowHead);
 			// The selection highlight covers the circle and the arrowhead, but not the inner
 			// triangle.
 			this.renderer.CanvasDrawPolygon(ViewerExtensions.ToPointArray(graphicsPath.PathPoints));
 		}
 	}
 
-	private PointF[] BuildArrowHead(PointF pointF_1, PointF pointF_2, float float_3, out double double_1)
+	private PointF[] BuildArrowHead(PointF basePoint, PointF center, float radius, out double angle)
 	{
-		float num = 3f * float_3 / 2f;
-		TGIS_Point pt = new TGIS_Point((double)pointF_1.X, (double)pointF_1.Y);
-		TGIS_Point pt2 = new TGIS_Point((double)pointF_2.X, (double)pointF_2.Y);
-		double_1 = this.mainForm.mapControl_0.method_231(pt, pt2);
+		float reach = 3f * radius / 2f;
+		TGIS_Point pt = new TGIS_Point((double)basePoint.X, (double)basePoint.Y);
+		TGIS_Point pt2 = new TGIS_Point((double)center.X, (double)center.Y);
+		angle = this.mainForm.mapControl_0.method_231(pt, pt2);
 		// The angle is compared with pi to choose which side of the radius the arrowhead's offset
 		// points are placed on.
-		bool flag = double_1 < 3.141592653589793;
-		TGIS_Point ptGeo = this.mainForm.mapControl_0.method_232(pt2, double_1, float_3, flag, true);
-		PointF[] array = new PointF[5];
-		array[array.Length - 1] = (array[0] = pointF_2);
-		array[3] = new PointF((float)ptGeo.X, (float)ptGeo.Y);
-		// This point lies on the line from pointF_1 through pointF_2, extended 1.5 times float_3
-		// beyond pointF_2.
-		array[1] = new PointF(array[0].X + (array[0].X - pointF_1.X) * num / float_3, array[0].Y + (array[0].Y - pointF_1.Y) * num / float_3);
-		pt = new TGIS_Point((double)array[1].X, (double)array[1].Y);
-		ptGeo = this.mainForm.mapControl_0.method_232(pt, double_1, float_3, flag, true);
-		array[2] = new PointF((float)ptGeo.X, (float)ptGeo.Y);
-		return array;
+		bool belowPi = angle < 3.141592653589793;
+		TGIS_Point ptGeo = this.mainForm.mapControl_0.method_232(pt2, angle, radius, belowPi, true);
+		PointF[] points = new PointF[5];
+		points[points.Length - 1] = (points[0] = center);
+		points[3] = new PointF((float)ptGeo.X, (float)ptGeo.Y);
+		// This point lies on the line from basePoint through center, extended 1.5 times radius
+		// beyond center.
+		points[1] = new PointF(points[0].X + (points[0].X - basePoint.X) * reach / radius, points[0].Y + (points[0].Y - basePoint.Y) * reach / radius);
+		pt = new TGIS_Point((double)points[1].X, (double)points[1].Y);
+		ptGeo = this.mainForm.mapControl_0.method_232(pt, angle, radius, belowPi, true);
+		points[2] = new PointF((float)ptGeo.X, (float)ptGeo.Y);
+		return points;
 	}
 
-	private PointF[] ShrinkTriangle(PointF[] pointF_1)
+	private PointF[] ShrinkTriangle(PointF[] triangle)
 	{
-		float num = 0.5f;
-		float x = (pointF_1[1].X + pointF_1[2].X) / 2f;
-		float y = (pointF_1[1].Y + pointF_1[2].Y) / 2f;
-		PointF pointF_ = new PointF(x, y);
-		float num2 = AppHelpers.GetPointFDistance(pointF_1[0], pointF_);
+		float factor = 0.5f;
+		float x = (triangle[1].X + triangle[2].X) / 2f;
+		float y = (triangle[1].Y + triangle[2].Y) / 2f;
+		PointF baseCenter = new PointF(x, y);
+		float height = AppHelpers.GetPointFDistance(triangle[0], baseCenter);
 		// The tip moves 3/8 of the way toward the base, and the base corners are then pulled
 		// halfway toward the new tip.
-		float num3 = num * num2 * 3f / 4f;
-		PointF[] array = new PointF[3];
-		array[0] = new PointF(pointF_1[0].X - num3 * (pointF_1[0].X - pointF_.X) / num2, pointF_1[0].Y - num3 * (pointF_1[0].Y - pointF_.Y) / num2);
-		array[1] = new PointF(array[0].X - num * (array[0].X - pointF_1[1].X), array[0].Y - num * (array[0].Y - pointF_1[1].Y));
-		array[2] = new PointF(array[0].X - num * (array[0].X - pointF_1[2].X), array[0].Y - num * (array[0].Y - pointF_1[2].Y));
-		return array;
+		float shift = factor * height * 3f / 4f;
+		PointF[] shrunk = new PointF[3];
+		shrunk[0] = new PointF(triangle[0].X - shift * (triangle[0].X - baseCenter.X) / height, triangle[0].Y - shift * (triangle[0].Y - baseCenter.Y) / height);
+		shrunk[1] = new PointF(shrunk[0].X - factor * (shrunk[0].X - triangle[1].X), shrunk[0].Y - factor * (shrunk[0].Y - triangle[1].Y));
+		shrunk[2] = new PointF(shrunk[0].X - factor * (shrunk[0].X - triangle[2].X), shrunk[0].Y - factor * (shrunk[0].Y - triangle[2].Y));
+		return shrunk;
 	}
 
-	private void DrawDoubleArrow(PointF[] pointF_1)
+	private void DrawDoubleArrow(PointF[] triangle)
 	{
-		float x = (pointF_1[1].X + pointF_1[2].X) / 2f;
-		float y = (pointF_1[1].Y + pointF_1[2].Y) / 2f;
-		PointF pointF_ = new PointF(x, y);
+		float x = (triangle[1].X + triangle[2].X) / 2f;
+		float y = (triangle[1].Y + triangle[2].Y) / 2f;
+		PointF baseCenter = new PointF(x, y);
 		// The tip is moved to the midpoint between the old tip and the base centre, so the two
 		// arrowheads meet there.
-		pointF_1[0] = (PointF)Point.Round(new PointF((pointF_1[0].X + pointF_.X) / 2f, (pointF_1[0].Y + pointF_.Y) / 2f));
+		triangle[0] = (PointF)Point.Round(new PointF((triangle[0].X + baseCenter.X) / 2f, (triangle[0].Y + baseCenter.Y) / 2f));
 		this.mainForm.mapControl_0.method_12().HeadStyle = MapControl.ArrowStyle.Filled;
-		base.RenderArrow(pointF_1);
-		PointF[] array = new PointF[3];
-		array[0] = pointF_1[0];
+		base.RenderArrow(triangle);
+		PointF[] mirrored = new PointF[3];
+		mirrored[0] = triangle[0];
 		// The base corners are mirrored through the shared tip to make the second, opposite arrow.
-		array[1] = new PointF(array[0].X * 2f - pointF_1[1].X, array[0].Y * 2f - pointF_1[1].Y);
-		array[2] = new PointF(array[0].X * 2f - pointF_1[2].X, array[0].Y * 2f - pointF_1[2].Y);
-		base.RenderArrow(array);
+		mirrored[1] = new PointF(mirrored[0].X * 2f - triangle[1].X, mirrored[0].Y * 2f - triangle[1].Y);
+		mirrored[2] = new PointF(mirrored[0].X * 2f - triangle[2].X, mirrored[0].Y * 2f - triangle[2].Y);
+		base.RenderArrow(mirrored);
 	}
 }

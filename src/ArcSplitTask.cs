@@ -317,14 +317,14 @@ internal class ArcSplitTask
 		int suffix = 1;
 		if (AppContext.MainForm.IsSwmmEngine() && kind == 3)
 		{
-			while (project.vmethod_32(prefix + suffix.ToString()) || project.method_36(prefix + suffix.ToString()))
+			while (project.IsSubcatchIdUsed(prefix + suffix.ToString()) || project.IsIdOnMap(prefix + suffix.ToString()))
 			{
 				suffix++;
 			}
 		}
 		else
 		{
-			while (project.vmethod_17(prefix + suffix.ToString()))
+			while (project.IsIdTaken(prefix + suffix.ToString()))
 			{
 				suffix++;
 			}

@@ -186,7 +186,7 @@ public class ArmInterfaceExporter
           // Infiltration and rainfall are kept in the binary file only.
           FunctionType functionType = this.MapLocationIds(armFile.Fns[0], stringList);
           this.WriteInterfaceFile(functionType, stringList);
-          this.project.method_20(false);
+          this.project.SetHasChanged(false);
           new ReportWriter(this).WriteFullReport(this.warnings);
         }
         else
@@ -789,7 +789,7 @@ public class ArmInterfaceExporter
               if (s1 != strB && !this.ConfirmSwitchInterfaceFile())
                 return false;
               this.project.IfaceFiles[index] = this.BuildInflowLine();
-              this.project.method_20(false);
+              this.project.SetHasChanged(false);
               // Only the last USE INFLOWS line in the list is checked or replaced; earlier ones
               // stay as they are.
               break;
@@ -802,7 +802,7 @@ public class ArmInterfaceExporter
       if (!flag)
       {
         this.project.IfaceFiles.Add(this.BuildInflowLine());
-        this.project.method_20(false);
+        this.project.SetHasChanged(false);
       }
       return true;
     }

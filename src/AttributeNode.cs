@@ -336,19 +336,19 @@ class AttributeNode : ExpressionParser
         objectName = objectName?.Trim();
         this.Term.ObjectName = objectName;
         this.Term.ObjectIndex = -1;
-        TBaseNode tBaseNode = formMain.GetActiveProject()?.vmethod_10(objectName);
+        TBaseNode tBaseNode = formMain.GetActiveProject()?.FindNodeInAnyList(objectName);
         if (tBaseNode != null)
         {
             this.Term.ObjectIndex = tBaseNode.GetShapeLayerType();
             return;
         }
-        TLink tLink = formMain.GetActiveProject()?.vmethod_12(objectName);
+        TLink tLink = formMain.GetActiveProject()?.FindLinkInAnyList(objectName);
         if (tLink != null)
         {
             this.Term.ObjectIndex = tLink.GetTypeIndex();
             return;
         }
-        if (formMain.GetProject()?.vmethod_30(objectName) != null)
+        if (formMain.GetProject()?.LookupSubcatch(objectName) != null)
         {
             this.Term.ObjectIndex = 0;
             return;

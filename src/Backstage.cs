@@ -2092,7 +2092,7 @@ public partial class Backstage : UserControl
                             newFolder = newFolder + @"\";
                         }
                         IniFile iniFile = new IniFile(iniPath);
-                        List<string> items = iniFile.method_0("Layers", 327670L);
+                        List<string> items = iniFile.ReadSectionLines("Layers", 327670L);
                         if ((items != null) && (items.Count != 0))
                         {
                             for (int i = 0; i < items.Count; i++)
@@ -2107,7 +2107,7 @@ public partial class Backstage : UserControl
                                     if (value.StartsWith(oldFolder, StringComparison.InvariantCultureIgnoreCase))
                                     {
                                         value = newFolder + value.Substring(oldFolder.Length);
-                                        iniFile.method_3("Layers", parts[0], value);
+                                        iniFile.WriteSetting("Layers", parts[0], value);
                                     }
                                 }
                             }

@@ -24,12 +24,12 @@ public partial class BaseLayerProperties : UserControl
 	{
 		ComboBoxWithDefaultText enumList = new ComboBoxWithDefaultText();
 		enumList.FillFromEnum(typeof(TatukGIS.NDK.TGIS_PenStyle));
-		int num = 0;
-		while (num < enumList.Items.Count)
+		int index = 0;
+		while (index < enumList.Items.Count)
 		{
-			string text = enumList.Items[num].Text;
-			cmbSubOutlineStyle.items.method_5(text);
-			num++;
+			string styleName = enumList.Items[index].Text;
+			cmbSubOutlineStyle.items.method_5(styleName);
+			index++;
 		}
 		cmbSubOutlineStyle.BringToFront();
 		enumList.Dispose();
@@ -39,12 +39,12 @@ public partial class BaseLayerProperties : UserControl
 	{
 		ComboBoxWithDefaultText enumList = new ComboBoxWithDefaultText();
 		enumList.FillFromEnum(typeof(TatukGIS.NDK.TGIS_BrushStyle));
-		int num = 0;
-		while (num < enumList.Items.Count)
+		int index = 0;
+		while (index < enumList.Items.Count)
 		{
-			string text = enumList.Items[num].Text;
-			cmbSubFillStyle.items.method_5(text);
-			num++;
+			string styleName = enumList.Items[index].Text;
+			cmbSubFillStyle.items.method_5(styleName);
+			index++;
 		}
 		cmbSubFillStyle.BringToFront();
 		enumList.Dispose();
@@ -56,8 +56,8 @@ public partial class BaseLayerProperties : UserControl
 		pnlScale.Controls.Add(maxScaleToolbar);
 		// The toolbar is centred vertically on the text box; for example a 28-pixel toolbar beside
 		// a 22-pixel box sits 3 pixels above the box top.
-		int num = txtMaxScale.Location.Y - (minScaleToolbar.Height - txtMinScale.Height) / 2;
-		maxScaleToolbar.Location = new Point(minScaleToolbar.Location.X, num);
+		int toolbarY = txtMaxScale.Location.Y - (minScaleToolbar.Height - txtMinScale.Height) / 2;
+		maxScaleToolbar.Location = new Point(minScaleToolbar.Location.X, toolbarY);
 		zoomInCommand = new NCommand();
 		zoomInCommand.Properties.Style = CommandStyle.Text;
 		zoomInCommand.Properties.Text = undoCommand.Properties.Text;
@@ -129,7 +129,7 @@ public partial class BaseLayerProperties : UserControl
 		{
 			return;
 		}
-		Dictionary<string, string> dictionary = BuildFieldAliasMap();
+		Dictionary<string, string> aliases = BuildFieldAliasMap();
 		FieldCatalog.FieldDefinition[] definitions = ScenarioChart.ScenarioFields;
 		FieldCatalog.FieldDefinition definition;
 		for (int i = 0; i < definitions.Length; i++)
@@ -137,9 +137,9 @@ public partial class BaseLayerProperties : UserControl
 			definition = definitions[i];
 			// A definition with an empty key or a key already in the alias map is skipped; adding
 			// it to the map here also stops duplicates within the definitions array itself.
-			if (!string.IsNullOrEmpty(definition.CaptionText) && !dictionary.ContainsKey(definition.CaptionText))
+			if (!string.IsNullOrEmpty(definition.CaptionText) && !aliases.ContainsKey(definition.CaptionText))
 			{
-				dictionary.Add(definition.CaptionText, definition.ShortName);
+				aliases.Add(definition.CaptionText, definition.ShortName);
 				ColumnInfo2 item = new ColumnInfo2(definition.ShortName, definition.CaptionText, TatukGIS.NDK.TGIS_FieldType.Float, 3);
 				chartFields.Add(item);
 			}
@@ -252,22 +252,22 @@ public partial class BaseLayerProperties : UserControl
 		cell.Items.Clear();
 		cmbChartAttribute.items.method_11();
 		cell.Items.Add(string.Empty);
-		int num = 0;
-		while (num < chartFields.Count)
+		int index = 0;
+		while (index < chartFields.Count)
 		{
-			if (chartFields[num].FieldType == TatukGIS.NDK.TGIS_FieldType.Number || chartFields[num].FieldType == TatukGIS.NDK.TGIS_FieldType.Float)
+			if (chartFields[index].FieldType == TatukGIS.NDK.TGIS_FieldType.Number || chartFields[index].FieldType == TatukGIS.NDK.TGIS_FieldType.Float)
 			{
-				string text = chartFields[num].caption;
+				string fieldCaption = chartFields[index].caption;
 				// The grid cell shows the caption while cmbChartAttribute is given the field name,
 				// so the two lists line up entry for entry but hold different text.
-				cell.Items.Add(text);
-				if (!fieldAliases.ContainsKey(chartFields[num].name))
+				cell.Items.Add(fieldCaption);
+				if (!fieldAliases.ContainsKey(chartFields[index].name))
 				{
-					fieldAliases.Add(chartFields[num].name, text);
+					fieldAliases.Add(chartFields[index].name, fieldCaption);
 				}
-				cmbChartAttribute.items.method_5(chartFields[num].name);
+				cmbChartAttribute.items.method_5(chartFields[index].name);
 			}
-			num++;
+			index++;
 		}
 	}
 
@@ -283,20 +283,20 @@ public partial class BaseLayerProperties : UserControl
 
 	private void BuildLabelAlignmentItems()
 	{
-		List<ListItem> list = new List<ListItem>();
+		List<ListItem> items = new List<ListItem>();
 		ListItem item = new ListItem(TatukGIS.NDK.TGIS_LabelAlignment.Single);
 		item.SetText(Localizer2.GetLocalizedString("8197"));
-		list.Add(item);
+		items.Add(item);
 		item = new ListItem(TatukGIS.NDK.TGIS_LabelAlignment.LeftJustify);
 		item.SetText(Localizer2.GetLocalizedString("3214"));
-		list.Add(item);
+		items.Add(item);
 		item = new ListItem(TatukGIS.NDK.TGIS_LabelAlignment.Center);
 		item.SetText(Localizer2.GetLocalizedString("8028"));
-		list.Add(item);
+		items.Add(item);
 		item = new ListItem(TatukGIS.NDK.TGIS_LabelAlignment.RightJustify);
 		item.SetText(Localizer2.GetLocalizedString("3215"));
-		list.Add(item);
-		alignmentItems = list.ToArray();
+		items.Add(item);
+		alignmentItems = items.ToArray();
 		followItem = new ListItem(TatukGIS.NDK.TGIS_LabelAlignment.Follow);
 		followItem.SetText(Localizer2.GetLocalizedString("8618"));
 		alternateFollowItem = new ListItem(TatukGIS.NDK.TGIS_LabelAlignment.Follow);
@@ -385,14 +385,14 @@ public partial class BaseLayerProperties : UserControl
 		labelAddCommand.Properties.Text = Localizer2.GetLocalizedString("1971");
 		labelAddCommand.Properties.TooltipHeading = false;
 		labelAddCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", labelAddCommand.Properties.Text) + Localizer2.GetLocalizedString("8598");
-		labelAddCommand.Click += ncommand_9_Click;
+		labelAddCommand.Click += labelAddCommand_Click;
 		labelToolbar.Commands.Add(labelAddCommand);
 		moveDownCommand = new NCommand();
 		moveDownCommand.Properties.Style = CommandStyle.Text;
 		moveDownCommand.Properties.Text = Localizer2.GetLocalizedString("243");
 		moveDownCommand.Properties.TooltipHeading = false;
 		moveDownCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", moveDownCommand.Properties.Text) + Localizer2.GetLocalizedString("8600");
-		moveDownCommand.Click += ncommand_10_Click;
+		moveDownCommand.Click += moveDownCommand_Click;
 		labelToolbar.Commands.Add(moveDownCommand);
 		// The toolbar's right edge sits 2 pixels beyond the expression box's right edge, and its
 		// bottom overlaps the box top by 3 pixels.
@@ -547,10 +547,10 @@ public partial class BaseLayerProperties : UserControl
 		{
 			return;
 		}
-		int num = 0;
-		while (num < currentLayer.tgis_ParamsSectionPixel_1.Pixel.TransparentZones.Count)
+		int index = 0;
+		while (index < currentLayer.tgis_ParamsSectionPixel_1.Pixel.TransparentZones.Count)
 		{
-			ColorListParser parser = new ColorListParser(currentLayer.tgis_ParamsSectionPixel_1.Pixel.TransparentZones.get_Strings(num));
+			ColorListParser parser = new ColorListParser(currentLayer.tgis_ParamsSectionPixel_1.Pixel.TransparentZones.get_Strings(index));
 			// Only entries that parse to exactly two colours become rows; any other entry is
 			// dropped from the grid and is lost if the zones are saved again.
 			if (parser.ComponentCount() == 2)
@@ -559,19 +559,19 @@ public partial class BaseLayerProperties : UserControl
 				TatukGIS.NDK.TGIS_Color color2 = parser.GetColor(1);
 				AddColorRangeRow(ConversionExtensions.ToDrawingColor(color), ConversionExtensions.ToDrawingColor(color2));
 			}
-			num++;
+			index++;
 		}
 	}
 
 	private bool AddColorRangeRow(Color colorFrom, Color colorTo)
 	{
-		int num = lstColorRanges.Rows.Add();
+		int rowIndex = lstColorRanges.Rows.Add();
 		// The index returned by Rows.Add is range-checked before the cells are written, and false
 		// is returned when it lies outside the rows.
-		if (num >= 0 && num < lstColorRanges.Rows.Count)
+		if (rowIndex >= 0 && rowIndex < lstColorRanges.Rows.Count)
 		{
-			lstColorRanges.Rows[num].Cells[0].Value = colorFrom;
-			lstColorRanges.Rows[num].Cells[1].Value = colorTo;
+			lstColorRanges.Rows[rowIndex].Cells[0].Value = colorFrom;
+			lstColorRanges.Rows[rowIndex].Cells[1].Value = colorTo;
 			return true;
 		}
 		return false;
@@ -682,27 +682,27 @@ public partial class BaseLayerProperties : UserControl
 		char[] separator = new char[] { ':' };
 		try
 		{
-			string[] array = colors?.Split(separator);
-			if (array != null)
+			string[] colorValues = colors?.Split(separator);
+			if (colorValues != null)
 			{
 				int i;
-				int num;
+				int win32Color;
 				for (i = 0; i < gridChart.Rows.Count; i++)
 				{
 					// Extra grid rows keep their colours when the string has fewer entries than
 					// the grid has rows, and extra entries are ignored.
-					if (i >= array.Length)
+					if (i >= colorValues.Length)
 					{
 						break;
 					}
-					if (!string.IsNullOrEmpty(array[i]))
+					if (!string.IsNullOrEmpty(colorValues[i]))
 					{
-						num = AppHelpers.ToIntOrZero(array[i]);
+						win32Color = AppHelpers.ToIntOrZero(colorValues[i]);
 						// Zero or an unparsable value leaves the row unchanged, so black, which is
 						// 0 in Win32 form, cannot be set this way.
-						if (num > 0)
+						if (win32Color > 0)
 						{
-							gridChart.Rows[i].Cells[0].Value = ColorTranslator.FromWin32(num);
+							gridChart.Rows[i].Cells[0].Value = ColorTranslator.FromWin32(win32Color);
 						}
 					}
 				}

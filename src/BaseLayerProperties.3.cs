@@ -21,7 +21,7 @@ public partial class BaseLayerProperties : UserControl
 		gridChart.EditingControlShowing += gridChart_EditingControlShowing;
 		gridChart.CellValidating += gridChart_CellValidating;
 		gclass101_0.CellContentClick += OnCellContentClick;
-		gclass101_0.CellEndEdit += gclass101_0_CellEndEdit;
+		gclass101_0.CellEndEdit += scenarioGrid_CellEndEdit;
 		gclass101_0.DataError += HandleDataError;
 		cmbChartAttribute.method_18(OnChartAttributeChanged);
 	}
@@ -66,8 +66,8 @@ public partial class BaseLayerProperties : UserControl
 		// writing an unchanged value.
 		if (comboBox.SelectedIndex >= 0 && rowIndex >= 0)
 		{
-			string text = gridChart.Rows[rowIndex].Cells[2].Value?.ToString();
-			if (text != comboBox.Text)
+			string currentValue = gridChart.Rows[rowIndex].Cells[2].Value?.ToString();
+			if (currentValue != comboBox.Text)
 			{
 				gridChart.Rows[rowIndex].Cells[2].Value = comboBox.Text;
 			}
@@ -138,14 +138,14 @@ public partial class BaseLayerProperties : UserControl
 	private static void FitScenarioColumns(ScrollableDataGridView grid)
 	{
 		grid.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.ColumnHeader);
-		int num = grid.Width - grid.Columns[0].Width - grid.Columns[1].Width - 1;
+		int textColumnWidth = grid.Width - grid.Columns[0].Width - grid.Columns[1].Width - 1;
 		// Above six rows a vertical scroll bar is expected, so 18 pixels are kept free for it; the
 		// extra 1 keeps the text column from overflowing the border.
 		if (grid.Rows.Count > 6)
 		{
-			num -= 18;
+			textColumnWidth -= 18;
 		}
-		grid.Columns[2].Width = num;
+		grid.Columns[2].Width = textColumnWidth;
 	}
 
 	private static void FillScenarioRows(ScrollableDataGridView grid)
@@ -187,8 +187,8 @@ public partial class BaseLayerProperties : UserControl
 		}
 		// Only as many colours as both the eight chart rows and the stored list hold are copied,
 		// so either side may be shorter without going out of range.
-		int num = Math.Min(gridChart.Rows.Count, gclass259_0.list_2.Count);
-		for (int i = 0; i < num; i++)
+		int count = Math.Min(gridChart.Rows.Count, gclass259_0.list_2.Count);
+		for (int i = 0; i < count; i++)
 		{
 			gridChart.Rows[i].Cells[0].Value = gclass259_0.list_2[i];
 		}
@@ -198,8 +198,8 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (gclass259_0 != null && gclass259_0.list_2 != null)
 		{
-			int num = Math.Min(gridChart.Rows.Count, gclass259_0.list_2.Count);
-			for (int i = 0; i < num; i++)
+			int count = Math.Min(gridChart.Rows.Count, gclass259_0.list_2.Count);
+			for (int i = 0; i < count; i++)
 			{
 				// Cells whose value is not a Color, such as cleared ones, leave the stored colour
 				// as it is.
@@ -276,13 +276,13 @@ public partial class BaseLayerProperties : UserControl
 	private void SizeChartColumns()
 	{
 		gridChart.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.ColumnHeader);
-		int num = AppHelpers.MeasureTextWidth(gridChart.Columns[0].HeaderText, gridChart.Font) + 8;
-		gridChart.Columns[0].Width = num;
+		int colorColumnWidth = AppHelpers.MeasureTextWidth(gridChart.Columns[0].HeaderText, gridChart.Font) + 8;
+		gridChart.Columns[0].Width = colorColumnWidth;
 		// The colour column fits its header plus 8 pixels; the rest, less 1 for the border, is
 		// split between columns 1 and 2. Example: width 300 and column 0 at 50 gives 124 each.
-		num = (gridChart.Width - num - 1) / 2;
-		gridChart.Columns[2].Width = num;
-		gridChart.Columns[1].Width = num;
+		colorColumnWidth = (gridChart.Width - colorColumnWidth - 1) / 2;
+		gridChart.Columns[2].Width = colorColumnWidth;
+		gridChart.Columns[1].Width = colorColumnWidth;
 	}
 
 	private void AddChartComboColumn()
@@ -306,11 +306,11 @@ public partial class BaseLayerProperties : UserControl
 		lblChartScenarios.Text = Localizer2.GetLocalizedString("2500") + AppConstants.ColonSeparator();
 		// The Max Y label is right-aligned 6 pixels before its text box; if it would then overlap
 		// the size control, that control moves left to keep a 6 pixel gap.
-		int num = txtChartMaxY.Location.X - 6 - lblChartMaxY.Width;
-		lblChartMaxY.Location = new Point(num, lblChartMaxY.Location.Y);
-		if (num < numChartSize.Bounds.Right)
+		int labelX = txtChartMaxY.Location.X - 6 - lblChartMaxY.Width;
+		lblChartMaxY.Location = new Point(labelX, lblChartMaxY.Location.Y);
+		if (labelX < numChartSize.Bounds.Right)
 		{
-			numChartSize.Location = new Point(num - 6 - numChartSize.Width, numChartSize.Location.Y);
+			numChartSize.Location = new Point(labelX - 6 - numChartSize.Width, numChartSize.Location.Y);
 		}
 	}
 
@@ -340,13 +340,13 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!SuppressEvents && gclass259_0 != null)
 		{
-			List<StyleSection> list = GetSelectedSections();
-			if (list != null && list.Count != 0)
+			List<StyleSection> sections = GetSelectedSections();
+			if (sections != null && sections.Count != 0)
 			{
 				TGIS_LabelPosition position = positionPicker.GetLabelPosition();
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < sections.Count; i++)
 				{
-					list[i].Labels.Position = position;
+					sections[i].Labels.Position = position;
 				}
 				gclass259_0.method_1(true);
 			}
@@ -391,20 +391,20 @@ public partial class BaseLayerProperties : UserControl
 		lblError.Visible = string.IsNullOrEmpty(txtExpression.Text);
 		if (!SuppressEvents && gclass259_0 != null)
 		{
-			List<StyleSection> list = GetSelectedSections();
-			if (list != null && list.Count != 0)
+			List<StyleSection> sections = GetSelectedSections();
+			if (sections != null && sections.Count != 0)
 			{
 				FavoriteEntry item = null;
-				string text = txtExpression.Text;
+				string expression = txtExpression.Text;
 				// Line breaks are rewritten as a literal backslash-n only when the expression
 				// starts with a colon; other multi-line text is stored unchanged.
-				if (text.IndexOf("\r\n") >= 0 && text[0] == ':')
+				if (expression.IndexOf("\r\n") >= 0 && expression[0] == ':')
 				{
-					text = text.Replace("\r\n", "\\n");
+					expression = expression.Replace("\r\n", "\\n");
 				}
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < sections.Count; i++)
 				{
-					list[i].Labels.Value = text;
+					sections[i].Labels.Value = expression;
 				}
 				gclass259_0.method_1(true);
 				// When the expression matches a favourite it is shown as selected; otherwise the
@@ -421,7 +421,7 @@ public partial class BaseLayerProperties : UserControl
 		}
 	}
 
-	private void ncommand_9_Click(object sender, CommandEventArgs e)
+	private void labelAddCommand_Click(object sender, CommandEventArgs e)
 	{
 		try
 		{
@@ -454,10 +454,10 @@ public partial class BaseLayerProperties : UserControl
 			}
 			int selectionStart = txtExpression.SelectionStart;
 			int length = insertedText.Length;
-			string text = txtExpression.Text;
+			string expression = txtExpression.Text;
 			// Inserted text replaces any selection and is then left selected at the old caret
 			// position, so a further insert overwrites it.
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(expression))
 			{
 				txtExpression.Text = insertedText;
 			}
@@ -465,15 +465,15 @@ public partial class BaseLayerProperties : UserControl
 			{
 				if (txtExpression.SelectionLength > 0)
 				{
-					text = text.Substring(txtExpression.SelectionLength);
+					expression = expression.Substring(txtExpression.SelectionLength);
 				}
-				txtExpression.Text = insertedText + text;
+				txtExpression.Text = insertedText + expression;
 			}
 			else
 			{
-				string text2 = text.Substring(0, txtExpression.SelectionStart);
-				text = text.Substring(txtExpression.SelectionStart + txtExpression.SelectionLength);
-				txtExpression.Text = text2 + insertedText + text;
+				string before = expression.Substring(0, txtExpression.SelectionStart);
+				expression = expression.Substring(txtExpression.SelectionStart + txtExpression.SelectionLength);
+				txtExpression.Text = before + insertedText + expression;
 			}
 			txtExpression.Focus();
 			txtExpression.SelectionStart = selectionStart;
@@ -485,7 +485,7 @@ public partial class BaseLayerProperties : UserControl
 		}
 	}
 
-	private void ncommand_10_Click(object sender, CommandEventArgs e)
+	private void moveDownCommand_Click(object sender, CommandEventArgs e)
 	{
 		txtExpression.Text = string.Empty;
 	}
@@ -507,33 +507,33 @@ public partial class BaseLayerProperties : UserControl
 		gclass259_0.method_1(true);
 	}
 
-	private void ncommand_2_Click(object sender, CommandEventArgs e)
+	private void copyCommand_Click(object sender, CommandEventArgs e)
 	{
 		try
 		{
 			if (gclass259_0 != null && gclass259_0.IsVector)
 			{
-				List<StyleSection> list = GetSelectedSections();
-				if (list != null && list.Count != 0)
+				List<StyleSection> sections = GetSelectedSections();
+				if (sections != null && sections.Count != 0)
 				{
 					int count = gclass201_0.Items.Count;
-					for (int i = 0; i < list.Count; i++)
+					for (int i = 0; i < sections.Count; i++)
 					{
-						StyleSection section = list[i].CopyStyle();
-						string text = section.Legend;
+						StyleSection section = sections[i].CopyStyle();
+						string legend = section.Legend;
 						// A trailing space-separated number is treated as a copy counter and
 						// bumped. Example: "Roads 3" becomes "Roads 4", while "Roads" becomes
 						// "Roads 2".
-						int num = text.LastIndexOf(' ');
-						int num2 = 2;
+						int num = legend.LastIndexOf(' ');
+						int copyNumber = 2;
 						// The num > 0 check keeps a legend that starts with a space, or has none,
 						// from being split; such legends get " 2" appended whole.
-						if (num > 0 && int.TryParse(text.Substring(num + 1), out int number))
+						if (num > 0 && int.TryParse(legend.Substring(num + 1), out int number))
 						{
-							text = text.Substring(0, num);
-							num2 = number + 1;
+							legend = legend.Substring(0, num);
+							copyNumber = number + 1;
 						}
-						section.Legend = text + " " + num2.ToString();
+						section.Legend = legend + " " + copyNumber.ToString();
 						gclass259_0.list_0.Add(section);
 					}
 					RefreshClassGallery();
@@ -550,7 +550,7 @@ public partial class BaseLayerProperties : UserControl
 		}
 	}
 
-	private void ncommand_1_Click(object sender, CommandEventArgs e)
+	private void GroupCommand_Click(object sender, CommandEventArgs e)
 	{
 		try
 		{
@@ -558,53 +558,53 @@ public partial class BaseLayerProperties : UserControl
 			{
 				return;
 			}
-			List<int> list = new List<int>();
+			List<int> selectedIndexes = new List<int>();
 			for (int num = gclass201_0.Items.Count - 1; num >= 0; num--)
 			{
 				if (gclass201_0.Items[num].Selected)
 				{
-					list.Add(num);
+					selectedIndexes.Add(num);
 				}
 			}
 			// Merging needs at least two selected classes; with fewer the command is disabled and
 			// nothing changes.
-			if (list.Count < 2)
+			if (selectedIndexes.Count < 2)
 			{
 				GroupCommand.Enabled = false;
 				return;
 			}
-			int index = list[list.Count - 1];
-			string text = null;
-			string text2 = null;
-			for (int num2 = 0; num2 < list.Count; num2++)
+			int index = selectedIndexes[selectedIndexes.Count - 1];
+			string mergedQuery = null;
+			string mergedLegend = null;
+			for (int num2 = 0; num2 < selectedIndexes.Count; num2++)
 			{
 				// Removal runs in descending index order, so each RemoveAt leaves the indices
 				// still pending valid. The last entry is the lowest selected index and becomes the
 				// merged class.
-				StyleSection section = gclass259_0.list_0[list[num2]];
+				StyleSection section = gclass259_0.list_0[selectedIndexes[num2]];
 				// Legends and queries are prepended because rows are visited from highest index
 				// down, so the result reads in gallery order. Example: rows 1 and 4 give "(q1) OR
 				// (q4)".
-				text2 = ((!string.IsNullOrEmpty(text2)) ? (section.Legend + " " + text2) : section.Legend);
-				text = ((!string.IsNullOrEmpty(text)) ? ("(" + section.Query + ") OR " + text) : ("(" + section.Query + ")"));
+				mergedLegend = ((!string.IsNullOrEmpty(mergedLegend)) ? (section.Legend + " " + mergedLegend) : section.Legend);
+				mergedQuery = ((!string.IsNullOrEmpty(mergedQuery)) ? ("(" + section.Query + ") OR " + mergedQuery) : ("(" + section.Query + ")"));
 				// The lowest selected row is kept, not removed; it receives the combined query and
 				// legend below.
-				if (num2 == list.Count - 1)
+				if (num2 == selectedIndexes.Count - 1)
 				{
 					break;
 				}
-				gclass259_0.list_0.RemoveAt(list[num2]);
-				gclass201_0.Items.RemoveAt(list[num2]);
+				gclass259_0.list_0.RemoveAt(selectedIndexes[num2]);
+				gclass201_0.Items.RemoveAt(selectedIndexes[num2]);
 			}
 			StyleSection merged = gclass259_0.list_0[index];
-			merged.Query = text;
-			merged.Legend = text2;
+			merged.Query = mergedQuery;
+			merged.Legend = mergedLegend;
 			UpdateLayout();
 			gclass201_0.Items[index].Label.Text = BuildSectionText(merged);
 			gclass201_0.Refresh();
 			gclass259_0.method_1(true);
 			GroupCommand.Enabled = false;
-			gclass201_0_ItemSelectionChanged(null, null);
+			gallery_ItemSelectionChanged(null, null);
 		}
 		catch (Exception value)
 		{
@@ -635,19 +635,19 @@ public partial class BaseLayerProperties : UserControl
 		finally
 		{
 			SuppressEvents = false;
-			gclass201_0_ItemSelectionChanged(null, null);
+			gallery_ItemSelectionChanged(null, null);
 		}
 	}
 
 	private string BuildLayerTitle()
 	{
-		string text = null;
-		text = ((!gclass259_0.IsVector) ? (QueryHeading() + " - " + gclass259_0.LayerName) : (ExpressionHeading() + " - " + gclass259_0.LayerName));
+		string title = null;
+		title = ((!gclass259_0.IsVector) ? (QueryHeading() + " - " + gclass259_0.LayerName) : (ExpressionHeading() + " - " + gclass259_0.LayerName));
 		if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 		{
-			return text + " layer";
+			return title + " layer";
 		}
-		return text;
+		return title;
 	}
 
 	private void OpenLayerWizard()
@@ -689,7 +689,7 @@ public partial class BaseLayerProperties : UserControl
 		}
 	}
 
-	private void ncommand_0_Click(object sender, CommandEventArgs e)
+	private void LayerCommand_Click(object sender, CommandEventArgs e)
 	{
 		try
 		{
@@ -711,7 +711,7 @@ public partial class BaseLayerProperties : UserControl
 		}
 	}
 
-	private void ncommand_3_Click(object sender, CommandEventArgs e)
+	private void SelectionCommand_Click(object sender, CommandEventArgs e)
 	{
 		try
 		{
@@ -719,26 +719,26 @@ public partial class BaseLayerProperties : UserControl
 			{
 				return;
 			}
-			List<int> list = new List<int>();
+			List<int> selectedIndexes = new List<int>();
 			for (int num = gclass201_0.Items.Count - 1; num >= 0; num--)
 			{
 				if (gclass201_0.Items[num].Selected)
 				{
-					list.Add(num);
+					selectedIndexes.Add(num);
 				}
 			}
-			if (list.Count == 0)
+			if (selectedIndexes.Count == 0)
 			{
 				SelectionCommand.Enabled = false;
 				return;
 			}
-			int index = list[list.Count - 1];
+			int index = selectedIndexes[selectedIndexes.Count - 1];
 			// Indices were collected highest first, so deleting in this order keeps the remaining
 			// indices pointing at the same items.
-			for (int num2 = 0; num2 < list.Count; num2++)
+			for (int num2 = 0; num2 < selectedIndexes.Count; num2++)
 			{
-				gclass259_0.list_0.RemoveAt(list[num2]);
-				gclass201_0.Items.RemoveAt(list[num2]);
+				gclass259_0.list_0.RemoveAt(selectedIndexes[num2]);
+				gclass201_0.Items.RemoveAt(selectedIndexes[num2]);
 			}
 			// A layer is never left with zero classes: when every class is deleted, the layer's
 			// default section is restored as its only class.
@@ -773,10 +773,10 @@ public partial class BaseLayerProperties : UserControl
 	private void ResetCurrentLayer()
 	{
 		StyleSection section = gclass259_0.gclass260_0;
-		LayerProperties.smethod_1(section, gclass259_0);
+		LayerProperties.ResetSectionStyle(section, gclass259_0);
 		gclass259_0.list_0.Add(section);
 		gclass259_0.gclass260_0 = section;
-		owner?.method_25(gclass259_0);
+		owner?.OnSectionReset(gclass259_0);
 	}
 
 	private void btnChart_Click(object sender, EventArgs e)

@@ -174,27 +174,27 @@ public partial class BaseLayerProperties : UserControl
 	/// </summary>
 	private void SyncTrackBarToLayer(ClickJumpTrackBar trackBar, Label valueLabel)
 	{
-		double num = Math.Round(trackBar.TrackBarElement.Value * 1.0 / 20.0, 1);
-		valueLabel.Text = string.Format(Localizer2.GetLocalizedString("6763"), num);
+		double displayValue = Math.Round(trackBar.TrackBarElement.Value * 1.0 / 20.0, 1);
+		valueLabel.Text = string.Format(Localizer2.GetLocalizedString("6763"), displayValue);
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list != null && list.Count != 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections != null && sections.Count != 0)
 			{
 				int value = trackBar.TrackBarElement.Value;
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < sections.Count; i++)
 				{
 					if (trackBar == this.barPointSize)
 					{
-						list[i].Marker.Size = value;
+						sections[i].Marker.Size = value;
 					}
 					else if (trackBar == this.barLineWidth)
 					{
-						list[i].Line.Width = value;
+						sections[i].Line.Width = value;
 					}
 					else if (trackBar == this.barSubOutlineWidth)
 					{
-						list[i].Area.OutlineWidth = value;
+						sections[i].Area.OutlineWidth = value;
 					}
 				}
 				this.gclass259_0.NeedsRefresh = true;
@@ -321,15 +321,15 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
 			TGIS_Color color = ConversionExtensions.ToTatukColor(this.btnBackColor.GetSelectedColor());
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
-				list[i].Labels.Color = color;
+				sections[i].Labels.Color = color;
 			}
 			this.gclass259_0.NeedsRefresh = true;
 			FavoriteEntry entry;
@@ -346,15 +346,15 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
 			int size = (int)this.numFontSize.Value;
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
-				list[i].Labels.Font.Size = size;
+				sections[i].Labels.Font.Size = size;
 			}
 			this.gclass259_0.NeedsRefresh = true;
 			FavoriteEntry entry;
@@ -371,26 +371,26 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
 				if (this.chkLabelOutline.Checked)
 				{
 					// Outline on sets width 2 and solid brush and pen together, the exact trio
 					// LoadLabelSettings checks.
-					list[i].Labels.OutlineWidth = 2;
-					list[i].Labels.Pattern = TGIS_BrushStyle.Solid;
-					list[i].Labels.OutlineStyle = TGIS_PenStyle.Solid;
+					sections[i].Labels.OutlineWidth = 2;
+					sections[i].Labels.Pattern = TGIS_BrushStyle.Solid;
+					sections[i].Labels.OutlineStyle = TGIS_PenStyle.Solid;
 				}
 				else
 				{
-					list[i].Labels.OutlineWidth = 0;
-					list[i].Labels.Pattern = TGIS_BrushStyle.Clear;
-					list[i].Labels.OutlineStyle = TGIS_PenStyle.Clear;
+					sections[i].Labels.OutlineWidth = 0;
+					sections[i].Labels.Pattern = TGIS_BrushStyle.Clear;
+					sections[i].Labels.OutlineStyle = TGIS_PenStyle.Clear;
 				}
 			}
 			this.gclass259_0.NeedsRefresh = true;
@@ -408,14 +408,14 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
-				list[i].Labels.Allocator = this.chkAvoidOverlap.Checked;
+				sections[i].Labels.Allocator = this.chkAvoidOverlap.Checked;
 			}
 			this.gclass259_0.NeedsRefresh = true;
 			FavoriteEntry entry;
@@ -432,14 +432,14 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
-				list[i].Labels.Duplicates = !this.chkAvoidDuplicates.Checked;
+				sections[i].Labels.Duplicates = !this.chkAvoidDuplicates.Checked;
 			}
 			this.gclass259_0.NeedsRefresh = true;
 			FavoriteEntry entry;
@@ -456,16 +456,16 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
 			// Degrees are converted to radians; the decimal is truncated to a whole degree first.
 			double rotate = (int)this.numRotate.Value * 3.141592653589793 / 180.0;
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
-				list[i].Labels.Rotate = rotate;
+				sections[i].Labels.Rotate = rotate;
 			}
 			this.gclass259_0.NeedsRefresh = true;
 			FavoriteEntry entry;
@@ -482,14 +482,14 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
-				list[i].Area.OutlineColor = ConversionExtensions.ToTatukColor(this.btnSubOutlineColor.GetSelectedColor());
+				sections[i].Area.OutlineColor = ConversionExtensions.ToTatukColor(this.btnSubOutlineColor.GetSelectedColor());
 			}
 			this.gclass259_0.NeedsRefresh = true;
 		}
@@ -499,8 +499,8 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
@@ -516,34 +516,34 @@ public partial class BaseLayerProperties : UserControl
 			TGIS_Color tatukColor = ConversionExtensions.ToTatukColor(color);
 			if (colorButton == this.btnLineColor)
 			{
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < sections.Count; i++)
 				{
-					list[i].Line.Color = tatukColor;
+					sections[i].Line.Color = tatukColor;
 				}
 				this.gclass259_0.NeedsRefresh = true;
 			}
 			else if (colorButton == this.btnPointColor)
 			{
-				for (int j = 0; j < list.Count; j++)
+				for (int j = 0; j < sections.Count; j++)
 				{
-					list[j].Marker.Color = tatukColor;
+					sections[j].Marker.Color = tatukColor;
 				}
 				this.gclass259_0.NeedsRefresh = true;
 			}
 			else if (colorButton == this.btnSubColor)
 			{
-				for (int k = 0; k < list.Count; k++)
+				for (int k = 0; k < sections.Count; k++)
 				{
-					list[k].Area.Color = tatukColor;
+					sections[k].Area.Color = tatukColor;
 				}
 				this.gclass259_0.NeedsRefresh = true;
 			}
 			// Clears the cached render state so the gallery icons and zones are rebuilt with the
 			// new colour.
-			for (int l = 0; l < list.Count; l++)
+			for (int l = 0; l < sections.Count; l++)
 			{
-				list[l].IsRendered = false;
-				list[l].HasZones = false;
+				sections[l].IsRendered = false;
+				sections[l].HasZones = false;
 			}
 			this.RefreshSelectedIcons();
 			// The map layer's display colour keeps the pre-conversion colour, including the
@@ -571,8 +571,8 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
@@ -587,9 +587,9 @@ public partial class BaseLayerProperties : UserControl
 			{
 				penStyle = TGIS_PenStyle.Solid;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
-				list[i].Line.Style = penStyle;
+				sections[i].Line.Style = penStyle;
 			}
 			this.gclass259_0.NeedsRefresh = true;
 		}
@@ -599,8 +599,8 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
@@ -613,9 +613,9 @@ public partial class BaseLayerProperties : UserControl
 			{
 				markerStyle = TGIS_MarkerStyle.Circle;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
-				list[i].Marker.Style = markerStyle;
+				sections[i].Marker.Style = markerStyle;
 			}
 			this.gclass259_0.NeedsRefresh = true;
 		}
@@ -625,21 +625,21 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
 				if (this.chkPointOutline.Checked)
 				{
-					list[i].Marker.OutlineWidth = 2;
-					list[i].Marker.OutlineColor = TGIS_Color.Black;
+					sections[i].Marker.OutlineWidth = 2;
+					sections[i].Marker.OutlineColor = TGIS_Color.Black;
 				}
 				else
 				{
-					list[i].Marker.OutlineWidth = 0;
+					sections[i].Marker.OutlineWidth = 0;
 				}
 			}
 			this.gclass259_0.NeedsRefresh = true;
@@ -650,21 +650,21 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
 				if (this.chkLineOutline.Checked)
 				{
-					list[i].Line.OutlineWidth = 2;
-					list[i].Line.OutlineColor = TGIS_Color.Black;
+					sections[i].Line.OutlineWidth = 2;
+					sections[i].Line.OutlineColor = TGIS_Color.Black;
 				}
 				else
 				{
-					list[i].Line.OutlineWidth = 0;
+					sections[i].Line.OutlineWidth = 0;
 				}
 			}
 			this.gclass259_0.NeedsRefresh = true;
@@ -675,8 +675,8 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
@@ -690,18 +690,18 @@ public partial class BaseLayerProperties : UserControl
 				// alignment value.
 				isCentered = (this.cmbAlignment.items.method_10(this.cmbAlignment.SelectedIndex()) == this.alternateFollowItem);
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
-				list[i].Labels.Alignment = alignment;
+				sections[i].Labels.Alignment = alignment;
 				if (isCentered)
 				{
 					// Only the centre bit is touched so other position flags on the section are
 					// kept.
-					list[i].Labels.Position |= CenterPositionFlag;
+					sections[i].Labels.Position |= CenterPositionFlag;
 				}
 				else
 				{
-					list[i].Labels.Position &= ~CenterPositionFlag;
+					sections[i].Labels.Position &= ~CenterPositionFlag;
 				}
 			}
 			this.gclass259_0.NeedsRefresh = true;
@@ -719,24 +719,24 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
-			string text = this.cmbSubFillStyle.Text;
+			string styleName = this.cmbSubFillStyle.Text;
 			TGIS_BrushStyle brushStyle;
 			try
 			{
-				brushStyle = (TGIS_BrushStyle)Enum.Parse(typeof(TGIS_BrushStyle), text);
+				brushStyle = (TGIS_BrushStyle)Enum.Parse(typeof(TGIS_BrushStyle), styleName);
 			}
 			catch
 			{
 				brushStyle = TGIS_BrushStyle.Solid;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
-				list[i].Area.Pattern = brushStyle;
+				sections[i].Area.Pattern = brushStyle;
 			}
 			this.gclass259_0.NeedsRefresh = true;
 		}
@@ -746,24 +746,24 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
-			string text = this.cmbSubOutlineStyle.Text;
+			string styleName = this.cmbSubOutlineStyle.Text;
 			TGIS_PenStyle penStyle;
 			try
 			{
-				penStyle = (TGIS_PenStyle)Enum.Parse(typeof(TGIS_PenStyle), text);
+				penStyle = (TGIS_PenStyle)Enum.Parse(typeof(TGIS_PenStyle), styleName);
 			}
 			catch
 			{
 				penStyle = TGIS_PenStyle.Solid;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
-				list[i].Area.OutlineStyle = penStyle;
+				sections[i].Area.OutlineStyle = penStyle;
 			}
 			this.gclass259_0.NeedsRefresh = true;
 		}
@@ -773,18 +773,18 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null)
 			{
 				return;
 			}
 			// Legend and query text belong to a single class, so edits are ignored while several
 			// are selected; an empty list also changes nothing.
-			if (list.Count == 1)
+			if (sections.Count == 1)
 			{
-				list[0].Legend = this.txtLegend.Text;
+				sections[0].Legend = this.txtLegend.Text;
 				// The gallery caption is rebuilt because it shows the legend or query text.
-				this.gclass201_0.SelectedItems[0].Label.Text = this.BuildSectionText(list[0]);
+				this.gclass201_0.SelectedItems[0].Label.Text = this.BuildSectionText(sections[0]);
 				this.gclass201_0.Refresh();
 				this.gclass259_0.NeedsRefresh = true;
 			}
@@ -795,15 +795,15 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null)
 			{
 				return;
 			}
-			if (list.Count == 1)
+			if (sections.Count == 1)
 			{
-				list[0].Query = this.txtQuery.Text;
-				this.gclass201_0.SelectedItems[0].Label.Text = this.BuildSectionText(list[0]);
+				sections[0].Query = this.txtQuery.Text;
+				this.gclass201_0.SelectedItems[0].Label.Text = this.BuildSectionText(sections[0]);
 				this.gclass201_0.Refresh();
 				this.gclass259_0.NeedsRefresh = true;
 			}
@@ -814,14 +814,14 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!this.SuppressEvents && this.gclass259_0 != null)
 		{
-			List<StyleSection> list = this.GetSelectedSections();
-			if (list == null || list.Count == 0)
+			List<StyleSection> sections = this.GetSelectedSections();
+			if (sections == null || sections.Count == 0)
 			{
 				return;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < sections.Count; i++)
 			{
-				list[i].Visible = this.chkVisible.Checked;
+				sections[i].Visible = this.chkVisible.Checked;
 			}
 			this.gclass259_0.NeedsRefresh = true;
 		}
@@ -845,7 +845,7 @@ public partial class BaseLayerProperties : UserControl
 		}
 	}
 
-	private void gclass201_0_ItemSelectionChanged(object sender, NGalleryItemSelectionChangedEventArgs e)
+	private void gallery_ItemSelectionChanged(object sender, NGalleryItemSelectionChangedEventArgs e)
 	{
 		// Flag stops the Select All box handler from reacting to this programmatic check change.
 		this.IsSyncingSelection = true;
@@ -898,15 +898,15 @@ public partial class BaseLayerProperties : UserControl
 			this.GroupCommand.Enabled = (this.gclass259_0.IsVector && selectedItems != null && selectedItems.Length > 1);
 			return;
 		}
-		List<StyleSection> list = null;
+		List<StyleSection> sections = null;
 		bool wasSuppressed = this.SuppressEvents;
 		try
 		{
 			// Suppression is on while controls are refilled from the sections, so their change
 			// handlers do not write back.
 			this.SuppressEvents = true;
-			list = this.GetSelectedSections();
-			if (list.Count == 0)
+			sections = this.GetSelectedSections();
+			if (sections.Count == 0)
 			{
 				this.GroupCommand.Enabled = false;
 				this.SelectionCommand.Enabled = false;
@@ -925,9 +925,9 @@ public partial class BaseLayerProperties : UserControl
 			// The earlier suppression state is restored and command buttons are updated even when
 			// the refresh throws.
 			this.SuppressEvents = wasSuppressed;
-			this.SelectionCommand.Enabled = (list != null && list.Count > 0);
+			this.SelectionCommand.Enabled = (sections != null && sections.Count > 0);
 			this.LayerCommand.Enabled = this.gclass259_0.IsVector;
-			this.GroupCommand.Enabled = (this.gclass259_0.IsVector && list != null && list.Count > 1);
+			this.GroupCommand.Enabled = (this.gclass259_0.IsVector && sections != null && sections.Count > 1);
 		}
 	}
 
@@ -937,7 +937,7 @@ public partial class BaseLayerProperties : UserControl
 	/// </summary>
 	private List<StyleSection> GetSelectedSections()
 	{
-		List<StyleSection> list = new List<StyleSection>();
+		List<StyleSection> sections = new List<StyleSection>();
 		for (int i = 0; i < this.gclass201_0.Items.Count; i++)
 		{
 			if (this.gclass201_0.Items[i].Selected)
@@ -945,10 +945,10 @@ public partial class BaseLayerProperties : UserControl
 				StyleSection section = this.gclass201_0.Items[i].Label.Tag as StyleSection;
 				if (section != null)
 				{
-					list.Add(section);
+					sections.Add(section);
 				}
 			}
 		}
-		return list;
+		return sections;
 	}
 }

@@ -135,8 +135,8 @@ public partial class BaseLayerProperties : UserControl
       double d;
       // An empty box parses as success with the value 0. Clearing the text therefore removes the
       // minimum scale.
-      bool num = this.TryParseScale(this.txtMinScale.Text, 0, out d);
-      if (num)
+      bool parsed = this.TryParseScale(this.txtMinScale.Text, 0, out d);
+      if (parsed)
       {
         this.txtMinScale.ForeColor = Color.Black;
         if (this.gclass259_0.IsVector)
@@ -175,8 +175,8 @@ public partial class BaseLayerProperties : UserControl
       double d;
       // 1.7e308 is near double.MaxValue, so an empty box means no upper scale limit. The min box
       // uses 0 for no lower limit.
-      bool num = this.TryParseScale(this.txtMaxScale.Text, 1.7e308, out d);
-      if (num)
+      bool parsed = this.TryParseScale(this.txtMaxScale.Text, 1.7e308, out d);
+      if (parsed)
       {
         this.txtMaxScale.ForeColor = Color.Black;
         if (this.gclass259_0.IsVector)
@@ -220,15 +220,15 @@ public partial class BaseLayerProperties : UserControl
     }
     try
     {
-      int num = text.IndexOf(':');
-      if (num > 0)
+      int colonIndex = text.IndexOf(':');
+      if (colonIndex > 0)
       {
-        int num1 = Convert.ToInt32(text.Substring(0, num));
-        text = text.Substring(num + 1);
-        int num2 = Convert.ToInt32(text);
+        int numerator = Convert.ToInt32(text.Substring(0, colonIndex));
+        text = text.Substring(colonIndex + 1);
+        int denominator = Convert.ToInt32(text);
         // The cast to double keeps this from being integer division, which would give 0 for any
         // "1:N" where N is over 1.
-        scale = (double)num1 * 1 / num2;
+        scale = (double)numerator * 1 / denominator;
         return true;
       }
     }
@@ -368,9 +368,9 @@ public partial class BaseLayerProperties : UserControl
     favorite = null;
     if (this.gclass259_0 != null && this.gclass259_0.IsVector)
     {
-      string str;
-      string str1;
-      if (!this.TryBuildChartValues(out str, out str1))
+      string chartSeries;
+      string legendLabels;
+      if (!this.TryBuildChartValues(out chartSeries, out legendLabels))
       {
         return false;
       }
@@ -378,8 +378,8 @@ public partial class BaseLayerProperties : UserControl
       favorite.ChartStyle = this.GetChartStyle();
       favorite.Size = BaseLayerProperties.GetChartSize(this.numChartSize);
       favorite.MaxY = this.txtChartMaxY.Text;
-      favorite.ChartSeries = str;
-      favorite.LegendLabels = str1;
+      favorite.ChartSeries = chartSeries;
+      favorite.LegendLabels = legendLabels;
       favorite.Colors = this.BuildScenarioString();
       favorite.ScenarioMode = this.cmbChartStyle.SelectedIndex() > 2;
       return true;
@@ -393,17 +393,17 @@ public partial class BaseLayerProperties : UserControl
   /// </summary>
   private string BuildScenarioString()
   {
-    string str = string.Empty;
+    string colors = string.Empty;
     for (int i = 0; i < this.gridChart.Rows.Count; i++)
     {
       object cellValue = this.gridChart.Rows[i].Cells[0].Value;
       if (cellValue is Color)
       {
         Color value = (Color)cellValue;
-        str = string.Concat(str, System.Drawing.ColorTranslator.ToWin32(value).ToString(), ":");
+        colors = string.Concat(colors, System.Drawing.ColorTranslator.ToWin32(value).ToString(), ":");
       }
     }
-    return str;
+    return colors;
   }
 
   /// <summary>
@@ -530,15 +530,15 @@ public partial class BaseLayerProperties : UserControl
 
   private void UpdateChartControls()
   {
-    bool num = this.cmbChartStyle.SelectedIndex() > 0;
-    this.lblChartSize.Enabled = this.numChartSize.Enabled = num;
+    bool hasChart = this.cmbChartStyle.SelectedIndex() > 0;
+    this.lblChartSize.Enabled = this.numChartSize.Enabled = hasChart;
     this.lblChartMaxY.Enabled = this.txtChartMaxY.Enabled = this.UsesChartValues();
-    this.gridChart.Enabled = num;
+    this.gridChart.Enabled = hasChart;
     this.gridChart.Invalidate();
-    num = this.cmbChartStyle.SelectedIndex() > 2;
-    this.lblChartAttribute.Visible = this.cmbChartAttribute.Visible = num;
-    this.lblChartScenarios.Visible = this.gclass101_0.Visible = num;
-    this.gridChart.Visible = !num;
+    hasChart = this.cmbChartStyle.SelectedIndex() > 2;
+    this.lblChartAttribute.Visible = this.cmbChartAttribute.Visible = hasChart;
+    this.lblChartScenarios.Visible = this.gclass101_0.Visible = hasChart;
+    this.gridChart.Visible = !hasChart;
   }
 
   private void numChartSize_ValueChanged(object sender, EventArgs e)
@@ -582,7 +582,7 @@ public partial class BaseLayerProperties : UserControl
     }
   }
 
-  private void gclass101_0_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+  private void scenarioGrid_CellEndEdit(object sender, DataGridViewCellEventArgs e)
   {
     if (e.ColumnIndex == 2)
     {
@@ -610,24 +610,24 @@ public partial class BaseLayerProperties : UserControl
     {
       TGIS_ChartStyle tgisChartStyle;
       int chartSize;
-      List<StyleSection> lists = this.GetSelectedSections();
-      if (lists != null && lists.Count != 0)
+      List<StyleSection> sections = this.GetSelectedSections();
+      if (sections != null && sections.Count != 0)
       {
-        string str;
-        string str1;
-        this.TryBuildChartValues(out str, out str1);
+        string chartSeries;
+        string legendLabels;
+        this.TryBuildChartValues(out chartSeries, out legendLabels);
         tgisChartStyle = this.GetChartStyle();
         chartSize = BaseLayerProperties.GetChartSize(this.numChartSize);
-        for (int i = 0; i < lists.Count; i++)
+        for (int i = 0; i < sections.Count; i++)
         {
-          lists[i].Chart.Style = tgisChartStyle;
-          lists[i].Chart.Size = chartSize;
-          lists[i].Render.Chart = str;
-          lists[i].Chart.Legend = str1;
+          sections[i].Chart.Style = tgisChartStyle;
+          sections[i].Chart.Size = chartSize;
+          sections[i].Render.Chart = chartSeries;
+          sections[i].Chart.Legend = legendLabels;
           // With no chart expression, stale Values are cleared so nothing old is drawn.
-          if (string.IsNullOrEmpty(lists[i].Render.Chart))
+          if (string.IsNullOrEmpty(sections[i].Render.Chart))
           {
-            lists[i].Chart.Values = string.Empty;
+            sections[i].Chart.Values = string.Empty;
           }
         }
         this.gclass259_0.NeedsRefresh = true;
@@ -643,29 +643,29 @@ public partial class BaseLayerProperties : UserControl
     {
       return this.BuildChartKeyFromFields();
     }
-    string str1;
+    string label;
     // The legend starts with "::" so its entries line up at index 2, like the values string.
-    string str = "::";
+    string legend = "::";
     for (int i = 0; i < this.gridChart.Rows.Count; i++)
     {
       if (this.gridChart.Rows[i].Cells[2].Value == null)
       {
-        str1 = string.Empty;
+        label = string.Empty;
       }
       else
       {
-        str1 = this.gridChart.Rows[i].Cells[2].Value.ToString();
+        label = this.gridChart.Rows[i].Cells[2].Value.ToString();
       }
-      str = string.Concat(str, str1, ":");
+      legend = string.Concat(legend, label, ":");
     }
-    return str;
+    return legend;
   }
 
   private string BuildChartKeyFromFields()
   {
-    string str1;
+    string name;
     System.Collections.Generic.List<ProjectScenario> scenarios = null;
-    string str = "::";
+    string legend = "::";
     scenarios = this.GetScenarioEntries();
     // Scenario mode always writes exactly 8 slots, matching the 8 fields from GetScenarioFields.
     // Unused slots stay empty.
@@ -673,15 +673,15 @@ public partial class BaseLayerProperties : UserControl
     {
       if (i >= scenarios.Count)
       {
-        str1 = string.Empty;
+        name = string.Empty;
       }
       else
       {
-        str1 = scenarios[i].DisplayName;
+        name = scenarios[i].DisplayName;
       }
-      str = string.Concat(str, str1, ":");
+      legend = string.Concat(legend, name, ":");
     }
-    return str;
+    return legend;
   }
 
   /// <summary>
@@ -696,8 +696,8 @@ public partial class BaseLayerProperties : UserControl
     {
       return this.BuildChartValuesFromScenarios(out values);
     }
-    bool flag = false;
-    System.Collections.Generic.Dictionary<string, string> dictionaries = this.BuildFieldAliasMap();
+    bool anyField = false;
+    System.Collections.Generic.Dictionary<string, string> aliases = this.BuildFieldAliasMap();
     values = ":{0}:";
     values = string.Format(values, this.txtChartMaxY.Text);
     for (int i = 0; i < this.gridChart.Rows.Count; i++)
@@ -712,18 +712,18 @@ public partial class BaseLayerProperties : UserControl
         value = this.gridChart.Rows[i].Cells[1].Value.ToString();
         // Display names are swapped for real field names when the alias map knows them. Unknown
         // text is kept as typed.
-        if (dictionaries.ContainsKey(value))
+        if (aliases.ContainsKey(value))
         {
-          dictionaries.TryGetValue(value, out value);
+          aliases.TryGetValue(value, out value);
         }
         if (!string.IsNullOrEmpty(value))
         {
-          flag = true;
+          anyField = true;
         }
       }
       values = string.Concat(values, value, ":");
     }
-    return flag;
+    return anyField;
   }
 
   /// <summary>
@@ -732,14 +732,14 @@ public partial class BaseLayerProperties : UserControl
   /// </summary>
   private System.Collections.Generic.Dictionary<string, string> BuildFieldAliasMap()
   {
-    string str;
+    string fieldName;
     System.Collections.Generic.Dictionary<string, string> strs = new System.Collections.Generic.Dictionary<string, string>(System.StringComparer.InvariantCultureIgnoreCase);
     for (int i = 0; i < this.chartFields.Count; i++)
     {
-      str = this.chartFields[i].ToString();
-      if (!strs.ContainsKey(str))
+      fieldName = this.chartFields[i].ToString();
+      if (!strs.ContainsKey(fieldName))
       {
-        strs.Add(str, this.chartFields[i].name);
+        strs.Add(fieldName, this.chartFields[i].name);
       }
     }
     return strs;
@@ -854,33 +854,33 @@ public partial class BaseLayerProperties : UserControl
   /// </summary>
   private void FillGridColumn(string text, int column)
   {
-    int num;
-    string[] strArrays;
+    int rowIndex;
+    string[] parts;
     char[] chrArray = new char[] { ':' };
-    strArrays = text?.Split(chrArray);
-    num = 0;
-    if (strArrays != null)
+    parts = text?.Split(chrArray);
+    rowIndex = 0;
+    if (parts != null)
     {
-      while (num < this.gridChart.Rows.Count)
+      while (rowIndex < this.gridChart.Rows.Count)
       {
-        if (num + 2 >= strArrays.Length)
+        if (rowIndex + 2 >= parts.Length)
         {
           break;
         }
-        string str = (column == 1 ? this.ResolveFieldAlias(strArrays[num + 2]) : strArrays[num + 2]);
-        this.gridChart.Rows[num].Cells[column].Value = str;
-        num++;
+        string cellValue = (column == 1 ? this.ResolveFieldAlias(parts[rowIndex + 2]) : parts[rowIndex + 2]);
+        this.gridChart.Rows[rowIndex].Cells[column].Value = cellValue;
+        rowIndex++;
       }
       // Max Y comes only from the values column, never from the legend column.
-      if (column == 1 && strArrays.Length > 2)
+      if (column == 1 && parts.Length > 2)
       {
-        this.txtChartMaxY.Text = strArrays[1];
+        this.txtChartMaxY.Text = parts[1];
       }
     }
-    while (num < this.gridChart.Rows.Count)
+    while (rowIndex < this.gridChart.Rows.Count)
     {
-      this.gridChart.Rows[num].Cells[column].Value = string.Empty;
-      num++;
+      this.gridChart.Rows[rowIndex].Cells[column].Value = string.Empty;
+      rowIndex++;
     }
   }
 
@@ -890,10 +890,10 @@ public partial class BaseLayerProperties : UserControl
   /// </summary>
   private string ResolveFieldAlias(string fieldName)
   {
-    string str = string.Empty;
+    string displayName = string.Empty;
     if (this.fieldAliases != null && this.fieldAliases.ContainsKey(fieldName))
     {
-      this.fieldAliases.TryGetValue(fieldName, out str);
+      this.fieldAliases.TryGetValue(fieldName, out displayName);
     }
     else if (this.comboColumn != null && !string.IsNullOrEmpty(fieldName))
     {
@@ -901,9 +901,9 @@ public partial class BaseLayerProperties : UserControl
       {
         this.comboColumn.Items.Add(fieldName);
       }
-      str = fieldName;
+      displayName = fieldName;
     }
-    return str;
+    return displayName;
   }
 
   /// <summary>

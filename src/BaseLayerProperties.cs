@@ -16,11 +16,11 @@ public partial class BaseLayerProperties : UserControl
 	/// InitializeGallery is needed for toolbar placement, and ApplyLocalizedText must set captions
 	/// before AlignSubControls measures label widths.
 	/// </summary>
-	public BaseLayerProperties(LayerProperties layerProperties_1 = null)
+	public BaseLayerProperties(LayerProperties layerProperties = null)
 	{
 		// Cleared before any handler is attached so that setup does not run as a load in progress.
 		this.isLoading = false;
-		this.owner = layerProperties_1;
+		this.owner = layerProperties;
 		this.InitializeComponent();
 		this.mainForm = AppContext.MainForm;
 		this.pnlMain.Dock = DockStyle.Fill;
@@ -60,7 +60,7 @@ public partial class BaseLayerProperties : UserControl
 		// the gallery.
 		if (!this.IsSyncingSelection)
 		{
-			bool flag = this.SuppressEvents;
+			bool wasSuppressed = this.SuppressEvents;
 			try
 			{
 				// Events are held off while the range is selected, so per-item selection changes
@@ -91,8 +91,8 @@ public partial class BaseLayerProperties : UserControl
 			{
 				// The single refresh runs in finally, after suppression is restored, so the panels
 				// update once even when selection threw.
-				this.SuppressEvents = flag;
-				this.gclass201_0_ItemSelectionChanged(null, null);
+				this.SuppressEvents = wasSuppressed;
+				this.gallery_ItemSelectionChanged(null, null);
 			}
 		}
 	}
@@ -218,8 +218,8 @@ public partial class BaseLayerProperties : UserControl
 		// The picker is placed one pixel left of the rotate box so their edges line up, and is
 		// made square at 4 pixels wider than that box.
 		this.positionPicker.Location = new Point(this.numRotate.Location.X - 1, this.lblPosition.Location.Y);
-		int num = this.numRotate.Width + 4;
-		this.positionPicker.Size = new Size(num, num);
+		int pickerSize = this.numRotate.Width + 4;
+		this.positionPicker.Size = new Size(pickerSize, pickerSize);
 	}
 
 	/// <summary>
@@ -397,7 +397,7 @@ public partial class BaseLayerProperties : UserControl
 		this.LayerCommand.Properties.Style = CommandStyle.Image;
 		this.LayerCommand.Properties.TooltipHeading = false;
 		this.LayerCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.LayerCommand.Properties.Text) + Localizer2.GetLocalizedString("8604");
-		this.LayerCommand.Click += this.ncommand_0_Click;
+		this.LayerCommand.Click += this.LayerCommand_Click;
 		this.barCommands.Commands.Add(this.LayerCommand);
 		this.GroupCommand = new NCommand();
 		this.GroupCommand.Properties.Text = Localizer2.GetLocalizedString("2286");
@@ -405,7 +405,7 @@ public partial class BaseLayerProperties : UserControl
 		this.GroupCommand.Properties.Style = CommandStyle.Image;
 		this.GroupCommand.Properties.TooltipHeading = false;
 		this.GroupCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.GroupCommand.Properties.Text) + Localizer2.GetLocalizedString("8606");
-		this.GroupCommand.Click += this.ncommand_1_Click;
+		this.GroupCommand.Click += this.GroupCommand_Click;
 		this.barCommands.Commands.Add(this.GroupCommand);
 		this.copyCommand = new NCommand();
 		this.copyCommand.Properties.Text = Localizer2.GetLocalizedString("4608");
@@ -413,7 +413,7 @@ public partial class BaseLayerProperties : UserControl
 		this.copyCommand.Properties.Style = CommandStyle.Image;
 		this.copyCommand.Properties.TooltipHeading = false;
 		this.copyCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.copyCommand.Properties.Text) + Localizer2.GetLocalizedString("8607");
-		this.copyCommand.Click += this.ncommand_2_Click;
+		this.copyCommand.Click += this.copyCommand_Click;
 		this.barCommands.Commands.Add(this.copyCommand);
 		this.SelectionCommand = new NCommand();
 		this.SelectionCommand.Properties.Text = Localizer2.GetLocalizedString("35");
@@ -421,18 +421,18 @@ public partial class BaseLayerProperties : UserControl
 		this.SelectionCommand.Properties.Style = CommandStyle.Image;
 		this.SelectionCommand.Properties.TooltipHeading = false;
 		this.SelectionCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.SelectionCommand.Properties.Text) + Localizer2.GetLocalizedString("8608");
-		this.SelectionCommand.Click += this.ncommand_3_Click;
+		this.SelectionCommand.Click += this.SelectionCommand_Click;
 		this.barCommands.Commands.Add(this.SelectionCommand);
 		// The command bar is right-aligned to the gallery, two pixels past its edge, and centred
 		// vertically in the space above it.
-		int num = this.gallery.Bounds.Right - this.barCommands.Width + 2;
-		this.barCommands.Location = new Point(num, (this.gallery.Location.Y - this.barCommands.Height) / 2);
+		int barLeft = this.gallery.Bounds.Right - this.barCommands.Width + 2;
+		this.barCommands.Location = new Point(barLeft, (this.gallery.Location.Y - this.barCommands.Height) / 2);
 	}
 
 	private void ConfigureItemGallery()
 	{
 		this.gallery.ItemSize = new NSize(this.gallery.Width, this.galleryItemHeight);
-		this.gallery.ItemSelectionChanged += this.gclass201_0_ItemSelectionChanged;
+		this.gallery.ItemSelectionChanged += this.gallery_ItemSelectionChanged;
 		// Dragging an item to a new place reorders the labels to match the gallery order.
 		this.gallery.AddItemMovedHandler(new GalleryDragPanel.ItemMovedHandler(this.SyncLabelsFromGallery));
 		this.gallery.KeyDown += this.BaseLayerProperties_KeyDown;

@@ -52,8 +52,8 @@ public partial class BaseLayerProperties : UserControl
                 // From here num holds the item width, no longer the selected index, because the
                 // selection above has already used it.
                 num = this.gclass201_0.Width - 2;
-                int num2 = this.gclass201_0.Height / this.gclass201_0.ItemSize.Height;
-                if (this.gclass201_0.Items.Count > num2)
+                int visibleRows = this.gclass201_0.Height / this.gclass201_0.ItemSize.Height;
+                if (this.gclass201_0.Items.Count > visibleRows)
                 {
                     num -= 18;
                 }
@@ -115,101 +115,101 @@ public partial class BaseLayerProperties : UserControl
     {
         // The width starts at a scaled 1088 pixels and is clamped below to the screen working area
         // and screen bounds.
-        int num = AppHelpers.ScaleHorizontal(1088);
+        int maxWidth = AppHelpers.ScaleHorizontal(1088);
         if (this.gclass259_0 == null)
         {
             return;
         }
-        int num2;
+        int minWidth;
         if (this.owner == null)
         {
-            num2 = AppHelpers.ScaleHorizontal(568);
+            minWidth = AppHelpers.ScaleHorizontal(568);
         }
         else
         {
-            num2 = AppHelpers.ScaleHorizontal(733);
+            minWidth = AppHelpers.ScaleHorizontal(733);
         }
-        int num3 = num2 - 158;
+        int baseWidth = minWidth - 158;
         // The upper bound is 80% of the working area of the screen showing this control, so a
         // 1920-pixel-wide work area caps the panel at 1536 pixels.
-        int num4 = (int)Math.Floor((double)Screen.GetWorkingArea(this).Width * 0.8);
-        if (num > num4)
+        int workAreaLimit = (int)Math.Floor((double)Screen.GetWorkingArea(this).Width * 0.8);
+        if (maxWidth > workAreaLimit)
         {
-            num = num4;
+            maxWidth = workAreaLimit;
         }
-        int num5;
+        int requiredWidth;
         if (this.owner != null)
         {
-            num5 = this.owner.method_13();
+            requiredWidth = this.owner.GetPanelLeftOffset();
         }
         else
         {
-            num5 = 0;
+            requiredWidth = 0;
         }
         // The panel must be at least wide enough for the owner's offset plus the gallery, command
         // bar and query panel side by side, with fixed gaps of 12, 6, 18 and 12 pixels between
         // them.
-        num5 = num5 + 12 + this.gclass113_0.Width + 6 + this.barCommands.Width + 18 + this.pnlQuery.Width + 12;
-        if (num2 < num5)
+        requiredWidth = requiredWidth + 12 + this.gclass113_0.Width + 6 + this.barCommands.Width + 18 + this.pnlQuery.Width + 12;
+        if (minWidth < requiredWidth)
         {
-            num2 = num5;
+            minWidth = requiredWidth;
         }
         Rectangle bounds = Screen.GetBounds(this);
-        if (num > bounds.Width)
+        if (maxWidth > bounds.Width)
         {
-            num = bounds.Width;
+            maxWidth = bounds.Width;
         }
-        string text = string.Empty;
+        string longestQuery = string.Empty;
         for (int i = 0; i < this.gclass259_0.SectionStyles.Count; i++)
         {
-            if (!string.IsNullOrEmpty(this.gclass259_0.SectionStyles[i].Query) && this.gclass259_0.SectionStyles[i].Query.Length > text.Length)
+            if (!string.IsNullOrEmpty(this.gclass259_0.SectionStyles[i].Query) && this.gclass259_0.SectionStyles[i].Query.Length > longestQuery.Length)
             {
-                text = this.gclass259_0.SectionStyles[i].Query;
+                longestQuery = this.gclass259_0.SectionStyles[i].Query;
             }
         }
-        int num6 = AppHelpers.MeasureTextWidth(text, this.gclass201_0.Font);
+        int targetWidth = AppHelpers.MeasureTextWidth(longestQuery, this.gclass201_0.Font);
         // The longest query text sets the content width, but it is never narrower than the gallery
         // plus command bar plus an 18-pixel gap.
-        num6 = Math.Max(num6, this.gclass113_0.Width + this.barCommands.Width + 18);
+        targetWidth = Math.Max(targetWidth, this.gclass113_0.Width + this.barCommands.Width + 18);
         // The target width is the base width less 158, plus the widest content, plus a 6-pixel
         // margin.
-        num6 = num3 + num6 + 6;
-        int num7 = this.gclass201_0.Height / this.gclass201_0.ItemSize.Height;
+        targetWidth = baseWidth + targetWidth + 6;
+        int visibleRows = this.gclass201_0.Height / this.gclass201_0.ItemSize.Height;
         // When more items exist than whole rows fit, 18 pixels are reserved for the vertical
         // scroll bar.
-        if (this.gclass201_0.Items.Count > num7)
+        if (this.gclass201_0.Items.Count > visibleRows)
         {
-            num6 += 18;
+            targetWidth += 18;
         }
         // Widths below the minimum are bumped to two pixels past it rather than set equal to it.
-        if (num6 < num2)
+        if (targetWidth < minWidth)
         {
-            num6 = num2 + 2;
+            targetWidth = minWidth + 2;
         }
-        if (num6 > num)
+        if (targetWidth > maxWidth)
         {
-            num6 = num;
+            targetWidth = maxWidth;
         }
-        int num8;
+        int widthDelta;
         // The measured width is compared with the parent's width when there is a parent, because
         // the parent is what PropagateWidth resizes.
         if (this.Parent != null)
         {
-            num8 = num6 - this.Parent.Width;
+            widthDelta = targetWidth - this.Parent.Width;
         }
         else
         {
-            num8 = num6 - this.Width;
+            widthDelta = targetWidth - this.Width;
         }
-        if (num8 < 0)
+        if (widthDelta < 0)
         {
-            num8 = -num8;
+            widthDelta = -widthDelta;
         }
         // Differences of 10 pixels or less are ignored, so small rounding between measurement and
         // the current size does not trigger another resize and relayout.
-        if (num8 > 10)
+        if (widthDelta > 10)
         {
-            this.ApplyWidth(num6);
+            this.ApplyWidth(targetWidth);
         }
     }
 
@@ -239,15 +239,15 @@ public partial class BaseLayerProperties : UserControl
         {
             return;
         }
-        int num = Math.Min(this.pnlMain.Width, base.Width);
-        int num2 = num - 4 - this.pnlQuery.Width;
+        int panelWidth = Math.Min(this.pnlMain.Width, base.Width);
+        int queryLeft = panelWidth - 4 - this.pnlQuery.Width;
         Panel panel = this.pnlQuery;
         Panel panel2 = this.pnlLabel;
         Panel panel3 = this.pnlChart;
         Panel panel4 = this.pnlPoint;
         Panel panel5 = this.pnlLine;
         Panel panel6 = this.pnlPolygon;
-        int x = num2;
+        int x = queryLeft;
         Point location = this.pnlLabel.Location;
         Point point;
         // All mode panels share one location, so only the checked one shows in that spot.
@@ -257,53 +257,53 @@ public partial class BaseLayerProperties : UserControl
         panel2.Location = location2 = (panel3.Location = (panel4.Location = (panel5.Location = point)));
         panel.Location = location2;
         Panel panel7 = this.pnlScale;
-        int x2 = num2;
+        int x2 = queryLeft;
         location2 = this.pnlScale.Location;
         panel7.Location = new Point(x2, location2.Y);
         // The separator line sits ChartSizeScale pixels left of the mode panels, and the command
         // bar ends at it.
-        num2 -= BaseLayerProperties.ChartSizeScale;
+        queryLeft -= BaseLayerProperties.ChartSizeScale;
         SeparatorLine separator = this.line1;
-        int x3 = num2;
+        int x3 = queryLeft;
         location2 = this.line1.Location;
         separator.Location = new Point(x3, location2.Y);
         StyledToolbar toolbar = this.barCommands;
-        int x4 = num2 - this.barCommands.Width;
+        int x4 = queryLeft - this.barCommands.Width;
         location2 = this.barCommands.Location;
         toolbar.Location = new Point(x4, location2.Y);
         Rectangle bounds = this.line1.Bounds;
         // The mode buttons are centered inside the border line, counting six buttons each with one
         // pixel of spacing.
-        num2 = bounds.Right + (this.lineBorder.Width - (1 + this.btnQuery.Width) * 6) / 2;
+        queryLeft = bounds.Right + (this.lineBorder.Width - (1 + this.btnQuery.Width) * 6) / 2;
         NCheckBox ncheckBox = this.btnQuery;
-        int x5 = num2;
+        int x5 = queryLeft;
         location2 = this.btnQuery.Location;
         ncheckBox.Location = new Point(x5, location2.Y);
-        num2 = num2 + 1 + this.btnQuery.Width;
+        queryLeft = queryLeft + 1 + this.btnQuery.Width;
         NCheckBox ncheckBox2 = this.btnPoint;
-        int x6 = num2;
+        int x6 = queryLeft;
         location2 = this.btnPoint.Location;
         ncheckBox2.Location = new Point(x6, location2.Y);
-        num2 = num2 + 1 + this.btnPoint.Width;
+        queryLeft = queryLeft + 1 + this.btnPoint.Width;
         NCheckBox ncheckBox3 = this.btnLine;
-        int x7 = num2;
+        int x7 = queryLeft;
         location2 = this.btnLine.Location;
         ncheckBox3.Location = new Point(x7, location2.Y);
-        num2 = num2 + 1 + this.btnLine.Width;
+        queryLeft = queryLeft + 1 + this.btnLine.Width;
         NCheckBox ncheckBox4 = this.btnPolygon;
-        int x8 = num2;
+        int x8 = queryLeft;
         location2 = this.btnPolygon.Location;
         ncheckBox4.Location = new Point(x8, location2.Y);
-        num2 = num2 + 1 + this.btnPolygon.Width;
+        queryLeft = queryLeft + 1 + this.btnPolygon.Width;
         NCheckBox ncheckBox5 = this.btnLabel;
-        int x9 = num2;
+        int x9 = queryLeft;
         location2 = this.btnLabel.Location;
         ncheckBox5.Location = new Point(x9, location2.Y);
         // The step uses the chart button's width, so the label and chart buttons are assumed to be
         // equally wide.
-        num2 = num2 + 1 + this.btnChart.Width;
+        queryLeft = queryLeft + 1 + this.btnChart.Width;
         NCheckBox ncheckBox6 = this.btnChart;
-        int x10 = num2;
+        int x10 = queryLeft;
         location2 = this.btnChart.Location;
         ncheckBox6.Location = new Point(x10, location2.Y);
         GalleryDragPanel gallery = this.gclass201_0;
@@ -315,13 +315,13 @@ public partial class BaseLayerProperties : UserControl
         int y = location2.X;
         location2 = this.pnlQuery.Location;
         // The DEM checkboxes take the left offset of chkVisible relative to the query panel.
-        num2 = y + location2.X;
+        queryLeft = y + location2.X;
         NCheckBox ncheckBox7 = this.chkDEMShadow;
-        int x11 = num2;
+        int x11 = queryLeft;
         location2 = this.chkDEMShadow.Location;
         ncheckBox7.Location = new Point(x11, location2.Y);
         NCheckBox ncheckBox8 = this.chkDEMAntialiasing;
-        int x12 = num2;
+        int x12 = queryLeft;
         location2 = this.chkDEMAntialiasing.Location;
         ncheckBox8.Location = new Point(x12, location2.Y);
         int height = this.gclass201_0.Width - 2;
@@ -335,20 +335,20 @@ public partial class BaseLayerProperties : UserControl
         Label label = this.lblSection;
         location2 = this.line1.Location;
         // The section label is centered in the space to the right of the separator line.
-        int num3 = (num - location2.X - this.lblSection.Width) / 2;
+        int sectionOffset = (panelWidth - location2.X - this.lblSection.Width) / 2;
         location2 = this.line1.Location;
-        int x13 = num3 + location2.X;
+        int x13 = sectionOffset + location2.X;
         location2 = this.lblSection.Location;
         label.Location = new Point(x13, location2.Y);
         bounds = this.line1.Bounds;
-        num2 = bounds.Right;
+        queryLeft = bounds.Right;
         SeparatorLine separator2 = this.lineBorder;
-        int x14 = num2;
+        int x14 = queryLeft;
         location2 = this.lineBorder.Location;
         separator2.Location = new Point(x14, location2.Y);
         SeparatorLine separator3 = this.lineBorder;
         bounds = this.pnlLabel.Bounds;
-        separator3.Width = bounds.Right - num2 + 2;
+        separator3.Width = bounds.Right - queryLeft + 2;
         // The highlight line goes under the first checked mode button; with none checked it keeps
         // the border line's right edge.
         foreach (NCheckBox modeCheckBox in this.modeCheckBoxes)
@@ -357,12 +357,12 @@ public partial class BaseLayerProperties : UserControl
             {
                 NCheckBox checkbox = modeCheckBox;
                 location2 = checkbox.Location;
-                num2 = location2.X;
+                queryLeft = location2.X;
                 break;
             }
         }
         SeparatorLine separator4 = this.lineLight;
-        int x15 = num2 + 1;
+        int x15 = queryLeft + 1;
         bounds = this.btnQuery.Bounds;
         separator4.Location = new Point(x15, bounds.Bottom - 1);
         this.lineLight.Width = this.btnQuery.Width - 2;
@@ -386,7 +386,7 @@ public partial class BaseLayerProperties : UserControl
         }
         if (this.owner != null)
         {
-            this.owner.method_33(width);
+            this.owner.SetPanelWidth(width);
         }
     }
 
@@ -399,8 +399,8 @@ public partial class BaseLayerProperties : UserControl
         label.TreatAsOneEntity = false;
         label.ImageAlign = ContentAlignment.MiddleLeft;
         label.TextAlign = ContentAlignment.MiddleLeft;
-        string text = Localizer2.GetLocalizedString("7979");
-        label.Text = toolsBrowser.FormatToolLabel(text, string.Empty);
+        string labelText = Localizer2.GetLocalizedString("7979");
+        label.Text = toolsBrowser.FormatToolLabel(labelText, string.Empty);
         label.Tag = pixelSection;
     }
 
@@ -439,13 +439,13 @@ public partial class BaseLayerProperties : UserControl
         {
             // Zoned sections draw two gradients side by side; the right half takes the remaining
             // width so odd widths lose no pixel, e.g. 13 splits as 6 and 7.
-            int num = rectangle.Width / 2;
+            int halfWidth = rectangle.Width / 2;
             int fullWidth = rectangle.Width;
-            rectangle.Width = num;
+            rectangle.Width = halfWidth;
             LinearGradientBrush linearGradientBrush = new LinearGradientBrush(rectangle, ConversionExtensions.ToDrawingColor(section.Render.StartColorEx), ConversionExtensions.ToDrawingColor(section.Render.StartColor), 0.0f);
             graphics.FillRectangle(linearGradientBrush, rectangle);
-            rectangle.X += num;
-            rectangle.Width = fullWidth - num;
+            rectangle.X += halfWidth;
+            rectangle.Width = fullWidth - halfWidth;
             linearGradientBrush = new LinearGradientBrush(rectangle, ConversionExtensions.ToDrawingColor(section.Render.EndColorEx), ConversionExtensions.ToDrawingColor(section.Render.EndColor), 0.0f);
             graphics.FillRectangle(linearGradientBrush, rectangle);
         }
@@ -480,34 +480,34 @@ public partial class BaseLayerProperties : UserControl
 
     private string BuildSectionText(StyleSection section)
     {
-        int num = this.gclass201_0.Width - 2;
+        int textWidth = this.gclass201_0.Width - 2;
         if (this.gclass259_0.IsVector && this.gclass259_0.SectionStyles.Count > this.galleryVisibleRows)
         {
-            num -= 18;
+            textWidth -= 18;
         }
         // The text width leaves room for the icon and an 18-pixel gap, plus a scroll bar when
         // sections outnumber the visible rows.
-        num = num - BaseLayerProperties.IconSize - 18;
+        textWidth = textWidth - BaseLayerProperties.IconSize - 18;
         Graphics graphics = Graphics.FromHwnd(this.Handle);
-        string text = section.Legend;
+        string legend = section.Legend;
         // A section with neither legend nor query shows the caption text, which is not
         // HTML-encoded.
-        if (string.IsNullOrEmpty(text) && string.IsNullOrEmpty(section.Query))
+        if (string.IsNullOrEmpty(legend) && string.IsNullOrEmpty(section.Query))
         {
-            text = this.CaptionText();
+            legend = this.CaptionText();
         }
         else
         {
             // Text is shortened to fit the width, then HTML-encoded because FormatToolLabel builds
             // markup.
-            text = HttpUtility.HtmlEncode(AppHelpers.TruncateWithEllipsis(text, num, this.gclass201_0.Font));
+            legend = HttpUtility.HtmlEncode(AppHelpers.TruncateWithEllipsis(legend, textWidth, this.gclass201_0.Font));
         }
-        string text2 = section.Query;
-        if (!string.IsNullOrEmpty(text2))
+        string query = section.Query;
+        if (!string.IsNullOrEmpty(query))
         {
-            text2 = HttpUtility.HtmlEncode(AppHelpers.TruncateWithEllipsis(text2, num, this.gclass201_0.Font));
+            query = HttpUtility.HtmlEncode(AppHelpers.TruncateWithEllipsis(query, textWidth, this.gclass201_0.Font));
         }
-        return toolsBrowser.FormatToolLabel(text, text2);
+        return toolsBrowser.FormatToolLabel(legend, query);
     }
 
     private void RefreshControlStates()

@@ -311,10 +311,10 @@ internal class CalibrationManager
   {
     this.runs = new System.Collections.Generic.List<CalibrationRun>();
     IniFile iniFile = new IniFile(this.formMain.gclass1_0.string_106 + "SRTCLOG.txt");
-    System.Collections.Generic.List<string> stringList = iniFile.method_0(AttributesKey, 327670L);
+    System.Collections.Generic.List<string> stringList = iniFile.ReadSectionLines(AttributesKey, 327670L);
     if (stringList != null && stringList.Count != 0)
     {
-      this.RealizationSize = AppHelpers.ToIntOrZero(iniFile.method_5("General", RealizationSizeKey, "2"));
+      this.RealizationSize = AppHelpers.ToIntOrZero(iniFile.ReadSetting("General", RealizationSizeKey, "2"));
       char[] chArray = new char[1]{ ',' };
       int index1 = 0;
       string[] parts;
@@ -432,7 +432,7 @@ internal class CalibrationManager
     streamWriter.WriteLine("#Please do not edit");
     streamWriter.Close();
     IniFile iniFile = new IniFile(path);
-    iniFile.method_3("General", RealizationSizeKey, this.RealizationSize.ToString());
+    iniFile.WriteSetting("General", RealizationSizeKey, this.RealizationSize.ToString());
     int attributeIndex = 0;
     for (int index = 0; index < this.runs.Count; ++index)
       this.runs[index].WriteAttribute(iniFile, ref attributeIndex);

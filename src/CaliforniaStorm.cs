@@ -5,18 +5,18 @@ using PCSWMM;
 /// </summary>
 internal class CaliforniaStorm : RegionalTableStorm
 {
-	internal static readonly string[] string_7 = new string[] { "CA_1", "CA_2", "CA_3", "CA_4", "CA_5", "CA_6" };
+	internal static readonly string[] stormTypeNames = new string[] { "CA_1", "CA_2", "CA_3", "CA_4", "CA_5", "CA_6" };
 
 	internal static string[] StormTypes
 	{
 		get
 		{
-			return string_7;
+			return stormTypeNames;
 		}
 	}
 
 	internal CaliforniaStorm(string name, ProfileKind kind)
-		: base(name, kind, string_7)
+		: base(name, kind, stormTypeNames)
 	{
 	}
 }

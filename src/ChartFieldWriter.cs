@@ -15,8 +15,8 @@ internal class ChartFieldWriter
 {
 	private readonly FormMain mainForm;
 
-	/// <summary>Whether a link shape was written since the last method_4.</summary>
-	internal bool bool_0;
+	/// <summary>Whether a link shape was written since the last RedrawAfterLinkRewrites.</summary>
+	internal bool linksRewritten;
 
 	internal ChartFieldWriter(FormMain mainForm)
 	{
@@ -39,7 +39,7 @@ internal class ChartFieldWriter
 	}
 
 	/// <summary>The message for a model object that was not found (kind 8: a node, 9: a link).</summary>
-	internal static string smethod_1(int kind, string name, string extra)
+	internal static string GetNotFoundMessage(int kind, string name, string extra)
 	{
 		switch (kind)
 		{
@@ -75,8 +75,8 @@ internal class ChartFieldWriter
 		}
 		shape = shape.MakeEditable();
 		TBaseProject project = mainForm?.GetActiveProject();
-		TBaseNode node1 = project?.vmethod_10(link.Node1);
-		TBaseNode node2 = project?.vmethod_10(link.Node2);
+		TBaseNode node1 = project?.FindNodeInAnyList(link.Node1);
+		TBaseNode node2 = project?.FindNodeInAnyList(link.Node2);
 		if (node1 != null && node2 != null)
 		{
 			link.UpdateShapeGeometry(shape, new TGIS_Point(node1.X, node1.Y), new TGIS_Point(node2.X, node2.Y));
@@ -93,20 +93,20 @@ internal class ChartFieldWriter
 	}
 
 	/// <summary>Rewrites a link's shape after its ends or bends moved.</summary>
-	internal void method_26(TGIS_Shape shape, TLink link)
+	internal void RewriteLink(TGIS_Shape shape, TLink link)
 	{
 		if (shape == null || link == null)
 		{
 			return;
 		}
 		WriteLink(shape, link);
-		bool_0 = true;
+		linksRewritten = true;
 	}
 
 	/// <summary>Redraws the map after links were rewritten.</summary>
-	internal void method_4()
+	internal void RedrawAfterLinkRewrites()
 	{
-		bool_0 = false;
+		linksRewritten = false;
 		mainForm.RefreshViewer();
 	}
 
@@ -114,7 +114,7 @@ internal class ChartFieldWriter
 	/// Adds a shape for the model object to its layer and writes the object's fields to it
 	/// (fields: the layer fields to write, all when null).
 	/// </summary>
-	internal void method_6(TGIS_LayerVector layer, int objType, TObject obj, List<PCSWMM.LyrProp.TField> fields)
+	internal void AddObjectShape(TGIS_LayerVector layer, int objType, TObject obj, List<PCSWMM.LyrProp.TField> fields)
 	{
 		if (layer == null || obj == null)
 		{
@@ -156,16 +156,16 @@ internal class ChartFieldWriter
 
 	internal void AddEntity(TGIS_LayerVector layer, int objType, TObject obj, List<PCSWMM.LyrProp.TField> fields)
 	{
-		method_6(layer, objType, obj, fields);
+		AddObjectShape(layer, objType, obj, fields);
 	}
 
 	internal void WriteObject(TGIS_LayerVector layer, int objType, TObject obj, List<PCSWMM.LyrProp.TField> fields)
 	{
-		method_6(layer, objType, obj, fields);
+		AddObjectShape(layer, objType, obj, fields);
 	}
 
 	/// <summary>Adds to the map the model layers of the project (input file path) that it does not show yet.</summary>
-	internal void method_10(string inputFilePath)
+	internal void AddMissingModelLayers(string inputFilePath)
 	{
 		string[] layerNames = mainForm.GetLayerNames();
 		for (int i = 0; i < layerNames.Length; i++)
@@ -176,17 +176,17 @@ internal class ChartFieldWriter
 			}
 			if (mainForm.IsEpanetEngine())
 			{
-				method_14(i);
+				AddEpanetLayer(i);
 			}
 			else
 			{
-				method_13(i);
+				AddSwmmLayer(i);
 			}
 		}
 	}
 
 	/// <summary>Adds to the map the layer of a SWMM object type (layer index 0 to 9), filled from the model.</summary>
-	internal void method_13(int layerIndex)
+	internal void AddSwmmLayer(int layerIndex)
 	{
 		FieldCatalog.FieldDefinition[] fields = ProjectLayerSync.GetFieldDefinitions(layerIndex);
 		PcswmmVectorLayer layer;
@@ -217,7 +217,7 @@ internal class ChartFieldWriter
 	}
 
 	/// <summary>Adds to the map the layer of an EPANET object group (0 to 2 nodes, 3 to 5 links), filled from the model.</summary>
-	internal void method_14(int layerIndex)
+	internal void AddEpanetLayer(int layerIndex)
 	{
 		FieldCatalog.FieldDefinition[] fields = ProjectLayerSync.GetFieldDefinitions(layerIndex);
 		PcswmmVectorLayer layer;
@@ -237,9 +237,9 @@ internal class ChartFieldWriter
 	}
 
 	/// <summary>Adds to the subcatchment layer the runoff result fields it lacks.</summary>
-	internal void method_18(TGIS_LayerVector layer)
+	internal void AddRunoffResultFields(TGIS_LayerVector layer)
 	{
-		method_17(layer, RunoffReportFormat.GetFieldDefinitions());
+		AddMissingFields(layer, RunoffReportFormat.GetFieldDefinitions());
 	}
 
 	/// <summary>Whether the layer has a field of that name.</summary>
@@ -248,22 +248,22 @@ internal class ChartFieldWriter
 		return layer != null && layer.FindField(fieldName) >= 0;
 	}
 
-	internal bool method_15(TGIS_LayerVector layer, string fieldName)
+	internal bool LayerHasField(TGIS_LayerVector layer, string fieldName)
 	{
 		return HasField(layer, fieldName);
 	}
 
 	/// <summary>Adds to the layer each of the fields it does not have yet.</summary>
-	internal void method_17(TGIS_LayerVector layer, FieldCatalog.FieldDefinition[] fields)
+	internal void AddMissingFields(TGIS_LayerVector layer, FieldCatalog.FieldDefinition[] fields)
 	{
 		if (layer != null && fields != null)
 		{
-			smethod_3(layer, LayerUtils.GetFieldIndexMap(layer), fields);
+			AddLackingFields(layer, LayerUtils.GetFieldIndexMap(layer), fields);
 		}
 	}
 
 	/// <summary>Whether the subcatchment field is a parameter of the infiltration model (its index in FieldCatalog.INFILTRATION_METHODS).</summary>
-	internal static bool smethod_2(int infiltrationModel, string fieldName)
+	internal static bool IsInfiltrationParameter(int infiltrationModel, string fieldName)
 	{
 		FieldCatalog.FieldDefinition[] fields = FieldCatalog.GetSubcatchmentFields();
 		foreach (int index in IndexSetHelper.GetInfiltrationModelFields(infiltrationModel))
@@ -277,7 +277,7 @@ internal class ChartFieldWriter
 	}
 
 	/// <summary>Adds to the layer each of the fields it does not have yet (fieldIndexes: the layer's field names).</summary>
-	internal static void smethod_3(TGIS_LayerVector layer, Dictionary<string, int> fieldIndexes, FieldCatalog.FieldDefinition[] fields)
+	internal static void AddLackingFields(TGIS_LayerVector layer, Dictionary<string, int> fieldIndexes, FieldCatalog.FieldDefinition[] fields)
 	{
 		foreach (FieldCatalog.FieldDefinition field in fields)
 		{
@@ -297,41 +297,41 @@ internal class ChartFieldWriter
 
 	internal static void AddFields(TGIS_LayerVector layer, Dictionary<string, int> fieldIndexes, FieldCatalog.FieldDefinition[] fields)
 	{
-		smethod_3(layer, fieldIndexes, fields);
+		AddLackingFields(layer, fieldIndexes, fields);
 	}
 
 	internal static void ExportVectorLayerToXML(TGIS_LayerVector layer, Dictionary<string, int> fieldIndexes, FieldCatalog.FieldDefinition[] fields)
 	{
-		smethod_3(layer, fieldIndexes, fields);
+		AddLackingFields(layer, fieldIndexes, fields);
 	}
 
 	internal void AddFields(TGIS_LayerVector layer, FieldCatalog.FieldDefinition[] fields)
 	{
-		method_17(layer, fields);
+		AddMissingFields(layer, fields);
 	}
 
 	/// <summary>Whether the layer field is one of the node inflow fields.</summary>
-	internal static bool smethod_4(string fieldName)
+	internal static bool IsInflowField(string fieldName)
 	{
 		return FindByName(FieldCatalog.GetNodeInflowFields(), fieldName) >= 0;
 	}
 
 	/// <summary>The node inflow field with this caption.</summary>
-	internal static bool smethod_5(string caption, out int index)
+	internal static bool FindInflowCaption(string caption, out int index)
 	{
 		index = FindByCaption(FieldCatalog.GetNodeInflowFields(), caption);
 		return index >= 0;
 	}
 
 	/// <summary>The storage seepage field with this layer field name.</summary>
-	internal static bool smethod_6(string fieldName, out int index)
+	internal static bool FindSeepageField(string fieldName, out int index)
 	{
 		index = FindByName(FieldCatalog.GetSeepageLossFields(), fieldName);
 		return index >= 0;
 	}
 
 	/// <summary>The storage seepage field with this caption.</summary>
-	internal static bool smethod_7(string caption, out int index)
+	internal static bool FindSeepageCaption(string caption, out int index)
 	{
 		index = FindByCaption(FieldCatalog.GetSeepageLossFields(), caption);
 		return index >= 0;

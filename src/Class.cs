@@ -544,7 +544,7 @@ internal class ProjectObjectList : LinkGridBuilder
         {
             string itemId = ((ListView)this.shapeListView).Items[i].SubItems[0].Text;
 
-            PCSWMM.TBaseNode node = project.vmethod_11(layerType, itemId);
+            PCSWMM.TBaseNode node = project.LookupNode(layerType, itemId);
 
             if ((shape = ((node != null) ? node.GetShape() : null)) != null && node != null)
             {
@@ -616,7 +616,7 @@ internal class ProjectObjectList : LinkGridBuilder
 
             shape = base.mainForm.gclass27_0.method_62(this.GetLayerIndex(), text);
 
-            link = project.vmethod_13(typeIndex, text);
+            link = project.FindLinkInList(typeIndex, text);
 
             if (shape != null && link != null)
             {
@@ -682,7 +682,7 @@ internal class ProjectObjectList : LinkGridBuilder
 
             shape = this.mainForm.gclass27_0.method_55(text);
 
-            subcatch = this.mainForm.GetProject().vmethod_30(text);
+            subcatch = this.mainForm.GetProject().LookupSubcatch(text);
 
             if (shape != null && subcatch != null)
             {
@@ -805,7 +805,7 @@ internal class ProjectObjectList : LinkGridBuilder
     {
         // The prefix and suffix are added around the formatted ID. For example, prefix "J", base
         // "N" and number 3 give "J" plus the formatted ID.
-        string text = FormRenumber.smethod_4(baseId, number);
+        string text = FormRenumber.DeriveName(baseId, number);
 
         if (!string.IsNullOrEmpty(this.Prefix))
         {
@@ -1329,7 +1329,7 @@ internal class LayerIdAssigner
 
         // If the project already has an object with this key, the name is not set on the new
         // shape. The ID then comes from the node built for it, and the log reports both names.
-        if (this.mainForm.GetProject().method_36(builder.ShapeKey))
+        if (this.mainForm.GetProject().IsIdOnMap(builder.ShapeKey))
         {
             alreadyExists = true;
         }

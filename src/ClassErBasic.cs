@@ -59,7 +59,7 @@ class SubcatchSummary
         this.ShapeId = 0L;
         if (labels != null)
         {
-            this.unitSystem = labels.method_5();
+            this.unitSystem = labels.GetUnitSystem();
         }
     }
     /// <summary>
@@ -68,7 +68,7 @@ class SubcatchSummary
     /// </summary>
     internal void LoadValues(List<ResultField> fields)
     {
-        int num;
+        int index;
         TatukGIS.NDK.TGIS_Shape shape = null;
         TatukGIS.NDK.TGIS_LayerVector layer = AppContext.MainForm.GetFirstLayer();
         this.Values = new float[fields.Count];
@@ -79,18 +79,18 @@ class SubcatchSummary
         // With no layer or no shape for ShapeId, every value is zero rather than left unset.
         if(null == shape)
         {
-            for(num = 0; num < fields.Count; num++)
+            for(index = 0; index < fields.Count; index++)
             {
-                this.Values[num] = 0f;
+                this.Values[index] = 0f;
             }
             return;
         }
         shape = shape.MakeEditable();
-        for(num = 0; num < fields.Count; num++)
+        for(index = 0; index < fields.Count; index++)
         {
             // Each field is read by its short key, not its display name; text that will not parse
             // becomes 0.
-            this.Values[num] = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shape, fields[num].Key()));
+            this.Values[index] = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shape, fields[index].Key()));
         }
     }
 }
@@ -219,22 +219,22 @@ class SeasonalPatterns
             {
                 subcatch.SeasonPatts = new string[SeasonalPatterns.Patterns().Length];
             }
-            int num;
+            int patternIndex;
             string fieldName;
             string value;
-            for(num = 0; num < SeasonalPatterns.Patterns().Length; num++)
+            for(patternIndex = 0; patternIndex < SeasonalPatterns.Patterns().Length; patternIndex++)
             {
-                fieldName = SeasonalPatterns.Patterns()[num].ShortName;
+                fieldName = SeasonalPatterns.Patterns()[patternIndex].ShortName;
                 value = AppHelpers.GetShapeFieldString(shape, fieldName);
                 // Blank field text is stored as null so unset and empty patterns look the same to
                 // the writer.
                 if(string.IsNullOrEmpty(value))
                 {
-                    subcatch.SeasonPatts[num] = null;
+                    subcatch.SeasonPatts[patternIndex] = null;
                 }
                 else
                 {
-                    subcatch.SeasonPatts[num] = value;
+                    subcatch.SeasonPatts[patternIndex] = value;
                 }
             }
             return;
@@ -251,10 +251,10 @@ class SeasonalPatterns
             {
                 subcatch.SeasonPatts = new string[SeasonalPatterns.Patterns().Length];
             }
-            for(int num = 0; num < SeasonalPatterns.Patterns().Length; num++)
+            for(int patternIndex = 0; patternIndex < SeasonalPatterns.Patterns().Length; patternIndex++)
             {
-                string text = SeasonalPatterns.Patterns()[num].ShortName;
-                mainForm.SetShapeAttribute(shape, text, subcatch.SeasonPatts[num], false, fields, false);
+                string fieldName = SeasonalPatterns.Patterns()[patternIndex].ShortName;
+                mainForm.SetShapeAttribute(shape, fieldName, subcatch.SeasonPatts[patternIndex], false, fields, false);
             }
             return;
         }
@@ -357,18 +357,18 @@ class SeasonalPatterns
     /// </summary>
     public static int ApplyImportedValue(List<string> tokens, int tokenCount, ProjectInputReader reader)
     {
-        int num = 0;
+        int result = 0;
         // Fewer than three tokens is reported with code 1 before any token is indexed.
         if(tokenCount < 3)
         {
-            num = reader.AddError(1, string.Empty);
+            result = reader.AddError(1, string.Empty);
         }
         else
         {
             // An unknown subcatchment name is reported with code 3 and its name.
             if(!reader.Project().Lists[3].ContainsKey(tokens[0]))
             {
-                num = reader.AddError(3, tokens[0]);
+                result = reader.AddError(3, tokens[0]);
             }
             else { 
                 PCSWMM.TObject item;
@@ -398,7 +398,7 @@ class SeasonalPatterns
                 // and the key.
                 if(string.IsNullOrEmpty(tokens[2]))
                 {
-                    num = reader.AddError(2, tokens[2]);
+                    result = reader.AddError(2, tokens[2]);
                 }
                 else
                 {
@@ -411,43 +411,43 @@ class SeasonalPatterns
                     }
                     else
                     {
-                        num = reader.AddError(2, tokens[1]);
+                        result = reader.AddError(2, tokens[1]);
                     }
                 }
             }
         }
-        return num;
+        return result;
     }
     /// <summary>
     /// Builds one line per non-empty pattern: subcatchment ID padded to 16, key padded to 10, then
     /// the value, joined by the separator character.
     /// </summary>
-    public static List<string> BuildPatternLines(TProject tproject_0, char char_0, double double_0)
+    public static List<string> BuildPatternLines(TProject project, char separator, double swmmVersion)
     {
-        List<string> list = new List<string>();
+        List<string> lines = new List<string>();
 
-        foreach(TSubcatch tsubcatch1 in tproject_0.Lists[3].Values)
+        foreach(TSubcatch subcatch in project.Lists[3].Values)
         {
-            if(tsubcatch1.SeasonPatts != null)
+            if(subcatch.SeasonPatts != null)
             {
                 for(int index = 0; index < SeasonalPatterns.Patterns().Length; ++index)
                 {
-                    if(!string.IsNullOrEmpty(tsubcatch1.SeasonPatts[index]))
+                    if(!string.IsNullOrEmpty(subcatch.SeasonPatts[index]))
                     {
-                        string str;
+                        string key;
                         // For file versions below 51011 the suction head entry keeps its legacy
                         // key so older readers accept it.
-                        if(index == 2 && double_0 < 51011.0)
-                            str = SeasonalPatterns.LegacySuctionHeadKey;
+                        if(index == 2 && swmmVersion < 51011.0)
+                            key = SeasonalPatterns.LegacySuctionHeadKey;
                         else
-                            str = SeasonalPatterns.Patterns()[index].ShortName;
-                        string stringref = SwmmInputWriter.PadField(16, tsubcatch1.ID, 0, 0) + char_0.ToString() + SwmmInputWriter.PadField(10, str, 0, 0) + char_0.ToString() + tsubcatch1.SeasonPatts[index];
-                        list.Add(stringref);
+                            key = SeasonalPatterns.Patterns()[index].ShortName;
+                        string stringref = SwmmInputWriter.PadField(16, subcatch.ID, 0, 0) + separator.ToString() + SwmmInputWriter.PadField(10, key, 0, 0) + separator.ToString() + subcatch.SeasonPatts[index];
+                        lines.Add(stringref);
                     }
                 }
             }
         }
-        return list;
+        return lines;
     }
     /// <summary>
     /// Writes nothing, not even the header, when there are no subcatchments or no pattern values.
@@ -459,8 +459,8 @@ class SeasonalPatterns
         {
             return;
         }
-        List<string> list = SeasonalPatterns.BuildPatternLines(writer.project, writer.ColumnSeparator(), writer.swmmVersionNumber);
-        if(list.Count == 0)
+        List<string> lines = SeasonalPatterns.BuildPatternLines(writer.project, writer.ColumnSeparator(), writer.swmmVersionNumber);
+        if(lines.Count == 0)
         {
             return;
         }
@@ -473,7 +473,7 @@ class SeasonalPatterns
         // Dash runs follow the 16 and 10 column widths used for the data lines.
         line = string.Format(";;--------------{0}----------{0}----------", writer.ColumnSeparator());
         writer.AddLine(line);
-        foreach(string value in list)
+        foreach(string value in lines)
         {
             writer.AddLine(value);
         }

@@ -185,18 +185,18 @@ internal class ExpressionParser
     /// </summary>
     internal FieldBase ParseExpression()
     {
-        int num;
-        FieldBase left = ReadNode(out num);
-        while (num != 0)
+        int token;
+        FieldBase left = ReadNode(out token);
+        while (token != 0)
         {
             // Token 2 closes the current expression; token 0 means the input has ended. Any other
             // token where an operator is expected is an error.
-            if (num == 2)
+            if (token == 2)
                 break;
-            if (num == 3 || num == 4)
+            if (token == 3 || token == 4)
             {
-                int num2 = num;
-                FieldBase right = ReadNode(out num);
+                int operatorToken = token;
+                FieldBase right = ReadNode(out token);
                 FieldBase node = new FieldBase();
                 // This check comes after the right operand is read, so an error raised while
                 // reading it returns the partial left tree.
@@ -204,7 +204,7 @@ internal class ExpressionParser
                     return left;
                 node.firstChild = left;
                 node.secondChild = right;
-                node.index = num2;
+                node.index = operatorToken;
                 left = node;
                 // Never true here, because index is set to 3 or 4 just above. A term node gets its
                 // source table only when it is built elsewhere.
@@ -217,7 +217,7 @@ internal class ExpressionParser
                 return left;
             }
         }
-        if (num == 2)
+        if (token == 2)
             this.OpenCount--;
         return left;
     }
@@ -234,22 +234,22 @@ internal class ExpressionParser
             result = 0;
         }
         else {
-            int num = this.ReadOperatorToken();
-            if (num == 0) {
+            int token = this.ReadOperatorToken();
+            if (token == 0) {
                 if (this.Source[this.Position] != '[' && this.Source[this.Position] != '{') {
                     if (char.IsLetter(this.Source[this.Position])) {
                         this.ReadIdentifier();
-                        num = this.MatchKeyword(this.TokenText);
-                        if (num == 0) {
-                            num = this.TermToken();
+                        token = this.MatchKeyword(this.TokenText);
+                        if (token == 0) {
+                            token = this.TermToken();
                         }
                     }
                     else if (char.IsDigit(this.Source[this.Position])) {
-                        num = 7;
+                        token = 7;
                         this.NumberValue = this.ReadNumber();
                     }
                     else if (this.Source[this.Position] == '"') {
-                        num = 6;
+                        token = 6;
                         this.StringValue = this.ReadString();
                     }
                     else {
@@ -266,11 +266,11 @@ internal class ExpressionParser
                     // Bracketed names such as "[Depth]" or "{X}" are always looked up as terms.
                     // They are never checked against the keywords.
                     this.ReadIdentifier();
-                    num = this.TermToken();
+                    token = this.TermToken();
                 }
             }
             // ReadString reaching the end of the input means the closing quote was never found.
-            if (num == 6 && this.Position >= this.Source.Length) {
+            if (token == 6 && this.Position >= this.Source.Length) {
                 this.ErrorFlag = 1;
                 this.Errors.AppendLine("Missing end \".");
             }
@@ -278,8 +278,8 @@ internal class ExpressionParser
                 this.Position++;
             }
             this.PreviousToken = this.LastToken;
-            this.LastToken = num;
-            result = num;
+            this.LastToken = token;
+            result = token;
         }
         return result;
     }
@@ -351,44 +351,44 @@ internal class ExpressionParser
     /// </summary>
     internal double ReadNumber()
     {
-        int num = 0;
-        string text = "";
+        int badExponent = 0;
+        string digits = "";
         while (this.Position < this.SourceLength && char.IsDigit(this.Source[this.Position])) {
             char c = this.Source[this.Position];
-            text += c;
+            digits += c;
             this.Position++;
         }
         if (this.Position < this.SourceLength) {
             if (this.Source[this.Position] == '.') {
-                text += ".";
+                digits += ".";
                 this.Position++;
                 while (this.Position < this.SourceLength && char.IsDigit(this.Source[this.Position])) {
                     char c2 = this.Source[this.Position];
-                    text += c2;
+                    digits += c2;
                     this.Position++;
                 }
             }
             if (this.Position < this.SourceLength && (this.Source[this.Position] == 'e' || this.Source[this.Position] == 'E')) {
-                text += "E";
+                digits += "E";
                 this.Position++;
                 // An exponent with no digits after it, as in "2e" or "2e+", returns 0.0 and does
                 // not set an error flag.
                 if (this.Position >= this.SourceLength) {
-                    num = 1;
+                    badExponent = 1;
                 }
                 else {
                     if (this.Source[this.Position] == '-' || this.Source[this.Position] == '+') {
                         char c3 = this.Source[this.Position];
-                        text += c3;
+                        digits += c3;
                         this.Position++;
                     }
                     if (this.Position >= this.SourceLength || !char.IsDigit(this.Source[this.Position])) {
-                        num = 1;
+                        badExponent = 1;
                     }
                     else {
                         while (this.Position < this.SourceLength && char.IsDigit(this.Source[this.Position])) {
                             char c4 = this.Source[this.Position];
-                            text += c4;
+                            digits += c4;
                             this.Position++;
                         }
                     }
@@ -397,10 +397,10 @@ internal class ExpressionParser
         }
         // Steps back onto the last digit so that NextToken's increment moves past the number.
         this.Position--;
-        if (num != 0) {
+        if (badExponent != 0) {
             return 0.0;
         }
-        return Convert.ToDouble(text, CultureInfo.InvariantCulture);
+        return Convert.ToDouble(digits, CultureInfo.InvariantCulture);
     }
 
     internal static bool IsBracketed(string text)
@@ -457,10 +457,10 @@ internal class ExpressionParser
     /// </summary>
     internal string ReadBracketed()
     {
-        int num = Position;
-        int num2 = SourceLength;
-        int num3 = 1;
-        for (int i = num; i < SourceLength; i++) {
+        int start = Position;
+        int end = SourceLength;
+        int depth = 1;
+        for (int i = start; i < SourceLength; i++) {
             // For function parsers, parentheses inside double quotes are ignored. The character
             // right after the closing quote is then checked as a bracket.
             if (this is FunctionParser && Source[i] == '"') {
@@ -475,37 +475,37 @@ internal class ExpressionParser
                     i++;
                 }
                 if (Source[i] == '(') {
-                    num3++;
+                    depth++;
                 }
                 else if (Source[i] == ')') {
-                    num3--;
+                    depth--;
                 }
-                if (num3 == 0) {
-                    num2 = i + 1;
+                if (depth == 0) {
+                    end = i + 1;
                     break;
                 }
             }
             else {
                 if (Source[i] == '(') {
-                    num3++;
+                    depth++;
                 }
                 else if (Source[i] == ')') {
-                    num3--;
+                    depth--;
                 }
-                if (num3 == 0) {
-                    num2 = i + 1;
+                if (depth == 0) {
+                    end = i + 1;
                     break;
                 }
             }
         }
-        Position = num2;
-        if (num3 > 0) {
+        Position = end;
+        if (depth > 0) {
             ErrorFlag = 1;
             Errors.AppendLine("Missing close bracket.");
         }
         // The matching ')' is excluded from the result. One further pair of outer parentheses is
         // removed if the whole result is wrapped in them.
-        string text = Source.Substring(num, num2 - num - 1);
+        string text = Source.Substring(start, end - start - 1);
         if (text.StartsWith("(") && text.EndsWith(")")) {
             text = text.Substring(1, text.Length - 2);
         }
@@ -533,29 +533,29 @@ internal class ExpressionParser
     {
         ConditionalNode node = new ConditionalNode();
         node.index = tokenIndex;
-        string text = this.ReadBracketed();
-        string text2;
-        string arg = AppConstants.StatusRunningText + AppConstants.ColonSeparator() + text;
-        int num;
-        if (!this.TryParseComparison(node, text, fileType, out num)) {
+        string conditionText = this.ReadBracketed();
+        string whenTrueText;
+        string arg = AppConstants.StatusRunningText + AppConstants.ColonSeparator() + conditionText;
+        int position;
+        if (!this.TryParseComparison(node, conditionText, fileType, out position)) {
             this.ErrorFlag = 1;
             this.Errors.AppendLine(arg);
             return node;
         }
         // The when-true text starts after the comma that ended the comparison.
-        text2 = text.Substring(num + 1).Trim();
+        whenTrueText = conditionText.Substring(position + 1).Trim();
         if (useFunctions) {
             node.WhenTrue = new FunctionParser();
         }
         else {
             node.WhenTrue = new AttributeNode(fileType);
         }
-        node.WhenTrue.ParseText(text2);
+        node.WhenTrue.ParseText(whenTrueText);
         // An error is tolerated only if the branch parser stopped on a comma. A comma ends the
         // branch normally; any other stopping point means the branch is invalid.
         if (node.WhenTrue.HasError()) {
-            num = node.WhenTrue.Position;
-            if (num < 0 || num >= text2.Length || text2[num] != ',') {
+            position = node.WhenTrue.Position;
+            if (position < 0 || position >= whenTrueText.Length || whenTrueText[position] != ',') {
                 this.ErrorFlag = 1;
                 this.Errors.AppendLine(arg);
                 arg = node.WhenTrue.ErrorMessage();
@@ -565,20 +565,20 @@ internal class ExpressionParser
                 return node;
             }
         }
-        num = node.WhenTrue.Position;
-        if (num < 0 || num >= text2.Length || text2[num] != ',') {
+        position = node.WhenTrue.Position;
+        if (position < 0 || position >= whenTrueText.Length || whenTrueText[position] != ',') {
             this.ErrorFlag = 1;
             this.Errors.AppendLine(arg);
             return node;
         }
-        text2 = text2.Substring(num + 1).Trim();
+        whenTrueText = whenTrueText.Substring(position + 1).Trim();
         if (useFunctions) {
             node.WhenFalse = new FunctionParser();
         }
         else {
             node.WhenFalse = new AttributeNode(fileType);
         }
-        node.WhenFalse.ParseText(text2);
+        node.WhenFalse.ParseText(whenTrueText);
         if (node.WhenFalse.HasError()) {
             this.ErrorFlag = 1;
             this.Errors.AppendLine(arg);
@@ -686,83 +686,83 @@ internal class ExpressionParser
     {
         FieldFilter filter = new FieldFilter(fileType);
         filter.index = 31;
-        string text = this.ReadBracketed();
-        string text2 = AppConstants.StatusReadyText + AppConstants.ColonSeparator() + text;
-        int num;
-        if (!filter.TryParseHeader(text, out num)) {
+        string ruleText = this.ReadBracketed();
+        string errorMessage = AppConstants.StatusReadyText + AppConstants.ColonSeparator() + ruleText;
+        int offset;
+        if (!filter.TryParseHeader(ruleText, out offset)) {
             this.ErrorFlag = 1;
-            this.Errors.AppendLine(text2);
+            this.Errors.AppendLine(errorMessage);
             return filter;
         }
-        string text3 = text.Substring(num).Trim();
-        num = text3.IndexOf(':');
-        while (num > 0) {
-            text = text3.Substring(0, num);
-            text3 = text3.Substring(num + 1);
-            num = text3.IndexOf("\r\n");
-            string text5;
-            if (num <= 0) {
-                if (!filter.AddClause(text, text3, useFunctions, out text5)) {
+        string remainder = ruleText.Substring(offset).Trim();
+        offset = remainder.IndexOf(':');
+        while (offset > 0) {
+            ruleText = remainder.Substring(0, offset);
+            remainder = remainder.Substring(offset + 1);
+            offset = remainder.IndexOf("\r\n");
+            string clauseError;
+            if (offset <= 0) {
+                if (!filter.AddClause(ruleText, remainder, useFunctions, out clauseError)) {
                     this.ErrorFlag = 1;
-                    this.Errors.AppendLine(text2);
-                    if (!string.IsNullOrEmpty(text5)) {
-                        this.Errors.AppendLine(text5);
+                    this.Errors.AppendLine(errorMessage);
+                    if (!string.IsNullOrEmpty(clauseError)) {
+                        this.Errors.AppendLine(clauseError);
                     }
                     return filter;
                 }
                 break;
             }
-            string text4 = text3.Substring(0, num);
-            text3 = text3.Substring(num + 2);
+            string clauseBody = remainder.Substring(0, offset);
+            remainder = remainder.Substring(offset + 2);
             // A Condition clause can span several lines. Its open parentheses are counted, and
             // text from the following lines is appended until they are closed. If they are still
             // unbalanced at the end, the rule is rejected.
-            num = text4.IndexOf("Condition", StringComparison.InvariantCultureIgnoreCase);
-            if (num >= 0) {
-                int num2 = 0;
-                for (int i = num; i < text4.Length; i++) {
-                    if (text4[i] == '(') {
-                        num2++;
-                    } else if (text4[i] == ')') {
-                        num2--;
+            offset = clauseBody.IndexOf("Condition", StringComparison.InvariantCultureIgnoreCase);
+            if (offset >= 0) {
+                int depth = 0;
+                for (int i = offset; i < clauseBody.Length; i++) {
+                    if (clauseBody[i] == '(') {
+                        depth++;
+                    } else if (clauseBody[i] == ')') {
+                        depth--;
                     }
                 }
-                if (num2 > 0) {
-                    int num3;
-                    for (num3 = 0; num3 < text3.Length; num3++) {
-                        if (text3[num3] == '(') {
-                            num2++;
-                        } else if (text3[num3] == ')') {
-                            num2--;
-                            if (num2 <= 0) {
+                if (depth > 0) {
+                    int endIndex;
+                    for (endIndex = 0; endIndex < remainder.Length; endIndex++) {
+                        if (remainder[endIndex] == '(') {
+                            depth++;
+                        } else if (remainder[endIndex] == ')') {
+                            depth--;
+                            if (depth <= 0) {
                                 break;
                             }
                         }
                     }
-                    if (num2 != 0) {
+                    if (depth != 0) {
                         this.ErrorFlag = 1;
-                        this.Errors.AppendLine(text2);
+                        this.Errors.AppendLine(errorMessage);
                         return filter;
                     }
-                    if (num3 + 1 < text3.Length) {
-                        text4 = text4 + "\r\n" + text3.Substring(0, num3 + 1);
-                        text3 = text3.Substring(num3 + 1).Trim();
+                    if (endIndex + 1 < remainder.Length) {
+                        clauseBody = clauseBody + "\r\n" + remainder.Substring(0, endIndex + 1);
+                        remainder = remainder.Substring(endIndex + 1).Trim();
                     }
                     else {
-                        text4 = text4 + "\r\n" + text3;
-                        text3 = string.Empty;
+                        clauseBody = clauseBody + "\r\n" + remainder;
+                        remainder = string.Empty;
                     }
                 }
             }
-            if (!filter.AddClause(text, text4, useFunctions, out text5)) {
+            if (!filter.AddClause(ruleText, clauseBody, useFunctions, out clauseError)) {
                 this.ErrorFlag = 1;
-                this.Errors.AppendLine(text2);
-                if (!string.IsNullOrEmpty(text5)) {
-                    this.Errors.AppendLine(text5);
+                this.Errors.AppendLine(errorMessage);
+                if (!string.IsNullOrEmpty(clauseError)) {
+                    this.Errors.AppendLine(clauseError);
                 }
                 return filter;
             }
-            num = text3.IndexOf(':');
+            offset = remainder.IndexOf(':');
         }
         this.PreviousToken = filter.index;
         this.LastToken = 2;
@@ -775,10 +775,10 @@ internal class ExpressionParser
     /// </summary>
     private bool ReadUntil(char closing)
     {
-        int num = Source.IndexOf(closing, Position + 1);
-        if (num > Position) {
-            TokenText = Source.Substring(Position, num - Position + 1);
-            Position = num;
+        int closeIndex = Source.IndexOf(closing, Position + 1);
+        if (closeIndex > Position) {
+            TokenText = Source.Substring(Position, closeIndex - Position + 1);
+            Position = closeIndex;
             return true;
         }
         ErrorFlag = 1;
@@ -846,14 +846,14 @@ internal class RoundingCondition : ParsedCondition
         message = null;
         // The last comma separates the decimal count. "[Depth]*2, 3" parses "[Depth]*2" and rounds
         // to 3 places.
-        int num = text.LastIndexOf(',');
-        if (num < 0)
+        int commaIndex = text.LastIndexOf(',');
+        if (commaIndex < 0)
         {
             message = string.Format(Localizer2.GetLocalizedString("8275"), 2);
             return;
         }
-        string s = text.Substring(num + 1).Trim();
-        text = text.Substring(0, num).Trim();
+        string s = text.Substring(commaIndex + 1).Trim();
+        text = text.Substring(0, commaIndex).Trim();
         // A bad decimal count is reported, but the expression is still parsed. If the parse also
         // fails, its message replaces this one.
         try
@@ -953,7 +953,7 @@ internal class AttributeTerm
         switch (entityType)
         {
             case EntityType.Nodes:
-                TBaseNode node = formMain.GetActiveProject()?.vmethod_10(objectName);
+                TBaseNode node = formMain.GetActiveProject()?.FindNodeInAnyList(objectName);
                 if (node == null)
                 {
                     ErrorMessage = string.Format(Localizer2.GetLocalizedString("1881"), objectName);
@@ -962,7 +962,7 @@ internal class AttributeTerm
                 ObjectIndex = node.GetShapeLayerType();
                 break;
             case EntityType.Links:
-                TLink link = formMain.GetActiveProject()?.vmethod_12(objectName);
+                TLink link = formMain.GetActiveProject()?.FindLinkInAnyList(objectName);
                 if (link == null)
                 {
                     ErrorMessage = string.Format(Localizer2.GetLocalizedString("2861"), objectName);
@@ -971,7 +971,7 @@ internal class AttributeTerm
                 ObjectIndex = link.GetTypeIndex();
                 break;
             case EntityType.Subcatchments:
-                if (formMain.GetProject()?.vmethod_30(objectName) == null)
+                if (formMain.GetProject()?.LookupSubcatch(objectName) == null)
                 {
                     ErrorMessage = string.Format(Localizer2.GetLocalizedString("2658"), objectName);
                     return false;
@@ -1182,10 +1182,10 @@ internal class AttributeTerm
     internal string ReadFieldText(TGIS_Shape shape)
     {
         string text = AppHelpers.GetShapeFieldString(shape, RawText);
-        string _string;
-        if (field != null && field.FormatCurrency(text, out _string))
+        string displayText;
+        if (field != null && field.FormatCurrency(text, out displayText))
         {
-            text = _string;
+            text = displayText;
         }
 
         return text;

@@ -37,7 +37,7 @@ internal class ColorRamp : Control
 	/// Asks for a colour with the standard colour dialog. Returns false when cancelled. The offset
 	/// is not used by the dialog.
 	/// </summary>
-	internal static bool smethod_0(Control owner, Color color, NPoint offset, out Color result)
+	internal static bool PickColor(Control owner, Color color, NPoint offset, out Color result)
 	{
 		result = color;
 		using (ColorDialog dialog = new ColorDialog())
@@ -54,7 +54,7 @@ internal class ColorRamp : Control
 	}
 
 	/// <summary>Paints the ramp into the rectangle, left to right (or bottom to top when vertical).</summary>
-	internal static void smethod_1(Graphics graphics, ColorRamp2 ramp, Rectangle rectangle, int border, bool vertical)
+	internal static void PaintRamp(Graphics graphics, ColorRamp2 ramp, Rectangle rectangle, int border, bool vertical)
 	{
 		if (ramp == null || rectangle.Width <= 0 || rectangle.Height <= 0)
 		{
@@ -146,7 +146,7 @@ internal class ColorRamp : Control
 		base.OnPaint(e);
 		if (Enabled)
 		{
-			smethod_1(e.Graphics, colorRamp, ClientRectangle, 1, false);
+			PaintRamp(e.Graphics, colorRamp, ClientRectangle, 1, false);
 		}
 		else
 		{
@@ -180,7 +180,7 @@ internal class ColorRamp : Control
 				}
 			}
 			Color color;
-			if (smethod_0(this, nearest.color, new NPoint(0, 0), out color) && color != nearest.color)
+			if (PickColor(this, nearest.color, new NPoint(0, 0), out color) && color != nearest.color)
 			{
 				nearest.color = color;
 				Invalidate();

@@ -813,7 +813,7 @@ public class ColorRampManager : MyPopup
     {
         Bitmap bitmap = new Bitmap(width, height);
         Rectangle rectangle = new Rectangle(0, 0, width, height);
-        ColorRamp.smethod_1(Graphics.FromImage(bitmap), ramp, rectangle, 0, false);
+        ColorRamp.PaintRamp(Graphics.FromImage(bitmap), ramp, rectangle, 0, false);
         return bitmap;
     }
 

@@ -439,23 +439,23 @@ internal class ComparisonGroup
     /// </summary>
     void AssignEntryIds(Hashtable hashtable)
     {
-        int num = hashtable.Count;
+        int lastId = hashtable.Count;
         entryIds = new int[entries.Count];
         // Two extra slots beyond the entry count. Other methods guard each access with an explicit
         // bound check.
         matched = new bool[entries.Count + 2];
         for (int i = 0; i < entries.Count; i++)
         {
-            object obj = hashtable[entries[i].GetText()];
-            if (obj == null)
+            object existingId = hashtable[entries[i].GetText()];
+            if (existingId == null)
             {
-                num++;
-                hashtable[entries[i].GetText()] = num;
-                entryIds[i] = num;
+                lastId++;
+                hashtable[entries[i].GetText()] = lastId;
+                entryIds[i] = lastId;
             }
             else
             {
-                entryIds[i] = (int)obj;
+                entryIds[i] = (int)existingId;
             }
         }
     }
@@ -811,35 +811,35 @@ internal class ComparisonGroup
     /// Returns false for EPANET types 7, 8, 10, 18 and unlisted types, so they are never flagged.
     /// Types 22 and 99 return true with no line, because their checks do not use one.
     /// </summary>
-    private bool BuildEpanetDefaultLines(PCSWMM.TBaseProject tbaseProject_0)
+    private bool BuildEpanetDefaultLines(PCSWMM.TBaseProject project)
     {
         bool valid_ = false;
         char fieldSep_ = ' ';
-        double flowFactor_ = EngineWrapper.GetVersionCode(InpFileWriter.GetEpanetVersion((PCSWMM.EPANET.TProject2)tbaseProject_0));
+        double flowFactor_ = EngineWrapper.GetVersionCode(InpFileWriter.GetEpanetVersion((PCSWMM.EPANET.TProject2)project));
         switch (TypeCode)
         {
             case 1:
-                defaultLine = new InputLine(InpFileWriter.FormatJunctionData(tbaseProject_0.DefProp[0].Data, fieldSep_, 0), DragState.Value0);
+                defaultLine = new InputLine(InpFileWriter.FormatJunctionData(project.DefProp[0].Data, fieldSep_, 0), DragState.Value0);
                 valid_ = true;
                 break;
             case 2:
-                defaultLine = new InputLine(InpFileWriter.FormatReservoirData(tbaseProject_0.DefProp[1].Data, fieldSep_, 0), DragState.Value0);
+                defaultLine = new InputLine(InpFileWriter.FormatReservoirData(project.DefProp[1].Data, fieldSep_, 0), DragState.Value0);
                 valid_ = true;
                 break;
             case 3:
-                defaultLine = new InputLine(InpFileWriter.FormatTankData(flowFactor_, tbaseProject_0.DefProp[2].Data, fieldSep_, 0), DragState.Value0);
+                defaultLine = new InputLine(InpFileWriter.FormatTankData(flowFactor_, project.DefProp[2].Data, fieldSep_, 0), DragState.Value0);
                 valid_ = true;
                 break;
             case 4:
-                defaultLine = new InputLine(InpFileWriter.FormatPipeData("*", "*", tbaseProject_0.DefProp[3].Data, fieldSep_, 0), DragState.Value0);
+                defaultLine = new InputLine(InpFileWriter.FormatPipeData("*", "*", project.DefProp[3].Data, fieldSep_, 0), DragState.Value0);
                 valid_ = true;
                 break;
             case 5:
-                defaultLine = new InputLine(InpFileWriter.FormatPumpData("*", "*", tbaseProject_0.DefProp[4].Data, fieldSep_, 0), DragState.Value0);
+                defaultLine = new InputLine(InpFileWriter.FormatPumpData("*", "*", project.DefProp[4].Data, fieldSep_, 0), DragState.Value0);
                 valid_ = true;
                 break;
             case 6:
-                defaultLine = new InputLine(InpFileWriter.FormatValveData("*", "*", tbaseProject_0.DefProp[5].Data, fieldSep_, 0), DragState.Value0);
+                defaultLine = new InputLine(InpFileWriter.FormatValveData("*", "*", project.DefProp[5].Data, fieldSep_, 0), DragState.Value0);
                 valid_ = true;
                 break;
             case 7:
@@ -891,7 +891,7 @@ internal class ComparisonGroup
     private void BuildXsectionDefaults(char separator)
     {
         xsectionDefaults = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-        string text;
+        string joined;
         string[] natTypeDefaultsReference_ = AppContext.MainForm.GetProject().DefProp[8].Data;
         string[] sectionSeq_ = new string[5];
         for (int i = 0; i < FormXsect.GetShapes().Length; i++)
@@ -921,8 +921,8 @@ internal class ComparisonGroup
                         {
                             sectionSeq_[3] = "*";
                         }
-                        text = JoinFields(sectionSeq_, separator);
-                        xsectionDefaults.Add(xsect_.values[0], text);
+                        joined = JoinFields(sectionSeq_, separator);
+                        xsectionDefaults.Add(xsect_.values[0], joined);
                     }
                 }
             }
@@ -934,12 +934,12 @@ internal class ComparisonGroup
         sectionSeq_ = new string[4];
         sectionSeq_[0] = natTypeDefaultsReference_[7];
         sectionSeq_[1] = sectionSeq_[2] = sectionSeq_[3] = "*";
-        text = JoinFields(sectionSeq_, separator);
-        xsectionDefaults.Add(OrificeCircularKey, text);
+        joined = JoinFields(sectionSeq_, separator);
+        xsectionDefaults.Add(OrificeCircularKey, joined);
         // [NODE_ORIFICE]
         sectionSeq_[1] = natTypeDefaultsReference_[8];
-        text = JoinFields(sectionSeq_, separator);
-        xsectionDefaults.Add(OrificeRectKey, text);
+        joined = JoinFields(sectionSeq_, separator);
+        xsectionDefaults.Add(OrificeRectKey, joined);
         // [NODE_WEIR]
         natTypeDefaultsReference_ = AppContext.MainForm.GetProject().DefProp[11].Data;
         sectionSeq_[0] = natTypeDefaultsReference_[6];
@@ -947,18 +947,18 @@ internal class ComparisonGroup
         sectionSeq_[2] = natTypeDefaultsReference_[8];
         // The third and fourth weir fields both take the same default value.
         sectionSeq_[3] = natTypeDefaultsReference_[8];
-        text = JoinFields(sectionSeq_, separator);
-        xsectionDefaults.Add(WeirKey, text);
+        joined = JoinFields(sectionSeq_, separator);
+        xsectionDefaults.Add(WeirKey, joined);
     }
 
     private string JoinFields(string[] fields, char separator)
     {
-        string text = fields[0];
+        string result = fields[0];
         for (int i = 1; i < fields.Length; i++)
         {
-            text = text + separator + fields[i];
+            result = result + separator + fields[i];
         }
-        return text;
+        return result;
     }
 
     /// <summary>
@@ -967,21 +967,21 @@ internal class ComparisonGroup
     /// </summary>
     private void BuildAdjustmentDefaults(char separator)
     {
-        string text = "0.0";
-        string text2 = "1.0";
+        string zero = "0.0";
+        string one = "1.0";
         defaultLines = new InputLine[2];
-        string text3 = SwmmInputWriter.PadField(6, text, 0, 0);
+        string line = SwmmInputWriter.PadField(6, zero, 0, 0);
         for (int i = 1; i < 12; i++)
         {
-            text3 = text3 + separator + SwmmInputWriter.PadField(6, text, 0, 0);
+            line = line + separator + SwmmInputWriter.PadField(6, zero, 0, 0);
         }
-        defaultLines[0] = new InputLine(text3, DragState.Value0);
-        text3 = SwmmInputWriter.PadField(6, text2, 0, 0);
+        defaultLines[0] = new InputLine(line, DragState.Value0);
+        line = SwmmInputWriter.PadField(6, one, 0, 0);
         for (int i = 1; i < 12; i++)
         {
-            text3 = text3 + separator + SwmmInputWriter.PadField(6, text2, 0, 0);
+            line = line + separator + SwmmInputWriter.PadField(6, one, 0, 0);
         }
-        defaultLines[1] = new InputLine(text3, DragState.Value0);
+        defaultLines[1] = new InputLine(line, DragState.Value0);
     }
 
     private void BuildTransectDefaults(char separator)
@@ -998,15 +998,15 @@ internal class ComparisonGroup
 
     private void BuildFactorDefaults(char separator)
     {
-        string text;
-        string text2 = "1.0";
-        text = SwmmInputWriter.PadField(10, text2, 0, 0);
+        string line;
+        string one = "1.0";
+        line = SwmmInputWriter.PadField(10, one, 0, 0);
         // One 10-wide field followed by seven 5-wide fields, giving eight values of 1.0.
         for (int i = 0; i < 7; i++)
         {
-            text = text + separator + SwmmInputWriter.PadField(5, text2, 0, 0);
+            line = line + separator + SwmmInputWriter.PadField(5, one, 0, 0);
         }
-        defaultLine = new InputLine(text, DragState.Value0);
+        defaultLine = new InputLine(line, DragState.Value0);
     }
 
     /// <summary>
@@ -1047,8 +1047,8 @@ internal class ComparisonGroup
                 }
                 layerDefaults_ = LidSection.PavementDefaults;
             }
-            string text = LidSection.FormatLayer(layerDefaults_, separator, 0, 0);
-            defaultLines[i] = new InputLine(text, DragState.Value0);
+            string layerLine = LidSection.FormatLayer(layerDefaults_, separator, 0, 0);
+            defaultLines[i] = new InputLine(layerLine, DragState.Value0);
         }
     }
 
@@ -1070,20 +1070,20 @@ internal class ComparisonGroup
         {
             strArray = FieldCatalog.SnowSurfaceDefaultsSI;
         }
-        string text = SwmmInputWriter.PadField(10, "*", 0, 0);
+        string line = SwmmInputWriter.PadField(10, "*", 0, 0);
         for (int i = 0; i < strArray.Length - 1; i++)
         {
-            text = text + separator + (SwmmInputWriter.PadField(10, strArray[i], 0, 0));
+            line = line + separator + (SwmmInputWriter.PadField(10, strArray[i], 0, 0));
         }
         for (int j = 0; j < 3; j++)
         {
             if (j == 0)
             {
-                defaultLines[j] = new InputLine(text + separator + (SwmmInputWriter.PadField(10, "0.0", 0, 0)), DragState.Value0);
+                defaultLines[j] = new InputLine(line + separator + (SwmmInputWriter.PadField(10, "0.0", 0, 0)), DragState.Value0);
             }
             else
             {
-                defaultLines[j] = new InputLine(text + separator + (SwmmInputWriter.PadField(10, strArray[strArray.Length - 1], 0, 0)), DragState.Value0);
+                defaultLines[j] = new InputLine(line + separator + (SwmmInputWriter.PadField(10, strArray[strArray.Length - 1], 0, 0)), DragState.Value0);
             }
         }
         strArray = new string[FieldCatalog.SnowRemovalDefaults.Length];
@@ -1092,14 +1092,14 @@ internal class ComparisonGroup
         {
             strArray[0] = "25.4";
         }
-        text = SwmmInputWriter.PadField(10, "*", 0, 0);
+        line = SwmmInputWriter.PadField(10, "*", 0, 0);
         for (int k = 0; k < strArray.Length; k++)
         {
-            text = text + separator + (SwmmInputWriter.PadField(10, strArray[k], 0, 0));
+            line = line + separator + (SwmmInputWriter.PadField(10, strArray[k], 0, 0));
         }
         // The final slot is filled here. Any slots between 3 and the last stay null.
-        int num = defaultLines.Length - 1;
-        defaultLines[num] = new InputLine(text, DragState.Value0);
+        int lastIndex = defaultLines.Length - 1;
+        defaultLines[lastIndex] = new InputLine(line, DragState.Value0);
     }
 
     /// <summary>
@@ -1110,61 +1110,61 @@ internal class ComparisonGroup
     private void BuildOutfallDefaults(string[] defaults, char separator)
     {
         defaultLines = new InputLine[FieldCatalog.OutfallTypeKeywords.Length];
-        string text;
-        string[] array = new string[defaults.Length];
+        string line;
+        string[] values = new string[defaults.Length];
         // The project defaults are copied so that setting the type slot does not change them.
-        Array.Copy(defaults, array, array.Length);
+        Array.Copy(defaults, values, values.Length);
         for (int i = 0; i < defaultLines.Length; i++)
         {
-            array[10] = FieldCatalog.OutfallTypeKeywords[i];
-            text = SwmmInputWriter.FormatOutfall(array, separator, false, 0);
-            text = text.Replace(FieldCatalog.OutfallTypeKeywords[i], "*");
-            defaultLines[i] = new InputLine(text, DragState.Value0);
+            values[10] = FieldCatalog.OutfallTypeKeywords[i];
+            line = SwmmInputWriter.FormatOutfall(values, separator, false, 0);
+            line = line.Replace(FieldCatalog.OutfallTypeKeywords[i], "*");
+            defaultLines[i] = new InputLine(line, DragState.Value0);
         }
     }
 
     private void BuildStorageDefaults(string[] defaults, char separator)
     {
         defaultLines = new InputLine[FieldCatalog.StorageShapeValues.Length];
-        double num = SwmmVersions.GetNumber(AppContext.MainForm.gclass1_0.tswmm_0);
+        double version = SwmmVersions.GetNumber(AppContext.MainForm.gclass1_0.tswmm_0);
         PCSWMM.TNode TNode_ = new PCSWMM.TNode(7);
         Array.Copy(defaults, TNode_.Data, defaults.Length);
         for (int i = 0; i < defaultLines.Length; i++)
         {
             TNode_.Data[14] = FieldCatalog.StorageShapeValues[i];
-            string text = SwmmInputWriter.FormatStorage(TNode_, separator, num, true, 0);
-            text = text.Replace(FieldCatalog.StorageShapeValues[i], "*");
-            defaultLines[i] = new InputLine(text, DragState.Value0);
+            string line = SwmmInputWriter.FormatStorage(TNode_, separator, version, true, 0);
+            line = line.Replace(FieldCatalog.StorageShapeValues[i], "*");
+            defaultLines[i] = new InputLine(line, DragState.Value0);
         }
     }
 
     private void BuildDividerDefaults(string[] defaults, char separator)
     {
         defaultLines = new InputLine[FieldCatalog.DividerTypeKeywords.Length];
-        string text;
-        string[] array = new string[defaults.Length];
-        Array.Copy(defaults, array, array.Length);
+        string line;
+        string[] values = new string[defaults.Length];
+        Array.Copy(defaults, values, values.Length);
         for (int i = 0; i < defaultLines.Length; i++)
         {
-            array[13] = FieldCatalog.DividerTypeKeywords[i];
-            text = SwmmInputWriter.FormatDivider(array, separator);
-            text = text.Replace(FieldCatalog.DividerTypeKeywords[i], "*");
-            defaultLines[i] = new InputLine(text, DragState.Value0);
+            values[13] = FieldCatalog.DividerTypeKeywords[i];
+            line = SwmmInputWriter.FormatDivider(values, separator);
+            line = line.Replace(FieldCatalog.DividerTypeKeywords[i], "*");
+            defaultLines[i] = new InputLine(line, DragState.Value0);
         }
     }
 
     private void BuildOutletDefaults(string[] defaults, char separator)
     {
         defaultLines = new InputLine[FieldCatalog.OutletRatingCurveKeywords.Length];
-        string text;
-        string[] array = new string[defaults.Length];
-        Array.Copy(defaults, array, array.Length);
+        string line;
+        string[] values = new string[defaults.Length];
+        Array.Copy(defaults, values, values.Length);
         for (int i = 0; i < defaultLines.Length; i++)
         {
-            array[7] = FieldCatalog.OutletRatingCurveKeywords[i];
-            text = SwmmInputWriter.FormatOutlet("*", "*", array, separator, 51010.0, 0);
-            text = text.Replace(FieldCatalog.OutletRatingCurveKeywords[i], "*");
-            defaultLines[i] = new InputLine(text, DragState.Value0);
+            values[7] = FieldCatalog.OutletRatingCurveKeywords[i];
+            line = SwmmInputWriter.FormatOutlet("*", "*", values, separator, 51010.0, 0);
+            line = line.Replace(FieldCatalog.OutletRatingCurveKeywords[i], "*");
+            defaultLines[i] = new InputLine(line, DragState.Value0);
         }
     }
 
@@ -1189,11 +1189,11 @@ internal class ComparisonGroup
     /// </summary>
     internal void ApplyValues()
     {
-        bool flag = AppContext.MainForm.IsEpanetEngine();
+        bool isEpanet = AppContext.MainForm.IsEpanetEngine();
         // In the transect section, only lines starting with "NC " are checked against defaults.
-        bool flag2 = TypeCode == 20 && !flag;
+        bool transectOnly = TypeCode == 20 && !isEpanet;
         // TypeCode 99 is set by AddEntry for EPANET lines starting with 'O' in section 18.
-        if (flag && (TypeCode == 99 || TypeCode == 21))
+        if (isEpanet && (TypeCode == 99 || TypeCode == 21))
         {
             MarkEpanetDefaultValues(TypeCode == 99);
             return;
@@ -1211,27 +1211,27 @@ internal class ComparisonGroup
         for (int i = 0; i < entries.Count; i++)
         {
             InputLine line = entries[i];
-            if (!flag2 || line.GetText().StartsWith("NC "))
+            if (!transectOnly || line.GetText().StartsWith("NC "))
             {
-                string text2;
-                if (flag)
+                string defaultLine;
+                if (isEpanet)
                 {
-                    text2 = GetEpanetDefaultLine(line.GetText());
+                    defaultLine = GetEpanetDefaultLine(line.GetText());
                 }
                 else
                 {
-                    text2 = GetSwmmDefaultLine(line.GetText());
+                    defaultLine = GetSwmmDefaultLine(line.GetText());
                 }
-                if (!string.IsNullOrEmpty(text2))
+                if (!string.IsNullOrEmpty(defaultLine))
                 {
                     int offset = -1;
                     // This takes the text from the scanIndex-th token onward. offset is its
                     // position inside the line, used to place the highlight.
-                    string text = line.SubstringAfterTokens(scanIndex, out offset);
-                    if (text == text2)
+                    string actualText = line.SubstringAfterTokens(scanIndex, out offset);
+                    if (actualText == defaultLine)
                     {
                         line.SetState(DragState.Value4);
-                        LineSpan span = new LineSpan(line.GetStartOffset() + offset, text.Length, 0);
+                        LineSpan span = new LineSpan(line.GetStartOffset() + offset, actualText.Length, 0);
                         line.SetSingleSpan(span);
                         Status = DragState.Value4;
                     }
@@ -1239,7 +1239,7 @@ internal class ComparisonGroup
                     {
                         // On a partial match the line compares its fields individually. The group
                         // status is raised to Value4 only if nothing else set it first.
-                        DragState state_ = line.CompareTokens(text, text2, offset, true);
+                        DragState state_ = line.CompareTokens(actualText, defaultLine, offset, true);
                         if (Status == DragState.Value0 && state_ == DragState.Value4)
                         {
                             Status = DragState.Value4;
@@ -1259,23 +1259,23 @@ internal class ComparisonGroup
     {
         for (int i = 0; i < entries.Count; i++)
         {
-            string text = entries[i]?.GetText()?.Trim();
-            int num;
-            bool flag;
-            if (!string.IsNullOrEmpty(text))
+            string lineText = entries[i]?.GetText()?.Trim();
+            int valueOffset;
+            bool isDefault;
+            if (!string.IsNullOrEmpty(lineText))
             {
                 if (isStatusSection)
                 {
-                    flag = IsDefaultFlagValue(text, out num);
+                    isDefault = IsDefaultFlagValue(lineText, out valueOffset);
                 }
                 else
                 {
-                    flag = IsDefaultTimeOption(text, out num);
+                    isDefault = IsDefaultTimeOption(lineText, out valueOffset);
                 }
-                if (flag)
+                if (isDefault)
                 {
                     entries[i].SetState(DragState.Value4);
-                    LineSpan span = new LineSpan(entries[i].GetStartOffset() + num, text.Length - num, 1);
+                    LineSpan span = new LineSpan(entries[i].GetStartOffset() + valueOffset, lineText.Length - valueOffset, 1);
                     entries[i].SetSingleSpan(span);
                     Status = DragState.Value4;
                 }
@@ -1337,9 +1337,9 @@ internal class ComparisonGroup
         }
         // A zero value counts as the default for every line except those starting with 'O', where
         // the default is 1.
-        double num = AppHelpers.ParseDoubleOrZero(line.Substring(offset).Trim());
+        double value = AppHelpers.ParseDoubleOrZero(line.Substring(offset).Trim());
         bool result;
-        if (num == 0.0)
+        if (value == 0.0)
         {
             result = true;
             if (line[0] == 'O') // Orifice
@@ -1350,7 +1350,7 @@ internal class ComparisonGroup
         else
         {
             result = false;
-            if (num == 1.0 && line[0] == 'O')
+            if (value == 1.0 && line[0] == 'O')
             {
                 result = true;
             }
@@ -1385,19 +1385,19 @@ internal class ComparisonGroup
             {
                 return null;
             }
-            string[] array = line.Split(separator_, StringSplitOptions.RemoveEmptyEntries);
-            if (array.Length > 2)
+            string[] tokens = line.Split(separator_, StringSplitOptions.RemoveEmptyEntries);
+            if (tokens.Length > 2)
             {
-                string text = array[0] + " " + array[1];
-                int num = 0;
-                while (num < defaultLines.Length && !defaultLines[num].GetText().StartsWith(text, StringComparison.InvariantCultureIgnoreCase))
+                string key = tokens[0] + " " + tokens[1];
+                int index = 0;
+                while (index < defaultLines.Length && !defaultLines[index].GetText().StartsWith(key, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    num++;
+                    index++;
                 }
-                if (num < defaultLines.Length)
+                if (index < defaultLines.Length)
                 {
-                    reference_ = defaultLines[num];
-                    return reference_.GetText().Substring(text.Length).Trim();
+                    reference_ = defaultLines[index];
+                    return reference_.GetText().Substring(key.Length).Trim();
                 }
             }
         }
@@ -1518,9 +1518,9 @@ internal class ComparisonGroup
             case 50:
                 {
                     var parts = line.Split(separator_, StringSplitOptions.RemoveEmptyEntries);
-                    int idx_50 = SwmmInputWriter.IndexOfOption(LidSection.LayerKeywords, parts[1]);
-                    if (idx_50 < 0) idx_50 = 0;
-                    reference_ = defaultLines[idx_50];
+                    int keywordIndex = SwmmInputWriter.IndexOfOption(LidSection.LayerKeywords, parts[1]);
+                    if (keywordIndex < 0) keywordIndex = 0;
+                    reference_ = defaultLines[keywordIndex];
                     break;
                 }
 
@@ -1591,24 +1591,24 @@ internal class ComparisonGroup
         for (int i = 0; i < entries.Count; i++)
         {
             InputLine line = entries[i];
-            int num;
-            string text = line.SubstringAfterTokens(scanIndex, out num);
-            if (num > 0)
+            int valueOffset;
+            string value = line.SubstringAfterTokens(scanIndex, out valueOffset);
+            if (valueOffset > 0)
             {
-                string text2 = line.GetText().Substring(0, num).Trim();
-                int num2 = tproject.Options.GetCodeIndex(text2, line.GetText());
-                if (num2 >= 0 && num2 < tproject.DefProp[1].Data.Length)
+                string key = line.GetText().Substring(0, valueOffset).Trim();
+                int optionIndex = tproject.Options.GetCodeIndex(key, line.GetText());
+                if (optionIndex >= 0 && optionIndex < tproject.DefProp[1].Data.Length)
                 {
-                    bool flag = tproject.DefProp[1].Data[num2] == tproject.Options.Data[num2];
+                    bool isDefault = tproject.DefProp[1].Data[optionIndex] == tproject.Options.Data[optionIndex];
                     // For option 9 the value "01/01" also counts as default.
-                    if (!flag && num2 == 9 && "01/01" == tproject.Options.Data[num2])
+                    if (!isDefault && optionIndex == 9 && "01/01" == tproject.Options.Data[optionIndex])
                     {
-                        flag = true;
+                        isDefault = true;
                     }
-                    if (flag)
+                    if (isDefault)
                     {
                         line.SetState(DragState.Value4);
-                        LineSpan span = new LineSpan(line.GetStartOffset() + num, text.Length, 1);
+                        LineSpan span = new LineSpan(line.GetStartOffset() + valueOffset, value.Length, 1);
                         line.SetSingleSpan(span);
                         Status = DragState.Value4;
                     }
@@ -1623,18 +1623,18 @@ internal class ComparisonGroup
         for (int i = 0; i < entries.Count; i++)
         {
             InputLine line = entries[i];
-            int num;
-            string text = line.SubstringAfterTokens(scanIndex, out num);
-            if (num > 0)
+            int valueOffset;
+            string value = line.SubstringAfterTokens(scanIndex, out valueOffset);
+            if (valueOffset > 0)
             {
-                string text2 = line.GetText().Substring(0, num).Trim();
-                int num2 = tbaseProject.Options.GetCodeIndex(text2, line.GetText());
-                if (num2 >= 0 && num2 < tbaseProject.DefProp[8].Data.Length
-                        && tbaseProject.DefProp[8].Data[num2] == tbaseProject.Options.Data[num2])
+                string key = line.GetText().Substring(0, valueOffset).Trim();
+                int optionIndex = tbaseProject.Options.GetCodeIndex(key, line.GetText());
+                if (optionIndex >= 0 && optionIndex < tbaseProject.DefProp[8].Data.Length
+                        && tbaseProject.DefProp[8].Data[optionIndex] == tbaseProject.Options.Data[optionIndex])
                 {
                     // These options have two-word keys, so the highlighted value starts after the
                     // second token.
-                    switch (num2)
+                    switch (optionIndex)
                     {
                         case 2:
                         case 8:
@@ -1642,11 +1642,11 @@ internal class ComparisonGroup
                         case 42:
                         case 43:
                         case 44:
-                            text = line.SubstringAfterTokens(2, out num);
+                            value = line.SubstringAfterTokens(2, out valueOffset);
                             break;
                     }
                     line.SetState(DragState.Value4);
-                    LineSpan span = new LineSpan(line.GetStartOffset() + num, text.Length, 1);
+                    LineSpan span = new LineSpan(line.GetStartOffset() + valueOffset, value.Length, 1);
                     line.SetSingleSpan(span);
                     Status = DragState.Value4;
                 }
@@ -1675,20 +1675,20 @@ internal class ComparisonGroup
         for (int i = 0; i < entries.Count; i++)
         {
             InputLine line = entries[i];
-            object obj = hashtable[line.GetText()];
-            if (obj != null)
+            object match = hashtable[line.GetText()];
+            if (match != null)
             {
                 line.SetState(DragState.Value2);
-                int num = (int)obj;
-                other.entries[num].SetState(DragState.Value2);
+                int otherIndex = (int)match;
+                other.entries[otherIndex].SetState(DragState.Value2);
             }
             else
             {
-                int num;
-                string text = line.ReadLeadingKey(out num);
+                int keyEnd;
+                string key = line.ReadLeadingKey(out keyEnd);
                 InputLine otherLine = null;
                 int j = 0;
-                while (j < other.entries.Count && !other.entries[j].GetText().StartsWith(text, StringComparison.OrdinalIgnoreCase))
+                while (j < other.entries.Count && !other.entries[j].GetText().StartsWith(key, StringComparison.OrdinalIgnoreCase))
                 {
                     j++;
                 }
@@ -1702,7 +1702,7 @@ internal class ComparisonGroup
                 }
                 else
                 {
-                    line.MarkDifferences(otherLine, text.Length, num);
+                    line.MarkDifferences(otherLine, key.Length, keyEnd);
                 }
             }
         }
@@ -1738,14 +1738,14 @@ internal class ComparisonGroup
     internal void HighlightChangedEntries(RichTextBox richTextBox)
     {
         InputLine first;
-        int num = entries.Count - 1;
+        int lastIndex = entries.Count - 1;
         for (int i = 0; i < entries.Count; i++)
         {
-            if (entries[i].GetState() == DragState.Value3 && i < num)
+            if (entries[i].GetState() == DragState.Value3 && i < lastIndex)
             {
                 first = entries[i];
                 InputLine last = first;
-                while (i + 1 <= num)
+                while (i + 1 <= lastIndex)
                 {
                     if (entries[i + 1].GetState() != DragState.Value3)
                     {
@@ -1843,20 +1843,20 @@ internal class ComparisonGroup
             return null;
         }
         // The count check guards against bounds larger than the list.
-        int num = (low + high) / 2;
-        if (num >= entries.Count)
+        int middle = (low + high) / 2;
+        if (middle >= entries.Count)
         {
             return null;
         }
-        if (entries[num].GetLineNumber() == lineNumber)
+        if (entries[middle].GetLineNumber() == lineNumber)
         {
-            return entries[num];
+            return entries[middle];
         }
-        if (entries[num].GetLineNumber() > lineNumber)
+        if (entries[middle].GetLineNumber() > lineNumber)
         {
-            return SearchSortedEntries(lineNumber, low, num);
+            return SearchSortedEntries(lineNumber, low, middle);
         }
-        return SearchSortedEntries(lineNumber, num + 1, high);
+        return SearchSortedEntries(lineNumber, middle + 1, high);
     }
 
     internal bool IsIndexedType()

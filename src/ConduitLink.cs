@@ -418,7 +418,7 @@ public partial class ConduitLink : LabelLayout
 			// Geom1. The overbank heights are set only when the transect is found.
 			Depth = ProfileTracer.smethod_1(formMain.GetProject(), shape);
 			IsIrregular = true;
-			TTransect tTransect = formMain.GetProject().vmethod_39(AppHelpers.GetShapeFieldString(shape, "Transect"));
+			TTransect tTransect = formMain.GetProject().LookupTransect(AppHelpers.GetShapeFieldString(shape, "Transect"));
 			if (tTransect != null)
 			{
 				tTransect.UpdateOverbankHeights();

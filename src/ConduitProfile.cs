@@ -717,7 +717,7 @@ class ConduitProfile
 
     private TLink FindLink(string linkId)
     {
-        return AppContext.MainForm.GetProject().vmethod_13(8, linkId);
+        return AppContext.MainForm.GetProject().FindLinkInList(8, linkId);
     }
 
     private TNode FindNode(string nodeId)

@@ -195,7 +195,7 @@ internal class ControlRuleParser
 			// The state advances even when the id is unknown, so the rest of the line is still
 			// checked against the expected keywords.
 			this.state = ControlRuleParser.RuleParseState.AfterLinkId;
-			x = this.project.vmethod_12(e);
+			x = this.project.FindLinkInAnyList(e);
 			if (x != null)
 			{
 				this.linkType = x.ObjType;
@@ -231,8 +231,8 @@ internal class ControlRuleParser
 				}
 				return;
 			}
-			double num;
-			if (AppHelpers.TryParseDouble(e, out num))
+			double number;
+			if (AppHelpers.TryParseDouble(e, out number))
 			{
 				this.OnTokenAccepted(length, 2);
 				return;
@@ -272,7 +272,7 @@ internal class ControlRuleParser
 			return;
 		case ControlRuleParser.RuleParseState.ExpectNodeId:
 			this.state = ControlRuleParser.RuleParseState.ExpectLevelKeyword;
-			if (this.project.vmethod_10(e) != null)
+			if (this.project.FindNodeInAnyList(e) != null)
 			{
 				this.OnTokenAccepted(length, 10);
 				return;
@@ -345,8 +345,8 @@ internal class ControlRuleParser
 		{
 			// A level value ends the rule. Extra tokens fall into Error and are marked invalid.
 			this.state = ControlRuleParser.RuleParseState.Error;
-			double num4;
-			if (AppHelpers.TryParseDouble(e, out num4))
+			double level;
+			if (AppHelpers.TryParseDouble(e, out level))
 			{
 				this.OnTokenAccepted(length, 2);
 				return;

@@ -19,7 +19,7 @@ internal class ControlRulesProperty
 	{
 		var instance = new ControlRulesProperty();
         var list = instance.formMain.MapPanel.method_140();
-        var dictionary = instance.formMain.GetActiveProject().method_33();
+        var dictionary = instance.formMain.GetActiveProject().GetControlRuleObjects();
 		foreach (string vlayerName in list)
 		{
 			instance.UpdateLayerFlags(vlayerName, dictionary);

@@ -79,10 +79,10 @@ internal class ConveyanceGraphView
     /// </summary>
     internal static List<float> ComputeBreakpoints(ChannelSection current, List<ChannelSection> branches)
     {
-        List<float> list = new List<float>();
+        List<float> breakpoints = new List<float>();
         GetDepthRange(current, branches, out var minDepth, out var maxDepth);
         float firstStep = RoundStep(minDepth);
-        AppendSteps(list, firstStep, minDepth);
+        AppendSteps(breakpoints, firstStep, minDepth);
         float secondStep = RoundStep(maxDepth - minDepth);
         // The second band never uses a finer step than the first, so steps do not get denser with
         // depth.
@@ -90,8 +90,8 @@ internal class ConveyanceGraphView
         {
             secondStep = firstStep;
         }
-        AppendSteps(list, secondStep, maxDepth);
-        return list;
+        AppendSteps(breakpoints, secondStep, maxDepth);
+        return breakpoints;
     }
 
     /// <summary>
@@ -100,25 +100,25 @@ internal class ConveyanceGraphView
     /// </summary>
     internal static float RoundStep(float depth)
     {
-        float num = depth / 10f;
-        if (num > 5f)
+        float step = depth / 10f;
+        if (step > 5f)
         {
             return 5f;
         }
-        int num2 = (int)num;
-        if (num2 > 0)
+        int wholeStep = (int)step;
+        if (wholeStep > 0)
         {
-            return num2;
+            return wholeStep;
         }
-        num2 = (int)(num * 10f);
-        if (num2 > 0)
+        wholeStep = (int)(step * 10f);
+        if (wholeStep > 0)
         {
-            return (float)num2 / 10f;
+            return (float)wholeStep / 10f;
         }
-        num2 = (int)(num * 100f);
-        if (num2 > 0)
+        wholeStep = (int)(step * 100f);
+        if (wholeStep > 0)
         {
-            return (float)num2 / 100f;
+            return (float)wholeStep / 100f;
         }
         // Zero or very small depths still get a positive step, so callers always receive a usable
         // increment.
@@ -134,15 +134,15 @@ internal class ConveyanceGraphView
     {
         if (step > 0f)
         {
-            float num = ((steps.Count > 0) ? steps[steps.Count - 1] : 0f);
+            float depth = ((steps.Count > 0) ? steps[steps.Count - 1] : 0f);
             while (true)
             {
-                num += step;
-                if (num > limit)
+                depth += step;
+                if (depth > limit)
                 {
                     break;
                 }
-                steps.Add(num);
+                steps.Add(depth);
             }
         }
     }
@@ -153,40 +153,40 @@ internal class ConveyanceGraphView
     /// </summary>
     private static void GetDepthRange(ChannelSection current, List<ChannelSection> branches, out float minDepth, out float maxDepth)
     {
-        List<double> list = new List<double>();
+        List<double> depths = new List<double>();
         if (current != null)
         {
-            double num = current.MaxDepthForConveyancePlot;
-            if (num > 0.0)
+            double depth = current.MaxDepthForConveyancePlot;
+            if (depth > 0.0)
             {
-                list.Add(num);
+                depths.Add(depth);
             }
         }
         foreach (ChannelSection item in branches)
         {
-            double num2 = item.MaxDepthForConveyancePlot;
-            if (num2 > 0.0)
+            double branchDepth = item.MaxDepthForConveyancePlot;
+            if (branchDepth > 0.0)
             {
-                list.Add(num2);
+                depths.Add(branchDepth);
             }
         }
-        list.Sort();
+        depths.Sort();
         // Integer percentile index. With 7 depths, 7*20/100 is 1, so the second-smallest depth is
         // used.
-        int num3 = list.Count * 20 / 100;
-        if (num3 >= 0 && num3 < list.Count)
+        int percentileIndex = depths.Count * 20 / 100;
+        if (percentileIndex >= 0 && percentileIndex < depths.Count)
         {
-            minDepth = (float)list[num3];
+            minDepth = (float)depths[percentileIndex];
         }
         else
         {
             minDepth = 0f;
         }
-        num3 = list.Count - 1;
+        percentileIndex = depths.Count - 1;
         // With a single depth the maximum stays 0, so only the first band of steps is produced.
-        if (num3 > 0)
+        if (percentileIndex > 0)
         {
-            maxDepth = (float)list[num3];
+            maxDepth = (float)depths[percentileIndex];
         }
         else
         {
@@ -470,9 +470,9 @@ internal class ConveyanceGraphView
 
     private void SetLabels()
     {
-        string string_ = AppContext.MainForm.method_629();
+        string units = AppContext.MainForm.method_629();
         ((TextItems)conveyanceGraph.PeString).SubTitle = string.Empty;
-        ((BaseGraphTextItems)conveyanceGraph.PeString).YAxisLabel = AppConstants.ConnectionLabel + " (" + string_ + ")";
+        ((BaseGraphTextItems)conveyanceGraph.PeString).YAxisLabel = AppConstants.ConnectionLabel + " (" + units + ")";
         ((BaseGraphTextItems)conveyanceGraph.PeString).XAxisLabel = Localizer2.GetLocalizedString("10016");
     }
 
@@ -520,24 +520,24 @@ internal class ConveyanceGraphView
     /// </summary>
     private void AddAnnotations()
     {
-        int num = 0;
+        int annotationIndex = 0;
         int num2 = 87;
         Color color = Color.FromArgb(51, 102, 204);
         for (int i = 0; i < depthSteps.Count && !(depthSteps[i] > profile.CurrentTransect.MaxDepthForConveyancePlot); i++)
         {
-            conveyanceGraph.PeAnnotation.Graph.X[num] = profile.CurrentTransect.ComputeConveyance(depthSteps[i]);
-            conveyanceGraph.PeAnnotation.Graph.Y[num] = depthSteps[i];
+            conveyanceGraph.PeAnnotation.Graph.X[annotationIndex] = profile.CurrentTransect.ComputeConveyance(depthSteps[i]);
+            conveyanceGraph.PeAnnotation.Graph.Y[annotationIndex] = depthSteps[i];
             if (i == 0)
             {
-                conveyanceGraph.PeAnnotation.Graph.Type[num] = num2;
+                conveyanceGraph.PeAnnotation.Graph.Type[annotationIndex] = num2;
             }
             else
             {
-                conveyanceGraph.PeAnnotation.Graph.Type[num] = 45;
+                conveyanceGraph.PeAnnotation.Graph.Type[annotationIndex] = 45;
             }
-            conveyanceGraph.PeAnnotation.Graph.Color[num] = color;
-            conveyanceGraph.PeAnnotation.Graph.Text[num] = "";
-            num++;
+            conveyanceGraph.PeAnnotation.Graph.Color[annotationIndex] = color;
+            conveyanceGraph.PeAnnotation.Graph.Text[annotationIndex] = "";
+            annotationIndex++;
         }
     }
 

@@ -111,7 +111,7 @@ internal class CoordinateWriter
     private void EnsureFields(TGIS_LayerVector layer)
     {
         Dictionary<string, int> fieldIndexMap = LayerUtils.GetFieldIndexMap(layer);
-        ChartFieldWriter.smethod_3(layer, fieldIndexMap, CoordinateWriter.GetAttributeDefinitions());
+        ChartFieldWriter.AddLackingFields(layer, fieldIndexMap, CoordinateWriter.GetAttributeDefinitions());
     }
 
     internal static void AddAttributeProperties(CustomProperty customProperty, TGIS_Shape shape, Dictionary<string, int> fieldIndexMap, LayerFieldConfig fieldConfig)

@@ -38,13 +38,13 @@ internal class CustomEmailSender
 		if (!string.IsNullOrEmpty(this.report.EmailConfig) && System.IO.File.Exists(this.report.EmailConfig))
 		{
 			IniFile iniFile = new IniFile(this.report.EmailConfig);
-			this.smtpHost = iniFile.method_5(SectionName, HostKey, string.Empty);
+			this.smtpHost = iniFile.ReadSetting(SectionName, HostKey, string.Empty);
 			// A port that is missing defaults to 25, and one that does not parse becomes 0.
-			this.smtpPort = AppHelpers.ToIntOrZero(iniFile.method_5(SectionName, PortKey, "25"));
-			this.fromAddress = iniFile.method_5(SectionName, FromKey, string.Empty);
-			this.flagSettingKey = iniFile.method_5(SectionName, UserKey, string.Empty);
-			this.profileSettingKey = iniFile.method_5(SectionName, PasswordKey, string.Empty);
-			this.flowUnits = iniFile.method_5(SectionName, SecurityKey, string.Empty);
+			this.smtpPort = AppHelpers.ToIntOrZero(iniFile.ReadSetting(SectionName, PortKey, "25"));
+			this.fromAddress = iniFile.ReadSetting(SectionName, FromKey, string.Empty);
+			this.flagSettingKey = iniFile.ReadSetting(SectionName, UserKey, string.Empty);
+			this.profileSettingKey = iniFile.ReadSetting(SectionName, PasswordKey, string.Empty);
+			this.flowUnits = iniFile.ReadSetting(SectionName, SecurityKey, string.Empty);
 			if (string.IsNullOrEmpty(this.fromAddress))
 			{
 				throw new Exception("From email not defined.");

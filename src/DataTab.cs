@@ -74,14 +74,14 @@ public class DataTab : UserControl {
 			// block resets it even after an error.
 			this.isLoading = true;
 			int tmp1;
-            string str1 = this.cmbList.Text;
+            string previousText = this.cmbList.Text;
             this.cmbList.class232_0.method_11();
 			// The list stays empty unless the context has entries and items is non-empty.
 			if (this.formMain.GetContext() != null && this.formMain.GetContext().list_0.Count > 0 && items != null && items.Count > 0) {
 				this.cmbList.class232_0.method_8(items.ToArray());
-				if (!string.IsNullOrEmpty(str1)) {
+				if (!string.IsNullOrEmpty(previousText)) {
 					for (tmp1 = 0; tmp1 < this.cmbList.class232_0.method_2(); tmp1++) {
-						if (this.cmbList.class232_0.method_10(tmp1).GetText() == str1) {
+						if (this.cmbList.class232_0.method_10(tmp1).GetText() == previousText) {
 							break;
 						}
 					}

@@ -6,7 +6,7 @@ internal class DefaultStyleSelector : FormStyleSelector
     public DefaultStyleSelector(NPopup popup, StyleInfo style)
         : base(null, popup, style, 4, 2)
     {
-        method_4();
+        FillGallery();
     }
 
     public override StyleInfo[] GetStyles()

@@ -95,7 +95,7 @@ internal class DisplayDialog
 		HashSet<string> seen = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
 		seen.Add(startId);
 		Queue<TBaseNode> nodes = new Queue<TBaseNode>();
-		TBaseNode startNode = project.vmethod_10(startId);
+		TBaseNode startNode = project.FindNodeInAnyList(startId);
 		if (startNode != null)
 		{
 			nodes.Enqueue(startNode);
@@ -107,7 +107,7 @@ internal class DisplayDialog
 			{
 				return result;
 			}
-			TBaseNode next = project.vmethod_10(upstream ? startLink.Node1 : startLink.Node2);
+			TBaseNode next = project.FindNodeInAnyList(upstream ? startLink.Node1 : startLink.Node2);
 			if (next == null || !seen.Add(next.ID))
 			{
 				return result;
@@ -134,7 +134,7 @@ internal class DisplayDialog
 					continue;
 				}
 				result.Add(link.ID);
-				TBaseNode far = project.vmethod_10(upstream ? link.Node1 : link.Node2);
+				TBaseNode far = project.FindNodeInAnyList(upstream ? link.Node1 : link.Node2);
 				if (far != null && seen.Add(far.ID))
 				{
 					result.Add(far.ID);

@@ -339,10 +339,10 @@ public class Documentation : UserControl, ITabHost, IListHost
 			if (this.documentList != null)
 			{
 				int width = this.barCommands.Width;
-				int num = this.barCommands.Height;
+				int toolbarHeight = this.barCommands.Height;
 				// The toolbar rows are laid out again only when the decorator height no longer
 				// matches the toolbar height.
-				if (this.toolbarDecorator.Height != num)
+				if (this.toolbarDecorator.Height != toolbarHeight)
 				{
 					this.toolbarDecorator.LayoutToolbars();
 				}
@@ -351,9 +351,9 @@ public class Documentation : UserControl, ITabHost, IListHost
 				// edge.
 				if (this.listDocked)
 				{
-					this.documentList.Location = new Point(-1, num);
-					this.documentList.Height = base.ClientSize.Height - num + 1;
-					num--;
+					this.documentList.Location = new Point(-1, toolbarHeight);
+					this.documentList.Height = base.ClientSize.Height - toolbarHeight + 1;
+					toolbarHeight--;
 				}
 				if (this.listDocked)
 				{
@@ -369,8 +369,8 @@ public class Documentation : UserControl, ITabHost, IListHost
 					// area.
 					width = -1;
 				}
-				this.poiControl.Location = new Point(width, num);
-				this.poiControl.Size = new Size(base.ClientSize.Width + 1 - width, base.ClientSize.Height - num + 1);
+				this.poiControl.Location = new Point(width, toolbarHeight);
+				this.poiControl.Size = new Size(base.ClientSize.Width + 1 - width, base.ClientSize.Height - toolbarHeight + 1);
 				if (this.GetDocumentList().linkedView != null)
 				{
 					this.GetDocumentList().linkedView.Refresh();
@@ -407,8 +407,8 @@ public class Documentation : UserControl, ITabHost, IListHost
 			taskDialog.method_8(0, PCSWMM.Properties.Resources.save48, Localizer2.GetLocalizedString("7737"), Localizer2.GetLocalizedString("7738"));
 			taskDialog.method_8(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("7739"), Localizer2.GetLocalizedString("7740"));
 			taskDialog.method_10(Localizer2.GetLocalizedString("7737"), Localizer2.GetLocalizedString("7741"), null, TaskDialogButtons.Cancel, 0);
-			int num = taskDialog.method_11();
-			if (num == 0)
+			int choice = taskDialog.method_11();
+			if (choice == 0)
 			{
 				// After a save the dirty flag is cleared, so a later call asks nothing until
 				// MarkDirty runs again.
@@ -416,7 +416,7 @@ public class Documentation : UserControl, ITabHost, IListHost
 				this.hasUnsavedChanges = false;
 				this.formMain.RefreshCurrentView();
 			}
-			else if (num == 2)
+			else if (choice == 2)
 			{
 				return false;
 			}
@@ -548,35 +548,35 @@ public class Documentation : UserControl, ITabHost, IListHost
 			if (this.ConfirmSaveChanges())
 			{
 				this.poiControl.PromptSaveRtf();
-				string text = this.formMain.GetNotes();
-				if (!string.IsNullOrEmpty(text) && File.Exists(text))
+				string startFolder = this.formMain.GetNotes();
+				if (!string.IsNullOrEmpty(startFolder) && File.Exists(startFolder))
 				{
-					text = Path.GetDirectoryName(text);
+					startFolder = Path.GetDirectoryName(startFolder);
 				}
 				else
 				{
-					text = this.formMain.method_5().method_5(41);
+					startFolder = this.formMain.method_5().method_5(41);
 				}
 				saveFileDialog = new SaveFileDialog
 				{
-					InitialDirectory = text,
+					InitialDirectory = startFolder,
 					Filter = Documentation.GetPackageFilter(),
 					OverwritePrompt = false,
 					Title = Localizer2.GetLocalizedString("2830")
 				};
 				if (saveFileDialog.ShowDialog() == DialogResult.OK)
 				{
-					text = saveFileDialog.FileName;
-					if (File.Exists(text))
+					startFolder = saveFileDialog.FileName;
+					if (File.Exists(startFolder))
 					{
-						if (FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.FormatOverwriteQuestion(text), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
+						if (FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.FormatOverwriteQuestion(startFolder), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
 						{
 							return;
 						}
 					}
-					new ProjectPackager(this.formMain, text).SavePackage(text);
+					new ProjectPackager(this.formMain, startFolder).SavePackage(startFolder);
 					// The folder is remembered only after the package has been written.
-					this.formMain.method_5().method_6(41, Path.GetDirectoryName(text));
+					this.formMain.method_5().method_6(41, Path.GetDirectoryName(startFolder));
 				}
 			}
 		}
@@ -918,24 +918,24 @@ public class Documentation : UserControl, ITabHost, IListHost
             using (Stream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 System.Windows.Media.Imaging.BitmapMetadata bitmapMetadata = (System.Windows.Media.Imaging.BitmapMetadata)new System.Windows.Media.Imaging.JpegBitmapDecoder(stream, System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.None).Frames[0].Metadata;
-                string text = "";
+                string queryPrefix = "";
                 // The "/app1" prefix is added only when the metadata reports the "jpg" format.
                 // Otherwise the GPS queries run from the metadata root.
                 if (bitmapMetadata.Format == "jpg")
                 {
-                    text = "/app1";
+                    queryPrefix = "/app1";
                 }
                 // EXIF GPS tags 2 and 4 are latitude and longitude, and tags 1 and 3 hold their
                 // hemisphere letters.
-                ulong[] array = (ulong[])bitmapMetadata.GetQuery(text + "/ifd/gps/{ulong=2}");
-                ulong[] array2 = (ulong[])bitmapMetadata.GetQuery(text + "/ifd/gps/{ulong=4}");
-                if (array != null)
+                ulong[] latitude = (ulong[])bitmapMetadata.GetQuery(queryPrefix + "/ifd/gps/{ulong=2}");
+                ulong[] longitude = (ulong[])bitmapMetadata.GetQuery(queryPrefix + "/ifd/gps/{ulong=4}");
+                if (latitude != null)
                 {
-                    if (Documentation.TryReadGpsAngle(ref result.Start, array))
+                    if (Documentation.TryReadGpsAngle(ref result.Start, latitude))
                     {
                         // The reference tag is read only once the angle has parsed. A latitude of
                         // "S" and any other value give different hemisphere values.
-                        if (bitmapMetadata.GetQuery(text + "/ifd/gps/{ulong=1}").ToString() == "S")
+                        if (bitmapMetadata.GetQuery(queryPrefix + "/ifd/gps/{ulong=1}").ToString() == "S")
                         {
                             result.Start.Hemisphere = PageOrientation.Value1;
                         }
@@ -950,31 +950,31 @@ public class Documentation : UserControl, ITabHost, IListHost
                 {
                     // The XMP form is read as "degrees,minutes,secondsX", where the last character
                     // is the hemisphere letter. For example, "45,30,15.5N" gives 45, 30 and 15.5.
-                    string text2 = null;
+                    string latitudeText = null;
                     if (bitmapMetadata.ContainsQuery("/ifd/xmp/exif:GPSLatitude"))
                     {
-                        text2 = (string)bitmapMetadata.GetQuery("/ifd/xmp/exif:GPSLatitude");
+                        latitudeText = (string)bitmapMetadata.GetQuery("/ifd/xmp/exif:GPSLatitude");
                     }
-                    if (text2 != null)
+                    if (latitudeText != null)
                     {
-                        result.Start.Degrees = Convert.ToInt32(text2.Split(new char[]
+                        result.Start.Degrees = Convert.ToInt32(latitudeText.Split(new char[]
                         {
                             ','
                         })[0]);
-                        result.Start.Minutes = Convert.ToInt32(text2.Split(new char[]
+                        result.Start.Minutes = Convert.ToInt32(latitudeText.Split(new char[]
                         {
                             ','
                         })[1]);
                         // The last character of the third field is dropped before parsing, because
                         // it holds the hemisphere letter rather than part of the number.
-                        result.Start.Seconds = Convert.ToDouble(text2.Split(new char[]
+                        result.Start.Seconds = Convert.ToDouble(latitudeText.Split(new char[]
                         {
                             ','
-                        })[2].Substring(0, text2.Split(new char[]
+                        })[2].Substring(0, latitudeText.Split(new char[]
                         {
                             ','
                         })[2].Length - 1));
-                        if (text2.EndsWith("S"))
+                        if (latitudeText.EndsWith("S"))
                         {
                             result.Start.Hemisphere = PageOrientation.Value1;
                         }
@@ -985,13 +985,13 @@ public class Documentation : UserControl, ITabHost, IListHost
                         result.Start.IsSet = true;
                     }
                 }
-                if (array2 != null)
+                if (longitude != null)
                 {
-                    if (Documentation.TryReadGpsAngle(ref result.End, array2))
+                    if (Documentation.TryReadGpsAngle(ref result.End, longitude))
                     {
                         // Only "E" maps to east. Every other value, including a missing letter
                         // that still converts to a string, is treated as west.
-                        if (bitmapMetadata.GetQuery(text + "/ifd/gps/{ulong=3}").ToString() == "E")
+                        if (bitmapMetadata.GetQuery(queryPrefix + "/ifd/gps/{ulong=3}").ToString() == "E")
                         {
                             result.End.Hemisphere = PageOrientation.Value2;
                         }
@@ -1007,29 +1007,29 @@ public class Documentation : UserControl, ITabHost, IListHost
                     // The longitude fallback runs only when the EXIF longitude array is absent. It
                     // follows the same comma layout as latitude, with E or W as the trailing
                     // letter.
-                    string text3 = null;
+                    string longitudeText = null;
                     if (bitmapMetadata.ContainsQuery("/ifd/xmp/exif:GPSLongitude"))
                     {
-                        text3 = (string)bitmapMetadata.GetQuery("/ifd/xmp/exif:GPSLongitude");
+                        longitudeText = (string)bitmapMetadata.GetQuery("/ifd/xmp/exif:GPSLongitude");
                     }
-                    if (text3 != null)
+                    if (longitudeText != null)
                     {
-                        result.End.Degrees = Convert.ToInt32(text3.Split(new char[]
+                        result.End.Degrees = Convert.ToInt32(longitudeText.Split(new char[]
                         {
                             ','
                         })[0]);
-                        result.End.Minutes = Convert.ToInt32(text3.Split(new char[]
+                        result.End.Minutes = Convert.ToInt32(longitudeText.Split(new char[]
                         {
                             ','
                         })[1]);
-                        result.End.Seconds = Convert.ToDouble(text3.Split(new char[]
+                        result.End.Seconds = Convert.ToDouble(longitudeText.Split(new char[]
                         {
                             ','
-                        })[2].Substring(0, text3.Split(new char[]
+                        })[2].Substring(0, longitudeText.Split(new char[]
                         {
                             ','
                         })[2].Length - 1));
-                        if (text3.EndsWith("E"))
+                        if (longitudeText.EndsWith("E"))
                         {
                             result.End.Hemisphere = PageOrientation.Value2;
                         }
@@ -1062,38 +1062,38 @@ public class Documentation : UserControl, ITabHost, IListHost
             {
                 if (values.Length == 3)
                 {
-                    double num = 0.0;
+                    double seconds = 0.0;
                     // Each GPS value is an EXIF rational packed into one ulong: the low four bytes
                     // hold the numerator and the high four bytes the denominator. For example,
                     // 45/1 gives 45 degrees.
                     byte[] bytes = BitConverter.GetBytes(values[0]);
-                    uint num2 = BitConverter.ToUInt32(bytes, 0);
-                    uint num3 = BitConverter.ToUInt32(bytes, 4);
-                    double num4 = (double)num2 / (double)num3;
-                    int num5 = (int)num4;
-                    angle.Degrees = num5;
+                    uint numerator = BitConverter.ToUInt32(bytes, 0);
+                    uint denominator = BitConverter.ToUInt32(bytes, 4);
+                    double value = (double)numerator / (double)denominator;
+                    int whole = (int)value;
+                    angle.Degrees = whole;
                     byte[] bytes2 = BitConverter.GetBytes(values[1]);
-                    num2 = BitConverter.ToUInt32(bytes2, 0);
-                    num3 = BitConverter.ToUInt32(bytes2, 4);
-                    num4 = (double)num2 / (double)num3;
-                    num5 = (int)num4;
-                    angle.Minutes = num5;
+                    numerator = BitConverter.ToUInt32(bytes2, 0);
+                    denominator = BitConverter.ToUInt32(bytes2, 4);
+                    value = (double)numerator / (double)denominator;
+                    whole = (int)value;
+                    angle.Minutes = whole;
                     // Any fraction of a minute carries into seconds. For example, minutes stored
                     // as 305/10 give 30.5, so Minutes becomes 30 and 0.5 × 60 = 30 seconds are
                     // added to the seconds value read next.
-                    num4 -= (double)num5;
-                    if (num4 > 0.0)
+                    value -= (double)whole;
+                    if (value > 0.0)
                     {
-                        num = num4 * 60.0;
+                        seconds = value * 60.0;
                     }
                     byte[] bytes3 = BitConverter.GetBytes(values[2]);
-                    num2 = BitConverter.ToUInt32(bytes3, 0);
-                    num3 = BitConverter.ToUInt32(bytes3, 4);
-                    num4 = (double)num2 / (double)num3;
+                    numerator = BitConverter.ToUInt32(bytes3, 0);
+                    denominator = BitConverter.ToUInt32(bytes3, 4);
+                    value = (double)numerator / (double)denominator;
                     // The seconds are the carried-over part plus the stored seconds, rounded to 6
                     // decimals. For example, 30 + 1525/100 gives 45.25.
-                    num = Math.Round(num + num4, 6);
-                    angle.Seconds = num;
+                    seconds = Math.Round(seconds + value, 6);
+                    angle.Seconds = seconds;
                     return true;
                 }
             }
@@ -1114,18 +1114,18 @@ public class Documentation : UserControl, ITabHost, IListHost
                 this.poiControl.PromptSaveRtf();
                 // The dialog starts in the current project's folder when that file exists.
                 // Otherwise it starts in the last remembered folder.
-                string text = this.formMain.GetNotes();
-                if (!string.IsNullOrEmpty(text) && File.Exists(text))
+                string startFolder = this.formMain.GetNotes();
+                if (!string.IsNullOrEmpty(startFolder) && File.Exists(startFolder))
                 {
-                    text = Path.GetDirectoryName(text);
+                    startFolder = Path.GetDirectoryName(startFolder);
                 }
                 else
                 {
-                    text = this.formMain.method_5().method_5(41);
+                    startFolder = this.formMain.method_5().method_5(41);
                 }
                 saveFileDialog = new SaveFileDialog
                 {
-                    InitialDirectory = text,
+                    InitialDirectory = startFolder,
                     Filter = Documentation.GetDatabaseFilter(),
                     OverwritePrompt = false,
                     Title = Localizer2.GetLocalizedString("7744")
@@ -1135,23 +1135,23 @@ public class Documentation : UserControl, ITabHost, IListHost
                 if (saveFileDialog.ShowDialog() == DialogResult.OK)
                 {
                     this.formMain.GetPOIs().Clear();
-                    text = saveFileDialog.FileName;
-                    if (File.Exists(text))
+                    startFolder = saveFileDialog.FileName;
+                    if (File.Exists(startFolder))
                     {
-                        if (FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.FormatOverwriteQuestion(text), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
+                        if (FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.FormatOverwriteQuestion(startFolder), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
                         {
                             return;
                         }
                     }
                     // The chosen folder is remembered under slot 41, the same slot every project
                     // dialog here starts from.
-                    this.formMain.method_5().method_6(41, Path.GetDirectoryName(text));
-                    this.formMain.SetNotes(text);
+                    this.formMain.method_5().method_6(41, Path.GetDirectoryName(startFolder));
+                    this.formMain.SetNotes(startFolder);
                     this.formMain.SaveAll();
                     this.RefreshAfterOpen();
                     // An empty file is created last; if one already exists, it is truncated.
                     // SaveAll and the refresh run first, against an empty POI list.
-                    File.CreateText(text).Dispose();
+                    File.CreateText(startFolder).Dispose();
                 }
             }
         }
@@ -1179,38 +1179,38 @@ public class Documentation : UserControl, ITabHost, IListHost
         try
         {
             this.poiControl.PromptSaveRtf();
-            string text = this.formMain.GetNotes();
-            if (!string.IsNullOrEmpty(text) && File.Exists(text))
+            string startFolder = this.formMain.GetNotes();
+            if (!string.IsNullOrEmpty(startFolder) && File.Exists(startFolder))
             {
-                text = Path.GetDirectoryName(text);
+                startFolder = Path.GetDirectoryName(startFolder);
             }
             else
             {
-                text = this.formMain.method_5().method_5(41);
+                startFolder = this.formMain.method_5().method_5(41);
             }
             saveFileDialog = new SaveFileDialog
             {
-                InitialDirectory = text,
+                InitialDirectory = startFolder,
                 Filter = Documentation.GetDatabaseFilter(),
                 OverwritePrompt = false,
                 Title = Localizer2.GetLocalizedString("7746")
             };
             if (saveFileDialog.ShowDialog() == DialogResult.OK)
             {
-                text = saveFileDialog.FileName;
-                if (File.Exists(text))
+                startFolder = saveFileDialog.FileName;
+                if (File.Exists(startFolder))
                 {
-                    if (FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.FormatOverwriteQuestion(text), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
+                    if (FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.FormatOverwriteQuestion(startFolder), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
                     {
                         return;
                     }
                 }
-                this.formMain.method_5().method_6(41, Path.GetDirectoryName(text));
-                this.formMain.SetNotes(text);
+                this.formMain.method_5().method_6(41, Path.GetDirectoryName(startFolder));
+                this.formMain.SetNotes(startFolder);
                 this.formMain.SaveAll();
                 // The POI file is written to the new path only after SetNotes and SaveAll. Then
                 // the dirty flag is cleared, because the project on disk now matches memory.
-                PoiLayerManager.SavePoiFile(text, false, null, null, null);
+                PoiLayerManager.SavePoiFile(startFolder, false, null, null, null);
                 this.hasUnsavedChanges = false;
                 this.formMain.RefreshCurrentView();
             }
@@ -1293,17 +1293,17 @@ public class Documentation : UserControl, ITabHost, IListHost
             if (this.ConfirmSaveChanges())
             {
                 this.poiControl.PromptSaveRtf();
-                string text = this.formMain.GetNotes();
-                if (!string.IsNullOrEmpty(text) && File.Exists(text))
+                string startFolder = this.formMain.GetNotes();
+                if (!string.IsNullOrEmpty(startFolder) && File.Exists(startFolder))
                 {
-                    text = Path.GetDirectoryName(text);
+                    startFolder = Path.GetDirectoryName(startFolder);
                 }
                 else
                 {
-                    text = this.formMain.method_5().method_5(41);
+                    startFolder = this.formMain.method_5().method_5(41);
                 }
                 OpenFileDialog openFileDialog2 = new OpenFileDialog();
-                openFileDialog2.InitialDirectory = text;
+                openFileDialog2.InitialDirectory = startFolder;
                 openFileDialog2.Filter = Documentation.GetDocumentationFilter() + "|" + Documentation.GetPdfFilter() + "|" + Documentation.GetDatabaseFilter() + "|" + Documentation.GetPackageFilter();
                 openFileDialog2.Multiselect = false;
                 // File existence is not enforced by the dialog. It is checked below so that a
@@ -1313,21 +1313,21 @@ public class Documentation : UserControl, ITabHost, IListHost
                 openFileDialog = openFileDialog2;
                 if (openFileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    text = openFileDialog.FileName;
-                    if (File.Exists(text))
+                    startFolder = openFileDialog.FileName;
+                    if (File.Exists(startFolder))
                     {
-                        this.formMain.method_5().method_6(41, Path.GetDirectoryName(text));
+                        this.formMain.method_5().method_6(41, Path.GetDirectoryName(startFolder));
                         // A .doccatz package is unpacked to a folder chosen by the user.
                         // ImportPackage replaces the path with the project file extracted from the
                         // package, and that file is the one opened.
-                        if (AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetExtension(text), ".doccatz"))
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetExtension(startFolder), ".doccatz"))
                         {
                             FormUnpackageProject formUnpackageProject = new FormUnpackageProject(this.formMain, true)
                             {
-                                TargetFolder = Path.GetDirectoryName(text)
+                                TargetFolder = Path.GetDirectoryName(startFolder)
                             };
                             DialogResult dialogResult = formUnpackageProject.ShowDialog();
-                            string text2 = formUnpackageProject.TargetFolder;
+                            string targetFolder = formUnpackageProject.TargetFolder;
                             formUnpackageProject.Dispose();
                             // Cancelling the unpack dialog or a failed import leaves the current
                             // project open and untouched.
@@ -1335,8 +1335,8 @@ public class Documentation : UserControl, ITabHost, IListHost
                             {
                                 return;
                             }
-                            ProjectPackager packager = new ProjectPackager(this.formMain, text);
-                            if (!packager.ImportPackage(text2, text, ref text))
+                            ProjectPackager packager = new ProjectPackager(this.formMain, startFolder);
+                            if (!packager.ImportPackage(targetFolder, startFolder, ref startFolder))
                             {
                                 return;
                             }
@@ -1344,14 +1344,14 @@ public class Documentation : UserControl, ITabHost, IListHost
                         // POIs are cleared before loading, so the new file's entries do not mix
                         // with those of the previous project.
                         this.formMain.GetPOIs().Clear();
-                        this.formMain.SetNotes(text);
-                        PoiLayerManager.LoadPoiFile(text);
+                        this.formMain.SetNotes(startFolder);
+                        PoiLayerManager.LoadPoiFile(startFolder);
                         this.formMain.SaveAll();
                         this.RefreshAfterOpen();
                     }
                     else
                     {
-                        FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("535"), text), MessageBoxIcon.Hand);
+                        FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("535"), startFolder), MessageBoxIcon.Hand);
                     }
                 }
             }

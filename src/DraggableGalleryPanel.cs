@@ -690,9 +690,9 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 					return;
 				}
 				IniFile ini = new IniFile(iniPath);
-				string value = ini.method_5("General", "Group Name", string.Empty);
+				string value = ini.ReadSetting("General", "Group Name", string.Empty);
 				this.SetGroupName(value);
-				value = ini.method_5("General", "Minimum Columns", defaultColumns.ToString());
+				value = ini.ReadSetting("General", "Minimum Columns", defaultColumns.ToString());
 				this.minimumColumns = Convert.ToInt32(value);
 			}
 			catch (Exception ex)
@@ -710,7 +710,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 					return;
 				}
 				IniFile ini = new IniFile(iniPath);
-				ini.method_3("General", "Group Name", this.GetGroupName());
+				ini.WriteSetting("General", "Group Name", this.GetGroupName());
 			}
 			catch (Exception ex)
 			{
@@ -727,7 +727,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 					return;
 				}
 				IniFile ini = new IniFile(iniPath);
-				ini.method_3("General", "Minimum Columns", this.GetMinimumColumns().ToString());
+				ini.WriteSetting("General", "Minimum Columns", this.GetMinimumColumns().ToString());
 			}
 			catch (Exception ex)
 			{

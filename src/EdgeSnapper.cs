@@ -93,11 +93,11 @@ internal class EdgeSnapper
     {
         if (IsInBounds(point, start, end))
         {
-            double num = GetSlope(start, end);
+            double slope = GetSlope(start, end);
             // Collinearity is judged by slope difference under 0.01. Vertical segments give slope
             // 0 via GetSlope, so they compare equal to horizontal ones; the bounds check limits
             // this to points inside the segment's box.
-            if (Math.Abs(GetSlope(point, end) - num) < 0.01)
+            if (Math.Abs(GetSlope(point, end) - slope) < 0.01)
             {
                 return true;
             }
@@ -107,24 +107,24 @@ internal class EdgeSnapper
 
     private bool IsInBounds(TGIS_Point point, TGIS_Point start, TGIS_Point end)
     {
-        double num = Math.Min(start.X, end.X);
-        double num2 = Math.Max(start.X, end.X);
-        double num3 = Math.Min(start.Y, end.Y);
-        double num4 = Math.Max(start.Y, end.Y);
+        double minX = Math.Min(start.X, end.X);
+        double maxX = Math.Max(start.X, end.X);
+        double minY = Math.Min(start.Y, end.Y);
+        double maxY = Math.Max(start.Y, end.Y);
         double tol = 1E-06;
-        return num - tol <= point.X && point.X <= num2 + tol && num3 - tol <= point.Y && point.Y <= num4 + tol;
+        return minX - tol <= point.X && point.X <= maxX + tol && minY - tol <= point.Y && point.Y <= maxY + tol;
     }
 
     private double GetSlope(TGIS_Point start, TGIS_Point end)
     {
-        double num = end.X - start.X;
-        double num2 = end.Y - start.Y;
+        double dx = end.X - start.X;
+        double dy = end.Y - start.Y;
         // Near-vertical runs return 0 instead of dividing by almost zero.
-        if (Math.Abs(num) < 1E-06)
+        if (Math.Abs(dx) < 1E-06)
         {
             return 0.0;
         }
-        return Math.Round(num2 / num, 6);
+        return Math.Round(dy / dx, 6);
     }
 
     private bool TryGetSingleCrossing(TGIS_Shape shape, out TGIS_Point crossing)

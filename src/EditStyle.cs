@@ -67,13 +67,13 @@ public class EditStyle : HelpAwareForm
         int x = this.pictureBox1.Width - 0x12;
         int y = this.pictureBox1.Height * 2 / 3;
         this.calloutShape.Size = new Size(x, y);
-        FormStyleSelector.smethod_2(this.calloutShape, this.dpiScale);
+        FormStyleSelector.SetCalloutRealSize(this.calloutShape, this.dpiScale);
         // The anchor sits one third across and 12 pixels above the bottom; for 110 by 85 that is
         // (36, 73) before conversion to inches.
         this.calloutShape.SetAnchorPoint(this.dpiScale.ToInches(this.calloutShape.Width / 3, this.calloutShape.Height - 12));
         this.calloutArrowShape = new CalloutArrowShape();
         this.calloutArrowShape.Size = this.calloutShape.Size;
-        FormStyleSelector.smethod_2(this.calloutArrowShape, this.dpiScale);
+        FormStyleSelector.SetCalloutRealSize(this.calloutArrowShape, this.dpiScale);
         // The arrow shape shares the plain callout's size and anchor so switching styles does not
         // move the preview.
         this.calloutArrowShape.SetAnchorPoint(this.calloutShape.GetAnchorPoint());

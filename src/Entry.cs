@@ -171,13 +171,13 @@ public class Entry
 					}
 				}
 			}
-			else if (ChartFieldWriter.smethod_5(this.Value, out num))
+			else if (ChartFieldWriter.FindInflowCaption(this.Value, out num))
 			{
 				this.Kind = ValueKind.const_5;
 				this.index = num;
 				return;
 			}
-			else if (this.Column == 4 && ChartFieldWriter.smethod_7(this.Value, out num))
+			else if (this.Column == 4 && ChartFieldWriter.FindSeepageCaption(this.Value, out num))
 			{
 				this.Kind = ValueKind.const_7;
 				this.index = num;

@@ -17,30 +17,30 @@ internal class EpanetPropertyBuilder : ShapePropertyBuilder
 
     internal override void AddProperties(CustomProperty customProperty)
     {
-        var list = new List<CustomPropertyItem>();
-        double double_;
+        var items = new List<CustomPropertyItem>();
+        double versionCode;
         string versionNote = "\r\n" + string.Format(Localizer2.GetLocalizedString("9975"), "EPANET2.2");
         if (MainForm.IsEpanetEngine() && MainForm.gclass1_0 != null)
         {
-            double_ = EngineWrapper.GetVersionCode(MainForm.gclass1_0.vepanet_0);
+            versionCode = EngineWrapper.GetVersionCode(MainForm.gclass1_0.vepanet_0);
         }
         else
         {
-            double_ = EngineWrapper.GetVersionCode(PCSWMM.EPANET.VEPANET.EPANET2_2);
+            versionCode = EngineWrapper.GetVersionCode(PCSWMM.EPANET.VEPANET.EPANET2_2);
         }
         string category = AppConstants.DeepIndentText;
         TGIS_LayerVector layerVector = shape.Layer;
-        var array = ProjectLayerSync.GetFieldDefinitions(LayerIndex);
-        if (array == null)
+        var definitions = ProjectLayerSync.GetFieldDefinitions(LayerIndex);
+        if (definitions == null)
         {
             return;
         }
-        bool flag = AppHelpers.HasMultipleSelectedShapes(layerVector);
+        bool multipleSelected = AppHelpers.HasMultipleSelectedShapes(layerVector);
 
         LayerHelper.ResolveCategory(ref category);
-        for (var i = 0; i < array.Length; i++)
+        for (var i = 0; i < definitions.Length; i++)
         {
-            FieldDefinition definition = array[i];
+            FieldDefinition definition = definitions[i];
             definition.Position = i;
             CustomPropertyItem item;
             if (definition.Style == FieldCatalog.TEditStyle.esHeading)
@@ -52,32 +52,32 @@ internal class EpanetPropertyBuilder : ShapePropertyBuilder
             {
                 // With several shapes selected, key fields are locked and blanked, so a bulk edit
                 // cannot give every shape the same name or endpoints.
-                if (flag && definition.Style == FieldCatalog.TEditStyle.esEdit && IsKeyField(definition.ShortName))
+                if (multipleSelected && definition.Style == FieldCatalog.TEditStyle.esEdit && IsKeyField(definition.ShortName))
                 {
                     item.ChangeReadOnly(true);
                     item.SetCurrentValue(string.Empty);
                 }
-                if (item.editor != null && flag && array == ModelConstants.JunctionColumnList() && definition.Position == 8)
+                if (item.editor != null && multipleSelected && definitions == ModelConstants.JunctionColumnList() && definition.Position == 8)
                 {
                     item.editor = null;
                     item.ChangeReadOnly(true);
                 }
                 // Below version code 20201, field 19 of layer 2 is locked and its tooltip points
                 // to EPANET 2.2.
-                if (LayerIndex == 2 && double_ < 20201 && i == 19)
+                if (LayerIndex == 2 && versionCode < 20201 && i == 19)
                 {
                     item.ChangeReadOnly(true);
                     item.ChangeDescription(item.GetDescriptionText() + versionNote);
                 }
-                string text2 = definition.Suffixes[UnitSystemIndex];
-                item.ChangeUnits(text2);
-                list.Add(item);
+                string unitLabel = definition.Suffixes[UnitSystemIndex];
+                item.ChangeUnits(unitLabel);
+                items.Add(item);
             }
         }
         // Ordering is done before anything is added to the grid. It moves item 19 to position 12
         // on layer 2, and any index error is ignored, which leaves the order as it was.
-        ReorderItems(list);
-        foreach (CustomPropertyItem propertyItem in list)
+        ReorderItems(items);
+        foreach (CustomPropertyItem propertyItem in items)
         {
             customProperty.Properties.Add(propertyItem);
         }

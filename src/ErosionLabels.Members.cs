@@ -12,17 +12,17 @@ internal partial class ErosionLabels
 	/// </summary>
 	internal void RegisterFields(LayerFieldConfig config)
 	{
-		string category = smethod_3().Trim();
-		List<FieldCatalog.FieldDefinition> list = method_11();
-		for (int i = 0; i < list.Count; i++)
+		string category = GetFieldsHeading().Trim();
+		List<FieldCatalog.FieldDefinition> fields = GetFields();
+		for (int i = 0; i < fields.Count; i++)
 		{
-			FieldCatalog.FieldDefinition definition = list[i];
+			FieldCatalog.FieldDefinition definition = fields[i];
 			config.AddOrUpdateField(definition.ShortName, definition.CaptionText, definition.DescriptionText, null, category);
 		}
 	}
 
 	/// <summary>
-	/// The erosion values live only on the shape, so the model writes the defaults of string_13
+	/// The erosion values live only on the shape, so the model writes the defaults of defaultValues
 	/// to the fields that are still empty and leaves entered values alone.
 	/// </summary>
 	internal void WriteShape(TGIS_Shape shape)
@@ -31,13 +31,13 @@ internal partial class ErosionLabels
 		{
 			return;
 		}
-		List<FieldCatalog.FieldDefinition> list = method_11();
-		for (int i = 0; i < list.Count && i < string_13.Length; i++)
+		List<FieldCatalog.FieldDefinition> fields = GetFields();
+		for (int i = 0; i < fields.Count && i < defaultValues.Length; i++)
 		{
-			string name = list[i].GetFieldName();
+			string name = fields[i].GetFieldName();
 			if (string.IsNullOrEmpty(AppHelpers.GetShapeFieldString(shape, name)))
 			{
-				AppContext.MainForm.SetShapeAttribute(shape, name, string_13[i], false, null, false);
+				AppContext.MainForm.SetShapeAttribute(shape, name, defaultValues[i], false, null, false);
 			}
 		}
 	}

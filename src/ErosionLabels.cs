@@ -11,13 +11,13 @@ using TatukGIS.NDK;
 internal partial class ErosionLabels
 {
 	/// <summary>Set once the erosion fields can be used, as SeasonalPatterns.Ready is.</summary>
-	internal static bool bool_0;
+	internal static bool loaded;
 
 	/// <summary>
-	/// Default values of a new subcatchment's erosion fields, in the order of method_11: Erosion,
+	/// Default values of a new subcatchment's erosion fields, in the order of GetFields: Erosion,
 	/// K, C, P (1 = no support practice) and LS.
 	/// </summary>
-	internal static string[] string_13 = new string[] { "NO", "0", "0", "1", "0" };
+	internal static string[] defaultValues = new string[] { "NO", "0", "0", "1", "0" };
 
 	private const string Section = "Erosion";
 
@@ -34,61 +34,61 @@ internal partial class ErosionLabels
 	private static List<FieldCatalog.FieldDefinition> fields;
 
 	/// <summary>Erosion is computed for the project.</summary>
-	internal bool bool_1;
+	internal bool enabled;
 
-	/// <summary>The cover (C) factor comes from the file in string_14 instead of the C field.</summary>
-	internal bool bool_2;
+	/// <summary>The cover (C) factor comes from the file in coverFilePath instead of the C field.</summary>
+	internal bool useCoverFile;
 
 	/// <summary>The LS factor is calculated, so its field is read-only.</summary>
-	internal bool bool_3;
+	internal bool calculateLS;
 
-	/// <summary>The scenarios in list_0 use total suspended solids.</summary>
-	internal bool bool_5;
+	/// <summary>The scenarios in checkedScenarios use total suspended solids.</summary>
+	internal bool useTss;
 
 	/// <summary>Exponent n, kept between 0 and 5 by the erosion form.</summary>
-	internal double double_0;
+	internal double exponentN;
 
-	/// <summary>Path of the cover factor source, or smethod_1 for the cover layer itself.</summary>
-	internal string string_14;
+	/// <summary>Path of the cover factor source, or GetCoverLayerLabel for the cover layer itself.</summary>
+	internal string coverFilePath;
 
 	/// <summary>Checked scenarios.</summary>
-	internal List<ResultField> list_0;
+	internal List<ResultField> checkedScenarios;
 
-	/// <summary>Subcatchments whose erosion was turned off, recorded by method_38.</summary>
+	/// <summary>Subcatchments whose erosion was turned off, recorded by RecordDisabledSubcatch.</summary>
 	private List<SubcatchSummary> summaries;
 
 	private ProjectFile project;
 
 	static ErosionLabels()
 	{
-		bool_0 = true;
-		smethod_0();
+		loaded = true;
+		ResetCache();
 	}
 
 	internal ErosionLabels(ProjectFile project)
 	{
 		this.project = project;
-		list_0 = new List<ResultField>();
+		checkedScenarios = new List<ResultField>();
 		summaries = new List<SubcatchSummary>();
-		string_14 = string.Empty;
+		coverFilePath = string.Empty;
 	}
 
-	internal static bool IsLoaded => bool_0;
+	internal static bool IsLoaded => loaded;
 
-	internal bool IsEnabled => bool_1;
+	internal bool IsEnabled => enabled;
 
 	/// <summary>The C field is not used when the cover factor comes from a file.</summary>
-	internal bool ShowBuildup => bool_2;
+	internal bool ShowBuildup => useCoverFile;
 
 	/// <summary>The LS field is calculated.</summary>
-	internal bool ShowWashoff => bool_3;
+	internal bool ShowWashoff => calculateLS;
 
-	internal FieldCatalog.FieldDefinition GetField(int index) => method_0(index);
+	internal FieldCatalog.FieldDefinition GetField(int index) => GetFieldAt(index);
 
 	/// <summary>
 	/// Clears the cached labels and field definitions so they are rebuilt on next use.
 	/// </summary>
-	internal static void smethod_0()
+	internal static void ResetCache()
 	{
 		functionName = null;
 		coverLayerLabel = null;
@@ -97,17 +97,17 @@ internal partial class ErosionLabels
 	}
 
 	/// <summary>The entry of the cover factor list that stands for the cover layer itself.</summary>
-	internal static string smethod_1()
+	internal static string GetCoverLayerLabel()
 	{
 		if (coverLayerLabel == null)
 		{
-			coverLayerLabel = "<" + smethod_2() + " C>";
+			coverLayerLabel = "<" + GetFunctionName() + " C>";
 		}
 		return coverLayerLabel;
 	}
 
 	/// <summary>Name of the erosion function, form and gallery item.</summary>
-	internal static string smethod_2()
+	internal static string GetFunctionName()
 	{
 		if (functionName == null)
 		{
@@ -117,11 +117,11 @@ internal partial class ErosionLabels
 	}
 
 	/// <summary>Heading of the erosion section in the property grid.</summary>
-	internal static string smethod_3()
+	internal static string GetFieldsHeading()
 	{
 		if (fieldsHeading == null)
 		{
-			fieldsHeading = "\t\t\t" + smethod_2();
+			fieldsHeading = "\t\t\t" + GetFunctionName();
 		}
 		return fieldsHeading;
 	}
@@ -142,10 +142,10 @@ internal partial class ErosionLabels
 	/// baseDirectory, or absolute). Returns the new path, or null when there is no reference or
 	/// no copy in that folder.
 	/// </summary>
-	internal static string smethod_5(IniFile ini, string baseDirectory, string folder)
+	internal static string RelocateCoverFile(IniFile ini, string baseDirectory, string folder)
 	{
-		string path = ini.method_5(Section, CoverFileKey, string.Empty);
-		if (string.IsNullOrEmpty(path) || path == smethod_1())
+		string path = ini.ReadSetting(Section, CoverFileKey, string.Empty);
+		if (string.IsNullOrEmpty(path) || path == GetCoverLayerLabel())
 		{
 			return null;
 		}
@@ -154,12 +154,12 @@ internal partial class ErosionLabels
 		{
 			return null;
 		}
-		ini.method_3(Section, CoverFileKey, candidate);
+		ini.WriteSetting(Section, CoverFileKey, candidate);
 		return candidate;
 	}
 
 	/// <summary>Unit system of the open project.</summary>
-	internal FieldCatalog.TUnitSystem method_5()
+	internal FieldCatalog.TUnitSystem GetUnitSystem()
 	{
 		TProject current = AppContext.MainForm?.GetProject();
 		if (current == null)
@@ -169,14 +169,14 @@ internal partial class ErosionLabels
 		return current.UnitSystem;
 	}
 
-	/// <summary>The erosion field at index (see method_11).</summary>
-	internal FieldCatalog.FieldDefinition method_0(int index)
+	/// <summary>The erosion field at index (see GetFields).</summary>
+	internal FieldCatalog.FieldDefinition GetFieldAt(int index)
 	{
-		return method_11()[index];
+		return GetFields()[index];
 	}
 
 	/// <summary>Whether the scenario is checked.</summary>
-	internal bool method_7(string name)
+	internal bool IsScenarioChecked(string name)
 	{
 		return FindScenario(name) >= 0;
 	}
@@ -185,16 +185,16 @@ internal partial class ErosionLabels
 	/// Checks a value of a subcatchment's Erosion field: YES or NO in any case, written back in
 	/// capitals.
 	/// </summary>
-	internal bool method_9(ref string value, string name, out string message)
+	internal bool ValidateErosionValue(ref string value, string name, out string message)
 	{
 		message = null;
-		string text = (value ?? string.Empty).Trim();
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(text, "YES") || AppHelpers.EqualsIgnoreCaseTrimmed(text, "NO"))
+		string answer = (value ?? string.Empty).Trim();
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(answer, "YES") || AppHelpers.EqualsIgnoreCaseTrimmed(answer, "NO"))
 		{
-			value = text.ToUpperInvariant();
+			value = answer.ToUpperInvariant();
 			return true;
 		}
-		message = name + ": " + smethod_2() + " = " + value + " (YES/NO)";
+		message = name + ": " + GetFunctionName() + " = " + value + " (YES/NO)";
 		return false;
 	}
 
@@ -202,13 +202,13 @@ internal partial class ErosionLabels
 	/// Erosion (YES/NO), soil erodibility K, cover C, support practice P and slope length LS,
 	/// shared by all callers.
 	/// </summary>
-	internal List<FieldCatalog.FieldDefinition> method_11()
+	internal List<FieldCatalog.FieldDefinition> GetFields()
 	{
 		if (fields == null)
 		{
 			FieldCatalog.FieldDefinition[] definitions = new FieldCatalog.FieldDefinition[]
 			{
-				new FieldCatalog.FieldDefinition(smethod_2(), "Erosion", FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String),
+				new FieldCatalog.FieldDefinition(GetFunctionName(), "Erosion", FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String),
 				new FieldCatalog.FieldDefinition("K", "ErosionK", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
 				new FieldCatalog.FieldDefinition("C", "ErosionC", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
 				new FieldCatalog.FieldDefinition("P", "ErosionP", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
@@ -221,62 +221,62 @@ internal partial class ErosionLabels
 	}
 
 	/// <summary>Writes the settings to the project's settings file.</summary>
-	internal void method_12(ProjectFile projectFile)
+	internal void SaveSettings(ProjectFile projectFile)
 	{
 		IniFile ini = new IniFile(projectFile.IniFilePath);
-		ini.method_2(Section);
-		ini.method_3(Section, "Enabled", bool_1.ToString());
-		ini.method_3(Section, "Use C File", bool_2.ToString());
-		ini.method_3(Section, "Calculate LS", bool_3.ToString());
-		ini.method_3(Section, "Use TSS", bool_5.ToString());
-		ini.method_3(Section, "n", double_0.ToString(System.Globalization.CultureInfo.InvariantCulture));
-		method_13(ini, string_14);
-		for (int i = 0; i < list_0.Count; i++)
+		ini.DeleteSection(Section);
+		ini.WriteSetting(Section, "Enabled", enabled.ToString());
+		ini.WriteSetting(Section, "Use C File", useCoverFile.ToString());
+		ini.WriteSetting(Section, "Calculate LS", calculateLS.ToString());
+		ini.WriteSetting(Section, "Use TSS", useTss.ToString());
+		ini.WriteSetting(Section, "n", exponentN.ToString(System.Globalization.CultureInfo.InvariantCulture));
+		WriteCoverFile(ini, coverFilePath);
+		for (int i = 0; i < checkedScenarios.Count; i++)
 		{
-			ini.method_3(Section, ScenarioKey + i.ToString(), list_0[i].Name());
+			ini.WriteSetting(Section, ScenarioKey + i.ToString(), checkedScenarios[i].Name());
 		}
 	}
 
 	/// <summary>Writes the cover file reference.</summary>
-	internal void method_13(IniFile ini, string path)
+	internal void WriteCoverFile(IniFile ini, string path)
 	{
-		ini.method_3(Section, CoverFileKey, path ?? string.Empty);
+		ini.WriteSetting(Section, CoverFileKey, path ?? string.Empty);
 	}
 
 	/// <summary>Reads the settings from the project's settings file.</summary>
-	internal void method_14(ProjectFile projectFile)
+	internal void LoadSettings(ProjectFile projectFile)
 	{
 		project = projectFile;
 		IniFile ini = new IniFile(projectFile.IniFilePath);
-		bool_1 = AppHelpers.ToBoolOrFalse(ini.method_5(Section, "Enabled", "false"));
-		bool_2 = AppHelpers.ToBoolOrFalse(ini.method_5(Section, "Use C File", "false"));
-		bool_3 = AppHelpers.ToBoolOrFalse(ini.method_5(Section, "Calculate LS", "false"));
-		bool_5 = AppHelpers.ToBoolOrFalse(ini.method_5(Section, "Use TSS", "false"));
-		double.TryParse(ini.method_5(Section, "n", "0"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double_0);
-		string_14 = ini.method_5(Section, CoverFileKey, string.Empty);
-		list_0.Clear();
+		enabled = AppHelpers.ToBoolOrFalse(ini.ReadSetting(Section, "Enabled", "false"));
+		useCoverFile = AppHelpers.ToBoolOrFalse(ini.ReadSetting(Section, "Use C File", "false"));
+		calculateLS = AppHelpers.ToBoolOrFalse(ini.ReadSetting(Section, "Calculate LS", "false"));
+		useTss = AppHelpers.ToBoolOrFalse(ini.ReadSetting(Section, "Use TSS", "false"));
+		double.TryParse(ini.ReadSetting(Section, "n", "0"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out exponentN);
+		coverFilePath = ini.ReadSetting(Section, CoverFileKey, string.Empty);
+		checkedScenarios.Clear();
 		for (int i = 0; ; i++)
 		{
-			string name = ini.method_5(Section, ScenarioKey + i.ToString(), null);
+			string name = ini.ReadSetting(Section, ScenarioKey + i.ToString(), null);
 			if (name == null)
 			{
 				break;
 			}
-			list_0.Add(new ResultField(name));
+			checkedScenarios.Add(new ResultField(name));
 		}
 	}
 
 	/// <summary>Reads the scenario values of the recorded subcatchments from the map layer.</summary>
-	internal void method_15()
+	internal void LoadSummaryValues()
 	{
 		for (int i = 0; i < summaries.Count; i++)
 		{
-			summaries[i].LoadValues(list_0);
+			summaries[i].LoadValues(checkedScenarios);
 		}
 	}
 
 	/// <summary>Records a subcatchment whose erosion was turned off.</summary>
-	internal void method_38(SubcatchSummary summary)
+	internal void RecordDisabledSubcatch(SubcatchSummary summary)
 	{
 		summaries.Add(summary);
 	}
@@ -285,7 +285,7 @@ internal partial class ErosionLabels
 	/// Drops the recorded subcatchments: all of them when erosion is turned off, only their values
 	/// when the scenarios are turned off.
 	/// </summary>
-	internal void method_39(bool all)
+	internal void ClearSummaries(bool all)
 	{
 		if (all)
 		{
@@ -299,30 +299,30 @@ internal partial class ErosionLabels
 	}
 
 	/// <summary>Removes a scenario.</summary>
-	internal void method_41(string name)
+	internal void RemoveScenario(string name)
 	{
 		int index = FindScenario(name);
 		if (index >= 0)
 		{
-			list_0.RemoveAt(index);
+			checkedScenarios.RemoveAt(index);
 		}
 	}
 
 	/// <summary>Renames a scenario.</summary>
-	internal void method_42(string oldName, string newName)
+	internal void RenameScenario(string oldName, string newName)
 	{
 		int index = FindScenario(oldName);
 		if (index >= 0)
 		{
-			list_0[index].Name(newName);
+			checkedScenarios[index].Name(newName);
 		}
 	}
 
 	private int FindScenario(string name)
 	{
-		for (int i = 0; i < list_0.Count; i++)
+		for (int i = 0; i < checkedScenarios.Count; i++)
 		{
-			if (string.Equals(list_0[i].Name(), name, StringComparison.OrdinalIgnoreCase))
+			if (string.Equals(checkedScenarios[i].Name(), name, StringComparison.OrdinalIgnoreCase))
 			{
 				return i;
 			}

@@ -2244,7 +2244,7 @@ public partial class EventsManager : UserControl
 
 	internal void SavePlottingPosition(IniFile iniFile)
 	{
-		iniFile.method_3("Graph", "Plotting Position", formMain.ModelBridge.tplottingPositions_0.ToString());
+		iniFile.WriteSetting("Graph", "Plotting Position", formMain.ModelBridge.tplottingPositions_0.ToString());
 	}
 
 	/// <summary>

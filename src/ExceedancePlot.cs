@@ -1262,7 +1262,7 @@ public partial class ExceedancePlot : UserControl
 		string filter = $"{Localizer2.GetLocalizedString("9937")} (*.pdf)|*.pdf";
 		// The PDF is written only if the editor was confirmed, a path was chosen and overwriting
 		// was allowed. The header is rebuilt for the PDF instead of using the edited text.
-		if (FileDialogs.smethod_7(title, null, filter, null, title + ".pdf", AppContext.MainForm, out var path) && AppHelpers.ConfirmFileOverwrite(path))
+		if (FileDialogs.ShowSaveFileDialog(title, null, filter, null, title + ".pdf", AppContext.MainForm, out var path) && AppHelpers.ConfirmFileOverwrite(path))
 		{
 			new PdfSummaryReport(BuildHydromodificationHeader().ToString(), seriesGroups).ExportSummary(path);
 		}

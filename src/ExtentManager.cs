@@ -211,12 +211,12 @@ public class ExtentManager : MyPopup
 		barExtent.Location = new Point(ClientSize.Width - 6 - barExtent.Width, barExtent.Location.Y);
 		Resize += ExtentManager_Resize;
 		barExtent.Location = new Point(lstSavedExtents.Bounds.Right - barExtent.Width + 2, TitleBarBottom + 2);
-		int num = barExtent.Bounds.Bottom - lblLayers.Height;
-		lblLayers.Location = new Point(lblLayers.Location.X, num);
-		lblExtents.Location = new Point(lblExtents.Location.X, num);
-		num = num + lblExtents.Height + 3;
-		lstLayers.Location = new Point(lstLayers.Location.X, num);
-		lstSavedExtents.Location = new Point(lstSavedExtents.Location.X, num);
+		int top = barExtent.Bounds.Bottom - lblLayers.Height;
+		lblLayers.Location = new Point(lblLayers.Location.X, top);
+		lblExtents.Location = new Point(lblExtents.Location.X, top);
+		top = top + lblExtents.Height + 3;
+		lstLayers.Location = new Point(lstLayers.Location.X, top);
+		lstSavedExtents.Location = new Point(lstSavedExtents.Location.X, top);
 		lstLayers.ShowFocusRect = false;
 		lstLayers.FillInfo.FillStyle = FillStyle.Solid;
 		lstLayers.FillInfo.Color = mainForm.color_3;
@@ -337,25 +337,25 @@ public class ExtentManager : MyPopup
 
 	private void SetLayerItemLabel(ExtentThumbnail thumbnail, GalleryLabelElement element)
 	{
-		string text = thumbnail.ThumbName;
+		string label = thumbnail.ThumbName;
 		Graphics graphics = Graphics.FromHwnd(Handle);
 		Font font = lstLayers.Font;
 		int maxWidth = lstLayers.Width - 18;
-		if (graphics.MeasureString(text, font).Width > maxWidth)
+		if (graphics.MeasureString(label, font).Width > maxWidth)
 		{
 			// Names wider than the list, less 18 pixels, are shortened to fit.
-			text = Backstage.smethod_4(text, maxWidth, graphics, font);
+			label = Backstage.smethod_4(label, maxWidth, graphics, font);
 		}
 		// The tag is set before the null check, so a null thumbnail leaves a null tag and the item
 		// is shown in gray; a null tag is what makes the layer handlers deselect the item.
 		element.Tag = thumbnail;
 		if (thumbnail == null)
 		{
-			element.Text = text;
+			element.Text = label;
 			element.TextColor = Color.Gray;
 			return;
 		}
-		element.Text = text;
+		element.Text = label;
 		element.TextColor = Color.Black;
 		TGIS_Extent tGIS_Extent = thumbnail.GetExtentForCs(formMain.tgis_ViewerWnd_0.CS);
 		element.TooltipText = string.Format(Localizer2.GetLocalizedString("7789"), thumbnail.ThumbName, tGIS_Extent.XMin, tGIS_Extent.XMax, tGIS_Extent.YMin, tGIS_Extent.YMax);
@@ -383,15 +383,15 @@ public class ExtentManager : MyPopup
 	{
 		try
 		{
-			int num = ClientRectangle.Size.Height - LayoutHelpers.ButtonMargin - btnClose.Height;
-			btnClose.Location = new Point(btnClose.Location.X, num);
-			btnApply.Location = new Point(btnClose.Location.X - LayoutHelpers.ControlGap - btnApply.Width, num);
-			lstSavedExtents.Height = num - LayoutHelpers.ControlGap - lstSavedExtents.Location.Y;
+			int buttonTop = ClientRectangle.Size.Height - LayoutHelpers.ButtonMargin - btnClose.Height;
+			btnClose.Location = new Point(btnClose.Location.X, buttonTop);
+			btnApply.Location = new Point(btnClose.Location.X - LayoutHelpers.ControlGap - btnApply.Width, buttonTop);
+			lstSavedExtents.Height = buttonTop - LayoutHelpers.ControlGap - lstSavedExtents.Location.Y;
 			lstLayers.Height = lstSavedExtents.Height;
 			// When the layer rows overflow the list, item width leaves room for the scrollbar, 22
 			// pixels instead of 4.
-			num = lstLayers.Items.Count * layerRowHeight + 2;
-			if (num < lstLayers.Height)
+			buttonTop = lstLayers.Items.Count * layerRowHeight + 2;
+			if (buttonTop < lstLayers.Height)
 			{
 				lstLayers.ItemSize = new Nevron.GraphicsCore.NSize(lstLayers.Width - 4, layerRowHeight);
 			}
@@ -667,11 +667,11 @@ public class ExtentManager : MyPopup
 	{
 		string prefix = Localizer2.GetLocalizedString("84");
 		int number = 1;
-		string text = prefix + " " + number;
+		string candidate = prefix + " " + number;
 		while (true)
 		{
 			int i;
-			for (i = 0; i < extents.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(extents[i].ThumbName, text); i++)
+			for (i = 0; i < extents.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(extents[i].ThumbName, candidate); i++)
 			{
 			}
 			if (i >= extents.Count)
@@ -679,9 +679,9 @@ public class ExtentManager : MyPopup
 				break;
 			}
 			number++;
-			text = prefix + " " + number;
+			candidate = prefix + " " + number;
 		}
-		return text;
+		return candidate;
 	}
 
 	private void AddCurrentExtent()
@@ -699,21 +699,21 @@ public class ExtentManager : MyPopup
 				return;
 			}
 			formInput.Dispose();
-			string text = formInput.string_0;
+			string name = formInput.string_0;
 			for (int i = 0; i < ReservedNames().Length; i++)
 			{
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(text, ReservedNames()[i]))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(name, ReservedNames()[i]))
 				{
-					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("7788"), text), MessageBoxIcon.Hand);
+					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("7788"), name), MessageBoxIcon.Hand);
 					// A reserved name reopens the prompt by recursion, so each rejected entry adds
 					// one more nested dialog until the user enters a valid name or cancels.
 					AddCurrentExtent();
 					return;
 				}
 			}
-			if (AppHelpers.HasInvalidFileNameChars(text))
+			if (AppHelpers.HasInvalidFileNameChars(name))
 			{
-				FormMessage.ShowTextWithIcon(string.Format(KeyStore.ThirdKey, text), MessageBoxIcon.Hand);
+				FormMessage.ShowTextWithIcon(string.Format(KeyStore.ThirdKey, name), MessageBoxIcon.Hand);
 				return;
 			}
 			int epsg = ((formMain.tgis_ViewerWnd_0.CS != null) ? formMain.tgis_ViewerWnd_0.CS.EPSG : 0);
@@ -727,7 +727,7 @@ public class ExtentManager : MyPopup
 			}
 			ExtentThumbnailCache cache = new ExtentThumbnailCache();
 			ExtentThumbnail thumbnail = new ExtentThumbnail(extent, epsg, cache);
-			thumbnail.ThumbName = text;
+			thumbnail.ThumbName = name;
 			thumbnail.image = RenderThumbnail(thumbnail);
 			// The cache is loaded before adding so that saving does not drop views already on
 			// disk.
@@ -779,12 +779,12 @@ public class ExtentManager : MyPopup
 		{
 			if (extents.Count > 0)
 			{
-				string text = null;
+				string selectedName = null;
 				// The selected name is kept to reselect that item after the rebuild; with
 				// duplicate names, the first match is chosen.
 				if (lstSavedExtents.SelectedItems != null && lstSavedExtents.SelectedItems.Length == 1)
 				{
-					text = lstSavedExtents.SelectedItems[0].Label.Text;
+					selectedName = lstSavedExtents.SelectedItems[0].Label.Text;
 				}
 				// The scroll position is kept so the rebuild does not jump to the top.
 				int height = lstSavedExtents.ScrollAmount.Height;
@@ -799,12 +799,12 @@ public class ExtentManager : MyPopup
 				lstSavedExtents.ResumeLayout();
 				lstSavedExtents.Refresh();
 				lstSavedExtents.Focus();
-				if (!string.IsNullOrEmpty(text))
+				if (!string.IsNullOrEmpty(selectedName))
 				{
 					int index = -1;
 					for (int num = 0; num < lstSavedExtents.Items.Count; num++)
 					{
-						if (lstSavedExtents.Items[num].Label.Text == text)
+						if (lstSavedExtents.Items[num].Label.Text == selectedName)
 						{
 							index = num;
 							break;
@@ -823,13 +823,13 @@ public class ExtentManager : MyPopup
 					cancelRequested = true;
 					thumbnailWorker.CancelAsync();
 				}
-				int num2 = 0;
+				int waits = 0;
 				while (thumbnailWorker.IsBusy)
 				{
 					Thread.Sleep(100);
 					Application.DoEvents();
-					num2++;
-					if (num2 >= 20)
+					waits++;
+					if (waits >= 20)
 					{
 						break;
 					}
@@ -1001,12 +1001,12 @@ public class ExtentManager : MyPopup
 			}
 			NGalleryItem nGalleryItem = lstSavedExtents.SelectedItems[0];
 			ExtentThumbnail savedLayer = (ExtentThumbnail)nGalleryItem.Label.Tag;
-			string text = nGalleryItem.Label.Text;
+			string oldName = nGalleryItem.Label.Text;
 			// A blank name, a cancel, a duplicate or invalid characters leave the item unchanged;
 			// a name that differs only in case or spaces is accepted but not applied.
-			if (PromptForExtentName(out var newName, text, Localizer2.GetLocalizedString("7790"), Localizer2.GetLocalizedString("2072")))
+			if (PromptForExtentName(out var newName, oldName, Localizer2.GetLocalizedString("7790"), Localizer2.GetLocalizedString("2072")))
 			{
-				if (!AppHelpers.EqualsIgnoreCaseTrimmed(newName, text))
+				if (!AppHelpers.EqualsIgnoreCaseTrimmed(newName, oldName))
 				{
 					nGalleryItem.Label.Text = newName;
 					lstSavedExtents.Update();
@@ -1047,16 +1047,16 @@ public class ExtentManager : MyPopup
 		{
 			return true;
 		}
-		bool flag = false;
+		bool exists = false;
 		for (int i = 0; i < extents.Count; i++)
 		{
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(extents[i].ThumbName, newName))
 			{
-				flag = true;
+				exists = true;
 				break;
 			}
 		}
-		if (flag)
+		if (exists)
 		{
 			FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("7791"), newName), caption, MessageBoxIcon.Hand);
 			return false;
@@ -1089,10 +1089,10 @@ public class ExtentManager : MyPopup
 			}
 			// After a delete the item at the same index is selected, or the new last item when the
 			// deleted one was last.
-			int num = ((index >= lstSavedExtents.Items.Count) ? (lstSavedExtents.Items.Count - 1) : index);
-			if (num >= 0)
+			int selectIndex = ((index >= lstSavedExtents.Items.Count) ? (lstSavedExtents.Items.Count - 1) : index);
+			if (selectIndex >= 0)
 			{
-				lstSavedExtents.Items[num].Selected = true;
+				lstSavedExtents.Items[selectIndex].Selected = true;
 			}
 			// The gallery index is tried first; if the list and gallery are out of step, the
 			// thumbnail is searched by reference.

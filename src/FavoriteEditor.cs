@@ -94,11 +94,11 @@ public class FavoriteEditor : MyPopup
 		// otherwise the list and its label are hidden and the buttons move up below the checkbox.
 		if (host.GetMode() == ButtonStyle.profile && favoriteList.Count == 1)
 		{
-			string[] array = ((TProfileFavorite)(object)favoriteList[0]).GetLinks();
-			if (array != null)
+			string[] links = ((TProfileFavorite)(object)favoriteList[0]).GetLinks();
+			if (links != null)
 			{
 				ThemedListBox listBox = lstLinks;
-				object[] items = array;
+				object[] items = links;
 				listBox.AddItems(items);
 			}
 			top = lstLinks.Bounds.Bottom;
@@ -193,15 +193,15 @@ public class FavoriteEditor : MyPopup
 
 	private void FillLists()
 	{
-		int num = 0;
-		List<string> list = new List<string>();
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-		for (num = 0; num < viewHost.GetPanel().class232_0.method_2(); num++)
+		int index = 0;
+		List<string> names = new List<string>();
+		Dictionary<string, int> groupFirstIndex = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		for (index = 0; index < viewHost.GetPanel().class232_0.method_2(); index++)
 		{
-			BaseFavorite fav = viewHost.GetPanel().class232_0.method_10(num).object_0 as BaseFavorite;
+			BaseFavorite fav = viewHost.GetPanel().class232_0.method_10(index).object_0 as BaseFavorite;
 			if (fav != null)
 			{
-				list.Add(fav.Name);
+				names.Add(fav.Name);
 				if (fav != null)
 				{
 					List<string> groups = fav.Group.Groups;
@@ -209,26 +209,26 @@ public class FavoriteEditor : MyPopup
 					{
 						// The value stored per group is the panel index where it was first seen;
 						// only the keys are used afterwards.
-						if (groups[i] != FormMain.HelpCaption() && !dictionary.ContainsKey(groups[i]))
+						if (groups[i] != FormMain.HelpCaption() && !groupFirstIndex.ContainsKey(groups[i]))
 						{
-							dictionary.Add(groups[i], num);
+							groupFirstIndex.Add(groups[i], index);
 						}
 					}
 				}
 			}
 		}
-		NListBoxItem[] array = new NListBoxItem[list.Count];
-		num = 0;
-		while (num < array.Length)
+		NListBoxItem[] items = new NListBoxItem[names.Count];
+		index = 0;
+		while (index < items.Length)
 		{
-			array[num] = new NListBoxItem(list[num]);
-			num++;
+			items[index] = new NListBoxItem(names[index]);
+			index++;
 		}
 		ComboBoxWithDefaultText nameCombo = cboName;
-		nameCombo.Items.AddRange(array);
-		if (dictionary.Count > 0)
+		nameCombo.Items.AddRange(items);
+		if (groupFirstIndex.Count > 0)
 		{
-			foreach (string key in dictionary.Keys)
+			foreach (string key in groupFirstIndex.Keys)
 			{
 				cboGroup.Items.Add(key);
 			}
@@ -237,15 +237,15 @@ public class FavoriteEditor : MyPopup
 				// With several favorites, a group is preselected only when all of them share the
 				// same GroupString; any difference sets it to null, so the group box stays blank.
 				string empty = favorites[0].Group.GroupString;
-				num = 1;
-				while (num < favorites.Count)
+				index = 1;
+				while (index < favorites.Count)
 				{
-					if (favorites[num].Group.GroupString != empty)
+					if (favorites[index].Group.GroupString != empty)
 					{
 						empty = null;
 						break;
 					}
-					num++;
+					index++;
 				}
 				if (empty != FormMain.HelpCaption())
 				{
@@ -262,18 +262,18 @@ public class FavoriteEditor : MyPopup
 			return;
 		}
 		bool isShared = favorites[0].IsShared;
-		num = 1;
-		while (num < favorites.Count)
+		index = 1;
+		while (index < favorites.Count)
 		{
-			if (favorites[num].IsShared != isShared)
+			if (favorites[index].IsShared != isShared)
 			{
 				break;
 			}
-			num++;
+			index++;
 		}
 		// The loop stops early only when some favorite's shared flag differs from the first one,
 		// and the checkbox then shows the mixed state.
-		if (num < favorites.Count)
+		if (index < favorites.Count)
 		{
 			chkShare.CheckState = CheckState.Indeterminate;
 		}
@@ -293,22 +293,22 @@ public class FavoriteEditor : MyPopup
 		List<BaseFavorite> list = new List<BaseFavorite>();
 		try
 		{
-			string text = cboGroup.Text;
-			if (!string.IsNullOrEmpty(text))
+			string groupName = cboGroup.Text;
+			if (!string.IsNullOrEmpty(groupName))
 			{
-				text = text.Trim();
+				groupName = groupName.Trim();
 				// The group name that matches the reserved caption is refused, whatever its case
 				// or surrounding spaces, and the same caption is never offered in the group list.
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(text, FormMain.HelpCaption()))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(groupName, FormMain.HelpCaption()))
 				{
-					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("7801"), text), MessageBoxIcon.Hand);
+					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("7801"), groupName), MessageBoxIcon.Hand);
 					cboGroup.Focus();
 					return;
 				}
 				// Tabs in a group name become spaces before it is stored.
-				if (text.IndexOf('\t') >= 0)
+				if (groupName.IndexOf('\t') >= 0)
 				{
-					text = text.Replace('\t', ' ');
+					groupName = groupName.Replace('\t', ' ');
 				}
 			}
 			string name = cboName.Text.Trim();
@@ -327,7 +327,7 @@ public class FavoriteEditor : MyPopup
 					baseFavorite.IsShared = chkShare.Checked;
 					list.Add(baseFavorite);
 				}
-				baseFavorite.Group.SetGroupsFromText(text);
+				baseFavorite.Group.SetGroupsFromText(groupName);
 				if (isNew)
 				{
 					baseFavorite.CreateBy = BaseFavorite.Licensee;
@@ -344,7 +344,7 @@ public class FavoriteEditor : MyPopup
 			{
 				for (int i = 0; i < favorites.Count; i++)
 				{
-					favorites[i].Group.SetGroupsFromText(text);
+					favorites[i].Group.SetGroupsFromText(groupName);
 					if (chkShare.CheckState != CheckState.Indeterminate && favorites[i].IsShared != chkShare.Checked)
 					{
 						favorites[i].IsShared = chkShare.Checked;
@@ -355,7 +355,7 @@ public class FavoriteEditor : MyPopup
 			// In multi-select mode the name box is disabled, so the trimmed text here is whatever
 			// it holds, not a validated name.
 			viewHost.GetStore().Rename(name);
-			viewHost.GetStore().Delete(text);
+			viewHost.GetStore().Delete(groupName);
 			viewHost.Close();
 			formMain.RefreshStatusSafe(false);
 			ClosePopup();

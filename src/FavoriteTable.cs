@@ -189,18 +189,18 @@ public class FavoriteTable : PCSWMM.BaseFavorite
                     // only creates a view from a code 1 line and drops other codes for unknown
                     // names.
                     string entry = table.Name + "=1," + table.IsQuery.ToString() + "," + table.TableKind.ToString() + "," + table.QueryText;
-                    iniFile.method_3("Saved Tables", "Location" + keyIndex.ToString(), entry);
+                    iniFile.WriteSetting("Saved Tables", "Location" + keyIndex.ToString(), entry);
                     keyIndex++;
                     if (!string.IsNullOrEmpty(table.FilterText))
                     {
                         entry = table.Name + "=2," + table.FilterText;
-                        iniFile.method_3("Saved Tables", "Location" + keyIndex.ToString(), entry);
+                        iniFile.WriteSetting("Saved Tables", "Location" + keyIndex.ToString(), entry);
                         keyIndex++;
                     }
                     if (!string.IsNullOrEmpty(table.SortText))
                     {
                         entry = table.Name + "=3," + table.SortText;
-                        iniFile.method_3("Saved Tables", "Location" + keyIndex.ToString(), entry);
+                        iniFile.WriteSetting("Saved Tables", "Location" + keyIndex.ToString(), entry);
                         keyIndex++;
                     }
                     // Only modes 0 to 4 are written; mode 5 and -1 are not saved.
@@ -208,13 +208,13 @@ public class FavoriteTable : PCSWMM.BaseFavorite
                     {
                         // Example: mode 2 with value 37 is written as "Name=4,2-37".
                         entry = table.Name + "=4," + table.LayoutMode.ToString() + "-" + table.LayoutValue.ToString();
-                        iniFile.method_3("Saved Tables", "Location" + keyIndex.ToString(), entry);
+                        iniFile.WriteSetting("Saved Tables", "Location" + keyIndex.ToString(), entry);
                         keyIndex++;
                     }
                     string text2 = table.ToRecord();
                     if (text2 != null)
                     {
-                        iniFile.method_3("Saved Tables", "Location" + keyIndex.ToString(), table.Name + "=5," + text2);
+                        iniFile.WriteSetting("Saved Tables", "Location" + keyIndex.ToString(), table.Name + "=5," + text2);
                         keyIndex++;
                     }
                     text2 = null;
@@ -235,7 +235,7 @@ public class FavoriteTable : PCSWMM.BaseFavorite
                         if (namesInLine >= 10)
                         {
                             text2 = table.Name + "=6," + text2;
-                            iniFile.method_3("Saved Tables", "Location" + keyIndex.ToString(), text2);
+                            iniFile.WriteSetting("Saved Tables", "Location" + keyIndex.ToString(), text2);
                             keyIndex++;
                             text2 = null;
                             namesInLine = 0;
@@ -244,7 +244,7 @@ public class FavoriteTable : PCSWMM.BaseFavorite
                     if (text2 != null)
                     {
                         text2 = table.Name + "=6," + text2;
-                        iniFile.method_3("Saved Tables", "Location" + keyIndex.ToString(), text2);
+                        iniFile.WriteSetting("Saved Tables", "Location" + keyIndex.ToString(), text2);
                         keyIndex++;
                     }
                 }
@@ -261,7 +261,7 @@ public class FavoriteTable : PCSWMM.BaseFavorite
     /// </summary>
     public static void LoadAll(IniFile iniFile, Dictionary<string, FavoriteTable> tables, bool isShared)
     {
-        List<string> lines = ((iniFile != null) ? iniFile.method_0("Saved Tables", 327670L) : null);
+        List<string> lines = ((iniFile != null) ? iniFile.ReadSectionLines("Saved Tables", 327670L) : null);
         FavoriteTable.ParseEntries(lines, tables, isShared);
     }
 

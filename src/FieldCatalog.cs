@@ -392,7 +392,7 @@ public static partial class FieldCatalog
 		return " (kg/ha)";
 	}
 
-	/// <summary>Units of the LID drain fields, US and SI.</summary>
+	/// <summary>Units of the pollutant load fields, US and SI.</summary>
 	public static string GetLidDrainUnitsUS()
 	{
 		return " (%)";

@@ -42,7 +42,7 @@ internal struct FieldSpec
 
     internal float Aggregate(List<float> values, StringBuilder errors)
     {
-      float num = 0.0f;
+      float result = 0.0f;
       // Null or empty input skips aggregation and returns 0 with no error appended, so callers
       // cannot tell an empty list from a true zero.
       if (values != null && values.Count != 0)
@@ -52,26 +52,26 @@ internal struct FieldSpec
         switch (this.AggregateKind)
         {
           case 0:
-            num = FormAreaWeighting.GetSum(values);
+            result = FormAreaWeighting.GetSum(values);
             break;
           case 1:
-            num = FormAreaWeighting.GetMaximum(values);
+            result = FormAreaWeighting.GetMaximum(values);
             break;
           case 2:
-            num = FormAreaWeighting.GetMinimum(values);
+            result = FormAreaWeighting.GetMinimum(values);
             break;
           case 3:
-            num = FormAreaWeighting.GetMostFrequent(values);
+            result = FormAreaWeighting.GetMostFrequent(values);
             break;
           case 4:
-            num = FormAreaWeighting.GetMean(values);
+            result = FormAreaWeighting.GetMean(values);
             break;
           default:
             errors.Append(Localizer2.GetLocalizedString("6462") + this.AggregateKind.ToString());
             break;
         }
-        return num;
+        return result;
       }
-      return num;
+      return result;
     }
   }

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 /// <summary>
 /// The open, save and folder dialogs of the program. A chosen path is written into the given text
-/// box (when there is one) and kept: smethod_0 returns the last path, OpenFileDialogResults all
+/// box (when there is one) and kept: GetLastPath returns the last path, OpenFileDialogResults all
 /// the files of the last multi-selection.
 /// </summary>
 internal static class FileDialogs
@@ -13,7 +13,7 @@ internal static class FileDialogs
 	private static string[] lastPaths = new string[0];
 
 	/// <summary>The path chosen in the last dialog that was accepted.</summary>
-	internal static string smethod_0()
+	internal static string GetLastPath()
 	{
 		return lastPath;
 	}
@@ -25,13 +25,13 @@ internal static class FileDialogs
 	}
 
 	/// <summary>Chooses a folder, starting at selectedPath (or the text box's folder).</summary>
-	internal static bool smethod_4(string selectedPath, Control textBox, IWin32Window owner, string description)
+	internal static bool BrowseForFolder(string selectedPath, Control textBox, IWin32Window owner, string description)
 	{
 		return BrowseFolder(description, textBox, selectedPath, owner);
 	}
 
 	/// <summary>Chooses a folder, with the description shown above the folder tree.</summary>
-	internal static bool smethod_5(string description, Control textBox, string selectedPath, IWin32Window owner, string rootPath)
+	internal static bool BrowseForFolderFrom(string description, Control textBox, string selectedPath, IWin32Window owner, string rootPath)
 	{
 		if (string.IsNullOrEmpty(selectedPath))
 		{
@@ -41,7 +41,7 @@ internal static class FileDialogs
 	}
 
 	/// <summary>Chooses a file to open (several when multiSelect).</summary>
-	internal static bool smethod_6(string title, Control textBox, string filter, string initialDirectory, IWin32Window owner, out string fileName, bool multiSelect)
+	internal static bool ShowOpenFileDialog(string title, Control textBox, string filter, string initialDirectory, IWin32Window owner, out string fileName, bool multiSelect)
 	{
 		fileName = null;
 		using (System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog())
@@ -63,11 +63,11 @@ internal static class FileDialogs
 
 	internal static bool OpenFileDialog(string title, Control textBox, string filter, string initialDirectory, IWin32Window owner, out string fileName, bool multiSelect)
 	{
-		return smethod_6(title, textBox, filter, initialDirectory, owner, out fileName, multiSelect);
+		return ShowOpenFileDialog(title, textBox, filter, initialDirectory, owner, out fileName, multiSelect);
 	}
 
 	/// <summary>Chooses a file to save to; the dialog asks before overwriting.</summary>
-	internal static bool smethod_7(string title, Control textBox, string filter, string initialDirectory, string defaultFileName, IWin32Window owner, out string fileName)
+	internal static bool ShowSaveFileDialog(string title, Control textBox, string filter, string initialDirectory, string defaultFileName, IWin32Window owner, out string fileName)
 	{
 		fileName = null;
 		using (System.Windows.Forms.SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog())
@@ -88,12 +88,12 @@ internal static class FileDialogs
 
 	internal static bool GetSaveFileName(string title, Control textBox, string filter, string initialDirectory, string defaultFileName, IWin32Window owner, out string fileName)
 	{
-		return smethod_7(title, textBox, filter, initialDirectory, defaultFileName, owner, out fileName);
+		return ShowSaveFileDialog(title, textBox, filter, initialDirectory, defaultFileName, owner, out fileName);
 	}
 
 	internal static bool SaveFileDialog(string title, Control textBox, string filter, string initialDirectory, string defaultFileName, IWin32Window owner, out string fileName)
 	{
-		return smethod_7(title, textBox, filter, initialDirectory, defaultFileName, owner, out fileName);
+		return ShowSaveFileDialog(title, textBox, filter, initialDirectory, defaultFileName, owner, out fileName);
 	}
 
 	/// <summary>

@@ -43,10 +43,10 @@ internal class FileReferenceCheck : ShapeLayerOperation
 	internal override void UpdateShape(TatukGIS.NDK.TGIS_Shape shape)
 	{
 		base.UpdateShape(shape);
-		string text = ((shape != null) ? ShapeExtensions.GetName(shape) : null);
+		string name = ((shape != null) ? ShapeExtensions.GetName(shape) : null);
 		// The subcatchment reloads its infiltration from the updated shape, so the model stays in
 		// step with the layer.
-		AppContext.MainForm.GetProject().FindSubcatch(text).LoadInfiltration(shape);
+		AppContext.MainForm.GetProject().FindSubcatch(name).LoadInfiltration(shape);
 	}
 
 	internal override void WriteReport()

@@ -619,7 +619,7 @@ internal class FlowLineBuilder2
 
     private bool IsParallelLink(string linkName)
     {
-        TLink link = formMain.GetProject().vmethod_12(linkName);
+        TLink link = formMain.GetProject().FindLinkInAnyList(linkName);
         return link != null && link.CountParallelLinks(formMain.GetProject()) > 1;
     }
 

@@ -26,7 +26,7 @@ internal class FlowPathBuilder
     /// </summary>
     internal List<string> Build()
     {
-        this.project.vmethod_40();
+        this.project.ConnectNetwork();
         this.Initialize();
         this.CollectStartNodes();
         this.Traverse();
@@ -106,7 +106,7 @@ internal class FlowPathBuilder
         link.Marked = true;
         // Node1 is the upstream end. A link whose upstream node cannot be resolved is dropped
         // after being marked.
-        TBaseNode tBaseNode = this.project.vmethod_10(link.Node1);
+        TBaseNode tBaseNode = this.project.FindNodeInAnyList(link.Node1);
         if (tBaseNode == null)
         {
             return;
@@ -284,7 +284,7 @@ internal class FlowPathBuilder
             {
                 if (!ShapeExtensions.IsAny2DTag(tLink))
                 {
-                    TBaseNode tBaseNode = this.project.vmethod_10(tLink.Node2);
+                    TBaseNode tBaseNode = this.project.FindNodeInAnyList(tLink.Node2);
                     if (tBaseNode != null && tBaseNode.HasNoOpenLinks(false))
                     {
                         this.AddStartNode(tBaseNode);

@@ -312,7 +312,7 @@ public class FormAddCustom : HelpAwareForm
             }
 
             // Fields from this list are also hidden for subcatchments.
-            List<FieldCatalog.FieldDefinition> utilities = formMain.method_12().method_11();
+            List<FieldCatalog.FieldDefinition> utilities = formMain.method_12().GetFields();
 
             for (int i = 0; i < utilities.Count; i++)
             {

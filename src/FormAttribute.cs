@@ -383,16 +383,16 @@ public class FormAttribute : HelpAwareForm
 	/// </summary>
 	private void InitGroupBar()
 	{
-		int num = AppHelpers.ReadRegistryInt(null, "General", "Distribution group", 20);
-		if (num < this.barGroup.TrackBarElement.Minimum)
+		int groupCount = AppHelpers.ReadRegistryInt(null, "General", "Distribution group", 20);
+		if (groupCount < this.barGroup.TrackBarElement.Minimum)
 		{
-			num = this.barGroup.TrackBarElement.Minimum;
+			groupCount = this.barGroup.TrackBarElement.Minimum;
 		}
-		if (num > this.barGroup.TrackBarElement.Maximum)
+		if (groupCount > this.barGroup.TrackBarElement.Maximum)
 		{
-			num = this.barGroup.TrackBarElement.Maximum;
+			groupCount = this.barGroup.TrackBarElement.Maximum;
 		}
-		this.barGroup.TrackBarElement.Value = num;
+		this.barGroup.TrackBarElement.Value = groupCount;
 		this.barGroup.TrackBarElement.Minimum = 3;
 		// The handler is attached after the initial value is set, so loading the setting does not
 		// redraw the chart.
@@ -435,12 +435,12 @@ public class FormAttribute : HelpAwareForm
 	{
 		combo.items.method_5(Localizer2.GetLocalizedString("6520"));
 		combo.items.method_5(Localizer2.GetLocalizedString("6521"));
-		int num = AppHelpers.ToIntOrZero(AppHelpers.ReadRegistryInt(null, "General", "Pie Type", 0));
-		if (num > 1 || num < 0)
+		int pieType = AppHelpers.ToIntOrZero(AppHelpers.ReadRegistryInt(null, "General", "Pie Type", 0));
+		if (pieType > 1 || pieType < 0)
 		{
-			num = 0;
+			pieType = 0;
 		}
-		combo.SelectedIndex(num);
+		combo.SelectedIndex(pieType);
 	}
 
 	/// <summary>
@@ -564,9 +564,9 @@ public class FormAttribute : HelpAwareForm
 			TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(strArray[i]);
 			if (tgis_LayerVector != null && tgis_LayerVector.FindFirst(TGIS_Utils.GisWholeWorld()) != null)
 			{
-				string str = this.formMain.GetLayerDisplayName(tgis_LayerVector);
+				string displayName = this.formMain.GetLayerDisplayName(tgis_LayerVector);
 				Nevron.UI.WinForm.Controls.NTreeNode nTreeNode = new Nevron.UI.WinForm.Controls.NTreeNode();
-				nTreeNode.Text = str;
+				nTreeNode.Text = displayName;
 				nTreeNode.Tag = tgis_LayerVector.Name;
 				if (this.AddFieldNodes(tgis_LayerVector, nTreeNode))
 				{
@@ -584,53 +584,53 @@ public class FormAttribute : HelpAwareForm
 	private bool AddFieldNodes(TGIS_LayerVector layer, Nevron.UI.WinForm.Controls.NTreeNode layerNode)
 	{
 		Nevron.UI.WinForm.Controls.NTreeNode item;
-		List<Nevron.UI.WinForm.Controls.NTreeNode> list = new List<Nevron.UI.WinForm.Controls.NTreeNode>();
-		TGIS_FieldInfo tGIS_FieldInfo;
-		bool key = false;
+		List<Nevron.UI.WinForm.Controls.NTreeNode> fieldNodes = new List<Nevron.UI.WinForm.Controls.NTreeNode>();
+		TGIS_FieldInfo fieldInfo;
+		bool hasFields = false;
 		string value;
 
-		Dictionary<string, TGIS_FieldInfo> dictionary = null;
-		Dictionary<string, string> strs;
-		Dictionary<string, string> strs1;
-		this.GetFieldMappings(layer, out strs, out strs1);
-		dictionary = this.GetFieldInfos(layer);
-		foreach (KeyValuePair<string, string> key1 in strs)
+		Dictionary<string, TGIS_FieldInfo> fieldInfos = null;
+		Dictionary<string, string> fieldNames;
+		Dictionary<string, string> fieldUnits;
+		this.GetFieldMappings(layer, out fieldNames, out fieldUnits);
+		fieldInfos = this.GetFieldInfos(layer);
+		foreach (KeyValuePair<string, string> mapping in fieldNames)
 		{
-			value = key1.Value;
-			if (dictionary.ContainsKey(value))
+			value = mapping.Value;
+			if (fieldInfos.ContainsKey(value))
 			{
-				dictionary.TryGetValue(value, out tGIS_FieldInfo);
-				item = this.CreateFieldNode(key1.Key, tGIS_FieldInfo, this.GetUnitDescription(strs1, key1.Key));
-				list.Add(item);
-				key = true;
+				fieldInfos.TryGetValue(value, out fieldInfo);
+				item = this.CreateFieldNode(mapping.Key, fieldInfo, this.GetUnitDescription(fieldUnits, mapping.Key));
+				fieldNodes.Add(item);
+				hasFields = true;
 				// Removing the matched field keeps it from being added a second time in the
 				// raw-name pass.
-				dictionary.Remove(key1.Value);
+				fieldInfos.Remove(mapping.Value);
 			}
 		}
-		foreach (KeyValuePair<string, TGIS_FieldInfo> keyValuePair in dictionary)
+		foreach (KeyValuePair<string, TGIS_FieldInfo> keyValuePair in fieldInfos)
 		{
-			tGIS_FieldInfo = keyValuePair.Value;
-			item = this.CreateFieldNode(tGIS_FieldInfo.Name, tGIS_FieldInfo, null);
-			list.Add(item);
-			key = true;
+			fieldInfo = keyValuePair.Value;
+			item = this.CreateFieldNode(fieldInfo.Name, fieldInfo, null);
+			fieldNodes.Add(item);
+			hasFields = true;
 		}
 		// These reorderings only apply under the SWMM engine, and they depend on the catalogued
 		// display names.
 		if (this.formMain.IsSwmmEngine())
 		{
-			int num = this.formMain.GetLayerTypeIndex(layer);
-			if (num == 0)
+			int layerType = this.formMain.GetLayerTypeIndex(layer);
+			if (layerType == 0)
 			{
-				this.MoveSecondFieldAfterFirst(list);
+				this.MoveSecondFieldAfterFirst(fieldNodes);
 			}
-			else if (this.formMain.IsLayerTypeEnabled(num))
+			else if (this.formMain.IsLayerTypeEnabled(layerType))
 			{
-				this.RenameAndMoveField(list);
+				this.RenameAndMoveField(fieldNodes);
 			}
 		}
-		layerNode.Nodes.AddRange(list.ToArray());
-		return key;
+		layerNode.Nodes.AddRange(fieldNodes.ToArray());
+		return hasFields;
 	}
 
 	private void RenameAndMoveField(List<Nevron.UI.WinForm.Controls.NTreeNode> nodes)
@@ -654,13 +654,13 @@ public class FormAttribute : HelpAwareForm
 	private void MoveSecondFieldAfterFirst(List<Nevron.UI.WinForm.Controls.NTreeNode> nodes)
 	{
 		Nevron.UI.WinForm.Controls.NTreeNode item;
-		int num = this.IndexOfNode(nodes, FieldCatalog.GetSubcatchmentFields()[8].CaptionText);
-		int num1 = this.IndexOfNode(nodes, FieldCatalog.GetSubcatchmentFields()[51].CaptionText);
-		if (num > 0 && num1 > 0)
+		int anchorIndex = this.IndexOfNode(nodes, FieldCatalog.GetSubcatchmentFields()[8].CaptionText);
+		int fieldIndex = this.IndexOfNode(nodes, FieldCatalog.GetSubcatchmentFields()[51].CaptionText);
+		if (anchorIndex > 0 && fieldIndex > 0)
 		{
-			item = nodes[num1];
-			nodes.RemoveAt(num1);
-			nodes.Insert(num + 1, item);
+			item = nodes[fieldIndex];
+			nodes.RemoveAt(fieldIndex);
+			nodes.Insert(anchorIndex + 1, item);
 		}
 	}
 
@@ -764,13 +764,13 @@ public class FormAttribute : HelpAwareForm
 	{
 		if (fieldUnits != null && fieldUnits.ContainsKey(key))
 		{
-			string str;
-			fieldUnits.TryGetValue(key, out str);
-			if (this.unitDescriptions.ContainsKey(str))
+			string unit;
+			fieldUnits.TryGetValue(key, out unit);
+			if (this.unitDescriptions.ContainsKey(unit))
 			{
-				this.unitDescriptions.TryGetValue(str, out str);
+				this.unitDescriptions.TryGetValue(unit, out unit);
 			}
-			return str;
+			return unit;
 		}
 		return null;
 	}
@@ -788,10 +788,10 @@ public class FormAttribute : HelpAwareForm
 			{
 				return;
 			}
-			bool flag = false;
+			bool isGroupNode = false;
 			if (node.Tag is FileType || node.Tag is FunctionType)
 			{
-				flag = true;
+				isGroupNode = true;
 			}
 			Nevron.UI.WinForm.Controls.NTreeNode rElement = node;
 			bool i = false;
@@ -811,7 +811,7 @@ public class FormAttribute : HelpAwareForm
 				tracker = (TimeSeriesTracker)node.Tag;
 				// Function trees and pending time-series trackers are filled elsewhere, so only
 				// layer fields that have not been loaded read the shapes.
-				if (!tracker.NeedsRefresh && !flag && !tracker.IsPending)
+				if (!tracker.NeedsRefresh && !isGroupNode && !tracker.IsPending)
 				{
 					this.LoadLayerValues(rElement);
 				}
@@ -868,10 +868,10 @@ public class FormAttribute : HelpAwareForm
 	/// </summary>
 	private void UpdateControlStates(bool isNumeric)
 	{
-		bool flag = this.cmbGraph.SelectedIndex() == 3;
+		bool isPercentile = this.cmbGraph.SelectedIndex() == 3;
 		System.Windows.Forms.Label label = this.lblGroup;
-		bool flag1 = isNumeric && !flag;
-		bool flag2 = flag1;
+		bool groupingEnabled = isNumeric && !isPercentile;
+		bool flag2 = groupingEnabled;
 		this.barGroup.Enabled = flag2;
 		bool enabled = flag2;
 		this.lblValue.Enabled = flag2;
@@ -910,8 +910,8 @@ public class FormAttribute : HelpAwareForm
 				return;
 			}
 			TGIS_LayerVector tgis_LayerVector;
-			string str = layerNode.Tag.ToString();
-			tgis_LayerVector = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(str);
+			string layerName = layerNode.Tag.ToString();
+			tgis_LayerVector = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(layerName);
 			if (tgis_LayerVector == null)
 			{
 				return;
@@ -920,16 +920,16 @@ public class FormAttribute : HelpAwareForm
 			TGIS_Shape shape;
 			int count, num1;
 			double value;
-			List<long> list = AppHelpers.GetAllShapeIds(tgis_LayerVector);
-			count = list.Count;
+			List<long> shapeIds = AppHelpers.GetAllShapeIds(tgis_LayerVector);
+			count = shapeIds.Count;
 			// The progress bar has two steps per shape: one for the read pass and one for the
 			// statistics pass. Only one statistics step is taken per field, though.
 			this.formMain.SetProgressBar(Localizer2.GetLocalizedString("6523"), count * 2);
 			num1 = count;
 			int k1 = 0;
-			for (; k1 < list.Count; k1++)
+			for (; k1 < shapeIds.Count; k1++)
 			{
-				shape = tgis_LayerVector.GetShape(list[k1]);
+				shape = tgis_LayerVector.GetShape(shapeIds[k1]);
 				shape = shape.MakeEditable();
 				foreach (Nevron.UI.WinForm.Controls.NTreeNode node in layerNode.Nodes)
 				{
@@ -953,21 +953,21 @@ public class FormAttribute : HelpAwareForm
 					}
 					else
 					{
-						str = AppHelpers.GetShapeFieldString(shape, item.Label);
+						layerName = AppHelpers.GetShapeFieldString(shape, item.Label);
 
 						// Text counts are added to any counts already there, so loading the same
 						// layer again would double them. SelectNode only loads when NeedsRefresh
 						// is false.
-						if (item.LookupTable.ContainsKey(str))
+						if (item.LookupTable.ContainsKey(layerName))
 						{
-							item.LookupTable.TryGetValue(str, out count);
+							item.LookupTable.TryGetValue(layerName, out count);
 							count++;
-							item.LookupTable.Remove(str);
-							item.LookupTable.Add(str, count);
+							item.LookupTable.Remove(layerName);
+							item.LookupTable.Add(layerName, count);
 						}
 						else
 						{
-							item.LookupTable.Add(str, 1);
+							item.LookupTable.Add(layerName, 1);
 						}
 					}
 					// Marks the tracker as loaded, so that selecting a sibling field does not read
@@ -1246,12 +1246,12 @@ public class FormAttribute : HelpAwareForm
 				}
 				else
 				{
-					int num;
-					string str;
-					Dictionary<string, int> strs = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+					int sliceCount;
+					string otherLabel;
+					Dictionary<string, int> slices = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 					bool flag = true;
-					bool flag1 = false;
-					int num1 = 0;
+					bool hasOther = false;
+					int otherCount = 0;
 					foreach (KeyValuePair<string, int> keyValuePair in tracker.LookupTable)
 					{
 						// Categories holding 4% or less of all locations are folded into a single
@@ -1259,34 +1259,34 @@ public class FormAttribute : HelpAwareForm
 						// while 5 of 100 gets its own slice.
 						if ((double)keyValuePair.Value * 1 / (double)tracker.LocationCount <= 0.04)
 						{
-							flag1 = true;
-							num1 = num1 + keyValuePair.Value;
+							hasOther = true;
+							otherCount = otherCount + keyValuePair.Value;
 						}
 						else
 						{
 							flag = false;
-							num = keyValuePair.Value;
-							if (strs.ContainsKey(keyValuePair.Key))
+							sliceCount = keyValuePair.Value;
+							if (slices.ContainsKey(keyValuePair.Key))
 							{
-								strs.TryGetValue(keyValuePair.Key, out num);
-								num = num + keyValuePair.Value;
-								strs.Remove(keyValuePair.Key);
+								slices.TryGetValue(keyValuePair.Key, out sliceCount);
+								sliceCount = sliceCount + keyValuePair.Value;
+								slices.Remove(keyValuePair.Key);
 							}
-							strs.Add(keyValuePair.Key, num);
+							slices.Add(keyValuePair.Key, sliceCount);
 						}
 					}
-					str = Localizer2.GetLocalizedString("6527");
+					otherLabel = Localizer2.GetLocalizedString("6527");
 					// If a real category already has the same name as the "other" label, its count
 					// is merged into that slice instead of adding a duplicate key.
-					if (flag1)
+					if (hasOther)
 					{
-						if (strs.ContainsKey(str))
+						if (slices.ContainsKey(otherLabel))
 						{
-							strs.TryGetValue(str, out num);
-							num1 = num1 + num;
-							strs.Remove(str);
+							slices.TryGetValue(otherLabel, out sliceCount);
+							otherCount = otherCount + sliceCount;
+							slices.Remove(otherLabel);
 						}
-						strs.Add(str, num1);
+						slices.Add(otherLabel, otherCount);
 					}
 					// flag stays true only when every category fell under the threshold, which
 					// would leave nothing but the "other" slice.
@@ -1295,7 +1295,7 @@ public class FormAttribute : HelpAwareForm
 						this.ShowErrorText(string.Format(Localizer2.GetLocalizedString("6528"), tracker.SeriesName));
 						return;
 					}
-					else if (strs.Count > 50)
+					else if (slices.Count > 50)
 					{
 						this.ShowErrorText(string.Format(Localizer2.GetLocalizedString("6529"), tracker.SeriesName));
 						return;
@@ -1303,24 +1303,24 @@ public class FormAttribute : HelpAwareForm
 					else
 					{
 						this.pieChart.PeData.Subsets = 1;
-						this.pieChart.PeData.Points = strs.Count;
-						num = 0;
+						this.pieChart.PeData.Points = slices.Count;
+						sliceCount = 0;
 						// Pie colours restart from the first default colour on every redraw, so
 						// the same data keeps the same colours.
 						colorIndex = 0;
-						foreach (KeyValuePair<string, int> keyValuePair1 in strs)
+						foreach (KeyValuePair<string, int> keyValuePair1 in slices)
 						{
-							this.pieChart.PeData.X[0, num] = (float)keyValuePair1.Value;
-							str = keyValuePair1.Key;
+							this.pieChart.PeData.X[0, sliceCount] = (float)keyValuePair1.Value;
+							otherLabel = keyValuePair1.Key;
 							// Only labels longer than 255 characters are shortened, and those are
 							// cut to their first 10 characters.
-							if (str.Length > 255)
+							if (otherLabel.Length > 255)
 							{
-								str = str.Substring(0, 10) + "...";
+								otherLabel = otherLabel.Substring(0, 10) + "...";
 							}
-							this.pieChart.PeString.PointLabels[num] = str;
-							this.pieChart.PeColor.SubsetColors[num] = this.NextPieColor();
-							num++;
+							this.pieChart.PeString.PointLabels[sliceCount] = otherLabel;
+							this.pieChart.PeColor.SubsetColors[sliceCount] = this.NextPieColor();
+							sliceCount++;
 						}
 						this.pieChart.PeString.SubsetLabels[0] = tracker.SeriesName;
 						this.pieChart.PeString.MainTitle = tracker.SeriesName;
@@ -1419,10 +1419,10 @@ public class FormAttribute : HelpAwareForm
 		if (this.copyGraph == null)
 		{
 			this.copyGraph = FormAttribute.CreateHiddenControl<Gigasoft.ProEssentials.Pesgo>();
-			int num;
-			int num1;
-			FormAttribute.GetCopyImageSize(this.graph.PeFunction, out num, out num1);
-			this.copyGraph.Size = new Size(num, num1);
+			int width;
+			int height;
+			FormAttribute.GetCopyImageSize(this.graph.PeFunction, out width, out height);
+			this.copyGraph.Size = new Size(width, height);
 		}
 		if (this.graph.Visible)
 		{
@@ -1560,10 +1560,10 @@ public class FormAttribute : HelpAwareForm
 			yValues.Add((float)0);
 			xValues.Add(array[0]);
 			yValues.Add(array1[1]);
-			int num = array.Length - 1;
-			xValues.Add(array[num]);
+			int lastIndex = array.Length - 1;
+			xValues.Add(array[lastIndex]);
 			yValues.Add(array1[1]);
-			xValues.Add(array[num]);
+			xValues.Add(array[lastIndex]);
 			yValues.Add((float)0);
 		}
 		else
@@ -1571,7 +1571,7 @@ public class FormAttribute : HelpAwareForm
 			// Risers are spaced one bin width apart, starting at MinValue. Each one joins the
 			// height of bin i to the height of bin i + 1, so the leading zero point of the
 			// histogram becomes the first step up.
-			float num1 = (float)(tracker.MaxValue - tracker.MinValue) / barGroup.TrackBarElement.Value;
+			float binWidth = (float)(tracker.MaxValue - tracker.MinValue) / barGroup.TrackBarElement.Value;
 			float item = (float)tracker.MinValue;
 			for (int i = 0; i < array.Length - 1; i++)
 			{
@@ -1579,7 +1579,7 @@ public class FormAttribute : HelpAwareForm
 				yValues.Add(array1[i]);
 				xValues.Add(item);
 				yValues.Add(array1[i + 1]);
-				item = item + num1;
+				item = item + binWidth;
 			}
 		}
 		return true;
@@ -1611,44 +1611,44 @@ public class FormAttribute : HelpAwareForm
 		}
 		else
 		{
-			int num = 0;
+			int scanStart = 0;
 			int groups = barGroup.TrackBarElement.Value;
-			int num2 = groups + 1;
-			double double1 = (tracker.MaxValue - tracker.MinValue) / barGroup.TrackBarElement.Value;
-			double double2 = tracker.MinValue - double1 / 2;
-			xValues.Add((float)double2);
+			int binLimit = groups + 1;
+			double binWidth = (tracker.MaxValue - tracker.MinValue) / barGroup.TrackBarElement.Value;
+			double binCenter = tracker.MinValue - binWidth / 2;
+			xValues.Add((float)binCenter);
 			yValues.Add((float)0);
 			// Upper edge of the current bin. A value equal to an edge counts in the lower bin.
-			double double3 = tracker.MinValue;
-			for (int i = 1; i < num2; i++)
+			double binUpperEdge = tracker.MinValue;
+			for (int i = 1; i < binLimit; i++)
 			{
-				double2 = double2 + double1;
-				double3 = double3 + double1;
-				int num3 = 0;
+				binCenter = binCenter + binWidth;
+				binUpperEdge = binUpperEdge + binWidth;
+				int binCount = 0;
 				// The scan resumes where the previous bin stopped, so each value is looked at
 				// once. This only holds if Values is sorted.
-				int num4 = num;
-				while (num4 < tracker.Values.Length)
+				int valueIndex = scanStart;
+				while (valueIndex < tracker.Values.Length)
 				{
-					if (!(tracker.Values[num4] <= double3))
+					if (!(tracker.Values[valueIndex] <= binUpperEdge))
 					{
-						num = num4;
+						scanStart = valueIndex;
 						break;
 					}
-					num3++;
-					num4++;
+					binCount++;
+					valueIndex++;
 				}
-				xValues.Add((float)double2);
+				xValues.Add((float)binCenter);
 				// The last bin takes every value left over, so values lost to floating-point drift
 				// at MaxValue still get counted.
 				if (i == groups)
 				{
-					num3 = tracker.Values.Length - num;
+					binCount = tracker.Values.Length - scanStart;
 				}
-				yValues.Add((float)num3);
+				yValues.Add((float)binCount);
 			}
-			double2 = double2 + double1;
-			xValues.Add((float)double2);
+			binCenter = binCenter + binWidth;
+			xValues.Add((float)binCenter);
 			yValues.Add((float)0);
 		}
 		return true;
@@ -1683,16 +1683,16 @@ public class FormAttribute : HelpAwareForm
 					target.PeAnnotation.Graph.Type[item] = 38;
 				}
 
-				string string2 = Localizer2.GetLocalizedString("4734");
+				string meanText = Localizer2.GetLocalizedString("4734");
 				// The two labels sit on opposite sides of their lines, so when mean and median are
 				// close the text does not overlap.
 				if (tracker.MeanValue >= tracker.MedianValue)
 				{
-					target.PeAnnotation.Graph.Text[item] = "|L" + string2;
+					target.PeAnnotation.Graph.Text[item] = "|L" + meanText;
 				}
 				else
 				{
-					target.PeAnnotation.Graph.Text[item] = "|R" + string2;
+					target.PeAnnotation.Graph.Text[item] = "|R" + meanText;
 				}
 				target.PeAnnotation.Graph.Color[item] = System.Drawing.Color.Red;
 				item++;
@@ -1715,14 +1715,14 @@ public class FormAttribute : HelpAwareForm
 					target.PeAnnotation.Graph.Type[item] = 38;
 				}
 
-				string2 = Localizer2.GetLocalizedString("6530");
+				meanText = Localizer2.GetLocalizedString("6530");
 				if (tracker.MeanValue >= tracker.MedianValue)
 				{
-					target.PeAnnotation.Graph.Text[item] = "|R" + string2;
+					target.PeAnnotation.Graph.Text[item] = "|R" + meanText;
 				}
 				else
 				{
-					target.PeAnnotation.Graph.Text[item] = "|L" + string2;
+					target.PeAnnotation.Graph.Text[item] = "|L" + meanText;
 				}
 				target.PeAnnotation.Graph.Color[item] = System.Drawing.Color.Blue;
 				item++;
@@ -1733,14 +1733,14 @@ public class FormAttribute : HelpAwareForm
 				target.PeAnnotation.Graph.Text[item] = "";
 				target.PeAnnotation.Graph.Color[item] = System.Drawing.Color.Blue;
 
-				string string1 = Localizer2.GetLocalizedString("4823");
-				string string3 = Localizer2.GetLocalizedString("5305") + AppConstants.ColonSeparator();
-				string string4 = Localizer2.GetLocalizedString("4734") + AppConstants.ColonSeparator();
-				string string5 = Localizer2.GetLocalizedString("6530") + AppConstants.ColonSeparator();
-				string string6 = Localizer2.GetLocalizedString("6489");
+				string minLabel = Localizer2.GetLocalizedString("4823");
+				string maxLabel = Localizer2.GetLocalizedString("5305") + AppConstants.ColonSeparator();
+				string meanLabel = Localizer2.GetLocalizedString("4734") + AppConstants.ColonSeparator();
+				string medianLabel = Localizer2.GetLocalizedString("6530") + AppConstants.ColonSeparator();
+				string stdDevLabel = Localizer2.GetLocalizedString("6489");
 				List<string>[] lists = new List<string>[2];
 				lists[0] = new List<string>();
-				lists[0].AddRange(new string[] { string1, string3, string4, string5, string6 });
+				lists[0].AddRange(new string[] { minLabel, maxLabel, meanLabel, medianLabel, stdDevLabel });
 				List<string> strs = new List<string>();
 				lists[1] = strs;
 				strs.AddRange(new string[] { tracker.MinValue.ToString(), tracker.MaxValue.ToString(), tracker.MeanValue.ToString(), tracker.MedianValue.ToString(), tracker.StdDeviation.ToString() });
@@ -1804,49 +1804,49 @@ public class FormAttribute : HelpAwareForm
 		target.PeAnnotation.Table.Moveable = (TAMoveable)0;
 		target.PeFunction.ReinitializeResetImage();
 		Rectangle rectTA = target.PeAnnotation.Table.GetRectTA();
-		bool flag = false;
-		int num = 0;
-		int num1 = 0;
-		double double1 = meanValue;
-		double item = target.PeData.Y[0, 0];
-		target.PeFunction.ConvPixelToGraph(ref subset, ref num, ref num1, ref double1, ref item, false, false, true);
+		bool overlaps = false;
+		int pixelX = 0;
+		int pixelY = 0;
+		double graphX = meanValue;
+		double graphY = target.PeData.Y[0, 0];
+		target.PeFunction.ConvPixelToGraph(ref subset, ref pixelX, ref pixelY, ref graphX, ref graphY, false, false, true);
 		// Only the horizontal pixel position is compared, because the mean and median lines span
 		// the full height of the plot.
-		if (rectTA.Left <= num && num <= rectTA.Right)
+		if (rectTA.Left <= pixelX && pixelX <= rectTA.Right)
 		{
-			flag = true;
+			overlaps = true;
 		}
-		if (!flag)
+		if (!overlaps)
 		{
-			double1 = medianValue;
-			item = target.PeData.Y[0, 0];
-			target.PeFunction.ConvPixelToGraph(ref subset, ref num, ref num1, ref double1, ref item, false, false, true);
-			if (rectTA.Left <= num && num <= rectTA.Right)
+			graphX = medianValue;
+			graphY = target.PeData.Y[0, 0];
+			target.PeFunction.ConvPixelToGraph(ref subset, ref pixelX, ref pixelY, ref graphX, ref graphY, false, false, true);
+			if (rectTA.Left <= pixelX && pixelX <= rectTA.Right)
 			{
-				flag = true;
+				overlaps = true;
 			}
 		}
-		if (!flag)
+		if (!overlaps)
 		{
 			int points = target.PeData.Points;
-			int num2 = 0;
-			while (num2 < points)
+			int pointIndex = 0;
+			while (pointIndex < points)
 			{
-				double1 = target.PeData.X[0, num2];
-				item = target.PeData.Y[0, num2];
-				target.PeFunction.ConvPixelToGraph(ref subset, ref num, ref num1, ref double1, ref item, false, false, true);
-				if (!rectTA.Contains(new Point(num, num1)))
+				graphX = target.PeData.X[0, pointIndex];
+				graphY = target.PeData.Y[0, pointIndex];
+				target.PeFunction.ConvPixelToGraph(ref subset, ref pixelX, ref pixelY, ref graphX, ref graphY, false, false, true);
+				if (!rectTA.Contains(new Point(pixelX, pixelY)))
 				{
-					num2++;
+					pointIndex++;
 				}
 				else
 				{
-					flag = true;
+					overlaps = true;
 					break;
 				}
 			}
 		}
-		if (flag)
+		if (overlaps)
 		{
 			target.PeAnnotation.Table.X = rectAxis.Right - rectTA.Width - sizeGlobalCntl;
 		}

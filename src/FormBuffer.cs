@@ -237,7 +237,7 @@ public class FormBuffer: HelpAwareForm
                                 text2 = (shape != null) ? ShapeExtensions.GetName(shape) : null;
                                 // A copied name that already exists in the project is cleared so
                                 // method_14 does not get a duplicate name.
-                                if (!string.IsNullOrEmpty(text2) && this.formMain.GetProject().vmethod_32(text2))
+                                if (!string.IsNullOrEmpty(text2) && this.formMain.GetProject().IsSubcatchIdUsed(text2))
                                 {
                                     shape.SetField("Name", string.Empty);
                                 }

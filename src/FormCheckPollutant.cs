@@ -68,7 +68,7 @@ public class FormCheckPollutant : Form
 		}
 		foreach (KeyValuePair<string, string> rename in renames)
 		{
-			project.method_47(this.listIndex, rename.Key, rename.Value);
+			project.RenameObject(this.listIndex, rename.Key, rename.Value);
 		}
 		this.DialogResult = DialogResult.OK;
 	}
@@ -84,7 +84,7 @@ public class FormCheckPollutant : Form
 		Dictionary<string, List<string>> byKey = new Dictionary<string, List<string>>(StringComparer.InvariantCultureIgnoreCase);
 		foreach (string name in names)
 		{
-			string key = ProjectLayerSync.BuildShortFieldKey(ProjectLayerSync.InletPrefix, name);
+			string key = ProjectLayerSync.BuildShortFieldKey(ProjectLayerSync.InitialBuildupPrefix, name);
 			if (!byKey.ContainsKey(key))
 			{
 				byKey.Add(key, new List<string>());

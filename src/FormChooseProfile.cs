@@ -65,11 +65,11 @@ public class FormChooseProfile : HelpAwareForm
         {
             num2 -= cmbNode.Location.X;
             int x = cmbNode.Location.X + num2;
-            int num3 = cmbNode.Width - num2;
+            int newWidth = cmbNode.Width - num2;
             cmbNode.Location = new Point(x, cmbNode.Location.Y);
-            cmbNode.Width = num3;
+            cmbNode.Width = newWidth;
             cmbLink.Location = new Point(x, cmbLink.Location.Y);
-            cmbLink.Width = num3;
+            cmbLink.Width = newWidth;
         }
     }
 
@@ -86,19 +86,19 @@ public class FormChooseProfile : HelpAwareForm
 
     private void btnFind_Click(object sender, EventArgs e)
     {
-        string text = txtList.Text;
+        string typedList = txtList.Text;
         // An empty result means the typed path could not be resolved; the dialog stays open and
         // shows an error.
-        string text2 = profileView.BuildLinkStatusText(text);
-        if (string.IsNullOrEmpty(text2))
+        string status = profileView.BuildLinkStatusText(typedList);
+        if (string.IsNullOrEmpty(status))
         {
-            text2 = Localizer2.GetLocalizedString("5910");
-            FormMessage.ShowTextWithIcon(text2, MessageBoxIcon.Hand);
+            status = Localizer2.GetLocalizedString("5910");
+            FormMessage.ShowTextWithIcon(status, MessageBoxIcon.Hand);
             return;
         }
         // When loading fails, focus returns to the text box so the user can correct the path; the
         // dialog only closes on success.
-        if (!profileView.mainForm.LoadInputFile(text, text2))
+        if (!profileView.mainForm.LoadInputFile(typedList, status))
         {
             txtList.Focus();
             return;
@@ -134,15 +134,15 @@ public class FormChooseProfile : HelpAwareForm
     {
         // Joins the enabled profile names with commas, e.g. ["J1","C2","J3"] gives "J1,C2,J3".
         // With no names the text box keeps its contents.
-        List<string> list2 = profileView.GetEnabledProfileNames();
-        if (list2.Count > 0)
+        List<string> names = profileView.GetEnabledProfileNames();
+        if (names.Count > 0)
         {
-            string text = list2[0];
-            for (int i = 1; i < list2.Count; i++)
+            string joined = names[0];
+            for (int i = 1; i < names.Count; i++)
             {
-                text = text + "," + list2[i];
+                joined = joined + "," + names[i];
             }
-            txtList.Text = text;
+            txtList.Text = joined;
             txtList.SelectAll();
             txtList.Focus();
         }
@@ -150,27 +150,27 @@ public class FormChooseProfile : HelpAwareForm
 
     private void FillLinks()
     {
-        List<int> list = formMain.MapPanel.method_141();
-        List<string> list2 = GetElementNames(list);
-        if (list2.Count > 0)
+        List<int> layerIndices = formMain.MapPanel.method_141();
+        List<string> names = GetElementNames(layerIndices);
+        if (names.Count > 0)
         {
-            list2.Sort();
-            cmbLink.items.method_7(list2.ToArray());
+            names.Sort();
+            cmbLink.items.method_7(names.ToArray());
             cmbLink.SelectedIndex(0);
-            list2.Clear();
+            names.Clear();
         }
     }
 
     private void FillNodes()
     {
-        List<int> list = formMain.MapPanel.method_138();
-        List<string> list2 = GetElementNames(list);
-        if (list2.Count > 0)
+        List<int> layerIndices = formMain.MapPanel.method_138();
+        List<string> names = GetElementNames(layerIndices);
+        if (names.Count > 0)
         {
-            list2.Sort();
-            cmbNode.items.method_7(list2.ToArray());
+            names.Sort();
+            cmbNode.items.method_7(names.ToArray());
             cmbNode.SelectedIndex(0);
-            list2.Clear();
+            names.Clear();
         }
     }
 
@@ -181,16 +181,16 @@ public class FormChooseProfile : HelpAwareForm
     private List<string> GetElementNames(List<int> layerIndices)
     {
         PCSWMM.TBaseProject project = formMain.GetActiveProject();
-        List<string> list = new List<string>();
-        foreach (int num in layerIndices)
+        List<string> names = new List<string>();
+        foreach (int layerIndex in layerIndices)
         {
-            int num2 = formMain.AdjustTypeIndex(num);
-            foreach (string text in project.Lists[num2].Keys)
+            int listIndex = formMain.AdjustTypeIndex(layerIndex);
+            foreach (string text in project.Lists[listIndex].Keys)
             {
-                list.Add(text);
+                names.Add(text);
             }
         }
-        return list;
+        return names;
     }
 
     private void btnCancel_Click(object sender, EventArgs e)
@@ -204,34 +204,34 @@ public class FormChooseProfile : HelpAwareForm
         {
             return;
         }
-        string text = "";
-        string text2 = txtList.Text;
+        string insert = "";
+        string listText = txtList.Text;
         int selectionStart = txtList.SelectionStart;
         int selectionLength = txtList.SelectionLength;
         // Puts a comma before the name unless the caret is at the start or a comma already follows
         // it; with no comma after the caret, the name is going onto the last entry.
-        if (selectionStart != 0 && text2.IndexOf(",", selectionStart) < 0)
+        if (selectionStart != 0 && listText.IndexOf(",", selectionStart) < 0)
         {
-            text = ",";
+            insert = ",";
         }
-        text += cmbNode.Text;
+        insert += cmbNode.Text;
         // Adds a trailing comma when the insert runs to the end of the text or no later comma
         // exists; line 202 strips it again if it ends up last.
-        if (text2.Length < selectionStart + 1 + selectionLength || text2.IndexOf(",", selectionStart + 1 + selectionLength) < 0)
+        if (listText.Length < selectionStart + 1 + selectionLength || listText.IndexOf(",", selectionStart + 1 + selectionLength) < 0)
         {
-            text += ",";
+            insert += ",";
         }
         // Replaces the selected text, so a name that was highlighted is overwritten rather than
         // appended to.
-        text2 = text2.Substring(0, selectionStart) + text + text2.Substring(selectionStart + selectionLength);
-        if (text2.EndsWith(","))
+        listText = listText.Substring(0, selectionStart) + insert + listText.Substring(selectionStart + selectionLength);
+        if (listText.EndsWith(","))
         {
-            text2 = text2.Substring(0, text2.Length - 1);
+            listText = listText.Substring(0, listText.Length - 1);
         }
-        txtList.Text = text2;
+        txtList.Text = listText;
         // Moves the caret to the end: the sum is always past the end of the text, so the setter
         // clamps it to the text length.
-        txtList.SelectionStart = text2.Length + text.Length;
+        txtList.SelectionStart = listText.Length + insert.Length;
         txtList.Focus();
     }
 
@@ -243,26 +243,26 @@ public class FormChooseProfile : HelpAwareForm
         {
             return;
         }
-        string text = "";
-        string text2 = txtList.Text;
+        string insert = "";
+        string listText = txtList.Text;
         int selectionStart = txtList.SelectionStart;
         int selectionLength = txtList.SelectionLength;
-        if (selectionStart != 0 && text2.IndexOf(",", selectionStart) < 0)
+        if (selectionStart != 0 && listText.IndexOf(",", selectionStart) < 0)
         {
-            text = ",";
+            insert = ",";
         }
-        text += cmbLink.Text;
-        if (text2.Length < selectionStart + 1 + selectionLength || text2.IndexOf(",", selectionStart + 1 + selectionLength) < 0)
+        insert += cmbLink.Text;
+        if (listText.Length < selectionStart + 1 + selectionLength || listText.IndexOf(",", selectionStart + 1 + selectionLength) < 0)
         {
-            text += ",";
+            insert += ",";
         }
-        text2 = text2.Substring(0, selectionStart) + text + text2.Substring(selectionStart + selectionLength);
-        if (text2.EndsWith(","))
+        listText = listText.Substring(0, selectionStart) + insert + listText.Substring(selectionStart + selectionLength);
+        if (listText.EndsWith(","))
         {
-            text2 = text2.Substring(0, text2.Length - 1);
+            listText = listText.Substring(0, listText.Length - 1);
         }
-        txtList.Text = text2;
-        txtList.SelectionStart = text2.Length + text.Length;
+        txtList.Text = listText;
+        txtList.SelectionStart = listText.Length + insert.Length;
         txtList.Focus();
     }
 

@@ -47,38 +47,38 @@ public class FormCleanPolygon : HelpAwareForm
         this.BackColor = NUIManager.Palette.Control;
         this.txtTolerance.KeyPress += new KeyPressEventHandler(AppHelpers.HandleDecimalKeyPress);
         this.btnClean.Click += new EventHandler(this.btnClean_Click);
-        bool flag = Localizer2.GetLanguage() == Localizer2.Languages.Chinese;
-        if (flag)
+        bool isChinese = Localizer2.GetLanguage() == Localizer2.Languages.Chinese;
+        if (isChinese)
         {
             this.lblTitle.Font = new System.Drawing.Font(this.Font.Name, this.Font.Size, System.Drawing.FontStyle.Bold);
         }
         else
         {
-            bool flag2 = Localizer2.GetLanguage() == Localizer2.Languages.English;
-            if (flag2)
+            bool isEnglish = Localizer2.GetLanguage() == Localizer2.Languages.English;
+            if (isEnglish)
             {
                 this.Text = AppHelpers.TitleCaseWords(this.Text);
             }
         }
-        int num = this.label2.Location.X + this.label2.Width + 6;
-        bool flag3 = num > this.txtTolerance.Location.X;
-        if (flag3)
+        int left = this.label2.Location.X + this.label2.Width + 6;
+        bool overlaps = left > this.txtTolerance.Location.X;
+        if (overlaps)
         {
-            this.txtTolerance.Location = new System.Drawing.Point(num, this.txtTolerance.Location.Y);
-            num += this.txtTolerance.Width + 6;
-            this.lblUnits.Location = new System.Drawing.Point(num, this.lblUnits.Location.Y);
+            this.txtTolerance.Location = new System.Drawing.Point(left, this.txtTolerance.Location.Y);
+            left += this.txtTolerance.Width + 6;
+            this.lblUnits.Location = new System.Drawing.Point(left, this.lblUnits.Location.Y);
         }
     }
 
     private void FormCleanPolygon_Load(object sender, EventArgs e)
     {
         this.timeLabel.Text = Localizer2.GetLocalizedString("6583");
-        string text = string.Empty;
+        string units = string.Empty;
         switch (FormCS.GetMapUnits(this.triangulator.Layer.CS, this.formMain.genum0_0))
         {
             case FieldCatalog.MapUnitKind.const_0:
-                text = AppConstants.CancelLabel;
-                bool flag = text != FormCleanPolygon.lastUnits;
+                units = AppConstants.CancelLabel;
+                bool flag = units != FormCleanPolygon.lastUnits;
                 if (flag)
                 {
                     FormCleanPolygon.lastTolerance = null;
@@ -91,8 +91,8 @@ public class FormCleanPolygon : HelpAwareForm
                 break;
             case FieldCatalog.MapUnitKind.const_1:
                 {
-                    text = AppConstants.ApplyLabel;
-                    bool flag3 = text != FormCleanPolygon.lastUnits;
+                    units = AppConstants.ApplyLabel;
+                    bool flag3 = units != FormCleanPolygon.lastUnits;
                     if (flag3)
                     {
                         FormCleanPolygon.lastTolerance = null;
@@ -106,8 +106,8 @@ public class FormCleanPolygon : HelpAwareForm
                 }
             case FieldCatalog.MapUnitKind.const_2:
                 {
-                    text = Localizer2.GetLocalizedString("3253");
-                    bool flag5 = text != FormCleanPolygon.lastUnits;
+                    units = Localizer2.GetLocalizedString("3253");
+                    bool flag5 = units != FormCleanPolygon.lastUnits;
                     if (flag5)
                     {
                         FormCleanPolygon.lastTolerance = null;
@@ -129,18 +129,18 @@ public class FormCleanPolygon : HelpAwareForm
                     break;
                 }
         }
-        this.lblUnits.Text = text;
+        this.lblUnits.Text = units;
         this.txtTolerance.Text = FormCleanPolygon.lastTolerance;
-        FormCleanPolygon.lastUnits = text;
+        FormCleanPolygon.lastUnits = units;
     }
 
     private void btnClean_Click(object sender, EventArgs e)
     {
-        double num = AppHelpers.ParseDoubleOrZero(this.txtTolerance.Text);
+        double tolerance = AppHelpers.ParseDoubleOrZero(this.txtTolerance.Text);
         try
         {
-            bool flag = num <= 0.0;
-            if (flag)
+            bool invalid = tolerance <= 0.0;
+            if (invalid)
             {
                 FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("6584"), this.txtTolerance.Text), MessageBoxIcon.Hand);
                 this.txtTolerance.SelectAll();
@@ -148,7 +148,7 @@ public class FormCleanPolygon : HelpAwareForm
             }
             else
             {
-                this.triangulator.Tolerance = num;
+                this.triangulator.Tolerance = tolerance;
                 this.triangulator.IsBusy = true;
                 FormCleanPolygon.lastTolerance = this.txtTolerance.Text;
                 this.Close();

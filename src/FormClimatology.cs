@@ -70,7 +70,7 @@ public class FormClimatology : Form
 		climatology.TempTseries = this.txtTempSeries.Text.Trim();
 		climatology.TempFile = this.txtTempFile.Text.Trim();
 		climatology.WindType = this.cmbWind.SelectedIndex;
-		this.project.method_20(true);
+		this.project.SetHasChanged(true);
 		this.DialogResult = DialogResult.OK;
 	}
 

@@ -43,8 +43,8 @@ public class FormConfirm : Form
         NUIManager.ApplyPalette(this);
         this.BackColor = NUIManager.Palette.Control;
         base.TopMost = true;
-        bool flag = snappers.Count == 1;
-        if (flag)
+        bool singleShape = snappers.Count == 1;
+        if (singleShape)
         {
             this.timeLabel.Text = Localizer2.GetLocalizedString("6591");
         }
@@ -70,8 +70,8 @@ public class FormConfirm : Form
     {
         // Any close other than through the two buttons is refused, because the control box is
         // hidden.
-        bool flag = !this.accepted && !this.undone;
-        if (flag)
+        bool refuseClose = !this.accepted && !this.undone;
+        if (refuseClose)
         {
             e.Cancel = true;
         }
@@ -82,8 +82,8 @@ public class FormConfirm : Form
         bool done = false;
         try
         {
-            bool flag = this.snappers != null && this.snappers.Count != 0;
-            if (flag)
+            bool hasSnappers = this.snappers != null && this.snappers.Count != 0;
+            if (hasSnappers)
             {
                 for (int i = 0; i < this.snappers.Count; i++)
                 {
@@ -112,9 +112,9 @@ public class FormConfirm : Form
         bool done = false;
         try
         {
-            bool flag = this.snappers != null && this.snappers.Count != 0;
+            bool hasSnappers = this.snappers != null && this.snappers.Count != 0;
             // With no snappers, Accept does nothing and the dialog stays open.
-            if (flag)
+            if (hasSnappers)
             {
                 this.ApplyChanges();
                 done = true;
@@ -137,25 +137,25 @@ public class FormConfirm : Form
         // All snappers are assumed to belong to the same layer, so the first one's layer is used
         // for every shape.
         TGIS_LayerVector layer = this.snappers[0].layer;
-        bool flag = this.formMain.IsSwmmEngine() && this.formMain.GetLayerNameIndex(layer.Name) == 0;
+        bool isSubcatchLayer = this.formMain.IsSwmmEngine() && this.formMain.GetLayerNameIndex(layer.Name) == 0;
         if (this.formMain.method_11().method_3(layer))
         {
-            flag = true;
+            isSubcatchLayer = true;
         }
         // Areas are recomputed only for the main subcatchment layer under the SWMM engine, or for
         // layers the check marks, and only when the setting is on. The status refresh runs either
         // way.
-        bool flag2 = flag && this.formMain.GetSettingsFlag();
-        if (flag2)
+        bool updateAreas = isSubcatchLayer && this.formMain.GetSettingsFlag();
+        if (updateAreas)
         {
-            List<TField> list = LayerFieldConfig.GetFieldsByAttribute(layer, "Area");
+            List<TField> areaFields = LayerFieldConfig.GetFieldsByAttribute(layer, "Area");
             for (int i = 0; i < this.snappers.Count; i++)
             {
                 TGIS_Shape shape = layer.GetShape(this.snappers[i].shapeUid).MakeEditable();
-                ShapeMeasures.UpdateShapeArea(shape, list);
+                ShapeMeasures.UpdateShapeArea(shape, areaFields);
             }
         }
-        this.formMain.RefreshStatusSafe(flag);
+        this.formMain.RefreshStatusSafe(isSubcatchLayer);
     }
 
     protected override void Dispose(bool disposing)

@@ -269,7 +269,7 @@ public class FormCurve : HelpAwareForm
 				Text = title;
 			}
 			int num = ((Control)btnOptions).Bounds.Right - ((Control)btnSave).Bounds.Right - 6;
-			FormPattern.smethod_5(btnOK, okTooltip, num, true);
+			FormPattern.FitOkButton(btnOK, okTooltip, num, true);
 			((Control)btnOK).MouseEnter += new EventHandler(btnOK_MouseEnter);
 			((Control)btnOK).MouseLeave += new EventHandler(btnOK_MouseLeave);
 			((Control)btnOptions).Location = new System.Drawing.Point(((Control)btnOK).Location.X - 6 - ((Control)btnOptions).Width, ((Control)btnOptions).Location.Y);
@@ -711,7 +711,7 @@ public class FormCurve : HelpAwareForm
 			if (hoverImage == null)
 			{
 				normalImage = ((ButtonBase)btnOK).Image;
-				hoverImage = FormPattern.smethod_6(btnOK);
+				hoverImage = FormPattern.CreateHoverImage(btnOK);
 			}
 			((ButtonBase)btnOK).Image = hoverImage;
 		}
@@ -824,21 +824,21 @@ public class FormCurve : HelpAwareForm
 				Dictionary<string, string> dictionarySchema;
 				if (formMain.IsEpanetEngine())
 				{
-					project.method_37(7, out dictionaryItems, out dictionarySchema);
-					project.method_38(curveLists[index], 7, SelectedCurveId);
+					project.GetIdMaps(7, out dictionaryItems, out dictionarySchema);
+					project.FillGrid(curveLists[index], 7, SelectedCurveId);
 				}
 				else
 				{
-					project.method_37(index + 14, out dictionaryItems, out dictionarySchema);
+					project.GetIdMaps(index + 14, out dictionaryItems, out dictionarySchema);
 					// Only the current kind's list reselects SelectedCurveId; the others open with
 					// no selection.
 					if (index == currentKindIndex)
 					{
-						project.method_38(curveLists[index], index + 14, SelectedCurveId);
+						project.FillGrid(curveLists[index], index + 14, SelectedCurveId);
 					}
 					else
 					{
-						project.method_38(curveLists[index], index + 14, string.Empty);
+						project.FillGrid(curveLists[index], index + 14, string.Empty);
 					}
 				}
 				nameMap.SetMaps(index, dictionarySchema, dictionaryItems);
@@ -1014,7 +1014,7 @@ public class FormCurve : HelpAwareForm
 			curve = new TCurve(currentKindIndex + 14);
 			ApplyCurveType(curve);
 		}
-		curve.ID = formMain.GetActiveProject().method_13(curve.ObjType, new Func<string, bool>(nameMap.ContainsAnyName));
+		curve.ID = formMain.GetActiveProject().CreateUntakenId(curve.ObjType, new Func<string, bool>(nameMap.ContainsAnyName));
 		ShowCurve(curve);
 		FormTransect.AddAndSelect(curveLists[currentKindIndex], curve);
 		nameMap.AddName(currentKindIndex, curve.ID);
@@ -1545,7 +1545,7 @@ public class FormCurve : HelpAwareForm
 				}
 			}
 		}
-		formMain.GetProject().method_20(false);
+		formMain.GetProject().SetHasChanged(false);
 		formMain.RefreshStatusSafe(true);
 	}
 
@@ -1562,7 +1562,7 @@ public class FormCurve : HelpAwareForm
 					formMain.GetEpanetProject().Lists[7].Add(tObject.ID, tObject);
 				}
 			}
-			formMain.GetEpanetProject().method_20(false);
+			formMain.GetEpanetProject().SetHasChanged(false);
 			formMain.RefreshStatusSafe(true);
 		}
 	}

@@ -168,7 +168,7 @@ public class FormDEMSlope : HelpAwareForm
         this.grid.ItemSelectionChanged += new ListViewItemSelectionChangedEventHandler(this.grid_ItemSelectionChanged);
         this.chkCenterSelection.CheckedChanged += new EventHandler(this.chkCenterSelection_CheckedChanged);
         this.cmbPolygon.SelectedIndexChanged(new System.EventHandler(this.cmbPolygon_SelectedIndexChanged));
-        Dictionary<string, int> dictionary = this.GetReservedLayerNames();
+        Dictionary<string, int> reservedNames = this.GetReservedLayerNames();
         int index = 0;
         while (index < this.formMain.tgis_ViewerWnd_0.Items.Count)
         {
@@ -181,7 +181,7 @@ public class FormDEMSlope : HelpAwareForm
                     this.cmbPolygon.LoadLayer(vector);
                 }
             }
-            else if (TransectManager2.IsGridLayer(layer) && !dictionary.ContainsKey(layer.Name))
+            else if (TransectManager2.IsGridLayer(layer) && !reservedNames.ContainsKey(layer.Name))
             {
                 this.cmbDEM.items.method_5(layer.Name);
             }
@@ -219,9 +219,9 @@ public class FormDEMSlope : HelpAwareForm
 
     private Dictionary<string, int> GetReservedLayerNames()
     {
-        Dictionary<string, int> dictionary = WatershedDelineator.GetLayerOrder();
-        dictionary.Add("DEM Slope", 8);
-        return dictionary;
+        Dictionary<string, int> layerOrder = WatershedDelineator.GetLayerOrder();
+        layerOrder.Add("DEM Slope", 8);
+        return layerOrder;
     }
 
     private void cmbPolygon_SelectedIndexChanged(object sender, EventArgs e)
@@ -382,13 +382,13 @@ public class FormDEMSlope : HelpAwareForm
     private bool ConfirmRemoveExistingLayer()
     {
         TaskDialog dialog = new TaskDialog(this);
-        string text1 = Localizer2.GetLocalizedString("9196");
-        string text2 = Localizer2.GetLocalizedString("9197");
-        dialog.method_8(0, Resources.removeLayer48, text1, text2);
-        text2 = Localizer2.GetLocalizedString("8749");
-        dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(text2, this.Text));
-        text1 = Localizer2.GetLocalizedString("9198");
-        dialog.method_10(this.Text, string.Format(text1, "DEM Slope"), null, 0, 0);
+        string heading = Localizer2.GetLocalizedString("9196");
+        string description = Localizer2.GetLocalizedString("9197");
+        dialog.method_8(0, Resources.removeLayer48, heading, description);
+        description = Localizer2.GetLocalizedString("8749");
+        dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(description, this.Text));
+        heading = Localizer2.GetLocalizedString("9198");
+        dialog.method_10(this.Text, string.Format(heading, "DEM Slope"), null, 0, 0);
         if (dialog.method_11() == 0)
         {
             this.formMain.DeleteLayerByName("DEM Slope");
@@ -401,14 +401,14 @@ public class FormDEMSlope : HelpAwareForm
     private int AskUseExistingSlope()
     {
         TaskDialog dialog = new TaskDialog(this);
-        string text1 = Localizer2.GetLocalizedString("9199");
-        string text2 = Localizer2.GetLocalizedString("9200");
-        dialog.method_8(0, null, text1, text2);
-        text1 = Localizer2.GetLocalizedString("9201");
-        text2 = string.Format(Localizer2.GetLocalizedString("9202"), "DEM Slope.flt");
-        dialog.method_8(1, null, text1, text2);
-        text1 = Localizer2.GetLocalizedString("9203");
-        dialog.method_10(this.Text, text1, null, 0, 0);
+        string heading = Localizer2.GetLocalizedString("9199");
+        string description = Localizer2.GetLocalizedString("9200");
+        dialog.method_8(0, null, heading, description);
+        heading = Localizer2.GetLocalizedString("9201");
+        description = string.Format(Localizer2.GetLocalizedString("9202"), "DEM Slope.flt");
+        dialog.method_8(1, null, heading, description);
+        heading = Localizer2.GetLocalizedString("9203");
+        dialog.method_10(this.Text, heading, null, 0, 0);
         return dialog.method_11();
     }
 
@@ -467,8 +467,8 @@ public class FormDEMSlope : HelpAwareForm
         x = (Screen.PrimaryScreen.WorkingArea.Width - this.Width) / 2;
         int y = (Screen.PrimaryScreen.WorkingArea.Height - this.Height) / 2;
         base.Location = new System.Drawing.Point(x, y);
-        string text = Localizer2.GetLocalizedString("6629");
-        this.lblResults.Text = string.Format(text, this.grid.Items.Count, this.cmbSlopeAttr.Text);
+        string format = Localizer2.GetLocalizedString("6629");
+        this.lblResults.Text = string.Format(format, this.grid.Items.Count, this.cmbSlopeAttr.Text);
     }
 
     private void chkCenterSelection_CheckedChanged(object sender, EventArgs e)
@@ -589,24 +589,24 @@ public class FormDEMSlope : HelpAwareForm
         this.grid.Columns.Clear();
         for (int i = 0; i < this.columnHeaders.Length; i++)
         {
-            string str = this.columnHeaders[i];
+            string header = this.columnHeaders[i];
             if ((i == 2) || (i == 3))
             {
-                str = str + AppConstants.WordSpacing() + this.cmbSlopeAttr.Text;
+                header = header + AppConstants.WordSpacing() + this.cmbSlopeAttr.Text;
             }
             else if (i == 4)
             {
-                str = str + AppConstants.WordSpacing() + "(%)";
+                header = header + AppConstants.WordSpacing() + "(%)";
             }
             if ((i == 3) && (Localizer2.GetLanguage() == Localizer2.Languages.Chinese))
             {
-                str = string.Format(Localizer2.GetLocalizedString("9192"), this.cmbSlopeAttr.Text);
+                header = string.Format(Localizer2.GetLocalizedString("9192"), this.cmbSlopeAttr.Text);
             }
             else if ((i == 1) && (Localizer2.GetLanguage() == Localizer2.Languages.English))
             {
-                str = "Flow Paths";
+                header = "Flow Paths";
             }
-            this.grid.Columns.Add("col" + i, str);
+            this.grid.Columns.Add("col" + i, header);
             if (i != 0)
             {
                 if (i != 5)
@@ -673,22 +673,22 @@ public class FormDEMSlope : HelpAwareForm
         TGIS_Shape shape;
         string entityId;
         string idField;
-        int num3;
+        int cellIndex;
         double num4;
         TGIS_LayerPixel pixel = this.GetSlopeLayer(this.demLayer);
         ZoneStatistics statistics = new ZoneStatistics();
         CellSummary[] cells = statistics.BuildCells(this.polygonLayer, this.shapeIds, pixel, Localizer2.GetLocalizedString("8836"));
         if (cells != null)
         {
-            string str = FormSelect.GetSelectedAttributeName(this.cmbSlopeAttr);
-            List<PCSWMM.LyrProp.TField> list = LayerFieldConfig.GetFieldsByAttribute(this.polygonLayer, str);
-            int num = PCSWMM.LyrProp.TField.GetFracDigitsFor(this.polygonLayer, str);
+            string fieldName = FormSelect.GetSelectedAttributeName(this.cmbSlopeAttr);
+            List<PCSWMM.LyrProp.TField> slopeFields = LayerFieldConfig.GetFieldsByAttribute(this.polygonLayer, fieldName);
+            int decimals = PCSWMM.LyrProp.TField.GetFracDigitsFor(this.polygonLayer, fieldName);
             bool flag = RadarDataManager.TryFindIdField(this.polygonLayer, out idField);
-            for (num3 = 0; num3 < cells.Length; num3++)
+            for (cellIndex = 0; cellIndex < cells.Length; cellIndex++)
             {
-                if (cells[num3] != null)
+                if (cells[cellIndex] != null)
                 {
-                    shape = this.polygonLayer.GetShape((long)Convert.ToInt32(cells[num3].Uid));
+                    shape = this.polygonLayer.GetShape((long)Convert.ToInt32(cells[cellIndex].Uid));
                     shape = shape.MakeEditable();
                     if (flag)
                     {
@@ -698,13 +698,13 @@ public class FormDEMSlope : HelpAwareForm
                     {
                         entityId = shape.Uid.ToString();
                     }
-                    string fieldValue = AppHelpers.GetShapeFieldString(shape, str);
-                    num4 = Convert.ToDouble(cells[num3].Mean);
-                    num4 = Math.Round((double)(num4 * 100.0), num);
-                    this.AddResultRow(shape, entityId, 0, fieldValue, num4, cells[num3].NoDataMarker);
+                    string fieldValue = AppHelpers.GetShapeFieldString(shape, fieldName);
+                    num4 = Convert.ToDouble(cells[cellIndex].Mean);
+                    num4 = Math.Round((double)(num4 * 100.0), decimals);
+                    this.AddResultRow(shape, entityId, 0, fieldValue, num4, cells[cellIndex].NoDataMarker);
                     if (applyToLayer)
                     {
-                        this.formMain.SetShapeAttribute(shape, str, num4, true, list, false);
+                        this.formMain.SetShapeAttribute(shape, fieldName, num4, true, slopeFields, false);
                     }
                 }
             }
@@ -717,15 +717,15 @@ public class FormDEMSlope : HelpAwareForm
         item.SubItems.Add(flowPathCount.ToString());
         item.SubItems.Add(currentValue);
         item.SubItems.Add(slope.ToString());
-        double num = AppHelpers.ParseDoubleOrZero(currentValue);
-        if (num == 0.0)
+        double currentSlope = AppHelpers.ParseDoubleOrZero(currentValue);
+        if (currentSlope == 0.0)
         {
             item.SubItems.Add(FormMain.string_46);
         }
         else
         {
-            double num2 = Math.Round((double)(((slope - num) * 100.0) / num), 2);
-            item.SubItems.Add(num2.ToString());
+            double percentChange = Math.Round((double)(((slope - currentSlope) * 100.0) / currentSlope), 2);
+            item.SubItems.Add(percentChange.ToString());
         }
         item.SubItems.Add(notes);
         item.Tag = shape.Uid;
@@ -745,8 +745,8 @@ public class FormDEMSlope : HelpAwareForm
         WatershedDelineator.ApplySlopeColorMap(pixel);
         if (!this.useExistingSlopeLayer)
         {
-            string str2 = path + ".ini";
-            ProjectFile.WriteLayerPropertiesFile(pixel, str2);
+            string iniPath = path + ".ini";
+            ProjectFile.WriteLayerPropertiesFile(pixel, iniPath);
         }
         return pixel;
     }
@@ -763,7 +763,7 @@ public class FormDEMSlope : HelpAwareForm
         string value;
         StringBuilder builder = new StringBuilder();
         string fieldName = FormSelect.GetSelectedAttributeName(this.cmbSlopeAttr);
-        List<PCSWMM.LyrProp.TField> list = LayerFieldConfig.GetFieldsByAttribute(this.polygonLayer, fieldName);
+        List<PCSWMM.LyrProp.TField> slopeFields = LayerFieldConfig.GetFieldsByAttribute(this.polygonLayer, fieldName);
         bool reportMissing = this.formMain.GetLayerNameIndex(this.polygonLayer.Name) == 0;
         if (this.formMain.method_11().method_3(this.polygonLayer))
         {
@@ -786,7 +786,7 @@ public class FormDEMSlope : HelpAwareForm
             else if ((this.flowPathLayer == null) || (this.grid.Items[index].SubItems[ColumnNotes].Text.Length == 0))
             {
                 shape = shape.MakeEditable();
-                this.formMain.SetShapeAttribute(shape, fieldName, value, true, list, false);
+                this.formMain.SetShapeAttribute(shape, fieldName, value, true, slopeFields, false);
             }
             index++;
         }
@@ -843,19 +843,19 @@ public class FormDEMSlope : HelpAwareForm
 
     private void AppendReportHeader(StringBuilder report)
     {
-        string str = null;
+        string header = null;
         for (int i = 0; i < this.grid.Columns.Count; i++)
         {
             if (i == 0)
             {
-                str = AppHelpers.PadWithSpaces(10, this.grid.Columns[i].Text);
+                header = AppHelpers.PadWithSpaces(10, this.grid.Columns[i].Text);
             }
             else
             {
-                str = str + "\t" + AppHelpers.PadWithSpaces(10, this.grid.Columns[i].Text);
+                header = header + "\t" + AppHelpers.PadWithSpaces(10, this.grid.Columns[i].Text);
             }
         }
-        report.AppendLine(str);
+        report.AppendLine(header);
         report.AppendLine("-----------------------------------------------------------------------------------------------");
     }
 
@@ -870,15 +870,15 @@ public class FormDEMSlope : HelpAwareForm
         {
             gisPrjName = this.polygonLayer.Name;
         }
-        int num = 20;
+        int labelWidth = 20;
         report.AppendLine(AppHelpers.BuildCopyrightLine(this.Text, gisPrjName));
         report.AppendLine(this.lblDEM.Text.PadRight(20) + "\t" + this.cmbDEM.Text);
         if (this.flowPathLayer != null)
         {
-            report.AppendLine(this.lblFlowPathLayer.Text.PadRight(num) + "\t" + this.cmbLayer.Text);
+            report.AppendLine(this.lblFlowPathLayer.Text.PadRight(labelWidth) + "\t" + this.cmbLayer.Text);
         }
-        report.AppendLine(this.lblPolygon.Text.PadRight(num) + "\t" + this.cmbPolygon.Text);
-        report.AppendLine(this.lblSlopeAttr.Text.PadRight(num) + "\t" + this.cmbSlopeAttr.Text);
+        report.AppendLine(this.lblPolygon.Text.PadRight(labelWidth) + "\t" + this.cmbPolygon.Text);
+        report.AppendLine(this.lblSlopeAttr.Text.PadRight(labelWidth) + "\t" + this.cmbSlopeAttr.Text);
         report.AppendLine();
         gisPrjName = Localizer2.GetLocalizedString("6633");
         report.AppendLine(string.Format(gisPrjName, this.grid.Items.Count, this.cmbSlopeAttr.Text));
@@ -886,16 +886,16 @@ public class FormDEMSlope : HelpAwareForm
 
     private void pageCommandOne_Click(object sender, CommandEventArgs e)
     {
-        string str;
-        if (FormFloodTransect.BrowseDemLayer(out str))
+        string layerName;
+        if (FormFloodTransect.BrowseDemLayer(out layerName))
         {
-            if (this.GetReservedLayerNames().ContainsKey(str))
+            if (this.GetReservedLayerNames().ContainsKey(layerName))
             {
-                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("7801"), str), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("7801"), layerName), MessageBoxIcon.Hand);
             }
             else
             {
-                this.cmbDEM.items.method_5(str);
+                this.cmbDEM.items.method_5(layerName);
                 this.cmbDEM.SelectedIndex(this.cmbDEM.items.method_2() - 1);
                 this.chkSelectedOnly.Checked = false;
                 this.chkSelectedOnly.Enabled = false;
@@ -920,9 +920,9 @@ public class FormDEMSlope : HelpAwareForm
     private void pageCommandThree_Click(object sender, EventArgs e)
     {
         string layerName = Localizer2.GetLocalizedString("7128");
-        string text = Localizer2.GetLocalizedString("7102");
+        string caption = Localizer2.GetLocalizedString("7102");
         TGIS_LayerVector vector = null;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, layerName, out vector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, caption, layerName, out vector, true))
         {
             ((TGIS_ParamsFeature)vector.Params.Line).Color = ConversionExtensions.ToTatukColor(Color.CornflowerBlue);
             vector.Params.Line.Width = -3;
@@ -936,16 +936,16 @@ public class FormDEMSlope : HelpAwareForm
     {
         string keyName;
         List<PCSWMM.LyrProp.TField> fields;
-        string str = FormSelect.GetSelectedAttributeName(this.cmbSlopeAttr);
-        fields = LayerFieldConfig.GetFieldsByAttribute(this.polygonLayer, str);
-        int decimals = PCSWMM.LyrProp.TField.GetFracDigitsFor(this.polygonLayer, str);
+        string fieldName = FormSelect.GetSelectedAttributeName(this.cmbSlopeAttr);
+        fields = LayerFieldConfig.GetFieldsByAttribute(this.polygonLayer, fieldName);
+        int decimals = PCSWMM.LyrProp.TField.GetFracDigitsFor(this.polygonLayer, fieldName);
         string idField = null;
         bool flag = RadarDataManager.TryFindIdField(this.polygonLayer, out idField);
         ProgressCounter progress = new ProgressCounter(this.lblTitle.Text + "...", this.shapeIds.Count, false);
-        int num2 = 0;
-        while (num2 < this.shapeIds.Count)
+        int shapeIndex = 0;
+        while (shapeIndex < this.shapeIds.Count)
         {
-            TGIS_Shape shape = this.polygonLayer.GetShape(this.shapeIds[num2]);
+            TGIS_Shape shape = this.polygonLayer.GetShape(this.shapeIds[shapeIndex]);
             shape = shape.MakeEditable();
             if (flag)
             {
@@ -955,16 +955,16 @@ public class FormDEMSlope : HelpAwareForm
             {
                 keyName = shape.Uid.ToString();
             }
-            string fieldValue = AppHelpers.GetShapeFieldString(shape, str);
+            string fieldValue = AppHelpers.GetShapeFieldString(shape, fieldName);
             double SlopeValue = this.GetFlowPathSlope(shape, out int num4, out string errorMessage);
             SlopeValue = Math.Round((double)SlopeValue, decimals);
             this.AddResultRow(shape, keyName, num4, fieldValue, SlopeValue, errorMessage);
             if ((applyToLayer && (errorMessage == null)))
             {
-                this.formMain.SetShapeAttribute(shape, str, SlopeValue, true, fields, false);
+                this.formMain.SetShapeAttribute(shape, fieldName, SlopeValue, true, fields, false);
             }
             progress.Increment(0);
-            num2++;
+            shapeIndex++;
         }
         progress.Finish();
     }
@@ -976,17 +976,17 @@ public class FormDEMSlope : HelpAwareForm
         List<long> flowPathIds = VectorLayerExtensions.FindRelatedShapes(this.flowPathLayer, polygon, SearchScope.Value0, null);
         if ((flowPathIds != null ? !(flowPathIds.Count == 0) : false))
         {
-            double num = 0.0;
+            double slopeSum = 0.0;
             int index = 0;
             while (index < flowPathIds.Count)
             {
                 TGIS_Shape shape = this.flowPathLayer.GetShape(flowPathIds[index]);
                 shape = shape.MakeEditable();
                 shape = shape.Intersection(polygon);
-                double num3;
-                if (VectorLayerExtensions.TryGetShapeSlopePercent(this.demLayer, shape, out num3))
+                double slope;
+                if (VectorLayerExtensions.TryGetShapeSlopePercent(this.demLayer, shape, out slope))
                 {
-                    num += num3;
+                    slopeSum += slope;
                     flowPathCount++;
                 }
                 index++;
@@ -996,7 +996,7 @@ public class FormDEMSlope : HelpAwareForm
                 errorMessage = "Invalid flow paths found";
                 return 0.0;
             }
-            return (num / ((double)flowPathCount));
+            return (slopeSum / ((double)flowPathCount));
         }
         errorMessage = "No flow paths found";
         return 0.0;

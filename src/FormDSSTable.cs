@@ -52,10 +52,10 @@ public class FormDSSTable : Form
         {
             // The button is only widened, never narrowed, to fit localized text; measurement
             // failures are ignored and the designer width is kept.
-            int num = AppHelpers.MeasureTextWidth(this.btnSelectAll.Text, this.btnSelectAll.Font) + LayoutHelpers.FormMargin;
-            if (num > this.btnSelectAll.Width)
+            int neededWidth = AppHelpers.MeasureTextWidth(this.btnSelectAll.Text, this.btnSelectAll.Font) + LayoutHelpers.FormMargin;
+            if (neededWidth > this.btnSelectAll.Width)
             {
-                this.btnSelectAll.Width = num;
+                this.btnSelectAll.Width = neededWidth;
             }
         }
         catch
@@ -116,8 +116,8 @@ public class FormDSSTable : Form
             string[] headers = new string[] { string.Empty, Localizer2.GetLocalizedString("4982"), Localizer2.GetLocalizedString("4043"), Localizer2.GetLocalizedString("3863"), Localizer2.GetLocalizedString("5446"), Localizer2.GetLocalizedString("5447"), Localizer2.GetLocalizedString("5448"), Localizer2.GetLocalizedString("5449"), Localizer2.GetLocalizedString("5450"), Localizer2.GetLocalizedString("5451") };
             for (int index = 0; index < headers.Length; index++)
             {
-                string text = headers[index];
-                this.grid.Columns.Add(text, text);
+                string header = headers[index];
+                this.grid.Columns.Add(header, header);
             }
             AppHelpers.ApplyGridStyle(this.grid, false, 0x17, true);
             this.grid.ScrollBars = ScrollBars.Both;
@@ -156,8 +156,8 @@ public class FormDSSTable : Form
 
     private void FitFormToGrid()
     {
-        int num = Screen.PrimaryScreen.WorkingArea.Height;
-        int num2 = Screen.PrimaryScreen.WorkingArea.Width;
+        int screenHeight = Screen.PrimaryScreen.WorkingArea.Height;
+        int screenWidth = Screen.PrimaryScreen.WorkingArea.Width;
         this.grid.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.DisplayedCells);
         int width = this.grid.Columns[0].Width;
         int index = 1;
@@ -183,10 +183,10 @@ public class FormDSSTable : Form
         {
             width = 800;
         }
-        int num4 = (int) (num2 * 0.8);
-        if (width > num4)
+        int limit = (int) (screenWidth * 0.8);
+        if (width > limit)
         {
-            width = num4;
+            width = limit;
         }
         if (width != base.Width)
         {
@@ -199,19 +199,19 @@ public class FormDSSTable : Form
         {
             width = 600;
         }
-        num4 = (int) (num * 0.8);
-        if (width > num4)
+        limit = (int) (screenHeight * 0.8);
+        if (width > limit)
         {
-            width = num4;
+            width = limit;
         }
         if (width != base.Height)
         {
             base.Height = width;
         }
         // The form is centred on the primary screen's working area, not on its owner.
-        num4 = (num2 - base.Width) / 2;
-        int num5 = (num - base.Height) / 2;
-        this.Location = new Point(num4, num5);
+        limit = (screenWidth - base.Width) / 2;
+        int top = (screenHeight - base.Height) / 2;
+        this.Location = new Point(limit, top);
     }
 
     private void FormDSSTable_SizeChanged(object sender, EventArgs e)
@@ -220,21 +220,21 @@ public class FormDSSTable : Form
         // positions or sizes for the buttons and grid.
         if (base.Width >= 300)
         {
-            int num = (base.ClientSize.Width - 12) - this.btnCancel.Width;
-            this.btnCancel.Location = new Point(num, this.btnCancel.Location.Y);
-            num = (num - 6) - this.btnOK.Width;
-            this.btnOK.Location = new Point(num, this.btnOK.Location.Y);
+            int left = (base.ClientSize.Width - 12) - this.btnCancel.Width;
+            this.btnCancel.Location = new Point(left, this.btnCancel.Location.Y);
+            left = (left - 6) - this.btnOK.Width;
+            this.btnOK.Location = new Point(left, this.btnOK.Location.Y);
             // The grid's right edge lines up with the Cancel button's right edge.
             this.grid.Width = this.btnCancel.Bounds.Right - this.grid.Location.X;
         }
         if (base.Height >= 300)
         {
-            int num2 = (base.ClientSize.Height - 12) - this.btnCancel.Height;
-            this.btnOptions.Location = new Point(this.btnOptions.Location.X, num2);
-            this.btnSelectAll.Location = new Point(this.btnSelectAll.Location.X, num2);
-            this.btnOK.Location = new Point(this.btnOK.Location.X, num2);
-            this.btnCancel.Location = new Point(this.btnCancel.Location.X, num2);
-            this.grid.Height = (num2 - 12) - this.grid.Location.Y;
+            int buttonTop = (base.ClientSize.Height - 12) - this.btnCancel.Height;
+            this.btnOptions.Location = new Point(this.btnOptions.Location.X, buttonTop);
+            this.btnSelectAll.Location = new Point(this.btnSelectAll.Location.X, buttonTop);
+            this.btnOK.Location = new Point(this.btnOK.Location.X, buttonTop);
+            this.btnCancel.Location = new Point(this.btnCancel.Location.X, buttonTop);
+            this.grid.Height = (buttonTop - 12) - this.grid.Location.Y;
         }
     }
 
@@ -267,23 +267,23 @@ public class FormDSSTable : Form
         {
             // Settings are written and names rebuilt only when at least one format actually
             // changed; all three are written together so they stay consistent.
-            bool flag = false;
+            bool changed = false;
             if (categoryFormat != options.Category)
             {
-                flag = true;
+                changed = true;
                 categoryFormat = options.Category;
             }
             if (functionFormat != options.Function)
             {
-                flag = true;
+                changed = true;
                 functionFormat = options.Function;
             }
             if (locationFormat != options.Location)
             {
-                flag = true;
+                changed = true;
                 locationFormat = options.Location;
             }
-            if (flag)
+            if (changed)
             {
                 AppHelpers.WriteRegistryString(null, RegistrySection, CategoryKey, categoryFormat);
                 AppHelpers.WriteRegistryString(null, RegistrySection, FunctionKey, functionFormat);
@@ -318,16 +318,16 @@ public class FormDSSTable : Form
                     // Every row has its name cells filled by ApplyNameFormats when the dialog is
                     // shown, so Value is expected to be non-null here; a null would be reported
                     // through the error dialog below.
-                    string str = this.grid.Rows[index].Cells[this.CategoryColumn].Value.ToString();
-                    string str2 = this.grid.Rows[index].Cells[this.FunctionColumn].Value.ToString();
-                    string str3 = this.grid.Rows[index].Cells[this.LocationColumn].Value.ToString();
+                    string category = this.grid.Rows[index].Cells[this.CategoryColumn].Value.ToString();
+                    string functionName = this.grid.Rows[index].Cells[this.FunctionColumn].Value.ToString();
+                    string locationId = this.grid.Rows[index].Cells[this.LocationColumn].Value.ToString();
                     DssExportItem item = new DssExportItem();
                     // The Tag set in FillRow carries the original record path, so sorting the grid
                     // does not break the link between a row and its record.
                     item.DssPath = (DssPath) this.grid.Rows[index].Tag;
-                    item.Category = str;
-                    item.Type = str2;
-                    item.LocationId = str3;
+                    item.Category = category;
+                    item.Type = functionName;
+                    item.LocationId = locationId;
                     this.importer.ExportItems.Add(item);
                 }
             }
@@ -378,125 +378,125 @@ public class FormDSSTable : Form
             bool hasF = format.IndexOf("<F>", comparisonType) >= 0;
             for (int index = 0; index < this.grid.Rows.Count; index++)
             {
-                string str = format;
-                string str2 = "";
+                string name = format;
+                string part = "";
                 if (hasA)
                 {
                     // An empty or null part becomes an empty string, so a format such as "<A>/<B>"
                     // still yields "/B-value" rather than failing.
                     if (this.grid.Rows[index].Cells[this.APartColumn].Value != null)
                     {
-                        str2 = this.grid.Rows[index].Cells[this.APartColumn].Value.ToString().Trim();
+                        part = this.grid.Rows[index].Cells[this.APartColumn].Value.ToString().Trim();
                     }
                     else
                     {
-                        str2 = "";
+                        part = "";
                     }
-                    if (str.Contains("<A>"))
+                    if (name.Contains("<A>"))
                     {
-                        str = str.Replace("<A>", str2);
+                        name = name.Replace("<A>", part);
                     }
-                    if (str.Contains("<a>"))
+                    if (name.Contains("<a>"))
                     {
-                        str = str.Replace("<a>", str2);
+                        name = name.Replace("<a>", part);
                     }
                 }
                 if (hasB)
                 {
                     if (this.grid.Rows[index].Cells[this.BPartColumn].Value != null)
                     {
-                        str2 = this.grid.Rows[index].Cells[this.BPartColumn].Value.ToString().Trim();
+                        part = this.grid.Rows[index].Cells[this.BPartColumn].Value.ToString().Trim();
                     }
                     else
                     {
-                        str2 = "";
+                        part = "";
                     }
-                    if (str.Contains("<B>"))
+                    if (name.Contains("<B>"))
                     {
-                        str = str.Replace("<B>", str2);
+                        name = name.Replace("<B>", part);
                     }
-                    if (str.Contains("<b>"))
+                    if (name.Contains("<b>"))
                     {
-                        str = str.Replace("<b>", str2);
+                        name = name.Replace("<b>", part);
                     }
                 }
                 if (hasC)
                 {
                     if (this.grid.Rows[index].Cells[this.CPartColumn].Value != null)
                     {
-                        str2 = this.grid.Rows[index].Cells[this.CPartColumn].Value.ToString().Trim();
+                        part = this.grid.Rows[index].Cells[this.CPartColumn].Value.ToString().Trim();
                     }
                     else
                     {
-                        str2 = "";
+                        part = "";
                     }
-                    if (str.Contains("<C>"))
+                    if (name.Contains("<C>"))
                     {
-                        str = str.Replace("<C>", str2);
+                        name = name.Replace("<C>", part);
                     }
-                    if (str.Contains("<c>"))
+                    if (name.Contains("<c>"))
                     {
-                        str = str.Replace("<c>", str2);
+                        name = name.Replace("<c>", part);
                     }
                 }
                 if (hasD)
                 {
                     if (this.grid.Rows[index].Cells[this.DPartColumn].Value != null)
                     {
-                        str2 = this.grid.Rows[index].Cells[this.DPartColumn].Value.ToString().Trim();
+                        part = this.grid.Rows[index].Cells[this.DPartColumn].Value.ToString().Trim();
                     }
                     else
                     {
-                        str2 = "";
+                        part = "";
                     }
-                    if (str.Contains("<D>"))
+                    if (name.Contains("<D>"))
                     {
-                        str = str.Replace("<D>", str2);
+                        name = name.Replace("<D>", part);
                     }
-                    if (str.Contains("<d>"))
+                    if (name.Contains("<d>"))
                     {
-                        str = str.Replace("<d>", str2);
+                        name = name.Replace("<d>", part);
                     }
                 }
                 if (hasE)
                 {
                     if (this.grid.Rows[index].Cells[this.EPartColumn].Value != null)
                     {
-                        str2 = this.grid.Rows[index].Cells[this.EPartColumn].Value.ToString().Trim();
+                        part = this.grid.Rows[index].Cells[this.EPartColumn].Value.ToString().Trim();
                     }
                     else
                     {
-                        str2 = "";
+                        part = "";
                     }
-                    if (str.Contains("<E>"))
+                    if (name.Contains("<E>"))
                     {
-                        str = str.Replace("<E>", str2);
+                        name = name.Replace("<E>", part);
                     }
-                    if (str.Contains("<e>"))
+                    if (name.Contains("<e>"))
                     {
-                        str = str.Replace("<e>", str2);
+                        name = name.Replace("<e>", part);
                     }
                 }
                 if (hasF)
                 {
                     if (this.grid.Rows[index].Cells[this.FPartColumn].Value != null)
                     {
-                        str2 = this.grid.Rows[index].Cells[this.FPartColumn].Value.ToString().Trim();
+                        part = this.grid.Rows[index].Cells[this.FPartColumn].Value.ToString().Trim();
                     }
                     else
                     {
-                        str2 = "";
+                        part = "";
                     }
-                    if (str.Contains("<F>"))
+                    if (name.Contains("<F>"))
                     {
-                        str = str.Replace("<F>", str2);
+                        name = name.Replace("<F>", part);
                     }
-                    if (str.Contains("<f>"))
+                    if (name.Contains("<f>"))
                     {
-                        str = str.Replace("<f>", str2);
+                        name = name.Replace("<f>", part);
                     }
                 }
-                this.grid.Rows[index].Cells[column].Value = str;
+                this.grid.Rows[index].Cells[column].Value = name;
             }
         }
     }

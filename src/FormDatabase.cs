@@ -157,7 +157,7 @@ public class FormDatabase : Form
 	private TimedContextMenu contextMenu;
 	private NCommand optionsPopupCommand;
 	private NCommand pageCommandOne;
-	public FormDatabase(FormMain formMain_1)
+	public FormDatabase(FormMain mainForm)
 	{
 		InitializeComponent();
 		this.btnCancel.Text = Localizer2.GetLocalizedString("3");
@@ -170,8 +170,8 @@ public class FormDatabase : Form
 		this.lblServer.Text = Localizer2.GetLocalizedString("116");
 		this.optionsPopupCommand.Properties.Text = Localizer2.GetLocalizedString("35");
 		this.Text = Localizer2.GetLocalizedString("117");
-		formMain = formMain_1;
-		Owner = formMain_1;
+		formMain = mainForm;
+		Owner = mainForm;
 		accepted = false;
 		FormMain.smethod_37(this);
 		// Despite its name, this field holds the path of the custom connections file, Custom.ini
@@ -229,9 +229,9 @@ public class FormDatabase : Form
 		// height of 254 and a header and rows of 23 each, (254-23)/23 = 10 rows, giving 23+230 =
 		// 253.
 		int rowTemplateHeight = grid.RowTemplate.Height;
-		int num = (grid.Height - grid.ColumnHeadersHeight) / rowTemplateHeight;
-		num = grid.ColumnHeadersHeight + (num * rowTemplateHeight);
-		grid.Height = num;
+		int height = (grid.Height - grid.ColumnHeadersHeight) / rowTemplateHeight;
+		height = grid.ColumnHeadersHeight + (height * rowTemplateHeight);
+		grid.Height = height;
 		grid.ScrollBars = ScrollBars.Vertical;
 		// The key column takes 2/5 of the width and the value column the rest. At a width of 393
 		// that gives 157 and 236.
@@ -290,14 +290,14 @@ public class FormDatabase : Form
 		{
 			';'
 		};
-		string[] array = velocityUnits.Split(separator2);
+		string[] pairs = velocityUnits.Split(separator2);
 		grid.Rows.Clear();
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < pairs.Length; i++)
 		{
-			string[] array2 = array[i].Split(separator, 2);
-			if (array2.Length == 2)
+			string[] pair = pairs[i].Split(separator, 2);
+			if (pair.Length == 2)
 			{
-				grid.Rows.Add(array2);
+				grid.Rows.Add(pair);
 			}
 		}
 		if (grid.Columns.Count > 0)
@@ -320,8 +320,8 @@ public class FormDatabase : Form
 			lblServer.Text = selectedNode.Text;
 			// Stored as "Parent:Child" so RestoreLastSelection can find the node again on the next
 			// open.
-			string text = selectedNode.Parent.Text + ":" + selectedNode.Text;
-			AppHelpers.WriteRegistryString(null, "General", "ConnString", text);
+			string selection = selectedNode.Parent.Text + ":" + selectedNode.Text;
+			AppHelpers.WriteRegistryString(null, "General", "ConnString", selection);
 			string tag = selectedNode.Tag.ToString();
 			ParseConnectionString(tag);
 			// The text view is regenerated from the parsed rows, so it shows the template without
@@ -341,17 +341,17 @@ public class FormDatabase : Form
 	/// </summary>
 	private void RestoreLastSelection()
 	{
-		string text = AppHelpers.ReadRegistryString(null, "General", "ConnString", "");
-		if (!string.IsNullOrEmpty(text))
+		string selection = AppHelpers.ReadRegistryString(null, "General", "ConnString", "");
+		if (!string.IsNullOrEmpty(selection))
 		{
-			int num = text.IndexOf(':');
-			if (num >= 0)
+			int colonIndex = selection.IndexOf(':');
+			if (colonIndex >= 0)
 			{
-				string text2 = text.Substring(0, num);
+				string parentText = selection.Substring(0, colonIndex);
 				TreeNode parentNode = null;
 				for (int i = 0; i < treeView.Nodes.Count; i++)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(treeView.Nodes[i].Text, text2))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(treeView.Nodes[i].Text, parentText))
 					{
 						parentNode = treeView.Nodes[i];
 						break;
@@ -359,10 +359,10 @@ public class FormDatabase : Form
 				}
 				if (parentNode != null)
 				{
-					text2 = text.Substring(num + 1);
+					parentText = selection.Substring(colonIndex + 1);
 					foreach (TreeNode node in parentNode.Nodes)
 					{
-						if (AppHelpers.EqualsIgnoreCaseTrimmed(node.Text, text2))
+						if (AppHelpers.EqualsIgnoreCaseTrimmed(node.Text, parentText))
 						{
 							// Setting SelectedNode raises AfterSelect, which fills the grid and
 							// text and writes the same value back to the registry.
@@ -396,23 +396,23 @@ public class FormDatabase : Form
 	/// </summary>
 	private void BuildConnectionString()
 	{
-		string text = "";
+		string connectionString = "";
 		for (int i = 0; i < grid.Rows.Count; i++)
 		{
 			if (grid.Rows[i].Cells[1].Value == null)
 			{
-				text = text + grid.Rows[i].Cells[0].Value.ToString() + "=";
+				connectionString = connectionString + grid.Rows[i].Cells[0].Value.ToString() + "=";
 			}
 			else
 			{
-				text = text + grid.Rows[i].Cells[0].Value.ToString() + "=" + grid.Rows[i].Cells[1].Value.ToString();
+				connectionString = connectionString + grid.Rows[i].Cells[0].Value.ToString() + "=" + grid.Rows[i].Cells[1].Value.ToString();
 			}
 			if (i < grid.Rows.Count - 1)
 			{
-				text += ";";
+				connectionString += ";";
 			}
 		}
-		txtString.Text = text;
+		txtString.Text = connectionString;
 	}
 	/// <summary>
 	/// Shared by both Save buttons. The grid is flushed into the text first when the fields tab is
@@ -442,14 +442,14 @@ public class FormDatabase : Form
 		{
 			return;
 		}
-		string text = formInput.string_0;
+		string name = formInput.string_0;
 		// Names are compared case-insensitively and trimmed. A matching name is overwritten only
 		// when the user confirms; otherwise nothing is saved.
 		foreach (TreeNode node in customNode.Nodes)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(node.Text, text))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(node.Text, name))
 			{
-				if (FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("120"), text), MessageButtons.YesNo, MessageBoxIcon.Hand) == DlgResult.Yes)
+				if (FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("120"), name), MessageButtons.YesNo, MessageBoxIcon.Hand) == DlgResult.Yes)
 				{
 					node.Tag = txtString.Text;
 					customChanged = true;
@@ -458,7 +458,7 @@ public class FormDatabase : Form
 				return;
 			}
 		}
-		TreeNode treeNode = new TreeNode(text);
+		TreeNode treeNode = new TreeNode(name);
 		treeNode.Tag = txtString.Text;
 		customNode.Nodes.Add(treeNode);
 		// Selecting the new node raises AfterSelect, which reparses the saved text into the grid.
@@ -471,25 +471,25 @@ public class FormDatabase : Form
 	/// </summary>
 	private void LoadCustomConnections()
 	{
-		int num = 0;
+		int index = 0;
 		if (File.Exists(unitsLabel) && customNode != null)
 		{
 			IniFile iniFile = new IniFile(unitsLabel);
 			while (true)
 			{
-				string sSection = $"Custom{num + 1}";
-				string text = iniFile.method_5(sSection, "Name", "");
-				text = text.Trim();
-				string text2 = iniFile.method_5(sSection, "ConnString", "");
-				text2 = text2.Trim();
-				if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(text2))
+				string sSection = $"Custom{index + 1}";
+				string name = iniFile.ReadSetting(sSection, "Name", "");
+				name = name.Trim();
+				string connectionString = iniFile.ReadSetting(sSection, "ConnString", "");
+				connectionString = connectionString.Trim();
+				if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(connectionString))
 				{
 					break;
 				}
-				TreeNode treeNode = new TreeNode(text);
-				treeNode.Tag = text2;
+				TreeNode treeNode = new TreeNode(name);
+				treeNode.Tag = connectionString;
 				customNode.Nodes.Add(treeNode);
-				num++;
+				index++;
 			}
 		}
 	}
@@ -503,13 +503,13 @@ public class FormDatabase : Form
 		// stays consecutive after a deletion.
 		File.Create(unitsLabel).Close();
 		IniFile iniFile = new IniFile(unitsLabel);
-		int num = 1;
+		int number = 1;
 		foreach (TreeNode node in customNode.Nodes)
 		{
-			string text = $"Custom{num}";
-			iniFile.method_3(text, "Name", node.Text);
-			iniFile.method_3(text, "ConnString", node.Tag.ToString());
-			num++;
+			string section = $"Custom{number}";
+			iniFile.WriteSetting(section, "Name", node.Text);
+			iniFile.WriteSetting(section, "ConnString", node.Tag.ToString());
+			number++;
 		}
 	}
 	/// <summary>

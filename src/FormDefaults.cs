@@ -719,16 +719,16 @@ public class FormDefaults : HelpAwareForm
 		if (chkDefaults.Checked)
 		{
 			IniFile iniFile = new IniFile(ProjectFile.GetIniFilePath());
-			iniFile.method_10(formMain.GetProject());
-			iniFile.method_8(formMain.GetProject());
+			iniFile.SaveIdPrefixes(formMain.GetProject());
+			iniFile.SaveDefaultProperties(formMain.GetProject());
 			if (formMain.gclass1_0 != null)
 			{
-				iniFile.method_3("Defaults", "SUBCATCH_FLOWLENGTH", formMain.gclass1_0.Scale.ToString());
+				iniFile.WriteSetting("Defaults", "SUBCATCH_FLOWLENGTH", formMain.gclass1_0.Scale.ToString());
 			}
 		}
 		if (isModified)
 		{
-			project.method_20(false);
+			project.SetHasChanged(false);
 			formMain.DetailsPanel.method_36();
 		}
 		// Compared against the values captured in the constructor, so the refresh runs only on a
@@ -736,7 +736,7 @@ public class FormDefaults : HelpAwareForm
 		if (!AppHelpers.EqualsIgnoreCaseTrimmed(project.Options.Data[0], originalFlowUnits))
 		{
 			formMain.UpdateFlowUnitsButton();
-			project.method_3();
+			project.UpdateUnitSystem();
 			formMain.RefreshAttributesAsync();
 			formMain.RefreshStableView();
 		}

@@ -46,12 +46,12 @@ public class FormDeleteLayer : HelpAwareForm
 	/// </summary>
 	private void btnOK_Click(object sender, EventArgs e)
 	{
-		int num = 0;
-		while (num < checkedListBoxFiles.Items.Count && !checkedListBoxFiles.Items[num].Checked)
+		int index = 0;
+		while (index < checkedListBoxFiles.Items.Count && !checkedListBoxFiles.Items[index].Checked)
 		{
-			num++;
+			index++;
 		}
-		if (num >= checkedListBoxFiles.Items.Count)
+		if (index >= checkedListBoxFiles.Items.Count)
 		{
 			FormMessage.ShowTextWithKindCaption(Localizer2.GetLocalizedString("5041"), Localizer2.GetLocalizedString("159"), MessageButtons.const_0, MessageBoxIcon.Hand);
 		}
@@ -71,8 +71,8 @@ public class FormDeleteLayer : HelpAwareForm
 					formMain.method_6().method_40();
 					return;
 				}
-				List<string> list = GetCheckedFiles();
-				DeleteLayer(layer, list);
+				List<string> checkedFiles = GetCheckedFiles();
+				DeleteLayer(layer, checkedFiles);
 			}
 			Close();
 		}
@@ -126,23 +126,23 @@ public class FormDeleteLayer : HelpAwareForm
 		{
 			files = GetLayerFiles(layerToDelete);
 		}
-		int num = 0;
-		string text;
+		int index = 0;
+		string file;
 		while (true)
 		{
-			if (num < files.Count)
+			if (index < files.Count)
 			{
-				text = files[num];
+				file = files[index];
 				try
 				{
 					// Sends each file to the recycle bin; a file already gone is skipped so the
 					// rest are still processed.
-					Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(text, Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
+					Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(file, Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
 				}
 				catch (FileNotFoundException)
 				{
 				}
-				num++;
+				index++;
 				continue;
 			}
 			break;
@@ -156,35 +156,35 @@ public class FormDeleteLayer : HelpAwareForm
 	/// </summary>
 	private static List<string> GetLayerFiles(TGIS_Layer layerToScan)
 	{
-		List<string> list = new List<string>();
+		List<string> layerFiles = new List<string>();
 		string directoryName = Path.GetDirectoryName(layerToScan.Path);
-		string text = Path.GetFileNameWithoutExtension(layerToScan.Path).ToUpper();
-		string text2 = text + Path.GetExtension(layerToScan.Path).ToUpper();
+		string baseName = Path.GetFileNameWithoutExtension(layerToScan.Path).ToUpper();
+		string fullName = baseName + Path.GetExtension(layerToScan.Path).ToUpper();
 		string[] files = Directory.GetFiles(directoryName);
 		for (int i = 0; i < files.Length; i++)
 		{
 			string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(files[i]);
-			if (fileNameWithoutExtension.ToUpper().Equals(text) || fileNameWithoutExtension.ToUpper().Equals(text2))
+			if (fileNameWithoutExtension.ToUpper().Equals(baseName) || fileNameWithoutExtension.ToUpper().Equals(fullName))
 			{
-				list.Add(files[i]);
+				layerFiles.Add(files[i]);
 			}
 		}
-		return list;
+		return layerFiles;
 	}
 
 	private List<string> GetCheckedFiles()
 	{
 		string value;
-		List<string> list = new List<string>();
+		List<string> checkedFiles = new List<string>();
 		for (int i = 0; i < checkedListBoxFiles.Items.Count; i++)
 		{
 			if (checkedListBoxFiles.Items[i].Checked)
 			{
 				value = checkedListBoxFiles.Items[i].ToString();
-				list.Add(value);
+				checkedFiles.Add(value);
 			}
 		}
-		return list;
+		return checkedFiles;
 	}
 
 	private void btnCancel_Click(object sender, EventArgs e)
@@ -200,10 +200,10 @@ public class FormDeleteLayer : HelpAwareForm
 		// OK deletes.
 		layer = formMain.GetCurrentLayer();
 		checkedListBoxFiles.CheckBoxes = true;
-		List<string> list = GetLayerFiles(layer);
-		for (int i = 0; i < list.Count; i++)
+		List<string> layerFiles = GetLayerFiles(layer);
+		for (int i = 0; i < layerFiles.Count; i++)
 		{
-			checkedListBoxFiles.Items.Add(list[i]);
+			checkedListBoxFiles.Items.Add(layerFiles[i]);
 		}
 		chkSelectAll.Checked = true;
 		// The handler is attached after setting Checked and then called directly, so every file

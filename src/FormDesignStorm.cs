@@ -621,7 +621,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 
 	private void LoadCalifornia() {
 		txtCaliforniaDepth.Text = lastCaliforniaDepth;
-		FillCombo(cmbCaliforniaType, CaliforniaStorm.string_7, lastCaliforniaTypeIndex);
+		FillCombo(cmbCaliforniaType, CaliforniaStorm.stormTypeNames, lastCaliforniaTypeIndex);
 	}
 
 	private void LoadMse() {
@@ -739,7 +739,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 
 			// scs asc
 			txtSASCSDepth.Text = lastSasCsDepth;
-			FillCombo(cmbSASCSType, SasCsStorm.string_7, lastSasCsTypeIndex);
+			FillCombo(cmbSASCSType, SasCsStorm.stormTypeNames, lastSasCsTypeIndex);
 		} catch {
 		}
 		isUpdating = tempb;
@@ -1697,7 +1697,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 			}
 			break;
 			case ProfileKind.const_7: // SCS ASC
-			storm.SetStormTypes(SasCsStorm.string_7);
+			storm.SetStormTypes(SasCsStorm.stormTypeNames);
 			SasCsStorm sasCsStorm = storm as SasCsStorm;
 			if (sasCsStorm != null) {
 				depthBox = txtSASCSDepth;
@@ -1753,7 +1753,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 			}
 			break;
 			case ProfileKind.const_14: // California
-			storm.SetStormTypes(CaliforniaStorm.string_7);
+			storm.SetStormTypes(CaliforniaStorm.stormTypeNames);
 			CaliforniaStorm californiaStorm = storm as CaliforniaStorm;
 			if (californiaStorm != null) {
 				californiaStorm.SelectType(cmbCaliforniaType.Text);
@@ -2107,7 +2107,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 				formMain.GetProject().Lists[2].Remove(newRaingageName);
 			}
 			formMain.GetProject().Lists[2].Add(newRaingageName, newRaingage);
-			formMain.GetProject().method_20(false);
+			formMain.GetProject().SetHasChanged(false);
 			formMain.RefreshStatusSafe(true);
 			formMain.ApplyStableStateAt(2);
 

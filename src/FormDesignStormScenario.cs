@@ -246,7 +246,7 @@ public class FormDesignStormScenario : HelpAwareForm
                 NPoint nPoint = new NPoint(0, cellDisplayRectangle.Bottom - dataGrid.Height - 1);
                 cellDisplayRectangle.Inflate(-3, -3);
                 Point p = dataGrid.PointToClient(MousePosition);
-                if (cellDisplayRectangle.Contains(p) && ColorRamp.smethod_0(dataGrid, value, nPoint, out value))
+                if (cellDisplayRectangle.Contains(p) && ColorRamp.PickColor(dataGrid, value, nPoint, out value))
                 {
                     dataGrid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value = value;
                     return true;

@@ -266,58 +266,58 @@ public class FormEAShowReport : HelpAwareForm
 
     private void MergeColumnHeaders()  // 合并单元格
     {
-        string string0, string1;
+        string firstHeader, secondHeader;
         // Starts at column 7 and pairs columns two at a time (7+8, 9+10, ...). The bound stops
         // before the last two columns, so any columns past the final full pair are never grouped.
         for (int i = 7; i < grid.ColumnCount - 2; i += 2) {
-            string0 = grid.Columns[i].HeaderText;
-            string1 = grid.Columns[i + 1].HeaderText;
-            int num2 = 0;
-            while (num2 < string0.Length) {
-                if (num2 >= string1.Length) {
+            firstHeader = grid.Columns[i].HeaderText;
+            secondHeader = grid.Columns[i + 1].HeaderText;
+            int charIndex = 0;
+            while (charIndex < firstHeader.Length) {
+                if (charIndex >= secondHeader.Length) {
                     break;
                 }
-                if (string0[num2] != string1[num2]) {
+                if (firstHeader[charIndex] != secondHeader[charIndex]) {
                     break;
                 }
-                num2++;
+                charIndex++;
             }
             // The shared prefix becomes a group header over the pair. Example: "Peak Flow In" and
             // "Peak Flow Out" share "Peak Flow " (10 chars), so the headers become "In" and "Out"
             // under the group "Peak Flow". With no shared prefix the pair is left as is.
-            if (num2 > 0) {
-                string0 = string0.Substring(0, num2).Trim();
-                grid.Columns[i].HeaderText = grid.Columns[i].HeaderText.Substring(num2);
-                grid.Columns[i + 1].HeaderText = grid.Columns[i + 1].HeaderText.Substring(num2);
-                grid.AddGroup(i, 2, string0, grid.Columns[i].DefaultCellStyle.BackColor);
+            if (charIndex > 0) {
+                firstHeader = firstHeader.Substring(0, charIndex).Trim();
+                grid.Columns[i].HeaderText = grid.Columns[i].HeaderText.Substring(charIndex);
+                grid.Columns[i + 1].HeaderText = grid.Columns[i + 1].HeaderText.Substring(charIndex);
+                grid.AddGroup(i, 2, firstHeader, grid.Columns[i].DefaultCellStyle.BackColor);
             }
         }
     }
 
-    private void ShowTable(DataTable dataTable_0)
+    private void ShowTable(DataTable table)
     {
         TreeNode parent = tvwProject.SelectedNode.Parent;
         // The year filter applies only to tables under the fourth sheet.
         lblFilter.Visible = cmbFilter.Visible = parent != null && (parent.Index == 3);
-        string string0 = tvwProject.SelectedNode.Text + AppConstants.ColonSeparator();
+        string title = tvwProject.SelectedNode.Text + AppConstants.ColonSeparator();
         if (tvwProject.SelectedNode.Parent != null) {
-            string0 = tvwProject.SelectedNode.Parent.Text + " - " + string0;
+            title = tvwProject.SelectedNode.Parent.Text + " - " + title;
         }
-        lblTitle.Text = string0;
+        lblTitle.Text = title;
         grid.ClearGroups();
-        grid.DataSource = dataTable_0;
+        grid.DataSource = table;
         grid.Visible = true;
         grid.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.DisplayedCells);
-        int num = 0;
+        int columnIndex = 0;
         int count = grid.Columns.Count;
-        while (num < count) {
-            grid.Columns[num].Frozen = false;
-            num++;
+        while (columnIndex < count) {
+            grid.Columns[columnIndex].Frozen = false;
+            columnIndex++;
         }
         // Captions are reset from the DataTable each time, because MergeColumnHeaders edits
         // HeaderText in place.
         for (int i = 0; i < grid.Columns.Count; i++) {
-            grid.Columns[i].HeaderText = dataTable_0.Columns[i].Caption;
+            grid.Columns[i].HeaderText = table.Columns[i].Caption;
             grid.Columns[i].DisplayIndex = i;
         }
         // Unfreeze every column first, then freeze only the first so it stays visible while

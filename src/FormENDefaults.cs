@@ -296,7 +296,7 @@ public class FormENDefaults : Form {
             formMain.GetEpanetProject().SaveSettings(ModelConstants.GetTsFilePath(), true);
         }
         if (modified) {
-            project.method_20(false);
+            project.SetHasChanged(false);
             formMain.DetailsPanel.method_7(true);
             formMain.GetEpanetProject().SaveSettings(formMain.gclass1_0.IniFilePath2, false);
         }
@@ -304,7 +304,7 @@ public class FormENDefaults : Form {
         // trigger the refresh.
         if (!AppHelpers.EqualsIgnoreCaseTrimmed(project.Options.Data[0], originalFlowUnits)) {
             formMain.UpdateFlowUnitsButton();
-            project.method_3();
+            project.UpdateUnitSystem();
             formMain.RefreshAttributesAsync();
             formMain.RefreshStableView();
 

@@ -200,7 +200,7 @@ public class FormENDemand : HelpAwareForm, IWorkflow {
 			// restoring on leave.
 			if (hoverImage == null) {
 				normalImage = btnOK.Image;
-				hoverImage = FormPattern.smethod_6(btnOK);
+				hoverImage = FormPattern.CreateHoverImage(btnOK);
 			}
 			btnOK.Image = hoverImage;
 		}

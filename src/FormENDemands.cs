@@ -239,7 +239,7 @@ public class FormENDemands : HelpAwareForm, IWorkflow {
 				ApplyChanges();
 				formMain.RefreshAttributesAsync();
 				formMain.ApplyStableStateAt(13);
-				formMain.GetActiveProject().vmethod_40();
+				formMain.GetActiveProject().ConnectNetwork();
 				formMain.RefreshStatusSafe(true);
 			}
 			accepted = true;

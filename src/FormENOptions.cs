@@ -315,7 +315,7 @@ public class FormENOptions : HelpAwareForm
                 {
                     this.optionGroups[i].SaveToOptions(this.formMain.GetEpanetProject().Options);
                 }
-                this.formMain.GetEpanetProject().method_20(false);
+                this.formMain.GetEpanetProject().SetHasChanged(false);
                 this.formMain.RefreshStatusSafe(true);
             }
             base.Close();

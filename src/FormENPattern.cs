@@ -71,7 +71,7 @@ public class FormENPattern : ProjectObjectEditorForm
 				pattern.Multipliers.Add(value.ToString().Trim());
 			}
 		}
-		this.Project.method_20(true);
+		this.Project.SetHasChanged(true);
 	}
 
 	protected override void Restore(TObject item, TObject copy)

@@ -107,14 +107,14 @@ public class FormEditEvent : HelpAwareForm
 			this.datEnd.Value = stormEvent.EndTime;
 			this.timEnd.Value = stormEvent.EndTime;
 		}
-		string text3 = null;
+		string groupText = null;
 		if (this.events.Count == 1)
 		{
 			// This overwrites the duration derived from the pickers with the event's exact span in
 			// hours.
 			this.txtDuration.Text = (stormEvent.EndTime - stormEvent.StartTime).TotalHours.ToString();
 			this.cmbGroup.SelectMatchingItem(stormEvent.Group);
-			text3 = stormEvent.Group.ToString();
+			groupText = stormEvent.Group.ToString();
 		}
 		else if (this.events.Count > 1)
 		{
@@ -126,23 +126,23 @@ public class FormEditEvent : HelpAwareForm
 			this.txtDuration.Text = Localizer2.GetLocalizedString("6192");
 			// A group is shown only when every selected event has the same GroupString. Any
 			// mismatch leaves the text null, so no item is selected.
-			text3 = this.events[0].Group.GroupString;
+			groupText = this.events[0].Group.GroupString;
 			int i = 1;
 			while (i < this.events.Count)
 			{
-				if (text3 != this.events[i].Group.GroupString)
+				if (groupText != this.events[i].Group.GroupString)
 				{
-					text3 = null;
+					groupText = null;
 					break;
 				}
 				i++;
 			}
-			this.cmbGroup.SelectMatchingItem(text3);
+			this.cmbGroup.SelectMatchingItem(groupText);
 		}
 		// A group that is not in the list is still shown as typed text.
 		if (string.IsNullOrEmpty(this.cmbGroup.Text))
 		{
-			this.cmbGroup.Text = text3;
+			this.cmbGroup.Text = groupText;
 		}
 	}
 

@@ -638,7 +638,7 @@ public partial class FormEditParts : HelpAwareForm
                     string currentParcelName;
                     if (isPrimaryLayer)
                     {
-                        currentParcelName = this.formMain.GetProject().vmethod_15(true);
+                        currentParcelName = this.formMain.GetProject().NewSubcatchId(true);
                         newShape.SetField("Name", currentParcelName);
                         this.formMain.gclass27_0.method_13(newShape, false, null, null);
                     }
@@ -667,7 +667,7 @@ public partial class FormEditParts : HelpAwareForm
                     string currentParcelName;
                     if (isPrimaryLayer)
                     {
-                        currentParcelName = this.formMain.GetProject().vmethod_15(true);
+                        currentParcelName = this.formMain.GetProject().NewSubcatchId(true);
                         newShape.SetField("Name", currentParcelName);
                         this.formMain.gclass27_0.method_13(newShape, false, null, null);
                     }

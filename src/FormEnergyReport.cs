@@ -393,7 +393,7 @@ public  class FormEnergyReport : HelpAwareForm
 		{
 			chart.PeGrid.Style = GridStyle.Dot;
 		}
-		FormPattern.smethod_9(chart);
+		FormPattern.ApplyChartTextSettings(chart);
 	}
 
 	private void btnPrint_Click(object sender, System.EventArgs e)

@@ -52,7 +52,7 @@ public class FormErosion : HelpAwareForm
 		lbln.Text = Localizer2.GetLocalizedString("8540");
 		optionsPopupCommand.Click += optionsPopupCommand_Click;
 		barC.TabStop = false;
-		Text = ErosionLabels.smethod_2();
+		Text = ErosionLabels.GetFunctionName();
 		AppHelpers.ResizeCheckAndRadioButtons(this);
 		AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.smethod_37);
 		// Right-align the exponent box with the scenario list's right edge, then put the label 6
@@ -71,7 +71,7 @@ public class FormErosion : HelpAwareForm
 		{
 			NListBoxItem nListBoxItem = new NListBoxItem();
 			nListBoxItem.Text = key;
-			nListBoxItem.Checked = mainForm.method_12().method_7(key);
+			nListBoxItem.Checked = mainForm.method_12().IsScenarioChecked(key);
 			lstScenarios.Items.Add(nListBoxItem);
 		}
 		lstScenarios.CheckedChanged += lstScenarios_CheckedChanged;
@@ -79,21 +79,21 @@ public class FormErosion : HelpAwareForm
 		btnCancel.Click += btnCancel_Click;
 		NUIManager.ApplyPalette(this);
 		BackColor = NUIManager.Palette.Control;
-		chkErosion.Checked = mainForm.method_12().bool_1;
-		chkUseC.Checked = mainForm.method_12().bool_2;
-		chkUseTSS.Checked = mainForm.method_12().bool_5;
-		chkCalculateLS.Checked = mainForm.method_12().bool_3;
+		chkErosion.Checked = mainForm.method_12().enabled;
+		chkUseC.Checked = mainForm.method_12().useCoverFile;
+		chkUseTSS.Checked = mainForm.method_12().useTss;
+		chkCalculateLS.Checked = mainForm.method_12().calculateLS;
 		// A stored exponent outside 0 to 5 is written back clamped before it is shown, so the box
 		// never opens with a value that OK would reject.
-		if (mainForm.method_12().double_0 < 0.0)
+		if (mainForm.method_12().exponentN < 0.0)
 		{
-			mainForm.method_12().double_0 = 0.0;
+			mainForm.method_12().exponentN = 0.0;
 		}
-		if (mainForm.method_12().double_0 > 5.0)
+		if (mainForm.method_12().exponentN > 5.0)
 		{
-			mainForm.method_12().double_0 = 5.0;
+			mainForm.method_12().exponentN = 5.0;
 		}
-		numn.Text = mainForm.method_12().double_0.ToString();
+		numn.Text = mainForm.method_12().exponentN.ToString();
 		chkErosion.CheckedChanged += chkErosion_CheckedChanged;
 		chkUseC.CheckedChanged += chkUseC_CheckedChanged;
 		chkUseTSS.CheckedChanged += chkUseTSS_CheckedChanged;
@@ -172,8 +172,8 @@ public class FormErosion : HelpAwareForm
 		}
 		if (coverFunction != null)
 		{
-			cmbC.items.method_5(ErosionLabels.smethod_1());
-			if (formMain.method_12().string_14 == ErosionLabels.smethod_1())
+			cmbC.items.method_5(ErosionLabels.GetCoverLayerLabel());
+			if (formMain.method_12().coverFilePath == ErosionLabels.GetCoverLayerLabel())
 			{
 				selected = 0;
 			}
@@ -183,7 +183,7 @@ public class FormErosion : HelpAwareForm
 			FileType fileType = formMain.GetContext().list_0[j];
 			if (fileType != layerFile && ((int)fileType.Format == 0 || fileType.Format == FileFormat.const_2 || fileType.Format == FileFormat.const_3))
 			{
-				if (fileType.FilePath == formMain.method_12().string_14)
+				if (fileType.FilePath == formMain.method_12().coverFilePath)
 				{
 					selected = cmbC.items.method_2();
 				}
@@ -243,28 +243,28 @@ public class FormErosion : HelpAwareForm
 			}
 		}
 		// Unparsable text becomes zero, which is inside the 0 to 5 range and so is accepted.
-		double num = AppHelpers.ParseDoubleOrZero(numn.Text);
-		if (num >= 0.0 && num <= 5.0)
+		double exponent = AppHelpers.ParseDoubleOrZero(numn.Text);
+		if (exponent >= 0.0 && exponent <= 5.0)
 		{
 			bool changed = false;
 			// Only the first difference matters; any one of them is enough to require a save.
-			if (formMain.method_12().bool_1 != chkErosion.Checked)
+			if (formMain.method_12().enabled != chkErosion.Checked)
 			{
 				changed = true;
 			}
-			else if (formMain.method_12().bool_2 != chkUseC.Checked)
+			else if (formMain.method_12().useCoverFile != chkUseC.Checked)
 			{
 				changed = true;
 			}
-			else if (formMain.method_12().bool_3 != chkCalculateLS.Checked)
+			else if (formMain.method_12().calculateLS != chkCalculateLS.Checked)
 			{
 				changed = true;
 			}
-			else if (formMain.method_12().bool_5 != chkUseTSS.Checked)
+			else if (formMain.method_12().useTss != chkUseTSS.Checked)
 			{
 				changed = true;
 			}
-			else if (formMain.method_12().double_0 != num)
+			else if (formMain.method_12().exponentN != exponent)
 			{
 				changed = true;
 			}
@@ -274,50 +274,50 @@ public class FormErosion : HelpAwareForm
 			}
 			// Turning erosion off calls method_39(true) and refreshes the status before the flag
 			// is cleared.
-			if (formMain.method_12().bool_1 && !chkErosion.Checked)
+			if (formMain.method_12().enabled && !chkErosion.Checked)
 			{
-				formMain.method_12().method_39(true);
+				formMain.method_12().ClearSummaries(true);
 				formMain.RefreshStatusSafe(true);
 			}
-			formMain.method_12().bool_1 = chkErosion.Checked;
+			formMain.method_12().enabled = chkErosion.Checked;
 			// Cleared even when erosion is off, so the scenario list only holds entries rebuilt
 			// below.
-			formMain.method_12().list_0.Clear();
+			formMain.method_12().checkedScenarios.Clear();
 			if (chkErosion.Checked)
 			{
-				if (formMain.method_12().bool_5 && !chkUseTSS.Checked)
+				if (formMain.method_12().useTss && !chkUseTSS.Checked)
 				{
-					formMain.method_12().method_39(false);
+					formMain.method_12().ClearSummaries(false);
 					formMain.RefreshStatusSafe(true);
 				}
-				formMain.method_12().bool_5 = chkUseTSS.Checked;
-				formMain.method_12().double_0 = num;
-				if (formMain.method_12().bool_5)
+				formMain.method_12().useTss = chkUseTSS.Checked;
+				formMain.method_12().exponentN = exponent;
+				if (formMain.method_12().useTss)
 				{
 					for (int i = 0; i < lstScenarios.Items.Count; i++)
 					{
 						if (lstScenarios.Items[i].Checked)
 						{
-							formMain.method_12().list_0.Add(new ResultField(lstScenarios.Items[i].Text));
+							formMain.method_12().checkedScenarios.Add(new ResultField(lstScenarios.Items[i].Text));
 							formMain.gclass27_0.method_46("ER_", lstScenarios.Items[i].Text);
 						}
 					}
 				}
-				formMain.method_12().bool_2 = chkUseC.Checked;
+				formMain.method_12().useCoverFile = chkUseC.Checked;
 				if (chkUseC.Checked)
 				{
 					// The index is non-negative here because OK returns earlier when the cover
 					// option is checked with nothing selected.
 					string path = (string)cmbC.items.method_10(cmbC.SelectedIndex()).Value;
-					if (formMain.method_12().string_14 != path)
+					if (formMain.method_12().coverFilePath != path)
 					{
-						formMain.method_12().string_14 = path;
+						formMain.method_12().coverFilePath = path;
 						// A new cover source counts as a change even when every other setting
 						// matches.
 						changed = true;
 					}
 				}
-				formMain.method_12().bool_3 = chkCalculateLS.Checked;
+				formMain.method_12().calculateLS = chkCalculateLS.Checked;
 			}
 			if (changed)
 			{

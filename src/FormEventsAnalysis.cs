@@ -410,7 +410,7 @@ public class FormEventsAnalysis : HelpAwareForm
 			{
 				arg = Localizer2.GetLocalizedString("218") + " " + Localizer2.GetLocalizedString("5104");
 			}
-			FileDialogs.smethod_6(arg, this.txtEventFile, GigaChart.SectionLabelC(), this.formMain.method_5().method_5(26), this, out string fileName, false);
+			FileDialogs.ShowOpenFileDialog(arg, this.txtEventFile, GigaChart.SectionLabelC(), this.formMain.method_5().method_5(26), this, out string fileName, false);
 		}
 		catch (System.Exception exception)
 		{

@@ -366,7 +366,7 @@ public class FormFindNotes : HelpAwareForm
                 }
                 if (this.formMain.GetProject() != null && this.formMain.IsSwmmEngine())
                 {
-                    this.formMain.GetProject().method_20(false);
+                    this.formMain.GetProject().SetHasChanged(false);
                     this.formMain.RefreshStatusSafe(false);
                     this.formMain.RefreshAttributesAsync();
                 }
@@ -426,7 +426,7 @@ public class FormFindNotes : HelpAwareForm
         this.pnlNotes.SuspendLayout();
         this.pnlNotes.Items.Clear();
         this.shownCount = 0;
-        List<NoteItem> list = new List<NoteItem>();
+        List<NoteItem> kept = new List<NoteItem>();
         // Choice 0 removes the matched notes but keeps descriptions. Choice 1 removes the matched
         // descriptions too.
         bool linesChanged = false;
@@ -440,7 +440,7 @@ public class FormFindNotes : HelpAwareForm
             {
                 if (item.GetNote().IsDescription && choice == 0)
                 {
-                    list.Add(item);
+                    kept.Add(item);
                 }
                 else if (item.GetNote().IsDescription)
                 {
@@ -459,7 +459,7 @@ public class FormFindNotes : HelpAwareForm
             {
                 if (choice == 0)
                 {
-                    list.Add(item);
+                    kept.Add(item);
                 }
                 else if (choice == 1)
                 {
@@ -480,9 +480,9 @@ public class FormFindNotes : HelpAwareForm
         {
             this.RebuildProjectLines();
         }
-        if (list.Count > 0)
+        if (kept.Count > 0)
         {
-            this.pnlNotes.Items.AddRange(list.ToArray());
+            this.pnlNotes.Items.AddRange(kept.ToArray());
             // Re-adding the kept descriptions selects them all, so a second delete acts on the
             // same set again.
             this.updatingSelection = false;
@@ -501,13 +501,13 @@ public class FormFindNotes : HelpAwareForm
         }
         if (this.formMain.GetProject() != null && this.formMain.IsSwmmEngine())
         {
-            this.formMain.GetProject().method_20(false);
+            this.formMain.GetProject().SetHasChanged(false);
             this.formMain.RefreshStatusSafe(false);
             this.formMain.RefreshAttributesAsync();
         }
         // results is replaced by the kept descriptions. It is empty after choice 1.
         this.results.Clear();
-        this.results = list;
+        this.results = kept;
     }
     private void UpdateSummary()
     {
@@ -548,7 +548,7 @@ public class FormFindNotes : HelpAwareForm
     }
     private void Search(string query)
     {
-        List<NoteItem> list = new List<NoteItem>();
+        List<NoteItem> matches = new List<NoteItem>();
         bool matchAll = false;
         // The query is saved before searching, so the next dialog opened restores it even if this
         // search fails.
@@ -588,7 +588,7 @@ public class FormFindNotes : HelpAwareForm
                 // share an object with the project.
                 TNote note = new TDescriptionNote();
                 note.Contents = this.formMain.GetProject().NotesObj.DefNote.Contents;
-                this.AddResult(list, null, note, null, true);
+                this.AddResult(matches, null, note, null, true);
             }
             for (int i = 0; i < this.formMain.GetProject().NotesObj.NoteList.Count; i++)
             {
@@ -598,7 +598,7 @@ public class FormFindNotes : HelpAwareForm
                     // Project notes are cloned, so the result items never hold the project's own
                     // note objects. Deletion rebuilds the project list from a separate copy
                     // instead.
-                    this.AddResult(list, null, note.Clone(), null, false);
+                    this.AddResult(matches, null, note.Clone(), null, false);
                 }
             }
             for (int j = 3; j <= 12; j++)
@@ -611,7 +611,7 @@ public class FormFindNotes : HelpAwareForm
                     {
                         TNote note = new TDescriptionNote();
                         note.Contents = current.GeneralNotes;
-                        this.AddResult(list, current, note, null, false);
+                        this.AddResult(matches, current, note, null, false);
                     }
                     if (current.UserNotes != null && (matchAll || current.UserNotes.IndexOf(query, StringComparison.InvariantCultureIgnoreCase) >= 0))
                     {
@@ -625,7 +625,7 @@ public class FormFindNotes : HelpAwareForm
                             TNote note = notes.NoteList[i];
                             if (matchAll || (note.Author != null && note.Author.IndexOf(query, StringComparison.InvariantCultureIgnoreCase) >= 0) || (note.Contents != null && note.Contents.IndexOf(query, StringComparison.InvariantCultureIgnoreCase) >= 0))
                             {
-                                this.AddResult(list, current, note, notes, false);
+                                this.AddResult(matches, current, note, notes, false);
                             }
                         }
                     }
@@ -638,13 +638,13 @@ public class FormFindNotes : HelpAwareForm
                     }
                 }
             }
-            if (list.Count > 0)
+            if (matches.Count > 0)
             {
                 NoteItem[] items;
                 // After sorting, the items are added in reverse, so results holds them in the
                 // opposite order to the sort.
-                AppHelpers.QuickSortItems(items = list.ToArray(), 0, list.Count - 1);
-                list.Clear();
+                AppHelpers.QuickSortItems(items = matches.ToArray(), 0, matches.Count - 1);
+                matches.Clear();
                 for (int i = items.Length - 1; i >= 0; i--)
                 {
                     this.results.Add(items[i]);
@@ -779,7 +779,7 @@ public class FormFindNotes : HelpAwareForm
     }
     private void btnSelect_Click(object sender, EventArgs e)
     {
-        List<PCSWMM.TNote> list = new List<PCSWMM.TNote>();
+        List<PCSWMM.TNote> selectedNotes = new List<PCSWMM.TNote>();
         // If every selected note belongs to the same target, they open together. Otherwise the
         // panel opens the targets, and project-level items without a target are skipped.
         bool multipleTargets = false;
@@ -790,14 +790,14 @@ public class FormFindNotes : HelpAwareForm
                 if (((NGalleryPanel)this.pnlNotes).SelectedItems.Length == 1)
                 {
                     NoteItem item = (NoteItem)((NGalleryPanel)this.pnlNotes).SelectedItems[0];
-                    list.Add(item.GetNote());
-                    this.formMain.NotesPanel.SelectNotesInGallery(item.GetTarget(), list);
+                    selectedNotes.Add(item.GetNote());
+                    this.formMain.NotesPanel.SelectNotesInGallery(item.GetTarget(), selectedNotes);
                 }
                 else
                 {
                     NoteItem item = (NoteItem)((NGalleryPanel)this.pnlNotes).SelectedItems[0];
                     TObject target = item.GetTarget();
-                    list.Add(item.GetNote());
+                    selectedNotes.Add(item.GetNote());
                     for (int i = 1; i < ((NGalleryPanel)this.pnlNotes).SelectedItems.Length; i++)
                     {
                         item = (NoteItem)((NGalleryPanel)this.pnlNotes).SelectedItems[i];
@@ -806,7 +806,7 @@ public class FormFindNotes : HelpAwareForm
                             multipleTargets = true;
                             break;
                         }
-                        list.Add(item.GetNote());
+                        selectedNotes.Add(item.GetNote());
                     }
                     if (multipleTargets)
                     {
@@ -823,7 +823,7 @@ public class FormFindNotes : HelpAwareForm
                     }
                     else
                     {
-                        this.formMain.NotesPanel.SelectNotesInGallery(target, list);
+                        this.formMain.NotesPanel.SelectNotesInGallery(target, selectedNotes);
                     }
                 }
             }

@@ -2359,11 +2359,11 @@ public class FormFloodTransect : HelpAwareForm
         string prefix = name + "_";
         int suffix = 1;
         // Same scheme as conduit names, but the free check is made with method_36.
-        if (!project.method_36(name))
+        if (!project.IsIdOnMap(name))
         {
             return name;
         }
-        while (project.method_36(prefix + suffix.ToString()))
+        while (project.IsIdOnMap(prefix + suffix.ToString()))
         {
             suffix++;
         }

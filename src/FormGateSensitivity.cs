@@ -550,7 +550,7 @@ public class FormGateSensitivity : HelpAwareForm
 		{
 			string arg = selectedRows[0].Cells[0].Value?.ToString();
 			status = selectedRows[0].Cells[1].Value?.ToString();
-			return formMain.GetEpanetProject().vmethod_38(arg);
+			return formMain.GetEpanetProject().FindConduitLink(arg);
 		}
 		return null;
 	}
@@ -709,11 +709,11 @@ public class FormGateSensitivity : HelpAwareForm
 		{
 			text += "\\";
 		}
-		TProject2 tProject = (TProject2)formMain.GetEpanetProject().method_35();
+		TProject2 tProject = (TProject2)formMain.GetEpanetProject().DuplicateModel();
 		for (int i = 0; i < pipeIds.Count; i++)
 		{
 			RestorePipeStatuses(tProject, false);
-			TLink tLink = tProject.vmethod_38(pipeIds[i]);
+			TLink tLink = tProject.FindConduitLink(pipeIds[i]);
 			string status = ToggleStatus(pipeStatuses[i]);
 			SetPipeStatus(tLink, status, false);
 			string text2 = text + pipeIds[i] + ".inp";
@@ -741,7 +741,7 @@ public class FormGateSensitivity : HelpAwareForm
 
 	private void WriteInputFile(TProject2 project, string path)
 	{
-		project.vmethod_1(SwmmVersions.SwmmVersion.SWMM5_2_4).ShouldSkipLine(path);
+		project.CreateInputWriter(SwmmVersions.SwmmVersion.SWMM5_2_4).ShouldSkipLine(path);
 	}
 
 	/// <summary>

@@ -646,7 +646,7 @@ public class FormGroundwater:HelpAwareForm
                         //do not replace
                         continue;
                     }
-                    string text = string.Format(format, formMain.GetProject().vmethod_42(28), aq.ID);
+                    string text = string.Format(format, formMain.GetProject().GetListDisplayName(28), aq.ID);
                     DlgResult dlgResult = FormMessage.ShowTextWithKindAndIcon(text, MessageButtons.YesYesAllNoNoAll, MessageBoxIcon.Question);
 					if (dlgResult == DlgResult.Yes2All)
 					{

@@ -97,7 +97,7 @@ public class FormHydrograph : ProjectObjectEditorForm
 		}
 		hydrograph.RefreshHasData();
 		hydrograph.MarkChanged();
-		this.Project.method_20(true);
+		this.Project.SetHasChanged(true);
 	}
 
 	protected override void Restore(TObject item, TObject copy)

@@ -254,7 +254,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		{
 			this.Text = title;
 		}
-		FormPattern.smethod_5(this.btnOK, okText, this.GetOkButtonMaxWidth(), true);
+		FormPattern.FitOkButton(this.btnOK, okText, this.GetOkButtonMaxWidth(), true);
 		this.EnableSelection();
 		this.selectRowOnOpen = true;
 	}
@@ -268,7 +268,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 	internal void SetOkButtonText(string text)
 	{
 		this.btnOK.Text = text;
-		FormPattern.smethod_5(this.btnOK, text, this.GetOkButtonMaxWidth(), false);
+		FormPattern.FitOkButton(this.btnOK, text, this.GetOkButtonMaxWidth(), false);
 	}
 
 	private void EnableSelection()
@@ -408,7 +408,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			if (this.hoverImage == null)
 			{
 				this.normalImage = this.btnOK.Image;
-				this.hoverImage = FormPattern.smethod_6(this.btnOK);
+				this.hoverImage = FormPattern.CreateHoverImage(this.btnOK);
 			}
 			this.btnOK.Image = this.hoverImage;
 		}

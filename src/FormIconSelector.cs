@@ -127,7 +127,7 @@ public class FormIconSelector : Form
                 galleryItem = new NGalleryItem();
                 // Marking a palette as selected needs both a current selection and a palette equal
                 // to the one it carries.
-                if (this.SelectedIcon != null && palettes[i].method_0(this.SelectedIcon.Palette))
+                if (this.SelectedIcon != null && palettes[i].HasSameColors(this.SelectedIcon.Palette))
                 {
                     selectedItem = galleryItem;
                 }

@@ -44,7 +44,7 @@ public class FormImportCustomStyle : FormStyleSelector
         this.LayoutGallery();
         this.Text = Localizer2.GetLocalizedString("10939");
         this.CreateButtons();
-        this.bool_2 = false;
+        this.acceptOnClick = false;
     }
 
     public override StyleInfo[] GetAllStyles()

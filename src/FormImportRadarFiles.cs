@@ -153,14 +153,14 @@ public class FormImportRadarFiles : Form
         FormMain.smethod_37(this);
         // Moves the HAS and FTP text boxes right when the localized label would otherwise overlap
         // them, keeping 6 pixels after the label.
-        int num = label3.Bounds.Right + 6;
-        if (num > txtHAS.Location.X)
+        int textLeft = label3.Bounds.Right + 6;
+        if (textLeft > txtHAS.Location.X)
         {
             AppHelpers.AlignControlsLeft(new Control[2]
             {
                 txtHAS,
                 txtFTP
-            }, num, false);
+            }, textLeft, false);
         }
     }
     private void chkAll_CheckedChanged(object sender, EventArgs e)
@@ -187,17 +187,17 @@ public class FormImportRadarFiles : Form
             lstProducts.Columns.Clear();
             lstProducts.Columns.Add(Localizer2.GetLocalizedString("5437"));
             lstProducts.Columns[0].Width = lstProducts.Width - 5;
-            int num = 0;
-            while (num < RadarDataManager.GetRadarProducts().Length)
+            int index = 0;
+            while (index < RadarDataManager.GetRadarProducts().Length)
             {
-                lstProducts.Items.Add(RadarDataManager.GetRadarProducts()[num].Name);
+                lstProducts.Items.Add(RadarDataManager.GetRadarProducts()[index].Name);
                 // Checks the first product and every product after index 3 by default, leaving
                 // indexes 1 to 3 unchecked.
-                if (num == 0 || num > 3)
+                if (index == 0 || index > 3)
                 {
-                    lstProducts.Items[num].Checked = true;
+                    lstProducts.Items[index].Checked = true;
                 }
-                num++;
+                index++;
             }
             chkTar.Checked = false;
             chkTar.CheckedChanged += chkTar_CheckedChanged;
@@ -207,32 +207,32 @@ public class FormImportRadarFiles : Form
             chkGz.Checked = false;
             chkGz.CheckedChanged += chkGz_CheckedChanged;
             fileExtensions = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-            num = 0;
-            while (num < importExtensions.Length)
+            index = 0;
+            while (index < importExtensions.Length)
             {
-                fileExtensions.Add(importExtensions[num], "");
-                num++;
+                fileExtensions.Add(importExtensions[index], "");
+                index++;
             }
             radarStations = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
             // Each row of the station table gives the display key from columns 1 and 2 with the
             // uppercased code from column 0; repeated keys would make Add throw and end the whole
             // load early, since the catch only writes to the console.
             int length = FormOptions.string_9.GetLength(0);
-            num = 0;
-            while (num < length)
+            index = 0;
+            while (index < length)
             {
                 string key;
-                string value = FormOptions.string_9[num, 0].ToUpper();
-                key = FormOptions.string_9[num, 1] + " " + FormOptions.string_9[num, 2] + " (" + value + ")";
+                string value = FormOptions.string_9[index, 0].ToUpper();
+                key = FormOptions.string_9[index, 1] + " " + FormOptions.string_9[index, 2] + " (" + value + ")";
                 radarStations.Add(key, value);
-                num++;
+                index++;
             }
             productFolders = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-            num = 0;
-            while (num < RadarDataManager.GetRadarProducts().Length)
+            index = 0;
+            while (index < RadarDataManager.GetRadarProducts().Length)
             {
-                productFolders.Add(RadarDataManager.GetRadarProducts()[num].Code, RadarDataManager.GetRadarProducts()[num].Name);
-                num++;
+                productFolders.Add(RadarDataManager.GetRadarProducts()[index].Code, RadarDataManager.GetRadarProducts()[index].Name);
+                index++;
             }
             optImportMissing.Visible = false;
             optOverwriteExisting.Visible = false;
@@ -304,16 +304,16 @@ public class FormImportRadarFiles : Form
         {
             node.Parent.Checked = true;
         }
-        bool flag = true;
+        bool noneChecked = true;
         foreach (TreeNode node3 in node.Parent.Nodes)
         {
             if (node3.Checked)
             {
-                flag = false;
+                noneChecked = false;
                 break;
             }
         }
-        if (flag)
+        if (noneChecked)
         {
             node.Parent.Checked = false;
         }
@@ -327,20 +327,20 @@ public class FormImportRadarFiles : Form
     private void LoadRepositoryTree()
     {
         treeFolders.Nodes.Clear();
-        string text = txtLocation.Text;
+        string folder = txtLocation.Text;
         string[] directories;
-        if (!Directory.Exists(text))
+        if (!Directory.Exists(folder))
         {
-            FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("986"), text), MessageBoxIcon.Hand);
+            FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("986"), folder), MessageBoxIcon.Hand);
             return;
         }
         // Importing from the project output folder into itself is refused.
-        if (AppHelpers.EqualsIgnoreCaseTrimmed(text, formMain.gclass309_0.OutputRootFolder))
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(folder, formMain.gclass309_0.OutputRootFolder))
         {
             FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("7384"), MessageBoxIcon.Hand);
             return;
         }
-        directories = Directory.GetDirectories(text);
+        directories = Directory.GetDirectories(folder);
         for (int i = 0; i < directories.Length; i++)
         {
             string fileName = Path.GetFileName(directories[i]);
@@ -351,11 +351,11 @@ public class FormImportRadarFiles : Form
             TreeNode treeNode = new TreeNode(fileName);
             foreach (string value in productFolders.Values)
             {
-                text = directories[i] + "\\" + value;
-                if (Directory.Exists(text))
+                folder = directories[i] + "\\" + value;
+                if (Directory.Exists(folder))
                 {
                     TreeNode treeNode2 = new TreeNode(value);
-                    treeNode2.Tag = text;
+                    treeNode2.Tag = folder;
                     treeNode.Nodes.Add(treeNode2);
                 }
             }
@@ -559,15 +559,15 @@ public class FormImportRadarFiles : Form
         // Stacking starts 10 pixels below the current page, e.g. a page at Y 40 with height 193
         // puts the first option at Y 243 and the second at Y 274 for a 21 pixel option.
         int x = currentPanel.Location.X;
-        int num = currentPanel.Location.Y;
-        num = num + currentPanel.Height + 10;
-        optImportMissing.Location = new Point(x, num);
-        num = num + optImportMissing.Height + 10;
-        optOverwriteExisting.Location = new Point(x, num);
+        int y = currentPanel.Location.Y;
+        y = y + currentPanel.Height + 10;
+        optImportMissing.Location = new Point(x, y);
+        y = y + optImportMissing.Height + 10;
+        optOverwriteExisting.Location = new Point(x, y);
         if (optRepository.Checked)
         {
-            num = num + optOverwriteExisting.Height + 10;
-            optReplaceAll.Location = new Point(x, num);
+            y = y + optOverwriteExisting.Height + 10;
+            optReplaceAll.Location = new Point(x, y);
         }
         else
         {
@@ -578,13 +578,13 @@ public class FormImportRadarFiles : Form
         }
         // Uses the overwrite option height for the last step in both branches; when Replace all is
         // hidden this still leaves one extra row of space above the buttons.
-        num = num + optOverwriteExisting.Height + 10;
-        btnImport.Location = new Point(btnImport.Location.X, num);
-        btnCancel.Location = new Point(btnCancel.Location.X, num);
-        lblMsg.Location = new Point(lblMsg.Location.X, num);
+        y = y + optOverwriteExisting.Height + 10;
+        btnImport.Location = new Point(btnImport.Location.X, y);
+        btnCancel.Location = new Point(btnCancel.Location.X, y);
+        lblMsg.Location = new Point(lblMsg.Location.X, y);
         // Height includes borders and caption, so the difference Height minus ClientSize.Height is
         // added to turn the wanted client height into a window height.
-        Height = num + btnCancel.Height + 20 + Height - ClientSize.Height;
+        Height = y + btnCancel.Height + 20 + Height - ClientSize.Height;
     }
 
     private void btnBrowseFolder_Click(object sender, EventArgs e)

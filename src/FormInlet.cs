@@ -789,8 +789,8 @@ public class FormInlet : HelpAwareForm
             AppHelpers.ShowWaitCursor();
             // Replaces both maps with fresh ones from the project; the Clear calls above only
             // empty the previous instances.
-            this.formMain.GetActiveProject().method_37(36, out this.currentIds, out this.nameMap);
-            this.formMain.GetActiveProject().method_38(this.lstInlet, 36, this.selectedInletList);
+            this.formMain.GetActiveProject().GetIdMaps(36, out this.currentIds, out this.nameMap);
+            this.formMain.GetActiveProject().FillGrid(this.lstInlet, 36, this.selectedInletList);
             this.lstInlet_MouseUp(null, null);
             this.lstInlet.Visible = true;
         }
@@ -1252,7 +1252,7 @@ public class FormInlet : HelpAwareForm
     {
         this.lstInlet.SetSingleSelection(true);
         int right = this.btnCancel.Left - 6;
-        FormPattern.smethod_5(this.btnOK, hintText, right, true);
+        FormPattern.FitOkButton(this.btnOK, hintText, right, true);
         this.btnOK.MouseEnter += new EventHandler(this.btnOK_MouseEnter);
         this.btnOK.MouseLeave += new EventHandler(this.btnOK_MouseLeave);
     }
@@ -1274,7 +1274,7 @@ public class FormInlet : HelpAwareForm
             if (this.hoverImage == null)
             {
                 this.normalImage = this.btnOK.Image;
-                this.hoverImage = FormPattern.smethod_6(this.btnOK);
+                this.hoverImage = FormPattern.CreateHoverImage(this.btnOK);
             }
             this.btnOK.Image = this.hoverImage;
         }

@@ -66,7 +66,7 @@ public class FormLID : ProjectObjectEditorForm
 		}
 		object cell = this.grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
 		this.layers[position[0]][position[1]] = cell == null ? string.Empty : cell.ToString().Trim();
-		this.Project.method_20(true);
+		this.Project.SetHasChanged(true);
 	}
 
 	/// <summary>All but the storage's cover flag (YES or NO) and the drain's flow curve are numbers.</summary>

@@ -165,7 +165,7 @@ public partial class FormMain
                     linkId = tIDPrefix.Prefix.Replace(tIDPrefix.FormatStr, nodeId);
                 else
                     linkId = (tIDPrefix.Prefix + nodeId);
-                return !pBaseProject.vmethod_17(linkId);
+                return !pBaseProject.IsIdTaken(linkId);
             }
         }
         catch
@@ -737,12 +737,12 @@ public partial class FormMain
                     typeIndex = AdjustTypeIndex(typeIndex);
                     if (isNode)
                     {
-                        TBaseNode node = project.vmethod_11(typeIndex, name);
+                        TBaseNode node = project.LookupNode(typeIndex, name);
                         HydraulicPanel.ShowProfileForNode(node);
                     }
                     else if (isLink)
                     {
-                        TLink link = project.vmethod_13(typeIndex, name);
+                        TLink link = project.FindLinkInList(typeIndex, name);
                         HydraulicPanel.ShowProfileForLink(link);
                     }
                 }
@@ -765,7 +765,7 @@ public partial class FormMain
         TBaseProject project = GetActiveProject();
         if (!method_6().method_0() && !method_6().method_1())
         {
-            TLink link = project != null ? project.vmethod_12(linkName) : null;
+            TLink link = project != null ? project.FindLinkInAnyList(linkName) : null;
             TGIS_Shape shape = link != null ? link.GetLinkShape() : null;
             if (link != null && shape != null)
             {
@@ -773,7 +773,7 @@ public partial class FormMain
                 string inletNode = AppHelpers.GetShapeFieldString(shape, "InletNode");
                 string outletNode = AppHelpers.GetShapeFieldString(shape, "OutletNode");
                 // The current outlet becomes the new inlet, so it must exist first.
-                TBaseNode node = project.vmethod_10(outletNode);
+                TBaseNode node = project.FindNodeInAnyList(outletNode);
                 if (node == null)
                 {
                     message = string.Format(Localizer2.GetLocalizedString("660"), outletNode);

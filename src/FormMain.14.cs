@@ -121,7 +121,7 @@ public partial class FormMain {
         }
 
         handler.context.commandsDisabled = ProjectCtrl.DisableCommandsTemporarily();
-        method_12().method_15();
+        method_12().LoadSummaryValues();
         handler.handled            = false;
         handler.runForm = new FormRunSWMM5(this, GetActiveProject(), gclass1_0, handler.context.silent);
 
@@ -205,7 +205,7 @@ public partial class FormMain {
       FlushMessages("");
       var ini = new IniFile(gclass1_0.IniFilePath2);
       // Results/Saved is set to 1 in the project ini file after the results load.
-      ini.method_3("Results", "Saved", "1");
+      ini.WriteSetting("Results", "Saved", "1");
 
       if (IsSwmmEngine()) {
         method_7().method_66(false);
@@ -469,7 +469,7 @@ public partial class FormMain {
       tlink.UserNotes = notes;
       // Both end nodes still point to the old link object by ID, so each entry is swapped for the
       // new link so that node-to-link walks find the current object.
-      var tnode = tproject.vmethod_10(tlink.Node1);
+      var tnode = tproject.FindNodeInAnyList(tlink.Node1);
       if (tnode != null)
         for (var i = 0; i < tnode.Links.Count; i++)
           if (AppHelpers.EqualsIgnoreCaseTrimmed(tnode.Links[i].ID, tlink.ID)) {
@@ -477,7 +477,7 @@ public partial class FormMain {
             break;
           }
 
-      tnode = tproject.vmethod_10(tlink.Node2);
+      tnode = tproject.FindNodeInAnyList(tlink.Node2);
       if (tnode != null)
         for (var i = 0; i < tnode.Links.Count; i++)
           if (AppHelpers.EqualsIgnoreCaseTrimmed(tnode.Links[i].ID, tlink.ID)) {
@@ -656,7 +656,7 @@ public partial class FormMain {
   internal void CreateEpanetProject(string path, string description) {
     SetProject2(new TProject2());
     if (description != null) {
-      GetEpanetProject().method_31(description);
+      GetEpanetProject().SetTitle(description);
     }
     SetEngine(ReportSection.Value1);
     new InpFileWriter(GetEpanetProject()).ShouldSkipLine(path);
@@ -675,7 +675,7 @@ public partial class FormMain {
 
   internal void CreateSwmmProject(string path, string description) {
     SetProject(new TProject());
-    if (description != null) GetProject().method_31(description);
+    if (description != null) GetProject().SetTitle(description);
 
     GetProject().SetDefaultOptions();
     new SwmmInputWriter(GetProject(), SwmmVersions.SwmmVersion.SWMM5_2_4).ShouldSkipLine(path);

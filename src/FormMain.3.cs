@@ -299,7 +299,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			}
 
 			this.gclass1_0.vepanet_0 = vepanet;
-			this.GetEpanetProject().method_20(false);
+			this.GetEpanetProject().SetHasChanged(false);
 
 			RefreshStatusSafe(true);
 			RefreshStableView();
@@ -352,7 +352,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			}
 
 			this.gclass1_0.tswmm_0 = tswmm;
-			this.GetProject().method_20(false);
+			this.GetProject().SetHasChanged(false);
 
 			RefreshStatusSafe(true);
 
@@ -1150,10 +1150,10 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			return false;
 		}
 
-		string currentUnits = objMapRefObj.vmethod_5();
+		string currentUnits = objMapRefObj.GetFlowUnitsText();
 
-		bool isCurrentGroup = objMapRefObj.vmethod_7(currentUnits);
-		bool isNewGroup = objMapRefObj.vmethod_7(units);
+		bool isCurrentGroup = objMapRefObj.IsUSFlowUnits(currentUnits);
+		bool isNewGroup = objMapRefObj.IsUSFlowUnits(units);
 
         string n = null;
         string s = null;
@@ -1216,9 +1216,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 		// The units are changed before the layers and field settings are reloaded, so the reload
 		// sees the new units.
-		objMapRefObj.vmethod_29(units);
+		objMapRefObj.SetFlowUnits(units);
 
-		objMapRefObj.method_3();
+		objMapRefObj.UpdateUnitSystem();
 
 		UpdateFlowUnitsButton();
 

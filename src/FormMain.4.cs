@@ -1096,7 +1096,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			string text = Path.ChangeExtension(path, ".inp");
 			// Success is judged by the output file existing, not by a result from the writer.
-			converter.GetProject().vmethod_1(SwmmVersions.SwmmVersion.SWMM5_2_4).ShouldSkipLine(text);
+			converter.GetProject().CreateInputWriter(SwmmVersions.SwmmVersion.SWMM5_2_4).ShouldSkipLine(text);
 			return File.Exists(text);
 		}
 		return false;

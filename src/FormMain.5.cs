@@ -483,7 +483,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 LoadBackdropLayer(project.Backdrop.Filename);
             }
             LayerSynchronizer = new ChartFieldWriter(this);
-            LayerSynchronizer.method_10(gclass1_0.InputFilePath);
+            LayerSynchronizer.AddMissingModelLayers(gclass1_0.InputFilePath);
             ResetLayerExtents(tgis_ViewerWnd_0);
             tgis_ViewerWnd_0.FullExtent();
             SyncMapDimension();
@@ -773,7 +773,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                     if (IsSwmmEngine())
                     {
                         IniFile iniFile = new IniFile(gclass1_0.IniFilePath2);
-                        iniFile.method_10(GetProject());
+                        iniFile.SaveIdPrefixes(GetProject());
                     }
                     if (GetActiveProject() == null)
                     {
@@ -872,10 +872,10 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             {
                 if (ProjectFile.CopyFileWithRetry(tempPath, projectFile.InputFilePath, out tempFileKept))
                 {
-                    project.method_21();
+                    project.ClearChanged();
                     return true;
                 }
-                project.method_20(false);
+                project.SetHasChanged(false);
                 if (project == AppContext.MainForm.GetActiveProject())
                 {
                     AppContext.MainForm.ProjectCtrl.EnableSaveSafe();

@@ -169,7 +169,7 @@ public partial class FormMain {
 		if (this.GetActiveProject() == null) {
 			return;
 		}
-		if (!this.GetActiveProject().vmethod_28(shape.Layer.Name)) {
+		if (!this.GetActiveProject().IsLinkLayerName(shape.Layer.Name)) {
 			return;
 		}
 		bool isNew = string.IsNullOrEmpty(ShapeExtensions.GetName(shape));
@@ -710,7 +710,7 @@ public partial class FormMain {
 						// NotesObj keeps the new notes.
 						savedNotes = tbaseProject.NotesObj.BuildText(true);
 					}
-					tbaseProject.method_31(notes);
+					tbaseProject.SetTitle(notes);
 				}
 				ArmInterfaceExporter.RemoveInflowReferences(this.GetProject(), this.gclass1_0);
 				// The first context entry pointing at the current ARM file is redirected to the
@@ -723,12 +723,12 @@ public partial class FormMain {
 						break;
 					}
 				}
-				ProjectTextExporter exporter = tbaseProject.vmethod_1(this.gclass1_0.swmmVersion);
+				ProjectTextExporter exporter = tbaseProject.CreateInputWriter(this.gclass1_0.swmmVersion);
 				exporter.title = Path.GetFileNameWithoutExtension(projectFile.InputFilePath) + " - ";
 				exporter.ShouldSkipLine(projectFile.InputFilePath);
 			} finally {
 				if (replaceNotes && savedNotes != null) {
-					tbaseProject.method_31(savedNotes);
+					tbaseProject.SetTitle(savedNotes);
 					savedNotes = null;
 				}
 			}
@@ -885,7 +885,7 @@ public partial class FormMain {
 					this.gclass1_0.UpdatePaths(projectFile.InputFilePath);
 					this.gclass1_0.CopyModelToTemp();
 					this.ForceSave = false;
-					ProjectTextExporter exporter = this.GetActiveProject().vmethod_1(this.gclass1_0.swmmVersion);
+					ProjectTextExporter exporter = this.GetActiveProject().CreateInputWriter(this.gclass1_0.swmmVersion);
 					exporter.title = Path.GetFileNameWithoutExtension(this.gclass1_0.InputFilePath) + " - ";
 					exporter.ShouldSkipLine(this.gclass1_0.InputFilePath);
 					this.GetActiveProject().FilePath = projectFile.InputFilePath;

@@ -355,11 +355,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 			internal void OpenGdbFolder()
 			{
-						if (!FileDialogs.smethod_4(FormOpenFileGDBLayer.SharedString, null, this, null))
+						if (!FileDialogs.BrowseForFolder(FormOpenFileGDBLayer.SharedString, null, this, null))
 						{
 									return;
 						}
-						string path = FileDialogs.smethod_0();
+						string path = FileDialogs.GetLastPath();
 						if (string.IsNullOrEmpty(path))
 						{
 									return;

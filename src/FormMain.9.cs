@@ -116,7 +116,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                     endNode = AppHelpers.GetShapeFieldString(shape, "OutletNode");
                     // Keeps the selected link so that Shift+Up can still step to its inlet node
                     // when no upstream link exists.
-                    fallbackLink = project.vmethod_12(shape != null ? ShapeExtensions.GetName(shape) : null);
+                    fallbackLink = project.FindLinkInAnyList(shape != null ? ShapeExtensions.GetName(shape) : null);
                 }
                 // While tracing, the step must begin at one end of the chain. At the head it
                 // extends upstream from Categories[0]. At the tail it continues from the last
@@ -137,14 +137,14 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                         atChainEnd = true;
                         index = Categories.Count - 1;
                     }
-                    link = project.vmethod_12(Categories[index].string_0);
+                    link = project.FindLinkInAnyList(Categories[index].string_0);
                     if (link == null)
                     {
                         return;
                     }
                 }
 
-                node = project.vmethod_10(startNode);
+                node = project.FindNodeInAnyList(startNode);
                 if (node == null)
                 {
                     return;
@@ -252,7 +252,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                 {
                     startNode = AppHelpers.GetShapeFieldString(shape, "InletNode");
                     endNode = AppHelpers.GetShapeFieldString(shape, "OutletNode");
-                    fallbackLink = project.vmethod_12(shape != null ? ShapeExtensions.GetName(shape) : null);
+                    fallbackLink = project.FindLinkInAnyList(shape != null ? ShapeExtensions.GetName(shape) : null);
                 }
 
                 // This guard needs at least two chain links, whereas Up needs only one. With a
@@ -273,7 +273,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                         atChainEnd = true;
                         index = Categories.Count - 1;
                     }
-                    link = project.vmethod_12(Categories[index].string_0);
+                    link = project.FindLinkInAnyList(Categories[index].string_0);
                     if (link == null)
                     {
                         return;
@@ -298,7 +298,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                     startNode = endNode;
                 }
 
-                node = project.vmethod_10(startNode);
+                node = project.FindNodeInAnyList(startNode);
                 if (node == null)
                 {
                     return;
@@ -399,7 +399,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                 if (isNode)
                 {
                     startNode = shape != null ? ShapeExtensions.GetName(shape) : null;
-                    node = project.vmethod_10(startNode);
+                    node = project.FindNodeInAnyList(startNode);
                     if (node == null)
                     {
                         return;
@@ -421,7 +421,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                             }
                             index = Categories.Count - 1;
                         }
-                        link = project.vmethod_12(Categories[index].string_0);
+                        link = project.FindLinkInAnyList(Categories[index].string_0);
                         if (link == null)
                         {
                             return;
@@ -476,7 +476,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                     endNode = AppHelpers.GetShapeFieldString(shape, "OutletNode");
                 }
 
-                node = project.vmethod_10(endNode);
+                node = project.FindNodeInAnyList(endNode);
                 if (node == null)
                 {
                     return;
@@ -540,7 +540,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                         if (isNode)
                         {
                             startNode = shape != null ? ShapeExtensions.GetName(shape) : null;
-                            node = project.vmethod_10(startNode);
+                            node = project.FindNodeInAnyList(startNode);
                             if (node == null)
                             {
                                 return;
@@ -560,7 +560,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                         {
                             startNode = AppHelpers.GetShapeFieldString(shape, "InletNode");
                         }
-                        node = project.vmethod_10(startNode);
+                        node = project.FindNodeInAnyList(startNode);
                         if (node == null)
                         {
                             return;
@@ -661,7 +661,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                 if (isNode)
                 {
                     startNode = shape != null ? ShapeExtensions.GetName(shape) : null;
-                    node = project.vmethod_10(startNode);
+                    node = project.FindNodeInAnyList(startNode);
                     if (node == null)
                     {
                         return;
@@ -681,7 +681,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                             }
                             index = Categories.Count - 1;
                         }
-                        link = project.vmethod_12(Categories[index].string_0);
+                        link = project.FindLinkInAnyList(Categories[index].string_0);
                         if (link == null)
                         {
                             return;
@@ -732,7 +732,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                     endNode = AppHelpers.GetShapeFieldString(shape, "OutletNode");
                 }
 
-                node = project.vmethod_10(endNode);
+                node = project.FindNodeInAnyList(endNode);
                 if (node == null)
                 {
                     return;
@@ -788,7 +788,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                         if (isNode)
                         {
                             startNode = shape != null ? ShapeExtensions.GetName(shape) : null;
-                            node = project.vmethod_10(startNode);
+                            node = project.FindNodeInAnyList(startNode);
                             if (node == null)
                             {
                                 return;
@@ -802,7 +802,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                         {
                             startNode = AppHelpers.GetShapeFieldString(shape, "InletNode");
                         }
-                        node = project.vmethod_10(startNode);
+                        node = project.FindNodeInAnyList(startNode);
                         if (node == null)
                         {
                             return;

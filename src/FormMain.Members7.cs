@@ -130,9 +130,9 @@ public partial class FormMain
 
 	internal string SetShapeAttribute(TGIS_Shape shape, string fieldName, object value) => SetShapeAttribute(shape, fieldName, value, false, null);
 
-	internal FieldCatalog.FieldDefinition GetLanduseField(string landuse) => projectLayerSync.FindLidUsageDefinition(landuse);
+	internal FieldCatalog.FieldDefinition GetLanduseField(string landuse) => projectLayerSync.FindLandUseDefinition(landuse);
 
-	internal FieldCatalog.FieldDefinition GetPollutantField(string pollutant) => projectLayerSync.FindNodeFieldDefinition(pollutant);
+	internal FieldCatalog.FieldDefinition GetPollutantField(string pollutant) => projectLayerSync.FindInitialBuildupDefinition(pollutant);
 
 	internal void OpenUrlAsync(Control control, Uri uri) => Task.Run(() => AppHelpers.OpenDefaultBrowser(uri.AbsoluteUri));
 

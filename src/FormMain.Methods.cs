@@ -326,8 +326,8 @@ public partial class FormMain
 
 	private void UpdateProjectTitle(TBaseProject project, string title)
 	{
-		project.method_31(title);
-		project.method_20(false);
+		project.SetTitle(title);
+		project.SetHasChanged(false);
 		if (project == this.GetActiveProject())
 		{
 			this.RefreshStatusSafe(false);
@@ -916,7 +916,7 @@ public partial class FormMain
 			this.gclass34_0.method_24();
 			for (int j = 0; j < names.Count; j++)
 			{
-				TBaseNode tbaseNode = tbaseProject.vmethod_11(objectType, names[j]);
+				TBaseNode tbaseNode = tbaseProject.LookupNode(objectType, names[j]);
 				if (tbaseNode != null)
 				{
 					for (int k = 0; k < tbaseNode.Links.Count; k++)
@@ -980,7 +980,7 @@ public partial class FormMain
 			this.struct37_0[typeIndex].Unregister(names[m]);
 			progress.Increment(0);
 		}
-		tbaseProject.method_62(objectType, names);
+		tbaseProject.DeleteObjects(objectType, names);
 		if (this.IsSwmmEngine())
 		{
 			if (typeIndex == 0)
@@ -1035,7 +1035,7 @@ public partial class FormMain
 			}
 			foreach (KeyValuePair<int, List<string>> keyValuePair2 in idsByType)
 			{
-				tbaseProject.method_62(keyValuePair2.Key, keyValuePair2.Value);
+				tbaseProject.DeleteObjects(keyValuePair2.Key, keyValuePair2.Value);
 			}
 			if (this.IsSwmmEngine())
 			{

@@ -952,14 +952,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			FormStreetEditor.ResetColumnDefinitions();
 			FormHydrograph.smethod_2();
 			FormLanduse.ResetCaches();
-			FormPattern.smethod_2();
+			FormPattern.ResetPeriodNames();
 			FormRaingage.ClearFields();
 			FormSnowPack.ClearNames();
 			FormTransect.ClearFields();
 			FormTSEditor.ResetCache();
 			FormXsect.ClearShapeCache();
 			FormReplace.ResetCachedTables();
-			ErosionLabels.smethod_0();
+			ErosionLabels.ResetCache();
 			SeasonalPatterns.Reset();
 			GridHelper.ResetCache();
 			RadarRainfall.ResetCaches();

@@ -77,7 +77,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             // typed. For example, a subcatchment with 3 LIDs stores "3".
             if (IsSwmmEngine() && layerType == 0 && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.GetSubcatchmentFields()[23].ShortName))
             {
-                TSubcatch subcatch = GetProject().vmethod_30(name);
+                TSubcatch subcatch = GetProject().LookupSubcatch(name);
                 if (subcatch != null)
                 {
                     value = string.Empty + subcatch.LIDs.Count;
@@ -86,7 +86,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             // Imported fields get an extra text check before they are written. Non-imported fields
             // skip it.
             bool isImported = FormImport.GetIdFields(layer).ContainsKey(fieldName);
-            if (IsLayerTypeEnabled(layerType) && ChartFieldWriter.smethod_4(fieldName))
+            if (IsLayerTypeEnabled(layerType) && ChartFieldWriter.IsInflowField(fieldName))
             {
                 if (isImported && !ShapeAttributeValidator.ValidateTextAttribute(name, fieldName, value, ref validator.lastError))
                 {
@@ -109,7 +109,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                     GIStable.SetCellValueForShape(shape, "Inflows", inflows);
                 }
             }
-            else if ((layerType == 4) && ChartFieldWriter.smethod_6(fieldName, out fieldIndex))
+            else if ((layerType == 4) && ChartFieldWriter.FindSeepageField(fieldName, out fieldIndex))
             {
                 if (!validator.ValidateNumericValue(name, fieldIndex, value))
                 {
@@ -129,7 +129,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             {
                 if ((layerType == 0) && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Erosion"))
                 {
-                    if (!method_12().method_9(ref value, name, out var message))
+                    if (!method_12().ValidateErosionValue(ref value, name, out var message))
                     {
                         if (showMessages)
                         {
@@ -144,17 +144,17 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                     value = SetShapeAttribute(shape, fieldName, value, false, list, true);
                     // Setting Erosion to "no" while that component's flag is set records a summary
                     // that carries the shape's Outlet value.
-                    if (method_12().bool_1 && AppHelpers.EqualsIgnoreCaseTrimmed(value, "no"))
+                    if (method_12().enabled && AppHelpers.EqualsIgnoreCaseTrimmed(value, "no"))
                     {
                         SubcatchSummary summary = new SubcatchSummary(method_12())
                         {
                             Name = name,
                             Label = AppHelpers.GetShapeFieldString(shape, "Outlet")
                         };
-                        method_12().method_38(summary);
+                        method_12().RecordDisabledSubcatch(summary);
                     }
                 }
-                else if (IsSwmmEngine() && (layerType == 5) && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "InletName") && GetProject().vmethod_49())
+                else if (IsSwmmEngine() && (layerType == 5) && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "InletName") && GetProject().RequiresSWMM52())
                 {
                     if (!validator.ValidateConduitValue(name, value))
                     {

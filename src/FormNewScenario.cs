@@ -125,11 +125,11 @@ public class FormNewScenario : Form
             // Copy.inp", then "Model - Copy (2).inp", "Model - Copy (3).inp".
             string path = text = Path.Combine(this.txtLocation.Text, text + " - Copy");
             text = path + ".inp";
-            int num = 1;
+            int copyNumber = 1;
             while (File.Exists(text))
             {
-                num++;
-                text = path + string.Format(" ({0})", num) + ".inp";
+                copyNumber++;
+                text = path + string.Format(" ({0})", copyNumber) + ".inp";
             }
             return Path.GetFileNameWithoutExtension(text);
         }
@@ -202,13 +202,13 @@ public class FormNewScenario : Form
 
     private bool ValidateInputs()
     {
-        string text = this.txtName.Text;
-        if (text != null)
+        string name = this.txtName.Text;
+        if (name != null)
         {
-            text = text.Trim();
+            name = name.Trim();
         }
         // Whitespace-only names are rejected.
-        if (string.IsNullOrEmpty(text))
+        if (string.IsNullOrEmpty(name))
         {
             FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("892") + "\r\n\r\n" + Localizer2.GetLocalizedString("893"), MessageBoxIcon.Hand);
             this.txtName.Focus();
@@ -216,7 +216,7 @@ public class FormNewScenario : Form
             return false;
         }
         // IsValidFileName returns false without a message here.
-        if (!FormNewProject.IsValidFileName(text))
+        if (!FormNewProject.IsValidFileName(name))
         {
             return false;
         }

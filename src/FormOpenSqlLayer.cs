@@ -380,8 +380,8 @@ public class FormOpenSqlLayer : Form
 
     protected override void Dispose(bool disposing)
     {
-        if (disposing && (this.icontainer_0 != null))
-            this.icontainer_0.Dispose();
+        if (disposing && (this.components != null))
+            this.components.Dispose();
         base.Dispose(disposing);
     }
 
@@ -515,7 +515,7 @@ public class FormOpenSqlLayer : Form
 
     internal NButton btnCancel;
     internal NButton btnOK;
-    private System.ComponentModel.IContainer icontainer_0;
+    private System.ComponentModel.IContainer components;
     private Label lblType;
     private NRadioButton nRadioButton1;
     private NRadioButton nRadioButton2;

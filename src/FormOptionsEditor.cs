@@ -260,7 +260,7 @@ public partial class FormOptionsEditor : HelpAwareForm
 
                 if (isChanged)
                 {
-                    project.method_20(false);
+                    project.SetHasChanged(false);
                     mainForm.method_487(true);
                 }
 

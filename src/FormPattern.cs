@@ -12,7 +12,7 @@ using PCSWMM;
 public class FormPattern : HelpAwareForm
 {
 	/// <summary>Hour labels of an hourly pattern; callers append AM and PM.</summary>
-	internal static readonly string[] string_6 = new string[]
+	internal static readonly string[] hourLabels = new string[]
 	{
 		"12:00 ", "1:00 ", "2:00 ", "3:00 ", "4:00 ", "5:00 ", "6:00 ", "7:00 ", "8:00 ", "9:00 ", "10:00 ", "11:00 "
 	};
@@ -24,7 +24,7 @@ public class FormPattern : HelpAwareForm
 	private static string[] dayNames;
 
 	/// <summary>ID of the pattern selected when the form opens, and the one picked in select mode.</summary>
-	internal string string_8;
+	internal string selectedPatternId;
 
 	private readonly FormMain formMain;
 
@@ -74,7 +74,7 @@ public class FormPattern : HelpAwareForm
 		this.CancelButton = this.btnCancel;
 		if (selectMode)
 		{
-			FormPattern.smethod_5(this.btnOK, okTooltip, this.btnCancel.Left - 6, false);
+			FormPattern.FitOkButton(this.btnOK, okTooltip, this.btnCancel.Left - 6, false);
 		}
 	}
 
@@ -90,7 +90,7 @@ public class FormPattern : HelpAwareForm
 			this.copies[pattern] = (TPattern)pattern.vmethod_0();
 		}
 		this.projectChanged = this.formMain.GetProject().HasChanged;
-		int index = string.IsNullOrEmpty(this.string_8) ? -1 : this.lstPatterns.FindStringExact(this.string_8);
+		int index = string.IsNullOrEmpty(this.selectedPatternId) ? -1 : this.lstPatterns.FindStringExact(this.selectedPatternId);
 		if (index < 0 && this.lstPatterns.Items.Count > 0)
 		{
 			index = 0;
@@ -114,7 +114,7 @@ public class FormPattern : HelpAwareForm
 		if (this.current != null && this.current.PatternType != this.cmbType.SelectedIndex)
 		{
 			this.current.PatternType = this.cmbType.SelectedIndex;
-			this.formMain.GetProject().method_20(true);
+			this.formMain.GetProject().SetHasChanged(true);
 			this.ShowPattern();
 		}
 	}
@@ -140,7 +140,7 @@ public class FormPattern : HelpAwareForm
 			return;
 		}
 		this.current.Data[e.RowIndex] = value == null ? "1.0" : value.ToString();
-		this.formMain.GetProject().method_20(true);
+		this.formMain.GetProject().SetHasChanged(true);
 		this.PlotCurrent();
 	}
 
@@ -160,7 +160,7 @@ public class FormPattern : HelpAwareForm
 	{
 		bool showNumbers = true;
 		double average = 0.0;
-		FormPattern.smethod_10(this.formMain, this.current, this.graph, this.grid, ref showNumbers, ref average);
+		FormPattern.PlotPattern(this.formMain, this.current, this.graph, this.grid, ref showNumbers, ref average);
 	}
 
 	/// <summary>Without OK, the patterns get back their values, and the project its changed state.</summary>
@@ -183,7 +183,7 @@ public class FormPattern : HelpAwareForm
 		this.grid.EndEdit();
 		if (this.lstPatterns.SelectedItem != null)
 		{
-			this.string_8 = (string)this.lstPatterns.SelectedItem;
+			this.selectedPatternId = (string)this.lstPatterns.SelectedItem;
 		}
 		if (this.selectMode && this.lstPatterns.SelectedItem == null)
 		{
@@ -195,14 +195,14 @@ public class FormPattern : HelpAwareForm
 	/// <summary>
 	/// Clears the cached month and day names so they are built again (after a language change).
 	/// </summary>
-	internal static void smethod_2()
+	internal static void ResetPeriodNames()
 	{
 		FormPattern.monthNames = null;
 		FormPattern.dayNames = null;
 	}
 
 	/// <summary>Month names, the periods of a monthly pattern.</summary>
-	internal static string[] smethod_3()
+	internal static string[] GetMonthNames()
 	{
 		if (FormPattern.monthNames == null)
 		{
@@ -214,7 +214,7 @@ public class FormPattern : HelpAwareForm
 	}
 
 	/// <summary>Day names from Sunday, the periods of a daily pattern.</summary>
-	internal static string[] smethod_4()
+	internal static string[] GetDayNames()
 	{
 		if (FormPattern.dayNames == null)
 		{
@@ -227,16 +227,16 @@ public class FormPattern : HelpAwareForm
 	{
 		if (patternType == 0)
 		{
-			return FormPattern.smethod_3();
+			return FormPattern.GetMonthNames();
 		}
 		if (patternType == 1)
 		{
-			return FormPattern.smethod_4();
+			return FormPattern.GetDayNames();
 		}
 		string[] labels = new string[24];
 		for (int i = 0; i < 24; i++)
 		{
-			labels[i] = i < 12 ? FormPattern.string_6[i] + "AM" : FormPattern.string_6[i - 12] + "PM";
+			labels[i] = i < 12 ? FormPattern.hourLabels[i] + "AM" : FormPattern.hourLabels[i - 12] + "PM";
 		}
 		return labels;
 	}
@@ -245,7 +245,7 @@ public class FormPattern : HelpAwareForm
 	/// Shows the OK button of an editor in select mode: the text names the action, the button
 	/// grows to fit it (at most maxWidth) and keeps its right edge.
 	/// </summary>
-	internal static void smethod_5(ButtonBase button, string text, int maxWidth, bool keepImage)
+	internal static void FitOkButton(ButtonBase button, string text, int maxWidth, bool keepImage)
 	{
 		if (!string.IsNullOrEmpty(text))
 		{
@@ -269,7 +269,7 @@ public class FormPattern : HelpAwareForm
 	/// <summary>
 	/// A lighter copy of the button's image, shown while the mouse is over it.
 	/// </summary>
-	internal static Image smethod_6(ButtonBase button)
+	internal static Image CreateHoverImage(ButtonBase button)
 	{
 		Image image = button.Image;
 		if (image == null)
@@ -291,7 +291,7 @@ public class FormPattern : HelpAwareForm
 	/// <summary>
 	/// Gives a chart the program's text settings (smoothed text and lines).
 	/// </summary>
-	internal static void smethod_9(PEBase chart)
+	internal static void ApplyChartTextSettings(PEBase chart)
 	{
 		chart.PeConfigure.AntiAliasGraphics = true;
 		chart.PeConfigure.AntiAliasText = true;
@@ -301,7 +301,7 @@ public class FormPattern : HelpAwareForm
 	/// <summary>
 	/// Plots a pattern's multipliers as bars, one per period, and returns their average.
 	/// </summary>
-	internal static void smethod_10(FormMain mainForm, TPattern pattern, Pego graph, DataGridView grid, ref bool showNumbers, ref double average)
+	internal static void PlotPattern(FormMain mainForm, TPattern pattern, Pego graph, DataGridView grid, ref bool showNumbers, ref double average)
 	{
 		int count = pattern.GetPeriodCount();
 		string[] labels = FormPattern.PeriodLabels(pattern.PatternType);
@@ -319,13 +319,13 @@ public class FormPattern : HelpAwareForm
 		average = count > 0 ? sum / count : 0.0;
 		graph.PeString.MainTitle = pattern.ID;
 		graph.PeString.SubTitle = "Average = " + Math.Round(average, 3).ToString(CultureInfo.CurrentCulture);
-		FormPattern.smethod_9(graph);
+		FormPattern.ApplyChartTextSettings(graph);
 	}
 
 	/// <summary>
 	/// Scales a pattern's multipliers so that their average is 1.
 	/// </summary>
-	internal static void smethod_16(TPattern pattern)
+	internal static void NormalizePattern(TPattern pattern)
 	{
 		int count = pattern.GetPeriodCount();
 		double sum = 0.0;
@@ -348,7 +348,7 @@ public class FormPattern : HelpAwareForm
 	/// True when the pattern is used: by a node's dry-weather inflow, a node's direct inflow, or a
 	/// subcatchment's seasonal patterns.
 	/// </summary>
-	internal static bool smethod_17(TProject project, TPattern pattern)
+	internal static bool IsPatternUsed(TProject project, TPattern pattern)
 	{
 		string id = pattern.ID;
 		for (int listIndex = 4; listIndex <= 7; listIndex++)

@@ -88,7 +88,7 @@ public class FormPythonInterpreters : Form
 	internal static void SaveSettings(List<PyInterpreter> interpreters)
 	{
 		IniFile iniFile = new IniFile(FormScripts.GetPythonIniPath());
-		iniFile.method_2(Section);
+		iniFile.DeleteSection(Section);
 		int number = 0;
 		foreach (PyInterpreter interpreter in interpreters)
 		{

@@ -63,14 +63,14 @@ public class FormRenumber : Form
 		// Two passes (through temporary names) so that a new ID may be an old ID of the same list.
 		for (int i = 0; i < ids.Count; i++)
 		{
-			project.method_47(listIndex, ids[i], "~renumber~" + i);
+			project.RenameObject(listIndex, ids[i], "~renumber~" + i);
 		}
 		for (int i = 0; i < ids.Count; i++)
 		{
 			string newId = prefix + (number + step * i);
 			TObject item;
 			project.Lists[listIndex].TryGetValue("~renumber~" + i, out item);
-			project.method_47(listIndex, "~renumber~" + i, newId);
+			project.RenameObject(listIndex, "~renumber~" + i, newId);
 			TatukGIS.NDK.TGIS_Shape shape = item == null ? null : item.GetShape();
 			if (shape != null)
 			{
@@ -82,7 +82,7 @@ public class FormRenumber : Form
 	}
 
 	/// <summary>Gives a grid's rows the height of the form's combo boxes.</summary>
-	internal static void smethod_2(DataGridView grid, int rowHeight)
+	internal static void SetGridRowHeight(DataGridView grid, int rowHeight)
 	{
 		grid.RowTemplate.Height = rowHeight;
 		foreach (DataGridViewRow row in grid.Rows)
@@ -95,7 +95,7 @@ public class FormRenumber : Form
 	/// A name made from another name: 0 keeps it, 1 drops its leading non-digits, 2 keeps only its
 	/// digits, 3 drops its leading and trailing non-digits (J12A becomes 12A, 12, 12 and 12).
 	/// </summary>
-	internal static string smethod_4(string name, int mode)
+	internal static string DeriveName(string name, int mode)
 	{
 		if (string.IsNullOrEmpty(name) || mode <= 0)
 		{

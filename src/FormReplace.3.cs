@@ -1024,7 +1024,7 @@ public partial class FormReplace : HelpAwareForm
 					isErosion = true;
 				}
 			}
-			isChartField = (layerIndex >= 1 && layerIndex <= 4 && ChartFieldWriter.smethod_4(fieldName));
+			isChartField = (layerIndex >= 1 && layerIndex <= 4 && ChartFieldWriter.IsInflowField(fieldName));
 		}
 		finally
 		{
@@ -1095,7 +1095,7 @@ public partial class FormReplace : HelpAwareForm
 
 
 		// Conduit inlet names get their own check when the project condition holds.
-		if (main.IsSwmmEngine() && classNum == 5 && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "InletName") && main.GetProject().vmethod_49())
+		if (main.IsSwmmEngine() && classNum == 5 && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "InletName") && main.GetProject().RequiresSWMM52())
 		{
 			if (validator.ValidateConduitValue(shapeName, value) == false)
 			{
@@ -1115,7 +1115,7 @@ public partial class FormReplace : HelpAwareForm
 		{
 			if (isErosion)
 			{
-				if (AppContext.MainForm.method_12().method_9(ref value, shapeName, out error) == false)
+				if (AppContext.MainForm.method_12().ValidateErosionValue(ref value, shapeName, out error) == false)
 				{
 					return false;
 				}

@@ -41,7 +41,7 @@ public partial class FormReplace : HelpAwareForm
 			// Extra step when a "no" value is written on this path and the model flag allows it:
 			// the shape is registered in a summary keyed by its name, with its Outlet field as the
 			// label.
-			if (!formMain.method_12().bool_1 || !AppHelpers.EqualsIgnoreCaseTrimmed(value, "no"))
+			if (!formMain.method_12().enabled || !AppHelpers.EqualsIgnoreCaseTrimmed(value, "no"))
 			{
 				return;
 			}
@@ -49,7 +49,7 @@ public partial class FormReplace : HelpAwareForm
 			SubcatchSummary summary = new SubcatchSummary(formMain.method_12());
 			summary.Name = uniqueKey;
 			summary.Label = AppHelpers.GetShapeFieldString(shape, "Outlet");
-			formMain.method_12().method_38(summary);
+			formMain.method_12().RecordDisabledSubcatch(summary);
 		}
 		else if (isModelField)
 		{

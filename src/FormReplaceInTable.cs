@@ -417,7 +417,7 @@ public class FormReplaceInTable : HelpAwareForm
 			}
 			if (formMain.GetActiveProject() != null)
 			{
-				formMain.GetActiveProject().method_20(false);
+				formMain.GetActiveProject().SetHasChanged(false);
 			}
 			formMain.RefreshStatusSafe(true);
 			// The changed count is the number of target rows minus the failures, including rows

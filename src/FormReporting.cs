@@ -484,8 +484,8 @@ public partial class FormReporting : HelpAwareForm, IFileManagerParent
             // temporary file is ignored, since the copy has already been made.
             string tempFileName = Path.GetTempFileName();
             IniFile ini = new IniFile(tempFileName);
-            source.SaveSettings(ini.method_3, "Reporting");
-            copy.LoadSettings(ini.method_5, "Reporting");
+            source.SaveSettings(ini.WriteSetting, "Reporting");
+            copy.LoadSettings(ini.ReadSetting, "Reporting");
             try
             {
                 File.Delete(tempFileName);

@@ -98,8 +98,8 @@ public class FormRunConfirm : Form
 		BackColor = NUIManager.Palette.Control;
 		string text = Localizer2.GetLocalizedString("1181");
 		TBaseProject tBaseProject = formMain.GetActiveProject();
-		DateTime dateTime = tBaseProject.vmethod_2();
-		DateTime endDate = tBaseProject.vmethod_3();
+		DateTime dateTime = tBaseProject.GetSimulationStart();
+		DateTime endDate = tBaseProject.GetSimulationEnd();
 		lblStartDate.Text = dateTime.ToShortDateString() + " " + dateTime.ToShortTimeString();
 		lblEndDate.Text = endDate.ToShortDateString() + " " + endDate.ToShortTimeString();
 		TimeSpan timeSpan = endDate - dateTime;

@@ -216,20 +216,20 @@ public class FormRunSWMM5 : Form
 		Frame2.Visible = false;
 		btnOK.Visible = false;
 		btnStop.Click += btnStop_Click;
-		int num = lblDuration.Bounds.Right;
-		if (lblRemainingTime.Bounds.Right > num)
+		int valueLeft = lblDuration.Bounds.Right;
+		if (lblRemainingTime.Bounds.Right > valueLeft)
 		{
-			num = lblRemainingTime.Bounds.Right;
+			valueLeft = lblRemainingTime.Bounds.Right;
 		}
-		if (lblVersion.Bounds.Right > num)
+		if (lblVersion.Bounds.Right > valueLeft)
 		{
-			num = lblVersion.Bounds.Right;
+			valueLeft = lblVersion.Bounds.Right;
 		}
-		num += 12;
-		lblPeriod.Location = new Point(num, lblPeriod.Location.Y);
-		lblRemaining.Location = new Point(num, lblRemaining.Location.Y);
-		lblVersionNumber.Location = new Point(num, lblVersionNumber.Location.Y);
-		lblComputeTime.Location = new Point(num, lblComputeTime.Location.Y);
+		valueLeft += 12;
+		lblPeriod.Location = new Point(valueLeft, lblPeriod.Location.Y);
+		lblRemaining.Location = new Point(valueLeft, lblRemaining.Location.Y);
+		lblVersionNumber.Location = new Point(valueLeft, lblVersionNumber.Location.Y);
+		lblComputeTime.Location = new Point(valueLeft, lblComputeTime.Location.Y);
 		btnMin.Text = Localizer2.GetLocalizedString("1200");
 		btnMin.Click += btnMin_Click;
 		base.KeyPress += FormRunSWMM5_KeyPress;
@@ -239,26 +239,26 @@ public class FormRunSWMM5 : Form
 
 	private void LayoutButtons()
 	{
-		int num = btnMin.Width + LayoutHelpers.ControlGap + btnStop.Width;
-		int num2 = pnlRun.Bounds.Bottom + LayoutHelpers.ControlGap;
+		int buttonsWidth = btnMin.Width + LayoutHelpers.ControlGap + btnStop.Width;
+		int buttonTop = pnlRun.Bounds.Bottom + LayoutHelpers.ControlGap;
 		if (mainForm.IsSwmmEngine())
 		{
 			btnPause.Visible = true;
-			num = num + btnPause.Width + LayoutHelpers.ControlGap;
+			buttonsWidth = buttonsWidth + btnPause.Width + LayoutHelpers.ControlGap;
 		}
 		else
 		{
 			btnPause.Visible = false;
 		}
-		num = (base.ClientSize.Width - num) / 2;
-		btnMin.Location = new Point(num, num2);
-		num = num + btnMin.Width + LayoutHelpers.ControlGap;
+		buttonsWidth = (base.ClientSize.Width - buttonsWidth) / 2;
+		btnMin.Location = new Point(buttonsWidth, buttonTop);
+		buttonsWidth = buttonsWidth + btnMin.Width + LayoutHelpers.ControlGap;
 		if (mainForm.IsSwmmEngine())
 		{
-			btnPause.Location = new Point(num, num2);
-			num = num + btnPause.Width + LayoutHelpers.ControlGap;
+			btnPause.Location = new Point(buttonsWidth, buttonTop);
+			buttonsWidth = buttonsWidth + btnPause.Width + LayoutHelpers.ControlGap;
 		}
-		btnStop.Location = new Point(num, num2);
+		btnStop.Location = new Point(buttonsWidth, buttonTop);
 	}
 
 	private void CreatePauseButton()
@@ -316,10 +316,10 @@ public class FormRunSWMM5 : Form
 
 	private void ApplyEpanetCaptions()
 	{
-		string text = "SWMM";
-		string text2 = "EPANET";
-		Text = Text.Replace(text, text2);
-		lblVersion2.Text = (lblVersion.Text = lblVersion.Text.Replace(text, text2));
+		string swmmName = "SWMM";
+		string epanetName = "EPANET";
+		Text = Text.Replace(swmmName, epanetName);
+		lblVersion2.Text = (lblVersion.Text = lblVersion.Text.Replace(swmmName, epanetName));
 		lblVersion2.Text = lblVersion2.Text + " " + EngineWrapper.GetVersionName(projectFile.epanetVersion);
 	}
 
@@ -402,11 +402,11 @@ public class FormRunSWMM5 : Form
 		{
 			return;
 		}
-		List<string> list = new List<string>();
-		List<string> list2 = new List<string>();
-		int num = 0;
+		List<string> shuffled = new List<string>();
+		List<string> remaining = new List<string>();
+		int attempts = 0;
 		Random random = new Random();
-		list2.AddRange(new string[]
+		remaining.AddRange(new string[]
 		{
 			"None", "Nothing", "Zero", "Zip", "Zippo", "Zilch", "Zot", "Cipher", "Aught", "Naught",
 			"Nil", "Nihil", Resources.strWu, "Nada", Resources.strWu1, "La shay", "Kitchu na", "Netchego", "Nai", "Nichts",
@@ -415,24 +415,24 @@ public class FormRunSWMM5 : Form
 		});
 		while (true)
 		{
-			int num2 = random.Next(list2.Count);
-			if (num2 >= 0 && num2 < list2.Count)
+			int pick = random.Next(remaining.Count);
+			if (pick >= 0 && pick < remaining.Count)
 			{
-				list.Add(list2[num2]);
-				list2.RemoveAt(num2);
+				shuffled.Add(remaining[pick]);
+				remaining.RemoveAt(pick);
 			}
-			if (list2.Count == 1)
+			if (remaining.Count == 1)
 			{
 				break;
 			}
-			num++;
-			if (num > 200)
+			attempts++;
+			if (attempts > 200)
 			{
 				break;
 			}
 		}
-		list.AddRange(list2);
-		statusPhrases = list.ToArray();
+		shuffled.AddRange(remaining);
+		statusPhrases = shuffled.ToArray();
 		phraseIndex = 0;
 	}
 
@@ -443,10 +443,10 @@ public class FormRunSWMM5 : Form
 		graph.PeConfigure.ImageAdjustLeft = (graph.PeConfigure.ImageAdjustTop = (graph.PeConfigure.ImageAdjustBottom = 8));
 		graph.PeData.DateTimeMode = true;
 		graph.PeData.UsingXDataii = true;
-		double num = simulationSeconds / 86400.0;
+		double durationDays = simulationSeconds / 86400.0;
 		graph.PeGrid.Configure.ManualScaleControlX = Gigasoft.ProEssentials.Enums.ManualScaleControl.MinMax;
 		graph.PeGrid.Configure.ManualMinX = startDate.ToOADate();
-		graph.PeGrid.Configure.ManualMaxX = graph.PeGrid.Configure.ManualMinX + num;
+		graph.PeGrid.Configure.ManualMaxX = graph.PeGrid.Configure.ManualMinX + durationDays;
 		graph.PeGrid.Configure.ManualScaleControlY = Gigasoft.ProEssentials.Enums.ManualScaleControl.MinMax;
 		graph.PeGrid.Configure.ManualMinY = 0.0;
 		graph.PeGrid.Configure.ManualMaxY = 0.0001;
@@ -505,7 +505,7 @@ public class FormRunSWMM5 : Form
 	{
 		try
 		{
-			startDate = mainForm.GetEpanetProject().vmethod_2();
+			startDate = mainForm.GetEpanetProject().GetSimulationStart();
 			ResetRunState();
 			lblTitle.Text = string.Format(Localizer2.GetLocalizedString("1242"), Path.GetFileName(projectFile.InputFilePath));
 			lblVersionNumber.Text = EngineWrapper.GetVersionName(projectFile.epanetVersion);
@@ -524,7 +524,7 @@ public class FormRunSWMM5 : Form
 
 	private void RunEpanetProject(ProjectFile file)
 	{
-		long num = -1L;
+		long exitCode = -1L;
 		if (BackupPreviousOutputs(projectFile, true))
 		{
 			Enabled = true;
@@ -534,14 +534,14 @@ public class FormRunSWMM5 : Form
 				return;
 			}
 			EngineWrapper engine = new EngineWrapper(projectFile.epanetVersion, 0);
-			num = engine.RunCore(file.InputFilePath, file.ReportFilePath, file.OutputFilePath, UpdateProgress, IsStopRequested, ResetGraph, OnEpanetCompleted);
+			exitCode = engine.RunCore(file.InputFilePath, file.ReportFilePath, file.OutputFilePath, UpdateProgress, IsStopRequested, ResetGraph, OnEpanetCompleted);
 			ShowFinishing();
 			if (stopRequested)
 			{
-				num = -100L;
+				exitCode = -100L;
 			}
 		}
-		ExitCode = num;
+		ExitCode = exitCode;
 		FinishRun();
 	}
 
@@ -630,8 +630,8 @@ public class FormRunSWMM5 : Form
 		ResetRunState();
 		try
 		{
-			startDate = project.vmethod_2();
-			DateTime endDate = project.vmethod_3();
+			startDate = project.GetSimulationStart();
+			DateTime endDate = project.GetSimulationEnd();
 			lblPercentComplete.Text = Localizer2.GetLocalizedString("1214");
 			ConfigureGraph();
 			InitializeGraphSeries(startDate);
@@ -660,12 +660,12 @@ public class FormRunSWMM5 : Form
 		{
 			if (projectFile.swmmVersion == SwmmVersions.SwmmVersion.SWMM5_1_013 && exception is DllNotFoundException)
 			{
-				string text = SwmmVersions.GetRedistInstallerPath();
-				if (File.Exists(text))
+				string installerPath = SwmmVersions.GetRedistInstallerPath();
+				if (File.Exists(installerPath))
 				{
 					if (FormMessage.ShowTextWithKindAndIcon("SWMM5.1.013 requires Visual C++ Redistributable for Visual Studio 2015 to be installed.\r\n\r\n" + Localizer2.GetLocalizedString("9044"), MessageButtons.YesNo, MessageBoxIcon.Question) == Utility.DlgResult.Yes)
 					{
-						Process process = Process.Start(text);
+						Process process = Process.Start(installerPath);
 						if (process != null)
 						{
 							process.WaitForExit();
@@ -692,7 +692,7 @@ public class FormRunSWMM5 : Form
 		simulationSeconds = 0.0;
 		try
 		{
-			simulationSeconds = project.vmethod_4();
+			simulationSeconds = project.GetSimulationHours();
 		}
 		catch
 		{
@@ -880,28 +880,28 @@ public class FormRunSWMM5 : Form
 
 	internal static string FormatHoursMinutes(double seconds)
 	{
-		int num = (int)(seconds / 86400.0);
-		int num2 = (int)((seconds - (double)num * 86400.0) / 60.0 / 60.0);
-		int num3 = (int)((seconds - (double)num * 86400.0 - (double)(num2 * 60 * 60)) / 60.0);
-		string text;
-		if (num3 < 10)
+		int days = (int)(seconds / 86400.0);
+		int hours = (int)((seconds - (double)days * 86400.0) / 60.0 / 60.0);
+		int minutes = (int)((seconds - (double)days * 86400.0 - (double)(hours * 60 * 60)) / 60.0);
+		string minutesText;
+		if (minutes < 10)
 		{
-			text = "0" + num3;
+			minutesText = "0" + minutes;
 		}
 		else
 		{
-			text = num3.ToString();
+			minutesText = minutes.ToString();
 		}
-		string text2;
-		if (num2 < 10)
+		string hoursText;
+		if (hours < 10)
 		{
-			text2 = "0" + num2;
+			hoursText = "0" + hours;
 		}
 		else
 		{
-			text2 = num2.ToString();
+			hoursText = hours.ToString();
 		}
-		return text2 + ":" + text;
+		return hoursText + ":" + minutesText;
 	}
 
 	private void UpdateProgress(DateTime now, double elapsedDays, int status)
@@ -910,7 +910,7 @@ public class FormRunSWMM5 : Form
 		{
 			return;
 		}
-		double num = elapsedDays * 86400.0;
+		double elapsedSeconds = elapsedDays * 86400.0;
 		TimeSpan timeSpan = now - lastUpdateTime;
 		if (timeSpan.TotalSeconds < 0.01)
 		{
@@ -924,12 +924,12 @@ public class FormRunSWMM5 : Form
 			}
 			if (simulationSeconds > 0.0)
 			{
-				int num2 = progressInMinutes ? ((int)(num / 60.0)) : ((int)num);
+				int progressValue = progressInMinutes ? ((int)(elapsedSeconds / 60.0)) : ((int)elapsedSeconds);
 				try
 				{
 					if (!taskbarFailed)
 					{
-						ServiceLocator.GetInitializer().SetRange(mainForm.Handle, Convert.ToUInt32(num2), Convert.ToUInt32(progressMaximum));
+						ServiceLocator.GetInitializer().SetRange(mainForm.Handle, Convert.ToUInt32(progressValue), Convert.ToUInt32(progressMaximum));
 					}
 				}
 				catch
@@ -939,93 +939,93 @@ public class FormRunSWMM5 : Form
 			}
 			DateTime dateTime = startDate.AddDays(elapsedDays);
 			timeSpan = now - runStartTime;
-			int num3 = (int)(timeSpan.TotalSeconds / 60.0);
-			double num4 = timeSpan.TotalSeconds - (double)(num3 * 60);
-			int num5 = num3 / 60;
-			if (num5 > 0)
+			int minutes = (int)(timeSpan.TotalSeconds / 60.0);
+			double seconds = timeSpan.TotalSeconds - (double)(minutes * 60);
+			int hours = minutes / 60;
+			if (hours > 0)
 			{
-				num3 -= num5 * 60;
+				minutes -= hours * 60;
 			}
-			if (num5 > 0)
+			if (hours > 0)
 			{
-				lblComputeTime.Text = string.Format(Localizer2.GetLocalizedString("1251"), FormatHours(num5), FormatMinutes(num3), FormatSeconds(num4));
+				lblComputeTime.Text = string.Format(Localizer2.GetLocalizedString("1251"), FormatHours(hours), FormatMinutes(minutes), FormatSeconds(seconds));
 			}
-			else if (num3 > 0)
+			else if (minutes > 0)
 			{
-				lblComputeTime.Text = string.Format(Localizer2.GetLocalizedString("1252"), FormatMinutes(num3), FormatSeconds(num4));
+				lblComputeTime.Text = string.Format(Localizer2.GetLocalizedString("1252"), FormatMinutes(minutes), FormatSeconds(seconds));
 			}
 			else
 			{
-				lblComputeTime.Text = FormatSeconds(num4);
+				lblComputeTime.Text = FormatSeconds(seconds);
 			}
-			double num6 = simulationSeconds / 86400.0 - elapsedDays;
-			num6 = timeSpan.TotalSeconds / elapsedDays * num6;
-			lblPercentComplete.Text = string.Format(Localizer2.GetLocalizedString("1253"), Math.Round(num * 100.0 / simulationSeconds));
-			num3 = (int)(num6 / 60.0);
-			num4 = num6 - (double)(num3 * 60);
-			num5 = num3 / 60;
-			if (num5 > 0)
+			double remaining = simulationSeconds / 86400.0 - elapsedDays;
+			remaining = timeSpan.TotalSeconds / elapsedDays * remaining;
+			lblPercentComplete.Text = string.Format(Localizer2.GetLocalizedString("1253"), Math.Round(elapsedSeconds * 100.0 / simulationSeconds));
+			minutes = (int)(remaining / 60.0);
+			seconds = remaining - (double)(minutes * 60);
+			hours = minutes / 60;
+			if (hours > 0)
 			{
-				num3 -= num5 * 60;
+				minutes -= hours * 60;
 			}
-			string text = Localizer2.GetLocalizedString("1254") + Localizer2.GetWordSpacing();
-			text = ((num5 <= 0) ? ((num3 <= 0) ? (text + FormatSeconds(num4)) : (text + string.Format(Localizer2.GetLocalizedString("1252"), FormatMinutes(num3), FormatSeconds(num4)))) : (text + string.Format(Localizer2.GetLocalizedString("1251"), FormatHours(num5), FormatMinutes(num3), FormatSeconds(num4))));
-			lblRemaining.Text = text;
+			string remainingText = Localizer2.GetLocalizedString("1254") + Localizer2.GetWordSpacing();
+			remainingText = ((hours <= 0) ? ((minutes <= 0) ? (remainingText + FormatSeconds(seconds)) : (remainingText + string.Format(Localizer2.GetLocalizedString("1252"), FormatMinutes(minutes), FormatSeconds(seconds)))) : (remainingText + string.Format(Localizer2.GetLocalizedString("1251"), FormatHours(hours), FormatMinutes(minutes), FormatSeconds(seconds))));
+			lblRemaining.Text = remainingText;
 			timeSpan = now - lastUpdateTime;
-			double num7 = (elapsedDays - lastElapsedDays) * 24.0 / timeSpan.TotalSeconds;
+			double rate = (elapsedDays - lastElapsedDays) * 24.0 / timeSpan.TotalSeconds;
 			lastUpdateTime = now;
 			lastElapsedDays = elapsedDays;
 			if (recentRates.Count >= 10)
 			{
 				recentRates.RemoveAt(0);
 			}
-			recentRates.Add(num7);
-			num7 = 0.0;
+			recentRates.Add(rate);
+			rate = 0.0;
 			for (int i = 0; i < recentRates.Count; i++)
 			{
-				num7 += recentRates[i];
+				rate += recentRates[i];
 			}
-			num7 = Math.Max(0.0, num7 / (double)recentRates.Count);
+			rate = Math.Max(0.0, rate / (double)recentRates.Count);
 			double plotX = dateTime.ToOADate();
-			int num8 = (int)((plotX - graph.PeGrid.Configure.ManualMinX) * (double)graph.PeData.Points / (graph.PeGrid.Configure.ManualMaxX - graph.PeGrid.Configure.ManualMinX));
-			if (num8 < 0)
+			int pointIndex = (int)((plotX - graph.PeGrid.Configure.ManualMinX) * (double)graph.PeData.Points / (graph.PeGrid.Configure.ManualMaxX - graph.PeGrid.Configure.ManualMinX));
+			if (pointIndex < 0)
 			{
-				num8 = 0;
+				pointIndex = 0;
 			}
-			if (num8 >= graph.PeData.Points)
+			if (pointIndex >= graph.PeData.Points)
 			{
-				num8 = graph.PeData.Points - 1;
+				pointIndex = graph.PeData.Points - 1;
 			}
-			graph.PeData.Xii[0, num8] = plotX;
-			if (num7 > (double)graph.PeData.Y[0, num8])
+			graph.PeData.Xii[0, pointIndex] = plotX;
+			if (rate > (double)graph.PeData.Y[0, pointIndex])
 			{
-				graph.PeData.Y[0, num8] = (float)num7;
+				graph.PeData.Y[0, pointIndex] = (float)rate;
 			}
-			graph.PeAnnotation.Line.YAxis[0] = num7;
-			if (num7 > 24.0)
+			graph.PeAnnotation.Line.YAxis[0] = rate;
+			if (rate > 24.0)
 			{
-				text = string.Format(Localizer2.GetLocalizedString("1257"), Math.Round(num7 / 24.0, 2));
+				remainingText = string.Format(Localizer2.GetLocalizedString("1257"), Math.Round(rate / 24.0, 2));
 			}
-			else if (num7 > 1.0)
+			else if (rate > 1.0)
 			{
-				text = string.Format(Localizer2.GetLocalizedString("1258"), Math.Round(num7, 2));
+				remainingText = string.Format(Localizer2.GetLocalizedString("1258"), Math.Round(rate, 2));
 			}
-			else if (num7 * 60.0 > 1.0)
+			else if (rate * 60.0 > 1.0)
 			{
-				text = string.Format(Localizer2.GetLocalizedString("1259"), Math.Round(num7 * 60.0, 2));
+				remainingText = string.Format(Localizer2.GetLocalizedString("1259"), Math.Round(rate * 60.0, 2));
 			}
 			else
 			{
-				text = string.Format(Localizer2.GetLocalizedString("1260"), Math.Round(num7 * 3600.0, 2));
+				remainingText = string.Format(Localizer2.GetLocalizedString("1260"), Math.Round(rate * 3600.0, 2));
 			}
-			graph.PeAnnotation.Line.YAxisText[0] = text;
-			graph.PeAnnotation.Line.YAxis[1] = num7;
+			graph.PeAnnotation.Line.YAxisText[0] = remainingText;
+			graph.PeAnnotation.Line.YAxis[1] = rate;
 			graph.PeAnnotation.Line.YAxisText[1] = dateTime.ToString(Localizer2.GetDateTimeFormat());
 			graph.PeAnnotation.Graph.SubsetObstacles[0] = false;
-			num7 = num7 * 3.0 / 2.0;
-			if (num7 > graph.PeGrid.Configure.ManualMaxY)
+			rate = rate * 3.0 / 2.0;
+			if (rate > graph.PeGrid.Configure.ManualMaxY)
 			{
-				graph.PeGrid.Configure.ManualMaxY = num7;
+				graph.PeGrid.Configure.ManualMaxY = rate;
 			}
 			graph.PeAnnotation.Graph.X[0] = graph.PeGrid.Configure.ManualMinX;
 			graph.PeAnnotation.Graph.Y[0] = graph.PeGrid.Configure.ManualMaxY;
@@ -1048,15 +1048,15 @@ public class FormRunSWMM5 : Form
 			GetOutputWriter()("\n o  Simulating day: 0     hour:  0");
 			lastReportedHour = 0;
 		}
-		int num = (int)(elapsedDays * 24.0);
-		if (num > lastReportedHour)
+		int totalHours = (int)(elapsedDays * 24.0);
+		if (totalHours > lastReportedHour)
 		{
-			int num2 = (int)elapsedDays;
-			int num3 = (int)((elapsedDays - (double)num2) * 24.0);
+			int days = (int)elapsedDays;
+			int hours = (int)((elapsedDays - (double)days) * 24.0);
 			GetOutputWriter()("");
-			string text = $"{num2.ToString().PadRight(5, ' ')} hour: {num3.ToString().PadRight(2, ' ')}";
-			GetOutputWriter()(text);
-			lastReportedHour = num;
+			string progressLine = $"{days.ToString().PadRight(5, ' ')} hour: {hours.ToString().PadRight(2, ' ')}";
+			GetOutputWriter()(progressLine);
+			lastReportedHour = totalHours;
 		}
 	}
 
@@ -1080,21 +1080,21 @@ public class FormRunSWMM5 : Form
 
 	internal static string FormatSeconds(double seconds)
 	{
-		int num = (int)seconds;
-		if (num > 1)
+		int wholeSeconds = (int)seconds;
+		if (wholeSeconds > 1)
 		{
-			return string.Format(Localizer2.GetLocalizedString("1248"), num);
+			return string.Format(Localizer2.GetLocalizedString("1248"), wholeSeconds);
 		}
-		return string.Format(Localizer2.GetLocalizedString("1256"), num);
+		return string.Format(Localizer2.GetLocalizedString("1256"), wholeSeconds);
 	}
 
 	internal static string FormatClock(double seconds)
 	{
-		int num = (int)(seconds / 3600.0);
-		seconds -= (double)num * 3600.0;
-		int num2 = (int)(seconds / 60.0);
-		seconds -= (double)(num2 * 60);
-		return AppHelpers.FormatTwoDigits(num) + ":" + AppHelpers.FormatTwoDigits(num2) + ":" + AppHelpers.FormatTwoDigits((int)seconds);
+		int hours = (int)(seconds / 3600.0);
+		seconds -= (double)hours * 3600.0;
+		int minutes = (int)(seconds / 60.0);
+		seconds -= (double)(minutes * 60);
+		return AppHelpers.FormatTwoDigits(hours) + ":" + AppHelpers.FormatTwoDigits(minutes) + ":" + AppHelpers.FormatTwoDigits((int)seconds);
 	}
 
 	private bool DeleteOutputs()
@@ -1141,23 +1141,23 @@ public class FormRunSWMM5 : Form
 	{
 		try
 		{
-			string text = Path.ChangeExtension(file.ReportFilePath, ".~rpt");
-			string text2 = Path.ChangeExtension(file.OutputFilePath, ".~out");
+			string reportBackupPath = Path.ChangeExtension(file.ReportFilePath, ".~rpt");
+			string outputBackupPath = Path.ChangeExtension(file.OutputFilePath, ".~out");
 			if (File.Exists(file.OutputFilePath))
 			{
-				if (File.Exists(text2))
+				if (File.Exists(outputBackupPath))
 				{
-					File.Delete(text2);
+					File.Delete(outputBackupPath);
 				}
-				File.Move(file.OutputFilePath, text2);
+				File.Move(file.OutputFilePath, outputBackupPath);
 			}
 			if (File.Exists(file.ReportFilePath))
 			{
-				if (File.Exists(text))
+				if (File.Exists(reportBackupPath))
 				{
-					File.Delete(text);
+					File.Delete(reportBackupPath);
 				}
-				File.Move(file.ReportFilePath, text);
+				File.Move(file.ReportFilePath, reportBackupPath);
 			}
 			return true;
 		}
@@ -1173,39 +1173,39 @@ public class FormRunSWMM5 : Form
 
 	internal static long RunSwmmEngine(ProjectFile file)
 	{
-		long num = 0L;
-		double num2 = 0.0;
-		float num3 = 0f;
-		float num4 = 0f;
-		float num5 = 0f;
+		long errorCode = 0L;
+		double elapsedTime = 0.0;
+		float runoffContinuity = 0f;
+		float flowContinuity = 0f;
+		float qualityContinuity = 0f;
 		SwmmVersions engine = new SwmmVersions(file.swmmVersion);
-		num = engine.Open(file.InputFilePath, file.ReportFilePath, file.OutputFilePath);
-		if (num == 0L)
+		errorCode = engine.Open(file.InputFilePath, file.ReportFilePath, file.OutputFilePath);
+		if (errorCode == 0L)
 		{
-			num = engine.Start(1);
-			if (num == 0L)
+			errorCode = engine.Start(1);
+			if (errorCode == 0L)
 			{
 				do
 				{
-					num = engine.Step(ref num2);
+					errorCode = engine.Step(ref elapsedTime);
 				}
-				while (num2 > 0.0 && num == 0L);
+				while (elapsedTime > 0.0 && errorCode == 0L);
 			}
 			engine.End();
-			engine.GetMassBalanceErrors(ref num3, ref num4, ref num5);
+			engine.GetMassBalanceErrors(ref runoffContinuity, ref flowContinuity, ref qualityContinuity);
 		}
 		engine.Close();
-		return num;
+		return errorCode;
 	}
 
 	private void RunSwmmProject(ProjectFile file)
 	{
-		long num;
+		long errorCode;
 		double elapsedDays = 0.0;
 		runoffError = 0f;
 		flowError = 0f;
 		qualityError = 0f;
-		num = -1L;
+		errorCode = -1L;
 		if (BackupPreviousOutputs(file, true))
 		{
 			Enabled = true;
@@ -1215,11 +1215,11 @@ public class FormRunSWMM5 : Form
 				return;
 			}
 			SwmmVersions engine = new SwmmVersions(file.swmmVersion);
-			num = engine.Open(file.InputFilePath, file.ReportFilePath, file.OutputFilePath);
-			if (num == 0L)
+			errorCode = engine.Open(file.InputFilePath, file.ReportFilePath, file.OutputFilePath);
+			if (errorCode == 0L)
 			{
-				num = engine.Start(1);
-				if (num == 0L)
+				errorCode = engine.Start(1);
+				if (errorCode == 0L)
 				{
 					DateTime lastUpdate = DateTime.Now;
 					while (true)
@@ -1234,19 +1234,19 @@ public class FormRunSWMM5 : Form
 								break;
 							}
 						}
-						num = engine.Step(ref elapsedDays);
+						errorCode = engine.Step(ref elapsedDays);
 						DateTime now = DateTime.Now;
 						if ((now - lastUpdate).TotalMilliseconds > 100.0)
 						{
 							UpdateProgress(now, elapsedDays, 0);
 							lastUpdate = now;
 						}
-						if (!(elapsedDays > 0.0) || num != 0L || stopRequested)
+						if (!(elapsedDays > 0.0) || errorCode != 0L || stopRequested)
 						{
 							break;
 						}
 					}
-					if (num == 0L && !stopRequested)
+					if (errorCode == 0L && !stopRequested)
 					{
 						lblPercentComplete.Text = string.Format(Localizer2.GetLocalizedString("1253"), 100);
 					}
@@ -1258,10 +1258,10 @@ public class FormRunSWMM5 : Form
 			engine.Close();
 			if (stopRequested)
 			{
-				num = -100L;
+				errorCode = -100L;
 			}
 		}
-		ExitCode = num;
+		ExitCode = errorCode;
 		FinishRun();
 	}
 
@@ -1398,8 +1398,8 @@ public class FormRunSWMM5 : Form
 	{
 		NotifyPopup popup = new NotifyPopup();
 		bool hasResults;
-		string text = BuildSummaryHtml(out hasResults);
-		popup.ShowNotification(Text, text, lblSurfaceRunoff.Font, picBox.BackgroundImage);
+		string html = BuildSummaryHtml(out hasResults);
+		popup.ShowNotification(Text, html, lblSurfaceRunoff.Font, picBox.BackgroundImage);
 		if (mainForm.IsEpanetEngine() & hasResults)
 		{
 			popup.PreferredBounds = new Rectangle(new Point(0, 0), AppHelpers.ScaleDimensions(260, 130));
@@ -1410,23 +1410,23 @@ public class FormRunSWMM5 : Form
 	private string BuildSummaryHtml(out bool hasResults)
 	{
 		hasResults = false;
-		string text = $"<br>{lblVersion.Text + lblVersionNumber.Text}</br><br>{lblSummary.Text}</br>";
+		string html = $"<br>{lblVersion.Text + lblVersionNumber.Text}</br><br>{lblSummary.Text}</br>";
 		if (mainForm.IsSwmmEngine())
 		{
-			int num = ((Localizer2.GetLanguage() == Localizer2.Languages.Chinese) ? 8 : 19);
-			text += $"<br/><br>{grpResults.Text}</br><br>{AppHelpers.PadWithSpaces(num, lbl1.Text) + " " + lblSurfaceRunoff.Text}</br><br>{AppHelpers.PadWithSpaces(num, lbl2.Text) + " " + lblFlowRouting.Text}</br><br>{AppHelpers.PadWithSpaces(num, lbl3.Text) + " " + lblQualityRouting.Text}</br>";
+			int labelWidth = ((Localizer2.GetLanguage() == Localizer2.Languages.Chinese) ? 8 : 19);
+			html += $"<br/><br>{grpResults.Text}</br><br>{AppHelpers.PadWithSpaces(labelWidth, lbl1.Text) + " " + lblSurfaceRunoff.Text}</br><br>{AppHelpers.PadWithSpaces(labelWidth, lbl2.Text) + " " + lblFlowRouting.Text}</br><br>{AppHelpers.PadWithSpaces(labelWidth, lbl3.Text) + " " + lblQualityRouting.Text}</br>";
 		}
 		else if (mainForm.IsEpanetEngine())
 		{
 			BinaryFileLoader.CheckHasResults(projectFile.OutputFilePath, out hasResults);
 			if (hasResults)
 			{
-				text = $"<br>{lblVersion.Text + lblVersionNumber.Text}</br><br/><br>{Localizer2.GetLocalizedString("10436")}</br><br>{Localizer2.GetLocalizedString("10437")}</br>";
+				html = $"<br>{lblVersion.Text + lblVersionNumber.Text}</br><br/><br>{Localizer2.GetLocalizedString("10436")}</br><br>{Localizer2.GetLocalizedString("10437")}</br>";
 				picBox.BackgroundImage = Resources.information;
 				mainForm.gclass280_6.method_7();
 			}
 		}
-		return text;
+		return html;
 	}
 
 	private void ShowFinishing()

@@ -322,10 +322,10 @@ public class FormRunSWMM5Client : Form
         this.SendToStatusSocket(message);
         try
         {
-            string text = this.ReceiveMessage(this.statusSocket);
-            if (text != "OK")
+            string reply = this.ReceiveMessage(this.statusSocket);
+            if (reply != "OK")
             {
-                this.AppendLog(string.Format("Wrong ack from server: {0}.\r\n", text));
+                this.AppendLog(string.Format("Wrong ack from server: {0}.\r\n", reply));
             }
         }
         catch
@@ -344,13 +344,13 @@ public class FormRunSWMM5Client : Form
     /// </summary>
     private string ReceiveMessage(Socket socket)
     {
-        byte[] array = new byte[256];
-        int num;
+        byte[] buffer = new byte[256];
+        int count;
         string result = null;
         try
         {
-            num = socket.Receive(array, array.Length, SocketFlags.None);
-            result = Encoding.Default.GetString(array, 0, num);
+            count = socket.Receive(buffer, buffer.Length, SocketFlags.None);
+            result = Encoding.Default.GetString(buffer, 0, count);
         }
         catch
         {
@@ -366,40 +366,40 @@ public class FormRunSWMM5Client : Form
             try
             {
                 string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(this.inputFile);
-                long num = this.RunSimulation();
+                long errorCode = this.RunSimulation();
                 // Output copying only happens on success. copyOutputs is false in both
                 // constructors, so this branch and the alternate paths in DeleteOutputFiles are
                 // off by default.
-                if (num == 0L && this.copyOutputs)
+                if (errorCode == 0L && this.copyOutputs)
                 {
                     try
                     {
-                        string text = Path.GetDirectoryName(this.inputFile) + "\\" + fileNameWithoutExtension;
-                        string path = text + ".out";
-                        string text2 = Path.GetDirectoryName(this.inputFile) + "\\" + fileNameWithoutExtension + ".out";
-                        File.Copy(path, text2, true);
-                        string path2 = text + ".rpt";
-                        text2 = Path.GetDirectoryName(this.inputFile) + "\\" + fileNameWithoutExtension + ".rpt";
-                        File.Copy(path2, text2, true);
+                        string basePath = Path.GetDirectoryName(this.inputFile) + "\\" + fileNameWithoutExtension;
+                        string path = basePath + ".out";
+                        string targetPath = Path.GetDirectoryName(this.inputFile) + "\\" + fileNameWithoutExtension + ".out";
+                        File.Copy(path, targetPath, true);
+                        string path2 = basePath + ".rpt";
+                        targetPath = Path.GetDirectoryName(this.inputFile) + "\\" + fileNameWithoutExtension + ".rpt";
+                        File.Copy(path2, targetPath, true);
                     }
                     catch (Exception ex)
                     {
                         this.SendToStatusSocket("5," + Localizer2.GetLocalizedString("1273") + ex.Message);
                     }
                 }
-                else if (num != 0L && num != -1111L && num != -111L)
+                else if (errorCode != 0L && errorCode != -1111L && errorCode != -111L)
                 {
                     this.hasError = true;
-                    string text3 = FormRunScenario.ReadReportErrors(Path.ChangeExtension(this.inputFile, ".rpt"), "<br/>") +
+                    string errorMessage = FormRunScenario.ReadReportErrors(Path.ChangeExtension(this.inputFile, ".rpt"), "<br/>") +
                                    string.Format(Localizer2.GetLocalizedString("1215"), fileNameWithoutExtension + ".rpt",
                                                  FormRunScenario.FindLocalIPv4Address(),
                                                  Path.GetDirectoryName(this.inputFile) + "\\");
-                    this.AppendLog(text3);
-                    this.SendToStatusSocket("5," + text3);
+                    this.AppendLog(errorMessage);
+                    this.SendToStatusSocket("5," + errorMessage);
                 }
                 // The final "4" is sent with ack only when the run was not cancelled. The short 2
                 // s timeout keeps a server that doesn't reply from stalling shutdown.
-                if (num != -111L)
+                if (errorCode != -111L)
                 {
                     this.statusSocket.ReceiveTimeout = 2000;
                     this.SendStatusWithAck("4");
@@ -472,25 +472,25 @@ public class FormRunSWMM5Client : Form
         try
         {
             string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(this.inputFile);
-            string text;
+            string path;
             if (this.copyOutputs)
             {
-                text = Path.GetDirectoryName(this.inputFile) + "\\" + fileNameWithoutExtension + ".rpt";
+                path = Path.GetDirectoryName(this.inputFile) + "\\" + fileNameWithoutExtension + ".rpt";
             }
             else
             {
-                text = project.ReportFilePath;
+                path = project.ReportFilePath;
             }
-            File.Delete(text);
+            File.Delete(path);
             if (this.copyOutputs)
             {
-                text = Path.GetDirectoryName(this.inputFile) + "\\" + fileNameWithoutExtension + ".out";
+                path = Path.GetDirectoryName(this.inputFile) + "\\" + fileNameWithoutExtension + ".out";
             }
             else
             {
-                text = project.OutputFilePath;
+                path = project.OutputFilePath;
             }
-            File.Delete(text);
+            File.Delete(path);
         }
         catch (Exception ex)
         {
@@ -514,10 +514,10 @@ public class FormRunSWMM5Client : Form
 
             FormRunSWMM5Client.UpdateModelProperties(project);
             ErosionLabels erosion = new ErosionLabels(project);
-            erosion.method_14(project);
-            if (erosion.bool_1)
+            erosion.LoadSettings(project);
+            if (erosion.enabled)
             {
-                erosion.method_15();
+                erosion.LoadSummaryValues();
             }
         }
         catch
@@ -589,23 +589,23 @@ public class FormRunSWMM5Client : Form
                 }
                 else
                 {
-                    double num = this.simulationSeconds / 20.0;
-                    ProjectFile gclass = new ProjectFile(this.inputFile, false);
-                    string text2 = gclass.ReportFilePath;
-                    string text3 = gclass.OutputFilePath;
-                    double num2 = 0.0;
-                    float num4 = 0f;
-                    float num5 = 0f;
-                    float num6 = 0f;
+                    double reportInterval = this.simulationSeconds / 20.0;
+                    ProjectFile projectFile = new ProjectFile(this.inputFile, false);
+                    string reportPath = projectFile.ReportFilePath;
+                    string outputPath = projectFile.OutputFilePath;
+                    double elapsedTime = 0.0;
+                    float runoffContinuity = 0f;
+                    float flowContinuity = 0f;
+                    float qualityContinuity = 0f;
                     result = -1L;
                     // Stale report and output files are removed first. If removal fails, the run
                     // is skipped and result stays -1.
-                    if (this.DeleteOutputFiles(gclass))
+                    if (this.DeleteOutputFiles(projectFile))
                     {
                         DateTime now = DateTime.Now;
-                        this.AppendLog(string.Format("swmm_open {0} {1} {2}", this.inputFile, text2, text3));
+                        this.AppendLog(string.Format("swmm_open {0} {1} {2}", this.inputFile, reportPath, outputPath));
                         SwmmVersions tswmm = new SwmmVersions(this.swmmVersion);
-                        result = tswmm.Open(this.inputFile, text2, text3);
+                        result = tswmm.Open(this.inputFile, reportPath, outputPath);
                         if (result == 0L)
                         {
                             this.AppendLog(Localizer2.GetLocalizedString("1278"));
@@ -616,22 +616,22 @@ public class FormRunSWMM5Client : Form
 
                                 do
                                 {
-                                    result = tswmm.Step(ref num2);
+                                    result = tswmm.Step(ref elapsedTime);
                                     DateTime current = DateTime.Now;
                                     TimeSpan sinceReport = current - now;
-                                    double nextReport = num * this.progressCount;
+                                    double nextReport = reportInterval * this.progressCount;
                                     // Reports when simulated seconds pass the next twentieth of
                                     // the run or more than 10 s of wall time have gone by. For
                                     // example, a 2-day run gives num = 172800 / 20 = 8640 s per
                                     // report, so the 3rd report is due past 25920 s. Elapsed time
                                     // is in days, hence the factor 86400.
-                                    if (num2 * 86400.0 > nextReport || sinceReport.TotalSeconds > 10.0)
+                                    if (elapsedTime * 86400.0 > nextReport || sinceReport.TotalSeconds > 10.0)
                                     {
                                         now = current;
-                                        this.ReportProgress(num2);
+                                        this.ReportProgress(elapsedTime);
                                     }
                                 }
-                                while (num2 > 0.0 && result == 0L && !this.cancelRequested);
+                                while (elapsedTime > 0.0 && result == 0L && !this.cancelRequested);
                             }
 
                             // A cancel overrides any step result, so RunLoop sees -111. It then
@@ -644,7 +644,7 @@ public class FormRunSWMM5Client : Form
                             // The engine's end and stats calls run only after a successful open.
                             // The close call below runs whenever the delete succeeded.
                             tswmm.End();
-                            tswmm.GetMassBalanceErrors(ref num4, ref num5, ref num6);
+                            tswmm.GetMassBalanceErrors(ref runoffContinuity, ref flowContinuity, ref qualityContinuity);
                         }
 
                         if (!this.cancelRequested)
@@ -659,7 +659,7 @@ public class FormRunSWMM5Client : Form
                         tswmm.Close();
                         if (result == -111L)
                         {
-                            this.DeleteOutputFiles(gclass);
+                            this.DeleteOutputFiles(projectFile);
                         }
                     }
                 }
@@ -680,30 +680,30 @@ public class FormRunSWMM5Client : Form
     {
         // Each line of the status message is "code,value". Code 0 is elapsed simulated seconds, 1
         // is the simulated date, 2 is wall seconds spent, and 3 is estimated wall seconds left.
-        double num = elapsedDays * 86400.0;
-        string text = ",";
+        double elapsedSeconds = elapsedDays * 86400.0;
+        string status = ",";
         // Counting reports here moves the next threshold in RunSimulation forward by one twentieth
         // of the run.
         this.progressCount++;
         if (this.simulationSeconds > 0.0)
         {
-            int num2 = (int)num;
-            text = "0," + num2;
+            int wholeSeconds = (int)elapsedSeconds;
+            status = "0," + wholeSeconds;
         }
 
         DateTime dateTime = this.startDateTime.AddDays(elapsedDays);
-        text = text + "\r\n1," + dateTime;
+        status = status + "\r\n1," + dateTime;
         TimeSpan timeSpan = DateTime.Now - this.runStartTime;
-        int num3 = (int)timeSpan.TotalSeconds;
-        text = text + "\r\n2," + num3;
-        double num4 = this.simulationSeconds / 86400.0 - elapsedDays;
+        int wallSeconds = (int)timeSpan.TotalSeconds;
+        status = status + "\r\n2," + wallSeconds;
+        double remainingDays = this.simulationSeconds / 86400.0 - elapsedDays;
         // Remaining wall time is extrapolated from the average pace so far. For example, 30 s
         // spent on 0.5 days with 1.5 days left gives 30 / 0.5 * 1.5 = 90 s. The elapsed days are
         // only checked to be above zero by the loop condition checked after the first report.
-        num3 = (int)(timeSpan.TotalSeconds / elapsedDays * num4);
-        text = text + "\r\n3," + num3;
-        this.AppendLog(Localizer2.GetLocalizedString("1281") + text);
-        this.SendStatusWithAck(text);
+        wallSeconds = (int)(timeSpan.TotalSeconds / elapsedDays * remainingDays);
+        status = status + "\r\n3," + wallSeconds;
+        this.AppendLog(Localizer2.GetLocalizedString("1281") + status);
+        this.SendStatusWithAck(status);
     }
     #endregion
 
@@ -837,32 +837,32 @@ public class StitchUtilities
         }
         else
         {
-            float num = 1f;
-            float num2;
+            float scale = 1f;
+            float sign;
             if (value < 0f)
             {
-                num2 = -1f;
+                sign = -1f;
             }
             else
             {
-                num2 = 1f;
+                sign = 1f;
             }
 
-            value *= num2;
+            value *= sign;
             while (value < 0.1f)
             {
                 value *= 10f;
-                num /= 10f;
+                scale /= 10f;
             }
 
             while (value >= 1f)
             {
                 value /= 10f;
-                num *= 10f;
+                scale *= 10f;
             }
 
             value = (float)Math.Round((double)value, 4, MidpointRounding.AwayFromZero);
-            result = num2 * value * num;
+            result = sign * value * scale;
         }
 
         return result;
@@ -994,10 +994,10 @@ internal class FunctionDisplayInfo
             return;
         }
 
-        FunctionGraph gclass = AppContext.MainForm.Graph.gclass69_0.method_1(function.Type, function.DataUnits);
-        this.lowerLimit = gclass.RangeMin;
-        this.upperLimit = gclass.RangeMax;
-        this.interval = gclass.Spacing;
+        FunctionGraph functionGraph = AppContext.MainForm.Graph.gclass69_0.method_1(function.Type, function.DataUnits);
+        this.lowerLimit = functionGraph.RangeMin;
+        this.upperLimit = functionGraph.RangeMax;
+        this.interval = functionGraph.Spacing;
     }
     #endregion
 }

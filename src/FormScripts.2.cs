@@ -34,8 +34,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.importCommand.Properties.Text = Localizer2.GetLocalizedString("442");
         this.importCommand.Properties.TooltipText = $"<b>{this.importCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("10176");
         this.saveCommand.Properties.Text = Localizer2.GetLocalizedString("1163");
-        string str = Localizer2.GetLocalizedString("10052");
-        this.saveCommand.Properties.TooltipText = $"<b>{str}</b><br/><br/>" + Localizer2.GetLocalizedString("9750") + " (Ctrl+S)" + AppConstants.SentenceEnd();
+        string saveTitle = Localizer2.GetLocalizedString("10052");
+        this.saveCommand.Properties.TooltipText = $"<b>{saveTitle}</b><br/><br/>" + Localizer2.GetLocalizedString("9750") + " (Ctrl+S)" + AppConstants.SentenceEnd();
         this.newCommand.Properties.Name = Localizer2.GetLocalizedString("10593");
         this.newCommand.Properties.Text = this.newCommand.Properties.Name + "...";
         this.openCommand.Properties.Name = Localizer2.GetLocalizedString("10751");
@@ -44,18 +44,18 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.viewCommand.Properties.Text = Localizer2.GetLocalizedString("10555") + "...";
         this.redoCommand.Properties.Text = Localizer2.GetLocalizedString("10594") + "...";
         this.settingsCommand.Properties.Text = Localizer2.GetLocalizedString("2483");
-        str = this.saveAllCommand.Properties.Text = Localizer2.GetLocalizedString("10177");
+        saveTitle = this.saveAllCommand.Properties.Text = Localizer2.GetLocalizedString("10177");
         this.saveAllCommand.Properties.TooltipHeading = false;
-        this.saveAllCommand.Properties.TooltipText = $"<b>{str}</b><br/><br/>" + Localizer2.GetLocalizedString("10827");
-        str = Localizer2.GetLocalizedString("9752");
+        this.saveAllCommand.Properties.TooltipText = $"<b>{saveTitle}</b><br/><br/>" + Localizer2.GetLocalizedString("10827");
+        saveTitle = Localizer2.GetLocalizedString("9752");
         this.newScriptCommand.Properties.Text = Localizer2.GetLocalizedString("37");
         this.newScriptCommand.Properties.TooltipHeading = false;
-        this.newScriptCommand.Properties.TooltipText = $"<b>{str}</b><br/><br/>" + Localizer2.GetLocalizedString("9746") + " (Ctrl+N)" + AppConstants.SentenceEnd();
-        str = this.duplicateFileCommand.Properties.Text = Localizer2.GetLocalizedString("9754");
-        this.duplicateFileCommand.Properties.TooltipText = $"<b>{str}</b><br/><br/>" + Localizer2.GetLocalizedString("9747");
-        str = Localizer2.GetLocalizedString("9755");
+        this.newScriptCommand.Properties.TooltipText = $"<b>{saveTitle}</b><br/><br/>" + Localizer2.GetLocalizedString("9746") + " (Ctrl+N)" + AppConstants.SentenceEnd();
+        saveTitle = this.duplicateFileCommand.Properties.Text = Localizer2.GetLocalizedString("9754");
+        this.duplicateFileCommand.Properties.TooltipText = $"<b>{saveTitle}</b><br/><br/>" + Localizer2.GetLocalizedString("9747");
+        saveTitle = Localizer2.GetLocalizedString("9755");
         this.renameCommand.Properties.Text = Localizer2.GetLocalizedString("111");
-        this.renameCommand.Properties.TooltipText = $"<b>{str}</b><br/><br/>" + Localizer2.GetLocalizedString("9749");
+        this.renameCommand.Properties.TooltipText = $"<b>{saveTitle}</b><br/><br/>" + Localizer2.GetLocalizedString("9749");
         this.copyCommand2.Properties.Text = Localizer2.GetLocalizedString("451");
         string str2 = Localizer2.GetLocalizedString("10595");
         this.copyCommand2.Properties.TooltipText = $"<b>{this.copyCommand2.Properties.Text}</b><br/><br/>" + str2 + AppConstants.SentenceEnd();
@@ -126,15 +126,15 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         // example, labels of 60, 75 and 70 px give 75 plus the scaled 38.
         str2 = this.layoutCommand.Properties.Text = Localizer2.GetLocalizedString("10828");
         this.lineCounter = AppHelpers.MeasureTextWidth(str2, this.barControls.Font);
-        int num = AppHelpers.MeasureTextWidth(this.searchPattern, this.barControls.Font);
-        if (num > this.lineCounter)
+        int textWidth = AppHelpers.MeasureTextWidth(this.searchPattern, this.barControls.Font);
+        if (textWidth > this.lineCounter)
         {
-            this.lineCounter = num;
+            this.lineCounter = textWidth;
         }
-        num = AppHelpers.MeasureTextWidth(this.replacePattern, this.barControls.Font);
-        if (num > this.lineCounter)
+        textWidth = AppHelpers.MeasureTextWidth(this.replacePattern, this.barControls.Font);
+        if (textWidth > this.lineCounter)
         {
-            this.lineCounter = num;
+            this.lineCounter = textWidth;
         }
         this.lineCounter += AppHelpers.ScaleHorizontal(38);
         this.layoutCommand.Properties.TooltipHeading = false;
@@ -162,39 +162,39 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.Load += new EventHandler(this.FormScripts_Load);
         this.VisibleChanged += new EventHandler(this.FormScripts_VisibleChanged);
         this.SizeChanged += new EventHandler(this.FormScripts_SizeChanged);
-        this.newCommand.Click += new CommandEventHandler(this.ncommand_8_Click);
+        this.newCommand.Click += new CommandEventHandler(this.newCommand_Click);
         this.openCommand.Click += new CommandEventHandler(this.openCommand_Click);
         this.newScriptCommand.Click += new CommandEventHandler(this.ncommand_31_Click);
         this.copyCommand2.Click += new CommandEventHandler(this.copyCommand2_Click);
-        this.pasteCommand.Click += new CommandEventHandler(this.ncommand_4_Click);
+        this.pasteCommand.Click += new CommandEventHandler(this.pasteCommand_Click);
         this.renameCommand.Click += new CommandEventHandler(this.ncommand_43_Click);
-        this.importCommand.Click += new CommandEventHandler(this.ncommand_32_Click);
+        this.importCommand.Click += new CommandEventHandler(this.importCommand_Click);
         this.redoCommand.Click += new CommandEventHandler(this.redoCommand_Click);
         this.viewCommand.Click += new CommandEventHandler(this.viewCommand_Click);
         this.undoCommand.Click += new CommandEventHandler(this.undoCommand_Click);
         this.settingsCommand.Click += new CommandEventHandler(this.settingsCommand_Click);
         this.saveCommand.Click += new CommandEventHandler(this.ncommand_33_Click);
-        this.saveAllCommand.Click += new CommandEventHandler(this.ncommand_34_Click);
+        this.saveAllCommand.Click += new CommandEventHandler(this.saveAllCommand_Click);
         this.deleteCommand.Click += new CommandEventHandler(this.ncommand_41_Click);
         this.closeCommand.Click += new CommandEventHandler(this.closeCommand_Click);
-        this.runCommand.Click += new CommandEventHandler(this.ncommand_28_Click);
-        this.debugCommand2.Click += new CommandEventHandler(this.ncommand_44_Click);
-        this.stopCommand.Click += new CommandEventHandler(this.ncommand_37_Click);
-        this.debugCommand.Click += new CommandEventHandler(this.ncommand_30_Click);
-        this.stepOverCommand.Click += new CommandEventHandler(this.ncommand_29_Click);
-        this.stepOutCommand.Click += new CommandEventHandler(this.ncommand_36_Click);
-        this.clearBreakpointsCommand.Click += new CommandEventHandler(this.ncommand_42_Click);
+        this.runCommand.Click += new CommandEventHandler(this.runCommand_Click);
+        this.debugCommand2.Click += new CommandEventHandler(this.debugCommand2_Click);
+        this.stopCommand.Click += new CommandEventHandler(this.stopCommand_Click);
+        this.debugCommand.Click += new CommandEventHandler(this.debugCommand_Click);
+        this.stepOverCommand.Click += new CommandEventHandler(this.stepOverCommand_Click);
+        this.stepOutCommand.Click += new CommandEventHandler(this.stepOutCommand_Click);
+        this.clearBreakpointsCommand.Click += new CommandEventHandler(this.clearBreakpointsCommand_Click);
         this.jupyterCommand.Click += new CommandEventHandler(this.jupyterCommand_Click);
         this.jupyterCommand.Popup += new CommandEventHandler(this.jupyterCommand_Popup);
         this.closeDialogCommand.Click += new CommandEventHandler(this.closeDialogCommand_Click);
-        this.commandBarItem.Click += new CommandEventHandler(this.ncommand_0_Click);
-        this.addBreakpointCommand.Click += new CommandEventHandler(this.ncommand_45_Click);
-        this.commentCommand.Click += new CommandEventHandler(this.ncommand_38_Click);
+        this.commandBarItem.Click += new CommandEventHandler(this.commandBarItem_Click);
+        this.addBreakpointCommand.Click += new CommandEventHandler(this.addBreakpointCommand_Click);
+        this.commentCommand.Click += new CommandEventHandler(this.commentCommand_Click);
         this.copyCommand.Click += new CommandEventHandler(this.copyCommand_Click);
-        this.helpCommand.Click += new CommandEventHandler(this.ncommand_40_Click);
-        this.commentCommand2.Click += new CommandEventHandler(this.ncommand_47_Click);
-        this.twoPanelCommand.Click += new CommandEventHandler(this.ncommand_48_Click);
-        this.horizontalLayoutCommand.Click += new CommandEventHandler(this.ncommand_49_Click);
+        this.helpCommand.Click += new CommandEventHandler(this.helpCommand_Click);
+        this.commentCommand2.Click += new CommandEventHandler(this.commentCommand2_Click);
+        this.twoPanelCommand.Click += new CommandEventHandler(this.twoPanelCommand_Click);
+        this.horizontalLayoutCommand.Click += new CommandEventHandler(this.horizontalLayoutCommand_Click);
         this.codeExplorer.FileChanged += new EventHandler<FileEventArgs>(this.HandleFileChanged);
         this.codeExplorer.FileSelected += new EventHandler<FileEventArgs>(this.HandleFileOpen);
         this.codeExplorer.ClassSelected += new EventHandler<LineEventArgs>(this.HandleLineJump);
@@ -223,28 +223,28 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     {
         try
         {
-            string str = null;
+            string folder = null;
             var sItem = codeExplorer.SelectedFile;
             var pItem = sItem as ProjectNode;
             if (pItem != null)
-                str = pItem.Project.ProjectFilepath;
+                folder = pItem.Project.ProjectFilepath;
             else
             {
                 var fItem = sItem as FileNode;
                 if (fItem != null)
-                    str = fItem.File.FilePath;
+                    folder = fItem.File.FilePath;
                 else
                 {
                     var ssItem = sItem.Tag as string;
                     if (ssItem != null && File.Exists(ssItem))
-                        str = ssItem;
+                        folder = ssItem;
                 }
             }
-            if (str != null)
+            if (folder != null)
             {
-                if (!File.Exists(str))
-                    str = Path.GetDirectoryName(str);
-                AppHelpers.OpenInExplorer(str);
+                if (!File.Exists(folder))
+                    folder = Path.GetDirectoryName(folder);
+                AppHelpers.OpenInExplorer(folder);
             }
         }
         catch (Exception exception)
@@ -578,9 +578,9 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     /// </summary>
     internal static void SaveScriptList(FormMain form, IniFile ini)
     {
-        ini.method_2(FormScripts.ScriptsFolderName);
+        ini.DeleteSection(FormScripts.ScriptsFolderName);
         for (int index = 0; index < form.GetRecentProjects().Count; ++index)
-            ini.method_3(FormScripts.ScriptsFolderName, FormScripts.ScriptFolderName + index.ToString(), form.GetRecentProjects()[index]);
+            ini.WriteSetting(FormScripts.ScriptsFolderName, FormScripts.ScriptFolderName + index.ToString(), form.GetRecentProjects()[index]);
     }
 
     /// <summary>
@@ -592,7 +592,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         string searchPattern = "*" + ".script";
         foreach (string file in Directory.GetFiles(PCSWMM.Scripts.ScriptBase.ScriptFolder, searchPattern, SearchOption.TopDirectoryOnly))
             FormScripts.RenameToPy(file);
-        List<IFileItem> list =
+        List<IFileItem> templates =
             FormTemplate.LoadTemplateItems(PCSWMM.Scripts.ScriptBase.ScriptFolder, null, ".py");
         string[] directories = Directory.GetDirectories(PCSWMM.Scripts.ScriptBase.ScriptFolder);
         for (int index = 0; index < directories.Length; ++index)
@@ -606,13 +606,13 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                 // A folder is listed only if it has a project file or qualifies as a pyb. Any
                 // other folder is left out.
                 if (File.Exists(tpyFolderProject.ProjectFilepath))
-                    list.Add(tpyFolderProject);
+                    templates.Add(tpyFolderProject);
                 else if (tpyFolderProject.IsPyb())
-                    list.Add(tpyFolderProject);
+                    templates.Add(tpyFolderProject);
             }
         }
 
-        return list;
+        return templates;
     }
 
     /// <summary>

@@ -28,10 +28,10 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 	{
 		try
 		{
-			ScriptFile obj = file as ScriptFile;
-			if (obj != null)
+			ScriptFile scriptFile = file as ScriptFile;
+			if (scriptFile != null)
 			{
-				obj.LoadScript();
+				scriptFile.LoadScript();
 			}
 			// A disposed editor can stay in the map after its tab is closed, so it is dropped here
 			// and a fresh editor is made for the file.
@@ -89,10 +89,10 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 	/// </summary>
 	private string FormatElapsedTime()
 	{
-		string text = runStopwatch.Elapsed.Hours.ToString("D2");
-		string text2 = runStopwatch.Elapsed.Minutes.ToString("D2");
-		string text3 = runStopwatch.Elapsed.Seconds.ToString("D2");
-		return "(" + text + ":" + text2 + ":" + text3 + ")";
+		string hours = runStopwatch.Elapsed.Hours.ToString("D2");
+		string minutes = runStopwatch.Elapsed.Minutes.ToString("D2");
+		string seconds = runStopwatch.Elapsed.Seconds.ToString("D2");
+		return "(" + hours + ":" + minutes + ":" + seconds + ")";
 	}
 
 	/// <summary>
@@ -123,17 +123,17 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 	/// </summary>
 	private void WriteRunLine(string scriptName, bool debug)
 	{
-		string text = (debug ? startupText : cancelText);
-		string text2 = FormatElapsedTime();
+		string line = (debug ? startupText : cancelText);
+		string elapsed = FormatElapsedTime();
 		if (PCSWMM.Scripts.PybFile.Instance.IsPyb(scriptName))
 		{
-			text = text + " " + scriptName + " " + text2;
+			line = line + " " + scriptName + " " + elapsed;
 		}
 		else
 		{
-			text = text + " " + scriptName + ".py " + text2;
+			line = line + " " + scriptName + ".py " + elapsed;
 		}
-		SetRunStatus(text, PCSWMM.Scripts.ScriptEditorHelper.RunColour);
+		SetRunStatus(line, PCSWMM.Scripts.ScriptEditorHelper.RunColour);
 	}
 
 	private void SetRunCommandsEnabled(bool enabled)
@@ -256,8 +256,8 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 			CurrentEditor.Editor.SelectionEnd = (CurrentEditor.Editor.SelectionStart = (CurrentEditor.Editor.CurrentPosition = CurrentEditor.Editor.Lines[line].Position));
 			// When the target line is off screen, it is scrolled to the middle of the view. For
 			// example, with line 100 and 40 visible lines, the first visible line becomes 80.
-			int num = CurrentEditor.Editor.FirstVisibleLine + CurrentEditor.Editor.LinesOnScreen;
-			if (line < CurrentEditor.Editor.FirstVisibleLine || line > num)
+			int lastVisibleLine = CurrentEditor.Editor.FirstVisibleLine + CurrentEditor.Editor.LinesOnScreen;
+			if (line < CurrentEditor.Editor.FirstVisibleLine || line > lastVisibleLine)
 			{
 				line = Math.Max(0, line - CurrentEditor.Editor.LinesOnScreen / 2);
 				CurrentEditor.Editor.FirstVisibleLine = line;
@@ -340,25 +340,25 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 		NUIManager.ApplyPalette(scriptWatch);
 		NFillInfo fillInfo = headerPanelA.FillInfo;
 		NFillInfo fillInfo2 = headerPanelB.FillInfo;
-		Color control2 = (BackColor = NUIManager.Palette.Control);
-		pnlOutputHeader.BackColor = control2;
-		fillInfo2.Color = (fillInfo.Color = control2);
+		Color paletteColor = (BackColor = NUIManager.Palette.Control);
+		pnlOutputHeader.BackColor = paletteColor;
+		fillInfo2.Color = (fillInfo.Color = paletteColor);
 		pnlEditorA.ApplyTheme();
 		pnlEditorB.ApplyTheme();
 		NControlBorder border = pnlEditorA.Border;
 		NControlBorder border2 = pnlEditorB.Border;
-		lnOverStatus.method_7(control2 = NUIManager.Palette.ControlBorder);
-		border2.BaseColor = (border.BaseColor = control2);
+		lnOverStatus.method_7(paletteColor = NUIManager.Palette.ControlBorder);
+		border2.BaseColor = (border.BaseColor = paletteColor);
 		Color backColor = (splitOutput.BackColor = (splitViews.BackColor = NUIManager.Palette.ControlBorder));
-		control2 = (splitMain.BackColor = (splitWatch.BackColor = NUIManager.Palette.Control));
-		backColor = (staPosition.BackColor = (staRunStatus.BackColor = (staManager.BackColor = control2)));
+		paletteColor = (splitMain.BackColor = (splitWatch.BackColor = NUIManager.Palette.Control));
+		backColor = (staPosition.BackColor = (staRunStatus.BackColor = (staManager.BackColor = paletteColor)));
 		backColor = (staPosition.ForeColor = (staRunStatus.ForeColor = (staManager.ForeColor = FormMain.color_7)));
 		codeExplorer.UpdateScheme();
 		scriptWatch.UpdateScheme();
 		statusBar.Palette.BlendStyle = BlendStyle.LinearSweep;
 	}
 
-	private void timer_0_Tick(object sender, EventArgs e)
+	private void runTimer_Tick(object sender, EventArgs e)
 	{
 		WriteRunLine(ExecContext.ScriptName, ExecContext.Debug);
 	}
@@ -552,15 +552,15 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 	{
 		try
 		{
-			List<HelpAwareForm> list = new List<HelpAwareForm>();
+			List<HelpAwareForm> forms = new List<HelpAwareForm>();
 			foreach (System.Windows.Forms.Form openForm in Application.OpenForms)
 			{
 				if (openForm is HelpAwareForm item && item.InvokeRequired)
 				{
-					list.Add(item);
+					forms.Add(item);
 				}
 			}
-			foreach (HelpAwareForm helpAwareForm in list)
+			foreach (HelpAwareForm helpAwareForm in forms)
 			{
 				CloseFormState state = new CloseFormState();
 				state.Form = helpAwareForm;
@@ -644,16 +644,16 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 	{
 		if (splitWatch.Orientation == Orientation.Vertical)
 		{
-			int num = headerPanelA.Height - 1;
+			int lineY = headerPanelA.Height - 1;
 			int splitterDistance = splitWatch.SplitterDistance;
 			using (SolidBrush brush = new SolidBrush(scriptWatch.BackColor))
 			{
-				Rectangle rect = new Rectangle(splitWatch.SplitterDistance, num, splitWatch.SplitterWidth, splitWatch.Height - num);
+				Rectangle rect = new Rectangle(splitWatch.SplitterDistance, lineY, splitWatch.SplitterWidth, splitWatch.Height - lineY);
 				e.Graphics.FillRectangle(brush, rect);
 			}
 			using Pen color = new Pen(NUIManager.Palette.ControlBorder);
-			e.Graphics.DrawLine(color, splitterDistance, num, splitterDistance + splitWatch.SplitterWidth, num);
-			e.Graphics.DrawLine(color, splitterDistance, num, splitterDistance, splitWatch.Height);
+			e.Graphics.DrawLine(color, splitterDistance, lineY, splitterDistance + splitWatch.SplitterWidth, lineY);
+			e.Graphics.DrawLine(color, splitterDistance, lineY, splitterDistance, splitWatch.Height);
 		}
 	}
 
@@ -695,7 +695,7 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 		context.Dialog.Show(mainForm);
 	}
 
-	private void ncommand_8_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+	private void newCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
 	{
 		try
 		{
@@ -726,20 +726,20 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 		codeExplorer.AddProject(tPyProject.ProjectFilepath);
 	}
 
-	private void ncommand_4_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+	private void pasteCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
 	{
 		try
 		{
-			string text = System.Windows.Forms.Clipboard.GetText();
-			if (string.IsNullOrEmpty(text))
+			string script = System.Windows.Forms.Clipboard.GetText();
+			if (string.IsNullOrEmpty(script))
 			{
 				FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("3799"), pasteCommand.Properties.Text, MessageBoxIcon.Hand);
 				return;
 			}
-			string text2 = MakeUniqueScriptName(text);
-			if (!string.IsNullOrEmpty(text2) && !ScriptExists(text2))
+			string name = MakeUniqueScriptName(script);
+			if (!string.IsNullOrEmpty(name) && !ScriptExists(name))
 			{
-				AddScript(text2, text);
+				AddScript(name, script);
 			}
 		}
 		catch (Exception ex)
@@ -754,24 +754,24 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 		// already taken. Otherwise the base name gets a numeric suffix, and the user confirms the
 		// name. For example, "foo" becomes "foo_1", then "foo_2" if that is taken. Returns null if
 		// the user cancels.
-		string text = ExtractFileNameFromHeader(script, out var found);
-		int num = 1;
-		string text2 = text;
-		if (found && !ScriptExists(text2))
+		string baseName = ExtractFileNameFromHeader(script, out var found);
+		int suffix = 1;
+		string candidate = baseName;
+		if (found && !ScriptExists(candidate))
 		{
-			return text2;
+			return candidate;
 		}
-		if (!text.EndsWith("_"))
+		if (!baseName.EndsWith("_"))
 		{
-			text += "_";
+			baseName += "_";
 		}
-		text2 = text + num;
-		while (ScriptExists(text2))
+		candidate = baseName + suffix;
+		while (ScriptExists(candidate))
 		{
-			num++;
-			text2 = text + num;
+			suffix++;
+			candidate = baseName + suffix;
 		}
-		if (PrintPage.PromptAndValidateName(out var name, text2, false, pasteCommand.Properties.Text, Localizer2.GetLocalizedString("9753") + AppConstants.ColonSeparator(), ScriptExists))
+		if (PrintPage.PromptAndValidateName(out var name, candidate, false, pasteCommand.Properties.Text, Localizer2.GetLocalizedString("9753") + AppConstants.ColonSeparator(), ScriptExists))
 		{
 			return name;
 		}
@@ -786,28 +786,28 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 	private string ExtractFileNameFromHeader(string script, out bool found)
 	{
 		char[] separator = new char[2] { '\r', '\n' };
-		string[] array = script.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+		string[] lines = script.Split(separator, StringSplitOptions.RemoveEmptyEntries);
 		found = false;
 		Regex regex = CreateFileHeaderRegex();
-		int num = 0;
-		string text;
+		int index = 0;
+		string line;
 		while (true)
 		{
-			if (num < array.Length)
+			if (index < lines.Length)
 			{
-				text = array[num].Trim();
-				if (regex.IsMatch(text))
+				line = lines[index].Trim();
+				if (regex.IsMatch(line))
 				{
 					break;
 				}
-				num++;
+				index++;
 				continue;
 			}
 			return "Clipboard_Script";
 		}
-		Match match = regex.Match(text);
+		Match match = regex.Match(line);
 		found = true;
-		return NormalizeScriptName(text.Substring(match.Index + match.Length).Trim());
+		return NormalizeScriptName(line.Substring(match.Index + match.Length).Trim());
 	}
 
 	private string NormalizeScriptName(string name)
@@ -833,9 +833,9 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 			{
 				return;
 			}
-			string text = Localizer2.GetLocalizedString("9754");
+			string prompt = Localizer2.GetLocalizedString("9754");
 			PCSWMM.Scripts.IFileItem file = CurrentEditor.File;
-			if (PrintPage.PromptAndValidateName(out var name, file.Name, false, text, Localizer2.GetLocalizedString("2072"), ScriptExists))
+			if (PrintPage.PromptAndValidateName(out var name, file.Name, false, prompt, Localizer2.GetLocalizedString("2072"), ScriptExists))
 			{
 				// The current editor is saved first so the copy gets its latest text.
 				saveCommand.PerformClick();
@@ -863,12 +863,12 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 			{
 				PCSWMM.Scripts.FileNode fileNode = codeExplorer.SelectedFile as PCSWMM.Scripts.FileNode;
 				PCSWMM.Scripts.IFileItem file = fileNode.File;
-				string text = file.Name;
-				string text2 = PromptForFileName();
-				if (text2 != null && !text2.Equals(text))
+				string oldName = file.Name;
+				string newName = PromptForFileName();
+				if (newName != null && !newName.Equals(oldName))
 				{
-					file.Rename(PCSWMM.Scripts.ScriptBase.GetScriptPath(text2), text2);
-					codeExplorer.Rename(file, text);
+					file.Rename(PCSWMM.Scripts.ScriptBase.GetScriptPath(newName), newName);
+					codeExplorer.Rename(file, oldName);
 				}
 			}
 		}

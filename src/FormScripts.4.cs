@@ -28,34 +28,34 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         }
     }
 
-    private void ncommand_32_Click(object sender, CommandEventArgs e)
+    private void importCommand_Click(object sender, CommandEventArgs e)
     {
-        string text = AppHelpers.TitleCaseWords(Localizer2.GetLocalizedString("10176"));
+        string title = AppHelpers.TitleCaseWords(Localizer2.GetLocalizedString("10176"));
         string extension;
         using (OpenFileDialog openFileDialog = new OpenFileDialog())
         {
-            openFileDialog.Title = text;
+            openFileDialog.Title = title;
             openFileDialog.Multiselect = true;
             // The all-scripts, .py and all-files texts carry their own bars: an absent one gives an
             // empty description for the scripts' patterns, or its entry is left out.
-            string text3 = Localizer2.GetLocalizedString("484"), text4 = Localizer2.GetLocalizedString("10210"), text5 = Localizer2.GetLocalizedString("485");
-            openFileDialog.Filter = (text3.Length > 0 ? text3 : "|") + "*.pyi; *.py|" + (text4.Length > 0 ? text4 + "|" : "") + Localizer2.GetLocalizedString("10364") + "|*.pyi" + (text5.Length > 0 ? "|" + text5 : "");
+            string scriptsFilter = Localizer2.GetLocalizedString("484"), pyFilter = Localizer2.GetLocalizedString("10210"), allFilesFilter = Localizer2.GetLocalizedString("485");
+            openFileDialog.Filter = (scriptsFilter.Length > 0 ? scriptsFilter : "|") + "*.pyi; *.py|" + (pyFilter.Length > 0 ? pyFilter + "|" : "") + Localizer2.GetLocalizedString("10364") + "|*.pyi" + (allFilesFilter.Length > 0 ? "|" + allFilesFilter : "");
             if (openFileDialog.ShowDialog(this) == DialogResult.OK)
             {
-                foreach (string text2 in openFileDialog.FileNames)
+                foreach (string fileName in openFileDialog.FileNames)
                 {
-                    extension = Path.GetExtension(text2);
+                    extension = Path.GetExtension(fileName);
                     // The first cancelled import stops the rest of a multi-file selection. Files
                     // with other extensions are skipped.
                     if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".pyi"))
                     {
-                        if (this.InstallPackageArchive(text2, text))
+                        if (this.InstallPackageArchive(fileName, title))
                         {
                             continue;
                         }
                         return;
                     }
-                    else if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".py") && !this.ImportPythonScript(text2, text))
+                    else if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".py") && !this.ImportPythonScript(fileName, title))
                     {
                         return;
                     }
@@ -77,9 +77,9 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         context.StartupFilePath = null;
         context.OverwriteAll = false;
         context.SkipAllExisting = false;
-        List<string> list = new List<string>();
+        List<string> nestedArchives = new List<string>();
         context.StartupFileName = "install.py";
-        string text4 = ScriptBase.ScriptFolder;
+        string scriptFolder = ScriptBase.ScriptFolder;
         context.ShouldAddProject = true;
         bool result;
         try
@@ -129,7 +129,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                                 bool flag4 = scriptFile.HasTag("ToTmpFolder");
                                 if (flag4)
                                 {
-                                    text4 = AppHelpers.GetTempDirectory();
+                                    scriptFolder = AppHelpers.GetTempDirectory();
                                     filter.Context.ShouldAddProject = false;
                                     filter.Context.OverwriteAll = true;
                                 }
@@ -156,11 +156,11 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                             bool flag7 = zipArchiveEntry2.FullName.EndsWith(".py", StringComparison.OrdinalIgnoreCase);
                             if (flag7)
                             {
-                                text = Path.Combine(text4, zipArchiveEntry2.FullName);
+                                text = Path.Combine(scriptFolder, zipArchiveEntry2.FullName);
                                 text2 = TPythonBuiltinDebugger.GetScriptName(text);
                                 // Top-level scripts are also confined to the target folder, and
                                 // are written only when the overwrite prompt agrees.
-                                bool flag8 = FormScripts.IsPathInFolder(text4, text) && filter.ConfirmOverwrite(text, text2);
+                                bool flag8 = FormScripts.IsPathInFolder(scriptFolder, text) && filter.ConfirmOverwrite(text, text2);
                                 if (flag8)
                                 {
                                     filter.Context.RegisterFile(text);
@@ -198,10 +198,10 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                         {
                             // text2 first holds the full target path, for the overwrite prompt. It
                             // is replaced by the script name only after a .py file is written.
-                            text2 = (text = Path.Combine(text4, zipArchiveEntry2.FullName));
+                            text2 = (text = Path.Combine(scriptFolder, zipArchiveEntry2.FullName));
                             // Nested entries that resolve outside the target folder are skipped
                             // silently, so a crafted entry path cannot write elsewhere on disk.
-                            if (!FormScripts.IsPathInFolder(text4, text))
+                            if (!FormScripts.IsPathInFolder(scriptFolder, text))
                             {
                                 continue;
                             }
@@ -262,7 +262,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                                                 // Nested .nbz archives are collected and imported
                                                 // only after the zip is closed and progress is
                                                 // finished.
-                                                list.Add(text);
+                                                nestedArchives.Add(text);
                                             }
                                         }
                                     }
@@ -273,7 +273,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                 }
                 progress.Finish();
             }
-            using (List<string>.Enumerator enumerator2 = list.GetEnumerator())
+            using (List<string>.Enumerator enumerator2 = nestedArchives.GetEnumerator())
             {
                 while (enumerator2.MoveNext())
                 {
@@ -303,7 +303,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
             bool flag21 = text == null;
             if (flag21)
             {
-                text = text4;
+                text = scriptFolder;
             }
             else
             {
@@ -382,7 +382,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.SaveScriptEditor(this.CurrentEditor);
     }
 
-    private void ncommand_34_Click(object sender, CommandEventArgs e)
+    private void saveAllCommand_Click(object sender, CommandEventArgs e)
     {
         foreach (ScriptEditor scriptEditor in this.editorsByFile.Values)
         {
@@ -538,12 +538,12 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         }
     }
 
-    private void ncommand_28_Click(object sender, CommandEventArgs e)
+    private void runCommand_Click(object sender, CommandEventArgs e)
     {
         this.SetDebugModeAsync(false);
     }
 
-    private void ncommand_44_Click(object sender, CommandEventArgs e)
+    private void debugCommand2_Click(object sender, CommandEventArgs e)
     {
         this.activeScriptEditor = null;
         this.SetDebugModeAsync(true);
@@ -563,10 +563,10 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     {
         // Every known handler is removed before one is added. This keeps the button bound to
         // exactly one action, since removing an absent handler does nothing.
-        this.debugCommand2.Click -= this.ncommand_44_Click_1;
+        this.debugCommand2.Click -= this.StepIntoClick;
         this.debugCommand2.Click -= this.ContinueDebugClick;
-        this.debugCommand2.Click -= this.ncommand_44_Click;
-        this.debugCommand2.Click += this.ncommand_44_Click_1;
+        this.debugCommand2.Click -= this.debugCommand2_Click;
+        this.debugCommand2.Click += this.StepIntoClick;
         // The icon size follows whether the large toolbar is visible.
         bool flag = this.gclass113_1.Visible;
         if (flag)
@@ -582,9 +582,9 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 
     private void SetDebugButtonHandler(CommandEventHandler handler, bool showLastOutput = true)
     {
-        this.debugCommand2.Click -= this.ncommand_44_Click_1;
+        this.debugCommand2.Click -= this.StepIntoClick;
         this.debugCommand2.Click -= this.ContinueDebugClick;
-        this.debugCommand2.Click -= this.ncommand_44_Click;
+        this.debugCommand2.Click -= this.debugCommand2_Click;
         this.debugCommand2.Click += handler;
         bool flag = this.gclass113_1.Visible;
         if (flag)
@@ -603,7 +603,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.debugCommand2.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.pendingFileName) + this.pendingProjectName;
     }
 
-    private void ncommand_44_Click_1(object sender, CommandEventArgs e)
+    private void StepIntoClick(object sender, CommandEventArgs e)
     {
         // After the first step the button is rebound to Continue, so the next click resumes
         // instead of stepping again.
@@ -611,7 +611,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.ExecContext.StepInto();
     }
 
-    private void ncommand_37_Click(object sender, CommandEventArgs e)
+    private void stopCommand_Click(object sender, CommandEventArgs e)
     {
         try
         {
@@ -631,38 +631,38 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         }
     }
 
-    private void ncommand_30_Click(object sender, CommandEventArgs e)
+    private void debugCommand_Click(object sender, CommandEventArgs e)
     {
         this.RunDebugAction(new Action(this.ExecContext.StepInto));
     }
 
-    private void ncommand_29_Click(object sender, CommandEventArgs e)
+    private void stepOverCommand_Click(object sender, CommandEventArgs e)
     {
         this.RunDebugAction(new Action(this.ExecContext.StepOver));
     }
 
-    private void ncommand_36_Click(object sender, CommandEventArgs e)
+    private void stepOutCommand_Click(object sender, CommandEventArgs e)
     {
         this.ResetContinueButton();
         this.RunDebugAction(new Action(this.ExecContext.StepOut));
     }
 
-    private void ncommand_42_Click(object sender, CommandEventArgs e)
+    private void clearBreakpointsCommand_Click(object sender, CommandEventArgs e)
     {
         this.CurrentEditor?.ClearBreaks();
     }
 
-    private void ncommand_0_Click(object sender, CommandEventArgs e)
+    private void commandBarItem_Click(object sender, CommandEventArgs e)
     {
         this.ShowWatch();
     }
 
-    private void ncommand_45_Click(object sender, CommandEventArgs e)
+    private void addBreakpointCommand_Click(object sender, CommandEventArgs e)
     {
         this.CurrentEditor?.ToggleBreakpoint(this.CurrentEditor.Editor.CurrentLine);
     }
 
-    private void ncommand_38_Click(object sender, CommandEventArgs e)
+    private void commentCommand_Click(object sender, CommandEventArgs e)
     {
         ScriptEditor scriptEditor = sender as ScriptEditor;
         if (scriptEditor != null)
@@ -680,7 +680,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.ShowFindReplace(-1);
     }
 
-    private void ncommand_40_Click(object sender, CommandEventArgs e)
+    private void helpCommand_Click(object sender, CommandEventArgs e)
     {
         bool flag = this.CurrentEditor == null;
         if (!flag)
@@ -690,7 +690,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         }
     }
 
-    private void ncommand_47_Click(object sender, CommandEventArgs e)
+    private void commentCommand2_Click(object sender, CommandEventArgs e)
     {
         // Going back to a single view moves every tab from the second strip into the first before
         // its panel is cleared, so no editor is lost.
@@ -712,7 +712,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.splitMain.Invalidate(this.splitMain.SplitterRectangle);
     }
 
-    private void ncommand_48_Click(object sender, CommandEventArgs e)
+    private void twoPanelCommand_Click(object sender, CommandEventArgs e)
     {
         this.AttachFloatingBar(this.editorB);
         this.splitViews.Orientation = Orientation.Vertical;
@@ -729,7 +729,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.splitMain.Invalidate(this.splitMain.SplitterRectangle);
     }
 
-    private void ncommand_49_Click(object sender, CommandEventArgs e)
+    private void horizontalLayoutCommand_Click(object sender, CommandEventArgs e)
     {
         this.AttachFloatingBar(this.editorA);
         this.splitViews.Orientation = Orientation.Horizontal;
@@ -1021,7 +1021,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
             }
             if (formMain.GetActiveProject() != null && formMain.GetActiveProject().HasChanged)
             {
-                formMain.GetActiveProject().vmethod_40();
+                formMain.GetActiveProject().ConnectNetwork();
                 formMain.RefreshAllLayerStates();
             }
         }

@@ -90,11 +90,11 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 			AppHelpers.BringFormToFront(labForm);
 			return;
 		}
-		int num = AppHelpers.ToIntOrZero(Environment.GetEnvironmentVariable("lab_port"));
-		string url = string.Format("http://localhost:{0}/lab", num);
-		string text = DefaultPythonInterpreter.GetInstance().Caption;
-		text = "PCSWMM - " + string.Format(Localizer2.GetLocalizedString("10756"), text);
-		PyForm pyForm = pcswmmEngine.Form(text, null, pcswmmEngine.Enum.ButtonType.Nothing, pcswmmEngine.Enum.FormBorderStyle.Sizable);
+		int port = AppHelpers.ToIntOrZero(Environment.GetEnvironmentVariable("lab_port"));
+		string url = string.Format("http://localhost:{0}/lab", port);
+		string caption = DefaultPythonInterpreter.GetInstance().Caption;
+		caption = "PCSWMM - " + string.Format(Localizer2.GetLocalizedString("10756"), caption);
+		PyForm pyForm = pcswmmEngine.Form(caption, null, pcswmmEngine.Enum.ButtonType.Nothing, pcswmmEngine.Enum.FormBorderStyle.Sizable);
 		pyForm.HelpLink = "https://help.example/124486";
 		var webView = pyForm.add_browser2(1200, 900, null);
 		webView.Dock = pcswmmEngine.Enum.Dock.Fill;
@@ -145,8 +145,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 	private bool RemoveItemsUnlessCancelled(TabStrip tabStrip)
 	{
 		// The tabs are copied into an array because tabs are removed while looping.
-		DraggableTab[] array = tabStrip.GetTabs().ToArray();
-		foreach (DraggableTab tab in array)
+		DraggableTab[] tabs = tabStrip.GetTabs().ToArray();
+		foreach (DraggableTab tab in tabs)
 		{
 			DockEventArgs args = new DockEventArgs(tab);
 			HandleEditorClosing(tabStrip, args);
@@ -163,12 +163,12 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 
 	internal static void RenameToPy(string path)
 	{
-		string text = Path.ChangeExtension(path, ".py");
+		string pyPath = Path.ChangeExtension(path, ".py");
 		try
 		{
 			// Move fails on a missing source or an existing target, and the exception is
 			// swallowed, leaving the file unchanged.
-			File.Move(path, text);
+			File.Move(path, pyPath);
 		}
 		catch
 		{
@@ -252,7 +252,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 				return;
 			}
 			case Keys.Q:
-				ncommand_38_Click(context.Sender, null);
+				commentCommand_Click(context.Sender, null);
 				return;
 			}
 		}
@@ -287,9 +287,9 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 
 	private string PromptForFileName()
 	{
-		string text = Localizer2.GetLocalizedString("9755");
+		string prompt = Localizer2.GetLocalizedString("9755");
 		string result = Localizer2.GetLocalizedString("2072");
-		if (PrintPage.PromptAndValidateName(out result, CurrentEditor?.File.Name, true, text, result, ScriptExists))
+		if (PrintPage.PromptAndValidateName(out result, CurrentEditor?.File.Name, true, prompt, result, ScriptExists))
 		{
 			return result;
 		}
@@ -303,7 +303,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 		// IsQuitting is set before the UI is reset so the running script can stop.
 		ExecContext.IsQuitting = true;
 		SetRunStatus(string.Format(Localizer2.GetLocalizedString("10215"), FormatElapsedTime()), NUIManager.Palette.Control);
-		SetDebugButtonHandler(ncommand_44_Click, false);
+		SetDebugButtonHandler(debugCommand2_Click, false);
 		stopCommand.Enabled = false;
 		runCommand.Enabled = true;
 		SetRunCommandsEnabled(false);
@@ -420,21 +420,21 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 
 		internal void CreateProject(int buttonIndex)
 		{
-			string text = NameTextBox.Text.Trim();
-			string text2;
+			string name = NameTextBox.Text.Trim();
+			string message;
 			// An empty name produces a message from the field caption instead of being validated.
 			// Any non-null message keeps the dialog open.
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(name))
 			{
-				text2 = AppHelpers.FormatCaption(FieldCaption);
+				message = AppHelpers.FormatCaption(FieldCaption);
 			}
 			else
 			{
-				PrintPage.ValidateTemplateName(text, NameExists, out text2, null, false);
+				PrintPage.ValidateTemplateName(name, NameExists, out message, null, false);
 			}
-			if (text2 != null)
+			if (message != null)
 			{
-				FormMessage formMessage = new FormMessage(text2, ErrorCaption, MessageButtons.OK, MessageBoxIcon.Hand);
+				FormMessage formMessage = new FormMessage(message, ErrorCaption, MessageButtons.OK, MessageBoxIcon.Hand);
 				formMessage.Owner = Owner.mainForm;
 				formMessage.TopMost = true;
 				formMessage.ShowDialog();
@@ -447,11 +447,11 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 			Dialog.Form.Close();
 			if (ProjectRadioButton.Enabled && ProjectRadioButton.Checked)
 			{
-				Owner.codeExplorer.NewProjectFile(text, string.Empty);
+				Owner.codeExplorer.NewProjectFile(name, string.Empty);
 			}
 			else
 			{
-				Owner.SetScriptContent(text, "");
+				Owner.SetScriptContent(name, "");
 			}
 		}
 	}
@@ -548,16 +548,16 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 						fileByPath?.BeginOperation();
 						try
 						{
-							string text = PybFile.Instance.GetMetaData(Project.StartupFilepath, false);
-							if (ScriptFile.TryMatchInterpreterHeader(text, out var _))
+							string metadata = PybFile.Instance.GetMetaData(Project.StartupFilepath, false);
+							if (ScriptFile.TryMatchInterpreterHeader(metadata, out var _))
 							{
-								text = PybFile.Instance.ReplacePythonInterpreter(text, newInterpreter.ToSaveString());
+								metadata = PybFile.Instance.ReplacePythonInterpreter(metadata, newInterpreter.ToSaveString());
 							}
 							else
 							{
-								text = PythonNETRunner.Key_PythonTag + newInterpreter.ToSaveString() + "\r\n" + text;
+								metadata = PythonNETRunner.Key_PythonTag + newInterpreter.ToSaveString() + "\r\n" + metadata;
 							}
-							PybFile.Instance.SaveMetaDataNotInUse(Project.StartupFilepath, text);
+							PybFile.Instance.SaveMetaDataNotInUse(Project.StartupFilepath, metadata);
 						}
 						finally
 						{

@@ -516,8 +516,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         Rectangle workingArea = Screen.PrimaryScreen.WorkingArea;
         // The control starts at least four fifths of the primary screen's working height; for
         // example, 1040 pixels of working area gives 832.
-        int num = workingArea.Height * 4 / 5;
-        Height = Math.Max(Height, num);
+        int minHeight = workingArea.Height * 4 / 5;
+        Height = Math.Max(Height, minHeight);
         CreateEditorCommands();
         ApplyLocalizedText();
         WireEventHandlers();
@@ -527,7 +527,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         {
             Interval = 60
         };
-        runTimer.Tick += timer_0_Tick;
+        runTimer.Tick += runTimer_Tick;
         // The output pane cannot shrink below the output header's minimum height.
         splitOutput.Panel2MinSize = pnlOutputHeader.MinHeight;
         ScriptEditor.SelectInTree = codeExplorer.Select;
@@ -544,10 +544,10 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     {
         // The watch splitter may not move left of the explorer width plus splitGap, so the editor
         // views keep at least splitGap pixels.
-        int num = codeExplorer.Width + splitGap;
-        if (e.SplitX < num)
+        int minSplit = codeExplorer.Width + splitGap;
+        if (e.SplitX < minSplit)
         {
-            e.SplitX = num;
+            e.SplitX = minSplit;
         }
     }
 
@@ -575,15 +575,15 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     private void FormScripts_SizeChanged(object sender, EventArgs e)
     {
         int num = splitMain.SplitterDistance;
-        int num2 = ClientSize.Width;
-        num2 = ((!splitWatch.Panel2Collapsed) ? (num2 - splitWatch.Panel2.Width) : (num2 - splitWatch.Panel2MinSize));
-        num2 -= splitGap;
-        if (splitMain.SplitterDistance > num2)
+        int maxDistance = ClientSize.Width;
+        maxDistance = ((!splitWatch.Panel2Collapsed) ? (maxDistance - splitWatch.Panel2.Width) : (maxDistance - splitWatch.Panel2MinSize));
+        maxDistance -= splitGap;
+        if (splitMain.SplitterDistance > maxDistance)
         {
             // Below 100 pixels of room the form is too narrow to honour splitGap, so the explorer
             // is pinned to the watch pane's minimum size and the watch splitter is pushed right
             // instead.
-            if (num2 < 100)
+            if (maxDistance < 100)
             {
                 // The explorer is only set to that minimum when splitMain can still fit it beside
                 // its own Panel2 minimum; otherwise setting SplitterDistance could throw.
@@ -593,16 +593,16 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                 }
                 if ((splitMain.SplitterDistance < splitWatch.Panel2MinSize || splitWatch.Panel1.Width < splitGap + splitMain.SplitterDistance + splitMain.SplitterWidth) && !splitWatch.Panel2Collapsed)
                 {
-                    num2 = splitWatch.Panel2MinSize + splitGap;
-                    if (splitWatch.SplitterDistance != num2)
+                    maxDistance = splitWatch.Panel2MinSize + splitGap;
+                    if (splitWatch.SplitterDistance != maxDistance)
                     {
-                        splitWatch.SplitterDistance = num2;
+                        splitWatch.SplitterDistance = maxDistance;
                     }
                 }
             }
             else
             {
-                num = num2;
+                num = maxDistance;
             }
         }
         else if (splitMain.SplitterDistance < splitWatch.Panel2MinSize && splitMain.Width - splitMain.Panel2MinSize > splitWatch.Panel2MinSize)
@@ -622,19 +622,19 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     /// </summary>
     internal static List<PyInterpreter> LoadPyInterpreters()
     {
-        List<PyInterpreter> list = new List<PyInterpreter>();
+        List<PyInterpreter> interpreters = new List<PyInterpreter>();
         try
         {
             string iniPath = GetPythonIniPath();
-            int num = 0;
+            int index = 0;
             IniFile iniFile = new IniFile(iniPath);
             string entry;
             while (true)
             {
-                entry = iniFile.method_5("Python Environments", "Python" + num, string.Empty);
+                entry = iniFile.ReadSetting("Python Environments", "Python" + index, string.Empty);
                 // Incremented before the checks so that a malformed or invalid entry still moves
                 // the loop on to the next key.
-                num++;
+                index++;
                 if (!string.IsNullOrEmpty(entry))
                 {
                     string[] parts = entry.Split('|');
@@ -643,7 +643,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                         PyInterpreter pyInterpreter = new PyInterpreter(parts[0], parts[1]);
                         if (pyInterpreter.Validate())
                         {
-                            list.Add(pyInterpreter);
+                            interpreters.Add(pyInterpreter);
                         }
                     }
                     continue;
@@ -654,25 +654,25 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
             // holds that same object rather than an equal copy. If no entry matches, it is
             // appended, so a successful load always ends with the default included.
             PyInterpreter defaultEntry = null;
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < interpreters.Count; i++)
             {
-                if (list[i].IsSame(DefaultPythonInterpreter.GetInstance()))
+                if (interpreters[i].IsSame(DefaultPythonInterpreter.GetInstance()))
                 {
-                    list[i] = DefaultPythonInterpreter.GetInstance();
-                    defaultEntry = list[i];
+                    interpreters[i] = DefaultPythonInterpreter.GetInstance();
+                    defaultEntry = interpreters[i];
                     break;
                 }
             }
             if (defaultEntry == null)
             {
-                list.Add(DefaultPythonInterpreter.GetInstance());
+                interpreters.Add(DefaultPythonInterpreter.GetInstance());
             }
         }
         catch (Exception ex)
         {
             AppHelpers.ShowErrorDialog(ex, null);
         }
-        return list;
+        return interpreters;
     }
 
     /// <summary>
@@ -681,9 +681,9 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     /// </summary>
     internal static string GetPythonIniPath()
     {
-        string text = "Python";
-        text = ((!FormMain.FilledOptionEnabled) ? (text + "_x32.ini") : (text + "_x64.ini"));
-        return Path.Combine(AppHelpers.GetAppDataDirectory(), text);
+        string fileName = "Python";
+        fileName = ((!FormMain.FilledOptionEnabled) ? (fileName + "_x32.ini") : (fileName + "_x64.ini"));
+        return Path.Combine(AppHelpers.GetAppDataDirectory(), fileName);
     }
 
     private void CreateEditorCommands()
@@ -759,8 +759,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
             {
                 return;
             }
-            string text = fileDropList[0];
-            if (Path.GetExtension(text) != ".py")
+            string path = fileDropList[0];
+            if (Path.GetExtension(path) != ".py")
             {
                 return;
             }
@@ -771,13 +771,13 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                 // When a project is selected and already has a file of that name, its cached write
                 // time is set to now before AddScript. The file is then refreshed in the tree and
                 // in any open editor.
-                scriptFile = projectNode.Project.GetPythonFile(Path.GetFileName(text));
+                scriptFile = projectNode.Project.GetPythonFile(Path.GetFileName(path));
                 if (scriptFile != null)
                 {
                     scriptFile.SetCachedWriteTime(DateTime.Now);
                 }
             }
-            AddScript(Path.GetFileNameWithoutExtension(text), File.ReadAllText(text));
+            AddScript(Path.GetFileNameWithoutExtension(path), File.ReadAllText(path));
             if (scriptFile == null)
             {
                 return;
@@ -828,7 +828,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     {
         try
         {
-            if (codeExplorer.IsProject(out var projectName) && FileDialogs.smethod_6(addProjectFileCommand.Properties.Text + " - " + projectName, null, null, null, mainForm, out var fileName, false))
+            if (codeExplorer.IsProject(out var projectName) && FileDialogs.ShowOpenFileDialog(addProjectFileCommand.Properties.Text + " - " + projectName, null, null, null, mainForm, out var fileName, false))
             {
                 codeExplorer.AddProjectFile(fileName);
             }

@@ -385,7 +385,7 @@ public class FormSelect : HelpAwareForm
             if (PromptQueryName(savedQueries, this, text, cmbSavedQuery.Text, out var queryName))
             {
                 savedQueries.Add(queryName, txtQuery.Text);
-                new IniFile(ProjectFile.GetIniFilePath()).method_3("Saved Queries", queryName, txtQuery.Text);
+                new IniFile(ProjectFile.GetIniFilePath()).WriteSetting("Saved Queries", queryName, txtQuery.Text);
                 isUpdating = true;
                 cmbSavedQuery.items.method_11();
                 foreach (string key in savedQueries.Keys)
@@ -454,10 +454,10 @@ public class FormSelect : HelpAwareForm
                     cmbSavedQuery.SelectedIndex(-1);
                     cmbSavedQuery.items.method_13(text);
                     IniFile iniFile = new IniFile(ProjectFile.GetIniFilePath());
-                    iniFile.method_2("Saved Queries");
+                    iniFile.DeleteSection("Saved Queries");
                     foreach (KeyValuePair<string, string> item in savedQueries)
                     {
-                        iniFile.method_3("Saved Queries", item.Key, item.Value);
+                        iniFile.WriteSetting("Saved Queries", item.Key, item.Value);
                     }
                 }
             }

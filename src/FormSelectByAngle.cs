@@ -305,13 +305,13 @@ public class FormSelectByAngle : HelpAwareForm
           shpConduct = shpConduct.MakeEditable();
           
           string strID = ShapeExtensions.GetName(shpConduct);
-          pipeConduct = project.vmethod_38(strID);
+          pipeConduct = project.FindConduitLink(strID);
           if (pipeConduct == null)
           {
               sb.AppendLine(string.Format(Localizer2.GetLocalizedString("1318"), strID));
               continue;
           }
-          node = project.vmethod_10(pipeConduct.Node2);
+          node = project.FindNodeInAnyList(pipeConduct.Node2);
           if (node == null)
           {
             sb.AppendLine(Localizer2.GetLocalizedString("1319") + pipeConduct.ID);

@@ -650,7 +650,7 @@ public class FormSelectNegativeSlope : HelpAwareForm
 		if (grid.SelectedItems.Count == 1)
 		{
 			string id = grid.SelectedItems[0].SubItems[0].Text;
-			TLink link = formMain.GetProject().vmethod_13(8, id);
+			TLink link = formMain.GetProject().FindLinkInList(8, id);
 			formMain.HydraulicPanel.method_160(link);
 		}
 	}

@@ -133,7 +133,7 @@ public class FormSelectOrphans : HelpAwareForm
                     string outlet = AppHelpers.GetShapeFieldString(shape, "Outlet");
                     // An outlet may be another subcatchment (vmethod_32) or a node (method_36).
                     // Only when both checks fail is the subcatchment an orphan.
-                    if (string.IsNullOrEmpty(outlet) || (!formMain.GetProject().vmethod_32(outlet) && !formMain.GetProject().method_36(outlet)))
+                    if (string.IsNullOrEmpty(outlet) || (!formMain.GetProject().IsSubcatchIdUsed(outlet) && !formMain.GetProject().IsIdOnMap(outlet)))
                     {
                         if (isFirstOrphan)
                         {
@@ -636,10 +636,10 @@ public class FormSelectOrphans : HelpAwareForm
                     string linkName = (shape != null) ? ShapeExtensions.GetName(shape) : null;
                     string inletNode = AppHelpers.GetShapeFieldString(shape, "InletNode");
                     string reason;
-                    if (inletNode != null && !(inletNode == "") && project.method_36(inletNode))
+                    if (inletNode != null && !(inletNode == "") && project.IsIdOnMap(inletNode))
                     {
                         string outletNode = AppHelpers.GetShapeFieldString(shape, "OutletNode");
-                        if (outletNode != null && !(outletNode == "") && project.method_36(outletNode))
+                        if (outletNode != null && !(outletNode == "") && project.IsIdOnMap(outletNode))
                         {
                             progress.Increment(0);
                         }
@@ -790,7 +790,7 @@ public class FormSelectOrphans : HelpAwareForm
                 TGIS_Shape shape = layer.GetShape(shapeIds[i]);
                 shape = shape.MakeEditable();
                 string outlet = AppHelpers.GetShapeFieldString(shape, "Outlet");
-                if (string.IsNullOrEmpty(outlet) || !this.formMain.GetProject().method_36(outlet))
+                if (string.IsNullOrEmpty(outlet) || !this.formMain.GetProject().IsIdOnMap(outlet))
                 {
                     if (isFirstOrphan)
                     {

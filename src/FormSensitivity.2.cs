@@ -409,7 +409,7 @@ public partial class FormSensitivity : Form
             // The section is cleared before writing so entries removed during the session do not
             // survive in the file; the shared counter numbers the keys across all saved entries.
             IniFile ini = new IniFile(text);
-            ini.method_2("Verifications");
+            ini.DeleteSection("Verifications");
             int num = 0;
             foreach (Verification rtc in this.savedEntries)
             {
@@ -560,7 +560,7 @@ public partial class FormSensitivity : Form
                 return;
             }
             IniFile ini = new IniFile(text);
-            List<string> list = ini.method_0("Verifications", 327670L);
+            List<string> list = ini.ReadSectionLines("Verifications", 327670L);
             Dictionary<string, Verification> declared = new Dictionary<string, Verification>(StringComparer.InvariantCultureIgnoreCase);
             char[] separator = new char[]{'\t'};
             for (int i = 0; i < list.Count; i++)

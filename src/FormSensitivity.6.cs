@@ -722,7 +722,7 @@ public partial class FormSensitivity : Form
         TProject tproject;
         // The sensitivities are applied to a duplicate of the active project, which is activated
         // only for the scenario creation and always restored in the finally block.
-        tproject = (TProject)MainForm.imethod_0().method_35();
+        tproject = (TProject)MainForm.imethod_0().DuplicateModel();
         // A data file must be loaded before a copy can be saved.
         if (currentFileType == null)
         {

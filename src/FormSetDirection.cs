@@ -358,7 +358,7 @@ public class FormSetDirection : HelpAwareForm
                 {
                     // An editable shape is taken before the attributes are changed.
                     shape = shape.MakeEditable();
-                    TLink tlink = this.formMain.GetProject().vmethod_13(typeIndex + 3, text);
+                    TLink tlink = this.formMain.GetProject().FindLinkInList(typeIndex + 3, text);
                     if (tlink == null)
                     {
                         stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6567"), text, typeName));

@@ -229,7 +229,7 @@ public partial class FormSetInverts : HelpAwareForm
             int index = formMain.GetLayerNameIndex(layer.Name);
             // The project flag index is the layer's name index offset by 3, the same offset used
             // for the node lists in GetNodeTypeLabel.
-            canUseCurrentLayer = formMain.GetProject().vmethod_23(index + 3);
+            canUseCurrentLayer = formMain.GetProject().IsNodeList(index + 3);
             hasSelection = AppHelpers.HasSelectedShapes(layer);
         }
         else
@@ -308,8 +308,8 @@ public partial class FormSetInverts : HelpAwareForm
             }
             return;
         }
-        List<string> list = CollectNodes();
-        if (list.Count == 0)
+        List<string> nodes = CollectNodes();
+        if (nodes.Count == 0)
         {
             FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("6993"), MessageBoxIcon.Asterisk);
             return;
@@ -325,12 +325,12 @@ public partial class FormSetInverts : HelpAwareForm
             if (optLengthWeighted.Checked)
             {
                 AddLengthWeightedColumns();
-                ComputeLengthWeighted(list);
+                ComputeLengthWeighted(nodes);
             }
             else
             {
                 AddLowestElevationColumns();
-                ComputeLowestElevation(list, drop);
+                ComputeLowestElevation(nodes, drop);
             }
             AppHelpers.StyleListView(grid);
             ResizeColumns();
@@ -472,8 +472,8 @@ public partial class FormSetInverts : HelpAwareForm
         for (int i = 0; i < lowestElColumns.Length; i++)
         {
             // Only the last two lowest-elevation headers are formatted with the units label.
-            string text = ((i < 4) ? lowestElColumns[i] : string.Format(lowestElColumns[i], unitsLabel));
-            grid.Columns.Add("col" + i, text);
+            string header = ((i < 4) ? lowestElColumns[i] : string.Format(lowestElColumns[i], unitsLabel));
+            grid.Columns.Add("col" + i, header);
             if (i < 4 && i != 2)
             {
                 grid.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(grid.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, (ImageTextRelation)2, null, new NPadding(4, 2, 2, 4), true, (SortMode)1, true));
@@ -491,8 +491,8 @@ public partial class FormSetInverts : HelpAwareForm
         {
             // Every length-weighted header except name, type and comment holds a units
             // placeholder.
-            string text = ((i == 0 || i == 1 || i == 8) ? lengthWeightedColumns[i] : string.Format(lengthWeightedColumns[i], unitsLabel));
-            grid.Columns.Add("col" + i, text);
+            string header = ((i == 0 || i == 1 || i == 8) ? lengthWeightedColumns[i] : string.Format(lengthWeightedColumns[i], unitsLabel));
+            grid.Columns.Add("col" + i, header);
             if (i != 0 && i != 1 && i != 8)
             {
                 grid.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(grid.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, (ImageTextRelation)2, null, new NPadding(4, 2, 2, 4), true, (SortMode)3, true));
@@ -555,21 +555,21 @@ public partial class FormSetInverts : HelpAwareForm
         {
             TGIS_Shape shape = layer.GetShape(shapeIds[i]);
             shape = shape.MakeEditable();
-            string text = ((shape != null) ? ShapeExtensions.GetName(shape) : null);
-            if (chkSelectedOnly.Checked && !string.IsNullOrEmpty(text))
+            string nodeName = ((shape != null) ? ShapeExtensions.GetName(shape) : null);
+            if (chkSelectedOnly.Checked && !string.IsNullOrEmpty(nodeName))
             {
-                selectedNodes[text] = i;
+                selectedNodes[nodeName] = i;
             }
             if (optAllNodes.Checked)
             {
-                nodeIds.Add(text);
+                nodeIds.Add(nodeName);
                 continue;
             }
             // A node counts as missing when its invert is blank, cannot be parsed, or is exactly
             // zero, so a real invert of 0 is treated as missing too.
             if (optMissing.Checked && AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "InvertElev")) == 0.0)
             {
-                nodeIds.Add(text);
+                nodeIds.Add(nodeName);
             }
         }
     }
@@ -669,10 +669,10 @@ public partial class FormSetInverts : HelpAwareForm
                 }
             }
             progress.Finish();
-            string text = stringBuilder.ToString();
-            if (!string.IsNullOrEmpty(text))
+            string log = stringBuilder.ToString();
+            if (!string.IsNullOrEmpty(log))
             {
-                formMain.WriteLogMessage(text, AppConstants.ApplicationTitle);
+                formMain.WriteLogMessage(log, AppConstants.ApplicationTitle);
             }
         }
         catch (Exception ex)
@@ -729,8 +729,8 @@ public partial class FormSetInverts : HelpAwareForm
         for (int i = 0; i < path.Count - 1; i++)
         {
             distance += lengths[i];
-            string text = path[i].Node2;
-            if (!targetNodes.ContainsKey(text))
+            string nodeId = path[i].Node2;
+            if (!targetNodes.ContainsKey(nodeId))
             {
                 continue;
             }
@@ -738,20 +738,20 @@ public partial class FormSetInverts : HelpAwareForm
             // node gets a row with a blank invert.
             if (totalLength == 0.0)
             {
-                if (!computedInverts.ContainsKey(text))
+                if (!computedInverts.ContainsKey(nodeId))
                 {
-                    computedInverts.Add(text, 0.0);
-                    grid.Items.Add(CreateEmptyRow(text));
+                    computedInverts.Add(nodeId, 0.0);
+                    grid.Items.Add(CreateEmptyRow(nodeId));
                 }
                 continue;
             }
             double invert = upstreamInvert - (upstreamInvert - downstreamInvert) * distance / totalLength;
             invert = Math.Round(invert, 3);
-            if (!computedInverts.ContainsKey(text))
+            if (!computedInverts.ContainsKey(nodeId))
             {
-                computedInverts.Add(text, invert);
-                ListViewItem listViewItem = new ListViewItem(text);
-                listViewItem.SubItems.Add(GetNodeTypeLabel(text));
+                computedInverts.Add(nodeId, invert);
+                ListViewItem listViewItem = new ListViewItem(nodeId);
+                listViewItem.SubItems.Add(GetNodeTypeLabel(nodeId));
                 listViewItem.SubItems.Add(Math.Round(upstreamInvert, 3).ToString());
                 listViewItem.SubItems.Add(Math.Round(distance, 3).ToString());
                 listViewItem.SubItems.Add(Math.Round(downstreamInvert, 3).ToString());
@@ -856,14 +856,14 @@ public partial class FormSetInverts : HelpAwareForm
     /// </summary>
     private List<TLink> GetIncomingPath(TNode node, out bool found)
     {
-        List<TLink> list = new List<TLink>();
+        List<TLink> path = new List<TLink>();
         TLink tLink = FindIncomingLink(node);
         found = false;
         if (tLink != null)
         {
-            list.Add(tLink);
+            path.Add(tLink);
             found = true;
-            return list;
+            return path;
         }
         for (int i = 0; i < node.Links.Count; i++)
         {
@@ -885,20 +885,20 @@ public partial class FormSetInverts : HelpAwareForm
             }
             // Walking the parents from the link that was found back to this node already gives
             // upstream-to-downstream order, so no reversal is needed here.
-            list.Add(pair.FirstLink);
+            path.Add(pair.FirstLink);
             while (pair != null)
             {
                 if (pair.SecondLink == null)
                 {
                     break;
                 }
-                list.Add(pair.SecondLink);
+                path.Add(pair.SecondLink);
                 linkParents.TryGetValue(pair.SecondLink.ID, out pair);
             }
             found = true;
             break;
         }
-        return list;
+        return path;
     }
 
     private TLink FindIncomingLink(TNode node)
@@ -954,7 +954,7 @@ public partial class FormSetInverts : HelpAwareForm
     private void btnCopy_Click(object sender, EventArgs e)
     {
         StringBuilder stringBuilder = new StringBuilder();
-        string text = null;
+        string line = null;
         if (formMain.method_6().method_0())
         {
             formMain.method_6().method_40();
@@ -964,31 +964,31 @@ public partial class FormSetInverts : HelpAwareForm
         {
             if (i == 0)
             {
-                text = grid.Columns[i].Text;
+                line = grid.Columns[i].Text;
             }
             else
             {
-                text = text + "\t" + grid.Columns[i].Text;
+                line = line + "\t" + grid.Columns[i].Text;
             }
         }
-        stringBuilder.AppendLine(text);
+        stringBuilder.AppendLine(line);
         for (int j = 0; j < grid.Items.Count; j++)
         {
             for (int k = 0; k < grid.Columns.Count; k++)
             {
                 if (k == 0)
                 {
-                    text = grid.Items[j].SubItems[k].Text;
+                    line = grid.Items[j].SubItems[k].Text;
                 }
                 else
                 {
-                    text = text + "\t" + grid.Items[j].SubItems[k].Text;
+                    line = line + "\t" + grid.Items[j].SubItems[k].Text;
                 }
             }
-            stringBuilder.AppendLine(text);
+            stringBuilder.AppendLine(line);
         }
-        text = stringBuilder.ToString();
-        Clipboard.SetText(text);
+        line = stringBuilder.ToString();
+        Clipboard.SetText(line);
         grid.Focus();
     }
 
@@ -1041,8 +1041,8 @@ public partial class FormSetInverts : HelpAwareForm
     /// </summary>
     private TGIS_Shape GetNodeShape(ListViewItem item)
     {
-        string text = item.SubItems[1].Text;
-        int layerIdx = formMain.FindTypeIndexByName(text);
+        string typeLabel = item.SubItems[1].Text;
+        int layerIdx = formMain.FindTypeIndexByName(typeLabel);
         return formMain.FindShapeForItem(layerIdx, item);
     }
 
@@ -1145,11 +1145,11 @@ public partial class FormSetInverts : HelpAwareForm
         int column = ((!optLengthWeighted.Checked) ? 5 : 7);
         for (int i = 0; i < grid.Items.Count; i++)
         {
-            string text = grid.Items[i].SubItems[0].Text;
-            string text2 = grid.Items[i].SubItems[column].Text;
-            if (!string.IsNullOrEmpty(text2) && !inverts.ContainsKey(text))
+            string nodeName = grid.Items[i].SubItems[0].Text;
+            string invert = grid.Items[i].SubItems[column].Text;
+            if (!string.IsNullOrEmpty(invert) && !inverts.ContainsKey(nodeName))
             {
-                inverts.Add(text, text2);
+                inverts.Add(nodeName, invert);
             }
         }
         if (inverts.Count == 0)
@@ -1176,13 +1176,13 @@ public partial class FormSetInverts : HelpAwareForm
             }
             formMain.ComputeLinkSlopes(item.Key);
         }
-        List<string> list = new List<string>();
-        list.Add("InvertElev");
+        List<string> fieldNames = new List<string>();
+        fieldNames.Add("InvertElev");
         for (int j = 0; j < layerIndexes.Count; j++)
         {
             TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[layerIndexes[j]]);
             // Stops at the first layer for which TryAddExpressionFields returns true.
-            if (formMain.TryAddExpressionFields(layer, list))
+            if (formMain.TryAddExpressionFields(layer, fieldNames))
             {
                 break;
             }
@@ -1191,28 +1191,28 @@ public partial class FormSetInverts : HelpAwareForm
         formMain.RefreshStatusSafe(true);
         formMain.RefreshStableView();
         formMain.RefreshAttributesAsync();
-        string text3 = stringBuilder.ToString();
-        if (!string.IsNullOrEmpty(text3))
+        string log = stringBuilder.ToString();
+        if (!string.IsNullOrEmpty(log))
         {
-            formMain.WriteLogMessage(text3, AppConstants.ApplicationTitle);
+            formMain.WriteLogMessage(log, AppConstants.ApplicationTitle);
         }
     }
 
     private void WriteReport()
     {
         StringBuilder stringBuilder = new StringBuilder();
-        string text;
+        string line;
         if (grid.Items.Count > 0)
         {
             stringBuilder.AppendLine(AppHelpers.BuildCopyrightLine(Localizer2.GetLocalizedString("7006"), formMain.gclass1_0.string_124));
-            text = lblResults.Text;
+            line = lblResults.Text;
             // Only the first line of the results label goes into the report heading.
-            int index = text.IndexOf("\r\n");
+            int index = line.IndexOf("\r\n");
             if (index > 0)
             {
-                text = text.Substring(0, index);
+                line = line.Substring(0, index);
             }
-            stringBuilder.AppendLine(text);
+            stringBuilder.AppendLine(line);
             stringBuilder.AppendLine();
             if (optLengthWeighted.Checked)
             {
@@ -1220,8 +1220,8 @@ public partial class FormSetInverts : HelpAwareForm
                 for (int i = 0; i < grid.Items.Count; i++)
                 {
                     ListViewItem row = grid.Items[i];
-                    text = AppHelpers.PadWithSpaces(10, row.SubItems[0].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[1].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[2].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[3].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[4].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[5].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[6].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[7].Text) + "\t" + row.SubItems[8].Text;
-                    stringBuilder.AppendLine(text);
+                    line = AppHelpers.PadWithSpaces(10, row.SubItems[0].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[1].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[2].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[3].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[4].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[5].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[6].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[7].Text) + "\t" + row.SubItems[8].Text;
+                    stringBuilder.AppendLine(line);
                 }
             }
             else
@@ -1230,13 +1230,13 @@ public partial class FormSetInverts : HelpAwareForm
                 for (int j = 0; j < grid.Items.Count; j++)
                 {
                     ListViewItem row = grid.Items[j];
-                    text = AppHelpers.PadWithSpaces(10, row.SubItems[0].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[1].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[2].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[3].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[4].Text) + "\t" + row.SubItems[5].Text;
-                    stringBuilder.AppendLine(text);
+                    line = AppHelpers.PadWithSpaces(10, row.SubItems[0].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[1].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[2].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[3].Text) + "\t" + AppHelpers.PadWithSpaces(10, row.SubItems[4].Text) + "\t" + row.SubItems[5].Text;
+                    stringBuilder.AppendLine(line);
                 }
             }
         }
-        text = stringBuilder.ToString();
-        formMain.WriteLogMessage(text, Text);
+        line = stringBuilder.ToString();
+        formMain.WriteLogMessage(line, Text);
     }
 
     private void optionsPopupCommand_Click(object sender, CommandEventArgs e)

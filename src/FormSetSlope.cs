@@ -453,21 +453,21 @@ public class FormSetSlope : HelpAwareForm
     private void ShowReport()
     {
         // called to show how the slope was calculated
-        string text;
+        string header;
         int i;
         StringBuilder sb = new StringBuilder();
-        text = AppHelpers.BuildCopyrightLine(Localizer2.GetLocalizedString("7062"), this.formMain.gclass1_0.string_124);
-        text = text + String.Format(Localizer2.GetLocalizedString("1453") + " = {0}", this.txtSlope.Text);
-        text = text + String.Format(Localizer2.GetLocalizedString("7066"), this.grid.Items.Count);
-        sb.AppendLine(text);
+        header = AppHelpers.BuildCopyrightLine(Localizer2.GetLocalizedString("7062"), this.formMain.gclass1_0.string_124);
+        header = header + String.Format(Localizer2.GetLocalizedString("1453") + " = {0}", this.txtSlope.Text);
+        header = header + String.Format(Localizer2.GetLocalizedString("7066"), this.grid.Items.Count);
+        sb.AppendLine(header);
         for (i = 0; i < this.grid.Columns.Count; i++)
         {
             if (i == 0)
-                text = this.grid.Columns[i].Text;
+                header = this.grid.Columns[i].Text;
             else
-                text = text + "\t" + this.grid.Columns[i].Text;
+                header = header + "\t" + this.grid.Columns[i].Text;
         }
-        sb.AppendLine(text);
+        sb.AppendLine(header);
         for (i = 0; i < this.grid.Items.Count; i++)
         {
             for (int j = 0; j < this.grid.Columns.Count; j++)
@@ -475,11 +475,11 @@ public class FormSetSlope : HelpAwareForm
                 if (j >= this.grid.Items[i].SubItems.Count)
                     break; //Ignore extra columns
                 if (j == 0)
-                    text = this.grid.Items[i].SubItems[j].Text;
+                    header = this.grid.Items[i].SubItems[j].Text;
                 else
-                    text = text + "\t" + this.grid.Items[i].SubItems[j].Text;
+                    header = header + "\t" + this.grid.Items[i].SubItems[j].Text;
             }
-            sb.AppendLine(text);
+            sb.AppendLine(header);
         }
         pySetSlope.ReportError(sb);
     }

@@ -1099,7 +1099,7 @@ public class FormShapeSplit : UserControl
       if (project != null)
       {
         List<string> names = getShapeNames(lyr, splitShapesIDs);
-        project.method_27(orgName, names);
+        project.RecordSplit(orgName, names);
       }
       return true;
     }
@@ -1159,7 +1159,7 @@ public class FormShapeSplit : UserControl
 
     // Resolves the end node by name. The shape is accepted only if its name matches, which guards
     // against a stale node-to-shape link; a mismatch is retried once.
-    node = fm.GetActiveProject().vmethod_10(nodeName);
+    node = fm.GetActiveProject().FindNodeInAnyList(nodeName);
     if (node == null) return null;
 
     bool retried = false;

@@ -363,7 +363,7 @@ public class FormShapeUnion : HelpAwareForm
         this.branchNodeIds = new List<string>();
         for (int i = 0; i < this.records.Count - 1; i++)
         {
-            tbasenode = this.ActiveProject.vmethod_10(this.records[i].Source);
+            tbasenode = this.ActiveProject.FindNodeInAnyList(this.records[i].Source);
             if (tbasenode != null)
             {
                 if (tbasenode.Links.Count > 2)
@@ -1453,7 +1453,7 @@ public class FormShapeUnion : HelpAwareForm
         // cannot be reached from the start node end up in no segment.
         while (true)
         {
-            TBaseNode tbaseNode = this.ActiveProject.vmethod_10(currentNode);
+            TBaseNode tbaseNode = this.ActiveProject.FindNodeInAnyList(currentNode);
             if (tbaseNode != null)
             {
                 if (tbaseNode.Links.Count > 2)
@@ -1673,7 +1673,7 @@ public class FormShapeUnion : HelpAwareForm
         {
             if (keyValuePair.Value > 1)
             {
-                PCSWMM.TBaseNode tbaseNode = mainForm.GetActiveProject().vmethod_10(keyValuePair.Key);
+                PCSWMM.TBaseNode tbaseNode = mainForm.GetActiveProject().FindNodeInAnyList(keyValuePair.Key);
                 // vmethod_10 may return null for an unknown ID; ApplyEditsToLayer skips null
                 // entries.
                 connectedNodes.Add(tbaseNode);

@@ -782,7 +782,7 @@ public class FormSimplify : HelpAwareForm
 			double length = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "Length"));
 			if (length < maxLength)
 			{
-				TLink tLink = project.vmethod_13(linkListIndex, (shape != null) ? ShapeExtensions.GetName(shape) : null);
+				TLink tLink = project.FindLinkInList(linkListIndex, (shape != null) ? ShapeExtensions.GetName(shape) : null);
 				if (tLink != null)
 				{
 					SeriesLinkTracker tracker = new SeriesLinkTracker(tLink);
@@ -1197,7 +1197,7 @@ public class FormSimplify : HelpAwareForm
 			btnLog.Enabled = true;
 			// The project link under the resulting name is reloaded from the merged shape so the
 			// model matches the map.
-			TLink tLink = project.vmethod_13(linkListIndex, joinedName);
+			TLink tLink = project.FindLinkInList(linkListIndex, joinedName);
 			if (tLink != null)
 			{
 				tLink.LoadFromShape(tGIS_Shape);
@@ -1311,7 +1311,7 @@ public class FormSimplify : HelpAwareForm
 				shape.SetField("Name", joinedId);
 			}
 			shapeUnionForm.ApplyEditsToLayer(layer);
-			tLink = project.vmethod_13(linkListIndex, joinedId);
+			tLink = project.FindLinkInList(linkListIndex, joinedId);
 			if (tLink != null)
 			{
 				shape = shapeUnionForm.GetResultShape();
@@ -1416,7 +1416,7 @@ public class FormSimplify : HelpAwareForm
 	{
 		List<TLink> list = new List<TLink>();
 		list.Add(link);
-		TBaseNode tBaseNode = project.vmethod_10(link.Node1);
+		TBaseNode tBaseNode = project.FindNodeInAnyList(link.Node1);
 		List<TBaseNode> list2 = new List<TBaseNode>();
 		TLink upstreamLink;
 		while (TryGetSeriesLink(link, tBaseNode, out upstreamLink))
@@ -1424,7 +1424,7 @@ public class FormSimplify : HelpAwareForm
 			list.Insert(0, upstreamLink);
 			list2.Add(tBaseNode);
 			link = upstreamLink;
-			tBaseNode = project.vmethod_10(link.Node1);
+			tBaseNode = project.FindNodeInAnyList(link.Node1);
 		}
 		// The node where the chain stops is queued so the walk carries on upstream from there.
 		if (tBaseNode != null && !tBaseNode.Marked)

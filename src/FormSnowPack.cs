@@ -71,7 +71,7 @@ public class FormSnowPack : ProjectObjectEditorForm
 		{
 			pack.Data[e.ColumnIndex - 1, e.RowIndex] = value;
 		}
-		this.Project.method_20(true);
+		this.Project.SetHasChanged(true);
 	}
 
 	protected override void Restore(TObject item, TObject copy)

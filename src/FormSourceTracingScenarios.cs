@@ -209,7 +209,7 @@ public class FormSourceTracingScenarios : HelpAwareForm
             // The open project is swapped for the value method_35 returns, and the quality type
             // and initial quality are changed on that; the inner finally puts the saved project
             // back even if a row fails, so those edits are only meant to reach the scenarios.
-            formMain.SetProject2AndNotifyLayers(project.method_35() as TProject2);
+            formMain.SetProject2AndNotifyLayers(project.DuplicateModel() as TProject2);
             // Quality type index 2 is set before the rows run, so every written scenario carries
             // the same quality mode.
             formMain.GetEpanetProject().Options.Data[11] = ModelConstants.QualityTypeNames[2];

@@ -241,7 +241,7 @@ public class FormStreetEditor : HelpAwareForm
                 this.Text = (string) title;
             }
             int left = this.btnCancel.Left - 6;
-            FormPattern.smethod_5(this.btnOK, patternText, left, true);
+            FormPattern.FitOkButton(this.btnOK, patternText, left, true);
             this.btnOK.MouseEnter += new System.EventHandler(this.btnOK_MouseEnter);
             this.btnOK.MouseLeave += new EventHandler(this.btnOK_MouseLeave);
             this.btnOptions.Location = new System.Drawing.Point(this.btnOK.Location.X - 6 - this.btnOptions.Width, this.btnOptions.Location.Y);
@@ -265,7 +265,7 @@ public class FormStreetEditor : HelpAwareForm
             if (hoverImage == null)
             {
                 normalImage = btnOK.Image;
-                hoverImage = FormPattern.smethod_6(btnOK);
+                hoverImage = FormPattern.CreateHoverImage(btnOK);
             }
             btnOK.Image = hoverImage;
         }
@@ -526,8 +526,8 @@ public class FormStreetEditor : HelpAwareForm
                 this.idLookup.Clear();
             }
             AppHelpers.ShowWaitCursor();
-            this.formMain.GetActiveProject().method_37(0x23, out this.idLookup, out this.renameMap);
-            this.formMain.GetActiveProject().method_38(this.lstStreet, 0x23, this.SelectedStreetIds);
+            this.formMain.GetActiveProject().GetIdMaps(0x23, out this.idLookup, out this.renameMap);
+            this.formMain.GetActiveProject().FillGrid(this.lstStreet, 0x23, this.SelectedStreetIds);
             this.lstStreet_MouseUp(null, null);
             this.lstStreet.Visible = true;
         }

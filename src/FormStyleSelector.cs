@@ -27,7 +27,7 @@ public class FormStyleSelector : Form
 	protected NGalleryPanel lstIcons;
 
 	/// <summary>Accept a style as soon as it is clicked.</summary>
-	internal bool bool_2 = true;
+	internal bool acceptOnClick = true;
 
 	/// <summary>Set when a style was picked.</summary>
 	public bool Accepted;
@@ -56,17 +56,17 @@ public class FormStyleSelector : Form
 		this.lstIcons.ShowFocusRect = false;
 		this.lstIcons.ItemClick += new NGalleryItemEventHandler(this.lstIcons_ItemClick);
 		this.Controls.Add(this.lstIcons);
-		this.method_5();
+		this.SizeGallery();
 		if (this.GetType() == typeof(FormStyleSelector))
 		{
-			this.method_4();
+			this.FillGallery();
 		}
 	}
 
 	/// <summary>The styles the gallery shows: the predefined ones, unless a picker says otherwise.</summary>
 	public virtual StyleInfo[] GetStyles()
 	{
-		return FormStyleSelector.smethod_5();
+		return FormStyleSelector.GetPredefinedStyles();
 	}
 
 	public virtual StyleInfo[] GetAllStyles()
@@ -81,7 +81,7 @@ public class FormStyleSelector : Form
 	}
 
 	/// <summary>Fills the gallery with the styles, and selects the current one.</summary>
-	protected void method_4()
+	protected void FillGallery()
 	{
 		this.lstIcons.Items.Clear();
 		NGalleryItem selected = null;
@@ -90,7 +90,7 @@ public class FormStyleSelector : Form
 		{
 			foreach (StyleInfo style in styles)
 			{
-				NGalleryItem item = this.method_8(style, null);
+				NGalleryItem item = this.CreateGalleryItem(style, null);
 				this.lstIcons.Items.Add(item);
 				if (selected == null && this.IsSelected(style))
 				{
@@ -106,7 +106,7 @@ public class FormStyleSelector : Form
 	}
 
 	/// <summary>Sizes the gallery to its columns and rows, and the form to the gallery.</summary>
-	protected void method_5()
+	protected void SizeGallery()
 	{
 		this.lstIcons.Width = (ItemSize + 2) * this.columns + SystemInformation.VerticalScrollBarWidth;
 		this.lstIcons.Height = (ItemSize + 2) * this.rows;
@@ -117,7 +117,7 @@ public class FormStyleSelector : Form
 	}
 
 	/// <summary>Adds an item to the gallery and selects it.</summary>
-	protected void method_6(NGalleryItem item)
+	protected void AddAndSelectItem(NGalleryItem item)
 	{
 		this.lstIcons.Items.Add(item);
 		this.lstIcons.DeselectAllButOne(item);
@@ -125,12 +125,12 @@ public class FormStyleSelector : Form
 	}
 
 	/// <summary>Shows a style on an existing gallery item.</summary>
-	protected void method_7(NGalleryItem item, StyleInfo style, Image image)
+	protected void ShowStyleOnItem(NGalleryItem item, StyleInfo style, Image image)
 	{
 		NLabelElement label = item.Label;
 		if (image == null)
 		{
-			FormStyleSelector.smethod_6(style);
+			FormStyleSelector.PrepareStyleThumbnail(style);
 		}
 		label.Tag = style;
 		label.ImageSize = new NSize(ItemSize, ItemSize);
@@ -142,22 +142,22 @@ public class FormStyleSelector : Form
 	}
 
 	/// <summary>A gallery item showing a style (its thumbnail, unless an image is given).</summary>
-	protected NGalleryItem method_8(StyleInfo style, Image image)
+	protected NGalleryItem CreateGalleryItem(StyleInfo style, Image image)
 	{
 		NGalleryItem item = new NGalleryItem();
-		this.method_7(item, style, image);
+		this.ShowStyleOnItem(item, style, image);
 		return item;
 	}
 
 	/// <summary>The style of the selected gallery item, or null.</summary>
-	internal StyleInfo method_11()
+	internal StyleInfo GetSelectedGalleryStyle()
 	{
 		NGalleryItem[] items = this.lstIcons.SelectedItems;
 		return items.Length == 0 ? null : items[0].Label.Tag as StyleInfo;
 	}
 
 	/// <summary>Accepts a style and closes the picker.</summary>
-	internal void method_12(StyleInfo style)
+	internal void AcceptStyle(StyleInfo style)
 	{
 		this.SelectedStyle = style;
 		this.Accepted = true;
@@ -168,16 +168,16 @@ public class FormStyleSelector : Form
 
 	private void lstIcons_ItemClick(object sender, NGalleryItemEventArgs e)
 	{
-		if (this.bool_2 && e.Item != null && e.Item.Label.Tag is StyleInfo)
+		if (this.acceptOnClick && e.Item != null && e.Item.Label.Tag is StyleInfo)
 		{
-			this.method_12((StyleInfo)e.Item.Label.Tag);
+			this.AcceptStyle((StyleInfo)e.Item.Label.Tag);
 		}
 	}
 
 	/// <summary>
 	/// Gives a callout drawn in a preview its size in inches, from its size in pixels.
 	/// </summary>
-	internal static void smethod_2(CalloutShape shape, DpiScale scale)
+	internal static void SetCalloutRealSize(CalloutShape shape, DpiScale scale)
 	{
 		FloatPoint size = scale.ToInches(shape.Width, shape.Height);
 		shape.RealSize = new FloatSize(size.X, size.Y);
@@ -187,7 +187,7 @@ public class FormStyleSelector : Form
 	/// Gives a style its print object (as LabelManager makes it) and, where it has none, its
 	/// thumbnail: the callout drawn at the gallery's item size, as EditStyle draws its preview.
 	/// </summary>
-	internal static void smethod_6(StyleInfo style)
+	internal static void PrepareStyleThumbnail(StyleInfo style)
 	{
 		style.EnsurePrintObject();
 		if (style.thumbnail != null)
@@ -197,7 +197,7 @@ public class FormStyleSelector : Form
 		DpiScale scale = new DpiScale(98f, 98f);
 		CalloutShape shape = (CalloutShape)style.printObject;
 		shape.Size = new Size(ItemSize - 8, ItemSize * 2 / 3);
-		FormStyleSelector.smethod_2(shape, scale);
+		FormStyleSelector.SetCalloutRealSize(shape, scale);
 		shape.SetAnchorPoint(scale.ToInches(shape.Width / 3, shape.Height + 8));
 		shape.ApplyStyle(style);
 		Bitmap bitmap = new Bitmap(ItemSize, ItemSize);
@@ -209,13 +209,13 @@ public class FormStyleSelector : Form
 	}
 
 	/// <summary>The default text style: the first predefined style.</summary>
-	internal static StyleInfo smethod_3()
+	internal static StyleInfo GetDefaultStyle()
 	{
-		return FormStyleSelector.smethod_5()[0];
+		return FormStyleSelector.GetPredefinedStyles()[0];
 	}
 
 	/// <summary>The predefined styles; the same instances on every call.</summary>
-	internal static StyleInfo[] smethod_5()
+	internal static StyleInfo[] GetPredefinedStyles()
 	{
 		if (FormStyleSelector.predefinedStyles == null)
 		{

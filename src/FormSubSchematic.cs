@@ -236,7 +236,7 @@ public class FormSubSchematic : HelpAwareForm
 		{
 			return null;
 		}
-		TSubcatch subcatch = this.formMain.GetProject().vmethod_30(name);
+		TSubcatch subcatch = this.formMain.GetProject().LookupSubcatch(name);
 		if (subcatch != null)
 		{
 			// Existing vertices are cleared as soon as the subcatchment is found, before

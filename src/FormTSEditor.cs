@@ -76,7 +76,7 @@ public class FormTSEditor : ProjectObjectEditorForm
 				series.AppendRow(new object[] { Cell(row, 0), Cell(row, 1), Cell(row, 2) });
 			}
 		}
-		this.Project.method_20(true);
+		this.Project.SetHasChanged(true);
 	}
 
 	/// <summary>Only the values are numbers; dates and times are written as text.</summary>

@@ -325,7 +325,7 @@ public partial class FormTemplate : Form, INamedLayer
           if (mainForm.HydraulicPanel.HasAnyProfileLinks())
             stringList.Add(ProfileView.GetReservedName());
           if (tbaseProject.Profiles != null && tbaseProject.Profiles.Count > 0)
-            stringList.AddRange((IEnumerable<string>) tbaseProject.method_25());
+            stringList.AddRange((IEnumerable<string>) tbaseProject.GetProfileNames());
           TPrintObject.profileNames = stringList.ToArray();
         }
       }

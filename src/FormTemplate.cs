@@ -214,7 +214,7 @@ public partial class FormTemplate : Form, INamedForm
 			// negative coordinate.
 			windowLocation = new Point((Screen.PrimaryScreen.WorkingArea.Width - windowSize.Width) / 2, (Screen.PrimaryScreen.WorkingArea.Height - windowSize.Height) / 2);
 			windowState = FormWindowState.Normal;
-			defaultTextStyle = FormStyleSelector.smethod_3();
+			defaultTextStyle = FormStyleSelector.GetDefaultStyle();
 			defaultCompass = FormCompassSelector.CreateDefault();
 			defaultSequenceIcon = FormIconSelector.FindIcon("seqr1c1", true);
 			defaultIcon = FormIconSelector.FindIcon("r1c1", false);

@@ -106,7 +106,7 @@ public class FormTransect : ProjectObjectEditorForm
 				}
 			}
 			transect.UpdateMaxDepth();
-			this.Project.method_20(true);
+			this.Project.SetHasChanged(true);
 		}
 	}
 
@@ -250,7 +250,7 @@ public class FormTransect : ProjectObjectEditorForm
 				objects[item.ID] = item;
 			}
 		}
-		project.method_20(true);
+		project.SetHasChanged(true);
 	}
 
 	/// <summary>
@@ -285,7 +285,7 @@ public class FormTransect : ProjectObjectEditorForm
 		chart.PeGrid.Style = GridStyle.Dot;
 		chart.PeLegend.Show = false;
 		chart.PePlot.Method = SGraphPlottingMethod.Line;
-		FormPattern.smethod_9(chart);
+		FormPattern.ApplyChartTextSettings(chart);
 	}
 
 	internal static void ApplyChartSettings(Pesgo chart)

@@ -688,7 +688,7 @@ public class FormValidation : HelpAwareForm
 				int fieldIndex = fieldIndexes[i];
 				FieldCatalog.FieldDefinition definition = definitions[fieldIndex];
 				string title = string.IsNullOrEmpty(definition.CaptionText) ? definition.GetLayerFieldName() : definition.CaptionText;
-				if (typeIndex == 0 && version < 50015.0 && fieldIndex >= 25 && fieldIndex <= 33 && !ChartFieldWriter.smethod_2(flowDefault, definition.ShortName))
+				if (typeIndex == 0 && version < 50015.0 && fieldIndex >= 25 && fieldIndex <= 33 && !ChartFieldWriter.IsInfiltrationParameter(flowDefault, definition.ShortName))
 				{
 					continue;
 				}
@@ -1605,14 +1605,14 @@ public class FormValidation : HelpAwareForm
 			string shapeName = grid.Rows[rowIndex].Cells[2].Value.ToString();
 			int objectType = (int)tabControl.SelectedTab.Tag;
 			objectType += 3;
-			if (formMain.GetProject().vmethod_23(objectType))
+			if (formMain.GetProject().IsNodeList(objectType))
 			{
 				PCSWMM.TNode node = formMain.GetProject().GetNodeInList(objectType, shapeName);
 				formMain.HydraulicPanel.method_165(node);
 			}
-			else if (formMain.GetProject().vmethod_25(objectType))
+			else if (formMain.GetProject().IsLinkList(objectType))
 			{
-				PCSWMM.TLink link = formMain.GetProject().vmethod_13(objectType, shapeName);
+				PCSWMM.TLink link = formMain.GetProject().FindLinkInList(objectType, shapeName);
 				formMain.HydraulicPanel.method_160(link);
 			}
 		}

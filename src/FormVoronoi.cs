@@ -124,7 +124,7 @@ public class FormVoronoi : HelpAwareForm
 			Localizer2.GetLocalizedString("6814")
 		});
 		cmbStripSub.SelectedIndex(stripModeIndex);
-		FormRenumber.smethod_2(gridSub, cmbLayer.Height);
+		FormRenumber.SetGridRowHeight(gridSub, cmbLayer.Height);
 		InitializeNameGrid();
 		gridSub.CellEndEdit += gridSub_CellEndEdit;
 	}
@@ -998,7 +998,7 @@ public class FormVoronoi : HelpAwareForm
 
 	private string BuildNameFromOutlet(string outletName, int stripMode)
 	{
-		string text = FormRenumber.smethod_4(outletName, stripMode);
+		string text = FormRenumber.DeriveName(outletName, stripMode);
 		if (!string.IsNullOrEmpty(namePrefix))
 		{
 			text = namePrefix + text;
@@ -1044,7 +1044,7 @@ public class FormVoronoi : HelpAwareForm
 				{
 					text = formMain.GetProject().IDPrefix[3].GetNextId(formMain.GetProject().IDincrement);
 				}
-				while (usedNames.ContainsKey(text) || formMain.GetProject().method_36(text));
+				while (usedNames.ContainsKey(text) || formMain.GetProject().IsIdOnMap(text));
 			}
 		}
 		return text;
@@ -1056,7 +1056,7 @@ public class FormVoronoi : HelpAwareForm
 		{
 			return usedNames.ContainsKey(name) || formMain.method_11().method_37(name);
 		}
-		return usedNames.ContainsKey(name) || formMain.GetProject().method_36(name);
+		return usedNames.ContainsKey(name) || formMain.GetProject().IsIdOnMap(name);
 	}
 
 	private void ClearWorkLayers()

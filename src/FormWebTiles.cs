@@ -553,12 +553,12 @@ public class FormWebTiles : HelpAwareForm
         try
         {
             this.ApplyContentChanges();
-            string text = System.Windows.Forms.Clipboard.GetText();
-            if (string.IsNullOrEmpty(text))
+            string clipboardText = System.Windows.Forms.Clipboard.GetText();
+            if (string.IsNullOrEmpty(clipboardText))
             {
                 return;
             }
-            LayerControl.ParseTileLines(text.Split(new string[]
+            LayerControl.ParseTileLines(clipboardText.Split(new string[]
             {
                 "\r\n"
             }, StringSplitOptions.RemoveEmptyEntries), this.m_UpdatedList);
@@ -583,16 +583,16 @@ public class FormWebTiles : HelpAwareForm
             var items = this.GetSelectedTiles();
             if (items != null && items.Count > 0)
             {
-                string text;
+                string question;
                 if (items.Count == 1)
                 {
-                    text = string.Format(Localizer2.GetLocalizedString("1303"), items[0].Caption);
+                    question = string.Format(Localizer2.GetLocalizedString("1303"), items[0].Caption);
                 }
                 else
                 {
-                    text = string.Format(Localizer2.GetLocalizedString("6804"), items.Count);
+                    question = string.Format(Localizer2.GetLocalizedString("6804"), items.Count);
                 }
-                if (FormMessage.ShowTextWithKindAndIcon(text, MessageButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
+                if (FormMessage.ShowTextWithKindAndIcon(question, MessageButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
                 {
                     return;
                 }
@@ -617,17 +617,17 @@ public class FormWebTiles : HelpAwareForm
     /// </summary>
     private List<WebTileLayerInfo> GetSelectedTiles()
     {
-        List<WebTileLayerInfo> list = new System.Collections.Generic.List<WebTileLayerInfo>();
+        List<WebTileLayerInfo> selected = new System.Collections.Generic.List<WebTileLayerInfo>();
         for (int i = 0; i < this.lstWebTiles.Items.Count; i++)
         {
             NGalleryItem item = this.lstWebTiles.Items[i];
             if (item.Selected)
             {
                 WebTileLayerInfo tile = (WebTileLayerInfo)item.Label.Tag;
-                list.Add(tile);
+                selected.Add(tile);
             }
         }
-        return list;
+        return selected;
     }
 
     #endregion
@@ -726,13 +726,13 @@ public class FormWebTiles : HelpAwareForm
             {
                 return;
             }
-            int num2 = item.Index;
-            if (num2 > 0)
+            int index = item.Index;
+            if (index > 0)
             {
                 this.lstWebTiles.DeselectAllButOne(null);
-                this.lstWebTiles.Items.RemoveAt(num2);
-                num2--;
-                this.lstWebTiles.Items.Insert(num2, item);
+                this.lstWebTiles.Items.RemoveAt(index);
+                index--;
+                this.lstWebTiles.Items.Insert(index, item);
                 this.lstWebTiles.DeselectAllButOne(item);
                 item.Selected = true;
                 this.m_IsLayerUpdated = true;
@@ -753,21 +753,21 @@ public class FormWebTiles : HelpAwareForm
             {
                 return;
             }
-            int num2 = item.Index;
+            int index = item.Index;
             // Moving down removes the item first, so the count shrinks. For example, with 3 items
             // at index 1, the count becomes 2 and the target index 2, so the item is appended.
-            if (num2 < this.lstWebTiles.Items.Count - 1)
+            if (index < this.lstWebTiles.Items.Count - 1)
             {
                 this.lstWebTiles.DeselectAllButOne(null);
-                this.lstWebTiles.Items.RemoveAt(num2);
-                num2++;
-                if (num2 >= this.lstWebTiles.Items.Count)
+                this.lstWebTiles.Items.RemoveAt(index);
+                index++;
+                if (index >= this.lstWebTiles.Items.Count)
                 {
                     this.lstWebTiles.Items.Add(item);
                 }
                 else
                 {
-                    this.lstWebTiles.Items.Insert(num2, item);
+                    this.lstWebTiles.Items.Insert(index, item);
                 }
                 this.lstWebTiles.DeselectAllButOne(item);
                 item.Selected = true;

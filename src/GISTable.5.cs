@@ -31,28 +31,28 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                     default:
                         return null;
                     case 0:
-                        array = FormPattern.smethod_3();
+                        array = FormPattern.GetMonthNames();
                         break;
                     case 1:
-                        array = FormPattern.smethod_4();
+                        array = FormPattern.GetDayNames();
                         break;
                     case 2:
-                    // Tags 2 and 3 share one column list: every entry of FormPattern.string_6 with
+                    // Tags 2 and 3 share one column list: every entry of FormPattern.hourLabels with
                     // "AM" appended, then every entry again with "PM", so the AM half comes first
                     // and index num lines up with Data[num].
                     case 3:
                         {
                             List<string> list = new List<string>();
                             num = 0;
-                            while (num < FormPattern.string_6.Length)
+                            while (num < FormPattern.hourLabels.Length)
                             {
-                                list.Add(FormPattern.string_6[num] + "AM");
+                                list.Add(FormPattern.hourLabels[num] + "AM");
                                 num++;
                             }
                             num = 0;
-                            while (num < FormPattern.string_6.Length)
+                            while (num < FormPattern.hourLabels.Length)
                             {
-                                list.Add(FormPattern.string_6[num] + "PM");
+                                list.Add(FormPattern.hourLabels[num] + "PM");
                                 num++;
                             }
                             array = list.ToArray();

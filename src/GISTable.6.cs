@@ -290,7 +290,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                                     {
                                         // References are cleared before the item is removed, while
                                         // the item is still in the list.
-                                        tbaseProject.vmethod_43(currentTableId, list[i], "");
+                                        tbaseProject.UpdateReferences(currentTableId, list[i], "");
                                     }
                                     tbaseProject.Lists[currentTableId].Remove(list[i]);
                                     mainForm.Step(i + 1);

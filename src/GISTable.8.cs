@@ -45,9 +45,9 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             }
             int unitSystem = (int)mainForm.GetProject().UnitSystem;
             AppendColumns(mainForm.gclass27_0.gclass38_0, unitSystem, fields, columns, null, false);
-            if (ErosionLabels.bool_0)
+            if (ErosionLabels.loaded)
             {
-                AppendColumns(mainForm.method_12().method_11().ToArray(), unitSystem, fields, columns, null, false);
+                AppendColumns(mainForm.method_12().GetFields().ToArray(), unitSystem, fields, columns, null, false);
             }
             if (SeasonalPatterns.Ready)
             {
@@ -61,7 +61,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             AppendColumns(GroundwaterFields.GetDefinitions(), unitSystem, fields, columns, null, true);
             if (mainForm.GetProject().Lists[26].Count > 0)
             {
-                AppendColumns(mainForm.gclass27_0.gclass38_1, unitSystem, fields, columns, mainForm.gclass27_0.LidFieldDefaults, true);
+                AppendColumns(mainForm.gclass27_0.gclass38_1, unitSystem, fields, columns, mainForm.gclass27_0.PollutantLoadUnits, true);
             }
             // With excludeMapFields the map-panel fields are dropped; otherwise they are added as
             // required float columns. Either way they are taken out before AppendFieldLabels sees
@@ -440,7 +440,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                     AppendColumns(SwmmReportImporter.GetRunoffColumns(), unitSystem, fields, columns, SwmmReportImporter.GetRunoffUnits(), true);
                     if (mainForm.GetProject().Lists[26].Count > 0)
                     {
-                        AppendColumns(mainForm.gclass27_0.gclass38_1, unitSystem, fields, columns, mainForm.gclass27_0.LidFieldDefaults, true);
+                        AppendColumns(mainForm.gclass27_0.gclass38_1, unitSystem, fields, columns, mainForm.gclass27_0.PollutantLoadUnits, true);
                     }
                 }
                 AppendColumns(LayerAreaCalculator.GetFieldDefinitions(layerType), unitSystem, fields, columns, null, true);
@@ -553,7 +553,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 {
                     AppendColumns(SwmmReportImporter.GetPumpColumns(), unitSystem, fields, columns, SwmmReportImporter.GetPumpUnits(), true);
                 }
-                AppendColumns(mainForm.gclass27_0.gclass38_1, unitSystem, fields, columns, mainForm.gclass27_0.LidFieldDefaults, true);
+                AppendColumns(mainForm.gclass27_0.gclass38_1, unitSystem, fields, columns, mainForm.gclass27_0.PollutantLoadUnits, true);
                 AppendColumns(LayerAreaCalculator.GetFieldDefinitions(layerType), unitSystem, fields, columns, null, true);
             }
             if (excludeMapFields)

@@ -381,20 +381,20 @@ public partial class GISTable
             switch (patternType)
             {
                 case 0:
-                    factorColumns = FormPattern.smethod_3();
+                    factorColumns = FormPattern.GetMonthNames();
                     break;
                 case 1:
-                    factorColumns = FormPattern.smethod_4();
+                    factorColumns = FormPattern.GetDayNames();
                     break;
                 default:
                     List<string> hours = new List<string>();
-                    for (int i = 0; i < FormPattern.string_6.Length; i++)
+                    for (int i = 0; i < FormPattern.hourLabels.Length; i++)
                     {
-                        hours.Add(FormPattern.string_6[i] + "AM");
+                        hours.Add(FormPattern.hourLabels[i] + "AM");
                     }
-                    for (int i = 0; i < FormPattern.string_6.Length; i++)
+                    for (int i = 0; i < FormPattern.hourLabels.Length; i++)
                     {
-                        hours.Add(FormPattern.string_6[i] + "PM");
+                        hours.Add(FormPattern.hourLabels[i] + "PM");
                     }
                     factorColumns = hours.ToArray();
                     break;

@@ -52,12 +52,12 @@ internal class ImportItem : IEntity, IIdentified
     /// </summary>
     internal string GetSafeId()
     {
-        string text = ID;
-        if (AppHelpers.ContainsSeparatorChars(text))
+        string safeId = ID;
+        if (AppHelpers.ContainsSeparatorChars(safeId))
         {
-            text = AppHelpers.ReplaceSeparatorsWithUnderscore(text);
+            safeId = AppHelpers.ReplaceSeparatorsWithUnderscore(safeId);
         }
-        return text;
+        return safeId;
     }
 
     public virtual void ApplyShape(TGIS_Shape shape)
@@ -97,7 +97,7 @@ internal class StructItem : ImportItem
 	public override TObject FindObject(TProject project)
 	{
 		TNode tNode = ((!isInletOrOutlet) ? new TNode(4) : new TNode(5));
-		project.method_9(tNode);
+		project.ApplyNodeDefaults(tNode);
 		tNode.ID = GetSafeId();
 		tNode.X = centerX;
 		tNode.Y = centerY;

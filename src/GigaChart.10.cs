@@ -57,10 +57,10 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		headerPanel.ResumeLayout();
 		// Bounds are only final after ResumeLayout, so the search box is placed here, 6 px right
 		// of the tools bar.
-		int num = toolsCommandBar.Bounds.Right + 6;
-		if (num != searchControl.Location.X)
+		int searchLeft = toolsCommandBar.Bounds.Right + 6;
+		if (searchLeft != searchControl.Location.X)
 		{
-			searchControl.Location = new Point(num, searchControl.Location.Y);
+			searchControl.Location = new Point(searchLeft, searchControl.Location.Y);
 		}
 		// If the search box would pass the right edge (6 px margin), the zoom buttons drop their
 		// text to free room. The box is then moved again against the narrower tools bar. The style
@@ -69,18 +69,18 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			CommandZoomOut.Properties.Style = CommandStyle.Image;
 			CommandZoomIn.Properties.Style = CommandStyle.Image;
-			num = toolsCommandBar.Bounds.Right + 6;
-			searchControl.Location = new Point(num, searchControl.Location.Y);
+			searchLeft = toolsCommandBar.Bounds.Right + 6;
+			searchControl.Location = new Point(searchLeft, searchControl.Location.Y);
 		}
 		// num becomes the room left up to the right edge. With Width 900 and the box starting at
 		// 600, that is 294. The box is only resized when this room is above EventGridRightMargin,
 		// so a tight panel keeps the old width.
-		num = Width - 6 - num;
-		if (num > EventGridRightMargin)
+		searchLeft = Width - 6 - searchLeft;
+		if (searchLeft > EventGridRightMargin)
 		{
-			if (searchControl.Width != num)
+			if (searchControl.Width != searchLeft)
 			{
-				searchControl.Width = num;
+				searchControl.Width = searchLeft;
 			}
 		}
 	}
@@ -419,16 +419,16 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		TatukGIS.NDK.TGIS_Shape result = null;
 		// This expects a level-3 node. The grandparent's text picks a link, node or subcatchment
 		// lookup, and any other text yields null.
-		string text = node.Parent.Parent.Text;
-		if (text == AppConstants.PrintMenuTitle)
+		string category = node.Parent.Parent.Text;
+		if (category == AppConstants.PrintMenuTitle)
 		{
 			result = mainForm.FindLinkShape(node.Text);
 		}
-		else if (text == AppConstants.SaveMenuLabel)
+		else if (category == AppConstants.SaveMenuLabel)
 		{
 			result = mainForm.FindNodeShape(node.Text);
 		}
-		else if (text == AppConstants.OpenMenuLabel)
+		else if (category == AppConstants.OpenMenuLabel)
 		{
 			result = mainForm.FindSubcatchment(node.Text);
 		}
@@ -496,21 +496,21 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				return;
 			}
 			int num = cmbScatter.GetSelectedIndex();
-			int num2;
-			for (num2 = 0; num2 < cmbScatter.Items.GetCount(); num2++)
+			int index;
+			for (index = 0; index < cmbScatter.Items.GetCount(); index++)
 			{
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbScatter.Items.GetAt(num2).GetText(), itemText))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbScatter.Items.GetAt(index).GetText(), itemText))
 				{
 					// The flag is raised around each programmatic index change. Code that checks
 					// it can then tell these changes from user picks.
 					IsSelectionSuppressed = true;
-					cmbScatter.SetSelectedIndex(num2);
+					cmbScatter.SetSelectedIndex(index);
 					IsSelectionSuppressed = false;
 					break;
 				}
 			}
-			// num2 only reaches the count when no item matched, so the selection is cleared.
-			if (num2 >= cmbScatter.Items.GetCount())
+			// index only reaches the count when no item matched, so the selection is cleared.
+			if (index >= cmbScatter.Items.GetCount())
 			{
 				IsSelectionSuppressed = true;
 				cmbScatter.SetSelectedIndex(-1);
@@ -572,12 +572,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	{
 		// For example FormatLabel("Flow", " CMS ") gives "Flow (CMS)". Null or empty units leave
 		// the name unchanged.
-		string text = name;
+		string label = name;
 		if (!string.IsNullOrEmpty(units))
 		{
-			text = text + " (" + units.Trim() + ")";
+			label = label + " (" + units.Trim() + ")";
 		}
-		return text;
+		return label;
 	}
 
 	private void LoadChildNodesOnExpand(TreeNode node)
@@ -599,7 +599,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			return;
 		}
-		bool flag = false;
+		bool loaded = false;
 		try
 		{
 			fileTree.Enabled = false;
@@ -612,13 +612,13 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			node.Expand();
 			if (fileType.LoadContents(false))
 			{
-				flag = true;
+				loaded = true;
 			}
 		}
 		finally
 		{
 			node.Nodes.Clear();
-			if (flag && fileType != null)
+			if (loaded && fileType != null)
 			{
 				mainForm.GetContext().Files[index] = fileType;
 				AddFileNode(fileTree, fileType, true);
@@ -675,7 +675,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			{
 				return true;
 			}
-			bool flag = false;
+			bool loaded = false;
 			try
 			{
 				fileTree.Enabled = false;
@@ -685,13 +685,13 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				treeNode.Expand();
 				if (fileType.LoadContents(false))
 				{
-					flag = true;
+					loaded = true;
 				}
 			}
 			finally
 			{
 				treeNode.Nodes.Clear();
-				if (flag)
+				if (loaded)
 				{
 					AddFileNode(fileTree, fileType, true);
 					if (!isHandlingSelection)

@@ -113,28 +113,28 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             ListBoxExtensions.AddCommands(CommandFavoriteOpen.Commands, new NCommand[] { CommandFavoriteSave, CommandFavoriteDelete, CommandFavoriteRename, CommandFavoriteCopy, CommandFavoriteMove });
             CommandFavoriteMove.Click += ncommand_58_Click;
 
-            CommandSrtcRun.Popup += ncommand_73_Popup;
+            CommandSrtcRun.Popup += CommandSrtcRun_Popup;
 
             CommandFavoriteExport = new DefaultSizeCommand();
             CommandFavoriteExport.Properties.MenuOptions.Shadow = false;
 
             CommandFavoriteImport = new NCommand();
-            CommandFavoriteImport.Click += ncommand_60_Click;
+            CommandFavoriteImport.Click += CommandFavoriteImport_Click;
 
             CommandFavoriteShare = new NCommand();
-            CommandFavoriteShare.Click += ncommand_61_Click;
+            CommandFavoriteShare.Click += CommandFavoriteShare_Click;
 
             CommandFavoriteLock = new NCommand();
-            CommandFavoriteLock.Click += ncommand_62_Click;
+            CommandFavoriteLock.Click += CommandFavoriteLock_Click;
 
             CommandFavoriteUnlock = new NCommand();
-            CommandFavoriteUnlock.Click += ncommand_63_Click;
+            CommandFavoriteUnlock.Click += CommandFavoriteUnlock_Click;
 
             CommandFavoriteSort = new NCommand();
-            CommandFavoriteSort.Click += ncommand_64_Click;
+            CommandFavoriteSort.Click += CommandFavoriteSort_Click;
 
             CommandFavoriteFilter = new NCommand();
-            CommandFavoriteFilter.Click += ncommand_65_Click;
+            CommandFavoriteFilter.Click += CommandFavoriteFilter_Click;
 
             ListBoxExtensions.AddCommands(CommandFavoriteExport.Commands, new NCommand[] { CommandFavoriteImport, CommandFavoriteShare, CommandFavoriteLock, CommandFavoriteUnlock, CommandFavoriteSort, CommandFavoriteFilter });
 
@@ -142,20 +142,20 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             CommandFavoriteGroup.Properties.MenuOptions.Shadow = false;
 
             CommandFavoriteUngroup = new NCommand();
-            CommandFavoriteUngroup.Click += ncommand_67_Click;
+            CommandFavoriteUngroup.Click += CommandFavoriteUngroup_Click;
 
             CommandFavoriteReset = new NCommand();
-            CommandFavoriteReset.Click += ncommand_68_Click;
+            CommandFavoriteReset.Click += CommandFavoriteReset_Click;
 
             CommandFavoriteApply = new NCommand();
-            CommandFavoriteApply.Click += ncommand_69_Click;
+            CommandFavoriteApply.Click += CommandFavoriteApply_Click;
 
             CommandFavoriteCancel = new NCommand();
             CommandFavoriteCancel.Properties.BeginGroup = true;
-            CommandFavoriteCancel.Click += ncommand_70_Click;
+            CommandFavoriteCancel.Click += CommandFavoriteCancel_Click;
 
             CommandFavoriteDefault = new NCommand();
-            CommandFavoriteDefault.Click += ncommand_71_Click;
+            CommandFavoriteDefault.Click += CommandFavoriteDefault_Click;
 
             ListBoxExtensions.AddCommands(CommandFavoriteGroup.Commands, new NCommand[] { CommandFavoriteUngroup, CommandFavoriteReset, CommandFavoriteApply, CommandFavoriteCancel, CommandFavoriteDefault });
 
@@ -226,19 +226,19 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
     }
 
-    private void ncommand_67_Click(object sender, CommandEventArgs e)
+    private void CommandFavoriteUngroup_Click(object sender, CommandEventArgs e)
     {
         SetViewMode(0);
         RefreshChartIfActive();
     }
 
-    private void ncommand_68_Click(object sender, CommandEventArgs e)
+    private void CommandFavoriteReset_Click(object sender, CommandEventArgs e)
     {
         SetViewMode(1);
         RefreshChartIfActive();
     }
 
-    private void ncommand_69_Click(object sender, CommandEventArgs e)
+    private void CommandFavoriteApply_Click(object sender, CommandEventArgs e)
     {
         SetViewMode(2);
         RefreshChartIfActive();
@@ -268,7 +268,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
     }
 
-    private void ncommand_70_Click(object sender, CommandEventArgs e)
+    private void CommandFavoriteCancel_Click(object sender, CommandEventArgs e)
     {
         CommandFavoriteCancel.Checked = true;
         CommandFavoriteDefault.Checked = false;
@@ -276,7 +276,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         RefreshChartIfActive();
     }
 
-    private void ncommand_71_Click(object sender, CommandEventArgs e)
+    private void CommandFavoriteDefault_Click(object sender, CommandEventArgs e)
     {
         CommandFavoriteCancel.Checked = false;
         CommandFavoriteDefault.Checked = true;
@@ -302,7 +302,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     /// Menu items are enabled each time the menu opens, based on the current renderer; with no
     /// renderer they are all disabled.
     /// </summary>
-    private void ncommand_73_Popup(object sender, CommandEventArgs e)
+    private void CommandSrtcRun_Popup(object sender, CommandEventArgs e)
     {
         if (Renderer != null)
         {
@@ -320,7 +320,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
     }
 
-    private void ncommand_65_Click(object sender, CommandEventArgs e)
+    private void CommandFavoriteFilter_Click(object sender, CommandEventArgs e)
     {
         SelectDisplayMode4();
         if (Renderer != null)
@@ -345,7 +345,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         AppHelpers.WriteRegistryInt(GraphSection, ScatterPlotName, TrendLineSetting, 4);
     }
 
-    private void ncommand_64_Click(object sender, CommandEventArgs e)
+    private void CommandFavoriteSort_Click(object sender, CommandEventArgs e)
     {
         SelectDisplayMode3();
         if (Renderer != null)
@@ -366,7 +366,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         AppHelpers.WriteRegistryInt(GraphSection, ScatterPlotName, TrendLineSetting, 3);
     }
 
-    private void ncommand_63_Click(object sender, CommandEventArgs e)
+    private void CommandFavoriteUnlock_Click(object sender, CommandEventArgs e)
     {
         SelectDisplayMode2();
         if (Renderer != null)
@@ -387,7 +387,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         AppHelpers.WriteRegistryInt(GraphSection, ScatterPlotName, TrendLineSetting, 2);
     }
 
-    private void ncommand_62_Click(object sender, CommandEventArgs e)
+    private void CommandFavoriteLock_Click(object sender, CommandEventArgs e)
     {
         SelectDisplayModeToggle(true);
         if (Renderer != null)
@@ -397,7 +397,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
     }
 
-    private void ncommand_61_Click(object sender, CommandEventArgs e)
+    private void CommandFavoriteShare_Click(object sender, CommandEventArgs e)
     {
         SelectDisplayModeToggle(false);
         if (Renderer != null)
@@ -429,7 +429,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
     }
 
-    private void ncommand_60_Click(object sender, CommandEventArgs e)
+    private void CommandFavoriteImport_Click(object sender, CommandEventArgs e)
     {
         SelectDisplayMode0();
         if (Renderer != null)
@@ -531,7 +531,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         return false;
     }
 
-    private void control4_0_SelectedTabChanged(object sender, EventArgs e)
+    private void functionTabs_SelectedTabChanged(object sender, EventArgs e)
     {
         lblError.Text = null;
         // IsSelectionSuppressed blocks this handler while other code changes tabs itself, which
@@ -979,7 +979,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         try
         {
-            string text;
+            string path;
             // Expanded nodes are stored by text because the file's tree is rebuilt when saving;
             // only the first two levels are kept. Child texts are checked first because the same
             // text can appear under more than one parent.
@@ -1005,12 +1005,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             }
             bool copyOnly;
             int format;
-            if (fileType.ShowSaveDialog(true, out text, out copyOnly, out format))
+            if (fileType.ShowSaveDialog(true, out path, out copyOnly, out format))
             {
-                mainForm.method_5().method_6(25, Path.GetDirectoryName(text));
+                mainForm.method_5().method_6(25, Path.GetDirectoryName(path));
                 // Saving under a different path than the current file calls method_115 on
                 // gclass1_0.
-                if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, fileType.FilePath) && mainForm.gclass1_0 != null)
+                if (!AppHelpers.EqualsIgnoreCaseTrimmed(path, fileType.FilePath) && mainForm.gclass1_0 != null)
                 {
                     mainForm.gclass1_0.method_115();
                 }
@@ -1019,13 +1019,13 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 {
                     // A copy always gets the .out extension, and no copy is made when the target
                     // path is the source file.
-                    if (!AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetExtension(text), ".out"))
+                    if (!AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetExtension(path), ".out"))
                     {
-                        text += ".out";
+                        path += ".out";
                     }
-                    if (!AppHelpers.EqualsIgnoreCaseTrimmed(fileType.FilePath, text))
+                    if (!AppHelpers.EqualsIgnoreCaseTrimmed(fileType.FilePath, path))
                     {
-                        File.Copy(fileType.FilePath, text, true);
+                        File.Copy(fileType.FilePath, path, true);
                     }
                 }
                 else
@@ -1034,12 +1034,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     {
                         AppHelpers.ShowWaitCursor();
 
-                        ProcessFileOnUiThread(fileType, text, format);
+                        ProcessFileOnUiThread(fileType, path, format);
                         RestoreExpandedNodes(fileType, expandedNodes, expandedChildNodes);
                     }
                     catch (Exception ex)
                     {
-                        FormMessage.ShowText(string.Format(Localizer2.GetLocalizedString("5213"), text) + ex.Message);
+                        FormMessage.ShowText(string.Format(Localizer2.GetLocalizedString("5213"), path) + ex.Message);
                     }
                     finally
                     {

@@ -51,56 +51,56 @@ public partial class GigaChart : UserControl
                 saveFileDialog1.InitialDirectory = this.mainForm.method_5().method_5(GigaChart.ExportDirectoryIndex);
                 // The last image format used is remembered in the registry, and the default filter
                 // index is 2.
-                int num1 = AppHelpers.ReadRegistryInt(GigaChart.GraphSection, GigaChart.GeneralGroup, GigaChart.ImageFormatKey, 2);
-                saveFileDialog1.FilterIndex = num1;
+                int savedFilterIndex = AppHelpers.ReadRegistryInt(GigaChart.GraphSection, GigaChart.GeneralGroup, GigaChart.ImageFormatKey, 2);
+                saveFileDialog1.FilterIndex = savedFilterIndex;
                 if (saveFileDialog1.ShowDialog() != DialogResult.OK)
                     return;
                 // The filter index is stored, but the actual format is chosen from the typed
                 // extension, so a name that does not match the filter still decides the encoder.
-                int num2 = saveFileDialog1.FilterIndex;
-                AppHelpers.WriteRegistryInt(GigaChart.GraphSection, GigaChart.GeneralGroup, GigaChart.ImageFormatKey, num2);
+                int filterIndex = saveFileDialog1.FilterIndex;
+                AppHelpers.WriteRegistryInt(GigaChart.GraphSection, GigaChart.GeneralGroup, GigaChart.ImageFormatKey, filterIndex);
                 string fileName = saveFileDialog1.FileName;
                 this.mainForm.method_5().method_6(GigaChart.ExportDirectoryIndex, Path.GetDirectoryName(saveFileDialog1.FileName));
                 string extension = Path.GetExtension(fileName);
-                bool flag1 = false;
-                bool flag2 = false;
-                bool flag3 = false;
+                bool isJpeg = false;
+                bool isBitmap = false;
+                bool isMetafile = false;
                 if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".jpg") || AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".jpeg"))
                 {
-                    flag1 = true;
+                    isJpeg = true;
                 }
                 else if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".png"))
                 {
-                    flag1 = false;
+                    isJpeg = false;
                 }
                 else if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".bmp"))
                 {
-                    flag2 = true;
+                    isBitmap = true;
                 }
                 else if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".wmf"))
                 {
-                    flag3 = true;
+                    isMetafile = true;
                 }
                 else
                 {
                     FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("615"), MessageBoxIcon.Hand);
                     return;
                 }
-                exportDialog = new ExportDialog(this.mainForm, flag3);
+                exportDialog = new ExportDialog(this.mainForm, isMetafile);
                 if (exportDialog.ShowDialog() == DialogResult.OK)
                 {
                     Pesgo active = this.GetActiveGraph();
-                    if (flag2)
+                    if (isBitmap)
                     {
                         ((FunctionItems)active.PeFunction).Image.BitmapToFile(exportDialog.exportWidth, exportDialog.exportHeight, fileName);
                     }
-                    else if (flag3)
+                    else if (isMetafile)
                     {
                         ((FontItems)active.PeFont).Fixed = false;
                         ((FunctionItems)active.PeFunction).Image.MetafileToFile(exportDialog.exportWidth, exportDialog.exportHeight, fileName);
                         ((FontItems)active.PeFont).Fixed = true;
                     }
-                    else if (flag1)
+                    else if (isJpeg)
                     {
                         ((FunctionItems)active.PeFunction).Image.JpegToFile(exportDialog.exportWidth, exportDialog.exportHeight, fileName);
                     }
@@ -145,22 +145,22 @@ public partial class GigaChart : UserControl
         else
         {
             TimeSeriesType timeSeries;
-            string str = Localizer2.GetLocalizedString("4724") + " ";
+            string titlePrefix = Localizer2.GetLocalizedString("4724") + " ";
             if (this.IsTimeRangeSet())
             {
                 // Whichever of the start and end times is earlier dates the title, so a range
                 // entered in reverse still gives its first day.
                 now = this.gclass65_0.StartTime <= this.gclass65_0.EndTime ? this.gclass65_0.StartTime : this.gclass65_0.EndTime;
-                title = str;
+                title = titlePrefix;
             }
             else if (this.Graph.PeGrid.Zoom.Mode)
             {
                 now = DateTime.FromOADate(this.Graph.PeGrid.Zoom.MinX);
-                title = str;
+                title = titlePrefix;
             }
             // The function, location and date parts are added only when a time range or zoom set
             // the prefix; otherwise the title stays empty.
-            if (title == str)
+            if (title == titlePrefix)
             {
                 if (this.functionTypes.Count == 1)
                     title = this.functionTypes[0].Type + " ";
@@ -337,21 +337,21 @@ public partial class GigaChart : UserControl
             for (int index1 = 0; index1 < dataTableArray.Length; ++index1)
             {
                 this.mainForm.SetProgressBar(Localizer2.GetLocalizedString("5219"), dataTableArray[index1].Rows.Count);
-                int num1 = 0;
+                int rowsSinceStep = 0;
                 // Progress steps about every 1% of rows, and at least every row, so tiny tables do
                 // not divide by zero or never step.
-                int num2 = dataTableArray[index1].Rows.Count / 100;
-                if (num2 <= 0)
-                    num2 = 1;
+                int rowsPerStep = dataTableArray[index1].Rows.Count / 100;
+                if (rowsPerStep <= 0)
+                    rowsPerStep = 1;
                 for (int index2 = 0; index2 < dataTableArray[index1].Rows.Count; ++index2)
                 {
-                    string str = string.Join("\t", dataTableArray[index1].Rows[index2].ItemArray);
-                    stringBuilder.AppendLine(str);
-                    ++num1;
-                    if (num1 > num2)
+                    string row = string.Join("\t", dataTableArray[index1].Rows[index2].ItemArray);
+                    stringBuilder.AppendLine(row);
+                    ++rowsSinceStep;
+                    if (rowsSinceStep > rowsPerStep)
                     {
                         this.mainForm.Step(index2);
-                        num1 = 0;
+                        rowsSinceStep = 0;
                     }
                 }
                 // A blank line separates consecutive tables in the text output.
@@ -388,19 +388,19 @@ public partial class GigaChart : UserControl
             for (int index1 = 0; index1 < dataTableArray.Length; ++index1)
             {
                 this.mainForm.SetProgressBar(Localizer2.GetLocalizedString("5219"), dataTableArray[index1].Rows.Count);
-                int num1 = 0;
-                int num2 = dataTableArray[index1].Rows.Count / 100;
-                if (num2 <= 0)
-                    num2 = 1;
+                int rowsSinceStep = 0;
+                int rowsPerStep = dataTableArray[index1].Rows.Count / 100;
+                if (rowsPerStep <= 0)
+                    rowsPerStep = 1;
                 for (int index2 = 0; index2 < dataTableArray[index1].Rows.Count; ++index2)
                 {
-                    string str = string.Join("\t", dataTableArray[index1].Rows[index2].ItemArray);
-                    stringBuilder.AppendLine(str);
-                    ++num1;
-                    if (num1 > num2)
+                    string row = string.Join("\t", dataTableArray[index1].Rows[index2].ItemArray);
+                    stringBuilder.AppendLine(row);
+                    ++rowsSinceStep;
+                    if (rowsSinceStep > rowsPerStep)
                     {
                         this.mainForm.Step(index2);
-                        num1 = 0;
+                        rowsSinceStep = 0;
                     }
                 }
                 stringBuilder.Append("\r\n");
@@ -445,16 +445,16 @@ public partial class GigaChart : UserControl
                 TimeSeriesType location = fn.Locations[index2];
                 progress.Increment(1);
                 int index3;
-                List<LocationRef> list2;
+                List<LocationRef> group;
                 for (index3 = 0; index3 < list1.Count; ++index3)
                 {
-                    list2 = list1[index3];
+                    group = list1[index3];
                     // Series are grouped by identical time stamps so each group becomes one table
                     // sharing a single Date/Time column; a series is compared only against the
                     // first member of each existing group.
-                    if (fileType.Fns[list2[0].FnIndex].Locations[list2[0].LocationIndex].HasSameTimes(location))
+                    if (fileType.Fns[group[0].FnIndex].Locations[group[0].LocationIndex].HasSameTimes(location))
                     {
-                        list2.Add(new LocationRef(index1, index2));
+                        group.Add(new LocationRef(index1, index2));
                         break;
                     }
                 }
@@ -462,10 +462,10 @@ public partial class GigaChart : UserControl
                 // its own.
                 if (index3 >= list1.Count)
                 {
-                    list2 = new List<LocationRef>();
+                    group = new List<LocationRef>();
                     LocationRef locationRef = new LocationRef(index1, index2);
-                    list2.Add(locationRef);
-                    list1.Add(list2);
+                    group.Add(locationRef);
+                    list1.Add(group);
                 }
             }
         }
@@ -635,7 +635,7 @@ public partial class GigaChart : UserControl
             FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("5197"), GigaChart.RainfallHeader(), MessageBoxIcon.Hand);
             return false;
         }
-        string str;
+        string rateUnits;
         // Only depth units in inches or millimetres are turned into hourly intensities; the exact
         // strings must match, so any other spelling is rejected.
         switch (fn.DataUnits)
@@ -643,10 +643,10 @@ public partial class GigaChart : UserControl
             case "in":
             case "in.":
             case "inches":
-                str = "in/hr";
+                rateUnits = "in/hr";
                 break;
             case "mm":
-                str = "mm/hr";
+                rateUnits = "mm/hr";
                 break;
             default:
                 FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("4688"), GigaChart.RainfallHeader(), MessageBoxIcon.Hand);
@@ -660,7 +660,7 @@ public partial class GigaChart : UserControl
             if ((location.IsLoaded || location.EnsureLoaded()) && location.Time != null)
                 location.VolumeToRate();
         }
-        fn.DataUnits = str;
+        fn.DataUnits = rateUnits;
         // The tree node is rebuilt from the project's copy of the file, when one exists, so the
         // new units show there.
         FileType fileType1 = this.GetProjectModel().method_3(fileType.FilePath);
@@ -801,10 +801,10 @@ public partial class GigaChart : UserControl
 
     private bool ExportLocationsSeparately(FileType fileType, string path)
     {
-        string str1 = Localizer2.GetLocalizedString("5222");
+        string singleFunctionMessage = Localizer2.GetLocalizedString("5222");
         if (fileType.Fns.Count != 1)
         {
-            FormMessage.ShowTextWithIcon(str1, MessageBoxIcon.Hand);
+            FormMessage.ShowTextWithIcon(singleFunctionMessage, MessageBoxIcon.Hand);
             return false;
         }
         FunctionType fn = fileType.Fns[0];
@@ -818,7 +818,7 @@ public partial class GigaChart : UserControl
         double num = 0.0;
         // Each location is written beside the chosen file as "<name>-<ID>.stm"; locations that
         // fail are logged and skipped without stopping the rest.
-        string str2 = Path.GetDirectoryName(path) + "\\" + Path.GetFileNameWithoutExtension(path) + "-";
+        string pathPrefix = Path.GetDirectoryName(path) + "\\" + Path.GetFileNameWithoutExtension(path) + "-";
         for (int index = 0; index < fn.Locations.Count; ++index)
         {
             TimeSeriesType location = fn.Locations[index];
@@ -828,14 +828,14 @@ public partial class GigaChart : UserControl
             }
             else
             {
-                string stmPath = str2 + location.ID + ".stm";
+                string stmPath = pathPrefix + location.ID + ".stm";
                 this.mainForm.gclass309_0.WriteTimeseriesFile(stmPath, location, flag, num, true);
                 stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("5225"), (object)location.ID, (object)stmPath));
             }
         }
-        string str3 = stringBuilder.ToString();
+        string report = stringBuilder.ToString();
         FormTextEditor formTextEditor = new FormTextEditor(this.mainForm, true, Localizer2.GetLocalizedString("5226")) { showActionButton = false };
-        formTextEditor.SetEditorText(str3);
+        formTextEditor.SetEditorText(report);
         formTextEditor.ShowDialog();
         ((System.ComponentModel.Component)formTextEditor).Dispose();
         return true;
@@ -1007,11 +1007,11 @@ public partial class GigaChart : UserControl
                 openFileDialog.InitialDirectory = this.mainForm.method_5().method_5(26);
             if (openFileDialog.ShowDialog() == DialogResult.Cancel)
                 return;
-            string str = openFileDialog.FileName;
-            this.mainForm.method_5().method_6(26, Path.GetDirectoryName(str));
+            string fileName = openFileDialog.FileName;
+            this.mainForm.method_5().method_6(26, Path.GetDirectoryName(fileName));
             // Pending work is saved before the file is loaded and the graph selection changes.
             this.mainForm.SaveAll();
-            this.SelectEventsByName(str, true);
+            this.SelectEventsByName(fileName, true);
         }
         catch (Exception ex)
         {

@@ -221,7 +221,7 @@ public partial class GigaChart
 			// shown. Otherwise each file that the links touch has its selection cleared.
 			if (ModifierKeys != Keys.Control)
 			{
-				List<FileType> list = new List<FileType>();
+				List<FileType> files = new List<FileType>();
 				for (int i = 0; i < layerLinks.Count; i++)
 				{
 					for (int j = 0; j < layerLinks[i].Links.Count; j++)
@@ -230,18 +230,18 @@ public partial class GigaChart
 						int k;
 						// This is a linear search over the files collected so far. It makes sure
 						// each file is cleared only once, even when several links share it.
-						for (k = 0; k < list.Count && fileType != list[k]; k++)
+						for (k = 0; k < files.Count && fileType != files[k]; k++)
 						{
 						}
-						if (k >= list.Count)
+						if (k >= files.Count)
 						{
-							list.Add(fileType);
+							files.Add(fileType);
 						}
 					}
 				}
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < files.Count; i++)
 				{
-					ClearSelectionForFile(list[i]);
+					ClearSelectionForFile(files[i]);
 				}
 			}
 			mainForm.SelectProjectFileInGraph();
@@ -362,28 +362,28 @@ public partial class GigaChart
 
 	private void AddExistingSeries(GraphFavorite favorite, TimeSeriesType firstSeries)
 	{
-		List<TimeSeriesType> list = new List<TimeSeriesType>();
+		List<TimeSeriesType> series = new List<TimeSeriesType>();
 		if (firstSeries == null)
 		{
 			// Without a first series, the current list is used as is. Otherwise firstSeries is
 			// placed at the front and the rest keep their order.
-			list = timeSeriesTypes;
+			series = timeSeriesTypes;
 		}
 		else
 		{
-			list.Add(firstSeries);
+			series.Add(firstSeries);
 			for (int i = 0; i < timeSeriesTypes.Count; i++)
 			{
 				TimeSeriesType timeSeriesType = timeSeriesTypes[i];
 				if (timeSeriesType != firstSeries)
 				{
-					list.Add(timeSeriesType);
+					series.Add(timeSeriesType);
 				}
 			}
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < series.Count; i++)
 		{
-			TimeSeriesType timeSeriesType = list[i];
+			TimeSeriesType timeSeriesType = series[i];
 			FileType tSFile = timeSeriesType.Fn.TSFile;
 			// Series whose file path is empty or no longer exists on disk are left out of the
 			// saved sources.

@@ -57,32 +57,32 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		}
 		// Maps each project path that no open file matches to the index of its first source. The
 		// case-insensitive keys make repeated or differently cased paths open only once.
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, int> missingProjects = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		for (int k = 0; k < state.Series.Sources.Count; k++)
 		{
 			ScatterSource missingSource = state.Series.Sources[k];
 			if (!string.IsNullOrEmpty(missingSource.Project))
 			{
-				int num;
+				int fileIndex;
 				// Linear search; num equals Files.Count when no file path matches the source
 				// project.
-				for (num = 0; num < GetProjectModel().Files.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(missingSource.Project, GetProjectModel().Files[num].FilePath); num++)
+				for (fileIndex = 0; fileIndex < GetProjectModel().Files.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(missingSource.Project, GetProjectModel().Files[fileIndex].FilePath); fileIndex++)
 				{
 				}
-				if (num >= GetProjectModel().Files.Count && !dictionary.ContainsKey(missingSource.Project))
+				if (fileIndex >= GetProjectModel().Files.Count && !missingProjects.ContainsKey(missingSource.Project))
 				{
-					dictionary.Add(missingSource.Project, k);
+					missingProjects.Add(missingSource.Project, k);
 				}
 			}
 		}
-		if (dictionary.Count > 0)
+		if (missingProjects.Count > 0)
 		{
-			string text = Localizer2.GetLocalizedString("5251");
+			string openPrompt = Localizer2.GetLocalizedString("5251");
 			// The open-files prompt appears only in interactive use; with a caller log, missing
 			// files stay closed and their sources fail below.
-			if (log == null && FormMessage.ShowTextWithKindAndIcon(text, MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
+			if (log == null && FormMessage.ShowTextWithKindAndIcon(openPrompt, MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
 			{
-				foreach (string key in dictionary.Keys)
+				foreach (string key in missingProjects.Keys)
 				{
 					OpenFile(key, true);
 				}
@@ -224,16 +224,16 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		}
 		RefreshSelectedLocations();
 		RefreshAfterSelection();
-		string text2 = state.Log.ToString();
+		string failures = state.Log.ToString();
 		// Failures are reported whenever the search log holds any entry.
-		if (string.IsNullOrEmpty(text2))
+		if (string.IsNullOrEmpty(failures))
 		{
 			return;
 		}
 		DlgResult dlgResult;
 		if (log != null)
 		{
-			log.AppendLine(text2);
+			log.AppendLine(failures);
 			// In batch use a partial match counts as a failure, and the favourite is never deleted
 			// without asking.
 			anySelected = false;
@@ -241,9 +241,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		}
 		else
 		{
-			mainForm.WriteLogMessage(text2, AppConstants.ApplicationTitle);
-			string text3 = Localizer2.GetLocalizedString("5256");
-			dlgResult = FormMessage.ShowTextWithKindAndIcon(text3, MessageButtons.YesNo, MessageBoxIcon.Question);
+			mainForm.WriteLogMessage(failures, AppConstants.ApplicationTitle);
+			string deletePrompt = Localizer2.GetLocalizedString("5256");
+			dlgResult = FormMessage.ShowTextWithKindAndIcon(deletePrompt, MessageButtons.YesNo, MessageBoxIcon.Question);
 		}
 		// Answering Yes to the prompt deletes the saved favourite and removes it from the profile
 		// list.
@@ -319,7 +319,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		}
 		// Selection events are suppressed while controls change. The previous flag is restored in
 		// finally, even on an early return.
-		bool flag = IsSelectionSuppressed;
+		bool wasSuppressed = IsSelectionSuppressed;
 		IsSelectionSuppressed = true;
 		try
 		{
@@ -424,15 +424,15 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			// deletion.
 			if (gcontrol7_0.SelectedIndex() < 0 || gcontrol7_0.Text != favorite.Name)
 			{
-				string text = Localizer2.GetLocalizedString("5256");
-				if (log == null && FormMessage.ShowTextWithKindAndIcon(text, MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
+				string deletePrompt = Localizer2.GetLocalizedString("5256");
+				if (log == null && FormMessage.ShowTextWithKindAndIcon(deletePrompt, MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
 				{
-					string text2 = favorite.Name;
-					if (mainForm.GetGraphFavorites().ContainsKey(text2))
+					string favoriteName = favorite.Name;
+					if (mainForm.GetGraphFavorites().ContainsKey(favoriteName))
 					{
-						mainForm.GetGraphFavorites().Remove(text2);
+						mainForm.GetGraphFavorites().Remove(favoriteName);
 						gcontrol7_0.SelectedIndex(-1);
-						gcontrol7_0.items.RemoveText(text2);
+						gcontrol7_0.items.RemoveText(favoriteName);
 						mainForm.RefreshStatusSafe(false);
 					}
 				}
@@ -452,7 +452,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		}
 		finally
 		{
-			IsSelectionSuppressed = flag;
+			IsSelectionSuppressed = wasSuppressed;
 		}
 		return false;
 	}
@@ -506,12 +506,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				// restores them.
 				if (IsTreeReset)
 				{
-					List<SeriesStyle> list = mainForm.Graph.EventsManager.GetGroupList();
-					for (int i = 0; i < list.Count; i++)
+					List<SeriesStyle> groups = mainForm.Graph.EventsManager.GetGroupList();
+					for (int i = 0; i < groups.Count; i++)
 					{
-						if (list[i].IsHidden)
+						if (groups[i].IsHidden)
 						{
-							favorite.GroupNames.Add(list[i].Name);
+							favorite.GroupNames.Add(groups[i].Name);
 						}
 					}
 				}
@@ -545,31 +545,31 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	/// </summary>
 	internal int ImportFileSeries(FileType fileType, bool silent)
 	{
-		bool flag = !silent;
+		bool showReport = !silent;
 		System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-		List<TTimeseries> list = fileType?.BuildTimeseriesList(stringBuilder);
-		if (list == null || list.Count == 0)
+		List<TTimeseries> timeseries = fileType?.BuildTimeseriesList(stringBuilder);
+		if (timeseries == null || timeseries.Count == 0)
 		{
 			return 0;
 		}
-		int result = mainForm.GetProject().ImportTimeseries(list, silent, out var importPath);
-		string text = stringBuilder.ToString();
-		if (flag)
+		int result = mainForm.GetProject().ImportTimeseries(timeseries, silent, out var importPath);
+		string log = stringBuilder.ToString();
+		if (showReport)
 		{
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(log))
 			{
-				mainForm.WriteLogMessage(text, AppConstants.ApplicationTitle);
+				mainForm.WriteLogMessage(log, AppConstants.ApplicationTitle);
 			}
 		}
-		else if (!string.IsNullOrEmpty(text))
+		else if (!string.IsNullOrEmpty(log))
 		{
-			mainForm.GetRunManager().AppendLog(text);
+			mainForm.GetRunManager().AppendLog(log);
 		}
 		mainForm.RefreshStatusSafe(true);
 		mainForm.ProjectCtrl.RefreshItems();
 		// Import history is recorded only for interactive imports that brought in at least one
 		// series.
-		if (result > 0 && flag)
+		if (result > 0 && showReport)
 		{
 			mainForm.ImportHistory.Record(importPath);
 		}
@@ -703,7 +703,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			return;
 		}
-		List<GraphFavorite> list = new List<GraphFavorite>();
+		List<GraphFavorite> candidates = new List<GraphFavorite>();
 		GraphFavorite favorite = CreateGraphSnapshot("test", false);
 		if (favorite == null)
 		{
@@ -711,18 +711,18 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			gcontrol7_0.SelectedIndex(-1);
 			return;
 		}
-		if (!CollectComparableScatters(list, favorite))
+		if (!CollectComparableScatters(candidates, favorite))
 		{
 			return;
 		}
-		SelectMatchingItem(list, favorite);
+		SelectMatchingItem(candidates, favorite);
 	}
 
 	private void SelectMatchingItem(List<GraphFavorite> candidates, GraphFavorite favorite)
 	{
 		foreach (GraphFavorite item in candidates)
 		{
-			bool flag = true;
+			bool containsAll = true;
 			// A candidate must also contain every current source; source counts are already equal.
 			if (favorite.IsSameAs(item))
 			{
@@ -734,17 +734,17 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 					}
 					if (j >= item.Sources.Count)
 					{
-						flag = false;
+						containsAll = false;
 						break;
 					}
 				}
 				// Comparison favourites must also agree on the equation flag and the same set of
 				// group names, in any order.
-				if (flag && item.IsComparison)
+				if (containsAll && item.IsComparison)
 				{
 					if (item.ShowEquation != favorite.ShowEquation || favorite.GroupNames.Count != item.GroupNames.Count)
 					{
-						flag = false;
+						containsAll = false;
 					}
 					else
 					{
@@ -752,13 +752,13 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 						{
 							if (!favorite.GroupNames.Contains(item.GroupNames[k]))
 							{
-								flag = false;
+								containsAll = false;
 								break;
 							}
 						}
 					}
 				}
-				if (!flag)
+				if (!containsAll)
 				{
 					continue;
 				}

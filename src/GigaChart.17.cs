@@ -25,8 +25,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	public bool TrySelectTimeSeriesNode(TreeView treeView, TimeSeriesType series, bool selectLocation, out TreeNode selectedNode)
 	{
 		selectedNode = treeView.SelectedNode;
-		bool flag = false;
-		bool flag2 = false;
+		bool functionFound = false;
+		bool selected = false;
 		if (series == null)
 		{
 			return false;
@@ -45,23 +45,23 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			// The location ID is whatever precedes the file name inside the series ID. A result of
 			// 0 means nothing precedes it and -1 means it is absent, so both are treated as not
 			// found.
-			int num = series.ID.IndexOf(Path.GetFileNameWithoutExtension(series.Fn.TSFile.FilePath));
-			if (num <= 0)
+			int locationEnd = series.ID.IndexOf(Path.GetFileNameWithoutExtension(series.Fn.TSFile.FilePath));
+			if (locationEnd <= 0)
 			{
 				// If the file name is not in the ID, the scenario's display name is tried as the
 				// separator instead.
 				mainForm.CurrentProject.FindScenario(Path.ChangeExtension(series.Fn.TSFile.FilePath, ".inp"), out ProjectScenario scenario);
 				if (scenario != null)
 				{
-					num = series.ID.IndexOf(scenario.GetName());
+					locationEnd = series.ID.IndexOf(scenario.GetName());
 				}
-				if (num <= 0)
+				if (locationEnd <= 0)
 				{
 					return false;
 				}
 			}
 			// For example, an ID of "J1 Run2" with file name "Run2" gives a location of "J1".
-			string locationId = series.ID.Substring(0, num).Trim();
+			string locationId = series.ID.Substring(0, locationEnd).Trim();
 			foreach (TreeNode node in treeNode.Nodes)
 			{
 				if (!series.Fn.CategoryIs(node.Text))
@@ -72,7 +72,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				{
 					if (node2.Text == name)
 					{
-						flag = true;
+						functionFound = true;
 						node.Expand();
 						node2.Expand();
 						if (selectLocation)
@@ -82,33 +82,33 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 								if (node3.Text == locationId)
 								{
 									selectedNode = node3;
-									flag2 = true;
+									selected = true;
 									break;
 								}
 							}
 							// When a location is wanted but not among the children, the search
-							// stops here with flag2 still false. The parent is expanded but not
+							// stops here with selected still false. The parent is expanded but not
 							// selected.
 							break;
 						}
 						selectedNode = node2;
-						flag2 = true;
+						selected = true;
 						break;
 					}
 				}
-				if (flag)
+				if (functionFound)
 				{
 					break;
 				}
 			}
-			return flag2;
+			return selected;
 		}
 		if (treeNode == null)
 		{
 			return false;
 		}
 		treeNode.Expand();
-		flag = false;
+		functionFound = false;
 		foreach (TreeNode node4 in treeNode.Nodes)
 		{
 			foreach (TreeNode node5 in node4.Nodes)
@@ -117,7 +117,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				// function, and the location node's Tag holds the series.
 				if (node5.Tag == series.Fn)
 				{
-					flag = true;
+					functionFound = true;
 					node4.Expand();
 					// Children are filled lazily. Without this expansion the location loop below
 					// would find nothing on a node that has never been opened.
@@ -129,7 +129,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 					if (!selectLocation)
 					{
 						selectedNode = node5;
-						flag2 = true;
+						selected = true;
 						break;
 					}
 					foreach (TreeNode node6 in node5.Nodes)
@@ -137,19 +137,19 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 						if (node6.Tag == series)
 						{
 							selectedNode = node6;
-							flag2 = true;
+							selected = true;
 							break;
 						}
 					}
 					break;
 				}
 			}
-			if (flag)
+			if (functionFound)
 			{
 				break;
 			}
 		}
-		return flag2;
+		return selected;
 	}
 
 	private void RefreshEventsGrid(object sender, EventArgs e)
@@ -231,7 +231,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		// The old position is kept by index, not by name. If groups are added or removed, the same
 		// index may point to a different group, and an index past the new end falls back to 0. An
 		// empty dictionary still leaves the two fixed entries.
-		int num = Math.Max(0, comboBox.SelectedIndex);
+		int selectedIndex = Math.Max(0, comboBox.SelectedIndex);
 		comboBox.Items.Clear();
 		comboBox.Items.Add(EventsManager.AllGroupsLabel());
 		comboBox.Items.Add(EventsManager.GroupedByLabel());
@@ -239,11 +239,11 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			comboBox.Items.Add(key);
 		}
-		if (num >= comboBox.Items.Count)
+		if (selectedIndex >= comboBox.Items.Count)
 		{
-			num = 0;
+			selectedIndex = 0;
 		}
-		comboBox.SelectedIndex = num;
+		comboBox.SelectedIndex = selectedIndex;
 	}
 
 	internal void SelectEventIndex(int index)
@@ -272,7 +272,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	{
 		try
 		{
-			bool flag = false;
+			bool removedAny = false;
 			if (dgvEvents.SelectedRows.Count == 0)
 			{
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("4740"), MessageBoxIcon.Hand);
@@ -288,17 +288,17 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			{
 				if (dgvEvents.Rows[i].Selected)
 				{
-					string text = dgvEvents.Rows[i].Cells[0].Value.ToString();
-					if (EventsManager.ContainsEvent(text))
+					string eventLabel = dgvEvents.Rows[i].Cells[0].Value.ToString();
+					if (EventsManager.ContainsEvent(eventLabel))
 					{
-						EventsManager.RemoveEvent(text);
-						flag = true;
+						EventsManager.RemoveEvent(eventLabel);
+						removedAny = true;
 					}
 				}
 			}
 			// Renumbering, replotting and marking the project changed happen only if at least one
 			// event was actually removed.
-			if (flag)
+			if (removedAny)
 			{
 				EventsManager.RenumberEvents(null, true, false);
 				RefreshScatterPlot(true);
@@ -315,8 +315,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	{
 		try
 		{
-			List<DisaggregationEngine.StormEvent> list = EventsManager.GetSelectedEventsFromGrid(dgvEvents);
-			if (list.Count == 0)
+			List<DisaggregationEngine.StormEvent> selectedEvents = EventsManager.GetSelectedEventsFromGrid(dgvEvents);
+			if (selectedEvents.Count == 0)
 			{
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("4740"), MessageBoxIcon.Hand);
 				return;
@@ -324,16 +324,16 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			string eventName = null;
 			// The name is captured before the dialog opens because the dialog may rename the
 			// event. It is used only for a single-event edit.
-			if (list.Count == 1)
+			if (selectedEvents.Count == 1)
 			{
-				eventName = list[0].Label;
+				eventName = selectedEvents[0].Label;
 			}
-			FormEditEvent formEditEvent = new FormEditEvent(mainForm, list);
+			FormEditEvent formEditEvent = new FormEditEvent(mainForm, selectedEvents);
 			DialogResult dialogResult = formEditEvent.ShowDialog();
 			formEditEvent.Dispose();
 			if (dialogResult == DialogResult.OK)
 			{
-				if (list.Count == 1)
+				if (selectedEvents.Count == 1)
 				{
 					EventsManager.RenumberEvents(eventName, false, false);
 				}
@@ -382,7 +382,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		FormMain formMain = AppContext.MainForm;
 		// Plotting positions are written before the favorites, into the same file.
 		formMain.Graph.EventsManager.SavePlottingPosition(iniFile);
-		List<GraphFavorite> list = new List<GraphFavorite>();
+		List<GraphFavorite> localGraphs = new List<GraphFavorite>();
 		if (formMain.GetSavedGraphs().Count > 0)
 		{
 			foreach (KeyValuePair<string, GraphFavorite> item in formMain.GetSavedGraphs())
@@ -392,11 +392,11 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				// this file.
 				if (value != null && !value.IsShared)
 				{
-					list.Add(value);
+					localGraphs.Add(value);
 				}
 			}
 		}
-		WriteGraphs(iniFile, list);
+		WriteGraphs(iniFile, localGraphs);
 	}
 
 	internal static void WriteGraphs(IniFile iniFile, List<GraphFavorite> favorites)
@@ -443,98 +443,98 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			};
 			for (int i = 0; i < lines.Count; i++)
 			{
-				string text = lines[i];
-				int num = text.IndexOf(separator[0]);
+				string line = lines[i];
+				int equalsIndex = line.IndexOf(separator[0]);
 				// A line with no '=' after at least one character of key is ignored.
-				if (num < 1)
+				if (equalsIndex < 1)
 				{
 					continue;
 				}
-				text = text.Substring(num + 1);
-				num = text.IndexOf(separator[0]);
-				int num2 = text.IndexOf(separator2[0]);
-				string[] array;
-				if (num > 0)
+				line = line.Substring(equalsIndex + 1);
+				equalsIndex = line.IndexOf(separator[0]);
+				int tabIndex = line.IndexOf(separator2[0]);
+				string[] fields;
+				if (equalsIndex > 0)
 				{
-					if (num2 > 0 && num2 < num)
+					if (tabIndex > 0 && tabIndex < equalsIndex)
 					{
-						array = new string[1]
+						fields = new string[1]
 						{
-							text
+							line
 						};
 					}
 					else
 					{
-						array = new string[2]
+						fields = new string[2]
 						{
-							text.Substring(0, num),
-							text.Substring(num + 1)
+							line.Substring(0, equalsIndex),
+							line.Substring(equalsIndex + 1)
 						};
 					}
 				}
 				else
 				{
-					array = new string[1]
+					fields = new string[1]
 					{
-						text
+						line
 					};
 				}
-				if (array.Length == 1)
+				if (fields.Length == 1)
 				{
-					text = array[0];
-					array = text.Split(separator2);
-					GraphFavorite favorite = GetOrAddSeries(array[0], ref state);
-					favorite.ApplyRow(array);
+					line = fields[0];
+					fields = line.Split(separator2);
+					GraphFavorite favorite = GetOrAddSeries(fields[0], ref state);
+					favorite.ApplyRow(fields);
 				}
 				else
 				{
-					if (array.Length != 2)
+					if (fields.Length != 2)
 					{
 						continue;
 					}
-					GraphFavorite favorite = GetOrAddSeries(array[0], ref state);
-					text = array[1];
-					array = text.Split(separator2);
-					if (array.Length == 1)
+					GraphFavorite favorite = GetOrAddSeries(fields[0], ref state);
+					line = fields[1];
+					fields = line.Split(separator2);
+					if (fields.Length == 1)
 					{
-						favorite.SeriesXName = array[0];
+						favorite.SeriesXName = fields[0];
 						continue;
 					}
-					if (array.Length == 2)
+					if (fields.Length == 2)
 					{
-						favorite.SeriesXName = array[0];
-						favorite.SeriesYName = array[1];
+						favorite.SeriesXName = fields[0];
+						favorite.SeriesYName = fields[1];
 						continue;
 					}
 					// A five-field row starting with the "<ba>" marker is a separate record type,
 					// checked before the generic range layout.
-					if (array.Length == 5 && array[0] == "<ba>")
+					if (fields.Length == 5 && fields[0] == "<ba>")
 					{
-						favorite.ReadFields(array);
+						favorite.ReadFields(fields);
 						continue;
 					}
-					if (array.Length < 3)
+					if (fields.Length < 3)
 					{
 						continue;
 					}
 					// Layout is min, max, auto-scale mode, then optionally show-equation and graph
 					// tool. Unparsable numbers become 0.
-					favorite.RangeMin = AppHelpers.ParseDoubleOrZero(array[0]);
-					favorite.RangeMax = AppHelpers.ParseDoubleOrZero(array[1]);
+					favorite.RangeMin = AppHelpers.ParseDoubleOrZero(fields[0]);
+					favorite.RangeMax = AppHelpers.ParseDoubleOrZero(fields[1]);
 					// An unknown auto-scale name throws here. That reaches the outer catch, ends
 					// the whole load and shows an error, so later sections are not read.
-					favorite.AutoScaleMode = (FormGraphProperties.OnOffType)Enum.Parse(typeof(FormGraphProperties.OnOffType), array[2]);
-					if (array.Length >= 4)
+					favorite.AutoScaleMode = (FormGraphProperties.OnOffType)Enum.Parse(typeof(FormGraphProperties.OnOffType), fields[2]);
+					if (fields.Length >= 4)
 					{
-						favorite.ShowEquation = AppHelpers.ToBoolOrFalse(array[3]);
+						favorite.ShowEquation = AppHelpers.ToBoolOrFalse(fields[3]);
 					}
-					if (array.Length >= 5)
+					if (fields.Length >= 5)
 					{
 						// An unknown graph tool is ignored and the favorite keeps its other
 						// settings.
 						try
 						{
-							favorite.GraphTool = (PCSWMM.Enums.GraphToolsTypes)Enum.Parse(typeof(PCSWMM.Enums.GraphToolsTypes), array[4]);
+							favorite.GraphTool = (PCSWMM.Enums.GraphToolsTypes)Enum.Parse(typeof(PCSWMM.Enums.GraphToolsTypes), fields[4]);
 							if (favorite.GraphTool == PCSWMM.Enums.GraphToolsTypes.Duration)
 							{
 								// Duration plots are loaded at a different processing stage from
@@ -591,51 +591,51 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			// A two-part line is "key=name\tproject/dataset/variable/units" and adds one source. A
 			// three-part line is "key=name=settings".
-			string[] array = lines[i].Split(separator);
-			if (array.Length == 2)
+			string[] parts = lines[i].Split(separator);
+			if (parts.Length == 2)
 			{
-				string text = array[1];
-				array = text.Split(separator2);
-				if (array.Length != 2)
+				string remainder = parts[1];
+				parts = remainder.Split(separator2);
+				if (parts.Length != 2)
 				{
 					continue;
 				}
-				string text2 = array[0];
+				string favoriteName = parts[0];
 				GraphFavorite favorite;
-				if (favorites.ContainsKey(text2))
+				if (favorites.ContainsKey(favoriteName))
 				{
-					favorites.TryGetValue(text2, out favorite);
+					favorites.TryGetValue(favoriteName, out favorite);
 				}
 				else
 				{
-					favorite = new GraphFavorite(text2);
+					favorite = new GraphFavorite(favoriteName);
 					favorite.IsShared = isShared;
 					favorite.Stage = ProcessStage.Value1;
-					favorites.Add(text2, favorite);
+					favorites.Add(favoriteName, favorite);
 				}
 				// Exactly four slash parts are required, so a dataset or project name that
 				// contains '/' drops the source.
-				array = array[1].Split(separator3);
-				if (array.Length != 4)
+				parts = parts[1].Split(separator3);
+				if (parts.Length != 4)
 				{
 					continue;
 				}
 				ScatterSource item = new ScatterSource
 				{
-					Project = array[0],
-					Dataset = array[1],
-					Variable = array[2],
-					Units = array[3]
+					Project = parts[0],
+					Dataset = parts[1],
+					Variable = parts[2],
+					Units = parts[3]
 				};
 				favorite.Sources.Add(item);
 			}
 			else
 			{
-				if (array.Length != 3)
+				if (parts.Length != 3)
 				{
 					continue;
 				}
-				string text2 = array[1];
+				string text2 = parts[1];
 				GraphFavorite favorite2;
 				if (favorites.ContainsKey(text2))
 				{
@@ -648,7 +648,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 					favorite2.Stage = ProcessStage.Value1;
 					favorites.Add(text2, favorite2);
 				}
-				text2 = array[2];
+				text2 = parts[2];
 				// A "1," prefix marks a delta-mode settings line, which is parsed without its
 				// prefix.
 				if (text2.StartsWith("1,"))
@@ -657,23 +657,23 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 					favorite2.ParseDeltaMode(text2);
 					continue;
 				}
-				array = text2.Split(separator2);
-				if (array.Length == 1)
+				parts = text2.Split(separator2);
+				if (parts.Length == 1)
 				{
-					favorite2.SeriesXName = array[0];
+					favorite2.SeriesXName = parts[0];
 				}
-				else if (array.Length == 2)
+				else if (parts.Length == 2)
 				{
-					favorite2.SeriesXName = array[0];
-					favorite2.SeriesYName = array[1];
+					favorite2.SeriesXName = parts[0];
+					favorite2.SeriesYName = parts[1];
 				}
-				else if (array.Length == 4)
+				else if (parts.Length == 4)
 				{
-					favorite2.ParseScatterLine(array);
+					favorite2.ParseScatterLine(parts);
 				}
-				else if (array.Length == 5 && array[0] == "<ba>")
+				else if (parts.Length == 5 && parts[0] == "<ba>")
 				{
-					favorite2.ReadFields(array);
+					favorite2.ReadFields(parts);
 				}
 			}
 		}
@@ -695,37 +695,37 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		};
 		for (int i = 0; i < lines.Count; i++)
 		{
-			string[] array = lines[i].Split(separator);
-			if (array.Length == 2)
+			string[] parts = lines[i].Split(separator);
+			if (parts.Length == 2)
 			{
-				string text = array[0];
+				string favoriteName = parts[0];
 				// The first entry for a name wins. A later line with the same name is ignored,
 				// including one loaded earlier from another section.
-				if (favorites.ContainsKey(text))
+				if (favorites.ContainsKey(favoriteName))
 				{
 					continue;
 				}
-				string[] array2 = array[1].Split(separator3);
+				string[] sourceFields = parts[1].Split(separator3);
 				// Fields are dataset, variable, units, plot type, show-equation and an optional
 				// sixth project name.
-				if (array2.Length < 5)
+				if (sourceFields.Length < 5)
 				{
 					continue;
 				}
-				GraphFavorite newFavorite = new GraphFavorite(text);
+				GraphFavorite newFavorite = new GraphFavorite(favoriteName);
 				newFavorite.IsShared = isShared;
 				newFavorite.Stage = ProcessStage.Value1;
 				ScatterSource item = new ScatterSource
 				{
-					Dataset = array2[0],
-					Variable = array2[1],
-					Units = array2[2]
+					Dataset = sourceFields[0],
+					Variable = sourceFields[1],
+					Units = sourceFields[2]
 				};
 				FormSensitivity.PlotType plotType;
 				try
 				{
 					// An unknown plot type falls back to Max instead of aborting the load.
-					plotType = (FormSensitivity.PlotType)Enum.Parse(typeof(FormSensitivity.PlotType), array2[3]);
+					plotType = (FormSensitivity.PlotType)Enum.Parse(typeof(FormSensitivity.PlotType), sourceFields[3]);
 				}
 				catch
 				{
@@ -749,43 +749,43 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 					newFavorite.ScatterKind = PCSWMM.Enums.ScatterType.EventMax;
 					break;
 				}
-				newFavorite.ShowEquation = AppHelpers.ToBoolOrFalse(array2[4]);
-				if (array2.Length == 6)
+				newFavorite.ShowEquation = AppHelpers.ToBoolOrFalse(sourceFields[4]);
+				if (sourceFields.Length == 6)
 				{
-					item.Project = array2[5];
+					item.Project = sourceFields[5];
 				}
 				newFavorite.Sources.Add(item);
-				favorites.Add(text, newFavorite);
+				favorites.Add(favoriteName, newFavorite);
 				continue;
 			}
-			if (array.Length != 3)
+			if (parts.Length != 3)
 			{
 				continue;
 			}
-			string name = array[1];
+			string name = parts[1];
 			// "Group:" lines add group names to a favorite that already exists. They are dropped
 			// if the favorite has not been defined yet, so line order matters.
-			if (array[2].StartsWith("Group:"))
+			if (parts[2].StartsWith("Group:"))
 			{
 				if (!favorites.ContainsKey(name))
 				{
 					continue;
 				}
 				favorites.TryGetValue(name, out GraphFavorite groupFavorite);
-				array[2] = array[2].Substring("Group:".Length);
-				string[] array3 = array[2].Split(separator2);
-				for (int j = 0; j < array3.Length; j++)
+				parts[2] = parts[2].Substring("Group:".Length);
+				string[] groupNames = parts[2].Split(separator2);
+				for (int j = 0; j < groupNames.Length; j++)
 				{
-					groupFavorite.GroupNames.Add(array3[j]);
+					groupFavorite.GroupNames.Add(groupNames[j]);
 				}
 				continue;
 			}
-			string[] array4 = array[2].Split(separator2);
+			string[] fields = parts[2].Split(separator2);
 			// Two or three tab fields define a new favorite: plot type, show-equation and an
 			// optional trendline. Four fields add a source to an existing favorite.
-			if (array4.Length != 2 && array4.Length != 3)
+			if (fields.Length != 2 && fields.Length != 3)
 			{
-				if (array4.Length == 4)
+				if (fields.Length == 4)
 				{
 					if (!favorites.ContainsKey(name))
 					{
@@ -794,17 +794,17 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 					favorites.TryGetValue(name, out GraphFavorite sourceFavorite);
 					ScatterSource item2 = new ScatterSource
 					{
-						Project = array4[0],
-						Dataset = array4[1],
-						Variable = array4[2],
-						Units = array4[3]
+						Project = fields[0],
+						Dataset = fields[1],
+						Variable = fields[2],
+						Units = fields[3]
 					};
 					sourceFavorite.Sources.Add(item2);
 				}
-				else if (array4.Length == 5 && array4[0] == "<ba>" && favorites.ContainsKey(name))
+				else if (fields.Length == 5 && fields[0] == "<ba>" && favorites.ContainsKey(name))
 				{
 					favorites.TryGetValue(name, out GraphFavorite baseFavorite);
-					baseFavorite.ReadFields(array4);
+					baseFavorite.ReadFields(fields);
 				}
 			}
 			else if (!favorites.ContainsKey(name))
@@ -815,7 +815,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				FormSensitivity.PlotType plotType;
 				try
 				{
-					plotType = (FormSensitivity.PlotType)Enum.Parse(typeof(FormSensitivity.PlotType), array4[0]);
+					plotType = (FormSensitivity.PlotType)Enum.Parse(typeof(FormSensitivity.PlotType), fields[0]);
 				}
 				catch
 				{
@@ -839,12 +839,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 					favorite.ScatterKind = PCSWMM.Enums.ScatterType.EventMax;
 					break;
 				}
-				favorite.ShowEquation = AppHelpers.ToBoolOrFalse(array4[1]);
-				if (array4.Length == 3)
+				favorite.ShowEquation = AppHelpers.ToBoolOrFalse(fields[1]);
+				if (fields.Length == 3)
 				{
 					try
 					{
-						favorite.Trendline = (PCSWMM.Enums.TrendlineType)Enum.Parse(typeof(PCSWMM.Enums.TrendlineType), array4[2]);
+						favorite.Trendline = (PCSWMM.Enums.TrendlineType)Enum.Parse(typeof(PCSWMM.Enums.TrendlineType), fields[2]);
 					}
 					catch
 					{
@@ -884,63 +884,63 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		FormMain formMain = AppContext.MainForm;
 		// Sources from this older format carry no project, so they are attributed to the current
 		// project. This may be null when no project is open.
-		string text = ((formMain.CurrentProject != null) ? formMain.CurrentProject.ProjectName : null);
+		string currentProjectName = ((formMain.CurrentProject != null) ? formMain.CurrentProject.ProjectName : null);
 		for (int i = 0; i < lines.Count; i++)
 		{
-			string[] array = lines[i].Split(separator);
-			if (array.Length == 2)
+			string[] parts = lines[i].Split(separator);
+			if (parts.Length == 2)
 			{
-				string text2 = array[0];
-				if (favorites.ContainsKey(text2))
+				string favoriteName = parts[0];
+				if (favorites.ContainsKey(favoriteName))
 				{
 					continue;
 				}
-				GraphFavorite favorite = new GraphFavorite(text2);
+				GraphFavorite favorite = new GraphFavorite(favoriteName);
 				favorite.Stage = ProcessStage.Value1;
 				favorite.Trendline = PCSWMM.Enums.TrendlineType.None;
 				favorite.ScatterKind = PCSWMM.Enums.ScatterType.Scatter;
 				favorite.IsShared = isShared;
-				array = array[1].Split(separator3);
+				parts = parts[1].Split(separator3);
 				// Exactly six slash parts are needed, giving the X and then the Y
 				// dataset/variable/units. Otherwise the favorite is discarded without being added.
-				if (array.Length != 6)
+				if (parts.Length != 6)
 				{
 					continue;
 				}
 				ScatterSource item = new ScatterSource
 				{
-					Project = text,
-					Dataset = array[0],
-					Variable = array[1],
-					Units = array[2]
+					Project = currentProjectName,
+					Dataset = parts[0],
+					Variable = parts[1],
+					Units = parts[2]
 				};
 				favorite.Sources.Add(item);
 				item = new ScatterSource
 				{
-					Project = text,
-					Dataset = array[3],
-					Variable = array[4],
-					Units = array[5]
+					Project = currentProjectName,
+					Dataset = parts[3],
+					Variable = parts[4],
+					Units = parts[5]
 				};
 				favorite.Sources.Add(item);
-				favorites.Add(text2, favorite);
+				favorites.Add(favoriteName, favorite);
 			}
 			else
 			{
-				if (array.Length != 3)
+				if (parts.Length != 3)
 				{
 					continue;
 				}
-				string text2 = array[1];
+				string text2 = parts[1];
 				// An existing name only accepts a "<ba>" settings row here. Other lines for it are
 				// ignored.
 				if (favorites.ContainsKey(text2))
 				{
-					array = array[2].Split(separator2);
-					if (array.Length == 5 && array[0] == "<ba>")
+					parts = parts[2].Split(separator2);
+					if (parts.Length == 5 && parts[0] == "<ba>")
 					{
 						favorites.TryGetValue(text2, out GraphFavorite existing);
-						existing.ReadFields(array);
+						existing.ReadFields(parts);
 					}
 					continue;
 				}
@@ -949,23 +949,23 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				favorite2.Trendline = PCSWMM.Enums.TrendlineType.None;
 				favorite2.ScatterKind = PCSWMM.Enums.ScatterType.Scatter;
 				favorite2.IsShared = isShared;
-				array = array[2].Split(separator3);
-				if (array.Length == 6)
+				parts = parts[2].Split(separator3);
+				if (parts.Length == 6)
 				{
 					ScatterSource item2 = new ScatterSource
 					{
-						Project = text,
-						Dataset = array[0],
-						Variable = array[1],
-						Units = array[2]
+						Project = currentProjectName,
+						Dataset = parts[0],
+						Variable = parts[1],
+						Units = parts[2]
 					};
 					favorite2.Sources.Add(item2);
 					item2 = new ScatterSource
 					{
-						Project = text,
-						Dataset = array[3],
-						Variable = array[4],
-						Units = array[5]
+						Project = currentProjectName,
+						Dataset = parts[3],
+						Variable = parts[4],
+						Units = parts[5]
 					};
 					favorite2.Sources.Add(item2);
 					favorites.Add(text2, favorite2);
@@ -1000,8 +1000,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	{
 		try
 		{
-			int num = 0;
-			bool flag = true;
+			int annotationIndex = 0;
+			bool clearCursor = true;
 			// One selected row with a date draws a vertical cursor line. A contiguous block of
 			// rows draws a time-range annotation. Any other case clears the cursor line.
 			DataGridViewSelectedRowCollection selectedRows = grid.SelectedRows;
@@ -1019,14 +1019,14 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 					{
 						DateTime dateTime = (DateTime)value;
 						scaleFactor = dateTime.ToOADate();
-						Graph.PeAnnotation.Line.XAxis[num] = scaleFactor;
-						Graph.PeAnnotation.Line.XAxisColor[num] = grid.DefaultCellStyle.SelectionBackColor;
-						Graph.PeAnnotation.Line.XAxisInFront[num] = (AnnotationInFront)2;
-						Graph.PeAnnotation.Line.XAxisText[num] = string.Empty;
-						Graph.PeAnnotation.Line.XAxisType[num] = (LineAnnotationType)5;
+						Graph.PeAnnotation.Line.XAxis[annotationIndex] = scaleFactor;
+						Graph.PeAnnotation.Line.XAxisColor[annotationIndex] = grid.DefaultCellStyle.SelectionBackColor;
+						Graph.PeAnnotation.Line.XAxisInFront[annotationIndex] = (AnnotationInFront)2;
+						Graph.PeAnnotation.Line.XAxisText[annotationIndex] = string.Empty;
+						Graph.PeAnnotation.Line.XAxisType[annotationIndex] = (LineAnnotationType)5;
 						Graph.PeAnnotation.Show = true;
 						Graph.PeAnnotation.Line.XAxisShow = true;
-						flag = false;
+						clearCursor = false;
 						if (refresh)
 						{
 							Graph.Refresh();
@@ -1035,38 +1035,38 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				}
 				else if (selectedRows.Count > 1 && !ContainsFocus)
 				{
-					int num3;
-					int num2;
+					int firstRow;
+					int lastRow;
 					// Under 500 rows the true minimum and maximum indexes are scanned. Above that,
 					// the first and last selected rows are taken as the ends to avoid the scan.
 					if (selectedRows.Count < 500)
 					{
-						num3 = (num2 = selectedRows[0].Index);
+						firstRow = (lastRow = selectedRows[0].Index);
 						for (int i = 1; i < selectedRows.Count; i++)
 						{
-							if (selectedRows[i].Index < num3)
+							if (selectedRows[i].Index < firstRow)
 							{
-								num3 = selectedRows[i].Index;
+								firstRow = selectedRows[i].Index;
 							}
-							else if (selectedRows[i].Index > num2)
+							else if (selectedRows[i].Index > lastRow)
 							{
-								num2 = selectedRows[i].Index;
+								lastRow = selectedRows[i].Index;
 							}
 						}
 					}
 					else
 					{
-						num3 = selectedRows[0].Index;
-						num2 = selectedRows[selectedRows.Count - 1].Index;
-						if (num2 < num3)
+						firstRow = selectedRows[0].Index;
+						lastRow = selectedRows[selectedRows.Count - 1].Index;
+						if (lastRow < firstRow)
 						{
-							num3 = num2;
-							num2 = selectedRows[0].Index;
+							firstRow = lastRow;
+							lastRow = selectedRows[0].Index;
 						}
 					}
 					// The range is drawn only if the selection is contiguous. For example, rows 4
 					// to 7 need exactly 4 selected rows.
-					if (num3 < num2 && num2 < grid.Rows.Count && num2 - num3 + 1 == selectedRows.Count)
+					if (firstRow < lastRow && lastRow < grid.Rows.Count && lastRow - firstRow + 1 == selectedRows.Count)
 					{
 						if (selectedRange == null)
 						{
@@ -1082,8 +1082,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 						}
 						// The first cell must hold a DateTime. Otherwise the cast throws and the
 						// exception is only written to the console.
-						selectedRange.StartTime = (DateTime)grid.Rows[num3].Cells[0].Value;
-						selectedRange.EndTime = (DateTime)grid.Rows[num2].Cells[0].Value;
+						selectedRange.StartTime = (DateTime)grid.Rows[firstRow].Cells[0].Value;
+						selectedRange.EndTime = (DateTime)grid.Rows[lastRow].Cells[0].Value;
 						AddSeriesAnnotations(selectedRange, GetPrimaryColor());
 						if (refresh)
 						{
@@ -1097,9 +1097,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				}
 				// Reached whenever no single-row cursor was drawn, including after a range was
 				// drawn, so the cursor line is cleared.
-				if (flag)
+				if (clearCursor)
 				{
-					Graph.PeAnnotation.Line.XAxis[num] = -1.0;
+					Graph.PeAnnotation.Line.XAxis[annotationIndex] = -1.0;
 					scaleFactor = 0.0;
 					if (refresh)
 					{

@@ -91,11 +91,11 @@ public partial class GigaChart : UserControl
 		{
 			if (!string.IsNullOrEmpty(Path) && File.Exists(Path))
 			{
-				List<DisaggregationEngine.StormEvent> list = EventsFile.Load(Path, Owner.EventsManager.dictionary_1);
+				List<DisaggregationEngine.StormEvent> events = EventsFile.Load(Path, Owner.EventsManager.dictionary_1);
 				Owner.mainForm.ModelBridge.string_7 = Path;
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < events.Count; i++)
 				{
-					Owner.EventsManager.method_71(list[i]);
+					Owner.EventsManager.method_71(events[i]);
 				}
 			}
 		}
@@ -309,17 +309,17 @@ public partial class GigaChart : UserControl
 	{
 		if (node != null && source != null)
 		{
-			string text = node.Text;
+			string parentName = node.Text;
 			node = FindChildNode(node, source.Dataset);
 			if (node == null)
 			{
-				state.Log.AppendLine(string.Format(Localizer2.GetLocalizedString("5253"), source.Dataset, text, source.Units, source.Variable));
+				state.Log.AppendLine(string.Format(Localizer2.GetLocalizedString("5253"), source.Dataset, parentName, source.Units, source.Variable));
 				return false;
 			}
 			node = FindChildNode(node, source.Variable);
 			if (node == null)
 			{
-				state.Log.AppendLine(string.Format(Localizer2.GetLocalizedString("5254"), source.Variable, text, source.Units));
+				state.Log.AppendLine(string.Format(Localizer2.GetLocalizedString("5254"), source.Variable, parentName, source.Units));
 				return false;
 			}
 			if (node.Nodes.Count == 0)
@@ -329,7 +329,7 @@ public partial class GigaChart : UserControl
 			node = FindChildNode(node, source.Units);
 			if (node == null)
 			{
-				state.Log.AppendLine(string.Format(Localizer2.GetLocalizedString("5255"), source.Units, text, source.Variable));
+				state.Log.AppendLine(string.Format(Localizer2.GetLocalizedString("5255"), source.Units, parentName, source.Variable));
 				return false;
 			}
 			// Only the first Units parent whose Variable starts with the favorite's function name
@@ -426,7 +426,7 @@ internal class FileSaver
 	/// </summary>
 	internal bool SaveFile()
 	{
-		bool flag = chart.IsShowScenariosChecked();
+		bool showScenarios = chart.IsShowScenariosChecked();
 		if (Target == null)
 		{
 			return false;
@@ -440,7 +440,7 @@ internal class FileSaver
 			// The refresh timer is turned off during the write while scenarios are shown. The
 			// finally block turns it back on on every path, including the early return on empty
 			// text.
-			if (flag)
+			if (showScenarios)
 			{
 				chart.SetRefreshTimerEnabled(false);
 			}
@@ -468,7 +468,7 @@ internal class FileSaver
 		finally
 		{
 			AppHelpers.ResetCursor();
-			if (flag)
+			if (showScenarios)
 			{
 				chart.SetRefreshTimerEnabled(true);
 			}

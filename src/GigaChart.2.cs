@@ -89,7 +89,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             // the location.
             control4_0.Dock = DockStyle.None;
             control4_0.Location = new Point(-1, 0);
-            control4_0.SelectingTab += new System.ComponentModel.CancelEventHandler(control4_0_SelectingTab);
+            control4_0.SelectingTab += new System.ComponentModel.CancelEventHandler(functionTabs_SelectingTab);
             PopulateTabPages();
             LoadGraphSettings();
             AppHelpers.ApplyGridStyle(dgvEvents, false, 23, true);
@@ -237,7 +237,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         };
     }
 
-    private void control4_0_SelectingTab(object sender, System.ComponentModel.CancelEventArgs e)
+    private void functionTabs_SelectingTab(object sender, System.ComponentModel.CancelEventArgs e)
     {
         // Errors here are swallowed so a failure can never block switching tabs.
         try
@@ -375,19 +375,19 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             // here.
             if (e.Effect == DragDropEffects.Copy)
             {
-                List<string> list = new List<string>();
+                List<string> paths = new List<string>();
                 foreach (string text in (string[])e.Data.GetData(DataFormats.FileDrop))
                 {
                     // Paths that no longer exist, and directories, are dropped quietly; nothing
                     // opens when none are left.
                     if (File.Exists(text))
                     {
-                        list.Add(text);
+                        paths.Add(text);
                     }
                 }
-                if (list.Count > 0)
+                if (paths.Count > 0)
                 {
-                    OpenFilePaths(list, false);
+                    OpenFilePaths(paths, false);
                 }
             }
         }
@@ -540,12 +540,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     }
                     else if (e.Node.Level == 3)
                     {
-                        string text = e.Label;
+                        string newName = e.Label;
                         TreeNode node = e.Node;
                         TimeSeriesType timeSeriesType = (TimeSeriesType)e.Node.Tag;
                         // Location names must be unique within a function; a duplicate cancels the
                         // rename.
-                        if (timeSeriesType.Fn.HasLocation(text))
+                        if (timeSeriesType.Fn.HasLocation(newName))
                         {
                             e.CancelEdit = true;
                         }
@@ -554,8 +554,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                             // The old style is fetched before the ID changes, because after that
                             // the lookup returns the entry for the new name.
                             LocationStyle oldStyle = FindGraphItem(timeSeriesType.ID);
-                            timeSeriesType.ID = text;
-                            node.Text = text;
+                            timeSeriesType.ID = newName;
+                            node.Text = newName;
                             LocationStyle newStyle = FindGraphItem(timeSeriesType.ID);
                             // When the new name maps to a different entry, the colour, line type
                             // and point type carry over so the series keeps its look.
@@ -565,7 +565,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                                 newStyle.LineType = oldStyle.LineType;
                                 newStyle.PointType = oldStyle.PointType;
                             }
-                            gclass69_0.Properties.Location = text;
+                            gclass69_0.Properties.Location = newName;
                             timeSeriesType.Fn.TSFile.HasChanged = true;
                             UpdateNodeImages();
                             RefreshView(true);

@@ -50,9 +50,9 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 	private void ReportError(Exception exception, int code)
 	{
 		// Codes above 200 add a numbered heading before the exception details.
-		string text = ((code <= 200) ? string.Empty : (string.Format(Localizer2.GetLocalizedString("5123"), code) + "\r\n\r\n"));
-		text += AppHelpers.GetExceptionDetails(exception);
-		ShowErrorMessage(text);
+		string message = ((code <= 200) ? string.Empty : (string.Format(Localizer2.GetLocalizedString("5123"), code) + "\r\n\r\n"));
+		message += AppHelpers.GetExceptionDetails(exception);
+		ShowErrorMessage(message);
 	}
 
 	internal void AddHideShowAnnotations(out int index)
@@ -491,10 +491,10 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 				{
 					EventsManager.UpdateSelectedEvents();
 				}
-				List<DisaggregationEngine.StormEvent> list = EventsManager.GetActiveEvents();
+				List<DisaggregationEngine.StormEvent> activeEvents = EventsManager.GetActiveEvents();
 				// More than 100 events are not drawn. The user is instead offered to switch on the
 				// events filter, and accepting returns before the rest of the redraw.
-				if (list.Count > 100)
+				if (activeEvents.Count > 100)
 				{
 					FormMessage formMessage = new FormMessage(global::EventsManager.NoGroupLabel(), null, MessageButtons.YesNo, MessageBoxIcon.Asterisk);
 					formMessage.SetYesText(Localizer2.GetLocalizedString("5124"));
@@ -510,7 +510,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 				}
 				else
 				{
-					foreach (DisaggregationEngine.StormEvent item in list)
+					foreach (DisaggregationEngine.StormEvent item in activeEvents)
 					{
 						AddSeriesAnnotations(item, EventColor);
 					}
@@ -573,17 +573,17 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 			rows[i + 1] = new List<string> { labels[i].label };
 			for (int j = 0; j < labels[i].values.Length; j++)
 			{
-				string text = labels[i].values[j].ToString();
+				string valueText = labels[i].values[j].ToString();
 				// -999999 marks a missing statistic and is shown as N/A.
-				if (text == "-999999")
+				if (valueText == "-999999")
 				{
-					text = "N/A";
+					valueText = "N/A";
 				}
 				else if (j == 0)
 				{
-					text = ErrFunction.GetErrorLabel(AppHelpers.ToFloatOrZero(labels[i].values[j]));
+					valueText = ErrFunction.GetErrorLabel(AppHelpers.ToFloatOrZero(labels[i].values[j]));
 				}
-				rows[i + 1].Add(text);
+				rows[i + 1].Add(valueText);
 			}
 		}
 		int functionIndex;
@@ -631,12 +631,12 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 			rows[i + 1].Add(loc.ID);
 			for (int j = 0; j < info.unitIndex; j++)
 			{
-				string text = info.values[j, i].ToString();
-				if (text == "-999999")
+				string valueText = info.values[j, i].ToString();
+				if (valueText == "-999999")
 				{
-					text = "N/A";
+					valueText = "N/A";
 				}
-				rows[i + 1].Add(text);
+				rows[i + 1].Add(valueText);
 			}
 		}
 		// With a zero lower limit, columns whose header contains that label's text are removed.

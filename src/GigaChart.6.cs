@@ -9,18 +9,18 @@ using PCSWMM;
 
 public partial class GigaChart : System.Windows.Forms.UserControl
 {
-    private void LoadFunctionNodes(System.Windows.Forms.TreeNode treeNode_0, bool bool_21)
+    private void LoadFunctionNodes(System.Windows.Forms.TreeNode node, bool expand)
     {
         // Child nodes are built only once; a node that already has children is left as is.
-        if (treeNode_0.Nodes.Count > 0)
+        if (node.Nodes.Count > 0)
         {
             return;
         }
 
         try
         {
-            treeNode_0.TreeView.Enabled = false;
-            FunctionType functionType = (FunctionType)treeNode_0.Tag;
+            node.TreeView.Enabled = false;
+            FunctionType functionType = (FunctionType)node.Tag;
             int value = functionType.Locations.Count;
             mainForm.SetProgressBar(string.Format(Localizer2.GetLocalizedString("5134"), functionType.Type), value);
             // Progress is stepped about every hundredth of the locations. With 1000 locations
@@ -79,16 +79,16 @@ public partial class GigaChart : System.Windows.Forms.UserControl
             }
 
             // All nodes are added in one AddRange call rather than one at a time.
-            treeNode_0.Nodes.AddRange(nodes);
+            node.Nodes.AddRange(nodes);
 
             mainForm.CloseBar();
             tbl.Dispose();
             tbl = null;
-            if (bool_21)
+            if (expand)
             {
-                treeNode_0.Expand();
+                node.Expand();
                 // Expanding the parent as well assumes this node is not a root node.
-                treeNode_0.Parent.Expand();
+                node.Parent.Expand();
             }
         }
         catch (Exception exception)
@@ -99,8 +99,8 @@ public partial class GigaChart : System.Windows.Forms.UserControl
         {
             // The tree is re-enabled in finally so an error while loading does not leave it
             // disabled.
-            treeNode_0.TreeView.Enabled = true;
-            treeNode_0.TreeView.Focus();
+            node.TreeView.Enabled = true;
+            node.TreeView.Focus();
         }
     }
 
@@ -122,7 +122,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
     /// Only one tab is refreshed: scatter, duration or IDF when selected, otherwise the time-series
     /// chart.
     /// </summary>
-    internal void RefreshView(bool bool_21)
+    internal void RefreshView(bool refreshEvents)
     {
         try
         {
@@ -144,7 +144,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
             else
             {
                 UpdateChart();
-                UpdateActiveTab(bool_21, true);
+                UpdateActiveTab(refreshEvents, true);
             }
             UpdateCommandStates();
         }
@@ -173,31 +173,31 @@ public partial class GigaChart : System.Windows.Forms.UserControl
             }
         }
     }
-    private void ApplyTreeSelection(System.Windows.Forms.TreeNode treeNode_0)
+    private void ApplyTreeSelection(System.Windows.Forms.TreeNode node)
     {
         // The location name is cleared first, so only a location leaf node leaves a value in it.
         gclass69_0.Properties.Location = string.Empty;
-        if (treeNode_0 != null)
+        if (node != null)
         {
             string imageKey;
-            imageKey = treeNode_0.ImageKey;
+            imageKey = node.ImageKey;
             // Location leaves are recognised by their selection image key; their parent's text
             // names the function.
             if (imageKey == "Selected" || imageKey == "Unselected")
             {
-                ApplyNodeText(treeNode_0.Parent.Text);
-                gclass69_0.Properties.Location = treeNode_0.Text;
+                ApplyNodeText(node.Parent.Text);
+                gclass69_0.Properties.Location = node.Text;
                 return;
             }
             if (imageKey == "Expanded" || imageKey == "Collapsed")
             {
                // Category nodes, whose names start with "Cat", select no function.
-               if (treeNode_0.Name.StartsWith("Cat"))
+               if (node.Name.StartsWith("Cat"))
                 {
                     ApplyNodeText(string.Empty);
                     return;
                 }
-               ApplyNodeText(treeNode_0.Text);
+               ApplyNodeText(node.Text);
                return;
             }
             ApplyNodeText(string.Empty);
@@ -213,26 +213,26 @@ public partial class GigaChart : System.Windows.Forms.UserControl
     {
         string_77 = string_76;
         string_78 = null;
-        int num = string_77.LastIndexOf(')');
-        int num1 = string_77.LastIndexOf('(');
-        if (num1 > 0 && num > num1)
+        int closeIndex = string_77.LastIndexOf(')');
+        int openIndex = string_77.LastIndexOf('(');
+        if (openIndex > 0 && closeIndex > openIndex)
         {
-            string_78 = string_77.Substring(num1 + 1, num - num1 - 1);
-            string_77 = string_77.Substring(0, num1).Trim();
+            string_78 = string_77.Substring(openIndex + 1, closeIndex - openIndex - 1);
+            string_77 = string_77.Substring(0, openIndex).Trim();
         }
     }
-    private void ApplyNodeText(string string_76)
+    private void ApplyNodeText(string name)
     {
-        string string78;
-        SplitSelectionName(string_76, out string_76, out string78);
-        gclass69_0.GetGraphStyle(string_76, string78);
-        gclass69_0.Properties.TypeName = string_76;
-        gclass69_0.Properties.Units = string78;
+        string units;
+        SplitSelectionName(name, out name, out units);
+        gclass69_0.GetGraphStyle(name, units);
+        gclass69_0.Properties.TypeName = name;
+        gclass69_0.Properties.Units = units;
     }
 
-    public LocationStyle FindGraphItem(string string_76)
+    public LocationStyle FindGraphItem(string name)
     {
-        return gclass69_0.GetLocationStyle(string_76);
+        return gclass69_0.GetLocationStyle(name);
     }
 
     public void ReloadAll()
@@ -252,26 +252,26 @@ public partial class GigaChart : System.Windows.Forms.UserControl
 
         if (control4_0.Visible && !mainForm.isRefreshDeferred)
         {
-            control4_0_SelectedTabChanged(null, null);
+            functionTabs_SelectedTabChanged(null, null);
         }
     }
 
-    internal void ConfigureGrid(System.Windows.Forms.DataGridView dataGridView_0)
+    internal void ConfigureGrid(System.Windows.Forms.DataGridView grid)
     {
-        AppHelpers.ApplyPaletteToGrid(dataGridView_0);
+        AppHelpers.ApplyPaletteToGrid(grid);
         // Only the first column is restyled and frozen so it stays in view while scrolling
         // sideways; its existing number format is kept in the new style.
-        if (dataGridView_0.Columns.Count > 0)
+        if (grid.Columns.Count > 0)
         {
-            DataGridViewCellStyle style = dataGridView_0.ColumnHeadersDefaultCellStyle.Clone();
+            DataGridViewCellStyle style = grid.ColumnHeadersDefaultCellStyle.Clone();
             style.Alignment = DataGridViewContentAlignment.MiddleLeft;
-            style.Format = dataGridView_0.Columns[0].DefaultCellStyle.Format;
-            dataGridView_0.Columns[0].DefaultCellStyle = style;
-            dataGridView_0.Columns[0].Frozen = true;
+            style.Format = grid.Columns[0].DefaultCellStyle.Format;
+            grid.Columns[0].DefaultCellStyle = style;
+            grid.Columns[0].Frozen = true;
         }
         
-        dataGridView_0.ScrollBars = ScrollBars.Both;
-        dataGridView_0.DefaultCellStyle.BackColor = mainForm.color_3;
+        grid.ScrollBars = ScrollBars.Both;
+        grid.DefaultCellStyle.BackColor = mainForm.color_3;
     }
 
     private void Graph_MouseMove(object sender, MouseEventArgs e)
@@ -304,25 +304,25 @@ public partial class GigaChart : System.Windows.Forms.UserControl
             return;
         }
     }
-    private void UpdateCursorForZoom(MouseEventArgs mouseEventArgs_0)
+    private void UpdateCursorForZoom(MouseEventArgs e)
     {
         Point lastMouseMove = ((Gigasoft.ProEssentials.CursorUIItems)this.Graph.PeUserInterface.Cursor).LastMouseMove;
         int y = lastMouseMove.Y;
-        int num = 0;
-        int x = mouseEventArgs_0.X;
+        int subset = 0;
+        int x = e.X;
         // Converts points 5 pixels either side of the mouse into graph X, giving a 10-pixel band
         // for hit-testing the marker line.
-        int num1 = x - 5;
-        double num2 = (double)0;
-        double num3 = (double)0;
-        double num4 = (double)0;
-        ((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref num, ref num1, ref y, ref num2, ref num4, false, false, false);
-        num1 = x + 5;
-        ((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref num, ref num1, ref y, ref num3, ref num4, false, false, false);
-        double num5 = this.MarkerX;
+        int pixelX = x - 5;
+        double leftX = (double)0;
+        double rightX = (double)0;
+        double graphY = (double)0;
+        ((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref subset, ref pixelX, ref y, ref leftX, ref graphY, false, false, false);
+        pixelX = x + 5;
+        ((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref subset, ref pixelX, ref y, ref rightX, ref graphY, false, false, false);
+        double markerX = this.MarkerX;
         // Over the marker, zooming is turned off and a resize cursor is shown so a left drag moves
         // the marker instead of drawing a zoom box.
-        if (num2 < num5 && num5 < num3)
+        if (leftX < markerX && markerX < rightX)
         {
             this.Graph.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.None;
 
@@ -332,7 +332,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
                 this.Graph.Focus();
             }
         }
-        else if (num2 >= scaleFactor || scaleFactor >= num3)
+        else if (leftX >= scaleFactor || scaleFactor >= rightX)
         {
             if (this.Graph.Cursor == Cursors.SizeWE)
             {
@@ -370,9 +370,9 @@ public partial class GigaChart : System.Windows.Forms.UserControl
     private void HandleLeftDrag()
     {
         System.Drawing.Point lastMouseMove;
-        int num = 0;
-        double num1 = 0;
-        double num3 = 0;
+        int subset = 0;
+        double graphX = 0;
+        double graphY = 0;
         // A left drag moves the hide/show marker only while a selection is pending and hide/show
         // is on; otherwise in data-edit mode it moves the edit position.
         if (hasPendingSelection && gclass69_0.Properties.Playback == FormGraphProperties.HideShowType.Show)
@@ -381,9 +381,9 @@ public partial class GigaChart : System.Windows.Forms.UserControl
             int x = lastMouseMove.X;
             lastMouseMove = ((Gigasoft.ProEssentials.CursorUIItems)this.Graph.PeUserInterface.Cursor).LastMouseMove;
             int y = lastMouseMove.Y;
-            ((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref num, ref x, ref y, ref num1, ref num3, false, false, false);
-            this.MarkerX = num1;
-            this.mainForm.SetTimeFromOleDate(num1);
+            ((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref subset, ref x, ref y, ref graphX, ref graphY, false, false, false);
+            this.MarkerX = graphX;
+            this.mainForm.SetTimeFromOleDate(graphX);
             int num2;
             AddHideShowAnnotations(out num2);
         }
@@ -396,11 +396,11 @@ public partial class GigaChart : System.Windows.Forms.UserControl
             // Positions outside the graph's width are ignored and leave ScrollFlag unchanged.
             if (x1 >= 0 && x1 <= this.Graph.Width)
             {
-                ((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref num, ref x1, ref y1, ref num1, ref num3, false, false, false);
-                this.data.SelectTimeByDate(num1);
+                ((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref subset, ref x1, ref y1, ref graphX, ref graphY, false, false, false);
+                this.data.SelectTimeByDate(graphX);
                 if (this.control4_0.SelectedTab as System.Windows.Forms.Control == this.dataTab)
                 {
-                    this.treatmentPanel.SyncRowToTime(num1);
+                    this.treatmentPanel.SyncRowToTime(graphX);
                 }
                 this.Graph.Refresh();
             }
@@ -413,42 +413,42 @@ public partial class GigaChart : System.Windows.Forms.UserControl
         this.ScrollFlag = true;
     }
 
-    private void HandleRightDrag(MouseEventArgs mouseEventArgs_0)
+    private void HandleRightDrag(MouseEventArgs e)
     {
         int num;
-        int x = mouseEventArgs_0.Y;
-        int num1 = 0;
+        int x = e.Y;
+        int subset = 0;
         if (this.gclass65_0 == null)
         {
             this.gclass65_0 = new TimeRange();
             this.ScrollFlag = false;
         }
-        double num2 = (double)0;
-        double num3 = (double)0;
+        double graphX = (double)0;
+        double graphY = (double)0;
         if (!this.ScrollFlag)
         {
             this.ScrollFlag = true;
             // The start time is converted only once per drag, on the first move after ScrollFlag
             // was cleared; later moves only update the end time.
-            if (((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref num1, ref this.dividerX, ref x, ref num2, ref num3, false, false, false) > 0)
+            if (((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref subset, ref this.dividerX, ref x, ref graphX, ref graphY, false, false, false) > 0)
             {
-                this.gclass65_0.StartTime = System.DateTime.FromOADate(num2);
+                this.gclass65_0.StartTime = System.DateTime.FromOADate(graphX);
                 this.gclass65_0.ClampStart(this.Graph);
             }
         }
         this.gclass65_0.IsLocked = true;
         // Repeated events at the same X are ignored so the range and annotations are not rebuilt
         // for no change.
-        if (this.firstIndex == mouseEventArgs_0.X)
+        if (this.firstIndex == e.X)
         {
             return;
         }
-        this.firstIndex = mouseEventArgs_0.X;
-        num = mouseEventArgs_0.X;
-        x = mouseEventArgs_0.Y;
-        if (((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref num1, ref num, ref x, ref num2, ref num3, false, false, false) > 0)
+        this.firstIndex = e.X;
+        num = e.X;
+        x = e.Y;
+        if (((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref subset, ref num, ref x, ref graphX, ref graphY, false, false, false) > 0)
         {
-            this.gclass65_0.EndTime = System.DateTime.FromOADate(num2);
+            this.gclass65_0.EndTime = System.DateTime.FromOADate(graphX);
             this.gclass65_0.ClampEnd(this.Graph);
             this.gclass65_0.UpdateValidity();
             if (this.gclass65_0.IsValid)
@@ -469,18 +469,18 @@ public partial class GigaChart : System.Windows.Forms.UserControl
         }
     }
 
-    internal void SelectRowsForRange(SeriesGridView gclass102_0, TimeRange gclass65_1)
+    internal void SelectRowsForRange(SeriesGridView seriesGrid, TimeRange range)
     {
-        TimeSeriesType timeSeriesType = (TimeSeriesType)gclass102_0.GetSeries();
+        TimeSeriesType timeSeriesType = (TimeSeriesType)seriesGrid.GetSeries();
         try
         {
             if (timeSeriesType == null)
             {
                 return;
             }
-            if (gclass65_1 == null)
+            if (range == null)
             {
-                gclass102_0.ClearSelection();
+                seriesGrid.ClearSelection();
                 return;
             }
 
@@ -488,15 +488,15 @@ public partial class GigaChart : System.Windows.Forms.UserControl
             DateTime d;
             // Start and end are put in time order here because a right drag to the left gives an
             // end earlier than its start.
-            if (gclass65_1.StartTime <= gclass65_1.EndTime)
+            if (range.StartTime <= range.EndTime)
             {
-                c = gclass65_1.StartTime;
-                d = gclass65_1.EndTime;
+                c = range.StartTime;
+                d = range.EndTime;
             }
             else
             {
-                c = gclass65_1.EndTime;
-                d = gclass65_1.StartTime;
+                c = range.EndTime;
+                d = range.StartTime;
             }
             // A zero-length range or a series with no samples clears the selection instead of
             // searching.
@@ -521,7 +521,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
                 // highlights the rows around it.
                 if (num1 == num)
                 {
-                    DisaggregationEngine.StormEvent _gclass66 = gclass65_1 as DisaggregationEngine.StormEvent;
+                    DisaggregationEngine.StormEvent _gclass66 = range as DisaggregationEngine.StormEvent;
                     if (_gclass66 != null && _gclass66.DataKind == PCSWMM.Enums.DataType.Missing)
                     {
                         num1++;
@@ -533,18 +533,18 @@ public partial class GigaChart : System.Windows.Forms.UserControl
                 }
                 if (num >= 0 && num1 > num)
                 {
-                    gclass102_0.SetUpdating(true);
-                    gclass102_0.ClearSelection();
+                    seriesGrid.SetUpdating(true);
+                    seriesGrid.ClearSelection();
                     for (int i = num; i < num1; i++)
                     {
-                        gclass102_0.Rows[i].Selected = true;
+                        seriesGrid.Rows[i].Selected = true;
                     }
 
-                    gclass102_0.SetUpdating(false);
+                    seriesGrid.SetUpdating(false);
                     // Rows that fit in the grid; when the selection is shorter than that, the
                     // first visible row is moved back by half the spare rows to centre it. With a
                     // 10-row view, rows 40..44 give 40 - (10 - 4) / 2 = 37.
-                    int height = gclass102_0.Height / gclass102_0.Rows[0].Height;
+                    int height = seriesGrid.Height / seriesGrid.Rows[0].Height;
                     int fscri = num;
                     if (num1 - fscri < height)
                     {
@@ -554,21 +554,21 @@ public partial class GigaChart : System.Windows.Forms.UserControl
                     {
                         fscri = 0;
                     }
-                    if (fscri >= gclass102_0.Rows.Count)
+                    if (fscri >= seriesGrid.Rows.Count)
                     {
-                        fscri = gclass102_0.Rows.Count - 1;
+                        fscri = seriesGrid.Rows.Count - 1;
                     }
-                    gclass102_0.FirstDisplayedScrollingRowIndex = fscri;
-                    if (gclass102_0 == data.GetGrid())
+                    seriesGrid.FirstDisplayedScrollingRowIndex = fscri;
+                    if (seriesGrid == data.GetGrid())
                     {
                         // With exactly one row selected the annotation is refreshed from the grid
                         // while the range argument is set to null for the call, then restored.
                         if (this.data.GetGrid().SelectedRows != null && this.data.GetGrid().SelectedRows.Count == 1)
                         {
-                            TimeRange _gclass65 = gclass65_1;
-                            gclass65_1 = null;
+                            TimeRange _gclass65 = range;
+                            range = null;
                             UpdateSelectionAnnotation(this.data.GetGrid(), false);
-                            gclass65_1 = _gclass65;
+                            range = _gclass65;
                         }
                         else
                         {
@@ -579,12 +579,12 @@ public partial class GigaChart : System.Windows.Forms.UserControl
                 }
                 else
                 {
-                    gclass102_0.ClearSelection();
+                    seriesGrid.ClearSelection();
                 }
             }
             else
             {
-                gclass102_0.ClearSelection();
+                seriesGrid.ClearSelection();
             }
         }
         catch (Exception exception)
@@ -608,28 +608,28 @@ public partial class GigaChart : System.Windows.Forms.UserControl
         {
             return;
         }
-        float num = AppHelpers.MeasureTextWidth(this.CommandZoomOut.Properties.Text, this.gclass113_2.Font);
-        float num1 = AppHelpers.MeasureTextWidth(this.CommandZoomIn.Properties.Text, this.gclass113_2.Font);
-        if (num1 > num)
+        float buttonWidth = AppHelpers.MeasureTextWidth(this.CommandZoomOut.Properties.Text, this.gclass113_2.Font);
+        float zoomInWidth = AppHelpers.MeasureTextWidth(this.CommandZoomIn.Properties.Text, this.gclass113_2.Font);
+        if (zoomInWidth > buttonWidth)
         {
-            num = num1;
+            buttonWidth = zoomInWidth;
         }
 
         // Space left for the zoom buttons: control width less 188, a 12-pixel margin and the width
         // of gclass113_1.
-        num1 = 188;
-        num1 = (float)this.Width - num1 - 12f - (float)this.gclass113_1.Width;
+        zoomInWidth = 188;
+        zoomInWidth = (float)this.Width - zoomInWidth - 12f - (float)this.gclass113_1.Width;
         if (this.CommandZoomIn.Properties.Style == Nevron.UI.WinForm.Controls.CommandStyle.IconAndText)
         {
-            num = (float)this.gclass113_2.Width + num;
+            buttonWidth = (float)this.gclass113_2.Width + buttonWidth;
         }
         else
         {
-            num = (float)this.gclass113_2.Width;
+            buttonWidth = (float)this.gclass113_2.Width;
         }
         // When the toolbar fits in that space the zoom buttons become icon-only, otherwise icon
         // and text.
-        if (num < num1)
+        if (buttonWidth < zoomInWidth)
         {
             this.CommandZoomOut.Properties.Style = Nevron.UI.WinForm.Controls.CommandStyle.Icon;
             this.CommandZoomIn.Properties.Style = Nevron.UI.WinForm.Controls.CommandStyle.Icon;
@@ -643,11 +643,11 @@ public partial class GigaChart : System.Windows.Forms.UserControl
         this.gcontrol7_0.Location = new System.Drawing.Point(x, this.gcontrol7_0.Location.Y);
         if (this.gcontrol7_0.Bounds.Right > this.Width)
         {
-            num = this.Width - 6 - x;
+            buttonWidth = this.Width - 6 - x;
             // The time-span box is shrunk to fit only when more than 10 pixels remain.
-            if (num > 10)
+            if (buttonWidth > 10)
             {
-                this.gcontrol7_0.Width = (int)num;
+                this.gcontrol7_0.Width = (int)buttonWidth;
             }
         }
     }
@@ -899,17 +899,17 @@ public partial class GigaChart : System.Windows.Forms.UserControl
         return 16;
     }
 
-    internal void OnIconSizeChanged(FormMain.ExportMode genum4_0)
+    internal void OnIconSizeChanged(FormMain.ExportMode iconSize)
     {
         // Skips the relayout when the size matches the last stored size and method_69 returns
         // true.
-        if (this.Width == this.gridDivisions && this.Height == this.bandCount && this.gclass280_0.gcontrol11_0.method_69(this.gclass113_2, genum4_0))
+        if (this.Width == this.gridDivisions && this.Height == this.bandCount && this.gclass280_0.gcontrol11_0.method_69(this.gclass113_2, iconSize))
         {
             return;
         }
         this.bandCount = this.Height;
         this.gridDivisions = this.Width;
-        if (genum4_0 == FormMain.ExportMode.Alternate)
+        if (iconSize == FormMain.ExportMode.Alternate)
         {
             this.ApplyLargeCommandLayout();
         }

@@ -18,53 +18,53 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         // Spaces become underscores only for the name checked against the project lists. The
         // series itself is registered under its own ID by RegisterTimeSeries, so the two can
         // differ.
-        string text = series.ID;
-        if (text.IndexOf(' ') >= 0)
+        string listName = series.ID;
+        if (listName.IndexOf(' ') >= 0)
         {
-            text = text.Replace(' ', '_');
+            listName = listName.Replace(' ', '_');
         }
 
         // Stops with an error message if the series cannot be converted. Nothing in the project
         // has changed at that point.
         if (!FormTSEditor.ToProjectTimeseries(series, series.Fn.IsRainfall, series.Fn.Name, out TTimeseries tTimeseries))
         {
-            string text2 = string.Format(Localizer2.GetLocalizedString("8430"), Localizer2.GetLocalizedString("299").ToLower()) + ": ";
-            FormMessage.ShowTextWithIcon(text2 + series.ID, MessageBoxIcon.Hand);
+            string errorPrefix = string.Format(Localizer2.GetLocalizedString("8430"), Localizer2.GetLocalizedString("299").ToLower()) + ": ";
+            FormMessage.ShowTextWithIcon(errorPrefix + series.ID, MessageBoxIcon.Hand);
             return;
         }
 
         tTimeseries.Comment = comment;
-        string text3 = null;
+        string warning = null;
         // A name clash in either list only builds a warning. The user decides whether to
         // overwrite.
-        if (mainForm.GetProject().Lists[22].ContainsKey(text))
+        if (mainForm.GetProject().Lists[22].ContainsKey(listName))
         {
-            text3 = BuildErrorMessage(text);
+            warning = BuildErrorMessage(listName);
         }
 
-        if (mainForm.GetProject().Lists[2].ContainsKey(text))
+        if (mainForm.GetProject().Lists[2].ContainsKey(listName))
         {
-            if (text3 == null)
+            if (warning == null)
             {
-                text3 = string.Format(Localizer2.GetLocalizedString("4518"), text);
+                warning = string.Format(Localizer2.GetLocalizedString("4518"), listName);
             }
             else
             {
                 // When both lists clash, only the first line of the first message is kept. The
                 // combined prompt then shows one line per clash.
-                int num = text3.IndexOf("\r\n");
-                if (num > 0)
+                int lineEnd = warning.IndexOf("\r\n");
+                if (lineEnd > 0)
                 {
-                    text3 = text3.Substring(0, num);
+                    warning = warning.Substring(0, lineEnd);
                 }
 
-                text3 = text3 + "\r\n" + string.Format(Localizer2.GetLocalizedString("4518"), text);
+                warning = warning + "\r\n" + string.Format(Localizer2.GetLocalizedString("4518"), listName);
             }
         }
 
         // Any answer but Yes cancels the import. With no clash the import goes ahead without
         // asking.
-        if (text3 != null && FormMessage.ShowTextWithKindAndIcon(text3, MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
+        if (warning != null && FormMessage.ShowTextWithKindAndIcon(warning, MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
         {
             return;
         }
@@ -74,30 +74,30 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         TimeSpan timeSpan = series.Time[1] - series.Time[0];
         for (int i = 2; i < series.Time.Length; i++)
         {
-            TimeSpan timeSpan2 = series.Time[i] - series.Time[i - 1];
-            if (timeSpan2.TotalMinutes < timeSpan.TotalMinutes)
+            TimeSpan gap = series.Time[i] - series.Time[i - 1];
+            if (gap.TotalMinutes < timeSpan.TotalMinutes)
             {
-                timeSpan = timeSpan2;
+                timeSpan = gap;
             }
         }
 
-        string text4 = FormTSEditor.FormatMinutes(timeSpan.TotalMinutes);
-        int num2 = series.Time.Length - 1;
-        DateTime dateTime2 = series.Time[num2];
-        timeSpan = dateTime2 - series.Time[0];
+        string interval = FormTSEditor.FormatMinutes(timeSpan.TotalMinutes);
+        int lastIndex = series.Time.Length - 1;
+        DateTime endTime = series.Time[lastIndex];
+        timeSpan = endTime - series.Time[0];
         // A span under a day is extended by its own length, not padded to 24 hours. For example,
         // 00:00 to 06:00 ends at 12:00.
         if (timeSpan.TotalHours < 24.0)
         {
-            dateTime2 = dateTime2.AddHours(timeSpan.TotalHours);
+            endTime = endTime.AddHours(timeSpan.TotalHours);
         }
 
         DisaggregationEngine.StormEvent viewSettings = new DisaggregationEngine.StormEvent
         {
             StartTime = series.Time[0],
-            EndTime = dateTime2
+            EndTime = endTime
         };
-        RegisterTimeSeries(tTimeseries, rainFormat, text4, viewSettings);
+        RegisterTimeSeries(tTimeseries, rainFormat, interval, viewSettings);
     }
 
     /// <summary>
@@ -160,13 +160,13 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             }
 
             // The line control sits directly left of the toolbar and is 9 pixels shorter than it.
-            int num = gclass113_1.Location.X - lineControl.Width;
+            int lineLeft = gclass113_1.Location.X - lineControl.Width;
             lineControl.Height = gclass113_1.Height - 9;
             // The control is only moved when its position differs, so repeated paints leave it in
             // place.
-            if (num != lineControl.Location.X && lineControl.Visible)
+            if (lineLeft != lineControl.Location.X && lineControl.Visible)
             {
-                lineControl.Location = new Point(num, 4);
+                lineControl.Location = new Point(lineLeft, 4);
             }
         }
     }
@@ -402,12 +402,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 // The user can cancel when the range is large. The cleared clipboard then stays
                 // empty.
-                if (!ConfirmLargeRange(gclass65_0, timeSeriesTypes.Count, out bool bool_))
+                if (!ConfirmLargeRange(gclass65_0, timeSeriesTypes.Count, out bool useRange))
                 {
                     return;
                 }
 
-                FileType fileType = BuildFileType(bool_);
+                FileType fileType = BuildFileType(useRange);
                 text = ExportFileToText(fileType);
             }
             if (!string.IsNullOrEmpty(text))
@@ -450,19 +450,19 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         {
             // Every export sizes the chart, renders it, then restores the on-screen layout. If the
             // export throws, the restore is skipped.
-            ComputeExportSize(out int int_, out int int_2);
-            ApplyExportLayout(int_, int_2, 4f);
+            ComputeExportSize(out int width, out int height);
+            ApplyExportLayout(width, height, 4f);
             if (IsScatterTabSelected())
             {
-                graphScatter.PeFunction.Image.BitmapToClipboard(int_, int_2);
+                graphScatter.PeFunction.Image.BitmapToClipboard(width, height);
             }
             else if (IsDurationTabSelected())
             {
-                SecondaryChart.PeFunction.Image.BitmapToClipboard(int_, int_2);
+                SecondaryChart.PeFunction.Image.BitmapToClipboard(width, height);
             }
             else
             {
-                Graph.PeFunction.Image.BitmapToClipboard(int_, int_2);
+                Graph.PeFunction.Image.BitmapToClipboard(width, height);
             }
 
             RestoreDisplayLayout();
@@ -499,8 +499,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         ShowMargins showMargins = ShowMargins.None;
         try
         {
-            ComputeExportSize(out int int_, out int int_2);
-            ApplyExportLayout(int_, int_2, 5f);
+            ComputeExportSize(out int width, out int height);
+            ApplyExportLayout(width, height, 5f);
             Pesgo pesgo = GetActiveGraph();
             if (pesgo == Graph && functionTypes.Count > 1)
             {
@@ -526,7 +526,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 Graph.PeAnnotation.Line.ShowMargins = ShowMargins.Left;
             }
 
-            GigaChart.RenderStyledBitmap(pesgo, int_, int_2);
+            GigaChart.RenderStyledBitmap(pesgo, width, height);
             RestoreDisplayLayout();
             UpdateCommandStates();
             return;
@@ -561,24 +561,24 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     /// </summary>
     internal static void RenderStyledBitmap(Pesgo chart, int width, int height)
     {
-        LineType[] array = GigaChart.GetLineTypes(chart);
+        LineType[] savedLineTypes = GigaChart.GetLineTypes(chart);
         GridStyle gridStyle = chart.PeGrid.Style;
         GigaChart.MapLineTypesToPrintable(chart);
         GigaChart.ApplyPrintStyle(chart);
         chart.PeFunction.Image.BitmapToClipboard(width, height);
-        GigaChart.RestoreLineTypes(chart, array);
+        GigaChart.RestoreLineTypes(chart, savedLineTypes);
         GigaChart.RestoreGridStyle(chart, gridStyle);
     }
 
     private static LineType[] GetLineTypes(Pesgo chart)
     {
-        LineType[] array = new LineType[chart.PeData.Subsets];
-        for (int i = 0; i < array.Length; i++)
+        LineType[] lineTypes = new LineType[chart.PeData.Subsets];
+        for (int i = 0; i < lineTypes.Length; i++)
         {
-            array[i] = chart.PePlot.SubsetLineTypes[i];
+            lineTypes[i] = chart.PePlot.SubsetLineTypes[i];
         }
 
-        return array;
+        return lineTypes;
     }
 
     private static void MapLineTypesToPrintable(Pesgo chart)
@@ -660,8 +660,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         try
         {
-            ComputeExportSize(out int int_, out int int_2);
-            ApplyExportLayout(int_, int_2, 4f);
+            ComputeExportSize(out int width, out int height);
+            ApplyExportLayout(width, height, 4f);
             if (IsScatterTabSelected())
             {
                 graphScatter.PeFunction.Image.EmfToClipboard(22960, 16510, EmfType.GdiPlus, EmfDC.None, false);
@@ -692,20 +692,20 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     private void ComputeExportSize(out int width, out int height)
     {
         Pesgo pesgo = GetActiveGraph();
-        int num = pesgo.PeFunction.Image.DpiX;
-        if (num == 0)
+        int dpiX = pesgo.PeFunction.Image.DpiX;
+        if (dpiX == 0)
         {
-            num = pesgo.PeFunction.Image.ExportImageDpi;
+            dpiX = pesgo.PeFunction.Image.ExportImageDpi;
         }
 
-        int num2 = pesgo.PeFunction.Image.DpiY;
-        if (num2 == 0)
+        int dpiY = pesgo.PeFunction.Image.DpiY;
+        if (dpiY == 0)
         {
-            num2 = pesgo.PeFunction.Image.ExportImageDpi;
+            dpiY = pesgo.PeFunction.Image.ExportImageDpi;
         }
 
-        width = 9 * num;
-        height = (int)(6.5 * num2);
+        width = 9 * dpiX;
+        height = (int)(6.5 * dpiY);
         if (width < 1024)
         {
             width = 1024;
@@ -726,8 +726,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         ScaleFactor = fontScale;
         if (IsScatterTabSelected())
         {
-            string text = GetExportFilePath();
-            UpdateFileTitles(text, graphScatter);
+            string scatterExportPath = GetExportFilePath();
+            UpdateFileTitles(scatterExportPath, graphScatter);
             graphScatter.Dock = DockStyle.None;
             graphScatter.Location = new Point(0, 0);
             graphScatter.Size = new Size(width, height);
@@ -746,8 +746,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
         if (IsDurationTabSelected())
         {
-            string text = GetExportFilePath();
-            UpdateFileTitles(text, SecondaryChart);
+            string durationExportPath = GetExportFilePath();
+            UpdateFileTitles(durationExportPath, SecondaryChart);
             SecondaryChart.Dock = DockStyle.None;
             SecondaryChart.Location = new Point(0, 0);
             SecondaryChart.Size = new Size(width, height);
@@ -759,8 +759,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             return;
         }
 
-        string text2 = GetExportFilePath();
-        UpdateFileTitles(text2, Graph);
+        string exportPath = GetExportFilePath();
+        UpdateFileTitles(exportPath, Graph);
         Graph.Dock = DockStyle.None;
         Graph.Location = new Point(0, 0);
         Graph.Size = new Size(width, height);
@@ -859,16 +859,16 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 // With several series, the file matching the current model path wins.
                 if (mainForm.gclass1_0 != null)
                 {
-                    int num = 0;
-                    while (num < timeSeriesTypes.Count)
+                    int index = 0;
+                    while (index < timeSeriesTypes.Count)
                     {
-                        fileType = timeSeriesTypes[num].Fn.TSFile;
+                        fileType = timeSeriesTypes[index].Fn.TSFile;
                         if (AppHelpers.EqualsIgnoreCaseTrimmed(fileType.FilePath, mainForm.gclass1_0.string_110))
                         {
                             return fileType.FilePath;
                         }
 
-                        num++;
+                        index++;
                     }
                 }
 

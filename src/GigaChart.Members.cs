@@ -161,7 +161,7 @@ public partial class GigaChart
 
 	// The separator line that is shown beside the collapsed list.
 	internal SeparatorLine gcontrol12_0 { get { return listSeparator; } set { listSeparator = value; } }
-	private void tabControl_SelectedTabChanged(object sender, EventArgs e) { control4_0_SelectedTabChanged(sender, e); }
+	private void tabControl_SelectedTabChanged(object sender, EventArgs e) { functionTabs_SelectedTabChanged(sender, e); }
 	private void headerPanel_Paint(object sender, System.Windows.Forms.PaintEventArgs e) { class520_0_Paint(sender, e); }
 
 	// The chart provides the project of its main form.

@@ -477,13 +477,13 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             // itself.
             if (saveAs || oldName != newName)
             {
-                string str = string.Format(Localizer2.GetLocalizedString("1302"), (object)newName);
+                string prompt = string.Format(Localizer2.GetLocalizedString("1302"), (object)newName);
                 // The caption differs for save-as and rename.
                 if (saveAs)
                     message = this.GetName();
                 else
                     message = this.GetPath();
-                if (FormMessage.ShowTextWithKindCaption(str, message, MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
+                if (FormMessage.ShowTextWithKindCaption(prompt, message, MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
                     return false;
                 // Save-as drops only the overwritten entry. A rename onto an existing name drops
                 // both the old and the overwritten entry, so exactly one slot remains for the
@@ -509,23 +509,23 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     /// </summary>
     public bool LoadList(System.Collections.Generic.List<BaseFavorite> favoritesToDelete)
     {
-        string str1 = (string)null;
+        string caption = (string)null;
         // The dialog caption comes from the selector's FavoriteManager when there is one.
         // Otherwise it stays null.
         if (this.favoriteSelector.method_6() != null)
         {
             FavoriteManager manager = this.favoriteSelector.method_6() as FavoriteManager;
             if (manager != null)
-                str1 = manager.Title;
+                caption = manager.Title;
         }
-        string str2;
+        string question;
         // A singular message names the favorite. The plural message gives the count, so 3
         // favorites shows "3".
         if (favoritesToDelete.Count == 1)
-            str2 = string.Format(Localizer2.GetLocalizedString("7821"), (object)favoritesToDelete[0].Name);
+            question = string.Format(Localizer2.GetLocalizedString("7821"), (object)favoritesToDelete[0].Name);
         else
-            str2 = string.Format(Localizer2.GetLocalizedString("7822"), (object)favoritesToDelete.Count);
-        if (FormMessage.ShowTextWithKindCaption(str2, str1, MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
+            question = string.Format(Localizer2.GetLocalizedString("7822"), (object)favoritesToDelete.Count);
+        if (FormMessage.ShowTextWithKindCaption(question, caption, MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
             return false;
         for (int index = 0; index < favoritesToDelete.Count; ++index)
         {
@@ -564,20 +564,20 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     /// </summary>
     private bool HasMissingTimeSeriesFiles()
     {
-        bool flag = false;
+        bool missing = false;
         try
         {
             for (int index = 0; index < this.timeSeriesTypes.Count; ++index)
             {
                 if (GigaChart.IsTemporaryFile(this.timeSeriesTypes[index].Fn.TSFile))
                 {
-                    flag = true;
+                    missing = true;
                     // One match is enough, so the scan stops there and the warning shows only
                     // once.
                     break;
                 }
             }
-            if (flag)
+            if (missing)
             {
                 FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("10168") + "\r\n\r\n" + Localizer2.GetLocalizedString("10169"), MessageBoxIcon.Hand);
             }
@@ -585,7 +585,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         catch
         {
         }
-        return flag;
+        return missing;
     }
 
     /// <summary>

@@ -66,7 +66,7 @@ public partial class GraphStyleSet
         }
         FunctionGraph newGraph = new FunctionGraph(functionName, subtitle);
         // This function starts out as a step plot, but a setting saved earlier overrides that.
-        if (functionName == ErosionLabels.smethod_2())
+        if (functionName == ErosionLabels.GetFunctionName())
         {
             newGraph.PlottingMethod = SGraphPlottingMethod.Step;
         }

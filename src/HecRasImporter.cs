@@ -1434,7 +1434,7 @@ public class HecRasImporter {
         }
         this.formMain.GetProject().IDPrefix[5].NextID = nextId;
         string str = this.formMain.GetProject().IDPrefix[5].GetNextId(this.formMain.GetProject().IDincrement);
-        while (this.formMain.GetProject().vmethod_32(str) || this.formMain.GetProject().method_36(str) || this.outfallIds.ContainsKey(str)) {
+        while (this.formMain.GetProject().IsSubcatchIdUsed(str) || this.formMain.GetProject().IsIdOnMap(str) || this.outfallIds.ContainsKey(str)) {
             str = this.formMain.GetProject().IDPrefix[5].GetNextId(this.formMain.GetProject().IDincrement);
         }
         this.outfallIds.Add(str, str);

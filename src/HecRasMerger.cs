@@ -29,7 +29,7 @@ class HecRasMerger : ProjectMerger
 		TProject project = new TProject();
 		project.Options.Data[0] = targetProject.Options.Data[0];
 		project.Options.Data[27] = targetProject.Options.Data[27];
-		project.method_3();
+		project.UpdateUnitSystem();
 		foreach (HecRasImporter.Junction junction in importer.ExportedJunctions)
 		{
 			if (!project.Lists[4].ContainsKey(junction.junctionName))

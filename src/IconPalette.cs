@@ -15,7 +15,7 @@ public class IconPalette
 	public Color TextColor;
 
 	/// <summary>Whether the other palette has the same colours.</summary>
-	internal bool method_0(IconPalette other)
+	internal bool HasSameColors(IconPalette other)
 	{
 		return other != null && BackColor.ToArgb() == other.BackColor.ToArgb() && BorderColor.ToArgb() == other.BorderColor.ToArgb() && TextColor.ToArgb() == other.TextColor.ToArgb();
 	}

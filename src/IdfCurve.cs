@@ -156,15 +156,15 @@ partial class IdfCurve : TObject
 	/// </summary>
 	internal Dictionary<double, int> BuildDurationIndex()
 	{
-		Dictionary<double, int> dictionary = new Dictionary<double, int>();
+		Dictionary<double, int> durationIndex = new Dictionary<double, int>();
 		for (int i = 0; i < Durations.Count; i++)
 		{
-			if (!dictionary.ContainsKey(Durations[i]))
+			if (!durationIndex.ContainsKey(Durations[i]))
 			{
-				dictionary.Add(Durations[i], i);
+				durationIndex.Add(Durations[i], i);
 			}
 		}
-		return dictionary;
+		return durationIndex;
 	}
     /// <summary>
     /// Maps each standard duration to its position in Durations. Dictionary.Add throws if Durations
@@ -172,18 +172,18 @@ partial class IdfCurve : TObject
     /// </summary>
     internal Dictionary<int, int> BuildStandardDurationIndex()
     {
-        var dictionary = new Dictionary<int, int>();
+        var durationIndex = new Dictionary<int, int>();
         for (var i = 0; i < FormEventDurationAnalysis.DurationMinutes.Length; i++)
         {
             for (var j = 0; j < Durations.Count; j++)
             {
                 if (FormEventDurationAnalysis.DurationMinutes[i] == Durations[j])
                 {
-                    dictionary.Add(FormEventDurationAnalysis.DurationMinutes[i], j);
+                    durationIndex.Add(FormEventDurationAnalysis.DurationMinutes[i], j);
                 }
             }
         }
-        return dictionary;
+        return durationIndex;
     }
 
     public override String ToString()
@@ -196,8 +196,8 @@ partial class IdfCurve : TObject
     /// </summary>
     internal void Save()
     {
-        var text = GetFilePath();
-        SaveToFile(text);
+        var path = GetFilePath();
+        SaveToFile(path);
     }
     internal void SaveToFile(String path)
     {
@@ -231,13 +231,13 @@ partial class IdfCurve : TObject
     /// </summary>
     internal void SaveRowColor(DataGridViewRow row)
     {
-        var num = AppHelpers.ToIntOrZero(row.Cells[0].Value);
+        var returnPeriod = AppHelpers.ToIntOrZero(row.Cells[0].Value);
         var color = GetRowColor(row);
-        var text = GetFilePath();
-        if (File.Exists(text))
+        var path = GetFilePath();
+        if (File.Exists(path))
         {
-			IniFile iniFile = new IniFile(text);
-            iniFile.method_3(ColorsKey, string.Concat(num), string.Concat(color.ToArgb()));
+			IniFile iniFile = new IniFile(path);
+            iniFile.WriteSetting(ColorsKey, string.Concat(returnPeriod), string.Concat(color.ToArgb()));
         }
     }
     /// <summary>
@@ -253,10 +253,10 @@ partial class IdfCurve : TObject
         }
         catch
         {
-            var array = FormIDF.StandardColors();
-            if (row != null && row.Index < array.Length)
+            var palette = FormIDF.StandardColors();
+            if (row != null && row.Index < palette.Length)
             {
-                color = array[row.Index];
+                color = palette[row.Index];
                 row.Cells[1].Value = color;
             }
         }
@@ -272,12 +272,12 @@ partial class IdfCurve : TObject
     /// </summary>
     String FormatDurations()
     {
-        var text = Durations[0].ToString();
+        var joined = Durations[0].ToString();
         for (var i = 1; i < Durations.Count; i++)
         {
-            text = text + "\t" + Durations[i];
+            joined = joined + "\t" + Durations[i];
         }
-        return text;
+        return joined;
     }
     /// <summary>
     /// A value-typed first column supplies the return period. Otherwise the row index is used to
@@ -443,60 +443,60 @@ partial class IdfCurve : TObject
     /// </summary>
     internal static double ParseDurationMinutes(String header)
     {
-        var num = 0.0;
-        String text = null;
+        var minutes = 0.0;
+        String unit = null;
         header = header?.Trim();
-        int num2;
-        for (num2 = 0; num2 < header.Length; num2++)
+        int unitStart;
+        for (unitStart = 0; unitStart < header.Length; unitStart++)
         {
-            if (!Char.IsDigit(header[num2]) && header[num2] != '.')
+            if (!Char.IsDigit(header[unitStart]) && header[unitStart] != '.')
             {
                 break;
             }
         }
-        if (num2 < header.Length)
+        if (unitStart < header.Length)
         {
-            num = AppHelpers.ParseDoubleOrZero(header.Substring(0, num2));
-            text = header.Substring(num2).ToLower().Trim();
+            minutes = AppHelpers.ParseDoubleOrZero(header.Substring(0, unitStart));
+            unit = header.Substring(unitStart).ToLower().Trim();
             // Drops one separator character between the number and the unit.
-            if (text[0] == '-' || text[0] == '_')
+            if (unit[0] == '-' || unit[0] == '_')
             {
-                text = text.Substring(1);
+                unit = unit.Substring(1);
             }
-            if (text.EndsWith(":"))
+            if (unit.EndsWith(":"))
             {
-                text = text.Substring(0, text.Length - 1);
+                unit = unit.Substring(0, unit.Length - 1);
             }
         }
-        if (text != null)
+        if (unit != null)
         {
-            if (!(text == "h") && !(text == "hr") && !(text == "hrs") && !(text == "hour") && !(text == "hours"))
+            if (!(unit == "h") && !(unit == "hr") && !(unit == "hrs") && !(unit == "hour") && !(unit == "hours"))
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(text, Localizer2.GetLocalizedString("4296")))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(unit, Localizer2.GetLocalizedString("4296")))
                 {
-                    num *= 60.0;
+                    minutes *= 60.0;
                 }
                 else
                 {
-                    if (!(text == "day") && !(text == "days"))
+                    if (!(unit == "day") && !(unit == "days"))
                     {
-                        if (AppHelpers.EqualsIgnoreCaseTrimmed(text, Localizer2.GetLocalizedString("913")) || AppHelpers.EqualsIgnoreCaseTrimmed(text, Localizer2.GetLocalizedString("4169")))
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(unit, Localizer2.GetLocalizedString("913")) || AppHelpers.EqualsIgnoreCaseTrimmed(unit, Localizer2.GetLocalizedString("4169")))
                         {
-                            num = num * 60.0 * 24.0;
+                            minutes = minutes * 60.0 * 24.0;
                         }
                     }
                     else
                     {
-                        num = num * 60.0 * 24.0;
+                        minutes = minutes * 60.0 * 24.0;
                     }
                 }
             }
             else
             {
-                num *= 60.0;
+                minutes *= 60.0;
             }
         }
-        return num;
+        return minutes;
     }
     /// <summary>
     /// A row counts only if it has a return period and parameter values. The middle parameter may
@@ -530,7 +530,7 @@ partial class IdfCurve : TObject
     internal void FillSeriesData(Dictionary<int, List<Tuple<double, double>>> seriesData, ScrollableDataGridView grid)
     {
         grid.Sort(grid.Columns[0], ListSortDirection.Ascending);
-        int num;
+        int minutes;
         if (Kind != IDFType.ABC && Kind != IDFType.AC)
         {
             // This test is always true here, since ABC was excluded just above.
@@ -538,39 +538,39 @@ partial class IdfCurve : TObject
             {
                 if (UsesRainfallTable)
                 {
-                    var list = ReadYears(grid);
+                    var tableYears = ReadYears(grid);
                     for (var i = 3; i < FixedColumnCount; i++)
                     {
-                        var list2 = ReadColumnSeries(grid, list, i, out num);
-                        if (num > 0 && !seriesData.ContainsKey(num))
+                        var tableSeries = ReadColumnSeries(grid, tableYears, i, out minutes);
+                        if (minutes > 0 && !seriesData.ContainsKey(minutes))
                         {
-                            seriesData.Add(num, list2);
+                            seriesData.Add(minutes, tableSeries);
                         }
                     }
                 }
                 return;
             }
         }
-        var list3 = ReadYears(grid);
+        var years = ReadYears(grid);
         // In ABC and AC grids, the standard duration columns start after the three parameter
         // columns.
         for (int j = FixedColumnCount + 3; j < grid.Columns.Count; j++)
         {
-            var list4 = ReadColumnSeries(grid, list3, j, out num);
-            if (num > 0 && !seriesData.ContainsKey(num))
+            var columnSeries = ReadColumnSeries(grid, years, j, out minutes);
+            if (minutes > 0 && !seriesData.ContainsKey(minutes))
             {
-                seriesData.Add(num, list4);
+                seriesData.Add(minutes, columnSeries);
             }
         }
     }
     System.Collections.Generic.List<double> ReadYears(ScrollableDataGridView grid)
     {
-        var list = new List<double>();
+        var years = new List<double>();
         for (int i = 0; i < grid.Rows.Count; i++)
         {
-            list.Add(AppHelpers.ToDoubleOrZero(grid.Rows[i].Cells[0].Value));
+            years.Add(AppHelpers.ToDoubleOrZero(grid.Rows[i].Cells[0].Value));
         }
-        return list;
+        return years;
     }
     /// <summary>
     /// For depth units, the value is converted to an hourly rate. For example, 10 mm over 30
@@ -579,22 +579,22 @@ partial class IdfCurve : TObject
     /// </summary>
     List<Tuple<double, double>> ReadColumnSeries(ScrollableDataGridView grid, List<double> years, int columnIndex, out int minutes)
     {
-        double num;
-        var list = new List<Tuple<double, double>>();
+        double value;
+        var series = new List<Tuple<double, double>>();
         minutes = (int)ParseDurationMinutes(grid.Columns[columnIndex].HeaderText);
         if (minutes > 0)
         {
             for (int i = 0; i < grid.Rows.Count; i++)
             {
-                num = AppHelpers.ToDoubleOrZero(grid.Rows[i].Cells[columnIndex].Value);
+                value = AppHelpers.ToDoubleOrZero(grid.Rows[i].Cells[columnIndex].Value);
                 if (NeedsHourSuffix)
                 {
-                    num = num * 60.0 / minutes;
+                    value = value * 60.0 / minutes;
                 }
-                list.Add(new Tuple<double, double>(years[i], num));
+                series.Add(new Tuple<double, double>(years[i], value));
             }
         }
-        return list;
+        return series;
     }
     internal void RefreshGrid(ScrollableDataGridView grid)
     {
@@ -664,16 +664,16 @@ partial class IdfCurve : TObject
     }
     void AddDurationColumns(ScrollableDataGridView grid)
     {
-        var num = 0;
-        while (num < Durations.Count)
+        var index = 0;
+        while (index < Durations.Count)
         {
             var dataGridViewTextBoxColumn = new DataGridViewTextBoxColumn();
-            dataGridViewTextBoxColumn.Name = "col" + num;
-            dataGridViewTextBoxColumn.HeaderText = FormatDurationLabel(Durations[num]);
+            dataGridViewTextBoxColumn.Name = "col" + index;
+            dataGridViewTextBoxColumn.HeaderText = FormatDurationLabel(Durations[index]);
             dataGridViewTextBoxColumn.ValueType = typeof(double);
             dataGridViewTextBoxColumn.HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
             grid.Columns.Add(dataGridViewTextBoxColumn);
-            num++;
+            index++;
         }
     }
     /// <summary>
@@ -753,19 +753,19 @@ partial class IdfCurve : TObject
     }
     void AddParameterColumns(ScrollableDataGridView grid)
     {
-        var array = new String[]
+        var parameterNames = new String[]
         {
             "a",
             "b",
             "c"
         };
         var columns = grid.Columns.Count;
-        var str = "col";
-        for (var i = 0; i < array.Length; i++)
+        var namePrefix = "col";
+        for (var i = 0; i < parameterNames.Length; i++)
         {
             var dataGridViewTextBoxColumn = new DataGridViewTextBoxColumn();
-            dataGridViewTextBoxColumn.Name = str + i;
-            dataGridViewTextBoxColumn.HeaderText = array[i];
+            dataGridViewTextBoxColumn.Name = namePrefix + i;
+            dataGridViewTextBoxColumn.HeaderText = parameterNames[i];
             dataGridViewTextBoxColumn.ValueType = typeof(double);
             dataGridViewTextBoxColumn.HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
             grid.Columns.Add(dataGridViewTextBoxColumn);
@@ -795,7 +795,7 @@ partial class IdfCurve : TObject
     {
         if (curves.Count > 0)
         {
-            var flag = IsHourly;
+            var isHourly = IsHourly;
             grid.Rows.Add(curves.Count);
             for (var i = 0; i < curves.Count; i++)
             {
@@ -805,7 +805,7 @@ partial class IdfCurve : TObject
                 grid.Rows[i].Cells[FixedColumnCount].Value = curves[i].Coefficient;
                 grid.Rows[i].Cells[FixedColumnCount + 1].Value = curves[i].Offset;
                 grid.Rows[i].Cells[FixedColumnCount + 2].Value = curves[i].Exponent;
-                curves[i].WriteCells(grid.Rows[i], FixedColumnCount + 3, flag);
+                curves[i].WriteCells(grid.Rows[i], FixedColumnCount + 3, isHourly);
             }
         }
     }
@@ -880,29 +880,29 @@ partial class IdfCurve : TObject
     }
     internal String[] GetDurationLabels()
     {
-        String[] array = null;
+        String[] labels = null;
         if (Kind != IDFType.ABC && Kind != IDFType.AC)
         {
             if (UsesRainfallTable)
             {
-                array = new String[Rows.Count];
+                labels = new String[Rows.Count];
                 for (int i = 0; i < Rows.Count; i++)
                 {
-                    array[i] = string.Empty + Rows[i].Curve.Year;
+                    labels[i] = string.Empty + Rows[i].Curve.Year;
                 }
             }
         }
         else
         {
-            array = new String[curves.Count];
+            labels = new String[curves.Count];
             int index = 0;
             while (index < curves.Count)
             {
-                array[index] = string.Empty + curves[index].Year;
+                labels[index] = string.Empty + curves[index].Year;
                 index++;
             }
         }
-        return array;
+        return labels;
     }
     /// <summary>
     /// Rows whose coefficient and exponent are both zero have never been fitted, so every row is
@@ -1054,11 +1054,11 @@ partial class IdfCurve : TObject
     /// </summary>
     void ParseColorLine(String line)
     {
-        int num = line.IndexOf('=');
-        if (num > 0)
+        int equalsIndex = line.IndexOf('=');
+        if (equalsIndex > 0)
         {
-            double year = AppHelpers.ParseDoubleOrZero(line.Substring(0, num));
-            line = line.Substring(num + 1);
+            double year = AppHelpers.ParseDoubleOrZero(line.Substring(0, equalsIndex));
+            line = line.Substring(equalsIndex + 1);
             Color color = Color.FromArgb(AppHelpers.ToIntOrZero(line));
             SetColor(year, color);
         }
@@ -1188,29 +1188,29 @@ partial class IdfCurve : TObject
     /// </summary>
     void ParseParameterLine(String line)
     {
-        int num = line.IndexOf('=');
-        if (num > 0)
+        int separatorIndex = line.IndexOf('=');
+        if (separatorIndex > 0)
         {
             PowerCurveFit curve = new PowerCurveFit();
-            String text = line.Substring(0, num);
-            line = line.Substring(num + 1);
-            num = text.IndexOf(' ');
-            if (num <= 0)
+            String key = line.Substring(0, separatorIndex);
+            line = line.Substring(separatorIndex + 1);
+            separatorIndex = key.IndexOf(' ');
+            if (separatorIndex <= 0)
             {
                 return;
             }
-            curve.SetYear(text.Substring(0, num));
+            curve.SetYear(key.Substring(0, separatorIndex));
             char[] separator = {
                 '\t'
             };
-            string[] array = line.Split(separator);
+            string[] values = line.Split(separator);
             if (Kind == IDFType.ABC)
             {
-                if (array.Length == 3)
+                if (values.Length == 3)
                 {
-                    curve.Coefficient = AppHelpers.ParseDoubleOrZero(array[0]);
-                    curve.Offset = AppHelpers.ParseDoubleOrZero(array[1]);
-                    curve.Exponent = AppHelpers.ParseDoubleOrZero(array[2]);
+                    curve.Coefficient = AppHelpers.ParseDoubleOrZero(values[0]);
+                    curve.Offset = AppHelpers.ParseDoubleOrZero(values[1]);
+                    curve.Exponent = AppHelpers.ParseDoubleOrZero(values[2]);
                     curve.Color = GetDefaultColor(curves.Count);
                     curves.Add(curve);
                     return;
@@ -1220,11 +1220,11 @@ partial class IdfCurve : TObject
             {
                 if (Kind == IDFType.AC)
                 {
-                    if (array.Length == 2)
+                    if (values.Length == 2)
                     {
-                        curve.Coefficient = AppHelpers.ParseDoubleOrZero(array[0]);
+                        curve.Coefficient = AppHelpers.ParseDoubleOrZero(values[0]);
                         curve.Offset = 0.0;
-                        curve.Exponent = AppHelpers.ParseDoubleOrZero(array[1]);
+                        curve.Exponent = AppHelpers.ParseDoubleOrZero(values[1]);
                         curve.Color = GetDefaultColor(curves.Count);
                         curves.Add(curve);
                         return;
@@ -1233,12 +1233,12 @@ partial class IdfCurve : TObject
                 else
                 {
                     CurveSeries series = FindRowByYear(curve.Year);
-                    if (series != null && array.Length == 4)
+                    if (series != null && values.Length == 4)
                     {
-                        series.Curve.Coefficient = AppHelpers.ParseDoubleOrZero(array[0]);
-                        series.Curve.Offset = AppHelpers.ParseDoubleOrZero(array[1]);
-                        series.Curve.Exponent = AppHelpers.ParseDoubleOrZero(array[2]);
-                        series.Curve.Intercept = AppHelpers.ParseDoubleOrZero(array[3]);
+                        series.Curve.Coefficient = AppHelpers.ParseDoubleOrZero(values[0]);
+                        series.Curve.Offset = AppHelpers.ParseDoubleOrZero(values[1]);
+                        series.Curve.Exponent = AppHelpers.ParseDoubleOrZero(values[2]);
+                        series.Curve.Intercept = AppHelpers.ParseDoubleOrZero(values[3]);
                     }
                 }
             }
@@ -1261,21 +1261,21 @@ partial class IdfCurve : TObject
     // 需要load 降雨数据
     void ParseRainfallLine(String line)
     {
-        int num = line.IndexOf('=');
-        if (num > 0)
+        int separatorIndex = line.IndexOf('=');
+        if (separatorIndex > 0)
         {
             CurveSeries series = AddRow();
-            String text = line.Substring(0, num);
-            line = line.Substring(num + 1);
-            num = text.IndexOf(' ');
-            series.Curve.SetYear(text.Substring(0, num));
+            String key = line.Substring(0, separatorIndex);
+            line = line.Substring(separatorIndex + 1);
+            separatorIndex = key.IndexOf(' ');
+            series.Curve.SetYear(key.Substring(0, separatorIndex));
             char[] separator = {
                 '\t'
             };
-            string[] array = line.Split(separator);
-            for (int i = 0; i < array.Length; i++)
+            string[] values = line.Split(separator);
+            for (int i = 0; i < values.Length; i++)
             {
-                double value = AppHelpers.ParseDoubleOrZero(array[i]);
+                double value = AppHelpers.ParseDoubleOrZero(values[i]);
                 series.Values.Add(value);
             }
         }
@@ -1286,10 +1286,10 @@ partial class IdfCurve : TObject
     /// </summary>
     protected Color GetDefaultColor(int index)
     {
-        Color[] array = FormIDF.StandardColors();
-        if (index < array.Length)
+        Color[] palette = FormIDF.StandardColors();
+        if (index < palette.Length)
         {
-            return array[index];
+            return palette[index];
         }
         return AppHelpers.NextPaletteColor();
     }
@@ -1354,17 +1354,17 @@ partial class IdfCurve : TObject
     }
     internal static List<IdfCurve> LoadAll()
     {
-        var list = new List<IdfCurve>();
-        var list2 = IdfCurve.ListFiles();
-        for (var i = 0; i < list2.Count; i++)
+        var curves = new List<IdfCurve>();
+        var files = IdfCurve.ListFiles();
+        for (var i = 0; i < files.Count; i++)
         {
             var curve = new IdfCurve();
-            if (curve.Load(list2[i]))
+            if (curve.Load(files[i]))
             {
-                list.Add(curve);
+                curves.Add(curve);
             }
         }
-        return list;
+        return curves;
     }
     internal static IdfCurve LoadByName(String curveName)
     {
@@ -1382,17 +1382,17 @@ partial class IdfCurve : TObject
     }
     internal static List<string> ListFiles()
     {
-        var list = new List<string>();
-        var text = GetFolder();
-        if (Directory.Exists(text))
+        var files = new List<string>();
+        var folder = GetFolder();
+        if (Directory.Exists(folder))
         {
-            var array = Directory.GetFiles(text, "*.txt");
-            if (array.Length != 0)
+            var found = Directory.GetFiles(folder, "*.txt");
+            if (found.Length != 0)
             {
-                list.AddRange(array);
+                files.AddRange(found);
             }
         }
-        return list;
+        return files;
     }
     /// <summary>
     /// Returns a factor to multiply series values by so they match IntensityUnits. For example,
@@ -1402,19 +1402,19 @@ partial class IdfCurve : TObject
     {
         if (timeSeries != null && timeSeries.Fn != null)
         {
-            string text = timeSeries.Fn.DataUnits?.ToLower();
-            if (text != null && !AppHelpers.EqualsIgnoreCaseTrimmed(text, IntensityUnits))
+            string units = timeSeries.Fn.DataUnits?.ToLower();
+            if (units != null && !AppHelpers.EqualsIgnoreCaseTrimmed(units, IntensityUnits))
             {
                 if (GigaChart.IsMmRateUnit(IntensityUnits))
                 {
-                    if (GigaChart.IsInchRateUnit(text))
+                    if (GigaChart.IsInchRateUnit(units))
                     {
                         return 25.399999618530273;
                     }
                 }
                 else
                 {
-                    if (GigaChart.IsInchRateUnit(IntensityUnits) && GigaChart.IsMmRateUnit(text))
+                    if (GigaChart.IsInchRateUnit(IntensityUnits) && GigaChart.IsMmRateUnit(units))
                     {
                         return 0.03937007859349251;
                     }
@@ -1498,11 +1498,11 @@ partial class IdfCurve : TObject
         }
         if (Durations.Count != 0)
         {
-            double num = Durations[0];
-            if (duration >= num)
+            double firstDuration = Durations[0];
+            if (duration >= firstDuration)
             {
-                num = Durations[Durations.Count - 1];
-                if (duration > num)
+                firstDuration = Durations[Durations.Count - 1];
+                if (duration > firstDuration)
                 {
                     columnIndex = 3 + Durations.Count;
                     Durations.Add(duration);
@@ -1511,15 +1511,15 @@ partial class IdfCurve : TObject
                 }
                 for (var i = 1; i < Durations.Count; i++)
                 {
-                    num = Durations[i - 1];
-                    if (duration == num)
+                    firstDuration = Durations[i - 1];
+                    if (duration == firstDuration)
                     {
                         return false;
                     }
-                    if (duration > num)
+                    if (duration > firstDuration)
                     {
-                        num = Durations[i];
-                        if (duration < num)
+                        firstDuration = Durations[i];
+                        if (duration < firstDuration)
                         {
                             columnIndex = 3 + i;
                             Durations.Insert(i, duration);
@@ -1542,7 +1542,7 @@ partial class IdfCurve : TObject
     /// </summary>
     internal List<PowerCurveFit> ReadSelectedPoints(DataGridView grid)
     {
-        var list = new List<PowerCurveFit>();
+        var points = new List<PowerCurveFit>();
         for (var i = 0; i < grid.Rows.Count; i++)
         {
             if (AppHelpers.ToBoolOrFalse(grid.Rows[i].Cells[2].Value))
@@ -1551,11 +1551,11 @@ partial class IdfCurve : TObject
                 if (point.Year > 0.0)
                 {
                     point.Ordinal = i;
-                    list.Add(point);
+                    points.Add(point);
                 }
             }
         }
-        return list;
+        return points;
     }
     private PowerCurveFit ReadPoint(DataGridViewRow row, int firstParameterColumn)
     {
@@ -1577,29 +1577,29 @@ partial class IdfCurve : TObject
     /// </summary>
     internal int[] MapDurationColumns(DataGridView grid)
     {
-        var array = new int[FormEventDurationAnalysis.DurationMinutes.Length];
+        var columnIndexes = new int[FormEventDurationAnalysis.DurationMinutes.Length];
         if (UsesRainfallTable)
         {
-            var dictionary = new Dictionary<int, int>();
+            var columnsByMinutes = new Dictionary<int, int>();
             for (var i = 3; i < FixedColumnCount; i++)
             {
-                var num = (int)IdfCurve.ParseDurationMinutes(grid.Columns[i].HeaderText);
-                if (num > 0 && !dictionary.ContainsKey(num))
+                var minutes = (int)IdfCurve.ParseDurationMinutes(grid.Columns[i].HeaderText);
+                if (minutes > 0 && !columnsByMinutes.ContainsKey(minutes))
                 {
-                    dictionary.Add(num, i);
+                    columnsByMinutes.Add(minutes, i);
                 }
             }
             for (var i = 0; i < FormEventDurationAnalysis.DurationMinutes.Length; i++)
             {
-                var num2 = FormEventDurationAnalysis.DurationMinutes[i];
-                if (dictionary.ContainsKey(num2))
+                var standardMinutes = FormEventDurationAnalysis.DurationMinutes[i];
+                if (columnsByMinutes.ContainsKey(standardMinutes))
                 {
-                    dictionary.TryGetValue(num2, out var value);
-                    array[i] = value;
+                    columnsByMinutes.TryGetValue(standardMinutes, out var value);
+                    columnIndexes[i] = value;
                 }
             }
         }
-        return array;
+        return columnIndexes;
     }
     void WriteGeneral(StreamWriter writer)
     {
@@ -1612,10 +1612,10 @@ partial class IdfCurve : TObject
                 "\r",
                 "\n"
             };
-            var array = Notes.Split(separator, StringSplitOptions.None);
-            for (var i = 0; i < array.Length; i++)
+            var noteLines = Notes.Split(separator, StringSplitOptions.None);
+            for (var i = 0; i < noteLines.Length; i++)
             {
-                writer.WriteLine(";" + array[i]);
+                writer.WriteLine(";" + noteLines[i]);
             }
         }
         if (!string.IsNullOrEmpty(IntensityUnits))

@@ -308,15 +308,15 @@ internal class InflowImporter
         }
         else
         {
-            tnode = formMain.GetProject().method_57<PCSWMM.TNode>(4, AppConstants.DisplayLabels()[1], nodeName);
+            tnode = formMain.GetProject().AddNewObject<PCSWMM.TNode>(4, AppConstants.DisplayLabels()[1], nodeName);
             tnode.SetObjType(4);
-            formMain.GetProject().method_9(tnode);
+            formMain.GetProject().ApplyNodeDefaults(tnode);
             tnode.X = location.X;
             tnode.Y = location.Y;
             tnode.Data[4] = "2D_In";
             tnode.Data[7] = AppHelpers.GetShapeFieldString(junction, "InvertElev");
             TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[1]);
-            formMain.LayerSynchronizer.method_6(layer, 4, tnode, null);
+            formMain.LayerSynchronizer.AddObjectShape(layer, 4, tnode, null);
             nodesCreated++;
         }
         // Read after creation so that a new node's shape comes from the layer synchronisation
@@ -363,7 +363,7 @@ internal class InflowImporter
         }
         else
         {
-            tlink = formMain.GetProject().method_57<PCSWMM.TLink>(8, AppConstants.DisplayLabels()[5], nodeName);
+            tlink = formMain.GetProject().AddNewObject<PCSWMM.TLink>(8, AppConstants.DisplayLabels()[5], nodeName);
             tlink.SetObjType(8);
             formMain.GetProject().AddObject(tlink);
             // Links is filled only by PrepareForRun, so a second line over this cell finds the conduit.
@@ -375,7 +375,7 @@ internal class InflowImporter
             tlink.Data[4] = "2D_In";
             tlink.Data[16] = "DUMMY";
             TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
-            formMain.LayerSynchronizer.method_6(layer, 8, tlink, null);
+            formMain.LayerSynchronizer.AddObjectShape(layer, 8, tlink, null);
             linksCreated++;
         }
         return nodeShape;

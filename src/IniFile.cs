@@ -50,7 +50,7 @@ public class IniFile
 	}
 
 	/// <summary>The value of a key, or the default (see ReadString).</summary>
-	internal string method_5(string section, string key, string defaultValue)
+	internal string ReadSetting(string section, string key, string defaultValue)
 	{
 		return ReadString(section, key, defaultValue);
 	}
@@ -74,7 +74,7 @@ public class IniFile
 	}
 
 	/// <summary>The value of a key, or the empty string.</summary>
-	internal string method_4(string section, string key)
+	internal string ReadOrEmpty(string section, string key)
 	{
 		return ReadString(section, key, string.Empty);
 	}
@@ -101,7 +101,7 @@ public class IniFile
 	/// The lines of a section as key=value, at most maxSize characters in all (as the system
 	/// call with a buffer of that size returns them); empty when the section is missing.
 	/// </summary>
-	internal List<string> method_0(string section, long maxSize)
+	internal List<string> ReadSectionLines(string section, long maxSize)
 	{
 		List<string> lines = new List<string>();
 		List<KeyValuePair<string, string>> entries = FindSection(section);
@@ -117,10 +117,10 @@ public class IniFile
 		return lines;
 	}
 
-	/// <summary>The lines of a section as key=value (see method_0).</summary>
+	/// <summary>The lines of a section as key=value (see ReadSectionLines).</summary>
 	internal List<string> ReadSection(string section, long maxSize)
 	{
-		return method_0(section, maxSize);
+		return ReadSectionLines(section, maxSize);
 	}
 
 	#endregion
@@ -144,7 +144,7 @@ public class IniFile
 	}
 
 	/// <summary>Sets the value of a key and saves the file (see WriteString).</summary>
-	internal void method_3(string section, string key, string value)
+	internal void WriteSetting(string section, string key, string value)
 	{
 		WriteString(section, key, value);
 	}
@@ -162,7 +162,7 @@ public class IniFile
 	}
 
 	/// <summary>Removes a section with its keys and saves the file.</summary>
-	internal void method_2(string section)
+	internal void DeleteSection(string section)
 	{
 		int index = FindSectionIndex(section);
 		if (index < 0) return;
@@ -180,7 +180,7 @@ public class IniFile
 	// each property slot of each list (key: list index, '.', slot index).
 
 	/// <summary>Saves the ID increment and prefixes of a project as the defaults.</summary>
-	internal void method_10(TBaseProject project)
+	internal void SaveIdPrefixes(TBaseProject project)
 	{
 		if (project == null) return;
 		WriteString(LabelsSection, "Increment", project.IDincrement.ToString(CultureInfo.InvariantCulture));
@@ -192,7 +192,7 @@ public class IniFile
 	}
 
 	/// <summary>Saves the default property values of a project as the defaults.</summary>
-	internal void method_8(TBaseProject project)
+	internal void SaveDefaultProperties(TBaseProject project)
 	{
 		if (project == null) return;
 		for (int i = 0; i < project.DefProp.Length; i++)
@@ -207,7 +207,7 @@ public class IniFile
 	}
 
 	/// <summary>Gives a project the saved ID increment and prefixes.</summary>
-	internal void method_6(TBaseProject project)
+	internal void LoadIdPrefixes(TBaseProject project)
 	{
 		if (project == null) return;
 		project.IDincrement = ReadInteger(LabelsSection, "Increment", project.IDincrement);
@@ -221,7 +221,7 @@ public class IniFile
 	}
 
 	/// <summary>Gives a project the saved default property values.</summary>
-	internal void method_9(TBaseProject project)
+	internal void LoadDefaultProperties(TBaseProject project)
 	{
 		if (project == null) return;
 		for (int i = 0; i < project.DefProp.Length; i++)
@@ -238,8 +238,8 @@ public class IniFile
 	/// <summary>Gives a project the saved ID prefixes and default property values.</summary>
 	internal void ApplyTo(TBaseProject project)
 	{
-		method_6(project);
-		method_9(project);
+		LoadIdPrefixes(project);
+		LoadDefaultProperties(project);
 	}
 
 	#endregion

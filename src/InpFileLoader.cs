@@ -224,7 +224,7 @@ internal class InpFileLoader : InpReaderBase
 
         // Settings from the .ini file that sits next to the input file are applied after the model
         // is built, so they can refer to objects already loaded.
-        this.Project().method_3();
+        this.Project().UpdateUnitSystem();
         string iniFile = Path.ChangeExtension(fileName, ".ini");
         if (File.Exists(iniFile))
         {
@@ -457,13 +457,13 @@ internal class InpFileLoader : InpReaderBase
         {
             return this.AddError(1, "");
         }
-        string text = this.lineFields[0];
+        string id = this.lineFields[0];
         int index;
         TNode2 tnode;
         try
         {
             // A duplicate ID throws from the dictionary Add and is reported as error 13.
-            tnode = this.AddJunction(text);
+            tnode = this.AddJunction(id);
             AppHelpers.CopyStringArray(this.Project().DefProp[0].Data, tnode.Data);
             tnode.Data[3] = this.lineComment;
             // Fields after the ID are stored from Data[5] onward in file order, starting from the
@@ -477,7 +477,7 @@ internal class InpFileLoader : InpReaderBase
         }
         catch
         {
-            return this.AddError(13, text);
+            return this.AddError(13, id);
         }
         return 0;
     }
@@ -501,7 +501,7 @@ internal class InpFileLoader : InpReaderBase
         {
             return this.AddError(1, "");
         }
-        string text = this.lineFields[0];
+        string id = this.lineFields[0];
         TNode2 tnode;
         // A row with at most three fields is a reservoir; a longer row is a tank.
         if (this.lineFieldCount <= 3)
@@ -514,7 +514,7 @@ internal class InpFileLoader : InpReaderBase
             tnode = new TNode2(2);
             AppHelpers.CopyStringArray(this.Project().DefProp[2].Data, tnode.Data);
         }
-        tnode.ID = text;
+        tnode.ID = id;
         tnode.X = 0.0;
         tnode.Y = 0.0;
         tnode.Data[3] = this.lineComment;
@@ -546,17 +546,17 @@ internal class InpFileLoader : InpReaderBase
         {
             if (this.lineFieldCount <= 3)
             {
-                this.Project().Lists[1].Add(text, tnode);
+                this.Project().Lists[1].Add(id, tnode);
             }
             else
             {
-                this.Project().Lists[2].Add(text, tnode);
+                this.Project().Lists[2].Add(id, tnode);
             }
-            this.nodesById.Add(text, tnode);
+            this.nodesById.Add(id, tnode);
         }
         catch
         {
-            return this.AddError(13, text);
+            return this.AddError(13, id);
         }
         return 0;
     }
@@ -1030,22 +1030,22 @@ internal class InpFileLoader : InpReaderBase
     /// </summary>
     private int ParsePattern()
     {
-        string text = this.lineFields[0];
-        TPattern tpattern = this.Project().GetPattern(text);
+        string id = this.lineFields[0];
+        TPattern tpattern = this.Project().GetPattern(id);
         if (tpattern == null)
         {
             tpattern = new TPattern(6)
             {
-                ID = text,
+                ID = id,
                 Comment = this.previousComment
             };
             try
             {
-                this.Project().Lists[6].Add(text, tpattern);
+                this.Project().Lists[6].Add(id, tpattern);
             }
             catch
             {
-                this.AddError(13, text);
+                this.AddError(13, id);
             }
             // A duplicate add is only reported as an error. The pattern is still filled, but it is
             // not in the list.
@@ -1064,22 +1064,22 @@ internal class InpFileLoader : InpReaderBase
         {
             return this.AddError(1, string.Empty);
         }
-        string text = this.lineFields[0];
-        TCurve tcurve = this.Project().GetCurve(7, text);
+        string id = this.lineFields[0];
+        TCurve tcurve = this.Project().GetCurve(7, id);
         if (tcurve == null)
         {
             tcurve = new TCurve(7)
             {
-                ID = text,
+                ID = id,
                 Comment = this.previousComment
             };
             try
             {
-                this.Project().Lists[7].Add(text, tcurve);
+                this.Project().Lists[7].Add(id, tcurve);
             }
             catch
             {
-                this.AddError(13, text);
+                this.AddError(13, id);
             }
             tcurve.CurveType = "PUMP";
             // A comment such as "TYPE: text" before the first row sets the curve type and leaves
@@ -1276,18 +1276,18 @@ internal class InpFileLoader : InpReaderBase
         }
         // The value is always the last field and must be numeric, even for keywords that store it
         // as text.
-        string text = this.lineFields[this.lineFieldCount - 1];
+        string valueText = this.lineFields[this.lineFieldCount - 1];
         float value;
-        if (!AppHelpers.TryParseFloat(text, out value))
+        if (!AppHelpers.TryParseFloat(valueText, out value))
         {
-            return this.AddError(8, text);
+            return this.AddError(8, valueText);
         }
         switch (keywordIndex)
         {
             case 0:
                 if (this.lineFields[1].ToUpper() == ModelConstants.QualityKeywords[4])
                 {
-                    this.Project().Options.Data[17] = text;
+                    this.Project().Options.Data[17] = valueText;
                     return 0;
                 }
                 if (this.lineFields[1].ToUpper() == ModelConstants.QualityKeywords[5])
@@ -1316,7 +1316,7 @@ internal class InpFileLoader : InpReaderBase
             case 1:
                 if (this.lineFields[1].ToUpper() == ModelConstants.QualityKeywords[4])
                 {
-                    this.Project().Options.Data[19] = text;
+                    this.Project().Options.Data[19] = valueText;
                 }
                 else
                 {
@@ -1324,14 +1324,14 @@ internal class InpFileLoader : InpReaderBase
                     {
                         return this.AddError(2, this.lineFields[1]);
                     }
-                    this.Project().Options.Data[20] = text;
+                    this.Project().Options.Data[20] = valueText;
                 }
                 break;
             case 2:
-                this.Project().Options.Data[AccuracyIndex] = text;
+                this.Project().Options.Data[AccuracyIndex] = valueText;
                 break;
             case 3:
-                this.Project().Options.Data[RoughnessCorrelationIndex] = text;
+                this.Project().Options.Data[RoughnessCorrelationIndex] = valueText;
                 break;
             case 4:
                 this.ParsePipeReactions(10);

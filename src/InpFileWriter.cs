@@ -745,7 +745,7 @@ internal class InpFileWriter : ProjectTextExporter {
         this.AddLine(";Node           " + this.ColumnSeparator().ToString() + "X-Coord         " + this.ColumnSeparator().ToString() + "Y-Coord");
         this.AddLine(";---------------" + this.ColumnSeparator().ToString() + "----------------" + this.ColumnSeparator().ToString() + "----------------");
         for (int i = 0; i <= 2; i++) {
-            this.project.method_16(ModelConstants.ObjectGroupNames[i], i);
+            this.project.SyncNodePositions(ModelConstants.ObjectGroupNames[i], i);
             foreach (TNode2 node2 in this.project.Lists[i].Values) {
                 // Nodes at exactly (0, 0) are treated as unplaced and get no coordinate line.
                 if ((node2.X != 0.0) || (node2.Y != 0.0)) {
@@ -761,7 +761,7 @@ internal class InpFileWriter : ProjectTextExporter {
         // The node index map is built once and reused for all three link groups.
         Dictionary<string, int> nodeIndexes = this.project.GetNodeIndexMap(false);
         for (int j = 3; j <= 5; j++) {
-            this.project.method_15(ModelConstants.ObjectGroupNames[j], j, nodeIndexes);
+            this.project.SyncLinkVertices(ModelConstants.ObjectGroupNames[j], j, nodeIndexes);
             foreach (TLink2 link2 in this.project.Lists[j].Values) {
                 for (int k = 0; k < link2.VCount; k++) {
                     vertex = link2.GetVertex(k);

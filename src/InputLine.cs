@@ -963,7 +963,7 @@ internal class InputLine
 		}
 		if (changed)
 		{
-			project.method_20(false);
+			project.SetHasChanged(false);
 			mainForm.RefreshStatusSafe(true);
 		}
 	}
@@ -994,7 +994,7 @@ internal class InputLine
 			}
 			else if (objectKind == "node")
 			{
-				result = project.vmethod_10(tokens[1]);
+				result = project.FindNodeInAnyList(tokens[1]);
 			}
 			else if (objectKind == "link")
 			{
@@ -1028,21 +1028,21 @@ internal class InputLine
 			changed = ApplyReactionOption(project, value);
 			break;
 		case 1:
-			node = project.vmethod_11(0, key);
+			node = project.LookupNode(0, key);
 			if (node != null)
 			{
 				changed = node.SetFieldValue(span.GetField(), value, null);
 			}
 			break;
 		case 2:
-			node = project.vmethod_11(1, key);
+			node = project.LookupNode(1, key);
 			if (node != null)
 			{
 				changed = node.SetFieldValue(span.GetField(), value, null);
 			}
 			break;
 		case 3:
-			node = project.vmethod_11(2, key);
+			node = project.LookupNode(2, key);
 			if (node != null)
 			{
 				changed = node.SetFieldValue(span.GetField(), value, null);
@@ -1078,7 +1078,7 @@ internal class InputLine
 			break;
 		case 12:
 		{
-			node = project.vmethod_11(0, key);
+			node = project.LookupNode(0, key);
 			int fieldIndex = 9;
 			if (node != null)
 			{
@@ -1108,7 +1108,7 @@ internal class InputLine
 			changed = ApplyOptionLine(project, key, value);
 			break;
 		case 24:
-			node = project.vmethod_10(key);
+			node = project.FindNodeInAnyList(key);
 			changed = SwmmFieldWriter.SetBaseNodeField(node, span.GetField(), value);
 			break;
 		case 29:
@@ -1130,14 +1130,14 @@ internal class InputLine
 		}
 		if (changed)
 		{
-			project.method_20(false);
+			project.SetHasChanged(false);
 			mainForm.RefreshStatusSafe(true);
 		}
 	}
 
 	private bool ApplyTankField(TProject2 project, int column, string id, string value)
 	{
-		TBaseNode node = project.vmethod_11(2, id);
+		TBaseNode node = project.LookupNode(2, id);
 		int fieldIndex;
 		if (column == 1)
 		{
@@ -1187,7 +1187,7 @@ internal class InputLine
 			}
 			else if (index == 6)
 			{
-				node = project.vmethod_11(2, tokens[1]);
+				node = project.LookupNode(2, tokens[1]);
 				index = 14;
 				if (node != null)
 				{
@@ -1237,7 +1237,7 @@ internal class InputLine
 	/// </summary>
 	private bool ApplyNodeSecondaryField(TProject2 project, int column, string id, string value)
 	{
-		TBaseNode node = project.vmethod_10(id);
+		TBaseNode node = project.FindNodeInAnyList(id);
 		if (node != null)
 		{
 			FieldCatalog.FieldDefinition[] fields = node.GetFieldDefinitions();
@@ -1264,7 +1264,7 @@ internal class InputLine
 
 	private bool ApplyNodePrimaryField(TBaseProject project, string id, string value)
 	{
-		TBaseNode node = project.vmethod_10(id);
+		TBaseNode node = project.FindNodeInAnyList(id);
 		if (node != null)
 		{
 			int fieldIndex = node.GetPrimaryIndex();

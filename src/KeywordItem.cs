@@ -211,7 +211,7 @@ public abstract class KeywordItem
 		{
 			return EpanetObjectKeywords;
 		}
-		if (!project.vmethod_49())
+		if (!project.RequiresSWMM52())
 		{
 			return SwmmObjectKeywords;
 		}
@@ -224,18 +224,18 @@ public abstract class KeywordItem
 	/// </summary>
 	internal static Dictionary<string, int> BuildKeywordMap(TBaseProject project)
 	{
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+		Dictionary<string, int> keywordMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 		if (project != null && project.IsEPANETProject)
 		{
 			string[] array = EpanetObjectKeywords;
 			foreach (string key in array)
 			{
-				dictionary[key] = 8;
+				keywordMap[key] = 8;
 			}
 			array = PremiseRule.ControlAttributes;
 			foreach (string key2 in array)
 			{
-				dictionary[key2] = 8;
+				keywordMap[key2] = 8;
 			}
 		}
 		else
@@ -243,15 +243,15 @@ public abstract class KeywordItem
 			string[] array = SwmmObjectKeywordsWithGage;
 			foreach (string key3 in array)
 			{
-				dictionary[key3] = 8;
+				keywordMap[key3] = 8;
 			}
 			array = PremiseRule.ObjectAttributes;
 			foreach (string key4 in array)
 			{
-				dictionary[key4] = 8;
+				keywordMap[key4] = 8;
 			}
 		}
-		return dictionary;
+		return keywordMap;
 	}
 
 	/// <summary>

@@ -1131,7 +1131,7 @@ class LandXmlImporter : ProjectMerger
             importProject.Options.Data[0] = FieldCatalog.FlowUnitValues[3];
         }
 
-        importProject.method_3();
+        importProject.UpdateUnitSystem();
         sourceProject = importProject;
     }
 

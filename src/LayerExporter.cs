@@ -71,9 +71,9 @@ internal partial class LayerExporter
 
     internal bool SelectFile(string filter, TextBox textBox, string caption, Form owner, string defaultPath = null)
     {
-        if (FileDialogs.smethod_5(filter, textBox, caption, owner, defaultPath))
+        if (FileDialogs.BrowseForFolderFrom(filter, textBox, caption, owner, defaultPath))
         {
-            SetCurrentFile(FileDialogs.smethod_0());
+            SetCurrentFile(FileDialogs.GetLastPath());
             return true;
         }
         return false;

@@ -2228,7 +2228,7 @@ internal class LayerFieldConfig
     if (layerIndex == 6)
       this.AddReportFields(SwmmReportImporter.GetPumpColumns(), SwmmReportImporter.GetPumpLabels(), SwmmReportImporter.GetPumpUnits());
     if (formMain.GetProject().Lists[26].Count > 0)
-      this.AddReportFields(formMain.LayerSync.LidUsageFields, (string[]) null, formMain.LayerSync.LidFieldDefaults);
+      this.AddReportFields(formMain.LayerSync.LidUsageFields, (string[]) null, formMain.LayerSync.PollutantLoadUnits);
     this.AddAreaResultFields(LayerAreaCalculator.GetFieldDefinitions(layerIndex));
     this.AddResultFields(formMain.MapPanel.LinkResultFields, true);
   }
@@ -2389,7 +2389,7 @@ internal class LayerFieldConfig
     {
       this.AddReportFields(SwmmReportImporter.GetRunoffColumns(), SwmmReportImporter.GetRunoffLabels(), SwmmReportImporter.GetRunoffUnits());
       if (formMain.GetProject().Lists[26].Count > 0)
-        this.AddReportFields(formMain.LayerSync.LidUsageFields, formMain.LayerSync.LidFieldLabels, formMain.LayerSync.LidFieldDefaults);
+        this.AddReportFields(formMain.LayerSync.LidUsageFields, formMain.LayerSync.PollutantLoadLabels, formMain.LayerSync.PollutantLoadUnits);
     }
     this.AddAreaResultFields(LayerAreaCalculator.GetFieldDefinitions(layerIndex));
     this.AddResultFields(formMain.MapPanel.NodeResultFields, true);
@@ -2459,7 +2459,7 @@ internal class LayerFieldConfig
       this.AddDefinedFields(EventAnalysis2.GetColumnDefinitions(), EventAnalysis2.GetGroupName(), true);
     this.AddReportFields(RunoffReportFormat.GetFieldDefinitions(), RunoffReportFormat.GetHeaders(), RunoffReportFormat.GetUnitLabels());
     if (formMain.GetProject().Lists[26].Count > 0)
-      this.AddReportFields(formMain.LayerSync.LidUsageFields, formMain.LayerSync.LidFieldNames, formMain.LayerSync.LidFieldDefaults);
+      this.AddReportFields(formMain.LayerSync.LidUsageFields, formMain.LayerSync.PollutantLoadNames, formMain.LayerSync.PollutantLoadUnits);
     this.AddSummaryFields(GroundwaterFields.GetDefinitions(), AppConstants.ItemIndentText.Trim());
     this.AddResultFields(formMain.MapPanel.SubcatchmentResultFields, true);
   }

@@ -1346,7 +1346,7 @@ internal partial class LayerImportItem
 			formMain.gclass27_0.CopyShapeGeometry(sourceShape, ref targetShape, true);
 			if (isNodeLayer)
 			{
-				TBaseNode node = formMain.GetActiveProject().vmethod_11(objectListIndex, id);
+				TBaseNode node = formMain.GetActiveProject().LookupNode(objectListIndex, id);
 				if (node != null)
 				{
 					node.SyncPositionFromShape(targetShape);
@@ -2441,7 +2441,7 @@ internal partial class LayerImportItem
 			}
 			if (name == "")
 			{
-				name = formMain.GetProject().vmethod_15(false);
+				name = formMain.GetProject().NewSubcatchId(false);
 				shape.SetField("Name", name);
 			}
 			TGIS_Point centroid = ShapeExtensions.GetCentroidLocked(shape);
@@ -2496,7 +2496,7 @@ internal partial class LayerImportItem
 				ShapeMeasures.UpdateShapeLength(shape, report);
 			}
 		}
-		PCSWMM.TLink tLink = formMain.GetActiveProject().vmethod_13(listIndex, name);
+		PCSWMM.TLink tLink = formMain.GetActiveProject().FindLinkInList(listIndex, name);
 		tLink?.LoadFromShapeWithFields(shape, definitions);
 		if (tLink == null)
 		{
@@ -2543,7 +2543,7 @@ internal partial class LayerImportItem
 					}
 				}
 			}
-			formMain.GetActiveProject().vmethod_11(listIndex, name)?.LoadFromShape(shape, definitions);
+			formMain.GetActiveProject().LookupNode(listIndex, name)?.LoadFromShape(shape, definitions);
 		}
 		else
 		{
@@ -2668,11 +2668,11 @@ internal partial class LayerImportItem
 		{
 			if (isNode)
 			{
-				name = project.vmethod_16(listIndex, true);
+				name = project.NewId(listIndex, true);
 			}
 			else
 			{
-				name = project.method_14(listIndex, false);
+				name = project.GenerateId(listIndex, false);
 			}
 			shape.SetField("Name", name);
 		}

@@ -41,7 +41,7 @@ public class LayerProperties : MyPopup
 			propertiesPanel.LoadLayerSettings(layerSettings);
 			propertiesPanel.RefreshAllViews();
 		}
-		method_33(Width);
+		SetPanelWidth(Width);
 	}
 
 	/// <summary>
@@ -68,26 +68,26 @@ public class LayerProperties : MyPopup
 	}
 
 	/// <summary>Resets a section to the layer's plain style (see CopyBaseStyle).</summary>
-	internal static void smethod_1(StyleSection section, LayerSettings settings)
+	internal static void ResetSectionStyle(StyleSection section, LayerSettings settings)
 	{
 		CopyBaseStyle(section, settings);
 	}
 
 	/// <summary>Left offset of the appearance panel in the popup.</summary>
-	internal int method_13()
+	internal int GetPanelLeftOffset()
 	{
 		return 6;
 	}
 
 	/// <summary>The panel reset the current section of these settings.</summary>
-	internal void method_25(LayerSettings settings)
+	internal void OnSectionReset(LayerSettings settings)
 	{
 		layerSettings = settings;
-		method_32();
+		EnableApply();
 	}
 
 	/// <summary>Alt+P: the Apply button.</summary>
-	internal void method_28()
+	internal void PressApply()
 	{
 		if (btnApply.Enabled)
 		{
@@ -96,7 +96,7 @@ public class LayerProperties : MyPopup
 	}
 
 	/// <summary>The settings changed, so they can be applied.</summary>
-	internal void method_32()
+	internal void EnableApply()
 	{
 		btnApply.Enabled = true;
 	}
@@ -105,7 +105,7 @@ public class LayerProperties : MyPopup
 	/// Takes the width the panel needs: the buttons stay at the right edge, as in
 	/// AdvanceAnimateProperties.ResizeLayout.
 	/// </summary>
-	internal void method_33(int width)
+	internal void SetPanelWidth(int width)
 	{
 		if (propertiesPanel == null)
 		{
@@ -127,7 +127,7 @@ public class LayerProperties : MyPopup
 	{
 		propertiesPanel = new BaseLayerProperties(this);
 		Controls.Add(propertiesPanel);
-		propertiesPanel.Location = new Point(method_13(), TitleBarBottom + 6);
+		propertiesPanel.Location = new Point(GetPanelLeftOffset(), TitleBarBottom + 6);
 		propertiesPanel.Width = btnClose.Bounds.Right - propertiesPanel.Location.X;
 		propertiesPanel.Height = btnClose.Location.Y - 6 - propertiesPanel.Location.Y;
 	}

@@ -84,7 +84,7 @@ public partial class LayerSettings
 			needsRefresh = value;
 			if (needsRefresh && owner != null)
 			{
-				owner.method_32();
+				owner.EnableApply();
 			}
 		}
 	}
@@ -539,7 +539,7 @@ public partial class LayerSettings
 		{
 			AssignChartFieldCaptions(fields);
 			Dictionary<string, int> fieldIndexes = LayerUtils.GetFieldIndexMap(layer);
-			ChartFieldWriter.smethod_3(layer, fieldIndexes, fields);
+			ChartFieldWriter.AddLackingFields(layer, fieldIndexes, fields);
 			// Stops at the shorter list; fields beyond the scenario count get null captions from
 			// AssignChartFieldCaptions and no values.
 			for (int i = 0; i < fields.Length && i < ChartFields.Count; i++)

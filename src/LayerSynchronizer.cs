@@ -101,7 +101,7 @@ internal class LayerSynchronizer
 						{
 							continue;
 						}
-						TSubcatch tSubcatch = formMain.GetProject().vmethod_30(name);
+						TSubcatch tSubcatch = formMain.GetProject().LookupSubcatch(name);
 						if (tSubcatch != null)
 						{
 							tSubcatch.LoadGeometry(shape);
@@ -133,8 +133,8 @@ internal class LayerSynchronizer
 		bool refreshed = changed;
 		try
 		{
-			Dictionary<string, int> nodeIndexes = formMain.GetActiveProject().vmethod_34(false);
-			foreach (int item in formMain.GetActiveProject().vmethod_37())
+			Dictionary<string, int> nodeIndexes = formMain.GetActiveProject().MapNodeIdsToLists(false);
+			foreach (int item in formMain.GetActiveProject().GetLinkLists())
 			{
 				foreach (TObject value in formMain.GetActiveProject().Lists[item].Values)
 				{

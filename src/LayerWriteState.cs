@@ -5,6 +5,6 @@ internal class LayerWriteState
 
 	public void WriteGisValue(string key, string value)
 	{
-		this.iniFile.method_3("GIS", key, value);
+		this.iniFile.WriteSetting("GIS", key, value);
 	}
 }

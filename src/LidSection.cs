@@ -214,9 +214,9 @@ internal class LidSection
             {
                 return reader.AddError(14, tokens[0]);
             }
-            TObject obj;
-            reader.Project().Lists[(int)ObjectType.LID].TryGetValue(tokens[0], out obj);
-            TLID lid = (TLID)obj;
+            TObject lidObject;
+            reader.Project().Lists[(int)ObjectType.LID].TryGetValue(tokens[0], out lidObject);
+            TLID lid = (TLID)lidObject;
 
             // The layer index follows LayerKeywords order and must match the switch cases below.
             int layer = SwmmInputWriter.IndexOfOption(LayerKeywords, tokens[1].ToUpper());
@@ -262,11 +262,11 @@ internal class LidSection
         // A duplicate pollutant name throws from Dictionary.Add, and the comparison ignores case.
         for (int i = 2; count > i + 1; i += 2)
         {
-            string text = tokens[i + 1];
+            string token = tokens[i + 1];
             float value;
-            if (!AppHelpers.TryParseFloat(text, out value))
+            if (!AppHelpers.TryParseFloat(token, out value))
             {
-                return reader.AddError(8, text);
+                return reader.AddError(8, token);
             }
             lid.DrainRemovals.Add(tokens[i], value);
         }
@@ -569,14 +569,14 @@ internal class LidSection
     /// </summary>
     internal static string FormatLayer(string[] values, char separator, int offset, int omit = 0)
     {
-        string text = SwmmInputWriter.PadField(UnitFieldCount, values[0], 0, offset);
+        string line = SwmmInputWriter.PadField(UnitFieldCount, values[0], 0, offset);
         int position = UnitFieldCount - offset;
         for (int i = 1; i < values.Length - omit; i++)
         {
-            text = text + separator + SwmmInputWriter.PadField(UnitFieldCount, values[i], position, text.Length);
+            line = line + separator + SwmmInputWriter.PadField(UnitFieldCount, values[i], position, line.Length);
             position += 11;
         }
-        return text;
+        return line;
     }
 
     /// <summary>
@@ -646,15 +646,15 @@ internal class LidSection
     /// </summary>
     internal static string FormatUnitData(string[] values, char separator, int offset = 0)
     {
-        string text = SwmmInputWriter.PadField(7, values[0], 0, offset);
+        string line = SwmmInputWriter.PadField(7, values[0], 0, offset);
         int position = 7 - offset;
         for (int i = 1; i < 5; i++)
         {
-            text = text + separator + SwmmInputWriter.PadField(UnitFieldCount, values[i], position, text.Length);
+            line = line + separator + SwmmInputWriter.PadField(UnitFieldCount, values[i], position, line.Length);
             position += 11;
         }
-        text = text + separator + SwmmInputWriter.PadField(UnitFieldCount, values[6], position, text.Length);
-        return text;
+        line = line + separator + SwmmInputWriter.PadField(UnitFieldCount, values[6], position, line.Length);
+        return line;
     }
     #endregion
 
@@ -811,16 +811,16 @@ internal class LidSection
         {
             if (hasDate)
             {
-                string text = table.Rows[row].ItemArray[0].ToString();
+                string dateText = table.Rows[row].ItemArray[0].ToString();
                 // start is overwritten by each parsed date, so on failure it holds the previous
                 // row's time.
-                if (!AppHelpers.TryParseDateTimeWithFormat(text, format, ref start))
+                if (!AppHelpers.TryParseDateTimeWithFormat(dateText, format, ref start))
                 {
                     if (showProgress)
                     {
                         fm.CloseBar();
                     }
-                    FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("6346") + text, MessageBoxIcon.Hand);
+                    FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("6346") + dateText, MessageBoxIcon.Hand);
                     return false;
                 }
                 times.Add(start);
@@ -870,7 +870,7 @@ internal class LidSection
 
         if (fm.GetActiveProject() != null)
         {
-            start = fm.GetActiveProject().vmethod_2();
+            start = fm.GetActiveProject().GetSimulationStart();
         }
         else
         {
@@ -1616,10 +1616,10 @@ internal class LidSection
         // Clone
         public override TObject CloneObject()
         {
-            TLIDUnit obj = new TLIDUnit(this.ID, this.Sub);
-            Array.Copy(this.Data, obj.Data, this.Data.Length);
-            this.UncertainData.CopyTo(obj.UncertainData, 0);
-            return obj;
+            TLIDUnit clone = new TLIDUnit(this.ID, this.Sub);
+            Array.Copy(this.Data, clone.Data, this.Data.Length);
+            this.UncertainData.CopyTo(clone.UncertainData, 0);
+            return clone;
         }
 
         // Has Uncertainty

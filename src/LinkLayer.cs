@@ -64,7 +64,7 @@ internal class LinkLayer : CurveLayer
 		// build.
 		if (controlRuleLinks == null)
 		{
-			controlRuleLinks = GetProject().method_33();
+			controlRuleLinks = GetProject().GetControlRuleObjects();
 		}
 		if (simpleRuleLinks == null)
 		{

@@ -193,7 +193,7 @@ internal class LinkLayer2 : TypedSwmmLayer
 		}
 		if (ctrlRuleIds == null)
 		{
-			ctrlRuleIds = GetProject().method_33();
+			ctrlRuleIds = GetProject().GetControlRuleObjects();
 		}
 	}
 

@@ -137,7 +137,7 @@ public partial class LocationPaths
         IniFile iniFile = new IniFile(text);
         for (int i = 0; i < paths.Length; i++)
         {
-            text = iniFile.method_5("Locations", i.ToString() ?? "", "");
+            text = iniFile.ReadSetting("Locations", i.ToString() ?? "", "");
             // A missing or empty entry takes the fallback folder, so after loading no slot is
             // empty.
             if (string.IsNullOrEmpty(text))
@@ -187,7 +187,7 @@ public partial class LocationPaths
         IniFile iniFile = new IniFile(fileName);
         for (int i = 0; i < paths.Length; i++)
         {
-            iniFile.method_3("Locations", i.ToString() ?? "", paths[i]);
+            iniFile.WriteSetting("Locations", i.ToString() ?? "", paths[i]);
         }
     }
 

@@ -386,7 +386,7 @@ public partial class MapControl
 
             foreach (PCSWMM.TPattern pattern in project.Lists[23].Values)
             {
-                if (!FormPattern.smethod_17(project, pattern))
+                if (!FormPattern.IsPatternUsed(project, pattern))
                 {
                     i.Add(pattern.ID);
                 }
@@ -777,7 +777,7 @@ public partial class MapControl
             this.mainForm.struct37_0[fromType].method_9(shapeName);
         }
 
-        var newNode = projectObj.vmethod_11(targetList, shapeName);
+        var newNode = projectObj.LookupNode(targetList, shapeName);
         newNode.UserNotes = userNotes;
 
         if (this.mainForm.IsSwmmEngine())

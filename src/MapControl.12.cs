@@ -47,7 +47,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                         {
                             TGIS_Shape shape = layer.GetShape(selectedUids[j]).MakeEditable();
                             string id = ShapeExtensions.GetName(shape);
-                            TLink selectedLink = project.vmethod_13(layerGroup, id);
+                            TLink selectedLink = project.FindLinkInList(layerGroup, id);
                             if (selectedLink != null)
                             {
                                 selectedLinks.Add(selectedLink);
@@ -144,7 +144,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 // below turns that into an error dialog.
                 nodeIdOccCnt.Add(link3.ID, k);
             }
-            TBaseNode node = project.vmethod_10(startNodeId);
+            TBaseNode node = project.FindNodeInAnyList(startNodeId);
             double totalLength = 0.0;
             for (k = 0; k < selectedLinks.Count; ++k)
             {
@@ -181,7 +181,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 // and moves the Relocate spacing.
                 handle.Distance = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(nodeShape, "Length"));
                 this.dragHandles.Add(handle);
-                node = project.vmethod_10(nextLink.Node2);
+                node = project.FindNodeInAnyList(nextLink.Node2);
                 totalLength += handle.Distance;
             }
             // Total length of the chain's links. SelectEditShape divides it by the reference line
@@ -324,7 +324,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             link.ClearVertices();
             link.SetPoints(linkVertices[i]);
             var shape = link.GetLinkShape();
-            fieldWriter.method_26(shape, link);
+            fieldWriter.RewriteLink(shape, link);
             var node = nodes[i];
             // Handle i-1 is the upstream end of link i. UpdateConnectedLinks uses it to find other
             // links that join the same two nodes.
@@ -337,11 +337,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         {
             var baseObject = item;
             TGIS_Shape shape = baseObject?.GetLinkShape();
-            fieldWriter.method_26(shape, baseObject);
+            fieldWriter.RewriteLink(shape, baseObject);
         }
-        if (fieldWriter.bool_0)
+        if (fieldWriter.linksRewritten)
         {
-            fieldWriter.method_4();
+            fieldWriter.RedrawAfterLinkRewrites();
         }
         // The committed positions become the new base, so a later move or reset starts from them.
         for (int i = 0; i < nodes.Length; i++)
@@ -538,28 +538,28 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 return false;
             }
             MapControl.EditTarget previousHandle = this.dragHandles[0];
-            TBaseNode node = project.vmethod_10(previousHandle.Name);
+            TBaseNode node = project.FindNodeInAnyList(previousHandle.Name);
             if (node == null)
             {
-                FormMessage.ShowTextWithIcon(ChartFieldWriter.smethod_1(8, previousHandle.Name, string.Empty), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(ChartFieldWriter.GetNotFoundMessage(8, previousHandle.Name, string.Empty), MessageBoxIcon.Hand);
                 return false;
             }
             nodes[0] = node;
             for (int i = 1; i < dragHandles.Count; i++)
             {
                 MapControl.EditTarget currentHandle = this.dragHandles[i];
-                node = project.vmethod_10(currentHandle.Name);
+                node = project.FindNodeInAnyList(currentHandle.Name);
                 nodes[i] = node;
                 if (node == null)
                 {
-                    FormMessage.ShowTextWithIcon(ChartFieldWriter.smethod_1(8, currentHandle.Name, string.Empty), MessageBoxIcon.Hand);
+                    FormMessage.ShowTextWithIcon(ChartFieldWriter.GetNotFoundMessage(8, currentHandle.Name, string.Empty), MessageBoxIcon.Hand);
                     return false;
                 }
-                var chainLink = project.vmethod_12(previousHandle.Description);
+                var chainLink = project.FindLinkInAnyList(previousHandle.Description);
                 var linkShape = chainLink?.GetLinkShape();
                 if (chainLink == null || linkShape == null)
                 {
-                    FormMessage.ShowTextWithIcon(ChartFieldWriter.smethod_1(9, previousHandle.Description, string.Empty), MessageBoxIcon.Hand);
+                    FormMessage.ShowTextWithIcon(ChartFieldWriter.GetNotFoundMessage(9, previousHandle.Description, string.Empty), MessageBoxIcon.Hand);
                     return false;
                 }
                 links[i] = chainLink;

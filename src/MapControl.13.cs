@@ -149,10 +149,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			dragHandles.Clear();
 			mainForm.gclass34_0.method_24();
 			string name = AppHelpers.GetShapeFieldString(editState.TargetShape, "Name");
-			PCSWMM.TBaseNode node = project?.vmethod_10(name);
+			PCSWMM.TBaseNode node = project?.FindNodeInAnyList(name);
 			if (node == null)
 			{
-				FormMessage.ShowTextWithIcon(ChartFieldWriter.smethod_1(8, name, string.Empty), MessageBoxIcon.Hand);
+				FormMessage.ShowTextWithIcon(ChartFieldWriter.GetNotFoundMessage(8, name, string.Empty), MessageBoxIcon.Hand);
 				return false;
 			}
 			PCSWMM.TLink link;
@@ -163,7 +163,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				shape = node.GetShape();
 				if (shape == null)
 				{
-					FormMessage.ShowTextWithIcon(ChartFieldWriter.smethod_1(8, node.ID, string.Empty), MessageBoxIcon.Hand);
+					FormMessage.ShowTextWithIcon(ChartFieldWriter.GetNotFoundMessage(8, node.ID, string.Empty), MessageBoxIcon.Hand);
 					return false;
 				}
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, "GeoRef"), AppConstants.FooterLabel))
@@ -180,10 +180,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 					break;
 				}
 				links.Insert(0, link);
-				node = project.vmethod_10(link.Node1);
+				node = project.FindNodeInAnyList(link.Node1);
 				if (node == null)
 				{
-					FormMessage.ShowTextWithIcon(ChartFieldWriter.smethod_1(8, link.Node1, string.Empty), MessageBoxIcon.Hand);
+					FormMessage.ShowTextWithIcon(ChartFieldWriter.GetNotFoundMessage(8, link.Node1, string.Empty), MessageBoxIcon.Hand);
 					return false;
 				}
 			}
@@ -202,17 +202,17 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 					break;
 				}
 				links.Add(link);
-				node = project.vmethod_10(link.Node2);
+				node = project.FindNodeInAnyList(link.Node2);
 				if (node == null)
 				{
-					FormMessage.ShowTextWithIcon(ChartFieldWriter.smethod_1(8, link.Node2, string.Empty), MessageBoxIcon.Hand);
+					FormMessage.ShowTextWithIcon(ChartFieldWriter.GetNotFoundMessage(8, link.Node2, string.Empty), MessageBoxIcon.Hand);
 					return false;
 				}
 				nodes.Add(node);
 				shape = node.GetShape();
 				if (shape == null)
 				{
-					FormMessage.ShowTextWithIcon(ChartFieldWriter.smethod_1(8, node.ID, string.Empty), MessageBoxIcon.Hand);
+					FormMessage.ShowTextWithIcon(ChartFieldWriter.GetNotFoundMessage(8, node.ID, string.Empty), MessageBoxIcon.Hand);
 					return false;
 				}
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, "GeoRef"), AppConstants.FooterLabel))

@@ -801,7 +801,7 @@ public partial class MapControl
 			{
 				mainForm.gclass1_0.AddScenarioIfMissing(modelFilePath);
 			}
-			TProject tProject = (TProject)mainForm.GetProject().method_35();
+			TProject tProject = (TProject)mainForm.GetProject().DuplicateModel();
 			foreach (LayerOverrides value in dictionary.Values)
 			{
 				value.RemoveFromProjectLists(tProject);

@@ -344,7 +344,7 @@ public class MapFavorite : BaseFavorite
             return;
         }
         // The second argument is passed on unchanged to method_0.
-        MapFavorite.ParseLines(settings.method_0(SettingsSection, 327670L).ToArray<string>(), favorites);
+        MapFavorite.ParseLines(settings.ReadSectionLines(SettingsSection, 327670L).ToArray<string>(), favorites);
     }
 
     internal static void ParseLines(string[] lines, Dictionary<string, MapFavorite> favorites)

@@ -234,7 +234,7 @@ internal class MapMenuController
         this.zoomOutCommand.Enabled = (!hasSingleShape ? false : partCount > 1);
         // Needs a single selected shape on an enabled layer type whose layer passes
         // LayerSynchronizer.method_15 for "GeoRef".
-        this.fitCommand.Enabled = (((!hasSingleShape ? false : isEnabledType) == false || selectedShape == null ? false : this.formMain.LayerSynchronizer.method_15(selectedShape.Layer, "GeoRef")));
+        this.fitCommand.Enabled = (((!hasSingleShape ? false : isEnabledType) == false || selectedShape == null ? false : this.formMain.LayerSynchronizer.LayerHasField(selectedShape.Layer, "GeoRef")));
         // The check mark shows whether GeoRef equals FooterLabel, ignoring case and surrounding
         // spaces, and is refreshed only while the command is enabled. The click handler reads it
         // to decide which value to write.

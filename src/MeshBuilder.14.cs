@@ -714,7 +714,7 @@ internal partial class MeshBuilder
 			{
 				value = OptionNames()[optionIndex];
 			}
-			else if (mainForm.GetActiveProject().vmethod_10(value) == null)
+			else if (mainForm.GetActiveProject().FindNodeInAnyList(value) == null)
 			{
 				error = string.Format(Localizer2.GetLocalizedString("660"), value);
 			}

@@ -266,7 +266,7 @@ internal partial class MeshBuilder {
         {
             return null;
         }
-        mainForm.GetProject().vmethod_40();
+        mainForm.GetProject().ConnectNetwork();
         List<CellShape> list = BuildCellShapes(cellLayer);
         Dictionary<string, CellShape> cellsByJunction = new Dictionary<string, CellShape>();
         foreach (CellShape cell in list)
@@ -314,7 +314,7 @@ internal partial class MeshBuilder {
     /// </summary>
     private void CollectOutletLinks(List<ConduitLink> conduits)
     {
-        mainForm.GetProject().vmethod_40();
+        mainForm.GetProject().ConnectNetwork();
         foreach (TLink link in mainForm.GetProject().Lists[8].Values.OfType<TLink>())
         {
             if (link.Data[4] == TwoDOutTag && mainForm.GetProject().Lists[5].ContainsKey(link.Node2) && mainForm.GetProject().Lists[4].TryGetValue(link.Node1, out TObject nodeObject))

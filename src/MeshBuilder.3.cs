@@ -252,7 +252,7 @@ internal partial class MeshBuilder
         // deleted.
         if (names.Count > 0)
         {
-            formMain.GetProject().method_62(8, names);
+            formMain.GetProject().DeleteObjects(8, names);
             formMain.GetProject().RemoveLinkNames(names);
         }
     }

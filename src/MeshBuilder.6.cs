@@ -311,7 +311,7 @@ internal partial class MeshBuilder {
                     if (conduit.EndIndex >= conduit.StartIndex) { continue; }
                     var tGIS_Shape = conduit.Shape;
                     tGIS_Shape.SetField("Geom3", conduit.EndIndex);
-                    var tLink = mainForm.GetProject().vmethod_13(ObjectType.Conduit, conduit.ConduitId);
+                    var tLink = mainForm.GetProject().FindLinkInList(ObjectType.Conduit, conduit.ConduitId);
                     if (tLink != null) { tLink.Data[19] = conduit.EndIndex.ToString(); }
                 }
                 mainForm.CloseBar();

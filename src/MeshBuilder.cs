@@ -768,7 +768,7 @@ internal partial class MeshBuilder
     /// </summary>
     internal bool ReadModelingFlag(IniFile ini)
     {
-        return AppHelpers.ToBoolOrFalse(ini.method_5(Tag2D, ModelingTypeKey, "false"));
+        return AppHelpers.ToBoolOrFalse(ini.ReadSetting(Tag2D, ModelingTypeKey, "false"));
     }
 
     /// <summary>

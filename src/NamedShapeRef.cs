@@ -14,10 +14,10 @@ public class NamedShapeRef
 
 	public string LayerName;
 
-	public NamedShapeRef(TGIS_Shape tgis_Shape_0, string string_2)
+	public NamedShapeRef(TGIS_Shape shape, string name)
 	{
-		this.LayerName = ((TGIS_Layer)tgis_Shape_0.Layer).Name;
-		this.Uid = tgis_Shape_0.Uid;
-		this.Name = string_2;
+		this.LayerName = ((TGIS_Layer)shape.Layer).Name;
+		this.Uid = shape.Uid;
+		this.Name = name;
 	}
 }

@@ -70,50 +70,50 @@ internal class NodeLayer : TypedSwmmLayer
 
 	private Dictionary<string, string> BuildTreatmentNameMap()
 	{
-		Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+		Dictionary<string, string> treatmentColumns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		for (int i = 0; i < MainForm.gclass27_0.gclass38_2.Length; i++)
 		{
 			FieldCatalog.FieldDefinition definition = MainForm.gclass27_0.gclass38_2[i];
 			// This maps a treatment key (string_3) to its column name (method_7). Duplicate keys
 			// would make Add throw.
-			dictionary.Add(definition.ModelObjectName, definition.GetLayerFieldName());
+			treatmentColumns.Add(definition.ModelObjectName, definition.GetLayerFieldName());
 		}
-		return dictionary;
+		return treatmentColumns;
 	}
 
 	private string[] GetDirectInflowValues(TNode node)
 	{
 		// Defaults apply when there is no FLOW entry: the first value is "0" and the last is "1".
 		// Positions match DirectInflowIndex 0 to 3.
-		string[] array = new string[4] { "0", "", "", "1" };
+		string[] values = new string[4] { "0", "", "", "1" };
 		if (node.DXInflow.ContainsKey("FLOW"))
 		{
 			node.DXInflow.TryGetValue("FLOW", out var value);
 			// The Data positions are read out of order (5, 6, 1, 4). The column order depends on
 			// this mapping.
-			array[0] = value.Data[5];
-			array[1] = value.Data[6];
-			array[2] = value.Data[1];
-			array[3] = value.Data[4];
+			values[0] = value.Data[5];
+			values[1] = value.Data[6];
+			values[2] = value.Data[1];
+			values[3] = value.Data[4];
 		}
-		return array;
+		return values;
 	}
 
 	private string[] GetDryWeatherInflowValues(TNode node)
 	{
 		// The five values match DryWeatherInflowIndex 0 to 4 and are taken from Data positions 1
 		// to 5.
-		string[] array = new string[5] { "0", "", "", "", "" };
+		string[] values = new string[5] { "0", "", "", "", "" };
 		if (node.DWInflow.ContainsKey("FLOW"))
 		{
 			node.DWInflow.TryGetValue("FLOW", out var value);
-			array[0] = value.Data[1];
-			array[1] = value.Data[2];
-			array[2] = value.Data[3];
-			array[3] = value.Data[4];
-			array[4] = value.Data[5];
+			values[0] = value.Data[1];
+			values[1] = value.Data[2];
+			values[2] = value.Data[3];
+			values[3] = value.Data[4];
+			values[4] = value.Data[5];
 		}
-		return array;
+		return values;
 	}
 
 	private string[] GetRdiiValues(TNode node)

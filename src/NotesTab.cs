@@ -197,14 +197,14 @@ public class NotesTab : UserControl, ITabHost
 		{
 			if (item != null && item.GetNote().Editable)
 			{
-				string text = item.GetNote().Contents;
-				string text2 = item.GetNote().Author;
+				string contents = item.GetNote().Contents;
+				string author = item.GetNote().Author;
 				// Changes are committed only when OK was chosen and the text or author actually
 				// changed.
-				if (this.ShowNoteEditor(ref text2, ref text, false) && (text != item.GetNote().Contents || text2 != item.GetNote().Author))
+				if (this.ShowNoteEditor(ref author, ref contents, false) && (contents != item.GetNote().Contents || author != item.GetNote().Author))
 				{
-					item.GetNote().Contents = text;
-					item.GetNote().Author = text2;
+					item.GetNote().Contents = contents;
+					item.GetNote().Author = author;
 					this.galleryPanel.ResumeLayout();
 					this.CommitChanges();
 				}
@@ -233,7 +233,7 @@ public class NotesTab : UserControl, ITabHost
 		// engine is active.
 		if (this.formMain.GetProject() != null && this.formMain.IsSwmmEngine())
 		{
-			this.formMain.GetProject().method_20(false);
+			this.formMain.GetProject().SetHasChanged(false);
 			this.formMain.RefreshStatusSafe(false);
 		}
 	}
@@ -356,21 +356,21 @@ public class NotesTab : UserControl, ITabHost
 			// The description is written to objects and the "Descript" attribute only when it
 			// differs from the text loaded. An unchanged description leaves every shape's
 			// attribute untouched and skips the attribute refresh.
-			bool flag = this.originalDescription != text;
-			string text2 = notes.BuildText(false);
-			List<TField> list = LayerFieldConfig.GetFieldsByAttribute(this.layer, "Descript");
+			bool descriptionChanged = this.originalDescription != text;
+			string userNotes = notes.BuildText(false);
+			List<TField> descriptFields = LayerFieldConfig.GetFieldsByAttribute(this.layer, "Descript");
 			for (int i = 0; i < this.shapeUids.Count; i++)
 			{
 				TGIS_Shape shape = this.layer.GetShape(this.shapeUids[i]);
 				shape = shape.MakeEditable();
 				TObject tobject = this.FindObject(shape);
-				if (flag)
+				if (descriptionChanged)
 				{
 					if (tobject != null)
 					{
 						tobject.GeneralNotes = text;
 					}
-					this.formMain.SetShapeAttribute(shape, "Descript", text, true, list, false);
+					this.formMain.SetShapeAttribute(shape, "Descript", text, true, descriptFields, false);
 				}
 				// With uniform user notes, the gallery text replaces each object's notes.
 				// Otherwise the selected shapes had differing notes, so the new text is put in
@@ -378,20 +378,20 @@ public class NotesTab : UserControl, ITabHost
 				// they were.
 				if (tobject != null && this.userNotesUniform)
 				{
-					tobject.UserNotes = text2;
+					tobject.UserNotes = userNotes;
 				}
-				else if (tobject != null && !string.IsNullOrEmpty(text2))
+				else if (tobject != null && !string.IsNullOrEmpty(userNotes))
 				{
-					string text3 = tobject.UserNotes;
-					if (!string.IsNullOrEmpty(text3))
+					string combinedNotes = tobject.UserNotes;
+					if (!string.IsNullOrEmpty(combinedNotes))
 					{
-						text3 = text2 + "\r\n" + text3;
+						combinedNotes = userNotes + "\r\n" + combinedNotes;
 					}
 					else
 					{
-						text3 = text2;
+						combinedNotes = userNotes;
 					}
-					tobject.UserNotes = text3;
+					tobject.UserNotes = combinedNotes;
 				}
 				counter++;
 				if (counter > step)
@@ -401,7 +401,7 @@ public class NotesTab : UserControl, ITabHost
 				}
 			}
 			this.formMain.CloseBar();
-			if (flag)
+			if (descriptionChanged)
 			{
 				this.formMain.RefreshAttributesAsync();
 			}
@@ -456,7 +456,7 @@ public class NotesTab : UserControl, ITabHost
 		NotesEditor notesEditor = null;
 		// An empty author means the note being edited is the description. The author field is
 		// hidden, and for project notes the text length is limited.
-		bool flag = string.IsNullOrEmpty(author);
+		bool isDescription = string.IsNullOrEmpty(author);
 		bool result;
 		try
 		{
@@ -471,8 +471,8 @@ public class NotesTab : UserControl, ITabHost
 				npopup.PlacementTarget = this.mainToolbar;
 				// Offset from the toolbar so the editor lines up near the tab's right edge. For
 				// example, a width of 296 and an editor of 250 give 296 - 250 + 1 = 47.
-				int num = base.Width - notesEditor.Width + 1;
-				npopup.PlacementInfo.Offset = new NPoint((double)num, -2.0);
+				int offsetX = base.Width - notesEditor.Width + 1;
+				npopup.PlacementInfo.Offset = new NPoint((double)offsetX, -2.0);
 				npopup.HostedControl = notesEditor;
 				npopup.Size = new NSize(notesEditor.Size);
 				notesEditor.popup = npopup;
@@ -480,8 +480,8 @@ public class NotesTab : UserControl, ITabHost
 				{
 					notesEditor.NotesText = contents;
 				}
-				notesEditor.HideAuthor = flag;
-				if (flag)
+				notesEditor.HideAuthor = isDescription;
+				if (isDescription)
 				{
 					if (this.isProjectNotes)
 					{
@@ -492,13 +492,13 @@ public class NotesTab : UserControl, ITabHost
 				{
 					notesEditor.AuthorName = author;
 				}
-				this.UpdateEditorCaption(notesEditor, flag);
+				this.UpdateEditorCaption(notesEditor, isDescription);
 				npopup.Display();
 				MyPopup.lastClickTime = DateTime.Now;
 				// The text is trimmed. An entry of only spaces is empty, so no new note is added
 				// for it.
 				contents = notesEditor.NotesText.Trim();
-				if (!flag)
+				if (!isDescription)
 				{
 					author = notesEditor.AuthorName;
 				}
@@ -521,7 +521,7 @@ public class NotesTab : UserControl, ITabHost
 					{
 						this.AddNote(contents, author);
 					}
-					else if (!flag)
+					else if (!isDescription)
 					{
 						NotesEditor.SaveAuthor(author);
 					}
@@ -564,24 +564,24 @@ public class NotesTab : UserControl, ITabHost
 		{
 			if (isDescription)
 			{
-				int num = this.formMain.GetLayerNameIndex(this.layer.Name);
+				int layerIndex = this.formMain.GetLayerNameIndex(this.layer.Name);
 				if (this.shapeUids.Count > 1)
 				{
-					editor.Title = string.Format(Localizer2.GetLocalizedString("8973"), this.shapeUids.Count, AppConstants.ToolbarLabels()[num].ToLower());
+					editor.Title = string.Format(Localizer2.GetLocalizedString("8973"), this.shapeUids.Count, AppConstants.ToolbarLabels()[layerIndex].ToLower());
 					return;
 				}
-				editor.Title = string.Format(Localizer2.GetLocalizedString("8974"), AppConstants.DisplayLabels()[num].ToLower(), this.shapeName);
+				editor.Title = string.Format(Localizer2.GetLocalizedString("8974"), AppConstants.DisplayLabels()[layerIndex].ToLower(), this.shapeName);
 				return;
 			}
 			else
 			{
-				int num = this.formMain.GetLayerNameIndex(this.layer.Name);
+				int typeIndex = this.formMain.GetLayerNameIndex(this.layer.Name);
 				if (this.shapeUids.Count > 1)
 				{
-					editor.Title = string.Format(Localizer2.GetLocalizedString("8975"), this.shapeUids.Count, AppConstants.ToolbarLabels()[num].ToLower());
+					editor.Title = string.Format(Localizer2.GetLocalizedString("8975"), this.shapeUids.Count, AppConstants.ToolbarLabels()[typeIndex].ToLower());
 					return;
 				}
-				editor.Title = string.Format(Localizer2.GetLocalizedString("8976"), AppConstants.DisplayLabels()[num].ToLower(), this.shapeName);
+				editor.Title = string.Format(Localizer2.GetLocalizedString("8976"), AppConstants.DisplayLabels()[typeIndex].ToLower(), this.shapeName);
 				return;
 			}
 		}
@@ -601,7 +601,7 @@ public class NotesTab : UserControl, ITabHost
 		tnote.CreateDate = DateTime.Now;
 		tnote.Author = author;
 		tnote.Contents = contents;
-		int num = 0;
+		int insertIndex = 0;
 		// When the first item has no author, the new note goes at position 1 so that item stays on
 		// top.
 		if (this.galleryPanel.Items.Count > 0)
@@ -609,13 +609,13 @@ public class NotesTab : UserControl, ITabHost
 			NoteItemBase @class = (NoteItemBase)this.galleryPanel.Items[0];
 			if (string.IsNullOrEmpty(@class.GetNote().Author))
 			{
-				num++;
+				insertIndex++;
 			}
 		}
-		NoteItemBase class2 = new NoteItemBase(tnote);
-		this.galleryPanel.Items.Insert(num, class2);
-		this.galleryPanel.DeselectAllButOne(class2);
-		class2.Selected = true;
+		NoteItemBase noteItem = new NoteItemBase(tnote);
+		this.galleryPanel.Items.Insert(insertIndex, noteItem);
+		this.galleryPanel.DeselectAllButOne(noteItem);
+		noteItem.Selected = true;
 		this.CommitChanges();
 	}
 
@@ -653,12 +653,12 @@ public class NotesTab : UserControl, ITabHost
 				}
 				if (tnotes.NoteList.Count != 0)
 				{
-					string text2 = NotesEditor.LoadAuthor();
+					string author = NotesEditor.LoadAuthor();
 					// Every pasted note takes the saved author and the current time, whatever the
 					// clipboard text held.
 					for (int i = 0; i < tnotes.NoteList.Count; i++)
 					{
-						tnotes.NoteList[i].Author = text2;
+						tnotes.NoteList[i].Author = author;
 						tnotes.NoteList[i].CreateDate = DateTime.Now;
 					}
 					TNotes tnotes2 = new TNotes();
@@ -705,26 +705,26 @@ public class NotesTab : UserControl, ITabHost
 	{
 		try
 		{
-			List<int> list = this.GetSelectedIndices(false);
-			if (list.Count > 0)
+			List<int> selectedIndices = this.GetSelectedIndices(false);
+			if (selectedIndices.Count > 0)
 			{
 				if (copyToClipboard)
 				{
-					Clipboard.SetText(this.FormatNotes(list));
+					Clipboard.SetText(this.FormatNotes(selectedIndices));
 				}
 				else if (NotesTab.confirmDelete)
 				{
 					string content;
 					// A single note in English uses a fixed sentence. All other cases format the
 					// localized text with the count.
-					if (list.Count == 1 && Localizer2.GetLanguage() == Localizer2.Languages.English)
+					if (selectedIndices.Count == 1 && Localizer2.GetLanguage() == Localizer2.Languages.English)
 					{
 						content = "Delete the selected note?";
 					}
 					else
 					{
 						content = Localizer2.GetLocalizedString("8873");
-						content = string.Format(content, list.Count);
+						content = string.Format(content, selectedIndices.Count);
 					}
 					FormMessage formMessage = new FormMessage(content, null, MessageButtons.YesNo, MessageBoxIcon.Question);
 					formMessage.CheckBox().Text = Localizer2.GetLocalizedString("5551");
@@ -741,14 +741,14 @@ public class NotesTab : UserControl, ITabHost
 					}
 				}
 				this.galleryPanel.SuspendLayout();
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < selectedIndices.Count; i++)
 				{
-					this.galleryPanel.Items.RemoveAt(list[i]);
+					this.galleryPanel.Items.RemoveAt(selectedIndices[i]);
 				}
 				// list[0] is the highest removed index. The item that moved into that slot gets
 				// selected, or the last item if the removal ran past the end. If the gallery is
 				// now empty, num becomes -1 and nothing is selected.
-				int num = list[0];
+				int num = selectedIndices[0];
 				if (num >= this.galleryPanel.Items.Count)
 				{
 					num = this.galleryPanel.Items.Count - 1;
@@ -777,10 +777,10 @@ public class NotesTab : UserControl, ITabHost
 	{
 		try
 		{
-			List<int> list = this.GetSelectedIndices(true);
-			if (list.Count > 0)
+			List<int> selectedIndices = this.GetSelectedIndices(true);
+			if (selectedIndices.Count > 0)
 			{
-				Clipboard.SetText(this.FormatNotes(list));
+				Clipboard.SetText(this.FormatNotes(selectedIndices));
 				this.UpdateCommandStates();
 			}
 		}
@@ -807,8 +807,8 @@ public class NotesTab : UserControl, ITabHost
 			}
 			for (int j = indices.Count - 1; j >= i; j--)
 			{
-				NoteItemBase class2 = (NoteItemBase)this.galleryPanel.Items[indices[j]];
-				class2.GetNote().AppendTo(stringBuilder);
+				NoteItemBase noteItem = (NoteItemBase)this.galleryPanel.Items[indices[j]];
+				noteItem.GetNote().AppendTo(stringBuilder);
 			}
 		}
 		return stringBuilder.ToString();
@@ -821,7 +821,7 @@ public class NotesTab : UserControl, ITabHost
 
 	private List<int> GetSelectedIndices(bool includeDescription)
 	{
-		List<int> list = new List<int>();
+		List<int> indices = new List<int>();
 		for (int i = 0; i < this.galleryPanel.Items.Count; i++)
 		{
 			if (this.galleryPanel.Items[i].Selected)
@@ -832,11 +832,11 @@ public class NotesTab : UserControl, ITabHost
 					// RemoveSelectedNotes relies on this, because removing the highest index first
 					// keeps the lower indices valid. For example, selected items 1 and 3 give [3,
 					// 1].
-					list.Insert(0, i);
+					indices.Insert(0, i);
 				}
 			}
 		}
-		return list;
+		return indices;
 	}
 
 	internal void ApplyToolbarSize(FormMain.ExportMode mode)
@@ -867,10 +867,10 @@ public class NotesTab : UserControl, ITabHost
 			this.UseSmallToolbar();
 		}
 		this.LayoutControls();
-		int num = this.mainToolbar.Height;
-		if (this.toolbarDecorator.Height != num)
+		int toolbarHeight = this.mainToolbar.Height;
+		if (this.toolbarDecorator.Height != toolbarHeight)
 		{
-			this.toolbarDecorator.Height = num;
+			this.toolbarDecorator.Height = toolbarHeight;
 		}
 		this.toolbarDecorator.Invalidate();
 	}
@@ -885,8 +885,8 @@ public class NotesTab : UserControl, ITabHost
 		try
 		{
 			this.toolbarDecorator.LayoutToolbars();
-			int num = this.mainToolbar.Height;
-			this.pnlMain.Location = new Point(-1, num);
+			int toolbarHeight = this.mainToolbar.Height;
+			this.pnlMain.Location = new Point(-1, toolbarHeight);
 			// The panel extends one pixel past each side, and its height covers the client area
 			// below the toolbar plus 2.
 			this.pnlMain.Size = new Size(base.Width + 2, base.ClientSize.Height - this.pnlMain.Location.Y + 2);
@@ -897,15 +897,15 @@ public class NotesTab : UserControl, ITabHost
 			if (this.pnlMain.GetHeader().Visible)
 			{
 				// Accounts for the header's height, less 2, whenever the header is visible.
-				num += this.pnlMain.GetHeader().Height - 2;
+				toolbarHeight += this.pnlMain.GetHeader().Height - 2;
 			}
 			this.galleryPanel.Width = base.ClientSize.Width + 6;
-			num = this.pnlMain.Height;
+			toolbarHeight = this.pnlMain.Height;
 			if (this.pnlMain.GetHeader().Visible)
 			{
-				num -= this.pnlMain.GetHeader().Height - 2;
+				toolbarHeight -= this.pnlMain.GetHeader().Height - 2;
 			}
-			this.galleryPanel.Height = num;
+			this.galleryPanel.Height = toolbarHeight;
 			if (this.formMain != null)
 			{
 				this.galleryPanel.ItemSize = new NSize((double)this.galleryPanel.Width, (double)this.formMain.int_16);
@@ -1004,16 +1004,16 @@ public class NotesTab : UserControl, ITabHost
 			header.HeaderText = text;
 			if (text != null)
 			{
-				float num = AppHelpers.MeasureTextWidth(text, header.Font);
-				int num2 = base.Width - 4;
-				if ((double)num > (double)num2)
+				float textWidth = AppHelpers.MeasureTextWidth(text, header.Font);
+				int maxWidth = base.Width - 4;
+				if ((double)textWidth > (double)maxWidth)
 				{
 					header.tooltipInfo.ContentText = text;
 					int i = text.Length;
 					// Characters are removed from the end until the text plus "..." fits. At
 					// length 0 the loop stops, leaving just "...". The full text stays in the
 					// tooltip.
-					while (AppHelpers.MeasureTextWidth(text + "...", header.Font) > (float)num2)
+					while (AppHelpers.MeasureTextWidth(text + "...", header.Font) > (float)maxWidth)
 					{
 						text = text.Substring(0, --i);
 						if (i == 0)
@@ -1089,8 +1089,8 @@ public class NotesTab : UserControl, ITabHost
 		this.originalDescription = AppHelpers.GetShapeFieldString(shape, "Descript");
 		tnotes.SetDescription(this.originalDescription);
 		this.galleryPanel.LoadNotes(tnotes, false);
-		int num = this.formMain.GetLayerNameIndex(this.layer.Name);
-		string text = AppConstants.DisplayLabels()[num] + AppConstants.ColonSeparator();
+		int layerIndex = this.formMain.GetLayerNameIndex(this.layer.Name);
+		string text = AppConstants.DisplayLabels()[layerIndex] + AppConstants.ColonSeparator();
 		if (shape != null)
 		{
 			text += ShapeExtensions.GetName(shape);
@@ -1142,15 +1142,15 @@ public class NotesTab : UserControl, ITabHost
 			this.shapeName = string.Empty;
 			this.shapeUids.Clear();
 			this.shapeUids.AddRange(uids);
-			string item;
-			string text;
-			this.GetCommonNotes(layerVector, uids, out item, out text);
+			string description;
+			string userNotes;
+			this.GetCommonNotes(layerVector, uids, out description, out userNotes);
 			TNotes tnotes = new TNotes();
 			// With no user notes, parsing is skipped and the notes are marked parsed, so they stay
 			// empty.
-			if (text != null)
+			if (userNotes != null)
 			{
-				tnotes.ParseLines(new List<string>(TNote.SplitLines(text)));
+				tnotes.ParseLines(new List<string>(TNote.SplitLines(userNotes)));
 			}
 			else
 			{
@@ -1158,26 +1158,26 @@ public class NotesTab : UserControl, ITabHost
 			}
 			tnotes.DefNote = new TDescriptionNote
 			{
-				Contents = item
+				Contents = description
 			};
-			this.originalDescription = item;
+			this.originalDescription = description;
 			this.galleryPanel.LoadNotes(tnotes, false);
-			int num = this.formMain.GetLayerNameIndex(layerVector.Name);
-			string text2 = string.Format(Localizer2.GetLocalizedString("7656"), uids.Count, AppConstants.ToolbarLabels()[num]);
-			this.SetHeaderText(text2);
+			int layerIndex = this.formMain.GetLayerNameIndex(layerVector.Name);
+			string header = string.Format(Localizer2.GetLocalizedString("7656"), uids.Count, AppConstants.ToolbarLabels()[layerIndex]);
+			this.SetHeaderText(header);
 			return;
 		}
 	}
 
 	private void GetCommonNotes(TGIS_LayerVector layerVector, List<long> uids, out string description, out string userNotes)
 	{
-		int num = this.formMain.GetLayerNameIndex(layerVector.Name);
+		int layerIndex = this.formMain.GetLayerNameIndex(layerVector.Name);
 		this.userNotesUniform = true;
 		userNotes = null;
 		TGIS_Shape shape = layerVector.GetShape(uids[0]);
 		shape = shape.MakeEditable();
 		description = AppHelpers.GetShapeFieldString(shape, "Descript");
-		TObject tobject = this.GetObject(shape, num);
+		TObject tobject = this.GetObject(shape, layerIndex);
 		if (tobject != null)
 		{
 			userNotes = tobject.UserNotes;
@@ -1201,7 +1201,7 @@ public class NotesTab : UserControl, ITabHost
 		{
 			shape = layerVector.GetShape(uids[i]);
 			shape = shape.MakeEditable();
-			tobject = this.GetObject(shape, num);
+			tobject = this.GetObject(shape, layerIndex);
 			if (tobject != null && tobject.UserNotes != userNotes)
 			{
 				this.userNotesUniform = false;
@@ -1349,7 +1349,7 @@ public class NotesTab : UserControl, ITabHost
 
 	private void addCommand_Click(object sender, CommandEventArgs e)
 	{
-		string text = null;
+		string contents = null;
 		// After 600 ms, the tick handler removes the toolbar tooltip through a private Nevron
 		// field, then disables and disposes its own timer. Failures there are ignored.
 		Timer timer = new Timer
@@ -1358,8 +1358,8 @@ public class NotesTab : UserControl, ITabHost
 		};
 		timer.Tick += this.TooltipTimer_Tick;
 		timer.Enabled = true;
-		string text2 = NotesEditor.LoadAuthor();
-		this.ShowNoteEditor(ref text2, ref text, true);
+		string author = NotesEditor.LoadAuthor();
+		this.ShowNoteEditor(ref author, ref contents, true);
 	}
 
 	protected override void Dispose(bool disposing)

@@ -78,7 +78,7 @@ internal class ObjectImporter
 	{
 		if (project.IsNodeCategory(SectionIndex))
 		{
-			return project.method_36(id);
+			return project.IsIdOnMap(id);
 		}
 		if (project.IsLinkCategory(SectionIndex))
 		{

@@ -68,28 +68,28 @@ internal class OptionGroup
         {
             return true;
         }
-        FieldCatalog.FieldDefinition gclass = null;
+        FieldCatalog.FieldDefinition field = null;
         bool flag = false;
         if (this.GetKind() == 0)
         {
             flag = index == 7;
-            gclass = ModelConstants.OptionColumnList()[7];
+            field = ModelConstants.OptionColumnList()[7];
         }
         else if (this.GetKind() == 4)
         {
             flag = index == 2;
-            gclass = ModelConstants.PatternColumnList()[2];
+            field = ModelConstants.PatternColumnList()[2];
         }
         else if (this.GetKind() == 1)
         {
             // Kind 1 (times) is checked against TimeColumnList, even though its values come from
             // option slots 11..15.
             flag = index == 3;
-            gclass = ModelConstants.TimeColumnList()[3];
+            field = ModelConstants.TimeColumnList()[3];
         }
         if (flag && AppHelpers.ContainsSeparatorChars(value))
         {
-            FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("3678"), this.GetName(), gclass.CaptionText, value), MessageBoxIcon.Hand);
+            FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("3678"), this.GetName(), field.CaptionText, value), MessageBoxIcon.Hand);
             return false;
         }
         return true;

@@ -2773,7 +2773,7 @@ public class POIControl : MyPopup
 						else if (AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetExtension(text), ".url"))
 						{
 							IniFile iniFile = new IniFile(text);
-							text = iniFile.method_5("InternetShortcut", "URL", "");
+							text = iniFile.ReadSetting("InternetShortcut", "URL", "");
 							if ("" == text)
 							{
 								continue;

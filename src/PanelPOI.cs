@@ -1831,7 +1831,7 @@ public class PanelPOI : UserControl
                             else if (AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetExtension(text), ".url"))
                             {
                                 IniFile iniFile = new IniFile(text);
-                                text = iniFile.method_5("InternetShortcut", "URL", "");
+                                text = iniFile.ReadSetting("InternetShortcut", "URL", "");
                                 if (text == "")
                                 {
                                     continue;
@@ -2033,7 +2033,7 @@ public class PanelPOI : UserControl
                             else if (AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetExtension(text), ".url"))
                             {
                                 IniFile iniFile = new IniFile(text);
-                                text = iniFile.method_5("InternetShortcut", "URL", "");
+                                text = iniFile.ReadSetting("InternetShortcut", "URL", "");
                                 if (text == "")
                                 {
                                     continue;

@@ -4,11 +4,11 @@ using System.IO;
 internal class PathExistenceChecker
 {
 	/// <summary>The path checked.</summary>
-	public string string_0;
+	public string LayerPath;
 
 	/// <summary>Whether the path names an existing file or folder.</summary>
-	public bool method_0()
+	public bool PathExists()
 	{
-		return File.Exists(this.string_0) || Directory.Exists(this.string_0);
+		return File.Exists(this.LayerPath) || Directory.Exists(this.LayerPath);
 	}
 }

@@ -297,7 +297,7 @@ public class PatternCreator : UserControl
         // The project refresh and the follow-up question happen only when something was added.
         if (added > 0)
         {
-            formMain.GetProject().method_20(false);
+            formMain.GetProject().SetHasChanged(false);
             formMain.RefreshStatusSafe(true);
             formMain.ProjectCtrl.method_36();
 
@@ -311,7 +311,7 @@ public class PatternCreator : UserControl
             if (FormMessage.ShowTextWithKindAndIcon(strMsg, MessageButtons.YesNo, MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.Yes)
             {
                         FormPattern frm = new FormPattern(formMain, false, null, null);
-                        frm.string_8 = id;
+                        frm.selectedPatternId = id;
                         frm.ShowDialog();
             }
         }
@@ -368,18 +368,18 @@ public class PatternCreator : UserControl
 
         if (pattern.PatternType == MONTHLY_PATTERN)
         {
-            list = FormPattern.smethod_3();
+            list = FormPattern.GetMonthNames();
             count = 12;
         }
         else if (pattern.PatternType == DAILY_PATTERN)
         {
-            list = FormPattern.smethod_4();
+            list = FormPattern.GetDayNames();
             count = 7;
         }
         else
         {
             // Both weekday and weekend hourly patterns, types 2 and 3, take this branch.
-            list = FormPattern.string_6;
+            list = FormPattern.hourLabels;
             // isWeekend is set for every hourly layout and only switches the row labels to AM and
             // PM.
             isWeekend = true;
@@ -413,7 +413,7 @@ public class PatternCreator : UserControl
         double tmp = average;
         bool showNumbers = true;
 
-        FormPattern.smethod_10(formMain, pattern, graphPattern, grid,
+        FormPattern.PlotPattern(formMain, pattern, graphPattern, grid,
             ref showNumbers, ref tmp);
 
         graphPattern.BackColor = BackColor;
@@ -988,7 +988,7 @@ public class PatternCreator : UserControl
                             {
                                 float sum = vals[ii];
                                 // The sum column is rebuilt as average times count.
-                                id = FormPattern.smethod_4()[ii] + "\t" +
+                                id = FormPattern.GetDayNames()[ii] + "\t" +
                                     AppHelpers.PadWithSpaces(6, daylist[ii].Count.ToString()) + "\t" +
                                     AppHelpers.PadWithSpaces(10, (sum * daylist[ii].Count).ToString()) +
                                     "\t" + AppHelpers.PadWithSpaces(10, sum.ToString());
@@ -998,7 +998,7 @@ public class PatternCreator : UserControl
                             }
 
                             // The log's last column prints Data as it stands after this call.
-                            FormPattern.smethod_16(dayPattern);
+                            FormPattern.NormalizePattern(dayPattern);
                             for (ii = 0; ii < desc.Count; ii++)
                             {
                                 if (ii > dayPattern.Data.Length)
@@ -1141,7 +1141,7 @@ public class PatternCreator : UserControl
                             for (ii = 0; ii < vals.Length; ii++)
                             {
                                 float sum = vals[ii];
-                                id = FormPattern.smethod_3()[ii] + "\t" +
+                                id = FormPattern.GetMonthNames()[ii] + "\t" +
                                     AppHelpers.PadWithSpaces(6, monlist[ii].Count.ToString()) + "\t" +
                                     AppHelpers.PadWithSpaces(10, (sum * monlist[ii].Count).ToString()) +
                                     "\t" + AppHelpers.PadWithSpaces(10, sum.ToString());
@@ -1150,7 +1150,7 @@ public class PatternCreator : UserControl
                                 monPattern.Data[ii] = sum.ToString();
                             }
 
-                            FormPattern.smethod_16(monPattern);
+                            FormPattern.NormalizePattern(monPattern);
                             for (ii = 0; ii < desc.Count; ii++)
                             {
                                 if (ii > monPattern.Data.Length)
@@ -1360,12 +1360,12 @@ public class PatternCreator : UserControl
             }
 
             string strDate;
-            // FormPattern.string_6 is indexed 0 to 11 twice, so rows 0 to 11 are AM and rows 12 to
+            // FormPattern.hourLabels is indexed 0 to 11 twice, so rows 0 to 11 are AM and rows 12 to
             // 23 are PM.
             if (ii < 12)
-                strDate = FormPattern.string_6[ii] + "AM";
+                strDate = FormPattern.hourLabels[ii] + "AM";
             else
-                strDate = FormPattern.string_6[ii - 12] + "PM";
+                strDate = FormPattern.hourLabels[ii - 12] + "PM";
 
             // sum2 stays 0 for a slot zeroed in calibration mode, so the log shows 0 for both
             // sums.
@@ -1375,7 +1375,7 @@ public class PatternCreator : UserControl
             pattern.Data[ii] = sum.ToString();
         }
 
-        FormPattern.smethod_16(pattern);
+        FormPattern.NormalizePattern(pattern);
 
         for (ii = 0; ii < desc.Count; ii++)
         {

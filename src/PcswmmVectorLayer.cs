@@ -790,7 +790,7 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 	{
 		PCSWMM.TLink tLink = (PCSWMM.TLink)obj;
 		List<TatukGIS.NDK.TGIS_Point> list = new List<TatukGIS.NDK.TGIS_Point>();
-		PCSWMM.TBaseNode tBaseNode = GetProject().vmethod_10(tLink.Node1);
+		PCSWMM.TBaseNode tBaseNode = GetProject().FindNodeInAnyList(tLink.Node1);
 		if (tBaseNode != null)
 		{
 			TatukGIS.NDK.TGIS_Point item = new TatukGIS.NDK.TGIS_Point(tBaseNode.X, tBaseNode.Y);
@@ -807,7 +807,7 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 			}
 			list.AddRange(list2);
 		}
-		tBaseNode = GetProject().vmethod_10(tLink.Node2);
+		tBaseNode = GetProject().FindNodeInAnyList(tLink.Node2);
 		if (tBaseNode != null)
 		{
 			TatukGIS.NDK.TGIS_Point tGIS_Point = new TatukGIS.NDK.TGIS_Point(tBaseNode.X, tBaseNode.Y);

@@ -105,7 +105,7 @@ internal class PipeSizingRun
 	/// </summary>
 	internal void ApplyResults()
 	{
-		this.formMain.GetProject()?.vmethod_40();
+		this.formMain.GetProject()?.ConnectNetwork();
 		ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("6767") + "...", this.ConduitShapes.Count, false);
 		for (int i = 0; i < this.ConduitShapes.Count; i++)
 		{
@@ -310,7 +310,7 @@ internal class PipeSizingRun
 	{
 		string convertedUnits = "";
 		float factor = 0f;
-		TLink link = this.formMain.GetProject().vmethod_12(linkId);
+		TLink link = this.formMain.GetProject().FindLinkInAnyList(linkId);
 		bool linkMissing = link == null;
 		bool result;
 		if (linkMissing)
@@ -982,7 +982,7 @@ internal class PipeSizingRun
 		List<NodeCandidate> startNodes = new List<NodeCandidate>();
 		for (int i = 0; i < 37; i++)
 		{
-			bool isNodeList = this.formMain.GetProject().vmethod_23(i);
+			bool isNodeList = this.formMain.GetProject().IsNodeList(i);
 			if (isNodeList)
 			{
 				foreach (KeyValuePair<string, TObject> keyValuePair in this.formMain.GetProject().Lists[i])
@@ -1035,7 +1035,7 @@ internal class PipeSizingRun
 		this.formMain.HydraulicPanel.method_68();
 		this.formMain.HydraulicPanel.method_55();
 		this.formMain.RefreshAttributesAsync();
-		this.formMain.GetProject()?.method_20(false);
+		this.formMain.GetProject()?.SetHasChanged(false);
 		this.formMain.RefreshStatusSafe(true);
 	}
 

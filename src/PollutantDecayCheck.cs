@@ -18,20 +18,20 @@ internal class PollutantDecayCheck : UpgradeStep
 		{
 			return;
 		}
-		double num;
-		List<ObjectReference> list = new List<ObjectReference>();
+		double decay;
+		List<ObjectReference> pollutants = new List<ObjectReference>();
 		foreach (PCSWMM.TPollutant value in Project().Project().Lists[26].Values)
 		{
-			if (AppHelpers.TryParseDouble(value.Data[6], out num) && num != 0.0)
+			if (AppHelpers.TryParseDouble(value.Data[6], out decay) && decay != 0.0)
 			{
-				list.Add(new ObjectReference(value.ID));
+				pollutants.Add(new ObjectReference(value.ID));
 			}
 		}
-		if (list.Count > 0)
+		if (pollutants.Count > 0)
 		{
-			string text = Localizer2.GetLocalizedString("4069") + AppConstants.ColonSeparator() + string.Format(Project().Footer(), FieldCatalog.PollutantFields()[6].CaptionText, Project().Title());
+			string title = Localizer2.GetLocalizedString("4069") + AppConstants.ColonSeparator() + string.Format(Project().Footer(), FieldCatalog.PollutantFields()[6].CaptionText, Project().Title());
 			Project().AddItem(this);
-			Project().WriteTable(text, list);
+			Project().WriteTable(title, pollutants);
 		}
 	}
 

@@ -405,14 +405,14 @@ public partial class ProfileRenderer
 				{
 					continue;
 				}
-				TLink link = project.vmethod_12(conduit.string_0);
+				TLink link = project.FindLinkInAnyList(conduit.string_0);
 				if (link == null)
 				{
 					// Every break stops the scan early, leaving i below Indices.Count, and that
 					// triggers the reset below.
 					break;
 				}
-				TBaseNode baseNode = project.vmethod_10(node.string_0);
+				TBaseNode baseNode = project.FindNodeInAnyList(node.string_0);
 				if (baseNode == null)
 				{
 					break;
@@ -427,7 +427,7 @@ public partial class ProfileRenderer
 					reversed = true;
 				}
 				node = Nodes[Indices[i + 1]];
-				baseNode = project.vmethod_10(node.string_0);
+				baseNode = project.FindNodeInAnyList(node.string_0);
 				if (baseNode == null)
 				{
 					break;

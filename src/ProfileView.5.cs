@@ -411,7 +411,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 				parts[i] = parts[i].Trim();
 			}
 			string text;
-			if (this.mainForm.GetActiveProject().vmethod_12(parts[i]) != null)
+			if (this.mainForm.GetActiveProject().FindLinkInAnyList(parts[i]) != null)
 			{
 				text = AppConstants.PrintMenuTitle;
 			}

@@ -34,7 +34,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
             {
                 mainForm.SetCurrentLayer(layer);
             }
-            TBaseNode tbaseNode = mainForm.GetActiveProject()?.vmethod_10(link.Node1);
+            TBaseNode tbaseNode = mainForm.GetActiveProject()?.FindNodeInAnyList(link.Node1);
             if (tbaseNode == null)
             {
                 return;
@@ -103,7 +103,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                 profileLinks.Remove(link.ID);
             }
             profileLinks.Add(link.ID, link);
-            tbaseNode = mainForm.GetActiveProject()?.vmethod_10(link.Node2);
+            tbaseNode = mainForm.GetActiveProject()?.FindNodeInAnyList(link.Node2);
             if (tbaseNode == null)
             {
                 return;
@@ -225,7 +225,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                 {
                     profileLinks.Add(tlink.ID, tlink);
                 }
-                TBaseNode tbaseNode2 = mainForm.GetActiveProject().vmethod_10(tlink.Node1);
+                TBaseNode tbaseNode2 = mainForm.GetActiveProject().FindNodeInAnyList(tlink.Node1);
                 if (tbaseNode2 == null)
                 {
                     return false;
@@ -249,7 +249,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                     {
                         profileLinks.Add(tlink.ID, tlink);
                     }
-                    TBaseNode tbaseNode2 = mainForm.GetActiveProject()?.vmethod_10(tlink.Node1);
+                    TBaseNode tbaseNode2 = mainForm.GetActiveProject()?.FindNodeInAnyList(tlink.Node1);
                     if (tbaseNode2 == null)
                     {
                         return false;
@@ -279,7 +279,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                 {
                     profileLinks.Add(tlink.ID, tlink);
                 }
-                TBaseNode tbaseNode2 = mainForm.GetActiveProject().vmethod_10(tlink.Node1);
+                TBaseNode tbaseNode2 = mainForm.GetActiveProject().FindNodeInAnyList(tlink.Node1);
                 if (tbaseNode2 == null)
                 {
                     return false;
@@ -301,7 +301,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                     {
                         profileLinks.Add(tlink.ID, tlink);
                     }
-                    TBaseNode tbaseNode2 = mainForm.GetActiveProject().vmethod_10(tlink.Node1);
+                    TBaseNode tbaseNode2 = mainForm.GetActiveProject().FindNodeInAnyList(tlink.Node1);
                     if (tbaseNode2 == null)
                     {
                         return false;
@@ -331,7 +331,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                 {
                     profileLinks.Add(tlink.ID, tlink);
                 }
-                TBaseNode tbaseNode2 = mainForm.GetActiveProject().vmethod_10(tlink.Node2);
+                TBaseNode tbaseNode2 = mainForm.GetActiveProject().FindNodeInAnyList(tlink.Node2);
                 if (tbaseNode2 == null)
                 {
                     return false;
@@ -353,7 +353,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                     {
                         profileLinks.Add(tlink.ID, tlink);
                     }
-                    TBaseNode tbaseNode2 = mainForm.GetActiveProject().vmethod_10(tlink.Node2);
+                    TBaseNode tbaseNode2 = mainForm.GetActiveProject().FindNodeInAnyList(tlink.Node2);
                     if (tbaseNode2 == null)
                     {
                         return false;
@@ -380,7 +380,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                 {
                     profileLinks.Add(tlink.ID, tlink);
                 }
-                TBaseNode tbaseNode2 = mainForm.GetActiveProject()?.vmethod_10(tlink.Node2);
+                TBaseNode tbaseNode2 = mainForm.GetActiveProject()?.FindNodeInAnyList(tlink.Node2);
                 if (tbaseNode2 == null)
                 {
                     return false;
@@ -402,7 +402,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                     {
                         profileLinks.Add(tlink.ID, tlink);
                     }
-                    TBaseNode tbaseNode2 = mainForm.GetActiveProject()?.vmethod_10(tlink.Node2);
+                    TBaseNode tbaseNode2 = mainForm.GetActiveProject()?.FindNodeInAnyList(tlink.Node2);
                     if (tbaseNode2 == null)
                     {
                         return false;
@@ -589,7 +589,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
 
     internal bool TryGetLinkDepth(string name, out float depth)
     {
-        TBaseNode tbaseNode = mainForm.GetActiveProject()?.vmethod_10(name);
+        TBaseNode tbaseNode = mainForm.GetActiveProject()?.FindNodeInAnyList(name);
         depth = 0f;
         try
         {
@@ -742,7 +742,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
         if (AppHelpers.EqualsIgnoreCaseTrimmed(text, "IRREGULAR"))
         {
             string transectName = AppHelpers.GetShapeFieldString(shape, "Transect");
-            TTransect ttransect = mainForm.GetActiveProject().vmethod_39(transectName);
+            TTransect ttransect = mainForm.GetActiveProject().LookupTransect(transectName);
             // An unknown transect gives 0 rather than a level.
             level = 0.0;
             if (ttransect != null)

@@ -401,7 +401,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
   public void Rename(string name)
   {
 
-    mainForm.GetActiveProject().method_20(false);
+    mainForm.GetActiveProject().SetHasChanged(false);
 
     mainForm.DetailsPanel.method_7(true);
 

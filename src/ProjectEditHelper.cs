@@ -20,28 +20,28 @@ internal class ProjectEditHelper
     /// </summary>
     internal static bool IsNetworkSectionFile(string path)
     {
-        string str;
+        string line;
         try
         {
             using (StreamReader streamReader = new StreamReader((Stream) new FileStream(path, FileMode.Open, FileAccess.Read), AppHelpers.DefaultEncoding()))
             {
                 while (!streamReader.EndOfStream)
                 {
-                    str = streamReader.ReadLine();
+                    line = streamReader.ReadLine();
                     // ReadLine returns null only at end of stream, so this guard only keeps Trim
                     // from throwing.
-                    if (str != null)
-                        str = str.Trim();
-                    if (!string.IsNullOrEmpty(str) && str.StartsWith("["))
+                    if (line != null)
+                        line = line.Trim();
+                    if (!string.IsNullOrEmpty(line) && line.StartsWith("["))
                     {
                         // This check is case-sensitive on a prefix, while the two rejecting checks
                         // below compare the whole upper-cased line. "[pipes]" therefore matches
                         // neither and scanning goes on.
-                        if (str.StartsWith("[RESERVOIRS]") || str.StartsWith("[PIPES]"))
+                        if (line.StartsWith("[RESERVOIRS]") || line.StartsWith("[PIPES]"))
                             return true;
-                        if (str.ToUpper() == "[RAINGAGES]")
+                        if (line.ToUpper() == "[RAINGAGES]")
                             return false;
-                        if (str.ToUpper() == "[OUTFALLS]")
+                        if (line.ToUpper() == "[OUTFALLS]")
                             return false;
                     }
                 }
@@ -130,7 +130,7 @@ internal class ProjectEditHelper
         }
         else
             nodeId = ShapeExtensions.GetName(tgisShapeEditable);
-        bool flag3 = ModelConstants.GetColumnDictionary(index).ContainsKey(fieldName);
+        bool hasColumn = ModelConstants.GetColumnDictionary(index).ContainsKey(fieldName);
         ShapeAttributeValidator validator = new ShapeAttributeValidator(mainForm, ((TGIS_Layer) layer).Name);
         int iLineID;
         // Fields that have a model definition go through the validator, which also updates the
@@ -138,7 +138,7 @@ internal class ProjectEditHelper
         if (ProjectLayerSync.TryFindFieldIndex(ProjectLayerSync.GetFieldDefinitions(index), fieldName, out iLineID))
         {
             // Validation may rewrite value, so SetAttributeValue receives the normalised text.
-            if (!validator.ValidateAttribute(index, nodeId, fieldName, iLineID, ref value, flag3))
+            if (!validator.ValidateAttribute(index, nodeId, fieldName, iLineID, ref value, hasColumn))
             {
                 if (showMessageBox)
                     FormMessage.ShowTextWithIcon(validator.lastError, messageBoxIcon);
@@ -259,11 +259,11 @@ internal class ProjectEditHelper
                     bool flag1 = mainForm.GIStable.IsInletTable() && index1 == 0 && ModelConstants.IsPumpOrValveCurve(fieldName);
                     int iLineID = -1;
                     bool isColumn = ModelConstants.GetColumnDictionary(index1).ContainsKey(fieldName);
-                    bool flag2 = ProjectLayerSync.TryFindFieldIndex(ProjectLayerSync.GetFieldDefinitions(index1), fieldName, out iLineID);
+                    bool isModelField = ProjectLayerSync.TryFindFieldIndex(ProjectLayerSync.GetFieldDefinitions(index1), fieldName, out iLineID);
                     ShapeAttributeValidator validator = new ShapeAttributeValidator(mainForm, ((TGIS_Layer) layer).Name);
                     // Only the first shape's model object is updated through the validator. The
                     // remaining shapes get just the attribute write in the loop below.
-                    if (flag2)
+                    if (isModelField)
                     {
                         TGIS_Shape shape = (TGIS_Shape) layer.GetShape(shapeIds[0]);
                         if (shape == null)
@@ -316,7 +316,7 @@ internal class ProjectEditHelper
                         mainForm.RefreshStableView();
                     // Model-backed fields trigger a hydraulic panel refresh. Extended layer types
                     // are checked before enabled ones.
-                    if (flag2)
+                    if (isModelField)
                     {
                         if (mainForm.IsLayerTypeExtended(index1))
                             mainForm.HydraulicPanel.method_131();

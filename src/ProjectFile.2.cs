@@ -83,7 +83,7 @@ public partial class ProjectFile
 	{
 		EnumerateCoordinateSystem(coordinateSystem, delegate(string key, string value)
 		{
-			iniFile.method_3("General", key, value);
+			iniFile.WriteSetting("General", key, value);
 		});
 	}
 
@@ -110,7 +110,7 @@ public partial class ProjectFile
 	{
 		return BuildCoordinateSystem(delegate(string key)
 		{
-			return iniFile.method_5("General", key, string.Empty);
+			return iniFile.ReadSetting("General", key, string.Empty);
 		});
 	}
 
@@ -213,7 +213,7 @@ public partial class ProjectFile
 		{
 			string key = $"Path{number}";
 			number++;
-			iniFile.method_3(GraphSection, key, paths[i]);
+			iniFile.WriteSetting(GraphSection, key, paths[i]);
 		}
 	}
 
@@ -289,14 +289,14 @@ public partial class ProjectFile
 				((TStrings)lines).Insert(0, "#PCSWMM layer properties file");
 				((TStrings)lines).SaveToFile(filePath, Encoding.UTF8);
 				IniFile iniFile = new IniFile(filePath);
-				iniFile.method_3("TatukGIS Layer", "Transparency", layer.Transparency.ToString());
+				iniFile.WriteSetting("TatukGIS Layer", "Transparency", layer.Transparency.ToString());
 				if (!layer.Active)
 				{
-					iniFile.method_3("TatukGIS Layer", "Active", "NO");
+					iniFile.WriteSetting("TatukGIS Layer", "Active", "NO");
 				}
 				if (layer.Caption != layer.Name)
 				{
-					iniFile.method_3("TatukGIS Layer", "Caption", layer.Caption);
+					iniFile.WriteSetting("TatukGIS Layer", "Caption", layer.Caption);
 				}
 				fieldConfig?.SaveToFile(filePath);
 			}
@@ -312,7 +312,7 @@ public partial class ProjectFile
 		IniFile iniFile = new IniFile(IniFilePath);
 		lastImportDate = date;
 		string value = AppHelpers.FormatTwoDigits(date.Month) + "/" + AppHelpers.FormatTwoDigits(date.Day) + "/" + date.Year + " " + date.ToLongTimeString();
-		iniFile.method_3("General", "Last Report Date", value);
+		iniFile.WriteSetting("General", "Last Report Date", value);
 	}
 
 	public bool TryReadLastReportDate(ref DateTime date)
@@ -320,7 +320,7 @@ public partial class ProjectFile
 		try
 		{
 			IniFile iniFile = new IniFile(IniFilePath);
-			string lastReportDate = iniFile.method_5("General", "Last Report Date", "");
+			string lastReportDate = iniFile.ReadSetting("General", "Last Report Date", "");
 			if (string.IsNullOrEmpty(lastReportDate))
 			{
 				return false;
@@ -350,7 +350,7 @@ public partial class ProjectFile
 			if (IsValidLayerPath(IniFilePath))
 			{
 				IniFile iniFile = new IniFile(IniFilePath);
-				string versionText = iniFile.method_5("General", "SWMM5 Version", string.Empty);
+				string versionText = iniFile.ReadSetting("General", "SWMM5 Version", string.Empty);
 				if (string.IsNullOrEmpty(versionText))
 				{
 					return false;
@@ -373,7 +373,7 @@ public partial class ProjectFile
 			epanetVersion = PCSWMM.EPANET.VEPANET.EPANET2_2;
 			if (!string.IsNullOrEmpty(IniFilePath) && File.Exists(IniFilePath))
 			{
-				string value = new IniFile(IniFilePath).method_5("General", "EPANET Version", EngineWrapper.GetVersionName(epanetVersion));
+				string value = new IniFile(IniFilePath).ReadSetting("General", "EPANET Version", EngineWrapper.GetVersionName(epanetVersion));
 				epanetVersion = EngineWrapper.ParseVersion(value);
 			}
 		}
@@ -452,18 +452,18 @@ public partial class ProjectFile
 			}
 			if (mainForm.IsEpanetEngine())
 			{
-				string value = iniFile.method_5("General", "EPANET Version", EngineWrapper.GetVersionName(epanetVersion));
+				string value = iniFile.ReadSetting("General", "EPANET Version", EngineWrapper.GetVersionName(epanetVersion));
 				epanetVersion = EngineWrapper.ParseVersion(value);
 				InitStartingDateTime(iniFile);
 			}
 			else
 			{
-				string versionText = iniFile.method_5("General", "SWMM5 Version", SwmmVersions.GetName(swmmVersion));
+				string versionText = iniFile.ReadSetting("General", "SWMM5 Version", SwmmVersions.GetName(swmmVersion));
 				swmmVersion = SwmmVersions.GetVersionOrNewest(versionText);
 				LoadSubcatchArea();
 			}
 			isDatabaseOpen = false;
-			ActiveProjectName = iniFile.method_5("General", "ExerciseID", string.Empty);
+			ActiveProjectName = iniFile.ReadSetting("General", "ExerciseID", string.Empty);
 			try
 			{
 				if (File.Exists(DatabasePath))
@@ -677,20 +677,20 @@ public partial class ProjectFile
 			if (FormMain.IsCompactMode)
 			{
 				List<string> locations = RealtimeRunManager.ReadSection(mainForm.gclass1_0.IniFilePath, "Real_time Run Locations");
-				mainForm.method_6().LoadSettings((string section, string key) => iniFile.method_5(section, key, string.Empty), locations);
+				mainForm.method_6().LoadSettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty), locations);
 			}
 			if (FormMain.HasResults)
 			{
-				mainForm.method_10().method_19((string section, string key) => iniFile.method_5(section, key, string.Empty));
+				mainForm.method_10().method_19((string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
 			}
-			mainForm.method_11().ApplySettings((string section, string key) => iniFile.method_5(section, key, string.Empty), (string section, string key) => iniFile.method_5(section, key, string.Empty));
-			mainForm.method_7().method_22((string section, string key) => iniFile.method_5(section, key, string.Empty));
+			mainForm.method_11().ApplySettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty), (string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
+			mainForm.method_7().method_22((string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
 		}
-		mainForm.MapPanel.LoadDisplaySettings((string section, string key) => iniFile.method_5(section, key, string.Empty), (string section, string key) => iniFile.method_5(section, key, string.Empty));
-		List<string> legendLines = iniFile.method_0("Map Legend", 327670L);
+		mainForm.MapPanel.LoadDisplaySettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty), (string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
+		List<string> legendLines = iniFile.ReadSectionLines("Map Legend", 327670L);
 		mainForm.MapPanel.LoadLegendEntries(legendLines);
 		mainForm.method_8().Load(IniFilePath);
-		string versionText = iniFile.method_5("General", "Version", "2");
+		string versionText = iniFile.ReadSetting("General", "Version", "2");
 		version = Convert.ToInt32(versionText);
 		switch (version)
 		{
@@ -703,10 +703,10 @@ public partial class ProjectFile
 			break;
 		}
 		InitializeProject(iniFile);
-		versionText = iniFile.method_5("General", "Profile Groups", string.Empty);
+		versionText = iniFile.ReadSetting("General", "Profile Groups", string.Empty);
 		RefreshSelectedNames(versionText);
-		ReadScenarioSettings((string section, string key) => iniFile.method_5(section, key, string.Empty));
-		ReadOutputSettings((string section, string key) => iniFile.method_5(section, key, string.Empty));
+		ReadScenarioSettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
+		ReadOutputSettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
 		MapFavorite.LoadFromSettings(iniFile, mainForm.method_25());
 		LoadAuthors();
 		LoadStatusTextsFromFile();
@@ -762,7 +762,7 @@ public partial class ProjectFile
 		DateTime lastWriteTime = fileInfo.LastWriteTime;
 		string value = AppHelpers.FormatTwoDigits(lastWriteTime.Month) + "/" + AppHelpers.FormatTwoDigits(lastWriteTime.Day) + "/" + lastWriteTime.Year + " " + lastWriteTime.ToLongTimeString();
 		IniFile iniFile = new IniFile(IniFilePath);
-		iniFile.method_3("General", key, value);
+		iniFile.WriteSetting("General", key, value);
 	}
 
 	internal void StampLastAccessShape()
@@ -777,7 +777,7 @@ public partial class ProjectFile
 			string value = AppHelpers.FormatTwoDigits(latest.Month) + "/" + AppHelpers.FormatTwoDigits(latest.Day) + "/" + latest.Year + " " + latest.ToLongTimeString();
 			IniFile iniFile = new IniFile(IniFilePath);
 			string key = "Last Access Shape";
-			iniFile.method_3("General", key, value);
+			iniFile.WriteSetting("General", key, value);
 		}
 	}
 
@@ -825,13 +825,13 @@ public partial class ProjectFile
 	{
 		IniFile iniFile = new IniFile(IniFilePath);
 		TGIS_Extent visibleExtent = mainForm.tgis_ViewerWnd_0.VisibleExtent;
-		string xMax = iniFile.method_5("GIS", "VisibleExtent.XMax", mainForm.tgis_ViewerWnd_0.VisibleExtent.XMax.ToString() ?? "");
+		string xMax = iniFile.ReadSetting("GIS", "VisibleExtent.XMax", mainForm.tgis_ViewerWnd_0.VisibleExtent.XMax.ToString() ?? "");
 		visibleExtent.XMax = AppHelpers.ParseDoubleOrZero(xMax);
-		string xMin = iniFile.method_5("GIS", "VisibleExtent.XMin", mainForm.tgis_ViewerWnd_0.VisibleExtent.XMin.ToString() ?? "");
+		string xMin = iniFile.ReadSetting("GIS", "VisibleExtent.XMin", mainForm.tgis_ViewerWnd_0.VisibleExtent.XMin.ToString() ?? "");
 		visibleExtent.XMin = AppHelpers.ParseDoubleOrZero(xMin);
-		string yMax = iniFile.method_5("GIS", "VisibleExtent.YMax", mainForm.tgis_ViewerWnd_0.VisibleExtent.YMax.ToString() ?? "");
+		string yMax = iniFile.ReadSetting("GIS", "VisibleExtent.YMax", mainForm.tgis_ViewerWnd_0.VisibleExtent.YMax.ToString() ?? "");
 		visibleExtent.YMax = AppHelpers.ParseDoubleOrZero(yMax);
-		string yMin = iniFile.method_5("GIS", "VisibleExtent.YMin", mainForm.tgis_ViewerWnd_0.VisibleExtent.YMin.ToString() ?? "");
+		string yMin = iniFile.ReadSetting("GIS", "VisibleExtent.YMin", mainForm.tgis_ViewerWnd_0.VisibleExtent.YMin.ToString() ?? "");
 		visibleExtent.YMin = AppHelpers.ParseDoubleOrZero(yMin);
 		if (visibleExtent.XMax > visibleExtent.XMin && visibleExtent.YMax > visibleExtent.YMin)
 		{
@@ -856,10 +856,10 @@ public partial class ProjectFile
 		{
 			RegisterOutputFiles();
 		}
-		IsSelected = AppHelpers.ToBoolOrFalse(iniFile.method_5("Project Summary", "Run Incomplete", "false"));
+		IsSelected = AppHelpers.ToBoolOrFalse(iniFile.ReadSetting("Project Summary", "Run Incomplete", "false"));
 		if (mainForm.IsSwmmEngine())
 		{
-			mainForm.method_12().method_14(this);
+			mainForm.method_12().LoadSettings(this);
 			ReadNumberedValues(iniFile);
 			mainForm.method_10().method_257(true);
 		}

@@ -51,7 +51,7 @@ public partial class ProjectFile
             }
         }
 
-        List<string> entries = iniFile.method_0("Layers", 327670L) ?? new List<string>();
+        List<string> entries = iniFile.ReadSectionLines("Layers", 327670L) ?? new List<string>();
         if (entries == null || entries.Count == 0)
         {
             // With no saved layer list for a SWMM project, the default object layers are added in
@@ -267,11 +267,11 @@ public partial class ProjectFile
                 {
                     if (form.IsEpanetEngine())
                     {
-                        form.LayerSynchronizer.method_14(form.GetLayerNameIndex(layerNames[i]));
+                        form.LayerSynchronizer.AddEpanetLayer(form.GetLayerNameIndex(layerNames[i]));
                     }
                     else if (form.IsSwmmEngine())
                     {
-                        form.LayerSynchronizer.method_13(form.GetLayerNameIndex(layerNames[i]));
+                        form.LayerSynchronizer.AddSwmmLayer(form.GetLayerNameIndex(layerNames[i]));
                     }
                 }
             }
@@ -316,7 +316,7 @@ public partial class ProjectFile
     private void LoadRecentLayers(IniFile iniFile)
     {
         char[] separator = new char[1] { '=' };
-        List<string> lines = iniFile.method_0("RecentLayers", 327670L);
+        List<string> lines = iniFile.ReadSectionLines("RecentLayers", 327670L);
         if (lines != null)
         {
             for (int i = 0; i < lines.Count; i++)
@@ -424,9 +424,9 @@ public partial class ProjectFile
     internal static bool IsValidLayerPath(string path)
     {
         PathExistenceChecker checker = new PathExistenceChecker();
-        checker.string_0 = path;
+        checker.LayerPath = path;
 
-        if (string.IsNullOrEmpty(checker.string_0))
+        if (string.IsNullOrEmpty(checker.LayerPath))
         {
             return false;
         }
@@ -434,16 +434,16 @@ public partial class ProjectFile
         // For a path such as "C:\data\a.shp" the single drive letter "C" is looked up; when that
         // drive is listed in FileIndexByPath, a direct File.Exists check is used instead of the
         // timed task.
-        if (FileIndexByPath != null && checker.string_0.Length > 2 && checker.string_0[1] == ':')
+        if (FileIndexByPath != null && checker.LayerPath.Length > 2 && checker.LayerPath[1] == ':')
         {
-            string drive = checker.string_0.Substring(0, 1);
+            string drive = checker.LayerPath.Substring(0, 1);
             if (FileIndexByPath.ContainsKey(drive))
             {
-                return File.Exists(checker.string_0);
+                return File.Exists(checker.LayerPath);
             }
         }
 
-        Task<bool> task = new Task<bool>(checker.method_0);
+        Task<bool> task = new Task<bool>(checker.PathExists);
         task.Start();
 
         // The path check runs on a separate task so that a slow or unreachable location cannot
@@ -467,7 +467,7 @@ public partial class ProjectFile
             keyNumber++;
             // Recent layer keys are read in sequence from number 1, and reading stops at the first
             // missing or empty key, so any keys after a gap are never loaded.
-            layerPath = iniFile.method_4(section, LayerKeyPrefix + keyNumber.ToString());
+            layerPath = iniFile.ReadOrEmpty(section, LayerKeyPrefix + keyNumber.ToString());
             if (layerPath == null || layerPath == "")
             {
                 break;
@@ -490,7 +490,7 @@ public partial class ProjectFile
         while (true)
         {
             section = string.Format("Layer{0}", keyNumber + 1);
-            layerPath = iniFile.method_5(section, "Path", "").Trim();
+            layerPath = iniFile.ReadSetting(section, "Path", "").Trim();
             string name = Path.GetFileNameWithoutExtension(layerPath);
             for (int i = 0; i < AppConstants.ObjectTypeKeys.Length; i++)
             {
@@ -592,9 +592,9 @@ public partial class ProjectFile
         {
             if (mainForm.GetProject() != null)
             {
-                mainForm.ModelBridge.string_4 = loader.iniFile.method_5("Radar", "Radar Layer", "");
-                mainForm.ModelBridge.string_5 = loader.iniFile.method_5("Radar", "Raingage File", "");
-                loader.iniFile.method_9(mainForm.GetProject());
+                mainForm.ModelBridge.string_4 = loader.iniFile.ReadSetting("Radar", "Radar Layer", "");
+                mainForm.ModelBridge.string_5 = loader.iniFile.ReadSetting("Radar", "Raingage File", "");
+                loader.iniFile.LoadDefaultProperties(mainForm.GetProject());
             }
             // The radar values and project options are read first, and only when a project exists;
             // the remaining settings are then read from the same file.

@@ -160,10 +160,10 @@ public partial class ProjectFile
 				// survive. Keys are written quoted ("Scenarios0", "Scenarios1", ...), which
 				// selects the quoted format in LoadScenarios. Nothing is written if the settings
 				// file does not exist yet.
-				iniFile.method_2("Scenarios");
+				iniFile.DeleteSection("Scenarios");
 				for (int i = 0; i < Scenarios.Count; i++)
 				{
-					iniFile.method_3("Scenarios", "\"Scenarios" + i + "\"", Scenarios[i].BuildSummaryLine);
+					iniFile.WriteSetting("Scenarios", "\"Scenarios" + i + "\"", Scenarios[i].BuildSummaryLine);
 				}
 			}
 		}
@@ -249,7 +249,7 @@ public partial class ProjectFile
 				return;
 			}
 			IniFile iniFile = new IniFile(iniPath);
-			iniFile.method_2("Scenarios");
+			iniFile.DeleteSection("Scenarios");
 		}
 		catch (Exception ex)
 		{
@@ -262,7 +262,7 @@ public partial class ProjectFile
 		try
 		{
 			IniFile iniFile = new IniFile(IniFilePath);
-			List<string> lines = iniFile.method_0("Scenarios", 327670L);
+			List<string> lines = iniFile.ReadSectionLines("Scenarios", 327670L);
 			char[] separator = new char[1] { '=' };
 			char[] separator2 = new char[1] { ',' };
 			if (Scenarios == null)
@@ -411,7 +411,7 @@ public partial class ProjectFile
 			{
 				return;
 			}
-			List<string> lines = new IniFile(path).method_0("PROFILES", 327670L);
+			List<string> lines = new IniFile(path).ReadSectionLines("PROFILES", 327670L);
 			List<string> fields = new List<string>();
 			int fieldCount = 0;
 			for (int i = 0; i < lines.Count; i++)
@@ -502,7 +502,7 @@ public partial class ProjectFile
 		if (File.Exists(path))
 		{
 			IniFile iniFile = new IniFile(path);
-			ProjectFile.ApplyProfileProperties(iniFile.method_0("Saved Profiles", 327670L), project);
+			ProjectFile.ApplyProfileProperties(iniFile.ReadSectionLines("Saved Profiles", 327670L), project);
 		}
 	}
 
@@ -689,7 +689,7 @@ public partial class ProjectFile
 			}
 			for (int j = 0; j < authors.Count; j++)
 			{
-				iniFile.method_3("Authors", "Author" + j, authors[j].ToIniEntry());
+				iniFile.WriteSetting("Authors", "Author" + j, authors[j].ToIniEntry());
 			}
 		}
 		catch (Exception ex)
@@ -709,7 +709,7 @@ public partial class ProjectFile
 		{
 			authors.Clear();
 		}
-		List<string> lines = iniFile.method_0("Authors", 327670L);
+		List<string> lines = iniFile.ReadSectionLines("Authors", 327670L);
 		if (lines == null || lines.Count == 0)
 		{
 			return;
@@ -834,7 +834,7 @@ public partial class ProjectFile
 			// the resulting empty entry.
 			value = value + "\t" + name;
 		}
-		iniFile.method_3("General", key, value);
+		iniFile.WriteSetting("General", key, value);
 	}
 
 	private void SaveSummaryItems()
@@ -1077,11 +1077,11 @@ public partial class ProjectFile
 			{
 				if (formMain.IsEpanetEngine())
 				{
-					formMain.LayerSynchronizer.method_14(formMain.GetLayerNameIndex(layerName));
+					formMain.LayerSynchronizer.AddEpanetLayer(formMain.GetLayerNameIndex(layerName));
 				}
 				else
 				{
-					formMain.LayerSynchronizer.method_13(formMain.GetLayerNameIndex(layerName));
+					formMain.LayerSynchronizer.AddSwmmLayer(formMain.GetLayerNameIndex(layerName));
 				}
 				return path;
 			}

@@ -467,12 +467,12 @@ public partial class ProjectFile
 
 		internal string ReadGeneralValue(string key, string defaultValue)
 		{
-			return iniFile.method_5(SectionGeneral, key, defaultValue);
+			return iniFile.ReadSetting(SectionGeneral, key, defaultValue);
 		}
 
 		internal string ReadKmlLayerValue(string key)
 		{
-			return iniFile.method_4(kmlLayersKey, key);
+			return iniFile.ReadOrEmpty(kmlLayersKey, key);
 		}
 	}
 
@@ -483,7 +483,7 @@ public partial class ProjectFile
 
 		internal string ReadEntry(string key)
 		{
-			return iniFile.method_5(riskMapKey, key, string.Empty);
+			return iniFile.ReadSetting(riskMapKey, key, string.Empty);
 		}
 	}
 

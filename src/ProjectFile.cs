@@ -1024,21 +1024,21 @@ public partial class ProjectFile
 			// in which HasValidResults reports false.
 			if (HasValidOutput)
 			{
-				iniFile.method_3("Results", "Saved", "1");
+				iniFile.WriteSetting("Results", "Saved", "1");
 				if (IncludeStatus)
 				{
-					iniFile.method_3("Results", "Current", "0");
+					iniFile.WriteSetting("Results", "Current", "0");
 				}
 				else
 				{
-					iniFile.method_3("Results", "Current", "1");
+					iniFile.WriteSetting("Results", "Current", "1");
 				}
 			}
 			// Scale is stored only for SWMM projects and only when positive, so a zero or unset
 			// scale never overwrites the stored flow length.
 			if (mainForm.IsSwmmEngine() && Scale > 0.0)
 			{
-				iniFile.method_3("Defaults", "SUBCATCH_FLOWLENGTH", Scale.ToString());
+				iniFile.WriteSetting("Defaults", "SUBCATCH_FLOWLENGTH", Scale.ToString());
 			}
 			return true;
 		}
@@ -1062,57 +1062,57 @@ public partial class ProjectFile
 	internal BuildVersion GetPcswmmVersionInfo()
 	{
 		IniFile iniFile = new IniFile(IniFilePath);
-		return new BuildVersion(iniFile.method_5("General", "PCSWMM.NET Version", ""));
+		return new BuildVersion(iniFile.ReadSetting("General", "PCSWMM.NET Version", ""));
 	}
 
 	internal BuildVersion GetSwmmVersionInfo()
 	{
 		IniFile iniFile = new IniFile(IniFilePath);
-		return new BuildVersion(iniFile.method_5("General", "SWMM5 Version", ""));
+		return new BuildVersion(iniFile.ReadSetting("General", "SWMM5 Version", ""));
 	}
 
 	private void WriteProjectSettings(bool exportLayers)
 	{
 		IniFile iniFile = new IniFile(IniFilePath);
-		iniFile.method_3("General", "PCSWMM.NET Version", FormWelcome.GetFileVersion());
+		iniFile.WriteSetting("General", "PCSWMM.NET Version", FormWelcome.GetFileVersion());
 		if (mainForm.IsEpanetEngine())
 		{
-			iniFile.method_3("General", "EPANET Version", EngineWrapper.GetVersionName(epanetVersion));
+			iniFile.WriteSetting("General", "EPANET Version", EngineWrapper.GetVersionName(epanetVersion));
 			// Both starting values are written only when a date is set and an EPANET project is
 			// loaded. The time comes from the EPANET options and refreshes StartingTime as it is
 			// saved.
 			if (!string.IsNullOrEmpty(StartingDate) && mainForm.GetEpanetProject() != null)
 			{
-				iniFile.method_3("General", "Starting Date", StartingDate);
+				iniFile.WriteSetting("General", "Starting Date", StartingDate);
 				StartingTime = mainForm.GetEpanetProject().Options.Data[SettingIndex49];
-				iniFile.method_3("General", "Starting Time", StartingTime);
+				iniFile.WriteSetting("General", "Starting Time", StartingTime);
 			}
 		}
 		else
 		{
-			iniFile.method_3("General", "SWMM5 Version", SwmmVersions.GetName(swmmVersion));
+			iniFile.WriteSetting("General", "SWMM5 Version", SwmmVersions.GetName(swmmVersion));
 		}
-		iniFile.method_3("General", "Version", 3.ToString());
+		iniFile.WriteSetting("General", "Version", 3.ToString());
 		if (!string.IsNullOrEmpty(PackagePath))
 		{
-			iniFile.method_3("General", "Package Path", PackagePath);
+			iniFile.WriteSetting("General", "Package Path", PackagePath);
 		}
 		if (NotifyUpdates)
 		{
-			iniFile.method_3("General", "Package Date", LastModified.ToOADate().ToString());
-			iniFile.method_3("General", "Notify Updates", "true");
+			iniFile.WriteSetting("General", "Package Date", LastModified.ToOADate().ToString());
+			iniFile.WriteSetting("General", "Notify Updates", "true");
 		}
 		if (!string.IsNullOrEmpty(ActiveProjectName))
 		{
-			iniFile.method_3("General", "ExerciseID", ActiveProjectName);
+			iniFile.WriteSetting("General", "ExerciseID", ActiveProjectName);
 		}
 		TGIS_CSCoordinateSystem projectCs = mainForm.GetActiveCoordinateSystem();
 		ProjectFile.WriteCoordinateSystem(iniFile, projectCs);
 		if (!string.IsNullOrEmpty(mainForm.ModelBridge.string_7))
 		{
-			iniFile.method_3("General", "Event File", mainForm.ModelBridge.string_7);
+			iniFile.WriteSetting("General", "Event File", mainForm.ModelBridge.string_7);
 		}
-		iniFile.method_3("2D", "2DModeling", mainForm.method_10().bool_4.ToString());
+		iniFile.WriteSetting("2D", "2DModeling", mainForm.method_10().bool_4.ToString());
 		ProjectInfo.WriteStatistics(this, true);
 		if (IsSelected)
 		{
@@ -1151,7 +1151,7 @@ public partial class ProjectFile
 		{
 			if (FormMain.IsNetworkLoaded)
 			{
-				mainForm.method_12().method_12(this);
+				mainForm.method_12().SaveSettings(this);
 			}
 			WriteNumberedValues(iniFile);
 			// A year of 1900 or earlier is treated as "no import recorded".
@@ -1171,7 +1171,7 @@ public partial class ProjectFile
 		IniFile iniFile = new IniFile(IniFilePath);
 		if (!string.IsNullOrEmpty(OutputFilePath) && File.Exists(OutputFilePath))
 		{
-			iniFile.method_3("General", "Project Output", OutputFilePath);
+			iniFile.WriteSetting("General", "Project Output", OutputFilePath);
 		}
 		ProjectFile.WriteExternalSources(iniFile);
 		ProjectFile.WriteLayerList(iniFile, !autoSaveEnabled, true);
@@ -1202,7 +1202,7 @@ public partial class ProjectFile
 		{
 			IncludeStatus = true;
 			IniFile iniFile = new IniFile(IniFilePath2);
-			iniFile.method_3("Results", "Current", "0");
+			iniFile.WriteSetting("Results", "Current", "0");
 		}
 	}
 
@@ -1211,11 +1211,11 @@ public partial class ProjectFile
 		FormMain formMain = AppContext.MainForm;
 		if (formMain != null && !string.IsNullOrEmpty(formMain.GetNotes()))
 		{
-			iniFile.method_3("General", "POI file", formMain.GetNotes());
+			iniFile.WriteSetting("General", "POI file", formMain.GetNotes());
 			if (!string.IsNullOrEmpty(formMain.GetLastRunTime()))
 			{
-				iniFile.method_3("General", "Flickr Name", formMain.GetLastRunTime());
-				iniFile.method_3("General", "Flickr Tag", formMain.GetLastNetworkCheck());
+				iniFile.WriteSetting("General", "Flickr Name", formMain.GetLastRunTime());
+				iniFile.WriteSetting("General", "Flickr Tag", formMain.GetLastNetworkCheck());
 			}
 		}
 	}
@@ -1292,7 +1292,7 @@ public partial class ProjectFile
 					{
 						ProjectFile.ExportLayerData(formMain, layer, log);
 					}
-					state.iniFile.method_3("Layers", "layer" + i.ToString(), ProjectFile.GetLayerIdentifier(layer));
+					state.iniFile.WriteSetting("Layers", "layer" + i.ToString(), ProjectFile.GetLayerIdentifier(layer));
 				}
 				formMain.Step(i + 1);
 			}

@@ -956,7 +956,7 @@ public class ProjectInputReader : InpReaderBase
         }
         tnode.X = 0.0;
         tnode.Y = 0.0;
-        this.Project().method_9(tnode);
+        this.Project().ApplyNodeDefaults(tnode);
         tnode.Data[7] = this.lineFields[1];
         if (this.lineFieldCount > 2)
         {
@@ -1008,7 +1008,7 @@ public class ProjectInputReader : InpReaderBase
         }
         tnode.X = 0.0;
         tnode.Y = 0.0;
-        this.Project().method_9(tnode);
+        this.Project().ApplyNodeDefaults(tnode);
         tnode.Data[7] = this.lineFields[1];
         // An unrecognized outfall type falls back to the first type.
         int outfallType = AppHelpers.FindPrefixIndex(this.lineFields[2], FieldCatalog.OutfallTypeKeywords, 4);
@@ -1087,7 +1087,7 @@ public class ProjectInputReader : InpReaderBase
         }
         tnode.X = 0.0;
         tnode.Y = 0.0;
-        this.Project().method_9(tnode);
+        this.Project().ApplyNodeDefaults(tnode);
         // The node is added before its fields are checked, so a later field-count error leaves a
         // partly filled storage unit in the list.
         try
@@ -1217,7 +1217,7 @@ public class ProjectInputReader : InpReaderBase
             }
             tnode.X = 0.0;
             tnode.Y = 0.0;
-            this.Project().method_9(tnode);
+            this.Project().ApplyNodeDefaults(tnode);
             try
             {
                 this.Project().Lists[6].Add(tnode.ID, tnode);
@@ -1418,13 +1418,13 @@ public class ProjectInputReader : InpReaderBase
         bool isTabular = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[4], "TABULAR");
         if (isTabular)
         {
-            this.Project().method_20(false);
+            this.Project().SetHasChanged(false);
             this.lineFields[4] = "TABULAR/DEPTH";
         }
         bool isFunctional = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[4], "FUNCTIONAL");
         if (isFunctional)
         {
-            this.Project().method_20(false);
+            this.Project().SetHasChanged(false);
             this.lineFields[4] = "FUNCTIONAL/DEPTH";
         }
         tlink.Data[7] = this.lineFields[4];
@@ -2817,7 +2817,7 @@ public class ProjectInputReader : InpReaderBase
                     // Only the older YES/NO spellings trigger method_20(false).
                     if (isYes || isNo)
                     {
-                        this.Project().method_20(false);
+                        this.Project().SetHasChanged(false);
                     }
                     break;
                 }
@@ -3755,7 +3755,7 @@ public class ProjectInputReader : InpReaderBase
                 ShowErrors();
             }
         }
-        this.Project().method_3();
+        this.Project().UpdateUnitSystem();
         // Option 27 gets the first catalog value when the file left it unset.
         if (this.Project().Options.Data[27] == null)
         {
@@ -3941,7 +3941,7 @@ public class ProjectInputReader : InpReaderBase
                 this.ShowErrors();
             }
         }
-        this.Project().method_3();
+        this.Project().UpdateUnitSystem();
         this.formMain?.CloseBar();
         return result;
     }

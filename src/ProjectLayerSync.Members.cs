@@ -15,10 +15,10 @@ using TatukGIS.NDK;
 public partial class ProjectLayerSync
 {
 	internal FieldCatalog.FieldDefinition[] gclass38_0 { get { return FieldDefinitions; } set { FieldDefinitions = value; } }
-	internal FieldCatalog.FieldDefinition[] gclass38_1 { get { return LidDrainDefinitions; } set { LidDrainDefinitions = value; } }
-	internal FieldCatalog.FieldDefinition[] gclass38_2 { get { return LidButtonDefinitions; } set { LidButtonDefinitions = value; } }
-	internal string[] string_16 { get { return LidFieldNames; } set { LidFieldNames = value; } }
-	internal string[,] string_18 { get { return LidFieldDefaults; } set { LidFieldDefaults = value; } }
+	internal FieldCatalog.FieldDefinition[] gclass38_1 { get { return PollutantLoadDefinitions; } set { PollutantLoadDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] gclass38_2 { get { return TreatmentDefinitions; } set { TreatmentDefinitions = value; } }
+	internal string[] string_16 { get { return PollutantLoadNames; } set { PollutantLoadNames = value; } }
+	internal string[,] string_18 { get { return PollutantLoadUnits; } set { PollutantLoadUnits = value; } }
 	internal string[] string_19 { get { return PendingFieldNames; } set { PendingFieldNames = value; } }
 	internal string[] string_20 { get { return PendingFieldLabels; } set { PendingFieldLabels = value; } }
 
@@ -60,21 +60,21 @@ public partial class ProjectLayerSync
 	internal bool method_47(TatukGIS.NDK.TGIS_LayerVector layer, string objectId, out string layerName) { return ResolveLayerTarget(layer, objectId, out layerName); }
 	internal void method_51(string layerName, string objectId, bool deleteLinks) { DeleteObject(layerName, objectId, deleteLinks); }
 	internal void method_53(TatukGIS.NDK.TGIS_Shape shape) { DeleteShape(shape); }
-	internal FieldCatalog.FieldDefinition method_57(string name) { return FindNodeFieldDefinition(name); }
-	internal FieldCatalog.FieldDefinition method_58(string name) { return FindLidUsageDefinition(name); }
+	internal FieldCatalog.FieldDefinition method_57(string name) { return FindInitialBuildupDefinition(name); }
+	internal FieldCatalog.FieldDefinition method_58(string name) { return FindLandUseDefinition(name); }
 	internal void method_67(TatukGIS.NDK.TGIS_Shape shape, double offsetX, double offsetY) { OffsetShapeGeometry(shape, offsetX, offsetY); }
 	internal void method_69(TatukGIS.NDK.TGIS_Shape shape, bool refresh) { ClearLidFields(shape, refresh); }
 	internal void method_71() { UpdateSubcatchmentShapes(); }
 
-	internal FieldCatalog.FieldDefinition[] LidUsageFields { get { return LidDrainDefinitions; } set { LidDrainDefinitions = value; } }
-	internal FieldCatalog.FieldDefinition[] LidFieldDefinitions { get { return LidDrainDefinitions; } set { LidDrainDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] LidUsageFields { get { return PollutantLoadDefinitions; } set { PollutantLoadDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] LidFieldDefinitions { get { return PollutantLoadDefinitions; } set { PollutantLoadDefinitions = value; } }
 
 	// The subcatchment fields: the base catalog, then the LU_ and IB_ entries.
 	internal FieldCatalog.FieldDefinition[] SubcatchFields { get { return FieldDefinitions; } set { FieldDefinitions = value; } }
 	internal FieldCatalog.FieldDefinition[] SubcatchmentFields { get { return FieldDefinitions; } set { FieldDefinitions = value; } }
 	// The TE_ (treatment) fields, one per item of list 26, that node layers carry.
-	internal FieldCatalog.FieldDefinition[] NodeFields { get { return LidButtonDefinitions; } set { LidButtonDefinitions = value; } }
-	internal FieldCatalog.FieldDefinition[] ExtraNodeFields { get { return LidButtonDefinitions; } set { LidButtonDefinitions = value; } }
-	internal FieldCatalog.FieldDefinition[] CustomFieldDefinitions { get { return LidButtonDefinitions; } set { LidButtonDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] NodeFields { get { return TreatmentDefinitions; } set { TreatmentDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] ExtraNodeFields { get { return TreatmentDefinitions; } set { TreatmentDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] CustomFieldDefinitions { get { return TreatmentDefinitions; } set { TreatmentDefinitions = value; } }
 	internal FieldCatalog.FieldDefinition[] Definitions { get { return FieldDefinitions; } }
 }

@@ -9,7 +9,7 @@ public partial class ProjectLayerSync
 	// The network state is refreshed once after a batch of model shapes was deleted.
 	internal void Update() { this.formMain.RefreshStatusSafe(true); }
 
-	internal FieldCatalog.FieldDefinition GetTreatmentField(string pollutant) { return FindLidButtonDefinition(pollutant); }
+	internal FieldCatalog.FieldDefinition GetTreatmentField(string pollutant) { return FindTreatmentDefinition(pollutant); }
 
 	// After an interactive import the last imported time series is shown in the editor.
 	internal void Record(string timeSeriesId) { ShowTimeSeriesForm(timeSeriesId); }

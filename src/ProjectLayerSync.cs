@@ -20,8 +20,8 @@ public partial class ProjectLayerSync
 	{
 		ProjectLayerSync.titleEditorCaption = Localizer2.GetLocalizedString("2659");
 		ProjectLayerSync.tooManyFieldsMessage = Localizer2.GetLocalizedString("2660");
-		ProjectLayerSync.lidFieldNameFormat = Localizer2.GetLocalizedString("2661");
-		ProjectLayerSync.lidFieldLabelFormat = Localizer2.GetLocalizedString("2662");
+		ProjectLayerSync.loadNameFormat = Localizer2.GetLocalizedString("2661");
+		ProjectLayerSync.loadLabelFormat = Localizer2.GetLocalizedString("2662");
 		ProjectLayerSync.flagSettingKey = Localizer2.GetLocalizedString("2669");
 		ProjectLayerSync.profileSettingKey = Localizer2.GetLocalizedString("2670");
 		ProjectLayerSync.flowUnits = Localizer2.GetLocalizedString("2671");
@@ -37,67 +37,67 @@ public partial class ProjectLayerSync
 
 	/// <summary>
 	/// Removes the catalog field for objectName from the first layer and from the definition
-	/// arrays. For the inlet prefix it also removes the matching LD_ field from the object-type
+	/// arrays. For the initial-buildup prefix it also removes the matching LD_ field from the object-type
 	/// layer at index 2 and from layers 5 and up, and the TE_ field from layers 1 to 4. It returns
-	/// true only when the inlet branch finishes.
+	/// true only when the initial-buildup branch finishes.
 	/// </summary>
 	internal bool RemoveFieldFromLayer(string prefix, string objectName)
 	{
-		TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = this.formMain.GetFirstLayer();
+		TatukGIS.NDK.TGIS_LayerVector layer = this.formMain.GetFirstLayer();
 		// With no first layer there is nothing to delete from, so the definitions stay unchanged.
-		if (tgis_LayerVector == null)
+		if (layer == null)
 		{
 			return false;
 		}
-		int num = 0;
-		while (num < this.FieldDefinitions.Length)
+		int index = 0;
+		while (index < this.FieldDefinitions.Length)
 		{
-			if (this.FieldDefinitions[num] != null && AppHelpers.EqualsIgnoreCaseTrimmed(this.FieldDefinitions[num].CaptionText, objectName))
+			if (this.FieldDefinitions[index] != null && AppHelpers.EqualsIgnoreCaseTrimmed(this.FieldDefinitions[index].CaptionText, objectName))
 			{
 				break;
 			}
-			num++;
+			index++;
 		}
 		// objectName is not in the catalog, so no field or definition is touched.
-		if (num >= this.FieldDefinitions.Length)
+		if (index >= this.FieldDefinitions.Length)
 		{
 			return false;
 		}
-		string name = this.FieldDefinitions[num].GetLayerFieldName();
+		string name = this.FieldDefinitions[index].GetLayerFieldName();
 		// A failed DeleteField is ignored, so the definition is still removed even if the layer
 		// field stays.
 		try
 		{
-			tgis_LayerVector.DeleteField(name);
+			layer.DeleteField(name);
 		}
 		catch
 		{
 		}
-		this.RemoveFieldDefinitionAt(num);
-		// LidDrainDefinitions is null when the project has no entries in list 26. The inlet
+		this.RemoveFieldDefinitionAt(index);
+		// PollutantLoadDefinitions is null when the project has no entries in list 26. The initial-buildup
 		// cleanup is skipped in that case and the method returns false, even though the catalog
 		// entry was already removed.
-		if (this.LidDrainDefinitions != null && AppHelpers.EqualsIgnoreCaseTrimmed(prefix, ProjectLayerSync.InletPrefix))
+		if (this.PollutantLoadDefinitions != null && AppHelpers.EqualsIgnoreCaseTrimmed(prefix, ProjectLayerSync.InitialBuildupPrefix))
 		{
-			num = 0;
-			while (num < this.LidDrainDefinitions.Length)
+			index = 0;
+			while (index < this.PollutantLoadDefinitions.Length)
 			{
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(this.LidDrainDefinitions[num].ModelObjectName, objectName))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(this.PollutantLoadDefinitions[index].ModelObjectName, objectName))
 				{
 					break;
 				}
-				num++;
+				index++;
 			}
 			// No drain definition matches the name. The catalog entry is already gone at this
 			// point, but the LD_ and TE_ fields are left in place.
-			if (num >= this.LidDrainDefinitions.Length)
+			if (index >= this.PollutantLoadDefinitions.Length)
 			{
 				return false;
 			}
-			name = this.LidDrainDefinitions[num].GetLayerFieldName();
+			name = this.PollutantLoadDefinitions[index].GetLayerFieldName();
 			try
 			{
-				tgis_LayerVector.DeleteField(name);
+				layer.DeleteField(name);
 			}
 			catch (Exception ex)
 			{
@@ -105,29 +105,29 @@ public partial class ProjectLayerSync
 			}
 			try
 			{
-				TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector2 = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[2]);
-				if (tgis_LayerVector2 != null)
+				TatukGIS.NDK.TGIS_LayerVector outfallLayer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[2]);
+				if (outfallLayer != null)
 				{
-					tgis_LayerVector2.DeleteField(name);
+					outfallLayer.DeleteField(name);
 				}
 				for (int i = 5; i < AppConstants.ObjectTypeNames.Length; i++)
 				{
-					tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
-					if (tgis_LayerVector != null)
+					layer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
+					if (layer != null)
 					{
-						tgis_LayerVector.DeleteField(name);
+						layer.DeleteField(name);
 					}
 				}
 				// Every prefix is three characters long, so Substring of the prefix length swaps
 				// one prefix for another and keeps the rest. Example: "LD_Biorete" becomes
 				// "TE_Biorete".
-				string name2 = ProjectLayerSync.TerminalPrefix + name.Substring(ProjectLayerSync.LidDrainPrefix.Length);
+				string treatmentField = ProjectLayerSync.TreatmentPrefix + name.Substring(ProjectLayerSync.PollutantLoadPrefix.Length);
 				for (int i = 1; i <= 4; i++)
 				{
-					tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
-					if (tgis_LayerVector != null)
+					layer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
+					if (layer != null)
 					{
-						tgis_LayerVector.DeleteField(name2);
+						layer.DeleteField(treatmentField);
 					}
 				}
 			}
@@ -135,7 +135,7 @@ public partial class ProjectLayerSync
 			{
 				Console.Write(ex2.Message);
 			}
-			this.RemoveLidDefinitionAt(num);
+			this.RemovePollutantDefinitionAt(index);
 			this.formMain.RefreshStableView();
 			return true;
 		}
@@ -153,21 +153,21 @@ public partial class ProjectLayerSync
 		{
 			if (index > 0 && index < this.FieldDefinitions.Length)
 			{
-				int num = this.FieldDefinitions.Length - 1;
-				FieldCatalog.FieldDefinition[] array = new FieldCatalog.FieldDefinition[num];
-				string[] array2 = new string[num];
+				int newLength = this.FieldDefinitions.Length - 1;
+				FieldCatalog.FieldDefinition[] definitions = new FieldCatalog.FieldDefinition[newLength];
+				string[] states = new string[newLength];
 				for (int i = 0; i < index; i++)
 				{
-					array[i] = this.FieldDefinitions[i];
-					array2[i] = this.FieldStates[i];
+					definitions[i] = this.FieldDefinitions[i];
+					states[i] = this.FieldStates[i];
 				}
-				for (int i = index; i < num; i++)
+				for (int i = index; i < newLength; i++)
 				{
-					array[i] = this.FieldDefinitions[i + 1];
-					array2[i] = this.FieldStates[i + 1];
+					definitions[i] = this.FieldDefinitions[i + 1];
+					states[i] = this.FieldStates[i + 1];
 				}
-				this.FieldDefinitions = array;
-				this.FieldStates = array2;
+				this.FieldDefinitions = definitions;
+				this.FieldStates = states;
 			}
 		}
 		catch
@@ -176,40 +176,40 @@ public partial class ProjectLayerSync
 	}
 
 	/// <summary>
-	/// Shrinks the four LID arrays together so that entry i still refers to the same LID in each of
+	/// Shrinks the four pollutant-load arrays together so that entry i still refers to the same pollutant in each of
 	/// them. The index range is the same as in RemoveFieldDefinitionAt.
 	/// </summary>
-	private void RemoveLidDefinitionAt(int index)
+	private void RemovePollutantDefinitionAt(int index)
 	{
 		try
 		{
-			if (index > 0 && index < this.LidDrainDefinitions.Length)
+			if (index > 0 && index < this.PollutantLoadDefinitions.Length)
 			{
-				int num = this.LidDrainDefinitions.Length - 1;
-				FieldCatalog.FieldDefinition[] array = new FieldCatalog.FieldDefinition[num];
-				string[] array2 = new string[num];
-				string[] array3 = new string[num];
-				string[,] array4 = new string[num, 2];
+				int newLength = this.PollutantLoadDefinitions.Length - 1;
+				FieldCatalog.FieldDefinition[] definitions = new FieldCatalog.FieldDefinition[newLength];
+				string[] names = new string[newLength];
+				string[] labels = new string[newLength];
+				string[,] units = new string[newLength, 2];
 				for (int i = 0; i < index; i++)
 				{
-					array[i] = this.LidDrainDefinitions[i];
-					array2[i] = this.LidFieldNames[i];
-					array3[i] = this.LidFieldLabels[i];
-					array4[i, 0] = this.LidFieldDefaults[i, 0];
-					array4[i, 1] = this.LidFieldDefaults[i, 1];
+					definitions[i] = this.PollutantLoadDefinitions[i];
+					names[i] = this.PollutantLoadNames[i];
+					labels[i] = this.PollutantLoadLabels[i];
+					units[i, 0] = this.PollutantLoadUnits[i, 0];
+					units[i, 1] = this.PollutantLoadUnits[i, 1];
 				}
-				for (int i = index; i < num; i++)
+				for (int i = index; i < newLength; i++)
 				{
-					array[i] = this.LidDrainDefinitions[i + 1];
-					array2[i] = this.LidFieldNames[i + 1];
-					array3[i] = this.LidFieldLabels[i + 1];
-					array4[i, 0] = this.LidFieldDefaults[i + 1, 0];
-					array4[i, 1] = this.LidFieldDefaults[i + 1, 1];
+					definitions[i] = this.PollutantLoadDefinitions[i + 1];
+					names[i] = this.PollutantLoadNames[i + 1];
+					labels[i] = this.PollutantLoadLabels[i + 1];
+					units[i, 0] = this.PollutantLoadUnits[i + 1, 0];
+					units[i, 1] = this.PollutantLoadUnits[i + 1, 1];
 				}
-				this.LidDrainDefinitions = array;
-				this.LidFieldNames = array2;
-				this.LidFieldLabels = array3;
-				this.LidFieldDefaults = array4;
+				this.PollutantLoadDefinitions = definitions;
+				this.PollutantLoadNames = names;
+				this.PollutantLoadLabels = labels;
+				this.PollutantLoadUnits = units;
 			}
 		}
 		catch
@@ -227,133 +227,133 @@ public partial class ProjectLayerSync
 	{
 		// The original name is kept here because the definitions are looked up again after they
 		// have been renamed.
-		string text = oldName;
-		TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = this.formMain.GetFirstLayer();
-		if (tgis_LayerVector == null)
+		string originalName = oldName;
+		TatukGIS.NDK.TGIS_LayerVector layer = this.formMain.GetFirstLayer();
+		if (layer == null)
 		{
 			return;
 		}
-		int num = 0;
-		while (num < this.FieldDefinitions.Length)
+		int index = 0;
+		while (index < this.FieldDefinitions.Length)
 		{
-			if (this.FieldDefinitions[num] != null && AppHelpers.EqualsIgnoreCaseTrimmed(this.FieldDefinitions[num].CaptionText, oldName) && this.FieldDefinitions[num].ShortName.StartsWith(prefix))
+			if (this.FieldDefinitions[index] != null && AppHelpers.EqualsIgnoreCaseTrimmed(this.FieldDefinitions[index].CaptionText, oldName) && this.FieldDefinitions[index].ShortName.StartsWith(prefix))
 			{
 				break;
 			}
-			num++;
+			index++;
 		}
-		if (num >= this.FieldDefinitions.Length)
+		if (index >= this.FieldDefinitions.Length)
 		{
 			this.EnsureLayerField(prefix, newName);
 			return;
 		}
-		string fieldName = this.FieldDefinitions[num].GetLayerFieldName();
-		num = tgis_LayerVector.FindFieldInternal(fieldName);
+		string fieldName = this.FieldDefinitions[index].GetLayerFieldName();
+		index = layer.FindFieldInternal(fieldName);
 		// When the old field is not on the layer, the new field is created with a width of 20 and
 		// 5 decimals.
-		int num2 = 20;
-		int num3 = 5;
-		if (num >= 0 && num < tgis_LayerVector.Fields.Count)
+		int width = 20;
+		int decimals = 5;
+		if (index >= 0 && index < layer.Fields.Count)
 		{
-			num2 = tgis_LayerVector.FieldInfo(num).Width;
-			num3 = tgis_LayerVector.FieldInfo(num).Decimal;
+			width = layer.FieldInfo(index).Width;
+			decimals = layer.FieldInfo(index).Decimal;
 		}
-		string text2 = prefix + newName;
-		text2 = ProjectLayerSync.SanitizeFieldName(text2);
-		string text3 = ProjectLayerSync.BuildShortFieldKey(prefix, newName);
+		string longFieldName = prefix + newName;
+		longFieldName = ProjectLayerSync.SanitizeFieldName(longFieldName);
+		string shortKey = ProjectLayerSync.BuildShortFieldKey(prefix, newName);
 		// The short key has not changed, for example when only characters after the tenth one
 		// differ. The layer is left alone, and the definitions are not updated either.
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(text3, fieldName))
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(shortKey, fieldName))
 		{
 			return;
 		}
-		ProjectLayerSync.RenameOrAddField(tgis_LayerVector, fieldName, text3, num2, num3);
+		ProjectLayerSync.RenameOrAddField(layer, fieldName, shortKey, width, decimals);
 		try
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(prefix, ProjectLayerSync.InletPrefix))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(prefix, ProjectLayerSync.InitialBuildupPrefix))
 			{
 				// The LD_ field is renamed in step with the IB_ field, using the same
 				// three-character prefix swap.
-				fieldName = ProjectLayerSync.LidDrainPrefix + fieldName.Substring(ProjectLayerSync.InletPrefix.Length);
-				string text4 = ProjectLayerSync.LidDrainPrefix + text3.Substring(ProjectLayerSync.InletPrefix.Length);
-				ProjectLayerSync.RenameOrAddField(tgis_LayerVector, fieldName, text4, num2, num3);
-				TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector2 = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[2]);
-				if (tgis_LayerVector2 != null)
+				fieldName = ProjectLayerSync.PollutantLoadPrefix + fieldName.Substring(ProjectLayerSync.InitialBuildupPrefix.Length);
+				string loadKey = ProjectLayerSync.PollutantLoadPrefix + shortKey.Substring(ProjectLayerSync.InitialBuildupPrefix.Length);
+				ProjectLayerSync.RenameOrAddField(layer, fieldName, loadKey, width, decimals);
+				TatukGIS.NDK.TGIS_LayerVector outfallLayer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[2]);
+				if (outfallLayer != null)
 				{
-					ProjectLayerSync.RenameOrAddField(tgis_LayerVector2, fieldName, text4, num2, num3);
+					ProjectLayerSync.RenameOrAddField(outfallLayer, fieldName, loadKey, width, decimals);
 				}
-				for (num = 5; num < AppConstants.ObjectTypeNames.Length; num++)
+				for (index = 5; index < AppConstants.ObjectTypeNames.Length; index++)
 				{
-					tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[num]);
-					if (tgis_LayerVector != null)
+					layer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[index]);
+					if (layer != null)
 					{
-						ProjectLayerSync.RenameOrAddField(tgis_LayerVector, fieldName, text4, num2, num3);
+						ProjectLayerSync.RenameOrAddField(layer, fieldName, loadKey, width, decimals);
 					}
 				}
 				FieldCatalog.FieldDefinition definition;
 				int i = 0;
-				while (i < this.LidDrainDefinitions.Length)
+				while (i < this.PollutantLoadDefinitions.Length)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, this.LidDrainDefinitions[i].ModelObjectName))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(originalName, this.PollutantLoadDefinitions[i].ModelObjectName))
 					{
 						break;
 					}
 					i++;
 				}
-				if (i < this.LidDrainDefinitions.Length)
+				if (i < this.PollutantLoadDefinitions.Length)
 				{
-					definition = this.LidDrainDefinitions[i];
+					definition = this.PollutantLoadDefinitions[i];
 					definition.ModelObjectName = newName;
 					definition.CaptionText = Localizer2.GetLocalizedString("4735") + AppConstants.WordSpacing() + newName;
 					// Any sanitized name longer than 3 characters has something after the prefix.
 					// A name that is only the prefix gets an empty long field name.
-					if (text2 != null && text2.Length > 3)
+					if (longFieldName != null && longFieldName.Length > 3)
 					{
-						definition.LongFieldName = ProjectLayerSync.LidDrainPrefix + text2.Substring(ProjectLayerSync.InletPrefix.Length);
+						definition.LongFieldName = ProjectLayerSync.PollutantLoadPrefix + longFieldName.Substring(ProjectLayerSync.InitialBuildupPrefix.Length);
 					}
 					else
 					{
 						definition.LongFieldName = string.Empty;
 					}
-					definition.ShortName = text4;
-					this.LidFieldNames[i] = string.Format(ProjectLayerSync.lidFieldNameFormat, newName);
-					this.LidFieldLabels[i] = string.Format(ProjectLayerSync.lidFieldLabelFormat, newName);
+					definition.ShortName = loadKey;
+					this.PollutantLoadNames[i] = string.Format(ProjectLayerSync.loadNameFormat, newName);
+					this.PollutantLoadLabels[i] = string.Format(ProjectLayerSync.loadLabelFormat, newName);
 				}
-				string terminalField = ProjectLayerSync.TerminalPrefix + fieldName.Substring(ProjectLayerSync.LidDrainPrefix.Length);
-				string name = ProjectLayerSync.TerminalPrefix + text4.Substring(ProjectLayerSync.LidDrainPrefix.Length);
+				string oldTreatmentField = ProjectLayerSync.TreatmentPrefix + fieldName.Substring(ProjectLayerSync.PollutantLoadPrefix.Length);
+				string newTreatmentField = ProjectLayerSync.TreatmentPrefix + loadKey.Substring(ProjectLayerSync.PollutantLoadPrefix.Length);
 				// The TE_ fields on layers 1 to 4 are text fields with a width of 255 and 0
 				// decimals, unlike the numeric LD_ fields.
-				for (num = 1; num <= 4; num++)
+				for (index = 1; index <= 4; index++)
 				{
-					tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[num]);
-					if (tgis_LayerVector != null)
+					layer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[index]);
+					if (layer != null)
 					{
-						ProjectLayerSync.RenameOrAddField(tgis_LayerVector, terminalField, name, 255, 0);
+						ProjectLayerSync.RenameOrAddField(layer, oldTreatmentField, newTreatmentField, 255, 0);
 					}
 				}
-				num = 0;
-				while (num < this.LidButtonDefinitions.Length)
+				index = 0;
+				while (index < this.TreatmentDefinitions.Length)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, this.LidButtonDefinitions[num].ModelObjectName))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(originalName, this.TreatmentDefinitions[index].ModelObjectName))
 					{
 						break;
 					}
-					num++;
+					index++;
 				}
-				if (num < this.LidButtonDefinitions.Length)
+				if (index < this.TreatmentDefinitions.Length)
 				{
-					definition = this.LidButtonDefinitions[num];
+					definition = this.TreatmentDefinitions[index];
 					definition.ModelObjectName = newName;
 					definition.CaptionText = newName + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("347");
-					if (text2 != null && text2.Length > 3)
+					if (longFieldName != null && longFieldName.Length > 3)
 					{
-						definition.LongFieldName = ProjectLayerSync.LidDrainPrefix + text2.Substring(ProjectLayerSync.InletPrefix.Length);
+						definition.LongFieldName = ProjectLayerSync.PollutantLoadPrefix + longFieldName.Substring(ProjectLayerSync.InitialBuildupPrefix.Length);
 					}
 					else
 					{
 						definition.LongFieldName = string.Empty;
 					}
-					definition.ShortName = name;
+					definition.ShortName = newTreatmentField;
 				}
 			}
 		}
@@ -363,31 +363,31 @@ public partial class ProjectLayerSync
 		}
 		this.formMain.RefreshStatusSafe(true);
 		this.formMain.MarkLayerDirty(0);
-		num = 0;
-		while (num < this.FieldDefinitions.Length)
+		index = 0;
+		while (index < this.FieldDefinitions.Length)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(text, this.FieldDefinitions[num].CaptionText) && this.FieldDefinitions[num].ShortName.StartsWith(prefix))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(originalName, this.FieldDefinitions[index].CaptionText) && this.FieldDefinitions[index].ShortName.StartsWith(prefix))
 			{
 				break;
 			}
-			num++;
+			index++;
 		}
-		if (num < this.FieldDefinitions.Length)
+		if (index < this.FieldDefinitions.Length)
 		{
-			FieldCatalog.FieldDefinition definition2 = this.FieldDefinitions[num];
-			definition2.CaptionText = newName;
-			definition2.LongFieldName = text2;
-			definition2.ShortName = text3;
+			FieldCatalog.FieldDefinition catalogDefinition = this.FieldDefinitions[index];
+			catalogDefinition.CaptionText = newName;
+			catalogDefinition.LongFieldName = longFieldName;
+			catalogDefinition.ShortName = shortKey;
 			// FieldDefinition appears to be a reference type, so this write stores the same object
 			// that was just changed.
-			this.FieldDefinitions.SetValue(definition2, num);
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(prefix, ProjectLayerSync.InletPrefix))
+			this.FieldDefinitions.SetValue(catalogDefinition, index);
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(prefix, ProjectLayerSync.InitialBuildupPrefix))
 			{
-				definition2.WithDescriptionText(string.Format(FieldCatalog.GetInitialBuildupDescriptionFormat(), newName));
+				catalogDefinition.WithDescriptionText(string.Format(FieldCatalog.GetInitialBuildupDescriptionFormat(), newName));
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(prefix, ProjectLayerSync.LidUsagePrefix))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(prefix, ProjectLayerSync.LandUsePrefix))
 			{
-				definition2.WithDescriptionText(string.Format(FieldCatalog.GetLandUseDescriptionFormat(), newName));
+				catalogDefinition.WithDescriptionText(string.Format(FieldCatalog.GetLandUseDescriptionFormat(), newName));
 			}
 		}
 		this.formMain.RefreshStableView();
@@ -398,41 +398,41 @@ public partial class ProjectLayerSync
 	/// </summary>
 	internal static void RenameOrAddField(TatukGIS.NDK.TGIS_LayerVector layer, string oldName, string newName, int width, int decimals)
 	{
-		TatukGIS.NDK.TGIS_FieldInfo tgis_FieldInfo;
-		bool flag = false;
+		TatukGIS.NDK.TGIS_FieldInfo fieldInfo;
+		bool addNew = false;
 		try
 		{
-			int num = layer.FindFieldInternal(oldName);
-			if (num >= 0)
+			int fieldIndex = layer.FindFieldInternal(oldName);
+			if (fieldIndex >= 0)
 			{
-				tgis_FieldInfo = layer.FieldInfo(num);
+				fieldInfo = layer.FieldInfo(fieldIndex);
 				// A field that is only marked deleted is still found by FindFieldInternal.
 				// Clearing the flag brings it back rather than adding a duplicate.
-				if (tgis_FieldInfo.Deleted)
+				if (fieldInfo.Deleted)
 				{
-					tgis_FieldInfo.Deleted = false;
+					fieldInfo.Deleted = false;
 				}
 			}
 			else
 			{
-				flag = true;
+				addNew = true;
 			}
-			num = layer.FindFieldInternal(newName);
-			if (num >= 0)
+			fieldIndex = layer.FindFieldInternal(newName);
+			if (fieldIndex >= 0)
 			{
-				tgis_FieldInfo = layer.FieldInfo(num);
-				if (tgis_FieldInfo.Deleted)
+				fieldInfo = layer.FieldInfo(fieldIndex);
+				if (fieldInfo.Deleted)
 				{
-					tgis_FieldInfo.Deleted = false;
+					fieldInfo.Deleted = false;
 				}
-				num = layer.FindFieldInternal(oldName);
-				if (num >= 0)
+				fieldIndex = layer.FindFieldInternal(oldName);
+				if (fieldIndex >= 0)
 				{
 					layer.DeleteField(oldName);
 				}
 				return;
 			}
-			if (flag)
+			if (addNew)
 			{
 				layer.AddField(newName, TatukGIS.NDK.TGIS_FieldType.Float, width, decimals);
 			}
@@ -441,12 +441,12 @@ public partial class ProjectLayerSync
 				layer.RenameField(oldName, newName, width, decimals);
 				// The rename is only pending in NewName. Setting Name as well lets later lookups
 				// in the same session find the field by its new name.
-				for (num = 0; num < layer.Fields.Count; num++)
+				for (fieldIndex = 0; fieldIndex < layer.Fields.Count; fieldIndex++)
 				{
-					tgis_FieldInfo = layer.FieldInfo(num);
-					if (tgis_FieldInfo.NewName == newName)
+					fieldInfo = layer.FieldInfo(fieldIndex);
+					if (fieldInfo.NewName == newName)
 					{
-						tgis_FieldInfo.Name = newName;
+						fieldInfo.Name = newName;
 						break;
 					}
 				}
@@ -466,13 +466,13 @@ public partial class ProjectLayerSync
 	{
 		try
 		{
-			int num = layer.FindFieldInternal(fieldName);
-			if (num >= 0)
+			int fieldIndex = layer.FindFieldInternal(fieldName);
+			if (fieldIndex >= 0)
 			{
-				TatukGIS.NDK.TGIS_FieldInfo tgis_FieldInfo = layer.FieldInfo(num);
-				if (tgis_FieldInfo.Deleted)
+				TatukGIS.NDK.TGIS_FieldInfo fieldInfo = layer.FieldInfo(fieldIndex);
+				if (fieldInfo.Deleted)
 				{
-					tgis_FieldInfo.Deleted = false;
+					fieldInfo.Deleted = false;
 				}
 				return false;
 			}
@@ -489,74 +489,74 @@ public partial class ProjectLayerSync
 	/// <summary>
 	/// Rebuilds FieldDefinitions as the base catalog, then one entry per item in list 27 (LU_),
 	/// then one per item in list 26 (IB_). Each entry goes into the first layer if it is missing
-	/// there. The LID arrays are sized to list 26 and are null when that list is empty.
+	/// there. The pollutant-load arrays are sized to list 26 and are null when that list is empty.
 	/// </summary>
 	internal void RebuildFieldDefinitions()
 	{
-		TProject tproject = this.formMain.GetProject();
-		TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = this.formMain.GetFirstLayer();
-		int num;
-		if (tproject == null)
+		TProject project = this.formMain.GetProject();
+		TatukGIS.NDK.TGIS_LayerVector subcatchLayer = this.formMain.GetFirstLayer();
+		int count;
+		if (project == null)
 		{
 			this.FieldDefinitions = FieldCatalog.GetSubcatchmentFields();
 			this.FieldStates = FieldCatalog.SubcatchmentDefaults;
 			return;
 		}
-		num = FieldCatalog.GetSubcatchmentFields().Length;
+		count = FieldCatalog.GetSubcatchmentFields().Length;
 		// The size is fixed before the loops run. If the 254 cap stops them early, the trailing
 		// slots stay null, which is why lookups check entries for null.
-		num = num + tproject.Lists[27].Count + tproject.Lists[26].Count;
-		this.FieldDefinitions = new FieldCatalog.FieldDefinition[num];
-		this.FieldStates = new string[num];
+		count = count + project.Lists[27].Count + project.Lists[26].Count;
+		this.FieldDefinitions = new FieldCatalog.FieldDefinition[count];
+		this.FieldStates = new string[count];
 		int i;
 		for (i = 0; i < FieldCatalog.GetSubcatchmentFields().Length; i++)
 		{
 			this.FieldDefinitions[i] = FieldCatalog.GetSubcatchmentFields()[i];
 			this.FieldStates[i] = FieldCatalog.SubcatchmentDefaults[i];
 		}
-		if (tproject.Lists[26].Count > 0)
+		if (project.Lists[26].Count > 0)
 		{
-			this.LidFieldNames = new string[tproject.Lists[26].Count];
-			this.LidFieldLabels = new string[tproject.Lists[26].Count];
-			this.LidDrainDefinitions = new FieldCatalog.FieldDefinition[tproject.Lists[26].Count];
-			this.LidFieldDefaults = new string[tproject.Lists[26].Count, 2];
-			this.LidButtonDefinitions = new FieldCatalog.FieldDefinition[this.LidDrainDefinitions.Length];
+			this.PollutantLoadNames = new string[project.Lists[26].Count];
+			this.PollutantLoadLabels = new string[project.Lists[26].Count];
+			this.PollutantLoadDefinitions = new FieldCatalog.FieldDefinition[project.Lists[26].Count];
+			this.PollutantLoadUnits = new string[project.Lists[26].Count, 2];
+			this.TreatmentDefinitions = new FieldCatalog.FieldDefinition[this.PollutantLoadDefinitions.Length];
 		}
 		else
 		{
-			this.LidFieldNames = null;
-			this.LidFieldLabels = null;
-			this.LidDrainDefinitions = null;
-			this.LidFieldDefaults = null;
-			this.LidButtonDefinitions = null;
+			this.PollutantLoadNames = null;
+			this.PollutantLoadLabels = null;
+			this.PollutantLoadDefinitions = null;
+			this.PollutantLoadUnits = null;
+			this.TreatmentDefinitions = null;
 		}
-		Dictionary<string, int> dictionary = LayerUtils.GetFieldIndexMap(tgis_LayerVector);
-		foreach (string current_L in tproject.Lists[27].Keys)
+		Dictionary<string, int> existingFields = LayerUtils.GetFieldIndexMap(subcatchLayer);
+		foreach (string landUseName in project.Lists[27].Keys)
 		{
-			string name = ProjectLayerSync.LidUsagePrefix + current_L;
-			name = ProjectLayerSync.SanitizeFieldName(name);
-			string value = ProjectLayerSync.BuildShortFieldKey(ProjectLayerSync.LidUsagePrefix, current_L);
+			string longName = ProjectLayerSync.LandUsePrefix + landUseName;
+			longName = ProjectLayerSync.SanitizeFieldName(longName);
+			string shortKey = ProjectLayerSync.BuildShortFieldKey(ProjectLayerSync.LandUsePrefix, landUseName);
 			// The field is created only when neither the long sanitized name nor the short key is
 			// already on the layer. Adding the name to the dictionary afterwards keeps a later
 			// duplicate from creating it twice.
-			if (!dictionary.ContainsKey(name) && !dictionary.ContainsKey(value) && tgis_LayerVector != null)
+			if (!existingFields.ContainsKey(longName) && !existingFields.ContainsKey(shortKey) && subcatchLayer != null)
 			{
 				// Under the bool_0 setting, or when the long name is empty, the 10-character short
 				// key is used as the field name.
-				if (!FieldCatalog.FieldDefinition.UseShortNames && !string.IsNullOrEmpty(name))
+				if (!FieldCatalog.FieldDefinition.UseShortNames && !string.IsNullOrEmpty(longName))
 				{
-					ProjectLayerSync.EnsureField(tgis_LayerVector, name, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
-					dictionary.Add(name, 0);
+					ProjectLayerSync.EnsureField(subcatchLayer, longName, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
+					existingFields.Add(longName, 0);
 				}
 				else
 				{
-					ProjectLayerSync.EnsureField(tgis_LayerVector, value, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
-					dictionary.Add(value, 0);
+					ProjectLayerSync.EnsureField(subcatchLayer, shortKey, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
+					existingFields.Add(shortKey, 0);
 				}
 			}
-			this.FieldDefinitions[i] = new FieldCatalog.FieldDefinition(current_L, value, name, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float);
-			this.FieldDefinitions[i].WithDescriptionText(string.Format(FieldCatalog.GetLandUseDescriptionFormat(), current_L));
-			this.FieldDefinitions[i].ModelObjectName = current_L;
+			this.FieldDefinitions[i] = new FieldCatalog.FieldDefinition(landUseName, shortKey, longName, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float);
+			this.FieldDefinitions[i].WithDescriptionText(string.Format(FieldCatalog.GetLandUseDescriptionFormat(), landUseName));
+			this.FieldDefinitions[i].ModelObjectName = landUseName;
 			this.FieldStates[i] = "0";
 			i++;
 			// The cap is 254 definitions in total, base catalog included. The user is told and the
@@ -567,89 +567,89 @@ public partial class ProjectLayerSync
 				break;
 			}
 		}
-		TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector2 = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[2]);
-		int num2 = 0;
-		string str = Localizer2.GetLocalizedString("4735") + AppConstants.WordSpacing();
-		string str2 = AppConstants.WordSpacing() + Localizer2.GetLocalizedString("347");
-		string name4 = null;
-		foreach (string current_Z in tproject.Lists[26].Keys)
+		TatukGIS.NDK.TGIS_LayerVector outfallLayer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[2]);
+		int pollutantIndex = 0;
+		string loadLabelPrefix = Localizer2.GetLocalizedString("4735") + AppConstants.WordSpacing();
+		string treatmentLabelSuffix = AppConstants.WordSpacing() + Localizer2.GetLocalizedString("347");
+		string treatmentLongName = null;
+		foreach (string pollutantName in project.Lists[26].Keys)
 		{
-			string name2 = ProjectLayerSync.InletPrefix + current_Z;
-			name2 = ProjectLayerSync.SanitizeFieldName(name2);
-			string value2 = ProjectLayerSync.BuildShortFieldKey(ProjectLayerSync.InletPrefix, current_Z);
-			if (!dictionary.ContainsKey(name2) && !dictionary.ContainsKey(value2) && tgis_LayerVector != null)
+			string pollutantLongName = ProjectLayerSync.InitialBuildupPrefix + pollutantName;
+			pollutantLongName = ProjectLayerSync.SanitizeFieldName(pollutantLongName);
+			string pollutantKey = ProjectLayerSync.BuildShortFieldKey(ProjectLayerSync.InitialBuildupPrefix, pollutantName);
+			if (!existingFields.ContainsKey(pollutantLongName) && !existingFields.ContainsKey(pollutantKey) && subcatchLayer != null)
 			{
-				if (!FieldCatalog.FieldDefinition.UseShortNames && !string.IsNullOrEmpty(name2))
+				if (!FieldCatalog.FieldDefinition.UseShortNames && !string.IsNullOrEmpty(pollutantLongName))
 				{
-					ProjectLayerSync.EnsureField(tgis_LayerVector, name2, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
-					dictionary.Add(name2, 0);
+					ProjectLayerSync.EnsureField(subcatchLayer, pollutantLongName, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
+					existingFields.Add(pollutantLongName, 0);
 				}
 				else
 				{
-					ProjectLayerSync.EnsureField(tgis_LayerVector, value2, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
-					dictionary.Add(value2, 0);
+					ProjectLayerSync.EnsureField(subcatchLayer, pollutantKey, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
+					existingFields.Add(pollutantKey, 0);
 				}
 			}
 			this.FieldStates[i] = "0";
-			this.FieldDefinitions[i] = new FieldCatalog.FieldDefinition(current_Z, value2, name2, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithUnitSuffixes(FieldCatalog.GetBuildupUnitsUS(), FieldCatalog.GetBuildupUnitsSI()).WithDescriptionText(string.Format(FieldCatalog.GetInitialBuildupDescriptionFormat(), current_Z));
-			this.FieldDefinitions[i].ModelObjectName = current_Z;
+			this.FieldDefinitions[i] = new FieldCatalog.FieldDefinition(pollutantName, pollutantKey, pollutantLongName, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithUnitSuffixes(FieldCatalog.GetBuildupUnitsUS(), FieldCatalog.GetBuildupUnitsSI()).WithDescriptionText(string.Format(FieldCatalog.GetInitialBuildupDescriptionFormat(), pollutantName));
+			this.FieldDefinitions[i].ModelObjectName = pollutantName;
 			i++;
 			// This derives the LD_ drain key from the IB_ key, for example "IB_Biorete" becomes
 			// "LD_Biorete". The TE_ button key is derived from that in turn.
-			value2 = ProjectLayerSync.LidDrainPrefix + value2.Substring(ProjectLayerSync.InletPrefix.Length);
-			if (name2.Length > 3)
+			pollutantKey = ProjectLayerSync.PollutantLoadPrefix + pollutantKey.Substring(ProjectLayerSync.InitialBuildupPrefix.Length);
+			if (pollutantLongName.Length > 3)
 			{
-				name2 = ProjectLayerSync.LidDrainPrefix + name2.Substring(ProjectLayerSync.InletPrefix.Length);
+				pollutantLongName = ProjectLayerSync.PollutantLoadPrefix + pollutantLongName.Substring(ProjectLayerSync.InitialBuildupPrefix.Length);
 			}
-			string name3 = ProjectLayerSync.TerminalPrefix + value2.Substring(ProjectLayerSync.LidDrainPrefix.Length);
-			if (name2.Length > 3)
+			string treatmentKey = ProjectLayerSync.TreatmentPrefix + pollutantKey.Substring(ProjectLayerSync.PollutantLoadPrefix.Length);
+			if (pollutantLongName.Length > 3)
 			{
-				// name4 is set only when the long name has content. Otherwise it keeps the value
+				// treatmentLongName is set only when the long name has content. Otherwise it keeps the value
 				// from the previous loop pass, and stays null on the first pass.
-				name4 = ProjectLayerSync.TerminalPrefix + name2.Substring(ProjectLayerSync.LidDrainPrefix.Length);
+				treatmentLongName = ProjectLayerSync.TreatmentPrefix + pollutantLongName.Substring(ProjectLayerSync.PollutantLoadPrefix.Length);
 			}
-			this.LidButtonDefinitions[num2] = new FieldCatalog.FieldDefinition(current_Z + str2, name3, name4, FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255)
+			this.TreatmentDefinitions[pollutantIndex] = new FieldCatalog.FieldDefinition(pollutantName + treatmentLabelSuffix, treatmentKey, treatmentLongName, FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255)
 			{
-				ModelObjectName = current_Z
+				ModelObjectName = pollutantName
 			};
-			this.LidDrainDefinitions[num2] = new FieldCatalog.FieldDefinition(str + current_Z, value2, name2, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float)
+			this.PollutantLoadDefinitions[pollutantIndex] = new FieldCatalog.FieldDefinition(loadLabelPrefix + pollutantName, pollutantKey, pollutantLongName, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float)
 			{
-				ModelObjectName = current_Z
+				ModelObjectName = pollutantName
 			};
-			// Index num2 counts only list 26 entries, so these arrays stay aligned with
-			// LidDrainDefinitions rather than with FieldDefinitions.
-			this.LidFieldNames[num2] = string.Format(ProjectLayerSync.lidFieldNameFormat, current_Z);
-			this.LidFieldLabels[num2] = string.Format(ProjectLayerSync.lidFieldLabelFormat, current_Z);
-			this.LidFieldDefaults[num2, 0] = FieldCatalog.GetLidDrainUnitsUS();
-			this.LidFieldDefaults[num2, 1] = FieldCatalog.GetLidDrainUnitsSI();
-			num2++;
-			if (!dictionary.ContainsKey(name2) && !dictionary.ContainsKey(value2) && tgis_LayerVector != null)
+			// Index pollutantIndex counts only list 26 entries, so these arrays stay aligned with
+			// PollutantLoadDefinitions rather than with FieldDefinitions.
+			this.PollutantLoadNames[pollutantIndex] = string.Format(ProjectLayerSync.loadNameFormat, pollutantName);
+			this.PollutantLoadLabels[pollutantIndex] = string.Format(ProjectLayerSync.loadLabelFormat, pollutantName);
+			this.PollutantLoadUnits[pollutantIndex, 0] = FieldCatalog.GetLidDrainUnitsUS();
+			this.PollutantLoadUnits[pollutantIndex, 1] = FieldCatalog.GetLidDrainUnitsSI();
+			pollutantIndex++;
+			if (!existingFields.ContainsKey(pollutantLongName) && !existingFields.ContainsKey(pollutantKey) && subcatchLayer != null)
 			{
-				if (!FieldCatalog.FieldDefinition.UseShortNames && !string.IsNullOrEmpty(name2))
+				if (!FieldCatalog.FieldDefinition.UseShortNames && !string.IsNullOrEmpty(pollutantLongName))
 				{
-					ProjectLayerSync.EnsureField(tgis_LayerVector, name2, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
-					dictionary.Add(name2, 0);
+					ProjectLayerSync.EnsureField(subcatchLayer, pollutantLongName, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
+					existingFields.Add(pollutantLongName, 0);
 				}
 				else
 				{
-					ProjectLayerSync.EnsureField(tgis_LayerVector, value2, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
-					dictionary.Add(value2, 0);
+					ProjectLayerSync.EnsureField(subcatchLayer, pollutantKey, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
+					existingFields.Add(pollutantKey, 0);
 				}
 			}
 			// The LD_ field is also needed on the object-type layer at index 2, and it is checked
 			// there separately.
-			if (tgis_LayerVector2 != null)
+			if (outfallLayer != null)
 			{
-				if (!FieldCatalog.FieldDefinition.UseShortNames && !string.IsNullOrEmpty(name2))
+				if (!FieldCatalog.FieldDefinition.UseShortNames && !string.IsNullOrEmpty(pollutantLongName))
 				{
-					if (tgis_LayerVector2.FindFieldInternal(name2) < 0)
+					if (outfallLayer.FindFieldInternal(pollutantLongName) < 0)
 					{
-						ProjectLayerSync.EnsureField(tgis_LayerVector2, name2, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
+						ProjectLayerSync.EnsureField(outfallLayer, pollutantLongName, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
 					}
 				}
-				else if (tgis_LayerVector2.FindFieldInternal(value2) < 0)
+				else if (outfallLayer.FindFieldInternal(pollutantKey) < 0)
 				{
-					ProjectLayerSync.EnsureField(tgis_LayerVector2, value2, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
+					ProjectLayerSync.EnsureField(outfallLayer, pollutantKey, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
 				}
 			}
 			if (i >= 254)
@@ -671,38 +671,38 @@ public partial class ProjectLayerSync
 	/// </summary>
 	internal static string SanitizeFieldName(string name)
 	{
-		char[] array = name.ToCharArray();
-		string text = "";
-		for (int i = 0; i < array.Length; i++)
+		char[] chars = name.ToCharArray();
+		string result = "";
+		for (int i = 0; i < chars.Length; i++)
 		{
-			int num = (int)array[i];
-			bool flag = false;
-			if (num >= 48 && num <= 57)
+			int code = (int)chars[i];
+			bool allowed = false;
+			if (code >= 48 && code <= 57)
 			{
-				flag = true;
+				allowed = true;
 			}
-			if (num >= 65 && num <= 90)
+			if (code >= 65 && code <= 90)
 			{
-				flag = true;
+				allowed = true;
 			}
-			if (num >= 97 && num <= 122)
+			if (code >= 97 && code <= 122)
 			{
-				flag = true;
+				allowed = true;
 			}
-			if (num == 95)
+			if (code == 95)
 			{
-				flag = true;
+				allowed = true;
 			}
-			if (flag)
+			if (allowed)
 			{
-				text += array[i].ToString();
+				result += chars[i].ToString();
 			}
 			else
 			{
-				text += "_";
+				result += "_";
 			}
 		}
-		return text;
+		return result;
 	}
 
 	/// <summary>
@@ -716,20 +716,20 @@ public partial class ProjectLayerSync
 		{
 			return null;
 		}
-		string text = (shape != null) ? ShapeExtensions.GetName(shape) : null;
-		bool flag = false;
-		if (text == "")
+		string id = (shape != null) ? ShapeExtensions.GetName(shape) : null;
+		bool isNew = false;
+		if (id == "")
 		{
-			flag = true;
-			text = tproject.GenerateSubcatchId(true);
+			isNew = true;
+			id = tproject.GenerateSubcatchId(true);
 		}
 		TSubcatch tsubcatch = new TSubcatch(tproject);
-		tsubcatch.ID = text;
+		tsubcatch.ID = id;
 		// An existing entry with the same ID is removed first, so drawing a shape again replaces
 		// the model object instead of failing on a duplicate key.
-		if (tproject.Lists[3].ContainsKey(text))
+		if (tproject.Lists[3].ContainsKey(id))
 		{
-			tproject.Lists[3].Remove(text);
+			tproject.Lists[3].Remove(id);
 		}
 		try
 		{
@@ -740,21 +740,21 @@ public partial class ProjectLayerSync
 			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2663"), tsubcatch.ID), MessageBoxIcon.Hand);
 			return null;
 		}
-		this.formMain.struct37_0[0].method_7(shape, text);
+		this.formMain.struct37_0[0].method_7(shape, id);
 		tproject.ApplyDefaultsToSubcatch(tsubcatch);
-		TatukGIS.NDK.TGIS_Point tgis_Point = shape.Centroid();
+		TatukGIS.NDK.TGIS_Point centroid = shape.Centroid();
 		// The centroid is converted to the viewer's coordinate system when the layer's system
 		// differs, unless the shape is already locked at projection level.
 		if (!((TatukGIS.NDK.TGIS_Layer)shape.Layer).CS.Equals(this.formMain.tgis_ViewerWnd_0.CS) && shape.LockLevel < TatukGIS.NDK.TGIS_Lock.Projection)
 		{
-			tgis_Point = ((TatukGIS.NDK.TGIS_Layer)shape.Layer).CS.FromCS(this.formMain.tgis_ViewerWnd_0.CS, tgis_Point);
+			centroid = ((TatukGIS.NDK.TGIS_Layer)shape.Layer).CS.FromCS(this.formMain.tgis_ViewerWnd_0.CS, centroid);
 		}
-		tsubcatch.X = tgis_Point.X;
-		tsubcatch.Y = tgis_Point.Y;
+		tsubcatch.X = centroid.X;
+		tsubcatch.Y = centroid.Y;
 		tsubcatch.LoadGeometry(shape);
 		// New or overwritten objects write all their fields to the shape. Otherwise only X and Y
 		// are written, and the other attributes are read back from the shape.
-		if (flag || overwrite)
+		if (isNew || overwrite)
 		{
 			tsubcatch.CreateOnLayer(shape, null);
 		}
@@ -782,38 +782,38 @@ public partial class ProjectLayerSync
 		{
 			return null;
 		}
-		string text = (shape != null) ? ShapeExtensions.GetName(shape) : null;
-		string text2;
-		bool flag;
-		if (text == "")
+		string shapeName = (shape != null) ? ShapeExtensions.GetName(shape) : null;
+		string id;
+		bool isNew;
+		if (shapeName == "")
 		{
-			flag = true;
-			text2 = tbaseProject.method_14(objectType, true);
+			isNew = true;
+			id = tbaseProject.GenerateId(objectType, true);
 		}
 		else
 		{
-			flag = false;
-			text2 = text;
+			isNew = false;
+			id = shapeName;
 		}
-		TLink tlink = tbaseProject.method_8(objectType, text2);
+		TLink tlink = tbaseProject.CreateLink(objectType, id);
 		AppHelpers.CopyStringArray(tbaseProject.DefProp[objectType].Data, tlink.Data);
-		int obj;
+		int indexPosition;
 		if (this.formMain.IsEpanetEngine())
 		{
-			obj = objectType;
+			indexPosition = objectType;
 		}
 		else
 		{
-			obj = objectType - 3;
+			indexPosition = objectType - 3;
 		}
-		this.formMain.struct37_0[obj].method_7(shape, text2);
-		tbaseProject.method_10(tlink);
+		this.formMain.struct37_0[indexPosition].method_7(shape, id);
+		tbaseProject.AddLinkToList(tlink);
 		tlink.LoadNodesFromShape(shape);
 		tlink.AddToNodes(tbaseProject);
 		// The arc is oriented after the nodes are attached and before fields are written, so
 		// length and slope use the final direction.
 		this.OrientLinkShape(shape);
-		if (flag || overwrite)
+		if (isNew || overwrite)
 		{
 			shape = shape.MakeEditable();
 			this.ApplyShapeProperties(shape, null);
@@ -855,24 +855,24 @@ public partial class ProjectLayerSync
 			return;
 		}
 		ShapeExtensions.JoinParts(shape);
-		int num = shape.GetNumPoints() - 1;
+		int lastIndex = shape.GetNumPoints() - 1;
 		// A shape with one point or none has no direction to fix.
-		if (num <= 0)
+		if (lastIndex <= 0)
 		{
 			return;
 		}
-		TatukGIS.NDK.TGIS_Point point = shape.GetPoint(0, 0);
-		TatukGIS.NDK.TGIS_Point point2 = shape.GetPoint(0, num);
-		string name = AppHelpers.GetShapeFieldString(shape, "InletNode");
-		TatukGIS.NDK.TGIS_Shape tgis_Shape = this.FindShapeInAnyLayer(name);
-		if (tgis_Shape != null)
+		TatukGIS.NDK.TGIS_Point firstPoint = shape.GetPoint(0, 0);
+		TatukGIS.NDK.TGIS_Point lastPoint = shape.GetPoint(0, lastIndex);
+		string inletName = AppHelpers.GetShapeFieldString(shape, "InletNode");
+		TatukGIS.NDK.TGIS_Shape inletShape = this.FindShapeInAnyLayer(inletName);
+		if (inletShape != null)
 		{
-			TatukGIS.NDK.TGIS_Point tgis_Point = tgis_Shape.GetPoint(0, 0);
-			double num2 = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(tgis_Point, point);
-			double num3 = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(tgis_Point, point2);
+			TatukGIS.NDK.TGIS_Point inletPoint = inletShape.GetPoint(0, 0);
+			double startToInlet = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(inletPoint, firstPoint);
+			double endToInlet = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(inletPoint, lastPoint);
 			// The start point is farther from the inlet node than the end point is, so the arc
 			// runs backwards.
-			if (num2 > num3)
+			if (startToInlet > endToInlet)
 			{
 				this.ReverseShapePoints(shape);
 				return;
@@ -880,18 +880,18 @@ public partial class ProjectLayerSync
 		}
 		else
 		{
-			string name2 = AppHelpers.GetShapeFieldString(shape, "OutletNode");
-			TatukGIS.NDK.TGIS_Shape tgis_Shape2 = this.FindShapeInAnyLayer(name2);
-			if (tgis_Shape2 == null)
+			string outletName = AppHelpers.GetShapeFieldString(shape, "OutletNode");
+			TatukGIS.NDK.TGIS_Shape outletShape = this.FindShapeInAnyLayer(outletName);
+			if (outletShape == null)
 			{
 				return;
 			}
-			TatukGIS.NDK.TGIS_Point tgis_Point2 = tgis_Shape2.GetPoint(0, 0);
-			double num2 = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(tgis_Point2, point);
-			double num3 = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(tgis_Point2, point2);
+			TatukGIS.NDK.TGIS_Point outletPoint = outletShape.GetPoint(0, 0);
+			double startToOutlet = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(outletPoint, firstPoint);
+			double endToOutlet = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(outletPoint, lastPoint);
 			// The start point is nearer the outlet node than the end point is, so the arc runs
 			// backwards.
-			if (num2 < num3)
+			if (startToOutlet < endToOutlet)
 			{
 				this.ReverseShapePoints(shape);
 			}
@@ -908,15 +908,15 @@ public partial class ProjectLayerSync
 		{
 			return;
 		}
-		TatukGIS.NDK.TGIS_Shape tgis_Shape = this.formMain.gclass27_0.FindShapeInAnyLayer(nodeId);
-		if (tgis_Shape != null)
+		TatukGIS.NDK.TGIS_Shape nodeShape = this.formMain.gclass27_0.FindShapeInAnyLayer(nodeId);
+		if (nodeShape != null)
 		{
-			TatukGIS.NDK.TGIS_Point point = tgis_Shape.GetPoint(0, 0);
-			TatukGIS.NDK.TGIS_Point point2 = shape.GetPoint(0, 0);
-			TatukGIS.NDK.TGIS_Point point3 = shape.GetPoint(0, shape.GetNumPoints() - 1);
-			double num = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(point, point2);
-			double num2 = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(point, point3);
-			if (num > num2)
+			TatukGIS.NDK.TGIS_Point nodePoint = nodeShape.GetPoint(0, 0);
+			TatukGIS.NDK.TGIS_Point firstPoint = shape.GetPoint(0, 0);
+			TatukGIS.NDK.TGIS_Point lastPoint = shape.GetPoint(0, shape.GetNumPoints() - 1);
+			double startDistance = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(nodePoint, firstPoint);
+			double endDistance = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(nodePoint, lastPoint);
+			if (startDistance > endDistance)
 			{
 				this.formMain.gclass27_0.ReverseShapePoints(shape);
 			}
@@ -934,19 +934,19 @@ public partial class ProjectLayerSync
 		{
 			if (shape != null && tbaseProject != null)
 			{
-				List<TatukGIS.NDK.TGIS_Point> list = new List<TatukGIS.NDK.TGIS_Point>();
+				List<TatukGIS.NDK.TGIS_Point> reversedPoints = new List<TatukGIS.NDK.TGIS_Point>();
 				int numPoints = shape.GetNumPoints();
-				for (int num = 0; num < numPoints; num++)
+				for (int i = 0; i < numPoints; i++)
 				{
-					list.Insert(0, shape.GetPoint(0, num));
+					reversedPoints.Insert(0, shape.GetPoint(0, i));
 				}
 				shape.Reset();
 				// The extent lock keeps the extent from being recalculated on every point added.
 				shape.Lock(TatukGIS.NDK.TGIS_Lock.Extent);
 				shape.AddPart();
-				for (int num = 0; num < list.Count; num++)
+				for (int j = 0; j < reversedPoints.Count; j++)
 				{
-					shape.AddPoint(list[num]);
+					shape.AddPoint(reversedPoints[j]);
 				}
 				shape.Unlock();
 			}
@@ -965,18 +965,18 @@ public partial class ProjectLayerSync
 	internal TBaseNode CreateNode(TatukGIS.NDK.TGIS_Shape shape, int objectType, bool skipIndex, bool overwrite)
 	{
 		TBaseProject tbaseProject = this.formMain.GetActiveProject();
-		string value = (shape != null) ? ShapeExtensions.GetName(shape) : null;
+		string shapeName = (shape != null) ? ShapeExtensions.GetName(shape) : null;
 		string tid;
-		bool flag;
-		if (string.IsNullOrEmpty(value))
+		bool isNew;
+		if (string.IsNullOrEmpty(shapeName))
 		{
-			flag = true;
+			isNew = true;
 			tid = tbaseProject.CreateNewId(objectType, true);
 		}
 		else
 		{
-			flag = false;
-			tid = value;
+			isNew = false;
+			tid = shapeName;
 		}
 		TBaseNode tbaseNode = tbaseProject.GetOrCreateNode(objectType, tid);
 		AppHelpers.CopyStringArray(tbaseProject.DefProp[objectType].Data, tbaseNode.Data);
@@ -988,12 +988,12 @@ public partial class ProjectLayerSync
 			}
 			else
 			{
-				int num2 = objectType - 3;
-				this.formMain.struct37_0[num2].method_7(shape, tid);
+				int indexPosition = objectType - 3;
+				this.formMain.struct37_0[indexPosition].method_7(shape, tid);
 			}
 		}
 		tbaseNode.SyncPositionFromShape(shape);
-		if (flag || overwrite)
+		if (isNew || overwrite)
 		{
 			shape = shape.MakeEditable();
 			tbaseNode.WriteShapeFields(shape, null);
@@ -1041,9 +1041,9 @@ public partial class ProjectLayerSync
 				this.formMain.method_11().method_29(shape, overwrite, null);
 				return;
 			}
-			int num = this.formMain.GetLayerNameIndex(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name);
-			num += 3;
-			switch (num)
+			int objectType = this.formMain.GetLayerNameIndex(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name);
+			objectType += 3;
+			switch (objectType)
 			{
 			case 3:
 				this.CreateSubcatchmentShape(shape, overwrite);
@@ -1055,14 +1055,14 @@ public partial class ProjectLayerSync
 				// Node fields are cleared without running expressions, because CreateNode then
 				// loads values from the shape.
 				this.ClearLayerFieldValues(shape, false);
-				this.CreateNode(shape, num, false, overwrite);
+				this.CreateNode(shape, objectType, false, overwrite);
 				return;
 			case 8:
 			case 9:
 			case 10:
 			case 11:
 			case 12:
-				this.CreateLink(shape, num, overwrite, log, fields);
+				this.CreateLink(shape, objectType, overwrite, log, fields);
 				this.ClearLayerFieldValues(shape, true);
 				return;
 			default:
@@ -1081,18 +1081,18 @@ public partial class ProjectLayerSync
 	private void CreateEpanetObject(TatukGIS.NDK.TGIS_Shape shape, bool overwrite, StringBuilder log)
 	{
 		// EPANET group indices 0 to 2 are nodes and 3 to 5 are links. Any other index is ignored.
-		int num = ModelConstants.GetObjectGroupIndex(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name);
-		if (num >= 0 && num <= 2)
+		int groupIndex = ModelConstants.GetObjectGroupIndex(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name);
+		if (groupIndex >= 0 && groupIndex <= 2)
 		{
-			this.CreateNode(shape, num, false, overwrite);
+			this.CreateNode(shape, groupIndex, false, overwrite);
 			return;
 		}
-		switch (num)
+		switch (groupIndex)
 		{
 		case 3:
 		case 4:
 		case 5:
-			this.CreateLink(shape, num, overwrite, log, null);
+			this.CreateLink(shape, groupIndex, overwrite, log, null);
 			return;
 		default:
 			return;
@@ -1112,21 +1112,21 @@ public partial class ProjectLayerSync
 		}
 		try
 		{
-			Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-			Dictionary<string, string> dictionary2 = null;
-			FieldCatalog.GetReadOnlyFieldNames(shape.Layer, ref dictionary2);
-			foreach (KeyValuePair<string, string> keyValuePair in dictionary2)
+			Dictionary<string, string> catalogFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+			Dictionary<string, string> fieldMap = null;
+			FieldCatalog.GetReadOnlyFieldNames(shape.Layer, ref fieldMap);
+			foreach (KeyValuePair<string, string> keyValuePair in fieldMap)
 			{
-				dictionary.Add(keyValuePair.Value, keyValuePair.Key);
+				catalogFields.Add(keyValuePair.Value, keyValuePair.Key);
 			}
 			shape = shape.MakeEditable();
 			for (int i = 0; i < shape.Layer.Fields.Count; i++)
 			{
-				TatukGIS.NDK.TGIS_FieldInfo tgis_FieldInfo = shape.Layer.FieldInfo(i);
-				string name = tgis_FieldInfo.Name;
-				if (dictionary.ContainsKey(name))
+				TatukGIS.NDK.TGIS_FieldInfo fieldInfo = shape.Layer.FieldInfo(i);
+				string name = fieldInfo.Name;
+				if (catalogFields.ContainsKey(name))
 				{
-					if (tgis_FieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.String)
+					if (fieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.String)
 					{
 						this.formMain.SetShapeAttribute(shape, name, "", false, null, false);
 					}
@@ -1219,7 +1219,7 @@ public partial class ProjectLayerSync
 			return;
 		}
 		FormPattern formPattern = new FormPattern(this.formMain, false, null, null);
-		formPattern.string_8 = selectedId;
+		formPattern.selectedPatternId = selectedId;
 		formPattern.ShowDialog();
 		formPattern.Dispose();
 	}
@@ -1555,13 +1555,13 @@ public partial class ProjectLayerSync
 
 	private void LoadEpanetShapeProperties(TatukGIS.NDK.TGIS_Shape shape, CustomProperty customProperty)
 	{
-		int num = ModelConstants.GetObjectGroupIndex(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name);
-		if (ModelConstants.IsNodeGroupIndex(num))
+		int groupIndex = ModelConstants.GetObjectGroupIndex(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name);
+		if (ModelConstants.IsNodeGroupIndex(groupIndex))
 		{
 			this.LoadEpanetNodeProperties(shape, customProperty);
 			return;
 		}
-		if (ModelConstants.IsLinkGroupIndex(num))
+		if (ModelConstants.IsLinkGroupIndex(groupIndex))
 		{
 			this.LoadEpanetLinkProperties(shape, customProperty);
 			return;
@@ -1573,9 +1573,9 @@ public partial class ProjectLayerSync
 	{
 		PCSWMM.EPANET.TProject2 tproject = this.formMain.GetEpanetProject();
 		string tid;
-		int num = ModelConstants.GetObjectGroupIndex(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name);
+		int groupIndex = ModelConstants.GetObjectGroupIndex(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name);
 		tid = ((shape != null) ? ShapeExtensions.GetName(shape) : null);
-		TBaseNode tbaseNode = tproject.vmethod_11(num, tid);
+		TBaseNode tbaseNode = tproject.LookupNode(groupIndex, tid);
 		this.SyncNodeCoordinates(tbaseNode, shape);
 		this.AddEpanetProperties(shape, customProperty);
 	}
@@ -1608,12 +1608,12 @@ public partial class ProjectLayerSync
 
 	internal static List<TatukGIS.NDK.TGIS_FieldInfo> GetFieldInfos(TatukGIS.NDK.TGIS_LayerVector layer, Dictionary<string, int> fieldIndices)
 	{
-		List<TatukGIS.NDK.TGIS_FieldInfo> list = new List<TatukGIS.NDK.TGIS_FieldInfo>();
+		List<TatukGIS.NDK.TGIS_FieldInfo> fieldInfos = new List<TatukGIS.NDK.TGIS_FieldInfo>();
 		foreach (KeyValuePair<string, int> keyValuePair in fieldIndices)
 		{
-			list.Add(layer.FieldInfo(keyValuePair.Value));
+			fieldInfos.Add(layer.FieldInfo(keyValuePair.Value));
 		}
-		return list;
+		return fieldInfos;
 	}
 
 	/// <summary>
@@ -1624,17 +1624,17 @@ public partial class ProjectLayerSync
 	/// </summary>
 	internal void SyncNodeCoordinates(TBaseNode node, TatukGIS.NDK.TGIS_Shape shape)
 	{
-		TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = shape.Layer;
+		TatukGIS.NDK.TGIS_LayerVector layer = shape.Layer;
 		int typeIndex;
 		string typeLabel;
 		if (this.formMain.IsEpanetEngine())
 		{
-			typeIndex = ModelConstants.GetObjectGroupIndex(((TatukGIS.NDK.TGIS_Layer)tgis_LayerVector).Name);
+			typeIndex = ModelConstants.GetObjectGroupIndex(((TatukGIS.NDK.TGIS_Layer)layer).Name);
 			typeLabel = ModelConstants.InletLabelList()[typeIndex];
 		}
 		else
 		{
-			typeIndex = this.formMain.GetLayerNameIndex(((TatukGIS.NDK.TGIS_Layer)tgis_LayerVector).Name);
+			typeIndex = this.formMain.GetLayerNameIndex(((TatukGIS.NDK.TGIS_Layer)layer).Name);
 			typeLabel = AppConstants.DisplayLabels()[typeIndex];
 		}
 		if (node == null)
@@ -1643,47 +1643,47 @@ public partial class ProjectLayerSync
 			this.formMain.RefreshStatusSafe(true);
 			return;
 		}
-		double num;
-		if (((TatukGIS.NDK.TGIS_Layer)tgis_LayerVector).CS is TatukGIS.NDK.TGIS_CSGeographicCoordinateSystem)
+		double tolerance;
+		if (((TatukGIS.NDK.TGIS_Layer)layer).CS is TatukGIS.NDK.TGIS_CSGeographicCoordinateSystem)
 		{
-			num = 1E-05;
+			tolerance = 1E-05;
 		}
 		else
 		{
-			num = 0.05;
+			tolerance = 0.05;
 		}
-		double num2 = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "X"));
-		double num3 = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "Y"));
-		TatukGIS.NDK.TGIS_Point tgis_Point = ShapeExtensions.GetReferencePoint(shape, true);
-		double num4 = Math.Round(Math.Abs(num2 - tgis_Point.X), 6);
-		double num5 = Math.Round(Math.Abs(num3 - tgis_Point.Y), 6);
-		if (num4 <= num && num5 <= num)
+		double fieldX = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "X"));
+		double fieldY = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "Y"));
+		TatukGIS.NDK.TGIS_Point referencePoint = ShapeExtensions.GetReferencePoint(shape, true);
+		double diffX = Math.Round(Math.Abs(fieldX - referencePoint.X), 6);
+		double diffY = Math.Round(Math.Abs(fieldY - referencePoint.Y), 6);
+		if (diffX <= tolerance && diffY <= tolerance)
 		{
 			return;
 		}
 		try
 		{
-			string text;
-			if (((TatukGIS.NDK.TGIS_Layer)tgis_LayerVector).CS != null && !(((TatukGIS.NDK.TGIS_Layer)tgis_LayerVector).CS is TatukGIS.NDK.TGIS_CSUnknownCoordinateSystem))
+			string message;
+			if (((TatukGIS.NDK.TGIS_Layer)layer).CS != null && !(((TatukGIS.NDK.TGIS_Layer)layer).CS is TatukGIS.NDK.TGIS_CSUnknownCoordinateSystem))
 			{
-				text = string.Format(Localizer2.GetLocalizedString("2664"), typeLabel, string.Format("{0} (EPSG = {1})", ((TatukGIS.NDK.TGIS_Layer)tgis_LayerVector).CS.ToString(), ((TatukGIS.NDK.TGIS_CSAbstract)((TatukGIS.NDK.TGIS_Layer)tgis_LayerVector).CS).EPSG));
+				message = string.Format(Localizer2.GetLocalizedString("2664"), typeLabel, string.Format("{0} (EPSG = {1})", ((TatukGIS.NDK.TGIS_Layer)layer).CS.ToString(), ((TatukGIS.NDK.TGIS_CSAbstract)((TatukGIS.NDK.TGIS_Layer)layer).CS).EPSG));
 			}
 			else
 			{
-				text = string.Format(Localizer2.GetLocalizedString("2664"), typeLabel, Localizer2.GetLocalizedString("500"));
+				message = string.Format(Localizer2.GetLocalizedString("2664"), typeLabel, Localizer2.GetLocalizedString("500"));
 			}
 			if (this.formMain.tgis_ViewerWnd_0.CS != null && !(this.formMain.tgis_ViewerWnd_0.CS is TatukGIS.NDK.TGIS_CSUnknownCoordinateSystem))
 			{
-				text += string.Format(Localizer2.GetLocalizedString("2665"), string.Format("{0} (EPSG = {1})", this.formMain.tgis_ViewerWnd_0.CS.ToString(), ((TatukGIS.NDK.TGIS_CSAbstract)this.formMain.tgis_ViewerWnd_0.CS).EPSG));
+				message += string.Format(Localizer2.GetLocalizedString("2665"), string.Format("{0} (EPSG = {1})", this.formMain.tgis_ViewerWnd_0.CS.ToString(), ((TatukGIS.NDK.TGIS_CSAbstract)this.formMain.tgis_ViewerWnd_0.CS).EPSG));
 			}
 			else
 			{
-				text += string.Format(Localizer2.GetLocalizedString("2665"), Localizer2.GetLocalizedString("500"));
+				message += string.Format(Localizer2.GetLocalizedString("2665"), Localizer2.GetLocalizedString("500"));
 			}
 			TaskDialog dialog = new TaskDialog(this.formMain);
-			dialog.method_8(0, Resources.refresh48, Localizer2.GetLocalizedString("2666"), string.Format("({0}, {1})", tgis_Point.X, tgis_Point.Y));
-			dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2667"), string.Format("({0}, {1})", num2, num3));
-			dialog.method_10(string.Empty, string.Format(Localizer2.GetLocalizedString("964"), typeLabel, node.ID), text, TaskDialogButtons.None, 0);
+			dialog.method_8(0, Resources.refresh48, Localizer2.GetLocalizedString("2666"), string.Format("({0}, {1})", referencePoint.X, referencePoint.Y));
+			dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2667"), string.Format("({0}, {1})", fieldX, fieldY));
+			dialog.method_10(string.Empty, string.Format(Localizer2.GetLocalizedString("964"), typeLabel, node.ID), message, TaskDialogButtons.None, 0);
 			// Choice 0 keeps the map position and copies it into the node. Any other choice leaves
 			// the node as it is.
 			if (dialog.method_11() == 0)
@@ -1717,69 +1717,69 @@ public partial class ProjectLayerSync
 			return;
 		}
 		ImportRecord record = FormXsect.GetShapes()[num];
-		bool flag = true;
-		bool flag2;
-		bool flag3;
-		bool flag4;
-		bool flag5 = true;
-		flag2 = record.HasSecondValue();
-		flag3 = record.NeedsReview();
-		flag4 = record.HasFourthValue();
-		bool flag6 = false;
-		bool flag7 = false;
-		bool flag8 = false;
+		bool row17Editable = true;
+		bool row18Editable;
+		bool row19Editable;
+		bool row20Editable;
+		bool row21Editable = true;
+		row18Editable = record.HasSecondValue();
+		row19Editable = record.NeedsReview();
+		row20Editable = record.HasFourthValue();
+		bool useChoiceEditor = false;
+		bool useCurveEditor = false;
+		bool usePatternEditor = false;
 		if (num == 5 || num == 6 || num == 25 || num == 26)
 		{
-			flag = false;
-			flag2 = false;
-			flag3 = false;
-			flag4 = false;
-			flag5 = false;
+			row17Editable = false;
+			row18Editable = false;
+			row19Editable = false;
+			row20Editable = false;
+			row21Editable = false;
 		}
 		else if (num == 0 && SwmmVersions.GetNumber(this.formMain.gclass1_0.tswmm_0) < 51006.0)
 		{
-			flag3 = false;
+			row19Editable = false;
 		}
 		if (num == 5)
 		{
-			flag6 = true;
+			useChoiceEditor = true;
 		}
 		else if (num == 24)
 		{
-			flag7 = true;
+			useCurveEditor = true;
 		}
 		else if (num == 6)
 		{
-			flag8 = true;
+			usePatternEditor = true;
 		}
 		num = 0;
 		while (num < customProperty.Properties.Count)
 		{
-			int num2 = customProperty.Properties[num].GetRowIndex();
-			if (num2 == 17)
+			int rowCode = customProperty.Properties[num].GetRowIndex();
+			if (rowCode == 17)
 			{
 				// The row receives the negation of its flag.
-				customProperty.Properties[num].ChangeReadOnly(flag ^ true);
+				customProperty.Properties[num].ChangeReadOnly(row17Editable ^ true);
 			}
-			else if (num2 == 18)
+			else if (rowCode == 18)
 			{
-				customProperty.Properties[num].ChangeReadOnly(flag2 ^ true);
+				customProperty.Properties[num].ChangeReadOnly(row18Editable ^ true);
 			}
-			else if (num2 == 19)
+			else if (rowCode == 19)
 			{
-				customProperty.Properties[num].ChangeReadOnly(flag3 ^ true);
+				customProperty.Properties[num].ChangeReadOnly(row19Editable ^ true);
 			}
-			else if (num2 == 20)
+			else if (rowCode == 20)
 			{
-				customProperty.Properties[num].ChangeReadOnly(flag4 ^ true);
+				customProperty.Properties[num].ChangeReadOnly(row20Editable ^ true);
 			}
-			else if (num2 == 21)
+			else if (rowCode == 21)
 			{
-				customProperty.Properties[num].ChangeReadOnly(flag5 ^ true);
+				customProperty.Properties[num].ChangeReadOnly(row21Editable ^ true);
 			}
-			else if (num2 == 22)
+			else if (rowCode == 22)
 			{
-				if (!flag6)
+				if (!useChoiceEditor)
 				{
 					customProperty.Properties[num].ChangeReadOnly(true);
 					customProperty.Properties[num].editor = null;
@@ -1790,9 +1790,9 @@ public partial class ProjectLayerSync
 					customProperty.Properties[num].editor = typeof(ChoiceEditorType);
 				}
 			}
-			else if (num2 == 26)
+			else if (rowCode == 26)
 			{
-				if (!flag8)
+				if (!usePatternEditor)
 				{
 					customProperty.Properties[num].ChangeReadOnly(true);
 					customProperty.Properties[num].editor = null;
@@ -1803,9 +1803,9 @@ public partial class ProjectLayerSync
 					customProperty.Properties[num].editor = typeof(PatternEditorType);
 				}
 			}
-			else if (num2 == 23)
+			else if (rowCode == 23)
 			{
-				if (flag7)
+				if (useCurveEditor)
 				{
 					customProperty.Properties[num].ChangeReadOnly(false);
 					customProperty.Properties[num].editor = typeof(CurveEditorType);
@@ -1825,15 +1825,15 @@ public partial class ProjectLayerSync
 	/// </summary>
 	public void SetPropertyValue(CustomProperty customProperty, string namePrefix, string value)
 	{
-		int num = 0;
-		while (num < customProperty.Properties.Count)
+		int index = 0;
+		while (index < customProperty.Properties.Count)
 		{
-			if (customProperty.Properties[num].GetCaption().StartsWith(namePrefix))
+			if (customProperty.Properties[index].GetCaption().StartsWith(namePrefix))
 			{
-				customProperty.Properties[num].SetCurrentValue(value);
+				customProperty.Properties[index].SetCurrentValue(value);
 				return;
 			}
-			num++;
+			index++;
 		}
 	}
 
@@ -1918,13 +1918,13 @@ public partial class ProjectLayerSync
 	/// </summary>
 	internal static string BuildFieldKey(string prefix, string name)
 	{
-		string text = prefix + name;
-		text = ProjectLayerSync.SanitizeFieldName(text);
-		if (text.Length > 11)
+		string key = prefix + name;
+		key = ProjectLayerSync.SanitizeFieldName(key);
+		if (key.Length > 11)
 		{
-			text = text.Substring(0, 11);
+			key = key.Substring(0, 11);
 		}
-		return text;
+		return key;
 	}
 
 	/// <summary>
@@ -1934,64 +1934,64 @@ public partial class ProjectLayerSync
 	/// </summary>
 	internal static string BuildShortFieldKey(string prefix, string name)
 	{
-		string text = prefix + name;
-		text = ProjectLayerSync.SanitizeFieldName(text);
-		if (text.Length > 10)
+		string key = prefix + name;
+		key = ProjectLayerSync.SanitizeFieldName(key);
+		if (key.Length > 10)
 		{
-			text = text.Substring(0, 10);
+			key = key.Substring(0, 10);
 		}
-		return text;
+		return key;
 	}
 
 	/// <summary>
-	/// Adds the short-key field to the first layer. For the inlet prefix it also adds LD_ numeric
+	/// Adds the short-key field to the first layer. For the initial-buildup prefix it also adds LD_ numeric
 	/// fields to layer 2 and layers 5 and up, and TE_ text fields with a width of 255 to layers 1
 	/// to 4. The view is refreshed only if some field was actually added.
 	/// </summary>
 	internal void EnsureLayerField(string prefix, string name)
 	{
-		bool flag = false;
-		TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = this.formMain.GetFirstLayer();
-		if (tgis_LayerVector != null)
+		bool added = false;
+		TatukGIS.NDK.TGIS_LayerVector layer = this.formMain.GetFirstLayer();
+		if (layer != null)
 		{
-			string text = ProjectLayerSync.BuildShortFieldKey(prefix, name);
-			if (string.IsNullOrEmpty(text))
+			string fieldKey = ProjectLayerSync.BuildShortFieldKey(prefix, name);
+			if (string.IsNullOrEmpty(fieldKey))
 			{
 				return;
 			}
 			try
 			{
-				if (ProjectLayerSync.EnsureField(tgis_LayerVector, text, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5))
+				if (ProjectLayerSync.EnsureField(layer, fieldKey, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5))
 				{
-					flag = true;
+					added = true;
 				}
-				if (prefix == ProjectLayerSync.InletPrefix)
+				if (prefix == ProjectLayerSync.InitialBuildupPrefix)
 				{
-					text = ProjectLayerSync.LidDrainPrefix + text.Substring(ProjectLayerSync.InletPrefix.Length);
-					if (ProjectLayerSync.EnsureField(tgis_LayerVector, text, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5))
+					fieldKey = ProjectLayerSync.PollutantLoadPrefix + fieldKey.Substring(ProjectLayerSync.InitialBuildupPrefix.Length);
+					if (ProjectLayerSync.EnsureField(layer, fieldKey, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5))
 					{
-						flag = true;
+						added = true;
 					}
-					tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[2]);
-					if (tgis_LayerVector != null && ProjectLayerSync.EnsureField(tgis_LayerVector, text, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5))
+					layer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[2]);
+					if (layer != null && ProjectLayerSync.EnsureField(layer, fieldKey, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5))
 					{
-						flag = true;
+						added = true;
 					}
 					for (int i = 5; i < AppConstants.ObjectTypeNames.Length; i++)
 					{
-						tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
-						if (tgis_LayerVector != null && ProjectLayerSync.EnsureField(tgis_LayerVector, text, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5))
+						layer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
+						if (layer != null && ProjectLayerSync.EnsureField(layer, fieldKey, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5))
 						{
-							flag = true;
+							added = true;
 						}
 					}
-					text = ProjectLayerSync.TerminalPrefix + text.Substring(ProjectLayerSync.LidDrainPrefix.Length);
+					fieldKey = ProjectLayerSync.TreatmentPrefix + fieldKey.Substring(ProjectLayerSync.PollutantLoadPrefix.Length);
 					for (int i = 1; i <= 4; i++)
 					{
-						tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
-						if (tgis_LayerVector != null && ProjectLayerSync.EnsureField(tgis_LayerVector, text, TatukGIS.NDK.TGIS_FieldType.String, 255, 0))
+						layer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
+						if (layer != null && ProjectLayerSync.EnsureField(layer, fieldKey, TatukGIS.NDK.TGIS_FieldType.String, 255, 0))
 						{
-							flag = true;
+							added = true;
 						}
 					}
 				}
@@ -2001,20 +2001,20 @@ public partial class ProjectLayerSync
 				Console.Write(ex.ToString());
 				// After an error, the last field name tried is undeleted on the layer being
 				// processed, if it is there.
-				for (int j = 0; j < tgis_LayerVector.Fields.Count; j++)
+				for (int j = 0; j < layer.Fields.Count; j++)
 				{
-					TatukGIS.NDK.TGIS_FieldInfo tgis_FieldInfo = tgis_LayerVector.FieldInfo(j);
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(tgis_FieldInfo.Name, text))
+					TatukGIS.NDK.TGIS_FieldInfo fieldInfo = layer.FieldInfo(j);
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldInfo.Name, fieldKey))
 					{
-						if (tgis_FieldInfo.Deleted)
+						if (fieldInfo.Deleted)
 						{
-							tgis_FieldInfo.Deleted = false;
+							fieldInfo.Deleted = false;
 						}
 						break;
 					}
 				}
 			}
-			if (flag)
+			if (added)
 			{
 				this.formMain.RefreshStableView();
 			}
@@ -2025,16 +2025,16 @@ public partial class ProjectLayerSync
 	{
 		bool result = false;
 		layerName = layer.Name;
-		int num = this.formMain.GetLayerNameIndex(layerName);
-		if (this.formMain.IsLayerTypeExtended(num))
+		int layerIndex = this.formMain.GetLayerNameIndex(layerName);
+		if (this.formMain.IsLayerTypeExtended(layerIndex))
 		{
 			result = this.FindInExtendedLayers(objectId, ref layerName);
 		}
-		else if (this.formMain.IsLayerTypeEnabled(num))
+		else if (this.formMain.IsLayerTypeEnabled(layerIndex))
 		{
 			result = this.FindInEnabledLayers(objectId, ref layerName);
 		}
-		else if (this.formMain.IsKindZeroIndex(num))
+		else if (this.formMain.IsKindZeroIndex(layerIndex))
 		{
 			result = this.FindInSubcatchmentLayer(objectId);
 		}
@@ -2047,16 +2047,16 @@ public partial class ProjectLayerSync
 		{
 			while (enumerator.MoveNext())
 			{
-				int num = enumerator.Current;
-				if (this.formMain.struct37_0[num].method_13(objectId))
+				int layerIndex = enumerator.Current;
+				if (this.formMain.struct37_0[layerIndex].method_13(objectId))
 				{
 					if (this.formMain.IsEpanetEngine())
 					{
-						layerName = ModelConstants.ObjectGroupNames[num];
+						layerName = ModelConstants.ObjectGroupNames[layerIndex];
 					}
 					else
 					{
-						layerName = AppConstants.ObjectTypeNames[num];
+						layerName = AppConstants.ObjectTypeNames[layerIndex];
 					}
 					return true;
 				}
@@ -2071,16 +2071,16 @@ public partial class ProjectLayerSync
 		{
 			while (enumerator.MoveNext())
 			{
-				int num = enumerator.Current;
-				if (this.formMain.struct37_0[num].method_13(objectId))
+				int layerIndex = enumerator.Current;
+				if (this.formMain.struct37_0[layerIndex].method_13(objectId))
 				{
 					if (this.formMain.IsEpanetEngine())
 					{
-						layerName = ModelConstants.ObjectGroupNames[num];
+						layerName = ModelConstants.ObjectGroupNames[layerIndex];
 					}
 					else
 					{
-						layerName = AppConstants.ObjectTypeNames[num];
+						layerName = AppConstants.ObjectTypeNames[layerIndex];
 					}
 					return true;
 				}
@@ -2101,18 +2101,18 @@ public partial class ProjectLayerSync
 	/// </summary>
 	internal void DeleteObject(string layerName, string objectId, bool deleteLinks)
 	{
-		int num = this.formMain.GetLayerNameIndex(layerName);
-		if (num >= 0 && num < AppConstants.ObjectTypeNames.Length)
+		int layerIndex = this.formMain.GetLayerNameIndex(layerName);
+		if (layerIndex >= 0 && layerIndex < AppConstants.ObjectTypeNames.Length)
 		{
 			try
 			{
 				TBaseProject tbaseProject = this.formMain.GetActiveProject();
-				long num2 = this.formMain.struct37_0[num].method_10(objectId);
-				if (deleteLinks && this.formMain.IsLayerTypeEnabled(num))
+				long shapeUid = this.formMain.struct37_0[layerIndex].method_10(objectId);
+				if (deleteLinks && this.formMain.IsLayerTypeEnabled(layerIndex))
 				{
 					this.DeleteNodeLinks(objectId);
 				}
-				if (this.formMain.IsLayerTypeExtended(num))
+				if (this.formMain.IsLayerTypeExtended(layerIndex))
 				{
 					this.formMain.HydraulicPanel.method_186(objectId);
 					TLink tlink = tbaseProject.FindAnyLink(objectId);
@@ -2121,17 +2121,17 @@ public partial class ProjectLayerSync
 						tlink.RemoveFromNodes(tbaseProject);
 					}
 				}
-				if (num2 > 0L && this.formMain.GIStable.method_91(layerName))
+				if (shapeUid > 0L && this.formMain.GIStable.method_91(layerName))
 				{
-					this.formMain.GIStable.method_83(num2);
+					this.formMain.GIStable.method_83(shapeUid);
 				}
 				if (this.formMain.IsEpanetEngine())
 				{
-					tbaseProject.Lists[num].Remove(objectId);
+					tbaseProject.Lists[layerIndex].Remove(objectId);
 				}
 				else
 				{
-					tbaseProject.Lists[3 + num].Remove(objectId);
+					tbaseProject.Lists[3 + layerIndex].Remove(objectId);
 				}
 			}
 			catch (Exception ex)
@@ -2154,7 +2154,7 @@ public partial class ProjectLayerSync
 				this.formMain.gclass34_0 = new ProfileTracer(this.formMain);
 			}
 			TBaseNode tbaseNode = null;
-			tbaseNode = this.formMain.GetActiveProject().vmethod_10(nodeId);
+			tbaseNode = this.formMain.GetActiveProject().FindNodeInAnyList(nodeId);
 			if (tbaseNode == null)
 			{
 				FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2633"), nodeId), MessageBoxIcon.Hand);
@@ -2167,21 +2167,21 @@ public partial class ProjectLayerSync
 				}
 				// The links are copied first, so deletions that detach links from this node don't
 				// change the list being walked.
-				List<TLink> list = new List<TLink>();
-				int num = 0;
-				while (num < tbaseNode.Links.Count)
+				List<TLink> links = new List<TLink>();
+				int index = 0;
+				while (index < tbaseNode.Links.Count)
 				{
-					TLink item = tbaseNode.Links[num];
-					list.Add(item);
-					num++;
+					TLink item = tbaseNode.Links[index];
+					links.Add(item);
+					index++;
 				}
-				num = 0;
-				while (num < list.Count)
+				index = 0;
+				while (index < links.Count)
 				{
-					TLink tlink = list[num];
+					TLink tlink = links[index];
 					string linkLayerName = tlink.GetTypeName();
 					this.DeleteObject(linkLayerName, tlink.ID, false);
-					num++;
+					index++;
 				}
 			}
 		}
@@ -2202,20 +2202,20 @@ public partial class ProjectLayerSync
 		{
 			return;
 		}
-		TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = shape.Layer;
+		TatukGIS.NDK.TGIS_LayerVector layer = shape.Layer;
 		string objectId;
-		if (this.formMain.IsKnownLayerName(((TatukGIS.NDK.TGIS_Layer)tgis_LayerVector).Name))
+		if (this.formMain.IsKnownLayerName(((TatukGIS.NDK.TGIS_Layer)layer).Name))
 		{
 			objectId = ShapeExtensions.GetName(shape);
 			this.DeleteObject(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, objectId, true);
 		}
-		else if (this.formMain.method_11().method_3(tgis_LayerVector))
+		else if (this.formMain.method_11().method_3(layer))
 		{
 			this.formMain.method_11().DeleteShape(shape);
 		}
 		else
 		{
-			tgis_LayerVector.Delete(shape.Uid);
+			layer.Delete(shape.Uid);
 		}
 		if (this.formMain.tgis_ViewerWnd_0.Editor.CurrentShape == shape)
 		{
@@ -2232,7 +2232,7 @@ public partial class ProjectLayerSync
 	/// </summary>
 	internal void CopyShapeGeometry(TatukGIS.NDK.TGIS_Shape source, ref TatukGIS.NDK.TGIS_Shape target, bool orientLinks)
 	{
-		bool flag = false;
+		bool convert = false;
 		try
 		{
 			if (target == null)
@@ -2241,14 +2241,14 @@ public partial class ProjectLayerSync
 			}
 			if (target.Layer is InfiltrationLayer && source.ShapeType == TatukGIS.NDK.TGIS_ShapeType.Polygon && target.ShapeType == TatukGIS.NDK.TGIS_ShapeType.Point && this.formMain.IsSwmmVersionAtLeast())
 			{
-				TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = target.Layer;
-				TatukGIS.NDK.TGIS_Shape tgis_Shape = tgis_LayerVector.CreateShape(TatukGIS.NDK.TGIS_ShapeType.Polygon);
-				if (tgis_Shape != null)
+				TatukGIS.NDK.TGIS_LayerVector layer = target.Layer;
+				TatukGIS.NDK.TGIS_Shape polygon = layer.CreateShape(TatukGIS.NDK.TGIS_ShapeType.Polygon);
+				if (polygon != null)
 				{
-					tgis_Shape.CopyFields(target);
-					tgis_LayerVector.Delete(target.Uid);
-					target = tgis_Shape;
-					this.formMain.struct37_0[4].method_7(tgis_Shape, ShapeExtensions.GetName(tgis_Shape));
+					polygon.CopyFields(target);
+					layer.Delete(target.Uid);
+					target = polygon;
+					this.formMain.struct37_0[4].method_7(polygon, ShapeExtensions.GetName(polygon));
 				}
 			}
 			target = target.MakeEditable();
@@ -2257,17 +2257,17 @@ public partial class ProjectLayerSync
 			target.Lock(TatukGIS.NDK.TGIS_Lock.Projection);
 			if (target.Layer != null && ((TatukGIS.NDK.TGIS_Layer)target.Layer).CS != null && source.Layer != null)
 			{
-				flag = (!((TatukGIS.NDK.TGIS_Layer)target.Layer).CS.Equals(((TatukGIS.NDK.TGIS_Layer)source.Layer).CS) && ((TatukGIS.NDK.TGIS_Layer)source.Layer).CS.CanConvert(((TatukGIS.NDK.TGIS_Layer)target.Layer).CS));
+				convert = (!((TatukGIS.NDK.TGIS_Layer)target.Layer).CS.Equals(((TatukGIS.NDK.TGIS_Layer)source.Layer).CS) && ((TatukGIS.NDK.TGIS_Layer)source.Layer).CS.CanConvert(((TatukGIS.NDK.TGIS_Layer)target.Layer).CS));
 			}
 			if (target.Layer is InfiltrationLayer && source.ShapeType == TatukGIS.NDK.TGIS_ShapeType.Polygon && target.ShapeType == TatukGIS.NDK.TGIS_ShapeType.Point)
 			{
-				TatukGIS.NDK.TGIS_Point tgis_Point = source.Centroid();
-				if (flag)
+				TatukGIS.NDK.TGIS_Point centroid = source.Centroid();
+				if (convert)
 				{
-					tgis_Point = ((TatukGIS.NDK.TGIS_Layer)target.Layer).CS.FromCS(((TatukGIS.NDK.TGIS_Layer)source.Layer).CS, tgis_Point);
+					centroid = ((TatukGIS.NDK.TGIS_Layer)target.Layer).CS.FromCS(((TatukGIS.NDK.TGIS_Layer)source.Layer).CS, centroid);
 				}
 				target.AddPart();
-				target.AddPoint(tgis_Point);
+				target.AddPoint(centroid);
 			}
 			else
 			{
@@ -2278,12 +2278,12 @@ public partial class ProjectLayerSync
 					int partSize = source.GetPartSize(i);
 					for (int j = 0; j < partSize; j++)
 					{
-						TatukGIS.NDK.TGIS_Point tgis_Point = source.GetPoint(i, j);
-						if (flag)
+						TatukGIS.NDK.TGIS_Point point = source.GetPoint(i, j);
+						if (convert)
 						{
-							tgis_Point = ((TatukGIS.NDK.TGIS_Layer)target.Layer).CS.FromCS(((TatukGIS.NDK.TGIS_Layer)source.Layer).CS, tgis_Point);
+							point = ((TatukGIS.NDK.TGIS_Layer)target.Layer).CS.FromCS(((TatukGIS.NDK.TGIS_Layer)source.Layer).CS, point);
 						}
-						target.AddPoint(tgis_Point);
+						target.AddPoint(point);
 					}
 				}
 			}
@@ -2315,51 +2315,51 @@ public partial class ProjectLayerSync
 		return null;
 	}
 
-	internal FieldCatalog.FieldDefinition FindLidButtonDefinition(string lidId)
+	internal FieldCatalog.FieldDefinition FindTreatmentDefinition(string pollutantName)
 	{
-		int num = 0;
-		while (num < this.LidButtonDefinitions.Length)
+		int index = 0;
+		while (index < this.TreatmentDefinitions.Length)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(lidId, this.LidButtonDefinitions[num].ModelObjectName))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(pollutantName, this.TreatmentDefinitions[index].ModelObjectName))
 			{
-				return this.LidButtonDefinitions[num];
+				return this.TreatmentDefinitions[index];
 			}
-			num++;
+			index++;
 		}
 		return null;
 	}
 
-	internal FieldCatalog.FieldDefinition FindNodeFieldDefinition(string name)
+	internal FieldCatalog.FieldDefinition FindInitialBuildupDefinition(string name)
 	{
 		// The IB_ definitions come after the base catalog and the LU_ entries, so only that range
 		// is searched.
-		int num = FieldCatalog.GetSubcatchmentFields().Length + this.formMain.GetProject().Lists[27].Count;
-		int num2 = num;
-		num2 += this.formMain.GetProject().Lists[26].Count;
-		while (num < num2)
+		int index = FieldCatalog.GetSubcatchmentFields().Length + this.formMain.GetProject().Lists[27].Count;
+		int end = index;
+		end += this.formMain.GetProject().Lists[26].Count;
+		while (index < end)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(name, this.FieldDefinitions[num].CaptionText))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(name, this.FieldDefinitions[index].CaptionText))
 			{
-				return this.FieldDefinitions[num];
+				return this.FieldDefinitions[index];
 			}
-			num++;
+			index++;
 		}
 		return null;
 	}
 
-	internal FieldCatalog.FieldDefinition FindLidUsageDefinition(string name)
+	internal FieldCatalog.FieldDefinition FindLandUseDefinition(string name)
 	{
-		int num = FieldCatalog.GetSubcatchmentFields().Length;
-		int num2 = num;
-		num2 += this.formMain.GetProject().Lists[27].Count;
-		while (num < num2)
+		int index = FieldCatalog.GetSubcatchmentFields().Length;
+		int end = index;
+		end += this.formMain.GetProject().Lists[27].Count;
+		while (index < end)
 		{
-			FieldCatalog.FieldDefinition result = this.FieldDefinitions[num];
-			if (name == result.CaptionText && result.ShortName.StartsWith(ProjectLayerSync.LidUsagePrefix))
+			FieldCatalog.FieldDefinition result = this.FieldDefinitions[index];
+			if (name == result.CaptionText && result.ShortName.StartsWith(ProjectLayerSync.LandUsePrefix))
 			{
 				return result;
 			}
-			num++;
+			index++;
 		}
 		return null;
 	}
@@ -2401,19 +2401,19 @@ public partial class ProjectLayerSync
 		{
 			if (!string.IsNullOrEmpty(objectId))
 			{
-				int num;
-				int num2;
+				int firstLayer;
+				int lastLayer;
 				if (this.formMain.IsEpanetEngine())
 				{
-					num = 0;
-					num2 = 2;
+					firstLayer = 0;
+					lastLayer = 2;
 				}
 				else
 				{
-					num = 1;
-					num2 = 4;
+					firstLayer = 1;
+					lastLayer = 4;
 				}
-				for (int i = num; i <= num2; i++)
+				for (int i = firstLayer; i <= lastLayer; i++)
 				{
 					TatukGIS.NDK.TGIS_Shape tgis_Shape = (null != this.formMain.struct37_0) ? this.formMain.struct37_0[i].method_12(objectId) : null;
 					if (tgis_Shape != null)
@@ -2457,19 +2457,19 @@ public partial class ProjectLayerSync
 		{
 			if (!string.IsNullOrEmpty(objectId))
 			{
-				int num;
-				int num2;
+				int firstLayer;
+				int lastLayer;
 				if (this.formMain.IsEpanetEngine())
 				{
-					num = 3;
-					num2 = 5;
+					firstLayer = 3;
+					lastLayer = 5;
 				}
 				else
 				{
-					num = 5;
-					num2 = 9;
+					firstLayer = 5;
+					lastLayer = 9;
 				}
-				for (int i = num; i <= num2; i++)
+				for (int i = firstLayer; i <= lastLayer; i++)
 				{
 					TatukGIS.NDK.TGIS_Shape tgis_Shape = this.formMain.struct37_0[i].method_12(objectId);
 					if (tgis_Shape != null)
@@ -2635,7 +2635,7 @@ public partial class ProjectLayerSync
 	/// </summary>
 	internal bool ApplyNodeValues(TatukGIS.NDK.TGIS_Shape shape, int objectType)
 	{
-		bool flag = false;
+		bool applied = false;
 		TBaseProject tbaseProject = this.formMain.GetActiveProject();
 		string tid = (shape != null) ? ShapeExtensions.GetName(shape) : null;
 		tid = tid.Trim();
@@ -2643,42 +2643,42 @@ public partial class ProjectLayerSync
 		{
 		case 0:
 		{
-			TBaseNode tbaseNode = tbaseProject.vmethod_11(0, tid);
-			flag = this.ApplyEpanetNodeFields(shape, tbaseNode, ModelConstants.JunctionColumnList());
+			TBaseNode tbaseNode = tbaseProject.LookupNode(0, tid);
+			applied = this.ApplyEpanetNodeFields(shape, tbaseNode, ModelConstants.JunctionColumnList());
 			break;
 		}
 		case 1:
 		{
-			TBaseNode tbaseNode = tbaseProject.vmethod_11(1, tid);
-			flag = this.ApplyEpanetNodeFields(shape, tbaseNode, ModelConstants.ReservoirColumnList());
+			TBaseNode tbaseNode = tbaseProject.LookupNode(1, tid);
+			applied = this.ApplyEpanetNodeFields(shape, tbaseNode, ModelConstants.ReservoirColumnList());
 			break;
 		}
 		case 2:
 		{
-			TBaseNode tbaseNode = tbaseProject.vmethod_11(2, tid);
-			flag = this.ApplyEpanetNodeFields(shape, tbaseNode, ModelConstants.TankColumnList());
+			TBaseNode tbaseNode = tbaseProject.LookupNode(2, tid);
+			applied = this.ApplyEpanetNodeFields(shape, tbaseNode, ModelConstants.TankColumnList());
 			break;
 		}
 		case 3:
 		{
 			TLink tlink = tbaseProject.FindLink(3, tid);
-			flag = tlink.LoadFromShapeWithFields(shape, ModelConstants.PipeColumnList());
+			applied = tlink.LoadFromShapeWithFields(shape, ModelConstants.PipeColumnList());
 			break;
 		}
 		case 4:
 		{
 			TLink tlink = tbaseProject.FindLink(4, tid);
-			flag = tlink.LoadFromShapeWithFields(shape, ModelConstants.PumpColumnList());
+			applied = tlink.LoadFromShapeWithFields(shape, ModelConstants.PumpColumnList());
 			break;
 		}
 		case 5:
 		{
 			TLink tlink = tbaseProject.FindLink(5, tid);
-			flag = tlink.LoadFromShapeWithFields(shape, ModelConstants.ValveColumnList());
+			applied = tlink.LoadFromShapeWithFields(shape, ModelConstants.ValveColumnList());
 			break;
 		}
 		}
-		return flag;
+		return applied;
 	}
 
 	public void OffsetShapeGeometry(TatukGIS.NDK.TGIS_Shape shape, double offsetX, double offsetY)
@@ -2694,29 +2694,29 @@ public partial class ProjectLayerSync
 		{
 			return;
 		}
-		List<TatukGIS.NDK.TGIS_Point>[] array = new List<TatukGIS.NDK.TGIS_Point>[numParts];
+		List<TatukGIS.NDK.TGIS_Point>[] partPoints = new List<TatukGIS.NDK.TGIS_Point>[numParts];
 		numParts = 0;
-		while (numParts < array.Length)
+		while (numParts < partPoints.Length)
 		{
-			array[numParts] = new List<TatukGIS.NDK.TGIS_Point>();
+			partPoints[numParts] = new List<TatukGIS.NDK.TGIS_Point>();
 			int partSize = shape.GetPartSize(numParts);
 			for (int i = 0; i < partSize; i++)
 			{
 				TatukGIS.NDK.TGIS_Point item = shape.GetPoint(numParts, i);
 				item.X += offsetX;
 				item.Y += offsetY;
-				array[numParts].Add(item);
+				partPoints[numParts].Add(item);
 			}
 			numParts++;
 		}
 		shape.Reset();
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < partPoints.Length; i++)
 		{
 			shape.AddPart();
-			int count = array[i].Count;
+			int count = partPoints[i].Count;
 			for (numParts = 0; numParts < count; numParts++)
 			{
-				shape.AddPoint(array[i][numParts]);
+				shape.AddPoint(partPoints[i][numParts]);
 			}
 		}
 		shape.Unlock();
@@ -2742,24 +2742,24 @@ public partial class ProjectLayerSync
 				// goes to the notes, and every other index goes to the matching slot of Data.
 				for (int i = 3; i <= 22; i++)
 				{
-					string text = AppHelpers.GetShapeFieldString(shape, this.FieldDefinitions[i].GetLayerFieldName());
+					string value = AppHelpers.GetShapeFieldString(shape, this.FieldDefinitions[i].GetLayerFieldName());
 					// An empty value in column 5 or 6 becomes "*", so those two slots are never
 					// left blank.
-					if (string.IsNullOrEmpty(text) && (i == 5 || i == 6))
+					if (string.IsNullOrEmpty(value) && (i == 5 || i == 6))
 					{
-						text = "*";
+						value = "*";
 					}
 					if (i == 3)
 					{
-						if (subcatch.GeneralNotes != text)
+						if (subcatch.GeneralNotes != value)
 						{
-							subcatch.GeneralNotes = text;
+							subcatch.GeneralNotes = value;
 						}
 						subcatch.method_3();
 					}
 					else
 					{
-						subcatch.Data[i] = text;
+						subcatch.Data[i] = value;
 					}
 				}
 				subcatch.LinkToOutfall(this.formMain.GetProject());
@@ -2767,19 +2767,19 @@ public partial class ProjectLayerSync
 				// it differs from the stored text, which avoids marking an unchanged shape as
 				// edited.
 				string name = FieldCatalog.GetSubcatchmentFields()[23].GetLayerFieldName();
-				string text2;
+				string lidCountText;
 				if (subcatch.LIDs != null && subcatch.LIDs.Count > 0)
 				{
-					int num = subcatch.LIDs.Count;
-					text2 = num.ToString();
+					int lidCount = subcatch.LIDs.Count;
+					lidCountText = lidCount.ToString();
 				}
 				else
 				{
-					text2 = "0";
+					lidCountText = "0";
 				}
-				if (AppHelpers.GetShapeFieldString(shape, name) != text2)
+				if (AppHelpers.GetShapeFieldString(shape, name) != lidCountText)
 				{
-					shape.SetField(name, text2);
+					shape.SetField(name, lidCountText);
 				}
 				subcatch.LoadInfiltration(shape);
 				subcatch.LoadGroundWater(shape);
@@ -2875,14 +2875,14 @@ public partial class ProjectLayerSync
 		shape = shape.MakeEditable();
 		for (int i = 0; i < FormInletUsage.GetInletProperties().Length; i++)
 		{
-			string text = FormInletUsage.GetInletProperties()[i].GetLayerFieldName();
+			string fieldName = FormInletUsage.GetInletProperties()[i].GetLayerFieldName();
 			if (FormInletUsage.GetInletProperties()[i].LayerFieldType == TatukGIS.NDK.TGIS_FieldType.String)
 			{
-				this.formMain.SetShapeAttribute(shape, text, "", false, null, false);
+				this.formMain.SetShapeAttribute(shape, fieldName, "", false, null, false);
 			}
 			else
 			{
-				this.formMain.SetShapeAttribute(shape, text, 0, false, null, false);
+				this.formMain.SetShapeAttribute(shape, fieldName, 0, false, null, false);
 			}
 		}
 		if (refresh)
@@ -2900,22 +2900,22 @@ public partial class ProjectLayerSync
 			{
 				return;
 			}
-			TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-			if (tgis_LayerVector == null)
+			TatukGIS.NDK.TGIS_LayerVector subcatchLayer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
+			if (subcatchLayer == null)
 			{
 				return;
 			}
 			ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("2638"), this.formMain.struct37_0[0].method_0(), false);
 			foreach (NamedShapeRef shapeRef in this.formMain.struct37_0[0].method_1().Values)
 			{
-				TatukGIS.NDK.TGIS_Shape tgis_Shape = tgis_LayerVector.GetShape(shapeRef.Uid);
-				if (tgis_Shape != null)
+				TatukGIS.NDK.TGIS_Shape subcatchShape = subcatchLayer.GetShape(shapeRef.Uid);
+				if (subcatchShape != null)
 				{
-					tgis_Shape = tgis_Shape.MakeEditable();
+					subcatchShape = subcatchShape.MakeEditable();
 					TSubcatch tsubcatch = this.formMain.GetProject().FindSubcatch(shapeRef.Name);
 					if (tsubcatch != null)
 					{
-						tsubcatch.LoadInfiltration(tgis_Shape);
+						tsubcatch.LoadInfiltration(subcatchShape);
 						progress.Increment(0);
 					}
 				}
@@ -2930,15 +2930,15 @@ public partial class ProjectLayerSync
 
 	internal void UpdateEpanetNodeShape(TatukGIS.NDK.TGIS_LayerVector layer, PCSWMM.EPANET.TNode2 node)
 	{
-		TatukGIS.NDK.TGIS_Shape tgis_Shape = node.CreateShape(layer);
-		if (tgis_Shape == null)
+		TatukGIS.NDK.TGIS_Shape shape = node.CreateShape(layer);
+		if (shape == null)
 		{
 			return;
 		}
-		this.ApplyShapeProperties(tgis_Shape, null);
-		node.WriteShapeFields(tgis_Shape, null);
+		this.ApplyShapeProperties(shape, null);
+		node.WriteShapeFields(shape, null);
 		int objType = node.ObjType;
-		this.formMain.struct37_0[objType].method_7(tgis_Shape, node.ID);
+		this.formMain.struct37_0[objType].method_7(shape, node.ID);
 	}
 
 	private bool ApplyEpanetNodeFields(TatukGIS.NDK.TGIS_Shape shape, TBaseNode node, FieldCatalog.FieldDefinition[] definitions)
@@ -2952,10 +2952,10 @@ public partial class ProjectLayerSync
 				// to read.
 				for (int i = 3; i < definitions.Length; i++)
 				{
-					string text = definitions[i].GetLayerFieldName();
-					if (text != "")
+					string fieldName = definitions[i].GetLayerFieldName();
+					if (fieldName != "")
 					{
-						string value = AppHelpers.GetShapeFieldString(shape, text);
+						string value = AppHelpers.GetShapeFieldString(shape, fieldName);
 						node.Data[i] = value;
 					}
 				}
@@ -2991,16 +2991,16 @@ public partial class ProjectLayerSync
 	/// </summary>
 	internal void UpdateNodeShape(TatukGIS.NDK.TGIS_LayerVector layer, TNode node, List<TField> fields)
 	{
-		TatukGIS.NDK.TGIS_Shape tgis_Shape = node.CreateShape(layer);
-		if (tgis_Shape == null)
+		TatukGIS.NDK.TGIS_Shape shape = node.CreateShape(layer);
+		if (shape == null)
 		{
 			return;
 		}
-		this.ApplyShapeProperties(tgis_Shape, fields);
-		this.ResetNodeFields(tgis_Shape);
-		node.WriteShapeFields(tgis_Shape, fields);
+		this.ApplyShapeProperties(shape, fields);
+		this.ResetNodeFields(shape);
+		node.WriteShapeFields(shape, fields);
 		int index = node.ObjType - 3;
-		this.formMain.struct37_0[index].method_7(tgis_Shape, node.ID);
+		this.formMain.struct37_0[index].method_7(shape, node.ID);
 	}
 
 	private void ResetNodeFields(TatukGIS.NDK.TGIS_Shape shape)
@@ -3012,11 +3012,11 @@ public partial class ProjectLayerSync
 		shape = shape.MakeEditable();
 		for (int i = 0; i < FieldCatalog.GetNodeInflowFields().Length; i++)
 		{
-			string text = FieldCatalog.GetNodeInflowFields()[i].GetLayerFieldName();
+			string fieldName = FieldCatalog.GetNodeInflowFields()[i].GetLayerFieldName();
 			string value = FieldCatalog.InflowDefaults[i];
-			if (text != "")
+			if (fieldName != "")
 			{
-				this.formMain.SetShapeAttribute(shape, text, value, false, null, false);
+				this.formMain.SetShapeAttribute(shape, fieldName, value, false, null, false);
 			}
 		}
 	}
@@ -3028,36 +3028,36 @@ public partial class ProjectLayerSync
 	{
 		for (int i = 4; i <= 7; i++)
 		{
-			int obj = i - 3;
+			int layerIndex = i - 3;
 			foreach (KeyValuePair<string, TObject> keyValuePair in this.formMain.GetProject().Lists[i])
 			{
 				string key = keyValuePair.Key;
-				TatukGIS.NDK.TGIS_Shape tgis_Shape = this.formMain.FindShape(obj, key);
-				if (tgis_Shape != null)
+				TatukGIS.NDK.TGIS_Shape shape = this.formMain.FindShape(layerIndex, key);
+				if (shape != null)
 				{
-					((TNode)keyValuePair.Value).WriteInflowFields(tgis_Shape, null);
+					((TNode)keyValuePair.Value).WriteInflowFields(shape, null);
 				}
 			}
 		}
 	}
 
-	internal const string LidUsagePrefix = "LU_";
+	internal const string LandUsePrefix = "LU_";
 
-	internal const string InletPrefix = "IB_";
+	internal const string InitialBuildupPrefix = "IB_";
 
-	internal const string LidDrainPrefix = "LD_";
+	internal const string PollutantLoadPrefix = "LD_";
 
 	internal const string ErrorPrefix = "ER_";
 
-	internal const string TerminalPrefix = "TE_";
+	internal const string TreatmentPrefix = "TE_";
 
 	private static string titleEditorCaption;
 
 	private static string tooManyFieldsMessage;
 
-	private static string lidFieldNameFormat;
+	private static string loadNameFormat;
 
-	private static string lidFieldLabelFormat;
+	private static string loadLabelFormat;
 
 	private static string flagSettingKey;
 
@@ -3077,15 +3077,15 @@ public partial class ProjectLayerSync
 
 	internal string[] FieldStates;
 
-	internal FieldCatalog.FieldDefinition[] LidDrainDefinitions;
+	internal FieldCatalog.FieldDefinition[] PollutantLoadDefinitions;
 
-	internal string[] LidFieldNames;
+	internal string[] PollutantLoadNames;
 
-	internal string[] LidFieldLabels;
+	internal string[] PollutantLoadLabels;
 
-	internal string[,] LidFieldDefaults;
+	internal string[,] PollutantLoadUnits;
 
-	internal FieldCatalog.FieldDefinition[] LidButtonDefinitions;
+	internal FieldCatalog.FieldDefinition[] TreatmentDefinitions;
 
 	internal string[] PendingFieldNames;
 
@@ -3101,8 +3101,8 @@ public partial class ProjectLayerSync
 		{
 			if (this.Owner.formMain.GetActiveProject() != null)
 			{
-				int num = this.Owner.formMain.GetActiveProject().ControlRules.Count;
-				this.RulesChanged(this.RuleCount, num);
+				int newRuleCount = this.Owner.formMain.GetActiveProject().ControlRules.Count;
+				this.RulesChanged(this.RuleCount, newRuleCount);
 				this.Owner.formMain.Activate();
 			}
 		}

@@ -231,8 +231,8 @@ class ProjectMerger
 			str2 = Localizer2.GetLocalizedString("32");
 			str3 = Localizer2.GetLocalizedString("9692");
 			dialog.method_8(2, Resources.cancel48, str2, str3);
-			str = string.Format(Localizer2.GetLocalizedString("9693"), targetProject.method_7());
-			str3 = string.Format(Localizer2.GetLocalizedString("9694"), sourceProject.method_7());
+			str = string.Format(Localizer2.GetLocalizedString("9693"), targetProject.GetDisplayName());
+			str3 = string.Format(Localizer2.GetLocalizedString("9694"), sourceProject.GetDisplayName());
 			dialog.method_10(Localizer2.GetLocalizedString("442"), str, str3, TaskDialogButtons.None, 2);
 			if (dialog.method_11() != 1)
 			{
@@ -373,7 +373,7 @@ class ProjectMerger
 
 	private void RunImporter(ObjectImporter importer)
 	{
-		List<IIdentified> list = sourceProject.method_17(importer.SectionIndex);
+		List<IIdentified> list = sourceProject.GetListItems(importer.SectionIndex);
 
 		// For SWMM section 8, inlet references are cleared on the incoming links unless a kind-36
 		// item is also selected, so links do not arrive pointing at inlets that are not being
@@ -602,8 +602,8 @@ class ProjectMerger
 		bool flag = false;
 		if (sourceProject != null && targetProject != null)
 		{
-			List<KeywordItem> list = targetProject.method_34(null, false);
-			List<KeywordItem> sourceRules = sourceProject.method_34(null, false);
+			List<KeywordItem> list = targetProject.ParseControlRules(null, false);
+			List<KeywordItem> sourceRules = sourceProject.ParseControlRules(null, false);
 			for (int i = 0; i < sourceRules.Count; i++)
 			{
 				KeywordItem item = sourceRules[i];
@@ -687,7 +687,7 @@ class ProjectMerger
 			AppendLog(ProjectControl.DataFolderPath, str);
 			// The merged list replaces the target's rules even when nothing changed, so rules are
 			// always written back.
-			targetProject.method_19(list);
+			targetProject.SetControlRules(list);
 			ControlRulesProperty.UpdateControlRuleFlags();
 			return result;
 		}

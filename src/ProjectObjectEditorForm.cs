@@ -75,7 +75,7 @@ public class ProjectObjectEditorForm : HelpAwareForm
 		this.CancelButton = this.btnCancel;
 		if (selectMode)
 		{
-			FormPattern.smethod_5(this.btnOK, okText, this.btnCancel.Left - 6, false);
+			FormPattern.FitOkButton(this.btnOK, okText, this.btnCancel.Left - 6, false);
 		}
 	}
 
@@ -146,7 +146,7 @@ public class ProjectObjectEditorForm : HelpAwareForm
 		base.OnFormClosed(e);
 		if (this.DialogResult == DialogResult.OK)
 		{
-			this.Project.method_62(this.listIndex, this.deleted);
+			this.Project.DeleteObjects(this.listIndex, this.deleted);
 		}
 		else
 		{
@@ -159,7 +159,7 @@ public class ProjectObjectEditorForm : HelpAwareForm
 			}
 			for (int i = this.renames.Count - 1; i >= 0; i--)
 			{
-				this.Project.method_47(this.listIndex, this.renames[i].Value, this.renames[i].Key);
+				this.Project.RenameObject(this.listIndex, this.renames[i].Value, this.renames[i].Key);
 			}
 			foreach (KeyValuePair<TObject, TObject> copy in this.copies)
 			{
@@ -242,18 +242,18 @@ public class ProjectObjectEditorForm : HelpAwareForm
 			return;
 		}
 		item.Data[(int)this.grid.Rows[e.RowIndex].Tag] = text;
-		this.Project.method_20(true);
+		this.Project.SetHasChanged(true);
 		this.OnValueChanged(item);
 	}
 
 	/// <summary>Adds an object with a new ID to the project's list, and selects it.</summary>
 	private void btnAdd_Click(object sender, EventArgs e)
 	{
-		string id = this.Project.method_13(this.listIndex, this.Project.Lists[this.listIndex].ContainsKey);
+		string id = this.Project.CreateUntakenId(this.listIndex, this.Project.Lists[this.listIndex].ContainsKey);
 		TObject item = this.NewItem(id);
 		item.ID = id;
 		this.Project.Lists[this.listIndex].Add(id, item);
-		this.Project.method_20(true);
+		this.Project.SetHasChanged(true);
 		this.lstItems.SelectedIndex = this.lstItems.Items.Add(id);
 	}
 
@@ -267,7 +267,7 @@ public class ProjectObjectEditorForm : HelpAwareForm
 		{
 			return;
 		}
-		if (!this.Project.method_43(this.listIndex, oldName, newName, out message))
+		if (!this.Project.TryRenameObject(this.listIndex, oldName, newName, out message))
 		{
 			FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
 			return;
@@ -288,7 +288,7 @@ public class ProjectObjectEditorForm : HelpAwareForm
 		this.lstItems.SelectedIndex = -1;
 		this.lstItems.Items.RemoveAt(index);
 		this.lstItems.SelectedIndex = Math.Min(index, this.lstItems.Items.Count - 1);
-		this.Project.method_20(true);
+		this.Project.SetHasChanged(true);
 	}
 
 	private void btnOK_Click(object sender, EventArgs e)

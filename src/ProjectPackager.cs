@@ -1359,14 +1359,14 @@ internal class ProjectPackager
     paths.ResolvedPaths = new Dictionary<string, string>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
     if (context.Project.KeepTempFiles)
     {
-      paths.CurrentPath = ini.method_5("General", "Project Output", context.Project.OutputFilePath);
+      paths.CurrentPath = ini.ReadSetting("General", "Project Output", context.Project.OutputFilePath);
       if (!string.IsNullOrEmpty(paths.CurrentPath))
       {
         paths.CurrentPath = context.Project.BaseDirectory + paths.FilesFolderPrefix + Path.GetFileName(paths.CurrentPath);
-        ini.method_3("General", "Project Output", paths.CurrentPath);
+        ini.WriteSetting("General", "Project Output", paths.CurrentPath);
       }
     }
-    List<string> graphLines = ini.method_0("Graph", 327670L);
+    List<string> graphLines = ini.ReadSectionLines("Graph", 327670L);
     if (graphLines != null)
     {
       for (int index = 0; index < graphLines.Count; ++index)
@@ -1377,7 +1377,7 @@ internal class ProjectPackager
           paths.CurrentPath = parts[1];
           paths.CurrentPath = this.ResolvePath(ref context, ref paths);
           if (paths.CurrentPath != null)
-            ini.method_3("Graph", parts[0], paths.CurrentPath);
+            ini.WriteSetting("Graph", parts[0], paths.CurrentPath);
         }
       }
       this.RemapNumberedValues(context.Project, ini, paths.ResolvedPaths);
@@ -1401,7 +1401,7 @@ internal class ProjectPackager
     }
     if (paths.ResolvedPaths.Count > 0)
     {
-      List<string> savedLines = ini.method_0("Saved Locations", 327670L);
+      List<string> savedLines = ini.ReadSectionLines("Saved Locations", 327670L);
       for (int index = 0; index < savedLines.Count; ++index)
       {
         string[] parts = savedLines[index].Split(separator);
@@ -1413,14 +1413,14 @@ internal class ProjectPackager
             if (paths.CurrentPath.Contains(resolved.Key))
             {
               paths.CurrentPath = paths.CurrentPath.Replace(resolved.Key, resolved.Value);
-              ini.method_3("Saved Locations", parts[0], paths.CurrentPath);
+              ini.WriteSetting("Saved Locations", parts[0], paths.CurrentPath);
               break;
             }
           }
         }
       }
     }
-    List<string> styleLines = ini.method_0(ProjectPackager.SavedLocationsSection, 327670L);
+    List<string> styleLines = ini.ReadSectionLines(ProjectPackager.SavedLocationsSection, 327670L);
     if (styleLines.Count > 0)
     {
       char[] valueSeparator = new char[1] { ',' };
@@ -1447,11 +1447,11 @@ internal class ProjectPackager
           }
         }
       }
-      ini.method_2(ProjectPackager.SavedLocationsSection);
+      ini.DeleteSection(ProjectPackager.SavedLocationsSection);
     }
-    if (!FormMain.IsNetworkLoaded || ErosionLabels.smethod_5(ini, context.Project.BaseDirectory, paths.FilesFolderPrefix) != null)
+    if (!FormMain.IsNetworkLoaded || ErosionLabels.RelocateCoverFile(ini, context.Project.BaseDirectory, paths.FilesFolderPrefix) != null)
       return;
-    ErosionLabels.smethod_5(ini, context.Project.BaseDirectory, this.commonFilesPath);
+    ErosionLabels.RelocateCoverFile(ini, context.Project.BaseDirectory, this.commonFilesPath);
   }
 
   private List<string> GetSupportFiles(List<LayerSource> sources)
@@ -1800,7 +1800,7 @@ internal class ProjectPackager
     IniFile ini = new IniFile(project.IniFilePath);
     try
     {
-      int version = Convert.ToInt32(ini.method_5("General", "Version", "2"));
+      int version = Convert.ToInt32(ini.ReadSetting("General", "Version", "2"));
       if (version == 1 || version == 2)
       {
         project.StampLastAccess();
@@ -1819,7 +1819,7 @@ internal class ProjectPackager
     }
     else
     {
-      ini.method_2("Scenarios");
+      ini.DeleteSection("Scenarios");
       if (previousProject != null && previousProject.Scenarios.Count > 0)
       {
         project.Scenarios = previousProject.Scenarios;
@@ -1847,9 +1847,9 @@ internal class ProjectPackager
     project.PackagePath = this.filePath;
     project.LastModified = fileInfo.LastWriteTime;
     IniFile ini = new IniFile(project.IniFilePath);
-    ini.method_3("General", ProjectPackager.PackagePathKey, this.filePath);
-    ini.method_3("General", ProjectPackager.PackageDateKey, fileInfo.LastWriteTime.ToOADate().ToString());
-    ini.method_3("General", ProjectPackager.NotifyUpdatesKey, this.notifyMe.ToString());
+    ini.WriteSetting("General", ProjectPackager.PackagePathKey, this.filePath);
+    ini.WriteSetting("General", ProjectPackager.PackageDateKey, fileInfo.LastWriteTime.ToOADate().ToString());
+    ini.WriteSetting("General", ProjectPackager.NotifyUpdatesKey, this.notifyMe.ToString());
   }
 
   private string GetFilesFolder(ProjectFile project) => this.GetProjectSubfolder(project, "_files\\");
@@ -1917,13 +1917,13 @@ internal class ProjectPackager
   private void RelocatePoiFiles(ProjectFile project)
   {
     IniFile ini = new IniFile(project.IniFilePath);
-    string poiPath = ini.method_5("General", "POI file", string.Empty);
+    string poiPath = ini.ReadSetting("General", "POI file", string.Empty);
     if (string.IsNullOrEmpty(poiPath))
       return;
     poiPath = project.BaseDirectory + Path.GetFileName(poiPath);
     if (!File.Exists(poiPath))
       return;
-    ini.method_3("General", "POI file", poiPath);
+    ini.WriteSetting("General", "POI file", poiPath);
     PoiLayerManager.LoadPoiFile(poiPath);
     string targetFolder = this.GetProjectSubfolder(project, "_POI\\");
     string prefix = project.ProjectName + "_POI\\";
@@ -1961,14 +1961,14 @@ internal class ProjectPackager
 
   private void WriteScenarios(IniFile ini)
   {
-    ini.method_2("Scenarios");
+    ini.DeleteSection("Scenarios");
     for (int index = 0; index < this.scenarioLines.Count; ++index)
     {
       string line = this.scenarioLines[index];
       int separatorIndex = line.IndexOf('=');
       if (separatorIndex > 0)
         line = line.Substring(separatorIndex + 1);
-      ini.method_3("Scenarios", "\"Scenarios" + index.ToString() + "\"", "\"" + this.destinationFolder + line.Substring(1));
+      ini.WriteSetting("Scenarios", "\"Scenarios" + index.ToString() + "\"", "\"" + this.destinationFolder + line.Substring(1));
     }
   }
 
@@ -1978,11 +1978,11 @@ internal class ProjectPackager
       return;
     this.StampPackageInfo(project);
     IniFile ini = new IniFile(project.IniFilePath);
-    string eventFile = ini.method_5("General", "Event File", string.Empty);
+    string eventFile = ini.ReadSetting("General", "Event File", string.Empty);
     if (eventFile == this.eventsFile && !string.IsNullOrEmpty(eventFile))
     {
       eventFile = this.destinationFolder + eventFile;
-      ini.method_3("General", "Event File", eventFile);
+      ini.WriteSetting("General", "Event File", eventFile);
     }
     this.RelocateModelFiles(project);
     this.RelocatePoiFiles(project);
@@ -1996,7 +1996,7 @@ internal class ProjectPackager
   {
     IniFile ini = new IniFile(project.IniFilePath);
     string commonFolderName = new DirectoryInfo(this.commonFilesPath).Name;
-    List<string> layerLines = ini.method_0("Layers", 327670L);
+    List<string> layerLines = ini.ReadSectionLines("Layers", 327670L);
     bool changed = false;
     for (int index = 0; index < layerLines.Count; ++index)
     {
@@ -2016,9 +2016,9 @@ internal class ProjectPackager
     }
     if (!changed)
       return;
-    ini.method_2("Layers");
+    ini.DeleteSection("Layers");
     for (int index = 0; index < layerLines.Count; ++index)
-      ini.method_3("Layers", "layer" + index.ToString(), layerLines[index]);
+      ini.WriteSetting("Layers", "layer" + index.ToString(), layerLines[index]);
   }
 
   private static void AddSeenFile(string path, ref ProjectPackager.SeenFileSet seen)

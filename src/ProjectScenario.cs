@@ -388,7 +388,7 @@ public partial class ProjectScenario : ProjectItem {
         }
         if (result == null) 
         {
-            InpReaderBase reader = TBaseProject.smethod_0();
+            InpReaderBase reader = TBaseProject.CreateInputReader();
             reader.LoadFile(InputPath, log);
             Project = reader.inputProject;
             result = Project;

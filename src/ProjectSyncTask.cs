@@ -84,44 +84,44 @@ internal class ProjectSyncTask
 
 	protected virtual string GetTypeName(int typeIndex)
 	{
-		return AppContext.MainForm.GetActiveProject().vmethod_42(typeIndex);
+		return AppContext.MainForm.GetActiveProject().GetListDisplayName(typeIndex);
 	}
 
 	protected Dictionary<string, int> BuildNameIndex(TGIS_LayerVector layer)
 	{
 		// Case-insensitive, so map names differing only in case count as one selection; the first
 		// wins and empty names are skipped.
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-		List<long> list = AppHelpers.GetSelectedShapeIds(layer);
-		for (int i = 0; i < list.Count; i++)
+		Dictionary<string, int> selectedNames = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		List<long> shapeIds = AppHelpers.GetSelectedShapeIds(layer);
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			string text = ShapeExtensions.GetName(layer.GetShape(list[i]).MakeEditable());
-			if (!string.IsNullOrEmpty(text) && !dictionary.ContainsKey(text))
+			string name = ShapeExtensions.GetName(layer.GetShape(shapeIds[i]).MakeEditable());
+			if (!string.IsNullOrEmpty(name) && !selectedNames.ContainsKey(name))
 			{
-				dictionary.Add(text, i);
+				selectedNames.Add(name, i);
 			}
 		}
-		return dictionary;
+		return selectedNames;
 	}
 
 	protected virtual List<TObject> TransferObjects(TBaseProject sourceProject, TBaseProject targetProject, Dictionary<string, int> selectedNames, DrawMode2 mode)
 	{
-		List<TObject> list = new List<TObject>();
-		Dictionary<string, TObject> dictionary = sourceProject.Lists[this.GetObjectType()];
-		Dictionary<string, TObject> dictionary2 = targetProject.Lists[this.GetObjectType()];
-		foreach (TObject tobject in dictionary.Values)
+		List<TObject> transferred = new List<TObject>();
+		Dictionary<string, TObject> sourceObjects = sourceProject.Lists[this.GetObjectType()];
+		Dictionary<string, TObject> targetObjects = targetProject.Lists[this.GetObjectType()];
+		foreach (TObject tobject in sourceObjects.Values)
 		{
 			// An object stays counted as new unless it replaced an existing target entry.
-			bool flag = true;
+			bool isNew = true;
 			if (mode == DrawMode2.Value1)
 			{
-				if (!dictionary2.ContainsKey(tobject.ID))
+				if (!targetObjects.ContainsKey(tobject.ID))
 				{
 					continue;
 				}
-				dictionary2.Remove(tobject.ID);
+				targetObjects.Remove(tobject.ID);
 				this.RecordId(tobject.ID, false);
-				flag = false;
+				isNew = false;
 			}
 			else if (mode == DrawMode2.Value0)
 			{
@@ -129,23 +129,23 @@ internal class ProjectSyncTask
 				{
 					continue;
 				}
-				if (dictionary2.ContainsKey(tobject.ID))
+				if (targetObjects.ContainsKey(tobject.ID))
 				{
-					dictionary2.Remove(tobject.ID);
+					targetObjects.Remove(tobject.ID);
 					this.RecordId(tobject.ID, false);
-					flag = false;
+					isNew = false;
 				}
 			}
 			// In every mode a fresh copy is stored, so updates replace the target object rather
 			// than edit it.
 			TObject tobject2 = tobject.vmethod_0();
-			list.Add(tobject2);
-			if (flag)
+			transferred.Add(tobject2);
+			if (isNew)
 			{
 				this.RecordId(tobject2.ID, true);
 			}
 		}
-		return list;
+		return transferred;
 	}
 
 	protected void RecordId(string id, bool isNew)
@@ -186,8 +186,8 @@ internal class ProjectSyncTask
 		}
 		if (this.addedCount > 0)
 		{
-			string text = Localizer2.GetLocalizedString("413");
-			ProjectSyncTask.logger(string.Format(text, this.addedCount));
+			string format = Localizer2.GetLocalizedString("413");
+			ProjectSyncTask.logger(string.Format(format, this.addedCount));
 			ProjectSyncTask.logger(this.addedIds.ToString());
 		}
 		if (this.updatedCount > 0)

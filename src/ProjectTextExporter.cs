@@ -142,7 +142,7 @@ public class ProjectTextExporter
 		{
 			// Every coordinate in the section is rounded to this many decimals before it is padded
 			// to 16 characters.
-			int decPlaces = this.project.method_2();
+			int decPlaces = this.project.GetCoordinateDigits();
 			this.AddLine("");
 			string item = "[BACKDROP]";
 			this.AddLine(item);
@@ -164,7 +164,7 @@ public class ProjectTextExporter
 		bool flag = count > 0;
 		if (flag)
 		{
-			int decPlaces = this.project.method_2();
+			int decPlaces = this.project.GetCoordinateDigits();
 			this.AddLine("");
 			string item = "[LABELS]";
 			this.AddLine(item);
@@ -174,7 +174,7 @@ public class ProjectTextExporter
 			this.AddLine(line);
 			for (int i = 0; i < count; i++)
 			{
-				TMapLabel label = this.project.method_29(i);
+				TMapLabel label = this.project.GetLabelAt(i);
 				// The label text is always quoted, so spaces inside it stay in one field; a
 				// missing anchor node leaves an empty field after the separator.
 				line = SwmmInputWriter.PadField(16, Math.Round(label.X, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0) + this.ColumnSeparator().ToString() + SwmmInputWriter.PadField(16, Math.Round(label.Y, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0) + this.ColumnSeparator().ToString() + "\"" + label.Text + "\"" + this.ColumnSeparator().ToString() + this.GetAnchorNode(label) + this.GetLabelExtra(label);

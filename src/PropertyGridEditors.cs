@@ -185,8 +185,8 @@ public class ButtonEditor2 : ButtonEditor
 	{
 		using (FormPattern form = new FormPattern(AppContext.MainForm, true, Title(context), null))
 		{
-			form.string_8 = value?.ToString();
-			return Picked(context, form, () => form.string_8, value);
+			form.selectedPatternId = value?.ToString();
+			return Picked(context, form, () => form.selectedPatternId, value);
 		}
 	}
 }

@@ -92,11 +92,11 @@ internal class QueryFavoriteManager : BaseFavoriteManager
             int index = 0;
             // The section is cleared first and then rewritten with entries renumbered from Query1,
             // so gaps and removed entries do not survive.
-            iniFile.method_2(SectionName());
+            iniFile.DeleteSection(SectionName());
             foreach (QueryFavorite current in favoriteControl.favorites.Values)
             {
                 index++;
-                iniFile.method_3(SectionName(), "Query" + index.ToString(), current.Expression());
+                iniFile.WriteSetting(SectionName(), "Query" + index.ToString(), current.Expression());
             }
         }
     }
@@ -125,7 +125,7 @@ internal class QueryFavoriteManager : BaseFavoriteManager
                 if (System.IO.File.Exists(text))
                 {
                     IniFile iniFile = new IniFile(text);
-                    List<string> list = iniFile.method_0(SectionName(), 327670L);
+                    List<string> list = iniFile.ReadSectionLines(SectionName(), 327670L);
                     int count = 0;
                     Dictionary<string, int> dictionary = new Dictionary<string, int>();
                     foreach (string current in list)

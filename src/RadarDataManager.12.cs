@@ -859,12 +859,12 @@ public partial class RadarDataManager
 
 		internal string GetGoogleLayerPath(string key, string defaultValue)
 		{
-			return ini.method_5("Google", key, defaultValue);
+			return ini.ReadSetting("Google", key, defaultValue);
 		}
 
 		internal string GetKmlLayerPath(string key)
 		{
-			return ini.method_4("KML Layers", key);
+			return ini.ReadOrEmpty("KML Layers", key);
 		}
 	}
 

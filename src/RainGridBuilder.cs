@@ -212,7 +212,7 @@ internal class RainGridBuilder
                 }
                 if (item is PCSWMM.TTimeseries timeseries)
                 {
-                    PCSWMM.TimeSeriesType timeSeriesType = timeseries?.BuildSeries(formMain.GetProject().vmethod_2());
+                    PCSWMM.TimeSeriesType timeSeriesType = timeseries?.BuildSeries(formMain.GetProject().GetSimulationStart());
                     if (timeSeriesType != null && !timeSeriesType.HasPulseChangesOnly())
                     {
                         warning = Localizer2.GetLocalizedString("10886") + AppConstants.ColonSeparator() + key;
@@ -766,7 +766,7 @@ internal class RainGridBuilder
         {
             factor = 2.3148148148148147E-05;
         }
-        return factor * formMain.GetProject().vmethod_46();
+        return factor * formMain.GetProject().GetFlowFactor();
     }
 
     private void ConvertUnits(ref ConversionContext context)

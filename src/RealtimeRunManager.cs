@@ -872,7 +872,7 @@ public partial class RealtimeRunManager
 			}
 			string savePath = HotstartFolder + mainForm.gclass1_0.ProjectName + "[" + endTime.ToString("yyyy.MM.dd HH") + ".00].HSF";
 			mainForm.GetProject().IfaceFiles.Add("SAVE HOTSTART \"" + savePath + "\"");
-			mainForm.GetProject().method_20(false);
+			mainForm.GetProject().SetHasChanged(false);
 			succeeded = mainForm.RunSimulation(true, true, true, null);
 			if (succeeded && System.IO.File.Exists(savePath))
 			{
@@ -1210,7 +1210,7 @@ public partial class RealtimeRunManager
 		for (int n = 0; n < shapes.Length; n++)
 		{
 			string name = shapes[n].Name;
-			TSubcatch tSubcatch = form.GetProject().vmethod_30(name);
+			TSubcatch tSubcatch = form.GetProject().LookupSubcatch(name);
 			if (tSubcatch == null)
 			{
 				messages.AppendLine(string.Format(Localizer2.GetLocalizedString("6069"), name));
@@ -1219,7 +1219,7 @@ public partial class RealtimeRunManager
 			{
 				messages.AppendLine(string.Format(Localizer2.GetLocalizedString("6070"), name));
 			}
-			else if (form.GetProject().vmethod_31(name) == null)
+			else if (form.GetProject().LookupRaingage(name) == null)
 			{
 				messages.AppendLine(string.Format(Localizer2.GetLocalizedString("6071"), name));
 			}
@@ -1330,7 +1330,7 @@ public partial class RealtimeRunManager
 		{
 			return false;
 		}
-		TRaingage tRaingage = AppContext.MainForm.GetProject().vmethod_31(raingageId);
+		TRaingage tRaingage = AppContext.MainForm.GetProject().LookupRaingage(raingageId);
 		if (tRaingage == null)
 		{
 			return false;
@@ -1688,7 +1688,7 @@ public partial class RealtimeRunManager
 			mainForm.GetProject().Options.Data[6] = startTime.ToString("HH:mm:ss");
 			mainForm.GetProject().Options.Data[7] = dateTime.ToString("MM/dd/yyyy");
 			mainForm.GetProject().Options.Data[8] = dateTime.ToString("HH:mm:ss");
-			mainForm.GetProject().method_20(false);
+			mainForm.GetProject().SetHasChanged(false);
 			mainForm.RunSimulation(true, false, true, null);
 		}
 		else
@@ -2189,7 +2189,7 @@ public partial class RealtimeRunManager
 			Array.Copy(source.Value, first, target.Value, 0, index);
 			if (!isGrid)
 			{
-				TRaingage tRaingage = mainForm.GetProject().vmethod_31(target.ID);
+				TRaingage tRaingage = mainForm.GetProject().LookupRaingage(target.ID);
 				if (tRaingage != null)
 				{
 					index = FormRaingage.GetIntervalMinutes(tRaingage);

@@ -264,30 +264,30 @@ internal class RemoteListener
 	{
 		BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new TrustedTypesBinder() };
 		MemoryStream memoryStream = new MemoryStream();
-		List<TMultiProcessing> list = new List<TMultiProcessing>();
+		List<TMultiProcessing> tasks = new List<TMultiProcessing>();
 		formMain.gclass309_0.IsRealtime = false;
 		formMain.gclass309_0.CreateTimeSeriesDialog = null;
 		SendMessage(socket, "OK");
-		string text;
-		for (text = ReceiveMessage(socket); text == "OK"; text = ReceiveMessage(socket))
+		string reply;
+		for (reply = ReceiveMessage(socket); reply == "OK"; reply = ReceiveMessage(socket))
 		{
 			SendMessage(socket, "OK");
-			text = ReceiveMessage(socket);
-			int length = Convert.ToInt32(text);
+			reply = ReceiveMessage(socket);
+			int length = Convert.ToInt32(reply);
 			SendMessage(socket, "OK");
 			byte[] array = ReceivePayload(socket, length);
 			SendMessage(socket, "OK");
 			memoryStream = new MemoryStream(array);
 			TMultiProcessing item = (TMultiProcessing)binaryFormatter.Deserialize(memoryStream);
-			list.Add(item);
+			tasks.Add(item);
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < tasks.Count; i++)
 		{
 			Thread thread = new Thread(RunGridJob)
 			{
 				IsBackground = true
 			};
-			thread.Start(list[i]);
+			thread.Start(tasks[i]);
 		}
 	}
 
@@ -295,52 +295,52 @@ internal class RemoteListener
 	{
 		BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new TrustedTypesBinder() };
 		MemoryStream memoryStream = new MemoryStream();
-		List<TMultiProcessingTS> list = new List<TMultiProcessingTS>();
+		List<TMultiProcessingTS> tasks = new List<TMultiProcessingTS>();
 		formMain.gclass309_0.IsRealtime = false;
 		formMain.gclass309_0.CreateTimeSeriesDialog = null;
 		SendMessage(socket, "OK");
-		string text;
-		for (text = ReceiveMessage(socket); text == "OK"; text = ReceiveMessage(socket))
+		string reply;
+		for (reply = ReceiveMessage(socket); reply == "OK"; reply = ReceiveMessage(socket))
 		{
 			SendMessage(socket, "OK");
-			text = ReceiveMessage(socket);
-			int length = Convert.ToInt32(text);
+			reply = ReceiveMessage(socket);
+			int length = Convert.ToInt32(reply);
 			SendMessage(socket, "OK");
 			byte[] array = ReceivePayload(socket, length);
 			SendMessage(socket, "OK");
 			memoryStream = new MemoryStream(array);
 			TMultiProcessingTS item = (TMultiProcessingTS)binaryFormatter.Deserialize(memoryStream);
-			list.Add(item);
+			tasks.Add(item);
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < tasks.Count; i++)
 		{
 			Thread thread = new Thread(RunTimeSeriesJob)
 			{
 				IsBackground = true
 			};
-			thread.Start(list[i]);
+			thread.Start(tasks[i]);
 		}
 	}
 
 	private void LaunchRunner(Socket socket, string inputPath)
 	{
 		SendMessage(socket, "OK");
-		string text = ReceiveMessage(socket);
+		string versionName = ReceiveMessage(socket);
 		SwmmVersions.SwmmVersion version;
 		try
 		{
-			version = (SwmmVersions.SwmmVersion)Enum.Parse(typeof(SwmmVersions.SwmmVersion), text);
+			version = (SwmmVersions.SwmmVersion)Enum.Parse(typeof(SwmmVersions.SwmmVersion), versionName);
 		}
 		catch
 		{
 			version = SwmmVersions.SwmmVersion.SWMM5_2_4;
 		}
 		SendMessage(socket, "OK");
-		text = ReceiveMessage(socket);
+		versionName = ReceiveMessage(socket);
 		int index = -1;
 		try
 		{
-			index = Convert.ToInt32(text);
+			index = Convert.ToInt32(versionName);
 		}
 		catch
 		{

@@ -96,7 +96,7 @@ public partial class ReportManager
         int i = 0;
         reportItems.Clear();
         string item;
-        while (!string.IsNullOrEmpty(item = ini.method_5(sectionKeyReports, sectionKeyReport + i + "", string.Empty))) {
+        while (!string.IsNullOrEmpty(item = ini.ReadSetting(sectionKeyReports, sectionKeyReport + i + "", string.Empty))) {
             reportItems.Add(new ReportItem(item));
             i++;
         }
@@ -105,7 +105,7 @@ public partial class ReportManager
         // plus its name, so two reports with the same name share one section.
         i = 0;
         for (; i < reportItems.Count; i++) {
-            reportItems[i].LoadSettings(ini.method_5, sectionKeyReportName + reportItems[i].Name);
+            reportItems[i].LoadSettings(ini.ReadSetting, sectionKeyReportName + reportItems[i].Name);
         }
     }
 
@@ -130,10 +130,10 @@ public partial class ReportManager
     private bool ReadSectionInf(string filename)
     {
         IniFile readIniClass = new IniFile(filename);
-        if (!string.IsNullOrEmpty(readIniClass.method_5(SettingsSection, "Report Folder", "")))
+        if (!string.IsNullOrEmpty(readIniClass.ReadSetting(SettingsSection, "Report Folder", "")))
         {
             ReportItem item = new ReportItem(sectionKeyReport);
-            item.LoadSettings(readIniClass.method_5, SettingsSection);
+            item.LoadSettings(readIniClass.ReadSetting, SettingsSection);
             // The "FTS Location" section maps each label to its key index. The first occurrence of
             // a label wins and reading stops at the first empty key.
             readOptionsByAlphabet(readIniClass, item);
@@ -151,7 +151,7 @@ public partial class ReportManager
         reportItem.SensorIndex.Clear();
         int optionIndex = 0;
         string alphabetOption;
-        while (!string.IsNullOrEmpty(alphabetOption = readIniClass.method_5(sectionKeyOption, "" + optionIndex, string.Empty))) {
+        while (!string.IsNullOrEmpty(alphabetOption = readIniClass.ReadSetting(sectionKeyOption, "" + optionIndex, string.Empty))) {
             if (!reportItem.SensorIndex.ContainsKey(alphabetOption))
                 reportItem.SensorIndex.Add(alphabetOption, optionIndex);
             optionIndex++;
@@ -181,12 +181,12 @@ public partial class ReportManager
             IniFile ini = new IniFile(filename);
             // write the variables in the Report Items
             for (int i = 0; i < reportItems.Count; i++) {
-                ini.method_3(sectionKeyReports, sectionKeyReport + i + "", reportItems[i]?.Name);
+                ini.WriteSetting(sectionKeyReports, sectionKeyReport + i + "", reportItems[i]?.Name);
             }
 
             // write the 'Report-'Variable' settings
             for (int i = 0; i < reportItems.Count; i++) {
-                reportItems[i]?.SaveSettings(ini.method_3, sectionKeyReportName + reportItems[i].Name);
+                reportItems[i]?.SaveSettings(ini.WriteSetting, sectionKeyReportName + reportItems[i].Name);
             }
         }
     }

@@ -153,7 +153,7 @@ class RunoffHydrograph : RoutedHydrograph
 
     private List<double> ApplyLinearReservoir(List<double> inflows)
     {
-        List<double> list = new List<double>();
+        List<double> outflows = new List<double>();
         // Crank–Nicolson form of the linear reservoir. For example, with R = 2.1 h and a 0.25 h
         // step, retention = 1.975/2.225 ≈ 0.888.
         double retention = (storageCoefficient - 0.5 * stepHours) / (storageCoefficient + 0.5 * stepHours);
@@ -165,7 +165,7 @@ class RunoffHydrograph : RoutedHydrograph
             double inflowPart = passThrough * inflows[i];
             double storedPart = retention * previous;
             double outflow = inflowPart + storedPart;
-            list.Add(outflow);
+            outflows.Add(outflow);
             previous = outflow;
             total += outflow;
         }
@@ -182,21 +182,21 @@ class RunoffHydrograph : RoutedHydrograph
              { 
                 double storedPart = retention * previous;
                 double outflow = storedPart;
-                list.Add(outflow);
+                outflows.Add(outflow);
                 previous = outflow;
                 total += outflow;
 
-                if (list.Count * stepHours > maxHours)
+                if (outflows.Count * stepHours > maxHours)
                     break;
             }
         }
 
-        return list;
+        return outflows;
     }
 
     private List<double> BuildTimeAreaCurve()
     {
-        List<double> list = new List<double>();
+        List<double> curve = new List<double>();
         double time = 0d;
         double halfTime = concentrationTime / 2d;
         // The time-area curve reaches the full area at the concentration time; a nonpositive
@@ -213,35 +213,35 @@ class RunoffHydrograph : RoutedHydrograph
             {
                 area = (1d - 1.414 * Math.Pow(Math.Max(0.0, 1.0 - time / concentrationTime), 1.5)) * areaSquareMiles;
             }
-            list.Add(area);
+            curve.Add(area);
             time += (double)stepHours;
         }
-        return list;
+        return curve;
     }
 
     private List<double> Differentiate(List<double> cumulative)
     {
-        List<double> list = new List<double>
+        List<double> differences = new List<double>
         {
             0f
         };
         for (int i = 1; i < cumulative.Count; i++)
         {
-            list.Add(cumulative[i] - cumulative[i - 1]);
+            differences.Add(cumulative[i] - cumulative[i - 1]);
         }
-        return list;
+        return differences;
     }
 
     private List<double> ScaleIncrements(List<double> increments)
     {
-        List<double> list = new List<double>();
+        List<double> result = new List<double>();
         for (int i = 0; i < increments.Count; i++)
         {
             // Normalises each increment by the ratio of the sample count to tc/Δt, so the total
             // inflow stays consistent when tc is not a whole number of steps.
             double scaled = increments[i] / (this.concentrationTime / this.stepHours) * (double)(increments.Count - 1) / this.stepHours;
-            list.Add(scaled);
+            result.Add(scaled);
         }
-        return list;
+        return result;
     }
 }

@@ -5,18 +5,18 @@ using PCSWMM;
 /// </summary>
 internal class SasCsStorm : RegionalTableStorm
 {
-	internal static readonly string[] string_7 = new string[] { "Type 1", "Type 2", "Type 3", "Type 4" };
+	internal static readonly string[] stormTypeNames = new string[] { "Type 1", "Type 2", "Type 3", "Type 4" };
 
 	internal static string[] StormTypes
 	{
 		get
 		{
-			return string_7;
+			return stormTypeNames;
 		}
 	}
 
 	internal SasCsStorm(string name, ProfileKind kind)
-		: base(name, kind, string_7)
+		: base(name, kind, stormTypeNames)
 	{
 	}
 }

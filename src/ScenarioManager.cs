@@ -640,18 +640,18 @@ public class ScenarioManager : MyPopup
     /// </summary>
     private void SelectItemByFileName(string fileName)
     {
-        int num;
+        int index;
         NGalleryItem nGalleryItem = null;
-        for (num = 0; num < lstFile.Items.Count; num++)
+        for (index = 0; index < lstFile.Items.Count; index++)
         {
-            nGalleryItem = lstFile.Items[num];
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(GetNGalleryItemFileName(lstFile.Items[num]), fileName))
+            nGalleryItem = lstFile.Items[index];
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(GetNGalleryItemFileName(lstFile.Items[index]), fileName))
             {
                 break;
             }
         }
         // Only true when the loop ended on a match; nGalleryItem then holds that item.
-        if (num < lstFile.Items.Count)
+        if (index < lstFile.Items.Count)
         {
             lstFile.DeselectAllButOne(nGalleryItem);
             lstFile.Focus();
@@ -679,11 +679,11 @@ public class ScenarioManager : MyPopup
         {
             this.ApplySmallIcons();
         }
-        int num = this.lstFile.Location.Y - this.barCommands.Location.Y - this.barCommands.Height;
-        if (num > 0)
+        int gap = this.lstFile.Location.Y - this.barCommands.Location.Y - this.barCommands.Height;
+        if (gap > 0)
         {
-            this.lstFile.Height += num;
-            this.lstFile.Location = new System.Drawing.Point(this.lstFile.Location.X, this.lstFile.Location.Y - num);
+            this.lstFile.Height += gap;
+            this.lstFile.Location = new System.Drawing.Point(this.lstFile.Location.X, this.lstFile.Location.Y - gap);
         }
     }
 
@@ -734,7 +734,7 @@ public class ScenarioManager : MyPopup
     private void ReloadList()
     {
         PopulateGallery(this.formMain.gclass1_0, this.lstFile);
-        int num2 = Screen.GetWorkingArea(this).Height * 3 / 4;
+        int maxHeight = Screen.GetWorkingArea(this).Height * 3 / 4;
         int num = this.lstFile.Location.Y - this.barCommands.Location.Y - this.barCommands.Height;
         // A negative gap means the list overlaps the toolbar. Adding the negative value shrinks
         // the list and moves it down by the same amount.
@@ -749,9 +749,9 @@ public class ScenarioManager : MyPopup
         if (num > this.lstFile.Height)
         {
             num = num - this.lstFile.Height + this.Height;
-            if (num > num2)
+            if (num > maxHeight)
             {
-                num = num2;
+                num = maxHeight;
             }
             // The hosting popup is resized too, so the window and the control stay the same
             // height.
@@ -800,17 +800,17 @@ public class ScenarioManager : MyPopup
         // Read before Items.Clear, which would otherwise reset the scroll position.
         scrollHeight = galleryPanel.ScrollAmount.Height;
 
-        int num = galleryPanel.Width - 3;
+        int itemWidth = galleryPanel.Width - 3;
 
         // At about 40 px per row, more scenarios than rows means a vertical scrollbar will show,
         // so 18 px are reserved for it. Example: a 268 px panel fits 6 rows, so a 7th scenario
         // narrows the items.
         if (galleryPanel.Height / 40 < project.Scenarios.Count)
         {
-            num -= 18;
+            itemWidth -= 18;
         }
 
-        galleryPanel.ItemSize = new Nevron.GraphicsCore.NSize(num, AppHelpers.ScaleVertical(50));
+        galleryPanel.ItemSize = new Nevron.GraphicsCore.NSize(itemWidth, AppHelpers.ScaleVertical(50));
         galleryPanel.Items.Clear();
         // Suspend and the Resume below wrap the item adds, so the panel redraws once rather than
         // once per item.
@@ -956,20 +956,20 @@ public class ScenarioManager : MyPopup
                 {
                     flag3 = false;
                 }
-                int num;
-                for (num = 0; num < this.formMain.gclass1_0.Scenarios.Count; num++)
+                int scenarioIndex;
+                for (scenarioIndex = 0; scenarioIndex < this.formMain.gclass1_0.Scenarios.Count; scenarioIndex++)
                 {
-                    if (AppHelpers.EqualsIgnoreCaseTrimmed(gItemFileName, this.formMain.gclass1_0.Scenarios[num].gclass1_0.InputFilePath))
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(gItemFileName, this.formMain.gclass1_0.Scenarios[scenarioIndex].gclass1_0.InputFilePath))
                     {
                         break;
                     }
                 }
                 // flag allows moving up and flag2 moving down. Both stay false when the selected
                 // file is not among the open project's scenarios.
-                if (num < this.formMain.gclass1_0.Scenarios.Count)
+                if (scenarioIndex < this.formMain.gclass1_0.Scenarios.Count)
                 {
-                    flag = (num > 0);
-                    flag2 = (num < this.formMain.gclass1_0.Scenarios.Count - 1);
+                    flag = (scenarioIndex > 0);
+                    flag2 = (scenarioIndex < this.formMain.gclass1_0.Scenarios.Count - 1);
                 }
             }
             this.renameCommand.Enabled = flag3;
@@ -1026,11 +1026,11 @@ public class ScenarioManager : MyPopup
                         if (!File.Exists(gItemFileName))
                         {
                             FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("535"), gItemFileName), MessageBoxIcon.Hand);
-                            bool flag;
+                            bool changed;
                             // Removal uses the item's current index and saves only the main form's
                             // project, since project is null here.
-                            ScenarioManager.RemoveNGalleryItemByIndex(this.lstFile, this.lstFile.SelectedItems[0].Index, this.formMain.gclass1_0, out flag);
-                            ScenarioManager.SaveAndRefresh(null, flag);
+                            ScenarioManager.RemoveNGalleryItemByIndex(this.lstFile, this.lstFile.SelectedItems[0].Index, this.formMain.gclass1_0, out changed);
+                            ScenarioManager.SaveAndRefresh(null, changed);
                         }
                         else if (this.formMain.CheckNetworkWarning(gItemFileName))
                         {
@@ -1177,7 +1177,7 @@ public class ScenarioManager : MyPopup
                 return;
             }
             // Remembered so the item now at the first deleted position can be selected afterwards.
-            int num = ngalleryItems[0].Index;
+            int firstIndex = ngalleryItems[0].Index;
             // Goes backwards so removing an item does not shift the indices of the ones still to
             // be processed.
             i = ngalleryItems.Count - 1;
@@ -1188,16 +1188,16 @@ public class ScenarioManager : MyPopup
                 ProjectFile scenarioProject = new ProjectFile(gItemFileName, false);
                 if (Backstage.smethod_21(title, scenarioProject, gItemFileName, ReportSection.Value0, stringBuilder))
                 {
-                    bool flag;
-                    RemoveNGalleryItemByIndex(galleryPanel, nGalleryItem.Index, project, out flag);
-                    if (flag)
+                    bool changed;
+                    RemoveNGalleryItemByIndex(galleryPanel, nGalleryItem.Index, project, out changed);
+                    if (changed)
                     {
                         project_changed = true;
                     }
                 }
                 i--;
             }
-            i = num;
+            i = firstIndex;
             if (galleryPanel.Items.Count > 0)
             {
                 // Clamped for when the deleted items were at the end. Example: with 5 items and
@@ -1235,7 +1235,7 @@ public class ScenarioManager : MyPopup
         {
             string gItemFileName = GetNGalleryItemFileName(galleryPanel.Items[index]);
             galleryPanel.Items.RemoveAt(index);
-            int num = -1;
+            int scenarioIndex = -1;
             // Skipped when project is the open project, because the block below already handles
             // that one.
             if (project != null && project != AppContext.MainForm.gclass1_0)
@@ -1244,32 +1244,32 @@ public class ScenarioManager : MyPopup
                 {
                     if (AppHelpers.EqualsIgnoreCaseTrimmed(gItemFileName, project.Scenarios[index].InputPath))
                     {
-                        num = index;
+                        scenarioIndex = index;
                         break;
                     }
                 }
-                if (num >= 0)
+                if (scenarioIndex >= 0)
                 {
-                    project.Scenarios.RemoveAt(num);
+                    project.Scenarios.RemoveAt(scenarioIndex);
                 }
             }
             if (mainForm.IsSwmmEngine() || mainForm.IsEpanetEngine())
             {
                 if (mainForm.gclass1_0 != null)
                 {
-                    num = -1;
+                    scenarioIndex = -1;
                     for (index = 0; index < mainForm.gclass1_0.Scenarios.Count; index++)
                     {
                         if (AppHelpers.EqualsIgnoreCaseTrimmed(gItemFileName, mainForm.gclass1_0.Scenarios[index].InputPath))
                         {
-                            num = index;
+                            scenarioIndex = index;
                             break;
                         }
                     }
-                    if (num >= 0)
+                    if (scenarioIndex >= 0)
                     {
                         project_changed = true;
-                        mainForm.gclass1_0.Scenarios.RemoveAt(num);
+                        mainForm.gclass1_0.Scenarios.RemoveAt(scenarioIndex);
                         // The results file shares the scenario's name with an .out extension. Only
                         // a loaded entry marked as a scenario is dropped, and the method returns
                         // after the first match.
@@ -1330,8 +1330,8 @@ public class ScenarioManager : MyPopup
         bool project_changed = false;
         try
         {
-            List<NGalleryItem> list;
-            if (!HasFileToUpdateByIntegrity(project, galleryPanel, title, true, out list))
+            List<NGalleryItem> selectedItems;
+            if (!HasFileToUpdateByIntegrity(project, galleryPanel, title, true, out selectedItems))
             {
                 return;
             }
@@ -1343,9 +1343,9 @@ public class ScenarioManager : MyPopup
             }
             // Goes backwards over the display-ordered list, the same pattern as delete. Each moved
             // file updates its item and the scenario path in place.
-            for (int i = list.Count - 1; i >= 0; i--)
+            for (int i = selectedItems.Count - 1; i >= 0; i--)
             {
-                NGalleryItem nGalleryItem = list[i];
+                NGalleryItem nGalleryItem = selectedItems[i];
                 string gItemFileName = GetNGalleryItemFileName(nGalleryItem);
                 scenarioProject = new ProjectFile(gItemFileName, false);
                 string newProjectFile;
@@ -1354,9 +1354,9 @@ public class ScenarioManager : MyPopup
                     // Updates the path in project and on the item first. ApplyRename then fixes
                     // the open project's scenario and its loaded results.
                     UpdateNGalleryItemForBackup(project, galleryPanel, nGalleryItem, gItemFileName, newProjectFile);
-                    bool flag;
-                    ApplyRename(project, gItemFileName, newProjectFile, out flag);
-                    if (flag)
+                    bool changed;
+                    ApplyRename(project, gItemFileName, newProjectFile, out changed);
+                    if (changed)
                     {
                         project_changed = true;
                     }
@@ -1390,14 +1390,14 @@ public class ScenarioManager : MyPopup
         try
         {
             string title = Localizer2.GetLocalizedString("8147");
-            List<NGalleryItem> list;
-            if (!HasFileToUpdateByIntegrity(project, galleryPanel, title, true, out list))
+            List<NGalleryItem> selectedItems;
+            if (!HasFileToUpdateByIntegrity(project, galleryPanel, title, true, out selectedItems))
             {
                 return;
             }
-            if (list.Count == 1)
+            if (selectedItems.Count == 1)
             {
-                NGalleryItem nGalleryItem = list[0];
+                NGalleryItem nGalleryItem = selectedItems[0];
                 string gItemFileName = GetNGalleryItemFileName(nGalleryItem);
                 ProjectFile scenarioProject = new ProjectFile(gItemFileName, false);
                 // The scenario copy shares the project's scenario list, so the rename dialog sees
@@ -1407,9 +1407,9 @@ public class ScenarioManager : MyPopup
                 if (Backstage.smethod_14(title, scenarioProject, gItemFileName, ReportSection.Value0, out newProjectFile))
                 {
                     UpdateNGalleryItemForBackup(project, galleryPanel, nGalleryItem, gItemFileName, newProjectFile);
-                    bool flag;
-                    ApplyRename(project, gItemFileName, newProjectFile, out flag);
-                    SaveAndRefresh(project, flag);
+                    bool changed;
+                    ApplyRename(project, gItemFileName, newProjectFile, out changed);
+                    SaveAndRefresh(project, changed);
                 }
             }
         }
@@ -1424,7 +1424,7 @@ public class ScenarioManager : MyPopup
     /// </summary>
     internal static void ApplyRename(ProjectFile project, string fileName, string newName, out bool project_changed)
     {
-        int num;
+        int scenarioIndex;
         FormMain mainForm = AppContext.MainForm;
         project_changed = false;
         if (mainForm.IsSwmmEngine())
@@ -1435,9 +1435,9 @@ public class ScenarioManager : MyPopup
             }
             else
             {
-                for (num = 0; num < mainForm.gclass1_0.Scenarios.Count; num++)
+                for (scenarioIndex = 0; scenarioIndex < mainForm.gclass1_0.Scenarios.Count; scenarioIndex++)
                 {
-                    ProjectScenario scenario = mainForm.gclass1_0.Scenarios[num];
+                    ProjectScenario scenario = mainForm.gclass1_0.Scenarios[scenarioIndex];
                     if (AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath, fileName))
                     {
                         project_changed = true;
@@ -1452,14 +1452,14 @@ public class ScenarioManager : MyPopup
                 // Finds the loaded results by the old name. The new .out file is loaded before the
                 // old entry is removed, so results stay listed during the swap.
                 string path = Path.ChangeExtension(fileName, ".out");
-                for (num = 0; num < mainForm.GetContext().list_0.Count; num++)
+                for (scenarioIndex = 0; scenarioIndex < mainForm.GetContext().list_0.Count; scenarioIndex++)
                 {
-                    if (AppHelpers.EqualsIgnoreCaseTrimmed(path, mainForm.GetContext().list_0[num].FilePath) && mainForm.GetContext().list_0[num].IsScenario)
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(path, mainForm.GetContext().list_0[scenarioIndex].FilePath) && mainForm.GetContext().list_0[scenarioIndex].IsScenario)
                     {
                         path = Path.ChangeExtension(newName, ".out");
                         PCSWMM.FileType fileType;
                         mainForm.GetContext().method_12(path, false, true, out fileType);
-                        mainForm.GetContext().list_0.RemoveAt(num);
+                        mainForm.GetContext().list_0.RemoveAt(scenarioIndex);
                         break;
                     }
                 }
@@ -1492,21 +1492,21 @@ public class ScenarioManager : MyPopup
     /// </summary>
     private static void UpdateNGalleryItemForBackup(ProjectFile project, NGalleryPanel galleryPanel, NGalleryItem item, string fileName, string newName)
     {
-        int num;
-        for (num = 0; num < project.Scenarios.Count; num++)
+        int scenarioIndex;
+        for (scenarioIndex = 0; scenarioIndex < project.Scenarios.Count; scenarioIndex++)
         {
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(project.Scenarios[num].InputPath, fileName))
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(project.Scenarios[scenarioIndex].InputPath, fileName))
             {
                 break;
             }
         }
-        if (num >= project.Scenarios.Count)
+        if (scenarioIndex >= project.Scenarios.Count)
         {
             return;
         }
-        project.Scenarios[num].FilePath = newName;
-        project.Scenarios[num].gclass1_0 = new ProjectFile(newName, false);
-        item.Label.Text = GetNGalleryItemHtml(project.Scenarios[num]);
+        project.Scenarios[scenarioIndex].FilePath = newName;
+        project.Scenarios[scenarioIndex].gclass1_0 = new ProjectFile(newName, false);
+        item.Label.Text = GetNGalleryItemHtml(project.Scenarios[scenarioIndex]);
         item.Label.Tag = newName;
         item.Label.TooltipText = newName;
         galleryPanel.Refresh();
@@ -1518,22 +1518,22 @@ public class ScenarioManager : MyPopup
         {
             // Maps each target file to its item index. Keys ignore case, so the same file selected
             // twice is added only once. The open project itself is never a target.
-            Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-            string text;
+            Dictionary<string, int> targetIndexes = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+            string fileName;
             for (int i = 0; i < this.lstFile.Items.Count; i++)
             {
                 if (this.lstFile.Items[i].Selected)
                 {
-                    text = GetNGalleryItemFileName(this.lstFile.Items[i]);
-                    if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.InputFilePath, text) && !dictionary.ContainsKey(text))
+                    fileName = GetNGalleryItemFileName(this.lstFile.Items[i]);
+                    if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.InputFilePath, fileName) && !targetIndexes.ContainsKey(fileName))
                     {
-                        dictionary.Add(text, i);
+                        targetIndexes.Add(fileName, i);
                     }
                 }
             }
             // The popup closes before the push dialog opens.
             btnClose_Click(null, null);
-            this.formMain.ShowPushChangesDialog(dictionary, false);
+            this.formMain.ShowPushChangesDialog(targetIndexes, false);
         }
         catch (Exception ex)
         {
@@ -1562,24 +1562,24 @@ public class ScenarioManager : MyPopup
             {
                 // Remembered before removal; the item that ends up at this index is selected
                 // afterwards, clamped to the last item.
-                int num = ngalleryItems[0].Index;
+                int firstIndex = ngalleryItems[0].Index;
                 for (int i = ngalleryItems.Count - 1; i >= 0; i--)
                 {
-                    bool flag;
-                    ScenarioManager.RemoveNGalleryItemByIndex(galleryPanel, ngalleryItems[i].Index, project, out flag);
-                    if (flag)
+                    bool changed;
+                    ScenarioManager.RemoveNGalleryItemByIndex(galleryPanel, ngalleryItems[i].Index, project, out changed);
+                    if (changed)
                     {
                         project_changed = true;
                     }
                 }
-                int num2 = num;
+                int selectIndex = firstIndex;
                 if (galleryPanel.Items.Count > 0)
                 {
-                    if (num2 >= galleryPanel.Items.Count)
+                    if (selectIndex >= galleryPanel.Items.Count)
                     {
-                        num2 = galleryPanel.Items.Count - 1;
+                        selectIndex = galleryPanel.Items.Count - 1;
                     }
-                    galleryPanel.Items[num2].Selected = true;
+                    galleryPanel.Items[selectIndex].Selected = true;
                 }
                 ScenarioManager.SaveAndRefresh(project, project_changed);
             }
@@ -1771,10 +1771,10 @@ public class ScenarioManager : MyPopup
     /// </summary>
     internal static void ReportMissingFiles(string title, bool[] exists)
     {
-        int num = 0;
-        string string_;
+        int missingCount = 0;
+        string inputPath;
         StringBuilder stringBuilder = new StringBuilder();
-        List<int> list = new List<int>();
+        List<int> missingIndexes = new List<int>();
         FormMain mainForm = AppContext.MainForm;
         if (exists != null)
         {
@@ -1782,60 +1782,60 @@ public class ScenarioManager : MyPopup
             {
                 return;
             }
-            int num2 = 0;
+            int unlistedCount = 0;
             for (int i = 0; i < mainForm.gclass1_0.Scenarios.Count; i++)
             {
-                string_ = mainForm.gclass1_0.Scenarios[i].InputPath;
+                inputPath = mainForm.gclass1_0.Scenarios[i].InputPath;
                 if (!exists[i])
                 {
                     // Example: with 35 missing files, 29 names are listed and the line for the
                     // remaining 6 is added.
-                    if (num < 29)
+                    if (missingCount < 29)
                     {
-                        if (num > 0)
+                        if (missingCount > 0)
                         {
                             stringBuilder.Append("<br/>");
                         }
-                        stringBuilder.AppendLine(Path.GetFileNameWithoutExtension(string_));
+                        stringBuilder.AppendLine(Path.GetFileNameWithoutExtension(inputPath));
                     }
                     else
                     {
-                        num2++;
+                        unlistedCount++;
                     }
-                    num++;
-                    list.Add(i);
+                    missingCount++;
+                    missingIndexes.Add(i);
                 }
             }
-            if (num == 0)
+            if (missingCount == 0)
             {
                 return;
             }
-            if (num2 > 0)
+            if (unlistedCount > 0)
             {
                 stringBuilder.Append("<br/>");
-                stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("8148"), num2));
+                stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("8148"), unlistedCount));
             }
             string message;
-            if (num == 1)
+            if (missingCount == 1)
             {
                 message = Localizer2.GetLocalizedString("8149");
             }
             else
             {
-                message = string.Format(Localizer2.GetLocalizedString("8150"), num);
+                message = string.Format(Localizer2.GetLocalizedString("8150"), missingCount);
             }
-            int num3;
-            if (!ScenarioManager.AskMissingFilesAction(title, message, num, stringBuilder.ToString(), out num3))
+            int choice;
+            if (!ScenarioManager.AskMissingFilesAction(title, message, missingCount, stringBuilder.ToString(), out choice))
             {
                 return;
             }
             // Choice 1 removes the missing scenarios. This goes in reverse, so the stored indices
             // stay valid while items are removed.
-            if (num3 == 1)
+            if (choice == 1)
             {
-                for (int i = list.Count - 1; i >= 0; i--)
+                for (int i = missingIndexes.Count - 1; i >= 0; i--)
                 {
-                    mainForm.gclass1_0.Scenarios.RemoveAt(list[i]);
+                    mainForm.gclass1_0.Scenarios.RemoveAt(missingIndexes[i]);
                 }
                 mainForm.ResetStatusDetails();
                 mainForm.gclass1_0.RefreshLinkedScenarios();

@@ -93,10 +93,10 @@ public class ScenarioProperties : MyPopup
         this.deselectAllText = Localizer2.GetLocalizedString("36");
         // Widen the button only when the localized "select all" text plus 8 px of padding would
         // not fit. It is never made narrower than the designer width.
-        int num = AppHelpers.MeasureTextWidth(this.selectAllText, this.btnSelectAll.Font) + 8;
-        if (num > this.btnSelectAll.Width)
+        int neededWidth = AppHelpers.MeasureTextWidth(this.selectAllText, this.btnSelectAll.Font) + 8;
+        if (neededWidth > this.btnSelectAll.Width)
         {
-            this.btnSelectAll.Width = num;
+            this.btnSelectAll.Width = neededWidth;
         }
         base.BackColor = NUIManager.Palette.Control;
         FormMain.smethod_37(this);
@@ -172,15 +172,15 @@ public class ScenarioProperties : MyPopup
         {
             this.btnSelectAll.Text = this.selectAllText;
         }
-        int num = 0;
-        while (num < this.grid.Rows.Count)
+        int rowIndex = 0;
+        while (rowIndex < this.grid.Rows.Count)
         {
-            ProjectScenario scenario = (ProjectScenario)this.grid.Rows[num].Tag;
+            ProjectScenario scenario = (ProjectScenario)this.grid.Rows[rowIndex].Tag;
             // When unchecking in styles other than default and Value3, the scenario whose input
             // path matches string_108 stays checked and its flag is left untouched.
             if (!isChecked && this.fillStyle != default(ScenarioFillStyle) && this.fillStyle != ScenarioFillStyle.Value3 && AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, scenario.InputPath))
             {
-                this.grid.Rows[num].Cells[this.checkColumnIndex].Value = true;
+                this.grid.Rows[rowIndex].Cells[this.checkColumnIndex].Value = true;
             }
             else
             {
@@ -198,9 +198,9 @@ public class ScenarioProperties : MyPopup
                 {
                     scenario.IsDirty = isChecked;
                 }
-                this.grid.Rows[num].Cells[this.checkColumnIndex].Value = isChecked;
+                this.grid.Rows[rowIndex].Cells[this.checkColumnIndex].Value = isChecked;
             }
-            num++;
+            rowIndex++;
         }
         this.UpdateViews();
     }
@@ -276,11 +276,11 @@ public class ScenarioProperties : MyPopup
             }
             else if (e.ColumnIndex == this.nameColumnIndex)
             {
-                string text = this.grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value?.ToString();
+                string newName = this.grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value?.ToString();
                 ProjectScenario scenario = (ProjectScenario)this.grid.Rows[e.RowIndex].Tag;
                 // A rejected name is put back to the scenario's current display name so the grid
                 // never shows a name the scenario does not have.
-                if (scenario.TryRenameScenario(text))
+                if (scenario.TryRenameScenario(newName))
                 {
                     if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
                     {
@@ -330,7 +330,7 @@ public class ScenarioProperties : MyPopup
                         // does not open the picker.
                         cellDisplayRectangle.Inflate(-3, -3);
                         Point point = this.grid.PointToClient(MousePosition);
-                        if (cellDisplayRectangle.Contains(point) && ColorRamp.smethod_0(this.grid, color, nPoint2, out color))
+                        if (cellDisplayRectangle.Contains(point) && ColorRamp.PickColor(this.grid, color, nPoint2, out color))
                         {
                             this.grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value = color;
                             ProjectScenario scenario = (ProjectScenario)this.grid.Rows[e.RowIndex].Tag;
@@ -414,45 +414,45 @@ public class ScenarioProperties : MyPopup
                     // end of fileExists, such as scenarios added after the check, are shown.
                     if (this.fileExists == null || i >= this.fileExists.Length || this.fileExists[i])
                     {
-                        int num2 = this.grid.Rows.Count;
+                        int rowIndex = this.grid.Rows.Count;
                         this.grid.Rows.Add();
-                        this.grid.Rows[num2].Tag = scenario;
+                        this.grid.Rows[rowIndex].Tag = scenario;
                         if (this.fillStyle != ScenarioFillStyle.Value3)
                         {
-                            this.grid.Rows[num2].Cells[0].Value = this.formMain.gclass1_0.list_0[i].TabColor;
+                            this.grid.Rows[rowIndex].Cells[0].Value = this.formMain.gclass1_0.list_0[i].TabColor;
                         }
                         if (this.fillStyle == ScenarioFillStyle.Value2)
                         {
-                            this.grid.Rows[num2].Cells[1].Value = scenario.GraphPointType;
+                            this.grid.Rows[rowIndex].Cells[1].Value = scenario.GraphPointType;
                         }
-                        bool flag;
+                        bool rowChecked;
                         // In default, Value2 and Value1, a row is only checked when the scenario
                         // also has a model file.
                         if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
                         {
-                            flag = (scenario.HasModelFile && scenario.ShowFooter);
+                            rowChecked = (scenario.HasModelFile && scenario.ShowFooter);
                         }
                         else if (this.fillStyle == ScenarioFillStyle.Value1)
                         {
-                            flag = (scenario.HasModelFile && scenario.ShowHeader);
+                            rowChecked = (scenario.HasModelFile && scenario.ShowHeader);
                         }
                         else if (this.fillStyle == ScenarioFillStyle.Value3)
                         {
-                            flag = scenario.IsDirty;
+                            rowChecked = scenario.IsDirty;
                         }
                         else
                         {
-                            flag = false;
+                            rowChecked = false;
                         }
-                        if (flag)
+                        if (rowChecked)
                         {
                             num++;
                         }
-                        this.grid.Rows[num2].Cells[this.checkColumnIndex].Value = flag;
+                        this.grid.Rows[rowIndex].Cells[this.checkColumnIndex].Value = rowChecked;
                         // The name and file columns are fixed at +1 and +2 from the check column.
-                        this.grid.Rows[num2].Cells[this.checkColumnIndex + 1].Value = this.formMain.gclass1_0.list_0[i].DisplayName;
-                        this.grid.Rows[num2].Cells[this.checkColumnIndex + 2].Value = this.formMain.gclass1_0.list_0[i].gclass1_0.string_124;
-                        this.grid.Rows[num2].Cells[this.checkColumnIndex + 2].ToolTipText = this.formMain.gclass1_0.list_0[i].gclass1_0.string_108;
+                        this.grid.Rows[rowIndex].Cells[this.checkColumnIndex + 1].Value = this.formMain.gclass1_0.list_0[i].DisplayName;
+                        this.grid.Rows[rowIndex].Cells[this.checkColumnIndex + 2].Value = this.formMain.gclass1_0.list_0[i].gclass1_0.string_124;
+                        this.grid.Rows[rowIndex].Cells[this.checkColumnIndex + 2].ToolTipText = this.formMain.gclass1_0.list_0[i].gclass1_0.string_108;
                     }
                 }
                 // The button offers "select all" unless more than half plus one, or all, of the
@@ -497,55 +497,55 @@ public class ScenarioProperties : MyPopup
                     this.optionCheckBox.Checked = this.formMain.HydraulicPanel.bool_22;
                     this.optionCheckBox.CheckedChanged += this.optionCheckBox_CheckedChanged;
                 }
-                int num3 = 0;
+                int formWidth = 0;
                 for (int i = 0; i < this.grid.Columns.Count; i++)
                 {
-                    num3 += this.grid.Columns[i].Width;
+                    formWidth += this.grid.Columns[i].Width;
                 }
                 // Width is the column total plus the grid's left margin on both sides plus 18 px
                 // for the vertical scroll bar, capped at 4/5 of the screen width.
-                num3 = num3 + this.grid.Location.X * 2 + 18;
+                formWidth = formWidth + this.grid.Location.X * 2 + 18;
                 Rectangle bounds = Screen.GetBounds(this.formMain);
-                int num4 = bounds.Width * 4 / 5;
-                if (num3 > num4)
+                int maxWidth = bounds.Width * 4 / 5;
+                if (formWidth > maxWidth)
                 {
-                    num3 = num4;
+                    formWidth = maxWidth;
                 }
-                int num5;
+                int minWidth;
                 if (this.optionCheckBox != null)
                 {
-                    num5 = this.optionCheckBox.Bounds.Right + 28;
+                    minWidth = this.optionCheckBox.Bounds.Right + 28;
                 }
                 else
                 {
-                    num5 = 188;
+                    minWidth = 188;
                 }
                 // This assignment overrides the value chosen just above. The minimum width is
                 // always 188 px plus both buttons plus 18 px, for example 188 + 75 + 136 + 18 =
                 // 417.
-                num5 = 188 + this.btnClose.Width + this.btnScenario.Width + 18;
-                if (num3 < num5)
+                minWidth = 188 + this.btnClose.Width + this.btnScenario.Width + 18;
+                if (formWidth < minWidth)
                 {
-                    num3 = num5;
+                    formWidth = minWidth;
                 }
                 // Height is the grid top, header and all rows, plus the close button and 22 scaled
                 // px, capped at 570. Past the cap the grid scrolls.
-                num5 = this.grid.Location.Y + this.grid.ColumnHeadersHeight + this.grid.Rows.Count * this.grid.RowTemplate.Height + this.btnClose.Height + AppHelpers.ScaleVertical(22);
+                minWidth = this.grid.Location.Y + this.grid.ColumnHeadersHeight + this.grid.Rows.Count * this.grid.RowTemplate.Height + this.btnClose.Height + AppHelpers.ScaleVertical(22);
                 if (this.optionCheckBox != null)
                 {
-                    num5 = num5 + this.optionCheckBox.Height + AppHelpers.ScaleVertical(6);
+                    minWidth = minWidth + this.optionCheckBox.Height + AppHelpers.ScaleVertical(6);
                 }
-                if (num5 > MaxClientHeight)
+                if (minWidth > MaxClientHeight)
                 {
-                    num5 = MaxClientHeight;
+                    minWidth = MaxClientHeight;
                 }
                 // The host pop-up is enlarged by its shadow offset so the shadow does not clip the
                 // content.
                 if (this.popup != null && this.popup.HostedControl == this)
                 {
-                    this.popup.Size = new NSize((double)(num3 + this.popup.ShadowOffset.X), (double)(num5 + this.popup.ShadowOffset.Y));
+                    this.popup.Size = new NSize((double)(formWidth + this.popup.ShadowOffset.X), (double)(minWidth + this.popup.ShadowOffset.Y));
                 }
-                base.ClientSize = new Size(num3, num5);
+                base.ClientSize = new Size(formWidth, minWidth);
                 if (AppHelpers.IsDefaultColorScheme())
                 {
                     this.grid.Columns[this.grid.Columns.Count - 1].DefaultCellStyle.ForeColor = Color.Gray;
@@ -569,20 +569,20 @@ public class ScenarioProperties : MyPopup
     {
         try
         {
-            int num = base.ClientSize.Height - 9 - this.btnClose.Height;
-            this.btnClose.Location = new Point(base.ClientSize.Width - 9 - this.btnClose.Width, num);
+            int bottom = base.ClientSize.Height - 9 - this.btnClose.Height;
+            this.btnClose.Location = new Point(base.ClientSize.Width - 9 - this.btnClose.Width, bottom);
             this.btnScenario.Location = new Point(this.btnClose.Location.X - 6 - this.btnScenario.Width, this.btnClose.Location.Y);
-            this.btnSelectAll.Location = new Point(this.btnSelectAll.Location.X, num);
+            this.btnSelectAll.Location = new Point(this.btnSelectAll.Location.X, bottom);
             if (this.optionCheckBox != null)
             {
                 this.optionCheckBox.Location = new Point(12, this.btnClose.Location.Y - 6 - this.optionCheckBox.Height);
-                num = num - 6 - this.optionCheckBox.Height;
+                bottom = bottom - 6 - this.optionCheckBox.Height;
             }
             if (this.grid != null)
             {
                 // Grid right edge ends 2 px past the close button's right edge.
                 this.grid.Width = this.btnClose.Bounds.Right - this.grid.Location.X + 2;
-                this.grid.Height = num - 6 - this.grid.Location.Y;
+                this.grid.Height = bottom - 6 - this.grid.Location.Y;
                 if (this.grid.Rows.Count > 0)
                 {
                     // When the columns end short of the close button, the gap is split between the
@@ -592,10 +592,10 @@ public class ScenarioProperties : MyPopup
                     if (num2 < this.btnClose.Bounds.Right)
                     {
                         num2 = (this.btnClose.Bounds.Right - num2) / 2 - 2;
-                        int num3 = this.grid.Columns.Count - 1;
-                        this.grid.Columns[num3].Width += num2;
-                        num3--;
-                        this.grid.Columns[num3].Width += num2;
+                        int columnIndex = this.grid.Columns.Count - 1;
+                        this.grid.Columns[columnIndex].Width += num2;
+                        columnIndex--;
+                        this.grid.Columns[columnIndex].Width += num2;
                     }
                 }
             }
@@ -632,19 +632,19 @@ public class ScenarioProperties : MyPopup
             // update.
             nGalleryPanel.Tag = rowIndex;
             nGalleryPanel.SelectionMode = GalleryPanelSelectionMode.SingleSelection;
-            int num2 = 48;
+            int iconSize = 48;
             Color c = (Color)this.grid.Rows[rowIndex].Cells[0].Value;
             PointType pointType = (PointType)this.grid.Rows[rowIndex].Cells[1].Value;
-            int num = -1;
+            int selectedIndex = -1;
             foreach (object obj in Enum.GetValues(typeof(PointType)))
             {
                 PointType pointType2 = (PointType)obj;
                 nGalleryItem = new NGalleryItem();
                 NLabelElement label = nGalleryItem.Label;
                 label.Suspend();
-                label.ImageSize = new NSize((double)num2, (double)num2);
+                label.ImageSize = new NSize((double)iconSize, (double)iconSize);
                 // Icons are 48 px, so pen width becomes 2 and coordinates scale by 48/20.
-                label.Image = ScenarioProperties.CreatePointTypeIcon(pointType2, c, num2);
+                label.Image = ScenarioProperties.CreatePointTypeIcon(pointType2, c, iconSize);
                 label.ContentAlign = ContentAlignment.MiddleCenter;
                 label.TreatAsOneEntity = false;
                 label.ImageAlign = ContentAlignment.TopCenter;
@@ -655,13 +655,13 @@ public class ScenarioProperties : MyPopup
                 label.Animatable = false;
                 if (pointType == pointType2)
                 {
-                    num = nGalleryPanel.Items.Count;
+                    selectedIndex = nGalleryPanel.Items.Count;
                 }
                 nGalleryPanel.Items.Add(nGalleryItem);
             }
-            if (num >= 0)
+            if (selectedIndex >= 0)
             {
-                nGalleryItem = nGalleryPanel.Items[num];
+                nGalleryItem = nGalleryPanel.Items[selectedIndex];
                 ExtentManager.SelectGalleryItem(nGalleryPanel, nGalleryItem);
             }
             pickerPopup.PlacementTarget = target;
@@ -731,12 +731,12 @@ public class ScenarioProperties : MyPopup
             Graphics graphics = Graphics.FromImage(image);
             graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             SolidBrush solidBrush = new SolidBrush(Color.Transparent);
-            float num = 20f;
+            float baseSize = 20f;
             graphics.FillRectangle(solidBrush, 0, 0, size, size);
             solidBrush = new SolidBrush(color);
             Pen pen = new Pen(color, 1f);
             // At the default 20 px size the pen stays 1 px wide.
-            if ((float)size > num)
+            if ((float)size > baseSize)
             {
                 pen.Width = 2f;
             }
@@ -745,100 +745,100 @@ public class ScenarioProperties : MyPopup
             {
                 case PointType.Dash:
                     {
-                        PointF point = new PointF((float)(4 * size) / num, (float)(10 * size) / num);
-                        PointF point2 = new PointF((float)(16 * size) / num, (float)(10 * size) / num);
+                        PointF point = new PointF((float)(4 * size) / baseSize, (float)(10 * size) / baseSize);
+                        PointF point2 = new PointF((float)(16 * size) / baseSize, (float)(10 * size) / baseSize);
                         graphics.DrawLine(pen, point, point2);
                         break;
                     }
                 case PointType.Plus:
                     {
-                        PointF point = new PointF((float)(10 * size) / num, (float)(4 * size) / num);
-                        PointF point2 = new PointF((float)(10 * size) / num, (float)(16 * size) / num);
-                        PointF point3 = new PointF((float)(4 * size) / num, (float)(10 * size) / num);
-                        PointF point4 = new PointF((float)(16 * size) / num, (float)(10 * size) / num);
+                        PointF point = new PointF((float)(10 * size) / baseSize, (float)(4 * size) / baseSize);
+                        PointF point2 = new PointF((float)(10 * size) / baseSize, (float)(16 * size) / baseSize);
+                        PointF point3 = new PointF((float)(4 * size) / baseSize, (float)(10 * size) / baseSize);
+                        PointF point4 = new PointF((float)(16 * size) / baseSize, (float)(10 * size) / baseSize);
                         graphics.DrawLine(pen, point, point2);
                         graphics.DrawLine(pen, point3, point4);
                         break;
                     }
                 case PointType.Cross:
                     {
-                        PointF point = new PointF((float)(4 * size) / num, (float)(4 * size) / num);
-                        PointF point2 = new PointF((float)(16 * size) / num, (float)(16 * size) / num);
-                        PointF point3 = new PointF((float)(4 * size) / num, (float)(16 * size) / num);
-                        PointF point4 = new PointF((float)(16 * size) / num, (float)(4 * size) / num);
+                        PointF point = new PointF((float)(4 * size) / baseSize, (float)(4 * size) / baseSize);
+                        PointF point2 = new PointF((float)(16 * size) / baseSize, (float)(16 * size) / baseSize);
+                        PointF point3 = new PointF((float)(4 * size) / baseSize, (float)(16 * size) / baseSize);
+                        PointF point4 = new PointF((float)(16 * size) / baseSize, (float)(4 * size) / baseSize);
                         graphics.DrawLine(pen, point, point2);
                         graphics.DrawLine(pen, point3, point4);
                         break;
                     }
                 case PointType.Dot:
-                    graphics.DrawEllipse(pen, (float)(4 * size) / num, (float)(4 * size) / num, (float)(12 * size) / num, (float)(12 * size) / num);
+                    graphics.DrawEllipse(pen, (float)(4 * size) / baseSize, (float)(4 * size) / baseSize, (float)(12 * size) / baseSize, (float)(12 * size) / baseSize);
                     break;
                 case PointType.DotSolid:
-                    graphics.FillEllipse(solidBrush, (float)(4 * size) / num, (float)(4 * size) / num, (float)(12 * size) / num, (float)(12 * size) / num);
+                    graphics.FillEllipse(solidBrush, (float)(4 * size) / baseSize, (float)(4 * size) / baseSize, (float)(12 * size) / baseSize, (float)(12 * size) / baseSize);
                     break;
                 case PointType.Square:
-                    graphics.DrawRectangle(pen, (float)(4 * size) / num, (float)(4 * size) / num, (float)(12 * size) / num, (float)(12 * size) / num);
+                    graphics.DrawRectangle(pen, (float)(4 * size) / baseSize, (float)(4 * size) / baseSize, (float)(12 * size) / baseSize, (float)(12 * size) / baseSize);
                     break;
                 case PointType.SquareSolid:
-                    graphics.FillRectangle(solidBrush, (float)(4 * size) / num, (float)(4 * size) / num, (float)(12 * size) / num, (float)(12 * size) / num);
+                    graphics.FillRectangle(solidBrush, (float)(4 * size) / baseSize, (float)(4 * size) / baseSize, (float)(12 * size) / baseSize, (float)(12 * size) / baseSize);
                     break;
                 case PointType.Diamond:
                     // The polygon repeats its first point to close the outline.
                     array = new PointF[5];
-                    array[0] = new PointF((float)(4 * size) / num, (float)(10 * size) / num);
-                    array[1] = new PointF((float)(10 * size) / num, (float)(4 * size) / num);
-                    array[2] = new PointF((float)(16 * size) / num, (float)(10 * size) / num);
-                    array[3] = new PointF((float)(10 * size) / num, (float)(16 * size) / num);
-                    array[4] = new PointF((float)(4 * size) / num, (float)(10 * size) / num);
+                    array[0] = new PointF((float)(4 * size) / baseSize, (float)(10 * size) / baseSize);
+                    array[1] = new PointF((float)(10 * size) / baseSize, (float)(4 * size) / baseSize);
+                    array[2] = new PointF((float)(16 * size) / baseSize, (float)(10 * size) / baseSize);
+                    array[3] = new PointF((float)(10 * size) / baseSize, (float)(16 * size) / baseSize);
+                    array[4] = new PointF((float)(4 * size) / baseSize, (float)(10 * size) / baseSize);
                     graphics.DrawPolygon(pen, array);
                     break;
                 case PointType.DiamondSolid:
                     array = new PointF[5];
-                    array[0] = new PointF((float)(4 * size) / num, (float)(10 * size) / num);
-                    array[1] = new PointF((float)(10 * size) / num, (float)(4 * size) / num);
-                    array[2] = new PointF((float)(16 * size) / num, (float)(10 * size) / num);
-                    array[3] = new PointF((float)(10 * size) / num, (float)(16 * size) / num);
-                    array[4] = new PointF((float)(4 * size) / num, (float)(10 * size) / num);
+                    array[0] = new PointF((float)(4 * size) / baseSize, (float)(10 * size) / baseSize);
+                    array[1] = new PointF((float)(10 * size) / baseSize, (float)(4 * size) / baseSize);
+                    array[2] = new PointF((float)(16 * size) / baseSize, (float)(10 * size) / baseSize);
+                    array[3] = new PointF((float)(10 * size) / baseSize, (float)(16 * size) / baseSize);
+                    array[4] = new PointF((float)(4 * size) / baseSize, (float)(10 * size) / baseSize);
                     graphics.FillPolygon(solidBrush, array);
                     break;
                 case PointType.UpTriangle:
                     array = new PointF[4];
-                    array[0] = new PointF((float)(10 * size) / num, (float)(4 * size) / num);
-                    array[1] = new PointF((float)(16 * size) / num, (float)(16 * size) / num);
-                    array[2] = new PointF((float)(4 * size) / num, (float)(16 * size) / num);
-                    array[3] = new PointF((float)(10 * size) / num, (float)(4 * size) / num);
+                    array[0] = new PointF((float)(10 * size) / baseSize, (float)(4 * size) / baseSize);
+                    array[1] = new PointF((float)(16 * size) / baseSize, (float)(16 * size) / baseSize);
+                    array[2] = new PointF((float)(4 * size) / baseSize, (float)(16 * size) / baseSize);
+                    array[3] = new PointF((float)(10 * size) / baseSize, (float)(4 * size) / baseSize);
                     graphics.DrawPolygon(pen, array);
                     break;
                 case PointType.UpTriangleSolid:
                     array = new PointF[4];
-                    array[0] = new PointF((float)(10 * size) / num, (float)(4 * size) / num);
-                    array[1] = new PointF((float)(16 * size) / num, (float)(16 * size) / num);
-                    array[2] = new PointF((float)(4 * size) / num, (float)(16 * size) / num);
-                    array[3] = new PointF((float)(10 * size) / num, (float)(4 * size) / num);
+                    array[0] = new PointF((float)(10 * size) / baseSize, (float)(4 * size) / baseSize);
+                    array[1] = new PointF((float)(16 * size) / baseSize, (float)(16 * size) / baseSize);
+                    array[2] = new PointF((float)(4 * size) / baseSize, (float)(16 * size) / baseSize);
+                    array[3] = new PointF((float)(10 * size) / baseSize, (float)(4 * size) / baseSize);
                     graphics.FillPolygon(solidBrush, array);
                     break;
                 case PointType.DownTriangle:
                     array = new PointF[4];
-                    array[0] = new PointF((float)(4 * size) / num, (float)(4 * size) / num);
-                    array[1] = new PointF((float)(16 * size) / num, (float)(4 * size) / num);
-                    array[2] = new PointF((float)(10 * size) / num, (float)(16 * size) / num);
-                    array[3] = new PointF((float)(4 * size) / num, (float)(4 * size) / num);
+                    array[0] = new PointF((float)(4 * size) / baseSize, (float)(4 * size) / baseSize);
+                    array[1] = new PointF((float)(16 * size) / baseSize, (float)(4 * size) / baseSize);
+                    array[2] = new PointF((float)(10 * size) / baseSize, (float)(16 * size) / baseSize);
+                    array[3] = new PointF((float)(4 * size) / baseSize, (float)(4 * size) / baseSize);
                     graphics.DrawPolygon(pen, array);
                     break;
                 case PointType.DownTriangleSolid:
                     array = new PointF[4];
-                    array[0] = new PointF((float)(4 * size) / num, (float)(4 * size) / num);
-                    array[1] = new PointF((float)(16 * size) / num, (float)(4 * size) / num);
-                    array[2] = new PointF((float)(10 * size) / num, (float)(16 * size) / num);
-                    array[3] = new PointF((float)(4 * size) / num, (float)(4 * size) / num);
+                    array[0] = new PointF((float)(4 * size) / baseSize, (float)(4 * size) / baseSize);
+                    array[1] = new PointF((float)(16 * size) / baseSize, (float)(4 * size) / baseSize);
+                    array[2] = new PointF((float)(10 * size) / baseSize, (float)(16 * size) / baseSize);
+                    array[3] = new PointF((float)(4 * size) / baseSize, (float)(4 * size) / baseSize);
                     graphics.FillPolygon(solidBrush, array);
                     break;
                 case PointType.ArrowN:
                     {
-                        PointF point = new PointF((float)(10 * size) / num, (float)(4 * size) / num);
-                        PointF point2 = new PointF((float)(10 * size) / num, (float)(16 * size) / num);
-                        PointF point3 = new PointF((float)(5 * size) / num, (float)(9 * size) / num);
-                        PointF point4 = new PointF((float)(15 * size) / num, (float)(9 * size) / num);
+                        PointF point = new PointF((float)(10 * size) / baseSize, (float)(4 * size) / baseSize);
+                        PointF point2 = new PointF((float)(10 * size) / baseSize, (float)(16 * size) / baseSize);
+                        PointF point3 = new PointF((float)(5 * size) / baseSize, (float)(9 * size) / baseSize);
+                        PointF point4 = new PointF((float)(15 * size) / baseSize, (float)(9 * size) / baseSize);
                         graphics.DrawLine(pen, point, point2);
                         graphics.DrawLine(pen, point, point3);
                         graphics.DrawLine(pen, point, point4);
@@ -846,10 +846,10 @@ public class ScenarioProperties : MyPopup
                     }
                 case PointType.ArrowNE:
                     {
-                        PointF point = new PointF((float)(4 * size) / num, (float)(16 * size) / num);
-                        PointF point2 = new PointF((float)(16 * size) / num, (float)(4 * size) / num);
-                        PointF point3 = new PointF((float)(11 * size) / num, (float)(4 * size) / num);
-                        PointF point4 = new PointF((float)(16 * size) / num, (float)(9 * size) / num);
+                        PointF point = new PointF((float)(4 * size) / baseSize, (float)(16 * size) / baseSize);
+                        PointF point2 = new PointF((float)(16 * size) / baseSize, (float)(4 * size) / baseSize);
+                        PointF point3 = new PointF((float)(11 * size) / baseSize, (float)(4 * size) / baseSize);
+                        PointF point4 = new PointF((float)(16 * size) / baseSize, (float)(9 * size) / baseSize);
                         graphics.DrawLine(pen, point, point2);
                         graphics.DrawLine(pen, point2, point3);
                         graphics.DrawLine(pen, point2, point4);
@@ -857,10 +857,10 @@ public class ScenarioProperties : MyPopup
                     }
                 case PointType.ArrowE:
                     {
-                        PointF point = new PointF((float)(4 * size) / num, (float)(10 * size) / num);
-                        PointF point2 = new PointF((float)(16 * size) / num, (float)(10 * size) / num);
-                        PointF point3 = new PointF((float)(11 * size) / num, (float)(5 * size) / num);
-                        PointF point4 = new PointF((float)(11 * size) / num, (float)(15 * size) / num);
+                        PointF point = new PointF((float)(4 * size) / baseSize, (float)(10 * size) / baseSize);
+                        PointF point2 = new PointF((float)(16 * size) / baseSize, (float)(10 * size) / baseSize);
+                        PointF point3 = new PointF((float)(11 * size) / baseSize, (float)(5 * size) / baseSize);
+                        PointF point4 = new PointF((float)(11 * size) / baseSize, (float)(15 * size) / baseSize);
                         graphics.DrawLine(pen, point, point2);
                         graphics.DrawLine(pen, point2, point3);
                         graphics.DrawLine(pen, point2, point4);
@@ -868,10 +868,10 @@ public class ScenarioProperties : MyPopup
                     }
                 case PointType.ArrowSE:
                     {
-                        PointF point = new PointF((float)(4 * size) / num, (float)(4 * size) / num);
-                        PointF point2 = new PointF((float)(16 * size) / num, (float)(16 * size) / num);
-                        PointF point3 = new PointF((float)(16 * size) / num, (float)(11 * size) / num);
-                        PointF point4 = new PointF((float)(11 * size) / num, (float)(16 * size) / num);
+                        PointF point = new PointF((float)(4 * size) / baseSize, (float)(4 * size) / baseSize);
+                        PointF point2 = new PointF((float)(16 * size) / baseSize, (float)(16 * size) / baseSize);
+                        PointF point3 = new PointF((float)(16 * size) / baseSize, (float)(11 * size) / baseSize);
+                        PointF point4 = new PointF((float)(11 * size) / baseSize, (float)(16 * size) / baseSize);
                         graphics.DrawLine(pen, point, point2);
                         graphics.DrawLine(pen, point2, point3);
                         graphics.DrawLine(pen, point2, point4);
@@ -879,10 +879,10 @@ public class ScenarioProperties : MyPopup
                     }
                 case PointType.ArrowS:
                     {
-                        PointF point = new PointF((float)(10 * size) / num, (float)(4 * size) / num);
-                        PointF point2 = new PointF((float)(10 * size) / num, (float)(16 * size) / num);
-                        PointF point3 = new PointF((float)(5 * size) / num, (float)(11 * size) / num);
-                        PointF point4 = new PointF((float)(15 * size) / num, (float)(11 * size) / num);
+                        PointF point = new PointF((float)(10 * size) / baseSize, (float)(4 * size) / baseSize);
+                        PointF point2 = new PointF((float)(10 * size) / baseSize, (float)(16 * size) / baseSize);
+                        PointF point3 = new PointF((float)(5 * size) / baseSize, (float)(11 * size) / baseSize);
+                        PointF point4 = new PointF((float)(15 * size) / baseSize, (float)(11 * size) / baseSize);
                         graphics.DrawLine(pen, point, point2);
                         graphics.DrawLine(pen, point2, point3);
                         graphics.DrawLine(pen, point2, point4);
@@ -890,10 +890,10 @@ public class ScenarioProperties : MyPopup
                     }
                 case PointType.ArrowSW:
                     {
-                        PointF point = new PointF((float)(4 * size) / num, (float)(16 * size) / num);
-                        PointF point2 = new PointF((float)(16 * size) / num, (float)(4 * size) / num);
-                        PointF point3 = new PointF((float)(4 * size) / num, (float)(11 * size) / num);
-                        PointF point4 = new PointF((float)(9 * size) / num, (float)(16 * size) / num);
+                        PointF point = new PointF((float)(4 * size) / baseSize, (float)(16 * size) / baseSize);
+                        PointF point2 = new PointF((float)(16 * size) / baseSize, (float)(4 * size) / baseSize);
+                        PointF point3 = new PointF((float)(4 * size) / baseSize, (float)(11 * size) / baseSize);
+                        PointF point4 = new PointF((float)(9 * size) / baseSize, (float)(16 * size) / baseSize);
                         graphics.DrawLine(pen, point, point2);
                         graphics.DrawLine(pen, point, point3);
                         graphics.DrawLine(pen, point, point4);
@@ -901,10 +901,10 @@ public class ScenarioProperties : MyPopup
                     }
                 case PointType.ArrowW:
                     {
-                        PointF point = new PointF((float)(4 * size) / num, (float)(10 * size) / num);
-                        PointF point2 = new PointF((float)(16 * size) / num, (float)(10 * size) / num);
-                        PointF point3 = new PointF((float)(9 * size) / num, (float)(5 * size) / num);
-                        PointF point4 = new PointF((float)(9 * size) / num, (float)(15 * size) / num);
+                        PointF point = new PointF((float)(4 * size) / baseSize, (float)(10 * size) / baseSize);
+                        PointF point2 = new PointF((float)(16 * size) / baseSize, (float)(10 * size) / baseSize);
+                        PointF point3 = new PointF((float)(9 * size) / baseSize, (float)(5 * size) / baseSize);
+                        PointF point4 = new PointF((float)(9 * size) / baseSize, (float)(15 * size) / baseSize);
                         graphics.DrawLine(pen, point, point2);
                         graphics.DrawLine(pen, point, point3);
                         graphics.DrawLine(pen, point, point4);
@@ -912,17 +912,17 @@ public class ScenarioProperties : MyPopup
                     }
                 case PointType.ArrowNW:
                     {
-                        PointF point = new PointF((float)(4 * size) / num, (float)(4 * size) / num);
-                        PointF point2 = new PointF((float)(16 * size) / num, (float)(16 * size) / num);
-                        PointF point3 = new PointF((float)(4 * size) / num, (float)(9 * size) / num);
-                        PointF point4 = new PointF((float)(9 * size) / num, (float)(4 * size) / num);
+                        PointF point = new PointF((float)(4 * size) / baseSize, (float)(4 * size) / baseSize);
+                        PointF point2 = new PointF((float)(16 * size) / baseSize, (float)(16 * size) / baseSize);
+                        PointF point3 = new PointF((float)(4 * size) / baseSize, (float)(9 * size) / baseSize);
+                        PointF point4 = new PointF((float)(9 * size) / baseSize, (float)(4 * size) / baseSize);
                         graphics.DrawLine(pen, point, point2);
                         graphics.DrawLine(pen, point, point3);
                         graphics.DrawLine(pen, point, point4);
                         break;
                     }
                 case PointType.Pixel:
-                    graphics.FillEllipse(solidBrush, (float)(9 * size) / num, (float)(9 * size) / num, (float)(2 * size) / num, (float)(2 * size) / num);
+                    graphics.FillEllipse(solidBrush, (float)(9 * size) / baseSize, (float)(9 * size) / baseSize, (float)(2 * size) / baseSize, (float)(2 * size) / baseSize);
                     break;
             }
             return image;
@@ -941,9 +941,9 @@ public class ScenarioProperties : MyPopup
     {
         try
         {
-            bool flag = (bool)this.grid.Rows[rowIndex].Cells[this.checkColumnIndex].Value;
+            bool isChecked = (bool)this.grid.Rows[rowIndex].Cells[this.checkColumnIndex].Value;
             ProjectScenario scenario = (ProjectScenario)this.grid.Rows[rowIndex].Tag;
-            if (!flag && this.fillStyle != default(ScenarioFillStyle) && this.fillStyle != ScenarioFillStyle.Value3 && AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, scenario.InputPath))
+            if (!isChecked && this.fillStyle != default(ScenarioFillStyle) && this.fillStyle != ScenarioFillStyle.Value3 && AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, scenario.InputPath))
             {
                 this.grid.Rows[rowIndex].Cells[this.checkColumnIndex].Value = true;
                 FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("8155"), MessageBoxIcon.Hand);
@@ -952,15 +952,15 @@ public class ScenarioProperties : MyPopup
             {
                 if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
                 {
-                    scenario.ShowFooter = flag;
+                    scenario.ShowFooter = isChecked;
                 }
                 else if (this.fillStyle == ScenarioFillStyle.Value1)
                 {
-                    scenario.ShowHeader = flag;
+                    scenario.ShowHeader = isChecked;
                 }
                 else if (this.fillStyle == ScenarioFillStyle.Value3)
                 {
-                    scenario.IsDirty = flag;
+                    scenario.IsDirty = isChecked;
                 }
                 this.UpdateViews();
             }
@@ -978,7 +978,7 @@ public class ScenarioProperties : MyPopup
     /// </summary>
     private void UpdateViews()
     {
-        int num = 0;
+        int shownCount = 0;
         if (this.fillStyle != ScenarioFillStyle.Value3)
         {
             this.formMain.gclass1_0.method_115();
@@ -990,19 +990,19 @@ public class ScenarioProperties : MyPopup
                     {
                         if (this.formMain.gclass1_0.list_0[i].ShowFooter)
                         {
-                            num++;
+                            shownCount++;
                         }
                     }
                     else if (this.fillStyle == ScenarioFillStyle.Value1 && this.formMain.gclass1_0.list_0[i].ShowHeader)
                     {
-                        num++;
+                        shownCount++;
                     }
                 }
             }
         }
         if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
         {
-            if (num > 0)
+            if (shownCount > 0)
             {
                 this.formMain.Graph.method_309();
             }
@@ -1106,16 +1106,16 @@ public class ScenarioProperties : MyPopup
     {
         if (this.requireSelection)
         {
-            int num;
-            for (num = 0; num < this.grid.Rows.Count; num++)
+            int rowIndex;
+            for (rowIndex = 0; rowIndex < this.grid.Rows.Count; rowIndex++)
             {
                 // Check cells hold bools from RefreshGrid, so the unboxing cast holds.
-                if ((bool)this.grid.Rows[num].Cells[this.checkColumnIndex].Value)
+                if ((bool)this.grid.Rows[rowIndex].Cells[this.checkColumnIndex].Value)
                 {
                     break;
                 }
             }
-            if (num >= this.grid.Rows.Count)
+            if (rowIndex >= this.grid.Rows.Count)
             {
                 FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("8470"), this.Title, MessageBoxIcon.Hand);
                 return;

@@ -419,8 +419,8 @@ internal class UnitTokenExpander
 			ReplaceToken("<ModelHead>", new Func<string>(GetDepthUnit));
 			ReplaceToken("<Depth>", new Func<string>(GetDepthUnit));
 			ReplaceToken("<ModelDepth>", new Func<string>(GetDepthUnit));
-			ReplaceToken("<Flow>", new Func<string>(project.vmethod_6));
-			ReplaceToken("<ModelFlow>", new Func<string>(project.vmethod_6));
+			ReplaceToken("<Flow>", new Func<string>(project.GetFlowUnitsLabel));
+			ReplaceToken("<ModelFlow>", new Func<string>(project.GetFlowUnitsLabel));
 			ReplaceToken("<Velocity>", new Func<string>(GetVelocityUnit));
 			ReplaceToken("<ModelVelocity>", new Func<string>(GetVelocityUnit));
 			ReplaceToken("<RainfallVolume>", new Func<string>(GetRainfallUnit));
@@ -433,8 +433,8 @@ internal class UnitTokenExpander
 			// projects; in other projects they are left as written.
 			if (project is PCSWMM.EPANET.TProject2)
 			{
-				ReplaceToken("<Demand>", new Func<string>(project.vmethod_6));
-				ReplaceToken("<ModelDemand>", new Func<string>(project.vmethod_6));
+				ReplaceToken("<Demand>", new Func<string>(project.GetFlowUnitsLabel));
+				ReplaceToken("<ModelDemand>", new Func<string>(project.GetFlowUnitsLabel));
 				ReplaceToken("<Pressure>", new Func<string>(GetPressureUnit));
 				ReplaceToken("<ModelPressure>", new Func<string>(GetPressureUnit));
 				ReplaceToken("<PipeDiameter>", new Func<string>(GetRainfallUnit));

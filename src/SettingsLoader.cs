@@ -8,6 +8,6 @@ internal class SettingsLoader
 	/// <summary>The value of key in the General section, or defaultValue when absent.</summary>
 	internal string ReadGeneralValue(string key, string defaultValue)
 	{
-		return iniFile.method_5("General", key, defaultValue);
+		return iniFile.ReadSetting("General", key, defaultValue);
 	}
 }

@@ -541,7 +541,7 @@ public class ShapeArrowRenderer
 	private TInletUsage GetInletUsage(TatukGIS.NDK.TGIS_Shape linkShape)
 	{
 		string name = ShapeExtensions.GetName(linkShape);
-		return mainForm.GetProject().vmethod_13(8, name)?.Inlet;
+		return mainForm.GetProject().FindLinkInList(8, name)?.Inlet;
 	}
 
 	private float GetInletSymbolHalfSize()
@@ -581,7 +581,7 @@ public class ShapeArrowRenderer
 		try
 		{
 			string name = AppHelpers.GetShapeFieldString(linkShape, "Name");
-			TLink link = mainForm.GetProject().vmethod_13(8, name);
+			TLink link = mainForm.GetProject().FindLinkInList(8, name);
 			if (link != null)
 			{
 				double inletOffset = link.GetInletOffset(mainForm.GetProject());

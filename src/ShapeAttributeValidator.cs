@@ -346,7 +346,7 @@ public partial class ShapeAttributeValidator
 			{
 				return true;
 			}
-			result = formMain.GetActiveProject().method_43(3, tSubcatch.ID, value, out lastError);
+			result = formMain.GetActiveProject().TryRenameObject(3, tSubcatch.ID, value, out lastError);
 		}
 		else if (fieldIndex == 1 || fieldIndex == 2)
 		{
@@ -434,7 +434,7 @@ public partial class ShapeAttributeValidator
 			return true;
 		}
 		result = true;
-		TBaseNode tBaseNode = tBaseProject.vmethod_11(objectType, objectId);
+		TBaseNode tBaseNode = tBaseProject.LookupNode(objectType, objectId);
 		if (tBaseNode == null)
 		{
 			lastError = string.Format(ShapeAttributeValidator.GetNotFoundMessage(), objectId, layerName);
@@ -448,7 +448,7 @@ public partial class ShapeAttributeValidator
 			{
 				return true;
 			}
-			result = formMain.GetActiveProject().method_43(objectType, tBaseNode.ID, value, out lastError);
+			result = formMain.GetActiveProject().TryRenameObject(objectType, tBaseNode.ID, value, out lastError);
 		}
 		else
 		{
@@ -512,7 +512,7 @@ public partial class ShapeAttributeValidator
 			{
 				return true;
 			}
-			result = formMain.GetActiveProject().method_43(objectType, tLink.ID, value, out lastError);
+			result = formMain.GetActiveProject().TryRenameObject(objectType, tLink.ID, value, out lastError);
 		}
 		else if (fieldIndex == 1 || fieldIndex == 2)
 		{

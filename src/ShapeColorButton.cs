@@ -83,7 +83,7 @@ internal class ShapeColorButton : NOptionButton
 		base.OnMouseClick(e);
 		// The change event fires only when the picker returns a colour and that colour differs
 		// from the current one. Cancelling or picking the same colour raises nothing.
-		if (ColorRamp.smethod_0(this, GetSelectedColor(), new NPoint(0, -1), out var color) && color != GetSelectedColor())
+		if (ColorRamp.PickColor(this, GetSelectedColor(), new NPoint(0, -1), out var color) && color != GetSelectedColor())
 		{
 			SetSelectedColor(color);
 		}

@@ -56,6 +56,6 @@ class ShapeEditCommand
 		string name = ShapeExtensions.GetName(added);
 		// Passes the names gathered at construction together with the added shape's name to the
 		// project.
-		fm.GetActiveProject().method_28(shapeNames, name);
+		fm.GetActiveProject().RecordMerge(shapeNames, name);
 	}
 }

@@ -61,7 +61,7 @@ partial class ShapeEditHelper
         {
             // Layers this project treats as catchment links need both ends snapped to distinct
             // nodes before they are finalized.
-            if (formMain.GetActiveProject() != null && formMain.GetActiveProject().vmethod_28(shape.Layer.Name))
+            if (formMain.GetActiveProject() != null && formMain.GetActiveProject().IsLinkLayerName(shape.Layer.Name))
             {
                 if (!this.ValidateCatchmentLink(shape))
                 {
@@ -665,7 +665,7 @@ partial class ShapeEditHelper
     private bool AssignEndNodes(TGIS_Shape shape, out string message)
     {
         message = null;
-        PCSWMM.TLink link = formMain.GetActiveProject().vmethod_12(shape != null ? ShapeExtensions.GetName(shape) : null);
+        PCSWMM.TLink link = formMain.GetActiveProject().FindLinkInAnyList(shape != null ? ShapeExtensions.GetName(shape) : null);
         // The upstream end is snapped and the shape rewritten before the downstream end is looked
         // up. Each snap rebuilds the whole part.
         string text = this.SnapEndToNode(shape, 0);
@@ -705,13 +705,13 @@ partial class ShapeEditHelper
         {
             // method_44 is given the old node name before Node1 is overwritten, so it sees both
             // the old and the new end.
-            formMain.GetActiveProject().method_44(link, link.Node1, text);
+            formMain.GetActiveProject().MoveLinkEnd(link, link.Node1, text);
             link.Node1 = text;
         }
         formMain.SetShapeAttribute(shape, "OutletNode", text2, false, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "OutletNode"), false);
         if (link != null)
         {
-            formMain.GetActiveProject().method_44(link, link.Node2, text2);
+            formMain.GetActiveProject().MoveLinkEnd(link, link.Node2, text2);
             link.Node2 = text2;
         }
         return true;

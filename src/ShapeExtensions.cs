@@ -1223,7 +1223,7 @@ internal static class ShapeExtensions
 				return;
 			}
 			string nodeName = shape.GetName();
-			TBaseNode node = formMain.GetActiveProject()?.vmethod_10(nodeName);
+			TBaseNode node = formMain.GetActiveProject()?.FindNodeInAnyList(nodeName);
 			if (node == null)
 			{
 				return;

@@ -35,35 +35,35 @@ internal class ShapeFinder
 	/// </summary>
 	internal bool FindNearestCentroid(TGIS_Point point, out TGIS_Shape shape)
 	{
-		List<string> list = formMain.MapPanel.method_137();
-		TGIS_Shape[] array = new TGIS_Shape[list.Count];
+		List<string> layerNames = formMain.MapPanel.method_137();
+		TGIS_Shape[] nearest = new TGIS_Shape[layerNames.Count];
 		shape = null;
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < layerNames.Count; i++)
 		{
-			TGIS_LayerVector vectorLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(list[i]);
-			array[i] = VectorLayerExtensions.LocateShapeNearPoint(vectorLayer, point, formMain.MapPanel.method_46(), true);
+			TGIS_LayerVector vectorLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(layerNames[i]);
+			nearest[i] = VectorLayerExtensions.LocateShapeNearPoint(vectorLayer, point, formMain.MapPanel.method_46(), true);
 		}
-		int num = -1;
-		double num2 = double.MaxValue;
-		for (int j = 0; j < array.Length; j++)
+		int bestIndex = -1;
+		double bestDistance = double.MaxValue;
+		for (int j = 0; j < nearest.Length; j++)
 		{
-			TGIS_Shape candidate = array[j];
+			TGIS_Shape candidate = nearest[j];
 			if (candidate != null)
 			{
 				TGIS_Point centroid = candidate.Centroid();
-				double num3 = TGIS_Utils.GisPoint2Point(point, centroid);
-				if (num3 < num2)
+				double distance = TGIS_Utils.GisPoint2Point(point, centroid);
+				if (distance < bestDistance)
 				{
-					num2 = num3;
-					num = j;
+					bestDistance = distance;
+					bestIndex = j;
 				}
 			}
 		}
-		if (num < 0)
+		if (bestIndex < 0)
 		{
 			return false;
 		}
-		shape = array[num];
+		shape = nearest[bestIndex];
 		return true;
 	}
 
@@ -124,16 +124,16 @@ internal abstract class LayerLoader
 
 	internal void SelectAndLoad()
 	{
-		List<string> list = GetLayerNames();
+		List<string> layerNames = GetLayerNames();
 		// A source with exactly one layer loads it directly; otherwise the dialog fills LayerNames
 		// with the choice.
-		if (list != null && list.Count == 1)
+		if (layerNames != null && layerNames.Count == 1)
 		{
-			LoadLayers(list);
+			LoadLayers(layerNames);
 		}
 		else
 		{
-			FormOpenFileGDBLayer formOpenFileGDBLayer = new FormOpenFileGDBLayer(this, list);
+			FormOpenFileGDBLayer formOpenFileGDBLayer = new FormOpenFileGDBLayer(this, layerNames);
 			formOpenFileGDBLayer.HelpTopic = SelectedIndex;
 			formOpenFileGDBLayer.ShowDialog();
 			formOpenFileGDBLayer.Dispose();
@@ -235,10 +235,10 @@ internal class FileGdbLayerLoader : LayerLoader
 
 	internal override List<string> GetLayerNames()
 	{
-		List<string> list = new List<string>();
+		List<string> layerNames = new List<string>();
 		try
 		{
-			Dictionary<string, int> dictionary = new Dictionary<string, int>();
+			Dictionary<string, int> seen = new Dictionary<string, int>();
 			TGIS_FileFGDB fileGdb = new TGIS_FileFGDB();
 			TList<TGIS_LayerInfo> availableLayers = fileGdb.GetAvailableLayers(GetPath());
 			fileGdb.CloseDatabase();
@@ -247,17 +247,17 @@ internal class FileGdbLayerLoader : LayerLoader
 			{
 				for (int i = 0; i < availableLayers.Count; i++)
 				{
-					string text = availableLayers[i].Name;
+					string name = availableLayers[i].Name;
 					// A leading backslash is stripped and duplicate or empty names are dropped, so
 					// each listed name is unique.
-					if (text.StartsWith(value))
+					if (name.StartsWith(value))
 					{
-						text = text.Substring(value.Length);
+						name = name.Substring(value.Length);
 					}
-					if (text.Length > 0 && !dictionary.ContainsKey(text))
+					if (name.Length > 0 && !seen.ContainsKey(name))
 					{
-						dictionary.Add(text, i);
-						list.Add(text);
+						seen.Add(name, i);
+						layerNames.Add(name);
 					}
 				}
 			}
@@ -265,7 +265,7 @@ internal class FileGdbLayerLoader : LayerLoader
 		catch
 		{
 		}
-		return list;
+		return layerNames;
 	}
 
 	internal override TGIS_Layer CreateLayer(string layerName)

@@ -204,7 +204,7 @@ internal class ShapeInfoBuilder
                     {
                         // A field missing from the file defaults to "true", so only fields set to
                         // false explicitly are hidden.
-                        if (!AppHelpers.ToBoolOrFalse(iniFile.method_5("Google", item, "true")))
+                        if (!AppHelpers.ToBoolOrFalse(iniFile.ReadSetting("Google", item, "true")))
                         {
                             list.Add(item);
                         }

@@ -267,12 +267,12 @@ internal class ShapeListController
 		// the panel unchanged. With no active project, a null item is passed.
 		if (formMain.IsLayerTypeExtended(layerIndex))
 		{
-			TLink value = (formMain.GetActiveProject())?.vmethod_13(key, objectId);
+			TLink value = (formMain.GetActiveProject())?.FindLinkInList(key, objectId);
 			formMain.HydraulicPanel.method_160(value);
 		}
 		else if (formMain.IsLayerTypeEnabled(layerIndex))
 		{
-			TBaseNode value2 = (formMain.GetActiveProject())?.vmethod_11(key, objectId);
+			TBaseNode value2 = (formMain.GetActiveProject())?.LookupNode(key, objectId);
 			formMain.HydraulicPanel.method_165(value2);
 		}
 	}

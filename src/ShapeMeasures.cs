@@ -189,7 +189,7 @@ public class ShapeMeasures
 		FormMain formMain = AppContext.MainForm;
 		TBaseProject tbaseProject = formMain.GetActiveProject();
 		errorMessage = null;
-		TBaseNode tbaseNode = tbaseProject.vmethod_10(nodeId);
+		TBaseNode tbaseNode = tbaseProject.FindNodeInAnyList(nodeId);
 		if (tbaseNode == null)
 		{
 			errorMessage = NodeNotFoundMessage() + nodeId;
@@ -212,15 +212,15 @@ public class ShapeMeasures
 		TBaseNode tbaseNode2;
 		if (linkEnd == 1)
 		{
-			tbaseNode2 = tbaseProject.vmethod_10(tLink.Node1);
+			tbaseNode2 = tbaseProject.FindNodeInAnyList(tLink.Node1);
 			tLink.Node1 = nodeId;
 		}
 		else
 		{
-			tbaseNode2 = tbaseProject.vmethod_10(tLink.Node2);
+			tbaseNode2 = tbaseProject.FindNodeInAnyList(tLink.Node2);
 			tLink.Node2 = nodeId;
 		}
-		tbaseProject.method_45(tLink, tbaseNode2, tbaseNode);
+		tbaseProject.SetLinkNodes(tLink, tbaseNode2, tbaseNode);
 		// The model is already changed at this point. A missing node shape returns false, but the
 		// link keeps its new end ID.
 		TGIS_Shape tGIS_Shape = tbaseNode?.GetShape();

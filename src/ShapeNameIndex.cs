@@ -39,9 +39,9 @@ internal partial struct ShapeNameIndex
 		return this.entries;
 	}
 
-	internal void Load(TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector_1)
+	internal void Load(TatukGIS.NDK.TGIS_LayerVector vectorLayer)
 	{
-		this.layer = tgis_LayerVector_1;
+		this.layer = vectorLayer;
 		this.layerType = -1;
 		if (this.entries == null)
 		{
@@ -54,7 +54,7 @@ internal partial struct ShapeNameIndex
 		FormMain formMain = AppContext.MainForm;
 		// If names are missing or repeated the user may go on; otherwise loading stops with the
 		// index left empty.
-		if (this.HasMissingOrDuplicateNames(tgis_LayerVector_1))
+		if (this.HasMissingOrDuplicateNames(vectorLayer))
 		{
 			if (this.AskNameConflictAction() != 1)
 			{
@@ -63,26 +63,26 @@ internal partial struct ShapeNameIndex
 			}
 		}
 		this.Modified = false;
-		List<long> list = AppHelpers.GetAllShapeIds(tgis_LayerVector_1);
-		for (int i = 0; i < list.Count; i++)
+		List<long> shapeIds = AppHelpers.GetAllShapeIds(vectorLayer);
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			TGIS_Shape shape = tgis_LayerVector_1.GetShape(list[i]);
+			TGIS_Shape shape = vectorLayer.GetShape(shapeIds[i]);
 			shape = shape.MakeEditable();
 			if (!shape.IsDeleted)
 			{
-				string text = (shape != null) ? ShapeExtensions.GetName(shape) : null;
+				string name = (shape != null) ? ShapeExtensions.GetName(shape) : null;
 				// Empty or repeated names get a generated name written back to the shape, so every
 				// entry key is unique.
-				if (string.IsNullOrEmpty(text) || this.Contains(text))
+				if (string.IsNullOrEmpty(name) || this.Contains(name))
 				{
-					text = formMain.method_11().method_38();
-					shape.SetField("Name", text);
+					name = formMain.method_11().method_38();
+					shape.SetField("Name", name);
 				}
-				NamedShapeRef value = new NamedShapeRef(shape, text);
+				NamedShapeRef value = new NamedShapeRef(shape, name);
 				try
 				{
 					// A failed add is ignored and that shape stays out of the index.
-					this.entries.Add(text, value);
+					this.entries.Add(name, value);
 				}
 				catch
 				{
@@ -93,37 +93,37 @@ internal partial struct ShapeNameIndex
 
 	private int AskNameConflictAction()
 	{
-		TaskDialog gClass = new TaskDialog(AppContext.MainForm);
-		string string_= Localizer2.GetLocalizedString("9664");
-		gClass.method_8(1, null, Localizer2.GetLocalizedString("604"), string_);
-		string_= Localizer2.GetLocalizedString("9665");
-		gClass.method_8(2, null, Localizer2.GetLocalizedString("32"), string_);
-		string string_2 = Localizer2.GetLocalizedString("9666");
-		string string_3 = Localizer2.GetLocalizedString("9667");
-		gClass.method_10(null, string_2, string_3, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 2);
-		return gClass.method_11();
+		TaskDialog dialog = new TaskDialog(AppContext.MainForm);
+		string optionText= Localizer2.GetLocalizedString("9664");
+		dialog.method_8(1, null, Localizer2.GetLocalizedString("604"), optionText);
+		optionText= Localizer2.GetLocalizedString("9665");
+		dialog.method_8(2, null, Localizer2.GetLocalizedString("32"), optionText);
+		string heading = Localizer2.GetLocalizedString("9666");
+		string details = Localizer2.GetLocalizedString("9667");
+		dialog.method_10(null, heading, details, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 2);
+		return dialog.method_11();
 	}
 
 	/// <summary>
 	/// Uses a case-sensitive dictionary, so names differing only in case are not reported here
 	/// though the index treats them as equal.
 	/// </summary>
-	private bool HasMissingOrDuplicateNames(TGIS_LayerVector tgis_LayerVector_1)
+	private bool HasMissingOrDuplicateNames(TGIS_LayerVector vectorLayer)
 	{
-		Dictionary<string, int> dictionary_ = new Dictionary<string, int>();
-		List<long> list = AppHelpers.GetAllShapeIds(tgis_LayerVector_1);
-		for (int i = 0; i < list.Count; i++)
+		Dictionary<string, int> seenNames = new Dictionary<string, int>();
+		List<long> shapeIds = AppHelpers.GetAllShapeIds(vectorLayer);
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			TGIS_Shape shape = tgis_LayerVector_1.GetShape(list[i]);
+			TGIS_Shape shape = vectorLayer.GetShape(shapeIds[i]);
 			shape = shape.MakeEditable();
 			if (!shape.IsDeleted)
 			{
-				string text = (shape != null) ? ShapeExtensions.GetName(shape) : null;
-				if (string.IsNullOrEmpty(text) || dictionary_.ContainsKey(text))
+				string name = (shape != null) ? ShapeExtensions.GetName(shape) : null;
+				if (string.IsNullOrEmpty(name) || seenNames.ContainsKey(name))
 				{
 					return true;
 				}
-				dictionary_.Add(text, i);
+				seenNames.Add(name, i);
 			}
 		}
 		return false;
@@ -133,10 +133,10 @@ internal partial struct ShapeNameIndex
 	/// Loads the index without renaming; shapes with empty or repeated names are cleared and
 	/// offered to the user to keep or delete.
 	/// </summary>
-	internal void ReportUnnamedShapes(TGIS_LayerVector tgis_LayerVector_1)
+	internal void ReportUnnamedShapes(TGIS_LayerVector vectorLayer)
 	{
-		this.layer = tgis_LayerVector_1;
-		this.layerType = AppContext.MainForm.GetLayerTypeIndex(tgis_LayerVector_1);
+		this.layer = vectorLayer;
+		this.layerType = AppContext.MainForm.GetLayerTypeIndex(vectorLayer);
 		if (this.entries == null)
 		{
 			this.entries = new Dictionary<string, NamedShapeRef>(StringComparer.InvariantCultureIgnoreCase);
@@ -146,57 +146,57 @@ internal partial struct ShapeNameIndex
 			this.entries.Clear();
 		}
 		FormMain formMain = AppContext.MainForm;
-		List<long> list = new List<long>();
+		List<long> unnamedIds = new List<long>();
 		Modified = false;
-		List<long> list2 = AppHelpers.GetAllShapeIds(tgis_LayerVector_1);
-		for (int i = 0; i < list2.Count; i++)
+		List<long> shapeIds = AppHelpers.GetAllShapeIds(vectorLayer);
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			TGIS_Shape shape = tgis_LayerVector_1.GetShape(list2[i]);
+			TGIS_Shape shape = vectorLayer.GetShape(shapeIds[i]);
 			shape = shape.MakeEditable();
 			if (!shape.IsDeleted)
 			{
-				string text = (shape != null) ? ShapeExtensions.GetName(shape) : null;
-				if (text == "")
+				string name = (shape != null) ? ShapeExtensions.GetName(shape) : null;
+				if (name == "")
 				{
-					list.Add(shape.Uid);
+					unnamedIds.Add(shape.Uid);
 				}
 				else
 				{
-					NamedShapeRef value = new NamedShapeRef(shape, text);
+					NamedShapeRef value = new NamedShapeRef(shape, name);
 					try
 					{
-						this.entries.Add(text, value);
+						this.entries.Add(name, value);
 					}
 					catch
 					{
 						// A duplicate name is blanked so the shape is handled with the unnamed
 						// ones.
 						formMain.SetShapeAttribute(shape, "Name", "", false, null, false);
-						list.Add(shape.Uid);
+						unnamedIds.Add(shape.Uid);
 					}
 				}
 			}
 		}
-		bool flag = false;
-		if (list.Count > 0)
+		bool deleted = false;
+		if (unnamedIds.Count > 0)
 		{
-			string text2;
-			if (list.Count == 1)
+			string prompt;
+			if (unnamedIds.Count == 1)
 			{
-				text2 = string.Format(Localizer2.GetLocalizedString("762"), list.Count, ((TGIS_Layer)tgis_LayerVector_1).Name);
+				prompt = string.Format(Localizer2.GetLocalizedString("762"), unnamedIds.Count, ((TGIS_Layer)vectorLayer).Name);
 			}
 			else
 			{
-				text2 = string.Format(Localizer2.GetLocalizedString("763"), list.Count, ((TGIS_Layer)tgis_LayerVector_1).Name);
+				prompt = string.Format(Localizer2.GetLocalizedString("763"), unnamedIds.Count, ((TGIS_Layer)vectorLayer).Name);
 			}
 			// Yes keeps the unnamed shapes and passes each to the main form; No deletes them from
 			// the layer.
-			if (FormMessage.ShowTextWithKindAndIcon(text2, MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
+			if (FormMessage.ShowTextWithKindAndIcon(prompt, MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
 			{
 				StringBuilder stringBuilder = new StringBuilder();
-				for (int j = 0; j < list.Count; j++)
+				for (int j = 0; j < unnamedIds.Count; j++)
 				{
-					TGIS_Shape shape3 = tgis_LayerVector_1.GetShape(list[j]);
+					TGIS_Shape shape3 = vectorLayer.GetShape(unnamedIds[j]);
 					formMain.gclass27_0.method_13(shape3, true, stringBuilder, null);
 				}
 				if (stringBuilder.Length > 0)
@@ -207,28 +207,28 @@ internal partial struct ShapeNameIndex
 			}
 			else
 			{
-				for (int k = 0; k < list.Count; k++)
+				for (int k = 0; k < unnamedIds.Count; k++)
 				{
-					tgis_LayerVector_1.Delete(list[k]);
-					flag = true;
+					vectorLayer.Delete(unnamedIds[k]);
+					deleted = true;
 				}
 				formMain.RefreshStatusSafe(true);
 			}
 		}
-		if (flag)
+		if (deleted)
 		{
 			formMain.RefreshViewer();
 		}
 	}
 
-	internal void Reset(bool bool_1 = false)
+	internal void Reset(bool clearLayer = false)
 	{
 		if (this.entries != null)
 		{
 			this.entries.Clear();
 		}
 		this.Modified = false;
-		if (bool_1)
+		if (clearLayer)
 		{
 			this.layer = null;
 		}
@@ -237,21 +237,21 @@ internal partial struct ShapeNameIndex
 	/// <summary>
 	/// An existing entry with the same name is replaced, so the add normally cannot fail.
 	/// </summary>
-	internal void Register(TGIS_Shape tgis_Shape_0, string string_0)
+	internal void Register(TGIS_Shape shape, string name)
 	{
 		this.EnsureEntries();
-		if (this.entries.ContainsKey(string_0))
+		if (this.entries.ContainsKey(name))
 		{
-			this.entries.Remove(string_0);
+			this.entries.Remove(name);
 		}
-		NamedShapeRef value = new NamedShapeRef(tgis_Shape_0, string_0);
+		NamedShapeRef value = new NamedShapeRef(shape, name);
 		try
 		{
-			this.entries.Add(string_0, value);
+			this.entries.Add(name, value);
 		}
 		catch
 		{
-			FormMessage.ShowTextWithIcon(string_0 + Localizer2.GetLocalizedString("746"), MessageBoxIcon.Asterisk);
+			FormMessage.ShowTextWithIcon(name + Localizer2.GetLocalizedString("746"), MessageBoxIcon.Asterisk);
 		}
 		this.Modified = true;
 	}
@@ -259,16 +259,16 @@ internal partial struct ShapeNameIndex
 	/// <summary>
 	/// The old key is removed even when absent; nothing is added unless an entry existed.
 	/// </summary>
-	internal void Rename(string string_0, string string_1)
+	internal void Rename(string oldName, string newName)
 	{
 		this.EnsureEntries();
-		NamedShapeRef gclass;
-		this.entries.TryGetValue(string_0, out gclass);
-		this.entries.Remove(string_0);
-		if (gclass != null)
+		NamedShapeRef entry;
+		this.entries.TryGetValue(oldName, out entry);
+		this.entries.Remove(oldName);
+		if (entry != null)
 		{
-			gclass.Name = string_1;
-			this.entries.Add(string_1, gclass);
+			entry.Name = newName;
+			this.entries.Add(newName, entry);
 			FormMain formMain = AppContext.MainForm;
 			if (formMain.IsSwmmEngine())
 			{
@@ -276,18 +276,18 @@ internal partial struct ShapeNameIndex
 				// active.
 				if (this.layerType == 5)
 				{
-					formMain.method_7().method_63(string_0, string_1);
+					formMain.method_7().method_63(oldName, newName);
 				}
 			}
 		}
 	}
 
-	internal void Unregister(string string_0)
+	internal void Unregister(string name)
 	{
 		this.EnsureEntries();
-		if (this.entries.ContainsKey(string_0))
+		if (this.entries.ContainsKey(name))
 		{
-			this.entries.Remove(string_0);
+			this.entries.Remove(name);
 		}
 		this.Modified = true;
 	}
@@ -296,35 +296,35 @@ internal partial struct ShapeNameIndex
 	/// Deletes the shape from the layer as well as the index; returns its uid, or -1 if the name is
 	/// unknown.
 	/// </summary>
-	internal long DeleteByName(string string_0)
+	internal long DeleteByName(string name)
 	{
 		long result = -1L;
 		this.EnsureEntries();
-		if (this.entries.ContainsKey(string_0))
+		if (this.entries.ContainsKey(name))
 		{
-			NamedShapeRef gclass;
-			this.entries.TryGetValue(string_0, out gclass);
-			if (gclass != null)
+			NamedShapeRef entry;
+			this.entries.TryGetValue(name, out entry);
+			if (entry != null)
 			{
-				result = gclass.Uid;
-				this.layer.Delete(gclass.Uid);
+				result = entry.Uid;
+				this.layer.Delete(entry.Uid);
 			}
-			this.entries.Remove(string_0);
+			this.entries.Remove(name);
 		}
 		return result;
 	}
 
-	internal long GetUid(string string_0)
+	internal long GetUid(string name)
 	{
 		long result = -1L;
 		this.EnsureEntries();
-		if (this.entries.ContainsKey(string_0))
+		if (this.entries.ContainsKey(name))
 		{
-			NamedShapeRef gclass;
-			this.entries.TryGetValue(string_0, out gclass);
-			if (gclass != null)
+			NamedShapeRef entry;
+			this.entries.TryGetValue(name, out entry);
+			if (entry != null)
 			{
-				result = gclass.Uid;
+				result = entry.Uid;
 			}
 		}
 		return result;
@@ -333,15 +333,15 @@ internal partial struct ShapeNameIndex
 	/// <summary>
 	/// Returns null when the name is unknown, no layer is set, or the uid no longer resolves.
 	/// </summary>
-	internal TatukGIS.NDK.TGIS_Shape GetEditableShape(string string_0)
+	internal TatukGIS.NDK.TGIS_Shape GetEditableShape(string name)
 	{
 		this.EnsureEntries();
-		if (!this.entries.ContainsKey(string_0))
+		if (!this.entries.ContainsKey(name))
 		{
 			return null;
 		}
-		NamedShapeRef gclass;
-		this.entries.TryGetValue(string_0, out gclass);
+		NamedShapeRef entry;
+		this.entries.TryGetValue(name, out entry);
 		TGIS_LayerVector tgis_LayerVector = this.layer;
 		TGIS_Shape tgis_Shape;
 		if (tgis_LayerVector == null)
@@ -350,7 +350,7 @@ internal partial struct ShapeNameIndex
 		}
 		else
 		{
-			tgis_Shape = tgis_LayerVector.GetShape(gclass.Uid);
+			tgis_Shape = tgis_LayerVector.GetShape(entry.Uid);
 			if (tgis_Shape == null)
 			{
 				return null;
@@ -359,8 +359,8 @@ internal partial struct ShapeNameIndex
 		return tgis_Shape.MakeEditable();
 	}
 
-	internal bool Contains(string string_0)
+	internal bool Contains(string name)
 	{
-		return this.entries != null && this.entries.ContainsKey(string_0);
+		return this.entries != null && this.entries.ContainsKey(name);
 	}
 }

@@ -353,15 +353,15 @@ internal class ShapePaster
             // Name sources are tried in order: type-enabled, then type-extended, then the first
             // SWMM layer, then the other layer. A layer matching none of these keeps its copied
             // name.
-            newName = project.vmethod_16(typeIndex, false);
+            newName = project.NewId(typeIndex, false);
         }
         else if (isTypeExtended)
         {
-            newName = project.method_14(typeIndex, false);
+            newName = project.GenerateId(typeIndex, false);
         }
         else if (isFirstSwmmLayer)
         {
-            newName = project.vmethod_15(false);
+            newName = project.NewSubcatchId(false);
         }
         else
         {
@@ -385,11 +385,11 @@ internal class ShapePaster
                 string originalName = name;
                 if (isTypeEnabled)
                 {
-                    name = project.vmethod_16(typeIndex, false);
+                    name = project.NewId(typeIndex, false);
                 }
                 else if (isTypeExtended)
                 {
-                    name = project.method_14(typeIndex, false);
+                    name = project.GenerateId(typeIndex, false);
                 }
                 else if (isOtherLayer)
                 {
@@ -397,7 +397,7 @@ internal class ShapePaster
                 }
                 else
                 {
-                    name = project.vmethod_15(false);
+                    name = project.NewSubcatchId(false);
                 }
                 renameLog.AppendLine(string.Format(Localizer2.GetLocalizedString("373"), new object[]
                 {

@@ -21,7 +21,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     // extra-field sections index allFields directly.
     allFields = MainForm?.gclass27_0?.gclass38_0;
     // Unlike the line above, this dereferences MainForm without a null check.
-    erosionFields = MainForm.method_12().method_11().ToArray();
+    erosionFields = MainForm.method_12().GetFields().ToArray();
   }
 
   internal override void AddProperties(CustomProperty customProperty)
@@ -101,7 +101,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     for (int i = 9; i < 25; i++)
       list.Add(FieldCatalog.GetSubcatchmentFields()[i]);
     list.Add(FieldCatalog.GetSubcatchmentFields()[50]);
-    list.Add(MainForm.method_12().method_0(0));
+    list.Add(MainForm.method_12().GetFieldAt(0));
     AddInfiltrationFields(list);
     AddGroundwaterFields(list);
     AddFirstExtraFields(list);
@@ -116,7 +116,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     // the section.
     if (!AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, "Erosion"), "YES"))
       return;
-    FieldCatalog.FieldDefinition field = new FieldCatalog.FieldDefinition(ErosionLabels.smethod_3(), FieldCatalog.TEditStyle.esHeading, TGIS_FieldType.String);
+    FieldCatalog.FieldDefinition field = new FieldCatalog.FieldDefinition(ErosionLabels.GetFieldsHeading(), FieldCatalog.TEditStyle.esHeading, TGIS_FieldType.String);
     list.Add(field);
     // Starts at 1, so erosionFields[0] is never shown and the section uses the new heading
     // instead.
@@ -125,12 +125,12 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
       field = erosionFields[i];
       // This mutates the shared erosion field definitions, so each build resets the style to
       // esEdit unless bool_3 is set.
-      if (i == 4 && MainForm.method_12().bool_3)
+      if (i == 4 && MainForm.method_12().calculateLS)
         field.Style = FieldCatalog.TEditStyle.esReadOnly;
       else
         field.Style = FieldCatalog.TEditStyle.esEdit;
       // When hidden, the entry is also removed from PropertyIndex, so no stale value remains.
-      if (i == 2 && MainForm.method_12().bool_2)
+      if (i == 2 && MainForm.method_12().useCoverFile)
         PropertyIndex.Remove(field.GetLayerFieldName());
       else
         list.Add(field);
@@ -496,7 +496,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
   {
     string name = shape != null ? ShapeExtensions.GetName(shape) : null;
     // Only unregistered shapes are added, followed by a method_487 refresh.
-    if (MainForm.imethod_0().vmethod_30(name) == null)
+    if (MainForm.imethod_0().LookupSubcatch(name) == null)
     {
       MainForm.gclass27_0.method_13(shape, false, null, null);
       MainForm.method_487(true);

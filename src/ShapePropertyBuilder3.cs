@@ -227,7 +227,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 			AddUnitizedProperties(SwmmReportImporter.GetRunoffColumns(), SwmmReportImporter.GetRunoffLabels(), SwmmReportImporter.GetRunoffUnits(), customProperty);
 			if (MainForm.GetProject().Lists[26].Count > 0)
 			{
-				AddUnitizedProperties(MainForm.LayerSync.LidFieldDefinitions, MainForm.LayerSync.LidFieldLabels, MainForm.LayerSync.LidFieldDefaults, customProperty);
+				AddUnitizedProperties(MainForm.LayerSync.LidFieldDefinitions, MainForm.LayerSync.PollutantLoadLabels, MainForm.LayerSync.PollutantLoadUnits, customProperty);
 			}
 		}
 		AddMapProperties(MainForm.MapView.MapFieldDefinitions, customProperty, true);

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 internal class ShapeResult : LayerOverrides {
-	internal ShapeResult(string string_1, int int_1)
-		: base(string_1, int_1) {
+	internal ShapeResult(string layerName, int listIndex)
+		: base(layerName, listIndex) {
 	}
 
 	/// <summary>

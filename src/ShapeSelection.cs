@@ -125,7 +125,7 @@ class ShapeSelection
          return;
       }
       string text = listView.SelectedItems[0].SubItems[0].Text;
-      TLink link = formMain.GetProject().vmethod_12(text);
+      TLink link = formMain.GetProject().FindLinkInAnyList(text);
       formMain.HydraulicPanel.method_160(link);
    }
 }

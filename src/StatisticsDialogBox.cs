@@ -827,7 +827,7 @@ public class BinaryFileStore
 			for (int f = 0; f < file.Fns.Count; f++)
 			{
 				FunctionType function = file.Fns[f];
-				if (file.Format == FileFormat.Byte && function.TypeIs(ErosionLabels.smethod_2()))
+				if (file.Format == FileFormat.Byte && function.TypeIs(ErosionLabels.GetFunctionName()))
 				{
 					perSeries = true;
 				}

@@ -1956,7 +1956,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 
 					try
 					{
-						ProjectTextExporter exporter = tDocInfos.LoadProject(null).vmethod_1(tDocInfos.gclass1_0.tswmm_0);
+						ProjectTextExporter exporter = tDocInfos.LoadProject(null).CreateInputWriter(tDocInfos.gclass1_0.tswmm_0);
 						_scenarioLines = exporter.CreateExtraLines(_btnCurrentRpt.Checked);
 						_sPrevScenFileText = currentFilePath;
 					}
@@ -4335,7 +4335,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			formMain.bool_18 = false;
 			formMain.SetProgressBar(progressCaption, 3);
 			formMain.SetRange(1, 1);
-			ProjectTextExporter exporter = formMain.GetActiveProject().vmethod_1(formMain.gclass1_0.tswmm_0);
+			ProjectTextExporter exporter = formMain.GetActiveProject().CreateInputWriter(formMain.gclass1_0.tswmm_0);
 			// _btnCurrentRpt is only created for the dynamic-wave panel, and RefreshAsync returns
 			// early for any other panel, so it is non-null here.
 			_projectLines = exporter.CreateExtraLines(_btnCurrentRpt.Checked);

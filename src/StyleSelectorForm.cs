@@ -59,7 +59,7 @@ public class StyleSelectorForm : FormStyleSelector
     {
         isNodeLabel = isNode;
         profileProperties = properties;
-        bool_2 = false;
+        acceptOnClick = false;
         StyleInfo[] styles = GetStyles();
         if (style != null)
         {
@@ -122,7 +122,7 @@ public class StyleSelectorForm : FormStyleSelector
         Controls.Add(okButton);
         Controls.Add(closeButton);
         lstIcons.ItemSelectionChanged += new NGalleryItemSelectionChangedEventHandler(handlers.OnSelectionChanged);
-        method_4();
+        FillGallery();
         handlers.UpdateButtons(lstIcons.SelectedItems.Length == 0 ? 0 : lstIcons.SelectedItems[0].Index);
         LoadLabelFields();
         ClientSize = new Size(lstIcons.Width, closeButton.Bottom + 4);
@@ -141,7 +141,7 @@ public class StyleSelectorForm : FormStyleSelector
         {
             // Styles are imported from another project's database; a missing database or an empty
             // style list shows the same message.
-            if (FileDialogs.smethod_6(importCommand.Properties.TooltipText, null, ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("2094"), false), null, form, out string fileName, false))
+            if (FileDialogs.ShowOpenFileDialog(importCommand.Properties.TooltipText, null, ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("2094"), false), null, form, out string fileName, false))
             {
                 ProjectFile projectFile = new ProjectFile(fileName, false);
                 if (System.IO.File.Exists(projectFile.DatabasePath))
@@ -161,7 +161,7 @@ public class StyleSelectorForm : FormStyleSelector
                             styles.AddRange(profileView.GetStyles());
                             styles.AddRange(importForm.SelectedItems);
                             profileView.LoadStyles(styles);
-                            method_4();
+                            FillGallery();
                             form.gclass1_0.RequestRefresh();
                         }
                     }
@@ -197,8 +197,8 @@ public class StyleSelectorForm : FormStyleSelector
             // The name is derived from the item count, e.g. twelve items give "Style13"; after a
             // deletion this can match a name already in use.
             style.key = "Style" + (lstIcons.Items.Count + 1);
-            NGalleryItem nGalleryItem = method_8(style, null);
-            method_6(nGalleryItem);
+            NGalleryItem nGalleryItem = CreateGalleryItem(style, null);
+            AddAndSelectItem(nGalleryItem);
             SaveCustomStyles();
         }
     }
@@ -249,7 +249,7 @@ public class StyleSelectorForm : FormStyleSelector
                 editStyle.ShowDialog();
                 if (editStyle.DialogResult == DialogResult.OK)
                 {
-                    method_7(nGalleryItem, style, null);
+                    ShowStyleOnItem(nGalleryItem, style, null);
                     SaveCustomStyles();
                 }
             }
@@ -319,7 +319,7 @@ public class StyleSelectorForm : FormStyleSelector
         {
             styleRadioButton.Checked = true;
         }
-        method_5();
+        SizeGallery();
     }
 
     private Dictionary<string, string> GetStringFields(string layerName)
@@ -559,13 +559,13 @@ public class StyleSelectorForm : FormStyleSelector
                 popup?.Close();
                 return;
             }
-            StyleInfo style = form.method_11();
+            StyleInfo style = form.GetSelectedGalleryStyle();
             if (style == null)
             {
                 FormMessage.ShowTextWithIcon(AppHelpers.FormatTitle(form.styleRadioButton.Text), MessageBoxIcon.Hand);
                 return;
             }
-            form.method_12(style);
+            form.AcceptStyle(style);
             popup?.Close();
         }
     }

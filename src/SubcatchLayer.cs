@@ -54,7 +54,7 @@ internal class SubcatchLayer : TypedSwmmLayer
 	protected override void AddBaseFields()
 	{
 		base.AddBaseFields();
-		AddFieldDefinitions(MainForm.method_12().method_11().ToArray());
+		AddFieldDefinitions(MainForm.method_12().GetFields().ToArray());
 		AddFieldDefinitions(SeasonalPatterns.Patterns());
 	}
 
@@ -98,7 +98,7 @@ internal class SubcatchLayer : TypedSwmmLayer
 			SetFieldValue("Y", tsubcatch.Y, values);
 			SetDataFields(values, InfilIndex, tsubcatch.InfilData);
 			SetDataFields(values, GwDataIndex, tsubcatch.GWData);
-			SetDataFields(values, CustomIndex, ErosionLabels.string_13);
+			SetDataFields(values, CustomIndex, ErosionLabels.defaultValues);
 			// A null equation leaves whatever value the field already holds.
 			if (tsubcatch.GwLatFlowEqn != null)
 			{
@@ -418,12 +418,12 @@ internal class SubcatchLayer : TypedSwmmLayer
 	private void BuildCustomIndex()
 	{
 		CustomIndex = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-		List<FieldCatalog.FieldDefinition> list = MainForm.method_12().method_11();
+		List<FieldCatalog.FieldDefinition> list = MainForm.method_12().GetFields();
 		for (int i = 0; i < list.Count; i++)
 		{
-			// Definitions beyond the length of ErosionLabels.string_13 get no index, keeping
+			// Definitions beyond the length of ErosionLabels.defaultValues get no index, keeping
 			// SetDataFields within that array.
-			if (i >= ErosionLabels.string_13.Length)
+			if (i >= ErosionLabels.defaultValues.Length)
 			{
 				continue;
 			}

@@ -1853,7 +1853,7 @@ internal class SummaryTableBuilder
         int num4 = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[23])
         {
-            if (!FormPattern.smethod_17(project, (TPattern) keyValuePair.Value))
+            if (!FormPattern.IsPatternUsed(project, (TPattern) keyValuePair.Value))
                 ++num4;
         }
         this.SetCellValue(column, this.unusedObjectLabels[index1++], category, num4.ToString(), num2);

@@ -3125,7 +3125,7 @@ public class SwmmInputWriter : ProjectTextExporter
         PCSWMM.TLink link;
         // This decimal count rounds vertex, polygon and gage symbol coordinates. Node coordinates
         // are written unrounded.
-        int decimals = this.project.method_2();
+        int decimals = this.project.GetCoordinateDigits();
         this.AddLine("");
         this.AddLine(header);
         this.AddLine("DIMENSIONS      " + this.ColumnSeparator().ToString() + PadField(0x10, this.project.MapDimension.LowerLeft.X.ToString() ?? "", 0, 0) + this.ColumnSeparator().ToString() + PadField(0x10, this.project.MapDimension.LowerLeft.Y.ToString() ?? "", 0, 0) + this.ColumnSeparator().ToString() + PadField(0x10, this.project.MapDimension.UpperRight.X.ToString() ?? "", 0, 0) + this.ColumnSeparator().ToString() + PadField(0x10, this.project.MapDimension.UpperRight.Y.ToString() ?? "", 0, 0));
@@ -3148,7 +3148,7 @@ public class SwmmInputWriter : ProjectTextExporter
 
         for (index = 4; index <= 7; index++)
         {
-            this.project.method_16(AppConstants.ObjectTypeNames[index - 3], index);
+            this.project.SyncNodePositions(AppConstants.ObjectTypeNames[index - 3], index);
             foreach (KeyValuePair<string, PCSWMM.TObject> pair in this.project.Lists[index])
             {
                 node = (PCSWMM.TNode)pair.Value;
@@ -3199,7 +3199,7 @@ public class SwmmInputWriter : ProjectTextExporter
         Dictionary<string, int> nodeIndex = this.project.GetNodeIndex(false);
         for (index = 8; index <= 12; index++)
         {
-            this.project.method_15(AppConstants.ObjectTypeNames[index - 3], index, nodeIndex);
+            this.project.SyncLinkVertices(AppConstants.ObjectTypeNames[index - 3], index, nodeIndex);
             foreach (KeyValuePair<string, PCSWMM.TObject> pair in this.project.Lists[index])
             {
                 link = (PCSWMM.TLink)pair.Value;

@@ -252,7 +252,7 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
         {
             AddUnitizedProperties(SwmmReportImporter.GetPumpColumns(), SwmmReportImporter.GetPumpLabels(), SwmmReportImporter.GetPumpUnits(), customProperty);
         }
-        AddUnitizedProperties(MainForm.gclass27_0.gclass38_1, null, MainForm.gclass27_0.LidFieldDefaults, customProperty);
+        AddUnitizedProperties(MainForm.gclass27_0.gclass38_1, null, MainForm.gclass27_0.PollutantLoadUnits, customProperty);
         AddMapProperties(MainForm.MapPanel.gclass38_9, customProperty, true);
         LayerAreaCalculator calculator = new LayerAreaCalculator();
         calculator.AddCustomProperties(customProperty, shape, PropertyIndex, LayerHelper);

@@ -772,27 +772,27 @@ public class SwmmReportImporter {
 			return;
 		}
 		TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-		formMain.LayerSynchronizer.method_18(layer);
+		formMain.LayerSynchronizer.AddRunoffResultFields(layer);
 		for (int i = 1; i <= 4; i++) {
 			layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
-			formMain.LayerSynchronizer.method_17(layer, HydraulicFields.GetDefinitions());
+			formMain.LayerSynchronizer.AddMissingFields(layer, HydraulicFields.GetDefinitions());
 		}
 		layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[4]);
-		formMain.LayerSynchronizer.method_17(layer, StorageReportFormat.GetFieldDefinitions());
+		formMain.LayerSynchronizer.AddMissingFields(layer, StorageReportFormat.GetFieldDefinitions());
 		layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[2]);
-		formMain.LayerSynchronizer.method_17(layer, GetRunoffColumns());
-		formMain.LayerSynchronizer.method_17(layer, formMain.gclass27_0.gclass38_1);
+		formMain.LayerSynchronizer.AddMissingFields(layer, GetRunoffColumns());
+		formMain.LayerSynchronizer.AddMissingFields(layer, formMain.gclass27_0.gclass38_1);
 		for (int i = 5; i <= 9; i++) {
 			layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
-			formMain.LayerSynchronizer.method_17(layer, GetColumnsForSection(i));
-			formMain.LayerSynchronizer.method_17(layer, formMain.gclass27_0.gclass38_1);
+			formMain.LayerSynchronizer.AddMissingFields(layer, GetColumnsForSection(i));
+			formMain.LayerSynchronizer.AddMissingFields(layer, formMain.gclass27_0.gclass38_1);
 		}
 		layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
-		formMain.LayerSynchronizer.method_17(layer, GetLinkFlowColumns());
-		formMain.LayerSynchronizer.method_17(layer, FlowRegimeFields.GetDefinitions());
-		formMain.LayerSynchronizer.method_17(layer, SpreadFields.GetDefinitions());
+		formMain.LayerSynchronizer.AddMissingFields(layer, GetLinkFlowColumns());
+		formMain.LayerSynchronizer.AddMissingFields(layer, FlowRegimeFields.GetDefinitions());
+		formMain.LayerSynchronizer.AddMissingFields(layer, SpreadFields.GetDefinitions());
 		layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[6]);
-		formMain.LayerSynchronizer.method_17(layer, GetPumpColumns());
+		formMain.LayerSynchronizer.AddMissingFields(layer, GetPumpColumns());
 	}
 
 	/// <summary>
@@ -1112,7 +1112,7 @@ public class SwmmReportImporter {
 			streamReader.Close();
 			streamReader = null;
 			fileStream = null;
-			formMain.GetProject()?.vmethod_40();
+			formMain.GetProject()?.ConnectNetwork();
 			// Nodes that never appeared in the surcharge section get their surcharge-height value
 			// computed from layer elevations.
 			foreach (NodeRecord node in nodeRecords.Values) {

@@ -126,7 +126,7 @@ namespace PCSWMM
 		/// Creates the given number of lists, each with its current item, ID prefix and default
 		/// properties, then lets the subclass set its prefixes.
 		/// </summary>
-		internal void method_24(int listCount)
+		internal void CreateLists(int listCount)
 		{
 			Lists = new Dictionary<string, TObject>[listCount];
 			CurrentItem = new int[listCount];
@@ -143,7 +143,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>The reader of input files for the engine of the main form.</summary>
-		internal static InpReaderBase smethod_0()
+		internal static InpReaderBase CreateInputReader()
 		{
 			FormMain mainForm = AppContext.MainForm;
 			if (mainForm != null && mainForm.IsEpanetEngine()) return new InpFileLoader(mainForm);
@@ -177,7 +177,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>True when the model needs SWMM 5.2 or later.</summary>
-		internal bool vmethod_49()
+		internal bool RequiresSWMM52()
 		{
 			return IsSWMM52OrLater();
 		}
@@ -189,13 +189,13 @@ namespace PCSWMM
 		}
 
 		/// <summary>The name the model is shown with: its file name, or its title without a file.</summary>
-		internal string method_7()
+		internal string GetDisplayName()
 		{
 			return string.IsNullOrEmpty(FilePath) ? Title : Path.GetFileName(FilePath);
 		}
 
 		/// <summary>Marks the model as changed.</summary>
-		internal void method_20(bool refresh)
+		internal void SetHasChanged(bool refresh)
 		{
 			HasChanged = true;
 		}
@@ -203,41 +203,41 @@ namespace PCSWMM
 		/// <summary>Marks the model as changed.</summary>
 		internal void MarkChanged(bool refresh)
 		{
-			method_20(refresh);
+			SetHasChanged(refresh);
 		}
 
 		/// <summary>Marks the model as changed.</summary>
 		internal void MarkModified(bool refresh)
 		{
-			method_20(refresh);
+			SetHasChanged(refresh);
 		}
 
 		/// <summary>Marks the model as changed.</summary>
 		internal void SetModified(bool refresh)
 		{
-			method_20(refresh);
+			SetHasChanged(refresh);
 		}
 
 		/// <summary>Marks the model as changed.</summary>
 		internal void UpdateState(bool refresh)
 		{
-			method_20(refresh);
+			SetHasChanged(refresh);
 		}
 
 		/// <summary>Clears the changed mark, once the model was saved.</summary>
-		internal void method_21()
+		internal void ClearChanged()
 		{
 			HasChanged = false;
 		}
 
 		/// <summary>Sets the unit system from the flow units of the options.</summary>
-		internal void method_3()
+		internal void UpdateUnitSystem()
 		{
 			UnitSystem = IsValidUnitSystem(GetUnitSystemText()) ? FieldCatalog.TUnitSystem.usUS : FieldCatalog.TUnitSystem.SI;
 		}
 
 		/// <summary>The number of decimals of map coordinates.</summary>
-		internal int method_2()
+		internal int GetCoordinateDigits()
 		{
 			return MapDimension != null ? MapDimension.Digits : 0;
 		}
@@ -249,7 +249,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>Sets the title of the model and the [TITLE] lines the writer takes.</summary>
-		internal void method_31(string title)
+		internal void SetTitle(string title)
 		{
 			Title = title;
 			NotesObj.Lines = new List<string>(title.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None));
@@ -270,28 +270,28 @@ namespace PCSWMM
 			if (source.Options?.Data != null) Options.Data = (string[])source.Options.Data.Clone();
 			UnitSystem = source.UnitSystem;
 			ControlRules = new List<string>(source.ControlRules);
-			method_20(false);
+			SetHasChanged(false);
 		}
 
 		/// <summary>
 		/// A copy of the model, made by writing it to an input file and reading that back.
 		/// Returns null when that fails.
 		/// </summary>
-		internal TBaseProject method_35()
+		internal TBaseProject DuplicateModel()
 		{
 			return TryLoadFromTempFile(out TBaseProject copy) ? copy : null;
 		}
 
-		/// <summary>A copy of the model, see method_35.</summary>
+		/// <summary>A copy of the model, see DuplicateModel.</summary>
 		internal TBaseProject CreateCopy()
 		{
-			return method_35();
+			return DuplicateModel();
 		}
 
-		/// <summary>A copy of the model, see method_35.</summary>
+		/// <summary>A copy of the model, see DuplicateModel.</summary>
 		internal TBaseProject Clone()
 		{
-			return method_35();
+			return DuplicateModel();
 		}
 
 		/// <summary>Loads a copy of the model through a temporary input file.</summary>
@@ -330,13 +330,13 @@ namespace PCSWMM
 		}
 
 		/// <summary>True when the list of this index exists and has objects.</summary>
-		internal bool method_0(int listIndex)
+		internal bool HasItems(int listIndex)
 		{
 			return HasList(listIndex) && Lists[listIndex].Count > 0;
 		}
 
 		/// <summary>Sorts the objects of a list by ID.</summary>
-		internal void method_1(int listIndex)
+		internal void SortListById(int listIndex)
 		{
 			Dictionary<string, TObject> list = Lists[listIndex];
 			List<KeyValuePair<string, TObject>> items = list.OrderBy(pair => pair.Key, StringComparer.OrdinalIgnoreCase).ToList();
@@ -365,11 +365,11 @@ namespace PCSWMM
 		{
 			ControlRules.Clear();
 			if (!string.IsNullOrEmpty(text)) ControlRules.AddRange(text.Replace("\r\n", "\n").Split('\n'));
-			method_20(false);
+			SetHasChanged(false);
 		}
 
 		/// <summary>The control rules parsed into rules.</summary>
-		internal List<KeywordItem> method_34(Dictionary<string, int> variableCodes, bool showMessages)
+		internal List<KeywordItem> ParseControlRules(Dictionary<string, int> variableCodes, bool showMessages)
 		{
 			List<KeywordItem> rules = new List<KeywordItem>();
 			StringBuilder messages = new StringBuilder();
@@ -380,17 +380,17 @@ namespace PCSWMM
 		/// <summary>The control rules parsed into rules.</summary>
 		internal List<KeywordItem> GetRuleList(Dictionary<string, int> variableCodes, bool showMessages)
 		{
-			return method_34(variableCodes, showMessages);
+			return ParseControlRules(variableCodes, showMessages);
 		}
 
 		/// <summary>The control rules parsed into rules.</summary>
 		internal List<KeywordItem> GetKeywordItems(Dictionary<string, int> variableCodes, bool showMessages)
 		{
-			return method_34(variableCodes, showMessages);
+			return ParseControlRules(variableCodes, showMessages);
 		}
 
 		/// <summary>Replaces the control rules with the text of the given rules.</summary>
-		internal void method_19(List<KeywordItem> rules)
+		internal void SetControlRules(List<KeywordItem> rules)
 		{
 			ControlRules.Clear();
 			foreach (KeywordItem rule in rules)
@@ -400,19 +400,19 @@ namespace PCSWMM
 				if (ControlRules.Count > 0) ControlRules.Add(string.Empty);
 				ControlRules.AddRange(text.Replace("\r\n", "\n").TrimEnd('\n').Split('\n'));
 			}
-			method_20(false);
+			SetHasChanged(false);
 		}
 
 		/// <summary>Replaces the control rules with the text of the given rules.</summary>
 		internal void SetRuleList(List<KeywordItem> rules)
 		{
-			method_19(rules);
+			SetControlRules(rules);
 		}
 
 		/// <summary>Replaces the control rules with the text of the given rules.</summary>
 		internal void SetKeywordItems(List<KeywordItem> rules)
 		{
-			method_19(rules);
+			SetControlRules(rules);
 		}
 
 		/// <summary>The objects the rules act on, with the list index of each.</summary>
@@ -425,13 +425,13 @@ namespace PCSWMM
 		}
 
 		/// <summary>The objects the control rules act on, with the list index of each.</summary>
-		internal Dictionary<string, int> method_33()
+		internal Dictionary<string, int> GetControlRuleObjects()
 		{
-			return GetReferencedObjects(method_34(null, false));
+			return GetReferencedObjects(ParseControlRules(null, false));
 		}
 
 		/// <summary>The names of the saved profiles.</summary>
-		internal List<string> method_25()
+		internal List<string> GetProfileNames()
 		{
 			return new List<string>(Profiles.Keys);
 		}
@@ -473,7 +473,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>The map label at a position of the label list.</summary>
-		internal TMapLabel method_29(int index)
+		internal TMapLabel GetLabelAt(int index)
 		{
 			if (KeepsLabelsInList()) return (TMapLabel)Lists[13].Values.ElementAt(index);
 			return labels[index];
@@ -484,7 +484,7 @@ namespace PCSWMM
 		#region Lookups
 
 		/// <summary>The object of a list with this ID, or null.</summary>
-		internal TObject method_23(int listIndex, string id)
+		internal TObject LookupObject(int listIndex, string id)
 		{
 			if (string.IsNullOrEmpty(id) || !HasList(listIndex)) return null;
 			Lists[listIndex].TryGetValue(id, out TObject item);
@@ -494,16 +494,16 @@ namespace PCSWMM
 		/// <summary>The object of a list with this ID, or null.</summary>
 		internal TObject FindObject(int listIndex, string id)
 		{
-			return method_23(listIndex, id);
+			return LookupObject(listIndex, id);
 		}
 
 		/// <summary>The node with this ID in any node list, or null; "*" means no node.</summary>
-		public virtual TBaseNode vmethod_10(string id)
+		public virtual TBaseNode FindNodeInAnyList(string id)
 		{
 			if (string.IsNullOrEmpty(id) || id == "*") return null;
 			foreach (int listIndex in GetNodeListIndexes())
 			{
-				if (method_23(listIndex, id) is TBaseNode node) return node;
+				if (LookupObject(listIndex, id) is TBaseNode node) return node;
 			}
 			return null;
 		}
@@ -511,63 +511,63 @@ namespace PCSWMM
 		/// <summary>The node with this ID in any node list, or null.</summary>
 		internal TBaseNode FindNode(string id)
 		{
-			return vmethod_10(id);
+			return FindNodeInAnyList(id);
 		}
 
 		/// <summary>The node with this ID in any node list, or null.</summary>
 		internal TBaseNode FindAnyNode(string id)
 		{
-			return vmethod_10(id);
+			return FindNodeInAnyList(id);
 		}
 
 		/// <summary>True when a node has this ID.</summary>
 		internal bool NodeExists(string id)
 		{
-			return vmethod_10(id) != null;
+			return FindNodeInAnyList(id) != null;
 		}
 
 		/// <summary>True when a node has this ID.</summary>
 		internal bool NodeIdExists(string id)
 		{
-			return vmethod_10(id) != null;
+			return FindNodeInAnyList(id) != null;
 		}
 
 		/// <summary>The node with this ID in the given list, or null.</summary>
-		public virtual TBaseNode vmethod_11(int listIndex, string id)
+		public virtual TBaseNode LookupNode(int listIndex, string id)
 		{
-			return method_23(listIndex, id) as TBaseNode;
+			return LookupObject(listIndex, id) as TBaseNode;
 		}
 
 		/// <summary>The node with this ID in the given list, or null.</summary>
 		internal TBaseNode FindNode(int listIndex, string id)
 		{
-			return vmethod_11(listIndex, id);
+			return LookupNode(listIndex, id);
 		}
 
 		/// <summary>The SWMM node with this ID in the given list, or null.</summary>
 		internal TNode FindNodeOfType(int listIndex, string id)
 		{
-			return vmethod_11(listIndex, id) as TNode;
+			return LookupNode(listIndex, id) as TNode;
 		}
 
 		/// <summary>The SWMM node with this ID in the given list, or null.</summary>
 		internal TNode GetNode(int listIndex, string id)
 		{
-			return vmethod_11(listIndex, id) as TNode;
+			return LookupNode(listIndex, id) as TNode;
 		}
 
 		/// <summary>The link with this ID in the given list, or null.</summary>
 		public virtual TLink FindLink(int listIndex, string id)
 		{
-			if (Overrides(nameof(vmethod_13), typeof(int), typeof(string))) return vmethod_13(listIndex, id);
-			return method_23(listIndex, id) as TLink;
+			if (Overrides(nameof(FindLinkInList), typeof(int), typeof(string))) return FindLinkInList(listIndex, id);
+			return LookupObject(listIndex, id) as TLink;
 		}
 
 		/// <summary>The link with this ID in the given list, or null.</summary>
-		public virtual TLink vmethod_13(int listIndex, string id)
+		public virtual TLink FindLinkInList(int listIndex, string id)
 		{
 			if (Overrides(nameof(FindLink), typeof(int), typeof(string))) return FindLink(listIndex, id);
-			return method_23(listIndex, id) as TLink;
+			return LookupObject(listIndex, id) as TLink;
 		}
 
 		/// <summary>The link with this ID in the given list, or null.</summary>
@@ -579,12 +579,12 @@ namespace PCSWMM
 		/// <summary>The link with this ID in any link list, or null.</summary>
 		public virtual TLink FindAnyLink(string id)
 		{
-			if (Overrides(nameof(vmethod_12), typeof(string))) return vmethod_12(id);
+			if (Overrides(nameof(FindLinkInAnyList), typeof(string))) return FindLinkInAnyList(id);
 			return FindInLists(GetLinkListIndexes(), id) as TLink;
 		}
 
 		/// <summary>The link with this ID in any link list, or null.</summary>
-		public virtual TLink vmethod_12(string id)
+		public virtual TLink FindLinkInAnyList(string id)
 		{
 			if (Overrides(nameof(FindAnyLink), typeof(string))) return FindAnyLink(id);
 			return FindInLists(GetLinkListIndexes(), id) as TLink;
@@ -605,12 +605,12 @@ namespace PCSWMM
 		/// <summary>The conduit (pipe) with this ID, or null.</summary>
 		internal virtual TLink FindConduit(string id)
 		{
-			if (Overrides(nameof(vmethod_38), typeof(string))) return vmethod_38(id);
+			if (Overrides(nameof(FindConduitLink), typeof(string))) return FindConduitLink(id);
 			return FindLink(GetLinkListIndexes()[0], id);
 		}
 
 		/// <summary>The conduit (pipe) with this ID, or null.</summary>
-		internal virtual TLink vmethod_38(string id)
+		internal virtual TLink FindConduitLink(string id)
 		{
 			if (Overrides(nameof(FindConduit), typeof(string))) return FindConduit(id);
 			return FindLink(GetLinkListIndexes()[0], id);
@@ -633,7 +633,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>The subcatchment with this ID, or null.</summary>
-		internal TSubcatch vmethod_30(string id)
+		internal TSubcatch LookupSubcatch(string id)
 		{
 			return FindSubcatch(id);
 		}
@@ -645,7 +645,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>The rain gage with this ID, or null.</summary>
-		internal TRaingage vmethod_31(string id)
+		internal TRaingage LookupRaingage(string id)
 		{
 			return FindRaingage(id);
 		}
@@ -669,7 +669,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>The transect with this ID, or null.</summary>
-		internal TTransect vmethod_39(string id)
+		internal TTransect LookupTransect(string id)
 		{
 			return FindTransect(id);
 		}
@@ -698,28 +698,28 @@ namespace PCSWMM
 		public virtual TCurve FindCurve(int listIndex, string id)
 		{
 			if (Overrides(nameof(GetCurve), typeof(int), typeof(string))) return GetCurve(listIndex, id);
-			return method_23(listIndex, id) as TCurve;
+			return LookupObject(listIndex, id) as TCurve;
 		}
 
 		/// <summary>The curve with this ID in the given curve list, or null.</summary>
 		public virtual TCurve GetCurve(int listIndex, string id)
 		{
 			if (Overrides(nameof(FindCurve), typeof(int), typeof(string))) return FindCurve(listIndex, id);
-			return method_23(listIndex, id) as TCurve;
+			return LookupObject(listIndex, id) as TCurve;
 		}
 
 		private TObject FindInLists(IEnumerable<int> listIndexes, string id)
 		{
 			foreach (int listIndex in listIndexes)
 			{
-				TObject item = method_23(listIndex, id);
+				TObject item = LookupObject(listIndex, id);
 				if (item != null) return item;
 			}
 			return null;
 		}
 
 		/// <summary>The IDs of the objects of a list, in list order.</summary>
-		internal List<IIdentified> method_17(int listIndex)
+		internal List<IIdentified> GetListItems(int listIndex)
 		{
 			List<IIdentified> items = new List<IIdentified>();
 			if (HasList(listIndex)) items.AddRange(Lists[listIndex].Values.Cast<IIdentified>());
@@ -733,12 +733,12 @@ namespace PCSWMM
 		/// <summary>The list indexes of the node lists.</summary>
 		internal virtual int[] GetNodeListIndexes()
 		{
-			if (Overrides(nameof(vmethod_36))) return vmethod_36();
+			if (Overrides(nameof(GetNodeLists))) return GetNodeLists();
 			return new int[0];
 		}
 
 		/// <summary>The list indexes of the node lists.</summary>
-		internal virtual int[] vmethod_36()
+		internal virtual int[] GetNodeLists()
 		{
 			if (Overrides(nameof(GetNodeListIndexes))) return GetNodeListIndexes();
 			return new int[0];
@@ -747,12 +747,12 @@ namespace PCSWMM
 		/// <summary>The list indexes of the link lists.</summary>
 		internal virtual int[] GetLinkListIndexes()
 		{
-			if (Overrides(nameof(vmethod_37))) return vmethod_37();
+			if (Overrides(nameof(GetLinkLists))) return GetLinkLists();
 			return new int[0];
 		}
 
 		/// <summary>The list indexes of the link lists.</summary>
-		internal virtual int[] vmethod_37()
+		internal virtual int[] GetLinkLists()
 		{
 			if (Overrides(nameof(GetLinkListIndexes))) return GetLinkListIndexes();
 			return new int[0];
@@ -761,12 +761,12 @@ namespace PCSWMM
 		/// <summary>True for the index of a node list.</summary>
 		public virtual bool IsNodeCategory(int listIndex)
 		{
-			if (Overrides(nameof(vmethod_23), typeof(int))) return vmethod_23(listIndex);
+			if (Overrides(nameof(IsNodeList), typeof(int))) return IsNodeList(listIndex);
 			return Array.IndexOf(GetNodeListIndexes(), listIndex) >= 0;
 		}
 
 		/// <summary>True for the index of a node list.</summary>
-		public virtual bool vmethod_23(int listIndex)
+		public virtual bool IsNodeList(int listIndex)
 		{
 			if (Overrides(nameof(IsNodeCategory), typeof(int))) return IsNodeCategory(listIndex);
 			return Array.IndexOf(GetNodeListIndexes(), listIndex) >= 0;
@@ -775,12 +775,12 @@ namespace PCSWMM
 		/// <summary>True for the index of a link list.</summary>
 		public virtual bool IsLinkCategory(int listIndex)
 		{
-			if (Overrides(nameof(vmethod_25), typeof(int))) return vmethod_25(listIndex);
+			if (Overrides(nameof(IsLinkList), typeof(int))) return IsLinkList(listIndex);
 			return Array.IndexOf(GetLinkListIndexes(), listIndex) >= 0;
 		}
 
 		/// <summary>True for the index of a link list.</summary>
-		public virtual bool vmethod_25(int listIndex)
+		public virtual bool IsLinkList(int listIndex)
 		{
 			if (Overrides(nameof(IsLinkCategory), typeof(int))) return IsLinkCategory(listIndex);
 			return Array.IndexOf(GetLinkListIndexes(), listIndex) >= 0;
@@ -795,12 +795,12 @@ namespace PCSWMM
 		/// <summary>True for the indexes that the subclass reserves (see its override).</summary>
 		public virtual bool IsReservedCategory(int listIndex)
 		{
-			if (Overrides(nameof(vmethod_24), typeof(int))) return vmethod_24(listIndex);
+			if (Overrides(nameof(IsReservedList), typeof(int))) return IsReservedList(listIndex);
 			return false;
 		}
 
 		/// <summary>True for the indexes that the subclass reserves (see its override).</summary>
-		public virtual bool vmethod_24(int listIndex)
+		public virtual bool IsReservedList(int listIndex)
 		{
 			if (Overrides(nameof(IsReservedCategory), typeof(int))) return IsReservedCategory(listIndex);
 			return false;
@@ -809,12 +809,12 @@ namespace PCSWMM
 		/// <summary>True for the index of the pump list.</summary>
 		public virtual bool IsOutfallType(int listIndex)
 		{
-			if (Overrides(nameof(vmethod_26), typeof(int))) return vmethod_26(listIndex);
+			if (Overrides(nameof(IsPumpList), typeof(int))) return IsPumpList(listIndex);
 			return false;
 		}
 
 		/// <summary>True for the index of the pump list.</summary>
-		public virtual bool vmethod_26(int listIndex)
+		public virtual bool IsPumpList(int listIndex)
 		{
 			if (Overrides(nameof(IsOutfallType), typeof(int))) return IsOutfallType(listIndex);
 			return false;
@@ -823,12 +823,12 @@ namespace PCSWMM
 		/// <summary>True when the map layer of this name holds links.</summary>
 		internal virtual bool IsInletNameUsed(string layerName)
 		{
-			if (Overrides(nameof(vmethod_28), typeof(string))) return vmethod_28(layerName);
+			if (Overrides(nameof(IsLinkLayerName), typeof(string))) return IsLinkLayerName(layerName);
 			return false;
 		}
 
 		/// <summary>True when the map layer of this name holds links.</summary>
-		internal virtual bool vmethod_28(string layerName)
+		internal virtual bool IsLinkLayerName(string layerName)
 		{
 			if (Overrides(nameof(IsInletNameUsed), typeof(string))) return IsInletNameUsed(layerName);
 			return false;
@@ -849,7 +849,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>The name shown for a list.</summary>
-		internal string vmethod_42(int listIndex)
+		internal string GetListDisplayName(int listIndex)
 		{
 			return GetLayerDisplayName(listIndex);
 		}
@@ -877,12 +877,12 @@ namespace PCSWMM
 		/// <summary>The number of nodes. TProject names its override CountActiveItems.</summary>
 		public virtual int CountActiveItems()
 		{
-			if (Overrides(nameof(vmethod_8))) return vmethod_8();
+			if (Overrides(nameof(CountAllNodes))) return CountAllNodes();
 			return CountInLists(GetNodeListIndexes());
 		}
 
 		/// <summary>The number of nodes.</summary>
-		public virtual int vmethod_8()
+		public virtual int CountAllNodes()
 		{
 			if (Overrides(nameof(CountActiveItems))) return CountActiveItems();
 			return CountInLists(GetNodeListIndexes());
@@ -891,12 +891,12 @@ namespace PCSWMM
 		/// <summary>The number of links. TProject names its override CountNodes.</summary>
 		public virtual int CountNodes()
 		{
-			if (Overrides(nameof(vmethod_9))) return vmethod_9();
+			if (Overrides(nameof(CountAllLinks))) return CountAllLinks();
 			return CountInLists(GetLinkListIndexes());
 		}
 
 		/// <summary>The number of links.</summary>
-		public virtual int vmethod_9()
+		public virtual int CountAllLinks()
 		{
 			if (Overrides(nameof(CountNodes))) return CountNodes();
 			return CountInLists(GetLinkListIndexes());
@@ -905,13 +905,13 @@ namespace PCSWMM
 		/// <summary>The number of nodes.</summary>
 		internal int GetNodeCount()
 		{
-			return vmethod_8();
+			return CountAllNodes();
 		}
 
 		/// <summary>The number of links.</summary>
 		internal int GetLinkCount()
 		{
-			return vmethod_9();
+			return CountAllLinks();
 		}
 
 		private int CountInLists(IEnumerable<int> listIndexes)
@@ -953,13 +953,13 @@ namespace PCSWMM
 		}
 
 		/// <summary>The list index of each link ID.</summary>
-		internal Dictionary<string, int> vmethod_33(bool skip2D)
+		internal Dictionary<string, int> MapLinkIdsToLists(bool skip2D)
 		{
 			return GetLinkIndex(skip2D);
 		}
 
 		/// <summary>The list index of each node ID.</summary>
-		internal Dictionary<string, int> vmethod_34(bool skip2D)
+		internal Dictionary<string, int> MapNodeIdsToLists(bool skip2D)
 		{
 			return GetNodeIndex(skip2D);
 		}
@@ -989,7 +989,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>The list index of each subcatchment ID.</summary>
-		internal Dictionary<string, int> vmethod_35()
+		internal Dictionary<string, int> MapSubcatchIds()
 		{
 			return GetSubcatchIndex();
 		}
@@ -1012,7 +1012,7 @@ namespace PCSWMM
 		/// The IDs of a list, each mapped to itself, twice: once to look them up, and once for an
 		/// editor to record the new name of each ID it renames.
 		/// </summary>
-		internal void method_37(int listIndex, out Dictionary<string, string> ids, out Dictionary<string, string> renames)
+		internal void GetIdMaps(int listIndex, out Dictionary<string, string> ids, out Dictionary<string, string> renames)
 		{
 			ids = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 			renames = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
@@ -1028,7 +1028,7 @@ namespace PCSWMM
 		/// Fills a grid with the objects of a list, shown by their IDs, and selects the named item
 		/// (the first of a list of names), or else the current item of the list.
 		/// </summary>
-		internal void method_38(ItemGrid grid, int listIndex, string selected)
+		internal void FillGrid(ItemGrid grid, int listIndex, string selected)
 		{
 			if (grid == null || !HasList(listIndex)) return;
 			List<object> ids = new List<object>(Lists[listIndex].Values);
@@ -1050,12 +1050,12 @@ namespace PCSWMM
 		/// <summary>The flow units of the options, as stored.</summary>
 		public virtual string GetUnitSystemText()
 		{
-			if (Overrides(nameof(vmethod_5))) return vmethod_5();
+			if (Overrides(nameof(GetFlowUnitsText))) return GetFlowUnitsText();
 			return Options?.Data?[0];
 		}
 
 		/// <summary>The flow units of the options, as stored.</summary>
-		public virtual string vmethod_5()
+		public virtual string GetFlowUnitsText()
 		{
 			if (Overrides(nameof(GetUnitSystemText))) return GetUnitSystemText();
 			return Options?.Data?[0];
@@ -1064,12 +1064,12 @@ namespace PCSWMM
 		/// <summary>The label of the flow units of the options.</summary>
 		public virtual string GetUnitSystemName()
 		{
-			if (Overrides(nameof(vmethod_6))) return vmethod_6();
+			if (Overrides(nameof(GetFlowUnitsLabel))) return GetFlowUnitsLabel();
 			return GetUnitSystemText();
 		}
 
 		/// <summary>The label of the flow units of the options.</summary>
-		public virtual string vmethod_6()
+		public virtual string GetFlowUnitsLabel()
 		{
 			if (Overrides(nameof(GetUnitSystemName))) return GetUnitSystemName();
 			return GetUnitSystemText();
@@ -1078,12 +1078,12 @@ namespace PCSWMM
 		/// <summary>Sets the flow units of the options.</summary>
 		internal virtual void SetUnitSystemText(string units)
 		{
-			if (Overrides(nameof(vmethod_29), typeof(string))) vmethod_29(units);
+			if (Overrides(nameof(SetFlowUnits), typeof(string))) SetFlowUnits(units);
 			else if (Options?.Data != null) Options.Data[0] = units;
 		}
 
 		/// <summary>Sets the flow units of the options.</summary>
-		internal virtual void vmethod_29(string units)
+		internal virtual void SetFlowUnits(string units)
 		{
 			if (Overrides(nameof(SetUnitSystemText), typeof(string))) SetUnitSystemText(units);
 			else if (Options?.Data != null) Options.Data[0] = units;
@@ -1092,12 +1092,12 @@ namespace PCSWMM
 		/// <summary>True for flow units of the US unit system.</summary>
 		public virtual bool IsValidUnitSystem(string units)
 		{
-			if (Overrides(nameof(vmethod_7), typeof(string))) return vmethod_7(units);
+			if (Overrides(nameof(IsUSFlowUnits), typeof(string))) return IsUSFlowUnits(units);
 			return false;
 		}
 
 		/// <summary>True for flow units of the US unit system.</summary>
-		public virtual bool vmethod_7(string units)
+		public virtual bool IsUSFlowUnits(string units)
 		{
 			if (Overrides(nameof(IsValidUnitSystem), typeof(string))) return IsValidUnitSystem(units);
 			return false;
@@ -1110,7 +1110,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>The factor of the flow units to the base flow unit of the unit system.</summary>
-		internal float vmethod_46()
+		internal float GetFlowFactor()
 		{
 			return GetFlowUnitFactor();
 		}
@@ -1130,7 +1130,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>The start of the simulation.</summary>
-		internal DateTime vmethod_2()
+		internal DateTime GetSimulationStart()
 		{
 			return GetStartDateTime();
 		}
@@ -1150,7 +1150,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>The end of the simulation.</summary>
-		internal DateTime vmethod_3()
+		internal DateTime GetSimulationEnd()
 		{
 			return GetEndDateTime();
 		}
@@ -1162,7 +1162,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>The duration of the simulation.</summary>
-		internal double vmethod_4()
+		internal double GetSimulationHours()
 		{
 			return GetDurationHours();
 		}
@@ -1174,12 +1174,12 @@ namespace PCSWMM
 		/// <summary>The writer of the model's input file.</summary>
 		internal virtual ProjectTextExporter CreateWriter(SwmmVersions.SwmmVersion version)
 		{
-			if (Overrides(nameof(vmethod_1), typeof(SwmmVersions.SwmmVersion))) return vmethod_1(version);
+			if (Overrides(nameof(CreateInputWriter), typeof(SwmmVersions.SwmmVersion))) return CreateInputWriter(version);
 			return null;
 		}
 
 		/// <summary>The writer of the model's input file.</summary>
-		internal virtual ProjectTextExporter vmethod_1(SwmmVersions.SwmmVersion version)
+		internal virtual ProjectTextExporter CreateInputWriter(SwmmVersions.SwmmVersion version)
 		{
 			if (Overrides(nameof(CreateWriter), typeof(SwmmVersions.SwmmVersion))) return CreateWriter(version);
 			return null;
@@ -1255,7 +1255,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>Connects the nodes and links of the model to each other.</summary>
-		internal void vmethod_40()
+		internal void ConnectNetwork()
 		{
 			PrepareForRun();
 		}
@@ -1319,7 +1319,7 @@ namespace PCSWMM
 					if (AppHelpers.EqualsIgnoreCaseTrimmed(link.Node1, node.ID)) nextId = link.Node2;
 					else if (!downstreamOnly) nextId = link.Node1;
 					else continue;
-					TBaseNode next = vmethod_10(nextId);
+					TBaseNode next = FindNodeInAnyList(nextId);
 					if (link == toLink)
 					{
 						lastLink = link;
@@ -1340,7 +1340,7 @@ namespace PCSWMM
 			while (current != fromNode && reachedBy.TryGetValue(current, out TLink link))
 			{
 				path.Push(link);
-				current = vmethod_10(AppHelpers.EqualsIgnoreCaseTrimmed(link.Node2, current.ID) ? link.Node1 : link.Node2);
+				current = FindNodeInAnyList(AppHelpers.EqualsIgnoreCaseTrimmed(link.Node2, current.ID) ? link.Node1 : link.Node2);
 				if (current == null) break;
 			}
 		}
@@ -1353,7 +1353,7 @@ namespace PCSWMM
 		/// True when a shape of a node or link layer of the map has the ID; only the model shown by
 		/// the main form has map layers.
 		/// </summary>
-		internal bool method_36(string id)
+		internal bool IsIdOnMap(string id)
 		{
 			if (string.IsNullOrEmpty(id) || !IsCurrentProject) return false;
 			FormMain mainForm = AppContext.MainForm;
@@ -1373,7 +1373,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>True when a subcatchment has this ID.</summary>
-		internal bool vmethod_32(string id)
+		internal bool IsSubcatchIdUsed(string id)
 		{
 			return IsIdUsed(id);
 		}
@@ -1393,7 +1393,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>True when an object of the model uses the ID.</summary>
-		internal bool vmethod_17(string id)
+		internal bool IsIdTaken(string id)
 		{
 			return IsIdUsedAnywhere(id);
 		}
@@ -1416,7 +1416,7 @@ namespace PCSWMM
 			if (IDincrement <= 0) IDincrement = 1;
 			if (restart) IDPrefix[listIndex].NextID = 1;
 			string id = IDPrefix[listIndex].GenerateId(IDincrement);
-			while (Lists[listIndex].ContainsKey(id) || method_36(id))
+			while (Lists[listIndex].ContainsKey(id) || IsIdOnMap(id))
 			{
 				id = IDPrefix[listIndex].GenerateId(IDincrement);
 			}
@@ -1424,19 +1424,19 @@ namespace PCSWMM
 		}
 
 		/// <summary>A new ID for a list, see CreateNewId.</summary>
-		internal string vmethod_16(int listIndex, bool restart)
+		internal string NewId(int listIndex, bool restart)
 		{
 			return CreateNewId(listIndex, restart);
 		}
 
 		/// <summary>A new ID for a list, see CreateNewId.</summary>
-		internal string method_14(int listIndex, bool restart)
+		internal string GenerateId(int listIndex, bool restart)
 		{
 			return CreateNewId(listIndex, restart);
 		}
 
 		/// <summary>A new ID for a list that is also not taken by the given test.</summary>
-		internal string method_13(int listIndex, Func<string, bool> isTaken)
+		internal string CreateUntakenId(int listIndex, Func<string, bool> isTaken)
 		{
 			string id = CreateNewId(listIndex, true);
 			while (isTaken != null && isTaken(id)) id = CreateNewId(listIndex, false);
@@ -1459,7 +1459,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>A new subcatchment ID.</summary>
-		internal string vmethod_15(bool restart)
+		internal string NewSubcatchId(bool restart)
 		{
 			return GenerateSubcatchId(restart);
 		}
@@ -1468,14 +1468,14 @@ namespace PCSWMM
 		internal virtual TBaseNode GetOrCreateNode(int listIndex, string id)
 		{
 			if (Overrides(nameof(GetOrAddNode), typeof(int), typeof(string))) return GetOrAddNode(listIndex, id);
-			return vmethod_11(listIndex, id);
+			return LookupNode(listIndex, id);
 		}
 
 		/// <summary>The node of a list with this ID, added to the list when it is missing.</summary>
 		internal virtual TBaseNode GetOrAddNode(int listIndex, string id)
 		{
 			if (Overrides(nameof(GetOrCreateNode), typeof(int), typeof(string))) return GetOrCreateNode(listIndex, id);
-			return vmethod_11(listIndex, id);
+			return LookupNode(listIndex, id);
 		}
 
 		/// <summary>A new object of a kind with this ID and list index, not yet in the list.</summary>
@@ -1497,11 +1497,11 @@ namespace PCSWMM
 			if (Lists[listIndex].ContainsKey(id)) throw new ArgumentException(string.Format("{0} '{1}' already exists.", kind, id));
 			T item = CreateObject<T>(listIndex, kind, id);
 			Lists[listIndex].Add(id, item);
-			method_20(false);
+			SetHasChanged(false);
 			return item;
 		}
 
-		/// <summary>Gives a new object the default properties of its list, as method_9 does for a node (the caller adds it to the list itself).</summary>
+		/// <summary>Gives a new object the default properties of its list, as ApplyNodeDefaults does for a node (the caller adds it to the list itself).</summary>
 		internal void AddObject(TObject item)
 		{
 			AppHelpers.CopyStringArray(DefProp[item.ObjType].Data, item.Data);
@@ -1514,7 +1514,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>Adds a new object of a kind with this ID (see AddObject).</summary>
-		internal T method_57<T>(int listIndex, string kind, string id) where T : TObject, new()
+		internal T AddNewObject<T>(int listIndex, string kind, string id) where T : TObject, new()
 		{
 			return AddObject<T>(listIndex, kind, id);
 		}
@@ -1523,11 +1523,11 @@ namespace PCSWMM
 		internal void AddNode(TBaseNode node)
 		{
 			Lists[node.ObjType].Add(node.ID, node);
-			method_20(false);
+			SetHasChanged(false);
 		}
 
 		/// <summary>Gives a new node the default properties of its list (the reader adds it to the list itself).</summary>
-		internal void method_9(TBaseNode node)
+		internal void ApplyNodeDefaults(TBaseNode node)
 		{
 			AppHelpers.CopyStringArray(DefProp[node.ObjType].Data, node.Data);
 		}
@@ -1536,17 +1536,17 @@ namespace PCSWMM
 		internal void AddLink(TLink link)
 		{
 			Lists[link.ObjType].Add(link.ID, link);
-			method_20(false);
+			SetHasChanged(false);
 		}
 
 		/// <summary>Adds a link to the list of its kind.</summary>
-		internal void method_10(TLink link)
+		internal void AddLinkToList(TLink link)
 		{
 			AddLink(link);
 		}
 
 		/// <summary>A new link of a link list with this ID, not yet in the list.</summary>
-		internal TLink method_8(int listIndex, string id)
+		internal TLink CreateLink(int listIndex, string id)
 		{
 			TLink link = IsEPANETProject ? new TLink2(listIndex) : new TLink(listIndex);
 			link.ID = id;
@@ -1563,7 +1563,7 @@ namespace PCSWMM
 			ApplyEditAction(listIndex, item.ID, string.Empty);
 			Lists[listIndex].Remove(id);
 			if (CurrentItem[listIndex] >= Lists[listIndex].Count) CurrentItem[listIndex] = Lists[listIndex].Count - 1;
-			method_20(false);
+			SetHasChanged(false);
 		}
 
 		/// <summary>Removes an object from its list (see DeleteObject).</summary>
@@ -1573,13 +1573,13 @@ namespace PCSWMM
 		}
 
 		/// <summary>Removes an object from its list (see DeleteObject).</summary>
-		internal void method_60(int listIndex, string id)
+		internal void RemoveObject(int listIndex, string id)
 		{
 			DeleteObject(listIndex, id);
 		}
 
 		/// <summary>Removes the objects with these IDs from a list (see DeleteObject).</summary>
-		internal void method_62(int listIndex, IEnumerable<string> ids)
+		internal void DeleteObjects(int listIndex, IEnumerable<string> ids)
 		{
 			foreach (string id in ids.ToList()) DeleteObject(listIndex, id);
 		}
@@ -1605,7 +1605,7 @@ namespace PCSWMM
 		/// Checks a rename of an object of a list: the new name must not be empty, hold no space and
 		/// not be taken by another object of the same kind. Returns false with a message otherwise.
 		/// </summary>
-		internal bool method_46(int listIndex, string oldName, string newName, out string errorMessage)
+		internal bool ValidateRename(int listIndex, string oldName, string newName, out string errorMessage)
 		{
 			errorMessage = null;
 			if (string.IsNullOrWhiteSpace(newName))
@@ -1620,7 +1620,7 @@ namespace PCSWMM
 			}
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(oldName, newName)) return oldName != newName;
 			bool taken;
-			if (IsNodeCategory(listIndex)) taken = vmethod_10(newName) != null;
+			if (IsNodeCategory(listIndex)) taken = FindNodeInAnyList(newName) != null;
 			else if (IsLinkCategory(listIndex)) taken = FindAnyLink(newName) != null;
 			else taken = Lists[listIndex].ContainsKey(newName);
 			if (taken)
@@ -1635,7 +1635,7 @@ namespace PCSWMM
 		/// Renames an object of a list: its key and ID change, then every reference to it is
 		/// updated through ApplyEditAction.
 		/// </summary>
-		internal void method_47(int listIndex, string oldName, string newName)
+		internal void RenameObject(int listIndex, string oldName, string newName)
 		{
 			Dictionary<string, TObject> list = Lists[listIndex];
 			if (!list.TryGetValue(oldName, out TObject item)) return;
@@ -1656,7 +1656,7 @@ namespace PCSWMM
 				mainForm.struct37_0[layerIndex].method_8(oldName, newName);
 			}
 			ApplyEditAction(listIndex, oldName, newName);
-			method_20(false);
+			SetHasChanged(false);
 		}
 
 		/// <summary>
@@ -1678,7 +1678,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>Updates the references to a renamed object (see ApplyEditAction).</summary>
-		internal void vmethod_43(int listIndex, string oldName, string newName)
+		internal void UpdateReferences(int listIndex, string oldName, string newName)
 		{
 			ApplyEditAction(listIndex, oldName, newName);
 		}
@@ -1786,7 +1786,7 @@ namespace PCSWMM
 		/// Replaces a value in a field of the shapes of a map layer; returns how many shapes had it.
 		/// Used for the model shown by the main form, whose shapes carry the values.
 		/// </summary>
-		internal int method_50(TGIS_LayerVector layer, string fieldName, string oldValue, string newValue)
+		internal int ReplaceShapeFieldValue(TGIS_LayerVector layer, string fieldName, string oldValue, string newValue)
 		{
 			if (layer == null || string.IsNullOrEmpty(fieldName)) return 0;
 			FormMain mainForm = AppContext.MainForm;
@@ -1806,7 +1806,7 @@ namespace PCSWMM
 		/// Replaces a value in a data slot of the objects of a list; returns how many objects had
 		/// it. Used for a model that is not shown on the map.
 		/// </summary>
-		internal int method_51(int listIndex, int dataIndex, string oldValue, string newValue)
+		internal int ReplaceDataValue(int listIndex, int dataIndex, string oldValue, string newValue)
 		{
 			if (!HasList(listIndex)) return 0;
 			int count = 0;
@@ -1821,18 +1821,18 @@ namespace PCSWMM
 		}
 
 		/// <summary>
-		/// Renames an object of a list when the new name passes method_46; returns false with the
+		/// Renames an object of a list when the new name passes ValidateRename; returns false with the
 		/// message otherwise.
 		/// </summary>
-		internal bool method_43(int listIndex, string oldName, string newName, out string errorMessage)
+		internal bool TryRenameObject(int listIndex, string oldName, string newName, out string errorMessage)
 		{
-			if (!method_46(listIndex, oldName, newName, out errorMessage)) return false;
-			method_47(listIndex, oldName, newName);
+			if (!ValidateRename(listIndex, oldName, newName, out errorMessage)) return false;
+			RenameObject(listIndex, oldName, newName);
 			return true;
 		}
 
 		/// <summary>Applies many renames at once (see ApplyRenames).</summary>
-		internal void vmethod_44(TranslationTables renames, StringBuilder log)
+		internal void ApplyRenameTables(TranslationTables renames, StringBuilder log)
 		{
 			ApplyRenames(renames, log);
 		}
@@ -1841,22 +1841,22 @@ namespace PCSWMM
 		/// Records that a shape was split into shapes of the given names. The model objects of the
 		/// new shapes come from the map layer; the model is only marked as changed.
 		/// </summary>
-		internal void method_27(string originalName, List<string> names)
+		internal void RecordSplit(string originalName, List<string> names)
 		{
-			method_20(false);
+			SetHasChanged(false);
 		}
 
 		/// <summary>
 		/// Records that shapes of the given names were merged into one of the given name. The model
 		/// object of the merged shape comes from the map layer; the model is only marked as changed.
 		/// </summary>
-		internal void method_28(List<string> names, string mergedName)
+		internal void RecordMerge(List<string> names, string mergedName)
 		{
-			method_20(false);
+			SetHasChanged(false);
 		}
 
 		/// <summary>Moves a link end from one node to another, on the model and its map shape.</summary>
-		internal void method_44(TLink link, string oldNode, string newNode)
+		internal void MoveLinkEnd(TLink link, string oldNode, string newNode)
 		{
 			if (link == null) return;
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(link.Node1, oldNode))
@@ -1869,18 +1869,18 @@ namespace PCSWMM
 				link.Node2 = newNode;
 				if (IsCurrentProject) SetLinkShapeNode(link, "OutletNode", newNode);
 			}
-			method_20(false);
+			SetHasChanged(false);
 		}
 
 		/// <summary>Sets the two end nodes of a link and records it at both nodes.</summary>
-		internal void method_45(TLink link, TBaseNode outletNode, TBaseNode inletNode)
+		internal void SetLinkNodes(TLink link, TBaseNode outletNode, TBaseNode inletNode)
 		{
 			if (link == null) return;
 			link.RemoveFromNodes(this);
 			link.Node1 = inletNode?.ID ?? "*";
 			link.Node2 = outletNode?.ID ?? "*";
 			link.AddToNodes(this);
-			method_20(false);
+			SetHasChanged(false);
 		}
 
 		/// <summary>
@@ -1888,7 +1888,7 @@ namespace PCSWMM
 		/// they are written. Used for the model shown by the main form, whose shapes carry the
 		/// positions; layerName is the map layer of the list.
 		/// </summary>
-		internal void method_16(string layerName, int listIndex)
+		internal void SyncNodePositions(string layerName, int listIndex)
 		{
 			if (!IsCurrentProject || !HasList(listIndex)) return;
 			foreach (TObject item in Lists[listIndex].Values)
@@ -1902,7 +1902,7 @@ namespace PCSWMM
 		/// they are written. An end point of a shape is kept as a vertex only when the link's
 		/// node at that end is not in nodeIndex. Used for the model shown by the main form.
 		/// </summary>
-		internal void method_15(string layerName, int listIndex, Dictionary<string, int> nodeIndex)
+		internal void SyncLinkVertices(string layerName, int listIndex, Dictionary<string, int> nodeIndex)
 		{
 			if (!IsCurrentProject || !HasList(listIndex)) return;
 			foreach (TObject item in Lists[listIndex].Values)

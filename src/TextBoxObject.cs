@@ -492,7 +492,7 @@ public class TextBoxObject : TPrintObject
 		snapshot.transparent = IsTransparent;
 		// When the snapshot matches a predefined style, that style object is returned, so the
 		// style selector recognises it as the same entry.
-		StyleInfo[] styles = FormStyleSelector.smethod_5();
+		StyleInfo[] styles = FormStyleSelector.GetPredefinedStyles();
 		if (styles != null)
 		{
 			int i;

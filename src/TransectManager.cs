@@ -150,16 +150,16 @@ class TransectManager
             }
 
             // Array containing each line in the file as a array element
-            string[] list = AppHelpers.ReadTextLines(this.dataFilePath);
+            string[] lines = AppHelpers.ReadTextLines(this.dataFilePath);
 
             // Progress bar
-            ProgressCounter progressBox = new ProgressCounter(Localizer2.GetLocalizedString("2004"), list.Length, false);
+            ProgressCounter progressBox = new ProgressCounter(Localizer2.GetLocalizedString("2004"), lines.Length, false);
             string errorMsg = Localizer2.GetLocalizedString("2005") + "\r\n\t{1}";
 
 
-            for (int index = 0; index < list.Length; index++)
+            for (int index = 0; index < lines.Length; index++)
             {
-                string line = list[index];
+                string line = lines[index];
 
                 // skip blank lines and comments
                 if (string.IsNullOrEmpty(line) || line.StartsWith(";;")) continue;
@@ -380,13 +380,13 @@ class TransectManager
 
     internal string NextAvailableName()
     {
-        string text = nameCounter.ToString();
-        while (this.transects.ContainsKey(text))
+        string name = nameCounter.ToString();
+        while (this.transects.ContainsKey(name))
         {
             nameCounter++;
-            text = nameCounter.ToString();
+            name = nameCounter.ToString();
         }
-        return text;
+        return name;
     }
 
     internal void ClearTransects()

@@ -988,7 +988,7 @@ internal class UncertaintyTreeBuilder
 			treeNode.Tag = 23;
 			List<int> tags = new List<int>();
 			int num;
-			for (num = 0; num < FormPattern.smethod_3().Length; num++)
+			for (num = 0; num < FormPattern.GetMonthNames().Length; num++)
 			{
 				foreach (KeyValuePair<string, TObject> item in formMain.GetProject().Lists[23])
 				{
@@ -997,7 +997,7 @@ internal class UncertaintyTreeBuilder
 					// numbers restart at 0 for every type.
 					if (tPattern.PatternType == 0 && tPattern.UncertainData[num] > 0)
 					{
-						labels.Add(FormPattern.smethod_3()[num]);
+						labels.Add(FormPattern.GetMonthNames()[num]);
 						tags.Add(num);
 						break;
 					}
@@ -1013,14 +1013,14 @@ internal class UncertaintyTreeBuilder
 			}
 			labels.Clear();
 			tags.Clear();
-			for (num = 0; num < FormPattern.smethod_4().Length; num++)
+			for (num = 0; num < FormPattern.GetDayNames().Length; num++)
 			{
 				foreach (KeyValuePair<string, TObject> item3 in formMain.GetProject().Lists[23])
 				{
 					TPattern tPattern2 = (TPattern)item3.Value;
 					if (tPattern2.PatternType == 1 && tPattern2.UncertainData[num] > 0)
 					{
-						labels.Add(FormPattern.smethod_4()[num]);
+						labels.Add(FormPattern.GetDayNames()[num]);
 						tags.Add(num);
 						break;
 					}
@@ -1037,13 +1037,13 @@ internal class UncertaintyTreeBuilder
 			List<string> hourLabels = new List<string>();
 			// Pattern types 2 and 3 share the same AM labels followed by PM labels, so slot n
 			// below string_6.Length is an AM entry and later slots are PM entries.
-			for (num = 0; num < FormPattern.string_6.Length; num++)
+			for (num = 0; num < FormPattern.hourLabels.Length; num++)
 			{
-				hourLabels.Add(FormPattern.string_6[num] + "AM");
+				hourLabels.Add(FormPattern.hourLabels[num] + "AM");
 			}
-			for (num = 0; num < FormPattern.string_6.Length; num++)
+			for (num = 0; num < FormPattern.hourLabels.Length; num++)
 			{
-				hourLabels.Add(FormPattern.string_6[num] + "PM");
+				hourLabels.Add(FormPattern.hourLabels[num] + "PM");
 			}
 			labels.Clear();
 			tags.Clear();

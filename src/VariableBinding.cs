@@ -121,7 +121,7 @@ public class VariableBinding : KeywordItem
 			}
 			else if (KeywordItem.IsGageCategory(project, num))
 			{
-				if (project.vmethod_31(text2) == null)
+				if (project.LookupRaingage(text2) == null)
 				{
 					reportError.Invoke(string.Format(Localizer2.GetLocalizedString("3798"), text, text2, this.lineNumber) + "\r\n" + this.DisplayText + "\r\n");
 				}
@@ -131,7 +131,7 @@ public class VariableBinding : KeywordItem
 				// The node name is stored even if the node is missing, so a later rename mapping
 				// can still repair the line.
 				this.nodeName = text2;
-				PCSWMM.TBaseNode tBaseNode = project.vmethod_10(text2);
+				PCSWMM.TBaseNode tBaseNode = project.FindNodeInAnyList(text2);
 				if (tBaseNode == null)
 				{
 					reportError.Invoke(string.Format(Localizer2.GetLocalizedString("3798"), text, text2, this.lineNumber) + "\r\n" + this.DisplayText + "\r\n");
@@ -144,7 +144,7 @@ public class VariableBinding : KeywordItem
 			else if (KeywordItem.IsValidCategory(project, num))
 			{
 				this.linkName = text2;
-				PCSWMM.TLink tLink = project.vmethod_12(text2);
+				PCSWMM.TLink tLink = project.FindLinkInAnyList(text2);
 				if (tLink == null)
 				{
 					reportError.Invoke(string.Format(Localizer2.GetLocalizedString("3798"), text, text2, this.lineNumber) + "\r\n" + this.DisplayText + "\r\n");

@@ -863,11 +863,11 @@ internal class WatershedDelineator
             oldConduits.TryGetValue(name, out PCSWMM.TObject conduit);
             if (i == 0)
             {
-                name = formMain.GetProject().method_14(8, true);
+                name = formMain.GetProject().GenerateId(8, true);
             }
             else
             {
-                name = formMain.GetProject().method_14(8, false);
+                name = formMain.GetProject().GenerateId(8, false);
             }
             conduitShape.SetField("Name", name);
             if (conduit != null)
@@ -1221,7 +1221,7 @@ internal class WatershedDelineator
 				{
 					((TGIS_LayerVector)conduitLayer).Delete(shapeIds[j]);
 					mainForm.struct37_0[5].method_9(mergedIds[j]);
-					mainForm.GetProject().method_60(8, mergedIds[j]);
+					mainForm.GetProject().RemoveObject(8, mergedIds[j]);
 				}
 				if (!TryFindDuplicateLink(shape, out string _))
 				{
@@ -1266,7 +1266,7 @@ internal class WatershedDelineator
 			mainForm.GetProject().Lists[4].Remove(inletNode.ID);
 			((TGIS_LayerVector)conduitLayer).Delete(shape.Uid);
 			mainForm.struct37_0[5].method_9(name);
-			mainForm.GetProject().method_60(8, name);
+			mainForm.GetProject().RemoveObject(8, name);
 			// The inlet's other links are re-pointed to the outlet node. A re-pointed link that
 			// now duplicates an existing tool link has that duplicate removed.
 			for (linkIndex = 0; linkIndex < inletNode.Links.Count; linkIndex++)
@@ -1299,7 +1299,7 @@ internal class WatershedDelineator
 							((TGIS_LayerVector)conduitLayer).Delete(otherShape.Uid);
 						}
 						mainForm.struct37_0[5].method_9(duplicateId);
-						mainForm.GetProject().method_60(8, duplicateId);
+						mainForm.GetProject().RemoveObject(8, duplicateId);
 					}
 				}
 			}
@@ -3792,7 +3792,7 @@ internal class WatershedDelineator
                 // find their conduit.
                 if (formMain.GetProject().FindAnyLink(key) != null)
                 {
-                    key = formMain.GetProject().method_14(8, false);
+                    key = formMain.GetProject().GenerateId(8, false);
                     shape.SetField("Name", key);
                     channelRenames.Add(text, key);
                 }

@@ -125,7 +125,7 @@ internal class TimeSeriesValueFunction : FieldBase
 					errorMessage = Localizer2.GetLocalizedString("9025");
 					return false;
 				}
-				targetTime = project.vmethod_2();
+				targetTime = project.GetSimulationStart();
 			}
 			return true;
 		}
@@ -811,13 +811,13 @@ internal class ReadingsXmlFile : FileType
 			if (formMain != null && formMain.IsEpanetEngine())
 			{
 				// 327670 is passed as the read buffer size for the section.
-				assetLines = ini.method_0("assetType EPANET", 327670L);
-				typeLines = ini.method_0("extType", 327670L);
+				assetLines = ini.ReadSectionLines("assetType EPANET", 327670L);
+				typeLines = ini.ReadSectionLines("extType", 327670L);
 			}
 			else
 			{
-				assetLines = ini.method_0("assetType SWMM5", 327670L);
-				typeLines = ini.method_0("extType", 327670L);
+				assetLines = ini.ReadSectionLines("assetType SWMM5", 327670L);
+				typeLines = ini.ReadSectionLines("extType", 327670L);
 			}
 			assetTypeMap = BuildMap(assetLines);
 			readingTypeMap = BuildMap(typeLines);
@@ -875,7 +875,7 @@ internal class ReadingsXmlFile : FileType
 		if (File.Exists(iniPath))
 		{
 			IniFile ini = new IniFile(iniPath);
-			text = ini.method_4("General", "modelRef");
+			text = ini.ReadOrEmpty("General", "modelRef");
 		}
 		if (string.IsNullOrEmpty(text))
 		{
@@ -891,7 +891,7 @@ internal class ReadingsXmlFile : FileType
 		if (File.Exists(iniPath))
 		{
 			IniFile ini = new IniFile(iniPath);
-			text = ini.method_4("General", "Date Format");
+			text = ini.ReadOrEmpty("General", "Date Format");
 		}
 		if (string.IsNullOrEmpty(text))
 		{
@@ -1026,7 +1026,7 @@ internal class ReadingsXmlFile : FileType
 		if (File.Exists(iniPath))
 		{
 			IniFile ini = new IniFile(iniPath);
-			text = ini.method_4("General", "File Name");
+			text = ini.ReadOrEmpty("General", "File Name");
 			if (string.IsNullOrEmpty(text))
 			{
 				return text;
@@ -1044,7 +1044,7 @@ internal class ReadingsXmlFile : FileType
 		string text = "<generationDate>";
 		if (fileName.Contains(text))
 		{
-			string dateText = ini.method_4("General", "generationDate Format");
+			string dateText = ini.ReadOrEmpty("General", "generationDate Format");
 			dateText = DateTime.Now.ToString(dateText);
 			fileName = fileName.Replace(text, dateText);
 		}

@@ -265,19 +265,19 @@ internal class ExportJob
 					{
 						string location = value.Sources[i].Units;
 						LocationStyle style = mainForm.Graph.gclass69_0.method_2(location);
-						ini.method_3("Tmp saved locations", style.Key, style.Color.ToArgb() + "," + style.LineType.ToString() + "," + style.PointType.ToString());
+						ini.WriteSetting("Tmp saved locations", style.Key, style.Color.ToArgb() + "," + style.LineType.ToString() + "," + style.PointType.ToString());
 					}
 				}
 			}
 			IniFile settings = new IniFile(OutputPackage);
 			if (graphFiles != null && graphFiles.Count > 0)
 			{
-				settings.method_2("Graph");
+				settings.DeleteSection("Graph");
 				for (int j = 0; j < graphFiles.Count; j++)
 				{
 					string mappedPath = MapPath(graphFiles[j], ref context);
 					string key = $"Path{j + 1}";
-					settings.method_3("Graph", key, mappedPath);
+					settings.WriteSetting("Graph", key, mappedPath);
 				}
 			}
 			if (supportFiles.Count > 0)
@@ -294,7 +294,7 @@ internal class ExportJob
 			{
 				return;
 			}
-			List<string> list = settings.method_0("Saved Locations", 327670L);
+			List<string> list = settings.ReadSectionLines("Saved Locations", 327670L);
 			char[] separator = new char[1] { '=' };
 			for (int l = 0; l < list.Count; l++)
 			{
@@ -310,7 +310,7 @@ internal class ExportJob
 					if (text.Contains(item.Key))
 					{
 						text = text.Replace(item.Key, item.Value);
-						settings.method_3("Saved Locations", array[0], text);
+						settings.WriteSetting("Saved Locations", array[0], text);
 						break;
 					}
 				}
@@ -353,7 +353,7 @@ internal class ExportJob
 	private void WriteLayerList(List<TGIS_Layer> layers)
 	{
 		IniFile ini = new IniFile(OutputPackage);
-		ini.method_2("Layers");
+		ini.DeleteSection("Layers");
 		for (int i = 0; i < layers.Count; i++)
 		{
 			TGIS_Layer layer = layers[i];
@@ -384,7 +384,7 @@ internal class ExportJob
 					text = GetTargetFolder(text) + Path.GetFileName(text);
 				}
 			}
-			ini.method_3("Layers", "layer" + i, text);
+			ini.WriteSetting("Layers", "layer" + i, text);
 		}
 	}
 
@@ -570,7 +570,7 @@ internal class ExportJob
 		GigaChart.LoadGraphSettings(ini, graphFavorites, false);
 		if (mainForm.IsSwmmEngine())
 		{
-			mainForm.method_12().method_14(projectFile);
+			mainForm.method_12().LoadSettings(projectFile);
 			projectFile.ReadNumberedValues(ini);
 		}
 		projectFile.LoadPointsOfInterest(ini);
@@ -608,7 +608,7 @@ internal class ExportJob
 		{
 			value = TargetFolder + Path.GetFileName(poiFile);
 		}
-		ini.method_3("General", "POI file", value);
+		ini.WriteSetting("General", "POI file", value);
 		if (packager.includeTimeseries)
 		{
 			SaveGraphSettings(projectFile);
@@ -624,7 +624,7 @@ internal class ExportJob
 				{
 					packager.eventsFile = eventFile;
 				}
-				ini.method_3("General", "Event File", eventFile);
+				ini.WriteSetting("General", "Event File", eventFile);
 			}
 		}
 		// The project file reference is written only when AddProjectFile found it on disk during
@@ -632,15 +632,15 @@ internal class ExportJob
 		if (FormMain.IsNetworkLoaded && projectFileExists)
 		{
 			string arg = GetTargetFolder(ProjectFilePath) + Path.GetFileName(ProjectFilePath);
-			mainForm.method_12().method_13(ini, arg);
+			mainForm.method_12().WriteCoverFile(ini, arg);
 		}
 	}
 
 	private void CheckProjectFile()
 	{
-		if (mainForm.method_12().bool_1 && mainForm.method_12().bool_2 && !string.IsNullOrEmpty(mainForm.method_12().string_14) && !(mainForm.method_12().string_14 == ErosionLabels.smethod_1()))
+		if (mainForm.method_12().enabled && mainForm.method_12().useCoverFile && !string.IsNullOrEmpty(mainForm.method_12().coverFilePath) && !(mainForm.method_12().coverFilePath == ErosionLabels.GetCoverLayerLabel()))
 		{
-			projectFileExists = File.Exists(mainForm.method_12().string_14);
+			projectFileExists = File.Exists(mainForm.method_12().coverFilePath);
 		}
 	}
 
@@ -665,7 +665,7 @@ internal class ExportJob
 		CheckProjectFile();
 		if (projectFileExists)
 		{
-			ProjectFilePath = mainForm.method_12().string_14;
+			ProjectFilePath = mainForm.method_12().coverFilePath;
 			if (!graphFiles.Contains(ProjectFilePath))
 			{
 				graphFiles.Add(ProjectFilePath);
@@ -692,28 +692,28 @@ internal class ExportJob
 	private void WriteLayerSourceList()
 	{
 		IniFile ini = new IniFile(OutputPackage);
-		ini.method_2("Layers");
+		ini.DeleteSection("Layers");
 		string text = projectFile.ProjectName + "_files\\";
 		for (int i = 0; i < layerSources.Count; i++)
 		{
 			if (mainForm.IsKnownLayerName(layerSources[i].FilePath))
 			{
-				ini.method_3("Layers", "layer" + i, layerSources[i].FilePath);
+				ini.WriteSetting("Layers", "layer" + i, layerSources[i].FilePath);
 			}
 			else if (File.Exists(layerSources[i].FilePath))
 			{
 				if (packager.CommonFileCounts.ContainsKey(layerSources[i].FilePath))
 				{
-					ini.method_3("Layers", "layer" + i, layerSources[i].BuildExportPath(packager.CommonDocsFolder));
+					ini.WriteSetting("Layers", "layer" + i, layerSources[i].BuildExportPath(packager.CommonDocsFolder));
 				}
 				else
 				{
-					ini.method_3("Layers", "layer" + i, layerSources[i].BuildExportPath(text));
+					ini.WriteSetting("Layers", "layer" + i, layerSources[i].BuildExportPath(text));
 				}
 			}
 			else
 			{
-				ini.method_3("Layers", "layer" + i, layerSources[i].FilePath);
+				ini.WriteSetting("Layers", "layer" + i, layerSources[i].FilePath);
 			}
 		}
 	}

@@ -14,7 +14,7 @@ using TatukGIS.NDK;
 
 public class FormDEM2Points : HelpAwareForm
 {
-    private IContainer icontainer_0;
+    private IContainer components;
 
     private ItemGridControl cmbElev;
 
@@ -471,15 +471,15 @@ public class FormDEM2Points : HelpAwareForm
             return;
         }
 
-        string[] array = new string[points.Count];
+        string[] lines = new string[points.Count];
         for (int i = 0; i < points.Count; i++)
         {
-            array[i] = points[i].X.ToString(CultureInfo.InvariantCulture) + separator + points[i].Y.ToString(CultureInfo.InvariantCulture) + separator + points[i].Z.ToString(CultureInfo.InvariantCulture);
+            lines[i] = points[i].X.ToString(CultureInfo.InvariantCulture) + separator + points[i].Y.ToString(CultureInfo.InvariantCulture) + separator + points[i].Z.ToString(CultureInfo.InvariantCulture);
         }
 
         // Joining with CRLF and then WriteLine gives exactly one line ending per point and no
         // blank line between columns.
-        string value = string.Join("\r\n", array);
+        string value = string.Join("\r\n", lines);
         writer.WriteLine(value);
         points.Clear();
     }
@@ -722,9 +722,9 @@ public class FormDEM2Points : HelpAwareForm
 
     protected override void Dispose(bool disposing)
     {
-        if (disposing && icontainer_0 != null)
+        if (disposing && components != null)
         {
-            icontainer_0.Dispose();
+            components.Dispose();
         }
 
         base.Dispose(disposing);

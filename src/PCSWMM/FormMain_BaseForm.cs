@@ -394,7 +394,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			return;
 		}
-		TBaseNode node = GetActiveProject()?.vmethod_10(ShapeExtensions.GetName(shape));
+		TBaseNode node = GetActiveProject()?.FindNodeInAnyList(ShapeExtensions.GetName(shape));
 		if (node == null)
 		{
 			return;
@@ -515,9 +515,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			// tooltip suffix appended to the real-time item below.
 			text = Localizer2.GetLocalizedString("10473");
 			Backstage.smethod_3(galleryPanel, Resources.calendar16, Backstage.smethod_2(text, colorHex), CategoryKind.Option14);
-			if (ErosionLabels.bool_0)
+			if (ErosionLabels.loaded)
 			{
-				Backstage.smethod_3(galleryPanel, Resources.f_erosion, Backstage.smethod_2(ErosionLabels.smethod_2(), colorHex), CategoryKind.Option5);
+				Backstage.smethod_3(galleryPanel, Resources.f_erosion, Backstage.smethod_2(ErosionLabels.GetFunctionName(), colorHex), CategoryKind.Option5);
 			}
 		}
 		else
@@ -525,7 +525,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			Backstage.smethod_3(galleryPanel, Resources.f_house, Backstage.smethod_2(Localizer2.GetLocalizedString("848"), grayHex), CategoryKind.Option4);
 			galleryPanel.Items[0].Label.Enabled = false;
 			((NMouseInputElement)galleryPanel.Items[0].Label).TooltipText = BuildErrorNoticeHtml();
-			Backstage.smethod_3(galleryPanel, Resources.f_erosion, Backstage.smethod_2(ErosionLabels.smethod_2(), grayHex), CategoryKind.Option5);
+			Backstage.smethod_3(galleryPanel, Resources.f_erosion, Backstage.smethod_2(ErosionLabels.GetFunctionName(), grayHex), CategoryKind.Option5);
 			int lastIndex = galleryPanel.Items.Count - 1;
 			galleryPanel.Items[lastIndex].Label.Enabled = false;
 			((NMouseInputElement)galleryPanel.Items[lastIndex].Label).TooltipText = BuildErrorNoticeHtml();

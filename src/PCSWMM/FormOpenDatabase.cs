@@ -2442,13 +2442,13 @@ public class FormOpenDatabase : HelpAwareForm
             IniFile iniFile = new IniFile(path);
             if (isTextData)
             {
-                iniFile.method_3("General", "Delimiter", cmbTables.SelectedIndex.ToString());
+                iniFile.WriteSetting("General", "Delimiter", cmbTables.SelectedIndex.ToString());
             }
-            iniFile.method_3("General", "Decimal", cmbDecimalSymbol.SelectedIndex.ToString());
-            iniFile.method_3("General", "Skip Rows", cmbSkip.Text);
-            iniFile.method_3("General", "Date Format", txtDateFormat.Text);
-            iniFile.method_3("General", "Date Delimiter", dateParser.DateSeparator);
-            iniFile.method_3("General", "Hours24", chk24Hours.Checked.ToString());
+            iniFile.WriteSetting("General", "Decimal", cmbDecimalSymbol.SelectedIndex.ToString());
+            iniFile.WriteSetting("General", "Skip Rows", cmbSkip.Text);
+            iniFile.WriteSetting("General", "Date Format", txtDateFormat.Text);
+            iniFile.WriteSetting("General", "Date Delimiter", dateParser.DateSeparator);
+            iniFile.WriteSetting("General", "Hours24", chk24Hours.Checked.ToString());
             int count = 0;
             // Only columns with a type above 0 are written, and keys are numbered 0, 1, 2 with no
             // gaps. LoadColumnConfig stops at the first missing key, so a gap would hide every
@@ -2461,7 +2461,7 @@ public class FormOpenDatabase : HelpAwareForm
                 // text; timeseries configs also store name, units and location. All fields are
                 // joined with commas.
                 string entry = importEvents ? $"{i},{GetHeaderText(0, i)}" : $"{i},{GetHeaderText(0, i)},{GetHeaderText(1, i)},{GetHeaderText(2, i)},{GetHeaderText(3, i)}";
-                iniFile.method_3(ColumnsSection, count.ToString(), entry);
+                iniFile.WriteSetting(ColumnsSection, count.ToString(), entry);
                 count++;
             }
             int index;
@@ -2504,7 +2504,7 @@ public class FormOpenDatabase : HelpAwareForm
             // and rebuilds the header grid, which would wipe any column types set before it.
             if (isTextData)
             {
-                text = iniFile.method_5("General", "Delimiter", string.Empty);
+                text = iniFile.ReadSetting("General", "Delimiter", string.Empty);
                 if (!string.IsNullOrEmpty(text))
                 {
                     try
@@ -2525,7 +2525,7 @@ public class FormOpenDatabase : HelpAwareForm
                     }
                 }
             }
-            text = iniFile.method_5("General", "Decimal", string.Empty);
+            text = iniFile.ReadSetting("General", "Decimal", string.Empty);
             if (!string.IsNullOrEmpty(text))
             {
                 try
@@ -2547,7 +2547,7 @@ public class FormOpenDatabase : HelpAwareForm
                 {
                 }
             }
-            string skipText = iniFile.method_5("General", "Skip Rows", string.Empty);
+            string skipText = iniFile.ReadSetting("General", "Skip Rows", string.Empty);
             if (!string.IsNullOrEmpty(skipText))
             {
                 try
@@ -2568,10 +2568,10 @@ public class FormOpenDatabase : HelpAwareForm
                 {
                 }
             }
-            string dateFormat = iniFile.method_5("General", "Date Format", string.Empty);
+            string dateFormat = iniFile.ReadSetting("General", "Date Format", string.Empty);
             if (!string.IsNullOrEmpty(dateFormat))
             {
-                string dateDelimiter = iniFile.method_5("General", "Date Delimiter", string.Empty);
+                string dateDelimiter = iniFile.ReadSetting("General", "Date Delimiter", string.Empty);
                 if (!string.IsNullOrEmpty(dateDelimiter))
                 {
                     string[] array = new string[1] { dateDelimiter };
@@ -2588,7 +2588,7 @@ public class FormOpenDatabase : HelpAwareForm
                     }
                 }
             }
-            string hours24 = iniFile.method_5("General", "Hours24", string.Empty);
+            string hours24 = iniFile.ReadSetting("General", "Hours24", string.Empty);
             if (!string.IsNullOrEmpty(hours24))
             {
                 try
@@ -2624,7 +2624,7 @@ public class FormOpenDatabase : HelpAwareForm
         char[] separator = new char[1] { ',' };
         while (true)
         {
-            string text = iniFile.method_4(ColumnsSection, index.ToString());
+            string text = iniFile.ReadOrEmpty(ColumnsSection, index.ToString());
             if (string.IsNullOrEmpty(text))
             {
                 break;

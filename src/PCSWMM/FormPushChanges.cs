@@ -473,7 +473,7 @@ namespace PCSWMM
             try
             {
                 this.formMain.bool_18 = false;
-                ProjectTextExporter exporter = this.formMain.GetActiveProject().vmethod_1(this.formMain.gclass1_0.tswmm_0);
+                ProjectTextExporter exporter = this.formMain.GetActiveProject().CreateInputWriter(this.formMain.gclass1_0.tswmm_0);
                 this.baseLines = exporter.CreateExtraLines(false);
                 List<int> tags = exporter.lineTags;
                 this.formMain.bool_18 = previous;
@@ -1821,7 +1821,7 @@ namespace PCSWMM
                 this.log.AppendLine();
 
                 // Notify of the change
-                project.vmethod_1(scenario.gclass1_0.tswmm_0).ShouldSkipLine(scenario.InputPath);
+                project.CreateInputWriter(scenario.gclass1_0.tswmm_0).ShouldSkipLine(scenario.InputPath);
 
                 // Copy the changes to the instance of this scenario if necessary
                 scenario.gclass1_0.method_18();

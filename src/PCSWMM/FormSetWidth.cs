@@ -614,9 +614,9 @@ namespace PCSWMM
                         // text before it is written, e.g. "120.5 (layer)" becomes "120.5". A match
                         // at index 0 is not stripped.
                         var length = this.grid.Items[index].SubItems[2].Text;
-                        int num = length.IndexOf(" (");
-                        if (num > 0)
-                            length = length.Substring(0, num);
+                        int unitsStart = length.IndexOf(" (");
+                        if (unitsStart > 0)
+                            length = length.Substring(0, unitsStart);
                         this.formMain.SetShapeAttribute(shape, fieldName, length, true, fieldList, false);
                     }
                     progress.Increment(0);

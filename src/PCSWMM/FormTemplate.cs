@@ -427,12 +427,12 @@ using PCSWMM;
 				for (int i = 0; i < openedPaths.Count; i++)
 				{
 					IniFile iniFile = new IniFile(openedPaths[i]);
-					iniFile.method_2(FormTemplate.templatesFolder);
+					iniFile.DeleteSection(FormTemplate.templatesFolder);
 					for (int j = 0; j < this.mainForm.GetRecentFiles().Count; j++)
 					{
 						// Keys are written as TemplateKey followed by the index 0..n-1 in list
 						// order. ReadConfigSection reads them back in that order.
-						iniFile.method_3(FormTemplate.templatesFolder, FormTemplate.TemplateKey + j.ToString(), this.mainForm.GetRecentFiles()[j]);
+						iniFile.WriteSetting(FormTemplate.templatesFolder, FormTemplate.TemplateKey + j.ToString(), this.mainForm.GetRecentFiles()[j]);
 					}
 				}
 				PrintableMap.RestoreSharedMap();
@@ -536,7 +536,7 @@ using PCSWMM;
 		/// </summary>
 		private static void ReadConfigSection(IniFile iniFile, string section, List<string> values)
 		{
-			List<string> lines = iniFile.method_0(section, 327670L);
+			List<string> lines = iniFile.ReadSectionLines(section, 327670L);
 			if (lines == null || lines.Count == 0)
 			{
 				return;
@@ -577,10 +577,10 @@ using PCSWMM;
 				return;
 			}
 			IniFile iniFile = new IniFile(fileName);
-			iniFile.method_2(FormTemplate.templatesFolder);
+			iniFile.DeleteSection(FormTemplate.templatesFolder);
 			for (int i = 0; i < form.GetRecentFiles().Count; i++)
 			{
-				iniFile.method_3(FormTemplate.templatesFolder, FormTemplate.TemplateKey + i.ToString(), form.GetRecentFiles()[i]);
+				iniFile.WriteSetting(FormTemplate.templatesFolder, FormTemplate.TemplateKey + i.ToString(), form.GetRecentFiles()[i]);
 			}
 			FormScripts.SaveScriptList(form, iniFile);
 		}

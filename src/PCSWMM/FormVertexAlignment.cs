@@ -531,14 +531,14 @@ namespace PCSWMM
 
                 if (formMain.IsLayerTypeEnabled(this.layerIndex))
                 {
-                    ShapeMeasures.UpdateConnectedLinks(this.project.vmethod_10(ShapeExtensions.GetName(shape)), shape);
+                    ShapeMeasures.UpdateConnectedLinks(this.project.FindNodeInAnyList(ShapeExtensions.GetName(shape)), shape);
                 }
                 else if (formMain.IsLayerTypeExtended(this.layerIndex))
                 {
                     // Update inlet position
                     TBaseNode inletNode;
                     TBaseNode outletNode;
-                    inletNode = this.project.vmethod_10(AppHelpers.GetShapeFieldString(shape, "InletNode"));
+                    inletNode = this.project.FindNodeInAnyList(AppHelpers.GetShapeFieldString(shape, "InletNode"));
                     if (inletNode != null)
                     {
                         point = shape.GetPoint(0, 0);
@@ -554,7 +554,7 @@ namespace PCSWMM
                     }
 
                     // Update outlet position
-                    outletNode = this.project.vmethod_10(AppHelpers.GetShapeFieldString(shape, "OutletNode"));
+                    outletNode = this.project.FindNodeInAnyList(AppHelpers.GetShapeFieldString(shape, "OutletNode"));
                     if (outletNode != null)
                     {
                         // GetNumPoints counts points across all parts, while GetPoint(0, n)

@@ -150,7 +150,7 @@ using PCSWMM;
       this.fnTabs.TabCurveWidth = 0;
       this.fnTabs.TabFitMode = Nevron.UI.WinForm.Controls.TabFitMode.None;
       (this.fnTabs).TabIndex = 0;
-      this.fnTabs.SelectedTabChanged += new System.EventHandler(this.control4_0_SelectedTabChanged);
+      this.fnTabs.SelectedTabChanged += new System.EventHandler(this.functionTabs_SelectedTabChanged);
       //
       // ntpObjective
       //
@@ -513,10 +513,10 @@ using PCSWMM;
     private void SetSubsetLabel(ref GigaChart.ExportContext context)
     {
       // Falls back to the series ID when no label is found for the file path.
-      string text = this.mainForm.gclass1_0.method_93(context.File.FilePath);
-        if (text != null)
+      string label = this.mainForm.gclass1_0.method_93(context.File.FilePath);
+        if (label != null)
         {
-            this.Graph.PeString.SubsetLabels[context.Index] = text.Trim();
+            this.Graph.PeString.SubsetLabels[context.Index] = label.Trim();
             return;
         }
       Graph.PeString.SubsetLabels[context.Index] = context.SeriesType.ID;

@@ -87,50 +87,50 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	/// Order matters here. ApplyGridSettings sets the grid colour to light grey, and the lines just
 	/// below may override it. Moving the grid call later would undo that override.
 	/// </summary>
-	internal void ApplyGraphAppearance(Gigasoft.ProEssentials.Pesgo pesgo_1)
+	internal void ApplyGraphAppearance(Gigasoft.ProEssentials.Pesgo chart)
 	{
-		ApplyGridSettings(pesgo_1);
-		gclass69_0.Properties.ApplyFontSize(pesgo_1);
+		ApplyGridSettings(chart);
+		gclass69_0.Properties.ApplyFontSize(chart);
 		if (isFavoriteModified)
 		{
-			pesgo_1.PeColor.GridLineColor = System.Drawing.Color.Black;
+			chart.PeColor.GridLineColor = System.Drawing.Color.Black;
 		}
 		else
 		{
-			pesgo_1.PeColor.GridLineColor = System.Drawing.Color.LightGray;
+			chart.PeColor.GridLineColor = System.Drawing.Color.LightGray;
 		}
 		if (gclass69_0.Properties.ZoomStyle == FormGraphProperties.ZoomStyleType.FullZoom)
 		{
-			pesgo_1.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.HorzAndVert;
+			chart.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.HorzAndVert;
 		}
 		else if (gclass69_0.Properties.ZoomStyle == FormGraphProperties.ZoomStyleType.XAxisOnly)
 		{
-			pesgo_1.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.Horizontal;
+			chart.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.Horizontal;
 		}
 		else
 		{
-			pesgo_1.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.None;
+			chart.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.None;
 		}
 		if (gclass69_0.Properties.ZoomWindow == FormGraphProperties.OnOffType.On)
 		{
-			pesgo_1.PePlot.ZoomWindow.Show = true;
+			chart.PePlot.ZoomWindow.Show = true;
 		}
 		else
 		{
-			pesgo_1.PePlot.ZoomWindow.Show = false;
+			chart.PePlot.ZoomWindow.Show = false;
 		}
-		pesgo_1.PePlot.MarkDataPoints = gclass69_0.Properties.DataPoints == FormGraphProperties.HideShowType.Show;
+		chart.PePlot.MarkDataPoints = gclass69_0.Properties.DataPoints == FormGraphProperties.HideShowType.Show;
 		if (gclass69_0.Properties.PointOutline == FormGraphProperties.OnOffType.On)
 		{
 			// The outline is black with alpha 150 of 255, so it is partly transparent.
 			System.Drawing.Color value = System.Drawing.Color.FromArgb(150, 0, 0, 0);
 			// 1939 is a raw property id passed straight to PEnset. Both branches write it, so the
 			// previous value never carries over.
-			Gigasoft.ProEssentials.Api.PEnset(pesgo_1.PeSpecial.HObject, 1939, value.ToArgb());
+			Gigasoft.ProEssentials.Api.PEnset(chart.PeSpecial.HObject, 1939, value.ToArgb());
 		}
 		else
 		{
-			Gigasoft.ProEssentials.Api.PEnset(pesgo_1.PeSpecial.HObject, 1939, 0);
+			Gigasoft.ProEssentials.Api.PEnset(chart.PeSpecial.HObject, 1939, 0);
 		}
 		// Any fill that is not one of the three gradients below keeps 0.
 		int pe_Value = 0;
@@ -147,43 +147,43 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			pe_Value = 16;
 		}
 		// 1938 is another raw PEnset property id. It is set on every call from pe_Value.
-		Gigasoft.ProEssentials.Api.PEnset(pesgo_1.PeSpecial.HObject, 1938, pe_Value);
+		Gigasoft.ProEssentials.Api.PEnset(chart.PeSpecial.HObject, 1938, pe_Value);
 		// ApplyRenderQuality picks the render engine. The check below runs after it, so when
 		// onOffType_3 is On, the high-speed software engine always wins.
-		GigaChart.ApplyRenderQuality(pesgo_1, gclass69_0.Properties.AntiAlias);
+		GigaChart.ApplyRenderQuality(chart, gclass69_0.Properties.AntiAlias);
 		if (gclass69_0.Properties.HighSpeedRendering == FormGraphProperties.OnOffType.On)
 		{
-			pesgo_1.PeConfigure.RenderEngine = Gigasoft.ProEssentials.Enums.RenderEngine.Software_High_Speed;
+			chart.PeConfigure.RenderEngine = Gigasoft.ProEssentials.Enums.RenderEngine.Software_High_Speed;
 		}
 	}
 
-	internal void ApplyLegendLayout(Gigasoft.ProEssentials.Pesgo pesgo_1)
+	internal void ApplyLegendLayout(Gigasoft.ProEssentials.Pesgo chart)
 	{
 		switch (gclass69_0.Properties.LegendStyle)
 		{
 		// An unrecognised legend style falls through to the top single-line layout.
 		default:
 		case FormGraphProperties.TLegendStyle.TopSingleLine:
-			pesgo_1.PeLegend.Location = Gigasoft.ProEssentials.Enums.LegendLocation.Top;
-			pesgo_1.PeLegend.OneLinePerLegend = false;
-			pesgo_1.PeLegend.Style = Gigasoft.ProEssentials.Enums.LegendStyle.Standard;
+			chart.PeLegend.Location = Gigasoft.ProEssentials.Enums.LegendLocation.Top;
+			chart.PeLegend.OneLinePerLegend = false;
+			chart.PeLegend.Style = Gigasoft.ProEssentials.Enums.LegendStyle.Standard;
 			break;
 		case FormGraphProperties.TLegendStyle.BottomSingleLine:
-			pesgo_1.PeLegend.Location = Gigasoft.ProEssentials.Enums.LegendLocation.Bottom;
-			pesgo_1.PeLegend.OneLinePerLegend = false;
-			pesgo_1.PeLegend.Style = Gigasoft.ProEssentials.Enums.LegendStyle.Standard;
+			chart.PeLegend.Location = Gigasoft.ProEssentials.Enums.LegendLocation.Bottom;
+			chart.PeLegend.OneLinePerLegend = false;
+			chart.PeLegend.Style = Gigasoft.ProEssentials.Enums.LegendStyle.Standard;
 			break;
 		case FormGraphProperties.TLegendStyle.RightMultiLine:
-			pesgo_1.PeLegend.Location = Gigasoft.ProEssentials.Enums.LegendLocation.Right;
-			pesgo_1.PeLegend.OneLinePerLegend = true;
-			pesgo_1.PeLegend.Style = Gigasoft.ProEssentials.Enums.LegendStyle.Standard;
+			chart.PeLegend.Location = Gigasoft.ProEssentials.Enums.LegendLocation.Right;
+			chart.PeLegend.OneLinePerLegend = true;
+			chart.PeLegend.Style = Gigasoft.ProEssentials.Enums.LegendStyle.Standard;
 			break;
 		// This style keeps the legend at the top, one entry per line, using the generic-text
 		// style.
 		case FormGraphProperties.TLegendStyle.InsideOverlapMultiLine:
-			pesgo_1.PeLegend.Location = Gigasoft.ProEssentials.Enums.LegendLocation.Top;
-			pesgo_1.PeLegend.OneLinePerLegend = true;
-			pesgo_1.PeLegend.Style = Gigasoft.ProEssentials.Enums.LegendStyle.Generic_Text;
+			chart.PeLegend.Location = Gigasoft.ProEssentials.Enums.LegendLocation.Top;
+			chart.PeLegend.OneLinePerLegend = true;
+			chart.PeLegend.Style = Gigasoft.ProEssentials.Enums.LegendStyle.Generic_Text;
 			break;
 		}
 	}
@@ -192,86 +192,86 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	/// The grid and tick colours are reset to light grey on every call. ApplyGraphAppearance may
 	/// then change the grid colour again.
 	/// </summary>
-	internal void ApplyGridSettings(Gigasoft.ProEssentials.Pesgo pesgo_1)
+	internal void ApplyGridSettings(Gigasoft.ProEssentials.Pesgo chart)
 	{
-		pesgo_1.PeGrid.LineControl = gclass69_0.Properties.GridLines;
-		pesgo_1.PeColor.GridLineColor = System.Drawing.Color.LightGray;
-		pesgo_1.PeColor.TickColor = System.Drawing.Color.LightGray;
+		chart.PeGrid.LineControl = gclass69_0.Properties.GridLines;
+		chart.PeColor.GridLineColor = System.Drawing.Color.LightGray;
+		chart.PeColor.TickColor = System.Drawing.Color.LightGray;
 		if (gclass69_0.Properties.GridStyle == FormGraphProperties.GridStyle.Thin)
 		{
-			pesgo_1.PeGrid.Style = Gigasoft.ProEssentials.Enums.GridStyle.Thin;
+			chart.PeGrid.Style = Gigasoft.ProEssentials.Enums.GridStyle.Thin;
 		}
 		else
 		{
-			pesgo_1.PeGrid.Style = Gigasoft.ProEssentials.Enums.GridStyle.Dot;
+			chart.PeGrid.Style = Gigasoft.ProEssentials.Enums.GridStyle.Dot;
 		}
 		// Grid bands and bold grid lines are set as opposites here: one is on whenever the other
 		// is off.
 		if (gclass69_0.Properties.GridBands == FormGraphProperties.OnOffType.On)
 		{
-			pesgo_1.PeColor.GridBands = true;
-			pesgo_1.PeColor.GridBold = false;
+			chart.PeColor.GridBands = true;
+			chart.PeColor.GridBold = false;
 		}
 		else
 		{
-			pesgo_1.PeColor.GridBands = false;
-			pesgo_1.PeColor.GridBold = true;
+			chart.PeColor.GridBands = false;
+			chart.PeColor.GridBold = true;
 		}
-		SetTickMarks(pesgo_1, gclass69_0.Properties.MinorTicks == FormGraphProperties.HideShowType.Show);
+		SetTickMarks(chart, gclass69_0.Properties.MinorTicks == FormGraphProperties.HideShowType.Show);
 	}
 
 	/// <summary>
 	/// X ticks are set once. Y ticks have to be set on each working axis in turn, because
 	/// WorkingAxis selects which axis the ShowTickMarkY assignment affects.
 	/// </summary>
-	internal static void SetTickMarks(Gigasoft.ProEssentials.Pesgo pesgo_1, bool showTicks)
+	internal static void SetTickMarks(Gigasoft.ProEssentials.Pesgo chart, bool showTicks)
 	{
 		Gigasoft.ProEssentials.Enums.ShowTickMarks show_tick_marks;
 		if (showTicks)
 		{
-			pesgo_1.PeGrid.Option.ShowTickMarkX = Gigasoft.ProEssentials.Enums.ShowTickMarks.Outside_And_Inside;
+			chart.PeGrid.Option.ShowTickMarkX = Gigasoft.ProEssentials.Enums.ShowTickMarks.Outside_And_Inside;
 			show_tick_marks = Gigasoft.ProEssentials.Enums.ShowTickMarks.Outside_And_Inside;
 		}
 		else
 		{
-			pesgo_1.PeGrid.Option.ShowTickMarkX = Gigasoft.ProEssentials.Enums.ShowTickMarks.None;
+			chart.PeGrid.Option.ShowTickMarkX = Gigasoft.ProEssentials.Enums.ShowTickMarks.None;
 			show_tick_marks = Gigasoft.ProEssentials.Enums.ShowTickMarks.None;
 		}
-		int subsets = pesgo_1.PeData.Subsets;
+		int subsets = chart.PeData.Subsets;
 		// The bound is inclusive, so Subsets + 1 working-axis indices (0 to Subsets) are visited.
 		// For example, with 3 subsets, axes 0 to 3 are set.
 		for (int iWork = 0; iWork <= subsets; iWork++)
 		{
-			pesgo_1.PeGrid.WorkingAxis = iWork;
-			pesgo_1.PeGrid.Option.ShowTickMarkY = show_tick_marks;
+			chart.PeGrid.WorkingAxis = iWork;
+			chart.PeGrid.Option.ShowTickMarkY = show_tick_marks;
 		}
 	}
 
-	private void ApplyTitlesAndColors(Gigasoft.ProEssentials.Pesgo pesgo_1)
+	private void ApplyTitlesAndColors(Gigasoft.ProEssentials.Pesgo chart)
 	{
-		pesgo_1.PeString.MainTitle = gclass69_0.Properties.MainTitle;
-		pesgo_1.PeString.SubTitle = gclass69_0.Properties.SubTitle;
-		pesgo_1.PeColor.GraphForeground = System.Drawing.Color.Black;
-		pesgo_1.PeColor.Text = System.Drawing.Color.Black;
-		pesgo_1.PeColor.GraphBackground = System.Drawing.Color.White;
-		pesgo_1.PeColor.Desk = System.Drawing.Color.White;
-		pesgo_1.PeColor.Shadow = System.Drawing.Color.White;
-		pesgo_1.PeColor.ViewingStyle = Gigasoft.ProEssentials.Enums.ViewingStyle.DayLight;
+		chart.PeString.MainTitle = gclass69_0.Properties.MainTitle;
+		chart.PeString.SubTitle = gclass69_0.Properties.SubTitle;
+		chart.PeColor.GraphForeground = System.Drawing.Color.Black;
+		chart.PeColor.Text = System.Drawing.Color.Black;
+		chart.PeColor.GraphBackground = System.Drawing.Color.White;
+		chart.PeColor.Desk = System.Drawing.Color.White;
+		chart.PeColor.Shadow = System.Drawing.Color.White;
+		chart.PeColor.ViewingStyle = Gigasoft.ProEssentials.Enums.ViewingStyle.DayLight;
 		// The legend layout is applied before the appearance settings, and appearance applies the
 		// grid settings last of all.
-		ApplyLegendLayout(pesgo_1);
-		ApplyGraphAppearance(pesgo_1);
+		ApplyLegendLayout(chart);
+		ApplyGraphAppearance(chart);
 	}
 
-	internal static void ApplyStandardRendering(Gigasoft.ProEssentials.Pesgo pesgo_1)
+	internal static void ApplyStandardRendering(Gigasoft.ProEssentials.Pesgo chart)
 	{
-		pesgo_1.PeConfigure.RenderEngine = Gigasoft.ProEssentials.Enums.RenderEngine.Direct2D;
-		pesgo_1.PeConfigure.AntiAliasGraphics = true;
-		pesgo_1.PeConfigure.AntiAliasText = true;
-		pesgo_1.PeData.SequentialDataX = Gigasoft.ProEssentials.Enums.SequentialData.PESetFirstLast;
-		pesgo_1.PeData.Filter2D = Gigasoft.ProEssentials.Enums.Filter2D.Cubic;
-		Gigasoft.ProEssentials.Api.PEnset(pesgo_1.PeSpecial.HObject, 1937, 0);
-		Gigasoft.ProEssentials.Api.PEnset(pesgo_1.PeSpecial.HObject, 3464, 1);
+		chart.PeConfigure.RenderEngine = Gigasoft.ProEssentials.Enums.RenderEngine.Direct2D;
+		chart.PeConfigure.AntiAliasGraphics = true;
+		chart.PeConfigure.AntiAliasText = true;
+		chart.PeData.SequentialDataX = Gigasoft.ProEssentials.Enums.SequentialData.PESetFirstLast;
+		chart.PeData.Filter2D = Gigasoft.ProEssentials.Enums.Filter2D.Cubic;
+		Gigasoft.ProEssentials.Api.PEnset(chart.PeSpecial.HObject, 1937, 0);
+		Gigasoft.ProEssentials.Api.PEnset(chart.PeSpecial.HObject, 3464, 1);
 	}
 
 	/// <summary>
@@ -279,17 +279,17 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	/// hybrid engine is used, with graphics anti-aliasing off, no filtering, and text anti-aliasing
 	/// kept on.
 	/// </summary>
-	public static void ApplyRenderQuality(Gigasoft.ProEssentials.Pesgo pesgo_1, FormGraphProperties.OnOffType onOffType_0)
+	public static void ApplyRenderQuality(Gigasoft.ProEssentials.Pesgo chart, FormGraphProperties.OnOffType renderQuality)
 	{
-		if (onOffType_0 == FormGraphProperties.OnOffType.On)
+		if (renderQuality == FormGraphProperties.OnOffType.On)
 		{
-			GigaChart.ApplyStandardRendering(pesgo_1);
+			GigaChart.ApplyStandardRendering(chart);
 			return;
 		}
-		pesgo_1.PeData.Filter2D = Gigasoft.ProEssentials.Enums.Filter2D.None;
-		pesgo_1.PeConfigure.RenderEngine = Gigasoft.ProEssentials.Enums.RenderEngine.Hybrid;
-		pesgo_1.PeConfigure.AntiAliasGraphics = false;
-		pesgo_1.PeConfigure.AntiAliasText = true;
+		chart.PeData.Filter2D = Gigasoft.ProEssentials.Enums.Filter2D.None;
+		chart.PeConfigure.RenderEngine = Gigasoft.ProEssentials.Enums.RenderEngine.Hybrid;
+		chart.PeConfigure.AntiAliasGraphics = false;
+		chart.PeConfigure.AntiAliasText = true;
 	}
 
 	private void Graph_MouseDown(object sender, MouseEventArgs e)
@@ -308,13 +308,13 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				// This reads the library's last recorded mouse-move position, not the position
 				// carried by the event arguments.
 				int x = Graph.PeUserInterface.Cursor.LastMouseMove.X;
-				int num = Graph.PeUserInterface.Cursor.LastMouseMove.Y;
+				int y = Graph.PeUserInterface.Cursor.LastMouseMove.Y;
 				int iSubset = 0;
 				// A window 5 pixels either side of the cursor is converted to X data values. A
 				// click hits a vertical line if that line's X lies strictly inside the window. For
 				// example, with the pixel at 200, pixels 195 and 205 give dXVal and dXVal2.
 				int iX = x - 5;
-				int iY = num;
+				int iY = y;
 				double dXVal = 0.0;
 				double dXVal2 = 0.0;
 				double dYVal = 0.0;
@@ -372,90 +372,90 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		}
 	}
 
-	internal static void ApplyDefaultGraphSetup(Gigasoft.ProEssentials.Pesgo pesgo_1)
+	internal static void ApplyDefaultGraphSetup(Gigasoft.ProEssentials.Pesgo chart)
 	{
-		pesgo_1.PeAnnotation.Show = true;
-		pesgo_1.PeAnnotation.Graph.Show = true;
-		pesgo_1.PeColor.BitmapGradientMode = false;
-		pesgo_1.PeConfigure.PrepareImages = true;
-		pesgo_1.PeConfigure.BorderTypes = Gigasoft.ProEssentials.Enums.TABorder.DeskShadow;
-		pesgo_1.PeData.AutoScaleData = false;
+		chart.PeAnnotation.Show = true;
+		chart.PeAnnotation.Graph.Show = true;
+		chart.PeColor.BitmapGradientMode = false;
+		chart.PeConfigure.PrepareImages = true;
+		chart.PeConfigure.BorderTypes = Gigasoft.ProEssentials.Enums.TABorder.DeskShadow;
+		chart.PeData.AutoScaleData = false;
 		// -99999 is treated as a missing value on both axes, so data must use that exact sentinel
 		// to produce gaps.
-		pesgo_1.PeData.NullDataValue = -99999.0;
-		pesgo_1.PeData.NullDataValueX = -99999.0;
-		GigaChart.ApplyFontDefaults(pesgo_1);
-		pesgo_1.PeGrid.Option.MultiAxisStyle = Gigasoft.ProEssentials.Enums.MultiAxisStyle.SepAxisWFs;
-		pesgo_1.PeGrid.Option.MultiAxesSeparators = Gigasoft.ProEssentials.Enums.MultiAxesSeparators.YesSeparatorsYAxis;
-		pesgo_1.PeGrid.LineControl = Gigasoft.ProEssentials.Enums.GridLineControl.Both;
-		pesgo_1.PeGrid.Configure.XAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Scientific;
-		pesgo_1.PeGrid.Configure.YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Scientific;
-		pesgo_1.PeGrid.Option.ShowXAxis = Gigasoft.ProEssentials.Enums.ShowAxis.OnAllWorkingFunction;
-		pesgo_1.PeLegend.SimplePoint = true;
-		pesgo_1.PeLegend.SimpleLine = true;
-		pesgo_1.PeLegend.Style = Gigasoft.ProEssentials.Enums.LegendStyle.Standard;
-		pesgo_1.PePlot.Allow.Spline = true;
-		pesgo_1.PePlot.Allow.PointsPlusSpline = true;
-		pesgo_1.PePlot.Allow.Area = true;
-		pesgo_1.PePlot.DataShadows = Gigasoft.ProEssentials.Enums.DataShadows.None;
-		pesgo_1.PeString.MultiBottomTitles.Clear();
-		pesgo_1.PeUserInterface.Allow.Customization = false;
-		pesgo_1.PeUserInterface.Allow.FocalRect = false;
-		pesgo_1.PeUserInterface.Allow.ZoomStyle = Gigasoft.ProEssentials.Enums.ZoomStyle.XYZStandard;
-		pesgo_1.PeUserInterface.Allow.Popup = false;
-		pesgo_1.PeUserInterface.Cursor.PromptTracking = false;
-		pesgo_1.PeUserInterface.Cursor.PromptStyle = Gigasoft.ProEssentials.Enums.CursorPromptStyle.Both;
-		pesgo_1.PeUserInterface.Cursor.PromptLocation = Gigasoft.ProEssentials.Enums.CursorPromptLocation.Below;
-		pesgo_1.PeUserInterface.Scrollbar.MouseDraggingX = false;
-		pesgo_1.PeUserInterface.Scrollbar.MouseWheelFunction = Gigasoft.ProEssentials.Enums.MouseWheelFunction.Horizontal_Zoom_WF;
+		chart.PeData.NullDataValue = -99999.0;
+		chart.PeData.NullDataValueX = -99999.0;
+		GigaChart.ApplyFontDefaults(chart);
+		chart.PeGrid.Option.MultiAxisStyle = Gigasoft.ProEssentials.Enums.MultiAxisStyle.SepAxisWFs;
+		chart.PeGrid.Option.MultiAxesSeparators = Gigasoft.ProEssentials.Enums.MultiAxesSeparators.YesSeparatorsYAxis;
+		chart.PeGrid.LineControl = Gigasoft.ProEssentials.Enums.GridLineControl.Both;
+		chart.PeGrid.Configure.XAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Scientific;
+		chart.PeGrid.Configure.YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Scientific;
+		chart.PeGrid.Option.ShowXAxis = Gigasoft.ProEssentials.Enums.ShowAxis.OnAllWorkingFunction;
+		chart.PeLegend.SimplePoint = true;
+		chart.PeLegend.SimpleLine = true;
+		chart.PeLegend.Style = Gigasoft.ProEssentials.Enums.LegendStyle.Standard;
+		chart.PePlot.Allow.Spline = true;
+		chart.PePlot.Allow.PointsPlusSpline = true;
+		chart.PePlot.Allow.Area = true;
+		chart.PePlot.DataShadows = Gigasoft.ProEssentials.Enums.DataShadows.None;
+		chart.PeString.MultiBottomTitles.Clear();
+		chart.PeUserInterface.Allow.Customization = false;
+		chart.PeUserInterface.Allow.FocalRect = false;
+		chart.PeUserInterface.Allow.ZoomStyle = Gigasoft.ProEssentials.Enums.ZoomStyle.XYZStandard;
+		chart.PeUserInterface.Allow.Popup = false;
+		chart.PeUserInterface.Cursor.PromptTracking = false;
+		chart.PeUserInterface.Cursor.PromptStyle = Gigasoft.ProEssentials.Enums.CursorPromptStyle.Both;
+		chart.PeUserInterface.Cursor.PromptLocation = Gigasoft.ProEssentials.Enums.CursorPromptLocation.Below;
+		chart.PeUserInterface.Scrollbar.MouseDraggingX = false;
+		chart.PeUserInterface.Scrollbar.MouseWheelFunction = Gigasoft.ProEssentials.Enums.MouseWheelFunction.Horizontal_Zoom_WF;
 	}
 
-	internal static void ApplyFontDefaults(Gigasoft.ProEssentials.Pesgo pesgo_1)
+	internal static void ApplyFontDefaults(Gigasoft.ProEssentials.Pesgo chart)
 	{
-		pesgo_1.PeAnnotation.Table.Font = "Arial";
-		pesgo_1.PeFont.MainTitle.Font = "Arial";
-		pesgo_1.PeFont.SubTitle.Font = "Arial";
-		pesgo_1.PeFont.Label.Font = "Arial";
-		pesgo_1.PeFont.Fixed = true;
+		chart.PeAnnotation.Table.Font = "Arial";
+		chart.PeFont.MainTitle.Font = "Arial";
+		chart.PeFont.SubTitle.Font = "Arial";
+		chart.PeFont.Label.Font = "Arial";
+		chart.PeFont.Fixed = true;
 		// The font scale is clamped to at least 1. A scaleX below 1 never shrinks the fonts.
-		pesgo_1.PeFont.SizeGlobalCntl = Math.Max(1f, AppHelpers.scaleX);
+		chart.PeFont.SizeGlobalCntl = Math.Max(1f, AppHelpers.scaleX);
 	}
 
-	internal static void ApplyFontDefaultsToPego(Gigasoft.ProEssentials.Pego pego_0)
+	internal static void ApplyFontDefaultsToPego(Gigasoft.ProEssentials.Pego chart)
 	{
-		pego_0.PeFont.MainTitle.Font = "Arial";
-		pego_0.PeFont.SubTitle.Font = "Arial";
-		pego_0.PeFont.Label.Font = "Arial";
-		pego_0.PeFont.Fixed = true;
-		pego_0.PeFont.SizeGlobalCntl = Math.Max(1f, AppHelpers.scaleX);
+		chart.PeFont.MainTitle.Font = "Arial";
+		chart.PeFont.SubTitle.Font = "Arial";
+		chart.PeFont.Label.Font = "Arial";
+		chart.PeFont.Fixed = true;
+		chart.PeFont.SizeGlobalCntl = Math.Max(1f, AppHelpers.scaleX);
 	}
 
-	private void ApplyImageAndDataSettings(Gigasoft.ProEssentials.Pesgo pesgo_1)
+	private void ApplyImageAndDataSettings(Gigasoft.ProEssentials.Pesgo chart)
 	{
 		// With exactly one series, the top margin is 150 instead of 50.
 		if (timeSeriesTypes.Count == 1)
 		{
-			pesgo_1.PeConfigure.ImageAdjustTop = 150;
+			chart.PeConfigure.ImageAdjustTop = 150;
 		}
 		else
 		{
-			pesgo_1.PeConfigure.ImageAdjustTop = 50;
+			chart.PeConfigure.ImageAdjustTop = 50;
 		}
-		pesgo_1.PeConfigure.ImageAdjustBottom = 50;
-		pesgo_1.PeConfigure.ImageAdjustLeft = 50;
-		pesgo_1.PeConfigure.ImageAdjustRight = 50;
-		pesgo_1.PeData.UsingXDataii = true;
-		pesgo_1.PeData.DateTimeMode = true;
-		pesgo_1.PeString.XAxisLabel = Localizer2.GetLocalizedString("908");
-		pesgo_1.PeUserInterface.Scrollbar.ScrollingHorzZoom = true;
-		pesgo_1.PeUserInterface.Menu.AnnotationControl = false;
-		pesgo_1.PeUserInterface.HotSpot.Data = true;
-		pesgo_1.PeUserInterface.HotSpot.Subset = true;
-		pesgo_1.PeColor.GridBold = true;
-		pesgo_1.PeColor.GridBands = false;
+		chart.PeConfigure.ImageAdjustBottom = 50;
+		chart.PeConfigure.ImageAdjustLeft = 50;
+		chart.PeConfigure.ImageAdjustRight = 50;
+		chart.PeData.UsingXDataii = true;
+		chart.PeData.DateTimeMode = true;
+		chart.PeString.XAxisLabel = Localizer2.GetLocalizedString("908");
+		chart.PeUserInterface.Scrollbar.ScrollingHorzZoom = true;
+		chart.PeUserInterface.Menu.AnnotationControl = false;
+		chart.PeUserInterface.HotSpot.Data = true;
+		chart.PeUserInterface.HotSpot.Subset = true;
+		chart.PeColor.GridBold = true;
+		chart.PeColor.GridBands = false;
 		// The default setup runs last and sets some of the same properties again, such as the
 		// legend style and grid line control. Its values win over earlier ones.
-		GigaChart.ApplyDefaultGraphSetup(pesgo_1);
+		GigaChart.ApplyDefaultGraphSetup(chart);
 	}
 
 	private void RefreshSelectedLocations()
@@ -599,18 +599,18 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		return false;
 	}
 
-	private PCSWMM.FunctionType GetOrCreateFunction(PCSWMM.FunctionType functionType_0)
+	private PCSWMM.FunctionType GetOrCreateFunction(PCSWMM.FunctionType function)
 	{
 		int i = 0;
 		while (i < functionTypes.Count)
 		{
-			if (functionTypes[i].MatchesTypeAndUnits(functionType_0))
+			if (functionTypes[i].MatchesTypeAndUnits(function))
 			{
 				break;
 			}
 			// Groups with equal units whose types both carry the last-run prefix are merged. The
 			// existing group is renamed to the combined label, and the new series joins it.
-			if (functionTypes[i].DataUnits == functionType_0.DataUnits && BothStartWithPrefix(functionType_0.Type, functionTypes[i].Type))
+			if (functionTypes[i].DataUnits == function.DataUnits && BothStartWithPrefix(function.Type, functionTypes[i].Type))
 			{
 				functionTypes[i].Type = AppConstants.LastRunMessage + AppConstants.ProjectPromptText;
 				break;
@@ -623,13 +623,13 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			functionType = new PCSWMM.FunctionType
 			{
-				Type = functionType_0.Type,
-				Category = functionType_0.Category,
-				DataUnits = functionType_0.DataUnits
+				Type = function.Type,
+				Category = function.Category,
+				DataUnits = function.DataUnits
 			};
 			// A new rainfall group goes to the front so it is listed first. When the list is
 			// empty, Add and Insert(0) give the same result.
-			if (functionType_0.IsRainfall && functionTypes.Count > 0)
+			if (function.IsRainfall && functionTypes.Count > 0)
 			{
 				functionTypes.Insert(0, functionType);
 			}
@@ -649,29 +649,29 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	{
 		// The same list is passed to every dependent panel, so they all see one consistent set of
 		// items.
-		List<ListItem> list = editControl.BuildItemList(mainForm);
+		List<ListItem> seriesItems = editControl.BuildItemList(mainForm);
 		objFn.RefreshFunctionList();
-		errFn.RefreshFunctionList(list);
-		storageFn.SetSeriesList(list);
-		editControl.RefreshLocationLists(list);
+		errFn.RefreshFunctionList(seriesItems);
+		storageFn.SetSeriesList(seriesItems);
+		editControl.RefreshLocationLists(seriesItems);
 		patternCreator.RefreshPatternSources();
-		this.EventsManager.method_61(list);
-		treatmentPanel.SetSeriesItems(list);
-		FillScatterOptions(list);
-		data.LoadSeries(list);
-		exceedancePlot.PopulateSeriesChoices(list);
+		this.EventsManager.method_61(seriesItems);
+		treatmentPanel.SetSeriesItems(seriesItems);
+		FillScatterOptions(seriesItems);
+		data.LoadSeries(seriesItems);
+		exceedancePlot.PopulateSeriesChoices(seriesItems);
 		idfTab.ReloadCurves();
 	}
 
-	internal void ApplyGraphSettings(Gigasoft.ProEssentials.Pesgo pesgo_1)
+	internal void ApplyGraphSettings(Gigasoft.ProEssentials.Pesgo chart)
 	{
 		try
 		{
-			GigaChart.ClearGraphSubsets(pesgo_1);
-			GigaChart.ClearGraphAnnotations(pesgo_1);
-			GigaChart.ClearTableAnnotations(pesgo_1);
-			GigaChart.ClearLineAnnotations(pesgo_1);
-			if (pesgo_1 == Graph)
+			GigaChart.ClearGraphSubsets(chart);
+			GigaChart.ClearGraphAnnotations(chart);
+			GigaChart.ClearTableAnnotations(chart);
+			GigaChart.ClearLineAnnotations(chart);
+			if (chart == Graph)
 			{
 				// Only the main graph resets annotationCount to -1, after its annotations are
 				// cleared.
@@ -679,17 +679,17 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			}
 			// Subsets and annotations are cleared and the image is reset before any setting is
 			// applied. That way settings from the previous plot do not carry over.
-			pesgo_1.PeFunction.ReinitializeResetImage();
-			ApplyImageAndDataSettings(pesgo_1);
-			ApplyTitlesAndColors(pesgo_1);
+			chart.PeFunction.ReinitializeResetImage();
+			ApplyImageAndDataSettings(chart);
+			ApplyTitlesAndColors(chart);
 			// Above 256 series the legend is hidden. A null list shows the legend.
 			if (timeSeriesTypes != null && timeSeriesTypes.Count > 256)
 			{
-				pesgo_1.PeLegend.Show = false;
+				chart.PeLegend.Show = false;
 			}
 			else
 			{
-				pesgo_1.PeLegend.Show = true;
+				chart.PeLegend.Show = true;
 			}
 		}
 		catch (Exception ex)

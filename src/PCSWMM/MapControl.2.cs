@@ -221,7 +221,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                         KeyEventArgs keyEventArgs = BuildKeyEventArgs(e.Message);
                         if (keyEventArgs.KeyCode == Keys.P && keyEventArgs.Alt)
                         {
-                            layerProperties.method_28();
+                            layerProperties.PressApply();
                         }
                     }
                 }
@@ -704,7 +704,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                                 TProject progOptions = new TProject();
                                 IniFile iniFile = new IniFile(ProjectFile.GetIniFilePath());
                                 FormDefaults.SetCoordinateSystem(coordinateSystem);
-                                iniFile.method_10(progOptions);
+                                iniFile.SaveIdPrefixes(progOptions);
                             }
                         }
                         // The finally block always runs ResetCursor, including on the early

@@ -361,11 +361,11 @@ namespace PCSWMM
             // Data stores whatever validation returns, not the raw input.
             var headerName = fields[fieldIndex].ShortName;
 
-            var text = PyValidate.SetField(vmethod_2(), headerName, inputText);
+            var validated = PyValidate.SetField(vmethod_2(), headerName, inputText);
 
 
 
-            this.Data[fieldIndex] = text;
+            this.Data[fieldIndex] = validated;
 
 
 
@@ -671,19 +671,19 @@ namespace PCSWMM
 
             // work with an unknown two-tiered list with PythonNET
 
-            var array = PCSWMMpy.GetArray<TGIS_Point>(pyPoints);
+            var pointList = PCSWMMpy.GetArray<TGIS_Point>(pyPoints);
 
 
 
             // Can be programatic PythonList or flat x,y
 
-            if (array != null && array.Count > 0)
+            if (pointList != null && pointList.Count > 0)
 
             {
 
                 var vertices = new List<List<Vertex>>();
 
-                AddPoints(array, vertices);
+                AddPoints(pointList, vertices);
 
 
 
@@ -713,17 +713,17 @@ namespace PCSWMM
 
                     {
 
-                        array = PCSWMMpy.GetArray<TGIS_Point>(get);
+                        pointList = PCSWMMpy.GetArray<TGIS_Point>(get);
 
 
 
-                        if (array != null && array.Count > 0)
+                        if (pointList != null && pointList.Count > 0)
 
                         {
 
                             // Inner items that give no points are skipped, so there can be fewer
                             // parts than outer items. If none give points, the text parse runs.
-                            AddPoints(array, vertices);
+                            AddPoints(pointList, vertices);
 
                         }
 
@@ -800,7 +800,7 @@ namespace PCSWMM
 
 
 
-                var str = pyPoints.ToCharArray();
+                var chars = pyPoints.ToCharArray();
 
 
 
@@ -820,7 +820,7 @@ namespace PCSWMM
 
                 {
 
-                    if (str[ix] == ' ' || str[ix] == ',')
+                    if (chars[ix] == ' ' || chars[ix] == ',')
 
                     {
 
@@ -834,7 +834,7 @@ namespace PCSWMM
 
 
 
-                    else if (str[ix] == '(')
+                    else if (chars[ix] == '(')
 
                     {
 
@@ -898,7 +898,7 @@ namespace PCSWMM
 
 
 
-                    else if (str[ix] == '[')
+                    else if (chars[ix] == '[')
 
                     {
 
@@ -938,7 +938,7 @@ namespace PCSWMM
 
 
 
-                    else if (str[ix] == ']')
+                    else if (chars[ix] == ']')
 
                     {
 

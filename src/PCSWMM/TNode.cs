@@ -420,7 +420,7 @@ namespace PCSWMM
                 subcatchId = this.Data[9];
                 if (!string.IsNullOrEmpty(subcatchId))
                 {
-                    TSubcatch subcatch = AppContext.MainForm.GetProject().vmethod_30(subcatchId);
+                    TSubcatch subcatch = AppContext.MainForm.GetProject().LookupSubcatch(subcatchId);
                     base.method_15(subcatch);
                     return;
                 }
@@ -430,7 +430,7 @@ namespace PCSWMM
                 subcatchId = this.Data[12];
                 if (!string.IsNullOrEmpty(subcatchId))
                 {
-                    TLink link = AppContext.MainForm.GetProject().vmethod_12(subcatchId);
+                    TLink link = AppContext.MainForm.GetProject().FindLinkInAnyList(subcatchId);
                     base.method_15(link);
                 }
             }

@@ -71,11 +71,11 @@ namespace PCSWMM
 			int result;
 			if (this.PatternType == 1)
 			{
-				result = FormPattern.smethod_4().Length;
+				result = FormPattern.GetDayNames().Length;
 			}
 			else if (this.PatternType == 0)
 			{
-				result = FormPattern.smethod_3().Length;
+				result = FormPattern.GetMonthNames().Length;
 			}
 			else
 			{

@@ -45,7 +45,7 @@ namespace PCSWMM
         {
             try
             {
-                method_24(37);
+                CreateLists(37);
                 ReportAllSub = true;
                 ReportAllNodes = true;
                 ReportAllLinks = true;
@@ -127,9 +127,9 @@ namespace PCSWMM
                 if (IsCurrentProject)
                 {
                     layer = (TatukGIS.NDK.TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-                    method_50(layer, "RainGage", oldName, newName);
+                    ReplaceShapeFieldValue(layer, "RainGage", oldName, newName);
                 }
-                else method_51(3, 5, oldName, newName);
+                else ReplaceDataValue(3, 5, oldName, newName);
 
                 THydrograph hydrograph;
                 foreach (KeyValuePair<string, TObject> entry in Lists[25])
@@ -189,9 +189,9 @@ namespace PCSWMM
                 {
                     layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
                     fieldName = FieldCatalog.GetSubcatchmentFields()[22].ShortName;
-                    return method_50(layer, fieldName, oldName, newName);
+                    return ReplaceShapeFieldValue(layer, fieldName, oldName, newName);
                 }
-                else return method_51(3, 22, oldName, newName);
+                else return ReplaceDataValue(3, 22, oldName, newName);
             }
             catch (Exception exception) { AppHelpers.ShowErrorDialog(exception, null); }
             return 0;
@@ -308,13 +308,13 @@ namespace PCSWMM
                     if (isCleared)
                     {
                         mainForm.gclass27_0.method_0("IB_", oldName);
-                        mainForm.method_12().method_41(oldName);
+                        mainForm.method_12().RemoveScenario(oldName);
                         mainForm.method_10().method_258(oldName);
                     }
                     else
                     {
                         mainForm.gclass27_0.method_3("IB_", oldName, newName);
-                        mainForm.method_12().method_42(oldName, newName);
+                        mainForm.method_12().RenameScenario(oldName, newName);
                         mainForm.method_10().method_259(oldName, newName);
                     }
 
@@ -627,7 +627,7 @@ namespace PCSWMM
                         {
                             layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[3]);
                             fieldName = FieldCatalog.GetDividerFields()[15].ShortName;
-                            method_50(layer, fieldName, oldName, newName);
+                            ReplaceShapeFieldValue(layer, fieldName, oldName, newName);
                         }
                         else
                         {
@@ -641,7 +641,7 @@ namespace PCSWMM
                         {
                             layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[6]);
                             fieldName = FieldCatalog.PumpFields()[5].ShortName;
-                            method_50(layer, fieldName, oldName, newName);
+                            ReplaceShapeFieldValue(layer, fieldName, oldName, newName);
                         }
                         else
                         {
@@ -655,7 +655,7 @@ namespace PCSWMM
                         {
                             layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[9]);
                             fieldName = FieldCatalog.OutletFields()[10].ShortName;
-                            method_50(layer, fieldName, oldName, newName);
+                            ReplaceShapeFieldValue(layer, fieldName, oldName, newName);
                         }
                         else
                         {
@@ -669,7 +669,7 @@ namespace PCSWMM
                         {
                             layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
                             fieldName = FieldCatalog.ConduitFields()[23].ShortName;
-                            method_50(layer, fieldName, oldName, newName);
+                            ReplaceShapeFieldValue(layer, fieldName, oldName, newName);
                         }
                         else
                         {
@@ -683,7 +683,7 @@ namespace PCSWMM
                         {
                             layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[4]);
                             fieldName = FieldCatalog.GetStorageUnitFields()[18].ShortName;
-                            method_50(layer, fieldName, oldName, newName);
+                            ReplaceShapeFieldValue(layer, fieldName, oldName, newName);
                         }
                         else
                         {
@@ -697,7 +697,7 @@ namespace PCSWMM
                         {
                             layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[2]);
                             fieldName = FieldCatalog.OutfallFields()[12].ShortName;
-                            method_50(layer, fieldName, oldName, newName);
+                            ReplaceShapeFieldValue(layer, fieldName, oldName, newName);
                         }
                         else
                         {
@@ -711,7 +711,7 @@ namespace PCSWMM
                         {
                             layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[8]);
                             fieldName = FieldCatalog.WeirFields()[15].ShortName;
-                            method_50(layer, fieldName, oldName, newName);
+                            ReplaceShapeFieldValue(layer, fieldName, oldName, newName);
                         }
                         else
                         {
@@ -723,7 +723,7 @@ namespace PCSWMM
                 }
                 // tableIndex stays -1 in the current-project branches, so method_51 only runs for
                 // a project that is not current. Every table index set above is at least 5.
-                if (tableIndex > 0) method_51(tableIndex, fieldIndex, oldName, newName);
+                if (tableIndex > 0) ReplaceDataValue(tableIndex, fieldIndex, oldName, newName);
             }
             catch (Exception exception) { AppHelpers.ShowErrorDialog(exception, null); }
         }
@@ -757,17 +757,17 @@ namespace PCSWMM
                 {
                     layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[2]);
                     fieldName = FieldCatalog.OutfallFields()[13].ShortName;
-                    method_50(layer, fieldName, oldName, newName);
+                    ReplaceShapeFieldValue(layer, fieldName, oldName, newName);
                     fieldName = FieldCatalog.GetNodeInflowFields()[2].ShortName;
                     for (int listIndex = 4; listIndex <= 7; listIndex++)
                     {
                         layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[listIndex - 3]);
-                        method_50(layer, fieldName, oldName, newName);
+                        ReplaceShapeFieldValue(layer, fieldName, oldName, newName);
                     }
                 }
                 else
                 {
-                    method_51(5, 13, oldName, newName);
+                    ReplaceDataValue(5, 13, oldName, newName);
                     RenameInflowTimeseries(oldName, newName);
                 }
             }
@@ -800,9 +800,9 @@ namespace PCSWMM
                 {
                     TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
                     string fieldName = FieldCatalog.ConduitFields()[22].ShortName;
-                    return method_50(layer, fieldName, oldName, newName);
+                    return ReplaceShapeFieldValue(layer, fieldName, oldName, newName);
                 }
-                else return method_51(8, 22, oldName, newName);
+                else return ReplaceDataValue(8, 22, oldName, newName);
             }
             catch (Exception exception) { AppHelpers.ShowErrorDialog(exception, null); return 0; }
         }
@@ -815,9 +815,9 @@ namespace PCSWMM
                 {
                     TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
                     string fieldName = FieldCatalog.ConduitFields()[26].ShortName;
-                    method_50(layer, fieldName, oldName, newName);
+                    ReplaceShapeFieldValue(layer, fieldName, oldName, newName);
                 }
-                else method_51(8, 26, oldName, newName);
+                else ReplaceDataValue(8, 26, oldName, newName);
             }
             catch (Exception exception) { AppHelpers.ShowErrorDialog(exception, null); }
         }
@@ -1383,8 +1383,8 @@ namespace PCSWMM
                 if (File.Exists(ProjectFile.GetIniFilePath()))
                 {
                     IniFile iniFile = new IniFile(ProjectFile.GetIniFilePath());
-                    iniFile.method_6(this);
-                    iniFile.method_9(this);
+                    iniFile.LoadIdPrefixes(this);
+                    iniFile.LoadDefaultProperties(this);
                 }
             }
             catch (Exception e)
@@ -1447,7 +1447,7 @@ namespace PCSWMM
         {
             for (int index = 0; index < Lists[13].Count; index++)
             {
-                TMapLabel label = method_29(index);
+                TMapLabel label = GetLabelAt(index);
                 if (label.AnchorNode == node.ID) label.AnchorNode = null;
             }
         }
@@ -1604,7 +1604,7 @@ namespace PCSWMM
         public Dictionary<string, int> GetPatternNameIndex()
         {
             Dictionary<string, int> names = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-            List<KeywordItem> rules = method_34(null, true);
+            List<KeywordItem> rules = ParseControlRules(null, true);
             if (rules != null)
             {
                 foreach (KeywordItem rule in rules)
@@ -1673,7 +1673,7 @@ namespace PCSWMM
                 }
             }
 
-            List<KeywordItem> rules = method_34(null, true);
+            List<KeywordItem> rules = ParseControlRules(null, true);
             if (rules != null)
             {
                 foreach (KeywordItem rule in rules)
@@ -1933,7 +1933,7 @@ namespace PCSWMM
             if (IDincrement <= 0) IDincrement = 1;
             if (restart) IDPrefix[3].NextID = 1;
             string id = IDPrefix[3].GetNextId(IDincrement);
-            while (IsIdUsed(id) || method_36(id))
+            while (IsIdUsed(id) || IsIdOnMap(id))
             {
                 id = IDPrefix[3].GetNextId(IDincrement);
             }
@@ -2252,12 +2252,12 @@ namespace PCSWMM
                 switch (choice)
                 {
                     case 1:
-                        method_20(false);
+                        SetHasChanged(false);
                         DWFChanged = true;
                         break;
                     case 0:
 
-                        method_20(false);
+                        SetHasChanged(false);
                         DWFChanged = true;
                         foreach (KeyValuePair<string, TObject> entry in Lists[4])
                         {
@@ -2477,7 +2477,7 @@ namespace PCSWMM
             string timeFormat = "HH:mm:ss";
             Options.Data[3] = date.ToString(dateFormat, CultureInfo.InvariantCulture);
             Options.Data[4] = date.ToString(timeFormat, CultureInfo.InvariantCulture);
-            method_20(true);
+            SetHasChanged(true);
         }
         internal void SetEndDate(DateTime date)
         {
@@ -2485,7 +2485,7 @@ namespace PCSWMM
             string timeFormat = "HH:mm:ss";
             Options.Data[7] = date.ToString(dateFormat, CultureInfo.InvariantCulture);
             Options.Data[8] = date.ToString(timeFormat, CultureInfo.InvariantCulture);
-            method_20(true);
+            SetHasChanged(true);
         }
         internal void SetReportStartDate(DateTime date)
         {
@@ -2493,7 +2493,7 @@ namespace PCSWMM
             string timeFormat = "HH:mm:ss";
             Options.Data[5] = date.ToString(dateFormat, CultureInfo.InvariantCulture);
             Options.Data[6] = date.ToString(timeFormat, CultureInfo.InvariantCulture);
-            method_20(true);
+            SetHasChanged(true);
         }
         internal DateTime GetTimeseriesStartTime(string id, double offsetHours, out string error)
         {
@@ -3037,7 +3037,7 @@ namespace PCSWMM
                 for (int listIndex = 2; listIndex <= 32; listIndex++)
                 {
                     if (listIndex == 13 || listIndex == 29) continue;
-                    if (listIndex != 30 && method_0(listIndex)) method_1(listIndex);
+                    if (listIndex != 30 && HasItems(listIndex)) SortListById(listIndex);
                 }
             }
             catch (Exception exception) { Console.WriteLine(exception.Message); }

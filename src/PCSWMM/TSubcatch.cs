@@ -1239,7 +1239,7 @@ namespace PCSWMM
 
             public void ApplyToShape(TGIS_Shape shape)
             {
-                var item = AppContext.MainForm.LayerSync.FindLidUsageDefinition(landuseName);
+                var item = AppContext.MainForm.LayerSync.FindLandUseDefinition(landuseName);
                 ApplyWith(shape, item);
             }
 
@@ -1265,7 +1265,7 @@ namespace PCSWMM
             public void ApplyToShape(TGIS_Shape shape)
             {
                 var mainForm = AppContext.MainForm;
-                var item = mainForm.LayerSync.FindNodeFieldDefinition(PollutName);
+                var item = mainForm.LayerSync.FindInitialBuildupDefinition(PollutName);
                 WriteValue(shape, item, Loadings);
             }
 

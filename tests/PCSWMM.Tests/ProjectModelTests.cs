@@ -71,7 +71,7 @@ RG1  90  210
             TLink conduit = project.FindLink(8, "C1");
             Assert.Equal(new[] { "J1", "O1" }, new[] { conduit.Node1, conduit.Node2 });
 
-            Assert.True(project.method_43(4, "J1", "J7", out string message), message);
+            Assert.True(project.TryRenameObject(4, "J1", "J7", out string message), message);
 
             Assert.Same(conduit, project.FindLink(8, "C1"));
             Assert.Equal(new[] { "J7", "O1" }, new[] { conduit.Node1, conduit.Node2 });
@@ -88,9 +88,9 @@ RG1  90  210
             TProject project = ReadModel(out _);
             TLink conduit = project.FindLink(8, "C1");
 
-            Assert.False(project.method_43(4, "J1", "O1", out string taken));
-            Assert.False(project.method_43(4, "J1", "J 2", out string spaced));
-            Assert.False(project.method_43(4, "J1", "", out string empty));
+            Assert.False(project.TryRenameObject(4, "J1", "O1", out string taken));
+            Assert.False(project.TryRenameObject(4, "J1", "J 2", out string spaced));
+            Assert.False(project.TryRenameObject(4, "J1", "", out string empty));
             Assert.All(new[] { taken, spaced, empty }, text => Assert.False(string.IsNullOrEmpty(text)));
             Assert.Equal(new[] { "J1", "O1" }, new[] { conduit.Node1, conduit.Node2 });
             Assert.NotNull(project.FindNode(4, "J1"));
@@ -117,7 +117,7 @@ RG1  90  210
         main.CreateSwmmProject(path, "Layers");
         main.gclass1_0 = new ProjectFile(path, false);
         main.LoadProject(main.gclass1_0);
-        main.LayerSynchronizer.method_10(main.gclass1_0.InputFilePath);
+        main.LayerSynchronizer.AddMissingModelLayers(main.gclass1_0.InputFilePath);
         main.objectFinder.Rebuild();
         return main;
     }

@@ -31,14 +31,14 @@ public class RibbonTests
         {
             main.OpenProject(inp);
             MainWindow.Pump(500);
-            before = main.GetActiveProject().vmethod_5();
+            before = main.GetActiveProject().GetFlowUnitsText();
             var menu = (TimedContextMenu)typeof(FormMain).GetProperty("gclass84_3", Any).GetValue(main);
             NCommand lps = menu.Commands.Cast<NCommand>().Single(c => c.Properties.Text == "LPS");
             MainWindow.Call(main, "statusButton_8_Click", main, EventArgs.Empty);
             var items = (System.Collections.Generic.List<ToolStripItem>)typeof(NCommand).GetProperty("Views", Any).GetValue(lps);
             items.Last().PerformClick(); // the shown menu's LPS item
             MainWindow.Pump(500);
-            after = main.GetActiveProject().vmethod_5();
+            after = main.GetActiveProject().GetFlowUnitsText();
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, onDialog: form => form is FormMessage && Accept(form)); // the switch's question: OK
         Assert.NotEqual("LPS", before);

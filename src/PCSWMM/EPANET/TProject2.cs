@@ -40,7 +40,7 @@ namespace PCSWMM.EPANET
         {
             // Unit system and flow units are set before LoadDefaults so that saved settings can
             // override them, and current items are initialised last once the lists exist.
-            method_24(11);
+            CreateLists(11);
             SimpleControls = new List<string>();
             Options.Data = new string[ModelConstants.OptionDefaults.Length];
             AppHelpers.CopyStringArray(ModelConstants.OptionDefaults, Options.Data);
@@ -135,12 +135,12 @@ namespace PCSWMM.EPANET
                 //Regular demand patterns.
                 var propertyInfo_ = ModelConstants.JunctionColumnList()[7];
                 string sDataColumn = propertyInfo_.GetLayerFieldName();
-                method_50(layerVector_, sDataColumn, oldName, newName);
+                ReplaceShapeFieldValue(layerVector_, sDataColumn, oldName, newName);
 
                 //Pressure dependent demand patterns.
                 propertyInfo_ = ModelConstants.JunctionColumnList()[12];
                 sDataColumn = propertyInfo_.GetLayerFieldName();
-                method_50(layerVector_, sDataColumn, oldName, newName);
+                ReplaceShapeFieldValue(layerVector_, sDataColumn, oldName, newName);
 
                 #endregion
             }
@@ -149,10 +149,10 @@ namespace PCSWMM.EPANET
                 #region Inactive project.
 
                 //Regular demand patterns.
-                method_51(0, 7, oldName, newName);
+                ReplaceDataValue(0, 7, oldName, newName);
 
                 //Pressure dependent demand patterns.
-                method_51(0, 12, oldName, newName);
+                ReplaceDataValue(0, 12, oldName, newName);
 
                 #endregion
             }
@@ -187,17 +187,17 @@ namespace PCSWMM.EPANET
 
                 var propertyInfo_ = ModelConstants.ReservoirColumnList()[6];
                 string sDataColumn = propertyInfo_.GetLayerFieldName();
-                method_50(layerVector_, sDataColumn, oldName, newName);
+                ReplaceShapeFieldValue(layerVector_, sDataColumn, oldName, newName);
 
                 propertyInfo_ = ModelConstants.ReservoirColumnList()[9];
                 sDataColumn = propertyInfo_.GetLayerFieldName();
-                method_50(layerVector_, sDataColumn, oldName, newName);
+                ReplaceShapeFieldValue(layerVector_, sDataColumn, oldName, newName);
             }
             else
             {
-                method_51(1, 6, oldName, newName);
+                ReplaceDataValue(1, 6, oldName, newName);
 
-                method_51(1, 9, oldName, newName);
+                ReplaceDataValue(1, 9, oldName, newName);
             }
         }
 
@@ -209,10 +209,10 @@ namespace PCSWMM.EPANET
 
                 var propertyInfo_ = ModelConstants.TankColumnList()[17];
                 string sDataColumn = propertyInfo_.GetLayerFieldName();
-                method_50(layerVector_, sDataColumn, oldName, newName);
+                ReplaceShapeFieldValue(layerVector_, sDataColumn, oldName, newName);
             }
             else
-                method_51(2, 17, oldName, newName);
+                ReplaceDataValue(2, 17, oldName, newName);
         }
 
         private void RenamePumpReferences(string oldName, string newName)
@@ -223,17 +223,17 @@ namespace PCSWMM.EPANET
 
                 var propertyInfo_ = ModelConstants.PumpColumnList()[8];
                 string sDataColumn = propertyInfo_.GetLayerFieldName();
-                method_50(layerVector_, sDataColumn, oldName, newName);
+                ReplaceShapeFieldValue(layerVector_, sDataColumn, oldName, newName);
 
                 propertyInfo_ = ModelConstants.PumpColumnList()[12];
                 sDataColumn = propertyInfo_.GetLayerFieldName();
-                method_50(layerVector_, sDataColumn, oldName, newName);
+                ReplaceShapeFieldValue(layerVector_, sDataColumn, oldName, newName);
             }
             else
             {
-                method_51(4, 8, oldName, newName);
+                ReplaceDataValue(4, 8, oldName, newName);
 
-                method_51(4, 12, oldName, newName);
+                ReplaceDataValue(4, 12, oldName, newName);
             }
         }
 
@@ -300,10 +300,10 @@ namespace PCSWMM.EPANET
 
                 var propertyInfo_ = ModelConstants.TankColumnList()[11];
                 string sDataColumn = propertyInfo_.GetLayerFieldName();
-                method_50(layerVector_, sDataColumn, oldName, newName);
+                ReplaceShapeFieldValue(layerVector_, sDataColumn, oldName, newName);
             }
             else
-                method_51(2, 11, oldName, newName);
+                ReplaceDataValue(2, 11, oldName, newName);
         }
 
         private void RenamePumpCurve(string oldName, string newName)
@@ -314,10 +314,10 @@ namespace PCSWMM.EPANET
 
                 var propertyInfo_ = ModelConstants.PumpColumnList()[5];
                 string sDataColumn = propertyInfo_.GetLayerFieldName();
-                method_50(layerVector_, sDataColumn, oldName, newName);
+                ReplaceShapeFieldValue(layerVector_, sDataColumn, oldName, newName);
             }
             else
-                method_51(4, 5, oldName, newName);
+                ReplaceDataValue(4, 5, oldName, newName);
         }
 
         private void RenamePumpSecondCurve(string oldName, string newName)
@@ -328,10 +328,10 @@ namespace PCSWMM.EPANET
 
                 var propertyInfo_ = ModelConstants.PumpColumnList()[10];
                 string sDataColumn = propertyInfo_.GetLayerFieldName();
-                method_50(layerVector_, sDataColumn, oldName, newName);
+                ReplaceShapeFieldValue(layerVector_, sDataColumn, oldName, newName);
             }
             else
-                method_51(4, 10, oldName, newName);
+                ReplaceDataValue(4, 10, oldName, newName);
         }
 
         private void RenameValveCurve(string oldName, string newName)
@@ -343,11 +343,11 @@ namespace PCSWMM.EPANET
                 //Valve head loss curve.
                 var propertyInfo_ = ModelConstants.ValveColumnList()[8];
                 string sDataColumn = propertyInfo_.GetLayerFieldName();
-                method_50(layerVector_, sDataColumn, oldName, newName);
+                ReplaceShapeFieldValue(layerVector_, sDataColumn, oldName, newName);
             }
             else
                 //Valve head loss curve.
-                method_51(5, 8, oldName, newName);
+                ReplaceDataValue(5, 8, oldName, newName);
         }
 
         internal override void ApplyLabelMap(TranslationTables tables, StringBuilder report = null)
@@ -472,16 +472,16 @@ namespace PCSWMM.EPANET
         {
             return Options.GetDurationSeconds(false) / 3600.0;
         }
-        internal override ProjectTextExporter vmethod_1(SwmmVersions.SwmmVersion version)
+        internal override ProjectTextExporter CreateInputWriter(SwmmVersions.SwmmVersion version)
         {
             return new InpFileWriter(this);
         }
-        public override string vmethod_5()
+        public override string GetFlowUnitsText()
         {
             return Options.Data[0];
         }
 
-        public override string vmethod_6()
+        public override string GetFlowUnitsLabel()
         {
             // Returns the display label for the flow unit name in option slot 0, or the lowercased
             // name itself when it matches none; null stays null.
@@ -500,12 +500,12 @@ namespace PCSWMM.EPANET
             return sUnits;
         }
 
-        internal override void vmethod_29(string units)
+        internal override void SetFlowUnits(string units)
         {
             Options.Data[0] = units;
         }
 
-        public override bool vmethod_7(string units)
+        public override bool IsUSFlowUnits(string units)
         {
             // Only the first five flow unit names count as time-based units; the remaining entries
             // return false.
@@ -523,7 +523,7 @@ namespace PCSWMM.EPANET
 
         public bool HasTimeBasedUnits()
         {
-            return vmethod_7(vmethod_5());
+            return IsUSFlowUnits(GetFlowUnitsText());
         }
 
         private void InitializeCurrentItems()
@@ -581,34 +581,34 @@ namespace PCSWMM.EPANET
             int i;
             IniFile iniFile = new IniFile(fileName);
 
-            IDincrement = AppHelpers.ToIntOrZero(iniFile.method_5("Labels", "Increment", IDincrement.ToString()));
+            IDincrement = AppHelpers.ToIntOrZero(iniFile.ReadSetting("Labels", "Increment", IDincrement.ToString()));
             // A zero, negative or unreadable increment is reset to 1 and written back to the file
             // so the next load sees a usable value.
             if (IDincrement <= 0)
             {
                 IDincrement = 1;
-                iniFile.method_3("Labels", "Increment", "1");
+                iniFile.WriteSetting("Labels", "Increment", "1");
             }
 
             for (i = 0; i < ModelConstants.NodeTypeNames.Length; i++)
-                IDPrefix[i] = new TIDPrefix(iniFile.method_5("Labels", ModelConstants.NodeTypeNames[i], IDPrefix[i]?.Prefix));
+                IDPrefix[i] = new TIDPrefix(iniFile.ReadSetting("Labels", ModelConstants.NodeTypeNames[i], IDPrefix[i]?.Prefix));
 
             if (loadOptions)
             {
                 for (i = 0; i <= 10; i++)
-                    DefProp[8].Data[i] = Options.Data[i] = iniFile.method_5(Sec_Hydraulics, ModelConstants.OptionLabels[i], Options.Data[i]);
+                    DefProp[8].Data[i] = Options.Data[i] = iniFile.ReadSetting(Sec_Hydraulics, ModelConstants.OptionLabels[i], Options.Data[i]);
             }
 
-            DefProp[0].Data[5] = iniFile.method_5(Sec_Props, "Elevation", DefProp[0].Data[5]);
+            DefProp[0].Data[5] = iniFile.ReadSetting(Sec_Props, "Elevation", DefProp[0].Data[5]);
             // Reservoirs and tanks share the junction elevation default, and valves share the pipe
             // diameter default; these are not stored separately in the file.
             DefProp[1].Data[5] = DefProp[0].Data[5];
             DefProp[2].Data[5] = DefProp[0].Data[5];
-            DefProp[2].Data[9] = iniFile.method_5(Sec_Props, "TankDiam", DefProp[2].Data[9]);
-            DefProp[2].Data[8] = iniFile.method_5(Sec_Props, "TankHeight", DefProp[2].Data[8]);
-            DefProp[3].Data[5] = iniFile.method_5(Sec_Props, "Length", DefProp[3].Data[5]);
-            DefProp[3].Data[6] = iniFile.method_5(Sec_Props, "PipeDiam", DefProp[3].Data[6]);
-            DefProp[3].Data[7] = iniFile.method_5(Sec_Props, "Roughness", DefProp[3].Data[7]);
+            DefProp[2].Data[9] = iniFile.ReadSetting(Sec_Props, "TankDiam", DefProp[2].Data[9]);
+            DefProp[2].Data[8] = iniFile.ReadSetting(Sec_Props, "TankHeight", DefProp[2].Data[8]);
+            DefProp[3].Data[5] = iniFile.ReadSetting(Sec_Props, "Length", DefProp[3].Data[5]);
+            DefProp[3].Data[6] = iniFile.ReadSetting(Sec_Props, "PipeDiam", DefProp[3].Data[6]);
+            DefProp[3].Data[7] = iniFile.ReadSetting(Sec_Props, "Roughness", DefProp[3].Data[7]);
             DefProp[5].Data[5] = DefProp[3].Data[6];
         }
 
@@ -673,7 +673,7 @@ namespace PCSWMM.EPANET
 
             string sID_ = IDPrefix[objectType].GenerateId(IDincrement);
 
-            while (method_36(sID_))
+            while (IsIdOnMap(sID_))
             {
                 sID_ = IDPrefix[objectType].GenerateId(IDincrement);
             }
@@ -748,17 +748,17 @@ namespace PCSWMM.EPANET
             int i;
             IniFile iniFile = new IniFile(fileName);
 
-            iniFile.method_3("Labels", "Increment", IDincrement.ToString());
+            iniFile.WriteSetting("Labels", "Increment", IDincrement.ToString());
 
             for (i = 0; i < ModelConstants.NodeTypeNames.Length; i++)
-                iniFile.method_3("Labels", ModelConstants.NodeTypeNames[i], IDPrefix[i].Prefix);
+                iniFile.WriteSetting("Labels", ModelConstants.NodeTypeNames[i], IDPrefix[i].Prefix);
 
-            iniFile.method_3(TProject2.Sec_Props, "Elevation", DefProp[0].Data[5]);
-            iniFile.method_3(TProject2.Sec_Props, "TankDiam", DefProp[2].Data[9]);
-            iniFile.method_3(TProject2.Sec_Props, "TankHeight", DefProp[2].Data[8]);
-            iniFile.method_3(TProject2.Sec_Props, "Length", DefProp[3].Data[5]);
-            iniFile.method_3(TProject2.Sec_Props, "PipeDiam", DefProp[3].Data[6]);
-            iniFile.method_3(TProject2.Sec_Props, "Roughness", DefProp[3].Data[7]);
+            iniFile.WriteSetting(TProject2.Sec_Props, "Elevation", DefProp[0].Data[5]);
+            iniFile.WriteSetting(TProject2.Sec_Props, "TankDiam", DefProp[2].Data[9]);
+            iniFile.WriteSetting(TProject2.Sec_Props, "TankHeight", DefProp[2].Data[8]);
+            iniFile.WriteSetting(TProject2.Sec_Props, "Length", DefProp[3].Data[5]);
+            iniFile.WriteSetting(TProject2.Sec_Props, "PipeDiam", DefProp[3].Data[6]);
+            iniFile.WriteSetting(TProject2.Sec_Props, "Roughness", DefProp[3].Data[7]);
 
             // Option slots 0 to 10 are copied into the option defaults before writing, so the
             // saved file and the in-memory defaults match.
@@ -768,7 +768,7 @@ namespace PCSWMM.EPANET
                 for (i = 0; i <= 10; i++)
                 {
                     DefProp[8].Data[i] = Options.Data[i];
-                    iniFile.method_3(TProject2.Sec_Hydraulics, ModelConstants.OptionLabels[i], DefProp[8].Data[i]);
+                    iniFile.WriteSetting(TProject2.Sec_Hydraulics, ModelConstants.OptionLabels[i], DefProp[8].Data[i]);
                 }
             }
         }
@@ -838,23 +838,23 @@ namespace PCSWMM.EPANET
             return crv_;
         }
 
-        public override bool vmethod_23(int objectType)
+        public override bool IsNodeList(int objectType)
         {
             return (objectType >= 0 && objectType <= 2);
         }
 
-        public override bool vmethod_24(int objectType)
+        public override bool IsReservedList(int objectType)
         {
             return ModelConstants.IsNodeGroupIndex(objectType);
         }
 
-        internal override bool vmethod_28(string groupName)
+        internal override bool IsLinkLayerName(string groupName)
         {
             int iType_ = ModelConstants.GetObjectGroupIndex(groupName);
-            return vmethod_25(iType_);
+            return IsLinkList(iType_);
         }
 
-        public override bool vmethod_25(int objectType)
+        public override bool IsLinkList(int objectType)
         {
             return (objectType >= 3 && objectType <= 5);
         }
@@ -863,7 +863,7 @@ namespace PCSWMM.EPANET
 
         #region Counts
 
-        public override int vmethod_8()
+        public override int CountAllNodes()
         {
             int i;
             int iCount = 0;
@@ -874,7 +874,7 @@ namespace PCSWMM.EPANET
             return iCount;
         }
 
-        public override int vmethod_9()
+        public override int CountAllLinks()
         {
             int i;
             int iCount = 0;
@@ -889,7 +889,7 @@ namespace PCSWMM.EPANET
 
         #region Node methods
 
-        public override TBaseNode vmethod_10(string id)
+        public override TBaseNode FindNodeInAnyList(string id)
         {
             TBaseNode nd_ = null;
             // "*" is treated the same as a missing ID, and the node lists are searched in order
@@ -899,7 +899,7 @@ namespace PCSWMM.EPANET
                 int i;
                 for (i = 0; i <= 2; i++)
                 {
-                    object bin_ = method_23(i, id);
+                    object bin_ = LookupObject(i, id);
                     if (bin_ != null)
                     {
                         nd_ = (TBaseNode) bin_;
@@ -913,7 +913,7 @@ namespace PCSWMM.EPANET
             return null;
         }
 
-        public override TBaseNode vmethod_11(int objectType, string id)
+        public override TBaseNode LookupNode(int objectType, string id)
         {
             TBaseNode nd_ = null;
 
@@ -930,7 +930,7 @@ namespace PCSWMM.EPANET
             return nd_;
         }
 
-        public override TLink vmethod_13(int objectType, string id)
+        public override TLink FindLinkInList(int objectType, string id)
         {
             TLink ln_ = null;
             if (string.IsNullOrEmpty(id))
@@ -943,18 +943,18 @@ namespace PCSWMM.EPANET
             return ln_;
         }
 
-        internal override TLink vmethod_38(string id)
+        internal override TLink FindConduitLink(string id)
         {
-            return vmethod_13(3, id);
+            return FindLinkInList(3, id);
         }
 
-        public override TLink vmethod_12(string id)
+        public override TLink FindLinkInAnyList(string id)
         {
             TLink ln_;
 
             for (int i = 3; i <= 5; i++)
             {
-                ln_ = vmethod_13(i, id);
+                ln_ = FindLinkInList(i, id);
                 if (ln_ != null)
                     return ln_;
             }
@@ -993,19 +993,19 @@ namespace PCSWMM.EPANET
 
             return ds_;
         }
-        internal override int[] vmethod_36()
+        internal override int[] GetNodeLists()
         {
             var values_ = new[] {0, 1, 2};
             return values_;
         }
 
-        internal override int[] vmethod_37()
+        internal override int[] GetLinkLists()
         {
             var values_ = new[] {3, 4, 5};
             return values_;
         }
 
-        public override bool vmethod_26(int objectType)
+        public override bool IsPumpList(int objectType)
         {
             return (objectType == 4);
         }
@@ -1133,7 +1133,7 @@ namespace PCSWMM.EPANET
 
             // Runs after the list is replaced so the state update, status refresh and rule
             // application all see the new controls.
-            method_20(false);
+            SetHasChanged(false);
             AppContext.MainForm.RefreshStatusSafe(true);
             SimpleRuleManager.ApplyRule();
         }

@@ -1040,13 +1040,13 @@ using PCSWMM.Scripts;
             {
                 return true;
             }
-            float num = AppHelpers.MeasureTextWidth(firstCommand.Properties.Text, toolbar.Font);
-            float num2 = AppHelpers.MeasureTextWidth(secondCommand.Properties.Text, toolbar.Font);
-            if (num2 > num)
+            float maxWidth = AppHelpers.MeasureTextWidth(firstCommand.Properties.Text, toolbar.Font);
+            float secondWidth = AppHelpers.MeasureTextWidth(secondCommand.Properties.Text, toolbar.Font);
+            if (secondWidth > maxWidth)
             {
-                num = num2;
+                maxWidth = secondWidth;
             }
-            if ((float)(pnlHeader.Width - LayoutHelpers.FormMargin - gclass113_1.Right) > num)
+            if ((float)(pnlHeader.Width - LayoutHelpers.FormMargin - gclass113_1.Right) > maxWidth)
             {
                 firstCommand.Properties.Style = Nevron.UI.WinForm.Controls.CommandStyle.ImageAndText;
                 secondCommand.Properties.Style = Nevron.UI.WinForm.Controls.CommandStyle.ImageAndText;

@@ -95,7 +95,7 @@ namespace PCSWMM.Scripts
             {
                 return false;
             }
-            if (!mainForm.LayerSynchronizer.method_15(lyrContour, basedOnFieldName))
+            if (!mainForm.LayerSynchronizer.LayerHasField(lyrContour, basedOnFieldName))
             {
                 lyrContour.AddField(basedOnFieldName, TGIS_FieldType.Float, 32, 5);
             }

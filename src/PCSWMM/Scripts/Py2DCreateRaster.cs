@@ -283,7 +283,7 @@ namespace PCSWMM.Scripts
             // before sampling, because doOneCell and checkOneCell depend on them.
             if (SelectedRasterTypeIndex < 2)
             {
-                mainForm.GetProject().vmethod_40();
+                mainForm.GetProject().ConnectNetwork();
                 initJunction2CellList(lyr2D);
                 checkFineDEM(grid);
             }

@@ -617,7 +617,7 @@ namespace PCSWMM.Scripts
                     {
                         form2 = form3;
                     }
-                    FileDialogs.smethod_4(textbox.Text, textbox, form2, null);
+                    FileDialogs.BrowseForFolder(textbox.Text, textbox, form2, null);
                     return;
                 }
                 // getFileDialog returns null for any type other than "open" or "save" (case and

@@ -10,10 +10,10 @@ namespace PCSWMM.Scripts
     public class PyCurve:PyNonVisualObject
     {
         internal TCurve curve;
-        internal override void SetObject(TObject tobject_0, TBaseProject project)
+        internal override void SetObject(TObject obj, TBaseProject project)
         {
-            curve = tobject_0 as TCurve;
-            base.SetObject(tobject_0, project);
+            curve = obj as TCurve;
+            base.SetObject(obj, project);
         }
         public string Description { get { return curve.Comment; } set { curve.Comment = value; } }
         public object Data 

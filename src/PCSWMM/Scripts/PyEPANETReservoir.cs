@@ -10,7 +10,7 @@ namespace PCSWMM.Scripts
     {
         private TNode2 TheNode;
 
-        internal PyEPANETReservoir(TBaseNode node, TBaseProject tbaseProject_0) : base(node, tbaseProject_0)
+        internal PyEPANETReservoir(TBaseNode node, TBaseProject project) : base(node, project)
         {
             // Holds null when the node is not a TNode2, so every property would then throw on
             // access.

@@ -153,7 +153,7 @@ namespace PCSWMM.Scripts
 
         private PyVisualObject getEPANETNodeObject(int lyrIndex, string name)
         {
-            TBaseNode node = AppContext.MainForm.GetEpanetProject().vmethod_11(lyrIndex, name);
+            TBaseNode node = AppContext.MainForm.GetEpanetProject().LookupNode(lyrIndex, name);
             if (node != null)
             { return node.CreatePyVisualObject(AppContext.MainForm.GetEpanetProject()); }
             return null;
@@ -161,7 +161,7 @@ namespace PCSWMM.Scripts
 
         private PyVisualObject getEPANETLinkObject(int lyrIndex, string name)
         {
-            TLink link = AppContext.MainForm?.GetEpanetProject()?.vmethod_13(lyrIndex, name);
+            TLink link = AppContext.MainForm?.GetEpanetProject()?.FindLinkInList(lyrIndex, name);
             if (link != null)
             { return link.CreatePyLink(AppContext.MainForm.GetEpanetProject()); }
             return null;
@@ -181,7 +181,7 @@ namespace PCSWMM.Scripts
 
         private PyVisualObject getSWMM5SubcatchObject(string name)
         {
-            TSubcatch subcatch = AppContext.MainForm?.GetProject()?.vmethod_30(name);
+            TSubcatch subcatch = AppContext.MainForm?.GetProject()?.LookupSubcatch(name);
             if (subcatch == null)
             { return null; }
             return new PySubcatchment(subcatch, AppContext.MainForm.GetProject());
@@ -202,7 +202,7 @@ namespace PCSWMM.Scripts
         private PyVisualObject getSWMM5LinkObject(int lyrIndex, string name)
         {
             int ipclLayerNumber = 3 + lyrIndex;
-            TLink link = AppContext.MainForm?.GetProject()?.vmethod_13(ipclLayerNumber, name);
+            TLink link = AppContext.MainForm?.GetProject()?.FindLinkInList(ipclLayerNumber, name);
             if (link != null)
             { return link.CreatePyLink(AppContext.MainForm.GetProject()); }
             return null;

@@ -11,7 +11,7 @@ namespace PCSWMM.Scripts
     public class PyFloodAnalysis
     {
         FormMain mainForm;
-        PyFloodVulnerableAssets pyFloodVulnerableAssets_0;
+        PyFloodVulnerableAssets vulnerableAssets;
 
         public string DEMLayer
         {
@@ -106,14 +106,14 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return pyFloodVulnerableAssets_0;
+                return vulnerableAssets;
             }
         }
 
         internal PyFloodAnalysis()
         {
             mainForm = AppContext.MainForm;
-            pyFloodVulnerableAssets_0 = new PyFloodVulnerableAssets();
+            vulnerableAssets = new PyFloodVulnerableAssets();
         }
         /// <summary>
         /// Enabling requires both a transect layer and a DEM layer. The message drops the last

@@ -196,8 +196,8 @@ namespace PCSWMM.Scripts {
 			runPip(arguments, showOutput, wait);
 		}
 
-		internal void InstallPackage(TPythonPackage tpythonPackage_0, Action<string> showOutput) {
-			InstallPackage(tpythonPackage_0.Name, tpythonPackage_0.Version, showOutput);
+		internal void InstallPackage(TPythonPackage package, Action<string> showOutput) {
+			InstallPackage(package.Name, package.Version, showOutput);
 		}
 
 		/// <summary>
@@ -446,12 +446,12 @@ namespace PCSWMM.Scripts {
 		/// Takes the text before the first space in the path; if a file exists at that path, it
 		/// shows help and explorer options and stops the caller by returning true.
 		/// </summary>
-		internal static bool LogFileExists(string pythonExePath, string title, string string_0) {
+		internal static bool LogFileExists(string pythonExePath, string title, string message) {
 			int index = pythonExePath.IndexOf(' ');
 			if (index > 0) {
 				string logPath = pythonExePath.Substring(0, index);
 				if (File.Exists(logPath)) {
-					FormMessage dialog = new FormMessage(string_0 + "\r\n\r\n" + string.Format(Localizer2.GetLocalizedString("10629"), Path.GetFileName(logPath)) + "\r\n\r\n" + logPath, AppHelpers.TitleCaseWords(title), MessageButtons.const_3, MessageBoxIcon.Exclamation);
+					FormMessage dialog = new FormMessage(message + "\r\n\r\n" + string.Format(Localizer2.GetLocalizedString("10629"), Path.GetFileName(logPath)) + "\r\n\r\n" + logPath, AppHelpers.TitleCaseWords(title), MessageButtons.const_3, MessageBoxIcon.Exclamation);
 					dialog.SetYesText(Localizer2.GetLocalizedString("8745"));
 					dialog.SetNoText(Localizer2.GetLocalizedString("2483"));
 					dialog.SetCancelText(Localizer2.GetLocalizedString("199"), true);
@@ -642,22 +642,22 @@ namespace PCSWMM.Scripts {
 			DoCallback();
 		}
 
-		internal virtual bool LoadPackages(out string string_0) {
+		internal virtual bool LoadPackages(out string errorText) {
 			List<TPythonPackage> packages = new List<TPythonPackage>();
 			if (IsVirtual) {
 				string title = Localizer2.GetLocalizedString("10569");
-				string_0 = null;
+				errorText = null;
 				// The log check uses the base installation path, because the environment itself
 				// runs from there.
 				if (LogFileExists(Path.Combine(BaseFolder, Path.GetFileName(ExePath)), title, string.Format(Localizer2.GetLocalizedString("10630"), Name))) {
 					return false;
 				}
 			}
-			List<string> lines = AppHelpers.RunCommandCapture(ExePath, "-m pip list", out string_0, null, true, getEnvs());
+			List<string> lines = AppHelpers.RunCommandCapture(ExePath, "-m pip list", out errorText, null, true, getEnvs());
 			char[] separators = new char[] { ' ' };
 			// Lines that pip prints without error text still count as success, even if there are
 			// none.
-			if (lines != null && (lines.Count != 0 || string_0 == null)) {
+			if (lines != null && (lines.Count != 0 || errorText == null)) {
 				// Skips pip's two header lines; rows without exactly two fields are ignored.
 				for (int i = 2; i < lines.Count; i++) {
 					string[] fields = lines[i].Split(separators, StringSplitOptions.RemoveEmptyEntries);
@@ -724,11 +724,11 @@ namespace PCSWMM.Scripts {
 		/// <summary>
 		/// Matches folder and name, ignoring case and surrounding spaces.
 		/// </summary>
-		internal bool IsSame(PyInterpreter pyInterpreter_0) {
-			if (pyInterpreter_0 == this) {
+		internal bool IsSame(PyInterpreter other) {
+			if (other == this) {
 				return true;
 			}
-			return AppHelpers.EqualsIgnoreCaseTrimmed(pyInterpreter_0.Folder, Folder) && AppHelpers.EqualsIgnoreCaseTrimmed(pyInterpreter_0.Name, Name);
+			return AppHelpers.EqualsIgnoreCaseTrimmed(other.Folder, Folder) && AppHelpers.EqualsIgnoreCaseTrimmed(other.Name, Name);
 		}
 
 		/// <summary>

@@ -65,7 +65,7 @@ namespace PCSWMM.Scripts
         {
             string oldName = theObject.ID;
             string errMsg;
-            bool ok = project.method_46(theObject.ObjType, oldName, newName, out errMsg);
+            bool ok = project.ValidateRename(theObject.ObjType, oldName, newName, out errMsg);
             // An error message takes priority over the result flag. With no message and ok false,
             // nothing is renamed, but Changed still runs.
             if (!string.IsNullOrEmpty(errMsg))
@@ -74,7 +74,7 @@ namespace PCSWMM.Scripts
             }
             else if (ok)
             {
-                project.method_47(theObject.ObjType, oldName, newName);
+                project.RenameObject(theObject.ObjType, oldName, newName);
                 // The map shape's Name field is updated only for the active project, because only
                 // that project has live shapes.
                 if (IsCurrentProject)

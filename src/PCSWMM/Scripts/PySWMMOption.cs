@@ -47,7 +47,7 @@ namespace PCSWMM.Scripts
         private object getEvents()
         {
             PyEvent o;
-            List<PyEvent> list = new List<PyEvent>();
+            List<PyEvent> events = new List<PyEvent>();
 
             List<string> keys = new List<string>();
             int count = 0;
@@ -81,12 +81,12 @@ namespace PCSWMM.Scripts
                         o.EndDate = keys[2];
                         o.EndTime = keys[3];
 
-                        list.Add(o);
+                        events.Add(o);
                     }
                 }
             }
 
-            return list;
+            return events;
         }
 
         /// <summary>
@@ -610,8 +610,8 @@ namespace PCSWMM.Scripts
             {
                 // The name chosen from the list, Keep/Dampen/Ignore, is stored as a keyword: Keep
                 // becomes NONE, Ignore becomes FULL and Dampen becomes PARTIAL.
-                string text = PyValidate.CheckList(InertialTerms, value);
-                setOption(17, getInertialTerm(text));
+                string term = PyValidate.CheckList(InertialTerms, value);
+                setOption(17, getInertialTerm(term));
             }
         }
 
@@ -619,12 +619,12 @@ namespace PCSWMM.Scripts
         {
             // Index 0 is Keep and index 2 is Ignore. Any other result, including a failed match,
             // falls through to PARTIAL.
-            int num = AppHelpers.FindPrefixIndex(term, InertialTerms, 4);
-            if (num == 0)
+            int index = AppHelpers.FindPrefixIndex(term, InertialTerms, 4);
+            if (index == 0)
             {
                 return "NONE";
             }
-            if (num == 2)
+            if (index == 2)
             {
                 return "FULL";
             }
@@ -814,15 +814,15 @@ namespace PCSWMM.Scripts
 
         private object getInterfaceFiles()
         {
-            List<PyInterfaceFile> list = new List<PyInterfaceFile>();
+            List<PyInterfaceFile> files = new List<PyInterfaceFile>();
 
             for (int i = 0; i < project.IfaceFiles.Count; i++)
             {
-                PyInterfaceFile obj = new PyInterfaceFile(project.IfaceFiles[i]);
-                list.Add(obj);
+                PyInterfaceFile file = new PyInterfaceFile(project.IfaceFiles[i]);
+                files.Add(file);
             }
 
-            return list.ToArray();
+            return files.ToArray();
         }
 
         /// <summary>

@@ -254,7 +254,7 @@ namespace PCSWMM.Scripts
                 pgBar.Finish();
 
                 mainForm.method_487(true);
-                mainForm.imethod_0()?.method_20(false);
+                mainForm.imethod_0()?.SetHasChanged(false);
                 mainForm.method_773();
                 mainForm.method_459();
                 mainForm.method_771();
@@ -279,7 +279,7 @@ namespace PCSWMM.Scripts
             TNode datNode;
             Queue<TLink> lnk;
             lnk = new Queue<TLink>();
-            datLink = mainForm.imethod_0().vmethod_12(name);
+            datLink = mainForm.imethod_0().FindLinkInAnyList(name);
             if (datLink == null)
             {
                 logErrorMsg(string.Format(Localizer2.GetLocalizedString("1318"), name));

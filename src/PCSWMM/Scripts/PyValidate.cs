@@ -107,8 +107,8 @@ namespace PCSWMM.Scripts
 		{
 			try
 			{
-				double num = Convert.ToDouble(value);
-				if (num == Math.Truncate(num) && !double.IsInfinity(num))
+				double number = Convert.ToDouble(value);
+				if (number == Math.Truncate(number) && !double.IsInfinity(number))
 				{
 					return value.ToString();
 				}
@@ -133,19 +133,19 @@ namespace PCSWMM.Scripts
 		/// </summary>
 		internal static void Check1(object value)
 		{
-			bool flag = false;
+			bool inRange = false;
 			try
 			{
-				double num = Convert.ToDouble(value);
-				if (num >= 0.0 && num <= 1.0)
+				double number = Convert.ToDouble(value);
+				if (number >= 0.0 && number <= 1.0)
 				{
-					flag = true;
+					inRange = true;
 				}
 			}
 			catch
 			{
 			}
-			if (!flag)
+			if (!inRange)
 			{
 				throw new Exception(string.Format("{0} is invalid value (0-1 is required).", value));
 			}
@@ -157,37 +157,37 @@ namespace PCSWMM.Scripts
 		/// </summary>
 		internal static string CheckList(string[] values, string value, string propertyName = null)
 		{
-			int num = 0;
-			while (num < values.Length && !AppHelpers.EqualsIgnoreCaseTrimmed(values[num], value))
+			int index = 0;
+			while (index < values.Length && !AppHelpers.EqualsIgnoreCaseTrimmed(values[index], value))
 			{
-				num++;
+				index++;
 			}
-			if (num < values.Length)
+			if (index < values.Length)
 			{
-				return values[num];
+				return values[index];
 			}
-			string text;
+			string message;
 			if (propertyName == null)
 			{
 				if (string.IsNullOrEmpty(value))
 				{
-					text = "Value is not assigned.";
+					message = "Value is not assigned.";
 				}
 				else
 				{
-					text = string.Format("Invalid value: {0}.", value);
+					message = string.Format("Invalid value: {0}.", value);
 				}
 			}
 			else if (string.IsNullOrEmpty(value))
 			{
-				text = string.Format("{0} is not assigned.", propertyName);
+				message = string.Format("{0} is not assigned.", propertyName);
 			}
 			else
 			{
-				text = string.Format("{0} is invalid value for {1}.", value, propertyName);
+				message = string.Format("{0} is invalid value for {1}.", value, propertyName);
 			}
 			// The error message lists every valid choice, for example "Valid value is 'A', 'B'.".
-			throw new Exception(text + "\r\nValid value is '" + string.Join("', '", values) + "'.");
+			throw new Exception(message + "\r\nValid value is '" + string.Join("', '", values) + "'.");
 		}
 
 		internal static void CheckPollutant(string pollutant, TProject project)

@@ -204,7 +204,7 @@ namespace PCSWMM.Scripts
                 {
                     return getSetting(Erosion);
                 }
-                return AppContext.MainForm.method_12().bool_1;
+                return AppContext.MainForm.method_12().enabled;
             }
         }
 

@@ -145,7 +145,7 @@ namespace PCSWMM.Scripts
 				}
 			}
 			project.IfaceFiles.Add(ifaceFile);
-			project.method_20(false);
+			project.SetHasChanged(false);
 		}
 
 		private string getIfaceFile()
@@ -171,7 +171,7 @@ namespace PCSWMM.Scripts
 				{
 					project.IfaceFiles.RemoveAt(index);
 				}
-				project.method_20(false);
+				project.SetHasChanged(false);
 			}
 		}
 

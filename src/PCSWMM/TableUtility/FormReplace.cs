@@ -178,11 +178,11 @@ using Properties = PCSWMM.Properties;
             } else {
                 layerType = mainForm.GetLayerTypeIndex(layer);
                 if (mainForm.IsLayerTypeExtended(layerType)) {
-                    names = mainForm.GetActiveProject().vmethod_33(false);
+                    names = mainForm.GetActiveProject().MapLinkIdsToLists(false);
                 } else if (mainForm.IsLayerTypeEnabled(layerType)) {
-                    names = mainForm.GetActiveProject().vmethod_34(false);
+                    names = mainForm.GetActiveProject().MapNodeIdsToLists(false);
                 } else if (mainForm.IsSwmmEngine() && layerType == 0) {
-                    names = mainForm.GetProject().vmethod_35();
+                    names = mainForm.GetProject().MapSubcatchIds();
                 }
             }
             return names;
@@ -338,8 +338,8 @@ using Properties = PCSWMM.Properties;
                 }
             }
             // All collected renames are applied together, once, after the loop.
-            mainForm.GetActiveProject().vmethod_44(renames, null);
-            mainForm.GetActiveProject().method_20(false);
+            mainForm.GetActiveProject().ApplyRenameTables(renames, null);
+            mainForm.GetActiveProject().SetHasChanged(false);
         }
         /// <summary>
         /// Re-keys the project object. It must be removed under its old key before its ID changes,

@@ -22,25 +22,25 @@ namespace PCSWMM.Timeseries
             try
             {
                 IniFile I = new IniFile(TSL.FilePath);
-                _servername = I.method_5("PCSWMM Time Series", "Server Name", string.Empty);
+                _servername = I.ReadSetting("PCSWMM Time Series", "Server Name", string.Empty);
                 // Exit if no server is specified
                 if (string.IsNullOrEmpty(_servername)) { return false; }
 
                 //* Strings to create the connection string
-                string path = I.method_5("PCSWMM Time Series", "Path", string.Empty);
-                _user = I.method_5("PCSWMM Time Series", "User", string.Empty);
-                _password = I.method_5("PCSWMM Time Series", "Password", string.Empty);
-                _type = I.method_5("PCSWMM Time Series", "Type", string.Empty);
-                string port = I.method_5("PCSWMM Time Series", "Port", "5450");
+                string path = I.ReadSetting("PCSWMM Time Series", "Path", string.Empty);
+                _user = I.ReadSetting("PCSWMM Time Series", "User", string.Empty);
+                _password = I.ReadSetting("PCSWMM Time Series", "Password", string.Empty);
+                _type = I.ReadSetting("PCSWMM Time Series", "Type", string.Empty);
+                string port = I.ReadSetting("PCSWMM Time Series", "Port", "5450");
                 _connectionString = "UID=" + _user + ";path=" + path + ";port=" + port + ";default=0";
 
                 // Connect to the PI archive server
                 ConnectToPIServer();
                 if (PIServer == null) { return false; }
 
-                string cat = I.method_5("PCSWMM Time Series", "Category", "General");
-                string fName = I.method_5("PCSWMM Time Series", "Function Name", "Unknown");
-                string fUnits = I.method_5("PCSWMM Time Series", "Function Units", "?");
+                string cat = I.ReadSetting("PCSWMM Time Series", "Category", "General");
+                string fName = I.ReadSetting("PCSWMM Time Series", "Function Name", "Unknown");
+                string fUnits = I.ReadSetting("PCSWMM Time Series", "Function Units", "?");
                 //Read location fields
                 string postfix = "Location";
                 int i = 0;
@@ -48,7 +48,7 @@ namespace PCSWMM.Timeseries
                 // Location0, Location1, ... are read until the first missing or empty key, so a
                 // gap in the numbering ends the list; entries with fewer than five comma fields
                 // are skipped.
-                while (!String.IsNullOrEmpty(cleanPath = I.method_5("PCSWMM Time Series", postfix + i.ToString(), string.Empty)))
+                while (!String.IsNullOrEmpty(cleanPath = I.ReadSetting("PCSWMM Time Series", postfix + i.ToString(), string.Empty)))
                 {
                     // The counter advances before parsing so a malformed entry never stalls the
                     // loop.
