@@ -66,7 +66,7 @@ public class AbsentTextTests
             MainWindow.Call(graph, "fileTree_NodeMouseClick", tree, new TreeNodeMouseClickEventArgs(function, MouseButtons.Left, 1, 0, 0));
             MainWindow.Call(graph, "ToggleNodeSelection", function.Nodes[0]);
             graph.ShowGraphTool(GraphToolsTypes.Duration);
-            MainWindow.Call(graph, "control4_0_SelectedTabChanged", graph.control4_0, EventArgs.Empty);
+            MainWindow.Call(graph, "functionTabs_SelectedTabChanged", graph.control4_0, EventArgs.Empty);
             var chart = graph.GetMainGraph();
             drawn = chart.Visible;
             exceedancePoints = chart.PeData.Points;

@@ -126,7 +126,7 @@ public class NevronJobTests
             main.OpenProject(inp);
             MainWindow.Pump(500);
             main.SetCurrentLayer(main.LayerSync.FindShapeInLayer(1, "J1").Layer);
-            MainWindow.Call(main.MapPanel, "ncommand_36_Click", null, null);
+            MainWindow.Call(main.MapPanel, "OnLayerPropertiesClick", null, null);
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, onDialog: opened.OnDialog);
         Directory.Delete(Path.GetDirectoryName(inp), true);

@@ -61,7 +61,7 @@ public class PrintLayoutTests
                         {
                             mapPage = Objects(layout);
                             MainWindow.Call(layout, "PrintCommand_Click", null, null);
-                            MainWindow.Call(layout, "SpareCommand18_Click", null, null); // new page
+                            MainWindow.Call(layout, "NewPageCommand_Click", null, null); // new page
                             systemPage = Objects(layout);
                             // The page set to the orientation it already has: nothing is swapped, so the map keeps its size.
                             var page = (PrintPage)MainWindow.Field(layout, "currentPage");

@@ -68,7 +68,7 @@ public class ScriptWindowTests
             // Properties…: a new description and tags change only those header lines.
             MainWindow.Call(scripts, "undoCommand_Click", null, null);
             header = editor.Editor.Text.Replace("\r", "").Replace(name, "NAME");
-            MainWindow.Call(scripts, "ncommand_28_Click", null, null);
+            MainWindow.Call(scripts, "runCommand_Click", null, null);
             for (int i = 0; i < 100 && messages.Count < 2; i++) MainWindow.Pump(100);
             output = Output(scripts).Text;
             File.Delete(ScriptBase.GetScriptPath(name));
@@ -112,7 +112,7 @@ public class ScriptWindowTests
             FormScripts scripts = Scripts(main);
             var tree = (TreeView)typeof(CodeExplorer).GetField("treeFiles", Any).GetValue(typeof(FormScripts).GetField("codeExplorer", Any).GetValue(scripts));
             // The new-project command (its name typed at the prompt), then the package command on the project.
-            MainWindow.Call(scripts, "ncommand_8_Click", null, null);
+            MainWindow.Call(scripts, "newCommand_Click", null, null);
             tree.SelectedNode = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == name);
             MainWindow.Call(scripts, "redoCommand_Click", null, null);
             // Removed from disk, then imported back from the package by the import command.
@@ -122,7 +122,7 @@ public class ScriptWindowTests
             // events, handled after an import in the same turn, would drop the imported ones).
             for (int i = 0; i < 50 && tree.Nodes.Cast<TreeNode>().Any(n => n.Text == name && n.Nodes.Count > 0); i++) MainWindow.Pump(100);
             // The package and two scripts are picked in its dialog; the scripts go into the selected project.
-            MainWindow.Call(scripts, "ncommand_32_Click", null, null);
+            MainWindow.Call(scripts, "importCommand_Click", null, null);
             MainWindow.Pump(1500);
             foreach (TreeNode node in tree.Nodes)
                 listed.Add(node.Text + "(" + string.Join(",", node.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t)) + ")");
