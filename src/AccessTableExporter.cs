@@ -20,16 +20,16 @@ internal class AccessTableExporter
 	private readonly bool showMessages;
 
 	/// <summary>The last error, when messages are not shown.</summary>
-	internal string string_0;
+	internal string lastError;
 
-	internal AccessTableExporter(FormMain mainForm, bool bool_2)
+	internal AccessTableExporter(FormMain mainForm, bool showErrors)
 	{
 		this.mainForm = mainForm;
-		showMessages = bool_2;
+		showMessages = showErrors;
 	}
 
 	/// <summary>The file of the open files that the link feeds; null if none.</summary>
-	internal FileType method_1(TimeseriesLink link)
+	internal FileType FindLinkedFile(TimeseriesLink link)
 	{
 		if (link == null || mainForm?.GetContext()?.Files == null)
 		{
@@ -47,7 +47,7 @@ internal class AccessTableExporter
 
 	internal FileType FindFile(TimeseriesLink link)
 	{
-		return method_1(link);
+		return FindLinkedFile(link);
 	}
 
 	/// <summary>Lists the stations of a station table link as series, one function per sensor.</summary>
@@ -76,7 +76,7 @@ internal class AccessTableExporter
 		catch (Exception ex)
 		{
 			ReportError(ex);
-			link.ErrorMsg = string_0;
+			link.ErrorMsg = lastError;
 			return false;
 		}
 		finally
@@ -111,12 +111,12 @@ internal class AccessTableExporter
 
 	/// <summary>
 	/// The newest data time of each sensor of the realtime link (as OLE automation dates), and the
-	/// newest of all; null with string_0 set when the database cannot be read.
+	/// newest of all; null with lastError set when the database cannot be read.
 	/// </summary>
-	internal List<double> method_16(out DateTime latest)
+	internal List<double> GetLatestSensorTimes(out DateTime latest)
 	{
 		latest = DateTime.MinValue;
-		string_0 = null;
+		lastError = null;
 		TimeseriesLink link = mainForm.GetRealtimeSettings()?.timeseriesLink_0;
 		if (link == null)
 		{
@@ -128,7 +128,7 @@ internal class AccessTableExporter
 			connection = link.OpenConnection();
 			if (connection == null)
 			{
-				string_0 = link.ErrorMsg;
+				lastError = link.ErrorMsg;
 				return null;
 			}
 			string sql = link.Type == TSLType.IXRARIX_SQL ? "SELECT MAX([TIME_TAG]) FROM " + Quote(link.TableName) + " GROUP BY [SENSORNAME]" : "SELECT MAX(" + Quote(link.Field_Time) + ") FROM " + Quote(link.TableName);
@@ -151,7 +151,7 @@ internal class AccessTableExporter
 		}
 		catch (Exception ex)
 		{
-			string_0 = AppHelpers.GetExceptionDetails(ex);
+			lastError = AppHelpers.GetExceptionDetails(ex);
 			return null;
 		}
 		finally
@@ -161,7 +161,7 @@ internal class AccessTableExporter
 	}
 
 	/// <summary>Makes sure the radar's station table exists in its SQL database.</summary>
-	internal void method_12(RadarDataManager radar)
+	internal void EnsureStationTable(RadarDataManager radar)
 	{
 		TimeseriesLink link = radar.PrimaryTimeseriesLink;
 		if (link == null || link.Type != TSLType.IXRARIX_SQL)
@@ -178,7 +178,7 @@ internal class AccessTableExporter
 	}
 
 	/// <summary>Records one processed radar file or forecast run in the link's database.</summary>
-	internal void method_13(TimeseriesLink link, string fileName, DateTime start, DateTime end, int steps, double interval, double hours, double direction, double speed, bool useVelocity, double coneAngle)
+	internal void RecordForecastRun(TimeseriesLink link, string fileName, DateTime start, DateTime end, int steps, double interval, double hours, double direction, double speed, bool useVelocity, double coneAngle)
 	{
 		if (link == null)
 		{
@@ -221,7 +221,7 @@ internal class AccessTableExporter
 	}
 
 	/// <summary>Writes the grid's columns (columnIds, headers as names) to a table of the link's database, replacing it.</summary>
-	internal void method_4(TimeseriesLink link, string tableName, DataGridView grid, List<int> columnIds, StringBuilder log)
+	internal void WriteGridTable(TimeseriesLink link, string tableName, DataGridView grid, List<int> columnIds, StringBuilder log)
 	{
 		SqlConnection connection = null;
 		try
@@ -271,7 +271,7 @@ internal class AccessTableExporter
 	}
 
 	/// <summary>Writes the report's forecast table (columns id, sensor, time, value) through its link.</summary>
-	internal void method_17(ReportItem item, DataTable table, StringBuilder messages)
+	internal void WriteForecastTable(ReportItem item, DataTable table, StringBuilder messages)
 	{
 		TimeseriesLink link = item.ScriptLink;
 		SqlConnection connection = null;
@@ -319,7 +319,7 @@ internal class AccessTableExporter
 
 	private void ReportError(Exception ex)
 	{
-		string_0 = AppHelpers.GetExceptionDetails(ex);
+		lastError = AppHelpers.GetExceptionDetails(ex);
 		if (showMessages)
 		{
 			AppHelpers.ShowErrorDialog(ex, null);

@@ -53,7 +53,7 @@ internal class ArcTransect : TTransect
 	internal bool PlotTransect(Pesgo chart)
 	{
 		string text = profile.GetCoordinateSystemName();
-		AttributesControl.smethod_4(chart, this, text, 0d, false);
+		AttributesControl.PlotTransectChart(chart, this, text, 0d, false);
 		// Returns whether the profile found elevations. The chart is drawn either way.
 		return profile.HasElevationData();
 	}

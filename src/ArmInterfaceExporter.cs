@@ -259,30 +259,30 @@ public class ArmInterfaceExporter
 
     private FunctionType MergeDuplicateLocations(FunctionType function)
     {
-      bool flag1 = false;
+      bool hasDuplicates = false;
       // IDs are compared without regard to case, so outlets that differ only in case count as one
       // node.
-      Dictionary<string, int> dictionary = new Dictionary<string, int>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
+      Dictionary<string, int> seenIds = new Dictionary<string, int>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
       for (int key = 0; key < function.Locations.Count; ++key)
       {
         TimeSeriesType location = function.Locations[key];
-        if (dictionary.ContainsKey(location.ID))
-          flag1 = true;
+        if (seenIds.ContainsKey(location.ID))
+          hasDuplicates = true;
         else
-          dictionary.Add(location.ID, key);
+          seenIds.Add(location.ID, key);
       }
       // When every outlet is unique, the function is returned unchanged and its locations keep
       // their original order.
-      if (!flag1)
+      if (!hasDuplicates)
         return function;
-      string[] array = new string[dictionary.Count];
+      string[] array = new string[seenIds.Count];
       int index1 = 0;
-      foreach (string str in (IEnumerable<string>) dictionary.Keys)
+      foreach (string str in (IEnumerable<string>) seenIds.Keys)
       {
         array[index1] = str;
         ++index1;
       }
-      List<int>[] intListArray = new List<int>[dictionary.Count];
+      List<int>[] intListArray = new List<int>[seenIds.Count];
       for (int index2 = 0; index2 < array.Length; ++index2)
       {
         intListArray[index2] = new List<int>();
@@ -406,7 +406,7 @@ public class ArmInterfaceExporter
         return series.Value[0];
       if (time >= series.Time[series.Time.Length - 1])
         return series.Value[series.Time.Length - 1];
-      float num1 = 0.0f;
+      float value = 0.0f;
       for (int index = startIndex; index < series.Time.Length; ++index)
       {
         // Finds the interval (Time[index-1], Time[index]] that holds the time. An exact match on
@@ -416,7 +416,7 @@ public class ArmInterfaceExporter
           startIndex = index;
           if (time == series.Time[index])
           {
-            num1 = series.Value[index];
+            value = series.Value[index];
             break;
           }
           if (interpolate)
@@ -425,17 +425,17 @@ public class ArmInterfaceExporter
             // fraction is 0.5 and the result is 3.
             double totalSeconds1 = (time - series.Time[index - 1]).TotalSeconds;
             double totalSeconds2 = (series.Time[index] - series.Time[index - 1]).TotalSeconds;
-            float num2 = (float) (totalSeconds1 / totalSeconds2);
-            num1 = series.Value[index - 1] + (series.Value[index] - series.Value[index - 1]) * num2;
+            float fraction = (float) (totalSeconds1 / totalSeconds2);
+            value = series.Value[index - 1] + (series.Value[index] - series.Value[index - 1]) * fraction;
             break;
           }
           // Without interpolation the value holds from the previous sample; rainfall is resampled
           // this way.
-          num1 = series.Value[index - 1];
+          value = series.Value[index - 1];
           break;
         }
       }
-      return num1;
+      return value;
     }
 
     private FunctionType CollectRainfallSeries()
@@ -453,12 +453,12 @@ public class ArmInterfaceExporter
 
     internal FunctionType CreateInflowFunction()
     {
-      bool flag = this.project.UnitSystem == FieldCatalog.TUnitSystem.SI;
+      bool isSI = this.project.UnitSystem == FieldCatalog.TUnitSystem.SI;
       return new FunctionType()
       {
         Category = AppConstants.OpenMenuLabel,
         Type = Localizer2.GetLocalizedString("2179"),
-        DataUnits = flag ? Localizer2.GetLocalizedString("2783") : Localizer2.GetLocalizedString("6367")
+        DataUnits = isSI ? Localizer2.GetLocalizedString("2783") : Localizer2.GetLocalizedString("6367")
       };
     }
 
@@ -647,21 +647,21 @@ public class ArmInterfaceExporter
       // Only the inches-to-millimetres and millimetres-to-inches cases are converted. Any other
       // unit text leaves the values unchanged. 1 in = 25.4 mm.
       string lower = gage.Data[14].ToLower();
-      float num;
+      float factor;
       if (this.project.UnitSystem == FieldCatalog.TUnitSystem.SI)
       {
         if (!(lower == "in"))
           return;
-        num = 25.4f;
+        factor = 25.4f;
       }
       else
       {
         if (!(lower == "mm"))
           return;
-        num = 1f / 25.4f;
+        factor = 1f / 25.4f;
       }
       for (int index = 0; index < series.Value.Length; ++index)
-        series.Value[index] *= num;
+        series.Value[index] *= factor;
     }
 
     /// <summary>Gets the result fields of the subcatchment layer</summary>
@@ -858,12 +858,12 @@ public class ArmInterfaceExporter
       output1.Write(output2.ToString());
       int count = nodeIds.Count;
       output2 = new StringBuilder();
-      int num1 = this.ReportStepCount();
-      ProgressCounter progressCounter = new ProgressCounter(Localizer2.GetLocalizedString("3595"), num1, false);
-      // The progress bar advances about once per 1 percent of steps. With 97 steps num2 is 0, so
+      int stepCount = this.ReportStepCount();
+      ProgressCounter progressCounter = new ProgressCounter(Localizer2.GetLocalizedString("3595"), stepCount, false);
+      // The progress bar advances about once per 1 percent of steps. With 97 steps progressStep is 0, so
       // it advances on every step after the first.
-      int num2 = num1 / 100;
-      int num3 = 0;
+      int progressStep = stepCount / 100;
+      int sinceStep = 0;
       for (int index1 = 0; index1 < this.ReportStepCount(); ++index1)
       {
         DateTime dateTime = this.reportTimes[index1];
@@ -883,10 +883,10 @@ public class ArmInterfaceExporter
           output2.Length = 0;
           output2 = new StringBuilder();
         }
-        ++num3;
-        if (num3 > num2)
+        ++sinceStep;
+        if (sinceStep > progressStep)
         {
-          num3 = 0;
+          sinceStep = 0;
           progressCounter.Increment(0);
         }
       }
@@ -901,19 +901,19 @@ public class ArmInterfaceExporter
 
     private bool ConfirmLongTimeStep()
     {
-      double num1 = this.project.GetDurationHours();
+      double durationHours = this.project.GetDurationHours();
       // GetDurationHours is divided by 3600 again. A returned 432000 gives 120, which triggers the
       // confirmation prompt.
-      double num2 = num1 / 60.0 / 60.0;
-      if (num2 >= 120.0)
+      double scaledDuration = durationHours / 60.0 / 60.0;
+      if (scaledDuration >= 120.0)
       {
         TaskDialog oformMessage0 = new TaskDialog(AppContext.MainForm);
-        string text1 = Localizer2.GetLocalizedString("8484");
-        oformMessage0.method_8(1, PCSWMM.Properties.Resources.greenCheckMark48, text1, (string) null);
-        string text2 = Localizer2.GetLocalizedString("740");
-        oformMessage0.method_8(2, PCSWMM.Properties.Resources.cancel48, text2, (string) null);
+        string continueText = Localizer2.GetLocalizedString("8484");
+        oformMessage0.method_8(1, PCSWMM.Properties.Resources.greenCheckMark48, continueText, (string) null);
+        string cancelText = Localizer2.GetLocalizedString("740");
+        oformMessage0.method_8(2, PCSWMM.Properties.Resources.cancel48, cancelText, (string) null);
         string instruction = Localizer2.GetLocalizedString("9730");
-        string Message = Localizer2.GetLocalizedString("1238") + AppConstants.WordSpacing() + Math.Round(num2).ToString() + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("4296");
+        string Message = Localizer2.GetLocalizedString("1238") + AppConstants.WordSpacing() + Math.Round(scaledDuration).ToString() + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("4296");
         oformMessage0.method_10(Localizer2.GetLocalizedString("1182") + AppConstants.ColonSeparator() + this.InterfaceSettings().ProjectName, instruction, Message, 0, 2);
         if (oformMessage0.method_11() != 1)
           return false;
@@ -1029,13 +1029,13 @@ public class ArmInterfaceExporter
     /// <summary>Converts the time step string values into numbers (time is seconds)</summary>
     private bool TryReadTimeSteps()
     {
-      string text_1 = this.project.Options.Data[13];
+      string computeStepText = this.project.Options.Data[13];
       int result1;
       int result2;
       int result3;
-      if (!AppHelpers.TryParseDms(text_1, out result1, out result2, out result3))
+      if (!AppHelpers.TryParseDms(computeStepText, out result1, out result2, out result3))
       {
-        this.LogError(string.Format(Localizer2.GetLocalizedString("3575"), (object) text_1));
+        this.LogError(string.Format(Localizer2.GetLocalizedString("3575"), (object) computeStepText));
         return false;
       }
       // The parsed parts are hours, minutes and seconds, so "0:05:00" becomes 300 seconds. A zero
@@ -1044,13 +1044,13 @@ public class ArmInterfaceExporter
       this.SetComputeStep((double) (result1 * 60 * 60 + result2 * 60 + result3));
       if (this.ComputeStepSeconds() <= 0.0)
       {
-        this.LogError(string.Format(Localizer2.GetLocalizedString("3575"), (object) text_1));
+        this.LogError(string.Format(Localizer2.GetLocalizedString("3575"), (object) computeStepText));
         return false;
       }
-      string text_1_1 = this.project.Options.Data[12];
-      if (!AppHelpers.TryParseDms(text_1_1, out result1, out result2, out result3))
+      string reportStepText = this.project.Options.Data[12];
+      if (!AppHelpers.TryParseDms(reportStepText, out result1, out result2, out result3))
       {
-        this.LogError(string.Format(Localizer2.GetLocalizedString("9608"), (object) Localizer2.GetLocalizedString("1435")) + AppConstants.ColonSeparator() + text_1_1);
+        this.LogError(string.Format(Localizer2.GetLocalizedString("9608"), (object) Localizer2.GetLocalizedString("1435")) + AppConstants.ColonSeparator() + reportStepText);
         return false;
       }
       // The report step is not checked for zero here, yet TryBuildTimeArrays divides by it next.
@@ -1075,7 +1075,7 @@ public class ArmInterfaceExporter
     /// <summary>Loads the shapefile and creates the objects from each element, thus checking for errors</summary>
     private void LoadSubcatchments()
     {
-      Dictionary<string, RainfallWindow> dictionary = new Dictionary<string, RainfallWindow>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
+      Dictionary<string, RainfallWindow> windows = new Dictionary<string, RainfallWindow>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
       TGIS_LayerVector gisVectorLayer;
       if (!this.Host().TryGetLayer(out gisVectorLayer))
       {
@@ -1091,7 +1091,7 @@ public class ArmInterfaceExporter
           // to the layer.
           shape = shape.MakeEditable();
           SubcatchmentModel arm_elem;
-          if (this.TryCreateSubcatchment(shape, dictionary, out arm_elem))
+          if (this.TryCreateSubcatchment(shape, windows, out arm_elem))
             this.subcatchments.Add(arm_elem);
         }
       }

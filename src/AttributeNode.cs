@@ -150,20 +150,20 @@ class AttributeNode : ExpressionParser
                     continue;
                 case 16:
                     arr = arr_value[index];
-                    double num6;
+                    double sign;
                     if (arr < 0)
                     {
-                        num6 = -1.0;
+                        sign = -1.0;
                     }
                     else if (arr > 0)
                     {
-                        num6 = 1.0;
+                        sign = 1.0;
                     }
                     else
                     {
-                        num6 = 0.0;
+                        sign = 0.0;
                     }
-                    arr_value[index] = num6;
+                    arr_value[index] = sign;
                     continue;
                 case 17:
                     arr = arr_value[index];
@@ -231,8 +231,8 @@ class AttributeNode : ExpressionParser
                 // STEP returns 1 only for strictly positive input. Zero and negatives give 0.
                 case 29:
                     arr = arr_value[index];
-                    double num7 = (arr <= 0.0) ? 0.0 : 1.0;
-                    arr_value[index] = num7;
+                    double step = (arr <= 0.0) ? 0.0 : 1.0;
+                    arr_value[index] = step;
                     continue;
                 // Keyword functions leave the switch and share the code below. Each such node
                 // computes its own value for the element.
@@ -273,10 +273,10 @@ class AttributeNode : ExpressionParser
     /// </summary>
     internal override int MatchKeyword(string name)
     {
-        string text = name.ToUpper();
+        string upperName = name.ToUpper();
         for (int i = 0; i < AttributeNode.FunctionNames.Length; i++)
         {
-            if (AttributeNode.FunctionNames[i] == text)
+            if (AttributeNode.FunctionNames[i] == upperName)
             {
                 return i + 11;
             }
@@ -375,11 +375,11 @@ class AttributeNode : ExpressionParser
                 this.ErrorFlag = 1;
                 return null;
             }
-            int num = token;
+            int functionCode = token;
             if (token == 7 || token == 8)
             {
                 result = new FieldBase();
-                result.index = num;
+                result.index = functionCode;
                 if (result.index == 8)
                 {
                     result.sourceTable = this.Term;
@@ -398,48 +398,48 @@ class AttributeNode : ExpressionParser
                     this.ErrorFlag = 1;
                     return null;
                 }
-                if (num == IfCode)
+                if (functionCode == IfCode)
                 {
                     result = this.ParseCondition(IfCode, this.fileType, false);
                 }
-                else if (num == AttributeReferenceId)
+                else if (functionCode == AttributeReferenceId)
                 {
                     result = this.ParseRule(this.fileType, true);
                 }
-                else if (num == LookupCode)
+                else if (functionCode == LookupCode)
                 {
-                    string text = this.ReadBracketed();
-                    LookupAggregateNode lookupNode = new LookupAggregateNode(text, this);
-                    lookupNode.index = num;
-                    string text2;
-                    if (!lookupNode.TryInitialize(out text2))
+                    string lookupArgument = this.ReadBracketed();
+                    LookupAggregateNode lookupNode = new LookupAggregateNode(lookupArgument, this);
+                    lookupNode.index = functionCode;
+                    string lookupError;
+                    if (!lookupNode.TryInitialize(out lookupError))
                     {
                         this.ErrorFlag = 1;
-                        this.Errors.AppendLine(text2);
+                        this.Errors.AppendLine(lookupError);
                     }
                     result = lookupNode;
                     // Special functions read their whole bracketed argument text at once. Setting
                     // LastToken to 2 makes the next token be read as if a ')' had just been
                     // consumed.
-                    this.PreviousToken = num;
+                    this.PreviousToken = functionCode;
                     this.LastToken = 2;
                 }
-                else if (num == RoundCode)
+                else if (functionCode == RoundCode)
                 {
-                    string text3 = this.ReadBracketed();
+                    string roundArgument = this.ReadBracketed();
                     RoundingCondition roundingNode = new RoundingCondition();
-                    roundingNode.Configure(text3, this.fileType, out string text);
-                    if (text != null)
+                    roundingNode.Configure(roundArgument, this.fileType, out string roundError);
+                    if (roundError != null)
                     {
                         this.ErrorFlag = 1;
-                        this.Errors.AppendLine(text);
+                        this.Errors.AppendLine(roundError);
                     }
-                    roundingNode.index = num;
+                    roundingNode.index = functionCode;
                     result = roundingNode;
-                    this.PreviousToken = num;
+                    this.PreviousToken = functionCode;
                     this.LastToken = 2;
                 }
-                else if (num == CountCode)
+                else if (functionCode == CountCode)
                 {
                     ConstantCondition countNode = new ConstantCondition();
                     this.PreviousToken = token;
@@ -450,27 +450,27 @@ class AttributeNode : ExpressionParser
                         this.ErrorFlag = 1;
                         this.Errors.AppendLine("() is reqired after Count.");
                     }
-                    countNode.index = num;
+                    countNode.index = functionCode;
                     result = countNode;
                     this.LastToken = 2;
                 }
-                else if (num == MaxCode || num == MinCode)
+                else if (functionCode == MaxCode || functionCode == MinCode)
                 {
-                    result = this.ParseMinMax(num);
+                    result = this.ParseMinMax(functionCode);
                 }
-                else if (num == ObjectiveFunctionCode)
+                else if (functionCode == ObjectiveFunctionCode)
                 {
                     result = this.ParseObjectiveFunction();
                 }
-                else if (num == WeightCode)
+                else if (functionCode == WeightCode)
                 {
                     result = this.ParseWeight();
                 }
-                else if (num == VertexCountCode)
+                else if (functionCode == VertexCountCode)
                 {
                     result = this.ParseVertexCount();
                 }
-                else if (num == TimeSeriesValueCode)
+                else if (functionCode == TimeSeriesValueCode)
                 {
                     result = this.ParseTimeSeriesValue();
                 }
@@ -479,7 +479,7 @@ class AttributeNode : ExpressionParser
                     this.OpenCount++;
                     result = new FieldBase();
                     result.firstChild = this.ParseExpression();
-                    result.index = num;
+                    result.index = functionCode;
                     if (result.index == 8)
                     {
                         result.sourceTable = this.Term;
@@ -527,41 +527,41 @@ class AttributeNode : ExpressionParser
 
     private FieldBase ParseObjectiveFunction()
     {
-        string text = this.ReadBracketed();
-        TimeSeriesStatistic statistic = new TimeSeriesStatistic(text);
+        string argument = this.ReadBracketed();
+        TimeSeriesStatistic statistic = new TimeSeriesStatistic(argument);
         statistic.index = ObjectiveFunctionCode;
         if (statistic.GetErrorMessage() != null)
         {
             this.ErrorFlag = 1;
             // Index 26 is OBJFN (code 37 - 11), so the message names the function as the user
             // typed it in upper case.
-            this.Errors.AppendLine(string.Format("{0}({1}): {2}", AttributeNode.FunctionNames[26], text, statistic.GetErrorMessage()));
+            this.Errors.AppendLine(string.Format("{0}({1}): {2}", AttributeNode.FunctionNames[26], argument, statistic.GetErrorMessage()));
         }
         return statistic;
     }
 
     private FieldBase ParseWeight()
     {
-        string text = this.ReadBracketed();
-        WeightFunction weight = new WeightFunction(text);
+        string argument = this.ReadBracketed();
+        WeightFunction weight = new WeightFunction(argument);
         weight.index = WeightCode;
         if (weight.GetErrorMessage() != null)
         {
             this.ErrorFlag = 1;
-            this.Errors.AppendLine(string.Format("{0}({1}): {2}", AttributeNode.FunctionNames[27], text, weight.GetErrorMessage()));
+            this.Errors.AppendLine(string.Format("{0}({1}): {2}", AttributeNode.FunctionNames[27], argument, weight.GetErrorMessage()));
         }
         return weight;
     }
 
     private FieldBase ParseTimeSeriesValue()
     {
-        string text = this.ReadBracketed();
-        TimeSeriesValueFunction timeSeriesValue = new TimeSeriesValueFunction(text);
+        string argument = this.ReadBracketed();
+        TimeSeriesValueFunction timeSeriesValue = new TimeSeriesValueFunction(argument);
         timeSeriesValue.index = TimeSeriesValueCode;
         if (timeSeriesValue.GetErrorMessage() != null)
         {
             this.ErrorFlag = 1;
-            this.Errors.AppendLine(string.Format("{0}({1}): {2}", AttributeNode.FunctionNames[29], text, timeSeriesValue.GetErrorMessage()));
+            this.Errors.AppendLine(string.Format("{0}({1}): {2}", AttributeNode.FunctionNames[29], argument, timeSeriesValue.GetErrorMessage()));
         }
         return timeSeriesValue;
     }
@@ -572,11 +572,11 @@ class AttributeNode : ExpressionParser
     private FieldBase ParseVertexCount()
     {
         VertexCountField vertexCount = new VertexCountField();
-        string text = this.ReadBracketed()?.Trim();
-        if (!string.IsNullOrEmpty(text))
+        string argument = this.ReadBracketed()?.Trim();
+        if (!string.IsNullOrEmpty(argument))
         {
             this.ErrorFlag = 1;
-            this.Errors.AppendLine(string.Format("{0}({1}): {2}", AttributeNode.FunctionNames[28], text, Localizer2.GetLocalizedString("9243")));
+            this.Errors.AppendLine(string.Format("{0}({1}): {2}", AttributeNode.FunctionNames[28], argument, Localizer2.GetLocalizedString("9243")));
         }
         vertexCount.index = VertexCountCode;
         return vertexCount;
@@ -599,17 +599,17 @@ class AttributeNode : ExpressionParser
         {
             minMax.IsMaximum = false;
         }
-        string text = this.ReadBracketed();
-        string text2 = AppConstants.StatusRunningText + AppConstants.ColonSeparator() + text;
-        string text3 = text.Trim();
+        string arguments = this.ReadBracketed();
+        string text2 = AppConstants.StatusRunningText + AppConstants.ColonSeparator() + arguments;
+        string remaining = arguments.Trim();
         while (true)
         {
             AttributeNode item = new AttributeNode(this.fileType);
-            item.ParseText(text3);
+            item.ParseText(remaining);
             int position = item.Position;
             // An error reported exactly at a ',' only marks the end of this argument. Any other
             // error position is a real failure.
-            if (item.HasError() && (position < 0 || position >= text3.Length || text3[position] != ','))
+            if (item.HasError() && (position < 0 || position >= remaining.Length || remaining[position] != ','))
             {
                 this.ErrorFlag = 1;
                 this.Errors.AppendLine(text2);
@@ -620,7 +620,7 @@ class AttributeNode : ExpressionParser
                 }
                 return minMax;
             }
-            if (position < 0 || (position < text3.Length && text3[position] != ','))
+            if (position < 0 || (position < remaining.Length && remaining[position] != ','))
             {
                 this.ErrorFlag = 1;
                 this.Errors.AppendLine(text2);
@@ -628,13 +628,13 @@ class AttributeNode : ExpressionParser
             }
             minMax.Items.Add(item);
             // Position at or past the end means the last argument was consumed.
-            if (position >= text3.Length)
+            if (position >= remaining.Length)
             {
                 this.PreviousToken = minMax.index;
                 this.LastToken = 2;
                 return minMax;
             }
-            text3 = text3.Substring(position + 1).Trim();
+            remaining = remaining.Substring(position + 1).Trim();
         }
     }
 
@@ -644,18 +644,18 @@ class AttributeNode : ExpressionParser
     /// </summary>
     internal override FieldBase ReadNode(out int token)
     {
-        int num = 0;
+        int negate = 0;
         token = this.NextToken();
         if ((this.PreviousToken == 0 || this.PreviousToken == 1) && (token == 4 || token == 3))
         {
-            num = ((token == 4) ? 1 : 0);
+            negate = ((token == 4) ? 1 : 0);
             token = this.NextToken();
         }
         FieldBase left = this.ParseFactor(ref token);
         // Left-associative: 8/4/2 builds (8/4)/2 = 1.
         while (token == 5 || token == 6)
         {
-            int num2 = token;
+            int operatorToken = token;
             token = this.NextToken();
             FieldBase right = this.ParseFactor(ref token);
             FieldBase combined = new FieldBase();
@@ -665,14 +665,14 @@ class AttributeNode : ExpressionParser
             }
             combined.firstChild = left;
             combined.secondChild = right;
-            combined.index = num2;
+            combined.index = operatorToken;
             if (combined.index == 8)
             {
                 combined.sourceTable = this.Term;
             }
             left = combined;
         }
-        if (num != 0)
+        if (negate != 0)
         {
             FieldBase negation = new FieldBase();
             if (this.ErrorFlag != 0)
@@ -692,45 +692,45 @@ class AttributeNode : ExpressionParser
     /// </summary>
     internal override int FindTermId(string termText)
     {
-        int num = -1;
+        int result = -1;
         this.Term = null;
         if (termText != null)
         {
-            string text = termText.Trim();
-            if (ExpressionParser.IsBracketed(text))
+            string term = termText.Trim();
+            if (ExpressionParser.IsBracketed(term))
             {
-                text = text.Substring(1, text.Length - 2);
-                int num2 = text.IndexOf(':');
+                term = term.Substring(1, term.Length - 2);
+                int colonIndex = term.IndexOf(':');
                 this.Term = new AttributeTerm(this.fileType);
                 // A colon after at least one character selects another object's attribute, as in
                 // [Obj:Attr], and binds the value immediately. A leading colon or no colon means
                 // an attribute of the element being evaluated.
-                if (num2 > 0)
+                if (colonIndex > 0)
                 {
                     this.Term.CheckEnabled = false;
-                    string objectName = text.Substring(0, num2);
-                    this.Term.RawText = text.Substring(num2 + 1);
+                    string objectName = term.Substring(0, colonIndex);
+                    this.Term.RawText = term.Substring(colonIndex + 1);
                     this.ResolveObjectIndex(objectName);
                     if (this.Term.ObjectIndex < 0)
                     {
                         this.ErrorFlag = 1;
                         this.Errors.AppendLine(string.Format(Localizer2.GetLocalizedString("2649"), string.Empty, objectName));
-                        return num;
+                        return result;
                     }
                     if (this.Term.BindValue())
                     {
-                        num = 1;
+                        result = 1;
                     }
                 }
                 else
                 {
                     this.Term.CheckEnabled = true;
-                    this.Term.RawText = text;
-                    num = 1;
+                    this.Term.RawText = term;
+                    result = 1;
                 }
             }
         }
-        if (num < 0)
+        if (result < 0)
         {
             this.ErrorFlag = 1;
             if (FunctionParser.IsKnownFunction(termText))
@@ -743,7 +743,7 @@ class AttributeNode : ExpressionParser
                 this.Errors.AppendLine(this.Term.ErrorMessage);
             }
         }
-        return num;
+        return result;
     }
 
     /// <summary>
@@ -779,14 +779,14 @@ class AttributeNode : ExpressionParser
         {
             if (node.index != 8)
             {
-                string text;
-                bool flag = node.TryInitialize(category, entityType, out text);
-                if (!flag)
+                string error;
+                bool initialized = node.TryInitialize(category, entityType, out error);
+                if (!initialized)
                 {
                     this.ErrorFlag = 1;
-                    if (!string.IsNullOrEmpty(text))
+                    if (!string.IsNullOrEmpty(error))
                     {
-                        this.Errors.AppendLine("\t" + text);
+                        this.Errors.AppendLine("\t" + error);
                     }
                 }
             }
@@ -821,10 +821,10 @@ class AttributeNode : ExpressionParser
         {
             if (node.index == 8 && node.sourceTable != null)
             {
-                string text = node.sourceTable.RawText;
-                if (text.StartsWith("TS_", StringComparison.InvariantCultureIgnoreCase))
+                string rawText = node.sourceTable.RawText;
+                if (rawText.StartsWith("TS_", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    string functionName = text.Substring(3);
+                    string functionName = rawText.Substring(3);
                     FunctionType functionType = null;
                     if (this.fileType.TryFindFunction(category, functionName, out functionType) && !functionType.Loaded)
                     {

@@ -1,34 +1,34 @@
 using System.Drawing;
 
 /// <summary>
-/// A conduit stub drawn at a manhole in the attributes view: its bar width (float_0), slope ratio
-/// (float_1), offset above the invert (float_2) and conduit ID (string_0), and the two ends and
-/// the middle of the stub once laid out (pointF_0, pointF_1, pointF_2).
+/// A conduit stub drawn at a manhole in the attributes view: its bar width (Width), slope ratio
+/// (SlopeRatio), offset above the invert (Offset) and conduit ID (LinkId), and the two ends and
+/// the middle of the stub once laid out (Start, End, LabelPoint).
 /// </summary>
 internal struct BarSegment
 {
-	public float float_0;
+	public float Width;
 
-	public float float_1;
+	public float SlopeRatio;
 
-	public float float_2;
+	public float Offset;
 
-	public string string_0;
+	public string LinkId;
 
-	public PointF pointF_0;
+	public PointF Start;
 
-	public PointF pointF_1;
+	public PointF End;
 
-	public PointF pointF_2;
+	public PointF LabelPoint;
 
 	public BarSegment(float width, float ratio, float offset, string id)
 	{
-		this.float_0 = width;
-		this.float_1 = ratio;
-		this.float_2 = offset;
-		this.string_0 = id;
-		this.pointF_0 = PointF.Empty;
-		this.pointF_1 = PointF.Empty;
-		this.pointF_2 = PointF.Empty;
+		this.Width = width;
+		this.SlopeRatio = ratio;
+		this.Offset = offset;
+		this.LinkId = id;
+		this.Start = PointF.Empty;
+		this.End = PointF.Empty;
+		this.LabelPoint = PointF.Empty;
 	}
 }

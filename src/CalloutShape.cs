@@ -105,13 +105,13 @@ internal class CalloutShape : TextBoxObject
     }
     public virtual void DrawPointer(DpiScale dpi, Graphics graphics, RectangleF bounds, float scale)
     {
-        float num;
-        float num2;
-        if ((this.ShapeType == TShape.ProfileLabel) && this.TryGetPointerSize(dpi, bounds, scale, out num, out num2))
+        float pointerSize;
+        float borderWidth;
+        if ((this.ShapeType == TShape.ProfileLabel) && this.TryGetPointerSize(dpi, bounds, scale, out pointerSize, out borderWidth))
         {
             Color color = PCSWMM.Print.TPrintObject.brush.Color;
             PCSWMM.Print.TPrintObject.brush.Color = this.Border.Color;
-            PointF[] pts = ShapeArrowRenderer.ComputeArrowPoints(new PointF(this.anchorScreen.X, this.anchorScreen.Y - (num * 3f)), this.anchorScreen, num, this.GetPointerAngle(), false, false);
+            PointF[] pts = ShapeArrowRenderer.ComputeArrowPoints(new PointF(this.anchorScreen.X, this.anchorScreen.Y - (pointerSize * 3f)), this.anchorScreen, pointerSize, this.GetPointerAngle(), false, false);
             graphics.FillPolygon(PCSWMM.Print.TPrintObject.brush, pts);
             PCSWMM.Print.TPrintObject.brush.Color = color;
         }
@@ -125,13 +125,13 @@ internal class CalloutShape : TextBoxObject
             borderWidth = 0f;
             return false;
         }
-        float num = dpi.DpiX();
-        borderWidth = this.GetBorderWidth(num, scale);
+        float dpiX = dpi.DpiX();
+        borderWidth = this.GetBorderWidth(dpiX, scale);
         if(borderWidth == 0f)
         {
-            borderWidth = (this.Border.Width / 1440f) * num * scale;
+            borderWidth = (this.Border.Width / 1440f) * dpiX * scale;
         }
-        pointerSize = ScaleByTwelfth(num);
+        pointerSize = ScaleByTwelfth(dpiX);
         pointerSize = Math.Max(pointerSize, borderWidth * 3f);
         return true;
     }
@@ -164,22 +164,22 @@ internal class CalloutShape : TextBoxObject
         rectangle1 = this.Canvas.method_22();
         float num2 = rectangle1.X;
         RectangleF ef2 = this.Canvas.method_21();
-        float num3 = ef2.X - this.anchorScreen.X;
+        float offsetX = ef2.X - this.anchorScreen.X;
         rectangle1 = this.Canvas.method_22();
-        float num4 = num2 - (num3 * rectangle1.Width);
+        float num4 = num2 - (offsetX * rectangle1.Width);
         ef2 = this.Canvas.method_21();
-        float num5 = num + (num4 /  ef2.Width);
+        float handleX = num + (num4 /  ef2.Width);
         rectangle1 = this.Canvas.method_22();
         float num6 = rectangle1.Y;
         rectangle1 = this.Canvas.method_22();
         float num7 = rectangle1.Y;
         ef2 = this.Canvas.method_21();
-        float num8 = ef2.Y - this.anchorScreen.Y;
+        float offsetY = ef2.Y - this.anchorScreen.Y;
         rectangle1 = this.Canvas.method_22();
-        float num9 = num7 - (num8 * rectangle1.Height);
+        float num9 = num7 - (offsetY * rectangle1.Height);
         ef2 = this.Canvas.method_21();
-        float num10 = num6 + (num9 / ef2.Height);
-        this.anchorHandleRect = this.DrawHandle(graphics, brush, pen, num5, num10, 3);
+        float handleY = num6 + (num9 / ef2.Height);
+        this.anchorHandleRect = this.DrawHandle(graphics, brush, pen, handleX, handleY, 3);
     }
     public override bool IsPointInSelection(Point point)
     {
@@ -271,41 +271,41 @@ internal class CalloutShape : TextBoxObject
                 {
                     radius = 1f;
                 }
-                float num5 = Math.Max(1f, dpi.DpiX() / 96f);
-                this.maxNotchWidth = num5 * 12f;
-                this.maxNotchHeight = num5 * 12f;
+                float dpiScale = Math.Max(1f, dpi.DpiX() / 96f);
+                this.maxNotchWidth = dpiScale * 12f;
+                this.maxNotchHeight = dpiScale * 12f;
                 path = new System.Drawing.Drawing2D.GraphicsPath();
                 float x = left + radius;
-                float num7 = (left + width) - (radius * 2f);
-                if(num7 > x)
+                float topEdgeEnd = (left + width) - (radius * 2f);
+                if(topEdgeEnd > x)
                 {
-                    this.DrawTopEdge(this.anchorSide, path, x, top, num7, this.anchorScreen);
+                    this.DrawTopEdge(this.anchorSide, path, x, top, topEdgeEnd, this.anchorScreen);
                 }
                 if(radius > 0f)
                 {
                     path.AddArc((float) ((left + width) - (radius * 2f)), top, (float) (radius * 2f), (float) (radius * 2f), 270f, 90f);
                 }
-                float num8 = top + radius;
-                float num9 = (top + height) - (radius * 2f);
-                if(num9 > num8)
+                float sideTop = top + radius;
+                float sideBottom = (top + height) - (radius * 2f);
+                if(sideBottom > sideTop)
                 {
-                    this.DrawRightEdge(this.anchorSide, path, left + width, num8, num9, this.anchorScreen);
+                    this.DrawRightEdge(this.anchorSide, path, left + width, sideTop, sideBottom, this.anchorScreen);
                 }
                 if(radius > 0f)
                 {
                     path.AddArc((float) ((left + width) - (radius * 2f)), (float) ((top + height) - (radius * 2f)), (float) (radius * 2f), (float) (radius * 2f), 0f, 90f);
                 }
-                if(num7 > x)
+                if(topEdgeEnd > x)
                 {
-                    this.DrawBottomEdge(this.anchorSide, path, x, top + height, num7, this.anchorScreen);
+                    this.DrawBottomEdge(this.anchorSide, path, x, top + height, topEdgeEnd, this.anchorScreen);
                 }
                 if(radius > 0f)
                 {
                     path.AddArc(left, (float) ((top + height) - (radius * 2f)), (float) (radius * 2f), (float) (radius * 2f), 90f, 90f);
                 }
-                if(num9 > num8)
+                if(sideBottom > sideTop)
                 {
-                    this.DrawLeftEdge(this.anchorSide, path, left, num8, num9, this.anchorScreen);
+                    this.DrawLeftEdge(this.anchorSide, path, left, sideTop, sideBottom, this.anchorScreen);
                 }
                 if(radius > 0f)
                 {
@@ -328,13 +328,13 @@ internal class CalloutShape : TextBoxObject
         }
         else
         {
-            float num;
-            float num2;
-            this.GetVerticalNotch(x, top, bottom, anchor, out num, out num2);
-            path.AddLine(x, bottom, x, num2);
-            path.AddLine(x, num2, anchor.X, anchor.Y);
-            path.AddLine(anchor.X, anchor.Y, x, num);
-            path.AddLine(x, num, x, top);
+            float notchStart;
+            float notchEnd;
+            this.GetVerticalNotch(x, top, bottom, anchor, out notchStart, out notchEnd);
+            path.AddLine(x, bottom, x, notchEnd);
+            path.AddLine(x, notchEnd, anchor.X, anchor.Y);
+            path.AddLine(anchor.X, anchor.Y, x, notchStart);
+            path.AddLine(x, notchStart, x, top);
         }
     }
     private void DrawRightEdge(AnchorSide side, GraphicsPath path, float x, float top, float bottom, PointF anchor)
@@ -345,96 +345,96 @@ internal class CalloutShape : TextBoxObject
         }
         else
         {
-            float num;
-            float num2;
-            this.GetVerticalNotch(x, top, bottom, anchor, out num, out num2);
-            path.AddLine(x, top, x, num);
-            path.AddLine(x, num, anchor.X, anchor.Y);
-            path.AddLine(anchor.X, anchor.Y, x, num2);
-            path.AddLine(x, num2, x, bottom);
+            float notchStart;
+            float notchEnd;
+            this.GetVerticalNotch(x, top, bottom, anchor, out notchStart, out notchEnd);
+            path.AddLine(x, top, x, notchStart);
+            path.AddLine(x, notchStart, anchor.X, anchor.Y);
+            path.AddLine(anchor.X, anchor.Y, x, notchEnd);
+            path.AddLine(x, notchEnd, x, bottom);
         }
     }
     private void GetHorizontalNotch(float left, float y, float right, PointF anchor, out float start, out float end)
     {
         start = left + ((right - left) / 2f);
-        float num = (float) Math.Sqrt((double)(((y - anchor.Y) * (y - anchor.Y)) + ((start - anchor.X) * (start - anchor.X))));
-        num /= 3f;
-        float num2 = Math.Min((float) ((right - left) / 3f), num);
-        num2 = Math.Min(num2, this.maxNotchWidth);
-        float num3 = Math.Max(1f, Math.Abs((float) (anchor.Y - y)));
+        float anchorDistance = (float) Math.Sqrt((double)(((y - anchor.Y) * (y - anchor.Y)) + ((start - anchor.X) * (start - anchor.X))));
+        anchorDistance /= 3f;
+        float notchWidth = Math.Min((float) ((right - left) / 3f), anchorDistance);
+        notchWidth = Math.Min(notchWidth, this.maxNotchWidth);
+        float anchorOffset = Math.Max(1f, Math.Abs((float) (anchor.Y - y)));
         start = left + ((right - left) / 2f);
         if((start < anchor.X) && (right < anchor.X))
         {
-            float num4 = Math.Abs((float) (anchor.X - right)) / num3;
-            num4 = (num4 * (right - left)) / 2f;
-            start = (start + num4) - (num2 / 2f);
-            end = start + num2;
+            float shift = Math.Abs((float) (anchor.X - right)) / anchorOffset;
+            shift = (shift * (right - left)) / 2f;
+            start = (start + shift) - (notchWidth / 2f);
+            end = start + notchWidth;
             if(end > right)
             {
                 end = right;
-                start = end - num2;
+                start = end - notchWidth;
             }
         }
         else
         {
-            float num5;
+            float leftShift;
             if((start > anchor.X) && (left > anchor.X))
             {
-                num5 = Math.Abs((float) (anchor.X - left)) / num3;
-                num5 = (num5 * (right - left)) / 2f;
-                start = (start - num5) - (num2 / 2f);
+                leftShift = Math.Abs((float) (anchor.X - left)) / anchorOffset;
+                leftShift = (leftShift * (right - left)) / 2f;
+                start = (start - leftShift) - (notchWidth / 2f);
                 if(start < left)
                 {
                     start = left;
                 }
-                end = start + num2;
+                end = start + notchWidth;
             }
             else
             {
-                end = start + (num2 / 2f);
-                start = end - num2;
+                end = start + (notchWidth / 2f);
+                start = end - notchWidth;
             }
         }
     }
     private void GetVerticalNotch(float x, float top, float bottom, PointF anchor, out float start, out float end)
     {
         start = top + ((bottom - top) / 2f);
-        float num = (float) Math.Sqrt((double)(((start - anchor.Y) * (start - anchor.Y)) + ((x - anchor.X) * (x - anchor.X))));
-        num /= 3f;
-        float num2 = Math.Min((float) ((bottom - top) / 3f), num);
-        num2 = Math.Min(num2, this.maxNotchHeight);
-        float num3 = Math.Max(1f, Math.Abs((float) (anchor.X - x)));
+        float anchorDistance = (float) Math.Sqrt((double)(((start - anchor.Y) * (start - anchor.Y)) + ((x - anchor.X) * (x - anchor.X))));
+        anchorDistance /= 3f;
+        float notchHeight = Math.Min((float) ((bottom - top) / 3f), anchorDistance);
+        notchHeight = Math.Min(notchHeight, this.maxNotchHeight);
+        float anchorOffset = Math.Max(1f, Math.Abs((float) (anchor.X - x)));
         start = top + ((bottom - top) / 2f);
         if((start < anchor.Y) && (bottom < anchor.Y))
         {
-            float num4 = Math.Abs((float) (anchor.Y - bottom)) / num3;
-            num4 = (num4 * (bottom - top)) / 2f;
-            start = (start + num4) - (num2 / 2f);
-            end = start + num2;
+            float shift = Math.Abs((float) (anchor.Y - bottom)) / anchorOffset;
+            shift = (shift * (bottom - top)) / 2f;
+            start = (start + shift) - (notchHeight / 2f);
+            end = start + notchHeight;
             if(end > bottom)
             {
                 end = bottom;
-                start = end - num2;
+                start = end - notchHeight;
             }
         }
         else
         {
-            float num5;
+            float upShift;
             if((start > anchor.Y) && (top > anchor.Y))
             {
-                num5 = Math.Abs((float) (anchor.Y - top)) / num3;
-                num5 = (num5 * (bottom - top)) / 2f;
-                start = (start - num5) - (num2 / 2f);
+                upShift = Math.Abs((float) (anchor.Y - top)) / anchorOffset;
+                upShift = (upShift * (bottom - top)) / 2f;
+                start = (start - upShift) - (notchHeight / 2f);
                 if(start < top)
                 {
                     start = top;
                 }
-                end = start + num2;
+                end = start + notchHeight;
             }
             else
             {
-                end = start + (num2 / 2f);
-                start = end - num2;
+                end = start + (notchHeight / 2f);
+                start = end - notchHeight;
             }
         }
     }
@@ -446,13 +446,13 @@ internal class CalloutShape : TextBoxObject
         }
         else
         {
-            float num;
-            float num2;
-            this.GetHorizontalNotch(left, y, right, anchor, out num, out num2);
-            path.AddLine(right, y, num2, y);
-            path.AddLine(num2, y, anchor.X, anchor.Y);
-            path.AddLine(anchor.X, anchor.Y, num, y);
-            path.AddLine(num, y, left, y);
+            float notchStart;
+            float notchEnd;
+            this.GetHorizontalNotch(left, y, right, anchor, out notchStart, out notchEnd);
+            path.AddLine(right, y, notchEnd, y);
+            path.AddLine(notchEnd, y, anchor.X, anchor.Y);
+            path.AddLine(anchor.X, anchor.Y, notchStart, y);
+            path.AddLine(notchStart, y, left, y);
         }
     }
     private void DrawTopEdge(AnchorSide side, GraphicsPath path, float left, float y, float right, PointF anchor)
@@ -463,107 +463,107 @@ internal class CalloutShape : TextBoxObject
         }
         else
         {
-            float num;
-            float num2;
-            this.GetHorizontalNotch(left, y, right, anchor, out num, out num2);
-            path.AddLine(left, y, num, y);
-            path.AddLine(num, y, anchor.X, anchor.Y);
-            path.AddLine(anchor.X, anchor.Y, num2, y);
-            path.AddLine(num2, y, right, y);
+            float notchStart;
+            float notchEnd;
+            this.GetHorizontalNotch(left, y, right, anchor, out notchStart, out notchEnd);
+            path.AddLine(left, y, notchStart, y);
+            path.AddLine(notchStart, y, anchor.X, anchor.Y);
+            path.AddLine(anchor.X, anchor.Y, notchEnd, y);
+            path.AddLine(notchEnd, y, right, y);
         }
     }
     protected AnchorSide ResolveAnchorSide(RectangleF bounds, PointF anchor, out PointF edgePoint)
     {
-        PointF ef = new PointF(bounds.Left + (bounds.Width / 2f), bounds.Top + (bounds.Height / 2f));
-        float num2 = (float) ((Math.Atan((double) (bounds.Height / bounds.Width)) * 180.0) / 3.1415926535897931);
-        float num3 = 90f - num2;
-        float num4 = (float) ((Math.Atan2((double) (anchor.Y - ef.Y), (double) (anchor.X - ef.X)) * 180.0) / 3.1415926535897931);
-        if(num4 < 0f)
+        PointF center = new PointF(bounds.Left + (bounds.Width / 2f), bounds.Top + (bounds.Height / 2f));
+        float sideAngle = (float) ((Math.Atan((double) (bounds.Height / bounds.Width)) * 180.0) / 3.1415926535897931);
+        float topAngle = 90f - sideAngle;
+        float anchorAngle = (float) ((Math.Atan2((double) (anchor.Y - center.Y), (double) (anchor.X - center.X)) * 180.0) / 3.1415926535897931);
+        if(anchorAngle < 0f)
         {
-            num4 += 360f;
+            anchorAngle += 360f;
         }
-        if(num4 < 0f)
+        if(anchorAngle < 0f)
         {
-            num4 += 360f;
+            anchorAngle += 360f;
         }
         float x = Math.Min(bounds.Width, bounds.Height);
         x /= 20f;
         x = 0f;
-        float num6 = num2 / 3f;
+        float num6 = sideAngle / 3f;
         float num7 = num6 + (num6 * 2f);
-        if((num4 > num6) && (num4 <= num7))
+        if((anchorAngle > num6) && (anchorAngle <= num7))
         {
             edgePoint = new PointF(bounds.Right + x, bounds.Top + (bounds.Height / 2f));
             return AnchorSide.RightSide2;
         }
         float num8 = num7;
-        num3 = (num3 * 2f) / 3f;
-        num2 = (num2 * 2f) / 3f;
-        float num9 = num8 + num3;
-        if((num4 > num8) && (num4 <= num9))
+        topAngle = (topAngle * 2f) / 3f;
+        sideAngle = (sideAngle * 2f) / 3f;
+        float sectorEnd = num8 + topAngle;
+        if((anchorAngle > num8) && (anchorAngle <= sectorEnd))
         {
             edgePoint = new PointF(bounds.Left + (bounds.Width / 2f), bounds.Bottom + x);
             return AnchorSide.BottomSide2;
         }
-        float num10 = num9;
-        num9 = num10 + num3;
-        if((num4 > num10) && (num4 <= num9))
+        float num10 = sectorEnd;
+        sectorEnd = num10 + topAngle;
+        if((anchorAngle > num10) && (anchorAngle <= sectorEnd))
         {
             edgePoint = new PointF(bounds.Left + (bounds.Width / 2f), bounds.Bottom + x);
             return AnchorSide.BottomSide1;
         }
-        float num11 = num9;
-        num9 = num11 + num3;
-        if((num4 > num11) && (num4 <= num9))
+        float num11 = sectorEnd;
+        sectorEnd = num11 + topAngle;
+        if((anchorAngle > num11) && (anchorAngle <= sectorEnd))
         {
             edgePoint = new PointF(bounds.Left + (bounds.Width / 2f), bounds.Bottom + x);
             return AnchorSide.BottomSide0;
         }
-        float num12 = num9;
-        num9 = num12 + num2;
-        if((num4 > num12) && (num4 <= num9))
+        float num12 = sectorEnd;
+        sectorEnd = num12 + sideAngle;
+        if((anchorAngle > num12) && (anchorAngle <= sectorEnd))
         {
             edgePoint = new PointF(bounds.Left - x, bounds.Top + (bounds.Height / 2f));
             return AnchorSide.LeftSide2;
         }
-        float num13 = num9;
-        num9 = num13 + num2;
-        if((num4 > num13) && (num4 <= num9))
+        float num13 = sectorEnd;
+        sectorEnd = num13 + sideAngle;
+        if((anchorAngle > num13) && (anchorAngle <= sectorEnd))
         {
             edgePoint = new PointF(bounds.Left - x, bounds.Top + (bounds.Height / 2f));
             return AnchorSide.LeftSide1;
         }
-        float num14 = num9;
-        num9 = num14 + num2;
-        if((num4 > num14) && (num4 <= num9))
+        float num14 = sectorEnd;
+        sectorEnd = num14 + sideAngle;
+        if((anchorAngle > num14) && (anchorAngle <= sectorEnd))
         {
             edgePoint = new PointF(bounds.Left - x, bounds.Top + (bounds.Height / 2f));
             return AnchorSide.LeftSide0;
         }
-        float num15 = num9;
-        num9 = num15 + num3;
-        if((num4 > num15) && (num4 <= num9))
+        float num15 = sectorEnd;
+        sectorEnd = num15 + topAngle;
+        if((anchorAngle > num15) && (anchorAngle <= sectorEnd))
         {
             edgePoint = new PointF(bounds.Left + (bounds.Width / 2f), bounds.Top - x);
             return AnchorSide.TopSide0;
         }
-        float num16 = num9;
-        num9 = num16 + num3;
-        if((num4 > num16) && (num4 <= num9))
+        float num16 = sectorEnd;
+        sectorEnd = num16 + topAngle;
+        if((anchorAngle > num16) && (anchorAngle <= sectorEnd))
         {
             edgePoint = new PointF(bounds.Left + (bounds.Width / 2f), bounds.Top - x);
             return AnchorSide.TopSide1;
         }
-        float num17 = num9;
-        num9 = num17 + num3;
-        if((num4 > num17) && (num4 <= num9))
+        float num17 = sectorEnd;
+        sectorEnd = num17 + topAngle;
+        if((anchorAngle > num17) && (anchorAngle <= sectorEnd))
         {
             edgePoint = new PointF(bounds.Left + (bounds.Width / 2f), bounds.Top - x);
             return AnchorSide.TopSide2;
         }
-        float num18 = num9;
-        num9 = num18 + num2;
-        if((num4 > num18) && (num4 <= num9))
+        float num18 = sectorEnd;
+        sectorEnd = num18 + sideAngle;
+        if((anchorAngle > num18) && (anchorAngle <= sectorEnd))
         {
             edgePoint = new PointF(bounds.Right + x, bounds.Top + (bounds.Height / 2f));
             return AnchorSide.RightSide0;

@@ -14,5 +14,5 @@ public class CapabilitiesDocument
   /// <summary>
   /// Throws when the stored string is not an absolute URI.
   /// </summary>
-  public Uri GetUri() => new Uri(this.metadata.method_21());
+  public Uri GetUri() => new Uri(this.metadata.GetMapUrl());
 }

@@ -12,11 +12,11 @@ internal class SubcatchmentValidation : UpgradeStep
     {
         // Builds one line per seasonal pattern for version 51011; a null or empty result means the
         // project has nothing to report for this step.
-        List<string> list = SeasonalPatterns.BuildPatternLines(this.Project().Project(), '\t', 51011d);
-        if ((list != null) && (list.Count > 0))
+        List<string> patternLines = SeasonalPatterns.BuildPatternLines(this.Project().Project(), '\t', 51011d);
+        if ((patternLines != null) && (patternLines.Count > 0))
         {
             this.Project().AddItem(this);
-            string str = string.Format(Localizer2.GetLocalizedString("90"), this.Project().Title(), list.Count);
+            string str = string.Format(Localizer2.GetLocalizedString("90"), this.Project().Title(), patternLines.Count);
             this.Project().WriteLine(str);
         }
     }
@@ -287,7 +287,7 @@ internal class TransectZeroFlagCheck : UpgradeStep
 
     internal override void Execute()
     {
-        List<ObjectReference> list = new List<ObjectReference>();
+        List<ObjectReference> references = new List<ObjectReference>();
         if (this.Project().LeftMargin() < 50015d)
         {
             //TTransect
@@ -297,14 +297,14 @@ internal class TransectZeroFlagCheck : UpgradeStep
                 // whole version switch.
                 if (Convert.ToDouble(transect.Data[7]) != 0.0)
                 {
-                    list.Add(new ObjectReference(transect.ID));
+                    references.Add(new ObjectReference(transect.ID));
                 }
             }
-            if (list.Count > 0)
+            if (references.Count > 0)
             {
                 this.Project().AddItem(this);
                 string str = string.Format(Localizer2.GetLocalizedString("3616"), "", this.Project().Title());
-                this.Project().WriteTable(str, list);
+                this.Project().WriteTable(str, references);
             }
         }
     }
@@ -453,12 +453,12 @@ internal class ListClearCheck : UpgradeStep
 
     private List<ObjectReference> GetReferences()
     {
-        List<ObjectReference> list = new List<ObjectReference>();
+        List<ObjectReference> references = new List<ObjectReference>();
         foreach (string item in this.Project().Project().Lists[21].Keys)
         {
-            list.Add(new ObjectReference(item));
+            references.Add(new ObjectReference(item));
         }
-        return list;
+        return references;
     }
 
     internal override void Undo()
@@ -475,26 +475,26 @@ internal class SwmmVersionSwitcher : ReportBuilder
     /// </summary>
     internal static bool IsXSectionGeometryValid()
     {
-        int num;
+        int index;
         TGIS_Shape shape;
         string str;
         
-        string str2 = FormXsect.GetShapes()[0].values[0];
+        string firstShapeCode = FormXsect.GetShapes()[0].values[0];
         FormMain mainWindow = (FormMain)AppContext.MainForm;
         TGIS_LayerVector layer = (TGIS_LayerVector)mainWindow.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
-        List<long> list = AppHelpers.GetAllShapeIds(layer);
-        if (list.Count == 0)
+        List<long> linkIds = AppHelpers.GetAllShapeIds(layer);
+        if (linkIds.Count == 0)
         {
             return true;
         }
-        for (num = 0; num < list.Count; num++)
+        for (index = 0; index < linkIds.Count; index++)
         {
-            shape = layer.GetShape(list[num]);
+            shape = layer.GetShape(linkIds[index]);
             shape = shape.MakeEditable();
             str = AppHelpers.GetShapeFieldString(shape, "XSection");
             // The field value is upper-cased before comparison, so the reference value is expected
             // to be in upper case.
-            if ((str != null) && (str.ToUpper() == str2))
+            if ((str != null) && (str.ToUpper() == firstShapeCode))
             {
                 str = AppHelpers.GetShapeFieldString(shape, "Geom3");
                 // A Geom3 that cannot be parsed counts as zero and does not satisfy the check.
@@ -511,7 +511,7 @@ internal class SwmmVersionSwitcher : ReportBuilder
     {
     }
 
-    public bool ChangeVersion(SwmmVersions.SwmmVersion tswmm_0)
+    public bool ChangeVersion(SwmmVersions.SwmmVersion targetVersion)
     {
         
         FormMain FM = AppContext.MainForm;
@@ -531,7 +531,7 @@ internal class SwmmVersionSwitcher : ReportBuilder
             }
             // Switching to the version already in use is treated as success without running any
             // check or asking for confirmation.
-            if (version == tswmm_0)
+            if (version == targetVersion)
             {
                 return true;
             }
@@ -539,8 +539,8 @@ internal class SwmmVersionSwitcher : ReportBuilder
             // version; every check compares against these two, so they must be set before any
             // check runs.
             TopMargin(SwmmVersions.GetNumber(version));
-            this.Title(SwmmVersions.GetName(tswmm_0));
-            LeftMargin(SwmmVersions.GetNumber(tswmm_0));
+            this.Title(SwmmVersions.GetName(targetVersion));
+            LeftMargin(SwmmVersions.GetNumber(targetVersion));
             // Runs each upgrade check in a fixed order against the current and target version
             // numbers set just above; a check that finds nothing adds no item to the report.
             new RoutingModelCheck(this).Execute();
@@ -558,7 +558,7 @@ internal class SwmmVersionSwitcher : ReportBuilder
             new NonpointSourceCheck(this).Execute();
 
             // SubcatchmentValidation runs only when smethod_1 is false for the target version.
-            if (SwmmVersions.IsVersion52(tswmm_0) == false)
+            if (SwmmVersions.IsVersion52(targetVersion) == false)
             {
                 new SubcatchmentValidation(this).Execute();
             }
@@ -572,12 +572,12 @@ internal class SwmmVersionSwitcher : ReportBuilder
             new ClimateAdjustmentCheck(this).Execute();
             // The engine version change check runs between the two climate adjustment passes, so
             // the conditional adjustment pass sees its results.
-            new EngineVersionChangeCheck(this).OnEngineVersionChanged(tswmm_0);
+            new EngineVersionChangeCheck(this).OnEngineVersionChanged(targetVersion);
             new ClimateAdjustmentCheck(this).CheckCondAdjustments();
             new LegacyOptionDefaults(this).Execute();
             new EventsCheck(this).Execute();
-            new ResidenceTimeCheck(this).CheckResidenceTimeReset(version, tswmm_0);
-            new ReportOptionCheck(this).CheckReportOption(version, tswmm_0);
+            new ResidenceTimeCheck(this).CheckResidenceTimeReset(version, targetVersion);
+            new ReportOptionCheck(this).CheckReportOption(version, targetVersion);
             new FileReferenceCheck(this).Execute();
 
             new TempUnitsUpgrade(this).Execute();

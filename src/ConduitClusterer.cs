@@ -41,10 +41,10 @@ internal class ConduitClusterer
         if (transectManager.TryGetVectorLayer(transectManager.SwmmTransectLayerName, out transectLayer))
         {
             TGIS_Shape shape;
-            List<long> list = AppHelpers.GetAllShapeIds(transectLayer);
-            for (int i = 0; i < list.Count; i++)
+            List<long> shapeIds = AppHelpers.GetAllShapeIds(transectLayer);
+            for (int i = 0; i < shapeIds.Count; i++)
             {
-                shape = transectLayer.GetShape(list[i]);
+                shape = transectLayer.GetShape(shapeIds[i]);
                 // Each shape is made editable before grouping so later field writes act on the
                 // editable copy.
                 shape = shape.MakeEditable();
@@ -56,32 +56,32 @@ internal class ConduitClusterer
     private void AddShape(TGIS_Shape shape)
     {
         // Shapes with no conduit name cannot be grouped, so they are excluded outright.
-        string text = AppHelpers.GetShapeFieldString(shape, "Conduit");
-        if (string.IsNullOrEmpty(text))
+        string conduitName = AppHelpers.GetShapeFieldString(shape, "Conduit");
+        if (string.IsNullOrEmpty(conduitName))
         {
             excludedUids.Add(shape.Uid);
             return;
         }
-        List<long> list;
-        if (shapesByConduit.ContainsKey(text))
+        List<long> uids;
+        if (shapesByConduit.ContainsKey(conduitName))
         {
-            shapesByConduit.TryGetValue(text, out list);
+            shapesByConduit.TryGetValue(conduitName, out uids);
         }
         else
         {
-            list = new List<long>();
-            shapesByConduit.Add(text, list);
+            uids = new List<long>();
+            shapesByConduit.Add(conduitName, uids);
         }
-        list.Add(shape.Uid);
+        uids.Add(shape.Uid);
     }
 
     private void ProcessConduits()
     {
-        List<ChannelSection> list;
+        List<ChannelSection> sections;
         foreach (var value in shapesByConduit)
         {
-            list = transectManager.GetTransectsForShapes(transectLayer, value.Value);
-            ClusterConduit(list);
+            sections = transectManager.GetTransectsForShapes(transectLayer, value.Value);
+            ClusterConduit(sections);
         }
     }
 
@@ -92,23 +92,23 @@ internal class ConduitClusterer
             return;
         }
         // Included UIDs are collected but not used further here; only exclusions reach the layer.
-        List<long> list = new List<long>();
+        List<long> includedUids = new List<long>();
         // Filter count maps to the band width in standard deviations: 1 gives 0.5, 2 gives 1.0, 3
         // gives 1.5, 4 gives 2.0.
-        double num = 0.5;
+        double tolerance = 0.5;
         if (transectManager.FilterCount == 2)
         {
-            num = 1.0;
+            tolerance = 1.0;
         }
         else if (transectManager.FilterCount == 3)
         {
-            num = 1.5;
+            tolerance = 1.5;
         }
         else if (transectManager.FilterCount == 4)
         {
-            num = 2.0;
+            tolerance = 2.0;
         }
-        Cluster(sections, list, excludedUids, num);
+        Cluster(sections, includedUids, excludedUids, tolerance);
     }
 
     internal static void Cluster(List<ChannelSection> sections, List<long> includedUids, List<long> excludedUids, double tolerance)
@@ -128,17 +128,17 @@ internal class ConduitClusterer
             // The median depth is taken from the already sorted list, so no further sort is
             // needed.
             double medianDepth = MedianMaxDepth(sections);
-            List<float> list = ConveyanceGraphView.ComputeBreakpoints(null, sections);
+            List<float> breakpoints = ConveyanceGraphView.ComputeBreakpoints(null, sections);
             // Breakpoints deeper than the median maximum depth are dropped so that the averages
             // compare depths most sections reach.
-            list = FilterBreakpoints(list, medianDepth);
-            if (list.Count == 0)
+            breakpoints = FilterBreakpoints(breakpoints, medianDepth);
+            if (breakpoints.Count == 0)
             {
                 return;
             }
-            double[] array = ComputeMeanConveyances(sections, list);
-            double deviation = StandardDeviation(array);
-            double median = Median(array);
+            double[] meanConveyances = ComputeMeanConveyances(sections, breakpoints);
+            double deviation = StandardDeviation(meanConveyances);
+            double median = Median(meanConveyances);
             // Example: median 100, deviation 20, tolerance 1.5 gives a band of 70 to 130, bounds
             // inclusive.
             double upper = median + deviation * tolerance;
@@ -161,45 +161,45 @@ internal class ConduitClusterer
 
     private static List<float> FilterBreakpoints(List<float> breakpoints, double maxDepth)
     {
-        List<float> list = new List<float>();
+        List<float> kept = new List<float>();
         for (int i = 0; i < breakpoints.Count; i++)
         {
             if (breakpoints[i] <= maxDepth)
             {
-                list.Add(breakpoints[i]);
+                kept.Add(breakpoints[i]);
             }
         }
-        return list;
+        return kept;
     }
 
     private static double MedianMaxDepth(List<ChannelSection> sections)
     {
         // Assumes the list is sorted by depth and not empty; with one section num is 0 and that
         // single depth is returned.
-        int num = sections.Count / 2;
-        if (num > 0 && sections.Count % 2 == 0)
+        int middle = sections.Count / 2;
+        if (middle > 0 && sections.Count % 2 == 0)
         {
-            return (sections[num - 1].MaxDepthForConveyancePlot + sections[num].MaxDepthForConveyancePlot) / 2.0;
+            return (sections[middle - 1].MaxDepthForConveyancePlot + sections[middle].MaxDepthForConveyancePlot) / 2.0;
         }
-        return sections[num].MaxDepthForConveyancePlot;
+        return sections[middle].MaxDepthForConveyancePlot;
     }
 
     private static List<ChannelSection> RemoveShallow(List<ChannelSection> sections, List<long> excludedUids)
     {
-        List<ChannelSection> list = new List<ChannelSection>();
+        List<ChannelSection> kept = new List<ChannelSection>();
         for (int i = 0; i < sections.Count; i++)
         {
             // Sections shallower than 0.1 are excluded before any statistics are taken.
             if (sections[i].MaxDepthForConveyancePlot >= 0.1)
             {
-                list.Add(sections[i]);
+                kept.Add(sections[i]);
             }
             else
             {
                 excludedUids.Add(sections[i].Uid);
             }
         }
-        return list;
+        return kept;
     }
 
     private static double Median(double[] values)
@@ -207,12 +207,12 @@ internal class ConduitClusterer
         // Sorts the caller's array in place, so StandardDeviation must be computed before this is
         // called.
         Array.Sort(values);
-        int num = values.Length / 2;
-        if (num > 0 && values.Length % 2 == 0)
+        int middle = values.Length / 2;
+        if (middle > 0 && values.Length % 2 == 0)
         {
-            return (values[num] + values[num - 1]) / 2.0;
+            return (values[middle] + values[middle - 1]) / 2.0;
         }
-        return values[num];
+        return values[middle];
     }
 
     /// <summary>
@@ -239,30 +239,30 @@ internal class ConduitClusterer
 
     private static List<ChannelSection> RemoveLowestTenPercent(List<ChannelSection> sections, List<long> excludedUids)
     {
-        List<ChannelSection> list = new List<ChannelSection>();
+        List<ChannelSection> kept = new List<ChannelSection>();
         // Truncates toward zero: 9 sections remove none, 25 sections remove the shallowest 2.
-        int num = (int)((double)sections.Count * 10.0 / 100.0);
+        int removeCount = (int)((double)sections.Count * 10.0 / 100.0);
         for (int i = 0; i < sections.Count; i++)
         {
-            if (i < num)
+            if (i < removeCount)
             {
                 excludedUids.Add(sections[i].Uid);
             }
             else
             {
-                list.Add(sections[i]);
+                kept.Add(sections[i]);
             }
         }
-        return list;
+        return kept;
     }
 
     private static double[] ComputeMeanConveyances(List<ChannelSection> sections, List<float> breakpoints)
     {
-        List<float> list = new List<float>();
-        double[] array = new double[sections.Count];
-        for (int index = 0; index < array.Length; index++)
+        List<float> conveyances = new List<float>();
+        double[] means = new double[sections.Count];
+        for (int index = 0; index < means.Length; index++)
         {
-            list.Clear();
+            conveyances.Clear();
             for (int i = 0; i < breakpoints.Count; i++)
             {
                 // Breakpoints are assumed ascending, so the first one above the section's depth
@@ -271,36 +271,36 @@ internal class ConduitClusterer
                 {
                     break;
                 }
-                list.Add(sections[index].ComputeConveyance(breakpoints[i]));
+                conveyances.Add(sections[index].ComputeConveyance(breakpoints[i]));
             }
             // A section shallower than every breakpoint averages to 0.
-            if (list.Count == 0)
+            if (conveyances.Count == 0)
             {
-                array[index] = 0.0;
+                means[index] = 0.0;
             }
             else
             {
-                array[index] = list.Average();
+                means[index] = conveyances.Average();
             }
             // Cached on the section so Cluster can classify it without recomputing.
-            sections[index].cachedValue = array[index];
+            sections[index].cachedValue = means[index];
         }
-        return array;
+        return means;
     }
 
     internal static double StandardDeviation(double[] values)
     {
         if (values != null && values.Length != 0)
         {
-            double num = values.Average();
-            double num2 = 0.0;
+            double mean = values.Average();
+            double sumOfSquares = 0.0;
             for (int i = 0; i < values.Length; i++)
             {
-                num2 += (values[i] - num) * (values[i] - num);
+                sumOfSquares += (values[i] - mean) * (values[i] - mean);
             }
             // Population deviation (divides by n, not n - 1). Example: {2, 4} has mean 3 and
             // deviation 1.
-            return Math.Sqrt(num2 / (double)values.Length);
+            return Math.Sqrt(sumOfSquares / (double)values.Length);
         }
         // Reached for null or empty input.
         throw new ArgumentException("Empty array.");

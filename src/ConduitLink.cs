@@ -270,64 +270,64 @@ public partial class ConduitLink : LabelLayout
 	/// </summary>
 	private void AlignOutletWithInlet()
 	{
-		float num = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(AppContext.MainForm.gclass27_0.method_61(OutletNode), "InvertElev"));
+		float outletInvert = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(AppContext.MainForm.gclass27_0.method_61(OutletNode), "InvertElev"));
 		OutletElevation = InletElevation;
-		OutletOffset = InletElevation - num;
+		OutletOffset = InletElevation - outletInvert;
 	}
 
 	private void ReadInletElevation(TGIS_Shape shape)
 	{
 		InletElevation = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shape, "InOffset"));
-		float num = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(AppContext.MainForm.gclass27_0.method_61(InletNode), "InvertElev"));
+		float inletInvert = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(AppContext.MainForm.gclass27_0.method_61(InletNode), "InvertElev"));
 		// An elevation below the node invert is raised to the invert, so the offset is never
 		// negative.
-		if (InletElevation < num)
+		if (InletElevation < inletInvert)
 		{
-			InletElevation = num;
+			InletElevation = inletInvert;
 			InletOffset = 0f;
 		}
 		else
 		{
-			InletOffset = InletElevation - num;
+			InletOffset = InletElevation - inletInvert;
 		}
 	}
 
 	private void ReadOutletElevation(TGIS_Shape shape)
 	{
 		OutletElevation = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shape, "OutOffset"));
-		float num = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(AppContext.MainForm.gclass27_0.method_61(OutletNode), "InvertElev"));
-		if (OutletElevation < num)
+		float outletInvert = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(AppContext.MainForm.gclass27_0.method_61(OutletNode), "InvertElev"));
+		if (OutletElevation < outletInvert)
 		{
-			OutletElevation = num;
+			OutletElevation = outletInvert;
 			OutletOffset = 0f;
 		}
 		else
 		{
-			OutletOffset = OutletElevation - num;
+			OutletOffset = OutletElevation - outletInvert;
 		}
 	}
 
 	private void ReadInletOffset(TGIS_Shape shape)
 	{
 		InletOffset = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shape, "InOffset"));
-		float num = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(AppContext.MainForm.gclass27_0.method_61(InletNode), "InvertElev"));
+		float inletInvert = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(AppContext.MainForm.gclass27_0.method_61(InletNode), "InvertElev"));
 		// A negative offset is clamped to 0 before the elevation is computed from it.
 		if (InletOffset < 0f)
 		{
 			InletOffset = 0f;
 		}
-		InletElevation = num + InletOffset;
+		InletElevation = inletInvert + InletOffset;
 	}
 
 	private void ReadOutletOffset(TGIS_Shape shape)
 	{
 		OutletOffset = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shape, "OutOffset"));
-		float num = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(AppContext.MainForm.gclass27_0.method_61(OutletNode), "InvertElev"));
+		float outletInvert = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(AppContext.MainForm.gclass27_0.method_61(OutletNode), "InvertElev"));
 		if (OutletOffset < 0f)
 		{
 			OutletOffset = 0f;
 		}
-		OutletElevation = num + OutletOffset;
+		OutletElevation = outletInvert + OutletOffset;
 	}
 
 	private void ReadEpanetLink(TGIS_Shape shape)
@@ -511,11 +511,11 @@ public partial class ConduitLink : LabelLayout
 	internal virtual bool TryGetShape(out TGIS_Shape shape)
 	{
 		FormMain formMain = AppContext.MainForm;
-		TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(FontName);
+		TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(FontName);
 		shape = null;
-		if (tGIS_LayerVector != null)
+		if (layer != null)
 		{
-			shape = tGIS_LayerVector.GetShape(ShapeId);
+			shape = layer.GetShape(ShapeId);
 		}
 		if (shape == null)
 		{
@@ -555,15 +555,15 @@ public partial class ConduitLink : LabelLayout
 	internal float ReadFieldValue(string fieldName)
 	{
 		float value = 0f;
-		TGIS_LayerVector obj = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(FontName);
-		TGIS_Shape tGIS_Shape = null;
-		if (obj != null)
+		TGIS_LayerVector layer = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(FontName);
+		TGIS_Shape shape = null;
+		if (layer != null)
 		{
-			tGIS_Shape = obj.GetShape(ShapeId);
+			shape = layer.GetShape(ShapeId);
 		}
-		if (tGIS_Shape != null)
+		if (shape != null)
 		{
-			AppHelpers.TryParseFloat(AppHelpers.GetShapeFieldString(tGIS_Shape, fieldName), out value);
+			AppHelpers.TryParseFloat(AppHelpers.GetShapeFieldString(shape, fieldName), out value);
 		}
 		return value;
 	}
@@ -580,21 +580,21 @@ public partial class ConduitLink : LabelLayout
 		}
 		ProfileLine profile = new ProfileLine(arc, spacing, null, true);
 		profile.Refresh();
-		List<double> list = new List<double>();
-		List<double> list2 = new List<double>();
+		List<double> keptDistances = new List<double>();
+		List<double> keptElevations = new List<double>();
 		for (int i = 0; i < profile.distances.Count; i++)
 		{
 			TGIS_Point point = arc.GetPointOnLine(profile.distances[i], 0.0);
 			if (filter(point, out var value))
 			{
-				list.Add(profile.distances[i]);
-				list2.Add(value);
+				keptDistances.Add(profile.distances[i]);
+				keptElevations.Add(value);
 			}
 		}
-		if (list.Count > 1)
+		if (keptDistances.Count > 1)
 		{
-			profile.distances = list;
-			profile.elevations = list2;
+			profile.distances = keptDistances;
+			profile.elevations = keptElevations;
 			SampledProfile.Load(profile);
 			return SampledProfile.GetIsValid();
 		}

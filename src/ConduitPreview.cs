@@ -231,7 +231,7 @@ public class ConduitPreview : UserControl
 				((Control)inpGraph).Visible = true;
 				picArea.Visible = false;
 				double lengthFactor = Convert.ToDouble(AppHelpers.GetShapeFieldString(shape, SwmmReportImporter.GetNodeInflowColumns()[4].ShortName));
-				AttributesControl.smethod_4(inpGraph, transect, lengthUnit, lengthFactor, false);
+				AttributesControl.PlotTransectChart(inpGraph, transect, lengthUnit, lengthFactor, false);
 			}
 			else if (AppHelpers.EqualsIgnoreCaseTrimmed(xSection, "CUSTOM"))
 			{

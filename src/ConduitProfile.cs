@@ -258,7 +258,7 @@ class ConduitProfile
             return;
         }
         double num;
-        if (AppContext.MainForm.attrCtrl.class678_0.method_1())
+        if (AppContext.MainForm.attrCtrl.conveyanceSlot.IsRelativeView())
         {
             num = GetMaxMinStation();
         }
@@ -280,7 +280,7 @@ class ConduitProfile
                 val = num2;
             }
         }
-        if (AppContext.MainForm.attrCtrl.class678_0.method_1())
+        if (AppContext.MainForm.attrCtrl.conveyanceSlot.IsRelativeView())
         {
             // Offset stores the shift of the current section so RenderChart can draw its geometry
             // and water line at the same shifted position.
@@ -440,7 +440,7 @@ class ConduitProfile
             return;
         }
         string units = AppContext.MainForm.GetUnitsText();
-        AttributesControl.smethod_6(chart, CurrentTransect.SectionId, units);
+        AttributesControl.SetCrossSectionTitles(chart, CurrentTransect.SectionId, units);
         FormTransect.ApplyChartSettings(chart);
         LoadSeries(chart);
         chart.PeLegend.Show = false;
@@ -457,7 +457,7 @@ class ConduitProfile
         geometry.SetData(CurrentTransect.Stations, CurrentTransect.Elevations);
         geometry.AddSeriesToGraph(chart, 87, Offset, ref num);
         double elev;
-        if (AppContext.MainForm.attrCtrl.class678_0.method_1())
+        if (AppContext.MainForm.attrCtrl.conveyanceSlot.IsRelativeView())
         {
             elev = CurrentTransect.MinStation;
         }
@@ -477,7 +477,7 @@ class ConduitProfile
         chart.PeFunction.UndoZoom();
         chart.Refresh();
         chart.Tag = CurrentTransect;
-        AppContext.MainForm.attrCtrl.class678_0.method_2(chart, this);
+        AppContext.MainForm.attrCtrl.conveyanceSlot.ShowConveyance(chart, this);
     }
 
     private void AddWaterLevelLine(Pesgo targetChart, double position)

@@ -37,24 +37,24 @@ public partial class Configure : UserControl
     [System.Runtime.CompilerServices.SpecialName]
     internal int GetCurrentValue()
     {
-        int num = ((NRangeElement)bar.TrackBarElement).Value;
-        if (num < RangeStart)
+        int value = ((NRangeElement)bar.TrackBarElement).Value;
+        if (value < RangeStart)
         {
-            num = RangeStart;
-            ((NRangeElement)bar.TrackBarElement).Value = num;
+            value = RangeStart;
+            ((NRangeElement)bar.TrackBarElement).Value = value;
         }
-        if (num > RangeEnd)
+        if (value > RangeEnd)
         {
-            num = RangeEnd;
-            ((NRangeElement)bar.TrackBarElement).Value = num;
+            value = RangeEnd;
+            ((NRangeElement)bar.TrackBarElement).Value = value;
         }
         if (!isRainfall)
         {
             // For profiles the bar index is one behind the caller's timestep, so callers get index
             // + 1. SetMaximum subtracts the same one; e.g. 25 timesteps give Maximum 24.
-            num++;
+            value++;
         }
-        return num;
+        return value;
     }
 
     // set_BarTime
@@ -62,16 +62,16 @@ public partial class Configure : UserControl
     [System.Runtime.CompilerServices.SpecialName]
     internal void SetCurrentValue(int value)
     {
-        int num = value;
-        if (num < RangeStart)
+        int clamped = value;
+        if (clamped < RangeStart)
         {
-            num = RangeStart;
+            clamped = RangeStart;
         }
-        if (num > RangeEnd)
+        if (clamped > RangeEnd)
         {
-            num = RangeEnd;
+            clamped = RangeEnd;
         }
-        ((NRangeElement)bar.TrackBarElement).Value = num;
+        ((NRangeElement)bar.TrackBarElement).Value = clamped;
     }
 
     // Maximum (NRangeElement)
@@ -85,19 +85,19 @@ public partial class Configure : UserControl
     [System.Runtime.CompilerServices.SpecialName]
     public void SetMaximum(int value)
     {
-        int num = value;
-        if (!isRainfall && num > 0)
+        int maximum = value;
+        if (!isRainfall && maximum > 0)
         {
             // For profiles the bar Maximum is one less than the value passed, matching the +1 in
             // GetCurrentValue. A zero stays zero so Maximum never goes negative.
-            num--;
+            maximum--;
         }
-        ((NRangeElement)bar.TrackBarElement).Maximum = num;
+        ((NRangeElement)bar.TrackBarElement).Maximum = maximum;
         // The end of the range may not lie past the new Maximum, or the end thumb would be drawn
         // off the track.
-        if (RangeEnd > num)
+        if (RangeEnd > maximum)
         {
-            RangeEnd = num;
+            RangeEnd = maximum;
         }
         end.Location = GetThumbLocation(RangeEnd);
     }
@@ -161,7 +161,7 @@ public partial class Configure : UserControl
     {
         // Uses the end thumb's width, with at least 12 pixels, so both thumbs fit inside the bar.
         int num = Math.Max(12, end.Width);
-        int num2 = ((Control)bar).Width - 8 - num;
+        int trackWidth = ((Control)bar).Width - 8 - num;
         // A Maximum of zero has no track, so every index maps to X = 0.
         if (((NRangeElement)bar.TrackBarElement).Maximum == 0)
         {
@@ -174,7 +174,7 @@ public partial class Configure : UserControl
             // one thumb width. With a 703-pixel bar and 12-pixel thumbs the track is 683 pixels,
             // so index 5 of a Maximum of 10 gives 4 + 683 * 5 / 10 = 345. Integer division
             // truncates toward the left.
-            num = 4 + num2 * index / ((NRangeElement)bar.TrackBarElement).Maximum;
+            num = 4 + trackWidth * index / ((NRangeElement)bar.TrackBarElement).Maximum;
         }
         return new Point(num, 0);
     }
@@ -182,25 +182,25 @@ public partial class Configure : UserControl
     private int GetIndexFromLocation(Point point)
     {
         int x = point.X;
-        int num = ((Control)bar).Width - 8 - 12;
+        int trackWidth = ((Control)bar).Width - 8 - 12;
         // If the bar is too narrow to have a track, every point maps to index 0 instead of
         // dividing by zero or a negative width.
-        if (num <= 0)
+        if (trackWidth <= 0)
         {
             return 0;
         }
         // This inverts GetThumbLocation with a fixed 12-pixel thumb. For x = 345 and Maximum 10 it
         // gives 341 * 10 / 683 = 4.99, which rounds to 5, so a thumb dropped where it was drawn
         // keeps its index.
-        double num2 = (x - 4) * 1d * ((NRangeElement)bar.TrackBarElement).Maximum / num;
-        int num3 = (int)num2;
+        double exactIndex = (x - 4) * 1d * ((NRangeElement)bar.TrackBarElement).Maximum / trackWidth;
+        int index = (int)exactIndex;
         // Rounds up only when the fraction is strictly above one half; an exact .5 stays on the
         // lower index.
-        if (num2 > num3 && num2 - num3 > 0.5)
+        if (exactIndex > index && exactIndex - index > 0.5)
         {
-            num3++;
+            index++;
         }
-        return num3;
+        return index;
     }
 
     // start_MouseDown
@@ -232,51 +232,51 @@ public partial class Configure : UserControl
         if (startDragging)
         {
             startMoved = true;
-            string text;
-            int num = start.Width / 2;
+            string dateText;
+            int halfThumb = start.Width / 2;
             // The start thumb stops one thumb width left of the end thumb so the two never
             // overlap.
-            int num2 = end.Location.X - num * 2;
+            int maxX = end.Location.X - halfThumb * 2;
             // e.X is relative to the thumb. Adding the thumb's Left and taking off half its width
             // centres the thumb under the cursor.
-            Point point = new Point(e.X + start.Location.X - num, 0);
+            Point point = new Point(e.X + start.Location.X - halfThumb, 0);
             if (point.X < startLimitX)  // Start thumb is at 0.X for time 0
             {
                 point = new Point(startLimitX, 0);
             }
-            if (point.X > num2)
+            if (point.X > maxX)
             {
-                point = new Point(num2, 0);
+                point = new Point(maxX, 0);
             }
-            int num3 = GetIndexFromLocation(point);
+            int index = GetIndexFromLocation(point);
             // RangeStart must stay strictly below RangeEnd so the range always covers at least two
             // timesteps.
-            if (num3 >= RangeEnd)  // End time
+            if (index >= RangeEnd)  // End time
             {
-                num3 = RangeEnd - 1;
+                index = RangeEnd - 1;
             }
             // Snaps the thumb to the exact position of its index so it only lands on timesteps.
-            point = GetThumbLocation(num3);
+            point = GetThumbLocation(index);
             start.Location = point;
             if (isRainfall)
             {
                 // The date label is shown only when a date exists for the index; otherwise the
                 // thumb still moves without a label.
-                if (mapControl.dateTime_0 != null && num3 < mapControl.dateTime_0.Length)
+                if (mapControl.dateTime_0 != null && index < mapControl.dateTime_0.Length)
                 {
-                    text = AppHelpers.FormatDateTime(mapControl.dateTime_0[num3]);
-                    mapControl.method_202(text, point.X + 10);
+                    dateText = AppHelpers.FormatDateTime(mapControl.dateTime_0[index]);
+                    mapControl.method_202(dateText, point.X + 10);
                 }
             }
             else
             {
                 // Profile dates are indexed one ahead of the bar, matching the +1 in
                 // GetCurrentValue.
-                num3++;
-                if (profileView.gclass93_0.Timestamps != null && num3 < profileView.gclass93_0.Timestamps.Length)
+                index++;
+                if (profileView.gclass93_0.Timestamps != null && index < profileView.gclass93_0.Timestamps.Length)
                 {
-                    text = AppHelpers.FormatDateTime(profileView.gclass93_0.Timestamps[num3]);
-                    profileView.ShowLocation(text, point.X + 10);
+                    dateText = AppHelpers.FormatDateTime(profileView.gclass93_0.Timestamps[index]);
+                    profileView.ShowLocation(dateText, point.X + 10);
                 }
             }
             Refresh();
@@ -286,8 +286,8 @@ public partial class Configure : UserControl
     // start_MouseUp
     private void start_MouseUp(object sender, MouseEventArgs e)
     {
-        bool flag = false;
-        bool flag2 = false;
+        bool refreshNeeded = false;
+        bool valueMoved = false;
 
         try
         {
@@ -295,15 +295,15 @@ public partial class Configure : UserControl
             if (startDragging && startMoved)
             {
                 int num = start.Width / 2;
-                int num2 = end.Location.X - num * 2;
+                int maxX = end.Location.X - num * 2;
                 Point point = new Point(e.X + start.Location.X - num, 0);
                 if (point.X < startLimitX)
                 {
                     point = new Point(startLimitX, 0);
                 }
-                if (point.X > num2)
+                if (point.X > maxX)
                 {
-                    point = new Point(num2, 0);
+                    point = new Point(maxX, 0);
                 }
                 start.Location = point;
                 RangeStart = GetIndexFromLocation(point);
@@ -320,9 +320,9 @@ public partial class Configure : UserControl
                 {
                     suppressValueChanged = true;
                     ((NRangeElement)bar.TrackBarElement).Value = RangeStart;
-                    flag = true;
+                    refreshNeeded = true;
                     suppressValueChanged = false;
-                    flag2 = true;
+                    valueMoved = true;
                 }
 
                 if (isRainfall)
@@ -378,14 +378,14 @@ public partial class Configure : UserControl
                 return;
             }
 
-            if (flag)
+            if (refreshNeeded)
             {
                 if (isRainfall)
                 {
                     mapControl.method_171();
                     return;
                 }
-                if (flag2)
+                if (valueMoved)
                 {
                     profileView.ClearFollowCheck();
                 }
@@ -423,44 +423,44 @@ public partial class Configure : UserControl
         if (endDragging)
         {
             endMoved = true;
-            string text;
-            int num = start.Width / 2;
+            string dateText;
+            int halfThumb = start.Width / 2;
             // The end thumb stops one thumb width right of the start thumb; its index is then
             // forced above RangeStart.
-            int num2 = start.Location.X + num * 2;
-            Point point = new Point(e.X + end.Location.X - num, 0);
+            int minX = start.Location.X + halfThumb * 2;
+            Point point = new Point(e.X + end.Location.X - halfThumb, 0);
             if (point.X > endLimitX)
             {
                 point = new Point(endLimitX, 0);
             }
-            if (point.X < num2)
+            if (point.X < minX)
             {
-                point = new Point(num2, 0);
+                point = new Point(minX, 0);
             }
-            int num3 = GetIndexFromLocation(point);
-            if (num3 <= RangeStart)
+            int index = GetIndexFromLocation(point);
+            if (index <= RangeStart)
             {
-                num3 = RangeStart + 1;
+                index = RangeStart + 1;
             }
-            point = GetThumbLocation(num3);
+            point = GetThumbLocation(index);
             end.Location = point;
 
             if (isRainfall)
             {
-                if (mapControl.dateTime_0 != null && num3 < mapControl.dateTime_0.Length)
+                if (mapControl.dateTime_0 != null && index < mapControl.dateTime_0.Length)
                 {
-                    text = AppHelpers.FormatDateTime(mapControl.dateTime_0[num3]);
-                    mapControl.method_202(text, point.X + 10);
+                    dateText = AppHelpers.FormatDateTime(mapControl.dateTime_0[index]);
+                    mapControl.method_202(dateText, point.X + 10);
                     return;
                 }
             }
             else
             {
-                num3++;
-                if (profileView.gclass93_0.Timestamps != null && num3 < profileView.gclass93_0.Timestamps.Length)
+                index++;
+                if (profileView.gclass93_0.Timestamps != null && index < profileView.gclass93_0.Timestamps.Length)
                 {
-                    text = AppHelpers.FormatDateTime(profileView.gclass93_0.Timestamps[num3]);
-                    profileView.ShowLocation(text, point.X + 10);
+                    dateText = AppHelpers.FormatDateTime(profileView.gclass93_0.Timestamps[index]);
+                    profileView.ShowLocation(dateText, point.X + 10);
                     return;
                 }
             }
@@ -470,23 +470,23 @@ public partial class Configure : UserControl
     // MouseUp
     private void end_MouseUp(object sender, MouseEventArgs e)
     {
-        bool flag = false;
-        bool flag2 = false;
+        bool refreshNeeded = false;
+        bool valueMoved = false;
 
         try
         {
             if (endDragging && endMoved)
             {
                 int num = start.Width / 2;
-                int num2 = start.Location.X + num * 2;
+                int minX = start.Location.X + num * 2;
                 Point point = new Point(e.X + end.Location.X - num, 0);
                 if (point.X > endLimitX)
                 {
                     point = new Point(endLimitX, 0);
                 }
-                if (point.X < num2)
+                if (point.X < minX)
                 {
-                    point = new Point(num2, 0);
+                    point = new Point(minX, 0);
                 }
                 end.Location = point;
                 RangeEnd = GetIndexFromLocation(point);
@@ -502,9 +502,9 @@ public partial class Configure : UserControl
                 {
                     suppressValueChanged = true;
                     ((NRangeElement)bar.TrackBarElement).Value = RangeEnd;
-                    flag = true;
+                    refreshNeeded = true;
                     suppressValueChanged = false;
-                    flag2 = true;
+                    valueMoved = true;
                 }
 
                 if (isRainfall)
@@ -545,14 +545,14 @@ public partial class Configure : UserControl
                 return;
             }
 
-            if (flag)
+            if (refreshNeeded)
             {
                 if (isRainfall)
                 {
                     mapControl.method_171();
                     return;
                 }
-                if (flag2)
+                if (valueMoved)
                 {
                     profileView.ClearFollowCheck();
                 }
@@ -572,35 +572,35 @@ public partial class Configure : UserControl
         tpoint.IsHighlighted = true;
         tpoint.Refresh();
 
-        int num;
+        int index;
         // The same enter handler serves both thumbs; the sender decides which end's date is shown.
         if ((object)tpoint == (object)start)
         {
-            num = RangeStart;
+            index = RangeStart;
         }
         else
         {
-            num = RangeEnd;
+            index = RangeEnd;
         }
 
-        string text;
+        string dateText;
         if (isRainfall)
         {
-            if (mapControl.dateTime_0 != null && num < mapControl.dateTime_0.Length)
+            if (mapControl.dateTime_0 != null && index < mapControl.dateTime_0.Length)
             {
-                text = AppHelpers.FormatDateTime(mapControl.dateTime_0[num]);
+                dateText = AppHelpers.FormatDateTime(mapControl.dateTime_0[index]);
                 // The label sits just right of the thumb, scaled for display DPI.
-                mapControl.method_202(text, tpoint.Location.X + AppHelpers.ScaleHorizontal(10));
+                mapControl.method_202(dateText, tpoint.Location.X + AppHelpers.ScaleHorizontal(10));
                 return;
             }
         }
         else
         {
-            num++;
-            if (profileView.gclass93_0.Timestamps != null && num < profileView.gclass93_0.Timestamps.Length)
+            index++;
+            if (profileView.gclass93_0.Timestamps != null && index < profileView.gclass93_0.Timestamps.Length)
             {
-                text = AppHelpers.FormatDateTime(profileView.gclass93_0.Timestamps[num]);
-                profileView.ShowLocation(text, tpoint.Location.X + AppHelpers.ScaleHorizontal(10));
+                dateText = AppHelpers.FormatDateTime(profileView.gclass93_0.Timestamps[index]);
+                profileView.ShowLocation(dateText, tpoint.Location.X + AppHelpers.ScaleHorizontal(10));
             }
         }
     }
@@ -645,21 +645,21 @@ public partial class Configure : UserControl
                 return;
             }
 
-            int num = ((NRangeElement)bar.TrackBarElement).Value;
+            int value = ((NRangeElement)bar.TrackBarElement).Value;
             // The current position is kept inside RangeStart..RangeEnd even when the bar itself
             // allows the full 0..Maximum span.
-            if (num < RangeStart)
+            if (value < RangeStart)
             {
-                num = RangeStart;
+                value = RangeStart;
                 suppressValueChanged = true;
-                ((NRangeElement)bar.TrackBarElement).Value = num;
+                ((NRangeElement)bar.TrackBarElement).Value = value;
                 suppressValueChanged = false;
             }
-            if (num > RangeEnd)
+            if (value > RangeEnd)
             {
-                num = RangeEnd;
+                value = RangeEnd;
                 suppressValueChanged = true;
-                ((NRangeElement)bar.TrackBarElement).Value = num;
+                ((NRangeElement)bar.TrackBarElement).Value = value;
                 suppressValueChanged = false;
             }
 
@@ -743,9 +743,9 @@ public partial class Configure : UserControl
         // Ends given in reverse order are swapped rather than rejected.
         if (first > last)
         {
-            int num = first;
+            int swap = first;
             first = last;
-            last = num;
+            last = swap;
         }
         else if (first == last)
         {

@@ -452,7 +452,7 @@ internal class ConveyanceGraphView
 
     private void ConfigureGraph()
     {
-        AttributesControl.smethod_6(conveyanceGraph, string.Empty, string.Empty);
+        AttributesControl.SetCrossSectionTitles(conveyanceGraph, string.Empty, string.Empty);
         FormTransect.ApplyChartSettings(conveyanceGraph);
         SetLabels();
         LoadData();

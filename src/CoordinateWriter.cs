@@ -65,30 +65,30 @@ internal class CoordinateWriter
         {
             return;
         }
-        List<TField> list = LayerFieldConfig.GetFieldsByNames(layer, new string[0]);
-        List<long> list2 = AppHelpers.GetAllShapeIds(layer);
-        for (int i = 0; i < list2.Count; i++)
+        List<TField> fields = LayerFieldConfig.GetFieldsByNames(layer, new string[0]);
+        List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
+        for (int i = 0; i < shapeIds.Count; i++)
         {
-            TGIS_Shape tGIS_Shape = layer.GetShape(list2[i]);
-            tGIS_Shape = tGIS_Shape.MakeEditable();
-            string text = ShapeExtensions.GetName(tGIS_Shape);
+            TGIS_Shape shape = layer.GetShape(shapeIds[i]);
+            shape = shape.MakeEditable();
+            string name = ShapeExtensions.GetName(shape);
             // Shapes whose name is not in the map get 0 in both fields rather than keeping their
             // old values, so each call replaces every shape's values.
-            if (values.ContainsKey(text))
+            if (values.ContainsKey(name))
             {
-                values.TryGetValue(text, out Tuple<double, double> tuple);
-                tGIS_Shape.SetField(IdnFieldName, tuple.Item1);
-                tGIS_Shape.SetField(IchFieldName, tuple.Item2);
+                values.TryGetValue(name, out Tuple<double, double> tuple);
+                shape.SetField(IdnFieldName, tuple.Item1);
+                shape.SetField(IchFieldName, tuple.Item2);
             }
             else
             {
-                tGIS_Shape.SetField(IdnFieldName, 0);
-                tGIS_Shape.SetField(IchFieldName, 0);
+                shape.SetField(IdnFieldName, 0);
+                shape.SetField(IchFieldName, 0);
             }
             // Expression fields are reapplied after the two writes so they pick up the new values.
-            if (list != null && list.Count > 0)
+            if (fields != null && fields.Count > 0)
             {
-                ShapeExtensions.ApplyExpressionFields(tGIS_Shape, list);
+                ShapeExtensions.ApplyExpressionFields(shape, fields);
             }
         }
         formMain.RefreshStableView();
@@ -117,8 +117,8 @@ internal class CoordinateWriter
     internal static void AddAttributeProperties(CustomProperty customProperty, TGIS_Shape shape, Dictionary<string, int> fieldIndexMap, LayerFieldConfig fieldConfig)
     {
         Type typeFromHandle = typeof(float);
-        string text = CoordinateWriter.categoryName;
-        fieldConfig.ResolveCategory(ref text);
+        string category = CoordinateWriter.categoryName;
+        fieldConfig.ResolveCategory(ref category);
         for (int i = 0; i < CoordinateWriter.GetAttributeDefinitions().Length; i++)
         {
             FieldCatalog.FieldDefinition definition = CoordinateWriter.GetAttributeDefinitions()[i];
@@ -129,7 +129,7 @@ internal class CoordinateWriter
             {
                 fieldIndexMap.Remove(item);
                 string sText = AppHelpers.GetShapeFieldString(shape, item);
-                CustomPropertyItem prop = new CustomPropertyItem(definition.CaptionText, item, typeFromHandle, text, definition.DescriptionText, sText, true);
+                CustomPropertyItem prop = new CustomPropertyItem(definition.CaptionText, item, typeFromHandle, category, definition.DescriptionText, sText, true);
                 customProperty.Properties.Add(prop);
             }
         }

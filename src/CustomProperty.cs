@@ -29,7 +29,7 @@ namespace PCSWMM
 		{
 		}
 
-		public void method_3()
+		public void RefreshRows()
 		{
 			RefreshProperties();
 		}
@@ -181,7 +181,7 @@ namespace PCSWMM
 				return list.ToArray();
 			}
 
-			public CustomPropertyItem method_0()
+			public CustomPropertyItem GetItem()
 			{
 				return item;
 			}

@@ -25,17 +25,17 @@ internal class CustomStorm : RainfallStormModel
 	{
 	}
 
-	internal void method_11(double depth)
+	internal void SetBlockDepth(double depth)
 	{
 		this.blockDepth = depth;
 	}
 
-	internal void method_13(int minutes)
+	internal void SetBlockMinutes(int minutes)
 	{
 		this.blockMinutes = minutes;
 	}
 
-	internal void method_15(int minutes)
+	internal void SetBlockStart(int minutes)
 	{
 		this.blockStart = minutes;
 	}

@@ -487,7 +487,7 @@ public class DHGLProperties : MyPopup
     private void btnDefault_Click(object sender, EventArgs e)
     {
         // Does nothing when no properties object was supplied.
-        properties?.method_28();
+        properties?.ResetToDefaults();
     }
 
     /// <summary>
@@ -597,7 +597,7 @@ public class DHGLProperties : MyPopup
     private void cmbDEM_SelectedIndexChanged(object sender, EventArgs e)
     {
         SaveDemLayer();
-        properties.method_13();
+        properties.OnDemLayerChanged();
         chkSlope_CheckedChanged(sender, e);
     }
 
@@ -782,7 +782,7 @@ public class DHGLProperties : MyPopup
             }
         }
         properties.Profile?.method_10();
-        properties.method_6();
+        properties.OnTitlesChanged();
         if (onChanged != null)
         {
             onChanged(properties);
@@ -797,7 +797,7 @@ public class DHGLProperties : MyPopup
         {
             properties.Profile.profileProperties_2.LinkLabelGround = properties.LinkLabelGround;
         }
-        properties.method_12();
+        properties.OnLinkLabelFieldChanged();
         properties.Profile?.method_10();
         if (onChanged != null)
         {
@@ -823,7 +823,7 @@ public class DHGLProperties : MyPopup
         SaveGeneralSettings();
         SaveLinkSettings();
         SaveNodeSettings();
-        properties.method_6();
+        properties.OnTitlesChanged();
         properties.Profile?.method_10();
         if (onChanged != null)
         {
@@ -892,7 +892,7 @@ public class DHGLProperties : MyPopup
         properties.ShowObsHead = chkObsHead.Checked;
         if (obsHeadTurnedOn)
         {
-            properties.method_14();
+            properties.OnObservedHeadsChanged();
         }
     }
 
@@ -1095,12 +1095,12 @@ public class DHGLProperties : MyPopup
         if (cmbNodeLabel.SelectedIndex <= 0)
         {
             properties.NodeLabelField = "NONE";
-            properties.method_7();
+            properties.OnNodeLabelsOff();
         }
         else
         {
             properties.NodeLabelField = cmbNodeLabel.Text;
-            properties.method_8();
+            properties.OnNodeLabelFieldChanged();
         }
         if (properties.Profile?.profileProperties_2 != null)
         {
@@ -1124,12 +1124,12 @@ public class DHGLProperties : MyPopup
         if (cmbLinkLabel.SelectedIndex() <= 0)
         {
             properties.LinkLabelField = "NONE";
-            properties.method_11();
+            properties.OnLinkLabelsOff();
         }
         else
         {
             properties.LinkLabelField = cmbLinkLabel.Text;
-            properties.method_12();
+            properties.OnLinkLabelFieldChanged();
         }
         if (properties.Profile?.profileProperties_2 != null)
         {

@@ -19,11 +19,11 @@ internal class DataSourcePicker : PopupControl
   public DataSourcePicker(ImportToLayers importToLayers)
   {
     this.importToLayers = importToLayers;
-    this.method_3(false);
-    this.method_5(false);
-    this.method_7(true);
+    this.SetShowBorder(false);
+    this.SetShowArrow(false);
+    this.SetShowSwatch(true);
     this.RefreshDisplay();
-    this.method_12(0);
+    this.SetCornerRadius(0);
   }
 
   internal void Reset()
@@ -31,7 +31,7 @@ internal class DataSourcePicker : PopupControl
     this.galleryManager?.RefreshContent();
     this.galleryManager?.Close();
     this.RefreshDisplay();
-    this.method_9();
+    this.ClosePopup();
   }
 
   internal void SetSelectedPage(FavoritePage page)
@@ -68,8 +68,8 @@ internal class DataSourcePicker : PopupControl
   {
     if (this.selectedPage == null)
       return;
-    this.method_14(this.selectedPage.Title, (object) this.selectedPage);
-    this.method_15(this.selectedPage.Color);
+    this.SetChoice(this.selectedPage.Title, (object) this.selectedPage);
+    this.SetSwatchColor(this.selectedPage.Color);
   }
 
   internal void SelectAndNotify(FavoritePage page)

@@ -345,18 +345,18 @@ public class DataTreatment : UserControl
         this.lblTitle.Text = Localizer2.GetLocalizedString("4574");
         this.lblItem.Text = Localizer2.GetLocalizedString("4571");
 
-        int num = this.lblTitle.Bounds.Right + 6;
-        if (num > this.cmbList.Location.X)
+        int x = this.lblTitle.Bounds.Right + 6;
+        if (x > this.cmbList.Location.X)
         {
-            this.cmbList.Width = this.cmbList.Bounds.Right - num;
-            this.cmbList.Location = new System.Drawing.Point(num, this.cmbList.Location.Y);
+            this.cmbList.Width = this.cmbList.Bounds.Right - x;
+            this.cmbList.Location = new System.Drawing.Point(x, this.cmbList.Location.Y);
         }
 
-        num = this.lblItem.Bounds.Right + 6;
-        if (num > this.cmbItem.Location.X)
+        x = this.lblItem.Bounds.Right + 6;
+        if (x > this.cmbItem.Location.X)
         {
-            this.cmbItem.Width = this.cmbItem.Bounds.Right - num;
-            this.cmbItem.Location = new System.Drawing.Point(num, this.cmbItem.Location.Y);
+            this.cmbItem.Width = this.cmbItem.Bounds.Right - x;
+            this.cmbItem.Location = new System.Drawing.Point(x, this.cmbItem.Location.Y);
         }
 
         this.flagCommand.Properties.Text = Localizer2.GetLocalizedString("215");
@@ -506,13 +506,13 @@ public class DataTreatment : UserControl
     /// </summary>
     private void AppendDetailTable(StringBuilder builder)
     {
-        int num = 0;
+        int columnIndex = 0;
         string value = null;
         for (int i = 0; i < this.detailGrid.Columns.Count; i++)
         {
             if (this.detailGrid.Columns[i].Visible)
             {
-                if (num == 0)
+                if (columnIndex == 0)
                 {
                     value = this.detailGrid.Columns[i].HeaderText;
                 }
@@ -521,13 +521,13 @@ public class DataTreatment : UserControl
                     value = value + "\t" + this.detailGrid.Columns[i].HeaderText;
                 }
             }
-            num++;
+            columnIndex++;
         }
         builder.AppendLine(value);
 
         for (int i = 0; i < this.detailGrid.Rows.Count; i++)
         {
-            num = 0;
+            columnIndex = 0;
             for (int j = 0; j < this.detailGrid.Columns.Count; j++)
             {
                 if (this.detailGrid.Columns[j].Visible)
@@ -543,7 +543,7 @@ public class DataTreatment : UserControl
                         rowValue = this.detailGrid.Rows[i].Cells[j].Value.ToString();
                     }
 
-                    if (num == 0)
+                    if (columnIndex == 0)
                     {
                         value = rowValue;
                     }
@@ -552,7 +552,7 @@ public class DataTreatment : UserControl
                         value = value + "\t" + rowValue;
                     }
                 }
-                num++;
+                columnIndex++;
             }
             builder.AppendLine(value);
         }
@@ -564,7 +564,7 @@ public class DataTreatment : UserControl
     /// </summary>
     private void AppendSummaryTable(StringBuilder builder)
     {
-        int num = 0;
+        int columnIndex = 0;
         string value;
         string str;
 
@@ -584,10 +584,10 @@ public class DataTreatment : UserControl
         }
         builder.AppendLine(value);
 
-        num = 0;
+        columnIndex = 0;
         for (int i = 0; i < this.summaryGrid.Columns.Count; i++)
         {
-            if (num == 0)
+            if (columnIndex == 0)
             {
                 value = this.summaryGrid.Columns[i].HeaderText;
             }
@@ -595,13 +595,13 @@ public class DataTreatment : UserControl
             {
                 value = value + "\t" + this.summaryGrid.Columns[i].HeaderText;
             }
-            num++;
+            columnIndex++;
         }
         builder.AppendLine(value);
 
         for (int i = 0; i < this.summaryGrid.Rows.Count; i++)
         {
-            num = 0;
+            columnIndex = 0;
             for (int j = 0; j < this.summaryGrid.Columns.Count; j++)
             {
                 if (this.summaryGrid.Rows[i].Cells[j].Value == null)
@@ -613,7 +613,7 @@ public class DataTreatment : UserControl
                     str = this.summaryGrid.Rows[i].Cells[j].Value.ToString();
                 }
 
-                if (num == 0)
+                if (columnIndex == 0)
                 {
                     value = str;
                 }
@@ -621,7 +621,7 @@ public class DataTreatment : UserControl
                 {
                     value = value + "\t" + str;
                 }
-                num++;
+                columnIndex++;
             }
             builder.AppendLine(value);
         }
@@ -635,19 +635,19 @@ public class DataTreatment : UserControl
     {
         if (this.detailGrid.HasSingleSelectedRow())
         {
-            int num = this.ToSeriesIndex(this.detailGrid.SelectedRows[0].Index);
-            if (num < 0)
+            int seriesIndex = this.ToSeriesIndex(this.detailGrid.SelectedRows[0].Index);
+            if (seriesIndex < 0)
             {
                 return;
             }
             this.suppressEvents = true;
-            this.SelectGraphPoint(num);
+            this.SelectGraphPoint(seriesIndex);
             this.suppressEvents = false;
             
             if (this.cmbList.SelectedIndex() >= 0)
             {
                 TimeSeriesType timeSeriesType = (TimeSeriesType)this.cmbList.items.method_10(this.cmbList.SelectedIndex()).Value;
-                this.formMain.Graph.ZoomToTimeIndex(timeSeriesType, num);
+                this.formMain.Graph.ZoomToTimeIndex(timeSeriesType, seriesIndex);
                 this.RefreshChart(null);
             }
         }
@@ -657,13 +657,13 @@ public class DataTreatment : UserControl
     {
         if (this.detailGrid.HasSingleSelectedRow())
         {
-            int num = this.ToSeriesIndex(this.detailGrid.SelectedRows[0].Index);
-            if (num < 0)
+            int seriesIndex = this.ToSeriesIndex(this.detailGrid.SelectedRows[0].Index);
+            if (seriesIndex < 0)
             {
                 return;
             }
             this.suppressEvents = true;
-            this.SelectGraphPoint(num);
+            this.SelectGraphPoint(seriesIndex);
             this.formMain.Graph.UpdateSelectionAnnotation(this.formMain.Graph.GetDataSource(), false);
             this.formMain.Graph.Refresh();
             this.suppressEvents = false;
@@ -740,22 +740,22 @@ public class DataTreatment : UserControl
     {
         if (this.cmbType.SelectedIndex() > 0 && this.currentTreatment != null && this.currentTreatment.get_SelectedGroup() != null)
         {
-            int num = -1;
+            int seriesIndex = -1;
 
             DataType dataType = this.currentTreatment.get_CurrentDataType();
 
             if (dataType == DataType.B)
             {
-                num = this.currentTreatment.get_SelectedGroup().Primary[index];
+                seriesIndex = this.currentTreatment.get_SelectedGroup().Primary[index];
             }
             else if (dataType == DataType.C)
             {
-                num = this.currentTreatment.get_SelectedGroup().Secondary[index];
+                seriesIndex = this.currentTreatment.get_SelectedGroup().Secondary[index];
             }
 
-            if (num >= 0)
+            if (seriesIndex >= 0)
             {
-                index = num;
+                index = seriesIndex;
             }
         }
         return index;
@@ -777,7 +777,7 @@ public class DataTreatment : UserControl
     /// </summary>
     private void pageCommandTwo_Click(object sender, CommandEventArgs e)
     {
-        List<DisaggregationEngine.StormEvent> list = new List<DisaggregationEngine.StormEvent>();
+        List<DisaggregationEngine.StormEvent> events = new List<DisaggregationEngine.StormEvent>();
         DataGridViewSelectedRowCollection selectedRows = this.summaryGrid.SelectedRows;
 
         try
@@ -793,20 +793,20 @@ public class DataTreatment : UserControl
                 {
                     var dataPoint = (DisaggregationEngine.StormEvent)selectedRows[index].Cells[0].Value;
                     dataPoint = dataPoint.Clone2();
-                    list.Add(dataPoint);
+                    events.Add(dataPoint);
                 }
             }
 
-            if (list.Count == 0)
+            if (events.Count == 0)
             {
                 this.pageCommandTwo.Enabled = false;
                 return;
             }
 
-            string message = string.Format(Localizer2.GetLocalizedString("5115"), list.Count);
+            string message = string.Format(Localizer2.GetLocalizedString("5115"), events.Count);
             FormMessage.ShowTextWithCaptionAndIcon(message, this.pageCommandTwo.Properties.Text, MessageBoxIcon.Asterisk);
 
-            this.formMain.Graph.EventsManager.method_70(list);
+            this.formMain.Graph.EventsManager.method_70(events);
         }
         catch (Exception exception)
         {
@@ -920,28 +920,28 @@ public class DataTreatment : UserControl
     /// The first item whose text matches wins. suppressEvents is reset in finally so an exception
     /// cannot leave events blocked.
     /// </summary>
-    public void SetSeriesItems(List<ListItem> list_0)
+    public void SetSeriesItems(List<ListItem> seriesItems)
     {
         try
         {
             this.suppressEvents = true;
 
             int i;
-            string text = this.cmbList.Text;
+            string currentText = this.cmbList.Text;
 
             this.cmbList.items.method_11();
 
             // The items are cleared above even when this condition fails, so an empty context
             // leaves an empty list.
-            if (this.formMain.GetContext() != null && this.formMain.GetContext().list_0.Count != 0 && list_0 != null)
+            if (this.formMain.GetContext() != null && this.formMain.GetContext().list_0.Count != 0 && seriesItems != null)
             {
-                this.cmbList.items.method_8(list_0.ToArray());
+                this.cmbList.items.method_8(seriesItems.ToArray());
 
-                if (!string.IsNullOrEmpty(text))
+                if (!string.IsNullOrEmpty(currentText))
                 {
                     for (i = 0; i < this.cmbList.items.method_2(); i++)
                     {
-                        if (this.cmbList.items.method_10(i).GetText() == text)
+                        if (this.cmbList.items.method_10(i).GetText() == currentText)
                         {
                             this.cmbList.SelectedIndex(i);
                             break;
@@ -975,29 +975,29 @@ public class DataTreatment : UserControl
             {
                 if (this.formMain.Graph.fileTree != null && this.formMain.Graph.fileTree.SelectedNode != null)
                 {
-                    int num;
+                    int itemIndex;
                     TimeSeriesType timeSeriesType;
                     TreeNode selectedNode = this.formMain.Graph.fileTree.SelectedNode;
 
                     if (selectedNode.Level == 3)
                     {
                         timeSeriesType = (TimeSeriesType)selectedNode.Tag;
-                        num = 0;
-                        while (num < this.cmbList.items.method_2())
+                        itemIndex = 0;
+                        while (itemIndex < this.cmbList.items.method_2())
                         {
                             // The comparison is by reference, because the tree node and the list
                             // item must hold the same series instance.
-                            if ((object)(TimeSeriesType)this.cmbList.items.method_10(num).Value == (object)timeSeriesType)
+                            if ((object)(TimeSeriesType)this.cmbList.items.method_10(itemIndex).Value == (object)timeSeriesType)
                             {
                                 break;
                             }
-                            num++;
+                            itemIndex++;
                         }
 
-                        if (num < this.cmbList.items.method_2())
+                        if (itemIndex < this.cmbList.items.method_2())
                         {
                             this.suppressEvents = true;
-                            this.cmbList.SelectedIndex(num);
+                            this.cmbList.SelectedIndex(itemIndex);
                             this.suppressEvents = false;
                         }
                         else
@@ -1035,11 +1035,11 @@ public class DataTreatment : UserControl
         }
     }
 
-    internal bool TrySelectFromChartPoint(Point point_0)
+    internal bool TrySelectFromChartPoint(Point chartPoint)
     {
         int index, offset, subset;
-        int pixelX = point_0.X;
-        int pixelY = point_0.Y;
+        int pixelX = chartPoint.X;
+        int pixelY = chartPoint.Y;
 
         subset = 0;
         double resX = 0;
@@ -1163,21 +1163,21 @@ public class DataTreatment : UserControl
     {
         if (this.cmbType.SelectedIndex() > 0 && this.currentTreatment != null && this.currentTreatment.get_SelectedGroup() != null)
         {
-            int num = -1;
+            int rowIndex = -1;
             DataType dataType = this.currentTreatment.get_CurrentDataType();
 
             if (dataType == DataType.B)
             {
-                num = this.currentTreatment.get_SelectedGroup().Primary.OffsetOf(index);
+                rowIndex = this.currentTreatment.get_SelectedGroup().Primary.OffsetOf(index);
             }
             else if (dataType == DataType.C)
             {
-                num = this.currentTreatment.get_SelectedGroup().Secondary.OffsetOf(index);
+                rowIndex = this.currentTreatment.get_SelectedGroup().Secondary.OffsetOf(index);
             }
 
-            if (num >= 0)
+            if (rowIndex >= 0)
             {
-                index = num;
+                index = rowIndex;
             }
         }
         return index;
@@ -1413,17 +1413,17 @@ public class DataTreatment : UserControl
 
         // The detail grid spans the width less 28 pixels. The summary grid uses the same width,
         // capped at its content width from GetSummaryWidth.
-        int num = this.Width - 28;
+        int width = this.Width - 28;
         this.detailGrid.Location = this.summaryGrid.Location;
-        this.detailGrid.Size = new Size(num, this.Height - 6 - this.summaryGrid.Location.Y);
+        this.detailGrid.Size = new Size(width, this.Height - 6 - this.summaryGrid.Location.Y);
 
-        int num2 = this.GetSummaryWidth();
-        if (num > num2)
+        int summaryWidth = this.GetSummaryWidth();
+        if (width > summaryWidth)
         {
-            num = num2;
+            width = summaryWidth;
         }
         
-        this.summaryGrid.Size = new Size(num, this.Height - 6 - this.summaryGrid.Location.Y);
+        this.summaryGrid.Size = new Size(width, this.Height - 6 - this.summaryGrid.Location.Y);
     }
 
     /// <summary>
@@ -1432,16 +1432,16 @@ public class DataTreatment : UserControl
     /// </summary>
     private int GetSummaryWidth()
     {
-        int num = this.summaryGrid.ScrollBarWidth;
+        int width = this.summaryGrid.ScrollBarWidth;
         for (int i = 0; i < this.summaryGrid.Columns.Count; i++)
         {
-            num += this.summaryGrid.Columns[i].Width;
+            width += this.summaryGrid.Columns[i].Width;
         }
-        if (num < 588)
+        if (width < 588)
         {
-            num = 588;
+            width = 588;
         }
-        return num;
+        return width;
     }
 
     private void OnItemChanged(object sender, EventArgs e)
@@ -1456,7 +1456,7 @@ public class DataTreatment : UserControl
         this.summaryGrid.Focus();
     }
 
-    internal void RefreshChart(List<DisaggregationEngine.StormEvent> list_0)
+    internal void RefreshChart(List<DisaggregationEngine.StormEvent> events)
     {
         Gigasoft.ProEssentials.Pesgo pesgo = this.formMain.Graph.Graph;
         int index = -1;
@@ -1474,26 +1474,26 @@ public class DataTreatment : UserControl
 
         GigaChart.ClearGraphAnnotations(pesgo);
 
-        if (list_0 == null && this.currentTreatment != null)
+        if (events == null && this.currentTreatment != null)
         {
-            list_0 = this.GetFilteredEvents(this.currentTreatment);
+            events = this.GetFilteredEvents(this.currentTreatment);
         }
 
-        if (list_0 != null && list_0.Count != 0)
+        if (events != null && events.Count != 0)
         {
             // Per-event annotations are drawn only when there are fewer than 500 events. Above
             // that, only the selection and range annotations are added, but selectionIndex is
             // still set from index, which stays at -1.
-            if (list_0.Count < 500)
+            if (events.Count < 500)
             {
                 this.typeBColor = this.formMain.color_5;
                 this.typeCColor = this.formMain.color_4;
 
                 // Missing is drawn between B and C, so C annotations are added last and take the
                 // highest annotation indexes.
-                this.AddEventAnnotations(list_0, DataType.B, this.typeBColor, ref index);
-                this.AddEventAnnotations(list_0, DataType.Missing, Color.Yellow, ref index);
-                this.AddEventAnnotations(list_0, DataType.C, this.typeCColor, ref index);
+                this.AddEventAnnotations(events, DataType.B, this.typeBColor, ref index);
+                this.AddEventAnnotations(events, DataType.Missing, Color.Yellow, ref index);
+                this.AddEventAnnotations(events, DataType.C, this.typeCColor, ref index);
             }
 
             // selectionIndex records where the event annotations end. AddSelectionAnnotation adds
@@ -1517,7 +1517,7 @@ public class DataTreatment : UserControl
         pesgo.Refresh();
     }
 
-    private void AddEventAnnotations(List<DisaggregationEngine.StormEvent> list_0, DataType dataType, Color color, ref int annotationIndex)
+    private void AddEventAnnotations(List<DisaggregationEngine.StormEvent> events, DataType dataType, Color color, ref int annotationIndex)
     {
         Gigasoft.ProEssentials.Pesgo graph = this.formMain.Graph.Graph;
         bool mode = graph.PeGrid.Zoom.Mode;
@@ -1533,16 +1533,16 @@ public class DataTreatment : UserControl
             maxDate = DateTime.FromOADate(graph.PeGrid.Zoom.MaxX);
         }
 
-        for (int cntr = 0; cntr < list_0.Count; ++cntr)
+        for (int cntr = 0; cntr < events.Count; ++cntr)
         {
             // In zoom mode, events wholly outside [MinX, MaxX] are skipped, and an event touching
             // either edge is kept. Without zoom every event of the requested kind is drawn, and
             // the DateTime.Now defaults are never read.
-            if (!mode || !(list_0[cntr].StartTime > maxDate) && !(list_0[cntr].EndTime < minDate))
+            if (!mode || !(events[cntr].StartTime > maxDate) && !(events[cntr].EndTime < minDate))
             {
-                if (list_0[cntr].DataKind == dataType)
+                if (events[cntr].DataKind == dataType)
                 {
-                    GigaChart.AddRangeAnnotations(graph, ref annotationIndex, pesGraphIndex, list_0[cntr], color, true, false);
+                    GigaChart.AddRangeAnnotations(graph, ref annotationIndex, pesGraphIndex, events[cntr], color, true, false);
                 }
             }
         }
@@ -1598,7 +1598,7 @@ public class DataTreatment : UserControl
 
                 // One filtered list feeds both the summary table and the chart, so both show the
                 // same events.
-                List<DisaggregationEngine.StormEvent> list = this.GetFilteredEvents(timeSeriesAudit);
+                List<DisaggregationEngine.StormEvent> events = this.GetFilteredEvents(timeSeriesAudit);
 
                 if (this.editShapeCommand.Checked)
                 {
@@ -1608,10 +1608,10 @@ public class DataTreatment : UserControl
                 {
                     // The type counts are refreshed only in summary mode.
                     this.UpdateTypeCounts(timeSeriesAudit);
-                    this.ShowSummaryView(list);
+                    this.ShowSummaryView(events);
                 }
 
-                this.RefreshChart(list);
+                this.RefreshChart(events);
             }
         }
         catch (Exception exception)
@@ -1753,7 +1753,7 @@ public class DataTreatment : UserControl
         }
     }
 
-    private void ShowSummaryView(List<DisaggregationEngine.StormEvent> list_0)
+    private void ShowSummaryView(List<DisaggregationEngine.StormEvent> events)
     {
         try
         {
@@ -1774,7 +1774,7 @@ public class DataTreatment : UserControl
                 dataView.Dispose();
             }
 
-            dataView = this.BuildSummaryTable(list_0);
+            dataView = this.BuildSummaryTable(events);
 
             if (dataView == null)
             {
@@ -1850,7 +1850,7 @@ public class DataTreatment : UserControl
         }
     }
 
-    internal void SyncRowToTime(double double_0)
+    internal void SyncRowToTime(double time)
     {
         // Works only in detail mode with loaded rows, so series.Time is expected to be non-empty
         // here.
@@ -1859,7 +1859,7 @@ public class DataTreatment : UserControl
             return;
         }
 
-        var target = DateTime.FromOADate(double_0);
+        var target = DateTime.FromOADate(time);
         var series = this.currentTreatment.TimeSeries;
         // BinarySearchIndex can return Time.Length for times past the last sample. That value is
         // clamped to the last sample, then the nearer of the two neighbours is chosen. Example:
@@ -1892,7 +1892,7 @@ public class DataTreatment : UserControl
     /// time, 2 the duration in hours, 3 the kind label and 4 OverlapSteps. Caption 0 has no format
     /// argument, so the later layout depends on this fixed order.
     /// </summary>
-    private DataTable BuildSummaryTable(List<DisaggregationEngine.StormEvent> list_0)
+    private DataTable BuildSummaryTable(List<DisaggregationEngine.StormEvent> events)
     {
         try
         {
@@ -1920,9 +1920,9 @@ public class DataTreatment : UserControl
             }
 
             object[] values = new object[dataTable.Columns.Count];
-            for (int i = 0; i < list_0.Count; i++)
+            for (int i = 0; i < events.Count; i++)
             {
-                var dataPoint = list_0[i];
+                var dataPoint = events[i];
                 DateTime dateTime = dataPoint.StartTime;
                 // Each event is relabelled with its 1-based position, which is how the event
                 // objects in column 0 render as text. DeselectEventByName compares against this

@@ -306,18 +306,18 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 						index_found = ownerControl.TilePanels.Length;
 						int x_group = rectangle.X;
 						int index = gallery_indices[index_new];
-						int num;
-						for (num = index + 1; num < ownerControl.TilePanels.Length; num++)
+						int nextColumnIndex;
+						for (nextColumnIndex = index + 1; nextColumnIndex < ownerControl.TilePanels.Length; nextColumnIndex++)
 						{
-							rectangle = ownerControl.TilePanels[num].GetVisibleBounds();
+							rectangle = ownerControl.TilePanels[nextColumnIndex].GetVisibleBounds();
 							if (rectangle.X != x_group)
 							{
 								break;
 							}
 						}
-						if (num < ownerControl.TilePanels.Length)
+						if (nextColumnIndex < ownerControl.TilePanels.Length)
 						{
-							index_found = num;
+							index_found = nextColumnIndex;
 						}
 						index_new = index_found;
 					}
@@ -357,18 +357,18 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 						Rectangle rectangle = ownerControl.TilePanels[gallery_indices[index_found]].GetVisibleBounds();
 						int x_group = rectangle.X;
 						index_last = ownerControl.TilePanels.Length;
-						int num2;
-						for (num2 = index_first + 1; num2 < ownerControl.TilePanels.Length; num2++)
+						int columnEndIndex;
+						for (columnEndIndex = index_first + 1; columnEndIndex < ownerControl.TilePanels.Length; columnEndIndex++)
 						{
-							rectangle = ownerControl.TilePanels[num2].GetVisibleBounds();
+							rectangle = ownerControl.TilePanels[columnEndIndex].GetVisibleBounds();
 							if (rectangle.X != x_group)
 							{
 								break;
 							}
 						}
-						if (num2 < ownerControl.TilePanels.Length)
+						if (columnEndIndex < ownerControl.TilePanels.Length)
 						{
-							index_last = num2;
+							index_last = columnEndIndex;
 						}
 					}
 					else
@@ -383,15 +383,15 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 					// Find next gallery with correct fixed group-width;
 					index_found = -1;
 					pct_overlap = 0;
-					for (int num3 = index_first; num3 < index_last; num3++)
+					for (int itemIndex = index_first; itemIndex < index_last; itemIndex++)
 					{
-						rect_group = ownerControl.TilePanels[num3].GetVisibleBounds();
+						rect_group = ownerControl.TilePanels[itemIndex].GetVisibleBounds();
 						rect_group.Width = width;
 						Rectangle rect_intersect = Rectangle.Intersect(rect_group, rect_drag);
 						int pct_rect_intersect = rect_intersect.Width * rect_intersect.Height;
 						if (pct_rect_intersect > pct_overlap)
 						{
-							index_found = num3;
+							index_found = itemIndex;
 							pct_overlap = pct_rect_intersect;
 						}
 					}
@@ -480,18 +480,18 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 		/// </summary>
 		private int[] GetColumnStartIndices()
 		{
-			List<int> list = new List<int>();
-			int num = int.MinValue;
+			List<int> columnStarts = new List<int>();
+			int lastX = int.MinValue;
 			for (int i = 0; i < this.ownerControl.TilePanels.Length; i++)
 			{
 				Rectangle rectangle = this.ownerControl.TilePanels[i].GetVisibleBounds();
-				if (rectangle.X > num)
+				if (rectangle.X > lastX)
 				{
-					list.Add(i);
-					num = rectangle.X;
+					columnStarts.Add(i);
+					lastX = rectangle.X;
 				}
 			}
-			return list.ToArray();
+			return columnStarts.ToArray();
 		}
 
 		internal void RefreshItemImage(ProjectScenario scenario)
@@ -522,7 +522,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 			{
 				return;
 			}
-			List<ProjectScenario> list = new List<ProjectScenario>();
+			List<ProjectScenario> scenarios = new List<ProjectScenario>();
 			System.Drawing.Image image = null;
 			bool logoIsDefaultIcon = true;
 			var pathsAdded = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
@@ -541,7 +541,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 				}
 
 				pathsAdded.Add(reclent.FilePath, i);
-				list.Add(reclent);
+				scenarios.Add(reclent);
 				if (image == null && item.GetOverlayImage() != null)
 				{
 					image = item.GetOverlayImage();
@@ -559,7 +559,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 			}
 
 			this.GetGroup().Scenarios.Clear();
-			this.GetGroup().Scenarios = list;
+			this.GetGroup().Scenarios = scenarios;
 			this.GetGroup().RefreshLinkedScenarios();
 		}
 
@@ -792,70 +792,70 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 		/// </summary>
 		internal Size CalculateItemsSize(int height, int width)
 		{
-			int num1, num2, num3, num4;
+			int rows, columns, totalWidth, totalHeight;
 
-			int num = 1;
+			int minColumns = 1;
 
 			// Get max rows;
-			num1 = height / DraggableGalleryPanel.ItemHeight;
-			if (num1 < 1)
+			rows = height / DraggableGalleryPanel.ItemHeight;
+			if (rows < 1)
 			{
-				num1 = 1;
+				rows = 1;
 			}
 
-			if (num < GetMinimumColumns())
+			if (minColumns < GetMinimumColumns())
 			{
-				num = GetMinimumColumns();
+				minColumns = GetMinimumColumns();
 			}
 
-			if (base.Items.Count <= num)
+			if (base.Items.Count <= minColumns)
 			{
-				num1 = 1;
-				num2 = base.Items.Count;
+				rows = 1;
+				columns = base.Items.Count;
 			}
-			else if (base.Items.Count <= num * num1)
+			else if (base.Items.Count <= minColumns * rows)
 			{
-				num1 = base.Items.Count / num;
-				if (base.Items.Count % num > 0)
+				rows = base.Items.Count / minColumns;
+				if (base.Items.Count % minColumns > 0)
 				{
-					num1++;
+					rows++;
 				}
-				num2 = num;
+				columns = minColumns;
 			}
 			else
 			{
-				num2 = base.Items.Count / num1;
-				if (base.Items.Count % num1 > 0)
+				columns = base.Items.Count / rows;
+				if (base.Items.Count % rows > 0)
 				{
-					num2++;
-					num1 = base.Items.Count / num2;
-					if (base.Items.Count % num2 > 0)
+					columns++;
+					rows = base.Items.Count / columns;
+					if (base.Items.Count % columns > 0)
 					{
-						num1++;
+						rows++;
 					}
 				}
 			}
-			if (num2 < GetMinimumColumns())
+			if (columns < GetMinimumColumns())
 			{
-				num2 = GetMinimumColumns();
+				columns = GetMinimumColumns();
 			}
 
-			num3 = num2 * DraggableGalleryPanel.ItemWidth + 2;
+			totalWidth = columns * DraggableGalleryPanel.ItemWidth + 2;
 
 			// The extra 2 and 3 pixels are added on top of the tile rows.
-			num4 = num1 * DraggableGalleryPanel.ItemHeight + 2 + 3;
+			totalHeight = rows * DraggableGalleryPanel.ItemHeight + 2 + 3;
 
 			// Widen to fill the available width;
-			if (num3 < width)
+			if (totalWidth < width)
 			{
-				num2 = width / DraggableGalleryPanel.ItemWidth;
+				columns = width / DraggableGalleryPanel.ItemWidth;
 				if (width % DraggableGalleryPanel.ItemWidth > 0)
 				{
-					num2++;
+					columns++;
 				}
-				num3 = num2 * DraggableGalleryPanel.ItemWidth + 2;
+				totalWidth = columns * DraggableGalleryPanel.ItemWidth + 2;
 			}
-			return new Size(num3, num4);
+			return new Size(totalWidth, totalHeight);
 		}
 
 		protected override void OnMouseDown(MouseEventArgs e)
@@ -949,13 +949,13 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 			}
 			// When the item moves within this panel, its old index is tracked so the removal can
 			// be offset.
-			bool flag = droppedItem.GetGallery() == this;
+			bool sameGallery = droppedItem.GetGallery() == this;
 			int oldIndex = -1;
 			int newIndex = -1;
 			int bestOverlap = 0;
 			for (int i = 0; i < base.Items.Count; i++)
 			{
-				if (flag && base.Items[i] == droppedItem)
+				if (sameGallery && base.Items[i] == droppedItem)
 				{
 					oldIndex = i;
 				}
@@ -994,7 +994,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 					newIndex = base.Items.Count;
 				}
 			}
-			if (flag)
+			if (sameGallery)
 			{
 				// Dropping onto its own slot or right after itself changes nothing. Moving forward
 				// shifts the target down by one after the removal. Example: old index 1 and new
@@ -1046,22 +1046,22 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 		/// </summary>
 		internal string[] GetShortestItemStrings()
 		{
-			int num = int.MaxValue;
-			string[] array = null;
+			int fewestParts = int.MaxValue;
+			string[] shortest = null;
 			for (int i = 0; i < base.Items.Count; i++)
 			{
-				string[] array2 = ((PackageGalleryItem)base.Items[i]).SplitNameParts();
-				if (array2 != null && array2.Length < num)
+				string[] parts = ((PackageGalleryItem)base.Items[i]).SplitNameParts();
+				if (parts != null && parts.Length < fewestParts)
 				{
-					num = array2.Length;
-					array = array2;
-					if (num <= 1)
+					fewestParts = parts.Length;
+					shortest = parts;
+					if (fewestParts <= 1)
 					{
 						break;
 					}
 				}
 			}
-			return array;
+			return shortest;
 		}
 
 		/// <summary>
@@ -1072,7 +1072,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 		internal void SortItems(int partIndex)
 		{
 			bool flag = false;
-			List<PackageGalleryItem> list = new List<PackageGalleryItem>();
+			List<PackageGalleryItem> items = new List<PackageGalleryItem>();
 			PackageGalleryItem item;
 
 			for (int i = 0; i < base.Items.Count; i++)
@@ -1086,18 +1086,18 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 				{
 					item.rawText = item.SplitNameParts()[partIndex];
 				}
-				list.Add(item);
+				items.Add(item);
 			}
-			for (int i = 0; i < list.Count - 1; i++)
+			for (int i = 0; i < items.Count - 1; i++)
 			{
-				for (int j = i + 1; j < list.Count; j++)
+				for (int j = i + 1; j < items.Count; j++)
 				{
-					if (list[i].rawText.CompareTo(list[j].rawText) > 0)
+					if (items[i].rawText.CompareTo(items[j].rawText) > 0)
 					{
 						flag = true;
-						item = list[i];
-						list[i] = list[j];
-						list[j] = item;
+						item = items[i];
+						items[i] = items[j];
+						items[j] = item;
 					}
 				}
 			}
@@ -1105,28 +1105,28 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 			// item, and the selection is restored after the reload.
 			if (flag)
 			{
-				for (int i2 = 0; i2 < list.Count; i2++)
+				for (int i2 = 0; i2 < items.Count; i2++)
 				{
-					if (list[i2].GetOverlayImage() != null && i2 > 0)
+					if (items[i2].GetOverlayImage() != null && i2 > 0)
 					{
-						PackageGalleryItem firstItem = list[0];
-						firstItem.SetOverlay(list[i2].GetOverlayImage(), list[i2].IsFaded());
-						list[i2].ClearOverlay();
+						PackageGalleryItem firstItem = items[0];
+						firstItem.SetOverlay(items[i2].GetOverlayImage(), items[i2].IsFaded());
+						items[i2].ClearOverlay();
 						break;
 					}
 				}
 				item = null;
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < items.Count; i++)
 				{
-					if (list[i].Selected)
+					if (items[i].Selected)
 					{
-						item = list[i];
+						item = items[i];
 						break;
 					}
 				}
 				base.DeselectAll();
 				base.Items.Clear();
-				base.Items.AddRange(list.ToArray());
+				base.Items.AddRange(items.ToArray());
 				if (item != null)
 				{
 					item.Selected = true;

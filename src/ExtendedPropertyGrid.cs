@@ -68,10 +68,10 @@ public class ExtendedPropertyGrid : PropertyGrid
 		{
 			item
 		};
-		object obj = AppHelpers.GetPrivateFieldValue(control, "m_labelTitle", control.GetType());
-		if (obj != null && obj is Label)
+		object titleField = AppHelpers.GetPrivateFieldValue(control, "m_labelTitle", control.GetType());
+		if (titleField != null && titleField is Label)
 		{
-			titleLabel = (Label)obj;
+			titleLabel = (Label)titleField;
 			titleLabel.UseMnemonic = true;
 		}
 		control = base.Controls[2];
@@ -79,11 +79,11 @@ public class ExtendedPropertyGrid : PropertyGrid
 		if (control != null)
 		{
 			gridViewType = control.GetType();
-			obj = AppHelpers.GetPrivatePropertyValue(control, "ScrollBar", gridViewType);
-			if (obj != null && obj is VScrollBar)
+			titleField = AppHelpers.GetPrivatePropertyValue(control, "ScrollBar", gridViewType);
+			if (titleField != null && titleField is VScrollBar)
 			{
 				onScrollMethod = gridViewType.GetMethod("OnScroll", BindingFlags.Instance | BindingFlags.NonPublic);
-				gridScrollBar = (VScrollBar)obj;
+				gridScrollBar = (VScrollBar)titleField;
 				MinThumbScrollBar overlay = new MinThumbScrollBar();
 				gridScrollBar.Controls.Add(overlay);
 				overlay.Dock = DockStyle.None;
@@ -94,10 +94,10 @@ public class ExtendedPropertyGrid : PropertyGrid
 				overlayScrollBar = overlay;
 				overlayScrollBar.ValueChanged += OverlayScrollBar_ValueChanged;
 			}
-			obj = AppHelpers.GetPrivatePropertyValue(gridView, "DialogButton", gridViewType);
-			if (obj != null && obj is Button)
+			titleField = AppHelpers.GetPrivatePropertyValue(gridView, "DialogButton", gridViewType);
+			if (titleField != null && titleField is Button)
 			{
-				dialogButton = (Button)obj;
+				dialogButton = (Button)titleField;
 				dialogOverlay = new NButton();
 				dialogButton.Controls.Add(dialogOverlay);
 				dialogOverlay.Dock = DockStyle.Fill;
@@ -109,10 +109,10 @@ public class ExtendedPropertyGrid : PropertyGrid
 				onBtnKeyDownMethod = gridViewType.GetMethod("OnBtnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic);
 				onChildLostFocusMethod = gridViewType.GetMethod("OnChildLostFocus", BindingFlags.Instance | BindingFlags.NonPublic);
 			}
-			obj = AppHelpers.GetPrivatePropertyValue(gridView, "DropDownButton", gridViewType);
-			if (obj != null && obj is Button)
+			titleField = AppHelpers.GetPrivatePropertyValue(gridView, "DropDownButton", gridViewType);
+			if (titleField != null && titleField is Button)
 			{
-				dropDownButton = (Button)obj;
+				dropDownButton = (Button)titleField;
 				dropDownOverlay = new ArrowButton2();
 				dropDownButton.Controls.Add(dropDownOverlay);
 				dropDownOverlay.Dock = DockStyle.Fill;
@@ -162,18 +162,18 @@ public class ExtendedPropertyGrid : PropertyGrid
 	{
 		try
 		{
-			int num = Math.Min(replaceButton.Width, replaceButton.Height);
-			num = Math.Max(num, 16);
+			int iconSize = Math.Min(replaceButton.Width, replaceButton.Height);
+			iconSize = Math.Max(iconSize, 16);
 			Bitmap bitmap;
-			if (num > 40)
+			if (iconSize > 40)
 			{
 				bitmap = PCSWMM.Properties.Resources._32_replace;
 			}
-			else if (num > 30)
+			else if (iconSize > 30)
 			{
 				bitmap = PCSWMM.Properties.Resources.expr24;
 			}
-			else if (num > 20)
+			else if (iconSize > 20)
 			{
 				bitmap = PCSWMM.Properties.Resources._16_replace;
 			}
@@ -181,8 +181,8 @@ public class ExtendedPropertyGrid : PropertyGrid
 			{
 				bitmap = PCSWMM.Properties.Resources.expr8;
 			}
-			Bitmap bitmap2 = new Bitmap(num, num);
-			Graphics.FromImage(bitmap2).DrawImage(bitmap, new Rectangle((num - bitmap.Width) / 2, (num - bitmap.Height) / 2, bitmap.Width, bitmap.Height), new Rectangle(0, 0, bitmap.Width, bitmap.Height), GraphicsUnit.Pixel);
+			Bitmap bitmap2 = new Bitmap(iconSize, iconSize);
+			Graphics.FromImage(bitmap2).DrawImage(bitmap, new Rectangle((iconSize - bitmap.Width) / 2, (iconSize - bitmap.Height) / 2, bitmap.Width, bitmap.Height), new Rectangle(0, 0, bitmap.Width, bitmap.Height), GraphicsUnit.Pixel);
 			replaceButton.Image = bitmap2;
 			replaceButton.ButtonProperties.ImageSize = new Size(bitmap2.Width, bitmap2.Height);
 		}
@@ -199,21 +199,21 @@ public class ExtendedPropertyGrid : PropertyGrid
 		}
 		if (gridView.Width <= base.Width)
 		{
-			int num = 20;
+			int iconSize = 20;
 			MethodInfo method = gridView.GetType().GetMethod("GetOutlineIconSize", BindingFlags.Instance | BindingFlags.Public);
 			if (method != null)
 			{
-				num = (int)method.Invoke(gridView, null) + 6;
+				iconSize = (int)method.Invoke(gridView, null) + 6;
 			}
-			gridView.Location = new Point(-num, 0);
-			gridView.Width = base.Width + num;
+			gridView.Location = new Point(-iconSize, 0);
+			gridView.Width = base.Width + iconSize;
 		}
 	}
 
 	private void HandleDividerMouseMove(MouseEventArgs e)
 	{
-		int num = (int)AppHelpers.GetPrivateFieldValue(this, "dividerMoveY", typeof(PropertyGrid));
-		if (num == -1)
+		int dividerY = (int)AppHelpers.GetPrivateFieldValue(this, "dividerMoveY", typeof(PropertyGrid));
+		if (dividerY == -1)
 		{
 			if (GetDividerControlAt(e.Y) != null)
 			{
@@ -223,13 +223,13 @@ public class ExtendedPropertyGrid : PropertyGrid
 			base.Cursor = null;
 			return;
 		}
-		int num2 = ClampDividerY(e.Y);
-		if (num2 != num)
+		int newY = ClampDividerY(e.Y);
+		if (newY != dividerY)
 		{
-			InvertDividerLine(num);
-			num = num2;
-			InvertDividerLine(num);
-			AppHelpers.SetPrivateFieldValue(this, "dividerMoveY", typeof(PropertyGrid), num);
+			InvertDividerLine(dividerY);
+			dividerY = newY;
+			InvertDividerLine(dividerY);
+			AppHelpers.SetPrivateFieldValue(this, "dividerMoveY", typeof(PropertyGrid), dividerY);
 		}
 		base.OnMouseMove(e);
 	}
@@ -320,19 +320,19 @@ public class ExtendedPropertyGrid : PropertyGrid
 				return;
 			}
 			FormMain formMain = AppContext.MainForm;
-			TatukGIS.NDK.TGIS_LayerVector tGIS_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)formMain.GetCurrentLayer();
+			TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector)formMain.GetCurrentLayer();
 			PCSWMM.CustomProperty.LayerFieldDescriptor descriptor = base.SelectedGridItem.PropertyDescriptor as PCSWMM.CustomProperty.LayerFieldDescriptor;
 			PCSWMM.LyrProp.TField tField = null;
 			if (descriptor != null)
 			{
-				string fieldName = descriptor.method_0().GetKey();
-				tField = PCSWMM.LyrProp.TField.smethod_0(tGIS_LayerVector, fieldName);
-				if (formMain.IsSwmmEngine() && formMain.IsKnownLayerName(tGIS_LayerVector.Name) && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Name"))
+				string fieldName = descriptor.GetItem().GetKey();
+				tField = PCSWMM.LyrProp.TField.smethod_0(layer, fieldName);
+				if (formMain.IsSwmmEngine() && formMain.IsKnownLayerName(layer.Name) && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Name"))
 				{
 					tField = null;
 				}
 			}
-			formMain.ReplaceFieldValues(tGIS_LayerVector, tField, null);
+			formMain.ReplaceFieldValues(layer, tField, null);
 		}
 		catch (Exception exception)
 		{
@@ -351,7 +351,7 @@ public class ExtendedPropertyGrid : PropertyGrid
 			{
 				return;
 			}
-			if (newSelection.PropertyDescriptor is PCSWMM.CustomProperty.LayerFieldDescriptor && ((PCSWMM.CustomProperty.LayerFieldDescriptor)newSelection.PropertyDescriptor).method_0().isComputed)
+			if (newSelection.PropertyDescriptor is PCSWMM.CustomProperty.LayerFieldDescriptor && ((PCSWMM.CustomProperty.LayerFieldDescriptor)newSelection.PropertyDescriptor).GetItem().isComputed)
 			{
 				replaceButton.Location = GetReplaceButtonLocation();
 				flag = true;
@@ -380,47 +380,47 @@ public class ExtendedPropertyGrid : PropertyGrid
 
 	private Point GetReplaceButtonLocation()
 	{
-		int num = gridView.ClientSize.Width - 1;
+		int x = gridView.ClientSize.Width - 1;
 		if (gridScrollBar != null && gridScrollBar.Visible)
 		{
-			num -= gridScrollBar.Width;
+			x -= gridScrollBar.Width;
 		}
-		num -= replaceButton.Width;
+		x -= replaceButton.Width;
 		Type type = gridView.GetType();
-		int num2 = (int)AppHelpers.GetPrivateFieldValue(gridView, "selectedRow", type);
+		int selectedRow = (int)AppHelpers.GetPrivateFieldValue(gridView, "selectedRow", type);
 		Rectangle rectangle = (Rectangle)AppHelpers.InvokeNonPublicMethod(type, gridView, "GetRectangle", new object[]
 		{
-			num2,
+			selectedRow,
 			2
 		}, false, null);
-		return new Point(num, rectangle.Y);
+		return new Point(x, rectangle.Y);
 	}
 
 	internal void AttachUIServices()
 	{
-		List<GridItem> list = GetFieldGridItems();
-		if (list == null || list.Count == 0)
+		List<GridItem> items = GetFieldGridItems();
+		if (items == null || items.Count == 0)
 		{
 			return;
 		}
-		TatukGIS.NDK.TGIS_LayerVector tGIS_LayerVector = null;
+		TatukGIS.NDK.TGIS_LayerVector layer = null;
 		if (AppContext.MainForm.GetCurrentLayer() is TatukGIS.NDK.TGIS_LayerVector)
 		{
-			tGIS_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)AppContext.MainForm.GetCurrentLayer();
+			layer = (TatukGIS.NDK.TGIS_LayerVector)AppContext.MainForm.GetCurrentLayer();
 		}
-		if (tGIS_LayerVector == null)
+		if (layer == null)
 		{
 			return;
 		}
-		GridItem gridItem = list[0];
+		GridItem gridItem = items[0];
 		Type type = gridItem.GetType();
 		if (AppHelpers.GetPrivatePropertyValue(gridItem, "PropertyValueUIService", type) != null)
 		{
 			return;
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < items.Count; i++)
 		{
-			gridItem = list[i];
+			gridItem = items[i];
 			if (gridItem.PropertyDescriptor is PCSWMM.CustomProperty.LayerFieldDescriptor)
 			{
 				PCSWMM.CustomProperty.LayerFieldDescriptor descriptor = (PCSWMM.CustomProperty.LayerFieldDescriptor)gridItem.PropertyDescriptor;
@@ -428,7 +428,7 @@ public class ExtendedPropertyGrid : PropertyGrid
 				{
 					continue;
 				}
-				PCSWMM.LyrProp.TField tField = PCSWMM.LyrProp.TField.smethod_0(tGIS_LayerVector, descriptor.method_0().GetKey());
+				PCSWMM.LyrProp.TField tField = PCSWMM.LyrProp.TField.smethod_0(layer, descriptor.GetItem().GetKey());
 				if (tField != null)
 				{
 					FieldEditorService instance = new FieldEditorService(tField);
@@ -440,28 +440,28 @@ public class ExtendedPropertyGrid : PropertyGrid
 
 	private List<GridItem> GetFieldGridItems()
 	{
-		List<GridItem> list = new List<GridItem>();
+		List<GridItem> items = new List<GridItem>();
 		try
 		{
 			GridItemCollection gridItemCollection = null;
 			if (gridView == null)
 			{
-				return list;
+				return items;
 			}
-			object obj = AppHelpers.GetPrivateFieldValue(gridView, "allGridEntries", gridView.GetType());
-			if (obj != null && obj is GridItemCollection)
+			object entries = AppHelpers.GetPrivateFieldValue(gridView, "allGridEntries", gridView.GetType());
+			if (entries != null && entries is GridItemCollection)
 			{
-				gridItemCollection = (GridItemCollection)obj;
+				gridItemCollection = (GridItemCollection)entries;
 			}
 			if (gridItemCollection == null)
 			{
-				return list;
+				return items;
 			}
 			foreach (GridItem item in gridItemCollection)
 			{
-				if (item.PropertyDescriptor is PCSWMM.CustomProperty.LayerFieldDescriptor && ((PCSWMM.CustomProperty.LayerFieldDescriptor)item.PropertyDescriptor).method_0().isComputed)
+				if (item.PropertyDescriptor is PCSWMM.CustomProperty.LayerFieldDescriptor && ((PCSWMM.CustomProperty.LayerFieldDescriptor)item.PropertyDescriptor).GetItem().isComputed)
 				{
-					list.Add(item);
+					items.Add(item);
 				}
 			}
 		}
@@ -469,7 +469,7 @@ public class ExtendedPropertyGrid : PropertyGrid
 		{
 			AppHelpers.ShowErrorDialog(exception, null);
 		}
-		return list;
+		return items;
 	}
 
 	private void DropDownOverlay_LostFocus(object sender, EventArgs e)
@@ -659,12 +659,12 @@ public class ExtendedPropertyGrid : PropertyGrid
 			overlayScrollBar.Height = overlayScrollBar.Parent.Height;
 			if (overlayScrollBar.Bounds.Right + gridScrollBar.Location.X > base.Width)
 			{
-				int num = overlayScrollBar.Width = base.Width - overlayScrollBar.Location.X - gridScrollBar.Location.X;
-				if (overlayScrollBar.MinimumSize.Width > num)
+				int width = overlayScrollBar.Width = base.Width - overlayScrollBar.Location.X - gridScrollBar.Location.X;
+				if (overlayScrollBar.MinimumSize.Width > width)
 				{
-					overlayScrollBar.MinimumSize = new Size(num, overlayScrollBar.MinimumSize.Height);
+					overlayScrollBar.MinimumSize = new Size(width, overlayScrollBar.MinimumSize.Height);
 				}
-				overlayScrollBar.Width = num;
+				overlayScrollBar.Width = width;
 			}
 		}
 	}

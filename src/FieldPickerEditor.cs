@@ -28,7 +28,7 @@ internal class FieldPickerEditor : System.Drawing.Design.UITypeEditor
             CustomProperty.LayerFieldDescriptor descriptor = context.PropertyDescriptor as CustomProperty.LayerFieldDescriptor;
             if (descriptor != null)
             {
-                descriptor.method_0().SetCurrentValue(value);
+                descriptor.GetItem().SetCurrentValue(value);
             }
         }
         catch

@@ -217,17 +217,17 @@ public sealed partial class FileRegistry
 
 	internal Dictionary<string, int> BuildPathIndex()
 	{
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, int> indexByPath = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		for (int i = 0; i < FileTypes.Count; i++)
 		{
 			string filePath = FileTypes[i].FilePath;
 			// First occurrence wins, so a duplicate path keeps the lower index.
-			if (!string.IsNullOrEmpty(filePath) && !dictionary.ContainsKey(filePath))
+			if (!string.IsNullOrEmpty(filePath) && !indexByPath.ContainsKey(filePath))
 			{
-				dictionary.Add(filePath, i);
+				indexByPath.Add(filePath, i);
 			}
 		}
-		return dictionary;
+		return indexByPath;
 	}
 
 	public bool LoadFile(string path, bool force, bool isScenario, out FileType fileType)
@@ -411,12 +411,12 @@ public sealed partial class FileRegistry
 					series.Value[index] = item.Value;
 					index++;
 				}
-				string text = duplicates.ToString();
-				if (!string.IsNullOrEmpty(text))
+				string duplicatesText = duplicates.ToString();
+				if (!string.IsNullOrEmpty(duplicatesText))
 				{
 					report.AppendLine(string.Format(Localizer2.GetLocalizedString("3632"), series.ID));
 					report.AppendLine(Localizer2.GetLocalizedString("3633"));
-					report.AppendLine(text);
+					report.AppendLine(duplicatesText);
 				}
 				if (showProgress)
 				{

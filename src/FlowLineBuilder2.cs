@@ -114,7 +114,7 @@ internal class FlowLineBuilder2
         calculator.RunAreaCalculation();
         foreach (TObject tobject in formMain.GetProject().Lists[8].Values)
         {
-            tobject.method_12(out var length, out var unusedValue);
+            tobject.GetDrainageArea(out var length, out var unusedValue);
             downstreamLengths.Add(tobject.ID, length);
         }
     }
@@ -244,16 +244,16 @@ internal class FlowLineBuilder2
 
             transects.ResetNameCounter();
             FlowLineIndex flowLineIndex = null;
-            List<FlowLine> list;
+            List<FlowLine> flowLines;
             if (useNetworkCenterline)
             {
-                list = CollectNetworkFlowLines(selectedOnly);
+                flowLines = CollectNetworkFlowLines(selectedOnly);
             }
             else
             {
-                list = CollectFlowLines(selectedOnly, out flowLineIndex);
+                flowLines = CollectFlowLines(selectedOnly, out flowLineIndex);
             }
-            if (list.Count == 0)
+            if (flowLines.Count == 0)
             {
                 FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("2023"), MessageBoxIcon.Hand);
                 return;
@@ -271,42 +271,42 @@ internal class FlowLineBuilder2
 
             // The depth offset is applied before OffsetFlowLines and method_0, which build the
             // derived lines from the shifted centerlines.
-            ApplyDepthOffset(list);
+            ApplyDepthOffset(flowLines);
 
             if (useNetworkCenterline)
             {
-                list = OffsetFlowLines(list);
+                flowLines = OffsetFlowLines(flowLines);
             }
             else
             {
                 // flowLineIndex is set only by CollectFlowLines, which is the only path taken when
                 // useNetworkCenterline is false.
-                list = flowLineIndex.BuildOutputLines(list);
+                flowLines = flowLineIndex.BuildOutputLines(flowLines);
             }
 
             // Station or elevation ranges are computed on the final list, so the interpolation
             // covers the lines that actually produce transects.
             if (GetMode() == BorderStyle2.Value1)
             {
-                ComputeStationRange(list);
+                ComputeStationRange(flowLines);
             }
             else if (GetMode() == BorderStyle2.Value2)
             {
-                ComputeElevationRange(list);
+                ComputeElevationRange(flowLines);
             }
 
-            ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("10025") + "...", list.Count, true);
+            ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("10025") + "...", flowLines.Count, true);
             if (selectedOnly)
             {
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < flowLines.Count; i++)
                 {
-                    manager.RemoveOverlappingTransects(list[i].GetLine(), transectLayer, transects);
+                    manager.RemoveOverlappingTransects(flowLines[i].GetLine(), transectLayer, transects);
                 }
             }
 
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < flowLines.Count; i++)
             {
-                list[i].AddTransects(new Action<TatukGIS.NDK.TGIS_Shape>(fieldApplier.ApplyFields));
+                flowLines[i].AddTransects(new Action<TatukGIS.NDK.TGIS_Shape>(fieldApplier.ApplyFields));
                 progress.Increment(1);
             }
 
@@ -360,7 +360,7 @@ internal class FlowLineBuilder2
     private List<FlowLine> OffsetFlowLines(List<FlowLine> flowLines)
     {
         TGIS_ShapeArc centerline = null;
-        List<FlowLine> list = new List<FlowLine>();
+        List<FlowLine> offsetLines = new List<FlowLine>();
         for (int i = 0; i < flowLines.Count; i++)
         {
             // smethod_0 runs once per flow line, before its derived lines are added.
@@ -373,14 +373,14 @@ internal class FlowLineBuilder2
             }
             if (manager.parameterSet.SmoothFlowPath)   // 'Smoothing Channel'
             {
-                flowLines[i].AddWithBanks(list, centerline);
+                flowLines[i].AddWithBanks(offsetLines, centerline);
             }
             else
             {
-                flowLines[i].AddWithoutBanks(list, centerline);
+                flowLines[i].AddWithoutBanks(offsetLines, centerline);
             }
         }
-        return list;
+        return offsetLines;
     }
 
     private void ApplyDepthOffset(List<FlowLine> flowLines)
@@ -398,22 +398,22 @@ internal class FlowLineBuilder2
 
     private List<FlowLine> CollectFlowLines(bool selectedOnly, out FlowLineIndex flowLineIndex)
     {
-        List<long> list;
+        List<long> shapeIds;
         if (selectedOnly)
         {
-            list = AppHelpers.GetSelectedShapeIds(centerlineLayer);
+            shapeIds = AppHelpers.GetSelectedShapeIds(centerlineLayer);
         }
         else
         {
-            list = AppHelpers.GetAllShapeIds(centerlineLayer);
+            shapeIds = AppHelpers.GetAllShapeIds(centerlineLayer);
         }
         List<FlowLine> flowLines = new List<FlowLine>();
-        for (int j = 0; j < list.Count; j++)
+        for (int j = 0; j < shapeIds.Count; j++)
         {
-            TGIS_Shape tgis_Shape = centerlineLayer.GetShape(list[j]);
-            tgis_Shape = tgis_Shape.MakeEditable();
+            TGIS_Shape shape = centerlineLayer.GetShape(shapeIds[j]);
+            shape = shape.MakeEditable();
 
-            AddFlowLine(tgis_Shape, flowLines, null, (double)0, (double)0);
+            AddFlowLine(shape, flowLines, null, (double)0, (double)0);
         }
 
         flowLineIndex = new FlowLineIndex(flowLines, this);
@@ -436,9 +436,9 @@ internal class FlowLineBuilder2
             List<TGIS_Point>[] parts = AppHelpers.GetShapeParts(shape);
             for (int i = 0; i < parts.Length; i++)
             {
-                TGIS_ShapeArc tgis_ShapeArc = new TGIS_ShapeArc();
-                AppHelpers.SetShapePoints(tgis_ShapeArc, parts[i].ToArray());
-                flowLine = new FlowLine(this, tgis_ShapeArc, lineName, downstreamLength, upstreamLength);
+                TGIS_ShapeArc partArc = new TGIS_ShapeArc();
+                AppHelpers.SetShapePoints(partArc, parts[i].ToArray());
+                flowLine = new FlowLine(this, partArc, lineName, downstreamLength, upstreamLength);
                 flowLines.Add(flowLine);
             }
             return null;
@@ -460,9 +460,9 @@ internal class FlowLineBuilder2
             nameGroups = GroupSelectedNames(nameGroups);
         }
         ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("3358"), Localizer2.GetLocalizedString("7102")), nameGroups.Count, false);
-        foreach (string text in nameGroups)
+        foreach (string nameGroup in nameGroups)
         {
-            AddFlowLineByNames(text, flowLines);
+            AddFlowLineByNames(nameGroup, flowLines);
             progress.Increment(0);
         }
 
@@ -475,7 +475,7 @@ internal class FlowLineBuilder2
     /// </summary>
     private List<string> GroupSelectedNames(List<string> nameGroups)
     {
-        List<string> list = new List<string>();
+        List<string> groups = new List<string>();
 
         List<string> transectNameList = GetSelectedNames();
         for (int i = 0; i < nameGroups.Count; i++)
@@ -488,20 +488,20 @@ internal class FlowLineBuilder2
             string[] names = SplitNames(nameGroups[i]);
             if (names != null && names.Length != 0)
             {
-                Dictionary<string, int> dictionary = TakeMatchingNames(names, transectNameList);
+                Dictionary<string, int> pending = TakeMatchingNames(names, transectNameList);
                 // Each run of consecutive names that are all selected becomes one group, so a gap
                 // in the selection splits a path into separate flow lines.
-                while (dictionary.Count > 0)
+                while (pending.Count > 0)
                 {
                     for (int j = 0; j < names.Length; j++)
                     {
-                        if (dictionary.ContainsKey(names[j]))
+                        if (pending.ContainsKey(names[j]))
                         {
                             List<string> group = new List<string>();
-                            while (dictionary.ContainsKey(names[j]))
+                            while (pending.ContainsKey(names[j]))
                             {
                                 group.Add(names[j]);
-                                dictionary.Remove(names[j]);
+                                pending.Remove(names[j]);
                                 // The inner loop moves j past the run. The outer j++ then skips
                                 // the name that ended it, and that name is not in the dictionary
                                 // anyway.
@@ -511,28 +511,28 @@ internal class FlowLineBuilder2
                                     break;
                                 }
                             }
-                            list.Add(string.Join("\r", group));
+                            groups.Add(string.Join("\r", group));
                         }
                     }
                 }
             }
         }
-        return list;
+        return groups;
     }
 
     private Dictionary<string, int> TakeMatchingNames(string[] names, List<string> remainingNames)
     {
-        Dictionary<string, int> dictionary = new Dictionary<string, int>();
+        Dictionary<string, int> matches = new Dictionary<string, int>();
         foreach (string key in names)
         {
             // Add throws if one path repeats a name.
-            dictionary.Add(key, 0);
+            matches.Add(key, 0);
         }
 
         Dictionary<string, int> result = new Dictionary<string, int>();
         for (int i = remainingNames.Count - 1; i >= 0; i--)
         {
-            if (dictionary.ContainsKey(remainingNames[i]))
+            if (matches.ContainsKey(remainingNames[i]))
             {
                 // Removed from remainingNames, so later groups cannot claim the same name twice.
                 result.Add(remainingNames[i], 0);
@@ -552,20 +552,20 @@ internal class FlowLineBuilder2
 
     private List<string> GetSelectedNames()
     {
-        List<string> list = new List<string>();
+        List<string> names = new List<string>();
         List<long> ids = AppHelpers.GetSelectedShapeIds(centerlineLayer);
         for (int i = 0; i < ids.Count; i++)
         {
-            TGIS_Shape tgis_Shape = centerlineLayer.GetShape(ids[i]);
-            tgis_Shape = tgis_Shape.MakeEditable();
-            formMain.gclass27_0.method_7(tgis_Shape);
+            TGIS_Shape shape = centerlineLayer.GetShape(ids[i]);
+            shape = shape.MakeEditable();
+            formMain.gclass27_0.method_7(shape);
 
             // The Name field is what the path groups from FlowPathBuilder are matched against.
-            string text = AppHelpers.GetShapeFieldString(tgis_Shape, "Name");
+            string name = AppHelpers.GetShapeFieldString(shape, "Name");
 
-            list.Add(text);
+            names.Add(name);
         }
-        return list;
+        return names;
     }
     #endregion
 
@@ -575,44 +575,44 @@ internal class FlowLineBuilder2
     /// </summary>
     private void AddFlowLineByNames(string names, List<FlowLine> flowLines)
     {
-        string[] array = SplitNames(names);
-        if (array != null && array.Length != 0)
+        string[] linkNames = SplitNames(names);
+        if (linkNames != null && linkNames.Length != 0)
         {
             // A lone link that has parallel links is skipped. Links inside a multi-name group are
             // not checked.
-            if (array.Length == 1 && IsParallelLink(array[0]))
+            if (linkNames.Length == 1 && IsParallelLink(linkNames[0]))
             {
                 return;
             }
-            var tgis_Shape = formMain.gclass27_0.method_64(array[0]);
-            for (int i = 1; i < array.Length; i++)
+            var joined = formMain.gclass27_0.method_64(linkNames[0]);
+            for (int i = 1; i < linkNames.Length; i++)
             {
-                TGIS_Shape otherShape = formMain.gclass27_0.method_64(array[i]);
+                TGIS_Shape otherShape = formMain.gclass27_0.method_64(linkNames[i]);
                 // The whole group is dropped if its first name has no shape. Missing later names
                 // are just left out of the union.
-                if (tgis_Shape == null)
+                if (joined == null)
                 {
                     return;
                 }
                 if (otherShape != null)
                 {
-                    tgis_Shape = tgis_Shape.Union(otherShape, true);
+                    joined = joined.Union(otherShape, true);
                 }
             }
-            if (tgis_Shape == null)
+            if (joined == null)
             {
                 return;
             }
-            tgis_Shape = tgis_Shape.AsArc();
-            ShapeExtensions.JoinParts(tgis_Shape);
+            joined = joined.AsArc();
+            ShapeExtensions.JoinParts(joined);
             // A name is passed only for a single-link line. The depth lengths are the maximum over
             // all links in the group.
-            FlowLine flowLine = AddFlowLine(tgis_Shape, flowLines, (array.Length != 1) ? null : array[0], GetDownstreamLength(array), GetUpstreamLength(array));
+            FlowLine flowLine = AddFlowLine(joined, flowLines, (linkNames.Length != 1) ? null : linkNames[0], GetDownstreamLength(linkNames), GetUpstreamLength(linkNames));
             if (flowLine == null)
             {
                 return;
             }
-            flowLine.SetLinkNames(array);
+            flowLine.SetLinkNames(linkNames);
             return;
         }
     }
@@ -641,11 +641,11 @@ internal class FlowLineBuilder2
             {
                 if (lengths.ContainsKey(key))
                 {
-                    double num;
-                    lengths.TryGetValue(key, out num);
-                    if (num > result)
+                    double length;
+                    lengths.TryGetValue(key, out length);
+                    if (length > result)
                     {
-                        result = num;
+                        result = length;
                     }
                 }
             }
@@ -660,26 +660,26 @@ internal class FlowLineBuilder2
 
     internal TatukGIS.NDK.TGIS_LayerVector EnsureFlowLinesLayer()
     {
-        TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get("Flow Lines");
-        if (tgis_LayerVector == null)
+        TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get("Flow Lines");
+        if (layer == null)
         {
-            tgis_LayerVector = new TatukGIS.NDK.TGIS_LayerVector();
-            tgis_LayerVector.Name = "Flow Lines";
-            tgis_LayerVector.CS = transectLayer.CS;
+            layer = new TatukGIS.NDK.TGIS_LayerVector();
+            layer.Name = "Flow Lines";
+            layer.CS = transectLayer.CS;
 
-            formMain.tgis_ViewerWnd_0.Add(tgis_LayerVector);
+            formMain.tgis_ViewerWnd_0.Add(layer);
             // The layer is added to the viewer and then unregistered. It is fetched again because
             // later setup works on the instance the viewer holds.
-            formMain.UnregisterLayer(tgis_LayerVector);
+            formMain.UnregisterLayer(layer);
 
-            tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get("Flow Lines");
-            tgis_LayerVector.DefaultShapeType = TatukGIS.NDK.TGIS_ShapeType.Arc;
-            tgis_LayerVector.AddField("LineType", TatukGIS.NDK.TGIS_FieldType.String, 20, 0);
+            layer = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get("Flow Lines");
+            layer.DefaultShapeType = TatukGIS.NDK.TGIS_ShapeType.Arc;
+            layer.AddField("LineType", TatukGIS.NDK.TGIS_FieldType.String, 20, 0);
 
-            ApplyFlowLinesStyle(tgis_LayerVector);
+            ApplyFlowLinesStyle(layer);
         }
 
-        return tgis_LayerVector;
+        return layer;
     }
 
     private void ApplyFlowLinesStyle(TatukGIS.NDK.TGIS_LayerVector layer)
@@ -752,20 +752,20 @@ internal class FlowLineBuilder2
         {
             try
             {
-                List<long> list = VectorLayerExtensions.FindShapesWithProgress(transectLayer, shape, null);
+                List<long> touchingIds = VectorLayerExtensions.FindShapesWithProgress(transectLayer, shape, null);
                 // A count of 1 means only the shape itself was found, so there is nothing to snap
                 // to.
-                if (list.Count > 1)
+                if (touchingIds.Count > 1)
                 {
                     List<TGIS_Point> points = AppHelpers.GetShapePoints(shape);
                     bool snapped = false;
-                    for (int i = list.Count - 1; i >= 0; i--)
+                    for (int i = touchingIds.Count - 1; i >= 0; i--)
                     {
                         // Only shapes whose Uid lies within 8 of this one count as neighbours.
                         // This limits snapping to transects created close together.
-                        if (list[i] != shape.Uid && Math.Abs(list[i] - shape.Uid) <= 8L)
+                        if (touchingIds[i] != shape.Uid && Math.Abs(touchingIds[i] - shape.Uid) <= 8L)
                         {
-                            TGIS_Shape neighbour = transectLayer.GetShape(list[i]);
+                            TGIS_Shape neighbour = transectLayer.GetShape(touchingIds[i]);
                             neighbour = neighbour.MakeEditable();
                             if (TransectSampler.IsArcSplitValid(shape, neighbour))
                             {

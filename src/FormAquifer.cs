@@ -283,25 +283,25 @@ public class FormAquifer : HelpAwareForm {
 			LoadAquiferList(lstAquifer, 28, selectedId, out originalToCurrent, out currentToOriginal);
 			if (lstAquifer.SelectionMode != SelectionMode.One)
 			{
-				List<string> list = GetSelectedSubcatchAquifers();
-				int num = -1;
-				if (list != null && list.Count > 0)
+				List<string> selectedAquifers = GetSelectedSubcatchAquifers();
+				int firstSelected = -1;
+				if (selectedAquifers != null && selectedAquifers.Count > 0)
 				{
 					lstAquifer.ClearSelected();
 					for (int i = 0; i < lstAquifer.Items.Count; i++)
 					{
-						if (list.IndexOf(lstAquifer.Items[i].Text) >= 0)
+						if (selectedAquifers.IndexOf(lstAquifer.Items[i].Text) >= 0)
 						{
 							lstAquifer.SetSelected(i, value: true);
-							if (num < 0)
+							if (firstSelected < 0)
 							{
-								num = i;
+								firstSelected = i;
 							}
 						}
 					}
-					if (num >= 0)
+					if (firstSelected >= 0)
 					{
-						lstAquifer.TopIndex = num;
+						lstAquifer.TopIndex = firstSelected;
 					}
 				}
 			}
@@ -322,27 +322,27 @@ public class FormAquifer : HelpAwareForm {
 	/// </summary>
 	private List<string> GetSelectedSubcatchAquifers()
 	{
-		List<string> list2 = new List<string>();
+		List<string> aquiferNames = new List<string>();
 		try
 		{
-			TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.GisViewer.Get(AppConstants.ObjectTypeNames[0]);
-			if (tGIS_LayerVector == null)
+			TGIS_LayerVector subcatchLayer = (TGIS_LayerVector)formMain.GisViewer.Get(AppConstants.ObjectTypeNames[0]);
+			if (subcatchLayer == null)
 			{
 				return null;
 			}
-			List<long> list = AppHelpers.GetSelectedShapeIds(tGIS_LayerVector);
-			string text = FieldCatalog.GetSubcatchFields()[35].FieldName;
-			for (int i = 0; i < list.Count; i++)
+			List<long> selectedIds = AppHelpers.GetSelectedShapeIds(subcatchLayer);
+			string aquiferField = FieldCatalog.GetSubcatchFields()[35].FieldName;
+			for (int i = 0; i < selectedIds.Count; i++)
 			{
-				TGIS_Shape tGIS_Shape = tGIS_LayerVector.GetShape(list[i]);
-				tGIS_Shape = tGIS_Shape.MakeEditable();
-				string text2 = AppHelpers.GetShapeFieldString(tGIS_Shape, "GrndWater");
-				if (text2.ToUpper() == "YES")
+				TGIS_Shape shape = subcatchLayer.GetShape(selectedIds[i]);
+				shape = shape.MakeEditable();
+				string value = AppHelpers.GetShapeFieldString(shape, "GrndWater");
+				if (value.ToUpper() == "YES")
 				{
-					text2 = AppHelpers.GetShapeFieldString(tGIS_Shape, text);
-					if (!string.IsNullOrEmpty(text2))
+					value = AppHelpers.GetShapeFieldString(shape, aquiferField);
+					if (!string.IsNullOrEmpty(value))
 					{
-						list2.Add(text2);
+						aquiferNames.Add(value);
 					}
 				}
 			}
@@ -350,7 +350,7 @@ public class FormAquifer : HelpAwareForm {
 		catch
 		{
 		}
-		return list2;
+		return aquiferNames;
 	}
 
 	/// <summary>
@@ -393,12 +393,12 @@ public class FormAquifer : HelpAwareForm {
 	/// </summary>
 	private void SetPropertyValue(object sender, PropertyEventArgs e)
 	{
-		PCSWMM.TAquifer obj = (PCSWMM.TAquifer)propGrid.Tag;
-		object obj2 = e.GetValue();
-		string text = obj2.ToString();
+		PCSWMM.TAquifer aquifer = (PCSWMM.TAquifer)propGrid.Tag;
+		object newValue = e.GetValue();
+		string valueText = newValue.ToString();
 		if (e.GetProperty().GetIndex() == 0)
 		{
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(valueText))
 			{
 				e.SetValue(profileSettingKey);
 				propGrid.Refresh();
@@ -406,7 +406,7 @@ public class FormAquifer : HelpAwareForm {
 				SelectListItem(lstAquifer, profileSettingKey);
 				return;
 			}
-			if (AppHelpers.ContainsSeparatorChars(text))
+			if (AppHelpers.ContainsSeparatorChars(valueText))
 			{
 				e.SetValue(profileSettingKey);
 				propGrid.Refresh();
@@ -415,20 +415,20 @@ public class FormAquifer : HelpAwareForm {
 				return;
 			}
 		}
-		int num = 0;
+		int column = 0;
 		// Finds the column by matching the grid property's caption, so captions must be unique. An
 		// unmatched property is ignored.
-		while (num < EditorColumns().Length && !(EditorColumns()[num].Caption == e.GetProperty().GetCaption()))
+		while (column < EditorColumns().Length && !(EditorColumns()[column].Caption == e.GetProperty().GetCaption()))
 		{
-			num++;
+			column++;
 		}
-		if (num >= EditorColumns().Length)
+		if (column >= EditorColumns().Length)
 		{
 			return;
 		}
-		if (num == 0)
+		if (column == 0)
 		{
-			if (text != profileSettingKey && currentToOriginal.ContainsKey(text))
+			if (valueText != profileSettingKey && currentToOriginal.ContainsKey(valueText))
 			{
 				e.SetValue(profileSettingKey);
 				propGrid.Refresh();
@@ -436,16 +436,16 @@ public class FormAquifer : HelpAwareForm {
 				SelectListItem(lstAquifer, profileSettingKey);
 				return;
 			}
-			obj.ID = text;
-			RenameListItem(lstAquifer, profileSettingKey, text, currentToOriginal, originalToCurrent);
-			profileSettingKey = text;
+			aquifer.ID = valueText;
+			RenameListItem(lstAquifer, profileSettingKey, valueText, currentToOriginal, originalToCurrent);
+			profileSettingKey = valueText;
 		}
 		else
 		{
 			// Data is indexed by column position. Index 0 is unused, because the name lives in ID.
-			obj.Data[num] = text;
+			aquifer.Data[column] = valueText;
 		}
-		e.GetProperty().SetValue(text);
+		e.GetProperty().SetValue(valueText);
 		isModified = true;
 	}
 
@@ -455,20 +455,20 @@ public class FormAquifer : HelpAwareForm {
 		{
 			return;
 		}
-		int num = 0;
-		while (num < EditorColumns().Length && !(EditorColumns()[num].Caption == e.GetProperty().GetCaption()))
+		int column = 0;
+		while (column < EditorColumns().Length && !(EditorColumns()[column].Caption == e.GetProperty().GetCaption()))
 		{
-			num++;
+			column++;
 		}
-		if (num < EditorColumns().Length)
+		if (column < EditorColumns().Length)
 		{
-			if (num == 0)
+			if (column == 0)
 			{
 				e.SetValue(tAquifer.ID);
 			}
 			else
 			{
-				e.SetValue(tAquifer.Data[num]);
+				e.SetValue(tAquifer.Data[column]);
 			}
 		}
 	}
@@ -481,8 +481,8 @@ public class FormAquifer : HelpAwareForm {
 	{
 		AppContext.CurrentAquifer = aquifer;
 		aquiferProperties.Properties.Clear();
-		string text = Localizer2.GetLocalizedString("477");
-		CustomPropertyItem value = new CustomPropertyItem(EditorColumns()[0].Caption, typeof(string), text, ColumnDescriptions()[0], aquifer.ID, false);
+		string category = Localizer2.GetLocalizedString("477");
+		CustomPropertyItem value = new CustomPropertyItem(EditorColumns()[0].Caption, typeof(string), category, ColumnDescriptions()[0], aquifer.ID, false);
 		aquiferProperties.Properties.Add(value);
 		for (int i = 1; i < EditorColumns().Length; i++)
 		{
@@ -490,15 +490,15 @@ public class FormAquifer : HelpAwareForm {
 			string caption = EditorColumns()[i].Caption;
 			// The unit suffix is chosen by casting the project's UnitSystem to int, so that value
 			// must be 0 or 1 to index the second dimension.
-			string text2 = ColumnDescriptions()[i] + UnitLabels()[i, (int)formMain.GetProject().UnitSystem];
+			string description = ColumnDescriptions()[i] + UnitLabels()[i, (int)formMain.GetProject().UnitSystem];
 			if (column.EditStyle == FieldCatalog.TEditStyle.esButton)
 			{
 				Type type = typeof(ButtonEditor2);
-				value = new CustomPropertyItem(caption, column.FieldName, typeof(string), text, text2, aquifer.Data[i], false, null, type, (int)column.EditStyle, i);
+				value = new CustomPropertyItem(caption, column.FieldName, typeof(string), category, description, aquifer.Data[i], false, null, type, (int)column.EditStyle, i);
 			}
 			else
 			{
-				value = new CustomPropertyItem(caption, typeof(double), text, text2, aquifer.Data[i], false);
+				value = new CustomPropertyItem(caption, typeof(double), category, description, aquifer.Data[i], false);
 			}
 			aquiferProperties.Properties.Add(value);
 		}
@@ -640,8 +640,8 @@ public class FormAquifer : HelpAwareForm {
 
 	private void lstAquifer_KeyUp(object sender, KeyEventArgs e)
 	{
-		bool flag = Control.ModifierKeys == Keys.Control;
-		if (e.KeyCode == Keys.A & flag)
+		bool ctrlDown = Control.ModifierKeys == Keys.Control;
+		if (e.KeyCode == Keys.A & ctrlDown)
 		{
 			lstAquifer.SelectAll();
 		}
@@ -678,17 +678,17 @@ public class FormAquifer : HelpAwareForm {
 	/// </summary>
 	public static Dictionary<string, int> GetEditableColumnIndexes()
 	{
-		int num = 0;
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		int editableIndex = 0;
+		Dictionary<string, int> indexes = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		for (int i = 0; i < EditorColumns().Length; i++)
 		{
 			if (EditorColumns()[i].IsEditable)
 			{
-				dictionary.Add(EditorColumns()[i].Caption, num);
-				num++;
+				indexes.Add(EditorColumns()[i].Caption, editableIndex);
+				editableIndex++;
 			}
 		}
-		return dictionary;
+		return indexes;
 	}
 
 	/// <summary>
@@ -698,68 +698,68 @@ public class FormAquifer : HelpAwareForm {
 	/// </summary>
 	private bool ConfirmRemovedAquifers()
 	{
-		string text;
-		bool flag = true;
-		Dictionary<string, int> dictionary = FindRemovedIds(28, originalToCurrent, out var removedId);
-		if (dictionary.Count == 0)
+		string message;
+		bool detach = true;
+		Dictionary<string, int> removedIds = FindRemovedIds(28, originalToCurrent, out var removedId);
+		if (removedIds.Count == 0)
 		{
 			return true;
 		}
-		text = ((dictionary.Count != 1) ? string.Format(Localizer2.GetLocalizedString("7877"), dictionary.Count, Localizer2.GetLocalizedString("272").ToLower()) : string.Format(Localizer2.GetLocalizedString("3719"), (object)removedId));
-		text += Localizer2.GetLocalizedString("3720");
-		PCSWMM.Utility.DlgResult dlgResult = FormMessage.ShowTextWithKindCaption(text, ConfirmCaption(), MessageButtons.YesNoCancel, MessageBoxIcon.Question);
+		message = ((removedIds.Count != 1) ? string.Format(Localizer2.GetLocalizedString("7877"), removedIds.Count, Localizer2.GetLocalizedString("272").ToLower()) : string.Format(Localizer2.GetLocalizedString("3719"), (object)removedId));
+		message += Localizer2.GetLocalizedString("3720");
+		PCSWMM.Utility.DlgResult dlgResult = FormMessage.ShowTextWithKindCaption(message, ConfirmCaption(), MessageButtons.YesNoCancel, MessageBoxIcon.Question);
 		switch (dlgResult)
 		{
 		case PCSWMM.Utility.DlgResult.No:
-			flag = false;
+			detach = false;
 			break;
 		case PCSWMM.Utility.DlgResult.Cancel:
 			return false;
 		}
-		if (flag)
+		if (detach)
 		{
 			try
 			{
 				AppHelpers.ShowWaitCursor();
-				int num = 0;
+				int detachedCount = 0;
 				formMain.SetProgressBar(Localizer2.GetLocalizedString("3721"), formMain.GetProject().Lists[3].Count);
 				int num2 = 0;
-				int num3 = 0;
-				int num4 = num2;
+				int processed = 0;
+				int sinceStep = num2;
 				// The progress bar steps about 100 times overall. For example, 250 catchments give
-				// num5 = 2, so the bar steps every third catchment. Lists under 100 catchments
+				// progressStep = 2, so the bar steps every third catchment. Lists under 100 catchments
 				// step on every second one.
-				int num5 = formMain.GetProject().Lists[3].Count / 100;
-				if (num5 < 1)
+				int progressStep = formMain.GetProject().Lists[3].Count / 100;
+				if (progressStep < 1)
 				{
-					num5 = 1;
+					progressStep = 1;
 				}
-				List<PCSWMM.LyrProp.TField> list = LayerFieldConfig.GetFieldsByAttribute((TGIS_LayerVector)formMain.GisViewer.Get(AppConstants.ObjectTypeNames[0]), "GrndWater");
+				List<PCSWMM.LyrProp.TField> fields = LayerFieldConfig.GetFieldsByAttribute((TGIS_LayerVector)formMain.GisViewer.Get(AppConstants.ObjectTypeNames[0]), "GrndWater");
 				foreach (KeyValuePair<string, PCSWMM.TObject> item in formMain.GetProject().Lists[3])
 				{
-					num3++;
-					num4++;
-					if (num4 > num5)
+					processed++;
+					sinceStep++;
+					if (sinceStep > progressStep)
 					{
-						num4 = 0;
-						formMain.Step(num3);
+						sinceStep = 0;
+						formMain.Step(processed);
 					}
 					PCSWMM.TSubcatch tSubcatch = (PCSWMM.TSubcatch)item.Value;
 					// This lookup ignores case, as FindRemovedIds builds it, but the GWData value
 					// is not trimmed.
-					if (tSubcatch.HasGroundWater && dictionary.ContainsKey(tSubcatch.GWData[0]))
+					if (tSubcatch.HasGroundWater && removedIds.ContainsKey(tSubcatch.GWData[0]))
 					{
-						num++;
+						detachedCount++;
 						tSubcatch.HasGroundWater = false;
 						tSubcatch.GWData[0] = string.Empty;
 						// The shape attribute is set as well as the object, so the map layer stays
 						// consistent with the project.
-						TGIS_Shape tGIS_Shape = formMain.ShapeIndex.FindShape(tSubcatch.ID);
-						formMain.SetShapeAttribute(tGIS_Shape, "GrndWater", "NO", false, list, false);
+						TGIS_Shape shape = formMain.ShapeIndex.FindShape(tSubcatch.ID);
+						formMain.SetShapeAttribute(shape, "GrndWater", "NO", false, fields, false);
 					}
 				}
 				formMain.CloseBar();
-				FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("6931"), num), ConfirmCaption(), MessageBoxIcon.Asterisk);
+				FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("6931"), detachedCount), ConfirmCaption(), MessageBoxIcon.Asterisk);
 				return true;
 			}
 			catch (Exception ex)
@@ -802,11 +802,11 @@ public class FormAquifer : HelpAwareForm {
 			return baseId;
 		}
 		string key;
-		int num = 0;
+		int suffix = 0;
 		do
 		{
-			num++;
-			key = baseId + num;
+			suffix++;
+			key = baseId + suffix;
 		}
 		while (currentIds.ContainsKey(key) || originalIds.ContainsKey(key));
 		return key;
@@ -823,27 +823,27 @@ public class FormAquifer : HelpAwareForm {
 		{
 			return baseId;
 		}
-		string text = baseId + "-Copy";
+		string copyId = baseId + "-Copy";
 		if (baseId != null)
 		{
 			if (baseId.EndsWith("-Copy", StringComparison.InvariantCultureIgnoreCase))
 			{
-				text = MakeUniqueId(baseId, currentIds, originalIds);
-				return text;
+				copyId = MakeUniqueId(baseId, currentIds, originalIds);
+				return copyId;
 			}
 			Regex regex = new Regex("-Copy\\d*$", RegexOptions.IgnoreCase);
 			if (regex.IsMatch(baseId))
 			{
-				int num = baseId.LastIndexOf("-Copy", StringComparison.InvariantCultureIgnoreCase);
+				int copyIndex = baseId.LastIndexOf("-Copy", StringComparison.InvariantCultureIgnoreCase);
 				// Requires num > 0, so an ID that is only "-Copy3" keeps the default
 				// "-Copy3-Copy".
-				if (num > 0)
+				if (copyIndex > 0)
 				{
-					text = MakeUniqueId(baseId.Substring(0, num).Trim() + "-Copy", currentIds, originalIds);
+					copyId = MakeUniqueId(baseId.Substring(0, copyIndex).Trim() + "-Copy", currentIds, originalIds);
 				}
 			}
 		}
-		return text;
+		return copyId;
 	}
 
 	/// <summary>
@@ -855,7 +855,7 @@ public class FormAquifer : HelpAwareForm {
 	internal static void LoadAquiferList(ThemedListBox listBox, int listIndex, string selectId, out Dictionary<string, string> originalIds, out Dictionary<string, string> currentIds)
 	{
 		TBaseProject tBaseProject = AppContext.MainForm.GetActiveProject();
-		List<PCSWMM.TObject> list = new List<PCSWMM.TObject>();
+		List<PCSWMM.TObject> copies = new List<PCSWMM.TObject>();
 		originalIds = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 		currentIds = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 		if (tBaseProject == null)
@@ -865,23 +865,23 @@ public class FormAquifer : HelpAwareForm {
 		foreach (PCSWMM.TObject value in tBaseProject.Lists[listIndex].Values)
 		{
 			PCSWMM.TObject tObject = value.Copy();
-			list.Add(tObject);
+			copies.Add(tObject);
 			currentIds.Add(tObject.ID, tObject.ID);
 			originalIds.Add(tObject.ID, tObject.ID);
 		}
 		listBox.Items.Clear();
-		if (list.Count > 0)
+		if (copies.Count > 0)
 		{
-			List<NListBoxItem> list2 = new List<NListBoxItem>();
-			foreach (PCSWMM.TObject item in list)
+			List<NListBoxItem> items = new List<NListBoxItem>();
+			foreach (PCSWMM.TObject item in copies)
 			{
 				NListBoxItem nListBoxItem = new NListBoxItem(item.ID);
 				nListBoxItem.Tag = item;
-				list2.Add(nListBoxItem);
+				items.Add(nListBoxItem);
 			}
-			listBox.AddItems(list2.ToArray());
+			listBox.AddItems(items.ToArray());
 		}
-		list.Clear();
+		copies.Clear();
 		if (tBaseProject.CurrentItem[listIndex] < 0 && tBaseProject.Lists[listIndex].Count > 0)
 		{
 			tBaseProject.CurrentItem[listIndex] = 0;
@@ -906,7 +906,7 @@ public class FormAquifer : HelpAwareForm {
 	internal static void LoadAquiferListWithTracker(ThemedListBox listBox, int listIndex, string selectId, NameMapping nameMapping)
 	{
 		TBaseProject tBaseProject = AppContext.MainForm.GetActiveProject();
-		List<PCSWMM.TObject> list = new List<PCSWMM.TObject>();
+		List<PCSWMM.TObject> copies = new List<PCSWMM.TObject>();
 		nameMapping.Reset();
 		if (tBaseProject == null)
 		{
@@ -915,22 +915,22 @@ public class FormAquifer : HelpAwareForm {
 		foreach (PCSWMM.TObject value in tBaseProject.Lists[listIndex].Values)
 		{
 			PCSWMM.TObject tObject = value.Copy();
-			list.Add(tObject);
+			copies.Add(tObject);
 			nameMapping.Register(tObject.ID);
 		}
 		listBox.Items.Clear();
-		if (list.Count > 0)
+		if (copies.Count > 0)
 		{
-			List<NListBoxItem> list2 = new List<NListBoxItem>();
-			foreach (PCSWMM.TObject item in list)
+			List<NListBoxItem> items = new List<NListBoxItem>();
+			foreach (PCSWMM.TObject item in copies)
 			{
 				NListBoxItem nListBoxItem = new NListBoxItem(item.ID);
 				nListBoxItem.Tag = item;
-				list2.Add(nListBoxItem);
+				items.Add(nListBoxItem);
 			}
-			listBox.AddItems(list2.ToArray());
+			listBox.AddItems(items.ToArray());
 		}
-		list.Clear();
+		copies.Clear();
 		if (tBaseProject.CurrentItem[listIndex] < 0 && tBaseProject.Lists[listIndex].Count > 0)
 		{
 			tBaseProject.CurrentItem[listIndex] = 0;
@@ -1049,28 +1049,28 @@ public class FormAquifer : HelpAwareForm {
 	{
 		if (!AppContext.MainForm.GetEditPermission().IsReadOnly() && !AppContext.MainForm.GetEditPermission().IsLocked())
 		{
-			int[] array = GetSelectedIndices(listBox);
-			if (array != null)
+			int[] selected = GetSelectedIndices(listBox);
+			if (selected != null)
 			{
 				// Sorts the selected indices in descending order, so each RemoveAt leaves the
 				// lower indices still valid. For example, selections {1,4} are removed as 4 then
 				// 1.
-				for (int i = 0; i < array.Length - 1; i++)
+				for (int i = 0; i < selected.Length - 1; i++)
 				{
-					for (int j = i + 1; j < array.Length; j++)
+					for (int j = i + 1; j < selected.Length; j++)
 					{
-						if (array[i] < array[j])
+						if (selected[i] < selected[j])
 						{
-							int num = array[i];
-							array[i] = array[j];
-							array[j] = num;
+							int swap = selected[i];
+							selected[i] = selected[j];
+							selected[j] = swap;
 						}
 					}
 				}
-				for (int k = 0; k < array.Length; k++)
+				for (int k = 0; k < selected.Length; k++)
 				{
-					PCSWMM.TObject tObject = (PCSWMM.TObject)listBox.Items[array[k]].Tag;
-					listBox.Items.RemoveAt(array[k]);
+					PCSWMM.TObject tObject = (PCSWMM.TObject)listBox.Items[selected[k]].Tag;
+					listBox.Items.RemoveAt(selected[k]);
 					// Drops the current-to-original pair and its reverse entry. A later save then
 					// sees the original ID as removed.
 					if (currentIds != null && currentIds.ContainsKey(tObject.ID))
@@ -1085,12 +1085,12 @@ public class FormAquifer : HelpAwareForm {
 				}
 				// After sorting, array[0] is the highest removed index. Selection moves to that
 				// slot, clamped to the new last item, which is -1 once the list is empty.
-				int num2 = array[0];
-				if (num2 >= listBox.Items.Count)
+				int nextSelection = selected[0];
+				if (nextSelection >= listBox.Items.Count)
 				{
-					num2 = listBox.Items.Count - 1;
+					nextSelection = listBox.Items.Count - 1;
 				}
-				listBox.SelectedIndex = num2;
+				listBox.SelectedIndex = nextSelection;
 				listBox.Focus();
 			}
 		}
@@ -1104,35 +1104,35 @@ public class FormAquifer : HelpAwareForm {
 	{
 		if (!AppContext.MainForm.GetEditPermission().IsReadOnly() && !AppContext.MainForm.GetEditPermission().IsLocked())
 		{
-			int[] array = GetSelectedIndices(listBox);
-			if (array != null)
+			int[] selected = GetSelectedIndices(listBox);
+			if (selected != null)
 			{
 				// Same descending sort as DeleteSelectedAquifers, so removal by index stays
 				// correct.
-				for (int i = 0; i < array.Length - 1; i++)
+				for (int i = 0; i < selected.Length - 1; i++)
 				{
-					for (int j = i + 1; j < array.Length; j++)
+					for (int j = i + 1; j < selected.Length; j++)
 					{
-						if (array[i] < array[j])
+						if (selected[i] < selected[j])
 						{
-							int num = array[i];
-							array[i] = array[j];
-							array[j] = num;
+							int swap = selected[i];
+							selected[i] = selected[j];
+							selected[j] = swap;
 						}
 					}
 				}
-				for (int k = 0; k < array.Length; k++)
+				for (int k = 0; k < selected.Length; k++)
 				{
-					PCSWMM.TObject tObject = (PCSWMM.TObject)listBox.Items[array[k]].Tag;
-					listBox.Items.RemoveAt(array[k]);
+					PCSWMM.TObject tObject = (PCSWMM.TObject)listBox.Items[selected[k]].Tag;
+					listBox.Items.RemoveAt(selected[k]);
 					nameMapping.Unregister(tObject.ID);
 				}
-				int num2 = array[0];
-				if (num2 >= listBox.Items.Count)
+				int nextSelection = selected[0];
+				if (nextSelection >= listBox.Items.Count)
 				{
-					num2 = listBox.Items.Count - 1;
+					nextSelection = listBox.Items.Count - 1;
 				}
-				listBox.SelectedIndex = num2;
+				listBox.SelectedIndex = nextSelection;
 				listBox.Focus();
 			}
 		}
@@ -1146,12 +1146,12 @@ public class FormAquifer : HelpAwareForm {
 	{
 		if (listBox.SelectedIndices != null && listBox.SelectedIndices.Count != 0)
 		{
-			int[] array = new int[listBox.SelectedIndices.Count];
+			int[] indices = new int[listBox.SelectedIndices.Count];
 			for (int i = 0; i < listBox.SelectedIndices.Count; i++)
 			{
-				array[i] = listBox.SelectedIndices[i];
+				indices[i] = listBox.SelectedIndices[i];
 			}
-			return array;
+			return indices;
 		}
 		return null;
 	}
@@ -1166,27 +1166,27 @@ public class FormAquifer : HelpAwareForm {
 	internal static Dictionary<string, int> FindRemovedIds(int listIndex, Dictionary<string, string> originalIds, out string lastRemovedId)
 	{
 		lastRemovedId = string.Empty;
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-		Dictionary<string, string> dictionary2 = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-		Dictionary<string, string> dictionary3 = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, int> removed = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, string> pending = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, string> kept = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 		TBaseProject tBaseProject = AppContext.MainForm.GetActiveProject();
 		if (tBaseProject == null)
 		{
-			return dictionary;
+			return removed;
 		}
 		foreach (KeyValuePair<string, string> item in originalIds)
 		{
 			if (item.Key == item.Value)
 			{
-				dictionary3.Add(item.Key, item.Value);
+				kept.Add(item.Key, item.Value);
 			}
 			else if (tBaseProject.Lists[listIndex].ContainsKey(item.Value))
 			{
-				dictionary3.Add(item.Value, item.Value);
+				kept.Add(item.Value, item.Value);
 			}
 			else
 			{
-				dictionary2.Add(item.Value, item.Key);
+				pending.Add(item.Value, item.Key);
 			}
 		}
 		// Project keys that are kept, or that match a pending rename, are skipped. An original ID
@@ -1194,29 +1194,29 @@ public class FormAquifer : HelpAwareForm {
 		// including IDs whose mapping was removed on delete, counts as removed.
 		foreach (string key in tBaseProject.Lists[listIndex].Keys)
 		{
-			if (dictionary3.ContainsKey(key) || dictionary2.ContainsKey(key))
+			if (kept.ContainsKey(key) || pending.ContainsKey(key))
 			{
 				continue;
 			}
 			if (originalIds.ContainsKey(key))
 			{
 				originalIds.TryGetValue(key, out var value);
-				if (dictionary3.ContainsKey(value))
+				if (kept.ContainsKey(value))
 				{
 					lastRemovedId = key;
-					dictionary.Add(key, 0);
+					removed.Add(key, 0);
 					continue;
 				}
-				if (dictionary2.ContainsKey(value))
+				if (pending.ContainsKey(value))
 				{
-					dictionary2.Remove(value);
+					pending.Remove(value);
 					continue;
 				}
 			}
 			lastRemovedId = key;
-			dictionary.Add(key, 0);
+			removed.Add(key, 0);
 		}
-		return dictionary;
+		return removed;
 	}
 
 	protected override void Dispose(bool disposing)

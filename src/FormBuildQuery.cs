@@ -797,17 +797,17 @@ public class FormBuildQuery : HelpAwareForm
                 // The "(" button shows as checked only if a "(" appears before the attribute name
                 // in the item text. Likewise, ")" shows as checked only if the last ")" comes
                 // after the operator.
-                int attributeIndex = text.IndexOf(condition.string_0);
+                int attributeIndex = text.IndexOf(condition.Attribute);
                 int parenIndex = text.IndexOf("(");
                 this.btnLeft.Checked = (parenIndex >= 0 && parenIndex < attributeIndex);
-                attributeIndex = text.IndexOf(condition.string_1);
+                attributeIndex = text.IndexOf(condition.Operator);
                 parenIndex = text.LastIndexOf(")");
                 this.btnRight.Checked = (parenIndex > attributeIndex);
                 // This blocks the editor change handlers while the editors are loaded from the
                 // selected condition. Without it, setting the editors would rebuild the condition
                 // being read.
                 this.updating = true;
-                string attributeName = condition.string_0;
+                string attributeName = condition.Attribute;
                 // The attribute is matched by exact column name. If no column matches, the
                 // attribute selection is left unchanged.
                 for (int i = 0; i < this.columns.Count; i++)
@@ -818,8 +818,8 @@ public class FormBuildQuery : HelpAwareForm
                         break;
                     }
                 }
-                this.cmbOperator.DisplayText(condition.string_1);
-                this.cmbFieldValues.Text = condition.string_2;
+                this.cmbOperator.DisplayText(condition.Operator);
+                this.cmbFieldValues.Text = condition.Value;
                 this.updating = false;
                 return;
             }
@@ -861,14 +861,14 @@ public class FormBuildQuery : HelpAwareForm
         {
             string itemText = this.lstQuery.Items[i].Text.Trim();
             QueryCondition condition = (QueryCondition)this.lstQuery.Items[i].Tag;
-            if (string.IsNullOrEmpty(condition.string_0))
+            if (string.IsNullOrEmpty(condition.Attribute))
             {
                 this.lstQuery.SelectedIndex = i;
                 FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("17"), MessageBoxIcon.Hand);
                 this.cmbAttribute.Focus();
                 return;
             }
-            if (string.IsNullOrEmpty(condition.string_1))
+            if (string.IsNullOrEmpty(condition.Operator))
             {
                 this.lstQuery.SelectedIndex = i;
                 FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("55"), MessageBoxIcon.Hand);
@@ -876,7 +876,7 @@ public class FormBuildQuery : HelpAwareForm
                 return;
             }
             // An empty value is accepted for string and date fields but rejected for all others.
-            if (string.IsNullOrEmpty(condition.string_2) && !this.IsStringField(condition.string_0) && !this.IsDateField(condition.string_0))
+            if (string.IsNullOrEmpty(condition.Value) && !this.IsStringField(condition.Attribute) && !this.IsDateField(condition.Attribute))
             {
                 this.lstQuery.SelectedIndex = i;
                 FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("56"), MessageBoxIcon.Hand);
@@ -992,24 +992,24 @@ public class FormBuildQuery : HelpAwareForm
             // first condition is always cleared of both.
             if (this.lstQuery.SelectedIndex > 0)
             {
-                condition.method_1(this.btnAND.Checked);
-                condition.method_3(!condition.method_0());
+                condition.SetAnd(this.btnAND.Checked);
+                condition.SetOr(!condition.IsAnd());
             }
             else
             {
-                condition.method_1(false);
-                condition.method_3(false);
+                condition.SetAnd(false);
+                condition.SetOr(false);
             }
-            condition.method_5(this.btnNOT.Checked);
-            condition.method_7(this.btnLeft.Checked);
-            condition.method_9(this.btnRight.Checked);
+            condition.SetNot(this.btnNOT.Checked);
+            condition.SetOpenBracket(this.btnLeft.Checked);
+            condition.SetCloseBracket(this.btnRight.Checked);
             // This is true only when a DataTable is the source. It matches the bracket flag that
             // TryParseCondition sets for "[name]".
-            condition.method_13(this.dataTable != null);
-            string attributeName = condition.string_0;
+            condition.SetFieldBrackets(this.dataTable != null);
+            string attributeName = condition.Attribute;
             // Text, date and boolean fields are flagged together. This matches the quote flag that
             // TryParseCondition sets for quoted values.
-            condition.method_11((this.IsStringField(attributeName) || this.IsDateField(attributeName)) || this.IsBooleanField(attributeName));
+            condition.SetQuoted((this.IsStringField(attributeName) || this.IsDateField(attributeName)) || this.IsBooleanField(attributeName));
             // The item text is always regenerated from the condition, so the text and tag stay
             // consistent.
             this.lstQuery.Items[this.lstQuery.SelectedIndex].Text = condition.ToString();
@@ -1318,12 +1318,12 @@ public class FormBuildQuery : HelpAwareForm
         if (Regex.IsMatch(conditionText, "^" + FormBuildQuery.AndKeyword + @"\b"))
         {
             conditionText = conditionText.Substring(FormBuildQuery.AndKeyword.Length).Trim();
-            flags.method_1(true);
+            flags.SetAnd(true);
         }
         if (Regex.IsMatch(conditionText, "^" + FormBuildQuery.OrKeyword + @"\b"))
         {
             conditionText = conditionText.Substring(FormBuildQuery.OrKeyword.Length).Trim();
-            flags.method_3(true);
+            flags.SetOr(true);
         }
         for (int i = 0; i < operators.Length; i++)
         {
@@ -1364,17 +1364,17 @@ public class FormBuildQuery : HelpAwareForm
         if (Regex.IsMatch(attribute, @"\b" + FormBuildQuery.NotKeyword + @"\b"))
         {
             attribute = Regex.Replace(attribute, @"\b" + FormBuildQuery.NotKeyword + @"\b", string.Empty).Trim();
-            flags.method_5(true);
+            flags.SetNot(true);
         }
         if (attribute.StartsWith("("))
         {
             attribute = attribute.Substring(1);
-            flags.method_7(true);
+            flags.SetOpenBracket(true);
         }
         if (attribute.StartsWith("[") && attribute.EndsWith("]"))
         {
             attribute = attribute.Substring(1, attribute.Length - 2);
-            flags.method_13(true);
+            flags.SetFieldBrackets(true);
         }
         value = conditionText.Substring(operatorIndexes[operatorIndex] + op.Length).Trim();
         // A trailing ")" is taken off the value and noted as a closing bracket before any quotes
@@ -1382,14 +1382,14 @@ public class FormBuildQuery : HelpAwareForm
         if (value.EndsWith(")"))
         {
             value = value.Substring(0, value.Length - 1);
-            flags.method_9(true);
+            flags.SetCloseBracket(true);
         }
         // Quotes are removed only when the value both starts and ends with one, so a value with
         // only one quote keeps it.
         if (value.StartsWith("'") && value.EndsWith("'"))
         {
             value = value.Substring(1, value.Length - 2);
-            flags.method_11(true);
+            flags.SetQuoted(true);
         }
         result = new QueryCondition(attribute, op, value, flags);
         return true;

@@ -8,7 +8,7 @@ using PCSWMM;
 public class FormClimatology : Form
 {
 	/// <summary>Names of the temperature data sources, by TClimatology.TempDataSource.</summary>
-	internal static string[] string_4 = FormClimatology.TemperatureSourceNames();
+	internal static string[] TemperatureSources = FormClimatology.TemperatureSourceNames();
 
 	/// <summary>Temperature data source keywords accepted from scripts.</summary>
 	internal static readonly string[] dataSourceList = new string[] { "TSERIES", "FILE", "WINDOW" };
@@ -39,7 +39,7 @@ public class FormClimatology : Form
 		this.StartPosition = FormStartPosition.CenterParent;
 		this.ClientSize = new Size(380, 170);
 		this.cmbTempSource = new ComboBox { Location = new Point(150, 12), Width = 220, DropDownStyle = ComboBoxStyle.DropDownList };
-		this.cmbTempSource.Items.AddRange(FormClimatology.string_4);
+		this.cmbTempSource.Items.AddRange(FormClimatology.TemperatureSources);
 		this.txtTempSeries = new TextBox { Location = new Point(150, 42), Width = 220 };
 		this.txtTempFile = new TextBox { Location = new Point(150, 72), Width = 220 };
 		this.cmbWind = new ComboBox { Location = new Point(150, 102), Width = 220, DropDownStyle = ComboBoxStyle.DropDownList };
@@ -82,8 +82,8 @@ public class FormClimatology : Form
 	/// <summary>
 	/// Builds the source names again (after a language change).
 	/// </summary>
-	internal static void smethod_2()
+	internal static void ResetTexts()
 	{
-		FormClimatology.string_4 = FormClimatology.TemperatureSourceNames();
+		FormClimatology.TemperatureSources = FormClimatology.TemperatureSourceNames();
 	}
 }

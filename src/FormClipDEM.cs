@@ -43,13 +43,13 @@ public class FormClipDEM : HelpAwareForm
         LayoutHelpers.AlignRightOf(barDEM, txtDEMPath);
         AppHelpers.ConfigureDialog(this, btnClip, btnCancel, FormMain.smethod_37);
         Initialize();
-        int num1 = cmbSrcDEM.Location.X - 6 - lblSrcDEM.Width;
-        int num2 = cmbKeep.Location.X - 6 - lblKeep.Width;
+        int sourceGap = cmbSrcDEM.Location.X - 6 - lblSrcDEM.Width;
+        int keepGap = cmbKeep.Location.X - 6 - lblKeep.Width;
         // Finds the smallest gap between each field and its label, keeping 6 pixels of padding, so
         // all three labels can share one left edge that fits the widest label.
-        int num3 = num1 > num2 ? num2 : num1;
-        int num4 = txtDEMPath.Location.X - 6 - lblDEM.Width;
-        int labelOffset = num3 > num4 ? num4 : num3;
+        int smallerGap = sourceGap > keepGap ? keepGap : sourceGap;
+        int pathGap = txtDEMPath.Location.X - 6 - lblDEM.Width;
+        int labelOffset = smallerGap > pathGap ? pathGap : smallerGap;
         AppHelpers.AlignControlsLeft(new Control[3]
         {
         lblKeep,
@@ -206,15 +206,15 @@ public class FormClipDEM : HelpAwareForm
         coordinateSystem = this.formMain.tgis_ViewerWnd_0.CS;
 
         TGIS_Extent visibleExtent1 = this.formMain.tgis_ViewerWnd_0.VisibleExtent;
-        List<TGIS_Layer> list = new List<TGIS_Layer>();
-        list.Add(this.layer);
+        List<TGIS_Layer> layers = new List<TGIS_Layer>();
+        layers.Add(this.layer);
         try
         {
             TGIS_Layer gisLayer = VectorLayerExtensions.FindLayerByName(this.formMain.tgis_ViewerWnd_0,
                 this.cmbSrcDEM.Text);
             // Returning false here stops the clip before the dialog is disabled or any output is
             // started.
-            if (!formMain.CheckLayerCoordinateSystems(gisLayer, list, 
+            if (!formMain.CheckLayerCoordinateSystems(gisLayer, layers, 
                 out layerChanged))
                 return;
 

@@ -168,7 +168,7 @@ public class FormConfigureSub : Form
 		{
 			// This runs before the settingsChanged check, so it happens on every OK, even when
 			// nothing was edited.
-			new AccessTableExporter(formMain, bool_2: true);
+			new AccessTableExporter(formMain, showErrors: true);
 			// With no edits, OK closes the dialog without saving anything or refreshing the
 			// project.
 			if (settingsChanged)

@@ -14,7 +14,7 @@ public class FormConnection : System.Windows.Forms.Form
 
 	internal FtpSettings ftpSettings;
 
-	private System.ComponentModel.IContainer icontainer_0;
+	private System.ComponentModel.IContainer components;
 
 	private System.Windows.Forms.Label lblPassword;
 
@@ -156,9 +156,9 @@ public class FormConnection : System.Windows.Forms.Form
 
 	protected override void Dispose(bool disposing)
 	{
-		if (disposing && icontainer_0 != null)
+		if (disposing && components != null)
 		{
-			icontainer_0.Dispose();
+			components.Dispose();
 		}
 		base.Dispose(disposing);
 	}

@@ -373,13 +373,13 @@ public class FormDefaults : HelpAwareForm
 			// A flow unit found among the first three entries of the unit list selects unit index
 			// 0. Any other unit selects index 1. This index picks the unit suffix shown in the
 			// field descriptions.
-			string text = e.GetChangedValue().ToString();
+			string unitText = e.GetChangedValue().ToString();
 			int index = 0;
 			while (true)
 			{
 				if (index < 3)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, FieldCatalog.FlowUnitValues[index]))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(unitText, FieldCatalog.FlowUnitValues[index]))
 					{
 						break;
 					}
@@ -529,11 +529,11 @@ public class FormDefaults : HelpAwareForm
 		bool result = false;
 		// Flow units and flow option are handled before anything else is written. A refusal
 		// therefore leaves the prefixes and defaults untouched.
-		string text = tabValues[3][0];
-		if (project.Options.Data[0] != text)
+		string flowUnits = tabValues[3][0];
+		if (project.Options.Data[0] != flowUnits)
 		{
 			result = true;
-			if (!formMain.ConfirmProjectSwitch(text))
+			if (!formMain.ConfirmProjectSwitch(flowUnits))
 			{
 				if (tabControl.SelectedTab != ntpGeneral)
 				{
@@ -543,11 +543,11 @@ public class FormDefaults : HelpAwareForm
 				return false;
 			}
 		}
-		text = tabValues[3][1];
-		if (project.Options.Data[27] != text)
+		flowUnits = tabValues[3][1];
+		if (project.Options.Data[27] != flowUnits)
 		{
 			result = true;
-			if (!formMain.SetFlowOption(text))
+			if (!formMain.SetFlowOption(flowUnits))
 			{
 				if (tabControl.SelectedTab != ntpGeneral)
 				{
@@ -645,8 +645,8 @@ public class FormDefaults : HelpAwareForm
 		{
 			result = true;
 			string oldInfiltration = project.Options.Data[1];
-			text = project.DefProp[1].Data[1];
-			formMain.ChangeProjectOption(text, formMain.ConfirmReplace(oldInfiltration, text));
+			flowUnits = project.DefProp[1].Data[1];
+			formMain.ChangeProjectOption(flowUnits, formMain.ConfirmReplace(oldInfiltration, flowUnits));
 		}
 		// Project options are updated only after the comparisons above, because those comparisons
 		// need the old values.
@@ -783,7 +783,7 @@ public class FormDefaults : HelpAwareForm
 			break;
 		}
 		// Runs after every tab build, whichever tab was shown.
-		properties.method_3();
+		properties.RefreshRows();
 	}
 
 	private void ShowGeneralProperties()
@@ -809,9 +809,9 @@ public class FormDefaults : HelpAwareForm
 	/// </summary>
 	private void ShowIdProperties()
 	{
-		string text = "\r\n" + Localizer2.GetLocalizedString("140");
+		string descriptionSuffix = "\r\n" + Localizer2.GetLocalizedString("140");
 		properties.Properties.Clear();
-		CustomPropertyItem item = new CustomPropertyItem(Localizer2.GetLocalizedString("141"), typeof(string), AppConstants.IndentText, Localizer2.GetLocalizedString("142") + text, tabValues[0][0], false, null, null, 0, 0);
+		CustomPropertyItem item = new CustomPropertyItem(Localizer2.GetLocalizedString("141"), typeof(string), AppConstants.IndentText, Localizer2.GetLocalizedString("142") + descriptionSuffix, tabValues[0][0], false, null, null, 0, 0);
 		properties.Properties.Add(item);
 		int i;
 		for (i = 0; i < AppConstants.ObjectTypeNames.Length; i++)
@@ -825,10 +825,10 @@ public class FormDefaults : HelpAwareForm
 			{
 				label = AppConstants.ToolbarLabels()[i];
 			}
-			item = new CustomPropertyItem(label, typeof(string), AppConstants.IndentText, string.Format(Localizer2.GetLocalizedString("144"), label) + text, tabValues[0][i + 1], false, null, null, 0, i + 1);
+			item = new CustomPropertyItem(label, typeof(string), AppConstants.IndentText, string.Format(Localizer2.GetLocalizedString("144"), label) + descriptionSuffix, tabValues[0][i + 1], false, null, null, 0, i + 1);
 			properties.Properties.Add(item);
 		}
-		item = new CustomPropertyItem(ArmLayerController.savedLayerName, typeof(string), AppConstants.IndentText, string.Format(Localizer2.GetLocalizedString("144"), ArmLayerController.savedLayerName) + text, tabValues[0][i + 1], false, null, null, 0, i + 1);
+		item = new CustomPropertyItem(ArmLayerController.savedLayerName, typeof(string), AppConstants.IndentText, string.Format(Localizer2.GetLocalizedString("144"), ArmLayerController.savedLayerName) + descriptionSuffix, tabValues[0][i + 1], false, null, null, 0, i + 1);
 		properties.Properties.Add(item);
 		i++;
 		item = new CustomPropertyItem(Localizer2.GetLocalizedString("145"), typeof(int), AppConstants.IndentText, Localizer2.GetLocalizedString("146"), tabValues[0][i + 1], false, null, null, 0, i + 1);

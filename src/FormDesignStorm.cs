@@ -626,17 +626,17 @@ public partial class FormDesignStorm : HelpAwareForm {
 
 	private void LoadMse() {
 		txtMSEDepth.Text = lastMseDepth;
-		FillCombo(cmbMSEType, MseStorm.string_7, lastMseTypeIndex);
+		FillCombo(cmbMSEType, MseStorm.TypeNames, lastMseTypeIndex);
 	}
 
 	private void LoadNrcc() {
 		txtNRCCDepth.Text = lastNrccDepth;
-		FillCombo(cmbNRCCType, NrccStorm.string_7, lastNrccTypeIndex);
+		FillCombo(cmbNRCCType, NrccStorm.TypeNames, lastNrccTypeIndex);
 	}
 
 	private void LoadNoaa() {
 		txtNOAADepth.Text = lastNoaaDepth;
-		FillCombo(cmbNOAAType, NoaaStorm.string_7, lastNoaaTypeIndex);
+		FillCombo(cmbNOAAType, NoaaStorm.TypeNames, lastNoaaTypeIndex);
 	}
 
 	/// <summary>
@@ -1729,7 +1729,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 			case ProfileKind.const_10: // IDF
 			return ApplyIdfInputs(storm);
 			case ProfileKind.const_11: // NOAATP-30
-			storm.SetStormTypes(NoaaStorm.string_7);
+			storm.SetStormTypes(NoaaStorm.TypeNames);
 			NoaaStorm noaaStorm = storm as NoaaStorm;
 			if (noaaStorm != null) {
 				noaaStorm.SelectType(cmbNOAAType.Text);
@@ -1737,7 +1737,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 			}
 			break;
 			case ProfileKind.const_12: // NRCC
-			storm.SetStormTypes(NrccStorm.string_7);
+			storm.SetStormTypes(NrccStorm.TypeNames);
 			NrccStorm nrccStorm = storm as NrccStorm;
 			if (nrccStorm != null) {
 				nrccStorm.SelectType(cmbNRCCType.Text);
@@ -1745,7 +1745,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 			}
 			break;
 			case ProfileKind.const_13: // MSE
-			storm.SetStormTypes(MseStorm.string_7);
+			storm.SetStormTypes(MseStorm.TypeNames);
 			MseStorm mseStorm = storm as MseStorm;
 			if (mseStorm != null) {
 				mseStorm.SelectType(cmbMSEType.Text);
@@ -1889,9 +1889,9 @@ public partial class FormDesignStorm : HelpAwareForm {
 		if (customStorm != null) {
 			customStorm.SetTotalDepth(ht);
 			customStorm.SetDurationHours(dp);
-			customStorm.method_13(d);
-			customStorm.method_11(hp);
-			customStorm.method_15(t);
+			customStorm.SetBlockMinutes(d);
+			customStorm.SetBlockDepth(hp);
+			customStorm.SetBlockStart(t);
 		}
 		storm.SetTimeStep(dt);
 

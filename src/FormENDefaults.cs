@@ -342,7 +342,7 @@ public class FormENDefaults : Form {
 
         grid.SelectedObject = properties;
         AppContext.customProperty_0 = properties;
-        properties.method_3();
+        properties.RefreshRows();
     }
 
     private void FillIdProperties() {

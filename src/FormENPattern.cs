@@ -16,7 +16,7 @@ public class FormENPattern : ProjectObjectEditorForm
 	}
 
 	/// <summary>ID of the pattern selected when the form opens.</summary>
-	internal string string_3
+	internal string SelectedPatternId
 	{
 		get { return this.SelectedId; }
 		set { this.SelectedId = value; }
@@ -83,7 +83,7 @@ public class FormENPattern : ProjectObjectEditorForm
 	/// The patterns named by the objects of the project (in any of their values), with the number
 	/// of references to each.
 	/// </summary>
-	internal static Dictionary<string, int> smethod_2(TProject2 project)
+	internal static Dictionary<string, int> CountPatternReferences(TProject2 project)
 	{
 		Dictionary<string, int> result = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		if (project == null)

@@ -115,15 +115,15 @@ public  class FormEnergyReport : HelpAwareForm
 	{
 		// Buttons sit right-aligned in a row with a 12-pixel margin and 6-pixel gaps, and the tab
 		// control ends 12 pixels above them.
-		int num = base.ClientSize.Width - 12 - btnClose.Width;
-		int num2 = base.ClientSize.Height - 12 - btnClose.Height;
-		btnClose.Location = new System.Drawing.Point(num, num2);
-		num -= btnCopy.Width + 6;
-		btnCopy.Location = new System.Drawing.Point(num, num2);
-		num -= btnPrint.Width + 6;
-		btnPrint.Location = new System.Drawing.Point(num, num2);
-		num2 -= 12;
-		tabControl.Size = new System.Drawing.Size(btnClose.Bounds.Right - tabControl.Location.X, num2 - tabControl.Location.Y);
+		int x = base.ClientSize.Width - 12 - btnClose.Width;
+		int y = base.ClientSize.Height - 12 - btnClose.Height;
+		btnClose.Location = new System.Drawing.Point(x, y);
+		x -= btnCopy.Width + 6;
+		btnCopy.Location = new System.Drawing.Point(x, y);
+		x -= btnPrint.Width + 6;
+		btnPrint.Location = new System.Drawing.Point(x, y);
+		y -= 12;
+		tabControl.Size = new System.Drawing.Size(btnClose.Bounds.Right - tabControl.Location.X, y - tabControl.Location.Y);
 	}
 
 	private void tabControl_SelectedTabChanged(object sender, System.EventArgs e)
@@ -234,28 +234,28 @@ public  class FormEnergyReport : HelpAwareForm
 		}
 		// Two rows beyond the records: a total row and a demand-charge row.
 		grid.Rows.Add(prolog.GetPollutantCount() + 2);
-		float num = 0f;
-		int num2 = 0;
-		string text = Localizer2.GetLocalizedString("9483");
-		string text2 = Localizer2.GetLocalizedString("9464");
+		float total = 0f;
+		int row = 0;
+		string totalLabel = Localizer2.GetLocalizedString("9483");
+		string demandChargeLabel = Localizer2.GetLocalizedString("9464");
 		foreach (ValueRecord record in prolog.Pollutants)
 		{
-			grid.Rows[num2].Cells[0].Value = record.Label;
+			grid.Rows[row].Cells[0].Value = record.Label;
 			for (int j = 1; j < grid.Columns.Count; j++)
 			{
 				// Column j shows Values[j - 1], so column 6 is Values[5].
-				grid.Rows[num2].Cells[j].Value = record.Values[j - 1];
+				grid.Rows[row].Cells[j].Value = record.Values[j - 1];
 			}
 			// Only Values[5] is summed, and the total is written to column 6, the column that
 			// shows it.
-			num += record.Values[5];
-			num2++;
+			total += record.Values[5];
+			row++;
 		}
-		grid.Rows[num2].Cells[0].Value = text;
-		grid.Rows[num2].Cells[6].Value = num;
-		num2++;
-		grid.Rows[num2].Cells[0].Value = text2;
-		grid.Rows[num2].Cells[6].Value = prolog.GetReportingFactor();
+		grid.Rows[row].Cells[0].Value = totalLabel;
+		grid.Rows[row].Cells[6].Value = total;
+		row++;
+		grid.Rows[row].Cells[0].Value = demandChargeLabel;
+		grid.Rows[row].Cells[6].Value = prolog.GetReportingFactor();
 	}
 
 	private void UpdateChart()
@@ -268,18 +268,18 @@ public  class FormEnergyReport : HelpAwareForm
 		ConfigureChart(graph);
 		graph.PeData.Subsets = 1;
 		graph.PeData.Points = prolog.GetPollutantCount();
-		float num;
-		// num2 tracks the largest value and num the smallest for the chosen measure.
-		float num2 = (num = prolog.Pollutants[0].Values[selectedIndex]);
+		float minValue;
+		// maxValue tracks the largest value and num the smallest for the chosen measure.
+		float maxValue = (minValue = prolog.Pollutants[0].Values[selectedIndex]);
 		for (int i = 1; i < prolog.Pollutants.Length; i++)
 		{
-			if (prolog.Pollutants[i].Values[selectedIndex] > num2)
+			if (prolog.Pollutants[i].Values[selectedIndex] > maxValue)
 			{
-				num2 = prolog.Pollutants[i].Values[selectedIndex];
+				maxValue = prolog.Pollutants[i].Values[selectedIndex];
 			}
-			if (prolog.Pollutants[i].Values[selectedIndex] < num)
+			if (prolog.Pollutants[i].Values[selectedIndex] < minValue)
 			{
-				num = prolog.Pollutants[i].Values[selectedIndex];
+				minValue = prolog.Pollutants[i].Values[selectedIndex];
 			}
 		}
 		for (int j = 0; j < prolog.GetPollutantCount(); j++)
@@ -287,7 +287,7 @@ public  class FormEnergyReport : HelpAwareForm
 			graph.PeData.Y[0, j] = prolog.Pollutants[j].Values[selectedIndex];
 			graph.PeString.PointLabels[j] = prolog.Pollutants[j].Label;
 			// Colours use the true minimum, taken before it is clamped to zero below.
-			graph.PeColor.PointColors[0, j] = GetBarColor(num, num2, prolog.Pollutants[j].Values[selectedIndex]);
+			graph.PeColor.PointColors[0, j] = GetBarColor(minValue, maxValue, prolog.Pollutants[j].Values[selectedIndex]);
 		}
 		graph.PePlot.Method = GraphPlottingMethod.Bar;
 		graph.PeString.MainTitle = string.Empty;
@@ -295,24 +295,24 @@ public  class FormEnergyReport : HelpAwareForm
 		graph.PeString.XAxisLabel = columnTitles[0];
 		// If every value is positive, the axis still starts at zero so bar heights stay
 		// comparable.
-		if (num > 0f)
+		if (minValue > 0f)
 		{
-			num = 0f;
+			minValue = 0f;
 		}
-		if (num2 > num)
+		if (maxValue > minValue)
 		{
 			graph.PeGrid.Configure.ManualScaleControlY = ManualScaleControl.MinMax;
-			graph.PeGrid.Configure.ManualMinY = num;
+			graph.PeGrid.Configure.ManualMinY = minValue;
 			// Headroom of one twelfth of the range sits above the tallest bar: min 0 and max 120
 			// give an axis top of 130.
-			graph.PeGrid.Configure.ManualMaxY = num2 + (num2 - num) / 12f;
+			graph.PeGrid.Configure.ManualMaxY = maxValue + (maxValue - minValue) / 12f;
 		}
 		else
 		{
 			// When the maximum does not exceed the minimum, only the bottom of the axis is fixed
 			// and the chart chooses the top.
 			graph.PeGrid.Configure.ManualScaleControlY = ManualScaleControl.Min;
-			graph.PeGrid.Configure.ManualMinY = num;
+			graph.PeGrid.Configure.ManualMinY = minValue;
 		}
 		graph.PeFunction.ReinitializeResetImage();
 		graph.PeString.YAxisLabel = string.Empty;
@@ -321,22 +321,22 @@ public  class FormEnergyReport : HelpAwareForm
 
 	private System.Drawing.Color GetBarColor(float min, float max, float value)
 	{
-		int num;
+		int red;
 		// Red intensity grows with the value: max gives 255, min gives 15, and between them it
 		// scales linearly, so min 0, max 100 and value 50 give 127.
 		if (value >= max)
 		{
-			num = 255;
+			red = 255;
 		}
 		else if (value <= min)
 		{
-			num = 15;
+			red = 15;
 		}
 		else
 		{
-			num = (int)(255f * (value - min) / (max - min));
+			red = (int)(255f * (value - min) / (max - min));
 		}
-		return System.Drawing.Color.FromArgb(num, 0, 0);
+		return System.Drawing.Color.FromArgb(red, 0, 0);
 	}
 
 	internal static void ConfigureChart(Pego chart)

@@ -244,19 +244,19 @@ public class FormExportLayers : MyPopup
         LoadSystemLayers();
         LoadLayers();
         NListBoxItemCollection items = cmbFormat.Items;
-        TGIS_CSCoordinateSystem tGIS_CSCoordinateSystem;
-        object[] array = formats;
-        items.AddRange(array);
-        LoadSettings(out tGIS_CSCoordinateSystem);
-        SetCoordinateSystem(tGIS_CSCoordinateSystem);
+        TGIS_CSCoordinateSystem savedCs;
+        object[] formatItems = formats;
+        items.AddRange(formatItems);
+        LoadSettings(out savedCs);
+        SetCoordinateSystem(savedCs);
     }
 
     private void LoadSettings(out TGIS_CSCoordinateSystem cs)
     {
-        TGIS_CSCoordinateSystem tGIS_CSCoordinateSystem = null;
+        TGIS_CSCoordinateSystem loadedCs = null;
         // Clear the flag on load so that a close without OK in this session saves again.
         formMain.GetPOIStore().enabled = false;
-        Dictionary<string, int> dictionary = formMain.GetPOIStore().CountUniqueLayers();
+        Dictionary<string, int> layerNames = formMain.GetPOIStore().CountUniqueLayers();
         // The format items were added before this call, so the stored index is valid. Setting it
         // raises SelectedIndexChanged, which sets the enabled state of the one-file, overwrite and
         // filename controls.
@@ -280,7 +280,7 @@ public class FormExportLayers : MyPopup
             {
                 // The list is filled in reverse viewer order, so item 0 is the last qualifying
                 // layer in the viewer.
-                tGIS_CSCoordinateSystem = GetLayerCS(lstLayers.Items[0].Text);
+                loadedCs = GetLayerCS(lstLayers.Items[0].Text);
             }
         }
         else if (chkAllSysemLayers.Checked)
@@ -288,7 +288,7 @@ public class FormExportLayers : MyPopup
             CheckLayers(systemLayers);
             // On an empty dictionary FirstOrDefault gives a null key. GetLayerCS returns the
             // viewer CS when no layer is found or the lookup throws.
-            tGIS_CSCoordinateSystem = GetLayerCS(systemLayers.FirstOrDefault().Key);
+            loadedCs = GetLayerCS(systemLayers.FirstOrDefault().Key);
         }
         else if (chkCurrentLayer.Checked)
         {
@@ -297,13 +297,13 @@ public class FormExportLayers : MyPopup
             chkCurrentLayer_CheckedChanged(null, null);
             if (formMain.GetCurrentLayer() != null)
             {
-                tGIS_CSCoordinateSystem = formMain.GetCurrentLayer().CS;
+                loadedCs = formMain.GetCurrentLayer().CS;
             }
         }
         else
         {
-            CheckLayers(dictionary);
-            tGIS_CSCoordinateSystem = GetLayerCS(dictionary.FirstOrDefault().Key);
+            CheckLayers(layerNames);
+            loadedCs = GetLayerCS(layerNames.FirstOrDefault().Key);
         }
         if (chkSelectedOnly.Checked)
         {
@@ -311,9 +311,9 @@ public class FormExportLayers : MyPopup
             // shapes.
             ValidateSelectedOnly();
         }
-        if (tGIS_CSCoordinateSystem != null)
+        if (loadedCs != null)
         {
-            cs = tGIS_CSCoordinateSystem;
+            cs = loadedCs;
         }
         else
         {
@@ -329,10 +329,10 @@ public class FormExportLayers : MyPopup
     {
         try
         {
-            TGIS_Layer tGIS_Layer = VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, layerName);
-            if (tGIS_Layer != null)
+            TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, layerName);
+            if (layer != null)
             {
-                return tGIS_Layer.CS;
+                return layer.CS;
             }
         }
         catch
@@ -389,14 +389,14 @@ public class FormExportLayers : MyPopup
         // roads.gpkg " becomes "roads".
         if (formMain.GetPOIStore().IsGeoPackageOutput())
         {
-            string text = Path.GetFileNameWithoutExtension(txtFilename.Text.Trim());
-            if (string.IsNullOrEmpty(text) & validate)
+            string fileName = Path.GetFileNameWithoutExtension(txtFilename.Text.Trim());
+            if (string.IsNullOrEmpty(fileName) & validate)
             {
                 FormMessage.ShowTextWithIcon(AppHelpers.FormatCaption(lblFilename.Text), MessageBoxIcon.Hand);
                 txtFilename.Focus();
                 return false;
             }
-            formMain.GetPOIStore().baseName = text;
+            formMain.GetPOIStore().baseName = fileName;
         }
         if (string.IsNullOrEmpty(txtFolder.Text) & validate)
         {
@@ -420,13 +420,13 @@ public class FormExportLayers : MyPopup
 
     private void LoadSystemLayers()
     {
-        List<string> list = formMain.gclass1_0?.method_148(false);
+        List<string> systemLayerNames = formMain.gclass1_0?.method_148(false);
         // Case-insensitive so that list item names match without regard to case. Only the keys are
         // used; the value 8 is never read by CheckLayers.
         systemLayers = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-        if (list != null)
+        if (systemLayerNames != null)
         {
-            foreach (string item in list)
+            foreach (string item in systemLayerNames)
             {
                 // Dictionary.Add throws on a duplicate name, comparing without case.
                 systemLayers.Add(item, 8);
@@ -526,13 +526,13 @@ public class FormExportLayers : MyPopup
         {
             chkAllSysemLayers.Checked = false;
             chkSelectAllLayers.Checked = false;
-            if (formMain.GetCurrentLayer() is TGIS_LayerVector tGIS_LayerVector)
+            if (formMain.GetCurrentLayer() is TGIS_LayerVector currentLayer)
             {
                 // This dictionary uses the default case-sensitive comparer, unlike systemLayers.
-                Dictionary<string, int> dictionary = new Dictionary<string, int>();
-                dictionary.Add(tGIS_LayerVector.Name, 8);
-                CheckLayers(dictionary);
-                SetCoordinateSystem(tGIS_LayerVector.CS);
+                Dictionary<string, int> layerNames = new Dictionary<string, int>();
+                layerNames.Add(currentLayer.Name, 8);
+                CheckLayers(layerNames);
+                SetCoordinateSystem(currentLayer.CS);
             }
             else
             {

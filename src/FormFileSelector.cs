@@ -91,16 +91,16 @@ public class FormFileSelector : Form
 		}
 		else if (mode == EditMode && listBox.SelectedIndex >= 0)
 		{
-			string text = listBox.Items[listBox.SelectedIndex].Text;
-			List<string> list = new List<string>();
+			string line = listBox.Items[listBox.SelectedIndex].Text;
+			List<string> fields = new List<string>();
 			int fieldCount = 0;
-			AppHelpers.SplitQuotedFields(text, ref list, ref fieldCount);
+			AppHelpers.SplitQuotedFields(line, ref fields, ref fieldCount);
 			if (fieldCount != 3)
 			{
-				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("180") + text, MessageBoxIcon.Hand);
+				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("180") + line, MessageBoxIcon.Hand);
 				return;
 			}
-			switch (list[1])
+			switch (fields[1])
 			{
 			case "RAINFALL":
 				cmbFileType.SelectedIndex(0);
@@ -123,18 +123,18 @@ public class FormFileSelector : Form
 			}
 			// The radio is set after the type index, because changing the type resets the radio
 			// buttons.
-			if (list[0] == "USE")
+			if (fields[0] == "USE")
 			{
 				optUse.Checked = true;
 			}
 			else
 			{
-				if (list[0] == "SAVE")
+				if (fields[0] == "SAVE")
 				{
 					optSave.Checked = true;
 				}
 			}
-			txtFileName.Text = list[2];
+			txtFileName.Text = fields[2];
 		}
 		AppHelpers.ResizeCheckAndRadioButtons(this);
 	}
@@ -142,8 +142,8 @@ public class FormFileSelector : Form
 	private void btnBrowse_Click(object sender, EventArgs e)
 	{
 		string filter = "";
-		string text = cmbFileType.Text;
-		switch (text)
+		string fileType = cmbFileType.Text;
+		switch (fileType)
 		{
 		case "RAINFALL":
 			filter = "Rainfall files (*.RFF)|*.RFF|All files|*.*";

@@ -320,7 +320,7 @@ public class FormFindNotes : HelpAwareForm
                             {
                                 if (item.GetNote().Contents == target.GeneralNotes)
                                 {
-                                    target.method_9();
+                                    target.ClearNotes();
                                     this.pnlNotes.Items.RemoveAt(i);
                                     this.results.RemoveAt(i);
                                     continue;
@@ -463,7 +463,7 @@ public class FormFindNotes : HelpAwareForm
                 }
                 else if (choice == 1)
                 {
-                    target.method_9();
+                    target.ClearNotes();
                 }
             }
             else

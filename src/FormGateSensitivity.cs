@@ -99,8 +99,8 @@ public class FormGateSensitivity : HelpAwareForm
 		if (formMain.IsEpanetEngine() && formMain.GetEpanetProject() != null)
 		{
 			double totalDemand;
-			List<TJunc> list = GetDemandJunctions(out totalDemand);
-			if (list.Count == 0)
+			List<TJunc> junctions = GetDemandJunctions(out totalDemand);
+			if (junctions.Count == 0)
 			{
 				FormMessage.ShowTextWithIcon("No nodes with positive demand in this project.", MessageBoxIcon.Hand);
 				return null;
@@ -120,7 +120,7 @@ public class FormGateSensitivity : HelpAwareForm
 			{
 				formGateSensitivity = new FormGateSensitivity();
 			}
-			formGateSensitivity.demandJunctions = list;
+			formGateSensitivity.demandJunctions = junctions;
 			formGateSensitivity.totalDemand = totalDemand;
 			return formGateSensitivity;
 		}
@@ -134,21 +134,21 @@ public class FormGateSensitivity : HelpAwareForm
 	private static List<TJunc> GetDemandJunctions(out double totalDemand)
 	{
 		TBaseProject tBaseProject = AppContext.MainForm.GetEpanetProject();
-		List<TJunc> list = new List<TJunc>();
+		List<TJunc> junctions = new List<TJunc>();
 		totalDemand = 0.0;
 		if (tBaseProject != null)
 		{
 			foreach (TJunc value in tBaseProject.Lists[0].Values)
 			{
-				double num = AppHelpers.ParseDoubleOrZero(value.Data[6]);
-				if (num > 0.0)
+				double demand = AppHelpers.ParseDoubleOrZero(value.Data[6]);
+				if (demand > 0.0)
 				{
-					list.Add(value);
-					totalDemand += num;
+					junctions.Add(value);
+					totalDemand += demand;
 				}
 			}
 		}
-		return list;
+		return junctions;
 	}
 
 	public FormGateSensitivity()
@@ -168,17 +168,17 @@ public class FormGateSensitivity : HelpAwareForm
 
 	private void InitializeCopyCommands()
 	{
-		string text = AppConstants.WordSpacing() + Localizer2.GetLocalizedString("473");
+		string graphSuffix = AppConstants.WordSpacing() + Localizer2.GetLocalizedString("473");
 		NCommand nCommand = new NCommand();
 		nCommand.Properties.Text = Localizer2.GetLocalizedString("472");
 		nCommand.Click += CopyTable_Click;
 		btnCopy.Commands.Add(nCommand);
 		NCommand nCommand2 = new NCommand();
-		nCommand2.Properties.Text = "IDN" + text;
+		nCommand2.Properties.Text = "IDN" + graphSuffix;
 		nCommand2.Click += CopyIdnGraph_Click;
 		btnCopy.Commands.Add(nCommand2);
 		NCommand nCommand3 = new NCommand();
-		nCommand3.Properties.Text = "ICH" + text;
+		nCommand3.Properties.Text = "ICH" + graphSuffix;
 		nCommand3.Click += CopyIchGraph_Click;
 		btnCopy.Commands.Add(nCommand3);
 		btnCopy.Click += btnCopy_Click;
@@ -294,24 +294,24 @@ public class FormGateSensitivity : HelpAwareForm
 		ViewerLock viewerLock = new ViewerLock(formMain.tgis_ViewerWnd_0);
 		try
 		{
-			TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(ModelConstants.ObjectGroupNames[3]);
-			tGIS_LayerVector.DeselectAll();
+			TGIS_LayerVector pipeLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(ModelConstants.ObjectGroupNames[3]);
+			pipeLayer.DeselectAll();
 			for (int i = 0; i < selectedRows.Count; i++)
 			{
 				if (selectedRows[i].Cells[0].Value == null)
 				{
 					continue;
 				}
-				string text = selectedRows[i].Cells[0].Value.ToString();
-				TGIS_Shape tGIS_Shape = formMain.gclass27_0.method_62(3, text);
-				if (tGIS_Shape != null)
+				string pipeId = selectedRows[i].Cells[0].Value.ToString();
+				TGIS_Shape shape = formMain.gclass27_0.method_62(3, pipeId);
+				if (shape != null)
 				{
-					ShapeExtensions.Select(tGIS_Shape);
+					ShapeExtensions.Select(shape);
 				}
 			}
-			if (formMain.GetCurrentLayer() != tGIS_LayerVector)
+			if (formMain.GetCurrentLayer() != pipeLayer)
 			{
-				formMain.SetCurrentLayer(tGIS_LayerVector);
+				formMain.SetCurrentLayer(pipeLayer);
 			}
 			formMain.RefreshAttributesAsync();
 		}
@@ -342,34 +342,34 @@ public class FormGateSensitivity : HelpAwareForm
 		btnClose.Text = Localizer2.GetLocalizedString("168");
 		// Buttons grow to fit translated text plus 12 px. Test is pushed left so it keeps a 6 px
 		// gap from Cancel.
-		int num = AppHelpers.MeasureTextWidth(btnTest.Text, btnTest.Font) + 12;
-		if (num > btnTest.Width)
+		int width = AppHelpers.MeasureTextWidth(btnTest.Text, btnTest.Font) + 12;
+		if (width > btnTest.Width)
 		{
-			btnTest.Width = num;
-			btnTest.Location = new Point(btnCancel.Location.X - 6 - num, btnCancel.Location.Y);
+			btnTest.Width = width;
+			btnTest.Location = new Point(btnCancel.Location.X - 6 - width, btnCancel.Location.Y);
 		}
-		num = AppHelpers.MeasureTextWidth(btnRun.Text, btnRun.Font) + 12;
-		if (num > btnRun.Width)
+		width = AppHelpers.MeasureTextWidth(btnRun.Text, btnRun.Font) + 12;
+		if (width > btnRun.Width)
 		{
-			btnRun.Width = num;
+			btnRun.Width = width;
 		}
-		num = AppHelpers.GetMaxRightEdge(new Control[] { lblPipes, lblMinPressure });
-		num += 6;
+		width = AppHelpers.GetMaxRightEdge(new Control[] { lblPipes, lblMinPressure });
+		width += 6;
 		// The inputs are moved only when a label's right edge plus 6 px would overlap them. If
 		// they move, the panel may widen and Cancel and Test are placed again from the right edge.
-		if (num <= cmbTag.Location.X)
+		if (width <= cmbTag.Location.X)
 		{
 			return;
 		}
-		AppHelpers.AlignControlsLeft(new Control[] { cmbTag, txtMinPressure }, num, false);
+		AppHelpers.AlignControlsLeft(new Control[] { cmbTag, txtMinPressure }, width, false);
 		lblUnits.Location = new Point(txtMinPressure.Bounds.Right + 6, lblUnits.Location.Y);
 		if (lblUnits.Bounds.Right > pnlMain.Width - lblMinPressure.Location.X)
 		{
 			pnlMain.Width = lblUnits.Bounds.Right + lblMinPressure.Location.X;
-			num = pnlMain.Width - 12 - btnCancel.Width;
-			btnCancel.Location = new Point(num, btnCancel.Location.Y);
-			num = num - 6 - btnTest.Width;
-			btnTest.Location = new Point(num, btnTest.Location.Y);
+			width = pnlMain.Width - 12 - btnCancel.Width;
+			btnCancel.Location = new Point(width, btnCancel.Location.Y);
+			width = width - 6 - btnTest.Width;
+			btnTest.Location = new Point(width, btnTest.Location.Y);
 		}
 	}
 
@@ -463,16 +463,16 @@ public class FormGateSensitivity : HelpAwareForm
 
 	private Dictionary<string, Tuple<double, double>> GetResultsByPipe()
 	{
-		Dictionary<string, Tuple<double, double>> dictionary = new Dictionary<string, Tuple<double, double>>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, Tuple<double, double>> results = new Dictionary<string, Tuple<double, double>>(StringComparer.InvariantCultureIgnoreCase);
 		for (int i = 0; i < grid.Rows.Count; i++)
 		{
 			string key = grid.Rows[i].Cells[0].Value.ToString();
 			double item = Convert.ToDouble(grid.Rows[i].Cells[2].Value);
 			double item2 = Convert.ToDouble(grid.Rows[i].Cells[3].Value);
 			Tuple<double, double> value = new Tuple<double, double>(item, item2);
-			dictionary.Add(key, value);
+			results.Add(key, value);
 		}
-		return dictionary;
+		return results;
 	}
 
 	/// <summary>
@@ -512,10 +512,10 @@ public class FormGateSensitivity : HelpAwareForm
 			value.Data[9] = pipeStatuses[i];
 			if (updateShapes)
 			{
-				TGIS_Shape tGIS_Shape = formMain.gclass27_0.method_62(3, value.ID);
-				if (tGIS_Shape != null)
+				TGIS_Shape shape = formMain.gclass27_0.method_62(3, value.ID);
+				if (shape != null)
 				{
-					tGIS_Shape.SetField(ModelConstants.PipeColumnList()[9].GetLayerFieldName(), pipeStatuses[i]);
+					shape.SetField(ModelConstants.PipeColumnList()[9].GetLayerFieldName(), pipeStatuses[i]);
 				}
 			}
 		}
@@ -528,10 +528,10 @@ public class FormGateSensitivity : HelpAwareForm
 			link.Data[9] = status;
 			if (updateShapes)
 			{
-				TGIS_Shape tGIS_Shape = formMain.gclass27_0.method_62(3, link.ID);
-				if (tGIS_Shape != null)
+				TGIS_Shape shape = formMain.gclass27_0.method_62(3, link.ID);
+				if (shape != null)
 				{
-					tGIS_Shape.SetField(ModelConstants.PipeColumnList()[9].GetLayerFieldName(), status);
+					shape.SetField(ModelConstants.PipeColumnList()[9].GetLayerFieldName(), status);
 				}
 				formMain.RefreshStatusSafe(true);
 			}
@@ -613,16 +613,16 @@ public class FormGateSensitivity : HelpAwareForm
 	{
 		// The dictionary only removes duplicate tags; its int values are never read. Tags appear
 		// in first-seen order.
-		Dictionary<string, int> dictionary = new Dictionary<string, int>();
+		Dictionary<string, int> tags = new Dictionary<string, int>();
 		foreach (TObject value in formMain.GetEpanetProject().Lists[3].Values)
 		{
-			string text = value.Data[4];
-			if (!string.IsNullOrEmpty(text) && !dictionary.ContainsKey(text))
+			string tag = value.Data[4];
+			if (!string.IsNullOrEmpty(tag) && !tags.ContainsKey(tag))
 			{
-				dictionary.Add(text, 8);
+				tags.Add(tag, 8);
 			}
 		}
-		foreach (string key in dictionary.Keys)
+		foreach (string key in tags.Keys)
 		{
 			cmbTag.Items.Add(key);
 		}
@@ -655,15 +655,15 @@ public class FormGateSensitivity : HelpAwareForm
 				return;
 			}
 			lblResults.Text = string.Format(Localizer2.GetLocalizedString("9552"), txtMinPressure.Text, lblUnits.Text);
-			List<JunctionSeriesCheck> list = CreateChecks();
-			RunChecks(list);
-			ShowResults(list);
+			List<JunctionSeriesCheck> checks = CreateChecks();
+			RunChecks(checks);
+			ShowResults(checks);
 			if (chkSaveResults.Checked)
 			{
 				SaveResultsToAttributes();
 			}
-			ReportErrors(list);
-			DeleteTempFiles(list);
+			ReportErrors(checks);
+			DeleteTempFiles(checks);
 		}
 		catch (Exception ex)
 		{
@@ -703,11 +703,11 @@ public class FormGateSensitivity : HelpAwareForm
 	private List<JunctionSeriesCheck> CreateChecks()
 	{
 		double minPressure = AppHelpers.ParseDoubleOrZero(txtMinPressure.Text);
-		List<JunctionSeriesCheck> list = new List<JunctionSeriesCheck>();
-		string text = formMain.gclass1_0.string_106;
-		if (!text.EndsWith("\\"))
+		List<JunctionSeriesCheck> checks = new List<JunctionSeriesCheck>();
+		string folder = formMain.gclass1_0.string_106;
+		if (!folder.EndsWith("\\"))
 		{
-			text += "\\";
+			folder += "\\";
 		}
 		TProject2 tProject = (TProject2)formMain.GetEpanetProject().DuplicateModel();
 		for (int i = 0; i < pipeIds.Count; i++)
@@ -716,14 +716,14 @@ public class FormGateSensitivity : HelpAwareForm
 			TLink tLink = tProject.FindConduitLink(pipeIds[i]);
 			string status = ToggleStatus(pipeStatuses[i]);
 			SetPipeStatus(tLink, status, false);
-			string text2 = text + pipeIds[i] + ".inp";
-			WriteInputFile(tProject, text2);
-			JunctionSeriesCheck check = new JunctionSeriesCheck(text2, demandJunctions, totalDemand, minPressure);
+			string inputPath = folder + pipeIds[i] + ".inp";
+			WriteInputFile(tProject, inputPath);
+			JunctionSeriesCheck check = new JunctionSeriesCheck(inputPath, demandJunctions, totalDemand, minPressure);
 			check.Title = pipeIds[i];
 			check.Label = status;
-			list.Add(check);
+			checks.Add(check);
 		}
-		return list;
+		return checks;
 	}
 
 	/// <summary>
@@ -754,15 +754,15 @@ public class FormGateSensitivity : HelpAwareForm
 		bool isScenarioRunning = formMain.IsScenarioRunning;
 		try
 		{
-			List<int> list = new List<int>();
+			List<int> scenarioIndexes = new List<int>();
 			formMain.gclass1_0.list_0 = new List<ProjectScenario>();
 			for (int i = 0; i < checks.Count; i++)
 			{
-				list.Add(i);
+				scenarioIndexes.Add(i);
 				formMain.gclass1_0.list_0.Add(checks[i]);
 			}
 			formMain.IsScenarioRunning = true;
-			FormRunScenario formRunScenario = new FormRunScenario(formMain, list, false);
+			FormRunScenario formRunScenario = new FormRunScenario(formMain, scenarioIndexes, false);
 			// IsScenarioRunning was set true just above, so this branch is the one taken here.
 			if (formMain.IsScenarioRunning)
 			{
@@ -811,41 +811,41 @@ public class FormGateSensitivity : HelpAwareForm
 	private void FitGridColumns()
 	{
 		grid.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.AllCells);
-		int num = 0;
+		int totalWidth = 0;
 		for (int i = 0; i < grid.Columns.Count; i++)
 		{
-			num += grid.Columns[i].Width;
+			totalWidth += grid.Columns[i].Width;
 		}
 		// Columns widen only when their total is below the grid width. The spare width, less any
 		// scrollbar, is split evenly; for example, 40 px spare over 4 columns gives 10 px each.
-		if (num >= grid.Width)
+		if (totalWidth >= grid.Width)
 		{
 			return;
 		}
-		num = grid.Width - num;
+		totalWidth = grid.Width - totalWidth;
 		if (grid.IsVerticalScrollBarVisible())
 		{
-			num -= grid.ScrollBarWidth;
+			totalWidth -= grid.ScrollBarWidth;
 		}
-		num /= grid.Columns.Count;
-		if (num > 0)
+		totalWidth /= grid.Columns.Count;
+		if (totalWidth > 0)
 		{
 			for (int j = 0; j < grid.Columns.Count; j++)
 			{
-				grid.Columns[j].Width += num;
+				grid.Columns[j].Width += totalWidth;
 			}
 		}
 	}
 
 	private void PlotIdn(List<JunctionSeriesCheck> checks)
 	{
-		List<string> list = new List<string>();
+		List<string> labels = new List<string>();
 		List<double> values = new List<double>();
 		// SortByIdn and SortByIch reorder the shared list in place, so the charts are plotted
 		// after the grid has been filled.
 		SortByIdn(checks);
-		CollectGraphData(checks, true, list, values);
-		PlotGraph(true, list, values);
+		CollectGraphData(checks, true, labels, values);
+		PlotGraph(true, labels, values);
 	}
 
 	/// <summary>
@@ -875,11 +875,11 @@ public class FormGateSensitivity : HelpAwareForm
 		{
 			// Values that are zero or below, and NaN, are left off the chart, so the bar count can
 			// be lower than the number of checks.
-			double num = ((!idn) ? checks[i].ImpactRatio : checks[i].FlaggedRatio);
-			if (!(num <= 0.0))
+			double value = ((!idn) ? checks[i].ImpactRatio : checks[i].FlaggedRatio);
+			if (!(value <= 0.0))
 			{
 				labels.Add(checks[i].Title);
-				values.Add(num);
+				values.Add(value);
 			}
 		}
 	}
@@ -918,11 +918,11 @@ public class FormGateSensitivity : HelpAwareForm
 
 	private void PlotIch(List<JunctionSeriesCheck> checks)
 	{
-		List<string> list = new List<string>();
+		List<string> labels = new List<string>();
 		List<double> values = new List<double>();
 		SortByIch(checks);
-		CollectGraphData(checks, false, list, values);
-		PlotGraph(false, list, values);
+		CollectGraphData(checks, false, labels, values);
+		PlotGraph(false, labels, values);
 	}
 
 	private void SortByIch(List<JunctionSeriesCheck> checks)
@@ -960,10 +960,10 @@ public class FormGateSensitivity : HelpAwareForm
 		TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(ModelConstants.ObjectGroupNames[3]);
 		// Finds the pipe shapes whose Tag field equals the combo text exactly. The name and status
 		// are read from each shape, not from the project lists.
-		List<long> list = VectorLayerExtensions.GetShapeIdsByExpression(layer, GetTagFilter());
-		for (int i = 0; i < list.Count; i++)
+		List<long> shapeIds = VectorLayerExtensions.GetShapeIdsByExpression(layer, GetTagFilter());
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			TGIS_Shape shape = layer.GetShape(list[i]).MakeEditable();
+			TGIS_Shape shape = layer.GetShape(shapeIds[i]).MakeEditable();
 			string item = ShapeExtensions.GetName(shape);
 			pipeIds.Add(item);
 			item = AppHelpers.GetShapeFieldString(shape, statusField);

@@ -15,7 +15,7 @@ public class FormHydrograph : ProjectObjectEditorForm
 	private static string[] months;
 
 	/// <summary>Object type the form was opened for.</summary>
-	internal int int_14;
+	internal int openedObjectType;
 
 	public FormHydrograph(FormMain mainForm, bool selectMode, string title, string okText)
 		: base(mainForm, 25, selectMode, title, "Unit Hydrographs", okText)
@@ -23,7 +23,7 @@ public class FormHydrograph : ProjectObjectEditorForm
 	}
 
 	/// <summary>ID of the unit hydrograph selected when the form opens.</summary>
-	internal string string_14
+	internal string SelectedHydrographId
 	{
 		get { return this.SelectedId; }
 		set { this.SelectedId = value; }
@@ -46,7 +46,7 @@ public class FormHydrograph : ProjectObjectEditorForm
 		}
 		this.grid.Columns.Add("Month", "Month");
 		this.grid.Columns[0].ReadOnly = true;
-		FieldCatalog.FieldDefinition[] definitions = FormHydrograph.smethod_3();
+		FieldCatalog.FieldDefinition[] definitions = FormHydrograph.GetFieldDefinitions();
 		// The rain gage (column 1) is picked from the project's rain gages, as its combo field says.
 		System.Windows.Forms.DataGridViewComboBoxColumn gages = new System.Windows.Forms.DataGridViewComboBoxColumn { Name = definitions[1].CaptionText, HeaderText = definitions[1].CaptionText };
 		gages.Items.AddRange(new List<string>(this.Project.Lists[2].Keys).ToArray());
@@ -55,7 +55,7 @@ public class FormHydrograph : ProjectObjectEditorForm
 		{
 			this.grid.Columns.Add(definitions[i].CaptionText, definitions[i].CaptionText);
 		}
-		string[] tabs = FormHydrograph.smethod_10();
+		string[] tabs = FormHydrograph.GetMonthTabs();
 		for (int month = 0; month < tabs.Length; month++)
 		{
 			// The rain gage (column 1) is the hydrograph's, shown and edited in the first row.
@@ -117,7 +117,7 @@ public class FormHydrograph : ProjectObjectEditorForm
 	/// <summary>
 	/// Clears the cached columns and month names so they are built again (after a language change).
 	/// </summary>
-	internal static void smethod_2()
+	internal static void ResetCaches()
 	{
 		FormHydrograph.fields = null;
 		FormHydrograph.months = null;
@@ -127,7 +127,7 @@ public class FormHydrograph : ProjectObjectEditorForm
 	/// Columns: name, rain gage, then R, T and K of the short, medium and long term (2 to 10), then
 	/// the maximum, recovery and initial abstraction depths of each term (11 to 19).
 	/// </summary>
-	internal static FieldCatalog.FieldDefinition[] smethod_3()
+	internal static FieldCatalog.FieldDefinition[] GetFieldDefinitions()
 	{
 		if (FormHydrograph.fields == null)
 		{
@@ -158,7 +158,7 @@ public class FormHydrograph : ProjectObjectEditorForm
 	/// <summary>The table's columns, named by their captions.</summary>
 	internal static FormRaingage.Field[] GetFields()
 	{
-		FieldCatalog.FieldDefinition[] definitions = FormHydrograph.smethod_3();
+		FieldCatalog.FieldDefinition[] definitions = FormHydrograph.GetFieldDefinitions();
 		FormRaingage.Field[] result = new FormRaingage.Field[definitions.Length];
 		for (int i = 0; i < definitions.Length; i++)
 		{
@@ -168,7 +168,7 @@ public class FormHydrograph : ProjectObjectEditorForm
 	}
 
 	/// <summary>Tabs of the parameters: all months, then each month.</summary>
-	internal static string[] smethod_10()
+	internal static string[] GetMonthTabs()
 	{
 		if (FormHydrograph.months == null)
 		{
@@ -181,7 +181,7 @@ public class FormHydrograph : ProjectObjectEditorForm
 	}
 
 	/// <summary>True when a node of the project takes its RDII from the unit hydrograph.</summary>
-	internal static bool smethod_12(TProject project, THydrograph hydrograph)
+	internal static bool IsUsedByNodes(TProject project, THydrograph hydrograph)
 	{
 		for (int listIndex = 4; listIndex <= 7; listIndex++)
 		{
@@ -197,10 +197,10 @@ public class FormHydrograph : ProjectObjectEditorForm
 	}
 
 	/// <summary>The columns that can be varied for uncertainty, with their slot in UncertainData.</summary>
-	internal static Dictionary<string, int> smethod_13()
+	internal static Dictionary<string, int> GetUncertainColumns()
 	{
 		Dictionary<string, int> result = new Dictionary<string, int>();
-		FieldCatalog.FieldDefinition[] definitions = FormHydrograph.smethod_3();
+		FieldCatalog.FieldDefinition[] definitions = FormHydrograph.GetFieldDefinitions();
 		for (int i = 2; i < definitions.Length; i++)
 		{
 			result.Add(definitions[i].CaptionText, i - 2);

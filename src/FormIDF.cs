@@ -249,7 +249,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		string defaultValue = RunoffOptions.FieldDefinitions()[14].CaptionText;
 		string title;
 		string okText;
-		this.formMain.attrCtrl.method_107(defaultValue, out title, out okText);
+		this.formMain.attrCtrl.GetPickerTexts(defaultValue, out title, out okText);
 		if (!string.IsNullOrEmpty(title))
 		{
 			this.Text = title;

@@ -6,13 +6,13 @@ using System.Windows.Forms;
 public class FormInflows : Form
 {
 	/// <summary>Direct inflow types: the flow itself, then a pollutant given as a concentration or a mass.</summary>
-	internal static readonly string[] string_1 = new string[] { "FLOW", "CONCEN", "MASS" };
+	internal static readonly string[] InflowTypes = new string[] { "FLOW", "CONCEN", "MASS" };
 
 	/// <summary>
 	/// Opens the time series editor on the series named in the box; the series picked there is
 	/// selected in the box, which lists the project's series again.
 	/// </summary>
-	internal static void smethod_2(ComboBoxWithDefaultText combo, string title)
+	internal static void EditTimeseries(ComboBoxWithDefaultText combo, string title)
 	{
 		FormMain mainForm = AppContext.MainForm;
 		FormTSEditor form = new FormTSEditor(mainForm, true, title, null);

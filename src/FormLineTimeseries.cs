@@ -30,7 +30,7 @@ public class FormLineTimeseries : HelpAwareForm
     private static bool last2DOnly = true;
     private static bool lastSelectedOnly;
     FormMain formMain;
-    private System.ComponentModel.IContainer icontainer_0;
+    private System.ComponentModel.IContainer components;
     private ItemGridControl cmbFn;
     private System.Windows.Forms.Label lblFn;
     private StyledToolbar barHydrograph;
@@ -317,9 +317,9 @@ public class FormLineTimeseries : HelpAwareForm
 
     protected override void Dispose(bool disposing)
     {
-        if (disposing && (icontainer_0 != null))
+        if (disposing && (components != null))
         {
-            icontainer_0.Dispose();
+            components.Dispose();
         }
         base.Dispose(disposing);
     }

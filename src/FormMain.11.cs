@@ -852,7 +852,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			ShapeExtensions.Select(shape);
 		}
-		attrCtrl.method_44(shape);
+		attrCtrl.ShowShapeFields(shape);
 	}
 
 	private void BeginNewShape(TGIS_LayerVector layer, TGIS_Point point)
@@ -874,7 +874,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			TGIS_Shape shape = tgis_ViewerWnd_0.Editor.CurrentShape as TGIS_Shape;
 			if (shape != null)
 			{
-				attrCtrl.method_44(shape);
+				attrCtrl.ShowShapeFields(shape);
 			}
 		}
 	}
@@ -931,7 +931,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		tgis_LayerVector_0 = null;
 		ResetViewer();
 		ShapeExtensions.Select(shape);
-		attrCtrl.method_44(shape);
+		attrCtrl.ShowShapeFields(shape);
 	}
 
 	/// <summary>
@@ -980,7 +980,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 						return;
 					}
 					MapPanel.method_334(tgis_LayerVector_0, point);
-					attrCtrl.method_44(null);
+					attrCtrl.ShowShapeFields(null);
 					tgis_LayerVector_0.DeselectAll();
 					tgis_LayerVector_0 = null;
 					shape = (TGIS_Shape)tgis_ViewerWnd_0.Editor.CurrentShape;

@@ -365,9 +365,9 @@ public partial class FormMain
             }
         }
         if (hadSelection)
-            attrCtrl.method_33(drawingLayer, true);
+            attrCtrl.ShowSelectedShapes(drawingLayer, true);
         else
-            attrCtrl.method_44(firstshp);
+            attrCtrl.ShowShapeFields(firstshp);
     }
 
     internal void ReloadLayerState()
@@ -603,18 +603,18 @@ public partial class FormMain
                 // selected shapes show the layer summary.
                 if (!isLayerEditing)
                 {
-                    attrCtrl.method_44(null);
+                    attrCtrl.ShowShapeFields(null);
                     NotesPanel.LoadProjectNotes();
                 }
                 else if (isShapeEditable)
                 {
-                    attrCtrl.method_44(singleLink);
+                    attrCtrl.ShowShapeFields(singleLink);
                     if (IsKnownLayerName(tGIS_LayerVector.Name))
                         NotesPanel.LoadShapeNotes(singleLink);
                 }
                 else
                 {
-                    attrCtrl.method_33(tGIS_LayerVector, false);
+                    attrCtrl.ShowSelectedShapes(tGIS_LayerVector, false);
                     if (IsKnownLayerName(tGIS_LayerVector.Name))
                         NotesPanel.LoadSelectedShapeNotes(tGIS_LayerVector, new List<long>(tGIS_LayerVector.SelectedList));
                 }
@@ -623,13 +623,13 @@ public partial class FormMain
             }
             else
             {
-                attrCtrl.method_44(null);
+                attrCtrl.ShowShapeFields(null);
             }
         }
         catch (Exception e)
         {
             Console.Write(e.ToString());
-            attrCtrl.method_44(null);
+            attrCtrl.ShowShapeFields(null);
         }
     }
 
@@ -637,7 +637,7 @@ public partial class FormMain
     {
         tgis_ViewerWnd_0.Editor.EndEdit();
         DeleteSelectedShapes(true);
-        attrCtrl.method_44(null);
+        attrCtrl.ShowShapeFields(null);
         StartEditing();
     }
 
@@ -662,7 +662,7 @@ public partial class FormMain
                 ((Control)tgis_ViewerWnd_0).Refresh();
             }
             ShowLayerPanel();
-            attrCtrl.method_44(null);
+            attrCtrl.ShowShapeFields(null);
             CleanupMeasureLayer();
             if (MapPanel.ncommand_37.Checked)
             {

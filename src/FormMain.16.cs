@@ -447,7 +447,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         else
         {
-            pnlRight.Width = attrCtrl.method_121();
+            pnlRight.Width = attrCtrl.GetPanelWidth();
             if (!SplitterPanelHost.Visible)
             {
                 panel1Min = 52;

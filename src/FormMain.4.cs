@@ -757,7 +757,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			pnlRight.ShowControl(tab.content);
 			if (isAttributesTab)
 			{
-				attrCtrl.method_57();
+				attrCtrl.OnTabActivated();
 			}
 		}
 		((Control)gclass113_0).Visible = IsSwmmEngine() && tab != gclass280_9;

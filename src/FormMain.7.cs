@@ -217,7 +217,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 									if (!MapPanel.method_63() && measureLayer.FindFirst(TGIS_Utils.GisWholeWorld()) != null)
 									{
 												DeleteSelectedShapes(true);
-												attrCtrl.method_44(null);
+												attrCtrl.ShowShapeFields(null);
 												attrCtrl.propGrid.SelectedObject = null;
 									}
 						}
@@ -298,7 +298,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 									return;
 						}
 						ResetViewer();
-						attrCtrl.method_44(null);
+						attrCtrl.ShowShapeFields(null);
 			}
 
 			internal void OpenLayerFiles(out string lastLayerName)
@@ -542,7 +542,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 									}
 									MapPanel.method_78();
 									ResetViewer();
-									attrCtrl.method_44(null);
+									attrCtrl.ShowShapeFields(null);
 									if (zoomToLayer && GetCurrentLayer() != null)
 									{
 												// This is a reference comparison, so an equal but

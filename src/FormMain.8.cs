@@ -532,7 +532,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				if (MapPanel.ncommand_21.Checked)
 				{
 					TatukGIS.NDK.TGIS_Shape currentShape = (TatukGIS.NDK.TGIS_Shape)(object)tgis_ViewerWnd_0.Editor.CurrentShape;
-					attrCtrl.method_44(currentShape);
+					attrCtrl.ShowShapeFields(currentShape);
 				}
 			}
 		}
@@ -780,7 +780,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		else
 		{
 			ResetViewer();
-			attrCtrl.method_44(null);
+			attrCtrl.ShowShapeFields(null);
 			RefreshMapState();
 		}
 	}

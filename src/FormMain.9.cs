@@ -919,11 +919,11 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                 // otherwise only the target.
                 if (controlare && AppHelpers.HasMultipleSelectedShapes(layer))
                 {
-                    attrCtrl.method_33(layer, false);
+                    attrCtrl.ShowSelectedShapes(layer, false);
                 }
                 else
                 {
-                    attrCtrl.method_44(target);
+                    attrCtrl.ShowShapeFields(target);
                 }
                 // The chain stores links, so a node step is recorded through the link that was
                 // traversed.

@@ -93,7 +93,7 @@ public partial class FormMain
 			}
 		}
 		this.ShowLayerPanel();
-		this.attrCtrl.method_44(null);
+		this.attrCtrl.ShowShapeFields(null);
 	}
 
 	internal void StartSplitMode()
@@ -782,7 +782,7 @@ public partial class FormMain
 		if (refresh)
 		{
 			this.RefreshViewer();
-			this.attrCtrl.method_44(null);
+			this.attrCtrl.ShowShapeFields(null);
 		}
 	}
 

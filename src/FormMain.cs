@@ -935,7 +935,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			TransectManager2.ResetCache();
 			FormCS.ResetCache();
 			KmlExporter.InitializeStatics();
-			KMLOptions.smethod_1();
+			KMLOptions.ResetTexts();
 			GalleryGroupHost.ClearProjectsFolder();
 			InpReaderBase.ForgetLastFolder();
 			LidSection.ClearCaches();
@@ -945,12 +945,12 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			ShapeMeasures.ResetCache();
 			ShapeAttributeValidator.ResetCachedTexts();
 			FormAquifer.ResetStaticCache();
-			FormClimatology.smethod_2();
+			FormClimatology.ResetTexts();
 			FormCulvert.ResetCache();
 			FormInlet.ResetCaches();
 			FormInletUsage.ResetCache();
 			FormStreetEditor.ResetColumnDefinitions();
-			FormHydrograph.smethod_2();
+			FormHydrograph.ResetCaches();
 			FormLanduse.ResetCaches();
 			FormPattern.ResetPeriodNames();
 			FormRaingage.ClearFields();
@@ -966,7 +966,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			FormIconSelector.ClearCaches();
 			TPrintObject.ResetCachedProps();
 			FormSensitivity.ResetCachedStrings();
-			AttributesControl.smethod_0();
+			AttributesControl.ResetTexts();
 			ProjectControl.InitializeStrings();
 			ExtentManager.ResetStaticCache();
 			FieldCatalog.ClearFieldLists();

@@ -287,7 +287,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 }
                 if (refreshAttributes)
                 {
-                    attrCtrl.method_73();
+                    attrCtrl.RefreshShownValues();
                 }
                 if (VectorLayerExtensions.HasDefaultPointType(layer))
                 {
@@ -1089,7 +1089,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             ProjectCtrl.RefreshGallery();
             RefreshLayerCaptions();
         }
-        attrCtrl.method_2();
+        attrCtrl.OnLanguageOrUnitsChanged();
         NotesPanel.ApplyCommandText();
         GIStable.ReloadView(true);
         MapPanel.method_120();

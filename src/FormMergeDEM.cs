@@ -119,16 +119,16 @@ public class FormMergeDEM : HelpAwareForm
     {
         if (cmbSnapLayer.SelectedIndex() > 0)
         {
-            TGIS_LayerPixel tgis_LayerPixel = VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, cmbSnapLayer.Text) as TGIS_LayerPixel;
-            if (tgis_LayerPixel != null)
+            TGIS_LayerPixel snapLayer = VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, cmbSnapLayer.Text) as TGIS_LayerPixel;
+            if (snapLayer != null)
             {
                 // These steps run in order. Switching to snap mode comes first. SetOutputCS then
                 // recomputes the cell size from the first source layer, and the line after
                 // overwrites it with the snap raster's own cell width.
                 extentCommands.GetSetACommand().PerformClick();
-                SetOutputCS(tgis_LayerPixel.CS);
-                SetExtentFields(tgis_LayerPixel.Extent);
-                txtCellsize.Text = VectorLayerExtensions.GetPixelCellWidth(tgis_LayerPixel).ToString();
+                SetOutputCS(snapLayer.CS);
+                SetExtentFields(snapLayer.Extent);
+                txtCellsize.Text = VectorLayerExtensions.GetPixelCellWidth(snapLayer).ToString();
             }
         }
         extentCommands.SetCommandsEnabled(cmbSnapLayer.SelectedIndex() > 0);
@@ -189,11 +189,11 @@ public class FormMergeDEM : HelpAwareForm
                 lpx.CS = new TGIS_CSUnknownCoordinateSystem();
             }
             var dist = (lpx.Extent.XMax - lpx.Extent.XMin) / lpx.BitWidth;
-            TGIS_Point tgis_Point = new TGIS_Point(lpx.Extent.XMin, lpx.Extent.YMax);
-            TGIS_Point point2 = new TGIS_Point(tgis_Point.X + dist, tgis_Point.Y);
-            tgis_Point = lpx.CS.ToCS(outputCS, tgis_Point);
+            TGIS_Point corner = new TGIS_Point(lpx.Extent.XMin, lpx.Extent.YMax);
+            TGIS_Point point2 = new TGIS_Point(corner.X + dist, corner.Y);
+            corner = lpx.CS.ToCS(outputCS, corner);
             point2 = lpx.CS.ToCS(outputCS, point2);
-            dist = point2.X - tgis_Point.X;
+            dist = point2.X - corner.X;
             txtCellsize.Text = dist.ToString();
         }
     }
@@ -290,11 +290,11 @@ public class FormMergeDEM : HelpAwareForm
         }
         // The Merge button is widened to fit the translated text plus 12 pixels of padding. It is
         // then moved so its right edge stays 6 pixels left of Cancel.
-        int num2 = AppHelpers.MeasureTextWidth(btnMerge.Text, btnMerge.Font) + 12;
-        if (num2 > btnMerge.Width)
+        int width = AppHelpers.MeasureTextWidth(btnMerge.Text, btnMerge.Font) + 12;
+        if (width > btnMerge.Width)
         {
-            btnMerge.Width = num2;
-            btnMerge.Location = new Point(btnCancel.Location.X - 6 - num2, btnCancel.Location.Y);
+            btnMerge.Width = width;
+            btnMerge.Location = new Point(btnCancel.Location.X - 6 - width, btnCancel.Location.Y);
         }
         extentCommands = new SetOperationCommands();
         this.Controls.Add(extentCommands);
@@ -328,8 +328,8 @@ public class FormMergeDEM : HelpAwareForm
             List<TGIS_LayerPixel> source = GetCheckedLayers();
             if (source.Count != 0)
             {
-                TGIS_Extent tGIS_Extent_ = CombineExtents(source, union);
-                SetExtentFields(tGIS_Extent_);
+                TGIS_Extent combinedExtent = CombineExtents(source, union);
+                SetExtentFields(combinedExtent);
             }
         }
         catch
@@ -353,20 +353,20 @@ public class FormMergeDEM : HelpAwareForm
     private TGIS_Extent CombineExtents(List<TGIS_LayerPixel> layers, bool union)
     {
         TGIS_LayerPixel lpx = layers[0];
-        TGIS_Extent tGIS_Extent_ = GetExtentInOutputCS(lpx);
+        TGIS_Extent outputExtent = GetExtentInOutputCS(lpx);
         for (int index = 1; index < layers.Count; index++)
         {
             lpx = layers[index];
             if (union)
             {
-                tGIS_Extent_ = TGIS_Utils.GisMaxExtent(tGIS_Extent_, GetExtentInOutputCS(lpx));
+                outputExtent = TGIS_Utils.GisMaxExtent(outputExtent, GetExtentInOutputCS(lpx));
             }
             else
             {
-                tGIS_Extent_ = TGIS_Utils.GisCommonExtent(tGIS_Extent_, GetExtentInOutputCS(lpx));
+                outputExtent = TGIS_Utils.GisCommonExtent(outputExtent, GetExtentInOutputCS(lpx));
             }
         }
-        return tGIS_Extent_;
+        return outputExtent;
     }
 
     /// <summary>
@@ -425,10 +425,10 @@ public class FormMergeDEM : HelpAwareForm
         // The column count is truncated toward zero. For example, a width of 1001 with cell size 2
         // gives 500 columns. ValidateInputs has already ensured that the cell size is above 0 and
         // the width is positive.
-        int num2 = (int)((extent.XMax - extent.XMin) / cellSize);
+        int columns = (int)((extent.XMax - extent.XMin) / cellSize);
         path = txtDEMPath.Text;
         ImageExporter class2 = new ImageExporter(mergeViewer);
-        class2.ExportLayerToImage(path, extent, num2, 0, 0x60, 0, true);
+        class2.ExportLayerToImage(path, extent, columns, 0, 0x60, 0, true);
         LayerContext.Instance.Initialize(path, null);
         LayerContext.Instance.targetName = layers[0]?.Name;
         LayerContext.Instance.SaveAndRefresh(null);
@@ -477,14 +477,14 @@ public class FormMergeDEM : HelpAwareForm
         if (mergeViewer.Items.Count > 1)
         {
             var d = (lpx.Extent.XMax - lpx.Extent.XMin) / lpx.BitWidth;
-            var num2 = d / 100.0;
+            var tolerance = d / 100.0;
             for (int index = 1; index < mergeViewer.Items.Count; index++)
             {
                 lpx = (TGIS_LayerPixel)mergeViewer.Items.get_Items(index);
-                double num3 = (lpx.Extent.XMax - lpx.Extent.XMin) / lpx.BitWidth;
-                if (Math.Abs(num3 - d) > num2)
+                double cellSize = (lpx.Extent.XMax - lpx.Extent.XMin) / lpx.BitWidth;
+                if (Math.Abs(cellSize - d) > tolerance)
                 {
-                    builder.AppendLine(string.Format(Localizer2.GetLocalizedString("9174"), lpx.Name) + AppConstants.ColonSeparator() + num3.ToString());
+                    builder.AppendLine(string.Format(Localizer2.GetLocalizedString("9174"), lpx.Name) + AppConstants.ColonSeparator() + cellSize.ToString());
                 }
             }
             if (builder.Length > 0)
@@ -500,16 +500,16 @@ public class FormMergeDEM : HelpAwareForm
     /// </summary>
     private List<TGIS_LayerPixel> GetCheckedLayers()
     {
-        List<TGIS_LayerPixel> list = new List<TGIS_LayerPixel>();
+        List<TGIS_LayerPixel> layers = new List<TGIS_LayerPixel>();
         for (int index = 0; index < lstSourceLyrs.Items.Count; index++)
         {
             if (lstSourceLyrs.Items[index].Checked)
             {
                 TGIS_LayerPixel lpx = (TGIS_LayerPixel)formMain.tgis_ViewerWnd_0.Get(lstSourceLyrs.Items[index].Text);
-                list.Add(lpx);
+                layers.Add(lpx);
             }
         }
-        return list;
+        return layers;
     }
 
     /// <summary>
@@ -532,8 +532,8 @@ public class FormMergeDEM : HelpAwareForm
         }
         if (AppHelpers.ParseDoubleOrZero(txtCellsize.Text) <= 0.0)
         {
-            string str2 = AppHelpers.FormatTitle(lblCellsize.Text);
-            FormMessage.ShowTextWithIcon(str2, MessageBoxIcon.Hand);
+            string message = AppHelpers.FormatTitle(lblCellsize.Text);
+            FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
             txtCellsize.Focus();
             return false;
         }
@@ -541,9 +541,9 @@ public class FormMergeDEM : HelpAwareForm
         extent.XMin = AppHelpers.ParseDoubleOrZero(txtMinX.Text);
         if (extent.XMax <= extent.XMin)
         {
-            string str3 = AppHelpers.StripUnitSuffix(lblOutputExtent.Text);
-            str3 = string.Format(Localizer2.GetLocalizedString("9608"), str3.ToLower());
-            FormMessage.ShowTextWithIcon(str3, MessageBoxIcon.Hand);
+            string xMessage = AppHelpers.StripUnitSuffix(lblOutputExtent.Text);
+            xMessage = string.Format(Localizer2.GetLocalizedString("9608"), xMessage.ToLower());
+            FormMessage.ShowTextWithIcon(xMessage, MessageBoxIcon.Hand);
             txtMaxX.Focus();
             return false;
         }
@@ -551,9 +551,9 @@ public class FormMergeDEM : HelpAwareForm
         extent.YMin = AppHelpers.ParseDoubleOrZero(txtMinY.Text);
         if (extent.YMax <= extent.YMin)
         {
-            string str4 = AppHelpers.StripUnitSuffix(lblOutputExtent.Text);
-            str4 = string.Format(Localizer2.GetLocalizedString("9608"), str4.ToLower());
-            FormMessage.ShowTextWithIcon(str4, MessageBoxIcon.Hand);
+            string yMessage = AppHelpers.StripUnitSuffix(lblOutputExtent.Text);
+            yMessage = string.Format(Localizer2.GetLocalizedString("9608"), yMessage.ToLower());
+            FormMessage.ShowTextWithIcon(yMessage, MessageBoxIcon.Hand);
             txtMaxY.Focus();
             return false;
         }

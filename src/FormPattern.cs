@@ -87,7 +87,7 @@ public class FormPattern : HelpAwareForm
 		}
 		foreach (TPattern pattern in this.formMain.GetProject().Lists[23].Values)
 		{
-			this.copies[pattern] = (TPattern)pattern.vmethod_0();
+			this.copies[pattern] = (TPattern)pattern.CreateCopy();
 		}
 		this.projectChanged = this.formMain.GetProject().HasChanged;
 		int index = string.IsNullOrEmpty(this.selectedPatternId) ? -1 : this.lstPatterns.FindStringExact(this.selectedPatternId);

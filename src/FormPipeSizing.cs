@@ -192,10 +192,10 @@ public class FormPipeSizing : HelpAwareForm
 
         if (!mainForm.HasValidConduits())
         {
-            string[] array = ConduitColumnHeaders;
+            string[] headers = ConduitColumnHeaders;
             for (int i = 6; i <= 9; i++)
             {
-                array[i] = array[i].Replace(AppConstants.TitleLabel, AppConstants.HeaderLabel);
+                headers[i] = headers[i].Replace(AppConstants.TitleLabel, AppConstants.HeaderLabel);
             }
         }
 
@@ -223,19 +223,19 @@ public class FormPipeSizing : HelpAwareForm
                 chkSelectOnly.Enabled = false;
             }
 
-            string text = Localizer2.GetLocalizedString("6772") + "\r\n\r\n" + Localizer2.GetLocalizedString("6773");
+            string notes = Localizer2.GetLocalizedString("6772") + "\r\n\r\n" + Localizer2.GetLocalizedString("6773");
 
-            lblLabel.Text = text;
+            lblLabel.Text = notes;
             lblLabel.BackColor = NUIManager.Palette.Control;
-            float[] array;
+            float[] diameters;
             if (formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.SI)
             {
-                array = MetricDiameters;
+                diameters = MetricDiameters;
                 lengthUnit = AppConstants.ApplyLabel;
             }
             else
             {
-                array = ImperialDiameters;
+                diameters = ImperialDiameters;
                 lengthUnit = AppConstants.CancelLabel;
             }
 
@@ -243,9 +243,9 @@ public class FormPipeSizing : HelpAwareForm
             // until chkAdjustNode is checked.
             chkKeepRim.Enabled = false;
             lblUnit.Text = lengthUnit;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < diameters.Length; i++)
             {
-                cmbMinDia.items.method_5(array[i].ToString());
+                cmbMinDia.items.method_5(diameters[i].ToString());
             }
 
             // This is the default minimum diameter (DefaultMinDiameterIndex), 1 ft or 0.3 m
@@ -278,21 +278,21 @@ public class FormPipeSizing : HelpAwareForm
             gridConduits.Dock = DockStyle.Fill;
             gridNodes.Dock = DockStyle.Fill;
             tabResults.SelectedTab = ntpConduits;
-            List<long> list;
+            List<long> conduitIds;
             // The Enabled test matters because a checked box left over from designer state must
             // not restrict the run when the layer has no selection.
             if (chkSelectOnly.Enabled && chkSelectOnly.Checked)
             {
-                list = AppHelpers.GetSelectedShapeIds(conduitLayer);
+                conduitIds = AppHelpers.GetSelectedShapeIds(conduitLayer);
             }
             else
             {
-                list = AppHelpers.GetAllShapeIds(conduitLayer);
+                conduitIds = AppHelpers.GetAllShapeIds(conduitLayer);
             }
 
             // With no conduits to size, the run stops before the wait cursor is shown, so the
             // finally block only resets a cursor that was never set.
-            if (list.Count == 0)
+            if (conduitIds.Count == 0)
             {
                 FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("6928"), MessageBoxIcon.Hand);
                 return;
@@ -310,7 +310,7 @@ public class FormPipeSizing : HelpAwareForm
 
             // Node adjustment is passed only while its checkbox is enabled, that is, when crown
             // elevation is preserved. A stale checked state from invert mode is ignored.
-            sizingRun.StartSizing(list, diam, optPreserveObvert.Checked, chkAdjustNode.Enabled && chkAdjustNode.Checked, chkKeepRim.Checked);
+            sizingRun.StartSizing(conduitIds, diam, optPreserveObvert.Checked, chkAdjustNode.Enabled && chkAdjustNode.Checked, chkKeepRim.Checked);
 
             sizingRun.ApplyResults();
 
@@ -347,9 +347,9 @@ public class FormPipeSizing : HelpAwareForm
             pnlResults.Visible = true;
             pnlMain.Visible = false;
             Refresh();
-            int num = (Screen.PrimaryScreen.WorkingArea.Width - Width) / 2;
-            int num2 = (Screen.PrimaryScreen.WorkingArea.Height - Height) / 2;
-            Location = new System.Drawing.Point(num, num2);
+            int left = (Screen.PrimaryScreen.WorkingArea.Width - Width) / 2;
+            int top = (Screen.PrimaryScreen.WorkingArea.Height - Height) / 2;
+            Location = new System.Drawing.Point(left, top);
         }
         catch (Exception ex)
         {
@@ -363,8 +363,8 @@ public class FormPipeSizing : HelpAwareForm
 
     private void FillConduitGrid()
     {
-        string text = "#0.###";
-        string text2 = "#0.######";
+        string shortFormat = "#0.###";
+        string longFormat = "#0.######";
         
         for (int i = 0; i < sizingRun.ConduitShapes.Count; i++)
         {
@@ -383,19 +383,19 @@ public class FormPipeSizing : HelpAwareForm
                         listViewItem.SubItems.Add("");
                     }
 
-                    listViewItem.SubItems[1].Text = conduit.OriginalDiameter2().ToString(text);
-                    listViewItem.SubItems[2].Text = conduit.Diameter2().ToString(text);
+                    listViewItem.SubItems[1].Text = conduit.OriginalDiameter2().ToString(shortFormat);
+                    listViewItem.SubItems[2].Text = conduit.Diameter2().ToString(shortFormat);
                     listViewItem.SubItems[3].Text = conduit.PercentChangeText();
                     if (conduit.Modified2())
                     {
-                        listViewItem.SubItems[5].Text = conduit.Slope2().ToString(text2);
-                        listViewItem.SubItems[4].Text = conduit.Length2().ToString(text2);
+                        listViewItem.SubItems[5].Text = conduit.Slope2().ToString(longFormat);
+                        listViewItem.SubItems[4].Text = conduit.Length2().ToString(longFormat);
                     }
 
-                    listViewItem.SubItems[6].Text = conduit.OriginalInletOffset2().ToString(text);
-                    listViewItem.SubItems[7].Text = conduit.InletOffset2().ToString(text);
-                    listViewItem.SubItems[8].Text = conduit.OriginalOutletOffset2().ToString(text);
-                    listViewItem.SubItems[9].Text = conduit.OutletOffset2().ToString(text);
+                    listViewItem.SubItems[6].Text = conduit.OriginalInletOffset2().ToString(shortFormat);
+                    listViewItem.SubItems[7].Text = conduit.InletOffset2().ToString(shortFormat);
+                    listViewItem.SubItems[8].Text = conduit.OriginalOutletOffset2().ToString(shortFormat);
+                    listViewItem.SubItems[9].Text = conduit.OutletOffset2().ToString(shortFormat);
                     if (conduit.Description() != null)
                     {
                         listViewItem.SubItems[10].Text = conduit.Description();
@@ -414,25 +414,25 @@ public class FormPipeSizing : HelpAwareForm
 
         AppHelpers.StyleListView(gridConduits);
         gridConduits.HeaderHeight = 50;
-        int num = 232;
+        int lastColumnWidth = 232;
         // The name column gets 100 and the last column 232. The rest is shared evenly among the
         // middle columns, with 18 more held back. For example, a width of 961 with 11 columns
         // gives (961-18-100-232)/9 = 67 per column.
-        int num2 = (gridConduits.Width - 18 - 100 - 232) / (gridConduits.Columns.Count - 2);
+        int columnWidth = (gridConduits.Width - 18 - 100 - 232) / (gridConduits.Columns.Count - 2);
         gridConduits.Columns[0].Width = 100;
         for (int k = 1; k < gridConduits.Columns.Count - 1; k++)
         {
-            gridConduits.Columns[k].Width = num2;
+            gridConduits.Columns[k].Width = columnWidth;
         }
 
-        gridConduits.Columns[10].Width = num;
+        gridConduits.Columns[10].Width = lastColumnWidth;
     }
 
     private void BuildConduitColumns()
     {
         gridConduits.Items.Clear();
         gridConduits.Columns.Clear();
-        string text;
+        string header;
         for (int i = 0; i < ConduitColumnHeaders.Length; i++)
         {
             // The name and last columns are not formatted. Column 5 takes the slope unit, and
@@ -440,18 +440,18 @@ public class FormPipeSizing : HelpAwareForm
             // becomes "(ft/ft)" in imperial units.
             if (i == 0 || i == 10)
             {
-                text = ConduitColumnHeaders[i];
+                header = ConduitColumnHeaders[i];
             }
             else if (i == 5)
             {
-                text = string.Format(ConduitColumnHeaders[i], slopeUnit);
+                header = string.Format(ConduitColumnHeaders[i], slopeUnit);
             }
             else
             {
-                text = string.Format(ConduitColumnHeaders[i], lengthUnit);
+                header = string.Format(ConduitColumnHeaders[i], lengthUnit);
             }
 
-            gridConduits.Columns.Add("col" + i, text);
+            gridConduits.Columns.Add("col" + i, header);
             // Text columns sort as text, and value columns sort numerically.
             if (i == 0 || i == 10)
             {
@@ -466,38 +466,38 @@ public class FormPipeSizing : HelpAwareForm
 
     private void BuildNodeColumns()
     {
-        string[] array;
-        bool flag;
+        string[] headers;
+        bool adjusted;
         // With node adjustment on, the node table has five columns (name, original invert, new
         // invert and two rim or depth columns). Without it, the table has three.
         if (chkAdjustNode.Checked)
         {
-            array = AdjustedNodeColumnHeaders;
-            flag = true;
+            headers = AdjustedNodeColumnHeaders;
+            adjusted = true;
         }
         else
         {
-            array = NodeColumnHeaders;
-            flag = false;
+            headers = NodeColumnHeaders;
+            adjusted = false;
         }
         gridNodes.Items.Clear();
         gridNodes.Columns.Clear();
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < headers.Length; i++)
         {
-            string text;
+            string header;
             // Only value columns get the length unit. In the three-column layout, column 2 is
             // plain text, so it is left unformatted and sorts as text.
-            if (i != 0 && (flag || i != 2))
+            if (i != 0 && (adjusted || i != 2))
             {
-                text = string.Format(array[i], lengthUnit);
+                header = string.Format(headers[i], lengthUnit);
             }
             else
             {
-                text = array[i];
+                header = headers[i];
             }
 
-            gridNodes.Columns.Add("col" + i, text);
-            if (i == 0 || (!flag && i == 2))
+            gridNodes.Columns.Add("col" + i, header);
+            if (i == 0 || (!adjusted && i == 2))
             {
                 gridNodes.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(gridNodes.Columns[i], System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, ImageTextRelation.Overlay, null, new NPadding(4, 2, 2, 4), true, SortMode.Automatic, false));
             }
@@ -508,7 +508,7 @@ public class FormPipeSizing : HelpAwareForm
         }
         // When rims are allowed to move, columns 3 and 4 show original and new rim elevations
         // instead of depths, so their headers are replaced.
-        if (!chkKeepRim.Checked & flag)
+        if (!chkKeepRim.Checked & adjusted)
         {
             gridNodes.Columns[3].Text = string.Format(Localizer2.GetLocalizedString("6419"), lengthUnit);
             gridNodes.Columns[4].Text = string.Format(Localizer2.GetLocalizedString("6420"), lengthUnit);
@@ -518,7 +518,7 @@ public class FormPipeSizing : HelpAwareForm
     private void FillNodeGrid()
     {
         bool @checked = chkAdjustNode.Checked;
-        string text = "#0.###";
+        string valueFormat = "#0.###";
         for (int i = 0; i < sizingRun.NodeStates.Length; i++)
         {
             NodeModel node = sizingRun.NodeStates[i];
@@ -530,24 +530,24 @@ public class FormPipeSizing : HelpAwareForm
                     listViewItem.SubItems.Add("");
                 }
 
-                listViewItem.SubItems[1].Text = node.OriginalInvertElevation2().ToString(text);
+                listViewItem.SubItems[1].Text = node.OriginalInvertElevation2().ToString(valueFormat);
                 if (@checked)
                 {
-                    listViewItem.SubItems[2].Text = node.InvertElevation2().ToString(text);
+                    listViewItem.SubItems[2].Text = node.InvertElevation2().ToString(valueFormat);
                     if (chkKeepRim.Checked)
                     {
                         // Nodes whose ObjType is 5 get no depth values, and those cells stay
                         // blank.
                         if (node.Node().ObjType != 5)
                         {
-                            listViewItem.SubItems[3].Text = node.OriginalDepth2().ToString(text);
-                            listViewItem.SubItems[4].Text = node.Depth2().ToString(text);
+                            listViewItem.SubItems[3].Text = node.OriginalDepth2().ToString(valueFormat);
+                            listViewItem.SubItems[4].Text = node.Depth2().ToString(valueFormat);
                         }
                     }
                     else
                     {
-                        listViewItem.SubItems[3].Text = node.OriginalRimElevation2().ToString(text);
-                        listViewItem.SubItems[4].Text = node.RimElevation2().ToString(text);
+                        listViewItem.SubItems[3].Text = node.OriginalRimElevation2().ToString(valueFormat);
+                        listViewItem.SubItems[4].Text = node.RimElevation2().ToString(valueFormat);
                     }
                 }
                 if (!@checked && node.Description() != null)
@@ -564,10 +564,10 @@ public class FormPipeSizing : HelpAwareForm
         // column 2, so the total width stays the same.
         if (!chkAdjustNode.Checked)
         {
-            int num = gridNodes.Columns[1].Width;
-            num -= 130;
+            int extraWidth = gridNodes.Columns[1].Width;
+            extraWidth -= 130;
             gridNodes.Columns[1].Width = 130;
-            gridNodes.Columns[2].Width += num;
+            gridNodes.Columns[2].Width += extraWidth;
         }
     }
 
@@ -645,9 +645,9 @@ public class FormPipeSizing : HelpAwareForm
 
     private void btnReport_Click(object sender, EventArgs e)
     {
-        string text;
+        string line;
         StringBuilder stringBuilder = new StringBuilder();
-        int[] array;
+        int[] columnWidths;
         int x = 12;
         if (formMain.method_6().method_0())
         {
@@ -657,42 +657,42 @@ public class FormPipeSizing : HelpAwareForm
 
         stringBuilder.AppendLine(AppHelpers.BuildCopyrightLine(Text, formMain.gclass1_0.string_124));
         stringBuilder.AppendLine(Localizer2.GetLocalizedString("6791"));
-        text = string.Empty;
-        array = new int[gridConduits.Columns.Count];
+        line = string.Empty;
+        columnWidths = new int[gridConduits.Columns.Count];
         for (int i = 0; i < gridConduits.Columns.Count; i++)
         {
             if (i == 0)
             {
-                text = AppHelpers.PadWithSpaces(x, gridConduits.Columns[i].Text);
+                line = AppHelpers.PadWithSpaces(x, gridConduits.Columns[i].Text);
             }
             else
             {
-                text = text + "\t" + gridConduits.Columns[i].Text;
+                line = line + "\t" + gridConduits.Columns[i].Text;
             }
 
-            array[i] = gridConduits.Columns[i].Text.Length;
+            columnWidths[i] = gridConduits.Columns[i].Text.Length;
         }
 
         // The first column is padded to a fixed 12 characters. Every other cell is padded to the
         // length of its header text, so values line up under the headers in the report.
-        array[0] = x;
-        stringBuilder.AppendLine(text);
+        columnWidths[0] = x;
+        stringBuilder.AppendLine(line);
         for (int i = 0; i < gridConduits.Items.Count; i++)
         {
-            text = string.Empty;
+            line = string.Empty;
             for (int i2 = 0; i2 < gridConduits.Items[i].SubItems.Count; i2++)
             {
                 if (i2 == 0)
                 {
-                    text = AppHelpers.PadWithSpaces(array[i2], gridConduits.Items[i].SubItems[i2].Text);
+                    line = AppHelpers.PadWithSpaces(columnWidths[i2], gridConduits.Items[i].SubItems[i2].Text);
                 }
                 else
                 {
-                    text = text + "\t" + AppHelpers.PadWithSpaces(array[i2], gridConduits.Items[i].SubItems[i2].Text);
+                    line = line + "\t" + AppHelpers.PadWithSpaces(columnWidths[i2], gridConduits.Items[i].SubItems[i2].Text);
                 }
             }
 
-            stringBuilder.AppendLine(text);
+            stringBuilder.AppendLine(line);
         }
 
         // The node section title differs depending on whether node inverts were adjusted.
@@ -705,40 +705,40 @@ public class FormPipeSizing : HelpAwareForm
             stringBuilder.AppendLine(Localizer2.GetLocalizedString("6792"));
         }
 
-        text = string.Empty;
-        array = new int[gridNodes.Columns.Count];
+        line = string.Empty;
+        columnWidths = new int[gridNodes.Columns.Count];
         for (int i = 0; i < gridNodes.Columns.Count; i++)
         {
             if (i == 0)
             {
-                text = AppHelpers.PadWithSpaces(x, gridNodes.Columns[i].Text);
+                line = AppHelpers.PadWithSpaces(x, gridNodes.Columns[i].Text);
             }
             else
             {
-                text = text + "\t" + gridNodes.Columns[i].Text;
+                line = line + "\t" + gridNodes.Columns[i].Text;
             }
 
-            array[i] = gridNodes.Columns[i].Text.Length;
+            columnWidths[i] = gridNodes.Columns[i].Text.Length;
         }
 
-        array[0] = x;
-        stringBuilder.AppendLine(text);
+        columnWidths[0] = x;
+        stringBuilder.AppendLine(line);
         for (int i = 0; i < gridNodes.Items.Count; i++)
         {
-            text = string.Empty;
+            line = string.Empty;
             for (int i2 = 0; i2 < gridNodes.Items[i].SubItems.Count; i2++)
             {
                 if (i2 == 0)
                 {
-                    text = AppHelpers.PadWithSpaces(array[i2], gridNodes.Items[i].SubItems[i2].Text);
+                    line = AppHelpers.PadWithSpaces(columnWidths[i2], gridNodes.Items[i].SubItems[i2].Text);
                 }
                 else
                 {
-                    text = text + "\t" + AppHelpers.PadWithSpaces(array[i2], gridNodes.Items[i].SubItems[i2].Text);
+                    line = line + "\t" + AppHelpers.PadWithSpaces(columnWidths[i2], gridNodes.Items[i].SubItems[i2].Text);
                 }
             }
 
-            stringBuilder.AppendLine(text);
+            stringBuilder.AppendLine(line);
         }
 
         // The report opens modally in the text editor, built from the current grid contents rather

@@ -126,17 +126,17 @@ public class FormPollutant : HelpAwareForm
 
 	private void OnSetPropertyValue(object sender, PropertyEventArgs e)
 	{
-		string text = e.GetChangedValue().ToString();
-		if (text != null)
+		string newValue = e.GetChangedValue().ToString();
+		if (newValue != null)
 		{
-			text = text.Trim();
+			newValue = newValue.Trim();
 		}
 		TPollutant pollutant = (TPollutant)propGrid.Tag;
 		// Property index 0 is the ID, which is stored outside Data. Every other index maps
 		// straight into pollutant.Data at that same position.
 		if (e.GetPropertyItem().GetRowIndex() == 0)
 		{
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(newValue))
 			{
 				e.SetChangedValue(originalId);
 				propGrid.Refresh();
@@ -144,7 +144,7 @@ public class FormPollutant : HelpAwareForm
 				FormAquifer.SelectListItem(lstPollutant, originalId);
 				return;
 			}
-			if (AppHelpers.ContainsSeparatorChars(text))
+			if (AppHelpers.ContainsSeparatorChars(newValue))
 			{
 				e.SetChangedValue(originalId);
 				propGrid.Refresh();
@@ -156,7 +156,7 @@ public class FormPollutant : HelpAwareForm
 			// therefore passes, and any other ID that is already in the map is rejected. The error
 			// paths restore the old value and reselect its list item so the grid and the list stay
 			// in step.
-			if (text != originalId && currentToOriginal.ContainsKey(text))
+			if (newValue != originalId && currentToOriginal.ContainsKey(newValue))
 			{
 				e.SetChangedValue(originalId);
 				propGrid.Refresh();
@@ -164,17 +164,17 @@ public class FormPollutant : HelpAwareForm
 				FormAquifer.SelectListItem(lstPollutant, originalId);
 				return;
 			}
-			pollutant.ID = text;
+			pollutant.ID = newValue;
 			// Both rename maps are updated through RenameListItem before originalId moves on. A
 			// later edit of the same item then checks against the new ID.
-			FormAquifer.RenameListItem(lstPollutant, originalId, text, currentToOriginal, originalToCurrent);
-			originalId = text;
+			FormAquifer.RenameListItem(lstPollutant, originalId, newValue, currentToOriginal, originalToCurrent);
+			originalId = newValue;
 		}
 		else
 		{
-			pollutant.Data[e.GetPropertyItem().GetRowIndex()] = text;
+			pollutant.Data[e.GetPropertyItem().GetRowIndex()] = newValue;
 		}
-		e.GetPropertyItem().SetCurrentValue(text);
+		e.GetPropertyItem().SetCurrentValue(newValue);
 		isModified = true;
 	}
 
@@ -254,7 +254,7 @@ public class FormPollutant : HelpAwareForm
 			CustomPropertyItem value = i != 0 ? new CustomPropertyItem(caption, valueType, category, FieldCatalog.GetPollutantDescriptions()[i], pollutant.Data[i], readOnly, editor, typeConverter, editStyle, i) : new CustomPropertyItem(caption, valueType, category, FieldCatalog.GetPollutantDescriptions()[i], pollutant.ID, readOnly, editor, typeConverter, editStyle, i);
 			pollutantProperties.Properties.Add(value);
 		}
-		pollutantProperties.method_3();
+		pollutantProperties.RefreshRows();
 	}
 
 	private void AddPollutant()
@@ -285,21 +285,21 @@ public class FormPollutant : HelpAwareForm
 				// The keys are case-insensitive, so two list items whose IDs differ only by case
 				// would throw on Add. That exception lands in the catch below and the dialog stays
 				// open.
-				Dictionary<string, TObject> dictionary = new Dictionary<string, TObject>(StringComparer.InvariantCultureIgnoreCase);
+				Dictionary<string, TObject> pollutantsById = new Dictionary<string, TObject>(StringComparer.InvariantCultureIgnoreCase);
 				for (int i = 0; i < lstPollutant.Items.Count; i++)
 				{
 					TPollutant pollutant = (TPollutant)lstPollutant.Items[i].Tag;
-					dictionary.Add(pollutant.ID, pollutant);
+					pollutantsById.Add(pollutant.ID, pollutant);
 				}
 				// Removals must be confirmed and applied before renames. Otherwise a renamed
 				// pollutant could take over the ID of one that is being deleted, and its
 				// references would be cleared. Answering No returns with the dialog still open,
 				// and the finally block re-enables it.
-				if (!ConfirmRemovedPollutants(dictionary))
+				if (!ConfirmRemovedPollutants(pollutantsById))
 				{
 					return;
 				}
-				ApplyRenamedPollutants(dictionary);
+				ApplyRenamedPollutants(pollutantsById);
 				FormAquifer.SaveAquifers(lstPollutant, 26);
 				formMain.gclass27_0.RebuildFieldDefinitions();
 				formMain.MapPanel.method_120();
@@ -406,34 +406,34 @@ public class FormPollutant : HelpAwareForm
 	{
 		// The index counts only the fields flagged bool_1, so it is dense. For example, if the
 		// flagged fields sit at catalog positions 1, 3 and 4, they map to 0, 1 and 2.
-		int num = 0;
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		int editableIndex = 0;
+		Dictionary<string, int> indexes = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		for (int i = 0; i < FieldCatalog.PollutantFields().Length; i++)
 		{
 			if (FieldCatalog.PollutantFields()[i].IsAnalysed)
 			{
-				dictionary.Add(FieldCatalog.PollutantFields()[i].CaptionText, num);
-				num++;
+				indexes.Add(FieldCatalog.PollutantFields()[i].CaptionText, editableIndex);
+				editableIndex++;
 			}
 		}
-		return dictionary;
+		return indexes;
 	}
 
 	private bool ConfirmRemovedPollutants(Dictionary<string, TObject> pollutants)
 	{
-		Dictionary<string, int> dictionary = FormAquifer.FindRemovedIds(26, originalToCurrent, out string removedId);
-		if (dictionary.Count == 0)
+		Dictionary<string, int> removedIds = FormAquifer.FindRemovedIds(26, originalToCurrent, out string removedId);
+		if (removedIds.Count == 0)
 		{
 			return true;
 		}
 		string messageText;
-		if (dictionary.Count == 1)
+		if (removedIds.Count == 1)
 		{
 			messageText = string.Format(Localizer2.GetLocalizedString("4248"), removedId);
 		}
 		else
 		{
-			messageText = string.Format(Localizer2.GetLocalizedString("4249"), dictionary.Count);
+			messageText = string.Format(Localizer2.GetLocalizedString("4249"), removedIds.Count);
 		}
 		if (FormMessage.ShowTextWithKindAndIcon(messageText, MessageButtons.YesNo, MessageBoxIcon.Question) == Utility.DlgResult.No)
 		{
@@ -444,7 +444,7 @@ public class FormPollutant : HelpAwareForm
 			// Each removed ID is passed to method_74 with an empty new name, the same call used
 			// below for renames. An error here is reported, but the dialog still goes on and
 			// saves.
-			foreach (string key in dictionary.Keys)
+			foreach (string key in removedIds.Keys)
 			{
 				formMain.GetProject().RenamePollutant(key, string.Empty, true, false, pollutants);
 			}
@@ -462,13 +462,13 @@ public class FormPollutant : HelpAwareForm
 		// a placeholder entry so a later pollutant with the same key does not add the field a
 		// second time. Unchanged IDs get a field only when it is missing.
 		TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, int> fieldNames = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		for (int i = 0; i < layer.Fields.Count; i++)
 		{
 			TatukGIS.NDK.TGIS_FieldInfo fieldInfo = layer.FieldInfo(i);
 			if (!fieldInfo.Deleted)
 			{
-				dictionary.Add(fieldInfo.Name, i);
+				fieldNames.Add(fieldInfo.Name, i);
 			}
 		}
 		foreach (KeyValuePair<string, string> item in currentToOriginal)
@@ -479,12 +479,12 @@ public class FormPollutant : HelpAwareForm
 			if (item.Key != item.Value)
 			{
 				formMain.GetProject().RenamePollutant(item.Value, item.Key, true, false, pollutants);
-				if (!dictionary.ContainsKey(key))
+				if (!fieldNames.ContainsKey(key))
 				{
-					dictionary.Add(key, 0);
+					fieldNames.Add(key, 0);
 				}
 			}
-			else if (!dictionary.ContainsKey(key))
+			else if (!fieldNames.ContainsKey(key))
 			{
 				formMain.gclass27_0.EnsureLayerField("IB_", item.Key);
 			}
@@ -493,28 +493,28 @@ public class FormPollutant : HelpAwareForm
 
 	private bool ValidateUniqueFieldNames()
 	{
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-		int num = 0;
+		Dictionary<string, int> fieldKeys = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		int itemIndex = 0;
 		// Field keys are built from the "IB_" prefix and compared case-insensitively. Two distinct
 		// pollutant IDs can still collide after shortening, so this check runs before anything is
 		// saved. On a collision the second item is selected and shown so the user can rename it.
 		while (true)
 		{
-			if (num < lstPollutant.Items.Count)
+			if (itemIndex < lstPollutant.Items.Count)
 			{
-				string key = ProjectLayerSync.BuildShortFieldKey("IB_", lstPollutant.Items[num].Text);
-				if (dictionary.ContainsKey(key))
+				string key = ProjectLayerSync.BuildShortFieldKey("IB_", lstPollutant.Items[itemIndex].Text);
+				if (fieldKeys.ContainsKey(key))
 				{
 					break;
 				}
-				dictionary.Add(key, num);
-				num++;
+				fieldKeys.Add(key, itemIndex);
+				itemIndex++;
 				continue;
 			}
 			return true;
 		}
 		lstPollutant.ClearSelected();
-		lstPollutant.SelectedIndex = num;
+		lstPollutant.SelectedIndex = itemIndex;
 		lstPollutant_MouseUp(null, null);
 		FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("4244"), Text, MessageBoxIcon.Hand);
 		return false;

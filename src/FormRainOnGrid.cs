@@ -96,7 +96,7 @@ public class FormRainOnGrid : HelpAwareForm
     {
         // Opens the time series editor on the series box, so the user can add or change series
         // without leaving.
-        FormInflows.smethod_2(cmbTS, null);
+        FormInflows.EditTimeseries(cmbTS, null);
     }
     // ******************************************************************************************
     private void FormRainOnGrid_Load(object sender, EventArgs e)

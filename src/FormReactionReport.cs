@@ -139,22 +139,22 @@ public class FormReactionReport : HelpAwareForm
     {
         // Right-aligns the buttons with a 12-pixel margin and 6-pixel gaps, e.g. width 742 minus
         // 12 minus 75 puts Close at x 655.
-        int num = base.ClientSize.Width - 12 - ((Control)btnClose).Width;
-        int num2 = base.ClientSize.Height - 12 - ((Control)btnClose).Height;
-        cmbPie.Location = new Point(cmbPie.Location.X, num2);
-        ((Control)btnClose).Location = new Point(num, num2);
-        num = num - ((Control)btnCopy).Width - 6;
-        ((Control)btnCopy).Location = new Point(num, num2);
-        num = num - ((Control)btnPrint).Width - 6;
-        ((Control)btnPrint).Location = new Point(num, num2);
+        int x = base.ClientSize.Width - 12 - ((Control)btnClose).Width;
+        int y = base.ClientSize.Height - 12 - ((Control)btnClose).Height;
+        cmbPie.Location = new Point(cmbPie.Location.X, y);
+        ((Control)btnClose).Location = new Point(x, y);
+        x = x - ((Control)btnCopy).Width - 6;
+        ((Control)btnCopy).Location = new Point(x, y);
+        x = x - ((Control)btnPrint).Width - 6;
+        ((Control)btnPrint).Location = new Point(x, y);
         // The chart fills down to 12 pixels above the button row and right to Close's right edge.
-        num2 -= 12;
-        ((Control)pieChart).Size = new Size(((Control)btnClose).Bounds.Right - ((Control)pieChart).Location.X, num2 - ((Control)pieChart).Location.Y);
+        y -= 12;
+        ((Control)pieChart).Size = new Size(((Control)btnClose).Bounds.Right - ((Control)pieChart).Location.X, y - ((Control)pieChart).Location.Y);
     }
 
     private void UpdateChart()
     {
-        string[] array = new string[3]
+        string[] labels = new string[3]
         {
             Localizer2.GetLocalizedString("9492"),
             Localizer2.GetLocalizedString("9493"),
@@ -165,43 +165,43 @@ public class FormReactionReport : HelpAwareForm
             ((TextItems)pieChart.PeString).MultiBottomTitles.Clear();
             ((DataItems)pieChart.PeData).Subsets = 1;
             ((DataItems)pieChart.PeData).Points = 3;
-            string text = null;
-            float num2 = 1f;
+            string titleText = null;
+            float titleFactor = 1f;
             // When the project's units option contains "ug", values are scaled by 0.001 for the
             // title text only; the slices use the raw factors.
             if (formMain.GetEpanetProject() != null && formMain.GetEpanetProject().Options.Data[12].IndexOf("ug", StringComparison.OrdinalIgnoreCase) >= 0)
             {
-                num2 = 0.001f;
+                titleFactor = 0.001f;
             }
-            for (int j = 0; j < array.Length; j++)
+            for (int j = 0; j < labels.Length; j++)
             {
                 ((DataItems)pieChart.PeData).X[0, j] = prolog.OutputFactors[j];
-                ((TextItems)pieChart.PeString).PointLabels[j] = array[j];
+                ((TextItems)pieChart.PeString).PointLabels[j] = labels[j];
                 ((ColorItems)pieChart.PeColor).SubsetColors[j] = AppHelpers.DefaultColors()[j];
                 // Zero or negative factors still become slices but are left out of the title list.
                 if (!(prolog.OutputFactors[j] > 0f))
                 {
                     continue;
                 }
-                if (text == null)
+                if (titleText == null)
                 {
-                    text = array[j] + string.Format("={0}", AppHelpers.RoundToDefaultPrecision(prolog.OutputFactors[j] * num2));
+                    titleText = labels[j] + string.Format("={0}", AppHelpers.RoundToDefaultPrecision(prolog.OutputFactors[j] * titleFactor));
                 }
                 else
                 {
-                    text = text + ", " + array[j] + string.Format("={0}", AppHelpers.RoundToDefaultPrecision(prolog.OutputFactors[j] * num2));
+                    titleText = titleText + ", " + labels[j] + string.Format("={0}", AppHelpers.RoundToDefaultPrecision(prolog.OutputFactors[j] * titleFactor));
                 }
             }
-            if (text != null)
+            if (titleText != null)
             {
-                text = Localizer2.GetLocalizedString("9233") + AppConstants.ColonSeparator() + text;
+                titleText = Localizer2.GetLocalizedString("9233") + AppConstants.ColonSeparator() + titleText;
             }
             else
             {
-                text = string.Empty;
+                titleText = string.Empty;
             }
             ((TextItems)pieChart.PeString).MainTitle = Localizer2.GetLocalizedString("9494");
-            ((TextItems)pieChart.PeString).MultiBottomTitles[0] = text + "||" + Localizer2.GetLocalizedString("9495") + " = " + Math.Round((double)(prolog.OutputFactors[3] * num2)).ToString();
+            ((TextItems)pieChart.PeString).MultiBottomTitles[0] = titleText + "||" + Localizer2.GetLocalizedString("9495") + " = " + Math.Round((double)(prolog.OutputFactors[3] * titleFactor)).ToString();
             // Index 0 of the style combo selects one pie style, every other index the alternative.
             FormAttribute.ConfigurePieStyle(pieChart, cmbPie.SelectedIndex() == 0);
             pieChart.PeLegend.ShowPieLegend = true;

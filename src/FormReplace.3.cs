@@ -772,7 +772,7 @@ public partial class FormReplace : HelpAwareForm
 		{
 			main.RefreshAttributesAsync();
 		}
-		else if (main.attrCtrl.method_55(layer))
+		else if (main.attrCtrl.IsShowingSelectionOf(layer))
 		{
 			List<long> selectedShapes = AppHelpers.GetSelectedShapeIds(layer);
 			// A full refresh is needed for groundwater or a single selected shape; otherwise only
@@ -789,11 +789,11 @@ public partial class FormReplace : HelpAwareForm
 				}
 				else
 				{
-					main.attrCtrl.method_54(layer, selectedShapes, fieldName);
+					main.attrCtrl.UpdateSelectionField(layer, selectedShapes, fieldName);
 					if (isChartField)
 					{
 						// Chart fields also change the Inflows column, so it is refreshed too.
-						main.attrCtrl.method_54(layer, selectedShapes, "Inflows");
+						main.attrCtrl.UpdateSelectionField(layer, selectedShapes, "Inflows");
 					}
 				}
 			}

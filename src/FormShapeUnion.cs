@@ -179,15 +179,15 @@ public class FormShapeUnion : HelpAwareForm
     private void InitializeSummary()
     {
         string str;
-        TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = this.formMain.GetCurrentLayer() as TatukGIS.NDK.TGIS_LayerVector;
-        if (tgis_LayerVector != null)
+        TatukGIS.NDK.TGIS_LayerVector layer = this.formMain.GetCurrentLayer() as TatukGIS.NDK.TGIS_LayerVector;
+        if (layer != null)
         {
-            str = this.formMain.GetLayerDisplayName(tgis_LayerVector);
-            this.selectedCount = AppHelpers.GetSelectedShapeIds(tgis_LayerVector).Count;
+            str = this.formMain.GetLayerDisplayName(layer);
+            this.selectedCount = AppHelpers.GetSelectedShapeIds(layer).Count;
             this.lblTitle.Text = string.Format(Localizer2.GetLocalizedString("1365"), this.selectedCount, str);
             this.lblNotes.Text = Localizer2.GetLocalizedString("1366");
             this.btnAnalyse.Enabled = true;
-            this.Text = Localizer2.GetLocalizedString("2286") + AppConstants.ColonSeparator() + tgis_LayerVector.Name;
+            this.Text = Localizer2.GetLocalizedString("2286") + AppConstants.ColonSeparator() + layer.Name;
         }
         // The panel is widened to fit the wider label plus 20 pixels, and both buttons move by the
         // same amount. Example: a title ending at 400 in a 350-wide panel gives 420 - 350 = 70.
@@ -217,9 +217,9 @@ public class FormShapeUnion : HelpAwareForm
     private bool BuildLinkChain()
     {
         int index = 0;
-        TatukGIS.NDK.TGIS_Shape tgis_Shape = null;
-        TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.GetCurrentLayer();
-        int n = this.formMain.GetLayerNameIndex(tgis_LayerVector.Name);
+        TatukGIS.NDK.TGIS_Shape shape = null;
+        TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.GetCurrentLayer();
+        int n = this.formMain.GetLayerNameIndex(layer.Name);
         if (this.formMain.IsEpanetEngine())
         {
             if (n != 3)
@@ -232,25 +232,25 @@ public class FormShapeUnion : HelpAwareForm
             return true;
         }
         this.records = new List<ShapeRecord>();
-        List<long> selected = AppHelpers.GetSelectedShapeIds(tgis_LayerVector);
+        List<long> selected = AppHelpers.GetSelectedShapeIds(layer);
         for (int i = 0; i < selected.Count; i++)
         {
-            tgis_Shape = tgis_LayerVector.GetShape(selected[i]);
-            tgis_Shape = tgis_Shape.MakeEditable();
-            string field = AppHelpers.GetShapeFieldString(tgis_Shape, "InletNode");
-            string str2 = AppHelpers.GetShapeFieldString(tgis_Shape, "OutletNode");
-            ShapeRecord shapeRecord = new ShapeRecord(field, str2, tgis_Shape.Uid);
+            shape = layer.GetShape(selected[i]);
+            shape = shape.MakeEditable();
+            string field = AppHelpers.GetShapeFieldString(shape, "InletNode");
+            string outletNode = AppHelpers.GetShapeFieldString(shape, "OutletNode");
+            ShapeRecord shapeRecord = new ShapeRecord(field, outletNode, shape.Uid);
             this.records.Add(shapeRecord);
         }
         if (this.formMain.IsEpanetEngine())
         {
-            List<ShapeRecord> list = this.BuildLinkSegments(out bool hasUnion);
+            List<ShapeRecord> segments = this.BuildLinkSegments(out bool hasUnion);
             if (!hasUnion)
             {
                 this.ShowNotConnectedMessage();
                 return false;
             }
-            this.records = list;
+            this.records = segments;
             return true;
         }
 
@@ -326,14 +326,14 @@ public class FormShapeUnion : HelpAwareForm
                 }
                 if (index == chain.Count)
                 {
-                    message = message + ", " + AppHelpers.GetShapeFieldString(tgis_LayerVector.GetShape(this.records[j].Length), "Name");
+                    message = message + ", " + AppHelpers.GetShapeFieldString(layer.GetShape(this.records[j].Length), "Name");
                 }
             }
             if (message != "")
             {
                 // Drops the leading ", " that was added before the first name.
                 message = message.Substring(2);
-                message = this.formMain.GetLayerDisplayName(tgis_LayerVector) + AppConstants.ColonSeparator() + string.Format(Localizer2.GetLocalizedString("1368"), message);
+                message = this.formMain.GetLayerDisplayName(layer) + AppConstants.ColonSeparator() + string.Format(Localizer2.GetLocalizedString("1368"), message);
                 // Messages longer than 256 characters go to the log window instead of a message
                 // box. Every node report in this form uses the same limit.
                 if (message.Length > 256)
@@ -400,8 +400,8 @@ public class FormShapeUnion : HelpAwareForm
             if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
             {
                 TatukGIS.NDK.TGIS_LayerVector iLayerVector = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.GetCurrentLayer();
-                int num = this.formMain.GetLayerNameIndex(iLayerVector.Name);
-                bool bool2 = this.formMain.IsValidLayerType(num);
+                int layerIndex = this.formMain.GetLayerNameIndex(iLayerVector.Name);
+                bool bool2 = this.formMain.IsValidLayerType(layerIndex);
 
                 if (!this.formMain.ValidateShapeUnionLayer())
                 {
@@ -447,7 +447,7 @@ public class FormShapeUnion : HelpAwareForm
                             this.AnalyzeSwmmLinks();
                         }
                     }
-                    else if (this.formMain.IsSwmmEngine() && (num == 0))
+                    else if (this.formMain.IsSwmmEngine() && (layerIndex == 0))
                     {
                         this.mergeSubcatchments = true;
                         PcswmmVectorLayer pcswmmLayer = iLayerVector as PcswmmVectorLayer;
@@ -594,34 +594,34 @@ public class FormShapeUnion : HelpAwareForm
     private void AnalyzeAreaUnion(TatukGIS.NDK.TGIS_LayerVector layer)
     {
         bool bool2 = this.formMain.method_11().method_3(layer);
-        System.Collections.Generic.List<string> list = LayerUtils.GetNumericFieldNames(layer);
+        System.Collections.Generic.List<string> numericFields = LayerUtils.GetNumericFieldNames(layer);
         // X and Y are set from the merged centroid below, so they must not be averaged.
-        list.Remove("X");
-        list.Remove("Y");
+        numericFields.Remove("X");
+        numericFields.Remove("Y");
         string excludedName = FieldCatalog.GetSubcatchmentFields()[23].GetLayerFieldName();
 
         // In a subcatchment merge, the field at catalog index 23 is left out of aggregation,
         // because ApplyLidResults sets it to the merged LID count.
         if (this.mergeSubcatchments)
         {
-            list = list.Where(fieldName => !AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, excludedName)).ToList();
+            numericFields = numericFields.Where(fieldName => !AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, excludedName)).ToList();
         }
 
-        System.Collections.Generic.List<long> list2 = AppHelpers.GetSelectedShapeIds(layer);
-        if (list2.Count < 2)
+        System.Collections.Generic.List<long> shapeIds = AppHelpers.GetSelectedShapeIds(layer);
+        if (shapeIds.Count < 2)
         {
             return;
         }
-        System.Collections.Generic.List<string> list3 = new System.Collections.Generic.List<string>();
-        // This also fills list3 with every source name, in selection order, for the common-name
+        System.Collections.Generic.List<string> sourceNames = new System.Collections.Generic.List<string>();
+        // This also fills sourceNames with every source name, in selection order, for the common-name
         // check below.
-        TatukGIS.NDK.TGIS_Shape tgis_Shape = this.FindLargestShape(layer, list2, list3);
-        TatukGIS.NDK.TGIS_Shape newShape = this.UnionSelectedShapes(layer, list2);
+        TatukGIS.NDK.TGIS_Shape sourceShape = this.FindLargestShape(layer, shapeIds, sourceNames);
+        TatukGIS.NDK.TGIS_Shape newShape = this.UnionSelectedShapes(layer, shapeIds);
         // Attributes are copied from the largest shape first, and AggregateFieldValues then
         // overwrites the numeric fields, so this order must stay.
-        VectorLayerExtensions.CopyShapeAttributes(layer, tgis_Shape, newShape);
+        VectorLayerExtensions.CopyShapeAttributes(layer, sourceShape, newShape);
         System.Collections.Generic.Dictionary<string, string> vf = FieldCatalog.GetReadOnlyFields(layer);
-        this.AggregateFieldValues(layer, list2, newShape, list);
+        this.AggregateFieldValues(layer, shapeIds, newShape, numericFields);
         string str = null;
         if (bool2)
         {
@@ -634,52 +634,52 @@ public class FormShapeUnion : HelpAwareForm
             str = this.formMain.GetProject().GenerateSubcatchId(true);
         }
         newShape.SetField("Name", str);
-        this.ApplyCommonName(newShape, list3, bool2);
+        this.ApplyCommonName(newShape, sourceNames, bool2);
         newShape.SetField("X", newShape.Centroid().X);
         newShape.SetField("Y", newShape.Centroid().Y);
         // An outlet is kept only when every source shares it. Otherwise it is left to AssignOutlet
         // and the Outlet row shows a note.
-        str = this.GetCommonOutlet(layer, list2);
-        bool flag;
+        str = this.GetCommonOutlet(layer, shapeIds);
+        bool hasCommonOutlet;
         if (string.IsNullOrEmpty(str))
         {
             this.formMain.AssignOutlet(newShape, null);
-            flag = false;
+            hasCommonOutlet = false;
         }
         else
         {
             newShape.SetField("Outlet", str);
-            flag = true;
+            hasCommonOutlet = true;
         }
         // The columns must exist before any row refers to Columns[n].
-        FormShapeUnion.BuildColumns(list2.Count, this.grid);
+        FormShapeUnion.BuildColumns(shapeIds.Count, this.grid);
         if (this.mergeSubcatchments)
         {
-            this.CollectLidUnits(layer, list2);
+            this.CollectLidUnits(layer, shapeIds);
         }
-        string text = Localizer2.GetLocalizedString("8236");
-        string text2 = Localizer2.GetLocalizedString("1378");
-        string text3 = Localizer2.GetLocalizedString("1379");
+        string expressionNote = Localizer2.GetLocalizedString("8236");
+        string weightedNote = Localizer2.GetLocalizedString("1378");
+        string zeroedNote = Localizer2.GetLocalizedString("1379");
         LayerFieldConfig vi = VectorLayerExtensions.GetOrCreateLayerWrapper(layer);
-        System.Collections.Generic.List<ColumnInfo2> list4 = this.formMain.GIStable.method_63(layer, true, true);
-        str = ShapeExtensions.GetName(tgis_Shape);
-        string text4 = string.Format(Localizer2.GetLocalizedString("1373"), str);
+        System.Collections.Generic.List<ColumnInfo2> columns = this.formMain.GIStable.method_63(layer, true, true);
+        str = ShapeExtensions.GetName(sourceShape);
+        string largestShapeNote = string.Format(Localizer2.GetLocalizedString("1373"), str);
         // Each row holds the caption in column 0, the merged value in column 1, how it was
         // obtained in column 2, and one value per source shape, in selection order, from column 3
         // on. Tag holds the field name, which is used later to find the row.
-        for (int i = 0; i < list4.Count; i++)
+        for (int i = 0; i < columns.Count; i++)
         {
-            ColumnInfo2 column = list4[i];
+            ColumnInfo2 column = columns[i];
             string fieldName = column.name;
             NTreeListNode ntreeListNode = new NTreeListNode();
             PCSWMM.LyrProp.TField layerField = vi.FindFieldAny(fieldName);
-            bool flag2 = layerField != null && layerField.IsExpression;
+            bool isExpression = layerField != null && layerField.IsExpression;
             NTreeListNodeStringSubItem ntreeListNodeStringSubItem = new NTreeListNodeStringSubItem();
             ntreeListNodeStringSubItem.Text = column.caption;
             ntreeListNodeStringSubItem.Column = this.grid.Columns[0];
             ntreeListNode.SubItems.Add(ntreeListNodeStringSubItem);
             ntreeListNodeStringSubItem = new NTreeListNodeStringSubItem();
-            if (flag2)
+            if (isExpression)
             {
                 ntreeListNodeStringSubItem.Text = string.Empty;
             }
@@ -690,9 +690,9 @@ public class FormShapeUnion : HelpAwareForm
             ntreeListNodeStringSubItem.Column = this.grid.Columns[1];
             ntreeListNode.SubItems.Add(ntreeListNodeStringSubItem);
             ntreeListNodeStringSubItem = new NTreeListNodeStringSubItem();
-            if (flag2)
+            if (isExpression)
             {
-                ntreeListNodeStringSubItem.Text = text;
+                ntreeListNodeStringSubItem.Text = expressionNote;
             }
             else if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Name") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "X") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Y"))
             {
@@ -700,7 +700,7 @@ public class FormShapeUnion : HelpAwareForm
             }
             else if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Outlet"))
             {
-                if (flag)
+                if (hasCommonOutlet)
                 {
                     ntreeListNodeStringSubItem.Text = string.Empty;
                 }
@@ -711,28 +711,28 @@ public class FormShapeUnion : HelpAwareForm
             }
             else
             {
-                ntreeListNodeStringSubItem.Text = text4;
+                ntreeListNodeStringSubItem.Text = largestShapeNote;
             }
             ntreeListNodeStringSubItem.Column = this.grid.Columns[2];
             ntreeListNode.SubItems.Add(ntreeListNodeStringSubItem);
-            for (int j = 0; j < list2.Count; j++)
+            for (int j = 0; j < shapeIds.Count; j++)
             {
-                tgis_Shape = layer.GetShape(list2[j]);
-                tgis_Shape = tgis_Shape.MakeEditable();
+                sourceShape = layer.GetShape(shapeIds[j]);
+                sourceShape = sourceShape.MakeEditable();
                 ntreeListNodeStringSubItem = new NTreeListNodeStringSubItem();
-                ntreeListNodeStringSubItem.Text = AppHelpers.GetShapeFieldString(tgis_Shape, fieldName);
+                ntreeListNodeStringSubItem.Text = AppHelpers.GetShapeFieldString(sourceShape, fieldName);
                 ntreeListNodeStringSubItem.Column = this.grid.Columns[j + 3];
                 ntreeListNode.SubItems.Add(ntreeListNodeStringSubItem);
             }
             ntreeListNode.Tag = fieldName;
             this.grid.Nodes.Add(ntreeListNode);
         }
-        bool flag3 = formMain.GetSettingsFlag() && formMain.IsSwmmEngine();
+        bool recomputeArea = formMain.GetSettingsFlag() && formMain.IsSwmmEngine();
         // This second pass rewrites the method column (index 2) of the numeric rows, finding each
         // row by the Tag set above.
-        for (int k = 0; k < list.Count; k++)
+        for (int k = 0; k < numericFields.Count; k++)
         {
-            PCSWMM.LyrProp.TField layerField = vi.FindFieldAny(list[k]);
+            PCSWMM.LyrProp.TField layerField = vi.FindFieldAny(numericFields[k]);
             if (layerField == null || !layerField.IsExpression)
             {
                 NTreeListNode ntreeListNode = null;
@@ -741,7 +741,7 @@ public class FormShapeUnion : HelpAwareForm
                 {
                     ntreeListNode = (NTreeListNode)this.grid.Nodes[l];
                     str = ntreeListNode.Tag.ToString();
-                    if (AppHelpers.EqualsIgnoreCaseTrimmed(str, list[k]))
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(str, numericFields[k]))
                     {
                         break;
                     }
@@ -753,7 +753,7 @@ public class FormShapeUnion : HelpAwareForm
                     {
                         // With this setting under SWMM, Area is recomputed from the merged
                         // geometry, shown, and written back over the summed value.
-                        if (flag3)
+                        if (recomputeArea)
                         {
                             subItem.Text = Localizer2.GetLocalizedString("454");
                             subItem = (NTreeListNodeStringSubItem)ntreeListNode.SubItems[1];
@@ -775,7 +775,7 @@ public class FormShapeUnion : HelpAwareForm
                         }
                         else
                         {
-                            subItem.Text = text2;
+                            subItem.Text = weightedNote;
                         }
                     }
                     else if (AppHelpers.EqualsIgnoreCaseTrimmed(str, "Length"))
@@ -788,16 +788,16 @@ public class FormShapeUnion : HelpAwareForm
                         }
                         else
                         {
-                            subItem.Text = text2;
+                            subItem.Text = weightedNote;
                         }
                     }
                     else if (vf.ContainsKey(str))
                     {
-                        subItem.Text = text3;
+                        subItem.Text = zeroedNote;
                     }
                     else
                     {
-                        subItem.Text = text2;
+                        subItem.Text = weightedNote;
                     }
                 }
             }
@@ -898,13 +898,13 @@ public class FormShapeUnion : HelpAwareForm
     /// </summary>
     private void UpdateLidAreaShares(TatukGIS.NDK.TGIS_Shape shape)
     {
-        double num = this.GetImperviousArea(shape, this.GetLIDsArea());
-        if (num > 0d)
+        double impervArea = this.GetImperviousArea(shape, this.GetLIDsArea());
+        if (impervArea > 0d)
         {
             for (int i = 0; i < this.lidAreas.Count; i++)
             {
-                double num3 = Math.Round((this.lidAreas[i] * 100d) / num, 3);
-                this.lidUnits[i].Data[4] = num3.ToString();
+                double sharePercent = Math.Round((this.lidAreas[i] * 100d) / impervArea, 3);
+                this.lidUnits[i].Data[4] = sharePercent.ToString();
             }
         }
     }
@@ -920,7 +920,7 @@ public class FormShapeUnion : HelpAwareForm
     /// </summary>
     private string CollectLidUnits(TatukGIS.NDK.TGIS_LayerVector layer, List<long> shapeIds)
     {
-        string text;
+        string name;
         string result = string.Empty;
         string areaKey = FieldCatalog.GetSubcatchmentFields()[15].GetLayerFieldName();
         lidAreas = new List<double>();
@@ -929,15 +929,15 @@ public class FormShapeUnion : HelpAwareForm
         weightedImpervArea = 0;
         for (int i = 0; i < shapeIds.Count; i++)
         {
-            var tgis_Shape = layer.GetShape(shapeIds[i]);
-            tgis_Shape = tgis_Shape.MakeEditable();
-            text = ShapeExtensions.GetName(tgis_Shape);
-            var tSubcatch = formMain.GetProject().FindSubcatch(text);
+            var shape = layer.GetShape(shapeIds[i]);
+            shape = shape.MakeEditable();
+            name = ShapeExtensions.GetName(shape);
+            var tSubcatch = formMain.GetProject().FindSubcatch(name);
             var valuePerv = tSubcatch.TotalLidArea();
-            var value = GetImperviousArea(tgis_Shape, valuePerv);
+            var value = GetImperviousArea(shape, valuePerv);
 
             impervArea += value;
-            weightedImpervArea += (value * AppHelpers.ToDoubleOrZero(tgis_Shape.GetField(areaKey)) / 100d);
+            weightedImpervArea += (value * AppHelpers.ToDoubleOrZero(shape.GetField(areaKey)) / 100d);
 
             if (tSubcatch != null && tSubcatch.LIDs.Count > 0)
             {
@@ -1029,8 +1029,8 @@ public class FormShapeUnion : HelpAwareForm
     /// </summary>
     private TGIS_Shape UnionSelectedShapes(TGIS_LayerVector layer, List<long> shapeIds)
     {
-        TGIS_Shape tgis_Shape = layer.GetShape(shapeIds[0]);
-        tgis_Shape = tgis_Shape.MakeEditable();
+        TGIS_Shape mergedShape = layer.GetShape(shapeIds[0]);
+        mergedShape = mergedShape.MakeEditable();
         AppHelpers.ShowWaitCursor();
 
         try
@@ -1038,9 +1038,9 @@ public class FormShapeUnion : HelpAwareForm
             var progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("2643"), layer.Caption), shapeIds.Count, false);
             for (int i = 1; i < shapeIds.Count; i++)
             {
-                var tgis_Shape2 = layer.GetShape(shapeIds[i]);
-                tgis_Shape2 = tgis_Shape2.MakeEditable();
-                tgis_Shape = ShapeExtensions.Union(tgis_Shape, tgis_Shape2, null);
+                var nextShape = layer.GetShape(shapeIds[i]);
+                nextShape = nextShape.MakeEditable();
+                mergedShape = ShapeExtensions.Union(mergedShape, nextShape, null);
                 progress.Increment(0);
             }
             progress.Finish();
@@ -1049,7 +1049,7 @@ public class FormShapeUnion : HelpAwareForm
         {
             AppHelpers.ResetCursor();
         }
-        return tgis_Shape;
+        return mergedShape;
     }
 
     /// <summary>
@@ -1090,7 +1090,7 @@ public class FormShapeUnion : HelpAwareForm
     {
         System.Collections.Generic.Dictionary<string, string> layerProp = FieldCatalog.GetReadOnlyFields(layer);
         int[] numericRoundFract = FormAreaWeighting.GetDecimalsOfFields(layer, fields);
-        double[] array = this.GetShapeWeights(layer, shapeIds);
+        double[] weights = this.GetShapeWeights(layer, shapeIds);
         System.Collections.Generic.Dictionary<string, int> dictPct = this.GetPercentFields();
 
         for (int i = 0; i < fields.Count; i++)
@@ -1113,7 +1113,7 @@ public class FormShapeUnion : HelpAwareForm
                     }
                     else
                     {
-                        total += value * array[j];
+                        total += value * weights[j];
                     }
                 }
                 total = Math.Round(total, numericRoundFract[i]);
@@ -1149,20 +1149,20 @@ public class FormShapeUnion : HelpAwareForm
     /// </summary>
     private System.Collections.Generic.Dictionary<string, int> GetPercentFields()
     {
-        System.Collections.Generic.Dictionary<string, int> dictionary = new System.Collections.Generic.Dictionary<string, int>((System.Collections.Generic.IEqualityComparer<string>)System.StringComparer.InvariantCultureIgnoreCase);
+        System.Collections.Generic.Dictionary<string, int> percentFields = new System.Collections.Generic.Dictionary<string, int>((System.Collections.Generic.IEqualityComparer<string>)System.StringComparer.InvariantCultureIgnoreCase);
         if (mergeSubcatchments)
         {
-            string string_ = FieldCatalog.GetSubcatchmentFields()[9].ShortName;
+            string fieldName = FieldCatalog.GetSubcatchmentFields()[9].ShortName;
             int value = 0;
-            dictionary.Add(string_, value);
-            string_ = FieldCatalog.GetSubcatchmentFields()[10].ShortName;
-            dictionary.Add(string_, value);
-            string_ = FieldCatalog.GetSubcatchmentFields()[17].ShortName;
-            dictionary.Add(string_, value);
-            string_ = FieldCatalog.GetSubcatchmentFields()[15].ShortName;
-            dictionary.Add(string_, value);
+            percentFields.Add(fieldName, value);
+            fieldName = FieldCatalog.GetSubcatchmentFields()[10].ShortName;
+            percentFields.Add(fieldName, value);
+            fieldName = FieldCatalog.GetSubcatchmentFields()[17].ShortName;
+            percentFields.Add(fieldName, value);
+            fieldName = FieldCatalog.GetSubcatchmentFields()[15].ShortName;
+            percentFields.Add(fieldName, value);
         }
-        return dictionary;
+        return percentFields;
     }
 
     /// <summary>
@@ -1173,40 +1173,40 @@ public class FormShapeUnion : HelpAwareForm
     /// </summary>
     private double[] GetShapeWeights(TatukGIS.NDK.TGIS_LayerVector layer, System.Collections.Generic.List<long> shapeIds)
     {
-        TatukGIS.NDK.TGIS_Shape tgis_Shape = null;
+        TatukGIS.NDK.TGIS_Shape shape = null;
 
         double x = 0.0;
         int count = shapeIds.Count;
-        double[] array = new double[count];
+        double[] weights = new double[count];
         for (int i = 0; i < count; i++)
         {
-            tgis_Shape = layer.GetShape(shapeIds[i]);
-            tgis_Shape = tgis_Shape.MakeEditable();
+            shape = layer.GetShape(shapeIds[i]);
+            shape = shape.MakeEditable();
             if (layer.DefaultShapeType != TatukGIS.NDK.TGIS_ShapeType.Polygon && !this.mergeSubcatchments)
             {
                 if (layer.DefaultShapeType == TatukGIS.NDK.TGIS_ShapeType.Arc)
                 {
-                    array[i] = tgis_Shape.Length();
+                    weights[i] = shape.Length();
                 }
                 else
                 {
-                    array[i] = 1.0;
+                    weights[i] = 1.0;
                 }
             }
             else
             {
-                array[i] = tgis_Shape.Area();
+                weights[i] = shape.Area();
             }
-            x += array[i];
+            x += weights[i];
         }
         if (x > 0.0)
         {
-            for (int j = 0; j < array.Length; j++)
+            for (int j = 0; j < weights.Length; j++)
             {
-                array[j] /= x;
+                weights[j] /= x;
             }
         }
-        return array;
+        return weights;
     }
 
     /// <summary>
@@ -1216,16 +1216,16 @@ public class FormShapeUnion : HelpAwareForm
     /// </summary>
     private string GetCommonOutlet(TatukGIS.NDK.TGIS_LayerVector layer, System.Collections.Generic.List<long> shapeIds)
     {
-        string text;
+        string outlet;
         string result = null;
         for (int i = 0; i < shapeIds.Count; i++)
         {
-            text = AppHelpers.GetShapeFieldString(layer.GetShape(shapeIds[i]).MakeEditable(), "Outlet");
+            outlet = AppHelpers.GetShapeFieldString(layer.GetShape(shapeIds[i]).MakeEditable(), "Outlet");
             if (result == null)
             {
-                result = text;
+                result = outlet;
             }
-            else if (!AppHelpers.EqualsIgnoreCaseTrimmed(result, text))
+            else if (!AppHelpers.EqualsIgnoreCaseTrimmed(result, outlet))
             {
                 result = null;
                 break;
@@ -1242,36 +1242,36 @@ public class FormShapeUnion : HelpAwareForm
     internal static System.Collections.Generic.Dictionary<string, int> BuildFieldIndexMap()
     {
         FormMain mainForm = AppContext.MainForm;
-        System.Collections.Generic.Dictionary<string, int> dictionary = new System.Collections.Generic.Dictionary<string, int>((System.Collections.Generic.IEqualityComparer<string>)System.StringComparer.InvariantCultureIgnoreCase);
+        System.Collections.Generic.Dictionary<string, int> layerIndexByName = new System.Collections.Generic.Dictionary<string, int>((System.Collections.Generic.IEqualityComparer<string>)System.StringComparer.InvariantCultureIgnoreCase);
         if (mainForm.struct37_0 != null)
         {
-            int num;
-            int num2;
+            int firstLayer;
+            int lastLayer;
             if (mainForm.IsEpanetEngine())
             {
-                num = 3;
-                num2 = 5;
+                firstLayer = 3;
+                lastLayer = 5;
             }
             else
             {
-                num = 5;
-                num2 = 9;
+                firstLayer = 5;
+                lastLayer = 9;
             }
-            for (int i = num; i <= num2; i++)
+            for (int i = firstLayer; i <= lastLayer; i++)
             {
                 if (mainForm.struct37_0[i].method_0() != 0)
                 {
-                    foreach (string text in mainForm.struct37_0[i].method_1().Keys)
+                    foreach (string name in mainForm.struct37_0[i].method_1().Keys)
                     {
-                        if (!dictionary.ContainsKey(text))
+                        if (!layerIndexByName.ContainsKey(name))
                         {
-                            dictionary.Add(text, i);
+                            layerIndexByName.Add(name, i);
                         }
                     }
                 }
             }
         }
-        return dictionary;
+        return layerIndexByName;
     }
 
     /// <summary>
@@ -1287,26 +1287,26 @@ public class FormShapeUnion : HelpAwareForm
         {
             return;
         }
-        System.Collections.Generic.List<ColumnInfo2> list = this.formMain.GIStable.method_63(layer, true, true);
-        System.Collections.Generic.Dictionary<string, string> dictionary = FieldCatalog.GetReadOnlyFields(layer);
+        System.Collections.Generic.List<ColumnInfo2> columns = this.formMain.GIStable.method_63(layer, true, true);
+        System.Collections.Generic.Dictionary<string, string> expressionFields = FieldCatalog.GetReadOnlyFields(layer);
         System.Collections.Generic.Dictionary<string, int> fieldIndexMap = FormShapeUnion.BuildFieldIndexMap();
-        bool flag;
-        if (flag = ((this.records.Count > 1)))
+        bool multipleSegments;
+        if (multipleSegments = ((this.records.Count > 1)))
         {
             this.ShowTabControl();
         }
         NTreeList treeList = this.grid;
-        int num = 1;
+        int tabNumber = 1;
         for (int i = 0; i < this.records.Count; i++)
         {
             if (this.records[i].ShapeIds.Count > 1)
             {
-                if (flag)
+                if (multipleSegments)
                 {
-                    treeList = this.AddResultTab(Localizer2.GetLocalizedString("2286") + " " + num.ToString());
-                    num++;
+                    treeList = this.AddResultTab(Localizer2.GetLocalizedString("2286") + " " + tabNumber.ToString());
+                    tabNumber++;
                 }
-                this.FillTreeList(treeList, layer, this.records[i].ShapeIds, list, dictionary, fieldIndexMap);
+                this.FillTreeList(treeList, layer, this.records[i].ShapeIds, columns, expressionFields, fieldIndexMap);
                 ShapeEditCommand editCommand = treeList.Tag as ShapeEditCommand;
                 if (editCommand != null)
                 {
@@ -1362,29 +1362,29 @@ public class FormShapeUnion : HelpAwareForm
     {
         int index;
         string currentNode;
-        System.Collections.Generic.List<ShapeRecord> list = new System.Collections.Generic.List<ShapeRecord>();
+        System.Collections.Generic.List<ShapeRecord> segments = new System.Collections.Generic.List<ShapeRecord>();
         hasUnion = false;
         // Every link end counts its node once, ignoring case. A count of 1 marks an end of the
         // selected path, 2 a pass-through, and more a junction of selected links.
-        System.Collections.Generic.Dictionary<string, int> dictionary = new System.Collections.Generic.Dictionary<string, int>(System.StringComparer.OrdinalIgnoreCase);
+        System.Collections.Generic.Dictionary<string, int> nodeUseCounts = new System.Collections.Generic.Dictionary<string, int>(System.StringComparer.OrdinalIgnoreCase);
         for (index = 0; index < this.records.Count; index++)
         {
             this.records[index].IsLocked = false;
-            if (dictionary.ContainsKey(this.records[index].Title))
+            if (nodeUseCounts.ContainsKey(this.records[index].Title))
             {
-                dictionary[this.records[index].Title]++;
+                nodeUseCounts[this.records[index].Title]++;
             }
             else
             {
-                dictionary.Add(this.records[index].Title, 1);
+                nodeUseCounts.Add(this.records[index].Title, 1);
             }
-            if (dictionary.ContainsKey(this.records[index].Source))
+            if (nodeUseCounts.ContainsKey(this.records[index].Source))
             {
-                dictionary[this.records[index].Source]++;
+                nodeUseCounts[this.records[index].Source]++;
             }
             else
             {
-                dictionary.Add(this.records[index].Source, 1);
+                nodeUseCounts.Add(this.records[index].Source, 1);
             }
         }
 
@@ -1414,25 +1414,25 @@ public class FormShapeUnion : HelpAwareForm
 
         ShapeRecord first = null;
         currentNode = null;
-        string text = null;
+        string startNode = null;
         // The walk starts at the first node that appears only once. When every node appears at
         // least twice, the selection forms a closed ring, first stays null, and the caller reports
         // that nothing can be merged.
         for (index = 0; index < this.records.Count; index++)
         {
-            int num;
-            dictionary.TryGetValue(this.records[index].Title, out num);
-            if (num == 1)
+            int useCount;
+            nodeUseCounts.TryGetValue(this.records[index].Title, out useCount);
+            if (useCount == 1)
             {
-                text = this.records[index].Title;
+                startNode = this.records[index].Title;
                 currentNode = this.records[index].Source;
                 first = this.records[index];
                 break;
             }
-            dictionary.TryGetValue(this.records[index].Source, out num);
-            if (num == 1)
+            nodeUseCounts.TryGetValue(this.records[index].Source, out useCount);
+            if (useCount == 1)
             {
-                text = this.records[index].Source;
+                startNode = this.records[index].Source;
                 currentNode = this.records[index].Title;
                 first = this.records[index];
                 break;
@@ -1442,12 +1442,12 @@ public class FormShapeUnion : HelpAwareForm
         {
             return null;
         }
-        string text2 = "";
-        ShapeRecord segment = new ShapeRecord(text);
-        list.Add(segment);
+        string errors = "";
+        ShapeRecord segment = new ShapeRecord(startNode);
+        segments.Add(segment);
         segment.ShapeIds.Add(first.Length);
         first.IsLocked = true;
-        int num2 = 1;
+        int placedCount = 1;
         // At a node with more than two links in the project, the current segment is closed and the
         // next one opens from that node, unless every selected link is already placed. Links that
         // cannot be reached from the start node end up in no segment.
@@ -1459,16 +1459,16 @@ public class FormShapeUnion : HelpAwareForm
                 if (tbaseNode.Links.Count > 2)
                 {
                     segment.Source = currentNode;
-                    if (num2 < this.records.Count)
+                    if (placedCount < this.records.Count)
                     {
                         segment = new ShapeRecord(currentNode);
-                        list.Add(segment);
+                        segments.Add(segment);
                     }
                 }
             }
             else
             {
-                text2 += string.Format(Localizer2.GetLocalizedString("2633"), this.records[index].Source);
+                errors += string.Format(Localizer2.GetLocalizedString("2633"), this.records[index].Source);
             }
             ShapeRecord next = FindNextConnected();
             if (next == null)
@@ -1477,33 +1477,33 @@ public class FormShapeUnion : HelpAwareForm
             }
             segment.ShapeIds.Add(next.Length);
             next.IsLocked = true;
-            num2++;
+            placedCount++;
         }
         // The last segment ends wherever the walk stopped.
         segment.Source = currentNode;
-        if (text2 != "")
+        if (errors != "")
         {
-            if (text2.Length > 256)
+            if (errors.Length > 256)
             {
-                this.formMain.WriteLogMessage(text2, AppConstants.ApplicationTitle);
+                this.formMain.WriteLogMessage(errors, AppConstants.ApplicationTitle);
             }
             else
             {
-                FormMessage.ShowTextWithIcon(text2, MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(errors, MessageBoxIcon.Hand);
             }
             return null;
         }
         // hasUnion is true only when some segment holds two or more links. A single-link segment
         // has nothing to merge.
-        for (index = 0; index < list.Count; index++)
+        for (index = 0; index < segments.Count; index++)
         {
-            if (list[index].ShapeIds.Count > 1)
+            if (segments[index].ShapeIds.Count > 1)
             {
                 hasUnion = true;
                 break;
             }
         }
-        return list;
+        return segments;
     }
 
     private void AnalyzeSwmmLinks()
@@ -1513,52 +1513,52 @@ public class FormShapeUnion : HelpAwareForm
         {
             return;
         }
-        System.Collections.Generic.List<ColumnInfo2> list = this.formMain.GIStable.method_63(LyrProjectSubs, true, true);
-        System.Collections.Generic.Dictionary<string, string> dictionary = FieldCatalog.GetReadOnlyFields(LyrProjectSubs);
+        System.Collections.Generic.List<ColumnInfo2> columns = this.formMain.GIStable.method_63(LyrProjectSubs, true, true);
+        System.Collections.Generic.Dictionary<string, string> expressionFields = FieldCatalog.GetReadOnlyFields(LyrProjectSubs);
         System.Collections.Generic.Dictionary<string, int> fieldIndexMap = FormShapeUnion.BuildFieldIndexMap();
-        bool flag;
+        bool multipleMerges;
         // More than one cut point means more than one merge, each shown on its own tab. With a
         // single cut point, results go straight into grid.
-        if (flag = ((this.branchNodeIds.Count > 1)))
+        if (multipleMerges = ((this.branchNodeIds.Count > 1)))
         {
             this.ShowTabControl();
         }
         NTreeList nTreeList = this.grid;
-        int num = 0;
-        int num2 = 1;
+        int recordIndex = 0;
+        int tabNumber = 1;
         // Each pass takes consecutive chained links, starting where the previous pass stopped and
         // ending with the link whose outlet is the current cut point. branchNodeIds must therefore
         // be in chain order, which CollectBranchNodes gives by scanning records in order.
         for (int i = 0; i < this.branchNodeIds.Count; i++)
         {
             System.Collections.Generic.List<long> shapeIds = new System.Collections.Generic.List<long>();
-            var tgis_Shape = LyrProjectSubs.GetShape(this.records[num].Length);
+            var shape = LyrProjectSubs.GetShape(this.records[recordIndex].Length);
 
-            while (tgis_Shape != null)
+            while (shape != null)
             {
-                shapeIds.Add(tgis_Shape.Uid);
-                num++;
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(this.branchNodeIds[i], this.records[num - 1].Source))
+                shapeIds.Add(shape.Uid);
+                recordIndex++;
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(this.branchNodeIds[i], this.records[recordIndex - 1].Source))
                 {
                     break;
                 }
-                tgis_Shape = LyrProjectSubs.GetShape(this.records[num].Length);
+                shape = LyrProjectSubs.GetShape(this.records[recordIndex].Length);
             }
             // A segment of one link is skipped, so tabs are numbered only for segments that
             // actually merge something.
             if (shapeIds.Count > 1)
             {
-                if (flag)
+                if (multipleMerges)
                 {
-                    nTreeList = this.AddResultTab(Localizer2.GetLocalizedString("2286") + " " + num2.ToString());
-                    num2++;
+                    nTreeList = this.AddResultTab(Localizer2.GetLocalizedString("2286") + " " + tabNumber.ToString());
+                    tabNumber++;
                 }
-                this.FillTreeList(nTreeList, LyrProjectSubs, shapeIds, list, dictionary, fieldIndexMap);
+                this.FillTreeList(nTreeList, LyrProjectSubs, shapeIds, columns, expressionFields, fieldIndexMap);
             }
         }
         // When every segment was a single link, Tag marks the form so btnAnalyse stops before
         // showing results, and the form closes with a message.
-        if (flag && this.tabControl.TabPages.Count == 0)
+        if (multipleMerges && this.tabControl.TabPages.Count == 0)
         {
             this.Tag = this.tabControl;
             this.ShowNotConnectedMessage();
@@ -1658,10 +1658,10 @@ public class FormShapeUnion : HelpAwareForm
             }
             // A union that returns null keeps the previous merged shape, so that link's geometry
             // is left out.
-            var tgis_Shape3 = baseShape.Union(shape, true);
-            if (tgis_Shape3 != null)
+            var union = baseShape.Union(shape, true);
+            if (union != null)
             {
-                baseShape = tgis_Shape3.MakeEditable();
+                baseShape = union.MakeEditable();
             }
             if (connectedNodes != null)
             {
@@ -1685,20 +1685,20 @@ public class FormShapeUnion : HelpAwareForm
         }
         int[] decimals = FormAreaWeighting.GetDecimalsOfFields(layer, fields);
         VectorLayerExtensions.CopyShapeAttributes(layer, longestShape, baseShape);
-        System.Collections.Generic.List<string> list = FormShapeUnion.GetShapeNames(layer, shapeIds);
-        string text;
-        if (FormShapeUnion.TryGetCommonPrefix(list, out text))
+        System.Collections.Generic.List<string> names = FormShapeUnion.GetShapeNames(layer, shapeIds);
+        string prefix;
+        if (FormShapeUnion.TryGetCommonPrefix(names, out prefix))
         {
             // The prefix is used when neither the map nor an earlier segment holds it, or when it
             // is one of the names being merged. It is then registered in usedNames so later
             // segments see it.
-            if (!usedNames.ContainsKey(text) || list.Contains(text))
+            if (!usedNames.ContainsKey(prefix) || names.Contains(prefix))
             {
-                if (!usedNames.ContainsKey(text))
+                if (!usedNames.ContainsKey(prefix))
                 {
-                    usedNames.Add(text, 8);
+                    usedNames.Add(prefix, 8);
                 }
-                baseShape.SetField("Name", text);
+                baseShape.SetField("Name", prefix);
             }
         }
         // Weights use the length of the merged geometry, not the sum of the parts. Example: links
@@ -1716,22 +1716,22 @@ public class FormShapeUnion : HelpAwareForm
                 }
                 else
                 {
-                    double num = 0.0;
+                    double aggregate = 0.0;
                     for (var l = 0; l < shapeIds.Count; l++)
                     {
                         var shape2 = layer.GetShape(shapeIds[l]);
-                        double num2 = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape2, fields[k]));
+                        double fieldValue = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape2, fields[k]));
                         if (AppHelpers.EqualsIgnoreCaseTrimmed(fields[k], "Length"))
                         {
-                            num += num2;
+                            aggregate += fieldValue;
                         }
                         else
                         {
-                            num += num2 * shape2.Length() / length;
+                            aggregate += fieldValue * shape2.Length() / length;
                         }
                     }
-                    num = Math.Round(num, decimals[k]);
-                    baseShape.SetField(fields[k], num);
+                    aggregate = Math.Round(aggregate, decimals[k]);
+                    baseShape.SetField(fields[k], aggregate);
                 }
             }
         }
@@ -1761,10 +1761,10 @@ public class FormShapeUnion : HelpAwareForm
     /// </summary>
     internal TGIS_Shape GetResultShape()
     {
-        TGIS_Shape tgis_Shape = this.grid.Tag as TGIS_Shape;
-        if (tgis_Shape != null)
+        TGIS_Shape shape = this.grid.Tag as TGIS_Shape;
+        if (shape != null)
         {
-            return tgis_Shape;
+            return shape;
         }
         ShapeEditCommand editCommand = this.grid.Tag as ShapeEditCommand;
         if (editCommand != null)
@@ -1776,14 +1776,14 @@ public class FormShapeUnion : HelpAwareForm
 
     private static System.Collections.Generic.List<string> GetShapeNames(TatukGIS.NDK.TGIS_LayerVector layer, System.Collections.Generic.List<long> shapeIds)
     {
-        string text;
-        System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+        string name;
+        System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
         for (int i = 0; i < shapeIds.Count; i++)
         {
-            text = ShapeExtensions.GetName(layer.GetShape(shapeIds[i]).MakeEditable());
-            list.Add(text);
+            name = ShapeExtensions.GetName(layer.GetShape(shapeIds[i]).MakeEditable());
+            names.Add(name);
         }
-        return list;
+        return names;
     }
 
     /// <summary>
@@ -1797,39 +1797,39 @@ public class FormShapeUnion : HelpAwareForm
     private static double ComputeCombinedLoss(TatukGIS.NDK.TGIS_LayerVector layer, System.Collections.Generic.List<long> shapeIds)
     {
         int num;
-        TatukGIS.NDK.TGIS_Shape tgis_Shape;
-        string text;
-        double num2 = 0.0;
-        string text2 = FieldCatalog.ConduitFields()[11].GetLayerFieldName();
-        string text3 = FieldCatalog.ConduitFields()[12].GetLayerFieldName();
-        string text4 = FieldCatalog.ConduitFields()[13].GetLayerFieldName();
+        TatukGIS.NDK.TGIS_Shape shape;
+        string value;
+        double total = 0.0;
+        string inletKey = FieldCatalog.ConduitFields()[11].GetLayerFieldName();
+        string outletKey = FieldCatalog.ConduitFields()[12].GetLayerFieldName();
+        string combinedKey = FieldCatalog.ConduitFields()[13].GetLayerFieldName();
         num = 0;
         while (num < shapeIds.Count)
         {
-            tgis_Shape = layer.GetShape(shapeIds[num]);
-            tgis_Shape = tgis_Shape.MakeEditable();
-            text = AppHelpers.GetShapeFieldString(tgis_Shape, text4);
-            num2 += AppHelpers.ParseDoubleOrZero(text);
+            shape = layer.GetShape(shapeIds[num]);
+            shape = shape.MakeEditable();
+            value = AppHelpers.GetShapeFieldString(shape, combinedKey);
+            total += AppHelpers.ParseDoubleOrZero(value);
             if (num == 0)
             {
-                text = AppHelpers.GetShapeFieldString(tgis_Shape, text3);
-                num2 += AppHelpers.ParseDoubleOrZero(text);
+                value = AppHelpers.GetShapeFieldString(shape, outletKey);
+                total += AppHelpers.ParseDoubleOrZero(value);
             }
             else if (num == shapeIds.Count - 1)
             {
-                text = AppHelpers.GetShapeFieldString(tgis_Shape, text2);
-                num2 += AppHelpers.ParseDoubleOrZero(text);
+                value = AppHelpers.GetShapeFieldString(shape, inletKey);
+                total += AppHelpers.ParseDoubleOrZero(value);
             }
             else
             {
-                text = AppHelpers.GetShapeFieldString(tgis_Shape, text2);
-                num2 += AppHelpers.ParseDoubleOrZero(text);
-                text = AppHelpers.GetShapeFieldString(tgis_Shape, text3);
-                num2 += AppHelpers.ParseDoubleOrZero(text);
+                value = AppHelpers.GetShapeFieldString(shape, inletKey);
+                total += AppHelpers.ParseDoubleOrZero(value);
+                value = AppHelpers.GetShapeFieldString(shape, outletKey);
+                total += AppHelpers.ParseDoubleOrZero(value);
             }
             // The sum stops as soon as it passes 1, because the result is capped at 1 below
             // anyway.
-            if (num2 > 1.0)
+            if (total > 1.0)
             {
                 break;
             }
@@ -1837,13 +1837,13 @@ public class FormShapeUnion : HelpAwareForm
         }
         // The total is rounded to the decimals of the index-13 field and then capped, so 1.04 ends
         // up as 1.
-        num = FormAreaWeighting.GetDecimals(layer, text4);
-        num2 = Math.Round(num2, num);
-        if (num2 > 1.0)
+        num = FormAreaWeighting.GetDecimals(layer, combinedKey);
+        total = Math.Round(total, num);
+        if (total > 1.0)
         {
-            num2 = 1.0;
+            total = 1.0;
         }
-        return num2;
+        return total;
     }
 
     /// <summary>
@@ -1864,16 +1864,16 @@ public class FormShapeUnion : HelpAwareForm
             }
             for (int i = 0; i < names.Count; i++)
             {
-                string text = names[i];
-                int num = text.LastIndexOf('_');
-                if (num <= 0)
+                string name = names[i];
+                int separatorIndex = name.LastIndexOf('_');
+                if (separatorIndex <= 0)
                 {
                     prefix = null;
                     break;
                 }
-                string value = text.Substring(num + 1);
+                string value = name.Substring(separatorIndex + 1);
                 Convert.ToInt32(value);
-                value = text.Substring(0, num);
+                value = name.Substring(0, separatorIndex);
                 if (prefix == null)
                 {
                     prefix = value;
@@ -1901,32 +1901,32 @@ public class FormShapeUnion : HelpAwareForm
     /// </summary>
     private static bool TryGetShortestCommonName(System.Collections.Generic.List<string> names, ref string prefix)
     {
-        int num = 888888;
-        string text = null;
+        int shortestLength = 888888;
+        string shortest = null;
         for (int i = 0; i < names.Count; i++)
         {
             if (string.IsNullOrEmpty(names[i]))
             {
                 return false;
             }
-            if (names[i].Length < num)
+            if (names[i].Length < shortestLength)
             {
-                text = names[i];
-                num = names[i].Length;
+                shortest = names[i];
+                shortestLength = names[i].Length;
             }
         }
-        if (string.IsNullOrEmpty(text))
+        if (string.IsNullOrEmpty(shortest))
         {
             return false;
         }
         for (int j = 0; j < names.Count; j++)
         {
-            if (!names[j].StartsWith(text, StringComparison.InvariantCultureIgnoreCase))
+            if (!names[j].StartsWith(shortest, StringComparison.InvariantCultureIgnoreCase))
             {
                 return false;
             }
         }
-        prefix = text;
+        prefix = shortest;
         return true;
     }
 
@@ -1961,20 +1961,20 @@ public class FormShapeUnion : HelpAwareForm
     private void FillTreeListCore(NTreeList treeList, TatukGIS.NDK.TGIS_LayerVector layer, System.Collections.Generic.List<long> shapeIds, System.Collections.Generic.List<ColumnInfo2> columns, System.Collections.Generic.Dictionary<string, string> expressionFields, System.Collections.Generic.Dictionary<string, int> usedNames)
     {
         FormMain mainForm = AppContext.MainForm;
-        string text = FieldCatalog.ConduitFields()[11].GetLayerFieldName();
-        string text2 = FieldCatalog.ConduitFields()[12].GetLayerFieldName();
-        string text3 = FieldCatalog.ConduitFields()[13].GetLayerFieldName();
-        System.Collections.Generic.List<string> list_7 = LayerUtils.GetNumericFieldNames(layer);
-        TatukGIS.NDK.TGIS_Shape tgis_Shape_ = null;
-        TatukGIS.NDK.TGIS_Shape tgis_Shape_2 = FormShapeUnion.UnionLinkShapes(layer, shapeIds, this.nodeSelection, list_7, usedNames, expressionFields, out tgis_Shape_);
-        ShapeEditCommand editCommand = new ShapeEditCommand(tgis_Shape_2, layer, shapeIds);
+        string inletKey = FieldCatalog.ConduitFields()[11].GetLayerFieldName();
+        string outletKey = FieldCatalog.ConduitFields()[12].GetLayerFieldName();
+        string combinedKey = FieldCatalog.ConduitFields()[13].GetLayerFieldName();
+        System.Collections.Generic.List<string> numericFields = LayerUtils.GetNumericFieldNames(layer);
+        TatukGIS.NDK.TGIS_Shape longestShape = null;
+        TatukGIS.NDK.TGIS_Shape unionShape = FormShapeUnion.UnionLinkShapes(layer, shapeIds, this.nodeSelection, numericFields, usedNames, expressionFields, out longestShape);
+        ShapeEditCommand editCommand = new ShapeEditCommand(unionShape, layer, shapeIds);
         FormShapeUnion.BuildColumns(shapeIds.Count, treeList);
         LayerFieldConfig vf = VectorLayerExtensions.GetOrCreateLayerWrapper(layer);
-        string text4 = Localizer2.GetLocalizedString("8236");
-        string text5 = Localizer2.GetLocalizedString("1387");
-        string text6 = Localizer2.GetLocalizedString("1379");
-        string text7 = ShapeExtensions.GetName(tgis_Shape_);
-        string text8 = string.Format(Localizer2.GetLocalizedString("1382"), text7);
+        string expressionNote = Localizer2.GetLocalizedString("8236");
+        string lengthWeightedNote = Localizer2.GetLocalizedString("1387");
+        string zeroedNote = Localizer2.GetLocalizedString("1379");
+        string longestName = ShapeExtensions.GetName(longestShape);
+        string longestShapeNote = string.Format(Localizer2.GetLocalizedString("1382"), longestName);
         for (int i = 0; i < columns.Count; i++)
         {
             ColumnInfo2 field = columns[i];
@@ -1984,21 +1984,21 @@ public class FormShapeUnion : HelpAwareForm
             ntreeListNodeStringSubItem.Column = treeList.Columns[0];
             ntreeListNode.SubItems.Add(ntreeListNodeStringSubItem);
             PCSWMM.LyrProp.TField layerField = vf.FindFieldAny(field.name);
-            bool flag = layerField != null && layerField.IsExpression;
+            bool isExpression = layerField != null && layerField.IsExpression;
             ntreeListNodeStringSubItem = new Nevron.UI.WinForm.Controls.NTreeListNodeStringSubItem();
-            if (flag)
+            if (isExpression)
             {
                 ntreeListNodeStringSubItem.Text = string.Empty;
             }
             else
             {
-                ntreeListNodeStringSubItem.Text = AppHelpers.GetShapeFieldString(tgis_Shape_2, field.name);
+                ntreeListNodeStringSubItem.Text = AppHelpers.GetShapeFieldString(unionShape, field.name);
             }
             ntreeListNodeStringSubItem.Column = treeList.Columns[1];
             ntreeListNode.SubItems.Add(ntreeListNodeStringSubItem);
             ntreeListNodeStringSubItem = new Nevron.UI.WinForm.Controls.NTreeListNodeStringSubItem();
-            if (flag)
-                ntreeListNodeStringSubItem.Text = text4;
+            if (isExpression)
+                ntreeListNodeStringSubItem.Text = expressionNote;
             else if (AppHelpers.EqualsIgnoreCaseTrimmed(field.name, "Name"))
                 ntreeListNodeStringSubItem.Text = "";
             else if (AppHelpers.EqualsIgnoreCaseTrimmed(field.name, "InletNode"))
@@ -2007,53 +2007,53 @@ public class FormShapeUnion : HelpAwareForm
                 ntreeListNodeStringSubItem.Text = Localizer2.GetLocalizedString("1384");
             else if (mainForm.IsSwmmEngine())
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(field.name, "InOffset") || AppHelpers.EqualsIgnoreCaseTrimmed(field.name, text))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(field.name, "InOffset") || AppHelpers.EqualsIgnoreCaseTrimmed(field.name, inletKey))
                     ntreeListNodeStringSubItem.Text = Localizer2.GetLocalizedString("1383");
-                else if (AppHelpers.EqualsIgnoreCaseTrimmed(field.name, "OutOffset") || AppHelpers.EqualsIgnoreCaseTrimmed(field.name, text2))
+                else if (AppHelpers.EqualsIgnoreCaseTrimmed(field.name, "OutOffset") || AppHelpers.EqualsIgnoreCaseTrimmed(field.name, outletKey))
                     ntreeListNodeStringSubItem.Text = Localizer2.GetLocalizedString("1384");
-                else if (AppHelpers.EqualsIgnoreCaseTrimmed(field.name, text3))
+                else if (AppHelpers.EqualsIgnoreCaseTrimmed(field.name, combinedKey))
                     ntreeListNodeStringSubItem.Text = Localizer2.GetLocalizedString("1385");
                 else if (AppHelpers.EqualsIgnoreCaseTrimmed(field.name, "TimeMaxFlow"))
                     ntreeListNodeStringSubItem.Text = Localizer2.GetLocalizedString("1386");
                 else
-                    ntreeListNodeStringSubItem.Text = text8;
+                    ntreeListNodeStringSubItem.Text = longestShapeNote;
             }
             else
-                ntreeListNodeStringSubItem.Text = text8;
+                ntreeListNodeStringSubItem.Text = longestShapeNote;
             ntreeListNodeStringSubItem.Column = treeList.Columns[2];
             ntreeListNode.SubItems.Add(ntreeListNodeStringSubItem);
             for (int j = 0; j < shapeIds.Count; j++)
             {
-                tgis_Shape_ = layer.GetShape(shapeIds[j]);
-                tgis_Shape_ = tgis_Shape_.MakeEditable();
+                longestShape = layer.GetShape(shapeIds[j]);
+                longestShape = longestShape.MakeEditable();
                 ntreeListNodeStringSubItem = new Nevron.UI.WinForm.Controls.NTreeListNodeStringSubItem();
-                ntreeListNodeStringSubItem.Text = AppHelpers.GetShapeFieldString(tgis_Shape_, field.name);
+                ntreeListNodeStringSubItem.Text = AppHelpers.GetShapeFieldString(longestShape, field.name);
                 ntreeListNodeStringSubItem.Column = treeList.Columns[j + 3];
                 ntreeListNode.SubItems.Add(ntreeListNodeStringSubItem);
             }
             ntreeListNode.Tag = field.name;
             treeList.Nodes.Add(ntreeListNode);
         }
-        // This second pass sets the method column of numeric rows, defaulting to text5. Length can
+        // This second pass sets the method column of numeric rows, defaulting to lengthWeightedNote. Length can
         // be recomputed from geometry under the setting, and Slope is always recomputed with
         // AppendShapeSlope.
-        for (int i = 0; i < list_7.Count; i++)
+        for (int i = 0; i < numericFields.Count; i++)
         {
             if (!mainForm.IsSwmmEngine() || 
-                (!AppHelpers.EqualsIgnoreCaseTrimmed(list_7[i], "InOffset") && !AppHelpers.EqualsIgnoreCaseTrimmed(list_7[i], "OutOffset") && 
-                 !AppHelpers.EqualsIgnoreCaseTrimmed(list_7[i], text) && 
-                 !AppHelpers.EqualsIgnoreCaseTrimmed(list_7[i], text2) && !AppHelpers.EqualsIgnoreCaseTrimmed(list_7[i], text3)))
+                (!AppHelpers.EqualsIgnoreCaseTrimmed(numericFields[i], "InOffset") && !AppHelpers.EqualsIgnoreCaseTrimmed(numericFields[i], "OutOffset") && 
+                 !AppHelpers.EqualsIgnoreCaseTrimmed(numericFields[i], inletKey) && 
+                 !AppHelpers.EqualsIgnoreCaseTrimmed(numericFields[i], outletKey) && !AppHelpers.EqualsIgnoreCaseTrimmed(numericFields[i], combinedKey)))
             {
                 Nevron.UI.WinForm.Controls.NTreeListNode ntreeListNode = null;
                 int j;
-                PCSWMM.LyrProp.TField layerField = vf.FindFieldAny(list_7[i]);
+                PCSWMM.LyrProp.TField layerField = vf.FindFieldAny(numericFields[i]);
                 if (layerField == null || !layerField.IsExpression)
                 {
                     for (j = 0; j < treeList.Nodes.Count; j++)
                     {
                         ntreeListNode = (Nevron.UI.WinForm.Controls.NTreeListNode)treeList.Nodes[j];
-                        text7 = ntreeListNode.Tag.ToString();
-                        if (AppHelpers.EqualsIgnoreCaseTrimmed(text7, list_7[i]))
+                        longestName = ntreeListNode.Tag.ToString();
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(longestName, numericFields[i]))
                         {
                             break;
                         }
@@ -2061,31 +2061,31 @@ public class FormShapeUnion : HelpAwareForm
                     if (j != ((System.Collections.CollectionBase)treeList.Nodes).Count)
                     {
                         Nevron.UI.WinForm.Controls.NTreeListNodeStringSubItem ntreeListNodeStringSubItem = (Nevron.UI.WinForm.Controls.NTreeListNodeStringSubItem)ntreeListNode.SubItems[2];
-                        ntreeListNodeStringSubItem.Text = text5;
-                        if (expressionFields.ContainsKey(text7))
+                        ntreeListNodeStringSubItem.Text = lengthWeightedNote;
+                        if (expressionFields.ContainsKey(longestName))
                         {
-                            ntreeListNodeStringSubItem.Text = text6;
+                            ntreeListNodeStringSubItem.Text = zeroedNote;
                         }
-                        else if (AppHelpers.EqualsIgnoreCaseTrimmed(text7, "Length"))
+                        else if (AppHelpers.EqualsIgnoreCaseTrimmed(longestName, "Length"))
                         {
                             if (mainForm.GetSettingsFlag())
                             {
                                 ntreeListNodeStringSubItem.Text = Localizer2.GetLocalizedString("454");
                                 ntreeListNodeStringSubItem = (Nevron.UI.WinForm.Controls.NTreeListNodeStringSubItem)ntreeListNode.SubItems[1];
-                                ntreeListNodeStringSubItem.Text = ShapeMeasures.FormatLength(tgis_Shape_2);
-                                tgis_Shape_2.SetField(text7, ntreeListNodeStringSubItem.Text);
+                                ntreeListNodeStringSubItem.Text = ShapeMeasures.FormatLength(unionShape);
+                                unionShape.SetField(longestName, ntreeListNodeStringSubItem.Text);
                             }
                             else
                             {
                                 ntreeListNodeStringSubItem.Text = Localizer2.GetLocalizedString("1376");
                             }
                         }
-                        else if (AppHelpers.EqualsIgnoreCaseTrimmed(text7, "Slope"))
+                        else if (AppHelpers.EqualsIgnoreCaseTrimmed(longestName, "Slope"))
                         {
                             ntreeListNodeStringSubItem.Text = Localizer2.GetLocalizedString("1377");
-                            mainForm.AppendShapeSlope(tgis_Shape_2, null);
+                            mainForm.AppendShapeSlope(unionShape, null);
                             ntreeListNodeStringSubItem = (Nevron.UI.WinForm.Controls.NTreeListNodeStringSubItem)ntreeListNode.SubItems[1];
-                            ntreeListNodeStringSubItem.Text = AppHelpers.GetShapeFieldString(tgis_Shape_2, text7);
+                            ntreeListNodeStringSubItem.Text = AppHelpers.GetShapeFieldString(unionShape, longestName);
                         }
                     }
                 }
@@ -2095,33 +2095,33 @@ public class FormShapeUnion : HelpAwareForm
         ConfigureTreeList(treeList);
         // num is the tab count at this point, or 1 without tabs. It picks the label list and fills
         // the first placeholder of the summary.
-        int num = 1;
-        int num2 = mainForm.GetLayerNameIndex(layer.Name);
+        int tabCount = 1;
+        int layerIndex = mainForm.GetLayerNameIndex(layer.Name);
         if (this.tabControl.TabPages.Count > 0)
         {
-            num = this.tabControl.TabPages.Count;
+            tabCount = this.tabControl.TabPages.Count;
         }
         string txt;
         if (mainForm.IsEpanetEngine())
         {
-            if (num > 1)
+            if (tabCount > 1)
             {
-                txt = ModelConstants.OutletLabelList()[num2].ToLower();
+                txt = ModelConstants.OutletLabelList()[layerIndex].ToLower();
             }
             else
             {
-                txt = ModelConstants.InletLabelList()[num2].ToLower();
+                txt = ModelConstants.InletLabelList()[layerIndex].ToLower();
             }
         }
-        else if (num > 1)
+        else if (tabCount > 1)
         {
-            txt = AppConstants.ToolbarLabels()[num2].ToLower();
+            txt = AppConstants.ToolbarLabels()[layerIndex].ToLower();
         }
         else
         {
-            txt = AppConstants.DisplayLabels()[num2].ToLower();
+            txt = AppConstants.DisplayLabels()[layerIndex].ToLower();
         }
-        this.lblResults.Text = string.Format(Localizer2.GetLocalizedString("1370"), num, txt, this.selectedCount, mainForm.GetLayerDisplayName(layer)?.ToLower());
+        this.lblResults.Text = string.Format(Localizer2.GetLocalizedString("1370"), tabCount, txt, this.selectedCount, mainForm.GetLayerDisplayName(layer)?.ToLower());
     }
 
     /// <summary>
@@ -2131,60 +2131,60 @@ public class FormShapeUnion : HelpAwareForm
     private void AnalyzeGenericUnion()
     {
         TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.GetCurrentLayer();
-        System.Collections.Generic.List<long> list = AppHelpers.GetSelectedShapeIds(layer);
-        if (list.Count == 0)
+        System.Collections.Generic.List<long> shapeIds = AppHelpers.GetSelectedShapeIds(layer);
+        if (shapeIds.Count == 0)
         {
             return;
         }
-        TatukGIS.NDK.TGIS_Shape tgis_Shape_ = this.UnionSelectedShapes(layer, list);
-        TatukGIS.NDK.TGIS_Shape tgis_Shape_2 = this.FindDominantShape(layer, list, out int num);
-        tgis_Shape_.CopyFields(tgis_Shape_2);
+        TatukGIS.NDK.TGIS_Shape unionShape = this.UnionSelectedShapes(layer, shapeIds);
+        TatukGIS.NDK.TGIS_Shape dominantShape = this.FindDominantShape(layer, shapeIds, out int dominantIndex);
+        unionShape.CopyFields(dominantShape);
         string txt = Localizer2.GetLocalizedString("1388");
         // Every "1" in the localized note is replaced by the dominant shape's 1-based position
         // when that shape is not the first.
-        if (num > 0)
+        if (dominantIndex > 0)
         {
-            txt = txt.Replace("1", (num + 1).ToString());
+            txt = txt.Replace("1", (dominantIndex + 1).ToString());
         }
-        System.Collections.Generic.List<string> list2 = LayerUtils.GetNumericFieldNames(layer);
-        this.AggregateFieldValues(layer, list, tgis_Shape_, list2);
-        System.Collections.Generic.Dictionary<string, int> dictionary = this.IndexFields(list2);
-        string text;
+        System.Collections.Generic.List<string> numericFields = LayerUtils.GetNumericFieldNames(layer);
+        this.AggregateFieldValues(layer, shapeIds, unionShape, numericFields);
+        System.Collections.Generic.Dictionary<string, int> fieldIndexes = this.IndexFields(numericFields);
+        string weightNote;
         if (layer.DefaultShapeType == TatukGIS.NDK.TGIS_ShapeType.Arc)
         {
-            text = Localizer2.GetLocalizedString("1387");
+            weightNote = Localizer2.GetLocalizedString("1387");
         }
         else if (layer.DefaultShapeType == TatukGIS.NDK.TGIS_ShapeType.Polygon)
         {
-            text = Localizer2.GetLocalizedString("1378");
+            weightNote = Localizer2.GetLocalizedString("1378");
         }
         else
         {
-            text = Localizer2.GetLocalizedString("2970");
+            weightNote = Localizer2.GetLocalizedString("2970");
         }
-        FormShapeUnion.BuildColumns(list.Count, this.grid);
+        FormShapeUnion.BuildColumns(shapeIds.Count, this.grid);
         for (int i = 0; i < layer.Fields.Count; i++)
         {
             if (!layer.FieldInfo(i).Deleted)
             {
-                string text2 = layer.FieldInfo(i).Name;
+                string fieldName = layer.FieldInfo(i).Name;
                 Nevron.UI.WinForm.Controls.NTreeListNode ntreeListNode = new Nevron.UI.WinForm.Controls.NTreeListNode();
                 Nevron.UI.WinForm.Controls.NTreeListNodeStringSubItem ntreeListNodeStringSubItem = new Nevron.UI.WinForm.Controls.NTreeListNodeStringSubItem();
-                ntreeListNodeStringSubItem.Text = text2;
+                ntreeListNodeStringSubItem.Text = fieldName;
                 ntreeListNodeStringSubItem.Column = this.grid.Columns[0];
                 ntreeListNode.SubItems.Add(ntreeListNodeStringSubItem);
                 ntreeListNodeStringSubItem = new Nevron.UI.WinForm.Controls.NTreeListNodeStringSubItem();
-                ntreeListNodeStringSubItem.Text = AppHelpers.GetShapeFieldString(tgis_Shape_, text2);
+                ntreeListNodeStringSubItem.Text = AppHelpers.GetShapeFieldString(unionShape, fieldName);
                 ntreeListNodeStringSubItem.Column = this.grid.Columns[1];
                 ntreeListNode.SubItems.Add(ntreeListNodeStringSubItem);
                 ntreeListNodeStringSubItem = new Nevron.UI.WinForm.Controls.NTreeListNodeStringSubItem();
-                if (this.IsSummedField(text2))
+                if (this.IsSummedField(fieldName))
                 {
                     ntreeListNodeStringSubItem.Text = Localizer2.GetLocalizedString("1385");
                 }
-                else if (dictionary.ContainsKey(text2))
+                else if (fieldIndexes.ContainsKey(fieldName))
                 {
-                    ntreeListNodeStringSubItem.Text = text;
+                    ntreeListNodeStringSubItem.Text = weightNote;
                 }
                 else
                 {
@@ -2193,20 +2193,20 @@ public class FormShapeUnion : HelpAwareForm
                 ntreeListNodeStringSubItem.Column = this.grid.Columns[2];
                 ntreeListNode.SubItems.Add(ntreeListNodeStringSubItem);
                 int j = 0;
-                while (j < list.Count)
+                while (j < shapeIds.Count)
                 {
-                    tgis_Shape_2 = layer.GetShape(list[j]);
+                    dominantShape = layer.GetShape(shapeIds[j]);
                     ntreeListNodeStringSubItem = new Nevron.UI.WinForm.Controls.NTreeListNodeStringSubItem();
-                    ntreeListNodeStringSubItem.Text = AppHelpers.GetShapeFieldString(tgis_Shape_2, text2);
+                    ntreeListNodeStringSubItem.Text = AppHelpers.GetShapeFieldString(dominantShape, fieldName);
                     ntreeListNodeStringSubItem.Column = this.grid.Columns[j + 3];
                     ntreeListNode.SubItems.Add(ntreeListNodeStringSubItem);
                     j++;
                 }
-                ntreeListNode.Tag = text2;
+                ntreeListNode.Tag = fieldName;
                 this.grid.Nodes.Add(ntreeListNode);
             }
         }
-        this.grid.Tag = tgis_Shape_;
+        this.grid.Tag = unionShape;
         this.ConfigureTreeList(this.grid);
     }
 
@@ -2215,15 +2215,15 @@ public class FormShapeUnion : HelpAwareForm
     /// </summary>
     private System.Collections.Generic.Dictionary<string, int> IndexFields(System.Collections.Generic.List<string> fields)
     {
-        System.Collections.Generic.Dictionary<string, int> dictionary = new System.Collections.Generic.Dictionary<string, int>(System.StringComparer.InvariantCultureIgnoreCase);
+        System.Collections.Generic.Dictionary<string, int> fieldIndexes = new System.Collections.Generic.Dictionary<string, int>(System.StringComparer.InvariantCultureIgnoreCase);
         for (int i = 0; i < fields.Count; i++)
         {
-            if (!dictionary.ContainsKey(fields[i]))
+            if (!fieldIndexes.ContainsKey(fields[i]))
             {
-                dictionary.Add(fields[i], i);
+                fieldIndexes.Add(fields[i], i);
             }
         }
-        return dictionary;
+        return fieldIndexes;
     }
 
     /// <summary>
@@ -2232,36 +2232,36 @@ public class FormShapeUnion : HelpAwareForm
     /// </summary>
     private TGIS_Shape FindDominantShape(TGIS_LayerVector layer, System.Collections.Generic.List<long> shapeIds, out int dominantIndex)
     {
-        TGIS_Shape tgis_Shape = layer.GetShape(shapeIds[0]);
-        double num = tgis_Shape.Area();
-        double num2 = tgis_Shape.Length();
+        TGIS_Shape dominantShape = layer.GetShape(shapeIds[0]);
+        double maxArea = dominantShape.Area();
+        double maxLength = dominantShape.Length();
         dominantIndex = 0;
         for (int i = 1; i < shapeIds.Count; i++)
         {
-            TGIS_Shape tgis_Shape2 = layer.GetShape(shapeIds[i]);
-            double num3;
+            TGIS_Shape shape = layer.GetShape(shapeIds[i]);
+            double measure;
             if (layer.DefaultShapeType == TGIS_ShapeType.Polygon)
             {
-                num3 = tgis_Shape2.Area();
-                if (num3 > num)
+                measure = shape.Area();
+                if (measure > maxArea)
                 {
-                    num = num3;
-                    tgis_Shape = tgis_Shape2;
+                    maxArea = measure;
+                    dominantShape = shape;
                     dominantIndex = i;
                 }
             }
             else if (layer.DefaultShapeType == TGIS_ShapeType.Arc)
             {
-                num3 = tgis_Shape2.Length();
-                if (num3 > num2)
+                measure = shape.Length();
+                if (measure > maxLength)
                 {
-                    num2 = num3;
-                    tgis_Shape = tgis_Shape2;
+                    maxLength = measure;
+                    dominantShape = shape;
                     dominantIndex = i;
                 }
             }
         }
-        return tgis_Shape;
+        return dominantShape;
     }
 
     /// <summary>
@@ -2273,24 +2273,24 @@ public class FormShapeUnion : HelpAwareForm
     {
         int i;
         string str, str2;
-        System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+        System.Collections.Generic.List<string> captions = new System.Collections.Generic.List<string>();
         string arg = AppHelpers.TitleCaseWords(Localizer2.GetLocalizedString("1371"));
         str2 = Localizer2.GetLocalizedString("1394");
         str = Localizer2.GetLocalizedString("1389");
         str2 = string.Format(str2, arg) + "<br/>{0}";
         str = string.Format(str, arg);
-        list.Add(Localizer2.GetLocalizedString("477"));
-        list.Add(str);
-        list.Add(Localizer2.GetLocalizedString("240"));
+        captions.Add(Localizer2.GetLocalizedString("477"));
+        captions.Add(str);
+        captions.Add(Localizer2.GetLocalizedString("240"));
         for (i = 0; i < shapeCount; i++)
         {
             arg = string.Format(str2, i + 1);
-            list.Add(arg);
+            captions.Add(arg);
         }
         ((System.Collections.CollectionBase)treeList.Columns).Clear();
-        for (i = 0; i < list.Count; i++)
+        for (i = 0; i < captions.Count; i++)
         {
-            FormShapeUnion.AddColumn(treeList, list[i]);
+            FormShapeUnion.AddColumn(treeList, captions[i]);
         }
     }
 
@@ -2308,17 +2308,17 @@ public class FormShapeUnion : HelpAwareForm
     {
         try
         {
-            string text;
+            string tableText;
             if (this.tabControl.Visible)
             {
                 Nevron.UI.WinForm.Controls.NTreeList treeList = (Nevron.UI.WinForm.Controls.NTreeList)this.tabControl.SelectedTab.Controls[0];
-                text = this.BuildTableText(treeList);
+                tableText = this.BuildTableText(treeList);
             }
             else
             {
-                text = this.BuildTableText(this.grid);
+                tableText = this.BuildTableText(this.grid);
             }
-            System.Windows.Forms.Clipboard.SetText(text);
+            System.Windows.Forms.Clipboard.SetText(tableText);
         }
         catch (System.Exception ex)
         {
@@ -2380,7 +2380,7 @@ public class FormShapeUnion : HelpAwareForm
     private void btnReport_Click(object sender, System.EventArgs e)
     {
         System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-        string text;
+        string reportText;
         try
         {
             stringBuilder.AppendLine(AppHelpers.BuildCopyrightLine(this.Text, this.formMain.gclass1_0.string_124));
@@ -2397,8 +2397,8 @@ public class FormShapeUnion : HelpAwareForm
             {
                 stringBuilder.AppendLine(this.BuildTableText(this.grid));
             }
-            text = stringBuilder.ToString();
-            this.formMain.WriteLogMessage(text, this.Text);
+            reportText = stringBuilder.ToString();
+            this.formMain.WriteLogMessage(reportText, this.Text);
         }
         catch (System.Exception ex)
         {
@@ -2430,19 +2430,19 @@ public class FormShapeUnion : HelpAwareForm
             {
                 // The selection is read again at apply time, and the selected shapes are deleted
                 // before the result is added.
-                List<long> list1 = AppHelpers.GetSelectedShapeIds(layer);
-                for (int idx = 0; idx < list1.Count; idx++)
+                List<long> selectedIds = AppHelpers.GetSelectedShapeIds(layer);
+                for (int idx = 0; idx < selectedIds.Count; idx++)
                 {
-                    layer.Delete(list1[idx]);
+                    layer.Delete(selectedIds[idx]);
                 }
 
-                TatukGIS.NDK.TGIS_Shape tgis_Shape = this.AddResultShape(layer);
+                TatukGIS.NDK.TGIS_Shape resultShape = this.AddResultShape(layer);
                 // Expression fields are filled only after the shape is added, because the table
                 // left them blank.
-                ShapeExtensions.ApplyAutoExpressions(tgis_Shape);
+                ShapeExtensions.ApplyAutoExpressions(resultShape);
                 if (this.formMain.method_11().method_3(layer))
                 {
-                    this.formMain.method_11().method_29(tgis_Shape, false, null);
+                    this.formMain.method_11().method_29(resultShape, false, null);
                 }
             }
             this.formMain.RefreshStableView();
@@ -2466,26 +2466,26 @@ public class FormShapeUnion : HelpAwareForm
     private void MergeSubcatchments()
     {
         TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.GetCurrentLayer();
-        System.Collections.Generic.List<long> list = AppHelpers.GetSelectedShapeIds(layer);
-        System.Collections.Generic.List<string> list2 = new System.Collections.Generic.List<string>();
+        System.Collections.Generic.List<long> selectedIds = AppHelpers.GetSelectedShapeIds(layer);
+        System.Collections.Generic.List<string> oldNames = new System.Collections.Generic.List<string>();
         TranslationTables translations = new TranslationTables();
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < selectedIds.Count; i++)
         {
-            TatukGIS.NDK.TGIS_Shape tgis_Shape_ = layer.GetShape(list[i]);
-            tgis_Shape_ = tgis_Shape_.MakeEditable();
-            list2.Add(ShapeExtensions.GetName(tgis_Shape_));
-            this.formMain.gclass27_0.method_53(tgis_Shape_);
+            TatukGIS.NDK.TGIS_Shape selectedShape = layer.GetShape(selectedIds[i]);
+            selectedShape = selectedShape.MakeEditable();
+            oldNames.Add(ShapeExtensions.GetName(selectedShape));
+            this.formMain.gclass27_0.method_53(selectedShape);
         }
-        TatukGIS.NDK.TGIS_Shape tgis_Shape = this.AddResultShape(layer);
-        this.formMain.gclass27_0.method_13(tgis_Shape, false, null, null);
-        PCSWMM.TSubcatch tsubcatch = this.formMain.GetProject().FindSubcatch(ShapeExtensions.GetName(tgis_Shape));
+        TatukGIS.NDK.TGIS_Shape resultShape = this.AddResultShape(layer);
+        this.formMain.gclass27_0.method_13(resultShape, false, null, null);
+        PCSWMM.TSubcatch tsubcatch = this.formMain.GetProject().FindSubcatch(ShapeExtensions.GetName(resultShape));
         if (this.lidUnits != null && this.lidUnits.Count > 0)
         {
             tsubcatch.LIDs = this.lidUnits;
         }
-        for (int i = 0; i < list2.Count; i++)
+        for (int i = 0; i < oldNames.Count; i++)
         {
-            translations.AddCaption(list2[i], tsubcatch.ID);
+            translations.AddCaption(oldNames[i], tsubcatch.ID);
         }
         this.formMain.GetActiveProject().ApplyRenames(translations, null);
     }
@@ -2513,10 +2513,10 @@ public class FormShapeUnion : HelpAwareForm
             PCSWMM.TBaseNode tbaseNode = this.nodeSelection[i];
             if (tbaseNode != null)
             {
-                TatukGIS.NDK.TGIS_Shape tgis_Shape = formMain.struct37_0[tbaseNode.GetShapeLayerType()].method_12(tbaseNode.ID);
-                if (tgis_Shape != null)
+                TatukGIS.NDK.TGIS_Shape nodeShape = formMain.struct37_0[tbaseNode.GetShapeLayerType()].method_12(tbaseNode.ID);
+                if (nodeShape != null)
                 {
-                    this.formMain.gclass27_0.method_53(tgis_Shape);
+                    this.formMain.gclass27_0.method_53(nodeShape);
                 }
             }
         }

@@ -653,7 +653,7 @@ public class FormStreetEditor : HelpAwareForm
             TStreet transect = new TStreet();
             this.ReadStreetFromInputs(transect);
             TTransect transect2 = transect.ToTransect();
-            AttributesControl.smethod_4(this.pesgo1, transect2, this.lengthUnits, 0.0, true);
+            AttributesControl.PlotTransectChart(this.pesgo1, transect2, this.lengthUnits, 0.0, true);
             this.DrawProfile(AppHelpers.ToFloatArray(transect2.Xdata), AppHelpers.ToFloatArray(transect2.Ydata), this.pesgo1,
             this.optFull.Checked);
         }

@@ -661,13 +661,13 @@ public class FormSummaryFilter : HelpAwareForm
             treeList.CollapseAll();
             for (int i = 0; i < treeList.Nodes.Count; i++)
             {
-                string text = treeList.Nodes[i].Text;
+                string caption = treeList.Nodes[i].Text;
                 // Group headers are cut to the text after the first colon and trimmed, so "A: B"
                 // becomes "B". With no colon, IndexOf gives -1 and the whole text is kept.
-                text = text.Substring(text.IndexOf(':') + 1);
-                text = text.Trim();
+                caption = caption.Substring(caption.IndexOf(':') + 1);
+                caption = caption.Trim();
                 Nevron.UI.WinForm.Controls.NTreeNode nTreeNode = treeList.Nodes[i];
-                nTreeNode.Text = text;
+                nTreeNode.Text = caption;
             }
             Dictionary<string, string> groupNames = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
             List<string> order = new List<string>();
@@ -728,20 +728,20 @@ public class FormSummaryFilter : HelpAwareForm
             FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("1657"), MessageBoxIcon.Hand);
             return;
         }
-        string text = this.txtName.Text.Trim();
-        if (string.IsNullOrEmpty(text))
+        string filterName = this.txtName.Text.Trim();
+        if (string.IsNullOrEmpty(filterName))
         {
             FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("1658"), MessageBoxIcon.Hand);
             this.txtName.Focus();
             return;
         }
-        if (text.IndexOf('=') >= 0)
+        if (filterName.IndexOf('=') >= 0)
         {
             FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("1659"), MessageBoxIcon.Hand);
             this.txtName.Focus();
             return;
         }
-        if (text.IndexOf(';') >= 0)
+        if (filterName.IndexOf(';') >= 0)
         {
             FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("1660"), MessageBoxIcon.Hand);
             this.txtName.Focus();
@@ -749,7 +749,7 @@ public class FormSummaryFilter : HelpAwareForm
         }
         // The name is stored only after every check passes, so a rejected name never reaches
         // Filter.
-        this.Filter.Name = text;
+        this.Filter.Name = filterName;
         this.isAccepted = true;
         this.Close();
     }

@@ -147,20 +147,20 @@ public class FormVoronoi : HelpAwareForm
 	{
 		if (gridSub.Rows.Count == 1)
 		{
-			string text = "0001";
+			string preview = "0001";
 			if (gridSub.Rows[0].Cells[1].Value != null)
 			{
-				text = gridSub.Rows[0].Cells[1].Value.ToString().Trim() + text;
+				preview = gridSub.Rows[0].Cells[1].Value.ToString().Trim() + preview;
 			}
 			if (gridSub.Rows[0].Cells[2].Value != null)
 			{
-				text += gridSub.Rows[0].Cells[2].Value.ToString().Trim();
+				preview += gridSub.Rows[0].Cells[2].Value.ToString().Trim();
 			}
-			gridSub.Rows[0].Cells[3].Value = text;
+			gridSub.Rows[0].Cells[3].Value = preview;
 			DataGridViewCellStyle style = gridSub.Rows[0].Cells[3].Style;
 			// A space after the first character turns the preview red, since the name would
 			// contain a space.
-			if (text.IndexOf(' ') > 0)
+			if (preview.IndexOf(' ') > 0)
 			{
 				style.ForeColor = Color.Red;
 			}
@@ -216,10 +216,10 @@ public class FormVoronoi : HelpAwareForm
 			GIS.Width = base.ClientSize.Width - AppHelpers.ScaleHorizontal(12);
 			GIS.Height = base.ClientSize.Height - AppHelpers.ScaleVertical(18) - btnAnalyze.Height;
 			int y = GIS.Height + GIS.Location.Y + AppHelpers.ScaleVertical(6);
-			int num = base.ClientSize.Width - AppHelpers.ScaleHorizontal(6) - btnCancel.Width;
-			btnCancel.Location = new Point(num, y);
-			num = num - AppHelpers.ScaleHorizontal(6) - btnAnalyze.Width;
-			btnAnalyze.Location = new Point(num, y);
+			int x = base.ClientSize.Width - AppHelpers.ScaleHorizontal(6) - btnCancel.Width;
+			btnCancel.Location = new Point(x, y);
+			x = x - AppHelpers.ScaleHorizontal(6) - btnAnalyze.Width;
+			btnAnalyze.Location = new Point(x, y);
 		}
 	}
 
@@ -252,21 +252,21 @@ public class FormVoronoi : HelpAwareForm
 		{
 			pnlNonSub.Visible = false;
 		}
-		int num = label2.Bounds.Right + 6;
-		if (num > lblLyr.Location.X)
+		int x = label2.Bounds.Right + 6;
+		if (x > lblLyr.Location.X)
 		{
-			lblLyr.Location = new Point(num, lblLyr.Location.Y);
-			cmbLayer.Location = new Point(num, cmbLayer.Location.Y);
+			lblLyr.Location = new Point(x, lblLyr.Location.Y);
+			cmbLayer.Location = new Point(x, cmbLayer.Location.Y);
 		}
-		num = timeLabel.Bounds.Right + 12;
-		if (num > base.ClientSize.Width)
+		x = timeLabel.Bounds.Right + 12;
+		if (x > base.ClientSize.Width)
 		{
-			pnlMain.Width = num;
-			base.ClientSize = new Size(num, base.ClientSize.Height);
-			num = num - 12 - btnCancel.Width;
-			btnCancel.Location = new Point(num, btnCancel.Location.Y);
-			num = num - 6 - btnAnalyze.Width;
-			btnAnalyze.Location = new Point(num, btnAnalyze.Location.Y);
+			pnlMain.Width = x;
+			base.ClientSize = new Size(x, base.ClientSize.Height);
+			x = x - 12 - btnCancel.Width;
+			btnCancel.Location = new Point(x, btnCancel.Location.Y);
+			x = x - 6 - btnAnalyze.Width;
+			btnAnalyze.Location = new Point(x, btnAnalyze.Location.Y);
 		}
 		cmbStripSub.Location = new Point(cmbLayer.Location.X - pnlSub.Location.X, cmbStripSub.Location.Y);
 	}
@@ -276,16 +276,16 @@ public class FormVoronoi : HelpAwareForm
 		try
 		{
 			Refresh();
-			List<long> list = AppHelpers.GetSelectedShapeIds(sourceLayer);
+			List<long> selectedIds = AppHelpers.GetSelectedShapeIds(sourceLayer);
 			chkSelectedOnly.Enabled = false;
-			if (list.Count > 0)
+			if (selectedIds.Count > 0)
 			{
 				chkSelectedOnly.Checked = true;
 				chkSelectedOnly.Enabled = true;
 			}
 			cmbLayer.items.method_5(Localizer2.GetLocalizedString("7240"));
-			string text = ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("7241"), false);
-			cmbLayer.items.method_5(text);
+			string legacyTitle = ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("7241"), false);
+			cmbLayer.items.method_5(legacyTitle);
 			LoadPointLayers();
 			if (pointLayerNames.Count == 0)
 			{
@@ -348,72 +348,72 @@ public class FormVoronoi : HelpAwareForm
 	private void LoadPointLayers()
 	{
 		pointLayerNames = new List<string>();
-		List<string> list = new List<string>();
+		List<string> otherNames = new List<string>();
 		for (int i = 0; i < formMain.tgis_ViewerWnd_0.Items.Count; i++)
 		{
-			TGIS_LayerVector tGIS_LayerVector = formMain.tgis_ViewerWnd_0.Items[i] as TGIS_LayerVector;
-			if (tGIS_LayerVector != null && !string.IsNullOrEmpty(tGIS_LayerVector.Path) && (VectorLayerExtensions.HasShapeTypeFlags(tGIS_LayerVector.DefaultShapeType, TGIS_ShapeType.Point) || tGIS_LayerVector.DefaultShapeType == TGIS_ShapeType.MultiPoint))
+			TGIS_LayerVector layer = formMain.tgis_ViewerWnd_0.Items[i] as TGIS_LayerVector;
+			if (layer != null && !string.IsNullOrEmpty(layer.Path) && (VectorLayerExtensions.HasShapeTypeFlags(layer.DefaultShapeType, TGIS_ShapeType.Point) || layer.DefaultShapeType == TGIS_ShapeType.MultiPoint))
 			{
-				if (formMain.IsKnownLayerName(tGIS_LayerVector.Name))
+				if (formMain.IsKnownLayerName(layer.Name))
 				{
-					cmbLayer.LoadLayer(tGIS_LayerVector);
-					pointLayerNames.Add(tGIS_LayerVector.Name);
+					cmbLayer.LoadLayer(layer);
+					pointLayerNames.Add(layer.Name);
 				}
 				else
 				{
-					list.Add(tGIS_LayerVector.Name);
+					otherNames.Add(layer.Name);
 				}
 			}
 		}
-		if (list.Count > 0)
+		if (otherNames.Count > 0)
 		{
-			cmbLayer.items.method_7(list.ToArray());
-			pointLayerNames.AddRange(list);
+			cmbLayer.items.method_7(otherNames.ToArray());
+			pointLayerNames.AddRange(otherNames);
 		}
 	}
 
 	private void CreatePolygonLayer()
 	{
-		TGIS_LayerVector tGIS_LayerVector = new TGIS_LayerVector();
-		tGIS_LayerVector.Name = "Polygon";
-		tGIS_LayerVector.DefaultShapeType = TGIS_ShapeType.Polygon;
-		tGIS_LayerVector.CS = sourceLayer.CS;
-		formMain.AddLayerMarshalled(GIS, tGIS_LayerVector, false);
+		TGIS_LayerVector layer = new TGIS_LayerVector();
+		layer.Name = "Polygon";
+		layer.DefaultShapeType = TGIS_ShapeType.Polygon;
+		layer.CS = sourceLayer.CS;
+		formMain.AddLayerMarshalled(GIS, layer, false);
 	}
 
 	private void CreatePointLayer()
 	{
-		TGIS_LayerVector tGIS_LayerVector = new TGIS_LayerVector();
-		tGIS_LayerVector.Name = "Point";
-		tGIS_LayerVector.DefaultShapeType = TGIS_ShapeType.Point;
-		string text = System.IO.Path.GetTempPath();
-		if (!text.EndsWith("\\"))
+		TGIS_LayerVector layer = new TGIS_LayerVector();
+		layer.Name = "Point";
+		layer.DefaultShapeType = TGIS_ShapeType.Point;
+		string path = System.IO.Path.GetTempPath();
+		if (!path.EndsWith("\\"))
 		{
-			text += "\\";
+			path += "\\";
 		}
-		text += "Voronoi.shp";
-		tGIS_LayerVector = (TGIS_LayerVector)(object)TGIS_Utils.GisCreateLayer(tGIS_LayerVector.Name, text);
-		tGIS_LayerVector.Path = text;
-		TGIS_LayerVector tGIS_LayerVector2 = (TGIS_LayerVector)(object)formMain.tgis_ViewerWnd_0.Get(pointLayerNames[0]);
-		tGIS_LayerVector.ImportLayer(tGIS_LayerVector2, tGIS_LayerVector2.Extent, TGIS_ShapeType.Point, "", false);
-		formMain.AddLayerMarshalled(GIS, tGIS_LayerVector, false);
-		tGIS_LayerVector = (TGIS_LayerVector)(object)GIS.Get(tGIS_LayerVector.Name);
-		tGIS_LayerVector.DefaultShapeType = TGIS_ShapeType.Point;
-		tGIS_LayerVector.CS = sourceLayer.CS;
-		if (tGIS_LayerVector.FindFieldInternal("Name") < 0)
+		path += "Voronoi.shp";
+		layer = (TGIS_LayerVector)(object)TGIS_Utils.GisCreateLayer(layer.Name, path);
+		layer.Path = path;
+		TGIS_LayerVector firstPointLayer = (TGIS_LayerVector)(object)formMain.tgis_ViewerWnd_0.Get(pointLayerNames[0]);
+		layer.ImportLayer(firstPointLayer, firstPointLayer.Extent, TGIS_ShapeType.Point, "", false);
+		formMain.AddLayerMarshalled(GIS, layer, false);
+		layer = (TGIS_LayerVector)(object)GIS.Get(layer.Name);
+		layer.DefaultShapeType = TGIS_ShapeType.Point;
+		layer.CS = sourceLayer.CS;
+		if (layer.FindFieldInternal("Name") < 0)
 		{
-			tGIS_LayerVector.AddField("Name", TGIS_FieldType.String, 255, 0);
+			layer.AddField("Name", TGIS_FieldType.String, 255, 0);
 		}
 	}
 
 	private void CreateResultsLayer()
 	{
-		TGIS_LayerVector tGIS_LayerVector = new TGIS_LayerVector();
-		tGIS_LayerVector.Name = "Results";
-		tGIS_LayerVector.DefaultShapeType = TGIS_ShapeType.Polygon;
-		tGIS_LayerVector.ImportStructure(sourceLayer);
-		tGIS_LayerVector.CS = sourceLayer.CS;
-		formMain.AddLayerMarshalled(GIS, tGIS_LayerVector, false);
+		TGIS_LayerVector layer = new TGIS_LayerVector();
+		layer.Name = "Results";
+		layer.DefaultShapeType = TGIS_ShapeType.Polygon;
+		layer.ImportStructure(sourceLayer);
+		layer.CS = sourceLayer.CS;
+		formMain.AddLayerMarshalled(GIS, layer, false);
 	}
 
 	private void chkRenameSub_EnabledChanged(object sender, EventArgs e)
@@ -445,20 +445,20 @@ public class FormVoronoi : HelpAwareForm
 
 	private void cmbLayer_SelectedIndexChanged(object sender, EventArgs e)
 	{
-		bool flag;
+		bool enableRename;
 		if (cmbLayer.SelectedIndex() == 0)
 		{
-			flag = false;
+			enableRename = false;
 		}
 		else if (cmbLayer.SelectedIndex() == 1)
 		{
-			flag = formMain.IsSwmmEngine();
+			enableRename = formMain.IsSwmmEngine();
 		}
 		else
 		{
-			flag = formMain.IsSwmmEngine() && formMain.IsKnownLayerName(cmbLayer.Text);
+			enableRename = formMain.IsSwmmEngine() && formMain.IsKnownLayerName(cmbLayer.Text);
 		}
-		pnlSub.Enabled = flag;
+		pnlSub.Enabled = enableRename;
 		if (chkRenameSub.Enabled)
 		{
 			chkRenameSub_CheckedChanged(null, null);
@@ -540,10 +540,10 @@ public class FormVoronoi : HelpAwareForm
 			fieldTypes = new Dictionary<string, TGIS_FieldType>(StringComparer.InvariantCultureIgnoreCase);
 			for (i = 0; i < sourceLayer.Fields.Count; i++)
 			{
-				TGIS_FieldInfo tGIS_FieldInfo = sourceLayer.FieldInfo(i);
-				if (!tGIS_FieldInfo.Deleted && !fieldTypes.ContainsKey(tGIS_FieldInfo.Name))
+				TGIS_FieldInfo fieldInfo = sourceLayer.FieldInfo(i);
+				if (!fieldInfo.Deleted && !fieldTypes.ContainsKey(fieldInfo.Name))
 				{
-					fieldTypes.Add(tGIS_FieldInfo.Name, tGIS_FieldInfo.FieldType);
+					fieldTypes.Add(fieldInfo.Name, fieldInfo.FieldType);
 				}
 			}
 		}
@@ -600,14 +600,14 @@ public class FormVoronoi : HelpAwareForm
 		skippedShapes = new Dictionary<long, int>();
 		log = new System.Text.StringBuilder();
 		processedShapes = new List<long>();
-		List<long> list;
+		List<long> shapeIds;
 		if (chkSelectedOnly.Enabled && chkSelectedOnly.Checked)
 		{
-			list = AppHelpers.GetSelectedShapeIds(sourceLayer);
+			shapeIds = AppHelpers.GetSelectedShapeIds(sourceLayer);
 		}
 		else
 		{
-			list = AppHelpers.GetAllShapeIds(sourceLayer);
+			shapeIds = AppHelpers.GetAllShapeIds(sourceLayer);
 		}
 		if (isSubcatchmentLayer)
 		{
@@ -615,45 +615,45 @@ public class FormVoronoi : HelpAwareForm
 			// so numbering fills the lowest free slots.
 			formMain.GetProject().IDPrefix[3].NextID = 1;
 		}
-		formMain.SetProgressBar(Localizer2.GetLocalizedString("7244"), list.Count);
+		formMain.SetProgressBar(Localizer2.GetLocalizedString("7244"), shapeIds.Count);
 		// Steps the progress bar about 100 times in all. For 250 shapes num is 2, so the bar moves
 		// every third shape; below 100 shapes num is 0 and it moves on every shape.
-		int num = list.Count / 100;
-		int num2 = 0;
-		for (int i = 0; i < list.Count; i++)
+		int progressStep = shapeIds.Count / 100;
+		int sinceStep = 0;
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			num2++;
-			if (num2 > num)
+			sinceStep++;
+			if (sinceStep > progressStep)
 			{
 				formMain.Step(i);
-				num2 = 0;
+				sinceStep = 0;
 			}
-			ProcessShape(list[i]);
+			ProcessShape(shapeIds[i]);
 		}
 		ClearWorkLayers();
 		ColorResults();
 		GIS.FullExtent();
 		ViewerExtensions.InvalidateMapSafe(GIS);
 		formMain.CloseBar();
-		string text = log.ToString();
-		if (!string.IsNullOrEmpty(text))
+		string logText = log.ToString();
+		if (!string.IsNullOrEmpty(logText))
 		{
-			formMain.WriteLogMessage(text, Text);
+			formMain.WriteLogMessage(logText, Text);
 		}
 	}
 
 	private void ColorResults()
 	{
-		List<long> list = AppHelpers.GetAllShapeIds(GetResultsLayer());
+		List<long> shapeIds = AppHelpers.GetAllShapeIds(GetResultsLayer());
 		// Random colors are given only for fewer than 100 pieces, since larger results would make
 		// the preview slow and cluttered.
-		if (list.Count < 100)
+		if (shapeIds.Count < 100)
 		{
-			TGIS_LayerVector tGIS_LayerVector = GetResultsLayer();
-			tGIS_LayerVector.IgnoreShapeParams = false;
-			for (int i = 0; i < list.Count; i++)
+			TGIS_LayerVector resultsLayer = GetResultsLayer();
+			resultsLayer.IgnoreShapeParams = false;
+			for (int i = 0; i < shapeIds.Count; i++)
 			{
-				((TGIS_ParamsFeature)tGIS_LayerVector.GetShape(list[i]).Params.Area).Color = ConversionExtensions.ToTatukColor(AppHelpers.RandomColorFromSeed(i));
+				((TGIS_ParamsFeature)resultsLayer.GetShape(shapeIds[i]).Params.Area).Color = ConversionExtensions.ToTatukColor(AppHelpers.RandomColorFromSeed(i));
 			}
 		}
 	}
@@ -663,10 +663,10 @@ public class FormVoronoi : HelpAwareForm
 		// The Polygon and Point work layers hold data for one source shape at a time and must be
 		// emptied before the next shape is collected.
 		ClearWorkLayers();
-		string text = null;
+		string name = null;
 		TGIS_Shape shape = sourceLayer.GetShape(shapeUid).MakeEditable();
-		TGIS_ShapePolygon tGIS_ShapePolygon = CollectPoints(shape);
-		if (!BuildVoronoi(tGIS_ShapePolygon, shapeUid))
+		TGIS_ShapePolygon polygon = CollectPoints(shape);
+		if (!BuildVoronoi(polygon, shapeUid))
 		{
 			return;
 		}
@@ -674,12 +674,12 @@ public class FormVoronoi : HelpAwareForm
 		SetAreaAttributes(layer, shape);
 		if (isSubcatchmentLayer || isRunoffLayer)
 		{
-			text = ((shape != null) ? ShapeExtensions.GetName(shape) : null);
+			name = ((shape != null) ? ShapeExtensions.GetName(shape) : null);
 			// The original polygon's name is released so one of its pieces can reuse it; the
 			// original is removed when results are applied.
-			if (usedNames.ContainsKey(text))
+			if (usedNames.ContainsKey(name))
 			{
-				usedNames.Remove(text);
+				usedNames.Remove(name);
 			}
 		}
 		if (hasTimeArray)
@@ -692,8 +692,8 @@ public class FormVoronoi : HelpAwareForm
 		}
 		// Read after naming, because AssignOutlets and ClipToPolygon can change which shapes the
 		// Voronoi layer holds.
-		List<long> list = AppHelpers.GetAllShapeIds(layer);
-		if (list.Count == 0)
+		List<long> pieceIds = AppHelpers.GetAllShapeIds(layer);
+		if (pieceIds.Count == 0)
 		{
 			skippedShapes.Add(shapeUid, 8);
 		}
@@ -701,7 +701,7 @@ public class FormVoronoi : HelpAwareForm
 		{
 			processedShapes.Add(shapeUid);
 		}
-		CopyToResults(layer, list);
+		CopyToResults(layer, pieceIds);
 		GIS.Delete(layer.Name);
 	}
 
@@ -709,12 +709,12 @@ public class FormVoronoi : HelpAwareForm
 	{
 		string name = "Voronoi";
 		TGIS_LayerVector layer = GetPointLayer();
-		List<long> list = AppHelpers.GetAllShapeIds(layer);
+		List<long> pointIds = AppHelpers.GetAllShapeIds(layer);
 		// A split needs at least two points; with fewer the polygon is logged, marked skipped and
 		// left as it is.
-		if (list.Count < 2)
+		if (pointIds.Count < 2)
 		{
-			log.AppendLine(string.Format(Localizer2.GetLocalizedString("7245"), shapeUid, list.Count));
+			log.AppendLine(string.Format(Localizer2.GetLocalizedString("7245"), shapeUid, pointIds.Count));
 			skippedShapes.Add(shapeUid, 8);
 			return false;
 		}
@@ -724,18 +724,18 @@ public class FormVoronoi : HelpAwareForm
 		}
 		GIS.FullExtent();
 		ViewerExtensions.InvalidateMapSafe(GIS);
-		TGIS_LayerVector tGIS_LayerVector = new TGIS_LayerVoronoi();
-		tGIS_LayerVector.Name = name;
+		TGIS_LayerVector voronoiLayer = new TGIS_LayerVoronoi();
+		voronoiLayer.Name = name;
 		// Only points inside the polygon's extent are imported, so cells are built from that
 		// polygon's points alone.
-		tGIS_LayerVector.ImportLayer(layer, polygon.Extent, TGIS_ShapeType.Unknown, "", false);
-		formMain.AddLayerMarshalled(GIS, tGIS_LayerVector, false);
+		voronoiLayer.ImportLayer(layer, polygon.Extent, TGIS_ShapeType.Unknown, "", false);
+		formMain.AddLayerMarshalled(GIS, voronoiLayer, false);
 		ViewerExtensions.InvalidateMapSafe(GIS);
-		tGIS_LayerVector = (TGIS_LayerVector)(object)GIS.Get(name);
+		voronoiLayer = (TGIS_LayerVector)(object)GIS.Get(name);
 		// The structure is imported after the layer is added to the viewer so the cells carry the
 		// source fields that CopyFields and SetField fill in later.
-		tGIS_LayerVector.ImportStructure(sourceLayer);
-		ClipToPolygon(tGIS_LayerVector, polygon);
+		voronoiLayer.ImportStructure(sourceLayer);
+		ClipToPolygon(voronoiLayer, polygon);
 		return true;
 	}
 
@@ -757,63 +757,63 @@ public class FormVoronoi : HelpAwareForm
 
 	private void AssignNewNames(TGIS_LayerVector layer)
 	{
-		List<long> list = AppHelpers.GetAllShapeIds(layer);
-		for (int i = 0; i < list.Count; i++)
+		List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			TGIS_Shape tGIS_Shape = layer.GetShape(list[i]).MakeEditable();
-			string text = GetUniqueName(null, false);
-			tGIS_Shape.SetField("Name", text);
-			usedNames.Add(text, text);
+			TGIS_Shape shape = layer.GetShape(shapeIds[i]).MakeEditable();
+			string name = GetUniqueName(null, false);
+			shape.SetField("Name", name);
+			usedNames.Add(name, name);
 		}
 	}
 
 	private void CopyToResults(TGIS_LayerVector layer, List<long> shapeIds)
 	{
-		TGIS_LayerVector tGIS_LayerVector = GetResultsLayer();
+		TGIS_LayerVector resultsLayer = GetResultsLayer();
 		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			TGIS_Shape tGIS_Shape = layer.GetShape(shapeIds[i]).MakeEditable();
-			tGIS_LayerVector.AddShape(tGIS_Shape).MakeEditable().CopyFields(tGIS_Shape);
+			TGIS_Shape shape = layer.GetShape(shapeIds[i]).MakeEditable();
+			resultsLayer.AddShape(shape).MakeEditable().CopyFields(shape);
 		}
 	}
 
 	private void ClipToPolygon(TGIS_LayerVector layer, TGIS_ShapePolygon polygon)
 	{
-		List<long> list = AppHelpers.GetAllShapeIds(layer);
-		for (int i = 0; i < list.Count; i++)
+		List<long> cellIds = AppHelpers.GetAllShapeIds(layer);
+		for (int i = 0; i < cellIds.Count; i++)
 		{
-			TGIS_Shape tGIS_Shape = layer.GetShape(list[i]);
-			tGIS_Shape = tGIS_Shape.MakeEditable();
-			double num = tGIS_Shape.Area();
-			TGIS_Shape tGIS_Shape2 = polygon.Intersection(tGIS_Shape, true);
-			double num2 = tGIS_Shape2.Area();
-			if (num > num2)
+			TGIS_Shape cell = layer.GetShape(cellIds[i]);
+			cell = cell.MakeEditable();
+			double cellArea = cell.Area();
+			TGIS_Shape clipped = polygon.Intersection(cell, true);
+			double clippedArea = clipped.Area();
+			if (cellArea > clippedArea)
 			{
-				layer.Delete(list[i]);
-				layer.AddShape(tGIS_Shape2);
+				layer.Delete(cellIds[i]);
+				layer.AddShape(clipped);
 			}
 		}
 	}
 
 	private TGIS_ShapePolygon CollectPoints(TGIS_Shape shape)
 	{
-		TGIS_LayerVector tGIS_LayerVector = GetPointLayer();
+		TGIS_LayerVector pointLayer = GetPointLayer();
 		// The source polygon is copied into the Polygon work layer so the search below uses an
 		// editable copy with the viewer's settings.
-		TGIS_Shape tGIS_Shape = ((TGIS_LayerVector)(object)GIS.Get("Polygon")).AddShape(shape);
-		TGIS_ShapePolygon tGIS_ShapePolygon = (TGIS_ShapePolygon)(object)tGIS_Shape.MakeEditable();
-		bool flag = VectorLayerExtensions.IsReprojectionNeeded(sourceLayer);
+		TGIS_Shape shapeCopy = ((TGIS_LayerVector)(object)GIS.Get("Polygon")).AddShape(shape);
+		TGIS_ShapePolygon polygon = (TGIS_ShapePolygon)(object)shapeCopy.MakeEditable();
+		bool reproject = VectorLayerExtensions.IsReprojectionNeeded(sourceLayer);
 		for (int i = 0; i < pointLayerNames.Count; i++)
 		{
-			TGIS_LayerVector tGIS_LayerVector2 = (TGIS_LayerVector)(object)formMain.tgis_ViewerWnd_0.Get(pointLayerNames[i]);
-			if (tGIS_LayerVector2 == null)
+			TGIS_LayerVector sourcePoints = (TGIS_LayerVector)(object)formMain.tgis_ViewerWnd_0.Get(pointLayerNames[i]);
+			if (sourcePoints == null)
 			{
 				continue;
 			}
 			TGIS_Extent extent;
 			// When the source layer needs reprojection, its projected extent is used to search the
 			// point layers, which are in the main viewer's coordinate system.
-			if (flag)
+			if (reproject)
 			{
 				extent = shape.ProjectedExtent;
 			}
@@ -823,73 +823,73 @@ public class FormVoronoi : HelpAwareForm
 			}
 			// The "T********" matrix keeps point shapes whose interiors intersect the polygon. The
 			// centroid is tested again below because the search may match on the extent alone.
-			for (TGIS_Shape tGIS_Shape2 = tGIS_LayerVector2.FindFirst(extent, "", tGIS_ShapePolygon, "T********", true); tGIS_Shape2 != null; tGIS_Shape2 = tGIS_LayerVector2.FindNext())
+			for (TGIS_Shape found = sourcePoints.FindFirst(extent, "", polygon, "T********", true); found != null; found = sourcePoints.FindNext())
 			{
-				tGIS_Shape2 = tGIS_Shape2.MakeEditable();
-				TGIS_Point ptg = tGIS_Shape2.Centroid();
-				if (flag)
+				found = found.MakeEditable();
+				TGIS_Point ptg = found.Centroid();
+				if (reproject)
 				{
 					// Converts the point back into the source layer's coordinate system so it
 					// lines up with the polygon and the preview map.
 					ptg = sourceLayer.CS.FromCS(formMain.tgis_ViewerWnd_0.CS, ptg);
 				}
-				if (TGIS_Utils.GisIsPointInsidePolygon(ptg, tGIS_ShapePolygon))
+				if (TGIS_Utils.GisIsPointInsidePolygon(ptg, polygon))
 				{
-					tGIS_Shape = tGIS_LayerVector.CreateShape(TGIS_ShapeType.Point);
-					tGIS_Shape.Lock(TGIS_Lock.Projection);
-					tGIS_Shape.AddPart();
-					tGIS_Shape.AddPoint(ptg);
-					tGIS_Shape.Unlock();
-					tGIS_Shape = tGIS_Shape.MakeEditable();
+					shapeCopy = pointLayer.CreateShape(TGIS_ShapeType.Point);
+					shapeCopy.Lock(TGIS_Lock.Projection);
+					shapeCopy.AddPart();
+					shapeCopy.AddPoint(ptg);
+					shapeCopy.Unlock();
+					shapeCopy = shapeCopy.MakeEditable();
 					if (hasTimeArray)
 					{
 						// The node name is carried over only when outlets are assigned, since
 						// AssignOutlets reads it back from the point.
-						tGIS_Shape.SetField("Name", tGIS_Shape2.GetField("Name"));
+						shapeCopy.SetField("Name", found.GetField("Name"));
 					}
 				}
 			}
 		}
 		// Saves the temporary shapefile so the Voronoi layer built from it sees the points just
 		// added.
-		ProjectFile.SaveLayerSafely(tGIS_LayerVector);
-		return tGIS_ShapePolygon;
+		ProjectFile.SaveLayerSafely(pointLayer);
+		return polygon;
 	}
 
 	private void AssignOutlets(TGIS_LayerVector layer)
 	{
 		TGIS_LayerVector pointLayer = GetPointLayer();
-		List<long> list = AppHelpers.GetAllShapeIds(pointLayer);
+		List<long> pointIds = AppHelpers.GetAllShapeIds(pointLayer);
 		// Starts as every cell in the layer; each cell that gets an outlet is removed, and what
 		// remains is named by NameUnassigned.
-		Dictionary<long, int> dictionary = BuildUidIndex(layer);
-		for (int i = 0; i < list.Count; i++)
+		Dictionary<long, int> unassigned = BuildUidIndex(layer);
+		for (int i = 0; i < pointIds.Count; i++)
 		{
-			TGIS_Shape tGIS_Shape = pointLayer.GetShape(list[i]);
-			tGIS_Shape = tGIS_Shape.MakeEditable();
-			string text = ((tGIS_Shape != null) ? ShapeExtensions.GetName(tGIS_Shape) : null);
-			TGIS_Point centroid = tGIS_Shape.Centroid();
+			TGIS_Shape shape = pointLayer.GetShape(pointIds[i]);
+			shape = shape.MakeEditable();
+			string name = ((shape != null) ? ShapeExtensions.GetName(shape) : null);
+			TGIS_Point centroid = shape.Centroid();
 			// Finds the cell containing the node with a tolerance of one screen pixel in map
 			// units, so accuracy changes with the preview's zoom.
-			tGIS_Shape = layer.Locate(centroid, 1.0 / GIS.Zoom);
-			if (tGIS_Shape == null)
+			shape = layer.Locate(centroid, 1.0 / GIS.Zoom);
+			if (shape == null)
 			{
-				log.AppendLine($"No subcatchment found for node {text}.");
+				log.AppendLine($"No subcatchment found for node {name}.");
 				continue;
 			}
-			tGIS_Shape = tGIS_Shape.MakeEditable();
-			tGIS_Shape.SetField("Outlet", text);
+			shape = shape.MakeEditable();
+			shape.SetField("Outlet", name);
 			// A cell hit by two nodes keeps the last outlet and name written. Both names stay
 			// reserved in usedNames.
-			if (dictionary.ContainsKey(tGIS_Shape.Uid))
+			if (unassigned.ContainsKey(shape.Uid))
 			{
-				dictionary.Remove(tGIS_Shape.Uid);
+				unassigned.Remove(shape.Uid);
 			}
-			text = GetUniqueName(text, isPlaying);
-			tGIS_Shape.SetField("Name", text);
-			usedNames.Add(text, text);
+			name = GetUniqueName(name, isPlaying);
+			shape.SetField("Name", name);
+			usedNames.Add(name, name);
 		}
-		NameUnassigned(dictionary, layer);
+		NameUnassigned(unassigned, layer);
 	}
 
 	private void NameUnassigned(Dictionary<long, int> unassigned, TGIS_LayerVector layer)
@@ -901,42 +901,42 @@ public class FormVoronoi : HelpAwareForm
 			{
 				// Shape UIDs are narrowed to int for GetShape; the keys come from GetAllShapeIds
 				// on the same layer.
-				int num = (int)key;
-				TGIS_Shape tGIS_Shape = layer.GetShape(num).MakeEditable();
-				string text = GetUniqueName(null, false);
-				tGIS_Shape.SetField("Name", text);
-				usedNames.Add(text, text);
+				int shapeId = (int)key;
+				TGIS_Shape shape = layer.GetShape(shapeId).MakeEditable();
+				string name = GetUniqueName(null, false);
+				shape.SetField("Name", name);
+				usedNames.Add(name, name);
 			}
 		}
 	}
 
 	private Dictionary<long, int> BuildUidIndex(TGIS_LayerVector layer)
 	{
-		Dictionary<long, int> dictionary = new Dictionary<long, int>();
-		List<long> list = AppHelpers.GetAllShapeIds(layer);
-		for (int i = 0; i < list.Count; i++)
+		Dictionary<long, int> indexByUid = new Dictionary<long, int>();
+		List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			dictionary.Add(list[i], i);
+			indexByUid.Add(shapeIds[i], i);
 		}
-		return dictionary;
+		return indexByUid;
 	}
 
 	private void SetAreaAttributes(TGIS_LayerVector layer, TGIS_Shape source)
 	{
-		double num = source.Area();
+		double sourceArea = source.Area();
 		// The stored Area attribute is scaled by each piece's share of the geometric area. For
 		// example, a source with stored Area 10 and geometry area 2000 gives a 500 piece an Area
 		// of 10 × 500 / 2000 = 2.5.
-		double num2 = AppHelpers.ToDoubleOrZero(source.GetField("Area"));
-		List<long> list = AppHelpers.GetAllShapeIds(layer);
-		for (int i = 0; i < list.Count; i++)
+		double storedArea = AppHelpers.ToDoubleOrZero(source.GetField("Area"));
+		List<long> pieceIds = AppHelpers.GetAllShapeIds(layer);
+		for (int i = 0; i < pieceIds.Count; i++)
 		{
-			TGIS_Shape tGIS_Shape = layer.GetShape(list[i]);
-			tGIS_Shape = tGIS_Shape.MakeEditable();
-			tGIS_Shape.CopyFields(source);
+			TGIS_Shape piece = layer.GetShape(pieceIds[i]);
+			piece = piece.MakeEditable();
+			piece.CopyFields(source);
 			if (!isSubcatchmentLayer && !isRunoffLayer)
 			{
-				ApportionAttributes(tGIS_Shape, source);
+				ApportionAttributes(piece, source);
 				continue;
 			}
 			string value;
@@ -944,15 +944,15 @@ public class FormVoronoi : HelpAwareForm
 			// and the stored value is ignored.
 			if (formMain.GetSettingsFlag())
 			{
-				value = ShapeMeasures.FormatArea(tGIS_Shape);
+				value = ShapeMeasures.FormatArea(piece);
 			}
 			else
 			{
-				value = Math.Round(num2 * tGIS_Shape.Area() / num, 5).ToString();
+				value = Math.Round(storedArea * piece.Area() / sourceArea, 5).ToString();
 			}
-			tGIS_Shape.SetField("Area", value);
-			tGIS_Shape.SetField("X", tGIS_Shape.Centroid().X);
-			tGIS_Shape.SetField("Y", tGIS_Shape.Centroid().Y);
+			piece.SetField("Area", value);
+			piece.SetField("X", piece.Centroid().X);
+			piece.SetField("Y", piece.Centroid().Y);
 		}
 	}
 
@@ -963,7 +963,7 @@ public class FormVoronoi : HelpAwareForm
 	/// </summary>
 	private void ApportionAttributes(TGIS_Shape target, TGIS_Shape source)
 	{
-		double num = source.Area();
+		double sourceArea = source.Area();
 		foreach (KeyValuePair<string, TGIS_FieldType> item in fieldTypes)
 		{
 			if (item.Value == TGIS_FieldType.Number || item.Value == TGIS_FieldType.Float)
@@ -977,7 +977,7 @@ public class FormVoronoi : HelpAwareForm
 				if (cmbNumAttr.SelectedIndex() == 1)
 				{
 					double value2 = AppHelpers.ToDoubleOrZero(source.GetField(item.Key));
-					value2 = value2 * target.Area() / num;
+					value2 = value2 * target.Area() / sourceArea;
 					value2 = Math.Round(value2, 3);
 					target.SetField(item.Key, value2);
 					continue;
@@ -998,29 +998,29 @@ public class FormVoronoi : HelpAwareForm
 
 	private string BuildNameFromOutlet(string outletName, int stripMode)
 	{
-		string text = FormRenumber.DeriveName(outletName, stripMode);
+		string name = FormRenumber.DeriveName(outletName, stripMode);
 		if (!string.IsNullOrEmpty(namePrefix))
 		{
-			text = namePrefix + text;
+			name = namePrefix + name;
 		}
 		if (!string.IsNullOrEmpty(nameSuffix))
 		{
-			text += nameSuffix;
+			name += nameSuffix;
 		}
-		return text;
+		return name;
 	}
 
 	private string GetUniqueName(string outletName, bool fromOutlet)
 	{
-		string text;
+		string name;
 		if (fromOutlet)
 		{
-			text = BuildNameFromOutlet(outletName, cmbStripSub.SelectedIndex());
+			name = BuildNameFromOutlet(outletName, cmbStripSub.SelectedIndex());
 			// Appends "_1", then "_2" and so on, until the name is free. Each suffix is added to
 			// the name from the previous try, so "S12" becomes "S12_1", then "S12_1_2".
-			for (int i = 1; NameExists(text); i++)
+			for (int i = 1; NameExists(name); i++)
 			{
-				text = string.Format("{0}_{1}", text, i);
+				name = string.Format("{0}_{1}", name, i);
 			}
 		}
 		else
@@ -1034,20 +1034,20 @@ public class FormVoronoi : HelpAwareForm
 			{
 				do
 				{
-					text = formMain.GetProject().IDPrefixRunoff.GetNextId(formMain.GetProject().IDincrement);
+					name = formMain.GetProject().IDPrefixRunoff.GetNextId(formMain.GetProject().IDincrement);
 				}
-				while (usedNames.ContainsKey(text) || formMain.method_11().method_37(text));
+				while (usedNames.ContainsKey(name) || formMain.method_11().method_37(name));
 			}
 			else
 			{
 				do
 				{
-					text = formMain.GetProject().IDPrefix[3].GetNextId(formMain.GetProject().IDincrement);
+					name = formMain.GetProject().IDPrefix[3].GetNextId(formMain.GetProject().IDincrement);
 				}
-				while (usedNames.ContainsKey(text) || formMain.GetProject().IsIdOnMap(text));
+				while (usedNames.ContainsKey(name) || formMain.GetProject().IsIdOnMap(name));
 			}
 		}
-		return text;
+		return name;
 	}
 
 	private bool NameExists(string name)
@@ -1061,17 +1061,17 @@ public class FormVoronoi : HelpAwareForm
 
 	private void ClearWorkLayers()
 	{
-		TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)(object)GIS.Get("Polygon");
-		TGIS_LayerVector tGIS_LayerVector2 = GetPointLayer();
-		List<long> list = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
-		for (int i = 0; i < list.Count; i++)
+		TGIS_LayerVector polygonLayer = (TGIS_LayerVector)(object)GIS.Get("Polygon");
+		TGIS_LayerVector pointLayer = GetPointLayer();
+		List<long> shapeIds = AppHelpers.GetAllShapeIds(polygonLayer);
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			tGIS_LayerVector.Delete(list[i]);
+			polygonLayer.Delete(shapeIds[i]);
 		}
-		list = AppHelpers.GetAllShapeIds(tGIS_LayerVector2);
-		for (int i = 0; i < list.Count; i++)
+		shapeIds = AppHelpers.GetAllShapeIds(pointLayer);
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			tGIS_LayerVector2.Delete(list[i]);
+			pointLayer.Delete(shapeIds[i]);
 		}
 	}
 
@@ -1103,26 +1103,26 @@ public class FormVoronoi : HelpAwareForm
 
 	private void AddResultShapes()
 	{
-		TGIS_LayerVector tGIS_LayerVector = GetResultsLayer();
-		List<long> list = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
+		TGIS_LayerVector resultsLayer = GetResultsLayer();
+		List<long> shapeIds = AppHelpers.GetAllShapeIds(resultsLayer);
 		Type type = typeof(TGIS_Shape);
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			TGIS_Shape tGIS_Shape = tGIS_LayerVector.GetShape(list[i]);
-			tGIS_Shape = tGIS_Shape.MakeEditable();
-			TGIS_Shape tGIS_Shape2 = sourceLayer.AddShape(tGIS_Shape);
-			tGIS_Shape2 = tGIS_Shape2.MakeEditable();
-			VectorLayerExtensions.CopyShapeAttributes(sourceLayer, tGIS_Shape, tGIS_Shape2);
+			TGIS_Shape result = resultsLayer.GetShape(shapeIds[i]);
+			result = result.MakeEditable();
+			TGIS_Shape added = sourceLayer.AddShape(result);
+			added = added.MakeEditable();
+			VectorLayerExtensions.CopyShapeAttributes(sourceLayer, result, added);
 			// Clears the copied shape's display parameters so it takes the source layer's styling
 			// rather than the random preview colors.
-			AppHelpers.SetPrivateFieldValue(tGIS_Shape2, "FParams", type, null);
+			AppHelpers.SetPrivateFieldValue(added, "FParams", type, null);
 			if (!isSubcatchmentLayer && !isRunoffLayer)
 			{
-				ShapeExtensions.ApplyAutoExpressions(tGIS_Shape2);
+				ShapeExtensions.ApplyAutoExpressions(added);
 			}
 			else
 			{
-				formMain.gclass27_0.method_13(tGIS_Shape2, false, null, null);
+				formMain.gclass27_0.method_13(added, false, null, null);
 			}
 		}
 	}

@@ -125,7 +125,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 				this.gcontrol7_0.method_29(Localizer2.GetLocalizedString("7908"), Localizer2.GetLocalizedString("472"));
 				this.favoritesBackup.Clear();
 				this.gclass44_0 = null;
-				this.rowLayout.method_23();
+				this.rowLayout.ClearChoice();
 				// Null arguments are passed because the resize handler is called directly here to
 				// re-apply the layout for the current size.
 				GISTable_Resize(null, null);
@@ -659,7 +659,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 	}
 	private void FillPatternRows()
 	{
-		Dictionary<string, int> dictionary = FormENPattern.smethod_2(this.mainForm.GetEpanetProject());
+		Dictionary<string, int> dictionary = FormENPattern.CountPatternReferences(this.mainForm.GetEpanetProject());
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.mainForm.GetEpanetProject().Lists[6])
 		{
 			// The row is sized from the table, which has four columns because DefineColumns adds
@@ -843,7 +843,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		{
 			this.ShowObject(ProjectControl.KeyJunctions);
 			int[] value3 = this.CountHydrographData();
-			this.BuildTabs(FormHydrograph.smethod_10(), value3);
+			this.BuildTabs(FormHydrograph.GetMonthTabs(), value3);
 			return;
 		}
 		case 26:
@@ -970,7 +970,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 	}
 	private int[] CountHydrographData()
 	{
-		int[] counts = new int[FormHydrograph.smethod_10().Length];
+		int[] counts = new int[FormHydrograph.GetMonthTabs().Length];
 		for (int i = 0; i < counts.Length; i++)
 		{
 			counts[i] = 0;

@@ -201,8 +201,8 @@ public partial class GISTable : UserControl
         this.grid.Rows[rowIndex].Cells[columnIndex].Value = (object) text;
         if (refreshViews)
         {
-          if (this.mainForm.attrCtrl.method_55(tgisLayerVector))
-            this.mainForm.attrCtrl.method_54(tgisLayerVector, AppHelpers.GetSelectedShapeIds(tgisLayerVector), columnName);
+          if (this.mainForm.attrCtrl.IsShowingSelectionOf(tgisLayerVector))
+            this.mainForm.attrCtrl.UpdateSelectionField(tgisLayerVector, AppHelpers.GetSelectedShapeIds(tgisLayerVector), columnName);
           if (this.mainForm.gclass309_0.method_8())
             this.mainForm.gclass309_0.method_5();
           else if (this.mainForm.IsSwmmEngine())

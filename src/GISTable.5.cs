@@ -102,7 +102,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             tHydrograph.ID = id;
             // Column 1 of the hydrograph column list is the rain gage; its cell must be non-null
             // or ToString throws.
-            string name = FormHydrograph.smethod_3()[1].CaptionText;
+            string name = FormHydrograph.GetFieldDefinitions()[1].CaptionText;
             tHydrograph.Raingage = this.grid.Rows[rowIndex].Cells[name].Value.ToString();
             // HasData for this tab is cleared first and set again only if at least one parameter
             // cell below is non-empty.
@@ -116,7 +116,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             {
                 for (int j = 0; j < 3; j++)
                 {
-                    name = FormHydrograph.smethod_3()[num2].CaptionText;
+                    name = FormHydrograph.GetFieldDefinitions()[num2].CaptionText;
                     if (this.grid.Rows[rowIndex].Cells[name].Value != null)
                     {
                         tHydrograph.Params[num, j, i] = this.grid.Rows[rowIndex].Cells[name].Value.ToString();
@@ -141,7 +141,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             {
                 for (int l = 0; l < 3; l++)
                 {
-                    name = FormHydrograph.smethod_3()[num2].CaptionText;
+                    name = FormHydrograph.GetFieldDefinitions()[num2].CaptionText;
                     if (this.grid.Rows[rowIndex].Cells[name].Value != null)
                     {
                         tHydrograph.InitAbs[num, l, k] = this.grid.Rows[rowIndex].Cells[name].Value.ToString();

@@ -720,7 +720,7 @@ public partial class GISTable
         try
         {
             int month = (int)this.tabControl.SelectedTab.Tag;
-            FieldCatalog.FieldDefinition[] fields = FormHydrograph.smethod_3();
+            FieldCatalog.FieldDefinition[] fields = FormHydrograph.GetFieldDefinitions();
             List<string> names = new List<string> { GetTableName() };
             List<Type> types = new List<Type> { typeof(string) };
             for (int i = 1; i < fields.Length; i++)

@@ -135,7 +135,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
         this.dataSourcePicker.Height = this.btnClearAll.Height + 2;
         this.dataSourcePicker.Location = new Point(this.chkTag.Location.X, this.lblDataSource.Bounds.Bottom + 6);
         this.dataSourcePicker.Width = this.txtTag.Bounds.Right - this.dataSourcePicker.Location.X;
-        this.dataSourcePicker.method_20();
+        this.dataSourcePicker.ApplyInputFieldStyle();
         this.dataSourcePicker.SetSelectedPage(this.formMain.GIStable.method_8());
         this.grpOptions.Controls.Add(this.dataSourcePicker);
 

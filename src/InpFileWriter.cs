@@ -172,7 +172,7 @@ internal class InpFileWriter : ProjectTextExporter {
         this.AddLine(";---------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "----------------");
         foreach (TNode2 node2 in this.project.Lists[0].Values) {
             if (node2.IsChanged) {
-                node2.method_3();
+                node2.CommitNotes();
             }
             string line = SwmmInputWriter.PadField(0x10, node2.ID, 0, 0);
             // The offset passed on is how far the padded ID ran past its 16-character field,
@@ -203,7 +203,7 @@ internal class InpFileWriter : ProjectTextExporter {
         this.AddLine(";---------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "----------------");
         foreach (TNode2 node2 in this.project.Lists[1].Values) {
             if (node2.IsChanged) {
-                node2.method_3();
+                node2.CommitNotes();
             }
             string line = SwmmInputWriter.PadField(0x10, node2.ID, 0, 0);
             line = line + this.ColumnSeparator().ToString() + FormatReservoirData(node2.Data, this.ColumnSeparator(), line.Length - 0x10) + this.ColumnSeparator().ToString() + node2.Comments;
@@ -226,7 +226,7 @@ internal class InpFileWriter : ProjectTextExporter {
         this.AddLine(";---------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "----------------" + this.ColumnSeparator().ToString() + "--------");
         foreach (TNode2 node2 in this.project.Lists[2].Values) {
             if (node2.IsChanged) {
-                node2.method_3();
+                node2.CommitNotes();
             }
             // A blank minimum volume is replaced with "0" in the node's own data before
             // formatting, so this write also changes the model and the column is never empty.
@@ -277,7 +277,7 @@ internal class InpFileWriter : ProjectTextExporter {
         this.AddLine(";---------------" + this.ColumnSeparator().ToString() + "----------------" + this.ColumnSeparator().ToString() + "----------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "------");
         foreach (TLink2 link2 in this.project.Lists[3].Values) {
             if (link2.IsChanged) {
-                link2.method_3();
+                link2.CommitNotes();
             }
             string line = SwmmInputWriter.PadField(0x10, link2.ID, 0, 0);
             line = line + this.ColumnSeparator().ToString() + FormatPipeData(link2.Node1, link2.Node2, link2.Data, this.ColumnSeparator(), line.Length - 0x10) + this.ColumnSeparator().ToString() + link2.Comments;
@@ -309,7 +309,7 @@ internal class InpFileWriter : ProjectTextExporter {
         this.AddLine(";---------------" + this.ColumnSeparator().ToString() + "----------------" + this.ColumnSeparator().ToString() + "----------------" + this.ColumnSeparator().ToString() + "------------");
         foreach (TLink2 link2 in this.project.Lists[4].Values) {
             if (link2.IsChanged) {
-                link2.method_3();
+                link2.CommitNotes();
             }
             string line = SwmmInputWriter.PadField(0x10, link2.ID, 0, 0);
             line = line + this.ColumnSeparator().ToString() + FormatPumpData(link2.Node1, link2.Node2, link2.Data, this.ColumnSeparator(), line.Length - 0x10) + this.ColumnSeparator().ToString() + link2.Comments;
@@ -346,7 +346,7 @@ internal class InpFileWriter : ProjectTextExporter {
         this.AddLine(";---------------" + this.ColumnSeparator().ToString() + "----------------" + this.ColumnSeparator().ToString() + "----------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "----" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString() + "------------" + this.ColumnSeparator().ToString());
         foreach (TLink2 link2 in this.project.Lists[5].Values) {
             if (link2.IsChanged) {
-                link2.method_3();
+                link2.CommitNotes();
             }
             string line = SwmmInputWriter.PadField(0x10, link2.ID, 0, 0);
             line = line + this.ColumnSeparator().ToString() + FormatValveData(link2.Node1, link2.Node2, link2.Data, this.ColumnSeparator(), line.Length - 0x10) + this.ColumnSeparator().ToString() + link2.Comments;

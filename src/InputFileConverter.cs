@@ -140,10 +140,10 @@ internal class InputFileConverter
         // after it.
         string item = reader.ReadString();
         this.GetProject().NotesObj.Lines.Add(item);
-        List<string> list = reader.ReadStringList();
-        if (list.Count > 0)
+        List<string> lines = reader.ReadStringList();
+        if (lines.Count > 0)
         {
-            this.GetProject().NotesObj.Lines.AddRange(list);
+            this.GetProject().NotesObj.Lines.AddRange(lines);
         }
         this.GetProject().NotesObj.IsParsed = false;
     }
@@ -171,8 +171,8 @@ internal class InputFileConverter
 
     private void ReadLabels(EpanetReader reader)
     {
-        int num = reader.ReadInteger();
-        for (int i = 0; i < num; i++)
+        int count = reader.ReadInteger();
+        for (int i = 0; i < count; i++)
         {
             TMapLabel tMapLabel = new TMapLabel
             {
@@ -195,8 +195,8 @@ internal class InputFileConverter
 
     private void ReadLinks(EpanetReader reader, int listIndex)
     {
-        int num = reader.ReadInteger();
-        for (int i = 0; i < num; i++)
+        int count = reader.ReadInteger();
+        for (int i = 0; i < count; i++)
         {
             TLink2 tlink = new TLink2(listIndex)
             {
@@ -245,8 +245,8 @@ internal class InputFileConverter
 
     private void ReadVertices(EpanetReader reader, TLink2 link)
     {
-        int num = reader.ReadInteger();
-        for (int i = 0; i < num; i++)
+        int count = reader.ReadInteger();
+        for (int i = 0; i < count; i++)
         {
             double x = reader.ReadReal();
             double y = reader.ReadReal();
@@ -256,8 +256,8 @@ internal class InputFileConverter
 
     private void ReadNodes(EpanetReader reader, int listIndex)
     {
-        int num = reader.ReadInteger();
-        for (int i = 0; i < num; i++)
+        int count = reader.ReadInteger();
+        for (int i = 0; i < count; i++)
         {
             TNode2 tnode = new TNode2(listIndex)
             {
@@ -278,8 +278,8 @@ internal class InputFileConverter
 
     private void ReadJunctions(EpanetReader reader)
     {
-        int num = reader.ReadInteger();
-        for (int i = 0; i < num; i++)
+        int count = reader.ReadInteger();
+        for (int i = 0; i < count; i++)
         {
             TJunc tjunc = new TJunc
             {
@@ -304,8 +304,8 @@ internal class InputFileConverter
 
     private void ReadCurves(EpanetReader reader)
     {
-        int num = reader.ReadInteger();
-        for (int i = 0; i < num; i++)
+        int count = reader.ReadInteger();
+        for (int i = 0; i < count; i++)
         {
             TCurve tcurve = new TCurve(7);
             tcurve.ID = reader.ReadString();
@@ -327,18 +327,18 @@ internal class InputFileConverter
 
     private List<double> ToDoubles(List<string> values)
     {
-        List<double> list = new List<double>();
+        List<double> numbers = new List<double>();
         for (int i = 0; i < values.Count; i++)
         {
-            list.Add(AppHelpers.ParseDoubleOrZero(values[i]));
+            numbers.Add(AppHelpers.ParseDoubleOrZero(values[i]));
         }
-        return list;
+        return numbers;
     }
 
     private void ReadPatterns(EpanetReader reader)
     {
-        int num = reader.ReadInteger();
-        for (int i = 0; i < num; i++)
+        int count = reader.ReadInteger();
+        for (int i = 0; i < count; i++)
         {
             TPattern tpattern = new TPattern(6);
             tpattern.ID = reader.ReadString();

@@ -21,78 +21,78 @@ internal class KMLOptions : MyPopup
 	{
 		private const string RegistryKey = "Google";
 
-		internal string string_0;
-		internal string string_1;
-		internal string string_2;
-		internal int int_0;
-		internal int int_1;
-		internal int int_2;
-		internal int int_3;
-		internal int int_4;
-		internal double double_0;
-		internal double double_1;
-		internal double double_2;
-		internal double double_3;
-		internal double double_4;
-		internal double double_5;
-		internal bool bool_0;
-		internal bool bool_1;
-		internal bool bool_2;
+		internal string layerName;
+		internal string caption;
+		internal string valueField;
+		internal int layerTypeIndex;
+		internal int extrudeHeight;
+		internal int iconSize;
+		internal int altitudeMode;
+		internal int altitudeValue;
+		internal double threshold;
+		internal double minValue;
+		internal double maxValue;
+		internal double logMinValue;
+		internal double logMaxValue;
+		internal double minExtrude;
+		internal bool useColors;
+		internal bool useTransparency;
+		internal bool useOutline;
 		internal bool bool_3;
-		internal bool bool_4;
-		internal bool bool_5;
-		internal bool bool_6;
-		internal bool bool_7;
-		internal bool bool_8;
-		internal bool bool_9;
-		internal bool bool_10;
-		internal bool bool_11;
-		internal bool bool_12;
-		internal bool bool_13;
-		internal Color color_0;
+		internal bool useFill;
+		internal bool useThreshold;
+		internal bool exportLayer;
+		internal bool exportLabels;
+		internal bool extrudeShapes;
+		internal bool exportLegend;
+		internal bool exportAnimation;
+		internal bool logScale;
+		internal bool showIcons;
+		internal bool extendToGround;
+		internal Color labelColor;
 		private ShapeInfoBuilder infoBuilder;
 		private TGIS_LayerVector layer;
 
-		internal string LayerName { get => string_0; set => string_0 = value; }
-		internal string Caption { get => string_1; set => string_1 = value; }
-		internal string ValueField { get => string_2; set => string_2 = value; }
-		internal int ExtrudeHeight { get => int_1; set => int_1 = value; }
-		internal int AltitudeMode { get => int_3; set => int_3 = value; }
-		internal int AltitudeValue { get => int_4; set => int_4 = value; }
-		internal double MinValue { get => double_1; set => double_1 = value; }
-		internal double MaxValue { get => double_2; set => double_2 = value; }
-		internal double LogMinValue { get => double_3; set => double_3 = value; }
-		internal double LogMaxValue { get => double_4; set => double_4 = value; }
-		internal double MinExtrude { get => double_5; set => double_5 = value; }
-		internal bool UseColors { get => bool_0; set => bool_0 = value; }
-		internal bool UseTransparency { get => bool_1; set => bool_1 = value; }
-		internal bool UseOutline { get => bool_2; set => bool_2 = value; }
-		internal bool UseFill { get => bool_4; set => bool_4 = value; }
+		internal string LayerName { get => layerName; set => layerName = value; }
+		internal string Caption { get => caption; set => caption = value; }
+		internal string ValueField { get => valueField; set => valueField = value; }
+		internal int ExtrudeHeight { get => extrudeHeight; set => extrudeHeight = value; }
+		internal int AltitudeMode { get => altitudeMode; set => altitudeMode = value; }
+		internal int AltitudeValue { get => altitudeValue; set => altitudeValue = value; }
+		internal double MinValue { get => minValue; set => minValue = value; }
+		internal double MaxValue { get => maxValue; set => maxValue = value; }
+		internal double LogMinValue { get => logMinValue; set => logMinValue = value; }
+		internal double LogMaxValue { get => logMaxValue; set => logMaxValue = value; }
+		internal double MinExtrude { get => minExtrude; set => minExtrude = value; }
+		internal bool UseColors { get => useColors; set => useColors = value; }
+		internal bool UseTransparency { get => useTransparency; set => useTransparency = value; }
+		internal bool UseOutline { get => useOutline; set => useOutline = value; }
+		internal bool UseFill { get => useFill; set => useFill = value; }
 		// The five flags below are stored together, in this order, as "b,b,b,b,b".
-		internal bool ExportLayer { get => bool_6; set => bool_6 = value; }
-		internal bool ExportLabels { get => bool_7; set => bool_7 = value; }
-		internal bool ExtrudeShapes { get => bool_8; set => bool_8 = value; }
-		internal bool ExportLegend { get => bool_9; set => bool_9 = value; }
-		internal bool ExportAnimation { get => bool_10; set => bool_10 = value; }
-		internal bool LogScale { get => bool_11; set => bool_11 = value; }
-		internal bool ExtendToGround { get => bool_13; set => bool_13 = value; }
-		internal Color LabelColor { get => color_0; set => color_0 = value; }
+		internal bool ExportLayer { get => exportLayer; set => exportLayer = value; }
+		internal bool ExportLabels { get => exportLabels; set => exportLabels = value; }
+		internal bool ExtrudeShapes { get => extrudeShapes; set => extrudeShapes = value; }
+		internal bool ExportLegend { get => exportLegend; set => exportLegend = value; }
+		internal bool ExportAnimation { get => exportAnimation; set => exportAnimation = value; }
+		internal bool LogScale { get => logScale; set => logScale = value; }
+		internal bool ExtendToGround { get => extendToGround; set => extendToGround = value; }
+		internal Color LabelColor { get => labelColor; set => labelColor = value; }
 
 		internal KmlOptionSet(TGIS_LayerVector layer)
 		{
-			int_1 = 200;
-			int_2 = 10;
-			int_3 = 1;
-			bool_4 = true;
-			color_0 = Color.Yellow;
+			extrudeHeight = 200;
+			iconSize = 10;
+			altitudeMode = 1;
+			useFill = true;
+			labelColor = Color.Yellow;
 			if (layer != null)
 			{
-				method_7(layer);
+				BindLayer(layer);
 			}
 		}
 
 		/// <summary>Builds the description balloon text of the layer's shapes.</summary>
-		internal ShapeInfoBuilder method_0()
+		internal ShapeInfoBuilder GetInfoBuilder()
 		{
 			if (infoBuilder == null)
 			{
@@ -102,15 +102,15 @@ internal class KMLOptions : MyPopup
 		}
 
 		/// <summary>True when the layer is the model's 2D cell layer.</summary>
-		internal bool method_2()
+		internal bool IsCellLayer()
 		{
 			TGIS_LayerVector cellLayer;
 			return AppContext.MainForm.method_10().method_43(out cellLayer) && cellLayer != null
-				&& AppHelpers.EqualsIgnoreCaseTrimmed(cellLayer.Name, string_0);
+				&& AppHelpers.EqualsIgnoreCaseTrimmed(cellLayer.Name, layerName);
 		}
 
 		/// <summary>Reads the stored extrusion, label and altitude settings of the layer.</summary>
-		internal void method_3(TGIS_LayerVector layer)
+		internal void LoadStoredSettings(TGIS_LayerVector layer)
 		{
 			if (layer == null)
 			{
@@ -118,17 +118,17 @@ internal class KMLOptions : MyPopup
 			}
 			string name = layer.Name;
 			int height = AppHelpers.ReadRegistryInt(RegistryKey, name, "Extrude", 200);
-			int_1 = Math.Min(Math.Max(height, 100), 10000);
-			double_5 = AppHelpers.ReadRegistryInt(RegistryKey, name, "Min. Extrude", 0);
-			bool_11 = AppHelpers.ReadRegistryBool(RegistryKey, name, "Log Scale", false);
-			color_0 = Color.FromArgb(AppHelpers.ReadRegistryInt(RegistryKey, name, "Label Color", Color.Yellow.ToArgb()));
-			int_3 = AppHelpers.ReadRegistryInt(RegistryKey, name, "Altitude Mode", 1);
-			int_4 = AppHelpers.ReadRegistryInt(RegistryKey, name, "Altitude Value", 0);
-			bool_13 = AppHelpers.ReadRegistryBool(RegistryKey, name, "Extend to Ground", false);
+			extrudeHeight = Math.Min(Math.Max(height, 100), 10000);
+			minExtrude = AppHelpers.ReadRegistryInt(RegistryKey, name, "Min. Extrude", 0);
+			logScale = AppHelpers.ReadRegistryBool(RegistryKey, name, "Log Scale", false);
+			labelColor = Color.FromArgb(AppHelpers.ReadRegistryInt(RegistryKey, name, "Label Color", Color.Yellow.ToArgb()));
+			altitudeMode = AppHelpers.ReadRegistryInt(RegistryKey, name, "Altitude Mode", 1);
+			altitudeValue = AppHelpers.ReadRegistryInt(RegistryKey, name, "Altitude Value", 0);
+			extendToGround = AppHelpers.ReadRegistryBool(RegistryKey, name, "Extend to Ground", false);
 		}
 
 		/// <summary>Binds the option set to the layer: name, caption, model layer type and stored settings.</summary>
-		internal void method_7(TGIS_LayerVector layer)
+		internal void BindLayer(TGIS_LayerVector layer)
 		{
 			if (layer == null)
 			{
@@ -139,13 +139,13 @@ internal class KMLOptions : MyPopup
 				infoBuilder = null;
 			}
 			this.layer = layer;
-			string_0 = layer.Name;
-			if (string.IsNullOrEmpty(string_1))
+			layerName = layer.Name;
+			if (string.IsNullOrEmpty(caption))
 			{
-				string_1 = string.IsNullOrEmpty(layer.Caption) ? layer.Name : layer.Caption;
+				caption = string.IsNullOrEmpty(layer.Caption) ? layer.Name : layer.Caption;
 			}
-			int_0 = AppContext.MainForm.GetLayerTypeIndex(layer);
-			method_3(layer);
+			layerTypeIndex = AppContext.MainForm.GetLayerTypeIndex(layer);
+			LoadStoredSettings(layer);
 		}
 	}
 
@@ -160,19 +160,19 @@ internal class KMLOptions : MyPopup
 	internal bool ExportOnClose;
 
 	/// <summary>Nothing is cached; kept for the language-reset sequence.</summary>
-	internal static void smethod_1()
+	internal static void ResetTexts()
 	{
 	}
 
 	/// <summary>Union of the extents of the layers marked for export, or the full map extent if none is.</summary>
-	internal static TGIS_Extent smethod_4(KmlSettings settings)
+	internal static TGIS_Extent GetExportExtent(KmlSettings settings)
 	{
 		TatukGIS.NDK.WinForms.TGIS_ViewerWnd viewer = AppContext.MainForm.tgis_ViewerWnd_0;
 		TGIS_Extent extent = TGIS_Utils.GisNoWorld();
 		bool any = false;
 		foreach (KeyValuePair<string, KmlOptionSet> pair in settings.LayerOptions)
 		{
-			if (pair.Value == null || !pair.Value.bool_6)
+			if (pair.Value == null || !pair.Value.exportLayer)
 			{
 				continue;
 			}
@@ -222,7 +222,7 @@ internal class KMLOptions : MyPopup
 	}
 
 	/// <summary>Embedded use (report page): the popup title bar is not shown.</summary>
-	internal void vmethod_3()
+	internal void HideExportControls()
 	{
 		HideTitleBar();
 		btnExport.Visible = false;
@@ -244,18 +244,18 @@ internal class KMLOptions : MyPopup
 			{
 				KmlOptionSet options;
 				settings.LayerOptions.TryGetValue(layer.Name, out options);
-				lstLayers.Items.Add(layer.Name, options != null && options.bool_6);
+				lstLayers.Items.Add(layer.Name, options != null && options.exportLayer);
 			}
 		}
 	}
 
-	internal void method_13(KmlSettings kmlSettings)
+	internal void LoadKmlSettings(KmlSettings kmlSettings)
 	{
 		LoadSettings(kmlSettings);
 	}
 
 	/// <summary>Writes the edited values back into the settings that were loaded.</summary>
-	internal void method_45()
+	internal void SaveSettings()
 	{
 		if (settings == null)
 		{
@@ -277,25 +277,25 @@ internal class KMLOptions : MyPopup
 				options = new KmlOptionSet(AppContext.MainForm.tgis_ViewerWnd_0.Get(name) as TGIS_LayerVector);
 				settings.LayerOptions[name] = options;
 			}
-			options.bool_6 = exported;
+			options.exportLayer = exported;
 		}
 	}
 
 	/// <summary>Valid when every layer chosen for export is still a vector layer of the map; with none chosen no KML is written.</summary>
-	internal bool method_44()
+	internal bool AreChosenLayersValid()
 	{
 		return lstLayers.CheckedItems.Cast<string>().All(name => AppContext.MainForm.tgis_ViewerWnd_0.Get(name) is TGIS_LayerVector);
 	}
 
 	/// <summary>True when layers are to be exported, which needs the map's coordinate system to be set.</summary>
-	internal bool method_46()
+	internal bool HasLayersToExport()
 	{
 		return lstLayers.CheckedItems.Count > 0;
 	}
 
 	private void btnExport_Click(object sender, EventArgs e)
 	{
-		method_45();
+		SaveSettings();
 		ExportOnClose = true;
 		ClosePopup();
 	}

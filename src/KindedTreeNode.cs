@@ -6,9 +6,9 @@ using Color = System.Drawing.Color;
 /// </summary>
 class KindedTreeNode : Nevron.UI.WinForm.Controls.NTreeNode {
     private readonly AnchorKind nodeKind;
-    internal KindedTreeNode(System.String string_0, AnchorKind enum15_1) {
-        this.Text = string_0;
-        this.nodeKind = enum15_1;
+    internal KindedTreeNode(System.String text, AnchorKind kind) {
+        this.Text = text;
+        this.nodeKind = kind;
     }
 
     public AnchorKind GetNodeKind() {

@@ -185,7 +185,7 @@ public class KmlExporter
       // produce a single file.
       if (log == null)
         this.kmlSettings.IsCustom = false;
-      this.formMain.tgis_ViewerWnd_0.VisibleExtent = KMLOptions.smethod_4(this.kmlSettings);
+      this.formMain.tgis_ViewerWnd_0.VisibleExtent = KMLOptions.GetExportExtent(this.kmlSettings);
       XmlWriter xmlWriter = (XmlWriter) null;
       if (!this.kmlSettings.IsCustom)
         this.OpenKmlWriter(fileName, out xmlWriter);
@@ -202,15 +202,15 @@ public class KmlExporter
             this.kmlSettings.LayerOptions.TryGetValue(layer.Name, out options);
             if (options == null)
               options = new KMLOptions.KmlOptionSet(layer);
-            if (options.bool_6)
+            if (options.exportLayer)
             {
-              options.method_7(layer);
+              options.BindLayer(layer);
               // The extrusion range is computed from the data only when the option set is not in
               // threshold mode.
-              if (!options.bool_5)
+              if (!options.useThreshold)
                 this.ComputeExtrusionRange(layer, options);
               // Animated layers are skipped here and passed to ExportAnimation after the loop.
-              if (options.bool_3 && options.bool_7)
+              if (options.bool_3 && options.exportLabels)
               {
                 animatedOptions.Add(options);
                 continue;
@@ -334,7 +334,7 @@ public class KmlExporter
       paramsSectionVector = this.viewerParams;
     // Transparency is a percentage; 0..100 maps to alpha 0..255, so 70 gives 178.
     int opacity = this.transparency * (int) byte.MaxValue / 100;
-    options?.method_3(layer);
+    options?.LoadStoredSettings(layer);
     writer.WriteStartElement("Style");
     // The style id is the layer name. Each placemark refers back to it with "#"+name.
     writer.WriteAttributeString((string) null, "id", (string) null, layer.Name);
@@ -547,10 +547,10 @@ public class KmlExporter
     int numParts = shape.GetNumParts();
     writer.WriteStartElement("Placemark");
     this.WriteShapeName(writer, shape);
-    if (options != null && options.bool_9)
+    if (options != null && options.exportLegend)
     {
       writer.WriteStartElement("description");
-      writer.WriteCData(options.method_0().BuildDescriptionHtml(shape, this.kmlSettings));
+      writer.WriteCData(options.GetInfoBuilder().BuildDescriptionHtml(shape, this.kmlSettings));
       writer.WriteEndElement();
     }
     writer.WriteStartElement("styleUrl");
@@ -617,21 +617,21 @@ public class KmlExporter
     double height = 0.0;
     int altitudeMode = 0;
     bool extrude = false;
-    if (options.bool_8 && options.bool_4)
+    if (options.extrudeShapes && options.useFill)
     {
-      if (!string.IsNullOrEmpty(options.string_2))
+      if (!string.IsNullOrEmpty(options.valueField))
       {
-        double value = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, options.string_2));
+        double value = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, options.valueField));
         // For 2D cells under the enabled mode, MaxWSE is an elevation and is written as absolute
         // altitude. MaxDepth is written relative to the ground. Both use the raw field value with
         // no scaling.
-        if (this.formMain.method_10().bool_4 && AppHelpers.EqualsIgnoreCaseTrimmed(((TGIS_Layer) shape.Layer).Name, "2D cells") && AppHelpers.EqualsIgnoreCaseTrimmed(options.string_2, "MaxWSE"))
+        if (this.formMain.method_10().bool_4 && AppHelpers.EqualsIgnoreCaseTrimmed(((TGIS_Layer) shape.Layer).Name, "2D cells") && AppHelpers.EqualsIgnoreCaseTrimmed(options.valueField, "MaxWSE"))
         {
           altitudeMode = 2;
           extrude = true;
           height = value;
         }
-        else if (this.formMain.method_10().bool_4 && AppHelpers.EqualsIgnoreCaseTrimmed(((TGIS_Layer) shape.Layer).Name, "2D cells") && AppHelpers.EqualsIgnoreCaseTrimmed(options.string_2, "MaxDepth"))
+        else if (this.formMain.method_10().bool_4 && AppHelpers.EqualsIgnoreCaseTrimmed(((TGIS_Layer) shape.Layer).Name, "2D cells") && AppHelpers.EqualsIgnoreCaseTrimmed(options.valueField, "MaxDepth"))
         {
           altitudeMode = 1;
           extrude = true;
@@ -641,7 +641,7 @@ public class KmlExporter
         {
           // In threshold mode, values at or above the threshold get base plus range and all others
           // get the base. Otherwise the value is scaled linearly or logarithmically.
-          height = options.bool_5 ? (value >= options.double_0 ? (double) options.int_1 + options.double_5 : options.double_5) : this.ScaleExtrusion(value, options);
+          height = options.useThreshold ? (value >= options.threshold ? (double) options.extrudeHeight + options.minExtrude : options.minExtrude) : this.ScaleExtrusion(value, options);
           altitudeMode = 1;
           extrude = true;
         }
@@ -649,12 +649,12 @@ public class KmlExporter
     }
     else
     {
-      height = (double) options.int_4;
-      altitudeMode = options.int_3;
-      extrude = options.bool_13;
+      height = (double) options.altitudeValue;
+      altitudeMode = options.altitudeMode;
+      extrude = options.extendToGround;
     }
     writer.WriteStartElement("MultiGeometry");
-    if (options.bool_10)
+    if (options.exportAnimation)
     {
       TGIS_Point tgisPoint = shape.Centroid();
       if (this.isProjected)
@@ -760,7 +760,7 @@ public class KmlExporter
     else
       paramsSectionVector = this.viewerParams;
     int opacity = this.transparency * (int) byte.MaxValue / 100;
-    options?.method_3(layer);
+    options?.LoadStoredSettings(layer);
     writer.WriteStartElement("Style");
     writer.WriteAttributeString((string) null, "id", (string) null, layer.Name);
     writer.WriteStartElement("IconStyle");
@@ -833,10 +833,10 @@ public class KmlExporter
     int numParts = shape.GetNumParts();
     writer.WriteStartElement("Placemark");
     this.WriteShapeName(writer, shape);
-    if (options != null && options.bool_9)
+    if (options != null && options.exportLegend)
     {
       writer.WriteStartElement("description");
-      writer.WriteCData(options.method_0().BuildDescriptionHtml(shape, this.kmlSettings));
+      writer.WriteCData(options.GetInfoBuilder().BuildDescriptionHtml(shape, this.kmlSettings));
       writer.WriteEndElement();
     }
     writer.WriteStartElement("styleUrl");
@@ -867,7 +867,7 @@ public class KmlExporter
     writer.WriteEndElement();
     writer.WriteEndElement();
     writer.WriteStartElement("MultiGeometry");
-    if (options.bool_10)
+    if (options.exportAnimation)
     {
       TGIS_Point tgisPoint = shape.Centroid();
       if (this.isProjected)
@@ -884,12 +884,12 @@ public class KmlExporter
     double height = 0.0;
     int altitudeMode;
     bool extrude;
-    if (options.bool_8 && options.bool_4)
+    if (options.extrudeShapes && options.useFill)
     {
-      if (!string.IsNullOrEmpty(options.string_2))
+      if (!string.IsNullOrEmpty(options.valueField))
       {
-        double value = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, options.string_2));
-        height = !options.bool_5 ? this.ScaleExtrusion(value, options) : (value >= options.double_0 ? (double) options.int_1 + options.double_5 : options.double_5);
+        double value = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, options.valueField));
+        height = !options.useThreshold ? this.ScaleExtrusion(value, options) : (value >= options.threshold ? (double) options.extrudeHeight + options.minExtrude : options.minExtrude);
       }
       // Field-driven extrusion always uses relative altitude, even when no field is chosen and the
       // height stays 0.
@@ -898,9 +898,9 @@ public class KmlExporter
     }
     else
     {
-      height = (double) options.int_4;
-      altitudeMode = options.int_3;
-      extrude = options.bool_13;
+      height = (double) options.altitudeValue;
+      altitudeMode = options.altitudeMode;
+      extrude = options.extendToGround;
     }
     for (int index = 0; index < numParts; ++index)
     {
@@ -956,24 +956,24 @@ public class KmlExporter
     else
       paramsSectionVector = this.viewerParams;
     int opacity = this.transparency * (int) byte.MaxValue / 100;
-    options?.method_3(layer);
+    options?.LoadStoredSettings(layer);
     writer.WriteStartElement("Style");
     writer.WriteAttributeString((string) null, "id", (string) null, layer.Name);
     writer.WriteStartElement("IconStyle");
     writer.WriteStartElement("scale");
-    if (options.bool_12)
+    if (options.showIcons)
     {
       // Maps the size option 1..1000 to an icon scale of 0.1..2.0, rounded to one decimal.
       // Example: 500 gives about 1.05, which rounds to 1.0 or 1.1 depending on the rounding of the
       // half-way case.
-      double scale = 0.1 + 1.9 * (double) (options.int_2 - 1) / 999.0;
+      double scale = 0.1 + 1.9 * (double) (options.iconSize - 1) / 999.0;
       double roundedScale = Math.Round(scale, 1);
       writer.WriteString(roundedScale.ToString());
     }
     else
       writer.WriteString("0");
     writer.WriteEndElement();
-    if (options.bool_12)
+    if (options.showIcons)
     {
       writer.WriteStartElement("Icon");
       writer.WriteStartElement("href");
@@ -992,7 +992,7 @@ public class KmlExporter
     writer.WriteStartElement("LineStyle");
     double width = this.ToKmlWidth(((TGIS_ParamsFeature) paramsSectionVector.Marker).OutlineWidth);
     // An extruded point with no outline still gets width 1 so its edges remain visible.
-    if (width <= 0.0 && options.bool_8 && options.bool_4)
+    if (width <= 0.0 && options.extrudeShapes && options.useFill)
       width = 1.0;
     writer.WriteStartElement("color");
     writer.WriteString(this.FormatKmlColor(((TGIS_ParamsFeature) paramsSectionVector.Marker).OutlineColor, opacity));
@@ -1055,10 +1055,10 @@ public class KmlExporter
   {
     writer.WriteStartElement("Placemark");
     this.WriteShapeName(writer, shape);
-    if (options != null && options.bool_9)
+    if (options != null && options.exportLegend)
     {
       writer.WriteStartElement("description");
-      writer.WriteCData(options.method_0().BuildDescriptionHtml(shape, this.kmlSettings));
+      writer.WriteCData(options.GetInfoBuilder().BuildDescriptionHtml(shape, this.kmlSettings));
       writer.WriteEndElement();
     }
     writer.WriteStartElement("styleUrl");
@@ -1086,14 +1086,14 @@ public class KmlExporter
       markerSize = 40.0;
     }
     bool aboveThreshold = false;
-    if (options.bool_5 && options.bool_4)
+    if (options.useThreshold && options.useFill)
     {
-      double value = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, options.string_2));
-      if (value >= options.double_0)
+      double value = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, options.valueField));
+      if (value >= options.threshold)
         aboveThreshold = true;
     }
     // Shapes at or above the threshold get a threefold icon scale to stand out.
-    if (options.bool_12 & aboveThreshold)
+    if (options.showIcons & aboveThreshold)
     {
       writer.WriteStartElement("IconStyle");
       writer.WriteStartElement("scale");
@@ -1132,7 +1132,7 @@ public class KmlExporter
       writer.WriteEndElement();
       writer.WriteEndElement();
     }
-    if (!options.bool_12)
+    if (!options.showIcons)
     {
       TGIS_Point tgisPoint = shape.Centroid();
       if (this.isProjected)
@@ -1143,21 +1143,21 @@ public class KmlExporter
       double height = 0.0;
       int altitudeMode = 0;
       bool extrude = false;
-      if (options.bool_8 && options.bool_4)
+      if (options.extrudeShapes && options.useFill)
       {
-        if (!string.IsNullOrEmpty(options.string_2))
+        if (!string.IsNullOrEmpty(options.valueField))
         {
-          double value = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, options.string_2));
-          height = options.bool_5 ? (value >= options.double_0 ? (double) options.int_1 + options.double_5 : options.double_5) : this.ScaleExtrusion(value, options);
+          double value = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, options.valueField));
+          height = options.useThreshold ? (value >= options.threshold ? (double) options.extrudeHeight + options.minExtrude : options.minExtrude) : this.ScaleExtrusion(value, options);
           altitudeMode = 1;
           extrude = true;
         }
       }
       else
       {
-        height = (double) options.int_4;
-        altitudeMode = options.int_3;
-        extrude = options.bool_13;
+        height = (double) options.altitudeValue;
+        altitudeMode = options.altitudeMode;
+        extrude = options.extendToGround;
       }
       writer.WriteStartElement("Polygon");
       if (height > 0.0)
@@ -1436,7 +1436,7 @@ public class KmlExporter
     double width = this.ToKmlWidth(size);
     // The outline size grows with the icon-size option: width × option/10. Example: width 2 with
     // option 50 gives 10, so the half-size is 5.
-    double scaled = width * (double) options.int_2 / 10.0;
+    double scaled = width * (double) options.iconSize / 10.0;
     double half = scaled / 2.0;
     if (half == 0.0)
       return tgisPointList;
@@ -1640,12 +1640,12 @@ public class KmlExporter
   /// </summary>
   private void WriteLabelStyle(XmlWriter writer, KMLOptions.KmlOptionSet options)
   {
-    bool showLabels = options != null && options.bool_10;
+    bool showLabels = options != null && options.exportAnimation;
     writer.WriteStartElement("LabelStyle");
     if (showLabels)
     {
       writer.WriteStartElement("color");
-      string kmlColor = this.FormatKmlColor(ConversionExtensions.ToTatukColor(options.color_0), (int) byte.MaxValue);
+      string kmlColor = this.FormatKmlColor(ConversionExtensions.ToTatukColor(options.labelColor), (int) byte.MaxValue);
       writer.WriteString(kmlColor);
       writer.WriteEndElement();
     }
@@ -1772,7 +1772,7 @@ public class KmlExporter
     }
     // In log mode the ends and the value are interpolated in log10 space. A zero or negative bound
     // then gives -infinity or NaN.
-    if (options.bool_11)
+    if (options.logScale)
     {
       low = Math.Log10(low);
       high = Math.Log10(high);
@@ -1839,7 +1839,7 @@ public class KmlExporter
       TGIS_Layer layer = TGIS_Utils.GisCreateLayer(layerName, fileName);
       viewer.Add((TGIS_LayerAbstract) layer);
       TGIS_LayerVector vectorLayer = (TGIS_LayerVector) viewer.Get(layer.Name);
-      options?.method_3(vectorLayer);
+      options?.LoadStoredSettings(vectorLayer);
       writer.WriteStartElement("Style");
       writer.WriteAttributeString((string) null, "id", (string) null, vectorLayer.Name);
       writer.WriteStartElement("IconStyle");
@@ -1888,10 +1888,10 @@ public class KmlExporter
         this.WriteShapeName(writer, editableShape);
         // With export-once enabled, descriptions are written only in the first frame to keep the
         // file small.
-        if (options != null && options.bool_9 && (!this.formMain.gclass309_0.KmlExportEnabled || this.formMain.gclass309_0.KmlExportEnabled && frameIndex == 0))
+        if (options != null && options.exportLegend && (!this.formMain.gclass309_0.KmlExportEnabled || this.formMain.gclass309_0.KmlExportEnabled && frameIndex == 0))
         {
           writer.WriteStartElement("description");
-          writer.WriteCData(options.method_0().BuildDescriptionHtml(editableShape, this.kmlSettings));
+          writer.WriteCData(options.GetInfoBuilder().BuildDescriptionHtml(editableShape, this.kmlSettings));
           writer.WriteEndElement();
         }
         writer.WriteStartElement("styleUrl");
@@ -1926,7 +1926,7 @@ public class KmlExporter
         double height = 0.0;
         int altitudeMode = 0;
         bool extrude = false;
-        if (options?.bool_8 == true)
+        if (options?.extrudeShapes == true)
         {
           height = this.ScaleExtrusion(rainfall, options);
           altitudeMode = 1;
@@ -1934,9 +1934,9 @@ public class KmlExporter
         }
         else
         {
-          height = (double) options.int_4;
-          altitudeMode = options.int_3;
-          extrude = options.bool_13;
+          height = (double) options.altitudeValue;
+          altitudeMode = options.altitudeMode;
+          extrude = options.extendToGround;
         }
         writer.WriteStartElement("MultiGeometry");
         TGIS_Point tgisPoint = editableShape.Centroid();
@@ -2023,8 +2023,8 @@ public class KmlExporter
       if (log == null)
         this.kmlSettings.IsCustom = false;
       DataTable table = this.formMain.gclass309_0.LoadTable();
-      if (!this.formMain.gclass309_0.KmlOptions.bool_7)
-        this.formMain.tgis_ViewerWnd_0.VisibleExtent = KMLOptions.smethod_4(this.kmlSettings);
+      if (!this.formMain.gclass309_0.KmlOptions.exportLabels)
+        this.formMain.tgis_ViewerWnd_0.VisibleExtent = KMLOptions.GetExportExtent(this.kmlSettings);
       this.CreateRadarExport(out this.radarExport);
       string productFolder = this.formMain.gclass309_0.GetProductFolder();
       if (!this.kmlSettings.IsCustom)
@@ -2036,8 +2036,8 @@ public class KmlExporter
       {
         // For grids these flags are cleared and set again only if a marked layer is the grid layer
         // with animation on. They then decide whether an animation is produced.
-        this.formMain.gclass309_0.KmlOptions.bool_6 = false;
-        this.formMain.gclass309_0.KmlOptions.bool_7 = false;
+        this.formMain.gclass309_0.KmlOptions.exportLayer = false;
+        this.formMain.gclass309_0.KmlOptions.exportLabels = false;
         if (this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
           RadarRainfall.TryGetRadarLayer(out radarLayer);
         else
@@ -2048,17 +2048,17 @@ public class KmlExporter
       foreach (KeyValuePair<string, KMLOptions.KmlOptionSet> layerOption in this.kmlSettings.LayerOptions)
       {
         KMLOptions.KmlOptionSet options = layerOption.Value;
-        if (options.bool_6)
+        if (options.exportLayer)
         {
-          TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(options.string_0);
+          TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(options.layerName);
           if (layer != null)
           {
-            if (isGrid && GridHelper.IsRadarGridLayer(layer) && options.bool_7)
+            if (isGrid && GridHelper.IsRadarGridLayer(layer) && options.exportLabels)
             {
-              this.formMain.gclass309_0.KmlOptions.bool_6 = true;
-              this.formMain.gclass309_0.KmlOptions.bool_7 = true;
-              this.formMain.gclass309_0.KmlOptions.string_0 = options.string_0;
-              this.formMain.gclass309_0.KmlOptions.int_4 = options.int_4;
+              this.formMain.gclass309_0.KmlOptions.exportLayer = true;
+              this.formMain.gclass309_0.KmlOptions.exportLabels = true;
+              this.formMain.gclass309_0.KmlOptions.layerName = options.layerName;
+              this.formMain.gclass309_0.KmlOptions.altitudeValue = options.altitudeValue;
             }
             else
             {
@@ -2071,7 +2071,7 @@ public class KmlExporter
               }
               xmlWriter.WriteStartElement("Folder");
               xmlWriter.WriteStartElement("name");
-              xmlWriter.WriteString(options.string_0);
+              xmlWriter.WriteString(options.layerName);
               xmlWriter.WriteEndElement();
               if (!this.WriteLayer(layer, xmlWriter, options, log))
                 return false;
@@ -2087,12 +2087,12 @@ public class KmlExporter
       }
       string path = (string) null;
       List<string> imageFiles = new List<string>();
-      if (this.formMain.gclass309_0.KmlOptions.bool_6)
+      if (this.formMain.gclass309_0.KmlOptions.exportLayer)
       {
-        if (this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && this.formMain.gclass309_0.KmlOptions.bool_8)
+        if (this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && this.formMain.gclass309_0.KmlOptions.extrudeShapes)
           this.formMain.gclass309_0.UpdateMaxRainfall();
         this.formMain.gclass309_0.KmlExportEnabled = AppHelpers.ReadRegistryBool("Google", "Radar Layer", "Export Once", true);
-        if (this.formMain.gclass309_0.KmlOptions.bool_7)
+        if (this.formMain.gclass309_0.KmlOptions.exportLabels)
         {
           if (this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
             this.UpdateColorIndexMode();
@@ -2117,7 +2117,7 @@ public class KmlExporter
           bool drawDirect = false;
           if (isGrid)
           {
-            animatedLayer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(this.formMain.gclass309_0.KmlOptions.string_0);
+            animatedLayer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(this.formMain.gclass309_0.KmlOptions.layerName);
             this.formMain.tgis_ViewerWnd_0.VisibleExtent = animatedLayer.Extent;
             if (animatedLayer.Transparency < 100)
             {
@@ -2299,7 +2299,7 @@ public class KmlExporter
             }
             xmlWriter.WriteStartElement("Folder");
             xmlWriter.WriteStartElement("name");
-            xmlWriter.WriteString(options.string_0);
+            xmlWriter.WriteString(options.layerName);
             xmlWriter.WriteEndElement();
             if (!this.WriteLayer(layer, xmlWriter, options, log))
               return false;
@@ -2333,7 +2333,7 @@ public class KmlExporter
     {
       this.suppressProgress = false;
       AppHelpers.ResetCursor();
-      if (!this.formMain.gclass309_0.KmlOptions.bool_7)
+      if (!this.formMain.gclass309_0.KmlOptions.exportLabels)
         this.formMain.tgis_ViewerWnd_0.VisibleExtent = visibleExtent;
       for (int index = 0; index < hiddenLayers.Count; ++index)
       {
@@ -2396,13 +2396,13 @@ public class KmlExporter
       writer.WriteString(overlayColor);
       writer.WriteEndElement();
     }
-    if (this.formMain.gclass309_0.KmlOptions.int_4 > 0)
+    if (this.formMain.gclass309_0.KmlOptions.altitudeValue > 0)
     {
       writer.WriteStartElement("altitudeMode");
       writer.WriteString("absolute");
       writer.WriteEndElement();
       writer.WriteStartElement("altitude");
-      writer.WriteString(this.formMain.gclass309_0.KmlOptions.int_4.ToString());
+      writer.WriteString(this.formMain.gclass309_0.KmlOptions.altitudeValue.ToString());
       writer.WriteEndElement();
     }
     writer.WriteStartElement("Icon");
@@ -2470,32 +2470,32 @@ public class KmlExporter
   {
     if (layer == null || options == null)
       return;
-    if (!options.bool_8)
+    if (!options.extrudeShapes)
       return;
     // This layer's heights come from computed levels rather than a field range, so it is skipped
     // here.
     if (AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, this.formMain.method_7().FvaLayerName))
       return;
-    string fieldName = options.string_2;
+    string fieldName = options.valueField;
     int fieldIndex = layer.FindField(fieldName);
     if (fieldIndex < 0 || fieldIndex >= layer.Fields.Count)
     {
-      options.bool_8 = false;
+      options.extrudeShapes = false;
     }
     else
     {
       TGIS_FieldType fieldType = layer.FieldInfo(fieldIndex).FieldType;
       if (fieldType != TGIS_FieldType.Float && fieldType != TGIS_FieldType.Number)
       {
-        options.bool_8 = false;
+        options.extrudeShapes = false;
       }
       else
       {
-        options.string_2 = fieldName;
+        options.valueField = fieldName;
         List<long> shapeUidList = AppHelpers.GetAllShapeIds(layer);
         if (shapeUidList.Count == 0)
         {
-          options.bool_8 = false;
+          options.extrudeShapes = false;
         }
         else
         {
@@ -2511,12 +2511,12 @@ public class KmlExporter
             if (value < min)
               min = value;
           }
-          options.double_2 = max;
-          options.double_1 = min;
+          options.maxValue = max;
+          options.minValue = min;
           // The log form follows the same rule as ScaleExtrusion: ln(x+1) for positive values and
           // 0 otherwise. Example: a max of 99 gives ln(100), about 4.605.
-          options.double_4 = max <= 0.0 ? 0.0 : Math.Log(max + 1.0);
-          options.double_3 = min <= 0.0 ? 0.0 : Math.Log(min + 1.0);
+          options.logMaxValue = max <= 0.0 ? 0.0 : Math.Log(max + 1.0);
+          options.logMinValue = min <= 0.0 ? 0.0 : Math.Log(min + 1.0);
         }
       }
     }
@@ -2534,38 +2534,38 @@ public class KmlExporter
     double high;
     // Example: base 10 and range 100 give low 10 and high 110. A value halfway between the
     // recorded min and max then gives height 60.
-    if (options.double_5 > 0.0)
+    if (options.minExtrude > 0.0)
     {
-      low = options.double_5;
-      high = options.double_5 + (double) options.int_1;
+      low = options.minExtrude;
+      high = options.minExtrude + (double) options.extrudeHeight;
     }
     else
     {
       low = 0.0;
-      high = (double) options.int_1;
+      high = (double) options.extrudeHeight;
     }
     double height;
     // In log mode the value becomes ln(value+1), or 0 for non-positive values, and is placed
     // between the stored log min and log max. This keeps a few large values from flattening the
     // rest.
-    if (options.bool_11)
+    if (options.logScale)
     {
       // If the min and max are equal, every shape gets the full height instead of dividing by
       // zero.
-      if (options.double_4 == options.double_3)
+      if (options.logMaxValue == options.logMinValue)
       {
         height = high;
       }
       else
       {
         height = value <= 0.0 ? 0.0 : Math.Log(value + 1.0);
-        height = (high - low) * (height - options.double_3) / (options.double_4 - options.double_3) + low;
+        height = (high - low) * (height - options.logMinValue) / (options.logMaxValue - options.logMinValue) + low;
       }
     }
-    else if (options.double_2 == options.double_1)
+    else if (options.maxValue == options.minValue)
       height = high;
     else
-      height = (high - low) * (value - options.double_1) / (options.double_2 - options.double_1) + low;
+      height = (high - low) * (value - options.minValue) / (options.maxValue - options.minValue) + low;
     // Heights are rounded to centimetre precision, two decimals, so the coordinate text stays
     // short.
     double rounded = Math.Round(height, 2);
@@ -2850,7 +2850,7 @@ public class KmlExporter
   {
     for (int index = 0; index < this.animationOptions.Count; ++index)
     {
-      if (AppHelpers.EqualsIgnoreCaseTrimmed(this.animationOptions[index].string_0, this.formMain.method_7().FloodLayerName) || AppHelpers.EqualsIgnoreCaseTrimmed(this.animationOptions[index].string_0, this.formMain.method_7().FvaLayerName))
+      if (AppHelpers.EqualsIgnoreCaseTrimmed(this.animationOptions[index].layerName, this.formMain.method_7().FloodLayerName) || AppHelpers.EqualsIgnoreCaseTrimmed(this.animationOptions[index].layerName, this.formMain.method_7().FvaLayerName))
         return true;
     }
     return false;
@@ -2898,16 +2898,16 @@ public class KmlExporter
     for (int index = 0; index < this.animationOptions.Count; ++index)
     {
       KMLOptions.KmlOptionSet options = this.animationOptions[index];
-      int layerIndex = options.int_0;
+      int layerIndex = options.layerTypeIndex;
       if (layerIndex == 0 && this.formMain.IsSwmmEngine())
         this.WriteAreaFrame(writer, this.layerExports[layerIndex], frame, options);
-      else if (this.formMain.method_11().imethod_0() && options.string_0 == "ARM Subcatchments")
+      else if (this.formMain.method_11().imethod_0() && options.layerName == "ARM Subcatchments")
         this.WriteAreaFrame(writer, this.armExport, frame, options);
       else if (this.formMain.IsLayerTypeEnabled(layerIndex))
         this.WriteNodeFrame(layerIndex, writer, frame, options);
       else if (this.formMain.IsLayerTypeExtended(layerIndex))
         this.WriteLinkFrame(layerIndex, writer, frame, options);
-      else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.string_0, this.formMain.method_7().FloodLayerName) || AppHelpers.EqualsIgnoreCaseTrimmed(options.string_0, this.formMain.method_7().FvaLayerName))
+      else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.method_7().FloodLayerName) || AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.method_7().FvaLayerName))
       {
         // The shared elevation map is filled for this frame before the flood or FVA frame reads
         // it.
@@ -2915,13 +2915,13 @@ public class KmlExporter
         if (this.hglFunction != null && this.hglFunction.Locations != null)
         {
           this.FillElevations(this.hglFunction, frame);
-          if (AppHelpers.EqualsIgnoreCaseTrimmed(options.string_0, this.formMain.method_7().FloodLayerName))
+          if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.method_7().FloodLayerName))
             this.WriteHglFrame(writer);
-          else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.string_0, this.formMain.method_7().FvaLayerName))
+          else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.method_7().FvaLayerName))
             this.WriteFvaFrame(writer, options);
         }
       }
-      else if (options.method_2())
+      else if (options.IsCellLayer())
         this.WriteCellsFrame(writer, frame, options);
     }
     this.CloseKmlWriter(writer);
@@ -3018,7 +3018,7 @@ public class KmlExporter
         return false;
       foreach (KMLOptions.KmlOptionSet options in this.animationOptions)
       {
-        if (options.method_2())
+        if (options.IsCellLayer())
           this.PrepareCellsExport(options);
       }
       return true;
@@ -3124,7 +3124,7 @@ public class KmlExporter
     export.ExportOnce = AppHelpers.ReadRegistryBool("Google", layer.Name, "Export Once", true);
     Dictionary<string, int> locationIndex = function.BuildIdIndex();
     KMLOptions.KmlOptionSet options = new KMLOptions.KmlOptionSet(layer);
-    options.method_3(layer);
+    options.LoadStoredSettings(layer);
     List<long> shapeUidList = AppHelpers.GetAllShapeIds(layer);
     for (int index = 0; index < shapeUidList.Count; ++index)
     {
@@ -3139,7 +3139,7 @@ public class KmlExporter
         KmlExporter.ExportItem item = new KmlExporter.ExportItem(name);
         item.TimeSeries = function.Locations[position];
         item.Centroid = tgisShape.Centroid();
-        item.Description = options.method_0().BuildDescriptionHtml(tgisShape, this.kmlSettings);
+        item.Description = options.GetInfoBuilder().BuildDescriptionHtml(tgisShape, this.kmlSettings);
         if (!centroidOnly)
           item.CopyShapePoints(tgisShape);
         export.Items.Add(item);
@@ -3155,20 +3155,20 @@ public class KmlExporter
     for (int index = 0; index < optionsList.Count; ++index)
     {
       KMLOptions.KmlOptionSet options = optionsList[index];
-      int layerIndex = options.int_0;
+      int layerIndex = options.layerTypeIndex;
       if (layerIndex == 0 && this.formMain.IsSwmmEngine())
         this.WriteAreaStyle(writer, this.layerExports[0], options);
-      else if (this.formMain.method_11().imethod_0() && options.string_0 == "ARM Subcatchments")
+      else if (this.formMain.method_11().imethod_0() && options.layerName == "ARM Subcatchments")
         this.WriteAreaStyle(writer, this.armExport, options);
       else if (this.formMain.IsLayerTypeEnabled(layerIndex))
         this.WriteNodeStyle(writer, this.layerExports[layerIndex], options);
       else if (this.formMain.IsLayerTypeExtended(layerIndex))
         this.WriteLinkStyle(writer, this.layerExports[layerIndex], options);
-      else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.string_0, this.formMain.method_7().FloodLayerName))
+      else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.method_7().FloodLayerName))
         this.WriteHglStyle(writer);
-      else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.string_0, this.formMain.method_7().FvaLayerName))
+      else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.method_7().FvaLayerName))
         this.WriteFvaStyle(writer, options);
-      else if (options.method_2())
+      else if (options.IsCellLayer())
         this.WriteCellsStyle(writer, options);
     }
   }
@@ -3208,12 +3208,12 @@ public class KmlExporter
     writer.WriteAttributeString((string) null, "id", (string) null, "ani_" + export.Name);
     writer.WriteStartElement("IconStyle");
     writer.WriteStartElement("scale");
-    if (options.bool_12)
+    if (options.showIcons)
       writer.WriteString("1");
     else
       writer.WriteString("0");
     writer.WriteEndElement();
-    if (options.bool_12)
+    if (options.showIcons)
     {
       writer.WriteStartElement("Icon");
       writer.WriteStartElement("href");
@@ -3231,7 +3231,7 @@ public class KmlExporter
     writer.WriteEndElement();
     writer.WriteStartElement("LineStyle");
     double width = this.ToKmlWidth(((TGIS_ParamsFeature) export.Params.Marker).OutlineWidth);
-    if (width <= 0.0 && options.bool_8 && options.bool_4)
+    if (width <= 0.0 && options.extrudeShapes && options.useFill)
       width = 1.0;
     if (width > 0.0)
     {
@@ -3325,12 +3325,12 @@ public class KmlExporter
     writer.WriteAttributeString((string) null, "id", (string) null, "ani_" + this.formMain.method_7().FvaLayerName);
     writer.WriteStartElement("IconStyle");
     writer.WriteStartElement("scale");
-    if (options.bool_12)
+    if (options.showIcons)
       writer.WriteString("1");
     else
       writer.WriteString("0");
     writer.WriteEndElement();
-    if (options.bool_12)
+    if (options.showIcons)
     {
       writer.WriteStartElement("Icon");
       writer.WriteStartElement("href");
@@ -3439,7 +3439,7 @@ public class KmlExporter
     for (int index = 0; index < optionsList.Count; ++index)
     {
       KMLOptions.KmlOptionSet options = optionsList[index];
-      int layerIndex = this.formMain.GetLayerNameIndex(options.string_0);
+      int layerIndex = this.formMain.GetLayerNameIndex(options.layerName);
       LayerStyle style;
       if (layerIndex == 0 && this.formMain.IsSwmmEngine())
         style = this.formMain.ModelBridge.gclass313_0;
@@ -3451,10 +3451,10 @@ public class KmlExporter
         continue;
       // The maximum field receives the renderer's minimum, and the minimum field receives its
       // maximum. The height mapping therefore runs from the renderer's max toward its min.
-      options.double_2 = style.GetMinValue();
-      options.double_1 = style.GetMaxValue();
-      options.double_4 = style.GetMinValue() <= 0.0 ? 0.0 : Math.Log(style.GetMinValue() + 1.0);
-      options.double_3 = style.GetMaxValue() <= 0.0 ? 0.0 : Math.Log(style.GetMaxValue() + 1.0);
+      options.maxValue = style.GetMinValue();
+      options.minValue = style.GetMaxValue();
+      options.logMaxValue = style.GetMinValue() <= 0.0 ? 0.0 : Math.Log(style.GetMinValue() + 1.0);
+      options.logMinValue = style.GetMaxValue() <= 0.0 ? 0.0 : Math.Log(style.GetMaxValue() + 1.0);
     }
   }
 
@@ -3486,7 +3486,7 @@ public class KmlExporter
         writer.WriteStartElement("name");
         writer.WriteString(item.Id);
         writer.WriteEndElement();
-        if (options != null && options.bool_9 && (!export.ExportOnce || export.ExportOnce && frame == 0))
+        if (options != null && options.exportLegend && (!export.ExportOnce || export.ExportOnce && frame == 0))
         {
           writer.WriteStartElement("description");
           writer.WriteCData(item.Description);
@@ -3526,7 +3526,7 @@ public class KmlExporter
         writer.WriteString(kmlColor);
         writer.WriteEndElement();
         writer.WriteEndElement();
-        if (options.bool_12 & highlight)
+        if (options.showIcons & highlight)
         {
           writer.WriteStartElement("IconStyle");
           writer.WriteStartElement("scale");
@@ -3550,11 +3550,11 @@ public class KmlExporter
           writer.WriteEndElement();
           writer.WriteEndElement();
         }
-        if (!options.bool_12)
+        if (!options.showIcons)
         {
-          double height = options == null || !options.bool_8 || !options.bool_4 ? 0.0 : this.ScaleExtrusion((double) value, options);
+          double height = options == null || !options.extrudeShapes || !options.useFill ? 0.0 : this.ScaleExtrusion((double) value, options);
           writer.WriteStartElement("Polygon");
-          if (options != null && options.bool_8 && (options.bool_4 && height > 0.0))
+          if (options != null && options.extrudeShapes && (options.useFill && height > 0.0))
             this.WriteExtrudeRelative(writer);
           List<TGIS_Point> outline = this.BuildMarkerOutline(export.Params.Marker.Style, tgisPoint, markerSize, options);
           this.WriteOuterBoundary(writer, outline, height);
@@ -3594,7 +3594,7 @@ public class KmlExporter
         writer.WriteStartElement("name");
         writer.WriteString(item.Id);
         writer.WriteEndElement();
-        if (options != null && options.bool_9 && (!export.ExportOnce || export.ExportOnce && frame == 0))
+        if (options != null && options.exportLegend && (!export.ExportOnce || export.ExportOnce && frame == 0))
         {
           writer.WriteStartElement("description");
           writer.WriteCData(item.Description);
@@ -3643,7 +3643,7 @@ public class KmlExporter
         writer.WriteEndElement();
         writer.WriteEndElement();
         writer.WriteStartElement("MultiGeometry");
-        if (options.bool_10)
+        if (options.exportAnimation)
         {
           TGIS_Point tgisPoint = item.Centroid;
           if (tgisPoint.X > -180.0 && tgisPoint.X < 180.0 && tgisPoint.Y > -90.0 && tgisPoint.Y < 90.0)
@@ -3655,9 +3655,9 @@ public class KmlExporter
             writer.WriteEndElement();
           }
         }
-        double height = options == null || !options.bool_8 || !options.bool_4 ? 0.0 : this.ScaleExtrusion((double) value, options);
+        double height = options == null || !options.extrudeShapes || !options.useFill ? 0.0 : this.ScaleExtrusion((double) value, options);
         writer.WriteStartElement("LineString");
-        if (options != null && options.bool_8 && (options.bool_4 && height > 0.0))
+        if (options != null && options.extrudeShapes && (options.useFill && height > 0.0))
           this.WriteExtrudeRelative(writer);
         writer.WriteStartElement("coordinates");
         StringBuilder coordinates = new StringBuilder();
@@ -3688,7 +3688,7 @@ public class KmlExporter
       return;
     writer.WriteStartElement("Folder");
     writer.WriteStartElement("name");
-    writer.WriteString(options.string_1);
+    writer.WriteString(options.caption);
     writer.WriteEndElement();
     for (int index = 0; index < export.Items.Count; ++index)
     {
@@ -3700,14 +3700,14 @@ public class KmlExporter
         writer.WriteStartElement("name");
         writer.WriteString(item.Id);
         writer.WriteEndElement();
-        if (options != null && options.bool_9 && (!export.ExportOnce || export.ExportOnce && frame == 0))
+        if (options != null && options.exportLegend && (!export.ExportOnce || export.ExportOnce && frame == 0))
         {
           writer.WriteStartElement("description");
           writer.WriteCData(item.Description);
           writer.WriteEndElement();
         }
         writer.WriteStartElement("styleUrl");
-        writer.WriteString("#ani_" + options.string_0);
+        writer.WriteString("#ani_" + options.layerName);
         writer.WriteEndElement();
         writer.WriteStartElement("Style");
         writer.WriteStartElement("PolyStyle");
@@ -3728,7 +3728,7 @@ public class KmlExporter
         writer.WriteEndElement();
         writer.WriteEndElement();
         writer.WriteStartElement("MultiGeometry");
-        if (options.bool_10)
+        if (options.exportAnimation)
         {
           TGIS_Point tgisPoint = item.Centroid;
           if (tgisPoint.X > -180.0 && tgisPoint.X < 180.0 && tgisPoint.Y > -90.0 && tgisPoint.Y < 90.0)
@@ -3740,9 +3740,9 @@ public class KmlExporter
             writer.WriteEndElement();
           }
         }
-        double height = options != null ? (!options.bool_8 || !options.bool_4 ? 0.0 : this.ScaleExtrusion((double) value, options)) : 0.0;
+        double height = options != null ? (!options.extrudeShapes || !options.useFill ? 0.0 : this.ScaleExtrusion((double) value, options)) : 0.0;
         writer.WriteStartElement("Polygon");
-        if (options != null && options.bool_8 && (options.bool_4 && height > 0.0))
+        if (options != null && options.extrudeShapes && (options.useFill && height > 0.0))
           this.WriteExtrudeRelative(writer);
         this.WriteOuterBoundary(writer, item.Points, height);
         writer.WriteEndElement();
@@ -3811,7 +3811,7 @@ public class KmlExporter
     TGIS_LayerVector layer;
     if (!this.formMain.method_10().method_43(out layer))
       return;
-    options?.method_3(layer);
+    options?.LoadStoredSettings(layer);
     this.cellsExport = new KmlExporter.ExportLayer(layer);
     this.cellsExport.Opacity = layer.Transparency * (int) byte.MaxValue / 100;
     this.cellsExport.ExportOnce = AppHelpers.ReadRegistryBool("Google", layer.Name, "Export Once", true);
@@ -3853,7 +3853,7 @@ public class KmlExporter
         if (this.isProjected)
           tgisPoint = ((TGIS_CSCoordinateSystem) this.projectedCs).ToGeocs(tgisPoint);
         item.Centroid = tgisPoint;
-        item.Description = options?.method_0()?.BuildDescriptionHtml(tgisShape, this.kmlSettings);
+        item.Description = options?.GetInfoBuilder()?.BuildDescriptionHtml(tgisShape, this.kmlSettings);
         this.cellsExport.Items.Add(item);
         TimeSeriesType series = function.Locations[position];
         if (!series.MaxMinSet)
@@ -3918,7 +3918,7 @@ public class KmlExporter
         writer.WriteStartElement("name");
         writer.WriteString(item.Id);
         writer.WriteEndElement();
-        if (options != null && options.bool_9 && (!this.cellsExport.ExportOnce || this.cellsExport.ExportOnce && frame == 0))
+        if (options != null && options.exportLegend && (!this.cellsExport.ExportOnce || this.cellsExport.ExportOnce && frame == 0))
         {
           writer.WriteStartElement("description");
           writer.WriteCData(item.Description);
@@ -3936,7 +3936,7 @@ public class KmlExporter
         writer.WriteEndElement();
         writer.WriteEndElement();
         writer.WriteStartElement("MultiGeometry");
-        if (options.bool_10)
+        if (options.exportAnimation)
         {
           TGIS_Point tgisPoint = item.Centroid;
           if (tgisPoint.X > -180.0 && tgisPoint.X < 180.0 && tgisPoint.Y > -90.0 && tgisPoint.Y < 90.0)
@@ -3950,12 +3950,12 @@ public class KmlExporter
         }
         // The value is replaced by its extrusion height here. It is used only for geometry after
         // this point.
-        if (options != null && options.bool_8 && options.bool_4)
+        if (options != null && options.extrudeShapes && options.useFill)
           value = this.ScaleExtrusion(value, options);
         else
           value = 0.0;
         writer.WriteStartElement("Polygon");
-        if (options != null && options.bool_8 && (options.bool_4 && value > 0.0))
+        if (options != null && options.extrudeShapes && (options.useFill && value > 0.0))
           this.WriteExtrudeRelative(writer);
         this.WriteOuterBoundary(writer, item.Points, value);
         writer.WriteEndElement();
@@ -4033,28 +4033,28 @@ public class KmlExporter
     {
       color = this.formMain.ModelBridge.gclass313_3.StartColor;
       markerSize = 140;
-      height = options.double_5;
+      height = options.minExtrude;
       highlight = false;
     }
     else if (level >= this.formMain.ModelBridge.gclass313_3.Offset && level <= this.formMain.ModelBridge.gclass313_3.Scale)
     {
       color = this.formMain.ModelBridge.gclass313_3.MidColor;
       markerSize = 400;
-      height = (double) options.int_1 + options.double_5;
+      height = (double) options.extrudeHeight + options.minExtrude;
       highlight = true;
     }
     else
     {
       color = this.formMain.ModelBridge.gclass313_3.EndColor;
       markerSize = 400;
-      height = (double) options.int_1 + options.double_5;
+      height = (double) options.extrudeHeight + options.minExtrude;
       highlight = true;
     }
     kmlColor = this.FormatKmlDrawingColor(color, this.fvaExport.Opacity);
     writer.WriteString(kmlColor);
     writer.WriteEndElement();
     writer.WriteEndElement();
-    if (options.bool_12 & highlight)
+    if (options.showIcons & highlight)
     {
       writer.WriteStartElement("IconStyle");
       writer.WriteStartElement("scale");
@@ -4069,10 +4069,10 @@ public class KmlExporter
     writer.WriteString(string.Format("\r\n              {0},{1},0", (object) sample.Location.X, (object) sample.Location.Y));
     writer.WriteEndElement();
     writer.WriteEndElement();
-    if (!options.bool_12)
+    if (!options.showIcons)
     {
       writer.WriteStartElement("Polygon");
-      if (options != null && options.bool_8 && (options.bool_4 && height > 0.0))
+      if (options != null && options.extrudeShapes && (options.useFill && height > 0.0))
       {
         writer.WriteStartElement("extrude");
         writer.WriteString("1");

@@ -51,7 +51,7 @@ internal class KmlSettings {
             TGIS_Extent extent = formMain.tgis_ViewerWnd_0.VisibleExtent;
             TGIS_Point center;
             // RangeType 1 centres on the visible map extent, 2 on the extent from
-            // KMLOptions.smethod_4; any other value leaves the look-at point and range unchanged.
+            // KMLOptions.GetExportExtent; any other value leaves the look-at point and range unchanged.
             if (RangeType == 1) 
             {
                 center = TGIS_Utils.GisCenterPoint(extent);
@@ -60,7 +60,7 @@ internal class KmlSettings {
             }
             else if (RangeType == 2) 
             {
-                extent = KMLOptions.smethod_4(this);
+                extent = KMLOptions.GetExportExtent(this);
                 center = TGIS_Utils.GisCenterPoint(extent);
                 LookAtX = center.X;
                 LookAtY = center.Y;
@@ -145,11 +145,11 @@ internal class KmlSettings {
             if (parts.Length == 5) 
             {
                 KMLOptions.KmlOptionSet options = new KMLOptions.KmlOptionSet(layer);
-                options.bool_6 = AppHelpers.ToBoolOrFalse(parts[0]);
-                options.bool_7 = AppHelpers.ToBoolOrFalse(parts[1]);
-                options.bool_8 = AppHelpers.ToBoolOrFalse(parts[2]);
-                options.bool_9 = AppHelpers.ToBoolOrFalse(parts[3]);
-                options.bool_10 = AppHelpers.ToBoolOrFalse(parts[4]);
+                options.exportLayer = AppHelpers.ToBoolOrFalse(parts[0]);
+                options.exportLabels = AppHelpers.ToBoolOrFalse(parts[1]);
+                options.extrudeShapes = AppHelpers.ToBoolOrFalse(parts[2]);
+                options.exportLegend = AppHelpers.ToBoolOrFalse(parts[3]);
+                options.exportAnimation = AppHelpers.ToBoolOrFalse(parts[4]);
                 LayerOptions.Add(layer.Name, options);
             }
         }
@@ -207,7 +207,7 @@ internal class KmlSettings {
             {
                 KMLOptions.KmlOptionSet options;
                 LayerOptions.TryGetValue(layer.Name, out options);
-                string value = string.Format("{0},{1},{2},{3},{4}", new object[] { options.bool_6, options.bool_7, options.bool_8, options.bool_9, options.bool_10 });
+                string value = string.Format("{0},{1},{2},{3},{4}", new object[] { options.exportLayer, options.exportLabels, options.extrudeShapes, options.exportLegend, options.exportAnimation });
                 writeValue(section, layer.Name, value);
             }
         }
@@ -226,7 +226,7 @@ internal class KmlSettings {
             {
                 KMLOptions.KmlOptionSet options;
                 LayerOptions.TryGetValue(layer.Name, out options);
-                string value = string.Format("{0},{1},{2},{3},{4}", new object[] { options.bool_6, options.bool_7, options.bool_8, options.bool_9, options.bool_10 });
+                string value = string.Format("{0},{1},{2},{3},{4}", new object[] { options.exportLayer, options.exportLabels, options.extrudeShapes, options.exportLegend, options.exportAnimation });
                 projectFile.AddRecord(recordType, layer.Name, value);
             }
         }

@@ -418,10 +418,10 @@ public class LabelFavoriteManager : MyPopup
         ///////////////////////////////////////////////////////////////////////////////
         // Add to the list
 
-        ListItem pfo_ = new ListItem(entry);
-        pfo_.SetText(entry.Name);
+        ListItem listItem = new ListItem(entry);
+        listItem.SetText(entry.Name);
 
-        ctrl.items.method_6(pfo_);
+        ctrl.items.method_6(listItem);
         item.Selected = true;
     }
 
@@ -470,10 +470,10 @@ public class LabelFavoriteManager : MyPopup
     }
 
 
-    protected override bool ProcessKeyPreview(ref Message message_0)
+    protected override bool ProcessKeyPreview(ref Message message)
     {
         // Select all? (control-a)
-        if ( (int)message_0.WParam == 65 && message_0.Msg == 256 && ModifierKeys == Keys.Control ) // control-a
+        if ( (int)message.WParam == 65 && message.Msg == 256 && ModifierKeys == Keys.Control ) // control-a
         {
             for (int i = 0; i < _Galley.Items.Count; ++i)
             {
@@ -481,7 +481,7 @@ public class LabelFavoriteManager : MyPopup
             }
         }
 
-        return base.ProcessKeyPreview(ref message_0);
+        return base.ProcessKeyPreview(ref message);
     }
 
     internal bool IsCloseFocused()

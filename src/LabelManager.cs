@@ -249,7 +249,7 @@ internal class LabelManager
 					if (!renderer.HasPreviewSegments && state.CurrentLabel.IsIndexValid() && !state.CurrentLabel.TryRestoreLocation(renderer.GetRangeKey()))
 					{
 						RectangleF oldBounds;
-						if (!renderer.HasCustomRange() && renderer.GetProfile().method_2(state.CurrentLabel.GetKey(), out oldBounds))
+						if (!renderer.HasCustomRange() && renderer.GetProfile().TryGetLabelBounds(state.CurrentLabel.GetKey(), out oldBounds))
 						{
 							state.CurrentLabel.MoveRelativeTo(plotBounds, oldBounds);
 						}

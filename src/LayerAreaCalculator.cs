@@ -178,14 +178,14 @@ internal class LayerAreaCalculator
                 while (nodeStack.Count > 0)
                 {
                     TObject node = nodeStack.Pop();
-                    node.method_4(chunkCount);
+                    node.EnsureVisitMarks(chunkCount);
                     // The (chunk, slot) mark makes each object receive a given subcatchment's area
                     // once, even where flow paths split and rejoin.
-                    if (!node.method_6(chunk, slot))
+                    if (!node.IsVisited(chunk, slot))
                     {
-                        node.method_5(chunk, slot);
-                        node.method_11(subcatchment);
-                        node.method_16(nodeStack, false);
+                        node.MarkVisited(chunk, slot);
+                        node.AddDrainageArea(subcatchment);
+                        node.PushDownstream(nodeStack, false);
                     }
                 }
             }
@@ -242,12 +242,12 @@ internal class LayerAreaCalculator
                     while (stack.Count > 0)
                     {
                         TObject tobject = stack.Pop();
-                        tobject.method_4(visitMark);
-                        if (!tobject.method_6(chunkIndex, i))
+                        tobject.EnsureVisitMarks(visitMark);
+                        if (!tobject.IsVisited(chunkIndex, i))
                         {
-                            tobject.method_5(chunkIndex, i);
-                            tobject.method_11(chunk[i]);
-                            tobject.method_16(stack, false);
+                            tobject.MarkVisited(chunkIndex, i);
+                            tobject.AddDrainageArea(chunk[i]);
+                            tobject.PushDownstream(stack, false);
                         }
                     }
                 }
@@ -333,7 +333,7 @@ internal class LayerAreaCalculator
             double unitFlow = 0.0;
             if (tobject != null)
             {
-                tobject.method_12(out conservedArea, out imperviousArea);
+                tobject.GetDrainageArea(out conservedArea, out imperviousArea);
                 // Unit flow is inflow divided by total conserved area, left at 0 when there is no
                 // area to avoid dividing by zero; for example 3.0 inflow over 1.5 area gives 2.0.
                 if (conservedArea > 0.0)

@@ -56,19 +56,19 @@ public class LayerMetadata
 	}
 
 	/// <summary>The service title.</summary>
-	public string method_4()
+	public string GetServiceTitle()
 	{
 		return this.GetTitle();
 	}
 
 	/// <summary>The URL of GetMap requests (the service URL when none is given).</summary>
-	public string method_21()
+	public string GetMapUrl()
 	{
 		return this.mapUrl;
 	}
 
 	/// <summary>The top-level layers.</summary>
-	public List<CapabilityLayer> method_23()
+	public List<CapabilityLayer> GetLayers()
 	{
 		return this.layers;
 	}

@@ -98,7 +98,7 @@ class LayerVisibilityManager
 			vectorLayer.DeselectAll();
 			if (layer == formMain.GetCurrentLayer())
 			{
-				formMain.attrCtrl.method_44(null);
+				formMain.attrCtrl.ShowShapeFields(null);
 			}
 		}
 		// The prompt appears only when the flag turns false. Choice 0 means unlock and 1 means use

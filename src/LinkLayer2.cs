@@ -47,37 +47,37 @@ internal class LinkLayer2 : TypedSwmmLayer
 		try
 		{
 			isUpdating = true;
-			TGIS_FieldInfo tGIS_FieldInfo;
-			tGIS_FieldInfo = this.FieldInfo(e.Id);
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(tGIS_FieldInfo.Name, "InletNode"))
+			TGIS_FieldInfo fieldInfo;
+			fieldInfo = this.FieldInfo(e.Id);
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldInfo.Name, "InletNode"))
 			{
 				PCSWMM.TObject tObject = FindObject(e.Shape);
 				PCSWMM.TLink tLink = tObject as PCSWMM.TLink;
 				if (tLink != null)
 				{
-					tLink.Node1 = AppHelpers.GetShapeFieldString(e.Shape, tGIS_FieldInfo.Name);
+					tLink.Node1 = AppHelpers.GetShapeFieldString(e.Shape, fieldInfo.Name);
 				}
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(tGIS_FieldInfo.Name, "OutletNode"))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldInfo.Name, "OutletNode"))
 			{
 				PCSWMM.TObject tObject2 = FindObject(e.Shape);
 				PCSWMM.TLink tLink2 = tObject2 as PCSWMM.TLink;
 				if (tLink2 != null)
 				{
-					tLink2.Node2 = AppHelpers.GetShapeFieldString(e.Shape, tGIS_FieldInfo.Name);
+					tLink2.Node2 = AppHelpers.GetShapeFieldString(e.Shape, fieldInfo.Name);
 				}
 			}
 			if (GetObjectType() == 5)
 			{
-				if (InletUsageIndex != null && InletUsageIndex.ContainsKey(tGIS_FieldInfo.Name))
+				if (InletUsageIndex != null && InletUsageIndex.ContainsKey(fieldInfo.Name))
 				{
 					int index;
-					InletUsageIndex.TryGetValue(tGIS_FieldInfo.Name, out index);
+					InletUsageIndex.TryGetValue(fieldInfo.Name, out index);
 					PCSWMM.TObject tObject3 = FindObject(e.Shape);
 					PCSWMM.TLink tLink3 = tObject3 as PCSWMM.TLink;
 					if (tLink3 != null)
 					{
-						tLink3.SetInletField(e.Shape.GetField(tGIS_FieldInfo.Name), index);
+						tLink3.SetInletField(e.Shape.GetField(fieldInfo.Name), index);
 						// Changing inlet fields 0 or 1 triggers a further refresh through
 						// MainForm.method_771.
 						if (index == 0 || index == 1)
@@ -86,7 +86,7 @@ internal class LinkLayer2 : TypedSwmmLayer
 						}
 					}
 				}
-				else if (ProjectLayerSync.TryFindFieldIndex(FieldCatalog.ConduitFields(), tGIS_FieldInfo.Name, out int fieldIndex))
+				else if (ProjectLayerSync.TryFindFieldIndex(FieldCatalog.ConduitFields(), fieldInfo.Name, out int fieldIndex))
 				{
 					// A Geom1 or Geom2 edit on shape codes 11, 12 or 13 recomputes the 1-based
 					// size code in Geom3; other shapes are left alone.
@@ -184,12 +184,12 @@ internal class LinkLayer2 : TypedSwmmLayer
 	protected override void OnFieldValuesBuilt(TGIS_FieldList values)
 	{
 		base.OnFieldValuesBuilt(values);
-		int num = FindFieldInternal("CtrlRules");
-		if (num >= 0)
+		int rulesField = FindFieldInternal("CtrlRules");
+		if (rulesField >= 0)
 		{
 			// Defaults every link to "NO"; FillCustomValues sets "YES" for IDs that appear in
 			// control rules.
-			values.set_Items(num, "NO");
+			values.set_Items(rulesField, "NO");
 		}
 		if (ctrlRuleIds == null)
 		{
@@ -354,12 +354,12 @@ internal class LinkLayer2 : TypedSwmmLayer
 
 	internal static Dictionary<string, int> BuildInletUsageIndex()
 	{
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+		Dictionary<string, int> propertyIndexes = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 		for (int i = 0; i < FormInletUsage.GetInletProperties().Length; i++)
 		{
 			string key = FormInletUsage.GetInletProperties()[i].GetLayerFieldName();
-			dictionary.Add(key, i);
+			propertyIndexes.Add(key, i);
 		}
-		return dictionary;
+		return propertyIndexes;
 	}
 }

@@ -142,7 +142,7 @@ public partial class MapControl
 
             foreach (PCSWMM.THydrograph hydrograph in project.Lists[25].Values)
             {
-                if (!FormHydrograph.smethod_12(project, hydrograph))
+                if (!FormHydrograph.IsUsedByNodes(project, hydrograph))
                 {
                     i.Add(hydrograph.ID);
                 }

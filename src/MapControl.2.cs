@@ -79,10 +79,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			}
 			else
 			{
-				if (mainForm.attrCtrl.method_113(intPtr))
+				if (mainForm.attrCtrl.IsOverPropertyGrid(intPtr))
 				{
 					MouseEventArgs e6 = BuildMouseEventArgs(message, mainForm, mousePosition);
-					mainForm.attrCtrl.method_112(e6);
+					mainForm.attrCtrl.SelectRowByWheel(e6);
 					return true;
 				}
 				// Control.FromHandle returns null for a window that no WinForms control owns. The

@@ -305,31 +305,31 @@ internal partial class MapLegend : BaseLegend
 			}
 			// Icons with no description are left out; icons sharing an image key and rotation
 			// appear once, first on the page winning.
-			List<IconItem> list = new List<IconItem>();
+			List<IconItem> icons = new List<IconItem>();
 			for (int i = 0; i < this.TopPage.Controls.Count; i++)
 			{
 				IconItem icon = this.TopPage.Controls[i] as IconItem;
 				if (icon != null && !string.IsNullOrEmpty(icon.Description))
 				{
 					int j;
-					for (j = 0; j < list.Count; j++)
+					for (j = 0; j < icons.Count; j++)
 					{
-						if (list[j].SelectedIcon.IconKey == icon.SelectedIcon.IconKey && list[j].Rotation == icon.Rotation)
+						if (icons[j].SelectedIcon.IconKey == icon.SelectedIcon.IconKey && icons[j].Rotation == icon.Rotation)
 						{
 							break;
 						}
 					}
-					if (j >= list.Count)
+					if (j >= icons.Count)
 					{
-						list.Add(icon);
+						icons.Add(icon);
 					}
 				}
 			}
-			for (int k = 0; k < list.Count; k++)
+			for (int k = 0; k < icons.Count; k++)
 			{
-				if (list[k].GetRotatedPicture() != null)
+				if (icons[k].GetRotatedPicture() != null)
 				{
-					SizeF textSize = this.MeasureDescription(graphics, column, list[k].Description, spacing, column.X + width + spacing, font);
+					SizeF textSize = this.MeasureDescription(graphics, column, icons[k].Description, spacing, column.X + width + spacing, font);
 					// An entry that would pass the bottom starts a new column; when no column
 					// remains, the rest are dropped.
 					if (currentY + textSize.Height + spacing > bounds.Bottom)
@@ -340,14 +340,14 @@ internal partial class MapLegend : BaseLegend
 						}
 						currentY = columnTop;
 					}
-					Image image = list[k].GetRotatedPicture();
+					Image image = icons[k].GetRotatedPicture();
 					RectangleF srcRect = new RectangleF(0f, 0f, (float)image.Width, (float)image.Height);
 					// Image height keeps the image's aspect ratio at the symbol width less
 					// spacing.
 					float imageHeight = (width - spacing) * (float)image.Height / (float)image.Width;
 					RectangleF dstRect = new RectangleF(column.X + spacing * 1.5f, currentY, width - spacing, imageHeight);
 					graphics.DrawImage(image, dstRect, srcRect, GraphicsUnit.Pixel);
-					this.DrawWrappedText(graphics, column, list[k].Description, spacing, textLeft, ref currentY, imageHeight, font);
+					this.DrawWrappedText(graphics, column, icons[k].Description, spacing, textLeft, ref currentY, imageHeight, font);
 				}
 			}
 		}
@@ -409,40 +409,40 @@ internal partial class MapLegend : BaseLegend
 	protected override void LoadLayers(Dictionary<string, int> layerIndexes)
 	{
 		base.LoadLayers(layerIndexes);
-		List<LayerLegendItem> list = this.legendItems;
+		List<LayerLegendItem> items = this.legendItems;
 		int i;
-		for (i = 0; i < list.Count; i++)
+		for (i = 0; i < items.Count; i++)
 		{
-			if (list[i].stageKind == StageKind.Option2)
+			if (items[i].stageKind == StageKind.Option2)
 			{
 				break;
 			}
 		}
-		if (i < list.Count)
+		if (i < items.Count)
 		{
-			list[i].isVisible = this.IncludeSequence;
-			list[i].SetCaptionText(Localizer2.GetLocalizedString("5140"));
+			items[i].isVisible = this.IncludeSequence;
+			items[i].SetCaptionText(Localizer2.GetLocalizedString("5140"));
 		}
-		if (i >= list.Count)
+		if (i >= items.Count)
 		{
 			LayerLegendItem sequenceItem = new LayerLegendItem(null, StageKind.Option2);
 			sequenceItem.SetCaptionText(Localizer2.GetLocalizedString("5140"));
 			sequenceItem.isVisible = this.IncludeSequence;
 			this.AddItem(sequenceItem);
 		}
-		for (i = 0; i < list.Count; i++)
+		for (i = 0; i < items.Count; i++)
 		{
-			if (list[i].stageKind == StageKind.Option1)
+			if (items[i].stageKind == StageKind.Option1)
 			{
 				break;
 			}
 		}
-		if (i < list.Count)
+		if (i < items.Count)
 		{
-			list[i].isVisible = this.IncludeIcon;
-			list[i].SetCaptionText(Localizer2.GetLocalizedString("1030"));
+			items[i].isVisible = this.IncludeIcon;
+			items[i].SetCaptionText(Localizer2.GetLocalizedString("1030"));
 		}
-		if (i >= list.Count)
+		if (i >= items.Count)
 		{
 			LayerLegendItem iconItem = new LayerLegendItem(null, StageKind.Option1);
 			iconItem.SetCaptionText(Localizer2.GetLocalizedString("1030"));

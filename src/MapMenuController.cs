@@ -206,7 +206,7 @@ internal class MapMenuController
         // Needs exactly one selected shape, plus an enabled or extended layer type or a polygon
         // shape under the condition set above.
         this.optionsPopupCommand.Enabled = ((isEnabledType ? true : isExtendedType) ? true : isPolygonShape) & hasSingleShape;
-        this.pageCommandOne.Enabled = this.formMain.attrCtrl.method_0();
+        this.pageCommandOne.Enabled = this.formMain.attrCtrl.IsShowingShape();
         this.pageCommandThree.Enabled = hasSingleShape & isExtendedType;
         this.formMain.MapPanel.method_34(this.editShapeCommand, false);
         this.zoomInCommand.Enabled = isPolygonLayer & hasSelection & !isProjectLayer;

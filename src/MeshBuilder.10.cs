@@ -385,7 +385,7 @@ internal partial class MeshBuilder
 				}
 				int meshType = ring.Owner.Index();
 				string label = ring.Owner.Label;
-				string text = $" ({label} {boundingLayer.Caption} Uid={ring.Owner.Uid})";
+				string ringSuffix = $" ({label} {boundingLayer.Caption} Uid={ring.Owner.Uid})";
 				int divisions;
 				if (tool.Is2Dnodes)
 				{
@@ -417,7 +417,7 @@ internal partial class MeshBuilder
 					double cellSize = ring.Owner.RimElevation;
 					if (cellSize <= 0.0)
 					{
-						errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1921"), cellSize) + text);
+						errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1921"), cellSize) + ringSuffix);
 						continue;
 					}
 					// 0.866 ≈ √3/2: hexagonal rows sit that far apart, and every other row is
@@ -446,13 +446,13 @@ internal partial class MeshBuilder
 					double cellSize = ring.Owner.RimElevation;
 					if (cellSize <= 0.0)
 					{
-						errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1922"), cellSize) + text);
+						errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1922"), cellSize) + ringSuffix);
 						continue;
 					}
 					double rowSpacing = cellSize;
 					if (rowSpacing <= 0.0)
 					{
-						errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1923"), rowSpacing) + text);
+						errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1923"), rowSpacing) + ringSuffix);
 						continue;
 					}
 					double rowOffset = 0.0;
@@ -475,24 +475,24 @@ internal partial class MeshBuilder
 					{
 						if (string.IsNullOrEmpty(CenterLineLayerName))
 						{
-							errors.AppendLine(Localizer2.GetLocalizedString("1726") + text);
+							errors.AppendLine(Localizer2.GetLocalizedString("1726") + ringSuffix);
 						}
 						else
 						{
-							errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1924"), CenterLineLayerName) + text);
+							errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1924"), CenterLineLayerName) + ringSuffix);
 						}
 						continue;
 					}
 					double cellSize = ring.Owner.RimElevation;
 					if (cellSize <= 0.0)
 					{
-						errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1922"), cellSize) + text);
+						errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1922"), cellSize) + ringSuffix);
 						continue;
 					}
 					double rowSpacing = cellSize;
 					if (rowSpacing <= 0.0)
 					{
-						errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1923"), rowSpacing) + text);
+						errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1923"), rowSpacing) + ringSuffix);
 						continue;
 					}
 					centerLineUids.Clear();
@@ -515,7 +515,7 @@ internal partial class MeshBuilder
 					}
 					if (centerLineUids.Count == 0)
 					{
-						errors.AppendLine(Localizer2.GetLocalizedString("1925") + text);
+						errors.AppendLine(Localizer2.GetLocalizedString("1925") + ringSuffix);
 						continue;
 					}
 					// Only the centre line with the longest length inside the ring is used; on
@@ -610,7 +610,7 @@ internal partial class MeshBuilder
 	{
 		int index = 0;
 		string units = mainForm.GetUnitsForCs(boundingLayer.CS);
-		List<ShapeRing> list = new List<ShapeRing>();
+		List<ShapeRing> rings = new List<ShapeRing>();
 		for (index = 0; index < boundaryUids.Count; index++)
 		{
 			TGIS_Shape shape = boundingLayer.GetShape(boundaryUids[index]);
@@ -625,9 +625,9 @@ internal partial class MeshBuilder
 				meshType = 0;
 			}
 			MultiRingShape boundary = new MultiRingShape(shape, meshType);
-			list.AddRange(boundary.Rings);
+			rings.AddRange(boundary.Rings);
 		}
-		return list;
+		return rings;
 	}
 
 	/// <summary>
@@ -657,8 +657,8 @@ internal partial class MeshBuilder
 			}
 			SpatialItem item;
 			double halfSize = 0.0;
-			List<long> list = AppHelpers.GetAllShapeIds(obstructionLayer);
-			if (list.Count == 0)
+			List<long> obstructionIds = AppHelpers.GetAllShapeIds(obstructionLayer);
+			if (obstructionIds.Count == 0)
 			{
 				return;
 			}
@@ -672,16 +672,16 @@ internal partial class MeshBuilder
 			Dictionary<long, int> rejected = new Dictionary<long, int>();
 			TGIS_Topology topology = new TGIS_Topology();
 			List<SpatialItem> placed = new List<SpatialItem>();
-			int count = list.Count;
+			int count = obstructionIds.Count;
 			mainForm.SetProgressBar(Localizer2.GetLocalizedString("8401"), count);
 			// The progress bar is stepped about every 1% of obstructions; count becomes the step
 			// interval.
 			count /= 100;
 			int stepCounter = 0;
 			TGIS_Point[] newPoints = new TGIS_Point[1];
-			for (index = 0; index < list.Count; index++)
+			for (index = 0; index < obstructionIds.Count; index++)
 			{
-				TGIS_Shape obstruction = obstructionLayer.GetShape(list[index]);
+				TGIS_Shape obstruction = obstructionLayer.GetShape(obstructionIds[index]);
 				obstruction = obstruction.MakeEditable();
 				if (TryComputeAverageResolution(obstruction, boundingLayer, out var resolution))
 				{
@@ -760,20 +760,20 @@ internal partial class MeshBuilder
 				extent.XMin = item.Location.X - halfSize;
 				extent.YMax = item.Location.Y + halfSize;
 				extent.YMin = item.Location.Y - halfSize;
-				list = FindNodesInExtent(items, extent);
-				if (list.Count >= 2)
+				obstructionIds = FindNodesInExtent(items, extent);
+				if (obstructionIds.Count >= 2)
 				{
-					for (int j = 0; j < list.Count; j++)
+					for (int j = 0; j < obstructionIds.Count; j++)
 					{
-						if (list[j] == item.ShapeUid)
+						if (obstructionIds[j] == item.ShapeUid)
 						{
 							continue;
 						}
 						// Only neighbours generated by the same ring, with uids in [PartUid,
 						// RingId), are merged.
-						if (item.Attributes.PartUid <= list[j] && list[j] < item.Attributes.RingId)
+						if (item.Attributes.PartUid <= obstructionIds[j] && obstructionIds[j] < item.Attributes.RingId)
 						{
-							TGIS_Shape neighbour = pointsLayer.GetShape(list[j]);
+							TGIS_Shape neighbour = pointsLayer.GetShape(obstructionIds[j]);
 							if (neighbour.IsDeleted)
 							{
 								continue;
@@ -805,19 +805,19 @@ internal partial class MeshBuilder
 	{
 		try
 		{
-			List<long> list = VectorLayerExtensions.FindShapesWithProgress(boundingLayer, obstruction, delegate
+			List<long> boundingIds = VectorLayerExtensions.FindShapesWithProgress(boundingLayer, obstruction, delegate
 			{
 			});
 			double total = 0.0;
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < boundingIds.Count; i++)
 			{
-				TGIS_Shape shape = boundingLayer.GetShape(list[i]);
+				TGIS_Shape shape = boundingLayer.GetShape(boundingIds[i]);
 				shape = shape.MakeEditable();
 				total += AppHelpers.GetShapeFieldDouble(shape, ResolutionField);
 			}
 			if (total > 0.0)
 			{
-				resolution = total / (double)list.Count / 10.0;
+				resolution = total / (double)boundingIds.Count / 10.0;
 				return true;
 			}
 		}
@@ -830,16 +830,16 @@ internal partial class MeshBuilder
 
 	private List<long> FindNodesInExtent(List<SpatialItem> items, TGIS_Extent extent)
 	{
-		List<long> list = new List<long>();
+		List<long> nodeIds = new List<long>();
 		for (int i = 0; i < items.Count; i++)
 		{
 			TGIS_Point location = items[i].Location;
 			if (extent.XMin <= location.X && location.X <= extent.XMax && extent.YMin <= location.Y && location.Y <= extent.YMax)
 			{
-				list.Add(items[i].ShapeUid);
+				nodeIds.Add(items[i].ShapeUid);
 			}
 		}
-		return list;
+		return nodeIds;
 	}
 
 	/// <summary>

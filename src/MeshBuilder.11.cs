@@ -18,8 +18,8 @@ internal partial class MeshBuilder
     if (pixelLayer == null)
       return;
     double elevation = AppHelpers.ToDoubleOrZero(shape.GetField("Elevation"));
-    double num = this.SampleRasterOrDefault(pixelLayer, point, elevation);
-    shape.SetField("Elevation", (object) num);
+    double sampled = this.SampleRasterOrDefault(pixelLayer, point, elevation);
+    shape.SetField("Elevation", (object) sampled);
   }
 
   /// <summary>
@@ -85,54 +85,54 @@ internal partial class MeshBuilder
     // is narrower than about 0.7 of a cell in either direction.
     if (extent.XMax <= extent.XMin || extent.YMax <= extent.YMin)
       return;
-    TGIS_Point gisPoint1 = new TGIS_Point(extent.XMin, extent.YMax);
-    TGIS_Point gisPoint2 = new TGIS_Point(extent.XMax, extent.YMax);
-    TGIS_Point gisPoint3 = new TGIS_Point(extent.XMin, extent.YMin);
-    TGIS_Point gisPoint4 = new TGIS_Point(extent.XMax, extent.YMin);
+    TGIS_Point topLeft = new TGIS_Point(extent.XMin, extent.YMax);
+    TGIS_Point topRight = new TGIS_Point(extent.XMax, extent.YMax);
+    TGIS_Point bottomLeft = new TGIS_Point(extent.XMin, extent.YMin);
+    TGIS_Point bottomRight = new TGIS_Point(extent.XMax, extent.YMin);
     // This folds any angle into 0..360. Values that are already multiples of 360 other than 0 stay
     // at 360.
     for (; angle > 360.0; angle -= 360.0)
       ;
     for (; angle < 0.0; angle += 360.0)
       ;
-    // The rotation is reduced to 0..90 degrees. flag1 records whether rows run along the reduced
+    // The rotation is reduced to 0..90 degrees. rowsAlongAngle records whether rows run along the reduced
     // angle (true: 0..90 and 180..270) or across it (false: 90..180 and 270..360). A 180-degree
     // turn gives the same lattice, so it only drops 180. An input of exactly 360 becomes 90 with
-    // flag1 false.
-    bool flag1 = true;
+    // rowsAlongAngle false.
+    bool rowsAlongAngle = true;
     if (angle >= 180.0 && angle < 270.0)
       angle -= 180.0;
     else if (angle >= 90.0 && angle < 180.0)
     {
       angle -= 90.0;
-      flag1 = false;
+      rowsAlongAngle = false;
     }
     else if (angle >= 270.0 && angle <= 360.0)
     {
       angle = angle - 270.0;
-      flag1 = false;
+      rowsAlongAngle = false;
     }
     angle = angle * Math.PI / 180.0;
     gridState.Count = gridState.Level = 0;
     double p1 = extent.XMax - extent.XMin;
     double p2 = extent.YMax - extent.YMin;
-    // num1 is the angle of the extent's diagonal. Projecting the diagonal onto the rotated axes
+    // diagonalAngle is the angle of the extent's diagonal. Projecting the diagonal onto the rotated axes
     // gives how many rows and columns are needed to cover the box. Example: a 100 x 100 box at
     // angle 0 has a diagonal of 141.4 at 45 degrees, which projects to 100. With row spacing 10
     // that gives 10 rows, plus 1.
-    double num1 = Math.Atan(p2 / p1);
-    double num2 = num1 + angle;
-    double p3 = TGIS_Utils.GisPoint2Point(gisPoint1, gisPoint4) * Math.Sin(num2);
+    double diagonalAngle = Math.Atan(p2 / p1);
+    double rowProjectionAngle = diagonalAngle + angle;
+    double p3 = TGIS_Utils.GisPoint2Point(topLeft, bottomRight) * Math.Sin(rowProjectionAngle);
     // With rows along the angle, this projection counts rows; otherwise it counts columns. The
     // second projection below fills in the other count.
-    if (flag1)
+    if (rowsAlongAngle)
       gridState.Count = (int) (p3 / rowSpacing);
     else
       gridState.Level = (int) (p3 / gridState.Tolerance);
-    double num3 = Math.PI / 2.0 - Math.Atan(p2 / p1);
-    double num4 = num3 + angle;
-    double p4 = TGIS_Utils.GisPoint2Point(gisPoint2, gisPoint3) * Math.Sin(num4);
-    if (flag1)
+    double otherDiagonalAngle = Math.PI / 2.0 - Math.Atan(p2 / p1);
+    double columnProjectionAngle = otherDiagonalAngle + angle;
+    double p4 = TGIS_Utils.GisPoint2Point(topRight, bottomLeft) * Math.Sin(columnProjectionAngle);
+    if (rowsAlongAngle)
       gridState.Level = (int) (p4 / gridState.Tolerance);
     else
       gridState.Count = (int) (p4 / rowSpacing);
@@ -141,17 +141,17 @@ internal partial class MeshBuilder
     gridState.Level = gridState.Level + 1;
     double d1;
     double d2;
-    TGIS_Point gisPoint5;
-    double num5;
-    double num6;
-    if (flag1)
+    TGIS_Point rowStart;
+    double rowStepX;
+    double rowStepY;
+    if (rowsAlongAngle)
     {
       // The first row starts outside the top-left corner. It is pulled back along the rotation so
       // that the rotated lattice still covers the whole extent.
-      double num7 = p2 * Math.Sin(angle);
-      d1 = num7 * Math.Cos(angle);
-      d2 = num7 * Math.Sin(angle);
-      gisPoint5 = new TGIS_Point(gisPoint1.X - d1, gisPoint1.Y - d2);
+      double pullBack = p2 * Math.Sin(angle);
+      d1 = pullBack * Math.Cos(angle);
+      d2 = pullBack * Math.Sin(angle);
+      rowStart = new TGIS_Point(topLeft.X - d1, topLeft.Y - d2);
       // d1 and d2 now hold one cell step along a row. The ring keeps them as CellOriginX and
       // CellOriginY, and TraceCellRow reads them as its per-column step.
       d1 = gridState.Tolerance * Math.Cos(angle);
@@ -160,23 +160,23 @@ internal partial class MeshBuilder
       // layout.
       gridState.MinLength = rowOffset * Math.Cos(angle);
       gridState.MaxLength = rowOffset * Math.Sin(angle);
-      num5 = rowSpacing * Math.Sin(angle);
-      num6 = rowSpacing * Math.Cos(angle);
+      rowStepX = rowSpacing * Math.Sin(angle);
+      rowStepY = rowSpacing * Math.Cos(angle);
     }
     else
     {
-      double num8 = p1 * Math.Cos(angle);
-      d1 = num8 * Math.Cos(angle);
-      d2 = num8 * Math.Sin(angle);
-      gisPoint5 = new TGIS_Point(gisPoint1.X + d1, gisPoint1.Y + d2);
+      double pullForward = p1 * Math.Cos(angle);
+      d1 = pullForward * Math.Cos(angle);
+      d2 = pullForward * Math.Sin(angle);
+      rowStart = new TGIS_Point(topLeft.X + d1, topLeft.Y + d2);
       d1 = gridState.Tolerance * Math.Sin(angle);
       d2 = gridState.Tolerance * Math.Cos(angle);
       gridState.MinLength = rowOffset * Math.Sin(angle);
       gridState.MaxLength = rowOffset * Math.Cos(angle);
-      num5 = rowSpacing * Math.Cos(angle);
-      num6 = rowSpacing * Math.Sin(angle);
+      rowStepX = rowSpacing * Math.Cos(angle);
+      rowStepY = rowSpacing * Math.Sin(angle);
     }
-    gridState.Context.IsClockwise = flag1;
+    gridState.Context.IsClockwise = rowsAlongAngle;
     gridState.Context.CellOriginX = d1;
     gridState.Context.CellOriginY = d2;
     // The per-cell sub-steps are a tenth of a cell. The ring's step-in and step-out helpers use
@@ -189,17 +189,17 @@ internal partial class MeshBuilder
     gridState.PointLists = new List<TGIS_Point>[gridState.Count];
     for (gridState.Counter = 0; gridState.Counter < gridState.Count; ++gridState.Counter)
     {
-      gridState.StartPoints[gridState.Counter] = gisPoint5;
+      gridState.StartPoints[gridState.Counter] = rowStart;
       gridState.PointLists[gridState.Counter] = new List<TGIS_Point>();
-      if (flag1)
+      if (rowsAlongAngle)
       {
-        gisPoint5.X += num5;
-        gisPoint5.Y -= num6;
+        rowStart.X += rowStepX;
+        rowStart.Y -= rowStepY;
       }
       else
       {
-        gisPoint5.X -= num5;
-        gisPoint5.Y -= num6;
+        rowStart.X -= rowStepX;
+        rowStart.Y -= rowStepY;
       }
     }
     this.mainForm.ShowRadarProgress(Localizer2.GetLocalizedString("8400"), gridState.Count);
@@ -208,13 +208,13 @@ internal partial class MeshBuilder
     // stops on completion or fault; a faulted task does not rethrow here, so rows it finished are
     // still turned into shapes.
     Task task = Task.Factory.StartNew(new Action(gridState.RunParallel));
-    int num9 = 0;
+    int reported = 0;
     while (true)
     {
-      if (gridState.Counter > num9)
+      if (gridState.Counter > reported)
       {
         this.mainForm.SetRadarProgressValue(gridState.Counter);
-        num9 = gridState.Counter;
+        reported = gridState.Counter;
       }
       if (task.Status == TaskStatus.RanToCompletion || task.Status == TaskStatus.Faulted)
         break;
@@ -346,9 +346,9 @@ internal partial class MeshBuilder
     // Every node and link created here gets this tag, so a later run with replaceExisting can find
     // and delete them through OutQuery.
     string uid = MeshBuilder.TwoDOutTag;
-    StringBuilder stringBuilder1 = new StringBuilder();
-    StringBuilder stringBuilder2 = new StringBuilder();
-    bool flag = this.mainForm.HasValidConduits();
+    StringBuilder log = new StringBuilder();
+    StringBuilder errors = new StringBuilder();
+    bool hasValidConduits = this.mainForm.HasValidConduits();
     ViewStateSnapshot viewState = new ViewStateSnapshot();
     List<TGIS_Layer> layers = new List<TGIS_Layer>();
     try
@@ -385,147 +385,147 @@ internal partial class MeshBuilder
         List<long> shapeIds = VectorLayerExtensions.GetShapeIdsByExpression(linkLayer, MeshBuilder.OutQuery);
         this.mainForm.SetRange(1, 1);
         this.mainForm.DeleteNodesAndLinks(linkLayer, shapeIds, null);
-        stringBuilder1.AppendLine(Localizer2.GetLocalizedString("1887") + ":");
+        log.AppendLine(Localizer2.GetLocalizedString("1887") + ":");
         string format1 = Localizer2.GetLocalizedString("1888");
-        stringBuilder1.AppendLine(string.Format(format1, (object) shapeIds.Count, (object) AppConstants.ToolbarLabels()[5]));
+        log.AppendLine(string.Format(format1, (object) shapeIds.Count, (object) AppConstants.ToolbarLabels()[5]));
         List<long> shapeIds1 = VectorLayerExtensions.GetShapeIdsByExpression(nodeLayer, MeshBuilder.OutQuery);
         this.mainForm.SetProgressBar(code, 5);
         this.mainForm.SetRange(2, 1);
         this.mainForm.DeleteNodesAndLinks(nodeLayer, shapeIds1, null);
         string format2 = Localizer2.GetLocalizedString("1888");
-        stringBuilder1.AppendLine(string.Format(format2, (object) shapeIds1.Count, (object) AppConstants.ToolbarLabels()[2]));
+        log.AppendLine(string.Format(format2, (object) shapeIds1.Count, (object) AppConstants.ToolbarLabels()[2]));
         this.mainForm.SetProgressBar(code, 5);
         this.mainForm.CloseBar();
       }
-      int num5 = 0;
-      int num6 = 0;
-      Dictionary<string, int> dictionary1 = this.CollectExistingNames();
-      int n1 = 1;
-      string str1 = this.mainForm.GetProject().IDPrefix[5].NextId(1);
+      int createdNodes = 0;
+      int createdLinks = 0;
+      Dictionary<string, int> existingNames = this.CollectExistingNames();
+      int nodeCounter = 1;
+      string nextNodeId = this.mainForm.GetProject().IDPrefix[5].NextId(1);
       // The prefix is the next ID with its last character dropped. Example: "J1" gives "J".
-      // MakeUniqueName then counts upward from n1.
-      string str2 = str1.Substring(0, str1.Length - 1);
-      Dictionary<string, int> dictionary2 = this.BuildNodeIndex();
-      int n2 = 1;
-      string str3 = this.mainForm.GetProject().IDPrefix[8].NextId(1);
-      string str4 = str3.Substring(0, str3.Length - 1);
-      TGIS_Point gisPoint1 = new TGIS_Point(0, 0);
+      // MakeUniqueName then counts upward from nodeCounter.
+      string nodePrefix = nextNodeId.Substring(0, nextNodeId.Length - 1);
+      Dictionary<string, int> linkIds = this.BuildNodeIndex();
+      int linkCounter = 1;
+      string nextLinkId = this.mainForm.GetProject().IDPrefix[8].NextId(1);
+      string linkPrefix = nextLinkId.Substring(0, nextLinkId.Length - 1);
+      TGIS_Point nearestPoint = new TGIS_Point(0, 0);
       for (int index = 0; index < list.Count; ++index)
       {
-        TGIS_Shape shape1 = sourceLayer.GetShape(list[index]);
-        TGIS_Shape tgisShape1 = shape1.MakeEditable();
-        TGIS_ShapeArc shapeArc1 = (TGIS_ShapeArc) tgisShape1;
-        TGIS_Shape tgisShape2 = new TGIS_ShapeArc();
-        tgisShape2.CopyGeometry(tgisShape1);
+        TGIS_Shape sourceShape = sourceLayer.GetShape(list[index]);
+        TGIS_Shape editableShape = sourceShape.MakeEditable();
+        TGIS_ShapeArc sourceArc = (TGIS_ShapeArc) editableShape;
+        TGIS_Shape searchShape = new TGIS_ShapeArc();
+        searchShape.CopyGeometry(editableShape);
         // The polygon is grown slightly so that cells touching its edge are found. The grow is
         // 0.001 in projected units and 1e-6 in geographic degrees.
-        TGIS_Shape tgisShape3 = !(((TGIS_Layer) cellLayer).CS is TGIS_CSProjectedCoordinateSystem) ? AppHelpers.SharedTopology().MakeBuffer(tgisShape2, 1E-06) : AppHelpers.SharedTopology().MakeBuffer(tgisShape2, 0.001);
-        if (tgisShape3 != null)
-          tgisShape2 = tgisShape3;
-        List<long> shapeIds3 = VectorLayerExtensions.FindShapesWithProgress(cellLayer, tgisShape2, null);
-        if (shapeIds3.Count == 0)
+        TGIS_Shape grownShape = !(((TGIS_Layer) cellLayer).CS is TGIS_CSProjectedCoordinateSystem) ? AppHelpers.SharedTopology().MakeBuffer(searchShape, 1E-06) : AppHelpers.SharedTopology().MakeBuffer(searchShape, 0.001);
+        if (grownShape != null)
+          searchShape = grownShape;
+        List<long> cellIds = VectorLayerExtensions.FindShapesWithProgress(cellLayer, searchShape, null);
+        if (cellIds.Count == 0)
         {
-          stringBuilder2.AppendLine(string.Format(Localizer2.GetLocalizedString("1927"), (object) list[index]));
+          errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1927"), (object) list[index]));
         }
         else
         {
-          for (int index3 = 0; index3 < shapeIds3.Count; ++index3)
+          for (int index3 = 0; index3 < cellIds.Count; ++index3)
           {
-            TGIS_Shape shape2 = cellLayer.GetShape(shapeIds3[index3]);
-            TGIS_Shape tgisShape4 = shape2.MakeEditable();
-            string str5 = AppHelpers.GetShapeFieldString(tgisShape4, "JunName");
-            TGIS_Shape tgisShape5 = this.mainForm.ShapeIndex.FindShapeByName(1, str5);
-            PCSWMM.TNode tnode = this.mainForm.GetProject().GetNode(4, str5);
+            TGIS_Shape cellShape = cellLayer.GetShape(cellIds[index3]);
+            TGIS_Shape cell = cellShape.MakeEditable();
+            string junName = AppHelpers.GetShapeFieldString(cell, "JunName");
+            TGIS_Shape junction = this.mainForm.ShapeIndex.FindShapeByName(1, junName);
+            PCSWMM.TNode tnode = this.mainForm.GetProject().GetNode(4, junName);
             // A cell is linked only when its JunName matches both a shape and a project node.
             // Otherwise its name is logged as an error.
-            if (tgisShape5 != null && tnode != null)
+            if (junction != null && tnode != null)
             {
-              double num8 = Convert.ToDouble(tgisShape5.GetField("InvertElev"));
-              TGIS_Point ptTo = tgisShape5.GetPoint(0, 0);
+              double junctionInvert = Convert.ToDouble(junction.GetField("InvertElev"));
+              TGIS_Point ptTo = junction.GetPoint(0, 0);
               double offset = 0.0;
-              ((TGIS_Shape) shapeArc1).Distance2Part(ptTo, offset, 0, ref gisPoint1);
-              string index4 = this.MakeUniqueName(dictionary1, str2, ref n1);
-              ++n1;
-              TGIS_Shape tgisShape6 = this.CreateNodeShape(nodeLayer, gisPoint1, index4, 5, FieldCatalog.JunctionFields());
-              tgisShape6.SetField("TAG", (object) uid);
+              ((TGIS_Shape) sourceArc).Distance2Part(ptTo, offset, 0, ref nearestPoint);
+              string nodeName = this.MakeUniqueName(existingNames, nodePrefix, ref nodeCounter);
+              ++nodeCounter;
+              TGIS_Shape nodeShape = this.CreateNodeShape(nodeLayer, nearestPoint, nodeName, 5, FieldCatalog.JunctionFields());
+              nodeShape.SetField("TAG", (object) uid);
               double elevation;
               if (useRaster)
-                elevation = this.SampleRasterOrDefault(pixelLayer, gisPoint1, 0.0);
+                elevation = this.SampleRasterOrDefault(pixelLayer, nearestPoint, 0.0);
               else
-                elevation = Convert.ToDouble(tgisShape4.GetField("Elevation"));
-              tgisShape6.SetField("InvertElev", (object) elevation);
-              tgisShape6.SetField("Type", (object) "NORMAL");
+                elevation = Convert.ToDouble(cell.GetField("Elevation"));
+              nodeShape.SetField("InvertElev", (object) elevation);
+              nodeShape.SetField("Type", (object) "NORMAL");
               // The rim is set 30 above the invert, and the channel depth Geom1 is also 30.
-              tgisShape6.SetField("RimElev", (object) (elevation + 30.0));
-              PCSWMM.TNode tnode1 = this.mainForm.GetProject().GetNode(5, index4);
-              tnode1.Data[4] = uid;
-              tnode1.Data[7] = elevation.ToString();
-              tnode1.Data[10] = "NORMAL";
-              string str6 = this.MakeUniqueName(dictionary2, str4, ref n2);
-              ++n2;
-              TGIS_Shape shape3 = this.CreateLinkShape(linkLayer, ptTo, gisPoint1, str6);
-              shape3.SetField("InletNode", (object) str5);
-              shape3.SetField("OutletNode", (object) index4);
-              shape3.SetField("Geom1", (object) 30.0);
-              double num10;
-              double num11;
+              nodeShape.SetField("RimElev", (object) (elevation + 30.0));
+              PCSWMM.TNode newNode = this.mainForm.GetProject().GetNode(5, nodeName);
+              newNode.Data[4] = uid;
+              newNode.Data[7] = elevation.ToString();
+              newNode.Data[10] = "NORMAL";
+              string linkName = this.MakeUniqueName(linkIds, linkPrefix, ref linkCounter);
+              ++linkCounter;
+              TGIS_Shape linkShape = this.CreateLinkShape(linkLayer, ptTo, nearestPoint, linkName);
+              linkShape.SetField("InletNode", (object) junName);
+              linkShape.SetField("OutletNode", (object) nodeName);
+              linkShape.SetField("Geom1", (object) 30.0);
+              double length;
+              double width;
               // Length and width are copied from the junction's existing 2D conduits when it has
               // any. Otherwise the length is the drawn link length, and the width is min(area/30,
               // sqrt(area)). Example: area 900 gives 30, and area 100 gives 3.333.
-              if (!this.TryComputeNodeAverages(tnode, out num10, out num11))
+              if (!this.TryComputeNodeAverages(tnode, out length, out width))
               {
-                num10 = Math.Round(shape3.Length(), 3);
-                double num12 = AppHelpers.ToDoubleOrZero(tgisShape4.GetField("Area"));
+                length = Math.Round(linkShape.Length(), 3);
+                double area = AppHelpers.ToDoubleOrZero(cell.GetField("Area"));
                 // A non-positive Area field falls back to the shape's geometric area.
-                if (num12 <= 0.0)
-                  num12 = tgisShape4.Area();
-                num11 = Math.Round(Math.Min(num12 / 30.0, Math.Sqrt(num12)), 3);
+                if (area <= 0.0)
+                  area = cell.Area();
+                width = Math.Round(Math.Min(area / 30.0, Math.Sqrt(area)), 3);
               }
-              shape3.SetField("Geom2", (object) num11);
-              shape3.SetField("Length", (object) num10);
-              shape3.SetField("XSection", (object) "RECT_OPEN");
-              shape3.SetField("Roughness", (object) 0.014);
-              shape3.SetField("TAG", (object) uid);
-              shape3.SetField("Geom3", (object) "2");
+              linkShape.SetField("Geom2", (object) width);
+              linkShape.SetField("Length", (object) length);
+              linkShape.SetField("XSection", (object) "RECT_OPEN");
+              linkShape.SetField("Roughness", (object) 0.014);
+              linkShape.SetField("TAG", (object) uid);
+              linkShape.SetField("Geom3", (object) "2");
               // Offsets are written as elevations only when the project has no valid conduits.
-              if (!flag)
+              if (!hasValidConduits)
               {
-                shape3.SetField("InOffset", (object) num8);
-                shape3.SetField("OutOffset", (object) elevation);
+                linkShape.SetField("InOffset", (object) junctionInvert);
+                linkShape.SetField("OutOffset", (object) elevation);
               }
-              this.mainForm.AppendShapeSlope(shape3, stringBuilder1);
+              this.mainForm.AppendShapeSlope(linkShape, log);
               // The TLink data slots below mirror the shape fields set above; 17 is Geom1, 18 is
               // Geom2, 5 is Length, 16 is XSection, 6 is Roughness, and 19 is Geom3. The two must
               // be kept in step.
               PCSWMM.TLink tlink = new PCSWMM.TLink(8);
-              this.mainForm.LayerBindings[5].Register(shape3, str6);
-              ++num5;
-              tlink.ID = str6;
+              this.mainForm.LayerBindings[5].Register(linkShape, linkName);
+              ++createdNodes;
+              tlink.ID = linkName;
               AppHelpers.CopyStringArray(this.mainForm.GetProject().DefProp[8].Data, tlink.Data);
-              tlink.Node1 = str5;
-              tlink.Node2 = index4;
+              tlink.Node1 = junName;
+              tlink.Node2 = nodeName;
               tlink.Data[4] = uid;
               tlink.Data[17] = 30.0.ToString();
-              tlink.Data[18] = num11.ToString();
-              tlink.Data[5] = num10.ToString();
+              tlink.Data[18] = width.ToString();
+              tlink.Data[5] = length.ToString();
               tlink.Data[16] = "RECT_OPEN";
               tlink.Data[6] = 0.014.ToString();
               tlink.Data[19] = "2";
               this.mainForm.GetProject().Lists[tlink.ObjType].Add(tlink.ID, (PCSWMM.TObject) tlink);
-              ++num6;
+              ++createdLinks;
             }
             else
-              stringBuilder2.AppendLine(string.Format(Localizer2.GetLocalizedString("1881"), (object) str5));
+              errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1881"), (object) junName));
           }
         }
       }
-      if (num5 > 0)
+      if (createdNodes > 0)
       {
-        stringBuilder1.AppendLine();
-        stringBuilder1.AppendLine(string.Format(Localizer2.GetLocalizedString("1893"), (object) num5, (object) AppConstants.ToolbarLabels()[2]));
-        stringBuilder1.AppendLine(string.Format(Localizer2.GetLocalizedString("1893"), (object) num6, (object) AppConstants.ToolbarLabels()[5]));
+        log.AppendLine();
+        log.AppendLine(string.Format(Localizer2.GetLocalizedString("1893"), (object) createdNodes, (object) AppConstants.ToolbarLabels()[2]));
+        log.AppendLine(string.Format(Localizer2.GetLocalizedString("1893"), (object) createdLinks, (object) AppConstants.ToolbarLabels()[5]));
         this.mainForm.RefreshViewer();
-        this.mainForm.WriteLogMessage(stringBuilder1.ToString(), MeshBuilder.AreaLabel());
+        this.mainForm.WriteLogMessage(log.ToString(), MeshBuilder.AreaLabel());
         this.mainForm.RefreshStatusSafe(true);
         this.mainForm.layerCtrl.LayerTree.RefreshGallery();
       }
@@ -533,16 +533,16 @@ internal partial class MeshBuilder
     catch (Exception ex)
     {
       // Errors are gathered with the per-cell messages and logged after the view is restored.
-      stringBuilder2.AppendLine(AppHelpers.GetExceptionDetails(ex));
+      errors.AppendLine(AppHelpers.GetExceptionDetails(ex));
     }
     finally
     {
       viewState.RestoreView();
     }
-    string str = stringBuilder2.ToString();
-    if (string.IsNullOrEmpty(str))
+    string errorText = errors.ToString();
+    if (string.IsNullOrEmpty(errorText))
       return;
-    this.mainForm.WriteLogMessage(str, MeshBuilder.AreaLabel());
+    this.mainForm.WriteLogMessage(errorText, MeshBuilder.AreaLabel());
   }
 
   /// <summary>
@@ -560,11 +560,11 @@ internal partial class MeshBuilder
     averageLength = num2;
     try
     {
-      int num3 = 0;
+      int count = 0;
       double num4 = 0.0;
       double num5 = 0.0;
-      double num6 = num5;
-      double num7 = num4;
+      double lengthSum = num5;
+      double widthSum = num4;
       for (int index = 0; index < node.Links.Count; ++index)
       {
         if (node.Links[index].ObjType == 8)
@@ -572,16 +572,16 @@ internal partial class MeshBuilder
           TGIS_Shape shape = this.mainForm.ShapeIndex.FindConduitShape(node.Links[index].ID);
           if (shape != null && AppHelpers.GetShapeFieldString(shape, "TAG") == MeshBuilder.Tag2D)
           {
-            ++num3;
-            num6 += AppHelpers.ToDoubleOrZero(shape.GetField("Length"));
-            num7 += AppHelpers.ToDoubleOrZero(shape.GetField("Geom2"));
+            ++count;
+            lengthSum += AppHelpers.ToDoubleOrZero(shape.GetField("Length"));
+            widthSum += AppHelpers.ToDoubleOrZero(shape.GetField("Geom2"));
           }
         }
       }
-      if (num3 > 0)
+      if (count > 0)
       {
-        averageLength = Math.Round(num6 / (double) num3, 3);
-        averageWidth = Math.Round(num7 / (double) num3, 3);
+        averageLength = Math.Round(lengthSum / (double) count, 3);
+        averageWidth = Math.Round(widthSum / (double) count, 3);
         return true;
       }
     }
@@ -638,24 +638,24 @@ internal partial class MeshBuilder
       taskDialog.AddCommand(index6, Resources.Hide2D, str17, str18);
       taskDialog.Configure(name, name, (Image) null, TaskDialogButtons.Cancel, 2);
       taskDialog.SetWidth(181);
-      int num = taskDialog.ShowAndGetChoice();
-      if (num == index1)
+      int choice = taskDialog.ShowAndGetChoice();
+      if (choice == index1)
         this.ApplyTwoDLayerStyles();
-      else if (num == index2)
+      else if (choice == index2)
         this.ApplyElevationStyle();
-      else if (num == index7)
+      else if (choice == index7)
         this.ShowDepth();
-      else if (num == index8)
+      else if (choice == index8)
         this.ApplyBlueFieldStyle("WSE", "Depth");
-      else if (num == index9)
+      else if (choice == index9)
         this.ApplyGreenFieldStyle("Velocity");
-      else if (num == index3)
+      else if (choice == index3)
         this.ShowMaxDepth();
-      else if (num == index4)
+      else if (choice == index4)
         this.ApplyBlueFieldStyle("MaxWSE", "MaxDepth");
-      else if (num == index5)
+      else if (choice == index5)
         this.ApplyGreenFieldStyle("MaxVelocit");
-      else if (num == index6)
+      else if (choice == index6)
         this.DeactivateCellLayer();
       // The map is redrawn even when the dialog is cancelled.
       this.mainForm.MapPanel.RedrawMap();

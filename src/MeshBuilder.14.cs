@@ -50,7 +50,7 @@ internal partial class MeshBuilder
 		string category = AppConstants.DeepIndentText;
 		int index = (int)mainForm.GetProject().UnitSystem;
 		TGIS_LayerVector layerVector = shape.Layer;
-		Dictionary<string, int> dictionary = LayerUtils.GetFieldIndexMap(layerVector);
+		Dictionary<string, int> extraFields = LayerUtils.GetFieldIndexMap(layerVector);
 		LayerFieldConfig fieldConfig = VectorLayerExtensions.GetOrCreateLayerWrapper(layerVector);
 		fieldConfig.BuildCategoryIndex();
 		fieldConfig.ResolveCategory(ref category);
@@ -62,28 +62,28 @@ internal partial class MeshBuilder
 				category = field.CategoryName;
 				fieldConfig.ResolveCategory(ref category);
 			}
-			string text = field.ShortName;
+			string fieldName = field.ShortName;
 			// Fields that already exist are removed from the map, so the map ends up holding only
 			// extra layer fields. These are added at the end as generic properties.
-			if (!dictionary.ContainsKey(text))
+			if (!extraFields.ContainsKey(fieldName))
 			{
-				layerVector.AddField(text, field.LayerFieldType, field.FieldWidth, field.FieldDecimals);
+				layerVector.AddField(fieldName, field.LayerFieldType, field.FieldWidth, field.FieldDecimals);
 				mainForm.RefreshStatusSafe(false);
 			}
 			else
 			{
-				dictionary.Remove(text);
+				extraFields.Remove(fieldName);
 			}
-			string fieldValue = AppHelpers.GetShapeFieldString(shape, text);
+			string fieldValue = AppHelpers.GetShapeFieldString(shape, fieldName);
 			Type type = field.GetDataType();
-			bool flag = field.IsReadOnlyStyle();
+			bool readOnly = field.IsReadOnlyStyle();
 			bool isExpression = false;
 			int editStyle;
 			// Expression fields are always shown read-only as doubles with edit style 1, whatever
 			// the catalog definition says.
-			if (fieldConfig.IsExpressionField(text))
+			if (fieldConfig.IsExpressionField(fieldName))
 			{
-				flag = true;
+				readOnly = true;
 				editStyle = 1;
 				type = typeof(double);
 				isExpression = true;
@@ -108,7 +108,7 @@ internal partial class MeshBuilder
 			{
 				unitsLabel = field.Suffixes[index];
 			}
-			CustomPropertyItem property = new CustomPropertyItem(field.CaptionText + unitsLabel, text, type, category, field.DescriptionText + unitsLabel, fieldValue, flag, editorType, null, editStyle, i);
+			CustomPropertyItem property = new CustomPropertyItem(field.CaptionText + unitsLabel, fieldName, type, category, field.DescriptionText + unitsLabel, fieldValue, readOnly, editorType, null, editStyle, i);
 			if (field.Style == FieldCatalog.TEditStyle.esButton && i == 2 && fields == FlowSeriesFields())
 			{
 				property.editor = typeof(ButtonEditor3);
@@ -127,41 +127,41 @@ internal partial class MeshBuilder
 				for (int j = 0; j < mainForm.method_10().gclass38_10.Length; j++)
 				{
 					FieldCatalog.FieldDefinition field = mainForm.method_10().gclass38_10[j];
-					string text = field.ShortName;
-					if (!dictionary.ContainsKey(text))
+					string resultFieldName = field.ShortName;
+					if (!extraFields.ContainsKey(resultFieldName))
 					{
-						ProjectLayerSync.EnsureField(layerVector, text, field.LayerFieldType, field.FieldWidth, field.FieldDecimals);
+						ProjectLayerSync.EnsureField(layerVector, resultFieldName, field.LayerFieldType, field.FieldWidth, field.FieldDecimals);
 						mainForm.RefreshStatusSafe(false);
 					}
 					else
 					{
-						dictionary.Remove(text);
+						extraFields.Remove(resultFieldName);
 					}
-					string fieldValue = AppHelpers.GetShapeFieldString(shape, text);
-					bool flag = field.IsReadOnlyStyle();
+					string fieldValue = AppHelpers.GetShapeFieldString(shape, resultFieldName);
+					bool resultReadOnly = field.IsReadOnlyStyle();
 					int editStyle = (int)field.Style;
-					CustomPropertyItem property = new CustomPropertyItem(field.CaptionText + field.Suffixes[index], text, type, category, field.DescriptionText + field.Suffixes[index], fieldValue, flag, null, null, editStyle, j);
+					CustomPropertyItem property = new CustomPropertyItem(field.CaptionText + field.Suffixes[index], resultFieldName, type, category, field.DescriptionText + field.Suffixes[index], fieldValue, resultReadOnly, null, null, editStyle, j);
 					customProperty.Properties.Add(property);
 				}
 			}
 		}
-		LayerFieldConfig.AddPropertiesTo(ProjectLayerSync.GetFieldInfos(layerVector, dictionary), shape, customProperty);
+		LayerFieldConfig.AddPropertiesTo(ProjectLayerSync.GetFieldInfos(layerVector, extraFields), shape, customProperty);
 		AppContext.customProperty_0 = customProperty;
 	}
 
 	internal Dictionary<string, MeshCell> GetSubcatchmentMap()
 	{
-		Dictionary<string, MeshCell> dictionary = new Dictionary<string, MeshCell>();
+		Dictionary<string, MeshCell> cellsByName = new Dictionary<string, MeshCell>();
 		foreach (MeshCell item in Cells)
 		{
 			// Only the first cell with a given name is kept, so later cells with the same name are
 			// left out of the map.
-			if (!dictionary.ContainsKey(item.Name))
+			if (!cellsByName.ContainsKey(item.Name))
 			{
-				dictionary.Add(item.Name, item);
+				cellsByName.Add(item.Name, item);
 			}
 		}
-		return dictionary;
+		return cellsByName;
 	}
 
 	private void ComputeFlowVectors(TGIS_LayerVector cellLayer, StringBuilder log)
@@ -283,12 +283,12 @@ internal partial class MeshBuilder
 				{
 					MaxLevel = cell.Scale;
 				}
-				TGIS_Shape tGIS_Shape = cellLayer.GetShape(cell.Key).MakeEditable();
-				tGIS_Shape.SetField(MaxVelocityField, Math.Round(cell.Scale, 2));
+				TGIS_Shape cellShape = cellLayer.GetShape(cell.Key).MakeEditable();
+				cellShape.SetField(MaxVelocityField, Math.Round(cell.Scale, 2));
 				// The peak angle is stored in degrees with 2 decimals. For example, PI/2 rad is
 				// stored as 90.
 				double angle = ((peakIndex >= 0) ? Math.Round(cell.YCoordinates[peakIndex] * 180f / Math.PI, 2) : 0.0);
-				tGIS_Shape.SetField(MaxAngleField, angle);
+				cellShape.SetField(MaxAngleField, angle);
 				progressCounter++;
 				if (progressCounter > progressStep)
 				{
@@ -390,12 +390,12 @@ internal partial class MeshBuilder
 				coarseDivisor = DefaultDepth;
 			}
 			double step = -1.0;
-			List<long> list = AppHelpers.GetAllShapeIds(boundingLayer);
-			for (int i = 0; i < list.Count; i++)
+			List<long> boundingIds = AppHelpers.GetAllShapeIds(boundingLayer);
+			for (int i = 0; i < boundingIds.Count; i++)
 			{
-				TGIS_Shape tGIS_Shape = boundingLayer.GetShape(list[i]).MakeEditable();
-				double resolution = AppHelpers.ToDoubleOrZero(tGIS_Shape.GetField(ResolutionField));
-				string meshType = AppHelpers.GetShapeFieldString(tGIS_Shape, SampleFields()[0].ShortName);
+				TGIS_Shape bounding = boundingLayer.GetShape(boundingIds[i]).MakeEditable();
+				double resolution = AppHelpers.ToDoubleOrZero(bounding.GetField(ResolutionField));
+				string meshType = AppHelpers.GetShapeFieldString(bounding, SampleFields()[0].ShortName);
 				// ClassifyName value 3 uses the finer divisor, so it gives a larger suggested
 				// step. For example, in SI a resolution of 10 gives 5 for type 3 and 1 for the
 				// others. The smallest candidate over all shapes wins.
@@ -723,7 +723,7 @@ internal partial class MeshBuilder
 
 	internal void RemoveTempLayer()
 	{
-		bool flag = false;
+		bool graphWasOn = false;
 		try
 		{
 			if (!TryGetCellLayer(out var layerVector))
@@ -732,23 +732,23 @@ internal partial class MeshBuilder
 			}
 			// The graph flag is switched off while the layer is removed. It is switched back on in
 			// finally only if it was on before, even if an exception is thrown.
-			if (flag = mainForm.Graph.method_13())
+			if (graphWasOn = mainForm.Graph.method_13())
 			{
 				mainForm.Graph.method_324(false);
 			}
-			string text = GetSettingsFilePath(layerVector);
-			FileType fileType = mainForm.GetContext().method_3(text);
+			string settingsPath = GetSettingsFilePath(layerVector);
+			FileType fileType = mainForm.GetContext().method_3(settingsPath);
 			if (fileType != null)
 			{
 				// The layer reference is cleared before the file entry is removed and the settings
 				// file is deleted.
 				fileType.tgis_LayerVector_0 = null;
 			}
-			mainForm.GetContext().method_5(text);
+			mainForm.GetContext().method_5(settingsPath);
 			mainForm.Graph.method_183(fileType);
-			if (File.Exists(text))
+			if (File.Exists(settingsPath))
 			{
-				File.Delete(text);
+				File.Delete(settingsPath);
 			}
 		}
 		catch (Exception exception)
@@ -757,7 +757,7 @@ internal partial class MeshBuilder
 		}
 		finally
 		{
-			if (flag)
+			if (graphWasOn)
 			{
 				mainForm.Graph.method_324(true);
 			}
@@ -775,7 +775,7 @@ internal partial class MeshBuilder
 			{
 				return;
 			}
-			string text = GetSettingsFilePath(layerVector);
+			string settingsPath = GetSettingsFilePath(layerVector);
 			if (string.IsNullOrEmpty(NodeLayerName))
 			{
 				builder.AppendLog(string.Format(Localizer2.GetLocalizedString("1986"), Localizer2.GetLocalizedString("6482")));
@@ -809,7 +809,7 @@ internal partial class MeshBuilder
 					return;
 				}
 				builder.Interpolate(fileType, function, ScopeKind.Option0, 0);
-				FunctionType functionType = FindFunctionByFile(text);
+				FunctionType functionType = FindFunctionByFile(settingsPath);
 				// If the settings-file function is missing, the cells are rebuilt once and the
 				// lookup is tried again. If it is still missing, only that interpolation is
 				// skipped.
@@ -817,7 +817,7 @@ internal partial class MeshBuilder
 				{
 					NeedsRefresh = true;
 					RebuildCells(false);
-					functionType = FindFunctionByFile(text);
+					functionType = FindFunctionByFile(settingsPath);
 				}
 				if (functionType != null)
 				{
@@ -892,24 +892,24 @@ internal partial class MeshBuilder
 			return null;
 		}
 		FormMain formMain = AppContext.MainForm;
-		TGIS_LayerDelaunay tGIS_LayerDelaunay = new TGIS_LayerDelaunay();
+		TGIS_LayerDelaunay delaunay = new TGIS_LayerDelaunay();
 		formMain.RemoveLayerIfPresent(layerName);
-		tGIS_LayerDelaunay.Name = layerName;
-		tGIS_LayerDelaunay.CS = sourceLayer.CS;
-		tGIS_LayerDelaunay.TagInternal = 1;
-		tGIS_LayerDelaunay.Open();
+		delaunay.Name = layerName;
+		delaunay.CS = sourceLayer.CS;
+		delaunay.TagInternal = 1;
+		delaunay.Open();
 		TGIS_Extent visibleExtent = formMain.tgis_ViewerWnd_0.VisibleExtent;
 		try
 		{
 			formMain.tgis_ViewerWnd_0.VisibleExtent = formMain.AddExtentMargin(sourceLayer.Extent);
-			tGIS_LayerDelaunay.ImportLayer(sourceLayer, sourceLayer.Extent, (TGIS_ShapeType)1, "", false);
-			formMain.AddLayerWithRefresh(tGIS_LayerDelaunay, false);
+			delaunay.ImportLayer(sourceLayer, sourceLayer.Extent, (TGIS_ShapeType)1, "", false);
+			formMain.AddLayerWithRefresh(delaunay, false);
 			// The layer is fetched again from the viewer after adding. The returned object is the
 			// viewer's instance, which then has its shape type and extent set.
 			GC.Collect();
-			tGIS_LayerDelaunay = (TGIS_LayerDelaunay)formMain.tgis_ViewerWnd_0.Get(layerName);
-			tGIS_LayerDelaunay.DefaultShapeType = (TGIS_ShapeType)32;
-			tGIS_LayerDelaunay.RecalcExtent();
+			delaunay = (TGIS_LayerDelaunay)formMain.tgis_ViewerWnd_0.Get(layerName);
+			delaunay.DefaultShapeType = (TGIS_ShapeType)32;
+			delaunay.RecalcExtent();
 		}
 		finally
 		{
@@ -917,7 +917,7 @@ internal partial class MeshBuilder
 			// during import.
 			formMain.tgis_ViewerWnd_0.VisibleExtent = visibleExtent;
 		}
-		return tGIS_LayerDelaunay;
+		return delaunay;
 	}
 
 	internal void BuildFieldDefinitions(bool applySettings = true)
@@ -940,21 +940,21 @@ internal partial class MeshBuilder
 		foreach (TPollutant value in mainForm.GetProject().Lists[26].Values)
 		{
 			string units = $" ({value.GetDisplayUnits()})";
-			string text = ProjectLayerSync.BuildShortFieldKey("Max", value.ID);
-			gclass38_10[resultIndex++] = new FieldCatalog.FieldDefinition(maxPrefix + value.ID, text).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("2190"), value.ID)).WithUnitSuffixes(units, units);
-			text = ProjectLayerSync.BuildShortFieldKey("Avg", value.ID);
-			gclass38_10[resultIndex++] = new FieldCatalog.FieldDefinition(avgPrefix + value.ID, text).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("2191"), value.ID)).WithUnitSuffixes(units, units);
-			text = ProjectLayerSync.BuildShortFieldKey("Max", value.ID);
-			FieldCatalog.FieldDefinition maxField = new FieldCatalog.FieldDefinition(maxPrefix + value.ID, text).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("4172"), value.ID)).WithUnitSuffixes(units, units);
+			string fieldKey = ProjectLayerSync.BuildShortFieldKey("Max", value.ID);
+			gclass38_10[resultIndex++] = new FieldCatalog.FieldDefinition(maxPrefix + value.ID, fieldKey).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("2190"), value.ID)).WithUnitSuffixes(units, units);
+			fieldKey = ProjectLayerSync.BuildShortFieldKey("Avg", value.ID);
+			gclass38_10[resultIndex++] = new FieldCatalog.FieldDefinition(avgPrefix + value.ID, fieldKey).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("2191"), value.ID)).WithUnitSuffixes(units, units);
+			fieldKey = ProjectLayerSync.BuildShortFieldKey("Max", value.ID);
+			FieldCatalog.FieldDefinition maxField = new FieldCatalog.FieldDefinition(maxPrefix + value.ID, fieldKey).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("4172"), value.ID)).WithUnitSuffixes(units, units);
 			gclass38_9[cellIndex++] = maxField;
 			maxField.ModelObjectName = value.ID;
-			text = ProjectLayerSync.BuildShortFieldKey("Avg", value.ID);
-			gclass38_9[cellIndex++] = new FieldCatalog.FieldDefinition(avgPrefix + value.ID, text).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("4173"), value.ID)).WithUnitSuffixes(units, units);
+			fieldKey = ProjectLayerSync.BuildShortFieldKey("Avg", value.ID);
+			gclass38_9[cellIndex++] = new FieldCatalog.FieldDefinition(avgPrefix + value.ID, fieldKey).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("4173"), value.ID)).WithUnitSuffixes(units, units);
 			units = $" ({value.GetUnitBase()})";
-			text = ProjectLayerSync.BuildShortFieldKey("MM_", value.ID);
-			gclass38_9[cellIndex++] = new FieldCatalog.FieldDefinition(maxMassPrefix + value.ID, text).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("4174"), value.ID)).WithUnitSuffixes(units, units);
-			text = ProjectLayerSync.BuildShortFieldKey("AM_", value.ID);
-			gclass38_9[cellIndex++] = new FieldCatalog.FieldDefinition(avgMassPrefix + value.ID, text).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("4175"), value.ID)).WithUnitSuffixes(units, units);
+			fieldKey = ProjectLayerSync.BuildShortFieldKey("MM_", value.ID);
+			gclass38_9[cellIndex++] = new FieldCatalog.FieldDefinition(maxMassPrefix + value.ID, fieldKey).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("4174"), value.ID)).WithUnitSuffixes(units, units);
+			fieldKey = ProjectLayerSync.BuildShortFieldKey("AM_", value.ID);
+			gclass38_9[cellIndex++] = new FieldCatalog.FieldDefinition(avgMassPrefix + value.ID, fieldKey).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("4175"), value.ID)).WithUnitSuffixes(units, units);
 		}
 		if (applySettings)
 		{

@@ -97,36 +97,36 @@ internal partial class MeshBuilder {
     {
         if (FormMain.HasResults && IsEnabled)
         {
-            List<string> list = new List<string>();
-            List<string> list2 = new List<string>();
+            List<string> oldKeys = new List<string>();
+            List<string> newKeys = new List<string>();
             if (TryGetCellLayer(out TGIS_LayerVector cellLayer))
             {
                 // Old and new key lists line up by index; entry i of the old list is renamed to
                 // entry i of the new list.
-                list.Add(ProjectLayerSync.BuildShortFieldKey(MaxLabel, oldLabel));
-                list.Add(ProjectLayerSync.BuildShortFieldKey(AvgLabel, oldLabel));
-                list.Add(ProjectLayerSync.BuildShortFieldKey(MaxMmPrefix, oldLabel));
-                list.Add(ProjectLayerSync.BuildShortFieldKey(AmPrefix, oldLabel));
-                list2.Add(ProjectLayerSync.BuildShortFieldKey(MaxLabel, newLabel));
-                list2.Add(ProjectLayerSync.BuildShortFieldKey(AvgLabel, newLabel));
-                list2.Add(ProjectLayerSync.BuildShortFieldKey(MaxMmPrefix, newLabel));
-                list2.Add(ProjectLayerSync.BuildShortFieldKey(AmPrefix, newLabel));
-                for (int i = 0; i < list.Count; i++)
+                oldKeys.Add(ProjectLayerSync.BuildShortFieldKey(MaxLabel, oldLabel));
+                oldKeys.Add(ProjectLayerSync.BuildShortFieldKey(AvgLabel, oldLabel));
+                oldKeys.Add(ProjectLayerSync.BuildShortFieldKey(MaxMmPrefix, oldLabel));
+                oldKeys.Add(ProjectLayerSync.BuildShortFieldKey(AmPrefix, oldLabel));
+                newKeys.Add(ProjectLayerSync.BuildShortFieldKey(MaxLabel, newLabel));
+                newKeys.Add(ProjectLayerSync.BuildShortFieldKey(AvgLabel, newLabel));
+                newKeys.Add(ProjectLayerSync.BuildShortFieldKey(MaxMmPrefix, newLabel));
+                newKeys.Add(ProjectLayerSync.BuildShortFieldKey(AmPrefix, newLabel));
+                for (int i = 0; i < oldKeys.Count; i++)
                 {
                     // An empty new key ends the whole method, so the result layer below is not
                     // renamed either.
-                    if (string.IsNullOrEmpty(list2[i]))
+                    if (string.IsNullOrEmpty(newKeys[i]))
                     {
                         return;
                     }
                     // Skips a key that matches its old form and goes on with the later keys.
-                    if (AppHelpers.EqualsIgnoreCaseTrimmed(list2[i], list[i]))
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(newKeys[i], oldKeys[i]))
                     {
                         continue;
                     }
                     // Each renamed or added field is given size 32 with 5 decimals, the same as
                     // the result layer below.
-                    ProjectLayerSync.RenameOrAddField(cellLayer, list[i], list2[i], 32, 5);
+                    ProjectLayerSync.RenameOrAddField(cellLayer, oldKeys[i], newKeys[i], 32, 5);
                 }
                 // Layer properties are saved only after every field rename in the loop has
                 // finished.
@@ -137,23 +137,23 @@ internal partial class MeshBuilder {
             // of key lists.
             if (method_242(out TGIS_LayerVector resultLayer, out string _))
             {
-                list.Clear();
-                list.Add(ProjectLayerSync.BuildShortFieldKey(MaxLabel, oldLabel));
-                list.Add(ProjectLayerSync.BuildShortFieldKey(AvgLabel, oldLabel));
-                list2.Clear();
-                list2.Add(ProjectLayerSync.BuildShortFieldKey(MaxLabel, newLabel));
-                list2.Add(ProjectLayerSync.BuildShortFieldKey(AvgLabel, newLabel));
-                for (int i = 0; i < list.Count; i++)
+                oldKeys.Clear();
+                oldKeys.Add(ProjectLayerSync.BuildShortFieldKey(MaxLabel, oldLabel));
+                oldKeys.Add(ProjectLayerSync.BuildShortFieldKey(AvgLabel, oldLabel));
+                newKeys.Clear();
+                newKeys.Add(ProjectLayerSync.BuildShortFieldKey(MaxLabel, newLabel));
+                newKeys.Add(ProjectLayerSync.BuildShortFieldKey(AvgLabel, newLabel));
+                for (int i = 0; i < oldKeys.Count; i++)
                 {
-                    if (string.IsNullOrEmpty(list2[i]))
+                    if (string.IsNullOrEmpty(newKeys[i]))
                     {
                         return;
                     }
-                    if (AppHelpers.EqualsIgnoreCaseTrimmed(list2[i], list[i]))
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(newKeys[i], oldKeys[i]))
                     {
                         continue;
                     }
-                    ProjectLayerSync.RenameOrAddField(resultLayer, list[i], list2[i], 32, 5);
+                    ProjectLayerSync.RenameOrAddField(resultLayer, oldKeys[i], newKeys[i], 32, 5);
                 }
                 ProjectFile.SaveLayerProperties(resultLayer, true);
                 mainForm.GIStable.method_255(resultLayer.Name);
@@ -204,16 +204,16 @@ internal partial class MeshBuilder {
     /// </summary>
     internal void RefreshLinkRecords(List<PyEntity> entities)
     {
-        Dictionary<string, CellShape> dictionary = BuildJunctionIndex(out List<ConduitLink> list);
-        if (dictionary == null)
+        Dictionary<string, CellShape> cellsByJunction = BuildJunctionIndex(out List<ConduitLink> conduits);
+        if (cellsByJunction == null)
         {
             return;
         }
         TryGetCellLayer(out TGIS_LayerVector lyr);
-        ApplyCellAreas(dictionary, lyr);
-        Dictionary<string, int> dictionary2;
+        ApplyCellAreas(cellsByJunction, lyr);
+        Dictionary<string, int> selectedNames;
         if (entities == null)
-            dictionary2 = null;
+            selectedNames = null;
         else
         {
             // An empty list means that nothing is selected, so the method returns before any shape
@@ -223,29 +223,29 @@ internal partial class MeshBuilder {
                 return;
             }
             // ToDictionary throws on a duplicate entity Id.
-            dictionary2 = entities.ToDictionary(DelegateCache.Instance.SelectName, DelegateCache.Instance.SelectTypeCode);
+            selectedNames = entities.ToDictionary(DelegateCache.Instance.SelectName, DelegateCache.Instance.SelectTypeCode);
         }
-        List<TField> list2 = LayerFieldConfig.GetFieldsByNames((TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]), new string[]
+        List<TField> fields = LayerFieldConfig.GetFieldsByNames((TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]), new string[]
         {
                 "Length",
                 "Geom2"
         });
-        foreach (ConduitLink conduit in list)
+        foreach (ConduitLink conduit in conduits)
         {
-            if (dictionary2 == null || dictionary2.ContainsKey(conduit.ConduitId))
+            if (selectedNames == null || selectedNames.ContainsKey(conduit.ConduitId))
             {
-                conduit.WriteToShape(list2);
+                conduit.WriteToShape(fields);
             }
         }
         // The same list is reused for the outlet links, so the mesh conduits must already be
         // written before it is cleared.
-        list.Clear();
-        CollectOutletLinks(list);
-        foreach (ConduitLink outletConduit in list)
+        conduits.Clear();
+        CollectOutletLinks(conduits);
+        foreach (ConduitLink outletConduit in conduits)
         {
-            if (dictionary2 == null || dictionary2.ContainsKey(outletConduit.ConduitId))
+            if (selectedNames == null || selectedNames.ContainsKey(outletConduit.ConduitId))
             {
-                outletConduit.WriteToShape(list2);
+                outletConduit.WriteToShape(fields);
             }
         }
         mainForm.RefreshStatusSafe(true);
@@ -267,9 +267,9 @@ internal partial class MeshBuilder {
             return null;
         }
         mainForm.GetProject().ConnectNetwork();
-        List<CellShape> list = BuildCellShapes(cellLayer);
+        List<CellShape> cells = BuildCellShapes(cellLayer);
         Dictionary<string, CellShape> cellsByJunction = new Dictionary<string, CellShape>();
-        foreach (CellShape cell in list)
+        foreach (CellShape cell in cells)
         {
             // Only the first cell is kept for each junction name, and any later cell with the same
             // name gets no conduits.
@@ -299,9 +299,9 @@ internal partial class MeshBuilder {
         // Node points must be set before the average widths, and the widths before the conduit
         // parameters, because each step reads values from the one before.
         AssignNodePoints(conduits);
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < cells.Count; i++)
         {
-            list[i].ComputeAverageWidth();
+            cells[i].ComputeAverageWidth();
         }
         ComputeConduitParameters(cellsByJunction, conduits);
         return cellsByJunction;
@@ -320,12 +320,12 @@ internal partial class MeshBuilder {
             if (link.Data[4] == TwoDOutTag && mainForm.GetProject().Lists[5].ContainsKey(link.Node2) && mainForm.GetProject().Lists[4].TryGetValue(link.Node1, out TObject nodeObject))
             {
                 TNode tnode = (nodeObject as TNode);
-                if (tnode != null && TryComputeNodeAverages(tnode, out double num, out double num2))
+                if (tnode != null && TryComputeNodeAverages(tnode, out double averageLength, out double averageWidth))
                 {
                     ConduitLink conduit = new ConduitLink(link);
                     conduits.Add(conduit);
-                    conduit.Depth = num;
-                    conduit.Span = num2;
+                    conduit.Depth = averageLength;
+                    conduit.Span = averageWidth;
                 }
             }
         }
@@ -387,14 +387,14 @@ internal partial class MeshBuilder {
                 // Skips the current scenario, whose file is already open.
                 if (!AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.gclass1_0.Scenarios[i].method_12(), mainForm.gclass1_0.InputFilePath))
                 {
-                    string text = mainForm.gclass1_0.Scenarios[i].gclass1_0.GetScenarioTsbPath(path);
+                    string tsbPath = mainForm.gclass1_0.Scenarios[i].gclass1_0.GetScenarioTsbPath(path);
                     // Files that are missing or already loaded are skipped, which keeps a path
                     // from being added twice to the loaded set.
-                    if (File.Exists(text) && !loadedFiles.ContainsKey(text))
+                    if (File.Exists(tsbPath) && !loadedFiles.ContainsKey(tsbPath))
                     {
                         PCSWMM.FileType loadedFile;
-                        mainForm.GetContext().method_12(text, false, true, out loadedFile);
-                        loadedFiles.Add(text, i);
+                        mainForm.GetContext().method_12(tsbPath, false, true, out loadedFile);
+                        loadedFiles.Add(tsbPath, i);
                     }
                 }
             }
@@ -662,7 +662,7 @@ internal partial class MeshBuilder {
     /// </summary>
     internal double GetMinCellSize(TGIS_Shape shape)
     {
-        double num = 10;
+        double smallestSize = 10;
         try
         {
             if (IsEnabled && TryGetCellLayer(out TGIS_LayerVector cellLayer))
@@ -687,7 +687,7 @@ internal partial class MeshBuilder {
                     }
                     if (minSize < double.MaxValue)
                     {
-                        num = minSize;
+                        smallestSize = minSize;
                     }
                 }
             }
@@ -695,7 +695,7 @@ internal partial class MeshBuilder {
         catch
         {
         }
-        return num;
+        return smallestSize;
     }
 
     /// <summary>
@@ -705,24 +705,24 @@ internal partial class MeshBuilder {
     private static TGIS_Shape FindSnapTarget(TGIS_LayerVector layer, TGIS_Point point, double tolerance, bool skipInflowShapes, out double distance, ref NearestCandidate candidate)
     {
         distance = -1;
-        TGIS_Shape tgis_Shape = VectorLayerExtensions.LocateShapeAtPoint(layer, point, tolerance);
-        if (skipInflowShapes && tgis_Shape != null)
+        TGIS_Shape target = VectorLayerExtensions.LocateShapeAtPoint(layer, point, tolerance);
+        if (skipInflowShapes && target != null)
         {
-            tgis_Shape = FindClosestShape(layer, tgis_Shape, point, tolerance, ref candidate);
+            target = FindClosestShape(layer, target, point, tolerance, ref candidate);
         }
-        if (tgis_Shape == null)
+        if (target == null)
         {
-            tgis_Shape = VectorLayerExtensions.LocateShapeAtPoint(layer, point, tolerance * 10.0);
-            if (skipInflowShapes && tgis_Shape != null)
+            target = VectorLayerExtensions.LocateShapeAtPoint(layer, point, tolerance * 10.0);
+            if (skipInflowShapes && target != null)
             {
-                tgis_Shape = FindClosestShape(layer, tgis_Shape, point, tolerance * 10.0, ref candidate);
+                target = FindClosestShape(layer, target, point, tolerance * 10.0, ref candidate);
             }
         }
-        if (tgis_Shape != null)
+        if (target != null)
         {
-            distance = TGIS_Utils.GisPoint2Point(tgis_Shape.GetPoint(0, 0), point);
+            distance = TGIS_Utils.GisPoint2Point(target.GetPoint(0, 0), point);
         }
-        return tgis_Shape;
+        return target;
     }
 
     private static TGIS_Shape FindClosestShape(TGIS_LayerVector layer, TGIS_Shape shape, TGIS_Point point, double tolerance, ref NearestCandidate candidate)
@@ -738,21 +738,21 @@ internal partial class MeshBuilder {
             return shape;
         }
         TGIS_Shape closest = null;
-        double num = double.MaxValue;
+        double closestDistance = double.MaxValue;
         TGIS_Extent extent = TatukGIS.NDK.__Global.GisExtent(point.X - tolerance, point.Y - tolerance, point.X + tolerance, point.Y + tolerance);
-        for (TGIS_Shape tgis_Shape = layer.FindFirst(extent); tgis_Shape != null; tgis_Shape = layer.FindNext())
+        for (TGIS_Shape candidateShape = layer.FindFirst(extent); candidateShape != null; candidateShape = layer.FindNext())
         {
-            tgis_Shape = tgis_Shape.MakeEditable();
-            if (AppHelpers.GetShapeFieldString(tgis_Shape, "TAG") == TwoDInTag)
+            candidateShape = candidateShape.MakeEditable();
+            if (AppHelpers.GetShapeFieldString(candidateShape, "TAG") == TwoDInTag)
             {
                 continue;
             }
             // Distance is measured to the candidate's point rather than to the query point.
-            double num2 = TGIS_Utils.GisPoint2Point(tgis_Shape.GetPoint(0, 0), candidate.Location);
-            if (num2 < num)
+            double distance = TGIS_Utils.GisPoint2Point(candidateShape.GetPoint(0, 0), candidate.Location);
+            if (distance < closestDistance)
             {
-                closest = tgis_Shape;
-                num = num2;
+                closest = candidateShape;
+                closestDistance = distance;
             }
         }
         return closest;
@@ -885,30 +885,30 @@ internal partial class MeshBuilder {
 
     private static void SnapArcEndpoints(TGIS_Shape shape, ref ArcSnapState state)
     {
-        List<TGIS_Point>[] array = AppHelpers.GetShapeParts(shape);
-        bool flag = false;
-        for (int i = 0; i < array.Length; i++)
+        List<TGIS_Point>[] parts = AppHelpers.GetShapeParts(shape);
+        bool changed = false;
+        for (int i = 0; i < parts.Length; i++)
         {
-            for (int j = 0; j < array[i].Count; j++)
+            for (int j = 0; j < parts[i].Count; j++)
             {
-                TGIS_Point value = array[i][j];
-                double num = state.Arc.Distance(value, 0);
+                TGIS_Point value = parts[i][j];
+                double distance = state.Arc.Distance(value, 0);
                 // Points that lie exactly on the arc are left alone, and only points strictly
                 // within the given length are snapped.
-                if (num < state.Length && num > 0.0)
+                if (distance < state.Length && distance > 0.0)
                 {
-                    value = ShapeExtensions.FindSnapPoint(state.Arc, array[i][j], state.Length, out bool snapped, out double _);
+                    value = ShapeExtensions.FindSnapPoint(state.Arc, parts[i][j], state.Length, out bool snapped, out double _);
                     if (snapped)
                     {
-                        array[i][j] = value;
-                        flag = true;
+                        parts[i][j] = value;
+                        changed = true;
                     }
                 }
             }
         }
-        if (flag)
+        if (changed)
         {
-            AppHelpers.SetShapeParts(shape, array);
+            AppHelpers.SetShapeParts(shape, parts);
         }
     }
 

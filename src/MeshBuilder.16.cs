@@ -114,23 +114,23 @@ internal partial class MeshBuilder
 
 		internal void LoadFromLayer(TGIS_LayerVector layer, Dictionary<string, long> uidsByName)
 		{
-			long num;
+			long uid;
 			TGIS_Shape item;
 			// A UID from the lookup is used when present; otherwise the shape is looked up by
 			// junction name.
-			if (uidsByName.TryGetValue(JunName, out num))
+			if (uidsByName.TryGetValue(JunName, out uid))
 			{
-				item = layer.GetShape(num);
+				item = layer.GetShape(uid);
 			}
 			else
 			{
 				item = AppContext.MainForm.gclass27_0.method_60(1, JunName);
 			}
-			TGIS_Shape tGIS_Shape = item;
-			if (tGIS_Shape != null)
+			TGIS_Shape junction = item;
+			if (junction != null)
 			{
-				SetCentroid(tGIS_Shape.GetPoint(0, 0));
-				SetInvertElevation(Convert.ToDouble(tGIS_Shape.GetField("InvertElev")));
+				SetCentroid(junction.GetPoint(0, 0));
+				SetInvertElevation(Convert.ToDouble(junction.GetField("InvertElev")));
 				SetIsResolved(true);
 				return;
 			}
@@ -186,36 +186,36 @@ internal partial class MeshBuilder
 
 		internal void ComputeAverageWidth()
 		{
-			double num = 0.0;
+			double lengthSum = 0.0;
 			if (Conduits.Count > 0)
 			{
 				for (int i = 0; i < Conduits.Count; i++)
 				{
-					num += Conduits[i].Length;
+					lengthSum += Conduits[i].Length;
 				}
 				// Each conduit is counted from both cells it joins, so the length sum is halved
 				// before dividing. Four conduits of length 10 give 20, and an area of 100 then
 				// gives a width of 5.
-				num /= 2.0;
+				lengthSum /= 2.0;
 				// With no conduits or a zero length sum, AvgWidth keeps the 1.0 set in Initialize.
-				if (num > 0.0)
+				if (lengthSum > 0.0)
 				{
-					AvgWidth = Area2 / num;
+					AvgWidth = Area2 / lengthSum;
 				}
 			}
 		}
 
 		internal double ComputeVolume()
 		{
-			double num = 0.0;
+			double volume = 0.0;
 			for (int i = 0; i < Conduits.Count; i++)
 			{
-				num += Conduits[i].Span * Conduits[i].Depth;
+				volume += Conduits[i].Span * Conduits[i].Depth;
 			}
 			// Halved for the same reason as the width: each conduit's span times depth is shared
 			// between two cells. The result is rounded to three decimals.
-			num /= 2.0;
-			return Math.Round(num, 3);
+			volume /= 2.0;
+			return Math.Round(volume, 3);
 		}
 
 		internal bool TryGetOverlap(MeshBuilder.CellShape other, double minimum, out double overlap)
@@ -229,13 +229,13 @@ internal partial class MeshBuilder
 				{
 					return false;
 				}
-				double num;
-				if (ShapeExtensions.TryMergeShapes(tgis_Shape_0, other.tgis_Shape_0, out TGIS_Shape _, out num, true))
+				double sharedLength;
+				if (ShapeExtensions.TryMergeShapes(tgis_Shape_0, other.tgis_Shape_0, out TGIS_Shape _, out sharedLength, true))
 				{
-					overlap = num;
+					overlap = sharedLength;
 					// The overlap found is returned even when it is below the minimum; only the
 					// return value reports the threshold.
-					return num >= minimum;
+					return sharedLength >= minimum;
 				}
 			}
 			return false;
@@ -315,12 +315,12 @@ internal partial class MeshBuilder
 		internal ConduitLink(PCSWMM.TLink link)
 			: this()
 		{
-			TGIS_Shape tGIS_Shape = link.GetLinkShape();
-			if (tGIS_Shape == null)
+			TGIS_Shape linkShape = link.GetLinkShape();
+			if (linkShape == null)
 			{
 				throw new Exception($"Conduit {link.ID} is not found.");
 			}
-			Shape = tGIS_Shape;
+			Shape = linkShape;
 			StartNode = link.Node1;
 			EndNode = link.Node2;
 			ConduitId = link.ID;
@@ -339,10 +339,10 @@ internal partial class MeshBuilder
 			{
 				// The factor scales the straight node-to-node distance into the layer's length
 				// units. When either node is absent from the map, Length stays unchanged.
-				double num = TGIS_Utils.GisPoint2Point(value, value2) * factor;
-				if (num != Length)
+				double length = TGIS_Utils.GisPoint2Point(value, value2) * factor;
+				if (length != Length)
 				{
-					Length = num;
+					Length = length;
 				}
 			}
 		}

@@ -15,28 +15,28 @@ internal partial class MeshBuilder
     /// Asks the user which of two cell-layer actions to run. Returns false only when the dialog
     /// returns 2, which is treated as cancelling.
     /// </summary>
-    internal bool ShowRunChoiceDialog(string string_68, Form form_0)
+    internal bool ShowRunChoiceDialog(string title, Form owner)
     {
-        LogWriter @class = new LogWriter();
-        TaskDialog gClass = new TaskDialog(form_0);
-        gClass.AddCommandLink(0, Resources.CancelOpen, Localizer2.GetLocalizedString("1771"), Localizer2.GetLocalizedString("1772"));
-        gClass.AddCommandLink(1, Resources.greenCheckMark48, Localizer2.GetLocalizedString("1773"), Localizer2.GetLocalizedString("1774"));
-        gClass.Configure(string_68, Localizer2.GetLocalizedString("1775"), string.Empty, (TaskDialogButtons)2, 0);
+        LogWriter logWriter = new LogWriter();
+        TaskDialog dialog = new TaskDialog(owner);
+        dialog.AddCommandLink(0, Resources.CancelOpen, Localizer2.GetLocalizedString("1771"), Localizer2.GetLocalizedString("1772"));
+        dialog.AddCommandLink(1, Resources.greenCheckMark48, Localizer2.GetLocalizedString("1773"), Localizer2.GetLocalizedString("1774"));
+        dialog.Configure(title, Localizer2.GetLocalizedString("1775"), string.Empty, (TaskDialogButtons)2, 0);
         // Result 0 or 1 is the chosen command link and is passed through to ProcessCellLayer.
-        int num = gClass.Run();
-        if (num == 2)
+        int choice = dialog.Run();
+        if (choice == 2)
         {
             return false;
         }
         // The log writer's buffer must exist before ProcessCellLayer writes to it through the
         // delegate.
-        @class.Builder = new StringBuilder();
-        Action<string> action_ = new Action<string>(@class.WriteLine);
-        ProcessCellLayer(num, action_);
-        string text = @class.Builder.ToString();
-        if (!string.IsNullOrEmpty(text))
+        logWriter.Builder = new StringBuilder();
+        Action<string> writeLog = new Action<string>(logWriter.WriteLine);
+        ProcessCellLayer(choice, writeLog);
+        string logText = logWriter.Builder.ToString();
+        if (!string.IsNullOrEmpty(logText))
         {
-            mainForm.WriteLogMessage(text, string_68);
+            mainForm.WriteLogMessage(logText, title);
         }
         return true;
     }
@@ -45,32 +45,32 @@ internal partial class MeshBuilder
     /// the view, the project graph, the disk and the project tables. It returns early when there is
     /// no usable cell layer.
     /// </summary>
-    internal void ProcessCellLayer(int int_54, Action<string> action_0)
+    internal void ProcessCellLayer(int mode, Action<string> log)
     {
-        TatukGIS.NDK.TGIS_LayerVector tGIS_LayerVector;
-        if (!mainForm.GetMeshBuilder().TryGetCellLayer(out tGIS_LayerVector))
+        TatukGIS.NDK.TGIS_LayerVector cellLayer;
+        if (!mainForm.GetMeshBuilder().TryGetCellLayer(out cellLayer))
         {
             return;
         }
-        Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-        if (int_54 == 0)
+        Dictionary<string, int> links = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+        if (mode == 0)
         {
-            mainForm.GetMeshBuilder().ClearMeshLayers(tGIS_LayerVector, action_0, false, dictionary, true);
+            mainForm.GetMeshBuilder().ClearMeshLayers(cellLayer, log, false, links, true);
         }
-        else if (int_54 == 1)
+        else if (mode == 1)
         {
-            mainForm.GetMeshBuilder().ClearMeshLayers(tGIS_LayerVector, action_0, true, null, false);
+            mainForm.GetMeshBuilder().ClearMeshLayers(cellLayer, log, true, null, false);
         }
         mainForm.GisViewer.Delete("2D cells");
         mainForm.layerCtrl.LayerList.RefreshGallery();
         mainForm.RefreshViewer();
         // The builder is switched off while the file is removed so its handlers do not react to
         // the layer disappearing. The saved state is restored in finally.
-        bool bool_ = mainForm.ModelBridge.MeshBuilder.IsEnabled;
+        bool wasEnabled = mainForm.ModelBridge.MeshBuilder.IsEnabled;
         try
         {
             mainForm.ModelBridge.MeshBuilder.IsEnabled = false;
-            PCSWMM.FileType fileType = mainForm.FindFileTypeByLayer(tGIS_LayerVector);
+            PCSWMM.FileType fileType = mainForm.FindFileTypeByLayer(cellLayer);
             if (fileType != null)
             {
                 fileType.MapLayer = null;
@@ -85,7 +85,7 @@ internal partial class MeshBuilder
         }
         finally
         {
-            mainForm.ModelBridge.MeshBuilder.IsEnabled = bool_;
+            mainForm.ModelBridge.MeshBuilder.IsEnabled = wasEnabled;
         }
         mainForm.Project.DropLayerTables("2D cells");
     }
@@ -93,24 +93,24 @@ internal partial class MeshBuilder
     {
         if (!string.IsNullOrEmpty(this.LayerName))
         {
-            TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.LayerName);
-            if (tGIS_LayerVector != null && this.mainForm.LayerSynchronizer != null)
+            TGIS_LayerVector boundingLayer = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.LayerName);
+            if (boundingLayer != null && this.mainForm.LayerSynchronizer != null)
             {
                 // Index 3 of SampleFields is the field that is back-filled with "3" on every
                 // existing bounding shape when it is missing.
-                string text = MeshBuilder.SampleFields()[3].Name;
-                if (!this.mainForm.LayerSynchronizer.HasField(tGIS_LayerVector, text))
+                string fieldName = MeshBuilder.SampleFields()[3].Name;
+                if (!this.mainForm.LayerSynchronizer.HasField(boundingLayer, fieldName))
                 {
-                    tGIS_LayerVector.AddField(text, TGIS_FieldType.Number, 8, 0);
-                    List<long> list = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
-                    for (int i = 0; i < list.Count; i++)
+                    boundingLayer.AddField(fieldName, TGIS_FieldType.Number, 8, 0);
+                    List<long> shapeIds = AppHelpers.GetAllShapeIds(boundingLayer);
+                    for (int i = 0; i < shapeIds.Count; i++)
                     {
-                        tGIS_LayerVector.GetShape(list[i]).MakeEditable().SetField(text, "3");
+                        boundingLayer.GetShape(shapeIds[i]).MakeEditable().SetField(fieldName, "3");
                     }
-                    if (list.Count > 0)
+                    if (shapeIds.Count > 0)
                     {
                         // The layer is saved only if some shape was actually edited.
-                        ProjectFile.SaveLayerSafely(tGIS_LayerVector);
+                        ProjectFile.SaveLayerSafely(boundingLayer);
                     }
                 }
             }
@@ -119,14 +119,14 @@ internal partial class MeshBuilder
         this.EnsureCellLayer();
         if (!string.IsNullOrEmpty(this.NodeLayerName))
         {
-            TGIS_LayerVector tGIS_LayerVector2 = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.NodeLayerName);
-            if (tGIS_LayerVector2 != null)
+            TGIS_LayerVector nodeLayer = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.NodeLayerName);
+            if (nodeLayer != null)
             {
-                LayerFieldMigrator @class = new LayerFieldMigrator();
-                @class.ProcessLayer(tGIS_LayerVector2);
-                MeshBuilder.AddMissingFields(tGIS_LayerVector2, TGIS_ShapeType.Point, MeshBuilder.HeadFields());
-                MeshBuilder.AddMissingFields(tGIS_LayerVector2, TGIS_ShapeType.Point, this.ExtraWseFields);
-                this.mainForm.GIStable.ReloadLayer(((TGIS_Layer)tGIS_LayerVector2).Name);
+                LayerFieldMigrator migrator = new LayerFieldMigrator();
+                migrator.ProcessLayer(nodeLayer);
+                MeshBuilder.AddMissingFields(nodeLayer, TGIS_ShapeType.Point, MeshBuilder.HeadFields());
+                MeshBuilder.AddMissingFields(nodeLayer, TGIS_ShapeType.Point, this.ExtraWseFields);
+                this.mainForm.GIStable.ReloadLayer(((TGIS_Layer)nodeLayer).Name);
             }
         }
     }
@@ -165,14 +165,14 @@ internal partial class MeshBuilder
         {
             return;
         }
-        TGIS_Layer tGIS_Layer = VectorLayerExtensions.FindLayerByName(this.mainForm.GisViewer, "2D cells");
-        PcswmmVectorLayer @class = tGIS_Layer as PcswmmVectorLayer;
-        if (@class != null)
+        TGIS_Layer existingLayer = VectorLayerExtensions.FindLayerByName(this.mainForm.GisViewer, "2D cells");
+        PcswmmVectorLayer cellLayer = existingLayer as PcswmmVectorLayer;
+        if (cellLayer != null)
         {
-            this.PrepareLayerFields(@class);
+            this.PrepareLayerFields(cellLayer);
             return;
         }
-        if (tGIS_Layer != null)
+        if (existingLayer != null)
         {
             this.mainForm.DeleteLayerByName("2D cells");
         }
@@ -184,70 +184,70 @@ internal partial class MeshBuilder
     /// absent keys as unset. Errors are written to the console only, and the file may then be left
     /// partly written.
     /// </summary>
-    public void SaveSettings(ProjectFile gclass1_0, int int_54)
+    public void SaveSettings(ProjectFile project, int category)
     {
         try
         {
-            if (gclass1_0 == null)
+            if (project == null)
             {
                 return;
             }
-            gclass1_0.AddRecord(int_54, "2DModeling", this.IsEnabled.ToString());
+            project.AddRecord(category, "2DModeling", this.IsEnabled.ToString());
             if (!string.IsNullOrEmpty(this.LayerName))
             {
-                gclass1_0.AddRecord(int_54, "Bounding", this.LayerName);
+                project.AddRecord(category, "Bounding", this.LayerName);
             }
             if (!string.IsNullOrEmpty(this.GetObstructionLayerName()))
             {
-                gclass1_0.AddRecord(int_54, "Obstruction", this.GetObstructionLayerName());
+                project.AddRecord(category, "Obstruction", this.GetObstructionLayerName());
             }
             if (!string.IsNullOrEmpty(this.PointsLayerName))
             {
-                gclass1_0.AddRecord(int_54, "Points", this.PointsLayerName);
+                project.AddRecord(category, "Points", this.PointsLayerName);
             }
             if (!string.IsNullOrEmpty(this.EdgeLayerName))
             {
-                gclass1_0.AddRecord(int_54, "Edge layer", this.EdgeLayerName);
+                project.AddRecord(category, "Edge layer", this.EdgeLayerName);
             }
             if (!string.IsNullOrEmpty(this.OutLayerName))
             {
-                gclass1_0.AddRecord(int_54, "Out layer", this.OutLayerName);
+                project.AddRecord(category, "Out layer", this.OutLayerName);
             }
             if (!string.IsNullOrEmpty(this.CenterLineLayerName))
             {
-                gclass1_0.AddRecord(int_54, "CenterLine", this.CenterLineLayerName);
+                project.AddRecord(category, "CenterLine", this.CenterLineLayerName);
             }
             if (!string.IsNullOrEmpty(this.DemLayerName))
             {
-                gclass1_0.AddRecord(int_54, "DEM layer", this.DemLayerName);
+                project.AddRecord(category, "DEM layer", this.DemLayerName);
             }
             if (!string.IsNullOrEmpty(this.CustomLayerName))
             {
-                gclass1_0.AddRecord(int_54, "Elevations", this.CustomLayerName);
+                project.AddRecord(category, "Elevations", this.CustomLayerName);
             }
             if (!string.IsNullOrEmpty(this.ConduitLayerName))
             {
-                gclass1_0.AddRecord(int_54, "Hydrograph layer", this.ConduitLayerName);
+                project.AddRecord(category, "Hydrograph layer", this.ConduitLayerName);
             }
             if (!string.IsNullOrEmpty(this.BreaklineLayerName))
             {
-                gclass1_0.AddRecord(int_54, "Breakline layer", this.BreaklineLayerName);
+                project.AddRecord(category, "Breakline layer", this.BreaklineLayerName);
             }
             if (!string.IsNullOrEmpty(this.NodeLayerName))
             {
-                gclass1_0.AddRecord(int_54, "WSE layer", this.NodeLayerName);
+                project.AddRecord(category, "WSE layer", this.NodeLayerName);
             }
             if (!string.IsNullOrEmpty(this.InflowLayerName))
             {
-                gclass1_0.AddRecord(int_54, "Inflow layer", this.InflowLayerName);
+                project.AddRecord(category, "Inflow layer", this.InflowLayerName);
             }
             if (!string.IsNullOrEmpty(this.GetDownspoutsLayerName()))
             {
-                gclass1_0.AddRecord(int_54, "Downspouts layer", this.GetDownspoutsLayerName());
+                project.AddRecord(category, "Downspouts layer", this.GetDownspoutsLayerName());
             }
             if (!string.IsNullOrEmpty(this.ProfileLayerName))
             {
-                gclass1_0.AddRecord(int_54, "Profile layer", this.ProfileLayerName);
+                project.AddRecord(category, "Profile layer", this.ProfileLayerName);
             }
         }
         catch(Exception valueError)
@@ -260,40 +260,40 @@ internal partial class MeshBuilder
     /// and the missing ones are added. Returns false on refusal, on null, on a non-point layer, or
     /// on error.
     /// </summary>
-    internal static bool EnsurePointFields(TGIS_LayerVector tgis_LayerVector_0)
+    internal static bool EnsurePointFields(TGIS_LayerVector layer)
     {
         try
         {
-            if (tgis_LayerVector_0 != null && tgis_LayerVector_0.DefaultShapeType == TGIS_ShapeType.Point)
+            if (layer != null && layer.DefaultShapeType == TGIS_ShapeType.Point)
             {
-                int num = 0;
+                int fieldIndex = 0;
                 // Stops at the first missing field. Reaching the array length means nothing is
                 // missing and no prompt is shown.
-                while (num < MeshBuilder.ReadOnlyFields().Length)
+                while (fieldIndex < MeshBuilder.ReadOnlyFields().Length)
                 {
-                    string stringTo = MeshBuilder.ReadOnlyFields()[num].Name;
-                    if (tgis_LayerVector_0.FindFieldInternal(stringTo) < 0)
+                    string stringTo = MeshBuilder.ReadOnlyFields()[fieldIndex].Name;
+                    if (layer.FindFieldInternal(stringTo) < 0)
                     {
                         break;
                     }
-                    num++;
+                    fieldIndex++;
                 }
-                if (num < MeshBuilder.ReadOnlyFields().Length)
+                if (fieldIndex < MeshBuilder.ReadOnlyFields().Length)
                 {
                     if (FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("1879") + Localizer2.GetLocalizedString("540"), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
                     {
                         return false;
                     }
-                    num = 0;
-                    while (num < MeshBuilder.ReadOnlyFields().Length)
+                    fieldIndex = 0;
+                    while (fieldIndex < MeshBuilder.ReadOnlyFields().Length)
                     {
-                        FieldCatalog.FieldDefinition gClass = MeshBuilder.ReadOnlyFields()[num];
-                        string stringTo = gClass.Name;
-                        if (tgis_LayerVector_0.FindFieldInternal(stringTo) < 0)
+                        FieldCatalog.FieldDefinition field = MeshBuilder.ReadOnlyFields()[fieldIndex];
+                        string stringTo = field.Name;
+                        if (layer.FindFieldInternal(stringTo) < 0)
                         {
-                            tgis_LayerVector_0.AddField(stringTo, gClass.FieldType, gClass.Width, gClass.Decimals);
+                            layer.AddField(stringTo, field.FieldType, field.Width, field.Decimals);
                         }
-                        num++;
+                        fieldIndex++;
                     }
                 }
                 return true;
@@ -308,38 +308,38 @@ internal partial class MeshBuilder
     /// <summary>
     /// The same contract as EnsurePointFields, for polygon bounding layers and the sample fields.
     /// </summary>
-    internal static bool EnsureBoundingFields(TGIS_LayerVector tgis_LayerVector_0)
+    internal static bool EnsureBoundingFields(TGIS_LayerVector layer)
     {
         try
         {
-            if (tgis_LayerVector_0 != null && tgis_LayerVector_0.DefaultShapeType == TGIS_ShapeType.Polygon)
+            if (layer != null && layer.DefaultShapeType == TGIS_ShapeType.Polygon)
             {
-                int num = 0;
-                while (num < MeshBuilder.SampleFields().Length)
+                int fieldIndex = 0;
+                while (fieldIndex < MeshBuilder.SampleFields().Length)
                 {
-                    string stringTo = MeshBuilder.SampleFields()[num].Name;
-                    if (tgis_LayerVector_0.FindFieldInternal(stringTo) < 0)
+                    string stringTo = MeshBuilder.SampleFields()[fieldIndex].Name;
+                    if (layer.FindFieldInternal(stringTo) < 0)
                     {
                         break;
                     }
-                    num++;
+                    fieldIndex++;
                 }
-                if (num < MeshBuilder.SampleFields().Length)
+                if (fieldIndex < MeshBuilder.SampleFields().Length)
                 {
                     if (FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("1880") + Localizer2.GetLocalizedString("540"), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
                     {
                         return false;
                     }
-                    num = 0;
-                    while (num < MeshBuilder.SampleFields().Length)
+                    fieldIndex = 0;
+                    while (fieldIndex < MeshBuilder.SampleFields().Length)
                     {
-                        FieldCatalog.FieldDefinition gClass = MeshBuilder.SampleFields()[num];
-                        string stringTo = gClass.Name;
-                        if (tgis_LayerVector_0.FindFieldInternal(stringTo) < 0)
+                        FieldCatalog.FieldDefinition field = MeshBuilder.SampleFields()[fieldIndex];
+                        string stringTo = field.Name;
+                        if (layer.FindFieldInternal(stringTo) < 0)
                         {
-                            tgis_LayerVector_0.AddField(stringTo, gClass.FieldType, gClass.Width, gClass.Decimals);
+                            layer.AddField(stringTo, field.FieldType, field.Width, field.Decimals);
                         }
-                        num++;
+                        fieldIndex++;
                     }
                 }
                 return true;
@@ -355,22 +355,22 @@ internal partial class MeshBuilder
     /// Each TryGet method returns false while the builder is disabled. It also returns false when
     /// the layer lacks the required shape type or fields, or when the user declines to add them.
     /// </summary>
-    internal bool TryGetPointsLayer(out TGIS_LayerVector tgis_LayerVector_0)
+    internal bool TryGetPointsLayer(out TGIS_LayerVector layer)
     {
-        tgis_LayerVector_0 = null;
+        layer = null;
         if (!this.IsEnabled)
         {
             return false;
         }
         try
         {
-            TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.PointsLayerName);
-            if (!MeshBuilder.EnsurePointFields(tGIS_LayerVector))
+            TGIS_LayerVector candidate = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.PointsLayerName);
+            if (!MeshBuilder.EnsurePointFields(candidate))
             {
                 return false;
             }
-            tgis_LayerVector_0 = tGIS_LayerVector;
-            return tgis_LayerVector_0 != null;
+            layer = candidate;
+            return layer != null;
         }
         catch (Exception ex)
         {
@@ -378,22 +378,22 @@ internal partial class MeshBuilder
         }
         return false;
     }
-    internal bool TryGetBoundingLayer(out TGIS_LayerVector tgis_LayerVector_0)
+    internal bool TryGetBoundingLayer(out TGIS_LayerVector layer)
     {
-        tgis_LayerVector_0 = null;
+        layer = null;
         if (!this.IsEnabled)
         {
             return false;
         }
         try
         {
-            TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.LayerName);
-            if (!MeshBuilder.EnsureBoundingFields(tGIS_LayerVector))
+            TGIS_LayerVector candidate = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.LayerName);
+            if (!MeshBuilder.EnsureBoundingFields(candidate))
             {
                 return false;
             }
-            tgis_LayerVector_0 = tGIS_LayerVector;
-            return tgis_LayerVector_0 != null;
+            layer = candidate;
+            return layer != null;
         }
         catch (Exception ex)
         {
@@ -401,27 +401,27 @@ internal partial class MeshBuilder
         }
         return false;
     }
-    internal bool TryGetObstructionLayer(out TGIS_LayerVector tgis_LayerVector_0)
+    internal bool TryGetObstructionLayer(out TGIS_LayerVector layer)
     {
-        tgis_LayerVector_0 = null;
+        layer = null;
         if (!this.IsEnabled)
         {
             return false;
         }
         try
         {
-            TGIS_LayerVector tGIS_LayerVector;
+            TGIS_LayerVector candidate;
             if (string.IsNullOrEmpty(this.GetObstructionLayerName()))
             {
                 return false;
             }
-            tGIS_LayerVector = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.GetObstructionLayerName());
-            if (!MeshBuilder.EnsureLayerFields(tGIS_LayerVector, TGIS_ShapeType.Polygon, MeshBuilder.OutletFields(), Localizer2.GetLocalizedString("1702")))
+            candidate = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.GetObstructionLayerName());
+            if (!MeshBuilder.EnsureLayerFields(candidate, TGIS_ShapeType.Polygon, MeshBuilder.OutletFields(), Localizer2.GetLocalizedString("1702")))
             {
                 return false;
             }
-            tgis_LayerVector_0 = tGIS_LayerVector;
-            return tgis_LayerVector_0 != null;
+            layer = candidate;
+            return layer != null;
         }
         catch (Exception ex)
         {
@@ -429,22 +429,22 @@ internal partial class MeshBuilder
         }
         return false;
     }
-    internal bool TryGetInflowLayer(out TGIS_LayerVector tgis_LayerVector_0)
+    internal bool TryGetInflowLayer(out TGIS_LayerVector layer)
     {
-        tgis_LayerVector_0 = null;
+        layer = null;
         if (!this.IsEnabled)
         {
             return false;
         }
         try
         {
-            TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.InflowLayerName);
-            if (!MeshBuilder.EnsureLayerFields(tGIS_LayerVector, (TGIS_ShapeType)ShapeTypeCode, MeshBuilder.FlowSeriesFields(), Localizer2.GetLocalizedString("10854")))
+            TGIS_LayerVector candidate = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.InflowLayerName);
+            if (!MeshBuilder.EnsureLayerFields(candidate, (TGIS_ShapeType)ShapeTypeCode, MeshBuilder.FlowSeriesFields(), Localizer2.GetLocalizedString("10854")))
             {
                 return false;
             }
-            tgis_LayerVector_0 = tGIS_LayerVector;
-            return tgis_LayerVector_0 != null;
+            layer = candidate;
+            return layer != null;
         }
         catch (Exception ex)
         {
@@ -452,22 +452,22 @@ internal partial class MeshBuilder
         }
         return false;
     }
-    internal bool TryGetProfileLayer(out TGIS_LayerVector tgis_LayerVector_0)
+    internal bool TryGetProfileLayer(out TGIS_LayerVector layer)
     {
-        tgis_LayerVector_0 = null;
+        layer = null;
         if (!this.IsEnabled)
         {
             return false;
         }
         try
         {
-            TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.ProfileLayerName);
-            if (!MeshBuilder.EnsureLayerFields(tGIS_LayerVector, (TGIS_ShapeType)ShapeTypeCode, MeshBuilder.NameFields(), Localizer2.GetLocalizedString("10856")))
+            TGIS_LayerVector candidate = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.ProfileLayerName);
+            if (!MeshBuilder.EnsureLayerFields(candidate, (TGIS_ShapeType)ShapeTypeCode, MeshBuilder.NameFields(), Localizer2.GetLocalizedString("10856")))
             {
                 return false;
             }
-            tgis_LayerVector_0 = tGIS_LayerVector;
-            return tgis_LayerVector_0 != null;
+            layer = candidate;
+            return layer != null;
         }
         catch (Exception ex)
         {
@@ -475,27 +475,27 @@ internal partial class MeshBuilder
         }
         return false;
     }
-    internal bool TryGetDownspoutsLayer(out TGIS_LayerVector tgis_LayerVector_0)
+    internal bool TryGetDownspoutsLayer(out TGIS_LayerVector layer)
     {
-        tgis_LayerVector_0 = null;
+        layer = null;
         if (!this.IsEnabled)
         {
             return false;
         }
         try
         {
-            TGIS_LayerVector tGIS_LayerVector;
+            TGIS_LayerVector candidate;
             if (string.IsNullOrEmpty(this.GetDownspoutsLayerName()))
             {
                 return false;
             }
-            tGIS_LayerVector = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.GetDownspoutsLayerName());
-            if (!MeshBuilder.EnsureLayerFields(tGIS_LayerVector, TGIS_ShapeType.Point, MeshBuilder.BuildingFields(), Localizer2.GetLocalizedString("10855")))
+            candidate = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.GetDownspoutsLayerName());
+            if (!MeshBuilder.EnsureLayerFields(candidate, TGIS_ShapeType.Point, MeshBuilder.BuildingFields(), Localizer2.GetLocalizedString("10855")))
             {
                 return false;
             }
-            tgis_LayerVector_0 = tGIS_LayerVector;
-            return tgis_LayerVector_0 != null;
+            layer = candidate;
+            return layer != null;
         }
         catch (Exception ex)
         {
@@ -505,55 +505,55 @@ internal partial class MeshBuilder
     }
     internal void UpdateDerivedValues()
     {
-        TGIS_LayerVector tGIS_LayerVector;
-        if (!this.TryGetDownspoutsLayer(out tGIS_LayerVector))
+        TGIS_LayerVector downspoutLayer;
+        if (!this.TryGetDownspoutsLayer(out downspoutLayer))
         {
             return;
         }
-        this.AssignObstructionValues(tGIS_LayerVector);
-        this.AssignDownspoutElevations(tGIS_LayerVector);
+        this.AssignObstructionValues(downspoutLayer);
+        this.AssignDownspoutElevations(downspoutLayer);
     }
     /// <summary>
     /// Gives every shape a generated "Obstruction" name when there are fewer distinct names than
     /// shapes, meaning some names are missing or duplicated.
     /// </summary>
-    private void RemoveExtraObstructions(TGIS_LayerVector tgis_LayerVector_0)
+    private void RemoveExtraObstructions(TGIS_LayerVector layer)
     {
-        List<long> list = AppHelpers.GetAllShapeIds(tgis_LayerVector_0);
-        if (VectorLayerExtensions.BuildShapeNameIndex(tgis_LayerVector_0).Count < list.Count)
+        List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
+        if (VectorLayerExtensions.BuildShapeNameIndex(layer).Count < shapeIds.Count)
         {
-            VectorLayerExtensions.NameShapesWithPrefix(tgis_LayerVector_0, "Obstruction");
+            VectorLayerExtensions.NameShapesWithPrefix(layer, "Obstruction");
         }
     }
     /// <summary>
     /// Fills the building field only on downspout points where it is empty, using the obstruction
     /// polygon found at each point. Values that are already set are never overwritten.
     /// </summary>
-    private void AssignObstructionValues(TGIS_LayerVector tgis_LayerVector_0)
+    private void AssignObstructionValues(TGIS_LayerVector layer)
     {
-        TGIS_LayerVector tGIS_LayerVector;
-        if (!this.TryGetObstructionLayer(out tGIS_LayerVector))
+        TGIS_LayerVector obstructionLayer;
+        if (!this.TryGetObstructionLayer(out obstructionLayer))
         {
             return;
         }
-        this.RemoveExtraObstructions(tGIS_LayerVector);
-        List<long> list = AppHelpers.GetAllShapeIds(tgis_LayerVector_0);
-        if (list.Count == 0)
+        this.RemoveExtraObstructions(obstructionLayer);
+        List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
+        if (shapeIds.Count == 0)
         {
             return;
         }
         // The search tolerance comes from the obstruction layer's average cell size and is reused
         // for every point.
-        double num = VectorLayerExtensions.GetAverageCellSize(tGIS_LayerVector);
+        double tolerance = VectorLayerExtensions.GetAverageCellSize(obstructionLayer);
         string stringTo = MeshBuilder.BuildingFieldName;
-        List<TField> list2 = VectorLayerExtensions.GetMatchingTFields(tgis_LayerVector_0, stringTo);
-        for (int i = 0; i < list.Count; i++)
+        List<TField> fields = VectorLayerExtensions.GetMatchingTFields(layer, stringTo);
+        for (int i = 0; i < shapeIds.Count; i++)
         {
-            TGIS_Shape tGIS_Shape = tgis_LayerVector_0.GetShape(list[i]);
-            tGIS_Shape = tGIS_Shape.MakeEditable();
-            if (string.IsNullOrEmpty(AppHelpers.GetShapeFieldString(tGIS_Shape, stringTo)))
+            TGIS_Shape point = layer.GetShape(shapeIds[i]);
+            point = point.MakeEditable();
+            if (string.IsNullOrEmpty(AppHelpers.GetShapeFieldString(point, stringTo)))
             {
-                this.AssignPointElevation(tGIS_Shape, tGIS_LayerVector, num, list2);
+                this.AssignPointElevation(point, obstructionLayer, tolerance, fields);
             }
         }
     }
@@ -561,32 +561,32 @@ internal partial class MeshBuilder
     /// When called without a layer, it looks up the obstruction layer, tolerance and fields itself.
     /// Callers that pass a layer must pass all three together.
     /// </summary>
-    private void AssignPointElevation(TGIS_Shape tgis_Shape_0, TGIS_LayerVector tgis_LayerVector_0 = null, double double_6 = 0.0, List<TField> list_2 = null)
+    private void AssignPointElevation(TGIS_Shape shape, TGIS_LayerVector obstructionLayer = null, double tolerance = 0.0, List<TField> fields = null)
     {
         string stringTo = MeshBuilder.BuildingFieldName;
-        if (tgis_LayerVector_0 == null)
+        if (obstructionLayer == null)
         {
-            if (!this.TryGetObstructionLayer(out tgis_LayerVector_0))
+            if (!this.TryGetObstructionLayer(out obstructionLayer))
             {
                 return;
             }
-            double_6 = VectorLayerExtensions.GetAverageCellSize(tgis_LayerVector_0);
-            list_2 = VectorLayerExtensions.GetMatchingTFields(tgis_Shape_0.Layer, stringTo);
+            tolerance = VectorLayerExtensions.GetAverageCellSize(obstructionLayer);
+            fields = VectorLayerExtensions.GetMatchingTFields(shape.Layer, stringTo);
         }
-        TGIS_Point tGIS_Point = tgis_Shape_0.GetPoint(0, 0);
-        TGIS_Shape tGIS_Shape = VectorLayerExtensions.LocateShapeAtPoint(tgis_LayerVector_0, tGIS_Point, double_6);
-        if (tGIS_Shape != null)
+        TGIS_Point location = shape.GetPoint(0, 0);
+        TGIS_Shape obstruction = VectorLayerExtensions.LocateShapeAtPoint(obstructionLayer, location, tolerance);
+        if (obstruction != null)
         {
-            string text = AppHelpers.GetShapeFieldString(tgis_Shape_0, stringTo);
-            tGIS_Shape = tGIS_Shape.MakeEditable();
-            string text2 = ShapeExtensions.GetName(tGIS_Shape);
+            string oldValue = AppHelpers.GetShapeFieldString(shape, stringTo);
+            obstruction = obstruction.MakeEditable();
+            string obstructionName = ShapeExtensions.GetName(obstruction);
             // The field is written only when the value changes, which avoids needless edits.
-            if (text != text2)
+            if (oldValue != obstructionName)
             {
-                ShapeExtensions.SetFieldValue(tgis_Shape_0, stringTo, text2, list_2, false);
+                ShapeExtensions.SetFieldValue(shape, stringTo, obstructionName, fields, false);
                 if (this.ProgressTracker != null)
                 {
-                    this.ProgressTracker.UpdateCacheKey(tGIS_Shape.Uid, text);
+                    this.ProgressTracker.UpdateCacheKey(obstruction.Uid, oldValue);
                     this.mainForm.RefreshViewer();
                 }
             }
@@ -596,41 +596,41 @@ internal partial class MeshBuilder
     /// Picks the closest snap target across object types 1 to 4. The tolerance is taken from the
     /// first layer only if none is given, and is then kept for all later layers.
     /// </summary>
-    private void AssignNearestElevation(TGIS_Shape tgis_Shape_0, double double_6 = 0.0, List<TField> list_2 = null)
+    private void AssignNearestElevation(TGIS_Shape shape, double tolerance = 0.0, List<TField> fields = null)
     {
         string stringTo = MeshBuilder.ElevationFieldName;
-        if (list_2 == null)
+        if (fields == null)
         {
-            list_2 = VectorLayerExtensions.GetMatchingTFields(tgis_Shape_0.Layer, stringTo);
+            fields = VectorLayerExtensions.GetMatchingTFields(shape.Layer, stringTo);
         }
-        TGIS_Shape tGIS_Shape = null;
-        MeshBuilder.NearestCandidate @struct;
-        @struct.Location = tgis_Shape_0.GetPoint(0, 0);
+        TGIS_Shape nearest = null;
+        MeshBuilder.NearestCandidate candidate;
+        candidate.Location = shape.GetPoint(0, 0);
         // Starts at MaxValue so the first candidate found always wins. Ties keep the earlier
         // object type.
-        double num = double.MaxValue;
+        double nearestDistance = double.MaxValue;
         for (int i = 1; i <= 4; i++)
         {
-            TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)this.mainForm.GisViewer.Get(AppConstants.ObjectTypeNames[i]);
-            if (double_6 == 0.0)
+            TGIS_LayerVector layer = (TGIS_LayerVector)this.mainForm.GisViewer.Get(AppConstants.ObjectTypeNames[i]);
+            if (tolerance == 0.0)
             {
-                double_6 = VectorLayerExtensions.GetAverageCellSize(tGIS_LayerVector);
+                tolerance = VectorLayerExtensions.GetAverageCellSize(layer);
             }
-            double num2;
-            TGIS_Shape tGIS_Shape2 = MeshBuilder.FindSnapTarget(tGIS_LayerVector, @struct.Location, double_6, i == 1, out num2, ref @struct);
-            if (tGIS_Shape2 != null && num2 < num)
+            double distance;
+            TGIS_Shape target = MeshBuilder.FindSnapTarget(layer, candidate.Location, tolerance, i == 1, out distance, ref candidate);
+            if (target != null && distance < nearestDistance)
             {
-                tGIS_Shape = tGIS_Shape2;
-                num = num2;
+                nearest = target;
+                nearestDistance = distance;
             }
         }
-        if (tGIS_Shape != null)
+        if (nearest != null)
         {
-            tGIS_Shape = tGIS_Shape.MakeEditable();
-            string text = ShapeExtensions.GetName(tGIS_Shape);
-            if (AppHelpers.GetShapeFieldString(tgis_Shape_0, stringTo) != text)
+            nearest = nearest.MakeEditable();
+            string nearestName = ShapeExtensions.GetName(nearest);
+            if (AppHelpers.GetShapeFieldString(shape, stringTo) != nearestName)
             {
-                ShapeExtensions.SetFieldValue(tgis_Shape_0, stringTo, text, list_2, false);
+                ShapeExtensions.SetFieldValue(shape, stringTo, nearestName, fields, false);
                 if (this.ProgressTracker != null)
                 {
                     this.ProgressTracker.RemoveStaleEntries();
@@ -639,23 +639,23 @@ internal partial class MeshBuilder
             }
         }
     }
-    private void AssignDownspoutElevations(TGIS_LayerVector tgis_LayerVector_0)
+    private void AssignDownspoutElevations(TGIS_LayerVector layer)
     {
-        List<long> list = AppHelpers.GetAllShapeIds(tgis_LayerVector_0);
-        if (list.Count == 0)
+        List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
+        if (shapeIds.Count == 0)
         {
             return;
         }
-        double num = VectorLayerExtensions.GetAverageCellSize((TGIS_LayerVector)this.mainForm.GisViewer.Get(AppConstants.ObjectTypeNames[1]));
+        double tolerance = VectorLayerExtensions.GetAverageCellSize((TGIS_LayerVector)this.mainForm.GisViewer.Get(AppConstants.ObjectTypeNames[1]));
         string stringTo = MeshBuilder.ElevationFieldName;
-        List<TField> list2 = VectorLayerExtensions.GetMatchingTFields(tgis_LayerVector_0, stringTo);
-        for (int i = 0; i < list.Count; i++)
+        List<TField> fields = VectorLayerExtensions.GetMatchingTFields(layer, stringTo);
+        for (int i = 0; i < shapeIds.Count; i++)
         {
-            TGIS_Shape tGIS_Shape = tgis_LayerVector_0.GetShape(list[i]);
-            tGIS_Shape = tGIS_Shape.MakeEditable();
-            if (string.IsNullOrEmpty(AppHelpers.GetShapeFieldString(tGIS_Shape, stringTo)))
+            TGIS_Shape point = layer.GetShape(shapeIds[i]);
+            point = point.MakeEditable();
+            if (string.IsNullOrEmpty(AppHelpers.GetShapeFieldString(point, stringTo)))
             {
-                this.AssignNearestElevation(tGIS_Shape, num, list2);
+                this.AssignNearestElevation(point, tolerance, fields);
             }
         }
     }
@@ -663,18 +663,18 @@ internal partial class MeshBuilder
     /// Works only on polygon layers. It renames the velocity fields, then adds any missing node
     /// fields and extra cell fields. Existing fields are left untouched.
     /// </summary>
-    private bool PrepareLayerFields(TGIS_LayerVector tgis_LayerVector_0)
+    private bool PrepareLayerFields(TGIS_LayerVector layer)
     {
-        if (tgis_LayerVector_0 != null && tgis_LayerVector_0.DefaultShapeType == TGIS_ShapeType.Polygon)
+        if (layer != null && layer.DefaultShapeType == TGIS_ShapeType.Polygon)
         {
-            LayerFieldMigrator @class = new LayerFieldMigrator();
-            @class.RenameVelocityFields(tgis_LayerVector_0);
+            LayerFieldMigrator migrator = new LayerFieldMigrator();
+            migrator.RenameVelocityFields(layer);
             for (int i = 0; i < MeshBuilder.NodeFields().Length; i++)
             {
                 string stringTo = MeshBuilder.NodeFields()[i].Name;
-                if (tgis_LayerVector_0.FindFieldInternal(stringTo) < 0)
+                if (layer.FindFieldInternal(stringTo) < 0)
                 {
-                    tgis_LayerVector_0.AddField(stringTo, MeshBuilder.NodeFields()[i].FieldType, MeshBuilder.NodeFields()[i].Width, MeshBuilder.NodeFields()[i].Decimals);
+                    layer.AddField(stringTo, MeshBuilder.NodeFields()[i].FieldType, MeshBuilder.NodeFields()[i].Width, MeshBuilder.NodeFields()[i].Decimals);
                 }
             }
             if (this.ExtraCellFields != null)
@@ -682,43 +682,43 @@ internal partial class MeshBuilder
                 for (int j = 0; j < this.ExtraCellFields.Length; j++)
                 {
                     string stringTo = this.ExtraCellFields[j].Name;
-                    if (tgis_LayerVector_0.FindFieldInternal(stringTo) < 0)
+                    if (layer.FindFieldInternal(stringTo) < 0)
                     {
-                        tgis_LayerVector_0.AddField(stringTo, this.ExtraCellFields[j].FieldType, this.ExtraCellFields[j].Width, this.ExtraCellFields[j].Decimals);
+                        layer.AddField(stringTo, this.ExtraCellFields[j].FieldType, this.ExtraCellFields[j].Width, this.ExtraCellFields[j].Decimals);
                     }
                 }
             }
-            ((TGIS_Layer)tgis_LayerVector_0).UserObject = null;
+            ((TGIS_Layer)layer).UserObject = null;
             return true;
         }
         return false;
     }
-    internal bool IsSettingsFileMatch(string string_68)
+    internal bool IsSettingsFileMatch(string filePath)
     {
-        TGIS_LayerVector tgis_LayerVector;
-        return this.TryGetCellLayer(out tgis_LayerVector) && AppHelpers.EqualsIgnoreCaseTrimmed(this.GetSettingsFilePath(tgis_LayerVector), string_68);
+        TGIS_LayerVector cellLayer;
+        return this.TryGetCellLayer(out cellLayer) && AppHelpers.EqualsIgnoreCaseTrimmed(this.GetSettingsFilePath(cellLayer), filePath);
     }
-    private string GetSettingsFilePath(TGIS_LayerVector tgis_LayerVector_0)
+    private string GetSettingsFilePath(TGIS_LayerVector layer)
     {
-        return Path.ChangeExtension(((TGIS_Layer)tgis_LayerVector_0).Path, ".tsb");
+        return Path.ChangeExtension(((TGIS_Layer)layer).Path, ".tsb");
     }
-    internal bool TryGetCellLayer(out TGIS_LayerVector tgis_LayerVector_0)
+    internal bool TryGetCellLayer(out TGIS_LayerVector layer)
     {
-        tgis_LayerVector_0 = null;
+        layer = null;
         if (!this.IsEnabled)
         {
             return false;
         }
         try
         {
-            TGIS_LayerVector tGIS_LayerVector = null;
-            tGIS_LayerVector = (TGIS_LayerVector)this.mainForm.GisViewer.Get("2D cells");
-            if (!this.PrepareLayerFields(tGIS_LayerVector))
+            TGIS_LayerVector candidate = null;
+            candidate = (TGIS_LayerVector)this.mainForm.GisViewer.Get("2D cells");
+            if (!this.PrepareLayerFields(candidate))
             {
                 return false;
             }
-            tgis_LayerVector_0 = tGIS_LayerVector;
-            return tgis_LayerVector_0 != null;
+            layer = candidate;
+            return layer != null;
         }
         catch (Exception ex)
         {
@@ -726,27 +726,27 @@ internal partial class MeshBuilder
         }
         return false;
     }
-    private bool TryGetBreaklineLayer(out TGIS_LayerVector tgis_LayerVector_0)
+    private bool TryGetBreaklineLayer(out TGIS_LayerVector layer)
     {
-        tgis_LayerVector_0 = null;
+        layer = null;
         if (!this.IsEnabled)
         {
             return false;
         }
         try
         {
-            TGIS_LayerVector tGIS_LayerVector = null;
+            TGIS_LayerVector candidate = null;
             if (string.IsNullOrEmpty(this.BreaklineLayerName))
             {
                 return false;
             }
-            tGIS_LayerVector = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.BreaklineLayerName);
-            if (tGIS_LayerVector == null || tGIS_LayerVector.DefaultShapeType != (TGIS_ShapeType)ShapeTypeCode)
+            candidate = (TGIS_LayerVector)this.mainForm.GisViewer.Get(this.BreaklineLayerName);
+            if (candidate == null || candidate.DefaultShapeType != (TGIS_ShapeType)ShapeTypeCode)
             {
                 return false;
             }
-            tgis_LayerVector_0 = tGIS_LayerVector;
-            return tgis_LayerVector_0 != null;
+            layer = candidate;
+            return layer != null;
         }
         catch (Exception ex)
         {
@@ -758,143 +758,143 @@ internal partial class MeshBuilder
     /// Returns a new list in pseudo-random order. The argument list is emptied as a side effect, so
     /// callers must use the returned list.
     /// </summary>
-    private List<long> ShuffleIds(List<long> list_2)
+    private List<long> ShuffleIds(List<long> ids)
     {
-        List<long> list = new List<long>();
-        Random random = new Random(list_2.Count);
+        List<long> shuffled = new List<long>();
+        Random random = new Random(ids.Count);
         // When three or more items remain, one is picked at random. The last two are appended in
         // their existing order.
-        while (list_2.Count > 2)
+        while (ids.Count > 2)
         {
-            int num = random.Next(list_2.Count);
-            if (num < 0)
+            int pick = random.Next(ids.Count);
+            if (pick < 0)
             {
-                num = 0;
+                pick = 0;
             }
-            if (num >= list_2.Count)
+            if (pick >= ids.Count)
             {
-                num = list_2.Count - 1;
+                pick = ids.Count - 1;
             }
-            list.Add(list_2[num]);
-            list_2.RemoveAt(num);
+            shuffled.Add(ids[pick]);
+            ids.RemoveAt(pick);
         }
-        list.AddRange(list_2);
-        return list;
+        shuffled.AddRange(ids);
+        return shuffled;
     }
     /// <summary>
     /// Thins elevation points in one pass: a point is deleted when it has at least one other
-    /// surviving point closer than double_6 and every such neighbour's elevation differs from its
-    /// own by at most double_7. A point with no neighbour within range is always kept.
+    /// surviving point closer than distance and every such neighbour's elevation differs from its
+    /// own by at most elevationTolerance. A point with no neighbour within range is always kept.
     /// </summary>
-    private void RemoveDuplicatePoints(TGIS_LayerVector tgis_LayerVector_0, double double_6, double double_7, ShapeRing class1099_0, List<long> list_2, StringBuilder stringBuilder_0)
+    private void RemoveDuplicatePoints(TGIS_LayerVector layer, double distance, double elevationTolerance, ShapeRing ring, List<long> ids, StringBuilder log)
     {
         try
         {
-            if (list_2 == null || list_2.Count == 0)
+            if (ids == null || ids.Count == 0)
             {
                 return;
             }
             int num = 0;
-            for (int i = 0; i < list_2.Count; i++)
+            for (int i = 0; i < ids.Count; i++)
             {
-                if (list_2[i] > (long)num)
+                if (ids[i] > (long)num)
                 {
-                    num = (int)list_2[i];
+                    num = (int)ids[i];
                 }
             }
             num++;
             // The elevation and location arrays are indexed directly by shape id, so their length
             // is the largest id plus one. Sparse or very large ids make them large, and ids above
             // int.MaxValue do not fit the int casts.
-            double[] array = new double[num];
-            TGIS_Point[] array2 = new TGIS_Point[num];
-            for (int j = 0; j < list_2.Count; j++)
+            double[] elevations = new double[num];
+            TGIS_Point[] locations = new TGIS_Point[num];
+            for (int j = 0; j < ids.Count; j++)
             {
-                TGIS_Shape tGIS_Shape = tgis_LayerVector_0.GetShape(list_2[j]);
-                tGIS_Shape = tGIS_Shape.MakeEditable();
-                array[(int)list_2[j]] = AppHelpers.ToDoubleOrZero(tGIS_Shape.GetField("Elevation"));
-                TGIS_Point tGIS_Point = tGIS_Shape.GetPoint(0, 0);
-                array2[(int)list_2[j]] = tGIS_Point;
+                TGIS_Shape shape = layer.GetShape(ids[j]);
+                shape = shape.MakeEditable();
+                elevations[(int)ids[j]] = AppHelpers.ToDoubleOrZero(shape.GetField("Elevation"));
+                TGIS_Point location = shape.GetPoint(0, 0);
+                locations[(int)ids[j]] = location;
             }
-            TGIS_Extent tGIS_Extent = class1099_0.Extent();
+            TGIS_Extent extent = ring.Extent();
 
-            // Bucket grid sized so each bucket is double_6 wide. Example: an extent 95 units tall
-            // with double_6 = 10 gives (int)(9.5 + 1) = 10 rows, indices 0 to 9.
-            int num2 = (int)((tGIS_Extent.YMax - tGIS_Extent.YMin) / double_6 + 1.0);
-            int num3 = (int)((tGIS_Extent.XMax - tGIS_Extent.XMin) / double_6 + 1.0);
-            // A non-positive double_6 or an empty extent gives no usable grid, and nothing is
+            // Bucket grid sized so each bucket is distance wide. Example: an extent 95 units tall
+            // with distance = 10 gives (int)(9.5 + 1) = 10 rows, indices 0 to 9.
+            int row = (int)((extent.YMax - extent.YMin) / distance + 1.0);
+            int column = (int)((extent.XMax - extent.XMin) / distance + 1.0);
+            // A non-positive distance or an empty extent gives no usable grid, and nothing is
             // removed.
-            if (num2 <= 0 || num3 <= 0)
+            if (row <= 0 || column <= 0)
             {
                 return;
             }
-            List<int>[,] array3 = new List<int>[num2, num3];
-            for (int k = 0; k < list_2.Count; k++)
+            List<int>[,] buckets = new List<int>[row, column];
+            for (int k = 0; k < ids.Count; k++)
             {
-                TGIS_Point tGIS_Point2 = array2[(int)list_2[k]];
+                TGIS_Point bucketPoint = locations[(int)ids[k]];
                 // A point outside the ring's extent gives an out-of-range row or column here, and
                 // the exception lands in the catch below, which only logs it.
-                num2 = this.GetRowIndex(tGIS_Extent.YMin, tGIS_Point2.Y, double_6);
-                num3 = this.GetColumnIndex(tGIS_Extent.XMin, tGIS_Point2.X, double_6);
-                if (array3[num2, num3] == null)
+                row = this.GetRowIndex(extent.YMin, bucketPoint.Y, distance);
+                column = this.GetColumnIndex(extent.XMin, bucketPoint.X, distance);
+                if (buckets[row, column] == null)
                 {
-                    array3[num2, num3] = new List<int>();
+                    buckets[row, column] = new List<int>();
                 }
-                array3[num2, num3].Add((int)list_2[k]);
+                buckets[row, column].Add((int)ids[k]);
             }
             // Points are visited in a pseudo-random order so deletions do not sweep across the
             // area in id order. The list is seeded with its own count, so the same input always
             // gives the same order.
-            list_2 = this.ShuffleIds(list_2);
-            int num4 = 0;
-            List<int> list = new List<int>();
-            int num5 = list_2.Count;
-            mainForm.SetProgressBar(Localizer2.GetLocalizedString("1884"), num5);
+            ids = this.ShuffleIds(ids);
+            int deletedCount = 0;
+            List<int> neighbours = new List<int>();
+            int progressStep = ids.Count;
+            mainForm.SetProgressBar(Localizer2.GetLocalizedString("1884"), progressStep);
             // The progress bar is updated roughly every hundredth point, but never with a gap of
             // more than 100 points.
-            num5 /= 100;
-            if (num5 > 100)
+            progressStep /= 100;
+            if (progressStep > 100)
             {
-                num5 = 100;
+                progressStep = 100;
             }
             num = 0;
-            for (int j = 0; j < list_2.Count; j++)
+            for (int j = 0; j < ids.Count; j++)
             {
-                if (list_2[j] >= 0L)
+                if (ids[j] >= 0L)
                 {
-                    TGIS_Point tGIS_Point2 = array2[(int)list_2[j]];
-                    list.Clear();
-                    num2 = this.GetRowIndex(tGIS_Extent.YMin, tGIS_Point2.Y, double_6);
-                    num3 = this.GetColumnIndex(tGIS_Extent.XMin, tGIS_Point2.X, double_6);
+                    TGIS_Point point = locations[(int)ids[j]];
+                    neighbours.Clear();
+                    row = this.GetRowIndex(extent.YMin, point.Y, distance);
+                    column = this.GetColumnIndex(extent.XMin, point.X, distance);
                     // Only the 3 by 3 block of buckets around the point is searched. That is
-                    // enough because each bucket is double_6 wide and only points closer than
-                    // double_6 count.
-                    List<int> list2 = this.GetNeighbourCells(array3, num2, num3);
-                    for (int i = 0; i < list2.Count; i++)
+                    // enough because each bucket is distance wide and only points closer than
+                    // distance count.
+                    List<int> candidates = this.GetNeighbourCells(buckets, row, column);
+                    for (int i = 0; i < candidates.Count; i++)
                     {
-                        if (list2[i] != (int)list_2[j])
+                        if (candidates[i] != (int)ids[j])
                         {
-                            TGIS_Point tGIS_Point3 = array2[(int)list2[i]];
+                            TGIS_Point other = locations[(int)candidates[i]];
                             // Cheap per-axis rejection before the square root. Only a true
-                            // Euclidean distance strictly below double_6 marks a neighbour.
-                            double num6 = tGIS_Point3.X - tGIS_Point2.X;
-                            if (num6 < 0.0)
+                            // Euclidean distance strictly below distance marks a neighbour.
+                            double dx = other.X - point.X;
+                            if (dx < 0.0)
                             {
-                                num6 = -num6;
+                                dx = -dx;
                             }
-                            if (num6 <= double_6)
+                            if (dx <= distance)
                             {
-                                double num7 = tGIS_Point3.Y - tGIS_Point2.Y;
-                                if (num7 < 0.0)
+                                double dy = other.Y - point.Y;
+                                if (dy < 0.0)
                                 {
-                                    num7 = -num7;
+                                    dy = -dy;
                                 }
-                                if (num7 <= double_6)
+                                if (dy <= distance)
                                 {
-                                    double num8 = Math.Sqrt(num6 * num6 + num7 * num7);
-                                    if (num8 < double_6)
+                                    double pointDistance = Math.Sqrt(dx * dx + dy * dy);
+                                    if (pointDistance < distance)
                                     {
-                                        list.Add(list2[i]);
+                                        neighbours.Add(candidates[i]);
                                     }
                                 }
                             }
@@ -902,30 +902,30 @@ internal partial class MeshBuilder
                     }
                     // No neighbours means the point stays. One neighbour outside the elevation
                     // tolerance is enough to keep it.
-                    bool flag = list.Count > 0;
-                    double f = array[(int)list_2[j]];
-                    for (int i = 0; i < list.Count; i++)
+                    bool removable = neighbours.Count > 0;
+                    double f = elevations[(int)ids[j]];
+                    for (int i = 0; i < neighbours.Count; i++)
                     {
-                        double num7 = array[list[i]];
-                        num7 = Math.Abs(f - num7);
-                        if (!(num7 <= double_7))
+                        double elevationDiff = elevations[neighbours[i]];
+                        elevationDiff = Math.Abs(f - elevationDiff);
+                        if (!(elevationDiff <= elevationTolerance))
                         {
-                            flag = false;
+                            removable = false;
                             break;
                         }
                     }
-                    if (flag)
+                    if (removable)
                     {
                         // The point is taken out of its bucket and marked -1 in the list, so later
                         // points no longer see it as a neighbour and the loop skips it. This stops
                         // both points of a close pair from being deleted.
-                        array3[num2, num3].Remove((int)list_2[j]);
-                        tgis_LayerVector_0.Delete(list_2[j]);
-                        list_2[j] = -1L;
-                        num4++;
+                        buckets[row, column].Remove((int)ids[j]);
+                        layer.Delete(ids[j]);
+                        ids[j] = -1L;
+                        deletedCount++;
                     }
                     num++;
-                    if (num > num5)
+                    if (num > progressStep)
                     {
                         num = 0;
                         this.mainForm.SetRange(j, 1);
@@ -933,124 +933,124 @@ internal partial class MeshBuilder
                 }
             }
             this.mainForm.CloseBar();
-            stringBuilder_0.Append(string.Format(Localizer2.GetLocalizedString("1926") + " ", class1099_0.Owner.Uid));
-            if (num4 > 0)
+            log.Append(string.Format(Localizer2.GetLocalizedString("1926") + " ", ring.Owner.Uid));
+            if (deletedCount > 0)
             {
-                stringBuilder_0.AppendLine(string.Format(Localizer2.GetLocalizedString("1885"), num4));
+                log.AppendLine(string.Format(Localizer2.GetLocalizedString("1885"), deletedCount));
                 this.mainForm.RefreshStatusSafe(false);
                 this.mainForm.RefreshViewer();
                 return;
             }
-            stringBuilder_0.AppendLine(string.Format(Localizer2.GetLocalizedString("1886"), double_6));
+            log.AppendLine(string.Format(Localizer2.GetLocalizedString("1886"), distance));
         }
         catch (Exception ex)
         {
-            stringBuilder_0.AppendLine(AppHelpers.GetExceptionDetails(ex));
+            log.AppendLine(AppHelpers.GetExceptionDetails(ex));
         }
     }
     /// <summary>
     /// Collects the point ids from the given bucket and its up to eight neighbours, clamped at the
     /// grid edges. Empty and unallocated buckets are skipped.
     /// </summary>
-    private List<int> GetNeighbourCells(List<int>[,] list_2, int int_54, int int_55)
+    private List<int> GetNeighbourCells(List<int>[,] grid, int row, int column)
     {
-        List<int> list = new List<int>();
-        int num = int_54;
-        int num2 = int_54;
-        int num3 = int_55;
-        int num4 = int_55;
-        if (int_54 > 0)
+        List<int> ids = new List<int>();
+        int firstRow = row;
+        int lastRow = row;
+        int firstColumn = column;
+        int lastColumn = column;
+        if (row > 0)
         {
-            num--;
+            firstRow--;
         }
-        int length = list_2.GetLength(0);
-        if (int_54 < length - 1)
+        int length = grid.GetLength(0);
+        if (row < length - 1)
         {
-            num2++;
+            lastRow++;
         }
-        if (int_55 > 0)
+        if (column > 0)
         {
-            num3--;
+            firstColumn--;
         }
-        length = list_2.GetLength(1);
-        if (int_55 < length - 1)
+        length = grid.GetLength(1);
+        if (column < length - 1)
         {
-            num4++;
+            lastColumn++;
         }
-        for (int i = num; i <= num2; i++)
+        for (int i = firstRow; i <= lastRow; i++)
         {
-            for (int j = num3; j <= num4; j++)
+            for (int j = firstColumn; j <= lastColumn; j++)
             {
-                if (list_2[i, j] != null && list_2[i, j].Count != 0)
+                if (grid[i, j] != null && grid[i, j].Count != 0)
                 {
-                    list.AddRange(list_2[i, j]);
+                    ids.AddRange(grid[i, j]);
                 }
             }
         }
-        return list;
+        return ids;
     }
     /// <summary>
     /// Truncating toward zero places a coordinate below the origin in bucket 0 as well as in the
     /// first true bucket.
     /// </summary>
-    private int GetColumnIndex(double double_6, double double_7, double double_8)
+    private int GetColumnIndex(double origin, double coordinate, double cellSize)
     {
-        return (int)((double_7 - double_6) / double_8);
+        return (int)((coordinate - origin) / cellSize);
     }
-    private int GetRowIndex(double double_6, double double_7, double double_8)
+    private int GetRowIndex(double origin, double coordinate, double cellSize)
     {
-        return (int)((double_7 - double_6) / double_8);
+        return (int)((coordinate - origin) / cellSize);
     }
     /// <summary>
     /// Unions the listed shapes into one shape, starting from the first id. Returns false for a
     /// null layer. An empty or null list also returns false, after a message naming the bounding
     /// layer.
     /// </summary>
-    internal bool CombineShapes(TGIS_LayerVector tgis_LayerVector_0, List<long> list_2, out TGIS_Shape tgis_Shape_0)
+    internal bool CombineShapes(TGIS_LayerVector layer, List<long> ids, out TGIS_Shape combined)
     {
-        tgis_Shape_0 = null;
+        combined = null;
         try
         {
-            if (tgis_LayerVector_0 == null)
+            if (layer == null)
             {
                 return false;
             }
-            TGIS_Topology tGIS_Topology = new TGIS_Topology();
-            tGIS_Topology.Tolerance = 1E-05;
-            if (list_2 != null && list_2.Count != 0)
+            TGIS_Topology topology = new TGIS_Topology();
+            topology.Tolerance = 1E-05;
+            if (ids != null && ids.Count != 0)
             {
-                ProgressCounter @class = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("3358"), ((TGIS_Layer)tgis_LayerVector_0).Name), list_2.Count, true);
+                ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("3358"), ((TGIS_Layer)layer).Name), ids.Count, true);
                 try
                 {
-                    tgis_Shape_0 = tgis_LayerVector_0.GetShape(list_2[0]);
-                    tgis_Shape_0 = tgis_Shape_0.MakeEditable();
-                    for (int i = 1; i < list_2.Count; i++)
+                    combined = layer.GetShape(ids[0]);
+                    combined = combined.MakeEditable();
+                    for (int i = 1; i < ids.Count; i++)
                     {
-                        TGIS_Shape tGIS_Shape = tgis_LayerVector_0.GetShape(list_2[i]);
-                        tGIS_Shape = tGIS_Shape.MakeEditable();
+                        TGIS_Shape next = layer.GetShape(ids[i]);
+                        next = next.MakeEditable();
                         // The accumulated shape is the second argument, so each new shape is
                         // merged into the running result.
-                        tgis_Shape_0 = tGIS_Topology.Combine(tGIS_Shape, tgis_Shape_0, TGIS_TopologyCombineType.Union);
-                        @class.Increment(i);
+                        combined = topology.Combine(next, combined, TGIS_TopologyCombineType.Union);
+                        progress.Increment(i);
                     }
                 }
                 catch
                 {
-                    @class.SetCurrent(1);
-                    tgis_Shape_0 = tgis_LayerVector_0.GetShape(list_2[0]);
-                    tgis_Shape_0 = tgis_Shape_0.MakeEditable();
-                    for (int i = 1; i < list_2.Count; i++)
+                    progress.SetCurrent(1);
+                    combined = layer.GetShape(ids[0]);
+                    combined = combined.MakeEditable();
+                    for (int i = 1; i < ids.Count; i++)
                     {
-                        TGIS_Shape tGIS_Shape = tgis_LayerVector_0.GetShape(list_2[i]);
-                        tGIS_Shape = tGIS_Shape.MakeEditable();
-                        tgis_Shape_0 = ShapeExtensions.UnionWithTopology(tGIS_Topology, tGIS_Shape, tgis_Shape_0, true);
-                        @class.Increment(i);
+                        TGIS_Shape nextShape = layer.GetShape(ids[i]);
+                        nextShape = nextShape.MakeEditable();
+                        combined = ShapeExtensions.UnionWithTopology(topology, nextShape, combined, true);
+                        progress.Increment(i);
                     }
                 }
-                @class.Finish();
+                progress.Finish();
                 // The merged shape's parts are post-processed before success is reported.
-                this.CleanPolygonParts(tgis_Shape_0);
-                return tgis_Shape_0 != null;
+                this.CleanPolygonParts(combined);
+                return combined != null;
             }
             FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1883"), this.mainForm.GetMeshBuilder().LayerName), MessageBoxIcon.Hand);
         }

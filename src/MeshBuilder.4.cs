@@ -49,7 +49,7 @@ partial class MeshBuilder {
     /// <param name="cell">The cell being examined.</param>
     /// <param name="groupCells">The cells of the current group, or null.</param>
     private List<long> FindAdjacentCells(TGIS_LayerVector cellLayer, TGIS_Shape cell, Dictionary<long, CellInfo> groupCells) {
-        List<long> list = new List<long>();
+        List<long> adjacent = new List<long>();
         long uid = cell.Uid;
         TGIS_Shape item = cellLayer.FindFirst(cell.Extent);
         double area = cell.Area();
@@ -72,13 +72,13 @@ partial class MeshBuilder {
                 // Only cells that can actually be merged with this one are returned; the merged
                 // shape itself is thrown away.
                 if (ShapeExtensions.TryMergeShapes(item, cell, out merged, out distance, false)) {
-                    list.Add(item.Uid);
+                    adjacent.Add(item.Uid);
                 }
             }
             //Search through the next cell of the mesh
             item = cellLayer.FindNext();
         }
-        return list;
+        return adjacent;
     }
     /// <summary>
     /// Splits the mesh cells along the edge lines and along the directional bounding polygons.
@@ -475,7 +475,7 @@ partial class MeshBuilder {
         }
         averageArea = 0;
         merged = new Dictionary<long, int>();
-        var dictionary = cells.ToDictionary((var) => var.Uid, (var) => (var));
+        var cellsByUid = cells.ToDictionary((var) => var.Uid, (var) => (var));
         for (i = 0; i < cells.Count; i++) {
             cell = cellLayer.GetShape(cells[i].Uid);
             cell = cell.MakeEditable();
@@ -486,7 +486,7 @@ partial class MeshBuilder {
             }
             averageArea += cell.Area();
             junctionName = AppHelpers.GetShapeFieldString(cell, MeshBuilder.JunctionNameField);
-            longs = this.FindAdjacentCells(cellLayer, cell, dictionary);
+            longs = this.FindAdjacentCells(cellLayer, cell, cellsByUid);
             //Keep only the neighbours on the same side of the boundary as the cell.
             this.FilterByIntersection(boundary, longs, cellLayer, cell);
             if (this.TryMergeCell(boundaryArc, cell, longs, debugForm)) {

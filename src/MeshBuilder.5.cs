@@ -252,16 +252,16 @@ internal partial class MeshBuilder
 	private void ClearSurroundingStyles()
 	{
 		List<long> uids = AppHelpers.GetAllShapeIds(py2DCreateMesh_0.lyr2D);
-		Dictionary<string, int> dictionary = BuildNameIndexMap();
+		Dictionary<string, int> knownNames = BuildNameIndexMap();
 		for (int i = 0; i < uids.Count; i++)
 		{
 			if (!py2DCreateMesh_0.IsOldCell(uids[i]))
 			{
 				TGIS_Shape cell = py2DCreateMesh_0.lyr2D.GetShape(uids[i]);
 				cell = cell.MakeEditable();
-				string text = AppHelpers.GetShapeFieldString(cell, "Style");
+				string style = AppHelpers.GetShapeFieldString(cell, "Style");
 				// A Style that matches a known name is cleared, together with its Resolution.
-				if (dictionary.ContainsKey(text))
+				if (knownNames.ContainsKey(style))
 				{
 					cell.SetField("Style", string.Empty);
 					cell.SetField("Resolution", 0);
@@ -282,20 +282,20 @@ internal partial class MeshBuilder
 			}
 			TGIS_Shape cell = py2DCreateMesh_0.lyr2D.GetShape(uids[i]);
 			cell = cell.MakeEditable();
-			string text = AppHelpers.GetShapeFieldString(cell, "Style");
+			string style = AppHelpers.GetShapeFieldString(cell, "Style");
 			// Cells that already have a Style keep it. Cells with no interior point are also
 			// skipped.
-			if (!string.IsNullOrEmpty(text) || !TryGetInteriorPoint(cell, out var interiorPoint))
+			if (!string.IsNullOrEmpty(style) || !TryGetInteriorPoint(cell, out var interiorPoint))
 			{
 				continue;
 			}
 			TGIS_Shape bounding = boundingLayer.Locate(interiorPoint, 0.0);
 			if (bounding != null)
 			{
-				text = AppHelpers.GetShapeFieldString(bounding, "Style");
-				if (!string.IsNullOrEmpty(text))
+				style = AppHelpers.GetShapeFieldString(bounding, "Style");
+				if (!string.IsNullOrEmpty(style))
 				{
-					cell.SetField("Style", text);
+					cell.SetField("Style", style);
 					cell.SetField("Resolution", AppHelpers.GetShapeFieldString(bounding, "Resolution"));
 				}
 			}
@@ -306,26 +306,26 @@ internal partial class MeshBuilder
 	{
 		// The work is done on a copy, so junctionUids can lose entries in the final loop without
 		// changing the collection being enumerated.
-		Dictionary<string, long> dictionary = new Dictionary<string, long>((IEqualityComparer<string>)StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, long> staleJunctions = new Dictionary<string, long>((IEqualityComparer<string>)StringComparer.InvariantCultureIgnoreCase);
 		foreach (KeyValuePair<string, long> item in junctionUids)
 		{
-			dictionary.Add(item.Key, item.Value);
+			staleJunctions.Add(item.Key, item.Value);
 		}
-		List<long> list = AppHelpers.GetAllShapeIds(py2DCreateMesh_0.lyr2D);
-		for (int i = 0; i < list.Count; i++)
+		List<long> cellIds = AppHelpers.GetAllShapeIds(py2DCreateMesh_0.lyr2D);
+		for (int i = 0; i < cellIds.Count; i++)
 		{
-			if (!py2DCreateMesh_0.IsOldCell(list[i]))
+			if (!py2DCreateMesh_0.IsOldCell(cellIds[i]))
 			{
-				string key = AppHelpers.GetShapeFieldString(py2DCreateMesh_0.lyr2D.GetShape(list[i]).MakeEditable(), "JunName");
-				if (dictionary.ContainsKey(key))
+				string key = AppHelpers.GetShapeFieldString(py2DCreateMesh_0.lyr2D.GetShape(cellIds[i]).MakeEditable(), "JunName");
+				if (staleJunctions.ContainsKey(key))
 				{
-					dictionary.Remove(key);
+					staleJunctions.Remove(key);
 				}
 			}
 		}
 		// Whatever names are left belong to no new cell. Each one loses its junction shape, its
 		// project node and its dictionary entry.
-		foreach (KeyValuePair<string, long> stale in dictionary)
+		foreach (KeyValuePair<string, long> stale in staleJunctions)
 		{
 			py2DCreateMesh_0.DeleteJunction(stale.Value);
 			RemoveNodeEntry(stale.Key);
@@ -335,7 +335,7 @@ internal partial class MeshBuilder
 
 	private List<CellInfo> CollectSmallCells(double areaThreshold, TGIS_LayerVector cellLayer)
 	{
-		List<CellInfo> list = new List<CellInfo>();
+		List<CellInfo> smallCells = new List<CellInfo>();
 		List<long> uids = AppHelpers.GetAllShapeIds(cellLayer);
 		for (int i = 0; i < uids.Count; i++)
 		{
@@ -345,23 +345,23 @@ internal partial class MeshBuilder
 			}
 			TGIS_Shape cell = cellLayer.GetShape(uids[i]);
 			cell = cell.MakeEditable();
-			double num = cell.Area();
-			if (num < areaThreshold)
+			double area = cell.Area();
+			if (area < areaThreshold)
 			{
 				if (py2DCreateMesh_0.IsDirectionalMeshCell(cell.Uid))
 				{
 					double cellAreaThareshold = py2DCreateMesh_0.GetCellAreaThareshold(cell.Uid);
 					// A directional-mesh cell with its own positive threshold is kept if it is
 					// larger than that threshold, even when it is below the general limit.
-					if (cellAreaThareshold > 0.0 && num > cellAreaThareshold)
+					if (cellAreaThareshold > 0.0 && area > cellAreaThareshold)
 					{
 						continue;
 					}
 				}
-				list.Add(new CellInfo(cell, num));
+				smallCells.Add(new CellInfo(cell, area));
 			}
 		}
-		return list;
+		return smallCells;
 	}
 
 	private bool RemoveOrphanCells()
@@ -449,7 +449,7 @@ internal partial class MeshBuilder
 	private Dictionary<string, CellShape> CollectOldCells(Dictionary<string, long> junctionUids)
 	{
 		TGIS_LayerVector cellLayer = py2DCreateMesh_0.lyr2D;
-		Dictionary<string, CellShape> dictionary = new Dictionary<string, CellShape>((IEqualityComparer<string>)StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, CellShape> oldCells = new Dictionary<string, CellShape>((IEqualityComparer<string>)StringComparer.InvariantCultureIgnoreCase);
 		List<long> uids = AppHelpers.GetAllShapeIds(cellLayer);
 		TGIS_LayerVector junctionLayer = py2DCreateMesh_0.lyrJunction;
 		for (int i = 0; i < uids.Count; i++)
@@ -462,9 +462,9 @@ internal partial class MeshBuilder
 				RefreshCellName(item, junctionLayer, junctionUids);
 				// Old cells with no name or a duplicate name are left out and selected on the map
 				// instead.
-				if (!string.IsNullOrEmpty(item.JunName) && !dictionary.ContainsKey(item.JunName))
+				if (!string.IsNullOrEmpty(item.JunName) && !oldCells.ContainsKey(item.JunName))
 				{
-					dictionary.Add(item.JunName, item);
+					oldCells.Add(item.JunName, item);
 				}
 				else
 				{
@@ -472,7 +472,7 @@ internal partial class MeshBuilder
 				}
 			}
 		}
-		return dictionary;
+		return oldCells;
 	}
 
 	private void RemoveNodesInBounding(List<long> boundingUids)
@@ -481,17 +481,17 @@ internal partial class MeshBuilder
 		{
 			TGIS_Shape bounding = py2DCreateMesh_0.lyrBounding.GetShape(boundingUids[i]);
 			bounding = bounding.MakeEditable();
-			List<long> list = FindShapesInPolygon((TGIS_ShapePolygon)bounding, py2DCreateMesh_0.lyr2DNodes, null);
-			for (int j = 0; j < list.Count; j++)
+			List<long> nodeIds = FindShapesInPolygon((TGIS_ShapePolygon)bounding, py2DCreateMesh_0.lyr2DNodes, null);
+			for (int j = 0; j < nodeIds.Count; j++)
 			{
-				py2DCreateMesh_0.RemoveOneNode(list[j]);
+				py2DCreateMesh_0.RemoveOneNode(nodeIds[j]);
 			}
 		}
 	}
 
 	private void AssignNodePoints(List<ConduitLink> conduits)
 	{
-		Dictionary<string, TGIS_Point> dictionary = new Dictionary<string, TGIS_Point>((IEqualityComparer<string>)StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, TGIS_Point> junctionPoints = new Dictionary<string, TGIS_Point>((IEqualityComparer<string>)StringComparer.InvariantCultureIgnoreCase);
 		TGIS_LayerVector junctionLayer = (TGIS_LayerVector)mainForm.MapViewer.Get(AppConstants.ObjectTypeNames[1]);
 		double factor = 1.0;
 		// In geographic coordinates, lengths are scaled by the project's per-degree X factor.
@@ -505,17 +505,17 @@ internal partial class MeshBuilder
 			TGIS_Shape junction = junctionLayer.GetShape(uids[i]);
 			junction = junction.MakeEditable();
 			// Add throws if two junctions have the same name.
-			dictionary.Add(ShapeExtensions.GetName(junction), junction.GetPoint(0, 0));
+			junctionPoints.Add(ShapeExtensions.GetName(junction), junction.GetPoint(0, 0));
 		}
 		for (int j = 0; j < conduits.Count; j++)
 		{
-			conduits[j].UpdateLength(dictionary, factor);
+			conduits[j].UpdateLength(junctionPoints, factor);
 		}
 	}
 
 	private double GetCellAreaLimit(TGIS_Shape cell)
 	{
-		double num = py2DCreateMesh_0.SmallCellArea;
+		double limit = py2DCreateMesh_0.SmallCellArea;
 		if (cell != null && cell.Layer != null)
 		{
 			try
@@ -523,14 +523,14 @@ internal partial class MeshBuilder
 				object field = cell.GetField("Resolution");
 				if (field is double)
 				{
-					double num2 = (double)field;
+					double resolutionLimit = (double)field;
 					// Resolution r becomes an area limit of r*r/2: a resolution of 10 gives 50.
 					// The smaller of this and SmallCellArea is used, and a zero or negative result
 					// is ignored.
-					num2 = num2 * num2 / 2.0;
-					if (num2 < num && num2 > 0.0)
+					resolutionLimit = resolutionLimit * resolutionLimit / 2.0;
+					if (resolutionLimit < limit && resolutionLimit > 0.0)
 					{
-						num = num2;
+						limit = resolutionLimit;
 					}
 				}
 			}
@@ -538,14 +538,14 @@ internal partial class MeshBuilder
 			{
 			}
 		}
-		return num;
+		return limit;
 	}
 
 	private bool ConfirmOverwriteNodes()
 	{
 		TGIS_LayerVector lyr2DNodes = py2DCreateMesh_0.lyr2DNodes;
-		List<long> list = FindOverlappingCells(lyr2DNodes, py2DCreateMesh_0.lyrBounding);
-		if (list.Count > 0)
+		List<long> overlapping = FindOverlappingCells(lyr2DNodes, py2DCreateMesh_0.lyrBounding);
+		if (overlapping.Count > 0)
 		{
             TaskDialog dialog = new TaskDialog(mainForm);
             string msg = Localizer2.GetLocalizedString("10114");
@@ -558,13 +558,13 @@ internal partial class MeshBuilder
             // and stops the build.
             if (dialog.GetSelectedButton() == 1)
 			{
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < overlapping.Count; i++)
 				{
-					lyr2DNodes.Delete(list[i]);
+					lyr2DNodes.Delete(overlapping[i]);
 				}
 				return true;
 			}
-			VectorLayerExtensions.SetShapesSelected(lyr2DNodes, list, true);
+			VectorLayerExtensions.SetShapesSelected(lyr2DNodes, overlapping, true);
 			return false;
 		}
 		return true;
@@ -572,10 +572,10 @@ internal partial class MeshBuilder
 
 	private List<long> FindOverlappingCells(TGIS_LayerVector nodeLayer, TGIS_LayerVector boundingLayer)
 	{
-		double num = 0.1;
-		bool flag = false;
-		List<long> list = new List<long>();
-		Dictionary<long, int> dictionary = new Dictionary<long, int>();
+		double searchRadius = 0.1;
+		bool missingResolution = false;
+		List<long> overlapping = new List<long>();
+		Dictionary<long, int> overlapIndex = new Dictionary<long, int>();
 		List<long> uids = AppHelpers.GetAllShapeIds(nodeLayer);
 		ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("6788"), uids.Count, false);
 		ShapeQuadTree quadTree = new ShapeQuadTree(nodeLayer, 0.0);
@@ -583,7 +583,7 @@ internal partial class MeshBuilder
 		{
 			for (int i = 0; i < uids.Count; i++)
 			{
-				if (dictionary.ContainsKey(uids[i]))
+				if (overlapIndex.ContainsKey(uids[i]))
 				{
 					continue;
 				}
@@ -592,31 +592,31 @@ internal partial class MeshBuilder
 				// The search box reaches 0.1 map units on each side of the node. Every other node
 				// in it is marked as overlapping. The index of the first node that found it is
 				// stored, and a marked node is not used to search again.
-				TGIS_Extent extent = new TGIS_Extent(point.X - num, point.Y - num, point.X + num, point.Y + num);
+				TGIS_Extent extent = new TGIS_Extent(point.X - searchRadius, point.Y - searchRadius, point.X + searchRadius, point.Y + searchRadius);
 				List<long> nearby = quadTree.QueryIds(extent);
 				for (int j = 0; j < nearby.Count; j++)
 				{
-					if (nearby[j] != uids[i] && !dictionary.ContainsKey(nearby[j]))
+					if (nearby[j] != uids[i] && !overlapIndex.ContainsKey(nearby[j]))
 					{
-						dictionary.Add(nearby[j], i);
+						overlapIndex.Add(nearby[j], i);
 					}
 				}
 				progress.Increment(0);
-				if (!flag)
+				if (!missingResolution)
 				{
 					object field = node.GetField("Resolution");
 					// One node without a positive Resolution is enough to make all nodes inside
 					// bounding polygons take the polygon's Resolution below.
 					if (!(field is double) || !((double)field > 0.0))
 					{
-						flag = true;
+						missingResolution = true;
 					}
 				}
 				progress.Increment(0);
 			}
-			foreach (long item in dictionary.Keys)
+			foreach (long item in overlapIndex.Keys)
 			{
-				list.Add(item);
+				overlapping.Add(item);
 			}
 		}
 		finally
@@ -626,7 +626,7 @@ internal partial class MeshBuilder
 				((IDisposable)quadTree).Dispose();
 			}
 		}
-		if (flag)
+		if (missingResolution)
 		{
 			Dictionary<long, double> resolutions = new Dictionary<long, double>();
 			uids = AppHelpers.GetAllShapeIds(boundingLayer);
@@ -639,14 +639,14 @@ internal partial class MeshBuilder
 				{
 					continue;
 				}
-				double num3 = (double)field2;
-				if (num3 > 0.0 && bounding is TGIS_ShapePolygon)
+				double boundingResolution = (double)field2;
+				if (boundingResolution > 0.0 && bounding is TGIS_ShapePolygon)
 				{
 					foreach (long uid in VectorLayerExtensions.FindContainingShapes(nodeLayer, bounding))
 					{
 						// Where polygons overlap, the last polygon visited sets the node's
 						// resolution.
-						resolutions[uid] = num3;
+						resolutions[uid] = boundingResolution;
 					}
 				}
 			}
@@ -658,7 +658,7 @@ internal partial class MeshBuilder
 			}
 		}
 		progress.Finish();
-		return list;
+		return overlapping;
 	}
 
 	private void FinalizeCells(Dictionary<string, CellShape> cells)
@@ -671,7 +671,7 @@ internal partial class MeshBuilder
 
 	private void ApplyCellAreas(Dictionary<string, CellShape> cells, TGIS_LayerVector cellLayer)
 	{
-		List<TField> list = VectorLayerExtensions.GetMatchingTFields(cellLayer, "Area");
+		List<TField> areaFields = VectorLayerExtensions.GetMatchingTFields(cellLayer, "Area");
 		foreach (CellShape value in cells.Values)
 		{
 			TGIS_Shape cell = cellLayer.GetShape(value.Id);
@@ -679,9 +679,9 @@ internal partial class MeshBuilder
 			{
 				cell = cell.MakeEditable();
 				cell.SetField("Area", value.ComputeVolume());
-				if (list.Count > 0)
+				if (areaFields.Count > 0)
 				{
-					ShapeExtensions.ApplyExpressionFields(cell, list);
+					ShapeExtensions.ApplyExpressionFields(cell, areaFields);
 				}
 			}
 		}
@@ -703,18 +703,18 @@ internal partial class MeshBuilder
 			// Each end cell contributes 0.1 per attached conduit; two cells with 4 and 6 conduits
 			// give a divisor of 1.0. Cells not in the dictionary were skipped above, so this
 			// divisor is never zero.
-			double num = (value.GetConduits().Count + value2.GetConduits().Count) * 0.1;
+			double divisor = (value.GetConduits().Count + value2.GetConduits().Count) * 0.1;
 			// Span is sqrt(Length * Capacity / divisor). With Length 10, Capacity 5 and divisor
 			// 1.0 the span is about 7.071.
-			double num2 = Math.Sqrt(conduit.Length * conduit.Capacity / num);
-			if (num2 != 0.0)
+			double span = Math.Sqrt(conduit.Length * conduit.Capacity / divisor);
+			if (span != 0.0)
 			{
 				// Depth is Length * Capacity / span, so span times depth equals Length * Capacity;
 				// with the numbers above the depth is also about 7.071. A zero span is skipped so
 				// nothing is divided by it.
-				double num3 = conduit.Length * conduit.Capacity / num2;
-				conduit.Depth = Math.Round(num3, 3);
-				conduit.Span = Math.Round(num2, 3);
+				double depth = conduit.Length * conduit.Capacity / span;
+				conduit.Depth = Math.Round(depth, 3);
+				conduit.Span = Math.Round(span, 3);
 			}
 		}
 	}
@@ -746,35 +746,35 @@ internal partial class MeshBuilder
 		{
 			return;
 		}
-		List<long> list;
+		List<long> obstructionIds;
 		if (py2DCreateMesh_0.SelectedOnly)
 		{
-			list = VectorLayerExtensions.GetShapeIdsInExtent(obstructionLayer, py2DCreateMesh_0.Bounding.Extent);
+			obstructionIds = VectorLayerExtensions.GetShapeIdsInExtent(obstructionLayer, py2DCreateMesh_0.Bounding.Extent);
 		}
 		else
 		{
-			list = AppHelpers.GetAllShapeIds(obstructionLayer);
+			obstructionIds = AppHelpers.GetAllShapeIds(obstructionLayer);
 		}
-		if (list.Count == 0)
+		if (obstructionIds.Count == 0)
 		{
 			return;
 		}
 		py2DCreateMesh_0.ResetCounts();
 		TGIS_LayerVector cellLayer = py2DCreateMesh_0.lyr2D;
-		TGIS_Topology tGIS_Topology = new TGIS_Topology();
-		ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("8401"), list.Count, true);
-		for (int i = 0; i < list.Count; i++)
+		TGIS_Topology topology = new TGIS_Topology();
+		ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("8401"), obstructionIds.Count, true);
+		for (int i = 0; i < obstructionIds.Count; i++)
 		{
-			TGIS_Shape obstruction = obstructionLayer.GetShape(list[i]);
+			TGIS_Shape obstruction = obstructionLayer.GetShape(obstructionIds[i]);
 			obstruction = obstruction.MakeEditable();
-			List<long> list2 = VectorLayerExtensions.FindShapesWithProgress(cellLayer, obstruction, progress.Step);
-			for (int j = 0; j < list2.Count; j++)
+			List<long> cellIds = VectorLayerExtensions.FindShapesWithProgress(cellLayer, obstruction, progress.Step);
+			for (int j = 0; j < cellIds.Count; j++)
 			{
-				if (py2DCreateMesh_0.IsOldCell(list2[j]))
+				if (py2DCreateMesh_0.IsOldCell(cellIds[j]))
 				{
 					continue;
 				}
-				TGIS_Shape cell = cellLayer.GetShape(list2[j]);
+				TGIS_Shape cell = cellLayer.GetShape(cellIds[j]);
 				cell = cell.MakeEditable();
 				if (!cell.Intersect(obstruction))
 				{
@@ -785,7 +785,7 @@ internal partial class MeshBuilder
 				// junction is removed.
 				if (remainder != null)
 				{
-					remainder = tGIS_Topology.FixShape(remainder, true);
+					remainder = topology.FixShape(remainder, true);
 					cell.CopyGeometry(remainder);
 					// A cell that is empty after the cut loses its junction and is not recorded as
 					// changed.
@@ -794,9 +794,9 @@ internal partial class MeshBuilder
 						RemoveShapeJunction(cell, junctionUids);
 						continue;
 					}
-					if (!changedCells.ContainsKey(list2[j]))
+					if (!changedCells.ContainsKey(cellIds[j]))
 					{
-						changedCells.Add(list2[j], j);
+						changedCells.Add(cellIds[j], j);
 					}
 					PlaceJunctionAtCell(cell, junctionUids);
 					py2DCreateMesh_0.AddCellAtObstruction(cell.Uid);
@@ -819,25 +819,25 @@ internal partial class MeshBuilder
 		{
 			return;
 		}
-		string text = AppHelpers.GetShapeFieldString(cell, "JunName");
-		if (!junctionUids.ContainsKey(text))
+		string junName = AppHelpers.GetShapeFieldString(cell, "JunName");
+		if (!junctionUids.ContainsKey(junName))
 		{
 			return;
 		}
-		junctionUids.TryGetValue(text, out var value);
+		junctionUids.TryGetValue(junName, out var value);
 		TGIS_Shape junction = py2DCreateMesh_0.lyrJunction.GetShape(value);
 		if (junction == null)
 		{
 			return;
 		}
-		TGIS_Point[] array = new TGIS_Point[1];
+		TGIS_Point[] points = new TGIS_Point[1];
 		if (!TryGetInteriorPoint(cell, out var interiorPoint))
 		{
 			return;
 		}
-		array[0] = interiorPoint;
-		AppHelpers.SetShapePoints(junction, array);
-		TNode tNode = mainForm.GetProject().FindNodeOfType(FormMain.ObjectType.Junction, text);
+		points[0] = interiorPoint;
+		AppHelpers.SetShapePoints(junction, points);
+		TNode tNode = mainForm.GetProject().FindNodeOfType(FormMain.ObjectType.Junction, junName);
 		if (tNode != null)
 		{
 			tNode.SyncPositionFromShape(junction);
@@ -846,14 +846,14 @@ internal partial class MeshBuilder
 		{
 			return;
 		}
-		double num = AppHelpers.ToDoubleOrZero(junction.GetField("InvertElev"));
-		num = SampleRasterOrDefault(py2DCreateMesh_0.lyrDEM, array[0], num);
-		junction.SetField("InvertElev", num);
+		double invert = AppHelpers.ToDoubleOrZero(junction.GetField("InvertElev"));
+		invert = SampleRasterOrDefault(py2DCreateMesh_0.lyrDEM, points[0], invert);
+		junction.SetField("InvertElev", invert);
 		// Depth is fixed at 30, so the rim elevation is the DEM elevation plus 30, rounded to
 		// three decimals. Where there is no raster value, the existing invert elevation is kept.
 		junction.SetField("Depth", 30.0);
-		double num2 = Math.Round(num + 30.0, 3);
-		junction.SetField("RimElev", num2);
-		cell.SetField("Elevation", num);
+		double rimElevation = Math.Round(invert + 30.0, 3);
+		junction.SetField("RimElev", rimElevation);
+		cell.SetField("Elevation", invert);
 	}
 }

@@ -27,10 +27,10 @@ internal partial class MeshBuilder
 		{
 			CellShape firstCell;
 			cells.TryGetValue(link.Node1, out firstCell);
-			TGIS_Shape tgis_Shape = layer.GetShape(firstCell.Id);
-			tgis_Shape = tgis_Shape.MakeEditable();
-			bool flag = !cells.ContainsKey(link.Node2);
-			if (flag)
+			TGIS_Shape firstShape = layer.GetShape(firstCell.Id);
+			firstShape = firstShape.MakeEditable();
+			bool missingSecond = !cells.ContainsKey(link.Node2);
+			if (missingSecond)
 			{
 				result = false;
 			}
@@ -38,11 +38,11 @@ internal partial class MeshBuilder
 			{
 				CellShape secondCell;
 				cells.TryGetValue(link.Node2, out secondCell);
-				TGIS_Shape tgis_Shape2 = layer.GetShape(secondCell.Id);
-				tgis_Shape2 = tgis_Shape2.MakeEditable();
+				TGIS_Shape secondShape = layer.GetShape(secondCell.Id);
+				secondShape = secondShape.MakeEditable();
 				minElevation = Math.Min(firstCell.GetGroundElevation(), secondCell.GetGroundElevation());
-				TGIS_Shape tgis_Shape3;
-				result = ShapeExtensions.TryMergeShapes(tgis_Shape, tgis_Shape2, out tgis_Shape3, out sharedLength, false);
+				TGIS_Shape merged;
+				result = ShapeExtensions.TryMergeShapes(firstShape, secondShape, out merged, out sharedLength, false);
 			}
 		}
 		return result;
@@ -55,8 +55,8 @@ internal partial class MeshBuilder
 	{
 		node.Links.RemoveAt(linkIndex);
 		TNode tnode;
-		bool flag = node.ID == link.Node2;
-		if (flag)
+		bool isNode2 = node.ID == link.Node2;
+		if (isNode2)
 		{
 			tnode = mainForm.GetProject().GetNodeInList(4, link.Node1);
 		}
@@ -64,13 +64,13 @@ internal partial class MeshBuilder
 		{
 			tnode = mainForm.GetProject().GetNodeInList(4, link.Node2);
 		}
-		bool flag2 = tnode != null;
-		if (flag2)
+		bool hasOtherNode = tnode != null;
+		if (hasOtherNode)
 		{
 			for (int i = 0; i < tnode.Links.Count; i++)
 			{
-				bool flag3 = tnode.Links[i].ID == link.ID;
-				if (flag3)
+				bool isSameLink = tnode.Links[i].ID == link.ID;
+				if (isSameLink)
 				{
 					tnode.Links.RemoveAt(i);
 					break;
@@ -86,25 +86,25 @@ internal partial class MeshBuilder
 	/// </summary>
 	private List<TNode> CollectPolygonNodes(TGIS_ShapePolygon polygon, Dictionary<string, int> nodeIndex, ProgressCounter progress)
 	{
-		List<TNode> list = new List<TNode>();
-		TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[1]);
-		bool flag = tgis_LayerVector != null;
-		if (flag)
+		List<TNode> nodes = new List<TNode>();
+		TGIS_LayerVector junctionLayer = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[1]);
+		bool hasLayer = junctionLayer != null;
+		if (hasLayer)
 		{
-			List<long> list2 = VectorLayerExtensions.FindRelatedShapes(tgis_LayerVector, polygon, SearchScope.Value1, new Action(progress.Step));
-			for (int i = 0; i < list2.Count; i++)
+			List<long> shapeIds = VectorLayerExtensions.FindRelatedShapes(junctionLayer, polygon, SearchScope.Value1, new Action(progress.Step));
+			for (int i = 0; i < shapeIds.Count; i++)
 			{
-				string text = ShapeExtensions.GetName(tgis_LayerVector.GetShape(list2[i]).MakeEditable());
-				TNode tnode = mainForm.GetProject().GetNodeInList(4, text);
-				bool flag2 = tnode != null;
-				if (flag2)
+				string name = ShapeExtensions.GetName(junctionLayer.GetShape(shapeIds[i]).MakeEditable());
+				TNode tnode = mainForm.GetProject().GetNodeInList(4, name);
+				bool found = tnode != null;
+				if (found)
 				{
-					list.Add(tnode);
-					nodeIndex.Add(text, i);
+					nodes.Add(tnode);
+					nodeIndex.Add(name, i);
 				}
 			}
 		}
-		return list;
+		return nodes;
 	}
 
 	/// <summary>
@@ -113,93 +113,93 @@ internal partial class MeshBuilder
 	/// </summary>
 	private Dictionary<string, int> BuildNodeIndex()
 	{
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, int> listById = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		for (int i = 8; i <= 12; i++)
 		{
-			foreach (string text in mainForm.GetProject().Lists[i].Keys)
+			foreach (string id in mainForm.GetProject().Lists[i].Keys)
 			{
 				try
 				{
-					dictionary.Add(text, i);
+					listById.Add(id, i);
 				}
 				catch
 				{
 				}
 			}
 		}
-		return dictionary;
+		return listById;
 	}
 
 	internal void CheckTwoShapesOverlap()
 	{
-		bool flag = this.TryGetCellLayer(out TGIS_LayerVector layerVector);
-		if (!flag)
+		bool hasCellLayer = this.TryGetCellLayer(out TGIS_LayerVector layerVector);
+		if (!hasCellLayer)
 		{
-			TGIS_LayerVector tgis_LayerVector = AppContext.MainForm.GetCurrentLayer() as TGIS_LayerVector;
-			bool flag2 = tgis_LayerVector == null;
-			if (flag2)
+			TGIS_LayerVector currentLayer = AppContext.MainForm.GetCurrentLayer() as TGIS_LayerVector;
+			bool noLayer = currentLayer == null;
+			if (noLayer)
 			{
 				return;
 			}
-			layerVector = tgis_LayerVector;
+			layerVector = currentLayer;
 		}
-		List<long> list = AppHelpers.GetSelectedShapeIds(layerVector);
-		bool flag3 = list.Count == 2;
-		if (flag3)
+		List<long> selectedIds = AppHelpers.GetSelectedShapeIds(layerVector);
+		bool isPair = selectedIds.Count == 2;
+		if (isPair)
 		{
-			TGIS_Shape tgis_Shape = layerVector.GetShape(list[0]).MakeEditable();
-			TGIS_Shape tgis_Shape2 = layerVector.GetShape(list[1]);
-			tgis_Shape2 = tgis_Shape2.MakeEditable();
-			TGIS_Shape tgis_Shape3;
-			double num;
-			ShapeExtensions.TryMergeShapes(tgis_Shape, tgis_Shape2, out tgis_Shape3, out num, false);
+			TGIS_Shape firstShape = layerVector.GetShape(selectedIds[0]).MakeEditable();
+			TGIS_Shape secondShape = layerVector.GetShape(selectedIds[1]);
+			secondShape = secondShape.MakeEditable();
+			TGIS_Shape merged;
+			double sharedLength;
+			ShapeExtensions.TryMergeShapes(firstShape, secondShape, out merged, out sharedLength, false);
 		}
 	}
 
 	internal void BuildMeshFromLayer()
 	{
-		TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(this.LayerName);
-		List<long> list = AppHelpers.GetSelectedShapeIds(tgis_LayerVector);
-		Dictionary<long, int> dictionary = new Dictionary<long, int>();
+		TGIS_LayerVector layer = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(this.LayerName);
+		List<long> selectedIds = AppHelpers.GetSelectedShapeIds(layer);
+		Dictionary<long, int> cellIndexes = new Dictionary<long, int>();
 		Dictionary<string, long> junctionUids = new Dictionary<string, long>();
-		Dictionary<string, int> dictionary2 = new Dictionary<string, int>();
+		Dictionary<string, int> existingNames = new Dictionary<string, int>();
 		string prefix = string.Empty;
 		NextEdgeNumber = 1;
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < selectedIds.Count; i++)
 		{
-			TGIS_Shape shape = tgis_LayerVector.GetShape(list[i]);
+			TGIS_Shape shape = layer.GetShape(selectedIds[i]);
 			shape = shape.MakeEditable();
-			this.ProcessPolygonMesh(dictionary, junctionUids, (TGIS_ShapePolygon)shape, prefix, dictionary2, null);
+			this.ProcessPolygonMesh(cellIndexes, junctionUids, (TGIS_ShapePolygon)shape, prefix, existingNames, null);
 		}
 	}
 
 	private void AddConduitsFromCells(Dictionary<string, CellShape> cells, Dictionary<string, long> junctionUids, Dictionary<string, int> objectIds)
 	{
-		bool flag = this.py2DCreateMesh_0.SurroundingCells.Count == 0;
-		if (!flag)
+		bool noSurroundingCells = this.py2DCreateMesh_0.SurroundingCells.Count == 0;
+		if (!noSurroundingCells)
 		{
 			this.py2DCreateMesh_0.AddConduitsToList(objectIds);
-			double num = this.GetSnapTolerance(this.py2DCreateMesh_0.lyr2D.CS);
-			Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-			int num2 = 1;
+			double tolerance = this.GetSnapTolerance(this.py2DCreateMesh_0.lyr2D.CS);
+			Dictionary<string, int> linkedPairs = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+			int counter = 1;
 			// The last character of the generated ID is dropped, leaving only the prefix for
 			// MakeUniqueName.
-			string text = this.mainForm.GetProject().IDPrefix[8].GetNextId(1);
-			text = text.Substring(0, text.Length - 1);
-			TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[1]);
+			string prefix = this.mainForm.GetProject().IDPrefix[8].GetNextId(1);
+			prefix = prefix.Substring(0, prefix.Length - 1);
+			TGIS_LayerVector junctionLayer = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[1]);
 			foreach (CellShape cellShape in this.py2DCreateMesh_0.SurroundingCells.Values)
 			{
-				this.RefreshCellName(cellShape, tgis_LayerVector, junctionUids);
+				this.RefreshCellName(cellShape, junctionLayer, junctionUids);
 				foreach (CellShape cellShape2 in cells.Values)
 				{
-					bool flag2 = cellShape.JunName == cellShape2.JunName;
-					if (!flag2)
+					bool sameJunction = cellShape.JunName == cellShape2.JunName;
+					if (!sameJunction)
 					{
 						double lineLengthInGround;
-						bool flag3 = cellShape.TryGetOverlap(cellShape2, num, out lineLengthInGround);
-						if (flag3)
+						bool overlaps = cellShape.TryGetOverlap(cellShape2, tolerance, out lineLengthInGround);
+						if (overlaps)
 						{
-							this.AddConduit(tgis_LayerVector, cellShape, cellShape2, dictionary, objectIds, text, lineLengthInGround, ref num2);
+							this.AddConduit(junctionLayer, cellShape, cellShape2, linkedPairs, objectIds, prefix, lineLengthInGround, ref counter);
 						}
 					}
 				}
@@ -210,11 +210,11 @@ internal partial class MeshBuilder
 	private void RefreshCellName(CellShape cell, TGIS_LayerVector junctionLayer, Dictionary<string, long> junctionUids)
 	{
 		cell.LoadFromLayer(junctionLayer, junctionUids);
-		bool flag = cell.GetIsResolved();
-		if (!flag)
+		bool isResolved = cell.GetIsResolved();
+		if (!isResolved)
 		{
-			bool flag2 = string.IsNullOrEmpty(cell.JunName);
-			if (!flag2)
+			bool noName = string.IsNullOrEmpty(cell.JunName);
+			if (!noName)
 			{
 				double elevation = AppHelpers.GetShapeFieldDouble(cell.tgis_Shape_0, "Elevation");
 				cell.JunName = this.AddJunctionNode(cell.JunName, junctionUids, cell.tgis_Shape_0.Centroid(), ref elevation);
@@ -234,10 +234,10 @@ internal partial class MeshBuilder
 
 	private void SetTopologyTolerance(TGIS_Topology topology, TGIS_CSCoordinateSystem coordinateSystem)
 	{
-		double num = this.GetSnapTolerance(coordinateSystem);
+		double tolerance = this.GetSnapTolerance(coordinateSystem);
 		// Topology runs at one hundredth of the snap tolerance, for example 0.0001 for a projected
 		// layer.
-		topology.Tolerance = num / 100.0;
+		topology.Tolerance = tolerance / 100.0;
 	}
 
 	/// <summary>
@@ -248,107 +248,107 @@ internal partial class MeshBuilder
 	private Dictionary<string, int> CreateMeshCells(Dictionary<string, CellShape> cells, Dictionary<string, long> junctionUids, double roughness)
 	{
 		TGIS_LayerVector lyr2D = this.py2DCreateMesh_0.lyr2D;
-		double num = this.GetSnapTolerance(lyr2D.CS);
+		double tolerance = this.GetSnapTolerance(lyr2D.CS);
 		this.SetTopologyTolerance(AppHelpers.SharedTopology(), lyr2D.CS);
-		Dictionary<string, int> dictionary = this.BuildNodeIndex();
-		int num2 = 1;
-		string text = this.mainForm.GetProject().IDPrefix[8].GetNextId(1);
-		text = text.Substring(0, text.Length - 1);
+		Dictionary<string, int> objectIds = this.BuildNodeIndex();
+		int counter = 1;
+		string prefix = this.mainForm.GetProject().IDPrefix[8].GetNextId(1);
+		prefix = prefix.Substring(0, prefix.Length - 1);
 		TGIS_LayerVector lyrJunction = this.py2DCreateMesh_0.lyrJunction;
-		List<long> list = AppHelpers.GetAllShapeIds(lyr2D);
-		ProgressCounter progressCounter = new ProgressCounter(Localizer2.GetLocalizedString("1892"), list.Count, false);
-		Dictionary<string, int> dictionary2 = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-		int num3 = 0;
+		List<long> cellIds = AppHelpers.GetAllShapeIds(lyr2D);
+		ProgressCounter progressCounter = new ProgressCounter(Localizer2.GetLocalizedString("1892"), cellIds.Count, false);
+		Dictionary<string, int> linkedPairs = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		int shortContacts = 0;
 		using (ShapeQuadTree shapeQuadTree = new ShapeQuadTree(lyr2D, 0.0))
 		{
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < cellIds.Count; i++)
 			{
 				progressCounter.Increment(1);
-				bool flag = !this.py2DCreateMesh_0.IsOldCell(list[i]);
-				if (flag)
+				bool isNewCell = !this.py2DCreateMesh_0.IsOldCell(cellIds[i]);
+				if (isNewCell)
 				{
-					TGIS_Shape tgis_Shape = lyr2D.GetShape(list[i]);
-					tgis_Shape = tgis_Shape.MakeEditable();
+					TGIS_Shape cell = lyr2D.GetShape(cellIds[i]);
+					cell = cell.MakeEditable();
 					bool flag2;
-					double num4 = AppHelpers.GetShapeArea(tgis_Shape, out flag2);
-					bool flag3 = num4 == 0.0;
-					if (!flag3)
+					double area = AppHelpers.GetShapeArea(cell, out flag2);
+					bool zeroArea = area == 0.0;
+					if (!zeroArea)
 					{
-						string text2 = AppHelpers.GetShapeFieldString(tgis_Shape, "JunName");
+						string junName = AppHelpers.GetShapeFieldString(cell, "JunName");
 						CellShape cellShape;
-						if (cells.ContainsKey(text2))
+						if (cells.ContainsKey(junName))
 						{
-							cells.TryGetValue(text2, out cellShape);
+							cells.TryGetValue(junName, out cellShape);
 						}
 						else
 						{
-							bool flag4 = !junctionUids.ContainsKey(text2);
-							if (flag4)
+							bool noJunction = !junctionUids.ContainsKey(junName);
+							if (noJunction)
 							{
 								continue;
 							}
-							cellShape = new CellShape(tgis_Shape, this.mainForm.GetProject().UnitSystem);
+							cellShape = new CellShape(cell, this.mainForm.GetProject().UnitSystem);
 							this.RefreshCellName(cellShape, lyrJunction, junctionUids);
 							cells.Add(cellShape.JunName, cellShape);
-							bool flag5 = this.py2DCreateMesh_0.IsAtObstruction(tgis_Shape.Uid);
-							if (flag5)
+							bool atObstruction = this.py2DCreateMesh_0.IsAtObstruction(cell.Uid);
+							if (atObstruction)
 							{
 								cellShape.SetHasOutflow(true);
 							}
 						}
-						List<long> surroundingCells = this.py2DCreateMesh_0.GetSurroundingCells(shapeQuadTree, (TGIS_ShapePolygon)tgis_Shape);
+						List<long> surroundingCells = this.py2DCreateMesh_0.GetSurroundingCells(shapeQuadTree, (TGIS_ShapePolygon)cell);
 						for (int j = 0; j < surroundingCells.Count; j++)
 						{
 							// A cell never links to itself or to an old cell.
-							bool flag6 = surroundingCells[j] == tgis_Shape.Uid || this.py2DCreateMesh_0.IsOldCell(surroundingCells[j]);
-							if (!flag6)
+							bool skipNeighbour = surroundingCells[j] == cell.Uid || this.py2DCreateMesh_0.IsOldCell(surroundingCells[j]);
+							if (!skipNeighbour)
 							{
-								TGIS_Shape tgis_Shape2 = lyr2D.GetShape(surroundingCells[j]);
-								tgis_Shape2 = tgis_Shape2.MakeEditable();
-								bool flag7 = this.SameCellOwner(tgis_Shape2.Uid, tgis_Shape.Uid);
-								TGIS_Shape tgis_Shape3;
-								double num6;
-								bool flag8 = ShapeExtensions.TryMergeShapes(tgis_Shape2, tgis_Shape, out tgis_Shape3, out num6, flag7) && num6 != 0.0;
-								if (flag8)
+								TGIS_Shape neighbour = lyr2D.GetShape(surroundingCells[j]);
+								neighbour = neighbour.MakeEditable();
+								bool sameOwner = this.SameCellOwner(neighbour.Uid, cell.Uid);
+								TGIS_Shape merged;
+								double contactLength;
+								bool touches = ShapeExtensions.TryMergeShapes(neighbour, cell, out merged, out contactLength, sameOwner) && contactLength != 0.0;
+								if (touches)
 								{
 									// When only the selection is meshed, a contact shorter than
 									// the tolerance between cells of different owners is measured
 									// again with the merge flag set.
-									bool flag9 = num6 < num && !flag7 && this.py2DCreateMesh_0.SelectedOnly;
-									if (flag9)
+									bool remeasure = contactLength < tolerance && !sameOwner && this.py2DCreateMesh_0.SelectedOnly;
+									if (remeasure)
 									{
-										ShapeExtensions.TryMergeShapes(tgis_Shape2, tgis_Shape, out tgis_Shape3, out num6, true);
+										ShapeExtensions.TryMergeShapes(neighbour, cell, out merged, out contactLength, true);
 									}
 									// Contacts still shorter than the tolerance are only counted,
 									// so corner touches make no conduit.
-									bool flag10 = num6 < num;
-									if (flag10)
+									bool tooShort = contactLength < tolerance;
+									if (tooShort)
 									{
-										num3++;
+										shortContacts++;
 									}
 									else
 									{
-										string text3 = AppHelpers.GetShapeFieldString(tgis_Shape2, "JunName");
-										bool flag11 = junctionUids.ContainsKey(text3);
-										if (flag11)
+										string neighbourJunName = AppHelpers.GetShapeFieldString(neighbour, "JunName");
+										bool hasJunction = junctionUids.ContainsKey(neighbourJunName);
+										if (hasJunction)
 										{
 											CellShape cellShape2;
-											if (cells.ContainsKey(text3))
+											if (cells.ContainsKey(neighbourJunName))
 											{
-												cells.TryGetValue(text3, out cellShape2);
+												cells.TryGetValue(neighbourJunName, out cellShape2);
 											}
 											else
 											{
-												cellShape2 = new CellShape(tgis_Shape2, this.mainForm.GetProject().UnitSystem);
+												cellShape2 = new CellShape(neighbour, this.mainForm.GetProject().UnitSystem);
 												this.RefreshCellName(cellShape2, lyrJunction, junctionUids);
 												cells.Add(cellShape2.JunName, cellShape2);
-												bool flag12 = this.py2DCreateMesh_0.IsAtObstruction(tgis_Shape2.Uid);
-												if (flag12)
+												bool neighbourAtObstruction = this.py2DCreateMesh_0.IsAtObstruction(neighbour.Uid);
+												if (neighbourAtObstruction)
 												{
 													cellShape2.SetHasOutflow(true);
 												}
 											}
-											this.AddConduit(lyrJunction, cellShape, cellShape2, dictionary2, dictionary, text, num6, ref num2);
+											this.AddConduit(lyrJunction, cellShape, cellShape2, linkedPairs, objectIds, prefix, contactLength, ref counter);
 										}
 									}
 								}
@@ -359,7 +359,7 @@ internal partial class MeshBuilder
 			}
 		}
 		progressCounter.Finish();
-		return dictionary;
+		return objectIds;
 	}
 
 	/// <summary>
@@ -367,9 +367,9 @@ internal partial class MeshBuilder
 	/// </summary>
 	private bool SameCellOwner(long firstUid, long secondUid)
 	{
-		long num;
-		long num2;
-		return this.CellOwnerByUid.TryGetValue(firstUid, out num) && this.CellOwnerByUid.TryGetValue(secondUid, out num2) && num == num2;
+		long firstOwner;
+		long secondOwner;
+		return this.CellOwnerByUid.TryGetValue(firstUid, out firstOwner) && this.CellOwnerByUid.TryGetValue(secondUid, out secondOwner) && firstOwner == secondOwner;
 	}
 
 	/// <summary>
@@ -380,21 +380,21 @@ internal partial class MeshBuilder
 	{
 		TGIS_LayerVector lyrBounding = this.py2DCreateMesh_0.lyrBounding;
 		ShapeQuadTree shapeQuadTree = new ShapeQuadTree(this.py2DCreateMesh_0.lyr2D, 0.0);
-		List<long> list = AppHelpers.GetAllShapeIds(lyrBounding);
+		List<long> boundingIds = AppHelpers.GetAllShapeIds(lyrBounding);
 		string fieldName = SampleFields()[8].ShortName;
 		this.CellOwnerByUid.Clear();
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < boundingIds.Count; i++)
 		{
-			TGIS_Shape tgis_Shape = lyrBounding.GetShape(list[i]);
-			tgis_Shape = tgis_Shape.MakeEditable();
-			bool flag = boundingUids.IndexOf(tgis_Shape.Uid) >= 0 || AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(tgis_Shape, fieldName), "Yes");
-			if (flag)
+			TGIS_Shape boundingShape = lyrBounding.GetShape(boundingIds[i]);
+			boundingShape = boundingShape.MakeEditable();
+			bool isChosen = boundingUids.IndexOf(boundingShape.Uid) >= 0 || AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(boundingShape, fieldName), "Yes");
+			if (isChosen)
 			{
-				List<long> list2 = shapeQuadTree.FindIntersectingIds(tgis_Shape.AsArc(), true, null);
-				for (int j = 0; j < list2.Count; j++)
+				List<long> cellIds = shapeQuadTree.FindIntersectingIds(boundingShape.AsArc(), true, null);
+				for (int j = 0; j < cellIds.Count; j++)
 				{
-					long key = list2[j];
-					this.CellOwnerByUid[key] = tgis_Shape.Uid;
+					long key = cellIds[j];
+					this.CellOwnerByUid[key] = boundingShape.Uid;
 				}
 			}
 		}
@@ -408,8 +408,8 @@ internal partial class MeshBuilder
 	{
 		string text = toCell.JunName + ",";
 		text += fromCell.JunName;
-		bool flag = linkedPairs.ContainsKey(text);
-		if (!flag)
+		bool alreadyLinked = linkedPairs.ContainsKey(text);
+		if (!alreadyLinked)
 		{
 			text = fromCell.JunName + ",";
 			text += toCell.JunName;
@@ -425,30 +425,30 @@ internal partial class MeshBuilder
 			// a fresh number.
 			text = this.MakeUniqueName(objectIds, prefix, ref counter);
 			counter++;
-			double num = TGIS_Utils.GisPoint2Point(fromCell.GetCentroid(), toCell.GetCentroid());
+			double length = TGIS_Utils.GisPoint2Point(fromCell.GetCentroid(), toCell.GetCentroid());
 			// In a geographic CS the centroid distance is in degrees, so it is scaled by XperDeg.
 			// A zero distance falls back to 5.0 so no conduit gets zero length.
-			bool flag2 = layer.CS is TGIS_CSGeographicCoordinateSystem;
-			if (flag2)
+			bool isGeographic = layer.CS is TGIS_CSGeographicCoordinateSystem;
+			if (isGeographic)
 			{
-				num *= this.mainForm.GetProject().MapDimension.XperDeg;
+				length *= this.mainForm.GetProject().MapDimension.XperDeg;
 			}
-			bool flag3 = num == 0.0;
-			if (flag3)
+			bool zeroLength = length == 0.0;
+			if (zeroLength)
 			{
-				num = 5.0;
+				length = 5.0;
 			}
 			// The pair is recorded even when a cell is unresolved, so that pair is not retried
 			// later in the same run.
-			bool flag4 = fromCell.GetIsResolved() && toCell.GetIsResolved();
-			if (flag4)
+			bool bothResolved = fromCell.GetIsResolved() && toCell.GetIsResolved();
+			if (bothResolved)
 			{
 				ConduitLink conduit = new ConduitLink();
 				conduit.ConduitId = text;
 				// The cell with the higher invert becomes the start node. Offset and MinimumLength
 				// carry the start and end inverts, and Slope carries the shared edge width.
-				bool flag5 = fromCell.GetInvertElevation() < toCell.GetInvertElevation();
-				if (flag5)
+				bool fromIsLower = fromCell.GetInvertElevation() < toCell.GetInvertElevation();
+				if (fromIsLower)
 				{
 					conduit.StartNode = toCell.JunName;
 					conduit.EndNode = fromCell.JunName;
@@ -466,7 +466,7 @@ internal partial class MeshBuilder
 					conduit.Offset = fromCell.GetInvertElevation();
 					conduit.MinimumLength = toCell.GetInvertElevation();
 				}
-				conduit.Length = num;
+				conduit.Length = length;
 				conduit.Slope = width;
 				this.py2DCreateMesh_0.AddConduit(conduit);
 				fromCell.GetConduits().Add(conduit);
@@ -488,37 +488,37 @@ internal partial class MeshBuilder
 			YMax = oldPoint.Y + tolerance,
 			YMin = oldPoint.Y - tolerance
 		};
-		List<long> list = new List<long>();
-		TGIS_Shape tgis_Shape = shape.Layer.FindFirst(extent);
-		while (tgis_Shape != null)
+		List<long> otherIds = new List<long>();
+		TGIS_Shape candidate = shape.Layer.FindFirst(extent);
+		while (candidate != null)
 		{
-			bool flag = tgis_Shape.Uid != shape.Uid;
-			if (flag)
+			bool isOther = candidate.Uid != shape.Uid;
+			if (isOther)
 			{
-				list.Add(tgis_Shape.Uid);
+				otherIds.Add(candidate.Uid);
 			}
-			tgis_Shape = shape.Layer.FindNext();
+			candidate = shape.Layer.FindNext();
 		}
 		tolerance /= 100.0;
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < otherIds.Count; i++)
 		{
-			tgis_Shape = shape.Layer.GetShape(list[i]);
-			tgis_Shape = tgis_Shape.MakeEditable();
-			List<TGIS_Point> list2 = this.GetShapePoints(tgis_Shape);
-			bool flag2 = false;
-			for (int j = 0; j < list2.Count; j++)
+			candidate = shape.Layer.GetShape(otherIds[i]);
+			candidate = candidate.MakeEditable();
+			List<TGIS_Point> points = this.GetShapePoints(candidate);
+			bool moved = false;
+			for (int j = 0; j < points.Count; j++)
 			{
-				bool flag3 = TGIS_Utils.GisPoint2Point(list2[j], oldPoint) < tolerance;
-				if (flag3)
+				bool isOnOldPoint = TGIS_Utils.GisPoint2Point(points[j], oldPoint) < tolerance;
+				if (isOnOldPoint)
 				{
-					list2[j] = newPoint;
-					flag2 = true;
+					points[j] = newPoint;
+					moved = true;
 				}
 			}
-			bool flag4 = flag2;
-			if (flag4)
+			bool anyMoved = moved;
+			if (anyMoved)
 			{
-				this.SetShapePoints(tgis_Shape, list2);
+				this.SetShapePoints(candidate, points);
 			}
 		}
 	}
@@ -529,13 +529,13 @@ internal partial class MeshBuilder
 	private List<TGIS_Point> GetShapePoints(TGIS_Shape shape)
 	{
 		int numPoints = shape.GetNumPoints();
-		List<TGIS_Point> list = new List<TGIS_Point>();
+		List<TGIS_Point> points = new List<TGIS_Point>();
 		for (int i = 0; i < numPoints; i++)
 		{
 			TGIS_Point point = shape.GetPoint(0, i);
-			list.Add(point);
+			points.Add(point);
 		}
-		return list;
+		return points;
 	}
 
 	private void SetShapePoints(TGIS_Shape shape, List<TGIS_Point> points)
@@ -552,16 +552,16 @@ internal partial class MeshBuilder
 
 	private double SampleRasterOrDefault(TGIS_LayerPixel raster, TGIS_Point point, double defaultValue)
 	{
-		double num = defaultValue;
+		double result = defaultValue;
 		double value = 0.0;
-		bool flag = raster != null && VectorLayerExtensions.TryGetPixelValue(raster, point, out value);
-		if (flag)
+		bool sampled = raster != null && VectorLayerExtensions.TryGetPixelValue(raster, point, out value);
+		if (sampled)
 		{
 			// Raster samples are rounded to 3 decimals. A null raster or a failed sample returns
 			// the default.
-			num = Math.Round(value, 3);
+			result = Math.Round(value, 3);
 		}
-		return num;
+		return result;
 	}
 
 	/// <summary>
@@ -570,12 +570,12 @@ internal partial class MeshBuilder
 	/// </summary>
 	private string MakeUniqueName(Dictionary<string, int> objectIds, string prefix, ref int counter)
 	{
-		string text;
-		for (text = prefix + counter.ToString(); objectIds.ContainsKey(text); text = prefix + counter.ToString())
+		string name;
+		for (name = prefix + counter.ToString(); objectIds.ContainsKey(name); name = prefix + counter.ToString())
 		{
 			counter++;
 		}
-		return text;
+		return name;
 	}
 
 	/// <summary>
@@ -584,64 +584,64 @@ internal partial class MeshBuilder
 	/// </summary>
 	private TGIS_Shape CreateNodeShape(TGIS_LayerVector layer, TGIS_Point point, string name, int objectType, FieldCatalog.FieldDefinition[] fields)
 	{
-		bool flag = mainForm.GetProject().Lists[objectType].ContainsKey(name);
-		if (flag)
+		bool exists = mainForm.GetProject().Lists[objectType].ContainsKey(name);
+		if (exists)
 		{
 			mainForm.GetProject().Lists[objectType].Remove(name);
 		}
-		TGIS_Shape tgis_Shape = AppHelpers.CreatePointShape(layer, point);
+		TGIS_Shape shape = AppHelpers.CreatePointShape(layer, point);
 		TNode node = new TNode(objectType);
 		node.ID = name;
 		mainForm.GetProject().Lists[objectType].Add(node.ID, node);
 		AppHelpers.CopyStringArray(mainForm.GetProject().DefProp[objectType].Data, node.Data);
 		// The layer slot is the object type minus 3.
-		int num = objectType - 3;
-		mainForm.struct37_0[num].method_7(tgis_Shape, name);
-		node.SyncPositionFromShape(tgis_Shape);
-		tgis_Shape = tgis_Shape.MakeEditable();
-		tgis_Shape.SetField("Name", node.ID);
+		int layerSlot = objectType - 3;
+		mainForm.struct37_0[layerSlot].method_7(shape, name);
+		node.SyncPositionFromShape(shape);
+		shape = shape.MakeEditable();
+		shape.SetField("Name", node.ID);
 		// Fields before index 3 are not copied from the defaults. Empty field names are skipped.
 		for (int i = 3; i < fields.Length; i++)
 		{
 			string fieldName = fields[i].ShortName;
-			bool flag2 = fieldName != "";
-			if (flag2)
+			bool hasFieldName = fieldName != "";
+			if (hasFieldName)
 			{
-				tgis_Shape.SetField(fieldName, node.Data[i]);
+				shape.SetField(fieldName, node.Data[i]);
 			}
 		}
 		string fieldName2 = FieldCatalog.GetNodeInflowFields()[3].ShortName;
-		tgis_Shape.SetField(fieldName2, "1.0");
-		return tgis_Shape;
+		shape.SetField(fieldName2, "1.0");
+		return shape;
 	}
 
 	private TGIS_Shape CreateLinkShape(TGIS_LayerVector layer, TGIS_Point startPoint, TGIS_Point endPoint, string name)
 	{
-		FieldCatalog.FieldDefinition[] array = FieldCatalog.ConduitFields();
+		FieldCatalog.FieldDefinition[] fields = FieldCatalog.ConduitFields();
 		string[] data = mainForm.GetProject().DefProp[8].Data;
-		TGIS_Shape tgis_Shape = layer.CreateShape((TGIS_ShapeType)ShapeTypeCode);
-		bool flag = tgis_Shape == null;
-		if (flag)
+		TGIS_Shape shape = layer.CreateShape((TGIS_ShapeType)ShapeTypeCode);
+		bool notCreated = shape == null;
+		if (notCreated)
 		{
 			// If creating the shape without a dimension returns null, it is retried with the
 			// layer's default dimension.
-			tgis_Shape = layer.CreateShape((TGIS_ShapeType)ShapeTypeCode, layer.DefaultDimension);
+			shape = layer.CreateShape((TGIS_ShapeType)ShapeTypeCode, layer.DefaultDimension);
 		}
-		tgis_Shape = tgis_Shape.MakeEditable();
-		tgis_Shape.Lock(TGIS_Lock.Projection);
-		tgis_Shape.Reset();
-		tgis_Shape.AddPart();
-		tgis_Shape.AddPoint(startPoint);
-		tgis_Shape.AddPoint(endPoint);
-		tgis_Shape.Unlock();
-		tgis_Shape = tgis_Shape.MakeEditable();
-		tgis_Shape.SetField("Name", name);
+		shape = shape.MakeEditable();
+		shape.Lock(TGIS_Lock.Projection);
+		shape.Reset();
+		shape.AddPart();
+		shape.AddPoint(startPoint);
+		shape.AddPoint(endPoint);
+		shape.Unlock();
+		shape = shape.MakeEditable();
+		shape.SetField("Name", name);
 		try
 		{
-			for (int i = 3; i < array.Length; i++)
+			for (int i = 3; i < fields.Length; i++)
 			{
-				int num = i;
-				switch (num)
+				int fieldIndex = i;
+				switch (fieldIndex)
 				{
 				// Fields 23 and 28 are never written. Fields 7 and 8 are skipped when their
 				// default is "*".
@@ -649,14 +649,14 @@ internal partial class MeshBuilder
 				case 28:
 					continue;
 				}
-				bool flag2 = (num != 7 && num != 8) || !(data[i] == "*");
-				if (flag2)
+				bool writeField = (fieldIndex != 7 && fieldIndex != 8) || !(data[i] == "*");
+				if (writeField)
 				{
-					string text = array[i].ShortName;
-					bool flag3 = !string.IsNullOrEmpty(text);
-					if (flag3)
+					string fieldName = fields[i].ShortName;
+					bool hasFieldName = !string.IsNullOrEmpty(fieldName);
+					if (hasFieldName)
 					{
-						tgis_Shape.SetField(text, data[i]);
+						shape.SetField(fieldName, data[i]);
 					}
 				}
 			}
@@ -665,7 +665,7 @@ internal partial class MeshBuilder
 		{
 			Console.Write(ex.ToString());
 		}
-		return tgis_Shape;
+		return shape;
 	}
 
 	/// <summary>
@@ -673,13 +673,13 @@ internal partial class MeshBuilder
 	/// </summary>
 	internal void ClampArrowScale()
 	{
-		bool flag = this.ArrowScale < 1;
-		if (flag)
+		bool tooSmall = this.ArrowScale < 1;
+		if (tooSmall)
 		{
 			this.ArrowScale = 1;
 		}
-		bool flag2 = this.ArrowScale > 50;
-		if (flag2)
+		bool tooLarge = this.ArrowScale > 50;
+		if (tooLarge)
 		{
 			this.ArrowScale = 50;
 		}
@@ -693,14 +693,14 @@ internal partial class MeshBuilder
 	/// </summary>
 	private void ApplyArrowColor(Pen pen, double value)
 	{
-		bool flag = mainForm.ModelBridge.gclass313_5 == null;
-		if (!flag)
+		bool noColorSettings = mainForm.ModelBridge.gclass313_5 == null;
+		if (!noColorSettings)
 		{
-			bool bool_ = mainForm.ModelBridge.gclass313_5.bool_3;
-			if (bool_)
+			bool useThreshold = mainForm.ModelBridge.gclass313_5.bool_3;
+			if (useThreshold)
 			{
-				bool flag2 = value < mainForm.ModelBridge.gclass313_5.double_0;
-				if (flag2)
+				bool belowThreshold = value < mainForm.ModelBridge.gclass313_5.double_0;
+				if (belowThreshold)
 				{
 					pen.Color = mainForm.ModelBridge.gclass313_5.color_0;
 				}
@@ -711,8 +711,8 @@ internal partial class MeshBuilder
 			}
 			else
 			{
-				bool bool_2 = this.mainForm.ModelBridge.gclass313_5.bool_2;
-				if (bool_2)
+				bool useMidColor = this.mainForm.ModelBridge.gclass313_5.bool_2;
+				if (useMidColor)
 				{
 					bool flag3 = value <= this.MinLevel;
 					if (flag3)
@@ -741,85 +741,85 @@ internal partial class MeshBuilder
 									// Linear blend within the lower half. Example: Min 0, Mid 5,
 									// value 2.5 gives t = 0.5, halfway between color_0 and
 									// color_3.
-									double num = (value - this.MinLevel) / (this.MidLevel - this.MinLevel);
+									double fraction = (value - this.MinLevel) / (this.MidLevel - this.MinLevel);
 									Color lowColor = mainForm.ModelBridge.gclass313_5.color_0;
 									Color midColor = mainForm.ModelBridge.gclass313_5.color_3;
-									double num2 = (double)lowColor.R + (double)(midColor.R - lowColor.R) * num;
-									double num3 = (double)lowColor.G + (double)(midColor.G - lowColor.G) * num;
-									double num4 = (double)lowColor.B + (double)(midColor.B - lowColor.B) * num;
+									double lowMidRed = (double)lowColor.R + (double)(midColor.R - lowColor.R) * fraction;
+									double lowMidGreen = (double)lowColor.G + (double)(midColor.G - lowColor.G) * fraction;
+									double lowMidBlue = (double)lowColor.B + (double)(midColor.B - lowColor.B) * fraction;
 									// Each channel is clamped to 0..255 before Color.FromArgb,
 									// which throws outside that range.
-									bool flag7 = num2 < 0.0;
+									bool flag7 = lowMidRed < 0.0;
 									if (flag7)
 									{
-										num2 = 0.0;
+										lowMidRed = 0.0;
 									}
-									bool flag8 = num2 > 255.0;
+									bool flag8 = lowMidRed > 255.0;
 									if (flag8)
 									{
-										num2 = 255.0;
+										lowMidRed = 255.0;
 									}
-									bool flag9 = num3 < 0.0;
+									bool flag9 = lowMidGreen < 0.0;
 									if (flag9)
 									{
-										num3 = 0.0;
+										lowMidGreen = 0.0;
 									}
-									bool flag10 = num3 > 255.0;
+									bool flag10 = lowMidGreen > 255.0;
 									if (flag10)
 									{
-										num3 = 255.0;
+										lowMidGreen = 255.0;
 									}
-									bool flag11 = num4 < 0.0;
+									bool flag11 = lowMidBlue < 0.0;
 									if (flag11)
 									{
-										num4 = 0.0;
+										lowMidBlue = 0.0;
 									}
-									bool flag12 = num4 > 255.0;
+									bool flag12 = lowMidBlue > 255.0;
 									if (flag12)
 									{
-										num4 = 255.0;
+										lowMidBlue = 255.0;
 									}
-									pen.Color = Color.FromArgb((int)num2, (int)num3, (int)num4);
+									pen.Color = Color.FromArgb((int)lowMidRed, (int)lowMidGreen, (int)lowMidBlue);
 								}
 								else
 								{
-									double num5 = (value - this.MidLevel) / (this.MaxLevel - this.MidLevel);
+									double upperFraction = (value - this.MidLevel) / (this.MaxLevel - this.MidLevel);
 									Color midColor2 = mainForm.ModelBridge.gclass313_5.color_3;
 									Color highColor = mainForm.ModelBridge.gclass313_5.color_1;
-									double num6 = (double)midColor2.R + (double)(highColor.R - midColor2.R) * num5;
-									double num7 = (double)midColor2.G + (double)(highColor.G - midColor2.G) * num5;
-									double num8 = (double)midColor2.B + (double)(highColor.B - midColor2.B) * num5;
-									bool flag13 = num6 < 0.0;
+									double midHighRed = (double)midColor2.R + (double)(highColor.R - midColor2.R) * upperFraction;
+									double midHighGreen = (double)midColor2.G + (double)(highColor.G - midColor2.G) * upperFraction;
+									double midHighBlue = (double)midColor2.B + (double)(highColor.B - midColor2.B) * upperFraction;
+									bool flag13 = midHighRed < 0.0;
 									if (flag13)
 									{
-										num6 = 0.0;
+										midHighRed = 0.0;
 									}
-									bool flag14 = num6 > 255.0;
+									bool flag14 = midHighRed > 255.0;
 									if (flag14)
 									{
-										num6 = 255.0;
+										midHighRed = 255.0;
 									}
-									bool flag15 = num7 < 0.0;
+									bool flag15 = midHighGreen < 0.0;
 									if (flag15)
 									{
-										num7 = 0.0;
+										midHighGreen = 0.0;
 									}
-									bool flag16 = num7 > 255.0;
+									bool flag16 = midHighGreen > 255.0;
 									if (flag16)
 									{
-										num7 = 255.0;
+										midHighGreen = 255.0;
 									}
-									bool flag17 = num8 < 0.0;
+									bool flag17 = midHighBlue < 0.0;
 									if (flag17)
 									{
-										num8 = 0.0;
+										midHighBlue = 0.0;
 									}
-									bool flag18 = num8 > 255.0;
+									bool flag18 = midHighBlue > 255.0;
 									if (flag18)
 									{
-										num8 = 255.0;
+										midHighBlue = 255.0;
 									}
-									pen.Color = Color.FromArgb((int)num6, (int)num7, (int)num8);
+									pen.Color = Color.FromArgb((int)midHighRed, (int)midHighGreen, (int)midHighBlue);
 								}
 							}
 						}
@@ -843,43 +843,43 @@ internal partial class MeshBuilder
 						{
 							// Example: Min 0, Max 10, value 2 gives t = 0.2, so each channel moves
 							// 20% from color_0 toward color_1.
-							double num9 = (value - this.MinLevel) / (this.MaxLevel - this.MinLevel);
+							double rangeFraction = (value - this.MinLevel) / (this.MaxLevel - this.MinLevel);
 							Color lowColor = mainForm.ModelBridge.gclass313_5.color_0;
 							Color highColor = mainForm.ModelBridge.gclass313_5.color_1;
-							double num2 = (double)lowColor.R + (double)(highColor.R - lowColor.R) * num9;
-							double num3 = (double)lowColor.G + (double)(highColor.G - lowColor.G) * num9;
-							double num4 = (double)lowColor.B + (double)(highColor.B - lowColor.B) * num9;
-							bool flag21 = num2 < 0.0;
+							double red = (double)lowColor.R + (double)(highColor.R - lowColor.R) * rangeFraction;
+							double green = (double)lowColor.G + (double)(highColor.G - lowColor.G) * rangeFraction;
+							double blue = (double)lowColor.B + (double)(highColor.B - lowColor.B) * rangeFraction;
+							bool flag21 = red < 0.0;
 							if (flag21)
 							{
-								num2 = 0.0;
+								red = 0.0;
 							}
-							bool flag22 = num2 > 255.0;
+							bool flag22 = red > 255.0;
 							if (flag22)
 							{
-								num2 = 255.0;
+								red = 255.0;
 							}
-							bool flag23 = num3 < 0.0;
+							bool flag23 = green < 0.0;
 							if (flag23)
 							{
-								num3 = 0.0;
+								green = 0.0;
 							}
-							bool flag24 = num3 > 255.0;
+							bool flag24 = green > 255.0;
 							if (flag24)
 							{
-								num3 = 255.0;
+								green = 255.0;
 							}
-							bool flag25 = num4 < 0.0;
+							bool flag25 = blue < 0.0;
 							if (flag25)
 							{
-								num4 = 0.0;
+								blue = 0.0;
 							}
-							bool flag26 = num4 > 255.0;
+							bool flag26 = blue > 255.0;
 							if (flag26)
 							{
-								num4 = 255.0;
+								blue = 255.0;
 							}
-							pen.Color = Color.FromArgb((int)num2, (int)num3, (int)num4);
+							pen.Color = Color.FromArgb((int)red, (int)green, (int)blue);
 						}
 					}
 				}
@@ -894,27 +894,27 @@ internal partial class MeshBuilder
 	/// </summary>
 	internal void DrawArrows(int timeIndex, Graphics graphics, bool useScreenPoints)
 	{
-		bool flag = this.Cells == null || this.Cells.Count == 0;
-		if (!flag)
+		bool noCells = this.Cells == null || this.Cells.Count == 0;
+		if (!noCells)
 		{
-			bool flag2 = timeIndex < 0;
-			if (!flag2)
+			bool badIndex = timeIndex < 0;
+			if (!badIndex)
 			{
-				bool flag3 = graphics == null;
-				if (!flag3)
+				bool noGraphics = graphics == null;
+				if (!noGraphics)
 				{
 					try
 					{
 						this.ClampArrowScale();
 						TGIS_Extent visibleExtent = mainForm.tgis_ViewerWnd_0.VisibleExtent;
-						System.Drawing.PointF[] array = new System.Drawing.PointF[3];
+						System.Drawing.PointF[] head = new System.Drawing.PointF[3];
 						PointF pointF = PointF.Empty;
 						Pen pen = new Pen(Color.Red);
 						graphics.SmoothingMode = SmoothingMode.AntiAlias;
 						for (int i = 0; i < this.Cells.Count; i++)
 						{
-							bool flag4 = this.Cells[i] != null;
-							if (flag4)
+							bool hasCell = this.Cells[i] != null;
+							if (hasCell)
 							{
 								// In screen-point mode, cells whose IsClosed is false are skipped.
 								// Otherwise cells outside the visible extent are skipped.
@@ -930,8 +930,8 @@ internal partial class MeshBuilder
 								}
 								else
 								{
-									bool flag7 = !TGIS_Utils.GisIsPointInsideExtent(this.Cells[i].Location, visibleExtent);
-									if (flag7)
+									bool outsideView = !TGIS_Utils.GisIsPointInsideExtent(this.Cells[i].Location, visibleExtent);
+									if (outsideView)
 									{
 										continue;
 									}
@@ -941,53 +941,53 @@ internal partial class MeshBuilder
 								float[] angles = this.Cells[i].YCoordinates;
 								// Cells with no series, or a series shorter than the time index,
 								// are skipped rather than indexed out of range.
-								bool flag9 = magnitudes == null || timeIndex >= magnitudes.Length;
-								if (!flag9)
+								bool noSample = magnitudes == null || timeIndex >= magnitudes.Length;
+								if (!noSample)
 								{
 									// Zero or negative magnitudes draw nothing, and so never reach
 									// the colour ramp.
-									bool flag10 = magnitudes[timeIndex] <= 0f;
-									if (!flag10)
+									bool notPositive = magnitudes[timeIndex] <= 0f;
+									if (!notPositive)
 									{
-										double num = (double)magnitudes[timeIndex] * (double)this.ArrowScale;
+										double shaftLength = (double)magnitudes[timeIndex] * (double)this.ArrowScale;
 										this.ApplyArrowColor(pen, (double)magnitudes[timeIndex]);
-										double num2 = (double)pointF.X + num * Math.Cos((double)angles[timeIndex]);
+										double tipX = (double)pointF.X + shaftLength * Math.Cos((double)angles[timeIndex]);
 										// Y is subtracted because screen Y grows downward while
 										// the angle is measured counter-clockwise in radians.
-										double num3 = (double)pointF.Y - num * Math.Sin((double)angles[timeIndex]);
-										PointF pointF2 = new PointF((float)num2, (float)num3);
+										double tipY = (double)pointF.Y - shaftLength * Math.Sin((double)angles[timeIndex]);
+										PointF pointF2 = new PointF((float)tipX, (float)tipY);
 										graphics.DrawLine(pen, pointF, pointF2);
-										array[0] = pointF2;
+										head[0] = pointF2;
 										Vector3 vector = new Vector3(pointF2.X - pointF.X, pointF2.Y - pointF.Y);
 										Vector3 vector2 = new Vector3(-vector.GetComponent(1), vector.GetComponent(0));
-										float num4 = vector.Length();
+										float shaftPixels = vector.Length();
 										// The head is 8 px long, but never longer than the shaft
 										// itself and never shorter than 1 px, so short arrows
 										// still get a visible head.
-										float num5 = 8f;
-										bool flag11 = vector.Length() < num5;
-										if (flag11)
+										float headLength = 8f;
+										bool shortShaft = vector.Length() < headLength;
+										if (shortShaft)
 										{
-											num5 = vector.Length();
-											bool flag12 = num5 < 1f;
-											if (flag12)
+											headLength = vector.Length();
+											bool tooShort = headLength < 1f;
+											if (tooShort)
 											{
-												num5 = 1f;
+												headLength = 1f;
 											}
 										}
-										float num6 = num5 / (2f * num4);
+										float barbFactor = headLength / (2f * shaftPixels);
 										// 0.5235987755982988 is 30 degrees in radians, so the head
 										// is a 60 degree wedge. The vectors are not unit length,
 										// so both factors divide by the shaft length. Example:
 										// with a 40 px shaft and an 8 px head, the head base sits
 										// about 6.93 px back from the tip and each barb reaches 4
 										// px to the side.
-										float num7 = num5 / (2f * (float)Math.Tan(0.5235987755982988) * num4);
-										PointF pointF3 = new PointF((float)((double)array[0].X + (double)(-(double)num7) * vector.GetComponent(0)), (float)((double)array[0].Y + (double)(-(double)num7) * vector.GetComponent(1)));
-										array[1] = new PointF((float)((double)pointF3.X + (double)num6 * vector2.GetComponent(0)), (float)((double)pointF3.Y + (double)num6 * vector2.GetComponent(1)));
-										array[2] = new PointF((float)((double)pointF3.X + (double)(-(double)num6) * vector2.GetComponent(0)), (float)((double)pointF3.Y + (double)(-(double)num6) * vector2.GetComponent(1)));
-										graphics.DrawLine(pen, array[0], array[1]);
-										graphics.DrawLine(pen, array[0], array[2]);
+										float backFactor = headLength / (2f * (float)Math.Tan(0.5235987755982988) * shaftPixels);
+										PointF pointF3 = new PointF((float)((double)head[0].X + (double)(-(double)backFactor) * vector.GetComponent(0)), (float)((double)head[0].Y + (double)(-(double)backFactor) * vector.GetComponent(1)));
+										head[1] = new PointF((float)((double)pointF3.X + (double)barbFactor * vector2.GetComponent(0)), (float)((double)pointF3.Y + (double)barbFactor * vector2.GetComponent(1)));
+										head[2] = new PointF((float)((double)pointF3.X + (double)(-(double)barbFactor) * vector2.GetComponent(0)), (float)((double)pointF3.Y + (double)(-(double)barbFactor) * vector2.GetComponent(1)));
+										graphics.DrawLine(pen, head[0], head[1]);
+										graphics.DrawLine(pen, head[0], head[2]);
 									}
 								}
 							}

@@ -273,7 +273,7 @@ internal partial class MeshBuilder
   /// </summary>
   private Dictionary<string, double> BuildNodeIndex2()
   {
-    Dictionary<string, double> dictionary = new Dictionary<string, double>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
+    Dictionary<string, double> nodeIndexes = new Dictionary<string, double>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
     TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector) this.mainForm.MapViewer.Get(AppConstants.ObjectTypeNames[1]);
     if (layer != null)
     {
@@ -281,11 +281,11 @@ internal partial class MeshBuilder
       for (int index = 0; index < shapeIds.Count; ++index)
       {
         string key = ShapeExtensions.GetName(layer.GetShape(shapeIds[index]).MakeEditable());
-        if (!string.IsNullOrEmpty(key) && !dictionary.ContainsKey(key))
-          dictionary.Add(key, (double) index);
+        if (!string.IsNullOrEmpty(key) && !nodeIndexes.ContainsKey(key))
+          nodeIndexes.Add(key, (double) index);
       }
     }
-    return dictionary;
+    return nodeIndexes;
   }
 
   /// <summary>
@@ -301,10 +301,10 @@ internal partial class MeshBuilder
     }
     else
     {
-      double num1 = Math.Round(depth * AppHelpers.ToDoubleOrZero(shape.GetField("Area")), 3);
-      double num2 = Math.Round(depth, 3);
-      shape.SetField("MaxDepth", (object) num2);
-      shape.SetField("MaxVol", (object) num1);
+      double volume = Math.Round(depth * AppHelpers.ToDoubleOrZero(shape.GetField("Area")), 3);
+      double roundedDepth = Math.Round(depth, 3);
+      shape.SetField("MaxDepth", (object) roundedDepth);
+      shape.SetField("MaxVol", (object) volume);
     }
   }
 
@@ -406,10 +406,10 @@ internal partial class MeshBuilder
             TatukGIS.NDK.TGIS_Shape linkShape = this.mainForm.ShapeIndex.FindLinkShape(link.ID);
             if (linkShape != null && locationIndex.ContainsKey(link.ID))
             {
-              int num;
-              locationIndex.TryGetValue(link.ID, out num);
+              int edgeIndex;
+              locationIndex.TryGetValue(link.ID, out edgeIndex);
               MeshBuilder.CellEdge edge = new MeshBuilder.CellEdge(link.ID);
-              edge.Index = num;
+              edge.Index = edgeIndex;
               // Both branches measure the bearing from Node1 toward Node2, so an edge's bearing
               // follows the link direction whichever end this cell is. IsSelected is true when
               // this cell is Node2.
@@ -428,9 +428,9 @@ internal partial class MeshBuilder
                 {
                   edge.IsSelected = false;
                   TatukGIS.NDK.TGIS_Point point2 = otherShape.GetPoint(0, 0);
-                  double num1 = point2.X - point.X;
-                  double num2 = point2.Y - point.Y;
-                  edge.Bearing = this.ComputeAngle(Math.Sqrt(num1 * num1 + num2 * num2), num1, num2);
+                  double dx = point2.X - point.X;
+                  double dy = point2.Y - point.Y;
+                  edge.Bearing = this.ComputeAngle(Math.Sqrt(dx * dx + dy * dy), dx, dy);
                 }
               }
               else
@@ -446,9 +446,9 @@ internal partial class MeshBuilder
                 }
                 edge.IsSelected = true;
                 TatukGIS.NDK.TGIS_Point point3 = otherShape.GetPoint(0, 0);
-                double num1 = point.X - point3.X;
-                double num2 = point.Y - point3.Y;
-                edge.Bearing = this.ComputeAngle(Math.Sqrt(num1 * num1 + num2 * num2), num1, num2);
+                double reverseDx = point.X - point3.X;
+                double reverseDy = point.Y - point3.Y;
+                edge.Bearing = this.ComputeAngle(Math.Sqrt(reverseDx * reverseDx + reverseDy * reverseDy), reverseDx, reverseDy);
               }
               // X comes from link data field 18. Y is the shared cell border, raised to at least X
               // so the edge is never narrower than the conduit.
@@ -507,10 +507,10 @@ internal partial class MeshBuilder
   /// </summary>
   private TatukGIS.NDK.TGIS_Shape FindShapeByNode(string name)
   {
-    TatukGIS.NDK.TGIS_Shape tgis_Shape = this.mainForm.ShapeIndex.FindShape(1, name);
-    if (tgis_Shape == null)
-      tgis_Shape = this.mainForm.ShapeIndex.FindShape(4, name);
-    return tgis_Shape;
+    TatukGIS.NDK.TGIS_Shape shape = this.mainForm.ShapeIndex.FindShape(1, name);
+    if (shape == null)
+      shape = this.mainForm.ShapeIndex.FindShape(4, name);
+    return shape;
   }
 
   /// <summary>
@@ -519,7 +519,7 @@ internal partial class MeshBuilder
   /// </summary>
   private double ComputeLinkWidth(PCSWMM.TLink link, Dictionary<string, MeshBuilder.CellShape> cellsByName, TatukGIS.NDK.TGIS_LayerVector layer, bool toMeters)
   {
-    double num;
+    double width;
     if (!cellsByName.ContainsKey(link.Node1))
       return 0.0;
     MeshBuilder.CellShape cellShape;
@@ -537,17 +537,17 @@ internal partial class MeshBuilder
       // With no overlap, cells that merely touch use the nearest vertex gap at a tolerance of
       // 1E-08. This result is never unit-converted.
       if (shape1.Touch(shape2))
-        num = ShapeExtensions.GetNearestVertexGap(shape1, shape2, 1E-08);
+        width = ShapeExtensions.GetNearestVertexGap(shape1, shape2, 1E-08);
       else
-        num = 0.0;
+        width = 0.0;
     }
     else
     {
-      num = overlap.Length();
+      width = overlap.Length();
       if (toMeters)
-        num *= 0.3048;
+        width *= 0.3048;
     }
-    return num;
+    return width;
   }
 
   /// <summary>
@@ -557,37 +557,37 @@ internal partial class MeshBuilder
   /// </summary>
   private double ComputeAngle(double distance, double dx, double dy)
   {
-    double num;
+    double angle;
     if (distance == 0.0)
-      num = 0.0;
+      angle = 0.0;
     else if (dx == 0.0 && dy == 0.0)
-      num = 0.0;
+      angle = 0.0;
     else if (dx == 0.0)
     {
       if (dy > 0.0)
-        num = Math.PI / 2.0;
+        angle = Math.PI / 2.0;
       else
-        num = 4.71238898038469;
+        angle = 4.71238898038469;
     }
     else if (dy == 0.0)
     {
       if (dx > 0.0)
-        num = 0.0;
+        angle = 0.0;
       else
-        num = Math.PI;
+        angle = Math.PI;
     }
     else if (dx > 0.0)
     {
       if (dy > 0.0)
-        num = Math.Acos(dx / distance);
+        angle = Math.Acos(dx / distance);
       else
-        num = 2.0 * Math.PI - Math.Acos(dx / distance);
+        angle = 2.0 * Math.PI - Math.Acos(dx / distance);
     }
     else if (dy > 0.0)
-      num = Math.PI / 2.0 + Math.Acos(dy / distance);
+      angle = Math.PI / 2.0 + Math.Acos(dy / distance);
     else
-      num = Math.PI + Math.Acos(-dx / distance);
-    return num;
+      angle = Math.PI + Math.Acos(-dx / distance);
+    return angle;
   }
 
   internal string CreateCellLayer()
@@ -767,12 +767,12 @@ internal partial class MeshBuilder
     {
       if (this.ProgressTracker == null)
         this.ProgressTracker = new SelectionRenderCache(this);
-      TatukGIS.NDK.TGIS_Extent tgisExtent = this.mainForm.MapViewer.VisibleExtent;
+      TatukGIS.NDK.TGIS_Extent visibleExtent = this.mainForm.MapViewer.VisibleExtent;
       // The visible extent is moved into the layer's coordinate system before shapes are picked by
       // extent.
       if (!((TatukGIS.NDK.TGIS_Layer) layer).CS.Equals(this.mainForm.MapViewer.CS))
-        tgisExtent = ((TatukGIS.NDK.TGIS_Layer) layer).CS.ExtentFromCS(this.mainForm.MapViewer.CS, tgisExtent);
-      List<long> shapeIds = VectorLayerExtensions.GetShapeIdsFromParams(layer, tgisExtent);
+        visibleExtent = ((TatukGIS.NDK.TGIS_Layer) layer).CS.ExtentFromCS(this.mainForm.MapViewer.CS, visibleExtent);
+      List<long> shapeIds = VectorLayerExtensions.GetShapeIdsFromParams(layer, visibleExtent);
       this.ProgressTracker.RefreshSelection(layer, shapeIds);
       this.ApplyCanvasPen(renderer);
       this.ProgressTracker.RenderUnselected(renderer);
@@ -800,9 +800,9 @@ internal partial class MeshBuilder
     this.ApplyCanvasPen(renderer);
     // A clear brush keeps the selection drawing to outlines only.
     renderer.CanvasBrush.Style = TatukGIS.NDK.TGIS_BrushStyle.Clear;
-    TatukGIS.NDK.TGIS_Extent tgisExtent = this.mainForm.MapViewer.VisibleExtent;
+    TatukGIS.NDK.TGIS_Extent visibleExtent = this.mainForm.MapViewer.VisibleExtent;
     int width = ShapeArrowRenderer.GetSymbolSize(renderer);
-    TatukGIS.NDK.TGIS_ShapePolygon tgisShapePolygon = AppHelpers.CreateSurroundingPolygon(tgisExtent, width, out double _);
-    this.ProgressTracker.RenderSelected(renderer, tgisShapePolygon, width);
+    TatukGIS.NDK.TGIS_ShapePolygon surrounding = AppHelpers.CreateSurroundingPolygon(visibleExtent, width, out double _);
+    this.ProgressTracker.RenderSelected(renderer, surrounding, width);
   }
 }

@@ -851,12 +851,12 @@ internal partial class ModelConstants
 		// descriptions are left as they are.
 		if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 		{
-			string text = AppConstants.DisplayLabels()[1];
-			if (!string.IsNullOrEmpty(text))
+			string label = AppConstants.DisplayLabels()[1];
+			if (!string.IsNullOrEmpty(label))
 			{
-				junctionColumns[0].DescriptionText = junctionColumns[0].DescriptionText.Replace(text, PCSWMM.Properties.Resources.EPANETJunc);
-				junctionColumns[1].DescriptionText = junctionColumns[1].DescriptionText.Replace(text, PCSWMM.Properties.Resources.EPANETJunc);
-				junctionColumns[2].DescriptionText = junctionColumns[2].DescriptionText.Replace(text, PCSWMM.Properties.Resources.EPANETJunc);
+				junctionColumns[0].DescriptionText = junctionColumns[0].DescriptionText.Replace(label, PCSWMM.Properties.Resources.EPANETJunc);
+				junctionColumns[1].DescriptionText = junctionColumns[1].DescriptionText.Replace(label, PCSWMM.Properties.Resources.EPANETJunc);
+				junctionColumns[2].DescriptionText = junctionColumns[2].DescriptionText.Replace(label, PCSWMM.Properties.Resources.EPANETJunc);
 			}
 		}
 		// Applies the same int_3 setting that the flow columns in TimeSeriesColumnList receive,
@@ -922,7 +922,7 @@ internal partial class ModelConstants
 	/// </summary>
 	private static void BuildTankColumns()
 	{
-		string text = " ({0})";
+		string unitFormat = " ({0})";
 		string x = AppConstants.QuestionCaption;
 		string y = AppConstants.WarningCaption;
 		tankColumns = new FieldCatalog.FieldDefinition[20]
@@ -937,7 +937,7 @@ internal partial class ModelConstants
 			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9331"), "MinLevel", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9332")).WithUnitSuffixes(x, y),
 			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9333"), "MaxLevel", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9334")).WithUnitSuffixes(x, y),
 			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("7172"), Diameter, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9335")).WithUnitSuffixes(x, y),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9336"), "MinVol", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9337")).WithUnitSuffixes(string.Format(text, (object)Localizer2.GetLocalizedString("5343")), string.Format(text, (object)Localizer2.GetLocalizedString("5342"))),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9336"), "MinVol", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9337")).WithUnitSuffixes(string.Format(unitFormat, (object)Localizer2.GetLocalizedString("5343")), string.Format(unitFormat, (object)Localizer2.GetLocalizedString("5342"))),
 			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9338"), "VolCurve", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9339")),
 			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9340"), "MixModel", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9341")),
 			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9342"), "MixFract", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9343")),
@@ -1000,7 +1000,7 @@ internal partial class ModelConstants
 	/// </summary>
 	private static void BuildPumpColumns()
 	{
-		string text = " ({0})";
+		string unitFormat = " ({0})";
 		pumpColumns = new FieldCatalog.FieldDefinition[15]
 		{
 			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("3096")),
@@ -1009,7 +1009,7 @@ internal partial class ModelConstants
 			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", "Description", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("2921")),
 			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2881"), "Tag", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("2922")),
 			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3059"), "PumpCurve", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9360")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("8372"), "Power", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9361")).WithUnitSuffixes(string.Format(text, (object)Localizer2.GetLocalizedString("9362")), string.Format(text, (object)Localizer2.GetLocalizedString("9363"))),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("8372"), "Power", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9361")).WithUnitSuffixes(string.Format(unitFormat, (object)Localizer2.GetLocalizedString("9362")), string.Format(unitFormat, (object)Localizer2.GetLocalizedString("9363"))),
 			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9364"), "Speed", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9365")),
 			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2652"), "Pattern", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9366")),
 			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3093"), "InitStatus", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9367")),
@@ -1205,10 +1205,10 @@ internal partial class ModelConstants
 	/// </summary>
 	public static bool IsNodeLayerName(string name)
 	{
-		int num = GetObjectGroupIndex(name);
-		if (num >= 0)
+		int groupIndex = GetObjectGroupIndex(name);
+		if (groupIndex >= 0)
 		{
-			return num <= 5;
+			return groupIndex <= 5;
 		}
 		return false;
 	}
@@ -1274,17 +1274,17 @@ internal partial class ModelConstants
 	/// </summary>
 	public static Dictionary<string, string> GetColumnDictionary(int groupIndex)
 	{
-		Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-		List<int> list = GetLabelColumnIndexes(groupIndex);
+		Dictionary<string, string> columns = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+		List<int> columnIndexes = GetLabelColumnIndexes(groupIndex);
 		FieldCatalog.FieldDefinition[] Fields_EPANetNodeLinks = GetColumnsForGroup(groupIndex);
-		if (list != null && Fields_EPANetNodeLinks != null)
+		if (columnIndexes != null && Fields_EPANetNodeLinks != null)
 		{
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < columnIndexes.Count; i++)
 			{
-				dictionary.Add(Fields_EPANetNodeLinks[list[i]].GetLayerFieldName(), Fields_EPANetNodeLinks[list[i]].CaptionText);
+				columns.Add(Fields_EPANetNodeLinks[columnIndexes[i]].GetLayerFieldName(), Fields_EPANetNodeLinks[columnIndexes[i]].CaptionText);
 			}
 		}
-		return dictionary;
+		return columns;
 	}
 
 	/// <summary>
@@ -1294,33 +1294,33 @@ internal partial class ModelConstants
 	/// </summary>
 	private static List<int> GetLabelColumnIndexes(int groupIndex)
 	{
-		List<int> list = new List<int>();
-		list.Add(0);
+		List<int> indexes = new List<int>();
+		indexes.Add(0);
 		switch (groupIndex)
 		{
 		case 0:
-			list.Add(7);
-			list.Add(12);
+			indexes.Add(7);
+			indexes.Add(12);
 			break;
 		case 1:
-			list.Add(6);
-			list.Add(9);
+			indexes.Add(6);
+			indexes.Add(9);
 			break;
 		case 2:
-			list.Add(11);
-			list.Add(17);
+			indexes.Add(11);
+			indexes.Add(17);
 			break;
 		case 4:
-			list.Add(10);
-			list.Add(5);
-			list.Add(8);
-			list.Add(12);
+			indexes.Add(10);
+			indexes.Add(5);
+			indexes.Add(8);
+			indexes.Add(12);
 			break;
 		case 5:
-			list.Add(8);
+			indexes.Add(8);
 			break;
 		}
-		return list;
+		return indexes;
 	}
 
 	/// <summary>
@@ -1575,16 +1575,16 @@ internal partial class ModelConstants
 	{
 		if (timeSeriesColumns == null)
 		{
-			string text = " ({0})";
+			string unitFormat = " ({0})";
 			timeSeriesColumns = new FieldCatalog.FieldDefinition[9]
 			{
 				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("905"), TsFlowName).WithDescriptionText(Localizer2.GetLocalizedString("2204")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("906"), "TSVelocity").WithDescriptionText(Localizer2.GetLocalizedString("2206")).WithUnitSuffixes(string.Format(text, (object)Localizer2.GetLocalizedString("1951")), string.Format(text, (object)Localizer2.GetLocalizedString("1950"))),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9230"), "TSHeadLoss").WithDescriptionText(Localizer2.GetLocalizedString("9469")).WithUnitSuffixes(string.Format(text, (object)Localizer2.GetLocalizedString("9232")), string.Format(text, (object)Localizer2.GetLocalizedString("9231"))),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("906"), "TSVelocity").WithDescriptionText(Localizer2.GetLocalizedString("2206")).WithUnitSuffixes(string.Format(unitFormat, (object)Localizer2.GetLocalizedString("1951")), string.Format(unitFormat, (object)Localizer2.GetLocalizedString("1950"))),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9230"), "TSHeadLoss").WithDescriptionText(Localizer2.GetLocalizedString("9469")).WithUnitSuffixes(string.Format(unitFormat, (object)Localizer2.GetLocalizedString("9232")), string.Format(unitFormat, (object)Localizer2.GetLocalizedString("9231"))),
 				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("441"), "TSQuality").WithDescriptionText(Localizer2.GetLocalizedString("9470")),
 				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("239"), "TSStatus").WithDescriptionText(Localizer2.GetLocalizedString("9471")),
 				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3883"), "TSSetting").WithDescriptionText(Localizer2.GetLocalizedString("9472")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9233"), "TSReact").WithDescriptionText(Localizer2.GetLocalizedString("9233")).WithSameUnits(string.Format(text, (object)Localizer2.GetLocalizedString("9234"))),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9233"), "TSReact").WithDescriptionText(Localizer2.GetLocalizedString("9233")).WithSameUnits(string.Format(unitFormat, (object)Localizer2.GetLocalizedString("9234"))),
 				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9235"), "TSFriction").WithDescriptionText(Localizer2.GetLocalizedString("9473")),
 				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("10914"), "TSAbsFlow").WithDescriptionText(Localizer2.GetLocalizedString("10915"))
 			};
@@ -1604,20 +1604,20 @@ internal partial class ModelConstants
 	/// </summary>
 	internal static string GetTsFilePath()
 	{
-		string text = AppHelpers.GetEpanetDirectory() + IniFileName;
-		string text2 = AppHelpers.GetAppDataDirectory() + IniFileName;
-		if (System.IO.File.Exists(text))
+		string epanetPath = AppHelpers.GetEpanetDirectory() + IniFileName;
+		string appDataPath = AppHelpers.GetAppDataDirectory() + IniFileName;
+		if (System.IO.File.Exists(epanetPath))
 		{
-			if (!System.IO.File.Exists(text2))
+			if (!System.IO.File.Exists(appDataPath))
 			{
-				System.IO.File.Move(text, text2);
+				System.IO.File.Move(epanetPath, appDataPath);
 			}
 			else
 			{
-				System.IO.File.Delete(text);
+				System.IO.File.Delete(epanetPath);
 			}
 		}
-		return text2;
+		return appDataPath;
 	}
 
 	/// <summary>

@@ -5,18 +5,18 @@ using PCSWMM;
 /// </summary>
 internal class MseStorm : RegionalTableStorm
 {
-	internal static readonly string[] string_7 = new string[] { "MSE1", "MSE2", "MSE3", "MSE4", "MSE5", "MSE6" };
+	internal static readonly string[] TypeNames = new string[] { "MSE1", "MSE2", "MSE3", "MSE4", "MSE5", "MSE6" };
 
 	internal static string[] StormTypes
 	{
 		get
 		{
-			return string_7;
+			return TypeNames;
 		}
 	}
 
 	internal MseStorm(string name, ProfileKind kind)
-		: base(name, kind, string_7)
+		: base(name, kind, TypeNames)
 	{
 	}
 }

@@ -5,18 +5,18 @@ using PCSWMM;
 /// </summary>
 internal class NoaaStorm : RegionalTableStorm
 {
-	internal static readonly string[] string_7 = new string[] { "NOAA_A", "NOAA_B", "NOAA_C", "NOAA_D" };
+	internal static readonly string[] TypeNames = new string[] { "NOAA_A", "NOAA_B", "NOAA_C", "NOAA_D" };
 
 	internal static string[] StormTypes
 	{
 		get
 		{
-			return string_7;
+			return TypeNames;
 		}
 	}
 
 	internal NoaaStorm(string name, ProfileKind kind)
-		: base(name, kind, string_7)
+		: base(name, kind, TypeNames)
 	{
 	}
 }

@@ -1248,7 +1248,7 @@ public class NotesTab : UserControl, ITabHost
 		// gclass280_10 takes gclass280_9, and gclass280_9 is activated only when it is not already
 		// visible.
 		this.formMain.gclass280_10 = this.formMain.gclass280_9;
-		this.formMain.attrCtrl.method_44(shape);
+		this.formMain.attrCtrl.ShowShapeFields(shape);
 		if (!this.formMain.gclass280_9.Visible)
 		{
 			this.formMain.gclass280_9.Activate();

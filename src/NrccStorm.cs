@@ -5,18 +5,18 @@ using PCSWMM;
 /// </summary>
 internal class NrccStorm : RegionalTableStorm
 {
-	internal static readonly string[] string_7 = new string[] { "NRCC_A", "NRCC_B", "NRCC_C", "NRCC_D" };
+	internal static readonly string[] TypeNames = new string[] { "NRCC_A", "NRCC_B", "NRCC_C", "NRCC_D" };
 
 	internal static string[] StormTypes
 	{
 		get
 		{
-			return string_7;
+			return TypeNames;
 		}
 	}
 
 	internal NrccStorm(string name, ProfileKind kind)
-		: base(name, kind, string_7)
+		: base(name, kind, TypeNames)
 	{
 	}
 }

@@ -1398,7 +1398,7 @@ public class PanelPOI : UserControl
                     this.dataChanged = true;
                     this.formMain.Documentation.MarkDirty();
                     this.formMain.Documentation.RefreshPois();
-                    if (this.formMain.attrCtrl.method_56())
+                    if (this.formMain.attrCtrl.IsShowingPoiGroup())
                     {
                         this.formMain.RefreshAttributesAsync();
                     }
@@ -1433,7 +1433,7 @@ public class PanelPOI : UserControl
                     this.dataChanged = true;
                     this.formMain.Documentation.MarkDirty();
                     this.formMain.Documentation.RefreshPois();
-                    if (this.formMain.attrCtrl.method_56())
+                    if (this.formMain.attrCtrl.IsShowingPoiGroup())
                     {
                         this.formMain.RefreshAttributesAsync();
                     }

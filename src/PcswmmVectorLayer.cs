@@ -170,13 +170,13 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 		// Reuses the base vector layer's own field-name dictionaries, reached by reflection, so
 		// that edits here change what the base layer itself sees. If the lookup does not yield a
 		// dictionary, the field stays null, which is why every user null-checks it.
-		if (AppHelpers.GetPrivateFieldValue(this, "jZfH", typeof(TatukGIS.NDK.TGIS_LayerVector)) is Dictionary<string, int> dictionary)
+		if (AppHelpers.GetPrivateFieldValue(this, "jZfH", typeof(TatukGIS.NDK.TGIS_LayerVector)) is Dictionary<string, int> excluded)
 		{
-			ExcludedFields = dictionary;
+			ExcludedFields = excluded;
 		}
-		if (AppHelpers.GetPrivateFieldValue(this, "qZfQ", typeof(TatukGIS.NDK.TGIS_LayerVector)) is Dictionary<string, int> dictionary2)
+		if (AppHelpers.GetPrivateFieldValue(this, "qZfQ", typeof(TatukGIS.NDK.TGIS_LayerVector)) is Dictionary<string, int> hidden)
 		{
-			HiddenFields = dictionary2;
+			HiddenFields = hidden;
 		}
 		InitializeFieldIndexes();
 	}
@@ -210,11 +210,11 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 		// existing. The user is asked once about every missing field, and nothing is added if they
 		// decline.
 		ClearCaches();
-		Dictionary<string, int> dictionary = VectorLayerExtensions.GetFieldIndexMap(this);
+		Dictionary<string, int> fieldIndexes = VectorLayerExtensions.GetFieldIndexMap(this);
 		StringBuilder stringBuilder = new StringBuilder();
 		foreach (PCSWMM.LyrProp.TField item in fields)
 		{
-			if (!dictionary.ContainsKey(item.Name))
+			if (!fieldIndexes.ContainsKey(item.Name))
 			{
 				stringBuilder.AppendLine("    " + item.Name);
 			}
@@ -228,7 +228,7 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 			{
 				foreach (PCSWMM.LyrProp.TField item2 in fields)
 				{
-					if (!dictionary.ContainsKey(item2.Name))
+					if (!fieldIndexes.ContainsKey(item2.Name))
 					{
 						VectorLayerExtensions.AddOrMergeField(this, item2);
 					}
@@ -330,23 +330,23 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 	{
 		if (table != null && table.Rows.Count != 0)
 		{
-			Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+			Dictionary<string, int> rowsById = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 			for (int i = 0; i < table.Rows.Count; i++)
 			{
 				// Keys on the first column of each row, compared case-insensitively. When an id
 				// appears more than once, the last row wins. An empty or null table gives a null
 				// index, which SetFieldValuesFromTable treats as "no rows".
 				string key = table.Rows[i].ItemArray[0].ToString();
-				if (dictionary.ContainsKey(key))
+				if (rowsById.ContainsKey(key))
 				{
-					dictionary[key] = i;
+					rowsById[key] = i;
 				}
 				else
 				{
-					dictionary.Add(key, i);
+					rowsById.Add(key, i);
 				}
 			}
-			return dictionary;
+			return rowsById;
 		}
 		return null;
 	}
@@ -356,23 +356,23 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 		defaultFieldValues = new TatukGIS.NDK.TGIS_FieldList();
 		for (int i = 0; i < base.Fields.Count; i++)
 		{
-			TatukGIS.NDK.TGIS_FieldInfo tgis_FieldInfo = FieldInfo(i);
-			if (tgis_FieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.String)
+			TatukGIS.NDK.TGIS_FieldInfo fieldInfo = FieldInfo(i);
+			if (fieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.String)
 			{
 				defaultFieldValues.Add(i, string.Empty);
 				continue;
 			}
-			if (tgis_FieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.Number || tgis_FieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.Float)
+			if (fieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.Number || fieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.Float)
 			{
 				defaultFieldValues.Add(i, 0);
 				continue;
 			}
-			if (tgis_FieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.Boolean)
+			if (fieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.Boolean)
 			{
 				defaultFieldValues.Add(i, false);
 				continue;
 			}
-			if (tgis_FieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.Date)
+			if (fieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.Date)
 			{
 				// Date fields default to the time at which the layer was set up, not to a fixed
 				// value.
@@ -402,13 +402,13 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 		LayerFieldConfig config = VectorLayerExtensions.GetOrCreateLayerWrapper(this);
 		GetStorage().LoadUserFields(config, this);
 		AddTableColumnFields(config);
-		Dictionary<string, int> dictionary = VectorLayerExtensions.GetFieldIndexMap(this);
+		Dictionary<string, int> fieldIndexes = VectorLayerExtensions.GetFieldIndexMap(this);
 		for (int i = 0; i < config.fieldList.Count; i++)
 		{
 			try
 			{
 				PCSWMM.LyrProp.TField tField = config.fieldList[i];
-				if (!dictionary.ContainsKey(tField.Name))
+				if (!fieldIndexes.ContainsKey(tField.Name))
 				{
 					AddField(tField.Name, tField.FieldType, tField.Width, tField.Decimal);
 				}
@@ -436,23 +436,23 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 			DataColumn dataColumn = primaryTable.Columns[i];
 			if (!AppHelpers.EqualsIgnoreCaseTrimmed(dataColumn.ColumnName, "Name") && config.FindListField(dataColumn.ColumnName) == null)
 			{
-				TatukGIS.NDK.TGIS_FieldInfo tGIS_FieldInfo = new TatukGIS.NDK.TGIS_FieldInfo();
-				tGIS_FieldInfo.Name = (tGIS_FieldInfo.NewName = dataColumn.ColumnName);
+				TatukGIS.NDK.TGIS_FieldInfo fieldInfo = new TatukGIS.NDK.TGIS_FieldInfo();
+				fieldInfo.Name = (fieldInfo.NewName = dataColumn.ColumnName);
 				// Value-type columns become Number fields with width 32 and 5 decimals. All other
 				// columns become String fields of width 50. The Name column and columns already
 				// present in the config are skipped.
 				if (dataColumn.DataType.IsValueType)
 				{
-					tGIS_FieldInfo.FieldType = TatukGIS.NDK.TGIS_FieldType.Number;
-					tGIS_FieldInfo.Width = 32;
-					tGIS_FieldInfo.Decimal = 5;
+					fieldInfo.FieldType = TatukGIS.NDK.TGIS_FieldType.Number;
+					fieldInfo.Width = 32;
+					fieldInfo.Decimal = 5;
 				}
 				else
 				{
-					tGIS_FieldInfo.FieldType = TatukGIS.NDK.TGIS_FieldType.String;
-					tGIS_FieldInfo.Width = 50;
+					fieldInfo.FieldType = TatukGIS.NDK.TGIS_FieldType.String;
+					fieldInfo.Width = 50;
 				}
-				config.GetOrAddField(tGIS_FieldInfo);
+				config.GetOrAddField(fieldInfo);
 			}
 		}
 	}
@@ -495,14 +495,14 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 		for (int i = 0; i < definitions.Length; i++)
 		{
 			FieldCatalog.FieldDefinition definition = definitions[i];
-			string text = definition.GetLayerFieldName();
+			string fieldName = definition.GetLayerFieldName();
 			// For the link column set, positions hidden by IsFieldVisible are skipped. The index i
 			// is the position in the definitions array, not a field index in the layer.
-			if (string.IsNullOrEmpty(text) || (definitions == PcswmmResultUpdater.GetLinkColumns() && !IsFieldVisible(type, i)))
+			if (string.IsNullOrEmpty(fieldName) || (definitions == PcswmmResultUpdater.GetLinkColumns() && !IsFieldVisible(type, i)))
 			{
 				continue;
 			}
-			AddField(text, definition.LayerFieldType, definition.FieldWidth, definition.FieldDecimals);
+			AddField(fieldName, definition.LayerFieldType, definition.FieldWidth, definition.FieldDecimals);
 			// The extra RimElev and slot-24 fields are inserted only while adding this layer's own
 			// definitions, right after the definition at that position, so they keep their place
 			// in the field order.
@@ -524,9 +524,9 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 
 	protected TatukGIS.NDK.TGIS_FieldList CopyFieldValues()
 	{
-		TatukGIS.NDK.TGIS_FieldList tGIS_FieldList = new TatukGIS.NDK.TGIS_FieldList();
-		defaultFieldValues.CopyTo(tGIS_FieldList);
-		return tGIS_FieldList;
+		TatukGIS.NDK.TGIS_FieldList values = new TatukGIS.NDK.TGIS_FieldList();
+		defaultFieldValues.CopyTo(values);
+		return values;
 	}
 
 	protected void SetFieldValuesFor(string id, Dictionary<string, int> primaryIndex, Dictionary<string, int> secondaryIndex, TatukGIS.NDK.TGIS_FieldList fieldValues)
@@ -585,16 +585,16 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 				}
 			}
 		}
-		Dictionary<string, int> dictionary = VectorLayerExtensions.GetFieldIndexMap(this);
+		Dictionary<string, int> fieldIndexes = VectorLayerExtensions.GetFieldIndexMap(this);
 		for (int j = 0; j < secondaryTable.Columns.Count; j++)
 		{
-			string text = secondaryTable.Columns[j].ColumnName;
+			string columnName = secondaryTable.Columns[j].ColumnName;
 			// Adds secondary-table columns that are not yet fields, provided smethod_25 accepts
 			// them for this object type. They are always added as Number fields with width 32 and
 			// 5 decimals.
-			if (!dictionary.ContainsKey(text) && MapControl.smethod_25(text, GetObjectType()))
+			if (!fieldIndexes.ContainsKey(columnName) && MapControl.smethod_25(columnName, GetObjectType()))
 			{
-				AddField(text, TatukGIS.NDK.TGIS_FieldType.Number, 32, 5);
+				AddField(columnName, TatukGIS.NDK.TGIS_FieldType.Number, 32, 5);
 				base.UserObject = null;
 			}
 		}
@@ -629,10 +629,10 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 
 	internal void RegisterFieldIndex(FieldCatalog.FieldDefinition[] definitions, int index)
 	{
-		string text = definitions[index].GetLayerFieldName();
-		if (!string.IsNullOrEmpty(text))
+		string fieldName = definitions[index].GetLayerFieldName();
+		if (!string.IsNullOrEmpty(fieldName))
 		{
-			FieldIndexes.Add(text, index);
+			FieldIndexes.Add(fieldName, index);
 		}
 	}
 
@@ -648,16 +648,16 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 
 	protected void PopulateShape(TatukGIS.NDK.TGIS_Shape shape, PCSWMM.TObject obj, Dictionary<string, int> primaryIndex, Dictionary<string, int> secondaryIndex)
 	{
-		TatukGIS.NDK.TGIS_FieldList tgis_FieldList = CopyFieldValues();
+		TatukGIS.NDK.TGIS_FieldList fieldValues = CopyFieldValues();
 		// Each shape gets its own copy of the default values, stored in the shape's private field
 		// list by reflection. Sharing a single list would make every shape show the same
 		// attributes.
-		AppHelpers.SetPrivateFieldValue(shape, "mappedFields", typeof(TatukGIS.NDK.TGIS_Shape), tgis_FieldList);
+		AppHelpers.SetPrivateFieldValue(shape, "mappedFields", typeof(TatukGIS.NDK.TGIS_Shape), fieldValues);
 		// Order matters here. Identity fields go in first, then the model's own data, then table
 		// values, so the imported tables override model data for any field they share.
 		WriteIdentityFields(shape, obj);
-		FillCustomValues(shape, obj, tgis_FieldList);
-		SetFieldValuesFor(obj.ID, primaryIndex, secondaryIndex, tgis_FieldList);
+		FillCustomValues(shape, obj, fieldValues);
+		SetFieldValuesFor(obj.ID, primaryIndex, secondaryIndex, fieldValues);
 	}
 
 	private void WriteIdentityFields(TatukGIS.NDK.TGIS_Shape shape, PCSWMM.TObject obj)
@@ -694,8 +694,8 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 			{
 				continue;
 			}
-			TatukGIS.NDK.TGIS_FieldInfo tGIS_FieldInfo = FieldInfo(index);
-			if (tGIS_FieldInfo.FieldType != TatukGIS.NDK.TGIS_FieldType.Number && tGIS_FieldInfo.FieldType != TatukGIS.NDK.TGIS_FieldType.Float)
+			TatukGIS.NDK.TGIS_FieldInfo fieldInfo = FieldInfo(index);
+			if (fieldInfo.FieldType != TatukGIS.NDK.TGIS_FieldType.Number && fieldInfo.FieldType != TatukGIS.NDK.TGIS_FieldType.Float)
 			{
 				// Non-numeric fields take the raw string. For numeric fields, "*" is stored as
 				// -99, and any other value is parsed, with text that cannot be parsed becoming 0.
@@ -769,73 +769,73 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 	private TatukGIS.NDK.TGIS_Shape CreateSubcatchmentShape(PCSWMM.TObject obj)
 	{
 		PCSWMM.TSubcatch tSubcatch = (PCSWMM.TSubcatch)obj;
-		TatukGIS.NDK.TGIS_Shape tGIS_Shape = new TatukGIS.NDK.TGIS_ShapePolygon(null, null, false, -1L, null, TatukGIS.NDK.TGIS_DimensionType.XYZ);
-		tSubcatch.WriteGeometry(tGIS_Shape);
-		return tGIS_Shape;
+		TatukGIS.NDK.TGIS_Shape polygon = new TatukGIS.NDK.TGIS_ShapePolygon(null, null, false, -1L, null, TatukGIS.NDK.TGIS_DimensionType.XYZ);
+		tSubcatch.WriteGeometry(polygon);
+		return polygon;
 	}
 
 	protected virtual TatukGIS.NDK.TGIS_Shape CreatePointShape(PCSWMM.TObject obj)
 	{
 		PCSWMM.TBaseNode tBaseNode = (PCSWMM.TBaseNode)obj;
-		TatukGIS.NDK.TGIS_Shape tGIS_Shape = new TatukGIS.NDK.TGIS_ShapePoint(null, null, false, -1L, null, TatukGIS.NDK.TGIS_DimensionType.XYZ);
-		tGIS_Shape.Reset();
-		tGIS_Shape.Lock(TatukGIS.NDK.TGIS_Lock.Projection);
-		tGIS_Shape.AddPart();
-		tGIS_Shape.AddPoint(new TatukGIS.NDK.TGIS_Point(tBaseNode.X, tBaseNode.Y));
-		tGIS_Shape.Unlock();
-		return tGIS_Shape;
+		TatukGIS.NDK.TGIS_Shape point = new TatukGIS.NDK.TGIS_ShapePoint(null, null, false, -1L, null, TatukGIS.NDK.TGIS_DimensionType.XYZ);
+		point.Reset();
+		point.Lock(TatukGIS.NDK.TGIS_Lock.Projection);
+		point.AddPart();
+		point.AddPoint(new TatukGIS.NDK.TGIS_Point(tBaseNode.X, tBaseNode.Y));
+		point.Unlock();
+		return point;
 	}
 
 	protected TatukGIS.NDK.TGIS_Shape CreateLinkShape(PCSWMM.TObject obj)
 	{
 		PCSWMM.TLink tLink = (PCSWMM.TLink)obj;
-		List<TatukGIS.NDK.TGIS_Point> list = new List<TatukGIS.NDK.TGIS_Point>();
+		List<TatukGIS.NDK.TGIS_Point> points = new List<TatukGIS.NDK.TGIS_Point>();
 		PCSWMM.TBaseNode tBaseNode = GetProject().FindNodeInAnyList(tLink.Node1);
 		if (tBaseNode != null)
 		{
 			TatukGIS.NDK.TGIS_Point item = new TatukGIS.NDK.TGIS_Point(tBaseNode.X, tBaseNode.Y);
-			list.Add(item);
+			points.Add(item);
 		}
 		// If the first vertex of the link coincides with the start node, that vertex is dropped to
 		// avoid a duplicate point. Note that the list returned by GetPoints is modified in place.
-		List<TatukGIS.NDK.TGIS_Point> list2 = tLink.GetPoints();
-		if (list2 != null && list2.Count > 0)
+		List<TatukGIS.NDK.TGIS_Point> vertices = tLink.GetPoints();
+		if (vertices != null && vertices.Count > 0)
 		{
-			if (list.Count > 0 && IsSamePoint(list[0], list2[0]))
+			if (points.Count > 0 && IsSamePoint(points[0], vertices[0]))
 			{
-				list2.RemoveAt(0);
+				vertices.RemoveAt(0);
 			}
-			list.AddRange(list2);
+			points.AddRange(vertices);
 		}
 		tBaseNode = GetProject().FindNodeInAnyList(tLink.Node2);
 		if (tBaseNode != null)
 		{
-			TatukGIS.NDK.TGIS_Point tGIS_Point = new TatukGIS.NDK.TGIS_Point(tBaseNode.X, tBaseNode.Y);
+			TatukGIS.NDK.TGIS_Point endPoint = new TatukGIS.NDK.TGIS_Point(tBaseNode.X, tBaseNode.Y);
 			// The end node is appended unless it matches the last point already present. It is
 			// always appended when there are fewer than two points, so that a link with coincident
 			// start and end nodes still gets two points.
-			if (list.Count < 2 || !IsSamePoint(list[list.Count - 1], tGIS_Point))
+			if (points.Count < 2 || !IsSamePoint(points[points.Count - 1], endPoint))
 			{
-				list.Add(tGIS_Point);
+				points.Add(endPoint);
 			}
 		}
 		// With no nodes and no vertices, a single point at the centre of the layer extent is used,
 		// so the arc is never empty.
-		if (list.Count == 0)
+		if (points.Count == 0)
 		{
 			TatukGIS.NDK.TGIS_Point item2 = new TatukGIS.NDK.TGIS_Point((base.Extent.XMax + base.Extent.XMin) / 2.0, (base.Extent.YMax + base.Extent.YMin) / 2.0);
-			list.Add(item2);
+			points.Add(item2);
 		}
-		TatukGIS.NDK.TGIS_Shape tGIS_Shape = new TatukGIS.NDK.TGIS_ShapeArc(null, null, false, -1L, null, TatukGIS.NDK.TGIS_DimensionType.XYZ);
-		tGIS_Shape.Reset();
-		tGIS_Shape.Lock(TatukGIS.NDK.TGIS_Lock.Projection);
-		tGIS_Shape.AddPart();
-		for (int i = 0; i < list.Count; i++)
+		TatukGIS.NDK.TGIS_Shape arc = new TatukGIS.NDK.TGIS_ShapeArc(null, null, false, -1L, null, TatukGIS.NDK.TGIS_DimensionType.XYZ);
+		arc.Reset();
+		arc.Lock(TatukGIS.NDK.TGIS_Lock.Projection);
+		arc.AddPart();
+		for (int i = 0; i < points.Count; i++)
 		{
-			tGIS_Shape.AddPoint(list[i]);
+			arc.AddPoint(points[i]);
 		}
-		tGIS_Shape.Unlock();
-		return tGIS_Shape;
+		arc.Unlock();
+		return arc;
 	}
 
 	internal void SuspendFieldEvents()
@@ -858,27 +858,27 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 
 	internal virtual void ApplyFieldChange(TatukGIS.NDK.TGIS_ShapeFieldChangeEventArgs args)
 	{
-		TatukGIS.NDK.TGIS_FieldInfo tGIS_FieldInfo = FieldInfo(args.Id);
+		TatukGIS.NDK.TGIS_FieldInfo fieldInfo = FieldInfo(args.Id);
 		// Only fields listed in FieldIndexes are written back into the object's Data array, using
 		// the mapped slot. For example, an edit to TAG goes to Data[4]. Descript is written to
 		// GeneralNotes. Every other field stays on the map only.
-		if (FieldIndexes.ContainsKey(tGIS_FieldInfo.Name))
+		if (FieldIndexes.ContainsKey(fieldInfo.Name))
 		{
-			FieldIndexes.TryGetValue(tGIS_FieldInfo.Name, out var value);
+			FieldIndexes.TryGetValue(fieldInfo.Name, out var value);
 			TatukGIS.NDK.TGIS_Shape shape = args.Shape;
 			PCSWMM.TObject tObject = FindObject(shape);
 			if (tObject != null)
 			{
-				tObject.Data[value] = AppHelpers.GetShapeFieldString(shape, tGIS_FieldInfo.Name);
+				tObject.Data[value] = AppHelpers.GetShapeFieldString(shape, fieldInfo.Name);
 			}
 		}
-		else if (AppHelpers.EqualsIgnoreCaseTrimmed(tGIS_FieldInfo.Name, "Descript"))
+		else if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldInfo.Name, "Descript"))
 		{
-			TatukGIS.NDK.TGIS_Shape tGIS_Shape = args.Shape;
-			PCSWMM.TObject tObject2 = FindObject(tGIS_Shape);
+			TatukGIS.NDK.TGIS_Shape descShape = args.Shape;
+			PCSWMM.TObject tObject2 = FindObject(descShape);
 			if (tObject2 != null)
 			{
-				tObject2.GeneralNotes = AppHelpers.GetShapeFieldString(tGIS_Shape, tGIS_FieldInfo.Name);
+				tObject2.GeneralNotes = AppHelpers.GetShapeFieldString(descShape, fieldInfo.Name);
 			}
 		}
 	}
@@ -887,14 +887,14 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 	{
 		// Shapes are matched to model objects by their Name field. A shape that has no name, or a
 		// name not in the project list, is not written back.
-		string text = ((shape != null) ? ShapeExtensions.GetName(shape) : null);
-		if (string.IsNullOrEmpty(text))
+		string name = ((shape != null) ? ShapeExtensions.GetName(shape) : null);
+		if (string.IsNullOrEmpty(name))
 		{
 			return null;
 		}
-		if (GetProject().Lists[GetListIndex()].ContainsKey(text))
+		if (GetProject().Lists[GetListIndex()].ContainsKey(name))
 		{
-			GetProject().Lists[GetListIndex()].TryGetValue(text, out var value);
+			GetProject().Lists[GetListIndex()].TryGetValue(name, out var value);
 			return value;
 		}
 		return null;
@@ -908,16 +908,16 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 		}
 		target.CS = base.CS;
 		target.ImportStructure(this);
-		Dictionary<string, int> dictionary = VectorLayerExtensions.GetFieldIndexMap(this);
-		List<long> list = AppHelpers.GetAllShapeIds(this);
-		ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("2639"), base.Name), list.Count, false);
-		for (int i = 0; i < list.Count; i++)
+		Dictionary<string, int> fieldIndexes = VectorLayerExtensions.GetFieldIndexMap(this);
+		List<long> shapeIds = AppHelpers.GetAllShapeIds(this);
+		ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("2639"), base.Name), shapeIds.Count, false);
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			TatukGIS.NDK.TGIS_Shape shape = GetShape(list[i]);
-			TatukGIS.NDK.TGIS_Shape tGIS_Shape = target.AddShape(shape);
-			foreach (string key in dictionary.Keys)
+			TatukGIS.NDK.TGIS_Shape shape = GetShape(shapeIds[i]);
+			TatukGIS.NDK.TGIS_Shape copy = target.AddShape(shape);
+			foreach (string key in fieldIndexes.Keys)
 			{
-				tGIS_Shape.SetField(key, shape.GetField(key));
+				copy.SetField(key, shape.GetField(key));
 			}
 			progress.Increment(0);
 		}
@@ -948,19 +948,19 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 		{
 			return;
 		}
-		TatukGIS.NDK.TGIS_FieldInfo tGIS_FieldInfo = FieldInfo(index);
-		string text = "_" + fieldName;
+		TatukGIS.NDK.TGIS_FieldInfo fieldInfo = FieldInfo(index);
+		string newName = "_" + fieldName;
 		int suffix = 0;
 		// Looks for an unused name: first "_name", then "_name0", "_name1", and so on. The field
 		// is renamed before it is deleted.
-		while (FindFieldInternal(text) >= 0)
+		while (FindFieldInternal(newName) >= 0)
 		{
-			text = "_" + fieldName + suffix;
+			newName = "_" + fieldName + suffix;
 			suffix++;
 		}
-		RenameField(fieldName, text, tGIS_FieldInfo.Width, tGIS_FieldInfo.Decimal);
-		tGIS_FieldInfo.Name = text;
-		fieldName = text;
+		RenameField(fieldName, newName, fieldInfo.Width, fieldInfo.Decimal);
+		fieldInfo.Name = newName;
+		fieldName = newName;
 		DeleteField(fieldName);
 	}
 
@@ -987,14 +987,14 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 
 	internal TatukGIS.NDK.TGIS_Layer ExportAsLayer()
 	{
-		TatukGIS.NDK.TGIS_LayerVector tGIS_LayerVector = new TatukGIS.NDK.TGIS_LayerVector();
-		base.ExportLayer(tGIS_LayerVector, base.Extent, base.DefaultShapeType, "", false);
-		tGIS_LayerVector.Name = base.Name;
-		tGIS_LayerVector.Caption = base.Caption;
+		TatukGIS.NDK.TGIS_LayerVector copy = new TatukGIS.NDK.TGIS_LayerVector();
+		base.ExportLayer(copy, base.Extent, base.DefaultShapeType, "", false);
+		copy.Name = base.Name;
+		copy.Caption = base.Caption;
 		TatukGIS.RTL.TStringList tStringList = new TatukGIS.RTL.TStringList();
 		base.ParamsList.SaveToStrings(tStringList);
-		tGIS_LayerVector.ParamsList.LoadFromStrings(tStringList);
-		return tGIS_LayerVector;
+		copy.ParamsList.LoadFromStrings(tStringList);
+		return copy;
 	}
 
 	private bool IsSamePoint(TatukGIS.NDK.TGIS_Point first, TatukGIS.NDK.TGIS_Point second)

@@ -34,20 +34,20 @@ public class PeriodAnalysis
 	/// </summary>
 	internal double GetDuration(bool inHours)
 	{
-		double num;
+		double duration;
 		if (this.durationMinutes != null && this.GetSelectedIndex() >= 0 && this.GetSelectedIndex() < this.durationMinutes.Length)
 		{
-			num = this.durationMinutes[this.GetSelectedIndex()];
+			duration = this.durationMinutes[this.GetSelectedIndex()];
 		}
 		else
 		{
-			num = this.currentDuration;
+			duration = this.currentDuration;
 		}
 		if (inHours)
 		{
-			num /= 60.0;
+			duration /= 60.0;
 		}
-		return num;
+		return duration;
 	}
 
 	internal double GetCurrentDuration()
@@ -73,25 +73,25 @@ public class PeriodAnalysis
 
 	internal static string[] BuildDurationLabels(double[] durations)
 	{
-		string[] array = new string[durations.Length];
-		string text = Localizer2.GetLocalizedString("5293");
-		string text2 = Localizer2.GetLocalizedString("4875");
-		for (int i = 0; i < array.Length; i++)
+		string[] labels = new string[durations.Length];
+		string minuteFormat = Localizer2.GetLocalizedString("5293");
+		string hourFormat = Localizer2.GetLocalizedString("4875");
+		for (int i = 0; i < labels.Length; i++)
 		{
 			// Only whole, non-zero hours take the hour format. 120 gives 2; 90 gives 1, and 60
 			// does not equal 90, so 90 keeps the minute format; 30 gives 0 and also keeps the
 			// minute format.
-			int num = (int)(durations[i] / 60.0);
-			if (num > 0 && (double)(num * 60) == durations[i])
+			int hours = (int)(durations[i] / 60.0);
+			if (hours > 0 && (double)(hours * 60) == durations[i])
 			{
-				array[i] = string.Format(text2, num);
+				labels[i] = string.Format(hourFormat, hours);
 			}
 			else
 			{
-				array[i] = string.Format(text, durations[i]);
+				labels[i] = string.Format(minuteFormat, durations[i]);
 			}
 		}
-		return array;
+		return labels;
 	}
 
 	/// <summary>
@@ -140,7 +140,7 @@ public class PeriodAnalysis
 	internal void FillPeakPeriods(List<DisaggregationEngine.StormEvent> events, bool sortDescending, Func<bool> isCancelled, DataTable table, int columnOffset, double[] values, List<double>[] results)
 	{
 		FormMain formMain = AppContext.MainForm;
-		double[] array = new double[values.Length];
+		double[] remaining = new double[values.Length];
 		int count = events.Count;
 		object[] array2 = new object[table.Columns.Count];
 		for (int i = 0; i < count; i++)
@@ -156,11 +156,11 @@ public class PeriodAnalysis
 			}
 			// The window length in samples, where currentDuration is the time step. With a
 			// 60-minute duration and a 5-minute step, the window is 12 samples.
-			int num = (int)(this.durationMinutes[j] / this.currentDuration);
+			int windowLength = (int)(this.durationMinutes[j] / this.currentDuration);
 			results[j] = new List<double>();
 			// Each duration starts from a fresh copy of the values, because the inner loop zeroes
 			// the samples of each peak it uses.
-			Array.Copy(values, array, array.Length);
+			Array.Copy(values, remaining, remaining.Length);
 			formMain.SetProgressBar(string.Format(Localizer2.GetLocalizedString("4910"), this.durationLabels[j]), count);
 			for (int k = 0; k < count; k++)
 			{
@@ -168,52 +168,52 @@ public class PeriodAnalysis
 				{
 					break;
 				}
-				double num2 = 0.0;
-				int num3 = 0;
-				bool flag = false;
+				double peak = 0.0;
+				int peakStart = 0;
+				bool found = false;
 				// The last start index still leaves room for a whole window inside the event,
 				// assuming int_1 is the event's final sample. An event shorter than the window has
 				// no starts.
-				int num4 = events[k].Rank - num + 1;
-				for (int l = events[k].Index; l < num4; l++)
+				int lastStart = events[k].Rank - windowLength + 1;
+				for (int l = events[k].Index; l < lastStart; l++)
 				{
-					double num5 = 0.0;
-					for (int m = 0; m < num; m++)
+					double windowSum = 0.0;
+					for (int m = 0; m < windowLength; m++)
 					{
-						num5 += array[l + m];
+						windowSum += remaining[l + m];
 					}
-					if (num5 > num2)
+					if (windowSum > peak)
 					{
-						num2 = num5;
-						num3 = l;
-						flag = true;
+						peak = windowSum;
+						peakStart = l;
+						found = true;
 					}
 				}
 				// Scales the window sum to a rate per hour. A 30-minute sum of 6 gives 6 × 60 / 30
 				// = 12.
-				num2 = num2 * 60.0 / this.durationMinutes[j];
+				peak = peak * 60.0 / this.durationMinutes[j];
 				// Clears the winning window so that later events cannot count the same samples
 				// again. The end is clamped to the array length.
-				int num6 = num3 + num;
-				if (num6 > array.Length)
+				int clearEnd = peakStart + windowLength;
+				if (clearEnd > remaining.Length)
 				{
-					num6 = array.Length;
+					clearEnd = remaining.Length;
 				}
-				for (int m = num3; m < num6; m++)
+				for (int m = peakStart; m < clearEnd; m++)
 				{
-					array[m] = 0.0;
+					remaining[m] = 0.0;
 				}
 				// When no window sum was above zero, -99999 marks the event as having no peak.
-				if (flag)
+				if (found)
 				{
-					num2 = Math.Round(num2, 3);
+					peak = Math.Round(peak, 3);
 				}
 				else
 				{
-					num2 = -99999.0;
+					peak = -99999.0;
 				}
-				results[j].Add(num2);
-				table.Rows[k][j + columnOffset] = num2;
+				results[j].Add(peak);
+				table.Rows[k][j + columnOffset] = peak;
 				formMain.SetRange(k + 1, 1);
 			}
 			// A simple exchange sort into descending order. Afterwards the rows no longer line up

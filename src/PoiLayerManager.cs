@@ -419,7 +419,7 @@ public class PoiLayerManager
                 poiLayer.Delete(poi.Uid);
             }
         }
-        formMain.attrCtrl.method_44(null);
+        formMain.attrCtrl.ShowShapeFields(null);
     }
 
     public void RemovePoiFromGroup(string key, PoiEntry poi, out bool groupRemoved)

@@ -44,35 +44,35 @@ internal abstract class PopupControl : Control
 	}
 
 	/// <summary>Whether a border line is drawn.</summary>
-	internal void method_3(bool value)
+	internal void SetShowBorder(bool value)
 	{
 		showBorder = value;
 		Invalidate();
 	}
 
 	/// <summary>Whether the drop-down arrow is drawn.</summary>
-	internal void method_5(bool value)
+	internal void SetShowArrow(bool value)
 	{
 		showArrow = value;
 		Invalidate();
 	}
 
 	/// <summary>Whether the colour swatch is drawn before the text.</summary>
-	internal void method_7(bool value)
+	internal void SetShowSwatch(bool value)
 	{
 		showSwatch = value;
 		Invalidate();
 	}
 
 	/// <summary>Corner radius of the border in pixels.</summary>
-	internal void method_12(int radius)
+	internal void SetCornerRadius(int radius)
 	{
 		cornerRadius = Math.Max(0, radius);
 		Invalidate();
 	}
 
 	/// <summary>Gives the picker the look of an input field of a dialog: window colours and a border.</summary>
-	internal void method_20()
+	internal void ApplyInputFieldStyle()
 	{
 		showBorder = true;
 		BackColor = SystemColors.Window;
@@ -81,7 +81,7 @@ internal abstract class PopupControl : Control
 	}
 
 	/// <summary>Closes the popup if it is open.</summary>
-	internal void method_9()
+	internal void ClosePopup()
 	{
 		if (popup != null && popup.IsDisplayed)
 		{
@@ -90,15 +90,15 @@ internal abstract class PopupControl : Control
 	}
 
 	/// <summary>Forgets the shown choice (text, tag and colour).</summary>
-	internal void method_23()
+	internal void ClearChoice()
 	{
-		method_9();
-		method_14(string.Empty, null);
-		method_15(Color.Transparent);
+		ClosePopup();
+		SetChoice(string.Empty, null);
+		SetSwatchColor(Color.Transparent);
 	}
 
 	/// <summary>Sets the text shown and the object it stands for.</summary>
-	internal void method_14(string text, object tag)
+	internal void SetChoice(string text, object tag)
 	{
 		Text = text;
 		displayTag = tag;
@@ -106,7 +106,7 @@ internal abstract class PopupControl : Control
 	}
 
 	/// <summary>Sets the colour of the swatch.</summary>
-	internal void method_15(Color color)
+	internal void SetSwatchColor(Color color)
 	{
 		swatchColor = color;
 		Invalidate();

@@ -18,7 +18,7 @@ namespace PCSWMM.Profile
 		/// <summary>The number of data rows under the node and conduit columns.</summary>
 		private const int RowCount = 8;
 
-		/// <summary>Marks a saved-profile line written by method_16.</summary>
+		/// <summary>Marks a saved-profile line written by WriteSavedProfile.</summary>
 		private const string SavedPrefix = "P|";
 
 		private const string SavedKey = "Properties";
@@ -153,7 +153,7 @@ namespace PCSWMM.Profile
 		}
 
 		/// <summary>The defaults button of the properties popup: back to the defaults, and redrawn.</summary>
-		public void method_28()
+		public void ResetToDefaults()
 		{
 			this.Reset();
 			this.modified = true;
@@ -217,7 +217,7 @@ namespace PCSWMM.Profile
 		}
 
 		/// <summary>Takes the settings of the source (see CopyTo).</summary>
-		public void method_1(ProfileProperties source, bool copyTitles, bool copyLabels)
+		public void CopySettingsFrom(ProfileProperties source, bool copyTitles, bool copyLabels)
 		{
 			this.CopyFrom(source, copyTitles, copyLabels);
 		}
@@ -240,7 +240,7 @@ namespace PCSWMM.Profile
 		}
 
 		/// <summary>The position the user gave the label with this key, if any.</summary>
-		public bool method_2(string key, out RectangleF bounds)
+		public bool TryGetLabelBounds(string key, out RectangleF bounds)
 		{
 			if (key == null)
 			{
@@ -251,7 +251,7 @@ namespace PCSWMM.Profile
 		}
 
 		/// <summary>Keeps the position of the label with this key.</summary>
-		public void method_3(string key, RectangleF bounds)
+		public void SetLabelBounds(string key, RectangleF bounds)
 		{
 			if (key == null)
 			{
@@ -262,7 +262,7 @@ namespace PCSWMM.Profile
 		}
 
 		/// <summary>A hidden label gives up its kept position, so it is placed afresh when shown.</summary>
-		internal void method_4(LabelOverlay overlay)
+		internal void ForgetLabelBounds(LabelOverlay overlay)
 		{
 			string key = overlay?.GetKey();
 			if (key != null && this.labelBounds.Remove(key))
@@ -272,48 +272,48 @@ namespace PCSWMM.Profile
 		}
 
 		/// <summary>The titles changed.</summary>
-		public void method_6()
+		public void OnTitlesChanged()
 		{
 			this.modified = true;
 		}
 
 		/// <summary>Node labels turned off: their texts are cleared.</summary>
-		public void method_7()
+		public void OnNodeLabelsOff()
 		{
 			this.modified = true;
 			this.owner?.ClearNodeLabelText(null);
 		}
 
 		/// <summary>The node label field changed: the texts are read again.</summary>
-		public void method_8()
+		public void OnNodeLabelFieldChanged()
 		{
 			this.modified = true;
 			this.owner?.UpdateNodeLabels(null);
 		}
 
 		/// <summary>Link labels turned off: their texts are cleared.</summary>
-		public void method_11()
+		public void OnLinkLabelsOff()
 		{
 			this.modified = true;
 			this.owner?.ClearLinkLabelText(null);
 		}
 
 		/// <summary>The link label field or position changed: the texts are read again.</summary>
-		public void method_12()
+		public void OnLinkLabelFieldChanged()
 		{
 			this.modified = true;
 			this.owner?.UpdateLinkLabels(null);
 		}
 
 		/// <summary>The DEM layer changed.</summary>
-		public void method_13()
+		public void OnDemLayerChanged()
 		{
 			this.modified = true;
 			this.Redraw();
 		}
 
 		/// <summary>Observed heads were turned on or off.</summary>
-		public void method_14()
+		public void OnObservedHeadsChanged()
 		{
 			this.modified = true;
 			this.Redraw();
@@ -328,7 +328,7 @@ namespace PCSWMM.Profile
 		/// Writes the settings as one line for the "[Saved Profiles]" section:
 		/// Properties=profile name=P|key:value|key:value...  Nothing is written without a name.
 		/// </summary>
-		public void method_16(Action<string> writeLine, string profileName)
+		public void WriteSavedProfile(Action<string> writeLine, string profileName)
 		{
 			if (writeLine == null || string.IsNullOrEmpty(profileName))
 			{
@@ -343,8 +343,8 @@ namespace PCSWMM.Profile
 			writeLine(builder.ToString());
 		}
 
-		/// <summary>Reads back a line written by method_16; other lines of the section are left alone.</summary>
-		public void method_15(string input, PCSWMM.User_Controls.TProfileFavorite favorite)
+		/// <summary>Reads back a line written by WriteSavedProfile; other lines of the section are left alone.</summary>
+		public void ReadSavedProfile(string input, PCSWMM.User_Controls.TProfileFavorite favorite)
 		{
 			if (input == null || !input.StartsWith(SavedPrefix, StringComparison.Ordinal))
 			{

@@ -10,7 +10,7 @@ public partial class ProfileRenderer {
 	/// Builds one polyline through every section pair, so fewer than two sections leave the list
 	/// empty before it is drawn.
 	/// </summary>
-	private void DrawEdges(bool bool_14, ref DrawContext context) {
+	private void DrawEdges(bool useOwnValue, ref DrawContext context) {
 		// A wide node is drawn as a flat top spanning halfWidth on each side of its origin, e.g.
 		// axisMax 10 gives x-5 to x+5.
 		float halfWidth = Host.axisMax / 2f;
@@ -28,7 +28,7 @@ public partial class ProfileRenderer {
 			nextSection = gclass91_0[i + 1];
 			NodeElevationData node = Nodes[section.ItemIndex];
 			nextNode = Nodes[nextSection.ItemIndex];
-			float startValue = section.ComputeValue(Nodes, context.Level, false, false, bool_14);
+			float startValue = section.ComputeValue(Nodes, context.Level, false, false, useOwnValue);
 			x = section.OriginX;
 			top = section.Value;
 			if (node.CanAdjustElevation(GetProfile().ShowWideNodes)) {
@@ -51,7 +51,7 @@ public partial class ProfileRenderer {
 				// The conduit ends at the left edge of the next wide node.
 				nextX -= halfWidth;
 			}
-			float endValue = nextSection.ComputeValue(Nodes, context.Level, true, false, bool_14);
+			float endValue = nextSection.ComputeValue(Nodes, context.Level, true, false, useOwnValue);
 			endPoint = new PointF(nextX, endValue);
 			if (section.IsLinkedValid(Conduits)) {
 				AppendSegmentPoints(points, i, startPoint, endPoint);

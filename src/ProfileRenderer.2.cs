@@ -12,30 +12,30 @@ public partial class ProfileRenderer
 	{
 		for (int i = 0; i < PointCount; i++)
 		{
-			NodeElevationData obj = Nodes[gclass91_0[i].ItemIndex];
-			obj.Outflows = null;
-			if (obj.Inflows != null && !obj.IsLabelHidden())
+			NodeElevationData node = Nodes[gclass91_0[i].ItemIndex];
+			node.Outflows = null;
+			if (node.Inflows != null && !node.IsLabelHidden())
 			{
-				obj.Outflows = new float[obj.Inflows.Length];
-				for (int num = 0; num < obj.Inflows.Length; num++)
+				node.Outflows = new float[node.Inflows.Length];
+				for (int levelIndex = 0; levelIndex < node.Inflows.Length; levelIndex++)
 				{
 					float value;
 					// Levels below the invert are drawn at the invert, so the line never dips
 					// under the node floor.
-					if (obj.Inflows[num] < obj.InvertElevation)
+					if (node.Inflows[levelIndex] < node.InvertElevation)
 					{
-						value = BaseY - obj.InvertElevation;
+						value = BaseY - node.InvertElevation;
 					}
 					else
 					{
-						value = BaseY - obj.Inflows[num];
+						value = BaseY - node.Inflows[levelIndex];
 					}
 					// Screen Y grows downward, so the distance below BaseY (the top of the range)
 					// is scaled and then shifted by the top margin. For example, BaseY 120, level
 					// 110, scale 4 and margin 30 give 30 + 10*4 = 70.
 					value *= OverbankScale;
 					value = ConduitLegendBottom + value;
-					obj.Outflows[num] = value;
+					node.Outflows[levelIndex] = value;
 				}
 			}
 		}
@@ -52,13 +52,13 @@ public partial class ProfileRenderer
 		{
 			for (int i = 0; i <= PointCount - 2; i++)
 			{
-				NodeElevationData obj = Nodes[gclass91_0[i].ItemIndex];
-				if (!obj.IsLabelHidden() && obj.Volumes != null && obj.Heads != null)
+				NodeElevationData node = Nodes[gclass91_0[i].ItemIndex];
+				if (!node.IsLabelHidden() && node.Volumes != null && node.Heads != null)
 				{
 					// The bound is inclusive, so it covers ticks 0 through ElapsedTicks.
 					for (int j = 0; j <= Host.ElapsedTicks; j++)
 					{
-						obj.Heads[j] = (float)(obj.Volumes[j] * OverbankScale);
+						node.Heads[j] = (float)(node.Volumes[j] * OverbankScale);
 					}
 				}
 			}
@@ -80,32 +80,32 @@ public partial class ProfileRenderer
 			{
 				for (int i = 0; i < PointCount; i++)
 				{
-					NodeElevationData obj = Nodes[gclass91_0[i].ItemIndex];
-					if (obj.HasResults)
+					NodeElevationData node = Nodes[gclass91_0[i].ItemIndex];
+					if (node.HasResults)
 					{
 						if (HasPreviewSegments)
 						{
 							// ElapsedTicks + 1 entries are needed because the loop below runs
 							// through ElapsedTicks inclusive.
-							obj.Flows = new float[Host.ElapsedTicks + 1];
-							for (int num = 0; num <= Host.ElapsedTicks; num++)
+							node.Flows = new float[Host.ElapsedTicks + 1];
+							for (int tick = 0; tick <= Host.ElapsedTicks; tick++)
 							{
-								obj.Flows[num] = ConduitLegendBottom + (BaseY - obj.WaterLevels[num]) * OverbankScale;
+								node.Flows[tick] = ConduitLegendBottom + (BaseY - node.WaterLevels[tick]) * OverbankScale;
 							}
 						}
 						else
 						{
-							obj.Depths = new float[Host.ElapsedTicks + 1];
-							for (int num = 0; num <= Host.ElapsedTicks; num++)
+							node.Depths = new float[Host.ElapsedTicks + 1];
+							for (int depthTick = 0; depthTick <= Host.ElapsedTicks; depthTick++)
 							{
-								obj.Depths[num] = ConduitLegendBottom + (BaseY - obj.WaterLevels[num]) * OverbankScale;
+								node.Depths[depthTick] = ConduitLegendBottom + (BaseY - node.WaterLevels[depthTick]) * OverbankScale;
 							}
 						}
-						obj.HasSeries = true;
+						node.HasSeries = true;
 					}
 					else
 					{
-						obj.HasSeries = false;
+						node.HasSeries = false;
 					}
 				}
 			}
@@ -117,16 +117,16 @@ public partial class ProfileRenderer
 
 		private int CountVisibleNodeRows()
 		{
-			int num = 0;
-			int num2 = GetProfile().NodeRowsVisible.Length - 1;
-			for (int i = 0; i <= num2; i++)
+			int visibleCount = 0;
+			int lastRow = GetProfile().NodeRowsVisible.Length - 1;
+			for (int i = 0; i <= lastRow; i++)
 			{
 				if (GetProfile().NodeRowsVisible[i])
 				{
-					num++;
+					visibleCount++;
 				}
 			}
-			return num;
+			return visibleCount;
 		}
 
 		/// <summary>
@@ -135,8 +135,8 @@ public partial class ProfileRenderer
 		/// </summary>
 		private void ApplyNodeLimits()
 		{
-			int num = Nodes.Count - 1;
-			for (int i = 0; i <= num; i++)
+			int lastNode = Nodes.Count - 1;
+			for (int i = 0; i <= lastNode; i++)
 			{
 				Nodes[i].TopElevation = Nodes[i].DisplayElevation;
 				float valueOrDefault;
@@ -165,28 +165,28 @@ public partial class ProfileRenderer
 				PointCount = 2;
 			}
 			gclass91_0 = new ProfileSection[PointCount];
-			int num = PointCount - 1;
-			for (int i = 0; i <= num; i++)
+			int lastSection = PointCount - 1;
+			for (int i = 0; i <= lastSection; i++)
 			{
 				gclass91_0[i] = new ProfileSection();
 			}
-			int num2 = -1;
-			int num3 = startIndex;
-			int num4 = endIndex;
-			for (int j = num3; j <= num4; j += 2)
+			int sectionIndex = -1;
+			int rangeStart = startIndex;
+			int rangeEnd = endIndex;
+			for (int j = rangeStart; j <= rangeEnd; j += 2)
 			{
-				num2++;
-				gclass91_0[num2].ItemIndex = Indices[j];
+				sectionIndex++;
+				gclass91_0[sectionIndex].ItemIndex = Indices[j];
 			}
-			num2 = -1;
-			num3 = startIndex + 1;
-			num4 = endIndex - 1;
+			sectionIndex = -1;
+			rangeStart = startIndex + 1;
+			rangeEnd = endIndex - 1;
 			// Links lie strictly between the first and last node, so this loop fills one fewer
 			// LinkIndex than there are sections.
-			for (int j = num3; j <= num4; j += 2)
+			for (int j = rangeStart; j <= rangeEnd; j += 2)
 			{
-				num2++;
-				gclass91_0[num2].LinkIndex = Indices[j];
+				sectionIndex++;
+				gclass91_0[sectionIndex].LinkIndex = Indices[j];
 			}
 		}
 
@@ -201,21 +201,21 @@ public partial class ProfileRenderer
 			float maxWidth = 0f;
 			if (GetProfile().ConduitRowsVisible[0])
 			{
-				string text = string.Empty;
+				string valuePlaceholder = string.Empty;
 				if (GetProfile().ConduitRowsVisible[1])
 				{
-					text = " (0.0000)";
+					valuePlaceholder = " (0.0000)";
 				}
-				int num = PointCount - 1 - 1;
-				for (int i = 0; i <= num; i++)
+				int lastConduit = PointCount - 1 - 1;
+				for (int i = 0; i <= lastConduit; i++)
 				{
-					ConduitLink obj = Conduits[gclass91_0[i].LinkIndex];
-					if (!obj.IsLabelHidden())
+					ConduitLink conduit = Conduits[gclass91_0[i].LinkIndex];
+					if (!conduit.IsLabelHidden())
 					{
 						string label;
-						if (obj.Flows != null && obj.Flows.Length > 0)
+						if (conduit.Flows != null && conduit.Flows.Length > 0)
 						{
-							label = string.Format(" ({0})", obj.Flows[0]);
+							label = string.Format(" ({0})", conduit.Flows[0]);
 						}
 						else
 						{
@@ -223,13 +223,13 @@ public partial class ProfileRenderer
 						}
 						// The real value suffix is used only when the placeholder is active and
 						// the real suffix is longer; otherwise the placeholder is measured.
-						if (label.Length > text.Length && text.Length > 0)
+						if (label.Length > valuePlaceholder.Length && valuePlaceholder.Length > 0)
 						{
-							label = AppConstants.DisplayLabels()[obj.Priority] + " " + obj.Caption + label;
+							label = AppConstants.DisplayLabels()[conduit.Priority] + " " + conduit.Caption + label;
 						}
 						else
 						{
-							label = AppConstants.DisplayLabels()[obj.Priority] + " " + obj.Caption + text;
+							label = AppConstants.DisplayLabels()[conduit.Priority] + " " + conduit.Caption + valuePlaceholder;
 						}
 						float width = graphics.MeasureString(label, Host.NoteFont).Width;
 						if (width > maxWidth)
@@ -246,34 +246,34 @@ public partial class ProfileRenderer
 			ConduitLeaderStartY = ConduitTextTop + maxWidth - Host.gridBottom;
 			if (GetProfile().NodeRowsVisible[0])
 			{
-				string text2 = string.Empty;
+				string nodeValuePlaceholder = string.Empty;
 				maxWidth = 0f;
 				if (GetProfile().NodeRowsVisible[1])
 				{
-					text2 = " (0.0000)";
+					nodeValuePlaceholder = " (0.0000)";
 				}
-				int num = PointCount - 1;
-				for (int i = 0; i <= num; i++)
+				int lastNode = PointCount - 1;
+				for (int i = 0; i <= lastNode; i++)
 				{
-					NodeElevationData obj2 = Nodes[gclass91_0[i].ItemIndex];
-					if (!obj2.IsLabelHidden())
+					NodeElevationData node = Nodes[gclass91_0[i].ItemIndex];
+					if (!node.IsLabelHidden())
 					{
 						string label;
-						if (obj2.WaterLevels != null && obj2.WaterLevels.Length > 0)
+						if (node.WaterLevels != null && node.WaterLevels.Length > 0)
 						{
-							label = string.Format(" ({0})", obj2.WaterLevels[0]);
+							label = string.Format(" ({0})", node.WaterLevels[0]);
 						}
 						else
 						{
 							label = " ";
 						}
-						if (label.Length > text2.Length && text2.Length > 0)
+						if (label.Length > nodeValuePlaceholder.Length && nodeValuePlaceholder.Length > 0)
 						{
-							label = AppConstants.DisplayLabels()[obj2.Priority] + " " + obj2.Caption + label;
+							label = AppConstants.DisplayLabels()[node.Priority] + " " + node.Caption + label;
 						}
 						else
 						{
-							label = AppConstants.DisplayLabels()[obj2.Priority] + " " + obj2.Caption + text2;
+							label = AppConstants.DisplayLabels()[node.Priority] + " " + node.Caption + nodeValuePlaceholder;
 						}
 						float width2 = graphics.MeasureString(label, Host.NoteFont).Width;
 						if (width2 > maxWidth)
@@ -297,14 +297,14 @@ public partial class ProfileRenderer
 		/// </summary>
 		private void FitLabelColumns(Graphics graphics)
 		{
-			float num = PlotBounds.Height / 2f;
-			float num2 = PlotBounds.Height - ConduitLegendBottom - BottomInset;
+			float minPlotHeight = PlotBounds.Height / 2f;
+			float plotHeight = PlotBounds.Height - ConduitLegendBottom - BottomInset;
 			if (GetProfile().RulerOn)
 			{
 				// The ruler takes one extra grid row out of the space available for the plot.
-				num2 -= Host.gridLeft;
+				plotHeight -= Host.gridLeft;
 			}
-			if (num2 < num)
+			if (plotHeight < minPlotHeight)
 			{
 				IsLayoutDirty = false;
 				if (GetProfile().ConduitRowsVisible[0])
@@ -401,8 +401,8 @@ public partial class ProfileRenderer
 
 		private void IncludeConduitRanges()
 		{
-			int num = Conduits.Count - 1;
-			for (int i = 0; i <= num; i++)
+			int lastConduit = Conduits.Count - 1;
+			for (int i = 0; i <= lastConduit; i++)
 			{
 				UpdateExtents(Conduits[i].StartExtent);
 				UpdateExtents(Conduits[i].EndExtent);
@@ -411,94 +411,94 @@ public partial class ProfileRenderer
 
 		private void IncludeNodeRanges()
 		{
-			int num = startIndex;
-			int num2 = endIndex;
+			int firstIndex = startIndex;
+			int lastIndex = endIndex;
 			// Steps by two so that only the node entries of Indices are visited.
-			for (int i = num; i <= num2; i += 2)
+			for (int i = firstIndex; i <= lastIndex; i += 2)
 			{
-				NodeElevationData obj = Nodes[Indices[i]];
+				NodeElevationData node = Nodes[Indices[i]];
 				float top;
-				if (obj.IsOverridden)
+				if (node.IsOverridden)
 				{
-					top = obj.EffectiveSideElevation();
+					top = node.EffectiveSideElevation();
 				}
 				else
 				{
-					top = obj.TopElevation;
+					top = node.TopElevation;
 				}
 				if (!Host.isFocused)
 				{
 					// Only the first time step is used, so the range covers the initial water
 					// level rather than the peak over the whole run.
-					if (obj.WaterLevels != null && obj.WaterLevels[0] > top)
+					if (node.WaterLevels != null && node.WaterLevels[0] > top)
 					{
-						top = obj.WaterLevels[0];
+						top = node.WaterLevels[0];
 					}
-					if (GetProfile().EGLOn && !HasPreviewSegments && !MainForm.IsEpanetEngine() && obj.Volumes != null && obj.Volumes[0] > 0f)
+					if (GetProfile().EGLOn && !HasPreviewSegments && !MainForm.IsEpanetEngine() && node.Volumes != null && node.Volumes[0] > 0f)
 					{
-						top += obj.Volumes[0];
+						top += node.Volumes[0];
 					}
 				}
 				if (top > BaseY)
 				{
 					BaseY = top;
 				}
-				if (obj.InvertElevation < MinValue)
+				if (node.InvertElevation < MinValue)
 				{
-					MinValue = obj.InvertElevation;
+					MinValue = node.InvertElevation;
 				}
 			}
 		}
 
 		private void IncludeCrossLinkRanges()
 		{
-			int num = startIndex;
-			int num2 = endIndex;
-			for (int i = num; i <= num2; i += 2)
+			int firstIndex = startIndex;
+			int lastIndex = endIndex;
+			for (int i = firstIndex; i <= lastIndex; i += 2)
 			{
-				NodeElevationData obj = Nodes[Indices[i]];
+				NodeElevationData node = Nodes[Indices[i]];
 				// Side links that have points are skipped. For the remaining links, an outgoing
 				// link uses its inlet, and an incoming link is counted only when closed and then
 				// uses its outlet.
-				if (!obj.IsLabelHidden() && obj.Links.Count > 0)
+				if (!node.IsLabelHidden() && node.Links.Count > 0)
 				{
-					int num3 = obj.Links.Count - 1;
-					for (int j = 0; j <= num3; j++)
+					int lastLink = node.Links.Count - 1;
+					for (int j = 0; j <= lastLink; j++)
 					{
-						ConduitLink obj2 = obj.Links[j];
-						if (!obj2.HasPoints())
+						ConduitLink link = node.Links[j];
+						if (!link.HasPoints())
 						{
-							if (obj2.Is2D)
+							if (link.Is2D)
 							{
 								if (!GetProfile().Show2DCrossLinks)
 								{
 									continue;
 								}
-								if (obj.IsOverridden)
+								if (node.IsOverridden)
 								{
 									// For a 2D link on an overridden node, the depth is rewritten
 									// to the side elevation minus the invert before the span is
 									// measured.
-									obj2.Depth = obj.EffectiveSideElevation() - obj.InvertElevation;
+									link.Depth = node.EffectiveSideElevation() - node.InvertElevation;
 								}
 							}
 							float lhs;
-							if (AppHelpers.EqualsIgnoreCaseTrimmed(obj2.FromNode, obj.Caption))
+							if (AppHelpers.EqualsIgnoreCaseTrimmed(link.FromNode, node.Caption))
 							{
-								lhs = obj2.InletElevation;
+								lhs = link.InletElevation;
 							}
 							else
 							{
-								if (!obj2.IsClosed())
+								if (!link.IsClosed())
 								{
 									continue;
 								}
-								lhs = obj2.OutletElevation;
+								lhs = link.OutletElevation;
 							}
-							float num4 = lhs + obj2.Depth;
-							if (num4 > BaseY)
+							float linkTop = lhs + link.Depth;
+							if (linkTop > BaseY)
 							{
-								BaseY = num4;
+								BaseY = linkTop;
 							}
 							if (lhs < MinValue)
 							{
@@ -557,30 +557,30 @@ public partial class ProfileRenderer
 		{
 			// This is the horizontal space per point after both side insets. A zero result is
 			// replaced by 1 to keep it positive.
-			float num = (PlotBounds.Width - LeftInset * 2f) / PointCount;
-			if (num == 0f)
+			float widthPerPoint = (PlotBounds.Width - LeftInset * 2f) / PointCount;
+			if (widthPerPoint == 0f)
 			{
-				num = 1f;
+				widthPerPoint = 1f;
 			}
 			// Three sample labels of decreasing length are measured, and the first one that fits
 			// in the per-point width picks the label level, from 0 (the fullest) down to 3.
-			string text = Localizer2.GetLocalizedString("2987") + " = 168.88 ft";
-			float width = graphics.MeasureString(text, Host.NoteFont).Width;
-			text = "I2=168.88 ft";
-			float width2 = graphics.MeasureString(text, Host.NoteFont).Width;
-			text = "168.88 ft";
-			float width3 = graphics.MeasureString(text, Host.NoteFont).Width;
-			if (num > width)
+			string sampleLabel = Localizer2.GetLocalizedString("2987") + " = 168.88 ft";
+			float width = graphics.MeasureString(sampleLabel, Host.NoteFont).Width;
+			sampleLabel = "I2=168.88 ft";
+			float width2 = graphics.MeasureString(sampleLabel, Host.NoteFont).Width;
+			sampleLabel = "168.88 ft";
+			float width3 = graphics.MeasureString(sampleLabel, Host.NoteFont).Width;
+			if (widthPerPoint > width)
 			{
 				LayoutPass = 0;
 				return;
 			}
-			if (num > width2)
+			if (widthPerPoint > width2)
 			{
 				LayoutPass = 1;
 				return;
 			}
-			if (num > width3)
+			if (widthPerPoint > width3)
 			{
 				LayoutPass = 2;
 				return;
@@ -594,60 +594,60 @@ public partial class ProfileRenderer
 		/// </summary>
 		private void AssignConduitRowIndexes()
 		{
-			int num = 0;
+			int visibleRow = 0;
 			NodeLabelStep = -1;
 			LinkLabelStep = -1;
-			int num2 = GetProfile().ConduitRowsVisible.Length - 1;
-			for (int i = 0; i <= num2; i++)
+			int lastRow = GetProfile().ConduitRowsVisible.Length - 1;
+			for (int i = 0; i <= lastRow; i++)
 			{
 				if (GetProfile().ConduitRowsVisible[i])
 				{
 					if (i == 1)
 					{
-						LinkLabelStep = num;
+						LinkLabelStep = visibleRow;
 					}
 					else if (i == 4)
 					{
-						NodeLabelStep = num;
+						NodeLabelStep = visibleRow;
 					}
-					num++;
+					visibleRow++;
 				}
 			}
-			SetConduitLabelLevel(num);
+			SetConduitLabelLevel(visibleRow);
 		}
 
 		private void SetConduitLabelLevel(int rowCount)
 		{
-			int num = PointCount - 1 - 1;
-			for (int i = 0; i <= num; i++)
+			int lastConduit = PointCount - 1 - 1;
+			for (int i = 0; i <= lastConduit; i++)
 			{
-				ConduitLink obj = Conduits[gclass91_0[i].LinkIndex];
-				if (!obj.IsLabelHidden())
+				ConduitLink conduit = Conduits[gclass91_0[i].LinkIndex];
+				if (!conduit.IsLabelHidden())
 				{
-					obj.AllocateParts(rowCount);
+					conduit.AllocateParts(rowCount);
 				}
 			}
 		}
 
 		private void AssignNodeRowIndexes()
 		{
-			int num = 0;
+			int visibleRow = 0;
 			NodeCount = -1;
 			MarkerCount = (LinkCount = -1);
 			VisibleEnd = -1;
 			VisibleStart = -1;
-			int num2 = GetProfile().NodeRowsVisible.Length - 1;
-			for (int i = 0; i <= num2; i++)
+			int lastRow = GetProfile().NodeRowsVisible.Length - 1;
+			for (int i = 0; i <= lastRow; i++)
 			{
 				if (GetProfile().NodeRowsVisible[i])
 				{
 					if (i == 1)
 					{
-						MarkerCount = num;
+						MarkerCount = visibleRow;
 					}
 					else if (i == 2)
 					{
-						LinkCount = num;
+						LinkCount = visibleRow;
 					}
 					else if (i == 5)
 					{
@@ -658,7 +658,7 @@ public partial class ProfileRenderer
 						{
 							continue;
 						}
-						NodeCount = num;
+						NodeCount = visibleRow;
 					}
 					else if (i == 6)
 					{
@@ -666,7 +666,7 @@ public partial class ProfileRenderer
 						{
 							continue;
 						}
-						VisibleStart = num;
+						VisibleStart = visibleRow;
 					}
 					else if (i == 7)
 					{
@@ -674,197 +674,197 @@ public partial class ProfileRenderer
 						{
 							continue;
 						}
-						VisibleEnd = num;
+						VisibleEnd = visibleRow;
 					}
-					num++;
+					visibleRow++;
 				}
 			}
-			SetNodeLabelLevel(num);
+			SetNodeLabelLevel(visibleRow);
 		}
 
 		private void SetNodeLabelLevel(int rowCount)
 		{
-			int num = PointCount - 1;
-			for (int i = 0; i <= num; i++)
+			int lastNode = PointCount - 1;
+			for (int i = 0; i <= lastNode; i++)
 			{
-				NodeElevationData obj = Nodes[gclass91_0[i].ItemIndex];
-				if (!obj.IsLabelHidden())
+				NodeElevationData node = Nodes[gclass91_0[i].ItemIndex];
+				if (!node.IsLabelHidden())
 				{
-					obj.AllocateParts(rowCount);
+					node.AllocateParts(rowCount);
 				}
 			}
 		}
 
 		private bool LayoutConduitLabels(Graphics graphics)
 		{
-			int num = 0;
-			int num3;
+			int row = 0;
+			int section;
 			if (GetProfile().ConduitRowsVisible[0])
 			{
-				int num4 = PointCount - 1 - 1;
-				for (num3 = 0; num3 <= num4; num3++)
+				int lastNameSection = PointCount - 1 - 1;
+				for (section = 0; section <= lastNameSection; section++)
 				{
-					ConduitLink obj = Conduits[gclass91_0[num3].LinkIndex];
-					if (!obj.IsLabelHidden())
+					ConduitLink conduit = Conduits[gclass91_0[section].LinkIndex];
+					if (!conduit.IsLabelHidden())
 					{
-						string text;
+						string nameLabel;
 						if (string.IsNullOrEmpty(GetPrimaryLabels()[0]))
 						{
-							text = obj.Caption;
+							nameLabel = conduit.Caption;
 						}
 						else
 						{
-							text = obj.GetCaption() + " " + obj.Caption;
+							nameLabel = conduit.GetCaption() + " " + conduit.Caption;
 						}
 						// num is the compact row index, and it only advances for visible rows, so
 						// Parts holds no gaps for hidden rows.
-						obj.Parts[num] = text;
+						conduit.Parts[row] = nameLabel;
 					}
 				}
-				num++;
+				row++;
 			}
 			if (GetProfile().ConduitRowsVisible[1])
 			{
-				int num5 = PointCount - 1 - 1;
-				for (num3 = 0; num3 <= num5; num3++)
+				int lastFlowSection = PointCount - 1 - 1;
+				for (section = 0; section <= lastFlowSection; section++)
 				{
-					ConduitLink obj2 = Conduits[gclass91_0[num3].LinkIndex];
-					if (!obj2.IsLabelHidden())
+					ConduitLink flowConduit = Conduits[gclass91_0[section].LinkIndex];
+					if (!flowConduit.IsLabelHidden())
 					{
-						string text2 = ((obj2.Flows == null) ? null : GetPrimaryLabels()[1] + Math.Round((double)obj2.Flows[0], 3).ToString() + Host.FileNameText);
-						obj2.Parts[num] = text2;
+						string flowLabel = ((flowConduit.Flows == null) ? null : GetPrimaryLabels()[1] + Math.Round((double)flowConduit.Flows[0], 3).ToString() + Host.FileNameText);
+						flowConduit.Parts[row] = flowLabel;
 					}
 				}
-				num++;
+				row++;
 			}
 			if (GetProfile().ConduitRowsVisible[2])
 			{
-				int num6 = PointCount - 1 - 1;
-				for (num3 = 0; num3 <= num6; num3++)
+				int lastLengthSection = PointCount - 1 - 1;
+				for (section = 0; section <= lastLengthSection; section++)
 				{
-					ConduitLink obj3 = Conduits[gclass91_0[num3].LinkIndex];
-					if (!obj3.IsLabelHidden())
+					ConduitLink lengthConduit = Conduits[gclass91_0[section].LinkIndex];
+					if (!lengthConduit.IsLabelHidden())
 					{
-						string text3 = ((!obj3.IsClosed()) ? null : GetPrimaryLabels()[2] + Math.Round((double)obj3.Length, 3).ToString() + Host.NameText);
-						obj3.Parts[num] = text3;
+						string lengthLabel = ((!lengthConduit.IsClosed()) ? null : GetPrimaryLabels()[2] + Math.Round((double)lengthConduit.Length, 3).ToString() + Host.NameText);
+						lengthConduit.Parts[row] = lengthLabel;
 					}
 				}
-				num++;
+				row++;
 			}
 			if (GetProfile().ConduitRowsVisible[3])
 			{
-				int num7 = PointCount - 1 - 1;
-				for (num3 = 0; num3 <= num7; num3++)
+				int lastDepthSection = PointCount - 1 - 1;
+				for (section = 0; section <= lastDepthSection; section++)
 				{
-					ConduitLink obj4 = Conduits[gclass91_0[num3].LinkIndex];
-					if (!obj4.IsLabelHidden())
+					ConduitLink depthConduit = Conduits[gclass91_0[section].LinkIndex];
+					if (!depthConduit.IsLabelHidden())
 					{
-						obj4.Parts[num] = ((!obj4.HasPoints() && !obj4.HasParts()) ? GetPrimaryLabels()[3] + Math.Round((double)obj4.Depth, 3).ToString() + Host.NameText : null);
+						depthConduit.Parts[row] = ((!depthConduit.HasPoints() && !depthConduit.HasParts()) ? GetPrimaryLabels()[3] + Math.Round((double)depthConduit.Depth, 3).ToString() + Host.NameText : null);
 					}
 				}
-				num++;
+				row++;
 			}
 			if (GetProfile().ConduitRowsVisible[4])
 			{
-				int num8 = PointCount - 1 - 1;
-				for (num3 = 0; num3 <= num8; num3++)
+				int lastVelocitySection = PointCount - 1 - 1;
+				for (section = 0; section <= lastVelocitySection; section++)
 				{
-					ConduitLink obj5 = Conduits[gclass91_0[num3].LinkIndex];
-					if (!obj5.IsLabelHidden())
+					ConduitLink velocityConduit = Conduits[gclass91_0[section].LinkIndex];
+					if (!velocityConduit.IsLabelHidden())
 					{
-						string text4;
-						if (obj5.Velocities == null)
+						string velocityLabel;
+						if (velocityConduit.Velocities == null)
 						{
-							text4 = null;
+							velocityLabel = null;
 						}
-						else if (!obj5.IsClosed() && obj5.Velocities[0] == 0f)
+						else if (!velocityConduit.IsClosed() && velocityConduit.Velocities[0] == 0f)
 						{
-							text4 = null;
+							velocityLabel = null;
 						}
 						else
 						{
-							text4 = GetPrimaryLabels()[4] + obj5.Velocities[0].ToString() + Host.FolderText;
+							velocityLabel = GetPrimaryLabels()[4] + velocityConduit.Velocities[0].ToString() + Host.FolderText;
 						}
-						obj5.Parts[num] = text4;
+						velocityConduit.Parts[row] = velocityLabel;
 					}
 				}
-				num++;
+				row++;
 			}
 			if (GetProfile().ConduitRowsVisible[5] && MainForm.IsSwmmEngine())
 			{
-				string text5 = string.Empty;
+				string slopeUnits = string.Empty;
 				if (Host.NameText != null)
 				{
-					text5 = Host.NameText + "/" + Host.NameText.Trim();
+					slopeUnits = Host.NameText + "/" + Host.NameText.Trim();
 				}
-				int num9 = PointCount - 1 - 1;
-				for (num3 = 0; num3 <= num9; num3++)
+				int lastSlopeSection = PointCount - 1 - 1;
+				for (section = 0; section <= lastSlopeSection; section++)
 				{
-					ConduitLink obj6 = Conduits[gclass91_0[num3].LinkIndex];
-					if (!obj6.IsLabelHidden())
+					ConduitLink slopeConduit = Conduits[gclass91_0[section].LinkIndex];
+					if (!slopeConduit.IsLabelHidden())
 					{
-						string text6 = ((obj6.Priority != 5) ? null : GetPrimaryLabels()[5] + AppHelpers.RoundToDefaultPrecision(obj6.Slope).ToString() + text5);
-						obj6.Parts[num] = text6;
+						string slopeLabel = ((slopeConduit.Priority != 5) ? null : GetPrimaryLabels()[5] + AppHelpers.RoundToDefaultPrecision(slopeConduit.Slope).ToString() + slopeUnits);
+						slopeConduit.Parts[row] = slopeLabel;
 					}
 				}
-				num++;
+				row++;
 			}
 			if (GetProfile().ConduitRowsVisible[6] && MainForm.IsSwmmEngine())
 			{
-				int num10 = PointCount - 1 - 1;
-				for (num3 = 0; num3 <= num10; num3++)
+				int lastInletSection = PointCount - 1 - 1;
+				for (section = 0; section <= lastInletSection; section++)
 				{
-					ConduitLink obj7 = Conduits[gclass91_0[num3].LinkIndex];
-					if (!obj7.IsLabelHidden())
+					ConduitLink inletConduit = Conduits[gclass91_0[section].LinkIndex];
+					if (!inletConduit.IsLabelHidden())
 					{
-						string text7 = ((obj7.Priority != 5) ? null : GetPrimaryLabels()[6] + obj7.InletElevation.ToString() + Host.NameText);
-						obj7.Parts[num] = text7;
+						string inletLabel = ((inletConduit.Priority != 5) ? null : GetPrimaryLabels()[6] + inletConduit.InletElevation.ToString() + Host.NameText);
+						inletConduit.Parts[row] = inletLabel;
 					}
 				}
-				num++;
+				row++;
 			}
 			if (GetProfile().ConduitRowsVisible[7] && MainForm.IsSwmmEngine())
 			{
-				int num11 = PointCount - 1 - 1;
-				for (num3 = 0; num3 <= num11; num3++)
+				int lastOutletSection = PointCount - 1 - 1;
+				for (section = 0; section <= lastOutletSection; section++)
 				{
-					ConduitLink obj8 = Conduits[gclass91_0[num3].LinkIndex];
-					if (!obj8.IsLabelHidden())
+					ConduitLink outletConduit = Conduits[gclass91_0[section].LinkIndex];
+					if (!outletConduit.IsLabelHidden())
 					{
-						string text8 = ((obj8.Priority != 5) ? null : GetPrimaryLabels()[7] + obj8.OutletElevation.ToString() + Host.NameText);
-						obj8.Parts[num] = text8;
+						string outletLabel = ((outletConduit.Priority != 5) ? null : GetPrimaryLabels()[7] + outletConduit.OutletElevation.ToString() + Host.NameText);
+						outletConduit.Parts[row] = outletLabel;
 					}
 				}
-				num++;
+				row++;
 			}
 			float x = LeftInset;
 			if (string.IsNullOrEmpty(GetPrimaryLabels()[0]))
 			{
-				string text9 = Localizer2.GetLocalizedString("281") + ":";
-				float num12 = graphics.MeasureString(text9, Host.FooterFont).Width + 6f * Host.axisOffset;
-				if (num12 > x)
+				string heading = Localizer2.GetLocalizedString("281") + ":";
+				float headingWidth = graphics.MeasureString(heading, Host.FooterFont).Width + 6f * Host.axisOffset;
+				if (headingWidth > x)
 				{
-					x = num12;
+					x = headingWidth;
 				}
 			}
 			ConduitTextTop = Host.PanelMargin;
-			ConduitLeaderStartY = ConduitTextTop + num * Host.gridLeft;
+			ConduitLeaderStartY = ConduitTextTop + row * Host.gridLeft;
 			ConduitTextTop += PlotBounds.Y;
 			ConduitLeaderStartY += PlotBounds.Y;
 			x += PlotBounds.X;
-			float num13 = ConduitTextTop - 3f * Host.axisOffset;
-			int num2 = 0;
-			int num14 = PointCount - 1 - 1;
-			for (num3 = 0; num3 <= num14; num3++)
+			float boxTop = ConduitTextTop - 3f * Host.axisOffset;
+			int boxCount = 0;
+			int lastBox = PointCount - 1 - 1;
+			for (section = 0; section <= lastBox; section++)
 			{
-				ConduitLink obj9 = Conduits[gclass91_0[num3].LinkIndex];
-				float width = Host.MeasureMaxTextWidth(graphics, Host.NoteFont, obj9.Parts) + 2f * Host.axisOffset;
+				ConduitLink boxConduit = Conduits[gclass91_0[section].LinkIndex];
+				float width = Host.MeasureMaxTextWidth(graphics, Host.NoteFont, boxConduit.Parts) + 2f * Host.axisOffset;
 				// Box height is one grid row per part plus padding. A null Parts array gives a box
 				// of padding only.
-				float height = ((obj9.Parts == null) ? 0f : ((float)obj9.Parts.Length * Host.gridLeft)) + 6f * Host.axisOffset;
-				obj9.SetBounds(x, num13, width, height);
+				float height = ((boxConduit.Parts == null) ? 0f : ((float)boxConduit.Parts.Length * Host.gridLeft)) + 6f * Host.axisOffset;
+				boxConduit.SetBounds(x, boxTop, width, height);
 				x += width;
-				num2++;
+				boxCount++;
 			}
 			// The conduit labels do not fit when their total width runs past the right edge less
 			// half an inset; the caller then tries a shorter label set.
@@ -874,108 +874,108 @@ public partial class ProfileRenderer
 			}
 			// Leftover width is shared out evenly, and the box at position i is shifted by i
 			// shares, so the gaps between the boxes are equal.
-			x = (PlotBounds.Right - LeftInset / 2f - x) / num2;
-			int num15 = PointCount - 1 - 1;
-			for (num3 = 0; num3 <= num15; num3++)
+			x = (PlotBounds.Right - LeftInset / 2f - x) / boxCount;
+			int lastShifted = PointCount - 1 - 1;
+			for (section = 0; section <= lastShifted; section++)
 			{
-				ConduitLink obj10 = Conduits[gclass91_0[num3].LinkIndex];
-				obj10.Bounds.Offset(x * num3, 0f);
+				ConduitLink shiftedConduit = Conduits[gclass91_0[section].LinkIndex];
+				shiftedConduit.Bounds.Offset(x * section, 0f);
 			}
 			return true;
 		}
 
 		private bool LayoutNodeLabels(Graphics graphics)
 		{
-			int num = 0;
-			int num2;
-			int num3;
+			int row = 0;
+			int section;
+			int lastSection;
 			if (GetProfile().NodeRowsVisible[0])
 			{
-				num3 = PointCount - 1;
-				for (num2 = 0; num2 <= num3; num2++)
+				lastSection = PointCount - 1;
+				for (section = 0; section <= lastSection; section++)
 				{
-					NodeElevationData obj = Nodes[gclass91_0[num2].ItemIndex];
-					if (obj != null && !obj.IsLabelHidden())
+					NodeElevationData node = Nodes[gclass91_0[section].ItemIndex];
+					if (node != null && !node.IsLabelHidden())
 					{
-						string text;
+						string nameLabel;
 						if (GetSecondaryLabels()[0] == string.Empty)
 						{
-							text = obj.Caption;
+							nameLabel = node.Caption;
 						}
 						else
 						{
-							text = obj.GetStateName() + " " + obj.Caption;
+							nameLabel = node.GetStateName() + " " + node.Caption;
 						}
-						obj.Parts[num] = text;
+						node.Parts[row] = nameLabel;
 					}
 				}
-				num++;
+				row++;
 			}
 			if (GetProfile().NodeRowsVisible[1])
 			{
-				num3 = PointCount - 1;
-				for (num2 = 0; num2 <= num3; num2++)
+				lastSection = PointCount - 1;
+				for (section = 0; section <= lastSection; section++)
 				{
-					NodeElevationData obj2 = Nodes[gclass91_0[num2].ItemIndex];
-					if (obj2 != null && !obj2.IsLabelHidden())
+					NodeElevationData levelNode = Nodes[gclass91_0[section].ItemIndex];
+					if (levelNode != null && !levelNode.IsLabelHidden())
 					{
-						string text2 = ((obj2.WaterLevels == null) ? null : GetSecondaryLabels()[1] + obj2.WaterLevels[0].ToString() + Host.DescriptionText);
-						obj2.Parts[num] = text2;
+						string levelLabel = ((levelNode.WaterLevels == null) ? null : GetSecondaryLabels()[1] + levelNode.WaterLevels[0].ToString() + Host.DescriptionText);
+						levelNode.Parts[row] = levelLabel;
 					}
 				}
-				num++;
+				row++;
 			}
 			if (GetProfile().NodeRowsVisible[2])
 			{
-				num3 = PointCount - 1;
-				for (num2 = 0; num2 <= num3; num2++)
+				lastSection = PointCount - 1;
+				for (section = 0; section <= lastSection; section++)
 				{
-					NodeElevationData obj3 = Nodes[gclass91_0[num2].ItemIndex];
-					if (obj3 != null && !obj3.IsLabelHidden())
+					NodeElevationData secondLevelNode = Nodes[gclass91_0[section].ItemIndex];
+					if (secondLevelNode != null && !secondLevelNode.IsLabelHidden())
 					{
-						string text3 = ((obj3.WaterLevels == null) ? null : GetSecondaryLabels()[2] + obj3.WaterLevels[0].ToString() + Host.DescriptionText);
-						obj3.Parts[num] = text3;
+						string secondLevelLabel = ((secondLevelNode.WaterLevels == null) ? null : GetSecondaryLabels()[2] + secondLevelNode.WaterLevels[0].ToString() + Host.DescriptionText);
+						secondLevelNode.Parts[row] = secondLevelLabel;
 					}
 				}
-				num++;
+				row++;
 			}
 			if (GetProfile().NodeRowsVisible[3])
 			{
-				num3 = PointCount - 1;
-				for (num2 = 0; num2 <= num3; num2++)
+				lastSection = PointCount - 1;
+				for (section = 0; section <= lastSection; section++)
 				{
-					NodeElevationData obj4 = Nodes[gclass91_0[num2].ItemIndex];
-					if (obj4 != null && !obj4.IsLabelHidden())
+					NodeElevationData topNode = Nodes[gclass91_0[section].ItemIndex];
+					if (topNode != null && !topNode.IsLabelHidden())
 					{
-						obj4.Parts[num] = GetSecondaryLabels()[3] + Math.Round((double)obj4.TopElevation, 3).ToString() + Host.NameText;
+						topNode.Parts[row] = GetSecondaryLabels()[3] + Math.Round((double)topNode.TopElevation, 3).ToString() + Host.NameText;
 					}
 				}
-				num++;
+				row++;
 			}
 			if (GetProfile().NodeRowsVisible[4])
 			{
-				num3 = PointCount - 1;
-				for (num2 = 0; num2 <= num3; num2++)
+				lastSection = PointCount - 1;
+				for (section = 0; section <= lastSection; section++)
 				{
-					NodeElevationData obj5 = Nodes[gclass91_0[num2].ItemIndex];
-					if (obj5 != null && !obj5.IsLabelHidden())
+					NodeElevationData invertNode = Nodes[gclass91_0[section].ItemIndex];
+					if (invertNode != null && !invertNode.IsLabelHidden())
 					{
-						obj5.Parts[num] = GetSecondaryLabels()[4] + Math.Round((double)Nodes[gclass91_0[num2].ItemIndex].InvertElevation, 3).ToString() + Host.NameText;
+						invertNode.Parts[row] = GetSecondaryLabels()[4] + Math.Round((double)Nodes[gclass91_0[section].ItemIndex].InvertElevation, 3).ToString() + Host.NameText;
 					}
 				}
-				num++;
+				row++;
 			}
-			AddNodeRow5Labels(ref num);
-			AddNodeRow6Labels(ref num);
-			AddNodeRow7Labels(ref num);
+			AddNodeRow5Labels(ref row);
+			AddNodeRow6Labels(ref row);
+			AddNodeRow7Labels(ref row);
 			float x = LeftInset;
 			if (string.IsNullOrEmpty(GetSecondaryLabels()[0]))
 			{
-				string text4 = Localizer2.GetLocalizedString("276") + ":";
-				float num4 = graphics.MeasureString(text4, Host.FooterFont).Width + 6f * Host.axisOffset;
-				if (num4 > x)
+				string heading = Localizer2.GetLocalizedString("276") + ":";
+				float headingWidth = graphics.MeasureString(heading, Host.FooterFont).Width + 6f * Host.axisOffset;
+				if (headingWidth > x)
 				{
-					x = num4;
+					x = headingWidth;
 				}
 			}
 			x += PlotBounds.X;
@@ -983,16 +983,16 @@ public partial class ProfileRenderer
 			int count = 0;
 			// This adds one extra row of height to every node box beyond the rows that were
 			// filled.
-			num++;
-			int num5 = PointCount - 1;
-			for (num2 = 0; num2 <= num5; num2++)
+			row++;
+			int lastBox = PointCount - 1;
+			for (section = 0; section <= lastBox; section++)
 			{
-				NodeElevationData obj6 = Nodes[gclass91_0[num2].ItemIndex];
-				if (obj6 != null && !obj6.IsLabelHidden())
+				NodeElevationData boxNode = Nodes[gclass91_0[section].ItemIndex];
+				if (boxNode != null && !boxNode.IsLabelHidden())
 				{
-					float width = Host.MeasureMaxTextWidth(graphics, Host.NoteFont, obj6.Parts) + 2f * Host.axisOffset;
-					float height = num * Host.gridLeft + 6f * Host.axisOffset;
-					obj6.SetBounds(x, top, width, height);
+					float width = Host.MeasureMaxTextWidth(graphics, Host.NoteFont, boxNode.Parts) + 2f * Host.axisOffset;
+					float height = row * Host.gridLeft + 6f * Host.axisOffset;
+					boxNode.SetBounds(x, top, width, height);
 					x += width;
 					count++;
 				}
@@ -1005,13 +1005,13 @@ public partial class ProfileRenderer
 			// produces infinity or NaN, and no box is shifted.
 			x = (PlotBounds.Right - LeftInset / 2f - x) / count;
 			count = 0;
-			num3 = PointCount - 1;
-			for (num2 = 0; num2 <= num3; num2++)
+			lastSection = PointCount - 1;
+			for (section = 0; section <= lastSection; section++)
 			{
-				NodeElevationData obj7 = Nodes[gclass91_0[num2].ItemIndex];
-				if (obj7 != null && !obj7.IsLabelHidden())
+				NodeElevationData shiftedNode = Nodes[gclass91_0[section].ItemIndex];
+				if (shiftedNode != null && !shiftedNode.IsLabelHidden())
 				{
-					obj7.Bounds.Offset(x * count, 0f);
+					shiftedNode.Bounds.Offset(x * count, 0f);
 					count++;
 				}
 			}
@@ -1022,22 +1022,22 @@ public partial class ProfileRenderer
 		{
 			if (!MainForm.IsEpanetEngine() && GetProfile().NodeRowsVisible[5])
 			{
-				int num = PointCount - 1;
-				for (int i = 0; i <= num; i++)
+				int lastNode = PointCount - 1;
+				for (int i = 0; i <= lastNode; i++)
 				{
-					NodeElevationData obj = Nodes[gclass91_0[i].ItemIndex];
-					string text;
-					if (obj != null && !obj.IsLabelHidden())
+					NodeElevationData node = Nodes[gclass91_0[i].ItemIndex];
+					string areaLabel;
+					if (node != null && !node.IsLabelHidden())
 					{
-						if (obj.SurfaceAreas == null)
+						if (node.SurfaceAreas == null)
 						{
-							text = null;
+							areaLabel = null;
 						}
 						else
 						{
-							text = GetSecondaryLabels()[5] + Math.Round((double)obj.SurfaceAreas[0], 3).ToString() + Host.TitleText;
+							areaLabel = GetSecondaryLabels()[5] + Math.Round((double)node.SurfaceAreas[0], 3).ToString() + Host.TitleText;
 						}
-						obj.Parts[rowIndex] = text;
+						node.Parts[rowIndex] = areaLabel;
 					}
 				}
 				rowIndex++;
@@ -1048,23 +1048,23 @@ public partial class ProfileRenderer
 		{
 			if (!MainForm.IsSwmmEngine() && GetProfile().NodeRowsVisible[7])
 			{
-				int num = PointCount - 1;
-				for (int i = 0; i <= num; i++)
+				int lastNode = PointCount - 1;
+				for (int i = 0; i <= lastNode; i++)
 				{
-					NodeElevationData obj = Nodes[gclass91_0[i].ItemIndex];
-					string text;
+					NodeElevationData node = Nodes[gclass91_0[i].ItemIndex];
+					string flowLabel;
 					// Unlike rows 5 and 6, this row does not check obj for null.
-					if (obj.ViewFlows == null || obj.IsLabelHidden())
+					if (node.ViewFlows == null || node.IsLabelHidden())
 					{
-						text = null;
+						flowLabel = null;
 					}
 					else
 					{
-						text = GetSecondaryLabels()[7] + Math.Round((double)obj.ViewFlows[0], 3).ToString() + Host.SourceText;
+						flowLabel = GetSecondaryLabels()[7] + Math.Round((double)node.ViewFlows[0], 3).ToString() + Host.SourceText;
 					}
-					if (!obj.IsLabelHidden())
+					if (!node.IsLabelHidden())
 					{
-						obj.Parts[rowIndex] = text;
+						node.Parts[rowIndex] = flowLabel;
 					}
 				}
 				rowIndex++;
@@ -1075,22 +1075,22 @@ public partial class ProfileRenderer
 		{
 			if (!MainForm.IsSwmmEngine() && GetProfile().NodeRowsVisible[6])
 			{
-				int num = PointCount - 1;
-				for (int i = 0; i <= num; i++)
+				int lastNode = PointCount - 1;
+				for (int i = 0; i <= lastNode; i++)
 				{
-					NodeElevationData obj = Nodes[gclass91_0[i].ItemIndex];
-					string text;
-					if (obj != null && !obj.IsLabelHidden())
+					NodeElevationData node = Nodes[gclass91_0[i].ItemIndex];
+					string headLabel;
+					if (node != null && !node.IsLabelHidden())
 					{
-						if (obj.ViewHeads == null)
+						if (node.ViewHeads == null)
 						{
-							text = null;
+							headLabel = null;
 						}
 						else
 						{
-							text = GetSecondaryLabels()[6] + Math.Round((double)obj.ViewHeads[0], 3).ToString() + Host.MessageText;
+							headLabel = GetSecondaryLabels()[6] + Math.Round((double)node.ViewHeads[0], 3).ToString() + Host.MessageText;
 						}
-						obj.Parts[rowIndex] = text;
+						node.Parts[rowIndex] = headLabel;
 					}
 				}
 				rowIndex++;

@@ -368,17 +368,17 @@ public partial class ProfileRenderer
 		}
 		else if (gclass91_0 == null)
 		{
-			string text = Localizer2.GetLocalizedString("5969");
+			string message = Localizer2.GetLocalizedString("5969");
 			Font font = new Font("Arial", 7f);
 			if (Host.NoteFont != null)
 			{
 				font = Host.NoteFont;
 			}
-			float x = graphics.MeasureString(text, font).Width;
+			float x = graphics.MeasureString(message, font).Width;
 			x = (bounds.Width - x) / 2f + bounds.X;
 			float y = bounds.Height / 2f + bounds.Y;
 			fillBrush.Color = Nevron.UI.WinForm.Controls.NUIManager.Palette.ControlText;
-			graphics.DrawString(text, font, fillBrush, new PointF(x, y));
+			graphics.DrawString(message, font, fillBrush, new PointF(x, y));
 		}
 	}
 
@@ -764,23 +764,23 @@ public partial class ProfileRenderer
 			{
 				color = Color.FromArgb(131, 104, 104);
 			}
-			List<PointF> list = BuildGroundOutline(out float minY, out bool _);
+			List<PointF> outline = BuildGroundOutline(out float minY, out bool _);
 			// These two corners at PlotBottom close the outline into a polygon reaching the plot
 			// floor.
-			list.Add(new PointF(gclass91_0[PointCount - 1].OriginX, PlotBottom));
-			list.Add(new PointF(gclass91_0[0].OriginX, PlotBottom));
+			outline.Add(new PointF(gclass91_0[PointCount - 1].OriginX, PlotBottom));
+			outline.Add(new PointF(gclass91_0[0].OriginX, PlotBottom));
 			// minY is the highest point of the outline, so the gradient spans from there down to
 			// the plot bottom.
 			RectangleF fillRect = new RectangleF(MarginLeft, minY, PlotRight - MarginLeft, (float)Math.Abs(PlotBottom - minY));
 			if (GetProfile().GradientFillOn && fillRect.Width > 0f && fillRect.Height > 0f)
 			{
 				linearGradientBrush = new LinearGradientBrush(fillRect, color2, color3, angle);
-				graphics.FillPolygon(linearGradientBrush, list.ToArray());
+				graphics.FillPolygon(linearGradientBrush, outline.ToArray());
 			}
 			else
 			{
 				fillBrush.Color = color;
-				graphics.FillPolygon(fillBrush, list.ToArray());
+				graphics.FillPolygon(fillBrush, outline.ToArray());
 			}
 			FillGroundSegments(graphics);
 			DrawProfileLines(graphics);
@@ -798,7 +798,7 @@ public partial class ProfileRenderer
 
 	private List<PointF> BuildGroundOutline(out float minY, out bool hasHiddenNode)
 	{
-		List<PointF> list = new List<PointF>();
+		List<PointF> outline = new List<PointF>();
 		minY = PlotBottom;
 		hasHiddenNode = false;
 		for (int i = 0; i < PointCount; i++)
@@ -806,7 +806,7 @@ public partial class ProfileRenderer
 			ProfileSection section = gclass91_0[i];
 			if (section.TopPoints != null)
 			{
-				section.AppendTopPoints(list);
+				section.AppendTopPoints(outline);
 				if (section.PreviousValue < minY)
 				{
 					minY = section.PreviousValue;
@@ -815,7 +815,7 @@ public partial class ProfileRenderer
 			}
 			if (section.BasePoints != null)
 			{
-				section.AppendBasePoints(list);
+				section.AppendBasePoints(outline);
 				if (section.PreviousValue < minY)
 				{
 					minY = section.PreviousValue;
@@ -835,13 +835,13 @@ public partial class ProfileRenderer
 			{
 				y = section.Width;
 			}
-			list.Add(new PointF(section.OriginX, y));
+			outline.Add(new PointF(section.OriginX, y));
 			if (y < minY)
 			{
 				minY = y;
 			}
 		}
-		return list;
+		return outline;
 	}
 
 	private void FillGroundSegments(Graphics graphics)

@@ -38,8 +38,8 @@ public partial class ProfileRenderer
                 continue;
             }
 
-            string text = MainForm.Project.Scenarios[i].DisplayName;
-            SizeF textSize = graphics.MeasureString(text, Host.NoteFont);
+            string scenarioName = MainForm.Project.Scenarios[i].DisplayName;
+            SizeF textSize = graphics.MeasureString(scenarioName, Host.NoteFont);
             // When the next entry would pass RightEdge, it wraps to a new row that starts at
             // OffsetX.
             if (x + LegendSymbolWidth + Host.PanelMargin + textSize.Width > RightEdge)
@@ -62,7 +62,7 @@ public partial class ProfileRenderer
             float lineY = rowY + textSize.Height / 2f;
             graphics.DrawLine(pen, new PointF(x, lineY), new PointF(x + LegendSymbolWidth, lineY));
             x = x + LegendSymbolWidth + Host.PanelMargin;
-            graphics.DrawString(text, Host.NoteFont, textBrush, new PointF(x, rowY));
+            graphics.DrawString(scenarioName, Host.NoteFont, textBrush, new PointF(x, rowY));
             x = x + textSize.Width + Host.PanelMargin;
         }
     }

@@ -955,17 +955,17 @@ public partial class ProfileRenderer
     /// </summary>
     internal string GetEndNodeNames()
     {
-        string text = string.Empty;
+        string names = string.Empty;
         if (this.Indices.Count > 1 && this.Nodes != null)
         {
             int index = this.Indices[0];
             int index2 = this.Indices[this.Indices.Count - 1];
             if (index >= 0 && index < this.Nodes.Count && index2 >= 0 && index2 < this.Nodes.Count && !this.Nodes[index].IsLabelHidden() && !this.Nodes[index2].IsLabelHidden())
             {
-                text = this.Nodes[index].Caption + "," + this.Nodes[index2].Caption;
+                names = this.Nodes[index].Caption + "," + this.Nodes[index2].Caption;
             }
         }
-        return text;
+        return names;
     }
 
     /// <summary>
@@ -977,21 +977,21 @@ public partial class ProfileRenderer
     {
         if (this.MainForm.ScenarioManager != null && this.Indices.Count != 0)
         {
-            int num = this.Indices[this.startIndex];
-            int num2 = this.Indices[this.endIndex];
-            int[] array = this.Indices.ToArray();
+            int startNode = this.Indices[this.startIndex];
+            int endNode = this.Indices[this.endIndex];
+            int[] reversed = this.Indices.ToArray();
             this.Indices.Clear();
-            for (int i = array.Length - 1; i >= 0; i--)
+            for (int i = reversed.Length - 1; i >= 0; i--)
             {
-                this.Indices.Add(array[i]);
+                this.Indices.Add(reversed[i]);
             }
             for (int j = 0; j < this.Indices.Count; j += 2)
             {
-                if (this.Indices[j] == num)
+                if (this.Indices[j] == startNode)
                 {
                     this.endIndex = j;
                 }
-                if (this.Indices[j] == num2)
+                if (this.Indices[j] == endNode)
                 {
                     this.startIndex = j;
                 }

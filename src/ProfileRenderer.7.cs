@@ -266,7 +266,7 @@ public partial class ProfileRenderer
 		{
 			ProfileCopy = new ProfileProperties(null);
 		}
-		ProfileCopy.method_1(GetProfile(), true, true);
+		ProfileCopy.CopySettingsFrom(GetProfile(), true, true);
 		LabelBuffer = new global::System.Collections.Generic.List<string>();
 		if (Indices.Count > 1 && Nodes != null)
 		{
@@ -1036,7 +1036,7 @@ public partial class ProfileRenderer
 		if (!overlay.GetVisible())
 		{
 			GetHost().SelectMatchingProfile();
-			GetProfile().method_4(overlay);
+			GetProfile().ForgetLabelBounds(overlay);
 		}
 	}
 

@@ -155,31 +155,31 @@ public partial class ProfileRenderer
         {
             if (GetProfile().ConduitRowsVisible[0])
             {
-                float num = PlotBounds.X + Host.PanelMargin;
-                float num2 = ConduitTextTop;
+                float headerX = PlotBounds.X + Host.PanelMargin;
+                float conduitRowY = ConduitTextTop;
                 string header = GetProfile().ConduitRowsVisible[1] ? string.Format(Localizer2.GetLocalizedString("5970"), "," + Host.FileNameText) : Localizer2.GetLocalizedString("5944");
-                AddColoredLabel(layer, new TGIS_Point((double)num, (double)num2), header, NUIManager.Palette.WindowText, 270);
+                AddColoredLabel(layer, new TGIS_Point((double)headerX, (double)conduitRowY), header, NUIManager.Palette.WindowText, 270);
                 // The labels start 3 units inside the header's offset.
-                num2 -= 3f;
-                float num3 = num;
-                // num3 only moves forward. A section whose MaxOffset lies left of the last
+                conduitRowY -= 3f;
+                float lastOffset = headerX;
+                // lastOffset only moves forward. A section whose MaxOffset lies left of the last
                 // labelled one is skipped, so labels never step backward over each other.
                 for (int i = 0; i < PointCount - 1; i++)
                 {
                     ConduitLink conduit = Conduits[Sections[i].LinkIndex];
-                    if (!(Sections[i].MaxOffset < num3) && !conduit.IsLabelHidden())
+                    if (!(Sections[i].MaxOffset < lastOffset) && !conduit.IsLabelHidden())
                     {
-                        num3 = Sections[i].MaxOffset;
-                        string text;
+                        lastOffset = Sections[i].MaxOffset;
+                        string flowSuffix;
                         if (GetProfile().ConduitRowsVisible[1] && conduit.Flows != null)
                         {
                             // The flow is rounded to 3 decimals, e.g. 0.12345 becomes " (0.123)".
                             // Flows must hold an entry for timeIndex.
-                            text = " (" + Math.Round(conduit.Flows[timeIndex], 3) + ")";
+                            flowSuffix = " (" + Math.Round(conduit.Flows[timeIndex], 3) + ")";
                         }
                         else
                         {
-                            text = string.Empty;
+                            flowSuffix = string.Empty;
                         }
                         string label;
                         if (MainForm.IsLayerTypeExtended(conduit.Priority))
@@ -196,41 +196,41 @@ public partial class ProfileRenderer
                         {
                             label = string.Empty;
                         }
-                        label = label + conduit.Caption + text;
-                        AddColoredLabel(layer, new TGIS_Point((double)Sections[i].MaxOffset, (double)(num2 + 2f)), label, NUIManager.Palette.WindowText, 270);
+                        label = label + conduit.Caption + flowSuffix;
+                        AddColoredLabel(layer, new TGIS_Point((double)Sections[i].MaxOffset, (double)(conduitRowY + 2f)), label, NUIManager.Palette.WindowText, 270);
                     }
                 }
             }
-            float num4;
+            float nodeRowY;
             if (GetProfile().RulerOn)
             {
                 // When the ruler is on, the node row is pushed down by one grid row to clear the
                 // ruler's tick labels.
-                num4 = PlotBottom + Host.PanelMargin + Host.gridLeft;
+                nodeRowY = PlotBottom + Host.PanelMargin + Host.gridLeft;
             }
             else
             {
-                num4 = PlotBottom + Host.PanelMargin;
+                nodeRowY = PlotBottom + Host.PanelMargin;
             }
             if (GetProfile().NodeRowsVisible[0])
             {
-                float num5 = PlotBounds.X + Host.PanelMargin;
+                float nodeHeaderX = PlotBounds.X + Host.PanelMargin;
                 string header = GetProfile().NodeRowsVisible[1] ? string.Format(Localizer2.GetLocalizedString("5971"), "," + Host.DescriptionText) : Localizer2.GetLocalizedString("5942");
-                AddColoredLabel(layer, new TGIS_Point((double)num5, (double)num4), header, NUIManager.Palette.WindowText, 270);
-                string text2 = string.Empty;
-                num4 -= 3f;
-                float num6 = num5;
+                AddColoredLabel(layer, new TGIS_Point((double)nodeHeaderX, (double)nodeRowY), header, NUIManager.Palette.WindowText, 270);
+                string levelSuffix = string.Empty;
+                nodeRowY -= 3f;
+                float lastOriginX = nodeHeaderX;
                 for (int j = 0; j < PointCount; j++)
                 {
                     NodeElevationData node = Nodes[Sections[j].ItemIndex];
                     // This uses the same forward-only rule as the conduit row, applied to OriginX.
-                    if (!(Sections[j].OriginX < num6) && !node.IsLabelHidden())
+                    if (!(Sections[j].OriginX < lastOriginX) && !node.IsLabelHidden())
                     {
-                        num6 = Sections[j].OriginX;
+                        lastOriginX = Sections[j].OriginX;
                         Color word = NUIManager.Palette.WindowText;
                         if (GetProfile().NodeRowsVisible[1] && node.WaterLevels != null)
                         {
-                            text2 = " (" + Math.Round(node.WaterLevels[timeIndex], 3) + ") ";
+                            levelSuffix = " (" + Math.Round(node.WaterLevels[timeIndex], 3) + ") ";
                             // The level is compared against Slope, and a level at or above it
                             // turns the label red.
                             if (node.WaterLevels[timeIndex] >= Sections[j].Slope)
@@ -240,7 +240,7 @@ public partial class ProfileRenderer
                         }
                         else
                         {
-                            text2 = string.Empty;
+                            levelSuffix = string.Empty;
                         }
                         string label;
                         if (MainForm.IsLayerTypeEnabled(node.Priority))
@@ -255,17 +255,17 @@ public partial class ProfileRenderer
                         {
                             label = string.Empty;
                         }
-                        label = label + node.Caption + text2;
+                        label = label + node.Caption + levelSuffix;
                         // The leader line runs straight down from the node's MaxValue to just
                         // above its rotated label.
                         if (GetProfile().LabelLines)
                         {
                             list.Clear();
                             list.Add(new TGIS_Point((double)Sections[j].OriginX, (double)Sections[j].MaxValue));
-                            list.Add(new TGIS_Point((double)Sections[j].OriginX, (double)(num4 - 2f)));
+                            list.Add(new TGIS_Point((double)Sections[j].OriginX, (double)(nodeRowY - 2f)));
                             DrawPolyline(layer, list, Color.Gray, 1, TGIS_PenStyle.Solid, null);
                         }
-                        AddColoredLabel(layer, new TGIS_Point((double)Sections[j].OriginX, (double)(num4 + 2f)), label, word, 270);
+                        AddColoredLabel(layer, new TGIS_Point((double)Sections[j].OriginX, (double)(nodeRowY + 2f)), label, word, 270);
                     }
                 }
             }
@@ -281,11 +281,11 @@ public partial class ProfileRenderer
     /// </summary>
     private void DrawHorizontalText(TGIS_LayerVector layer, int timeIndex)
     {
-        int num;
-        int num2;
-        string text;
+        int section;
+        int part;
+        string label;
         NodeElevationData node;
-        Color[] array = null;
+        Color[] partColors = null;
         try
         {
             if (string.IsNullOrEmpty(GetPrimaryLabels()[0]) && HasVisibleConduitRows())
@@ -296,22 +296,22 @@ public partial class ProfileRenderer
             DrawConduitRowText(layer, timeIndex);
             // With no time mode at step 0, an extra row with the result timestamp is shown under
             // each node.
-            bool flag = timeIndex == 0 && Host.IsNoTimeMode();
+            bool showTimestamp = timeIndex == 0 && Host.IsNoTimeMode();
             DrawHorizontalLeaderLines(layer);
-            float num5 = 0f;
-            for (num = 0; num < PointCount; num++)
+            float lowestRowY = 0f;
+            for (section = 0; section < PointCount; section++)
             {
-                node = Nodes[Sections[num].ItemIndex];
+                node = Nodes[Sections[section].ItemIndex];
                 if (node.Parts != null && !node.IsLabelHidden())
                 {
                     // The colour array is sized from the first labelled node's Parts and reused
                     // for every node. This assumes all nodes have the same number of parts.
-                    if (array == null)
+                    if (partColors == null)
                     {
-                        array = new Color[node.Parts.Length];
-                        for (num2 = 0; num2 < array.Length; num2++)
+                        partColors = new Color[node.Parts.Length];
+                        for (part = 0; part < partColors.Length; part++)
                         {
-                            array[num2] = NUIManager.Palette.WindowText;
+                            partColors[part] = NUIManager.Palette.WindowText;
                         }
                     }
                     // With no levels, the water-level and maximum rows are cleared, so text from
@@ -334,13 +334,13 @@ public partial class ProfileRenderer
                         if (MarkerCount >= 0)
                         {
                             node.Parts[MarkerCount] = GetSecondaryLabels()[1] + node.WaterLevels[timeIndex] + Host.DescriptionText;
-                            if (node.WaterLevels[timeIndex] >= Sections[num].Slope)
+                            if (node.WaterLevels[timeIndex] >= Sections[section].Slope)
                             {
-                                array[MarkerCount] = Color.Red;
+                                partColors[MarkerCount] = Color.Red;
                             }
                             else
                             {
-                                array[MarkerCount] = NUIManager.Palette.WindowText;
+                                partColors[MarkerCount] = NUIManager.Palette.WindowText;
                             }
                         }
                         if (LinkCount >= 0)
@@ -353,15 +353,15 @@ public partial class ProfileRenderer
                             {
                                 node.ResultCount = timeIndex;
                             }
-                            text = GetSecondaryLabels()[2] + node.WaterLevels[node.ResultCount] + Host.NameText;
-                            node.Parts[LinkCount] = text;
-                            if (node.WaterLevels[node.ResultCount] >= Sections[num].Slope)
+                            label = GetSecondaryLabels()[2] + node.WaterLevels[node.ResultCount] + Host.NameText;
+                            node.Parts[LinkCount] = label;
+                            if (node.WaterLevels[node.ResultCount] >= Sections[section].Slope)
                             {
-                                array[LinkCount] = Color.Red;
+                                partColors[LinkCount] = Color.Red;
                             }
                             else
                             {
-                                array[LinkCount] = NUIManager.Palette.WindowText;
+                                partColors[LinkCount] = NUIManager.Palette.WindowText;
                             }
                         }
                     }
@@ -369,37 +369,37 @@ public partial class ProfileRenderer
                     UpdateNodeSecondColumn(node, timeIndex);
                     UpdateNodeThirdColumn(node, timeIndex);
                     RectangleF labelBounds = node.Bounds;
-                    if (!flag)
+                    if (!showTimestamp)
                     {
                         labelBounds.Height -= Host.gridLeft;
                     }
                     // The text is inset 2 axis offsets from the block's left edge.
                     float x = labelBounds.X + 2f * Host.axisOffset;
-                    float num6 = LevelScale;
+                    float rowY = LevelScale;
                     // Each part takes one grid row, including empty ones, so the row positions
                     // stay aligned across nodes.
-                    for (num2 = 0; num2 < node.Parts.Length; num2++)
+                    for (part = 0; part < node.Parts.Length; part++)
                     {
-                        if (!string.IsNullOrEmpty(node.Parts[num2]))
+                        if (!string.IsNullOrEmpty(node.Parts[part]))
                         {
-                            AddColoredLabel(layer, new TGIS_Point((double)x, (double)num6), node.Parts[num2], array[num2], 0);
+                            AddColoredLabel(layer, new TGIS_Point((double)x, (double)rowY), node.Parts[part], partColors[part], 0);
                         }
-                        num6 += Host.gridLeft;
+                        rowY += Host.gridLeft;
                     }
-                    if (flag)
+                    if (showTimestamp)
                     {
-                        text = node.ResultTimestamp.ToString("MM/dd/yyyy hh:mmtt");
-                        AddColoredLabel(layer, new TGIS_Point((double)x, (double)num6), text, NUIManager.Palette.WindowText, 0);
+                        label = node.ResultTimestamp.ToString("MM/dd/yyyy hh:mmtt");
+                        AddColoredLabel(layer, new TGIS_Point((double)x, (double)rowY), label, NUIManager.Palette.WindowText, 0);
                     }
-                    // num5 ends as the lowest row reached by any node. 7 units are then added as a
+                    // lowestRowY ends as the lowest row reached by any node. 7 units are then added as a
                     // gap below it.
-                    if (num6 > num5)
+                    if (rowY > lowestRowY)
                     {
-                        num5 = num6;
+                        lowestRowY = rowY;
                     }
                 }
             }
-            HorizontalTextBottom = num5 + 7f;
+            HorizontalTextBottom = lowestRowY + 7f;
             if (string.IsNullOrEmpty(GetSecondaryLabels()[0]) && HasVisibleNodeRows())
             {
                 DrawNodeLegend(layer);
@@ -416,33 +416,33 @@ public partial class ProfileRenderer
     /// </summary>
     private void DrawHorizontalLeaderLines(TGIS_LayerVector layer)
     {
-        int num;
-        float num2;
-        float num3;
-        float num4;
+        int section;
+        float x;
+        float bendY;
+        float labelInset;
         float value;
         NodeElevationData node;
-        var list = new List<TGIS_Point>();
+        var points = new List<TGIS_Point>();
         value = 5f * Host.axisOffset;
-        num4 = 8f * Host.axisOffset;
-        num3 = PlotBottom + 3f * Host.axisOffset;
+        labelInset = 8f * Host.axisOffset;
+        bendY = PlotBottom + 3f * Host.axisOffset;
         if (!HasPreviewSegments && GetProfile().RulerOn)
         {
-            num3 += Host.gridLeft;
+            bendY += Host.gridLeft;
         }
-        for (num = 0; num < PointCount; num++)
+        for (section = 0; section < PointCount; section++)
         {
-            node = Nodes[Sections[num].ItemIndex];
+            node = Nodes[Sections[section].ItemIndex];
             if (node.Parts != null && !node.IsLabelHidden())
             {
-                num2 = Sections[num].OriginX;
+                x = Sections[section].OriginX;
                 if (GetProfile().LabelLines)
                 {
-                    list.Clear();
-                    list.Add(new TGIS_Point((double)num2, (double)(Sections[num].MaxValue + value)));
-                    list.Add(new TGIS_Point((double)num2, (double)num3));
-                    list.Add(new TGIS_Point((double)(node.Bounds.X + num4), (double)(LevelScale - 3f * Host.axisOffset)));
-                    DrawPolyline(layer, list, Color.Gray, -1, TGIS_PenStyle.Solid, null);
+                    points.Clear();
+                    points.Add(new TGIS_Point((double)x, (double)(Sections[section].MaxValue + value)));
+                    points.Add(new TGIS_Point((double)x, (double)bendY));
+                    points.Add(new TGIS_Point((double)(node.Bounds.X + labelInset), (double)(LevelScale - 3f * Host.axisOffset)));
+                    DrawPolyline(layer, points, Color.Gray, -1, TGIS_PenStyle.Solid, null);
                 }
             }
         }
@@ -461,14 +461,14 @@ public partial class ProfileRenderer
                 UpdateConduitFirstColumn(conduit, timeIndex);
                 UpdateConduitFlowColumn(conduit, timeIndex);
                 float x = conduit.Bounds.X + 2f * Host.axisOffset;
-                float num = ConduitTextTop;
+                float y = ConduitTextTop;
                 for (int j = 0; j < conduit.Parts.Length; j++)
                 {
                     if (!string.IsNullOrEmpty(conduit.Parts[j]))
                     {
-                        AddColoredLabel(layer, new TGIS_Point((double)x, (double)num), conduit.Parts[j], NUIManager.Palette.WindowText, 0);
+                        AddColoredLabel(layer, new TGIS_Point((double)x, (double)y), conduit.Parts[j], NUIManager.Palette.WindowText, 0);
                     }
-                    num += Host.gridLeft;
+                    y += Host.gridLeft;
                 }
             }
         }
@@ -481,43 +481,43 @@ public partial class ProfileRenderer
     private void DrawConduitLeaderLines(TGIS_LayerVector layer)
     {
         List<TGIS_Point> points = new List<TGIS_Point>();
-        int num;
+        int rowCount;
         // The row count comes from the first conduit and is applied to all conduits. The leader
         // end lands 3 axis offsets below the last row.
         if (Conduits[Sections[0].LinkIndex].Parts != null)
         {
-            num = Conduits[Sections[0].LinkIndex].Parts.Length;
+            rowCount = Conduits[Sections[0].LinkIndex].Parts.Length;
         }
         else
         {
-            num = 0;
+            rowCount = 0;
         }
         // For example, with 3 parts, gridLeft 12 and axisOffset 2, this is ConduitTextTop + 36 +
         // 6.
-        float num2 = ConduitTextTop + num * Host.gridLeft + 3f * Host.axisOffset;
+        float leaderEndY = ConduitTextTop + rowCount * Host.gridLeft + 3f * Host.axisOffset;
         float value = 8f * Host.axisOffset;
-        float num3 = 3f * Host.axisOffset;
+        float gap = 3f * Host.axisOffset;
         for (int i = 0; i < PointCount - 1; i++)
         {
             ConduitLink conduit = Conduits[Sections[i].LinkIndex];
             if (conduit.Parts != null && !conduit.IsLabelHidden())
             {
                 float x = Sections[i].MaxOffset;
-                float num4;
+                float bendY;
                 if (GetProfile().RulerOn)
                 {
-                    num4 = PlotTop - num3;
+                    bendY = PlotTop - gap;
                 }
                 else
                 {
-                    num4 = ConduitLegendBottom - num3;
+                    bendY = ConduitLegendBottom - gap;
                 }
                 if (GetProfile().LabelLines)
                 {
                     points.Clear();
                     points.Add(new TGIS_Point((double)x, (double)Sections[i].Spacing));
-                    points.Add(new TGIS_Point((double)x, (double)num4));
-                    points.Add(new TGIS_Point((double)(conduit.Bounds.X + value), (double)num2));
+                    points.Add(new TGIS_Point((double)x, (double)bendY));
+                    points.Add(new TGIS_Point((double)(conduit.Bounds.X + value), (double)leaderEndY));
                     DrawPolyline(layer, points, Color.Gray, -1, TGIS_PenStyle.Solid, null);
                 }
             }
@@ -526,11 +526,11 @@ public partial class ProfileRenderer
     
     private void DrawConduitLegend(TGIS_LayerVector layer)
     {
-        string text = Localizer2.GetLocalizedString("281") + ":";
+        string title = Localizer2.GetLocalizedString("281") + ":";
         float x = PlotBounds.X + Host.axisOffset * 3f;
         // The title sits one header height above the rows, less one row height.
         float y = ConduitTextTop - (Host.gridTop - Host.gridLeft);
-        AddColoredLabel(layer, new TGIS_Point((double)x, (double)y), text, NUIManager.Palette.WindowText, 0);
+        AddColoredLabel(layer, new TGIS_Point((double)x, (double)y), title, NUIManager.Palette.WindowText, 0);
         // Row names are only placed on layout pass 2. Row 0 is the on/off switch for the whole
         // block, so it gets no name.
         if (LayoutPass == 2)
@@ -551,20 +551,20 @@ public partial class ProfileRenderer
     private void DrawNodeLegend(TGIS_LayerVector layer)
     {
         // This is the same layout as the conduit legend, anchored at LevelScale.
-        float num = LevelScale - (Host.gridTop - Host.gridLeft);
-        string text = Localizer2.GetLocalizedString("276") + ":";
+        float y = LevelScale - (Host.gridTop - Host.gridLeft);
+        string title = Localizer2.GetLocalizedString("276") + ":";
         float x = PlotBounds.X + Host.axisOffset * 3f;
-        AddColoredLabel(layer, new TGIS_Point((double)x, (double)num), text, NUIManager.Palette.WindowText, 0);
+        AddColoredLabel(layer, new TGIS_Point((double)x, (double)y), title, NUIManager.Palette.WindowText, 0);
         if (LayoutPass == 2)
         {
-            num += Host.gridTop;
+            y += Host.gridTop;
 
             for (int i = 1; i < GetProfile().NodeRowsVisible.Length; i++)
             {
                 if (GetProfile().NodeRowsVisible[i])
                 {
-                    AddColoredLabel(layer, new TGIS_Point((double)x, (double)num), GetLegendLabelsColon()[i], NUIManager.Palette.WindowText, 0);
-                    num += Host.gridLeft;
+                    AddColoredLabel(layer, new TGIS_Point((double)x, (double)y), GetLegendLabelsColon()[i], NUIManager.Palette.WindowText, 0);
+                    y += Host.gridLeft;
                 }
             }
         }
@@ -586,16 +586,16 @@ public partial class ProfileRenderer
                 var groundColor = Color.FromArgb(215, 198, 198);
                 var points = new List<TGIS_Point>();
                 points.Clear();
-                bool flag;
-                float num2;
-                List<PointF> list = BuildGroundOutline(out num2, out flag);
-                for (int i = 0; i < list.Count; i++)
+                bool hasHiddenNode;
+                float minY;
+                List<PointF> outline = BuildGroundOutline(out minY, out hasHiddenNode);
+                for (int i = 0; i < outline.Count; i++)
                 {
-                    points.Add(new TGIS_Point((double)list[i].X, (double)list[i].Y));
+                    points.Add(new TGIS_Point((double)outline[i].X, (double)outline[i].Y));
                 }
                 // When flag is set, the outline is closed straight down to the plot bottom, from
                 // the last section back to the first.
-                if (flag)
+                if (hasHiddenNode)
                 {
                     points.Add(new TGIS_Point((double)Sections[PointCount - 1].OriginX, (double)PlotBottom));
                     points.Add(new TGIS_Point((double)Sections[0].OriginX, (double)PlotBottom));
@@ -659,8 +659,8 @@ public partial class ProfileRenderer
     
     private void DrawRulers(TGIS_LayerVector layer)
     {
-        int num;
-        var list = new List<TGIS_Point>();
+        int tick;
+        var points = new List<TGIS_Point>();
         try
         {
             if (GetProfile().RulerOn)
@@ -670,38 +670,38 @@ public partial class ProfileRenderer
                 // Vertical tick n sits at MarginLeft + EndX·n and is labelled ViewLeft·n. For
                 // example, with MarginLeft 40, EndX 50 and ViewLeft 100, tick 2 is at x 140 and
                 // labelled "200".
-                for (num = 0; num < XTickCount; num = num + 1)
+                for (tick = 0; tick < XTickCount; tick = tick + 1)
                 {
-                    list.Clear();
-                    float val = ViewLeft * num;
+                    points.Clear();
+                    float val = ViewLeft * tick;
                     // The cast to int truncates, so grid lines fall on whole units.
-                    int num2 = (int)(MarginLeft + EndX * num);
-                    list.Add(new TGIS_Point((double)num2, (double)PlotTop));
-                    list.Add(new TGIS_Point((double)num2, (double)PlotBottom));
-                    DrawPolyline(layer, list, drawingColor, -1, TGIS_PenStyle.Dash, Localizer2.GetLocalizedString("5975"));
-                    AddLabel(layer, new TGIS_Point((double)num2, (double)(PlotBottom + 12f)), "" + val, 8, 0);
+                    int x = (int)(MarginLeft + EndX * tick);
+                    points.Add(new TGIS_Point((double)x, (double)PlotTop));
+                    points.Add(new TGIS_Point((double)x, (double)PlotBottom));
+                    DrawPolyline(layer, points, drawingColor, -1, TGIS_PenStyle.Dash, Localizer2.GetLocalizedString("5975"));
+                    AddLabel(layer, new TGIS_Point((double)x, (double)(PlotBottom + 12f)), "" + val, 8, 0);
                 }
-                for (num = 0; num < YTickCount; num = num + 1)
+                for (tick = 0; tick < YTickCount; tick = tick + 1)
                 {
-                    list.Clear();
+                    points.Clear();
                     // Horizontal lines step up from PlotBottom by Padding and are labelled from
                     // NodeGridOriginY in steps of Depth. For example, with origin 10 and Depth 2,
                     // line 3 is labelled "16".
-                    float level = NodeGridOriginY + Depth * num;
-                    int num3 = (int)(PlotBottom - Padding * num);
-                    list.Add(new TGIS_Point((double)MarginLeft, (double)num3));
-                    list.Add(new TGIS_Point((double)PlotRight, (double)num3));
-                    DrawPolyline(layer, list, drawingColor, -1, TGIS_PenStyle.Dash, Localizer2.GetLocalizedString("5976"));
-                    AddLabel(layer, new TGIS_Point((double)(PlotRight + 6f), (double)num3), "" + level, 8, 0);
+                    float level = NodeGridOriginY + Depth * tick;
+                    int y = (int)(PlotBottom - Padding * tick);
+                    points.Add(new TGIS_Point((double)MarginLeft, (double)y));
+                    points.Add(new TGIS_Point((double)PlotRight, (double)y));
+                    DrawPolyline(layer, points, drawingColor, -1, TGIS_PenStyle.Dash, Localizer2.GetLocalizedString("5976"));
+                    AddLabel(layer, new TGIS_Point((double)(PlotRight + 6f), (double)y), "" + level, 8, 0);
                 }
                 // The frame repeats its first point so the polyline closes.
-                list.Clear();
-                list.Add(new TGIS_Point((double)MarginLeft, (double)PlotBottom));
-                list.Add(new TGIS_Point((double)PlotRight, (double)PlotBottom));
-                list.Add(new TGIS_Point((double)PlotRight, (double)PlotTop));
-                list.Add(new TGIS_Point((double)MarginLeft, (double)PlotTop));
-                list.Add(new TGIS_Point((double)MarginLeft, (double)PlotBottom));
-                DrawPolyline(layer, list, drawingColor, -1, TGIS_PenStyle.Solid, Localizer2.GetLocalizedString("5977"));
+                points.Clear();
+                points.Add(new TGIS_Point((double)MarginLeft, (double)PlotBottom));
+                points.Add(new TGIS_Point((double)PlotRight, (double)PlotBottom));
+                points.Add(new TGIS_Point((double)PlotRight, (double)PlotTop));
+                points.Add(new TGIS_Point((double)MarginLeft, (double)PlotTop));
+                points.Add(new TGIS_Point((double)MarginLeft, (double)PlotBottom));
+                DrawPolyline(layer, points, drawingColor, -1, TGIS_PenStyle.Solid, Localizer2.GetLocalizedString("5977"));
             }
         }
         catch (Exception ex)

@@ -94,8 +94,8 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 				{
 					// The third argument is the inverse of Overwrite, so a non-overwriting apply
 					// passes true here.
-					FavoriteContext.Owner.gclass96_1[i].method_8().method_1(properties, false, !FavoriteContext.Overwrite);
-					FavoriteContext.Owner.gclass96_1[i].method_8().method_6();
+					FavoriteContext.Owner.gclass96_1[i].method_8().CopySettingsFrom(properties, false, !FavoriteContext.Overwrite);
+					FavoriteContext.Owner.gclass96_1[i].method_8().OnTitlesChanged();
 				}
 			}
 		}

@@ -760,7 +760,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
             {
                 favorite.ProfileLineName = GetCurrentProfile().ExportName;
             }
-            favorite.Properties.method_1(GetCurrentProfile().GetProfile(), true, true);
+            favorite.Properties.CopySettingsFrom(GetCurrentProfile().GetProfile(), true, true);
             return true;
         }
         return false;

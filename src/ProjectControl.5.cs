@@ -119,7 +119,7 @@ public partial class ProjectControl : UserControl, ITabHost
                             this.mainForm.SetCurrentLayer(layer);
                             if (!this.mainForm.IsNavigatorChecked())
                             {
-                                this.mainForm.attrCtrl.method_44(null);
+                                this.mainForm.attrCtrl.ShowShapeFields(null);
                             }
                             if (this.mainForm.gclass280_3.Visible && !this.mainForm.GIStable.method_91(layer.Name))
                             {

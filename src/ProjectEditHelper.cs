@@ -173,7 +173,7 @@ internal class ProjectEditHelper
             value = AppContext.MainForm.SetShapeAttribute(tgisShapeEditable, fieldName, value, false, lyrProp, true);
         }
         if (refreshAttributes)
-            mainForm.attrCtrl.method_73();
+            mainForm.attrCtrl.RefreshShownValues();
         // Point layers and arc layers refresh different panel entries. A name change passes the
         // old node id and the new value, so the entry can be renamed instead of reloaded.
         if (layer.DefaultShapeType == TGIS_ShapeType.Point)
@@ -306,8 +306,8 @@ internal class ProjectEditHelper
                                 mainForm.gclass27_0.ApplyNodeValues(tgisShapeEditable, 0);
                         }
                     }
-                    if (lyrProp.Count > 0 && mainForm.attrCtrl.method_55(layer))
-                        mainForm.attrCtrl.method_33(layer, false);
+                    if (lyrProp.Count > 0 && mainForm.attrCtrl.IsShowingSelectionOf(layer))
+                        mainForm.attrCtrl.ShowSelectedShapes(layer, false);
                     mainForm.AddFieldExpression(layer, fieldName);
                     progress.Finish();
                     if (flag1)

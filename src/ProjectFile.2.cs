@@ -166,7 +166,7 @@ public partial class ProjectFile
 					builder.AppendLine("Location" + index.ToString() + "=" + profile.Name + "=" + record);
 					index++;
 				}
-				profile.Properties.method_16(delegate(string line)
+				profile.Properties.WriteSavedProfile(delegate(string line)
 				{
 					builder.AppendLine(line);
 				}, profile.ProfileLineName);

@@ -537,7 +537,7 @@ public partial class ProjectFile
 						project.Profiles.Add(tprofileFavorite.Name, tprofileFavorite);
 					}
 					project.Profiles.TryGetValue(profileName, out var value);
-					value.Properties.method_15(input, value);
+					value.Properties.ReadSavedProfile(input, value);
 				}
 			}
 		}

@@ -372,7 +372,7 @@ public partial class ProjectFile
 						int nextIndex = entry.cursor.index;
 						entry.cursor.index = nextIndex + 1;
 					}
-					entry.profile.Properties.method_16(new Action<string>(entry.WriteProperty), entry.profile.ProfileLineName);
+					entry.profile.Properties.WriteSavedProfile(new Action<string>(entry.WriteProperty), entry.profile.ProfileLineName);
 					profiles.Add(entry.profile);
 				}
 			}

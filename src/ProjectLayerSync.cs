@@ -1227,7 +1227,7 @@ public partial class ProjectLayerSync
 	private void ShowEpanetPatternForm(string selectedId)
 	{
 		FormENPattern formENPattern = new FormENPattern(false, null, null);
-		formENPattern.string_3 = selectedId;
+		formENPattern.SelectedPatternId = selectedId;
 		formENPattern.ShowDialog();
 		formENPattern.Dispose();
 	}
@@ -1267,8 +1267,8 @@ public partial class ProjectLayerSync
 	internal void ShowHydrographForm(string selectedId, int objectType)
 	{
 		FormHydrograph formHydrograph = new FormHydrograph(this.formMain, false, null, null);
-		formHydrograph.string_14 = selectedId;
-		formHydrograph.int_14 = objectType;
+		formHydrograph.SelectedHydrographId = selectedId;
+		formHydrograph.openedObjectType = objectType;
 		formHydrograph.ShowDialog();
 		formHydrograph.Dispose();
 	}
@@ -2755,7 +2755,7 @@ public partial class ProjectLayerSync
 						{
 							subcatch.GeneralNotes = value;
 						}
-						subcatch.method_3();
+						subcatch.CommitNotes();
 					}
 					else
 					{

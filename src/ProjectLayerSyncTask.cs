@@ -205,11 +205,11 @@ internal class ProjectLayerSyncTask : ProjectSyncTask
 
 	private void AddCopy(List<TObject> result, TObject source)
 	{
-		TObject tobject = source.vmethod_0();
+		TObject tobject = source.CreateCopy();
 		result.Add(tobject);
 		if (this.targetLayer != null)
 		{
-			this.UpdateTargetShape(source.vmethod_2(), tobject);
+			this.UpdateTargetShape(source.GetMapShape(), tobject);
 		}
 		this.RecordId(tobject.ID, true);
 	}
@@ -294,7 +294,7 @@ internal class ProjectLayerSyncTask : ProjectSyncTask
 			// A changed source is refreshed first so its description slot holds the current text.
 			if (source.IsChanged)
 			{
-				source.method_3();
+				source.CommitNotes();
 			}
 			target.Data[3] = source.Data[3];
 		}
@@ -308,7 +308,7 @@ internal class ProjectLayerSyncTask : ProjectSyncTask
 				{
 					// The vertex list is taken from a copy of the source link so the target does
 					// not share it with the source.
-					TLink linkCopy = sourceLink.vmethod_0() as TLink;
+					TLink linkCopy = sourceLink.CreateCopy() as TLink;
 					targetLink.VList = linkCopy.VList;
 				}
 				if (this.copyInletNode)
@@ -343,7 +343,7 @@ internal class ProjectLayerSyncTask : ProjectSyncTask
 		}
 		if (this.targetLayer != null)
 		{
-			TGIS_Shape shape = source.vmethod_2();
+			TGIS_Shape shape = source.GetMapShape();
 			this.UpdateTargetShape(shape, target);
 		}
 	}

@@ -138,7 +138,7 @@ internal class ProjectSyncTask
 			}
 			// In every mode a fresh copy is stored, so updates replace the target object rather
 			// than edit it.
-			TObject tobject2 = tobject.vmethod_0();
+			TObject tobject2 = tobject.CreateCopy();
 			transferred.Add(tobject2);
 			if (isNew)
 			{

@@ -31,9 +31,9 @@ public class ProjectTextExporter
 
 	internal int LineCount()
 	{
-		bool flag = this.lines != null;
+		bool hasLines = this.lines != null;
 		int count;
-		if (flag)
+		if (hasLines)
 		{
 			count = this.lines.Count;
 		}
@@ -74,15 +74,15 @@ public class ProjectTextExporter
 	{
 		try
 		{
-			bool flag = this.project == null;
-			if (!flag)
+			bool noProject = this.project == null;
+			if (!noProject)
 			{
-				bool flag2 = this.project == this.mainForm.GetActiveProject();
-				if (flag2)
+				bool isActiveProject = this.project == this.mainForm.GetActiveProject();
+				if (isActiveProject)
 				{
 					TGIS_Extent extent;
-					bool flag3 = this.mainForm.TryGetLayersExtent(out extent, true, false);
-					if (flag3)
+					bool hasExtent = this.mainForm.TryGetLayersExtent(out extent, true, false);
+					if (hasExtent)
 					{
 						this.project.MapDimension.UpperRight.X = extent.XMax;
 						this.project.MapDimension.UpperRight.Y = extent.YMax;
@@ -118,8 +118,8 @@ public class ProjectTextExporter
 		this.AddLine(item);
 		this.WriteHeaderExtras();
 		// A project with no notes still gets a bare [TITLE] header line.
-		bool flag = this.project.NotesObj.Lines != null && this.project.NotesObj.Lines.Count > 0;
-		if (flag)
+		bool hasNotes = this.project.NotesObj.Lines != null && this.project.NotesObj.Lines.Count > 0;
+		if (hasNotes)
 		{
 			for (int i = 0; i < this.project.NotesObj.Lines.Count; i++)
 			{
@@ -137,8 +137,8 @@ public class ProjectTextExporter
 	{
 		// The whole section, blank lines included, is omitted when no backdrop file is set, and
 		// its index is then not recorded.
-		bool flag = !string.IsNullOrEmpty(this.project.Backdrop.Filename);
-		if (flag)
+		bool hasBackdrop = !string.IsNullOrEmpty(this.project.Backdrop.Filename);
+		if (hasBackdrop)
 		{
 			// Every coordinate in the section is rounded to this many decimals before it is padded
 			// to 16 characters.
@@ -147,12 +147,12 @@ public class ProjectTextExporter
 			string item = "[BACKDROP]";
 			this.AddLine(item);
 			this.AddLine(string.Format("FILE            \t\"{0}\"", this.project.Backdrop.Filename));
-			string text = "DIMENSIONS      ";
-			text += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.LowerLeft.X, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0);
-			text += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.LowerLeft.Y, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0);
-			text += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.UpperRight.X, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0);
-			text += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.UpperRight.Y, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0);
-			this.AddLine(text);
+			string dimensionsLine = "DIMENSIONS      ";
+			dimensionsLine += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.LowerLeft.X, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0);
+			dimensionsLine += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.LowerLeft.Y, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0);
+			dimensionsLine += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.UpperRight.X, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0);
+			dimensionsLine += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.UpperRight.Y, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0);
+			this.AddLine(dimensionsLine);
 			this.AddLine(string.Empty);
 			this.sectionIndexes.Add(sectionIndex);
 		}
@@ -161,8 +161,8 @@ public class ProjectTextExporter
 	protected void WriteLabelsSection(int sectionIndex)
 	{
 		int count = this.project.Labels.Count;
-		bool flag = count > 0;
-		if (flag)
+		bool hasLabels = count > 0;
+		if (hasLabels)
 		{
 			int decPlaces = this.project.GetCoordinateDigits();
 			this.AddLine("");
@@ -197,8 +197,8 @@ public class ProjectTextExporter
 
 	internal void ResetBuffers()
 	{
-		bool flag = this.lines == null;
-		if (flag)
+		bool noLines = this.lines == null;
+		if (noLines)
 		{
 			this.lines = new List<string>();
 		}
@@ -206,8 +206,8 @@ public class ProjectTextExporter
 		{
 			this.lines.Clear();
 		}
-		bool flag2 = this.sectionIndexes == null;
-		if (flag2)
+		bool noSectionIndexes = this.sectionIndexes == null;
+		if (noSectionIndexes)
 		{
 			this.sectionIndexes = new List<int>();
 		}
@@ -215,8 +215,8 @@ public class ProjectTextExporter
 		{
 			this.sectionIndexes.Clear();
 		}
-		bool flag3 = this.lineTags == null;
-		if (flag3)
+		bool noLineTags = this.lineTags == null;
+		if (noLineTags)
 		{
 			this.lineTags = new List<int>();
 		}
@@ -238,8 +238,8 @@ public class ProjectTextExporter
 	internal void AddLineWithTag(string line, int tag)
 	{
 		this.lines.Add(line);
-		bool flag = this.lineTags == null;
-		if (flag)
+		bool noLineTags = this.lineTags == null;
+		if (noLineTags)
 		{
 			this.lineTags = new List<int>();
 		}
@@ -253,9 +253,9 @@ public class ProjectTextExporter
 	internal static string JoinLines(List<string> source, out int commentCount)
 	{
 		commentCount = 0;
-		bool flag = source == null;
+		bool noSource = source == null;
 		string result;
-		if (flag)
+		if (noSource)
 		{
 			result = null;
 		}
@@ -265,8 +265,8 @@ public class ProjectTextExporter
 			for (int i = 0; i < source.Count; i++)
 			{
 				stringBuilder.AppendLine(source[i]);
-				bool flag2 = source[i] != null && source[i].Length > 0 && source[i][0] == ';';
-				if (flag2)
+				bool isComment = source[i] != null && source[i].Length > 0 && source[i][0] == ';';
+				if (isComment)
 				{
 					commentCount++;
 				}
@@ -279,8 +279,8 @@ public class ProjectTextExporter
 	protected void SaveToFile(string path, bool showProgress = true, bool clearAfter = true)
 	{
 		string directoryName = Path.GetDirectoryName(path);
-		bool flag = !Directory.Exists(directoryName);
-		if (flag)
+		bool missingFolder = !Directory.Exists(directoryName);
+		if (missingFolder)
 		{
 			Directory.CreateDirectory(directoryName);
 		}
@@ -299,16 +299,16 @@ public class ProjectTextExporter
 				// The bar advances about every hundredth of the lines: with 250 lines the step is
 				// 2, so it moves after every 3rd line; below 100 lines the step is 0 and it moves
 				// on every line.
-				int num = this.lines.Count / 100;
-				int num2 = 0;
+				int progressStep = this.lines.Count / 100;
+				int sinceStep = 0;
 				for (int i = 0; i < this.lines.Count; i++)
 				{
 					streamWriter.WriteLine(this.lines[i]);
-					num2++;
-					bool flag3 = showProgress && num2 > num;
-					if (flag3)
+					sinceStep++;
+					bool stepNow = showProgress && sinceStep > progressStep;
+					if (stepNow)
 					{
-						num2 = 0;
+						sinceStep = 0;
 						this.mainForm.Step(i);
 					}
 				}
@@ -334,8 +334,8 @@ public class ProjectTextExporter
 	{
 		// Nothing is written and the buffer is kept when the file does not exist yet; only a
 		// successful append clears the lines.
-		bool flag = !string.IsNullOrEmpty(path) && File.Exists(path);
-		if (flag)
+		bool fileExists = !string.IsNullOrEmpty(path) && File.Exists(path);
+		if (fileExists)
 		{
 			using (FileStream fileStream = new FileStream(path, FileMode.Append, FileAccess.Write))
 			{
@@ -353,26 +353,26 @@ public class ProjectTextExporter
 
 	internal void ExportProfiles(Action<string, string> setValue)
 	{
-		bool flag = setValue == null;
-		if (!flag)
+		bool noSetter = setValue == null;
+		if (!noSetter)
 		{
-			string text = "EPANETProfile";
+			string keyPrefix = "EPANETProfile";
 			for (int i = 0; i < this.lines.Count; i++)
 			{
-				setValue.Invoke(text + i.ToString(), this.lines[i]);
+				setValue.Invoke(keyPrefix + i.ToString(), this.lines[i]);
 			}
 		}
 	}
 
 	internal void AddProfilesHeader()
 	{
-		string text = "Location";
+		string keyPrefix = "Location";
 		string item = "[PROFILES]";
 		for (int i = 0; i < this.lines.Count; i++)
 		{
 			// Each line is prefixed before the header is inserted, so the keys start at Location0
 			// and the header itself gets no key.
-			this.lines[i] = text + i.ToString() + "=" + this.lines[i];
+			this.lines[i] = keyPrefix + i.ToString() + "=" + this.lines[i];
 		}
 		this.lines.Insert(0, item);
 	}

@@ -220,7 +220,7 @@ public class CurveEditorType : ButtonEditor
 
 	public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
 	{
-		int kind = Array.IndexOf(CurveFields, (context?.PropertyDescriptor as PCSWMM.CustomProperty.LayerFieldDescriptor)?.method_0().GetKey());
+		int kind = Array.IndexOf(CurveFields, (context?.PropertyDescriptor as PCSWMM.CustomProperty.LayerFieldDescriptor)?.GetItem().GetKey());
 		using (FormCurve form = new FormCurve(AppContext.MainForm, true, Title(context), null))
 		{
 			form.CurrentObjectType = kind < 0 ? 0 : 15 + kind;

@@ -1,18 +1,18 @@
 using System.Text;
 
 /// <summary>
-/// One condition of the query builder: attribute (string_0), operator (string_1) and value
-/// (string_2), with its connector to the previous condition (AND or OR), NOT, opening and closing
+/// One condition of the query builder: attribute (Attribute), operator (Operator) and value
+/// (Value), with its connector to the previous condition (AND or OR), NOT, opening and closing
 /// brackets, quotes around the value and square brackets around the attribute. ToString gives
 /// the text FormBuildQuery.TryParseCondition reads back, e.g. "AND NOT ([Depth] &gt;= '2')".
 /// </summary>
 internal class QueryCondition
 {
-	public string string_0;
+	public string Attribute;
 
-	public string string_1;
+	public string Operator;
 
-	public string string_2;
+	public string Value;
 
 	private bool and;
 
@@ -31,9 +31,9 @@ internal class QueryCondition
 	/// <summary>A condition; the connector, NOT, brackets and quotes are taken from flags when given.</summary>
 	public QueryCondition(string attribute, string op, string value, QueryCondition flags)
 	{
-		this.string_0 = attribute;
-		this.string_1 = op;
-		this.string_2 = value;
+		this.Attribute = attribute;
+		this.Operator = op;
+		this.Value = value;
 		if (flags != null)
 		{
 			this.and = flags.and;
@@ -47,47 +47,47 @@ internal class QueryCondition
 	}
 
 	/// <summary>Joined to the previous condition with AND.</summary>
-	public bool method_0()
+	public bool IsAnd()
 	{
 		return this.and;
 	}
 
-	public void method_1(bool value)
+	public void SetAnd(bool value)
 	{
 		this.and = value;
 	}
 
 	/// <summary>Joined to the previous condition with OR.</summary>
-	public void method_3(bool value)
+	public void SetOr(bool value)
 	{
 		this.or = value;
 	}
 
-	public void method_5(bool value)
+	public void SetNot(bool value)
 	{
 		this.not = value;
 	}
 
 	/// <summary>Opens a bracket before the condition.</summary>
-	public void method_7(bool value)
+	public void SetOpenBracket(bool value)
 	{
 		this.openBracket = value;
 	}
 
 	/// <summary>Closes a bracket after the condition.</summary>
-	public void method_9(bool value)
+	public void SetCloseBracket(bool value)
 	{
 		this.closeBracket = value;
 	}
 
 	/// <summary>The value is quoted (text and date fields).</summary>
-	public void method_11(bool value)
+	public void SetQuoted(bool value)
 	{
 		this.quoted = value;
 	}
 
 	/// <summary>The attribute is written in square brackets.</summary>
-	public void method_13(bool value)
+	public void SetFieldBrackets(bool value)
 	{
 		this.fieldBrackets = value;
 	}
@@ -111,9 +111,9 @@ internal class QueryCondition
 		{
 			builder.Append('(');
 		}
-		builder.Append(this.fieldBrackets ? "[" + this.string_0 + "]" : this.string_0);
-		builder.Append(' ').Append(this.string_1).Append(' ');
-		builder.Append(this.quoted ? "'" + this.string_2 + "'" : this.string_2);
+		builder.Append(this.fieldBrackets ? "[" + this.Attribute + "]" : this.Attribute);
+		builder.Append(' ').Append(this.Operator).Append(' ');
+		builder.Append(this.quoted ? "'" + this.Value + "'" : this.Value);
 		if (this.closeBracket)
 		{
 			builder.Append(')');

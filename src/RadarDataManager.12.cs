@@ -423,7 +423,7 @@ public partial class RadarDataManager
 		AccessTableExporter exporter = new AccessTableExporter(MainForm, true);
 		if (PrimaryTimeseriesLink != null && DatabaseKind == DatabaseType.SQL)
 		{
-			fileType = exporter.method_1(PrimaryTimeseriesLink);
+			fileType = exporter.FindLinkedFile(PrimaryTimeseriesLink);
 			if (fileType == null)
 			{
 				fileType = FileType.FromPath(PrimaryTimeseriesLink.FilePath);
@@ -462,7 +462,7 @@ public partial class RadarDataManager
 		{
 			if (SecondaryDatabaseType == DatabaseType.SQL && PlotTimeSeriesLink != null)
 			{
-				fileType = exporter.method_1(PlotTimeSeriesLink);
+				fileType = exporter.FindLinkedFile(PlotTimeSeriesLink);
 				// Skips a plot link whose file is already in the list as a raster source, so the
 				// same file is not added twice.
 				if (fileType == null && !IsTimeseriesLinkLoaded(PlotTimeSeriesLink, list))

@@ -1009,7 +1009,7 @@ public partial class RadarDataManager
 		{
 			if (this.DatabaseKind == RadarDataManager.DatabaseType.SQL)
 			{
-				new AccessTableExporter(this.MainForm, false).method_12(this);
+				new AccessTableExporter(this.MainForm, false).EnsureStationTable(this);
 			}
 			else if (this.DatabaseKind == RadarDataManager.DatabaseType.Access)
 			{

@@ -221,7 +221,7 @@ internal class RadarForecastExporter
                 hours /= 60.0;
                 if (formMain.gclass309_0.DatabaseKind == RadarDataManager.DatabaseType.SQL)
                 {
-                    exporter.method_13(formMain.gclass309_0.PrimaryTimeseriesLink, Path.GetFileName(radarFile), startDate, scanDate, stepCount, formMain.gclass309_0.ForecastInterval, hours, baseDirection, speed, formMain.gclass309_0.ShowPcswmmVelocity, formMain.gclass309_0.ConeAngle2);
+                    exporter.RecordForecastRun(formMain.gclass309_0.PrimaryTimeseriesLink, Path.GetFileName(radarFile), startDate, scanDate, stepCount, formMain.gclass309_0.ForecastInterval, hours, baseDirection, speed, formMain.gclass309_0.ShowPcswmmVelocity, formMain.gclass309_0.ConeAngle2);
                 }
                 else if (formMain.gclass309_0.DatabaseKind == RadarDataManager.DatabaseType.Access)
                 {

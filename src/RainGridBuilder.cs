@@ -172,38 +172,38 @@ internal class RainGridBuilder
     /// </summary>
     private bool ConfirmRainAssignment()
     {
-        Dictionary<string, int> dictionary = new Dictionary<string, int>();
+        Dictionary<string, int> seriesCounts = new Dictionary<string, int>();
         foreach (Downspout cell in cellInflows.Values)
         {
             TGIS_Shape shape = formMain.gclass27_0.method_60(1, cell.Name);
             if (shape != null)
             {
-                string text = AppHelpers.GetShapeFieldString(shape, timeseriesFieldName);
-                if (!string.IsNullOrEmpty(text))
+                string seriesName = AppHelpers.GetShapeFieldString(shape, timeseriesFieldName);
+                if (!string.IsNullOrEmpty(seriesName))
                 {
-                    if (dictionary.TryGetValue(text, out var count))
+                    if (seriesCounts.TryGetValue(seriesName, out var count))
                     {
-                        dictionary[text] = count + 1;
+                        seriesCounts[seriesName] = count + 1;
                     }
                     else
                     {
-                        dictionary[text] = 1;
+                        seriesCounts[seriesName] = 1;
                     }
                 }
             }
         }
-        if (dictionary.Count == 0)
+        if (seriesCounts.Count == 0)
         {
             return true;
         }
         string warning = null;
-        if (dictionary.Count > 1)
+        if (seriesCounts.Count > 1)
         {
             warning = Localizer2.GetLocalizedString("10885");
         }
-        else if (dictionary.Count == 1)
+        else if (seriesCounts.Count == 1)
         {
-            foreach (string key in dictionary.Keys)
+            foreach (string key in seriesCounts.Keys)
             {
                 // A series name not found in the project list causes no warning.
                 if (!formMain.GetProject().Lists[22].TryGetValue(key, out var item))
@@ -560,9 +560,9 @@ internal class RainGridBuilder
                 AddError(string.Format(Localizer2.GetLocalizedString("10892"), context.name, shape.Uid));
                 return;
             }
-            List<string> list = new List<string>();
-            list.Add(outlet);
-            DistributeToOutlets(list, ref context);
+            List<string> outletList = new List<string>();
+            outletList.Add(outlet);
+            DistributeToOutlets(outletList, ref context);
             return;
         }
         if (type == 2)
@@ -662,10 +662,10 @@ internal class RainGridBuilder
             }
             // Clears the series and inflow only on non-2D nodes that still point to the active
             // series from an earlier run but received nothing this time.
-            List<long> list = VectorLayerExtensions.GetShapeIdsByExpression(layer, "Tag <> '2D' And Tag <> '2D_In' And Tag <> '2D_OUT'");
-            for (int k = 0; k < list.Count; k++)
+            List<long> nodeIds = VectorLayerExtensions.GetShapeIdsByExpression(layer, "Tag <> '2D' And Tag <> '2D_In' And Tag <> '2D_OUT'");
+            for (int k = 0; k < nodeIds.Count; k++)
             {
-                shape = layer.GetShape(list[k]);
+                shape = layer.GetShape(nodeIds[k]);
                 shape = shape.MakeEditable();
                 key = ShapeExtensions.GetName(shape);
                 if (!externalInflows.ContainsKey(key) && AppHelpers.GetShapeFieldString(shape, timeseriesFieldName) == activeTimeseriesId)
@@ -683,13 +683,13 @@ internal class RainGridBuilder
     /// </summary>
     private List<string> TakeDownspoutOutlets(TGIS_Shape shape)
     {
-        List<string> list = new List<string>();
+        List<string> taken = new List<string>();
         if (downspoutOutlets.TryGetValue(shape.Uid, out var outlets))
         {
-            list = outlets;
+            taken = outlets;
             downspoutOutlets.Remove(shape.Uid);
         }
-        return list;
+        return taken;
     }
 
     private double GetArea(TGIS_Shape shape)
@@ -741,13 +741,13 @@ internal class RainGridBuilder
     {
         double rateFactor = GetRainRateFactor();
         List<long> ids = AppHelpers.GetAllShapeIds(layer);
-        Dictionary<string, Downspout> dictionary = new Dictionary<string, Downspout>();
+        Dictionary<string, Downspout> downspoutsByName = new Dictionary<string, Downspout>();
         foreach (long item in ids)
         {
             Downspout cell = new Downspout(layer.GetShape(item).MakeEditable(), rateFactor);
-            dictionary[cell.Name] = cell;
+            downspoutsByName[cell.Name] = cell;
         }
-        return dictionary;
+        return downspoutsByName;
     }
 
     /// <summary>

@@ -110,7 +110,7 @@ class RainfallBatchWriter
         if (this.radarManager.DatabaseKind == RadarDataManager.DatabaseType.SQL)
         {
           AccessTableExporter exporter = new AccessTableExporter(this.formMain, false);
-          exporter.method_13(this.radarManager.PrimaryTimeseriesLink, Path.GetFileName(fileName), dateTime, dateTime, count, 0.0, 0.0, 0.0, 0.0, false, 0.0);
+          exporter.RecordForecastRun(this.radarManager.PrimaryTimeseriesLink, Path.GetFileName(fileName), dateTime, dateTime, count, 0.0, 0.0, 0.0, 0.0, false, 0.0);
           return;
         }
         if (this.radarManager.DatabaseKind == RadarDataManager.DatabaseType.Access)

@@ -294,7 +294,7 @@ public partial class RealtimeRunManager
 			if (!UseNexrad && GridLink != null)
 			{
 				AccessTableExporter exporter = new AccessTableExporter(mainForm, false);
-				FileType fileType = exporter.method_1(GridLink);
+				FileType fileType = exporter.FindLinkedFile(GridLink);
 				if (fileType == null)
 				{
 					fileType = FileType.FromPath(GridLink.FilePath);
@@ -1711,9 +1711,9 @@ public partial class RealtimeRunManager
 		if (UseSql)
 		{
 			AccessTableExporter exporter = new AccessTableExporter(mainForm, false);
-			list = exporter.method_16(out latest);
+			list = exporter.GetLatestSensorTimes(out latest);
 			dateTime = DateTime.Now;
-			if (!string.IsNullOrEmpty(exporter.string_0))
+			if (!string.IsNullOrEmpty(exporter.lastError))
 			{
 				if (lastSqlMessageTime.Year < 999)
 				{
@@ -1721,7 +1721,7 @@ public partial class RealtimeRunManager
 				}
 				else if ((dateTime - lastSqlMessageTime).TotalMinutes > 5.0)
 				{
-					WriteLog("\r\n" + string.Format(Localizer2.GetLocalizedString("6074"), dateTime) + "\r\n\r\n" + exporter.string_0);
+					WriteLog("\r\n" + string.Format(Localizer2.GetLocalizedString("6074"), dateTime) + "\r\n\r\n" + exporter.lastError);
 					lastSqlMessageTime = dateTime;
 				}
 			}

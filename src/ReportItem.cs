@@ -1234,7 +1234,7 @@ public class ReportItem : IFileItem, IReportOptions {
 					AccessDatabase.WriteReportForecast(this, dataTable, messages);
 				} else {
 					AccessTableExporter exporter = new AccessTableExporter(AppContext.MainForm, false);
-					exporter.method_17(this, dataTable, messages);
+					exporter.WriteForecastTable(this, dataTable, messages);
 				}
 			}
 		} catch (Exception ex) {

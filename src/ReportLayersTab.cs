@@ -55,7 +55,7 @@ public class ReportLayersTab : System.Windows.Forms.UserControl, IReportHost
 		}
 		// Runs whether or not in design mode, after InitializeComponent has created the options
 		// control.
-		kmlOptions.vmethod_3();
+		kmlOptions.HideExportControls();
 		((Nevron.UI.WinForm.Controls.NRenderInfo)kmlOptions.pnlMain.FillInfo).Draw = false;
 	}
 
@@ -82,12 +82,12 @@ public class ReportLayersTab : System.Windows.Forms.UserControl, IReportHost
 	public void Show(ReportItem item, FormReporting owner)
 	{
 		formReporting = owner;
-		kmlOptions.method_13(item.TimeseriesConfig);
+		kmlOptions.LoadKmlSettings(item.TimeseriesConfig);
 	}
 
 	public new void Hide()
 	{
-		kmlOptions.method_45();
+		kmlOptions.SaveSettings();
 	}
 
 	/// <summary>
@@ -96,12 +96,12 @@ public class ReportLayersTab : System.Windows.Forms.UserControl, IReportHost
 	/// </summary>
 	public bool IsVisible()
 	{
-		if (!kmlOptions.method_44())
+		if (!kmlOptions.AreChosenLayersValid())
 		{
 			formReporting.ShowValidationError(null, GetPageIndex(), kmlOptions);
 			return false;
 		}
-		if (kmlOptions.method_46() && !formMain.ConfirmProjectionChange(null, false, formReporting))
+		if (kmlOptions.HasLayersToExport() && !formMain.ConfirmProjectionChange(null, false, formReporting))
 		{
 			formReporting.ShowValidationError(null, GetPageIndex(), kmlOptions);
 			return false;

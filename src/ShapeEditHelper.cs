@@ -416,10 +416,10 @@ partial class ShapeEditHelper
 
         if (formMain.MapPanel.ncommand_17.Checked)
         {
-            TGIS_LayerVector tgis_LayerVector = formMain.GetCurrentLayer() as TGIS_LayerVector;
-            if (tgis_LayerVector != null)
+            TGIS_LayerVector layer = formMain.GetCurrentLayer() as TGIS_LayerVector;
+            if (layer != null)
             {
-                formMain.SetEditLayer(tgis_LayerVector);
+                formMain.SetEditLayer(layer);
             }
         }
         
@@ -599,29 +599,29 @@ partial class ShapeEditHelper
     }
     private string FormatEditRollbackText(TGIS_Shape shape)
     {
-        string text = this.GetShapeKindName(shape);
-        return string.Format(Localizer2.GetLocalizedString("565"), text);
+        string kindName = this.GetShapeKindName(shape);
+        return string.Format(Localizer2.GetLocalizedString("565"), kindName);
     }
     private string FormatDrawRollbackText(TGIS_Shape shape)
     {
-        string text = this.GetShapeKindName(shape);
-        return string.Format(Localizer2.GetLocalizedString("569"), text);
+        string kindName = this.GetShapeKindName(shape);
+        return string.Format(Localizer2.GetLocalizedString("569"), kindName);
     }
     private string GetShapeKindName(TGIS_Shape shape)
     {
         string name = shape.Layer?.Name;
         // A valid layer type index takes its label from the engine's list. Otherwise the label
         // follows the layer's geometry, and if neither applies it stays the raw layer name.
-        int num = formMain.GetLayerTypeIndex(shape.Layer); 
-        if (formMain.IsValidLayerType(num))
+        int layerTypeIndex = formMain.GetLayerTypeIndex(shape.Layer); 
+        if (formMain.IsValidLayerType(layerTypeIndex))
         {
             if (formMain.IsSwmmEngine())
             {
-                name = AppConstants.DisplayLabels()[num];
+                name = AppConstants.DisplayLabels()[layerTypeIndex];
             }
             else if (formMain.IsEpanetEngine())
             {
-                name = ModelConstants.InletLabelList()[num];
+                name = ModelConstants.InletLabelList()[layerTypeIndex];
             }
         }
         else if (shape.Layer != null)
@@ -668,8 +668,8 @@ partial class ShapeEditHelper
         PCSWMM.TLink link = formMain.GetActiveProject().FindLinkInAnyList(shape != null ? ShapeExtensions.GetName(shape) : null);
         // The upstream end is snapped and the shape rewritten before the downstream end is looked
         // up. Each snap rebuilds the whole part.
-        string text = this.SnapEndToNode(shape, 0);
-        if (text == "")
+        string upstreamNode = this.SnapEndToNode(shape, 0);
+        if (upstreamNode == "")
         {
             if (formMain.MapPanel.ncommand_17.Checked)
             {
@@ -681,8 +681,8 @@ partial class ShapeEditHelper
             }
             return false;
         }
-        string text2 = this.SnapEndToNode(shape, 1);
-        if (text2 == "")
+        string downstreamNode = this.SnapEndToNode(shape, 1);
+        if (downstreamNode == "")
         {
             if (formMain.MapPanel.ncommand_17.Checked)
             {
@@ -695,24 +695,24 @@ partial class ShapeEditHelper
             return false;
         }
         // A link whose two ends snap to the same node is rejected with that node's name.
-        if (text == text2)
+        if (upstreamNode == downstreamNode)
         {
-            message = Localizer2.GetLocalizedString("6565") + AppConstants.ColonSeparator() + text;
+            message = Localizer2.GetLocalizedString("6565") + AppConstants.ColonSeparator() + upstreamNode;
             return false;
         }
-        formMain.SetShapeAttribute(shape, "InletNode", text, false, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "InletNode"), false);
+        formMain.SetShapeAttribute(shape, "InletNode", upstreamNode, false, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "InletNode"), false);
         if (link != null)
         {
             // method_44 is given the old node name before Node1 is overwritten, so it sees both
             // the old and the new end.
-            formMain.GetActiveProject().MoveLinkEnd(link, link.Node1, text);
-            link.Node1 = text;
+            formMain.GetActiveProject().MoveLinkEnd(link, link.Node1, upstreamNode);
+            link.Node1 = upstreamNode;
         }
-        formMain.SetShapeAttribute(shape, "OutletNode", text2, false, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "OutletNode"), false);
+        formMain.SetShapeAttribute(shape, "OutletNode", downstreamNode, false, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "OutletNode"), false);
         if (link != null)
         {
-            formMain.GetActiveProject().MoveLinkEnd(link, link.Node2, text2);
-            link.Node2 = text2;
+            formMain.GetActiveProject().MoveLinkEnd(link, link.Node2, downstreamNode);
+            link.Node2 = downstreamNode;
         }
         return true;
     }
@@ -738,18 +738,18 @@ partial class ShapeEditHelper
             // From here on, shape may refer to the editable copy returned by MakeEditable, and
             // that copy is what gets rewritten.
             shape = shape.MakeEditable();
-            TGIS_Point[] array = new TGIS_Point[shape.GetNumPoints()];
-            for (int i = 0; i < array.Length; i++)
+            TGIS_Point[] points = new TGIS_Point[shape.GetNumPoints()];
+            for (int i = 0; i < points.Length; i++)
             {
-                array[i] = shape.GetPoint(0, i);
+                points[i] = shape.GetPoint(0, i);
             }
             if (endIndex == 0)
             {
-                array[0] = ShapeExtensions.GetReferencePoint(nodeShape, false);
+                points[0] = ShapeExtensions.GetReferencePoint(nodeShape, false);
             }
             else
             {
-                array[array.Length - 1] = ShapeExtensions.GetReferencePoint(nodeShape, false);
+                points[points.Length - 1] = ShapeExtensions.GetReferencePoint(nodeShape, false);
             }
             ViewerLock viewerLock = new ViewerLock(formMain.tgis_ViewerWnd_0);
             shape.Reset();
@@ -757,9 +757,9 @@ partial class ShapeEditHelper
             // the rebuild from redrawing point by point.
             shape.Lock(TGIS_Lock.Projection);
             shape.AddPart();
-            for (int j = 0; j < array.Length; j++)
+            for (int j = 0; j < points.Length; j++)
             {
-                shape.AddPoint(array[j]);
+                shape.AddPoint(points[j]);
             }
             shape.Unlock();
             viewerLock.ReleaseLock();

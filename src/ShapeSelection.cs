@@ -34,8 +34,8 @@ class ShapeSelection
 
    internal TGIS_Shape GetShapeByName(ListViewItem item)
    {
-      string text = item?.SubItems[0].Text;
-      return this.formMain.gclass27_0.method_61(text);
+      string name = item?.SubItems[0].Text;
+      return this.formMain.gclass27_0.method_61(name);
    }
 
    internal void ProcessSelectedShapes(Func<ListViewItem, TGIS_Shape> getShape, TGIS_LayerVector layer = null, Action<ListViewItem, bool> itemCallback = null)
@@ -47,10 +47,10 @@ class ShapeSelection
       {
          AppHelpers.ShowWaitCursor();
          formMain.ResetViewer();
-         List<ListViewItem> list = GetSelectedItems(listView);
-         for (int i = 0; i < list.Count; i++)
+         List<ListViewItem> selectedItems = GetSelectedItems(listView);
+         for (int i = 0; i < selectedItems.Count; i++)
          {
-            TGIS_Shape shape = getShape(list[i]);
+            TGIS_Shape shape = getShape(selectedItems[i]);
             if (shape != null)
             {
                ShapeExtensions.Select(shape);
@@ -60,7 +60,7 @@ class ShapeSelection
             }
             // This runs for every selected item, including items with no shape. The flag is true
             // only for the last item.
-            itemCallback?.Invoke(list[i], i == list.Count - 1);
+            itemCallback?.Invoke(selectedItems[i], i == selectedItems.Count - 1);
          }
          if (layer != null)
          {
@@ -95,15 +95,15 @@ class ShapeSelection
    /// </summary>
    internal static List<ListViewItem> GetSelectedItems(ListView listView)
    {
-      List<ListViewItem> list = new List<ListViewItem>();
+      List<ListViewItem> selected = new List<ListViewItem>();
       for (int i = 0; i < listView.Items.Count; i++)
       {
          if (listView.Items[i].Selected)
          {
-            list.Add(listView.Items[i]);
+            selected.Add(listView.Items[i]);
          }
       }
-      return list;
+      return selected;
    }
 
    internal void SelectNode()
@@ -113,8 +113,8 @@ class ShapeSelection
       {
          return;
       }
-      string text = listView.SelectedItems[0].SubItems[0].Text;
-      TNode node = formMain.GetProject().GetNodeById(text);
+      string nodeName = listView.SelectedItems[0].SubItems[0].Text;
+      TNode node = formMain.GetProject().GetNodeById(nodeName);
       formMain.HydraulicPanel.method_165(node);
    }
 
@@ -124,8 +124,8 @@ class ShapeSelection
       {
          return;
       }
-      string text = listView.SelectedItems[0].SubItems[0].Text;
-      TLink link = formMain.GetProject().FindLinkInAnyList(text);
+      string linkName = listView.SelectedItems[0].SubItems[0].Text;
+      TLink link = formMain.GetProject().FindLinkInAnyList(linkName);
       formMain.HydraulicPanel.method_160(link);
    }
 }

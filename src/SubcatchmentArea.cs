@@ -21,7 +21,7 @@ internal class SubcatchmentArea
         Stack<TObject> result;
         if (this.subcatchment != null)
         {
-            this.subcatchment.method_16(Stack, false);
+            this.subcatchment.PushDownstream(Stack, false);
             result = Stack;
         }
         else

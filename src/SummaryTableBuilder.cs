@@ -1081,14 +1081,14 @@ internal class SummaryTableBuilder
         // Reset for each scenario, so the total row never carries counts over from another
         // project.
         this.categoryCounts = new int[this.parameterCountLabels.Length];
-        int num = 0;
+        int row = 0;
         for (int index = 0; index < this.parameterCountLabels.Length; ++index)
-            num = this.FillParameterCount(project, column, index, num);
+            row = this.FillParameterCount(project, column, index, row);
     }
 
     private int FillParameterCount(TProject project, int column, int labelIndex, int startRow)
     {
-        int num1 = startRow;
+        int nextRow = startRow;
         try
         {
             switch (labelIndex)
@@ -1098,129 +1098,129 @@ internal class SummaryTableBuilder
                     // the row keeps "n/a" and row is not advanced.
                     if (project.Lists[3].Count <= 0)
                         break;
-                    int num2 = this.CountSubcatchmentParameters(project);
-                    this.categoryCounts[labelIndex] = num2;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num2.ToString(), startRow);
+                    int subcatchmentCount = this.CountSubcatchmentParameters(project);
+                    this.categoryCounts[labelIndex] = subcatchmentCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], subcatchmentCount.ToString(), startRow);
                     break;
                 case 1:
                     if (project.Lists[3].Count <= 0)
                         break;
-                    int num3 = this.CountGroundwaterParameters(project);
-                    this.categoryCounts[labelIndex] = num3;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num3.ToString(), startRow);
+                    int groundwaterCount = this.CountGroundwaterParameters(project);
+                    this.categoryCounts[labelIndex] = groundwaterCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], groundwaterCount.ToString(), startRow);
                     break;
                 case 2:
                     if (project.Lists[28].Count <= 0)
                         break;
-                    int num4 = this.CountAquiferParameters(project);
-                    this.categoryCounts[labelIndex] = num4;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num4.ToString(), startRow);
+                    int aquiferCount = this.CountAquiferParameters(project);
+                    this.categoryCounts[labelIndex] = aquiferCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], aquiferCount.ToString(), startRow);
                     break;
                 case 3:
                     if (project.Lists[31].Count <= 0)
                         break;
-                    int num5 = this.CountSnowpackParameters(project);
-                    this.categoryCounts[labelIndex] = num5;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num5.ToString(), startRow);
+                    int snowpackCount = this.CountSnowpackParameters(project);
+                    this.categoryCounts[labelIndex] = snowpackCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], snowpackCount.ToString(), startRow);
                     break;
                 case 4:
                     if (project.Lists[25].Count <= 0)
                         break;
-                    int num6 = this.CountHydrographParameters(project);
-                    this.categoryCounts[labelIndex] = num6;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num6.ToString(), startRow);
+                    int hydrographCount = this.CountHydrographParameters(project);
+                    this.categoryCounts[labelIndex] = hydrographCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], hydrographCount.ToString(), startRow);
                     break;
                 case 5:
                     if (project.Lists[4].Count <= 0)
                         break;
-                    int num7 = this.CountJunctionParameters(project);
-                    this.categoryCounts[labelIndex] = num7;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num7.ToString(), startRow);
+                    int junctionCount = this.CountJunctionParameters(project);
+                    this.categoryCounts[labelIndex] = junctionCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], junctionCount.ToString(), startRow);
                     break;
                 case 6:
                     if (project.Lists[5].Count <= 0)
                         break;
-                    int num8 = this.CountOutfallParameters(project);
-                    this.categoryCounts[labelIndex] = num8;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num8.ToString(), startRow);
+                    int outfallCount = this.CountOutfallParameters(project);
+                    this.categoryCounts[labelIndex] = outfallCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], outfallCount.ToString(), startRow);
                     break;
                 case 7:
                     if (project.Lists[6].Count <= 0)
                         break;
-                    int num9 = this.CountDividerParameters(project);
-                    this.categoryCounts[labelIndex] = num9;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num9.ToString(), startRow);
+                    int dividerCount = this.CountDividerParameters(project);
+                    this.categoryCounts[labelIndex] = dividerCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], dividerCount.ToString(), startRow);
                     break;
                 case 8:
                     if (project.Lists[7].Count <= 0)
                         break;
-                    int num10 = this.CountStorageParameters(project);
-                    this.categoryCounts[labelIndex] = num10;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num10.ToString(), startRow);
+                    int storageCount = this.CountStorageParameters(project);
+                    this.categoryCounts[labelIndex] = storageCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], storageCount.ToString(), startRow);
                     break;
                 case 9:
                     if (project.Lists[8].Count <= 0)
                         break;
-                    int num11 = this.CountConduitParameters(project);
-                    this.categoryCounts[labelIndex] = num11;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num11.ToString(), startRow);
+                    int conduitCount = this.CountConduitParameters(project);
+                    this.categoryCounts[labelIndex] = conduitCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], conduitCount.ToString(), startRow);
                     break;
                 case 10:
                     if (project.Lists[9].Count <= 0)
                         break;
-                    int num12 = this.CountPumpParameters(project);
-                    this.categoryCounts[labelIndex] = num12;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num12.ToString(), startRow);
+                    int pumpCount = this.CountPumpParameters(project);
+                    this.categoryCounts[labelIndex] = pumpCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], pumpCount.ToString(), startRow);
                     break;
                 case 11:
                     if (project.Lists[10].Count <= 0)
                         break;
-                    int num13 = this.CountOrificeParameters(project);
-                    this.categoryCounts[labelIndex] = num13;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num13.ToString(), startRow);
+                    int orificeCount = this.CountOrificeParameters(project);
+                    this.categoryCounts[labelIndex] = orificeCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], orificeCount.ToString(), startRow);
                     break;
                 case 12:
                     if (project.Lists[11].Count <= 0)
                         break;
-                    int num14 = this.CountWeirParameters(project);
-                    this.categoryCounts[labelIndex] = num14;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num14.ToString(), startRow);
+                    int weirCount = this.CountWeirParameters(project);
+                    this.categoryCounts[labelIndex] = weirCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], weirCount.ToString(), startRow);
                     break;
                 case 13:
                     if (project.Lists[12].Count <= 0)
                         break;
-                    int num15 = this.CountOutletParameters(project);
-                    this.categoryCounts[labelIndex] = num15;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num15.ToString(), startRow);
+                    int outletCount = this.CountOutletParameters(project);
+                    this.categoryCounts[labelIndex] = outletCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], outletCount.ToString(), startRow);
                     break;
                 case 14:
                     if (project.Lists[24].Count <= 0)
                         break;
-                    int num16 = this.CountTransectParameters(project);
-                    this.categoryCounts[labelIndex] = num16;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num16.ToString(), startRow);
+                    int transectCount = this.CountTransectParameters(project);
+                    this.categoryCounts[labelIndex] = transectCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], transectCount.ToString(), startRow);
                     break;
                 case 15:
                     if (project.Lists[26].Count <= 0)
                         break;
-                    int num17 = this.CountPollutantParameters(project);
-                    this.categoryCounts[labelIndex] = num17;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num17.ToString(), startRow);
+                    int pollutantCount = this.CountPollutantParameters(project);
+                    this.categoryCounts[labelIndex] = pollutantCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], pollutantCount.ToString(), startRow);
                     break;
                 case 16:
                     if (project.Lists[27].Count <= 0)
                         break;
-                    int num18 = this.CountLanduseParameters(project);
-                    this.categoryCounts[labelIndex] = num18;
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num18.ToString(), startRow);
+                    int landuseCount = this.CountLanduseParameters(project);
+                    this.categoryCounts[labelIndex] = landuseCount;
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], landuseCount.ToString(), startRow);
                     break;
                 case 17:
                     // Total of all the categories above. Categories skipped because their list is
                     // empty stay 0 in categoryCounts.
-                    int num19 = 0;
+                    int total = 0;
                     for (int index = 0; index < this.categoryCounts.Length - 1; ++index)
-                        num19 += this.categoryCounts[index];
-                    num1 = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], num19.ToString(), startRow);
+                        total += this.categoryCounts[index];
+                    nextRow = this.SetCellValue(column, this.parameterCountLabels[labelIndex], SummaryTableBuilder.GetCategoryNames()[2], total.ToString(), startRow);
                     break;
             }
         }
@@ -1228,7 +1228,7 @@ internal class SummaryTableBuilder
         {
             Console.Write(ex.ToString());
         }
-        return num1;
+        return nextRow;
     }
 
     internal string GetScenarioHeaderLine()
@@ -1437,7 +1437,7 @@ internal class SummaryTableBuilder
 
     internal int MarkInflowRows(PageCache cache)
     {
-        int num = 0;
+        int matchCount = 0;
         for (int index1 = 0; index1 < this.ReportTable.Rows.Count; ++index1)
         {
             // Every row is hidden first, then only the rows matched by the cache are shown. The
@@ -1471,21 +1471,21 @@ internal class SummaryTableBuilder
             object[] itemArray = this.ReportTable.Rows[index3].ItemArray;
             itemArray.SetValue((object) ShowFlag, this.filterColumn);
             this.ReportTable.Rows[index3].ItemArray = itemArray;
-            ++num;
+            ++matchCount;
         }
-        return num;
+        return matchCount;
     }
 
     internal void AppendReportText(StringBuilder builder, string category, bool padColumns)
     {
-        bool flag = false;
+        bool includeHidden = false;
         int nameWidth = 30;
         int valueWidth = 20;
         for (int index = 0; index < this.ReportTable.Rows.Count; ++index)
         {
             // Only rows of the given section whose Filter is "Show" are written. The Filter and
             // percent handling is the same as the table layout: the Filter column is skipped.
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(this.ReportTable.Rows[index].ItemArray[2].ToString(), category) && (flag || !(this.ReportTable.Rows[index].ItemArray[this.filterColumn].ToString() != "Show")))
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(this.ReportTable.Rows[index].ItemArray[2].ToString(), category) && (includeHidden || !(this.ReportTable.Rows[index].ItemArray[this.filterColumn].ToString() != "Show")))
             {
                 string str1 = !padColumns ? this.ReportTable.Rows[index].ItemArray[1].ToString() : AppHelpers.PadWithSpaces(nameWidth, this.ReportTable.Rows[index].ItemArray[1].ToString());
                 for (int index1 = 3; index1 < this.ReportTable.Columns.Count; ++index1)
@@ -1509,7 +1509,7 @@ internal class SummaryTableBuilder
 
     private void FillNodeStatistics(TProject project, int column)
     {
-        bool flag = false;
+        bool hasNodes = false;
         double maxRim = -100000000.0;
         double minRim = 100000000.0;
         double maxDepth = -100000000.0;
@@ -1542,11 +1542,11 @@ internal class SummaryTableBuilder
                     if (rim < minRim)
                         minRim = rim;
                 }
-                flag = true;
+                hasNodes = true;
             }
         }
         int index1 = 0;
-        if (flag)
+        if (hasNodes)
         {
             // The ±1e8 sentinels remain only when no node supplied that value, so such rows keep
             // "n/a".
@@ -1733,72 +1733,72 @@ internal class SummaryTableBuilder
         // index1 advances even when a list is empty, so each count stays on the label of its own
         // object kind.
         int index1 = 0;
-        int num1 = 0;
-        int num2 = 0;
+        int unusedGages = 0;
+        int row = 0;
         string category = SummaryTableBuilder.GetCategoryNames()[9];
         if (project.Lists[2].Count > 0)
         {
             foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[2])
             {
                 if (!FormRaingage.IsGageUsed(project, (TRaingage) keyValuePair.Value))
-                    ++num1;
+                    ++unusedGages;
             }
-            num2 = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, num1.ToString(), num2);
+            row = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, unusedGages.ToString(), row);
         }
         else
             ++index1;
         if (project.Lists[28].Count > 0)
         {
-            int num3 = 0;
+            int unusedAquifers = 0;
             foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[28])
             {
                 if (!FormAquifer.IsAquiferInUse(project, (TAquifer) keyValuePair.Value))
-                    ++num3;
+                    ++unusedAquifers;
             }
-            num2 = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, num3.ToString(), num2);
+            row = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, unusedAquifers.ToString(), row);
         }
         else
             ++index1;
         if (project.Lists[31].Count > 0)
         {
-            int num3 = 0;
+            int unusedSnowpacks = 0;
             foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[31])
             {
                 if (!FormSnowPack.IsPackUsed(project, (TSnowpack) keyValuePair.Value))
-                    ++num3;
+                    ++unusedSnowpacks;
             }
-            num2 = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, num3.ToString(), num2);
+            row = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, unusedSnowpacks.ToString(), row);
         }
         else
             ++index1;
         if (project.Lists[25].Count > 0)
         {
-            int num3 = 0;
+            int unusedHydrographs = 0;
             foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[25])
             {
-                if (!FormHydrograph.smethod_12(project, (THydrograph) keyValuePair.Value))
-                    ++num3;
+                if (!FormHydrograph.IsUsedByNodes(project, (THydrograph) keyValuePair.Value))
+                    ++unusedHydrographs;
             }
-            num2 = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, num3.ToString(), num2);
+            row = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, unusedHydrographs.ToString(), row);
         }
         else
             ++index1;
         if (project.Lists[24].Count > 0)
         {
             Dictionary<string, int> transectRef = FormTransect.CountTransectUses(project);
-            int num3 = 0;
+            int unusedTransects = 0;
             foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[24])
             {
                 if (!transectRef.ContainsKey(((TTransect) keyValuePair.Value).ID))
-                    ++num3;
+                    ++unusedTransects;
             }
-            num2 = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, num3.ToString(), num2);
+            row = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, unusedTransects.ToString(), row);
         }
         else
             ++index1;
         if (project.Lists[14].Count > 0)
         {
-            int num3 = 0;
+            int unusedRuleCurves = 0;
             if (project.ControlRules.Count > 0)
             {
                 string str = "";
@@ -1810,12 +1810,12 @@ internal class SummaryTableBuilder
                 foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[14])
                 {
                     if (str.IndexOf(((TCurve) keyValuePair.Value).ID) < 0)
-                        ++num3;
+                        ++unusedRuleCurves;
                 }
             }
             else
-                num3 = project.Lists[14].Count;
-            num2 = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, num3.ToString(), num2);
+                unusedRuleCurves = project.Lists[14].Count;
+            row = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, unusedRuleCurves.ToString(), row);
         }
         else
             ++index1;
@@ -1824,39 +1824,39 @@ internal class SummaryTableBuilder
         {
             if (project.Lists[index2].Count > 0)
             {
-                int num3 = 0;
+                int unusedCurves = 0;
                 foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[index2])
                 {
                     if (!FormCurve.IsCurveInUse(project, index2, (TCurve) keyValuePair.Value))
-                        ++num3;
+                        ++unusedCurves;
                 }
-                num2 = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, num3.ToString(), num2);
+                row = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, unusedCurves.ToString(), row);
             }
             else
                 ++index1;
         }
         if (project.Lists[22].Count > 0)
         {
-            Dictionary<string, int> dictionary = project.GetReferencedNames();
-            int num3 = 0;
+            Dictionary<string, int> referencedNames = project.GetReferencedNames();
+            int unusedTimeseries = 0;
             foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[22])
             {
-                if (!dictionary.ContainsKey(((TTimeseries) keyValuePair.Value).ID))
-                    ++num3;
+                if (!referencedNames.ContainsKey(((TTimeseries) keyValuePair.Value).ID))
+                    ++unusedTimeseries;
             }
-            num2 = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, num3.ToString(), num2);
+            row = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, unusedTimeseries.ToString(), row);
         }
         else
             ++index1;
         if (project.Lists[23].Count <= 0)
             return;
-        int num4 = 0;
+        int unusedPatterns = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[23])
         {
             if (!FormPattern.IsPatternUsed(project, (TPattern) keyValuePair.Value))
-                ++num4;
+                ++unusedPatterns;
         }
-        this.SetCellValue(column, this.unusedObjectLabels[index1++], category, num4.ToString(), num2);
+        this.SetCellValue(column, this.unusedObjectLabels[index1++], category, unusedPatterns.ToString(), row);
     }
 
     /// <summary>
@@ -2117,19 +2117,19 @@ internal class SummaryTableBuilder
             streamReader = AppHelpers.CreateStreamReader(fileStream);
             string str = streamReader.ReadLine();
             int startIndex = 0;
-            bool flag = false;
+            bool headerFound = false;
             char[] chArray = new char[1]{ ' ' };
             string[] strArray1;
             for (; str != null; str = streamReader.ReadLine())
             {
                 str = str.Trim();
-                if (!flag)
+                if (!headerFound)
                 {
                     // The header is matched by prefix, so trailing unit text on the header line
                     // does not matter.
                     if (str.StartsWith(header, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        flag = true;
+                        headerFound = true;
                         // Units are only taken from the open project's report, so labels and
                         // column 1 reflect that scenario's units.
                         if (AppHelpers.EqualsIgnoreCaseTrimmed(reportPath, this.formMain.gclass1_0.string_111))
@@ -2209,9 +2209,9 @@ internal class SummaryTableBuilder
                     if (index < this.sectionRows[sectionIndex].Length - 1)
                         this.sectionRows[sectionIndex][index] += " (" + unitText + ")";
                 }
-                int num = 0;
+                int row = 0;
                 for (int index = 0; index < strArray2.Length; ++index)
-                    num = this.SetCellValue(1, strArray2[index], this.SectionTitles[sectionIndex], this.sectionRows[sectionIndex][index], num);
+                    row = this.SetCellValue(1, strArray2[index], this.SectionTitles[sectionIndex], this.sectionRows[sectionIndex][index], row);
             }
         }
         catch (Exception ex)
@@ -2472,17 +2472,17 @@ internal class SummaryTableBuilder
                 // unique. The first value is the label, followed by scenario and percent columns.
                 command.Parameters.AddWithValue("@p" + command.Parameters.Count.ToString(), this.ReportTable.Rows[index1].ItemArray[1].ToString());
                 string placeholders = "?";
-                int num = 1;
+                int valueCount = 1;
                 for (int index2 = 3; index2 < this.ReportTable.Columns.Count; ++index2)
                 {
                     if (index2 != this.filterColumn)
                     {
                         placeholders += ", ?";
                         command.Parameters.AddWithValue("@p" + command.Parameters.Count.ToString(), this.ReportTable.Rows[index1].ItemArray[index2].ToString());
-                        ++num;
+                        ++valueCount;
                         // At most maxValues values are written, including the label. columnNames
                         // must list the same number of columns.
-                        if (num == maxValues)
+                        if (valueCount == maxValues)
                             break;
                     }
                 }
@@ -2495,7 +2495,7 @@ internal class SummaryTableBuilder
 
     internal int SetStatusForSection(string category)
     {
-        int num = 0;
+        int sectionRowCount = 0;
         for (int index = 0; index < this.ReportTable.Rows.Count; ++index)
         {
             string str = this.ReportTable.Rows[index].ItemArray[this.filterColumn].ToString();
@@ -2507,15 +2507,15 @@ internal class SummaryTableBuilder
                 if (a != category)
                     this.SetRowVisible(index, false);
                 else
-                    ++num;
+                    ++sectionRowCount;
             }
             else if (a == category)
             {
                 this.SetRowVisible(index, true);
-                ++num;
+                ++sectionRowCount;
             }
         }
-        return num;
+        return sectionRowCount;
     }
 
     /// <summary>
@@ -2580,13 +2580,13 @@ internal class SummaryTableBuilder
     /// </summary>
     private Dictionary<string, string> BuildKeyMap(string[] keys, string[] labels)
     {
-        Dictionary<string, string> dictionary = new Dictionary<string, string>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, string> keyMap = new Dictionary<string, string>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
         if (keys != null && labels != null && keys.Length == labels.Length)
         {
             for (int index = 0; index < keys.Length; ++index)
-                dictionary.Add(keys[index], labels[index]);
+                keyMap.Add(keys[index], labels[index]);
         }
-        return dictionary;
+        return keyMap;
     }
 
     private void ReadPollutantContinuitySection(
@@ -2603,18 +2603,18 @@ internal class SummaryTableBuilder
             fileStream = new FileStream(reportPath, FileMode.Open, FileAccess.Read);
             streamReader = AppHelpers.CreateStreamReader(fileStream);
             string line = streamReader.ReadLine();
-            bool flag = false;
+            bool headerFound = false;
             string previousLine = string.Empty;
             char[] chArray = new char[1]{ ' ' };
             string[] titles = (string[]) null;
             while (line != null)
             {
                 line = line.Trim();
-                if (!flag)
+                if (!headerFound)
                 {
                     if (line.StartsWith(header, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        flag = true;
+                        headerFound = true;
                         // The pollutant names are on the line just before the header. Its first
                         // token is not a pollutant, so matching starts at titles[1].
                         titles = previousLine.Split(chArray, StringSplitOptions.RemoveEmptyEntries);
@@ -2706,31 +2706,31 @@ internal class SummaryTableBuilder
         if (index2 >= this.ReportTable.Rows.Count)
             return;
         object[] numArray = this.ReportTable.Rows[index1].ItemArray;
-        int num1 = 0;
+        int targetIndex = 0;
         string s = ((object) targetNode.SubItems[1].RawData).ToString();
         int index3;
         for (index3 = 0; index3 < this.ReportTable.Rows.Count && !(this.ReportTable.Rows[index3].ItemArray[1].ToString() == s); ++index3)
         {
         }
         if (index3 < this.ReportTable.Rows.Count)
-            num1 = index3;
+            targetIndex = index3;
         if (index3 >= this.ReportTable.Rows.Count)
             return;
         if (insertAfter)
-            ++num1;
-        if (index1 == num1)
+            ++targetIndex;
+        if (index1 == targetIndex)
             return;
         // After the source row is removed, rows after it shift up by one, so the target index
         // drops by one.
-        if (index1 < num1)
-            --num1;
+        if (index1 < targetIndex)
+            --targetIndex;
         this.ReportTable.Rows.RemoveAt(index1);
         DataRow row = this.ReportTable.NewRow();
         // The number column is set to the new position, not the old running number.
-        numArray[0] = (object) num1;
+        numArray[0] = (object) targetIndex;
         row.ItemArray = numArray;
-        if (num1 < this.ReportTable.Rows.Count)
-            this.ReportTable.Rows.InsertAt(row, num1);
+        if (targetIndex < this.ReportTable.Rows.Count)
+            this.ReportTable.Rows.InsertAt(row, targetIndex);
         else
             this.ReportTable.Rows.Add(row);
     }
@@ -2858,7 +2858,7 @@ internal class SummaryTableBuilder
 
     private void FillShapeLengths(TProject project, int column)
     {
-        bool flag = false;
+        bool hasData = false;
         double[] numArray = new double[FormXsect.GetShapes().Length];
         for (int index = 0; index < numArray.Length; ++index)
             numArray[index] = 0.0;
@@ -2875,10 +2875,10 @@ internal class SummaryTableBuilder
             }
             if (index < numArray.Length)
                 numArray[index] += length;
-            flag = true;
+            hasData = true;
         }
         int index1 = 0;
-        if (!flag)
+        if (!hasData)
             return;
         for (int index2 = 0; index2 < numArray.Length; ++index2)
             index1 = this.SetCellValue(column, this.shapeLengthLabels[index2], SummaryTableBuilder.GetCategoryNames()[7], numArray[index2].ToString(), index1);
@@ -2948,8 +2948,8 @@ internal class SummaryTableBuilder
 
     private int CountSubcatchmentParameters(TProject project)
     {
-        int num1 = 0;
-        double num2 = SwmmVersions.GetNumber(project.SWMM5Version);
+        int count = 0;
+        double swmmVersion = SwmmVersions.GetNumber(project.SWMM5Version);
         int[] numArray1 = project.GetProcessIndexes();
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[3])
         {
@@ -2957,22 +2957,22 @@ internal class SummaryTableBuilder
             for (int index = 0; index < IndexSetHelper.SubcatchmentValues.Length; ++index)
             {
                 if (AppHelpers.ParseDoubleOrZero(tsubcatch.Data[IndexSetHelper.SubcatchmentValues[index]]) != 0.0)
-                    ++num1;
+                    ++count;
             }
             // From version 51014 on, each subcatchment supplies its own set of infiltration
             // parameter indices. Older projects use one set for the whole project.
-            int[] numArray2 = num2 > 51014.0 ? tsubcatch.GetInfilParams(project) : numArray1;
+            int[] numArray2 = swmmVersion > 51014.0 ? tsubcatch.GetInfilParams(project) : numArray1;
             for (int index = 0; index < numArray2.Length; ++index)
             {
                 if (!string.IsNullOrEmpty(tsubcatch.InfilData[numArray2[index]]) && AppHelpers.ParseDoubleOrZero(tsubcatch.InfilData[numArray2[index]]) != 0.0)
-                    ++num1;
+                    ++count;
             }
             if (tsubcatch.Loadings != null)
             {
                 for (int index = 0; index < tsubcatch.Loadings.Count; ++index)
                 {
                     if (AppHelpers.ParseDoubleOrZero(tsubcatch.Loadings[index].Loadings) != 0.0)
-                        ++num1;
+                        ++count;
                 }
             }
             if (tsubcatch.LandUses != null)
@@ -2980,19 +2980,19 @@ internal class SummaryTableBuilder
                 for (int index = 0; index < tsubcatch.LandUses.Count; ++index)
                 {
                     if (AppHelpers.ParseDoubleOrZero(tsubcatch.LandUses[index].Percent) != 0.0)
-                        ++num1;
+                        ++count;
                 }
             }
         }
-        return num1;
+        return count;
     }
 
     private int CountGroundwaterParameters(TProject project)
     {
-        int num1 = 0;
+        int count = 0;
         // When option 31 is "YES", groundwater parameters are reported as 0.
         if (AppHelpers.EqualsIgnoreCaseTrimmed(project.Options.Data[31], "YES"))
-            return num1;
+            return count;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[3])
         {
             TSubcatch tsubcatch = (TSubcatch) keyValuePair.Value;
@@ -3002,32 +3002,32 @@ internal class SummaryTableBuilder
                 for (int index = 2; index < tsubcatch.GWData.Length; ++index)
                 {
                     if (AppHelpers.ParseDoubleOrZero(tsubcatch.GWData[index]) != 0.0)
-                        ++num1;
+                        ++count;
                 }
             }
         }
-        return num1;
+        return count;
     }
 
     private int CountJunctionParameters(TProject project)
     {
-        int num = 0;
+        int count = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[4])
         {
             TNode tnode = (TNode) keyValuePair.Value;
             for (int index = 0; index < IndexSetHelper.JunctionValues.Length; ++index)
             {
                 if (AppHelpers.ParseDoubleOrZero(tnode.Data[IndexSetHelper.JunctionValues[index]]) != 0.0)
-                    ++num;
+                    ++count;
             }
-            num += this.CountInflowParameters(tnode);
+            count += this.CountInflowParameters(tnode);
         }
-        return num;
+        return count;
     }
 
     private int CountInflowParameters(TNode node)
     {
-        int num = 0;
+        int count = 0;
         foreach (KeyValuePair<string, TInflow> keyValuePair in node.DXInflow)
         {
             TInflow tinflow = keyValuePair.Value;
@@ -3035,195 +3035,195 @@ internal class SummaryTableBuilder
             for (int index = 3; index < 6; ++index)
             {
                 if (AppHelpers.ParseDoubleOrZero(tinflow.Data[index]) != 0.0)
-                    ++num;
+                    ++count;
             }
         }
         foreach (KeyValuePair<string, TInflow> keyValuePair in node.DWInflow)
         {
             TInflow tinflow = keyValuePair.Value;
             if (AppHelpers.ParseDoubleOrZero(tinflow.Data[1]) != 0.0)
-                ++num;
+                ++count;
         }
         // RDII only counts when the node has RDII and a non-zero area.
         if (node.HasRDII && node.IIArea != 0.0)
-            ++num;
-        return num;
+            ++count;
+        return count;
     }
 
     private int CountOutfallParameters(TProject project)
     {
-        int num = 0;
+        int count = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[5])
         {
             TNode tnode = (TNode) keyValuePair.Value;
             for (int index = 0; index < IndexSetHelper.OutfallValues.Length; ++index)
             {
                 if (AppHelpers.ParseDoubleOrZero(tnode.Data[IndexSetHelper.OutfallValues[index]]) != 0.0)
-                    ++num;
+                    ++count;
             }
-            num += this.CountInflowParameters(tnode);
+            count += this.CountInflowParameters(tnode);
         }
-        return num;
+        return count;
     }
 
     private int CountDividerParameters(TProject project)
     {
-        int num = 0;
+        int count = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[6])
         {
             TNode tnode = (TNode) keyValuePair.Value;
             for (int index = 0; index < IndexSetHelper.DividerValues.Length; ++index)
             {
                 if (AppHelpers.ParseDoubleOrZero(tnode.Data[IndexSetHelper.DividerValues[index]]) != 0.0)
-                    ++num;
+                    ++count;
             }
-            num += this.CountInflowParameters(tnode);
+            count += this.CountInflowParameters(tnode);
         }
-        return num;
+        return count;
     }
 
     private int CountStorageParameters(TProject project)
     {
-        int num = 0;
+        int count = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[7])
         {
             TNode tnode = (TNode) keyValuePair.Value;
             for (int index = 0; index < IndexSetHelper.StorageValues.Length; ++index)
             {
                 if (AppHelpers.ParseDoubleOrZero(tnode.Data[IndexSetHelper.StorageValues[index]]) != 0.0)
-                    ++num;
+                    ++count;
             }
-            num += this.CountInflowParameters(tnode);
+            count += this.CountInflowParameters(tnode);
             for (int index = 0; index < tnode.InfilData.Length; ++index)
             {
                 if (AppHelpers.ParseDoubleOrZero(tnode.InfilData[index]) > 0.0)
-                    ++num;
+                    ++count;
             }
         }
-        return num;
+        return count;
     }
 
     private int CountConduitParameters(TProject project)
     {
-        int num1 = 0;
+        int count = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[8])
         {
             TLink tlink = (TLink) keyValuePair.Value;
             for (int index = 0; index < IndexSetHelper.ConduitValues.Length; ++index)
             {
-                int num2 = IndexSetHelper.ConduitValues[index];
+                int fieldIndex = IndexSetHelper.ConduitValues[index];
                 // Values of "N/A" are skipped before parsing.
-                if (!(tlink.Data[num2] == "N/A") && AppHelpers.ParseDoubleOrZero(tlink.Data[num2]) != 0.0)
-                    ++num1;
+                if (!(tlink.Data[fieldIndex] == "N/A") && AppHelpers.ParseDoubleOrZero(tlink.Data[fieldIndex]) != 0.0)
+                    ++count;
             }
         }
-        return num1;
+        return count;
     }
 
     private int CountPumpParameters(TProject project)
     {
-        int num = 0;
+        int count = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[9])
         {
             TLink tlink = (TLink) keyValuePair.Value;
             for (int index = 0; index < IndexSetHelper.PumpValues.Length; ++index)
             {
                 if (AppHelpers.ParseDoubleOrZero(tlink.Data[IndexSetHelper.PumpValues[index]]) != 0.0)
-                    ++num;
+                    ++count;
             }
         }
-        return num;
+        return count;
     }
 
     private int CountOrificeParameters(TProject project)
     {
-        int num = 0;
+        int count = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[10])
         {
             TLink tlink = (TLink) keyValuePair.Value;
             for (int index = 0; index < IndexSetHelper.OrificeValues.Length; ++index)
             {
                 if (AppHelpers.ParseDoubleOrZero(tlink.Data[IndexSetHelper.OrificeValues[index]]) != 0.0)
-                    ++num;
+                    ++count;
             }
         }
-        return num;
+        return count;
     }
 
     private int CountWeirParameters(TProject project)
     {
-        int num = 0;
+        int count = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[11])
         {
             TLink tlink = (TLink) keyValuePair.Value;
             for (int index = 0; index < IndexSetHelper.WeirValues.Length; ++index)
             {
                 if (AppHelpers.ParseDoubleOrZero(tlink.Data[IndexSetHelper.WeirValues[index]]) != 0.0)
-                    ++num;
+                    ++count;
             }
         }
-        return num;
+        return count;
     }
 
     private int CountOutletParameters(TProject project)
     {
-        int num = 0;
+        int count = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[12])
         {
             TLink tlink = (TLink) keyValuePair.Value;
             for (int index = 0; index < IndexSetHelper.OutletValues.Length; ++index)
             {
                 if (AppHelpers.ParseDoubleOrZero(tlink.Data[IndexSetHelper.OutletValues[index]]) != 0.0)
-                    ++num;
+                    ++count;
             }
         }
-        return num;
+        return count;
     }
 
     private int CountAquiferParameters(TProject project)
     {
-        int num = 0;
+        int count = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[28])
         {
             TAquifer taquifer = (TAquifer) keyValuePair.Value;
             for (int index = 1; index < 13; ++index)
             {
                 if (!string.IsNullOrEmpty(taquifer.Data[index]) && AppHelpers.ParseDoubleOrZero(taquifer.Data[index]) != 0.0)
-                    ++num;
+                    ++count;
             }
         }
-        return num;
+        return count;
     }
 
     private int CountSnowpackParameters(TProject project)
     {
-        int num1 = 0;
+        int count = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[31])
         {
             TSnowpack tsnowpack = (TSnowpack) keyValuePair.Value;
             if (AppHelpers.ParseDoubleOrZero(tsnowpack.FracPlowable) != 0.0)
-                ++num1;
+                ++count;
             for (int index1 = 0; index1 < 3; ++index1)
             {
                 for (int index2 = 0; index2 < 7; ++index2)
                 {
                     if (AppHelpers.ParseDoubleOrZero(tsnowpack.Data[index1, index2]) != 0.0)
-                        ++num1;
+                        ++count;
                 }
             }
             // The last plowing entry is never counted.
             for (int index = 0; index < tsnowpack.Plowing.Length - 1; ++index)
             {
                 if (AppHelpers.ParseDoubleOrZero(tsnowpack.Plowing[index]) != 0.0)
-                    ++num1;
+                    ++count;
             }
         }
-        return num1;
+        return count;
     }
 
     private int CountHydrographParameters(TProject project)
     {
-        int num1 = 0;
+        int count = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[25])
         {
             THydrograph thydrograph = (THydrograph) keyValuePair.Value;
@@ -3236,7 +3236,7 @@ internal class SummaryTableBuilder
                     for (int parameter = 0; parameter < 3; ++parameter)
                     {
                         if (!string.IsNullOrEmpty(thydrograph.Params[month, response, parameter]) && AppHelpers.ParseDoubleOrZero(thydrograph.Params[month, response, parameter]) != 0.0)
-                            ++num1;
+                            ++count;
                     }
                 }
                 for (int response = 0; response < 3; ++response)
@@ -3244,32 +3244,32 @@ internal class SummaryTableBuilder
                     for (int parameter = 0; parameter < 3; ++parameter)
                     {
                         if (!string.IsNullOrEmpty(thydrograph.InitAbs[month, response, parameter]) && AppHelpers.ParseDoubleOrZero(thydrograph.InitAbs[month, response, parameter]) != 0.0)
-                            ++num1;
+                            ++count;
                     }
                 }
             }
         }
-        return num1;
+        return count;
     }
 
     private int CountTransectParameters(TProject project)
     {
-        int num1 = 0;
+        int count = 0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[24])
         {
             TTransect ttransect = (TTransect) keyValuePair.Value;
             for (int index = 0; index < 8; ++index)
             {
                 if (!string.IsNullOrEmpty(ttransect.Data[index]) && AppHelpers.ParseDoubleOrZero(ttransect.Data[index]) != 0.0)
-                    ++num1;
+                    ++count;
             }
         }
-        return num1;
+        return count;
     }
 
     private int CountPollutantParameters(TProject project)
     {
-        int num1 = 0;
+        int count = 0;
         List<int> intList = new List<int>();
         intList.AddRange((IEnumerable<int>) new int[5]
         {
@@ -3281,10 +3281,10 @@ internal class SummaryTableBuilder
         });
         // Without a main project descriptor, the version defaults to SWMM 5.2.4. Fields 5 and 6
         // are only counted from the versions shown.
-        double num2 = this.formMain.gclass1_0 == null ? SwmmVersions.GetNumber(SwmmVersions.SwmmVersion.SWMM5_2_4) : SwmmVersions.GetNumber(this.formMain.gclass1_0.tswmm_0);
-        if (num2 >= 50017.0)
+        double swmmVersion = this.formMain.gclass1_0 == null ? SwmmVersions.GetNumber(SwmmVersions.SwmmVersion.SWMM5_2_4) : SwmmVersions.GetNumber(this.formMain.gclass1_0.tswmm_0);
+        if (swmmVersion >= 50017.0)
             intList.Add(5);
-        if (num2 >= 51006.0)
+        if (swmmVersion >= 51006.0)
             intList.Add(6);
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[26])
         {
@@ -3292,15 +3292,15 @@ internal class SummaryTableBuilder
             for (int index = 0; index < intList.Count; ++index)
             {
                 if (AppHelpers.ParseDoubleOrZero(tpollutant.Data[intList[index]]) != 0.0)
-                    ++num1;
+                    ++count;
             }
         }
-        return num1;
+        return count;
     }
 
     private int CountLanduseParameters(TProject project)
     {
-        int num1 = 0;
+        int count = 0;
         int[] numArray = new int[3]{ 1, 0, 2 };
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[27])
         {
@@ -3308,7 +3308,7 @@ internal class SummaryTableBuilder
             for (int index = 0; index < numArray.Length; ++index)
             {
                 if (AppHelpers.ParseDoubleOrZero(tlanduse.Data[numArray[index]]) != 0.0)
-                    ++num1;
+                    ++count;
             }
             for (int index1 = 0; index1 < tlanduse.NonpointSources.Count; ++index1)
             {
@@ -3317,16 +3317,16 @@ internal class SummaryTableBuilder
                 for (int index2 = 1; index2 < nonpointSource.BuildupData.Length - 1; ++index2)
                 {
                     if (AppHelpers.ParseDoubleOrZero(nonpointSource.BuildupData[index2]) != 0.0)
-                        ++num1;
+                        ++count;
                 }
                 for (int index2 = 1; index2 < nonpointSource.WashoffData.Length; ++index2)
                 {
                     if (AppHelpers.ParseDoubleOrZero(nonpointSource.WashoffData[index2]) != 0.0)
-                        ++num1;
+                        ++count;
                 }
             }
         }
-        return num1;
+        return count;
     }
 
     private void AddLayerObjects()
@@ -3476,17 +3476,17 @@ internal class SummaryTableBuilder
             // Rows with no value in either scenario keep an empty percent cell.
             if (s1 == "n/a" && s2 == "n/a")
                 return;
-            double num1;
+            double baseValue;
             object[] objArray;
-            double num2;
-            if (this.TryParseNumber(s1, out num1) && this.TryParseNumber(s2, out num2))
+            double compareValue;
+            if (this.TryParseNumber(s1, out baseValue) && this.TryParseNumber(s2, out compareValue))
             {
                 // Equal values give 0 directly, which also covers both being zero. Otherwise the
                 // result is (compare − base) × 100 / base, to 2 places. Example: base 50 and
                 // compare 60 give 20.
-                double num3 = num1 == num2 ? 0.0 : Math.Round((num2 - num1) * 100.0 / num1, 2);
+                double percentChange = baseValue == compareValue ? 0.0 : Math.Round((compareValue - baseValue) * 100.0 / baseValue, 2);
                 objArray = this.ReportTable.Rows[rowIndex].ItemArray;
-                objArray[this.PercentColumnIndex] = (object) num3;
+                objArray[this.PercentColumnIndex] = (object) percentChange;
                 this.ReportTable.Rows[rowIndex].ItemArray = objArray;
             }
             else
@@ -3519,16 +3519,16 @@ internal class SummaryTableBuilder
             if ((index != 0 || text[index] != '-') && !char.IsDigit(text[index]) && text[index] != '.')
                 return false;
         }
-        bool flag;
+        bool parsed;
         try
         {
             value = Convert.ToDouble(text);
-            flag = true;
+            parsed = true;
         }
         catch
         {
             return false;
         }
-        return flag;
+        return parsed;
     }
 }

@@ -803,7 +803,7 @@ public class SwmmInputWriter : ProjectTextExporter
                 // Changed objects run their refresh step before their data is read for output.
                 if (enumerator.Current.Value.IsChanged)
                 {
-                    enumerator.Current.Value.method_3();
+                    enumerator.Current.Value.CommitNotes();
                 }
                 this.WriteComment(subcatch.Data[3]);
                 string item = PadField(0x10, subcatch.ID, 0, 0);
@@ -1248,7 +1248,7 @@ public class SwmmInputWriter : ProjectTextExporter
                 PCSWMM.TNode node = (PCSWMM.TNode)pair.Value;
                 if (pair.Value.IsChanged)
                 {
-                    pair.Value.method_3();
+                    pair.Value.CommitNotes();
                 }
                 // Once ten junctions are written in a large preview, later junctions are skipped,
                 // but the loop does not break. Every node must still be counted, or the inflow,
@@ -1325,7 +1325,7 @@ public class SwmmInputWriter : ProjectTextExporter
                 PCSWMM.TNode node = (PCSWMM.TNode)pair.Value;
                 if (pair.Value.IsChanged)
                 {
-                    pair.Value.method_3();
+                    pair.Value.CommitNotes();
                 }
                 this.WriteComment(node.Data[3]);
                 this.CountNodeExtras(node);
@@ -1414,7 +1414,7 @@ public class SwmmInputWriter : ProjectTextExporter
                 PCSWMM.TNode node = (PCSWMM.TNode)pair.Value;
                 if (pair.Value.IsChanged)
                 {
-                    pair.Value.method_3();
+                    pair.Value.CommitNotes();
                 }
                 this.WriteComment(node.Data[3]);
                 this.CountNodeExtras(node);
@@ -1542,7 +1542,7 @@ public class SwmmInputWriter : ProjectTextExporter
                 PCSWMM.TNode node = (PCSWMM.TNode)pair.Value;
                 if (pair.Value.IsChanged)
                 {
-                    pair.Value.method_3();
+                    pair.Value.CommitNotes();
                 }
                 this.WriteComment(node.Data[3]);
                 this.CountNodeExtras(node);
@@ -1599,7 +1599,7 @@ public class SwmmInputWriter : ProjectTextExporter
                 PCSWMM.TLink link = (PCSWMM.TLink)pair.Value;
                 if (pair.Value.IsChanged)
                 {
-                    pair.Value.method_3();
+                    pair.Value.CommitNotes();
                 }
                 this.WriteComment(link.Data[3]);
                 string item = PadField(0x10, link.ID, 0, 0);
@@ -1663,7 +1663,7 @@ public class SwmmInputWriter : ProjectTextExporter
                 PCSWMM.TLink link = (PCSWMM.TLink)pair.Value;
                 if (pair.Value.IsChanged)
                 {
-                    pair.Value.method_3();
+                    pair.Value.CommitNotes();
                 }
                 this.WriteComment(link.Data[3]);
                 string item = PadField(0x10, link.ID, 0, 0);
@@ -1709,7 +1709,7 @@ public class SwmmInputWriter : ProjectTextExporter
                 PCSWMM.TLink link = (PCSWMM.TLink)pair.Value;
                 if (pair.Value.IsChanged)
                 {
-                    pair.Value.method_3();
+                    pair.Value.CommitNotes();
                 }
                 this.WriteComment(link.Data[3]);
                 string item = PadField(0x10, link.ID, 0, 0);
@@ -1749,7 +1749,7 @@ public class SwmmInputWriter : ProjectTextExporter
                 PCSWMM.TLink link = (PCSWMM.TLink)pair.Value;
                 if (pair.Value.IsChanged)
                 {
-                    pair.Value.method_3();
+                    pair.Value.CommitNotes();
                 }
                 this.WriteComment(link.Data[3]);
                 string item = PadField(0x10, link.ID, 0, 0);
@@ -1821,7 +1821,7 @@ public class SwmmInputWriter : ProjectTextExporter
                 PCSWMM.TLink link = (PCSWMM.TLink)pair.Value;
                 if (pair.Value.IsChanged)
                 {
-                    pair.Value.method_3();
+                    pair.Value.CommitNotes();
                 }
                 this.WriteComment(link.Data[3]);
                 string item = PadField(0x10, link.ID, 0, 0);

@@ -316,7 +316,7 @@ namespace PCSWMM
 							if (source.Lists[listIndex].TryGetValue(item.ID, out TObject currentItem))
 							{
 								TEntity currentEntity = currentItem as TEntity;
-								if (currentEntity != null) entity.vmethod_3(currentEntity);
+								if (currentEntity != null) entity.CopyStateFrom(currentEntity);
 							}
 						}
 					}
@@ -1266,13 +1266,13 @@ namespace PCSWMM
 			PrepareForRun();
 		}
 
-		/// <summary>Sets up every object for a walk of the network (see TObject.method_10).</summary>
+		/// <summary>Sets up every object for a walk of the network (see TObject.ResetWalkState).</summary>
 		internal virtual void InitializeObjects()
 		{
 			if (Overrides(nameof(UpdateAll))) UpdateAll();
 		}
 
-		/// <summary>Sets up every object for a walk of the network (see TObject.method_10).</summary>
+		/// <summary>Sets up every object for a walk of the network (see TObject.ResetWalkState).</summary>
 		internal virtual void UpdateAll()
 		{
 			if (Overrides(nameof(InitializeObjects))) InitializeObjects();

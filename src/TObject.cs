@@ -10,7 +10,7 @@ namespace PCSWMM
 	/// Base of every object kept in a project list (TBaseProject.Lists): its ID, its list index
 	/// (ObjType), its property values (Data) and its notes. It also carries the downstream
 	/// connections and the per-start visit marks that the network accumulations (upstream length,
-	/// conserved area) walk with method_16.
+	/// conserved area) walk with PushDownstream.
 	/// </summary>
 	[Serializable]
 	public class TObject : IIdentified
@@ -57,7 +57,7 @@ namespace PCSWMM
 		private double imperviousArea;
 
 		/// <summary>
-		/// The description. Setting a different text marks the object as changed, so method_3
+		/// The description. Setting a different text marks the object as changed, so CommitNotes
 		/// copies it into Data[3] before the object is written.
 		/// </summary>
 		public string GeneralNotes
@@ -73,7 +73,7 @@ namespace PCSWMM
 			}
 		}
 
-		/// <summary>The length accumulated from upstream by method_14.</summary>
+		/// <summary>The length accumulated from upstream by AddUpLength.</summary>
 		public double UpLength
 		{
 			get { return upLength; }
@@ -102,11 +102,11 @@ namespace PCSWMM
 
 		#region Copies
 
-		// Subclasses name their copy method vmethod_0, Clone or CloneObject; each of the three
+		// Subclasses name their copy method CreateCopy, Clone or CloneObject; each of the three
 		// reaches whichever one the object's class overrides.
 
 		/// <summary>Returns a copy of the object.</summary>
-		public virtual TObject vmethod_0()
+		public virtual TObject CreateCopy()
 		{
 			if (Overrides(nameof(Clone))) return Clone();
 			if (Overrides(nameof(CloneObject))) return CloneObject();
@@ -116,7 +116,7 @@ namespace PCSWMM
 		/// <summary>Returns a copy of the object.</summary>
 		public virtual TObject Clone()
 		{
-			if (Overrides(nameof(vmethod_0))) return vmethod_0();
+			if (Overrides(nameof(CreateCopy))) return CreateCopy();
 			if (Overrides(nameof(CloneObject))) return CloneObject();
 			return CopyFields();
 		}
@@ -124,7 +124,7 @@ namespace PCSWMM
 		/// <summary>Returns a copy of the object.</summary>
 		public virtual TObject CloneObject()
 		{
-			if (Overrides(nameof(vmethod_0))) return vmethod_0();
+			if (Overrides(nameof(CreateCopy))) return CreateCopy();
 			if (Overrides(nameof(Clone))) return Clone();
 			return CopyFields();
 		}
@@ -132,7 +132,7 @@ namespace PCSWMM
 		/// <summary>Returns a copy of the object.</summary>
 		public TObject Copy()
 		{
-			return vmethod_0();
+			return CreateCopy();
 		}
 
 		private bool Overrides(string methodName, params Type[] parameterTypes)
@@ -167,7 +167,7 @@ namespace PCSWMM
 		#region Notes
 
 		/// <summary>Copies the description into Data[3] and clears IsChanged.</summary>
-		internal void method_3()
+		internal void CommitNotes()
 		{
 			if (Data != null && Data.Length > 3) Data[3] = GeneralNotes;
 			IsChanged = false;
@@ -176,14 +176,14 @@ namespace PCSWMM
 		/// <summary>Refreshes Data[3] after the description was set.</summary>
 		internal void OnNotesChanged()
 		{
-			method_3();
+			CommitNotes();
 		}
 
 		/// <summary>Removes the description.</summary>
-		internal void method_9()
+		internal void ClearNotes()
 		{
 			GeneralNotes = null;
-			method_3();
+			CommitNotes();
 		}
 
 		/// <summary>The name shown for the object in note lists.</summary>
@@ -217,13 +217,13 @@ namespace PCSWMM
 		}
 
 		/// <summary>The object's shape on the map, for objects that have one.</summary>
-		internal TGIS_Shape vmethod_2()
+		internal TGIS_Shape GetMapShape()
 		{
 			return GetShape();
 		}
 
 		/// <summary>Takes state from the same object of another project (see TEntity.CopyFrom).</summary>
-		internal void vmethod_3(TEntity source)
+		internal void CopyStateFrom(TEntity source)
 		{
 			(this as TEntity)?.CopyFrom(source);
 		}
@@ -268,35 +268,35 @@ namespace PCSWMM
 		// different names (get the vertices, set them, save them to the shape); each name reaches
 		// whichever one the object's class overrides.
 
-		/// <summary>The object's vertices, packed by method_26.</summary>
+		/// <summary>The object's vertices, packed by PackVertices.</summary>
 		internal virtual object GetVertexState()
 		{
 			if (Overrides(nameof(GetShapePoints))) return GetShapePoints();
 			return null;
 		}
 
-		/// <summary>The object's vertices, packed by method_26.</summary>
+		/// <summary>The object's vertices, packed by PackVertices.</summary>
 		internal virtual object GetShapePoints()
 		{
 			if (Overrides(nameof(GetVertexState))) return GetVertexState();
 			return null;
 		}
 
-		/// <summary>Sets the object's vertices from a value packed as by method_26.</summary>
+		/// <summary>Sets the object's vertices from a value packed as by PackVertices.</summary>
 		internal virtual void RestoreVertices(object state)
 		{
 			if (Overrides(nameof(SetVertices), typeof(object))) SetVertices(state);
 			else if (Overrides(nameof(LoadGeometry), typeof(object))) LoadGeometry(state);
 		}
 
-		/// <summary>Sets the object's vertices from a value packed as by method_26.</summary>
+		/// <summary>Sets the object's vertices from a value packed as by PackVertices.</summary>
 		internal virtual void LoadGeometry(object state)
 		{
 			if (Overrides(nameof(SetVertices), typeof(object))) SetVertices(state);
 			else if (Overrides(nameof(RestoreVertices), typeof(object))) RestoreVertices(state);
 		}
 
-		/// <summary>Sets the object's vertices from a value packed as by method_26.</summary>
+		/// <summary>Sets the object's vertices from a value packed as by PackVertices.</summary>
 		internal virtual void SetVertices(object value)
 		{
 			if (Overrides(nameof(LoadGeometry), typeof(object))) LoadGeometry(value);
@@ -328,7 +328,7 @@ namespace PCSWMM
 		/// Packs rings of vertices as map points: one list of points for a single ring, a list of
 		/// such lists otherwise. The points are copies.
 		/// </summary>
-		internal object method_26(List<List<Vertex>> rings)
+		internal object PackVertices(List<List<Vertex>> rings)
 		{
 			if (rings == null) return null;
 			List<List<TGIS_Point>> packed = new List<List<TGIS_Point>>();
@@ -345,23 +345,23 @@ namespace PCSWMM
 			return packed;
 		}
 
-		/// <summary>Packs rings of vertices (see method_26).</summary>
+		/// <summary>Packs rings of vertices (see PackVertices).</summary>
 		internal object PackVertexLists(List<List<Vertex>> rings)
 		{
-			return method_26(rings);
+			return PackVertices(rings);
 		}
 
-		/// <summary>Packs rings of vertices (see method_26).</summary>
+		/// <summary>Packs rings of vertices (see PackVertices).</summary>
 		internal object CloneVertices(List<List<Vertex>> rings)
 		{
-			return method_26(rings);
+			return PackVertices(rings);
 		}
 
 		/// <summary>
 		/// Unpacks rings of vertices from map points or vertices, one list of them for a single
 		/// ring or a list of such lists; null for anything else.
 		/// </summary>
-		internal List<List<Vertex>> method_27(object state)
+		internal List<List<Vertex>> UnpackVertices(object state)
 		{
 			System.Collections.IEnumerable items = state as System.Collections.IEnumerable;
 			if (items == null || state is string) return null;
@@ -373,7 +373,7 @@ namespace PCSWMM
 				else if (item is Vertex vertex) single.Add(vertex);
 				else
 				{
-					List<List<Vertex>> inner = method_27(item);
+					List<List<Vertex>> inner = UnpackVertices(item);
 					if (inner == null) return null;
 					rings.AddRange(inner);
 				}
@@ -382,23 +382,23 @@ namespace PCSWMM
 			return rings;
 		}
 
-		/// <summary>Unpacks rings of vertices (see method_27).</summary>
+		/// <summary>Unpacks rings of vertices (see UnpackVertices).</summary>
 		internal List<List<Vertex>> UnpackVertexLists(object state)
 		{
-			return method_27(state);
+			return UnpackVertices(state);
 		}
 
-		/// <summary>Unpacks rings of vertices (see method_27).</summary>
+		/// <summary>Unpacks rings of vertices (see UnpackVertices).</summary>
 		internal List<List<Vertex>> ToVertexList(object state)
 		{
-			return method_27(state);
+			return UnpackVertices(state);
 		}
 
 		#endregion
 
 		#region Network walks
 
-		/// <summary>Adds a downstream connection that method_16 follows.</summary>
+		/// <summary>Adds a downstream connection that PushDownstream follows.</summary>
 		internal void ConnectTo(TObject target)
 		{
 			if (target == null) return;
@@ -406,13 +406,13 @@ namespace PCSWMM
 			if (!downstream.Contains(target)) downstream.Add(target);
 		}
 
-		/// <summary>Adds a downstream connection that method_16 follows.</summary>
-		internal void method_15(TObject target)
+		/// <summary>Adds a downstream connection that PushDownstream follows.</summary>
+		internal void AddDownstream(TObject target)
 		{
 			ConnectTo(target);
 		}
 
-		/// <summary>Adds a downstream connection that method_16 follows.</summary>
+		/// <summary>Adds a downstream connection that PushDownstream follows.</summary>
 		internal void UpdateNode(TObject target)
 		{
 			ConnectTo(target);
@@ -422,7 +422,7 @@ namespace PCSWMM
 		/// First pass before a walk: clears the connections, the marks and the accumulated
 		/// values.
 		/// </summary>
-		internal void method_10()
+		internal void ResetWalkState()
 		{
 			downstream?.Clear();
 			visitMarks = null;
@@ -432,11 +432,11 @@ namespace PCSWMM
 		}
 
 		/// <summary>
-		/// Second pass before a walk, once every object had method_10: the object connects itself
+		/// Second pass before a walk, once every object had ResetWalkState: the object connects itself
 		/// to what lies downstream of it. Links, nodes and subcatchments override it under the
 		/// names ConnectToNodes, RemoveOutletLinks and RelinkNodes.
 		/// </summary>
-		internal virtual void vmethod_1()
+		internal virtual void ConnectDownstream()
 		{
 			if (Overrides(nameof(ConnectToNodes))) ConnectToNodes();
 			else if (Overrides(nameof(RemoveOutletLinks))) RemoveOutletLinks();
@@ -459,13 +459,13 @@ namespace PCSWMM
 		}
 
 		/// <summary>Releases the walk state once the results were read.</summary>
-		internal void method_13()
+		internal void ReleaseVisitMarks()
 		{
 			visitMarks = null;
 		}
 
 		/// <summary>Pushes the objects directly downstream on the stack.</summary>
-		internal void method_16(Stack<TObject> stack, bool includeMarked)
+		internal void PushDownstream(Stack<TObject> stack, bool includeMarked)
 		{
 			if (downstream == null) return;
 			foreach (TObject item in downstream)
@@ -475,7 +475,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>Makes room for one visit bit for each start, in chunks of eight.</summary>
-		internal void method_4(int chunkCount)
+		internal void EnsureVisitMarks(int chunkCount)
 		{
 			lock (this)
 			{
@@ -489,7 +489,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>True when the start with this chunk and bit already visited the object.</summary>
-		internal bool method_6(int chunk, int bit)
+		internal bool IsVisited(int chunk, int bit)
 		{
 			lock (this)
 			{
@@ -498,17 +498,17 @@ namespace PCSWMM
 		}
 
 		/// <summary>Records the visit of the start with this chunk and bit.</summary>
-		internal void method_5(int chunk, int bit)
+		internal void MarkVisited(int chunk, int bit)
 		{
 			lock (this)
 			{
-				if (visitMarks == null || chunk >= visitMarks.Length) method_4(chunk + 1);
+				if (visitMarks == null || chunk >= visitMarks.Length) EnsureVisitMarks(chunk + 1);
 				visitMarks[chunk] |= (byte)(1 << bit);
 			}
 		}
 
 		/// <summary>Adds a length that reaches the object from upstream.</summary>
-		internal void method_14(double length)
+		internal void AddUpLength(double length)
 		{
 			lock (this)
 			{
@@ -517,7 +517,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>Adds a subcatchment's area and impervious area that drain through the object.</summary>
-		internal void method_11(SubcatchmentArea subcatchment)
+		internal void AddDrainageArea(SubcatchmentArea subcatchment)
 		{
 			lock (this)
 			{
@@ -526,8 +526,8 @@ namespace PCSWMM
 			}
 		}
 
-		/// <summary>The area and impervious area accumulated by method_11.</summary>
-		internal void method_12(out double totalArea, out double totalImperviousArea)
+		/// <summary>The area and impervious area accumulated by AddDrainageArea.</summary>
+		internal void GetDrainageArea(out double totalArea, out double totalImperviousArea)
 		{
 			lock (this)
 			{

@@ -1717,7 +1717,7 @@ public partial class TabStrip : System.Windows.Forms.Control
             if (this == mainForm.gcontrol11_1)
             {
                 mainForm.ProjectCtrl.method_18(this.IconMode);
-                mainForm.attrCtrl.method_12(this.IconMode);
+                mainForm.attrCtrl.SetIconMode(this.IconMode);
                 mainForm.NotesPanel.ApplyToolbarSize(this.IconMode);
             }
         }

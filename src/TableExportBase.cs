@@ -84,7 +84,7 @@ internal abstract class TableExportBase
                     continue;
                 }
                 if (format == TableFormat.SQL)
-                    exporter.method_4(link, tableName, table, sqlColumnIds, log);
+                    exporter.WriteGridTable(link, tableName, table, sqlColumnIds, log);
                 else if (format == TableFormat.MDB)
                     AccessDatabase.ExportGridColumns(outputPath, tableName, table, sqlColumnIds, log);
                 else

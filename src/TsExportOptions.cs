@@ -45,15 +45,15 @@ internal class TsExportOptions
 		int num = SourceIndexes.Length;
 		// One slot more than the sources for the localized column added at the end, giving 6 names
 		// for 5 sources.
-		string[] array = new string[num + 1];
+		string[] names = new string[num + 1];
 		num = 0;
 		while (num < SourceIndexes.Length)
 		{
-			array[num] = GigaChart.SourceNames()[SourceIndexes[num] - 1];
+			names[num] = GigaChart.SourceNames()[SourceIndexes[num] - 1];
 			num++;
 		}
-		array[num] = Localizer2.GetLocalizedString("6091");
-		return array;
+		names[num] = Localizer2.GetLocalizedString("6091");
+		return names;
 	}
 
 	internal TsExportOptions(ReportItem item)
@@ -65,22 +65,22 @@ internal class TsExportOptions
 	{
 		// A missing or non-numeric format falls back to 0 through ToIntOrZero.
 		reportItem.PendingCount = AppHelpers.ToIntOrZero(readValue(section, "TS Format", "0"));
-		string text = readValue(section, "TS Path", string.Empty);
+		string path = readValue(section, "TS Path", string.Empty);
 		// A script link is loaded only when the stored path ends in ".tsl", which is
 		// case-sensitive.
-		if (!string.IsNullOrEmpty(text) && text.EndsWith(".tsl"))
+		if (!string.IsNullOrEmpty(path) && path.EndsWith(".tsl"))
 		{
-			reportItem.ScriptLink.LoadFromFile(text);
+			reportItem.ScriptLink.LoadFromFile(path);
 		}
-		text = readValue(section, "TS location", "");
-		ParseNames(text);
-		text = ExportOption.Replace.ToString();
-		text = readValue(section, "Export TS Option", text);
+		path = readValue(section, "TS location", "");
+		ParseNames(path);
+		path = ExportOption.Replace.ToString();
+		path = readValue(section, "Export TS Option", path);
 		// An unknown or misspelled export option falls back to Replace instead of failing the
 		// whole load.
 		try
 		{
-			reportItem.ExportMode = (ExportOption)Enum.Parse(typeof(ExportOption), text);
+			reportItem.ExportMode = (ExportOption)Enum.Parse(typeof(ExportOption), path);
 		}
 		catch
 		{
@@ -131,7 +131,7 @@ internal class TsExportOptions
 			formMain.Graph.SelectObjectiveTabIfScatter();
 			for (int i = 0; i < item.PendingNames.Count; i++)
 			{
-				string text = GetFileName(item.PendingNames[i]);
+				string fileName = GetFileName(item.PendingNames[i]);
 				try
 				{
 					if (!formMain.Graph.TryLoadFunctionSnapshot(item.PendingNames[i], stringBuilder, out var favorite))
@@ -179,46 +179,46 @@ internal class TsExportOptions
 						}
 						continue;
 					}
-					string text2 = folder + text;
+					string filePath = folder + fileName;
 					if (reportItem.PendingCount == 1)
 					{
 						// The format codes passed here differ from the local format constants, for
 						// example tsf uses 2 and tsb uses 1.
-						formMain.Graph.SaveFileByFormat(fileType, text2, 2);
+						formMain.Graph.SaveFileByFormat(fileType, filePath, 2);
 						continue;
 					}
 					if (reportItem.PendingCount == 0)
 					{
-						formMain.Graph.SaveFileByFormat(fileType, text2, 1);
+						formMain.Graph.SaveFileByFormat(fileType, filePath, 1);
 						continue;
 					}
 					if (reportItem.PendingCount == 2)
 					{
-						formMain.Graph.SaveFileByFormat(fileType, text2, 4);
+						formMain.Graph.SaveFileByFormat(fileType, filePath, 4);
 						continue;
 					}
 					if (reportItem.PendingCount == 4)
 					{
-						string text3 = ReadingsXmlFile.BuildIniTemplate(formMain.Graph.functionTypes);
-						if (!string.IsNullOrEmpty(text3))
+						string templateName = ReadingsXmlFile.BuildIniTemplate(formMain.Graph.functionTypes);
+						if (!string.IsNullOrEmpty(templateName))
 						{
 							// For XML, a non-empty template name replaces the series name, so
 							// every series may write to the same file.
-							text2 = folder + text3 + ".xml";
+							filePath = folder + templateName + ".xml";
 						}
-						formMain.Graph.SaveFileByFormat(fileType, text2, 11);
+						formMain.Graph.SaveFileByFormat(fileType, filePath, 11);
 						continue;
 					}
 					if (reportItem.PendingCount == 3)
 					{
-						if (AccessDatabase.ExportSeriesToWorkbook(fileType, text2))
+						if (AccessDatabase.ExportSeriesToWorkbook(fileType, filePath))
 						{
 							continue;
 						}
 						// For format 3 the file name ends in ".xls" although the save goes through
 						// AccessDatabase; an extra note is added only if no file was written.
-						stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("5213"), text2));
-						if (File.Exists(text2))
+						stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("5213"), filePath));
+						if (File.Exists(filePath))
 						{
 							continue;
 						}
@@ -226,12 +226,12 @@ internal class TsExportOptions
 					}
 					else
 					{
-						stringBuilder.AppendLine(Localizer2.GetLocalizedString("5301") + "\r\n" + text2);
+						stringBuilder.AppendLine(Localizer2.GetLocalizedString("5301") + "\r\n" + filePath);
 					}
 				}
 				catch (Exception ex2)
 				{
-					stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("5213"), text) + ex2.Message);
+					stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("5213"), fileName) + ex2.Message);
 				}
 			}
 		}
@@ -240,39 +240,39 @@ internal class TsExportOptions
 			stringBuilder.AppendLine(ex.Message);
 			stringBuilder.AppendLine(ex.StackTrace);
 		}
-		string text4 = stringBuilder.ToString();
+		string messages = stringBuilder.ToString();
 		// Gathered messages are discarded when errors is null.
-		if (!string.IsNullOrEmpty(text4) && errors != null)
+		if (!string.IsNullOrEmpty(messages) && errors != null)
 		{
 			errors.AppendLine(Localizer2.GetLocalizedString("5302"));
 			errors.AppendLine();
-			errors.AppendLine(text4);
+			errors.AppendLine(messages);
 		}
 	}
 
 	private string GetFileName(string name)
 	{
-		string text = name;
+		string fileName = name;
 		if (reportItem.PendingCount == 1)
 		{
-			text += ".tsf";
+			fileName += ".tsf";
 		}
 		else if (reportItem.PendingCount == 0)
 		{
-			text += ".tsb";
+			fileName += ".tsb";
 		}
 		else if (reportItem.PendingCount == 2)
 		{
-			text += ".mdb";
+			fileName += ".mdb";
 		}
 		else if (reportItem.PendingCount == 4)
 		{
-			text += ".xml";
+			fileName += ".xml";
 		}
 		else if (reportItem.PendingCount == 3)
 		{
-			text += ".xls";
+			fileName += ".xls";
 		}
-		return text;
+		return fileName;
 	}
 }

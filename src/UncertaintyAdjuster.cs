@@ -615,14 +615,14 @@ internal class UncertaintyAdjuster
 	{
 		string text = this.SelectedNode().Text;
 		int i;
-		for (i = 2; i < FormHydrograph.smethod_3().Length; i++)
+		for (i = 2; i < FormHydrograph.GetFieldDefinitions().Length; i++)
 		{
-			if (FormHydrograph.smethod_3()[i].CaptionText == text)
+			if (FormHydrograph.GetFieldDefinitions()[i].CaptionText == text)
 			{
 				break;
 			}
 		}
-		if (i >= FormHydrograph.smethod_3().Length)
+		if (i >= FormHydrograph.GetFieldDefinitions().Length)
 		{
 			FormMessage.ShowTextWithIcon(this.BuildErrorMessage(ProjectControl.KeyJunctions), MessageBoxIcon.Hand);
 			return false;

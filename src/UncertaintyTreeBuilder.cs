@@ -660,7 +660,7 @@ internal class UncertaintyTreeBuilder
 			List<string> labels = new List<string>();
 			// The dictionary value is the uncertainty slot, and only the key is shown and kept, so
 			// nodes carry no tag.
-			foreach (KeyValuePair<string, int> item in FormHydrograph.smethod_13())
+			foreach (KeyValuePair<string, int> item in FormHydrograph.GetUncertainColumns())
 			{
 				string key = item.Key;
 				int value = item.Value;

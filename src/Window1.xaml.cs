@@ -149,10 +149,10 @@ internal class LabelOverlay : SelectionBox
     {
         // Only bounds already stored under this label's key are re-aligned; a label with no stored
         // entry is left unchanged.
-        if (this.GetCanvas().GetProfile().method_2(this.GetKey(), out System.Drawing.RectangleF storedBounds))
+        if (this.GetCanvas().GetProfile().TryGetLabelBounds(this.GetKey(), out System.Drawing.RectangleF storedBounds))
         {
             System.Drawing.RectangleF alignedBounds = ComputeLeftAligned(storedBounds);
-            this.GetCanvas().GetProfile().method_3(GetKey(), alignedBounds);
+            this.GetCanvas().GetProfile().SetLabelBounds(GetKey(), alignedBounds);
         }
     }
 

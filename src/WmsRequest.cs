@@ -38,17 +38,17 @@ internal class WmsRequest : ITreeBuilder
     treeView.Nodes.Clear();
     // A node is built only when there is exactly one top-level capability layer. Otherwise the
     // tree is left empty.
-    if (this.capabilities != null && this.capabilities.GetSource().method_23().Count == 1)
+    if (this.capabilities != null && this.capabilities.GetSource().GetLayers().Count == 1)
     {
       TreeNode treeNode = new TreeNode();
-      treeNode.Text = this.capabilities.GetSource().method_4();
+      treeNode.Text = this.capabilities.GetSource().GetServiceTitle();
       // Falls back to the service URL when the title is empty.
       if (string.IsNullOrEmpty(treeNode.Text))
         treeNode.Text = this.displayName;
       treeNode.ImageIndex = 3;
       treeNode.SelectedImageIndex = 3;
       treeView.Nodes.Add(treeNode);
-      CapabilityLayer capabilityLayer = this.capabilities.GetSource().method_23()[0];
+      CapabilityLayer capabilityLayer = this.capabilities.GetSource().GetLayers()[0];
       treeNode.Tag = capabilityLayer;
       // nodeAction fills the children before the node is expanded and selected.
       nodeAction(treeNode);

@@ -114,11 +114,11 @@ public class frmGraphSearch: MyPopup
                         fnType = this.selectedNode.Parent.Parent.Parent.Text;
                         break;
                 }
-                for (int num = 0; num < this.cmbFile.items.Count; num++)
+                for (int itemIndex = 0; itemIndex < this.cmbFile.items.Count; itemIndex++)
                 {
-                    if (this.cmbFile.items.GetItem(num).GetText() == fnType)
+                    if (this.cmbFile.items.GetItem(itemIndex).GetText() == fnType)
                     {
-                        this.cmbFile.SelectedIndex(num);
+                        this.cmbFile.SelectedIndex(itemIndex);
                         break;
                     }
                 }
@@ -143,41 +143,41 @@ public class frmGraphSearch: MyPopup
     {
         try
         {
-            string text = this.cmbCategory.Text;
+            string category = this.cmbCategory.Text;
             cmbFunction.items.Clear();
             if (this.selectedFile != null && this.selectedFile.Fns != null)
             {
                 for (int i = 0; i < this.selectedFile.Fns.Count; i++)
                 {
                     FunctionType functionType = this.selectedFile.Fns[i];
-                    if (functionType.CategoryIs(text))
+                    if (functionType.CategoryIs(category))
                     {
                         cmbFunction.items.Add(functionType.Type);
                     }
                 }
-                string text2 = "";
+                string selectedFunction = "";
                 if (this.selectedNode != null)
                 {
                     // At level 3 the selection is a location, so its parent is the function node.
                     // At level 2 the selection is the function node itself. Levels 0 and 1 leave
-                    // text2 empty.
+                    // selectedFunction empty.
                     switch (this.selectedNode.Level)
                     {
                         case 3:
-                            text2 = this.selectedNode.Parent.Text;
+                            selectedFunction = this.selectedNode.Parent.Text;
                             break;
                         case 2:
-                            text2 = this.selectedNode.Text;
+                            selectedFunction = this.selectedNode.Text;
                             break;
                     }
-                    if (text2 != "")
+                    if (selectedFunction != "")
                     {
                         for (int j = 0; j < this.cmbFunction.items.Count; j++)
                         {
                             // This is a prefix test in the reverse direction: the node text must
                             // start with the item text. It matches the StartsWith check used when
                             // searching the tree.
-                            if (text2.StartsWith(cmbFunction.items.GetItem(j).GetText()))
+                            if (selectedFunction.StartsWith(cmbFunction.items.GetItem(j).GetText()))
                             {
                                 cmbFunction.SelectedIndex(j);
                                 break;
@@ -217,7 +217,7 @@ public class frmGraphSearch: MyPopup
                 return false;
             }
             string functionType = cmbCategory.Text;
-            string text = cmbFunction.Text;
+            string function = cmbFunction.Text;
             string name = txtName.Text;
             bool flag = false;
             // The index in cmbFile maps directly to a top-level tree node. This works because
@@ -239,7 +239,7 @@ public class frmGraphSearch: MyPopup
                 TreeNode Category = null;
                 foreach (TreeNode node in fType.Nodes)
                 {
-                    if (node.Text.StartsWith(text))
+                    if (node.Text.StartsWith(function))
                     {
                         Category = node;
                         break;
@@ -269,7 +269,7 @@ public class frmGraphSearch: MyPopup
                             fType.ImageKey = "Expanded";
                             fType.SelectedImageKey = "Expanded";
                             treeNode.Expand();
-                            this.formMain.Graph.Settings.Selection.FunctionName = text;
+                            this.formMain.Graph.Settings.Selection.FunctionName = function;
                             // FunctionName takes the chosen function, and LocationName is cleared
                             // here. The location itself is carried by the tree selection on the
                             // next line.
@@ -284,7 +284,7 @@ public class frmGraphSearch: MyPopup
             // search failed. Focus returns to the ID box for a retry.
             if (!flag)
             {
-                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("5050"), name, text), MessageBoxIcon.Asterisk);
+                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("5050"), name, function), MessageBoxIcon.Asterisk);
                 this.txtName.Focus();
                 return false;
             }
@@ -360,32 +360,32 @@ public class frmGraphSearch: MyPopup
                     }
                     if (lookup.Count != 0)
                     {
-                        foreach (string text in lookup.Keys)
+                        foreach (string categoryName in lookup.Keys)
                         {
-                            cmbCategory.items.Add(text);
+                            cmbCategory.items.Add(categoryName);
                         }
-                        string text2 = "";
+                        string selectedCategory = "";
                         if (this.selectedNode != null)
                         {
                             // Level 1 is a category node, and deeper levels are walked up to it.
-                            // Level 0 leaves text2 empty, so the first category is used.
+                            // Level 0 leaves selectedCategory empty, so the first category is used.
                             switch (this.selectedNode.Level)
                             {
                                 case 1:
-                                    text2 = this.selectedNode.Text;
+                                    selectedCategory = this.selectedNode.Text;
                                     break;
                                 case 2:
-                                    text2 = this.selectedNode.Parent.Text;
+                                    selectedCategory = this.selectedNode.Parent.Text;
                                     break;
                                 case 3:
-                                    text2 = this.selectedNode.Parent.Parent.Text;
+                                    selectedCategory = this.selectedNode.Parent.Parent.Text;
                                     break;
                             }
-                            if (text2 != "")
+                            if (selectedCategory != "")
                             {
                                 // If DisplayText finds no matching item, SelectedIndex stays
                                 // negative and the check below picks the first category.
-                                cmbCategory.DisplayText(text2);
+                                cmbCategory.DisplayText(selectedCategory);
                             }
                         }
                         if (cmbCategory.SelectedIndex() < 0)

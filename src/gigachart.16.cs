@@ -789,7 +789,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 return true;
             }
-            List<FileType> list = new List<FileType>();
+            List<FileType> files = new List<FileType>();
             foreach (TreeNode node in fileTree.Nodes)
             {
                 if (!(node.ImageKey == ChangedFileImage))
@@ -799,12 +799,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 FileType fileType = node.Tag as FileType;
                 if (fileType != null && (!string.IsNullOrEmpty(fileType.FilePath) || fileType.Name == "Pattern"))
                 {
-                    list.Add(fileType);
+                    files.Add(fileType);
                 }
             }
-            if (list.Count > 0)
+            if (files.Count > 0)
             {
-                ProjectFile.ShowLayerConfirmDialog(out int result, allowCancel, list);
+                ProjectFile.ShowLayerConfirmDialog(out int result, allowCancel, files);
                 if (result == 0)
                 {
                     if (mainForm.gclass280_2.Visible)
@@ -890,12 +890,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 lastSelectedIndex = -1;
                 if (mainForm.method_26() != null)
                 {
-                    List<BaseFavorite> list = new List<BaseFavorite>();
+                    List<BaseFavorite> favorites = new List<BaseFavorite>();
                     foreach (GraphFavorite value in mainForm.method_26().Values)
                     {
-                        list.Add(value);
+                        favorites.Add(value);
                     }
-                    gcontrol7_0.method_30(list);
+                    gcontrol7_0.method_30(favorites);
                 }
             }
             catch (Exception ex)

@@ -10,12 +10,12 @@ namespace PCSWMM
         /// of its shapes are selected); the OK text names the same. With nothing shown, the title
         /// is the caption and the OK text is null, so the button keeps its text.
         /// </summary>
-        internal void method_107(string caption, out string title, out string okText)
+        internal void GetPickerTexts(string caption, out string title, out string okText)
         {
             okText = null;
-            if (this.tgis_Shape_0 != null)
+            if (this.shownShape != null)
             {
-                okText = this.tgis_Shape_0.Layer.Name + " " + AppHelpers.GetShapeLabel(this.tgis_Shape_0, null);
+                okText = this.shownShape.Layer.Name + " " + AppHelpers.GetShapeLabel(this.shownShape, null);
             }
             else if (this.selectionLayer != null)
             {

@@ -2,6 +2,6 @@ namespace PCSWMM
 {
     public partial class AttributesControl
     {
-        internal void Refresh(object unused) => this.method_73();
+        internal void Refresh(object unused) => this.RefreshShownValues();
     }
 }

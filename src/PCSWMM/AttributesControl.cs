@@ -19,15 +19,15 @@ namespace PCSWMM
             SolidBrush zeroImperviousBrush = new SolidBrush(Color.FromArgb(GrayValue, GrayValue, GrayValue));
             try
             {
-                if (tgis_Shape_0 == null || formMain == null ||
-                    formMain.GetLayerNameIndex(tgis_Shape_0.Layer.Name) != 0 || formMain.GetProject() == null)
+                if (shownShape == null || formMain == null ||
+                    formMain.GetLayerNameIndex(shownShape.Layer.Name) != 0 || formMain.GetProject() == null)
                 {
                     return;
                 }
 
-                float width = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(tgis_Shape_0, "Width"));
-                float imperv = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(tgis_Shape_0, "Imperv"));
-                float zeroImperv = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(tgis_Shape_0, "ZeroImperv"));
+                float width = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shownShape, "Width"));
+                float imperv = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shownShape, "Imperv"));
+                float zeroImperv = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shownShape, "ZeroImperv"));
                 double roundedWidth = System.Math.Round(width, 1);
                 int legendRows = 1;
                 if (imperv > 0f)
@@ -40,7 +40,7 @@ namespace PCSWMM
                 }
 
                 float length;
-                length = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(tgis_Shape_0, "Length"));
+                length = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shownShape, "Length"));
                 double roundedLength = System.Math.Round(length, 1);
                 picArea.Dock = DockStyle.Fill;
                 picArea.Visible = true;
@@ -109,8 +109,8 @@ namespace PCSWMM
                 Brush textBrush = new SolidBrush(NUIManager.Palette.WindowText);
                 left = point.X;
                 int tick = 6;
-                string text = roundedWidth.ToString() + " " + string_5;
-                span = (int)(graphics.MeasureString(text, font).Width + 0.5);
+                string widthLabel = roundedWidth.ToString() + " " + unitsText;
+                span = (int)(graphics.MeasureString(widthLabel, font).Width + 0.5);
                 bool labelAbove = false;
                 // When the width label plus 8 pixels of padding on each side will not fit on the
                 // dimension line, the label moves above the line. The shape then gives up one font
@@ -133,11 +133,11 @@ namespace PCSWMM
                     // Draw line to visually show width of shape
                     graphics.DrawLine(pen, lineX, lineY, lineX + size.Width, lineY);
                     graphics.DrawLine(pen, lineX, lineY - tick, lineX, lineY + tick);
-                    method_100(graphics, new Point(lineX, lineY));
+                    DrawArrowLeft(graphics, new Point(lineX, lineY));
                     left += size.Width;
                     lineX = left;
                     graphics.DrawLine(pen, lineX, lineY - tick, lineX, lineY + tick);
-                    method_99(graphics, new Point(lineX, lineY));
+                    DrawArrowRight(graphics, new Point(lineX, lineY));
                 }
                 left = point.X + (size.Width - span) / 2;
                 if (labelAbove)
@@ -152,7 +152,7 @@ namespace PCSWMM
                 // Blanks the background behind the label so it covers the dimension line instead
                 // of being crossed by it.
                 graphics.FillRectangle(backBrush, left, top, span, font.Height);
-                graphics.DrawString(text, font, textBrush, new PointF(left + 1, top));
+                graphics.DrawString(widthLabel, font, textBrush, new PointF(left + 1, top));
                 // The length dimension line goes halfway into the space right of the shape, at
                 // most 20 pixels from its edge.
                 left = (picArea.Width - point.X - size.Width) / 2;
@@ -172,18 +172,18 @@ namespace PCSWMM
                     // Draw line to visually show length of shape
                     graphics.DrawLine(pen, lineX, lineY, lineX, lineY + size.Height);
                     graphics.DrawLine(pen, lineX - tick, lineY, lineX + tick, lineY);
-                    method_97(graphics, new Point(lineX, lineY));
+                    DrawArrowUp(graphics, new Point(lineX, lineY));
                     top += size.Height;
                     lineY = top;
                     graphics.DrawLine(pen, lineX - tick, lineY, lineX + tick, lineY);
-                    method_98(graphics, new Point(lineX, lineY));
+                    DrawArrowDown(graphics, new Point(lineX, lineY));
                 }
 
                 top = point.Y + (size.Height - font.Height) / 2;
-                text = roundedLength.ToString() + " " + string_5;
+                widthLabel = roundedLength.ToString() + " " + unitsText;
                 // span holds half the label width here, not the full width. This centres the label
                 // on the vertical line, and the fill on the background below uses span * 2.
-                span = (int)(graphics.MeasureString(text, font).Width / 2f + 0.5);
+                span = (int)(graphics.MeasureString(widthLabel, font).Width / 2f + 0.5);
                 left = lineX - span;
                 // Keeps the length label at least 6 pixels clear of the shape's right edge, even
                 // if that shifts it off-centre from the line.
@@ -193,9 +193,9 @@ namespace PCSWMM
                 }
 
                 graphics.FillRectangle(backBrush, left, top, span * 2, font.Height);
-                graphics.DrawString(text, font, textBrush, new PointF(left, top));
+                graphics.DrawString(widthLabel, font, textBrush, new PointF(left, top));
                 Pen outlinePen = new Pen(Color.Black);
-                method_76(graphics, point.X, point.Y, size.Width, size.Height);
+                DrawShadow(graphics, point.X, point.Y, size.Width, size.Height);
                 // Pervious fills the whole rectangle first. The impervious band is then painted
                 // over its bottom part as the Imperv percentage of the height.
                 graphics.FillRectangle(perviousBrush, point.X, point.Y, size.Width, size.Height);
@@ -251,7 +251,7 @@ namespace PCSWMM
                     // Row pitch is one font height plus the same 6-pixel gap used when span was
                     // computed for the layout test.
                     span = font.Height + 6;
-                    method_76(graphics, left, top, boxSize, boxSize);
+                    DrawShadow(graphics, left, top, boxSize, boxSize);
                     graphics.FillRectangle(perviousBrush, left, top, boxSize, boxSize);
                     graphics.DrawRectangle(outlinePen, left, top, boxSize, boxSize);
                     graphics.DrawString(Localizer2.GetLocalizedString("7717"), font, textBrush,
@@ -259,7 +259,7 @@ namespace PCSWMM
                     if (imperv > 0f)
                     {
                         top += span;
-                        method_76(graphics, left, top, boxSize, boxSize);
+                        DrawShadow(graphics, left, top, boxSize, boxSize);
                         graphics.FillRectangle(imperviousBrush, left, top, boxSize, boxSize);
                         graphics.DrawRectangle(outlinePen, left, top, boxSize, boxSize);
                         graphics.DrawString(Localizer2.GetLocalizedString("7718"), font, textBrush,
@@ -269,7 +269,7 @@ namespace PCSWMM
                         // legendRows.
                         if (zeroImperv > 0f)
                         {
-                            method_76(graphics, left, top, boxSize, boxSize);
+                            DrawShadow(graphics, left, top, boxSize, boxSize);
                             graphics.FillRectangle(zeroImperviousBrush, left, top, boxSize, boxSize);
                             graphics.DrawRectangle(outlinePen, left, top, boxSize, boxSize);
                             graphics.DrawString(Localizer2.GetLocalizedString("7716"), font, textBrush,
@@ -296,37 +296,37 @@ namespace PCSWMM
                     span = picArea.Height - point.Y - size.Height;
                     // The horizontal legend is centred vertically in the strip under the shape.
                     top = point.Y + size.Height + (span - boxSize) / 2;
-                    method_76(graphics, left, top, boxSize, boxSize);
+                    DrawShadow(graphics, left, top, boxSize, boxSize);
                     graphics.FillRectangle(perviousBrush, left, top, boxSize, boxSize);
                     graphics.DrawRectangle(outlinePen, left, top, boxSize, boxSize);
                     // With more than one swatch, the first caption changes from the plain pervious
                     // caption to the one used in the row.
                     if (imperv > 0f)
                     {
-                        text = Localizer2.GetLocalizedString("7720");
+                        widthLabel = Localizer2.GetLocalizedString("7720");
                     }
                     else
                     {
-                        text = Localizer2.GetLocalizedString("7717");
+                        widthLabel = Localizer2.GetLocalizedString("7717");
                     }
 
-                    legendWidth = graphics.MeasureString(text, font).Width;
-                    graphics.DrawString(text, font, textBrush, new PointF(left + boxSize + 3, top));
+                    legendWidth = graphics.MeasureString(widthLabel, font).Width;
+                    graphics.DrawString(widthLabel, font, textBrush, new PointF(left + boxSize + 3, top));
                     if (imperv > 0f)
                     {
                         // Each following swatch starts after the previous caption plus one box
                         // width and a 6-pixel gap.
                         left += (int)(legendWidth + (boxSize + 6));
-                        method_76(graphics, left, top, boxSize, boxSize);
+                        DrawShadow(graphics, left, top, boxSize, boxSize);
                         graphics.FillRectangle(imperviousBrush, left, top, boxSize, boxSize);
                         graphics.DrawRectangle(outlinePen, left, top, boxSize, boxSize);
-                        text = Localizer2.GetLocalizedString("7721");
-                        legendWidth = graphics.MeasureString(text, font).Width;
-                        graphics.DrawString(text, font, textBrush, new PointF(left + boxSize + 3, top));
+                        widthLabel = Localizer2.GetLocalizedString("7721");
+                        legendWidth = graphics.MeasureString(widthLabel, font).Width;
+                        graphics.DrawString(widthLabel, font, textBrush, new PointF(left + boxSize + 3, top));
                         left += (int)(legendWidth + (boxSize + 6));
                         if (zeroImperv > 0f)
                         {
-                            method_76(graphics, left, top, boxSize, boxSize);
+                            DrawShadow(graphics, left, top, boxSize, boxSize);
                             graphics.FillRectangle(zeroImperviousBrush, left, top, boxSize, boxSize);
                             graphics.DrawRectangle(outlinePen, left, top, boxSize, boxSize);
                             graphics.DrawString(Localizer2.GetLocalizedString("7722"), font, textBrush,
@@ -357,15 +357,15 @@ namespace PCSWMM
             {
                 // Clears the hit areas from the last preview before any early return, so stale
                 // areas are not left in place.
-                list_0.Clear();
-                if (tgis_Shape_0 == null || formMain == null ||
-                    formMain.GetLayerNameIndex(tgis_Shape_0.Layer.Name) != 1 || formMain.GetProject() == null)
+                hitAreas.Clear();
+                if (shownShape == null || formMain == null ||
+                    formMain.GetLayerNameIndex(shownShape.Layer.Name) != 1 || formMain.GetProject() == null)
                 {
                     return;
                 }
 
-                float invert = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(tgis_Shape_0, "InvertElev"));
-                float depth = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(tgis_Shape_0, "Depth"));
+                float invert = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shownShape, "InvertElev"));
+                float depth = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shownShape, "Depth"));
                 picArea.Dock = DockStyle.Fill;
                 picArea.Visible = true;
                 Image image = (picArea.BackgroundImage = new Bitmap(picArea.Width, picArea.Height));
@@ -407,7 +407,7 @@ namespace PCSWMM
                 Pen pen = new Pen(NUIManager.Palette.WindowText);
                 Brush textBrush = new SolidBrush(NUIManager.Palette.WindowText);
                 float maxArrow = 0f;
-                string nodeName = tgis_Shape_0 == null ? null : ShapeExtensions.GetName(tgis_Shape_0);
+                string nodeName = shownShape == null ? null : ShapeExtensions.GetName(shownShape);
                 TNode node = formMain.GetProject().GetNodeById(nodeName);
                 if (node == null)
                 {
@@ -510,7 +510,7 @@ namespace PCSWMM
                 string label = System.Math.Round(invert + depth, 1).ToString() ?? "";
                 if (picArea.Width > 175)
                 {
-                    label = label + " " + string_5;
+                    label = label + " " + unitsText;
                 }
 
                 SizeF textSize = graphics.MeasureString(label, font);
@@ -529,7 +529,7 @@ namespace PCSWMM
                 label = System.Math.Round(invert, 1).ToString() ?? "";
                 if (picArea.Width > 175)
                 {
-                    label = label + " " + string_5;
+                    label = label + " " + unitsText;
                 }
 
                 textSize = graphics.MeasureString(label, font);
@@ -573,29 +573,29 @@ namespace PCSWMM
                 for (int i = 0; i < inflows.Count; i++)
                 {
                     BarSegment segment = inflows[i];
-                    segment.pointF_1.X = manholeX;
+                    segment.End.X = manholeX;
                     // Inflow stubs meet the manhole's left wall at their offset above the bottom
                     // and rise outward by ratio times the stub length. pointF_2 is the midpoint of
                     // the stub.
-                    segment.pointF_1.Y = bottom - segment.float_2;
-                    segment.pointF_0.X = manholeX - stub;
-                    segment.pointF_0.Y = segment.pointF_1.Y - segment.float_1 * stub;
-                    segment.pointF_2 = new PointF((segment.pointF_0.X + segment.pointF_1.X) / 2f,
-                        (segment.pointF_0.Y + segment.pointF_1.Y) / 2f);
+                    segment.End.Y = bottom - segment.Offset;
+                    segment.Start.X = manholeX - stub;
+                    segment.Start.Y = segment.End.Y - segment.SlopeRatio * stub;
+                    segment.LabelPoint = new PointF((segment.Start.X + segment.End.X) / 2f,
+                        (segment.Start.Y + segment.End.Y) / 2f);
                     inflows[i] = segment;
                 }
 
                 for (int i = 0; i < outflows.Count; i++)
                 {
                     BarSegment segment = outflows[i];
-                    segment.pointF_0.X = manholeX + drawWidth;
+                    segment.Start.X = manholeX + drawWidth;
                     // Outflow stubs start on the right wall, 2 pixels lower than their offset, and
                     // drop by ratio times the stub length.
-                    segment.pointF_0.Y = bottom - segment.float_2 + 2f;
-                    segment.pointF_1.X = manholeX + drawWidth + stub;
-                    segment.pointF_1.Y = segment.pointF_0.Y + segment.float_1 * stub;
-                    segment.pointF_2 = new PointF((segment.pointF_0.X + segment.pointF_1.X) / 2f,
-                        (segment.pointF_0.Y + segment.pointF_1.Y) / 2f);
+                    segment.Start.Y = bottom - segment.Offset + 2f;
+                    segment.End.X = manholeX + drawWidth + stub;
+                    segment.End.Y = segment.Start.Y + segment.SlopeRatio * stub;
+                    segment.LabelPoint = new PointF((segment.Start.X + segment.End.X) / 2f,
+                        (segment.Start.Y + segment.End.Y) / 2f);
                     outflows[i] = segment;
                 }
 
@@ -622,14 +622,14 @@ namespace PCSWMM
                 y += (int)height;
                 Point point2 = new Point(tickLeft, y);
                 graphics.DrawLine(pen, point, point2);
-                method_97(graphics, point);
-                method_98(graphics, point2);
+                DrawArrowUp(graphics, point);
+                DrawArrowDown(graphics, point2);
                 // store for hit testing
                 RectangleF hitArea = new RectangleF(point.X - 3, point.Y, 6f, 8f);
-                list_0.Add(hitArea);
+                hitAreas.Add(hitArea);
                 hitArea = new RectangleF(point2.X - 3, point2.Y - 8, 6f, 8f);
-                list_0.Add(hitArea);
-                label = System.Math.Round(depth, 1) + " " + string_5;
+                hitAreas.Add(hitArea);
+                label = System.Math.Round(depth, 1) + " " + unitsText;
                 SizeF depthSize = graphics.MeasureString(label, font);
                 float depthX = picArea.Width - 3 - depthSize.Width;
                 // The depth label is centred on the tick line when it is not already further left.
@@ -642,9 +642,9 @@ namespace PCSWMM
                 graphics.FillRectangle(backBrush, depthX - 1f, labelPoint.Y - 1f, depthSize.Width + 2f, font.Height + 2);
                 graphics.DrawString(label, font, textBrush, labelPoint);
                 hitArea = new RectangleF(labelPoint.X, labelPoint.Y, depthSize.Width, font.Height);
-                list_0.Add(hitArea);
-                method_84(ref inflows);
-                method_84(ref outflows);
+                hitAreas.Add(hitArea);
+                SpreadStubLabels(ref inflows);
+                SpreadStubLabels(ref outflows);
                 Rectangle body = new Rectangle((int)manholeOrigin.X, (int)manholeOrigin.Y, (int)manholeSize.Width, (int)manholeSize.Height);
                 pen.Color = Color.Gray;
                 pen.Width = 1f;
@@ -683,14 +683,14 @@ namespace PCSWMM
                 graphicsPath.Dispose();
                 graphicsPath = null;
                 // Pipes are drawn after the body so that they appear over it.
-                method_82(graphics, font, manholeOrigin, manholeSize, inflows, true, labelsLeft);
-                method_82(graphics, font, manholeOrigin, manholeSize, outflows, false, labelsLeft);
+                DrawPipeStubs(graphics, font, manholeOrigin, manholeSize, inflows, true, labelsLeft);
+                DrawPipeStubs(graphics, font, manholeOrigin, manholeSize, outflows, false, labelsLeft);
                 pen.Dispose();
                 textBrush.Dispose();
             }
             catch (Exception ex)
             {
-                method_96(AppHelpers.GetExceptionDetails(ex));
+                ShowPreviewError(AppHelpers.GetExceptionDetails(ex));
             }
         }
 
@@ -818,9 +818,9 @@ namespace PCSWMM
         {
             try
             {
-                list_0.Clear();
-                if (tgis_Shape_0 == null || formMain == null ||
-                    formMain.GetLayerNameIndex(tgis_Shape_0.Layer.Name) != 2 || formMain.GetProject() == null)
+                hitAreas.Clear();
+                if (shownShape == null || formMain == null ||
+                    formMain.GetLayerNameIndex(shownShape.Layer.Name) != 2 || formMain.GetProject() == null)
                 {
                     return;
                 }
@@ -833,10 +833,10 @@ namespace PCSWMM
                 graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SystemDefault;
                 SolidBrush backBrush = new SolidBrush(BackColor);
                 graphics.FillRectangle(backBrush, 0, 0, picArea.Width, picArea.Height);
-                float invert = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(tgis_Shape_0, "InvertElev"));
+                float invert = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shownShape, "InvertElev"));
                 string invertLabel = System.Math.Round(invert, 1).ToString() ?? "";
-                invertLabel = invertLabel + " " + string_5;
-                string nodeName = tgis_Shape_0 == null ? null : ShapeExtensions.GetName(tgis_Shape_0);
+                invertLabel = invertLabel + " " + unitsText;
+                string nodeName = shownShape == null ? null : ShapeExtensions.GetName(shownShape);
                 TNode node = formMain.GetProject().GetNodeById(nodeName);
                 if (node == null)
                 {
@@ -849,7 +849,7 @@ namespace PCSWMM
                 }
 
                 // Find the outgoing link
-                string text = null;
+                string linkName = null;
                 // Only the first link whose Node2 is this outfall is labelled. When there is none,
                 // no link name is drawn.
                 for (int i = 0; i < node.Links.Count; i++)
@@ -861,17 +861,17 @@ namespace PCSWMM
                         continue;
                     }
 
-                    text = link.ID;
+                    linkName = link.ID;
                     break;
                 }
 
                 // Display invert
-                DrawOutfallGraphic(graphics, invertLabel, text);
+                DrawOutfallGraphic(graphics, invertLabel, linkName);
                 return;
             }
             catch (Exception ex)
             {
-                method_96(AppHelpers.GetExceptionDetails(ex));
+                ShowPreviewError(AppHelpers.GetExceptionDetails(ex));
             }
         }
     }
@@ -889,9 +889,9 @@ namespace PCSWMM
         private FormMain formMain;
 
         /// <summary>The single shape shown, or null.</summary>
-        private TGIS_Shape tgis_Shape_0;
+        private TGIS_Shape shownShape;
 
-        /// <summary>The layer whose selected shapes are shown together (method_33), or null.</summary>
+        /// <summary>The layer whose selected shapes are shown together (ShowSelectedShapes), or null.</summary>
         private TGIS_LayerVector selectionLayer;
 
         /// <summary>The point-of-interest group shown, or null.</summary>
@@ -904,10 +904,10 @@ namespace PCSWMM
         private SplitContainer splitContainer;
 
         /// <summary>Length units added to the dimension labels of the previews.</summary>
-        private string string_5 = string.Empty;
+        private string unitsText = string.Empty;
 
         /// <summary>Hit areas of the junction preview's depth labels and arrows.</summary>
-        private readonly List<RectangleF> list_0 = new List<RectangleF>();
+        private readonly List<RectangleF> hitAreas = new List<RectangleF>();
 
         private FormMain.ExportMode iconMode;
 
@@ -939,17 +939,17 @@ namespace PCSWMM
         /// Called with the other panels' resets when the display language changes; this panel
         /// keeps no cached texts, so there is nothing to reload.
         /// </summary>
-        internal static void smethod_0()
+        internal static void ResetTexts()
         {
         }
 
         /// <summary>Empties the grid and the preview.</summary>
         internal void Clear()
         {
-            this.tgis_Shape_0 = null;
+            this.shownShape = null;
             this.selectionLayer = null;
             this.poiGroup = null;
-            this.list_0.Clear();
+            this.hitAreas.Clear();
             this.propGrid.SelectedObject = null;
             this.picArea.BackgroundImage = null;
             this.splitContainer.Panel2Collapsed = true;
@@ -965,17 +965,17 @@ namespace PCSWMM
             this.propGrid.SelectedObject = value;
         }
 
-        internal void ShowShape(TGIS_Shape shape) => this.method_44(shape);
+        internal void ShowShape(TGIS_Shape shape) => this.ShowShapeFields(shape);
 
         /// <summary>Shows the fields of one shape, or clears the panel for null.</summary>
-        internal void method_44(TGIS_Shape shape)
+        internal void ShowShapeFields(TGIS_Shape shape)
         {
             if (shape == null)
             {
                 this.Clear();
                 return;
             }
-            this.tgis_Shape_0 = shape;
+            this.shownShape = shape;
             this.selectionLayer = null;
             this.poiGroup = null;
             CustomProperty properties = new CustomProperty();
@@ -1002,12 +1002,12 @@ namespace PCSWMM
         /// Shows the selected shapes of a layer together: a field shows its value when all the
         /// selected shapes share it, and is empty otherwise. An edit is written to all of them.
         /// </summary>
-        internal void method_33(TGIS_LayerVector layer, bool refreshOnly)
+        internal void ShowSelectedShapes(TGIS_LayerVector layer, bool refreshOnly)
         {
-            this.tgis_Shape_0 = null;
+            this.shownShape = null;
             this.poiGroup = null;
             this.selectionLayer = layer;
-            this.list_0.Clear();
+            this.hitAreas.Clear();
             this.picArea.BackgroundImage = null;
             this.splitContainer.Panel2Collapsed = true;
             if (layer == null)
@@ -1072,10 +1072,10 @@ namespace PCSWMM
         }
 
         /// <summary>Whether the panel shows the selected shapes of this layer together.</summary>
-        internal bool method_55(TGIS_LayerVector layer) => layer != null && this.selectionLayer == layer;
+        internal bool IsShowingSelectionOf(TGIS_LayerVector layer) => layer != null && this.selectionLayer == layer;
 
         /// <summary>Updates one field's row of the shared view after its values changed.</summary>
-        internal void method_54(TGIS_LayerVector layer, List<long> ids, string fieldName)
+        internal void UpdateSelectionField(TGIS_LayerVector layer, List<long> ids, string fieldName)
         {
             if (!(this.propGrid.SelectedObject is CustomProperty properties))
             {
@@ -1096,12 +1096,12 @@ namespace PCSWMM
             string value = null;
             for (int i = 0; i < ids.Count; i++)
             {
-                string text = AppHelpers.GetShapeFieldString(layer.GetShape(ids[i]), fieldName);
+                string fieldValue = AppHelpers.GetShapeFieldString(layer.GetShape(ids[i]), fieldName);
                 if (i == 0)
                 {
-                    value = text;
+                    value = fieldValue;
                 }
-                else if (value != text)
+                else if (value != fieldValue)
                 {
                     return string.Empty;
                 }
@@ -1112,17 +1112,17 @@ namespace PCSWMM
         private void OnSetShapeValue(object sender, PropertyEventArgs e)
         {
             CustomPropertyItem item = e.GetProperty();
-            string text = e.GetNewValue()?.ToString() ?? string.Empty;
+            string newValue = e.GetNewValue()?.ToString() ?? string.Empty;
             if (this.formMain == null)
             {
                 return;
             }
-            if (this.tgis_Shape_0 != null)
+            if (this.shownShape != null)
             {
-                if (this.formMain.UpdateShapeField(this.tgis_Shape_0, item.GetKey(), ref text, false, true))
+                if (this.formMain.UpdateShapeField(this.shownShape, item.GetKey(), ref newValue, false, true))
                 {
-                    item.SetValue(text);
-                    this.MarkChanged(this.tgis_Shape_0.Layer);
+                    item.SetValue(newValue);
+                    this.MarkChanged(this.shownShape.Layer);
                 }
                 return;
             }
@@ -1131,7 +1131,7 @@ namespace PCSWMM
                 bool changed = false;
                 foreach (long id in AppHelpers.GetSelectedShapeIds(this.selectionLayer))
                 {
-                    string value = text;
+                    string value = newValue;
                     TGIS_Shape shape = this.selectionLayer.GetShape(id);
                     if (shape != null && this.formMain.UpdateShapeField(shape, item.GetKey(), ref value, false, false))
                     {
@@ -1140,7 +1140,7 @@ namespace PCSWMM
                 }
                 if (changed)
                 {
-                    item.SetValue(text);
+                    item.SetValue(newValue);
                     this.formMain.RefreshAttributesAsync();
                     this.MarkChanged(this.selectionLayer);
                 }
@@ -1167,21 +1167,21 @@ namespace PCSWMM
         }
 
         /// <summary>Whether a point-of-interest group is shown.</summary>
-        internal bool method_56() => this.poiGroup != null;
+        internal bool IsShowingPoiGroup() => this.poiGroup != null;
 
         /// <summary>Whether a single shape is shown.</summary>
-        internal bool method_0() => this.tgis_Shape_0 != null;
+        internal bool IsShowingShape() => this.shownShape != null;
 
         /// <summary>Reads the shown values again and redraws the preview.</summary>
-        internal void method_73()
+        internal void RefreshShownValues()
         {
-            if (this.tgis_Shape_0 != null)
+            if (this.shownShape != null)
             {
-                this.method_44(this.tgis_Shape_0);
+                this.ShowShapeFields(this.shownShape);
             }
             else if (this.selectionLayer != null)
             {
-                this.method_33(this.selectionLayer, true);
+                this.ShowSelectedShapes(this.selectionLayer, true);
             }
             else
             {
@@ -1189,16 +1189,16 @@ namespace PCSWMM
             }
         }
 
-        internal void RefreshRows(object unused) => this.method_73();
+        internal void RefreshRows(object unused) => this.RefreshShownValues();
 
         /// <summary>Called after the language or the units changed.</summary>
-        internal void method_2() => this.method_73();
+        internal void OnLanguageOrUnitsChanged() => this.RefreshShownValues();
 
         /// <summary>Called when the attributes tab is brought to the front.</summary>
-        internal void method_57() => this.DrawPreview();
+        internal void OnTabActivated() => this.DrawPreview();
 
         /// <summary>Applies the current colour palette.</summary>
-        internal void method_17()
+        internal void ApplyPalette()
         {
             this.BackColor = NUIManager.Palette.Control;
             this.picArea.BackColor = NUIManager.Palette.Control;
@@ -1206,23 +1206,23 @@ namespace PCSWMM
             this.DrawPreview();
         }
 
-        internal void method_12(FormMain.ExportMode mode)
+        internal void SetIconMode(FormMain.ExportMode mode)
         {
             this.iconMode = mode;
         }
 
         /// <summary>Width of the right-hand panel when the attributes are shown in it.</summary>
-        internal int method_121() => this.Width;
+        internal int GetPanelWidth() => this.Width;
 
         /// <summary>Whether the window under the mouse is the property grid or one of its parts.</summary>
-        internal bool method_113(IntPtr handle)
+        internal bool IsOverPropertyGrid(IntPtr handle)
         {
             Control control = Control.FromHandle(handle);
             return control != null && (control == this.propGrid || this.propGrid.Contains(control));
         }
 
         /// <summary>Mouse wheel over the grid: moves the selection to the previous or next row.</summary>
-        internal void method_112(MouseEventArgs e)
+        internal void SelectRowByWheel(MouseEventArgs e)
         {
             GridItem item = this.propGrid.SelectedGridItem;
             if (item == null || item.Parent == null)
@@ -1247,13 +1247,13 @@ namespace PCSWMM
         /// <summary>Draws the preview of the shown shape by its layer: subcatchment, junction or outfall.</summary>
         private void DrawPreview()
         {
-            this.list_0.Clear();
-            if (this.tgis_Shape_0 == null || this.formMain == null || this.formMain.GetProject() == null)
+            this.hitAreas.Clear();
+            if (this.shownShape == null || this.formMain == null || this.formMain.GetProject() == null)
             {
                 this.splitContainer.Panel2Collapsed = true;
                 return;
             }
-            int layerIndex = this.formMain.GetLayerNameIndex(this.tgis_Shape_0.Layer.Name);
+            int layerIndex = this.formMain.GetLayerNameIndex(this.shownShape.Layer.Name);
             if (layerIndex < 0 || layerIndex > 2)
             {
                 this.splitContainer.Panel2Collapsed = true;
@@ -1264,7 +1264,7 @@ namespace PCSWMM
             {
                 return;
             }
-            this.string_5 = this.formMain.GetUnitsText();
+            this.unitsText = this.formMain.GetUnitsText();
             switch (layerIndex)
             {
                 case 0:
@@ -1280,7 +1280,7 @@ namespace PCSWMM
         }
 
         /// <summary>A soft shadow 3 pixels below and right of a box about to be drawn.</summary>
-        private void method_76(Graphics graphics, int x, int y, int width, int height)
+        private void DrawShadow(Graphics graphics, int x, int y, int width, int height)
         {
             using (SolidBrush brush = new SolidBrush(Color.FromArgb(60, Color.Black)))
             {
@@ -1289,16 +1289,16 @@ namespace PCSWMM
         }
 
         /// <summary>Arrowhead pointing up, with its tip at the point.</summary>
-        private void method_97(Graphics graphics, Point tip) => DrawArrowHead(graphics, tip, 0, 1);
+        private void DrawArrowUp(Graphics graphics, Point tip) => DrawArrowHead(graphics, tip, 0, 1);
 
         /// <summary>Arrowhead pointing down, with its tip at the point.</summary>
-        private void method_98(Graphics graphics, Point tip) => DrawArrowHead(graphics, tip, 0, -1);
+        private void DrawArrowDown(Graphics graphics, Point tip) => DrawArrowHead(graphics, tip, 0, -1);
 
         /// <summary>Arrowhead pointing right, with its tip at the point.</summary>
-        private void method_99(Graphics graphics, Point tip) => DrawArrowHead(graphics, tip, -1, 0);
+        private void DrawArrowRight(Graphics graphics, Point tip) => DrawArrowHead(graphics, tip, -1, 0);
 
         /// <summary>Arrowhead pointing left, with its tip at the point.</summary>
-        private void method_100(Graphics graphics, Point tip) => DrawArrowHead(graphics, tip, 1, 0);
+        private void DrawArrowLeft(Graphics graphics, Point tip) => DrawArrowHead(graphics, tip, 1, 0);
 
         /// <summary>
         /// Filled arrowhead 8 pixels long and 6 wide; (dx, dy) is the direction from the tip to
@@ -1319,7 +1319,7 @@ namespace PCSWMM
         }
 
         /// <summary>Shows an error of a preview drawing.</summary>
-        private void method_96(string message)
+        private void ShowPreviewError(string message)
         {
             FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
         }
@@ -1328,17 +1328,17 @@ namespace PCSWMM
         /// Orders the pipe stubs from top to bottom and moves each stub's label point down so
         /// that it does not overlap the label above it.
         /// </summary>
-        private void method_84(ref List<BarSegment> segments)
+        private void SpreadStubLabels(ref List<BarSegment> segments)
         {
-            segments.Sort((a, b) => a.pointF_2.Y.CompareTo(b.pointF_2.Y));
+            segments.Sort((a, b) => a.LabelPoint.Y.CompareTo(b.LabelPoint.Y));
             float spacing = this.propGrid.Font.Height;
             for (int i = 1; i < segments.Count; i++)
             {
                 BarSegment segment = segments[i];
-                float minY = segments[i - 1].pointF_2.Y + spacing;
-                if (segment.pointF_2.Y < minY)
+                float minY = segments[i - 1].LabelPoint.Y + spacing;
+                if (segment.LabelPoint.Y < minY)
                 {
-                    segment.pointF_2.Y = minY;
+                    segment.LabelPoint.Y = minY;
                     segments[i] = segment;
                 }
             }
@@ -1349,32 +1349,32 @@ namespace PCSWMM
         /// pipe, with the link name beside its outer end: left of the inflows, right of the
         /// outflows and never past the elevation labels at labelsLeft.
         /// </summary>
-        private void method_82(Graphics graphics, Font font, PointF origin, SizeF size, List<BarSegment> segments, bool inflow, float labelsLeft)
+        private void DrawPipeStubs(Graphics graphics, Font font, PointF origin, SizeF size, List<BarSegment> segments, bool inflow, float labelsLeft)
         {
             using (SolidBrush textBrush = new SolidBrush(NUIManager.Palette.WindowText))
             {
                 foreach (BarSegment segment in segments)
                 {
-                    using (Pen pen = new Pen(Color.Gray, Math.Max(1f, segment.float_0)))
+                    using (Pen pen = new Pen(Color.Gray, Math.Max(1f, segment.Width)))
                     {
-                        graphics.DrawLine(pen, segment.pointF_0, segment.pointF_1);
+                        graphics.DrawLine(pen, segment.Start, segment.End);
                     }
-                    if (string.IsNullOrEmpty(segment.string_0))
+                    if (string.IsNullOrEmpty(segment.LinkId))
                     {
                         continue;
                     }
-                    SizeF textSize = graphics.MeasureString(segment.string_0, font);
+                    SizeF textSize = graphics.MeasureString(segment.LinkId, font);
                     float x;
                     if (inflow)
                     {
-                        x = Math.Max(0f, segment.pointF_0.X - textSize.Width - 2f);
+                        x = Math.Max(0f, segment.Start.X - textSize.Width - 2f);
                     }
                     else
                     {
-                        x = Math.Min(segment.pointF_1.X + 2f, labelsLeft - textSize.Width);
+                        x = Math.Min(segment.End.X + 2f, labelsLeft - textSize.Width);
                         x = Math.Max(x, origin.X + size.Width);
                     }
-                    graphics.DrawString(segment.string_0, font, textBrush, new PointF(x, segment.pointF_2.Y - font.Height / 2f));
+                    graphics.DrawString(segment.LinkId, font, textBrush, new PointF(x, segment.LabelPoint.Y - font.Height / 2f));
                 }
             }
         }
@@ -1382,7 +1382,7 @@ namespace PCSWMM
         /// Titles of a cross-section chart: the section name as subtitle, and the length units on
         /// both axes. Empty strings clear them.
         /// </summary>
-        internal static void smethod_6(Pesgo chart, string sectionId, string units)
+        internal static void SetCrossSectionTitles(Pesgo chart, string sectionId, string units)
         {
             chart.PeString.MainTitle = string.Empty;
             chart.PeString.SubTitle = sectionId;
@@ -1395,10 +1395,10 @@ namespace PCSWMM
         /// bank lines reach at least up to top (0 for the ground line alone); the points are
         /// marked when markPoints is set.
         /// </summary>
-        internal static void smethod_4(Pesgo chart, TTransect transect, string units, double top, bool markPoints)
+        internal static void PlotTransectChart(Pesgo chart, TTransect transect, string units, double top, bool markPoints)
         {
             FormTransect.SetupTransectChart(chart);
-            smethod_6(chart, transect.ID, units);
+            SetCrossSectionTitles(chart, transect.ID, units);
             FormTransect.PlotTransect(chart, transect, transect.LeftEncroach, transect.RightEncroach,
                 AppHelpers.ToFloatArray(transect.Xdata), AppHelpers.ToFloatArray(transect.Ydata), top, markPoints, false);
         }

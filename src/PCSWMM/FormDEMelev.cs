@@ -738,23 +738,23 @@ namespace PCSWMM
 
                 // Set up our header
                 if ( setSurfaceValues ) {
-                    string text = "";
+                    string header = "";
                     // The write-mode log header leaves out the last grid column, because written
                     // rows carry no status text.
                     for ( int i = 0; i < this.grid.Columns.Count - 1; ++i ) {
                         if ( i == 0 )
-                            text = this.grid.Columns[ i ].Text;
+                            header = this.grid.Columns[ i ].Text;
                         else
-                            text = text + '\t' + this.grid.Columns[ i ].Text;
+                            header = header + '\t' + this.grid.Columns[ i ].Text;
                     }
-                    sb.AppendLine( text );
+                    sb.AppendLine( header );
                 }
 
                 // The grid is cleared on every run, so rows never accumulate across analyses.
                 this.grid.Items.Clear( );
 
                 // We need to use TatukGIS TGIS_Layer methods to handle projected layers
-                TGIS_Point tgis_Point;
+                TGIS_Point point;
                 double elevation;
 
                 ProgressCounter surfaceProgress = new(Localizer2.GetLocalizedString("6638"), shapes.Count, false); // gathering elevation values
@@ -765,13 +765,13 @@ namespace PCSWMM
 
                     // Get point (vertex) to use as our center location
                     if ( shape.ShapeType == TGIS_ShapeType.Polygon)
-                        tgis_Point = shape.GetPoint( 0, 0 );
+                        point = shape.GetPoint( 0, 0 );
                     else
-                        tgis_Point = shape.Centroid( );
+                        point = shape.Centroid( );
 
                     // A point that falls where the grid yields no pixel value is skipped entirely.
                     // It gets no grid row, no write and no count.
-                    if (VectorLayerExtensions.TryGetPixelValue(highResolutionElevations, tgis_Point, out elevation))
+                    if (VectorLayerExtensions.TryGetPixelValue(highResolutionElevations, point, out elevation))
                     {
                         // Compare the feature's DEM elevation to its current elevation
                         string attrbValue = AppHelpers.GetShapeLabel( shape, attribute );
@@ -792,8 +792,8 @@ namespace PCSWMM
                                 // The difference is DEM minus original, rounded to 3 decimals. For
                                 // example, 123.957 - 123.5 gives 0.457.
                                 double elevationDiff = Math.Round(elevationComputed - currentElevationDEM, 3);
-                                string text = attrbValue + '\t' + elevationAttrbValue + '\t' + elevationComputed.ToString() + '\t' + elevationDiff.ToString();
-                                sb.AppendLine( text );
+                                string logLine = attrbValue + '\t' + elevationAttrbValue + '\t' + elevationComputed.ToString() + '\t' + elevationDiff.ToString();
+                                sb.AppendLine( logLine );
                                 ++cntrUpdateShapes;
                             }
                         }

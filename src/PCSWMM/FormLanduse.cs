@@ -590,7 +590,7 @@ namespace PCSWMM
 					this.LoadGeneralProperties(landuse);
 				}
 			}
-			this.customProperty.method_3();
+			this.customProperty.RefreshRows();
 			this.grid.SelectedObject = this.customProperty;
 		}
 

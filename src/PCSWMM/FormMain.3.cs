@@ -139,7 +139,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			RefreshViewer();
 			if (wasCurrent)
 			{
-				attrCtrl.method_44(null);
+				attrCtrl.ShowShapeFields(null);
 			}
 		}
 		catch (Exception ex)
@@ -240,7 +240,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		if (gclass309_0 != null && gclass309_0.HasShapeFile() && gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && GridHelper.IsRadarGridLayer((TatukGIS.NDK.TGIS_LayerVector)layer) && gclass309_0.PlotTimeSeriesLink != null)
 		{
-			PCSWMM.FileType linkedFileType = new AccessTableExporter(this, true).method_1(gclass309_0.PlotTimeSeriesLink);
+			PCSWMM.FileType linkedFileType = new AccessTableExporter(this, true).FindLinkedFile(gclass309_0.PlotTimeSeriesLink);
 			if (linkedFileType == null)
 			{
 				linkedFileType = PCSWMM.FileType.FromPath(gclass309_0.PlotTimeSeriesLink.FilePath);

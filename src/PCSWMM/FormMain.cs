@@ -285,7 +285,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			ProjectCtrl.method_122();
 			layerCtrl.method_15();
 			Graph.method_36();
-			attrCtrl.method_17();
+			attrCtrl.ApplyPalette();
 			NotesPanel.ApplyColorScheme();
 			GIStable.method_80();
 			MapPanel.method_203();

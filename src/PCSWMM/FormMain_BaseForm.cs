@@ -123,10 +123,10 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			ToolCommands.Clear();
 		}
-		List<ToolSection> list = toolsBrowser.BuildSections(false);
-		for (int i = 0; i < list.Count; i++)
+		List<ToolSection> sections = toolsBrowser.BuildSections(false);
+		for (int i = 0; i < sections.Count; i++)
 		{
-			NCommand item = list[i].BuildCommand(OnToolCommandClicked);
+			NCommand item = sections[i].BuildCommand(OnToolCommandClicked);
 			ToolCommands.Add(item);
 		}
 		NCommand nCommand = new NCommand();
@@ -631,22 +631,22 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 	internal Dictionary<string, bool> GetFilterDictionary(ButtonStyle style)
 	{
-		Dictionary<string, bool> dictionary = null;
+		Dictionary<string, bool> filter = null;
 		if (style == ButtonStyle.const_0)
 		{
-			dictionary = gclass1_0.SelectedNames;
+			filter = gclass1_0.SelectedNames;
 		}
 		else if (style == ButtonStyle.const_2)
 		{
-			dictionary = method_27();
+			filter = method_27();
 		}
 		else if (style == ButtonStyle.const_1)
 		{
-			dictionary = method_28();
+			filter = method_28();
 		}
 		// Unknown styles and null results give a new empty dictionary that ignores case, so
 		// callers never receive null.
-		return dictionary ?? new Dictionary<string, bool>(StringComparer.InvariantCultureIgnoreCase);
+		return filter ?? new Dictionary<string, bool>(StringComparer.InvariantCultureIgnoreCase);
 	}
 
 	internal string GetLayerDisplayName(TGIS_Layer layer)

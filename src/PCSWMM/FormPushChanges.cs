@@ -578,44 +578,44 @@ namespace PCSWMM
         private Dictionary<string, DragState> BuildStateMap(List<ComparisonGroup> groups)
         {
             string key;
-            Dictionary<string, DragState> dictionary;
-            dictionary = new Dictionary<string, DragState>();
+            Dictionary<string, DragState> states;
+            states = new Dictionary<string, DragState>();
             foreach (ComparisonGroup current in groups)
             {
-                if (!dictionary.ContainsKey(current.Key))
+                if (!states.ContainsKey(current.Key))
                 {
-                    dictionary.Add(current.Key, current.Status);
+                    states.Add(current.Key, current.Status);
                 }
             }
             if (this.formMain.IsSwmmEngine())
             {
                 key = ItemFactory.GetSwmmSections()[1].Key;
-                if (dictionary.ContainsKey(key))
+                if (states.ContainsKey(key))
                 {
                     // Copies a status under a second key, so the tree node captioned with that key
                     // gets the same colour as the section it shows.
-                    dictionary[ProjectControl.KeyNone] = dictionary[key];
+                    states[ProjectControl.KeyNone] = states[key];
                 }
                 key = ItemFactory.GetSwmmSections()[12].Key;
-                if (dictionary.ContainsKey(key))
+                if (states.ContainsKey(key))
                 {
-                    dictionary[AppConstants.ToolbarLabels()[4]] = dictionary[key];
+                    states[AppConstants.ToolbarLabels()[4]] = states[key];
                 }
             }
             else if (this.formMain.IsEpanetEngine())
             {
                 key = ItemFactory.GetEpanetSections()[8].Key;
-                if (dictionary.ContainsKey(key))
+                if (states.ContainsKey(key))
                 {
-                    dictionary[ProjectControl.DataFolderPath] = dictionary[key];
+                    states[ProjectControl.DataFolderPath] = states[key];
                 }
                 key = ItemFactory.GetEpanetSections()[7].Key;
-                if (dictionary.ContainsKey(key))
+                if (states.ContainsKey(key))
                 {
-                    dictionary[ProjectControl.KeySimpleControls] = dictionary[key];
+                    states[ProjectControl.KeySimpleControls] = states[key];
                 }
             }
-            return dictionary;
+            return states;
         }
 
         /// <summary>
@@ -720,25 +720,25 @@ namespace PCSWMM
         private void ApplyStates()
         {
             this.ApplyBaseStates(this.scenarioStates[0], false);
-            var list = new List<Dictionary<string, DragState>>();
+            var stateList = new List<Dictionary<string, DragState>>();
             // True when any scenario is ticked, even one whose map is still null. With nothing
             // ticked, every node is cleared instead of resolved.
-            var b = false;
+            var anyChecked = false;
             for (int i = 0; i < this.lstScenarios.Items.Count; i++)
             {
                 if (this.lstScenarios.Items[i].Checked)
                 {
-                    b = true;
+                    anyChecked = true;
                     if (this.scenarioStates[i] != null)
-                        list.Add(this.scenarioStates[i]);
+                        stateList.Add(this.scenarioStates[i]);
                 }
             }
             // Only maps already computed are passed on, so a scenario that failed or is missing
             // its file adds nothing to the resolved states.
-            Dictionary<string, DragState>[] stateMaps = list.ToArray();
-            this.ApplyStatesToNodes(this.ntvMatching.Nodes, b, stateMaps);
-            this.ApplyStatesToNodes(this.ntvAll.Nodes, b, stateMaps);
-            this.ApplyStatesToNodes(this.selectedTree.Nodes, b, stateMaps);
+            Dictionary<string, DragState>[] stateMaps = stateList.ToArray();
+            this.ApplyStatesToNodes(this.ntvMatching.Nodes, anyChecked, stateMaps);
+            this.ApplyStatesToNodes(this.ntvAll.Nodes, anyChecked, stateMaps);
+            this.ApplyStatesToNodes(this.selectedTree.Nodes, anyChecked, stateMaps);
             ScrollbarWidthTreeView tree = this.GetActiveTree();
             if (tree != null)
             {
@@ -753,16 +753,16 @@ namespace PCSWMM
         /// </summary>
         private void ApplyStatesToNodes(NTreeNodeCollection nodes, bool hasChecked, Dictionary<string, DragState>[] stateMaps)
         {
-            string text;
+            string nodeText;
             foreach (NTreeNode node in nodes)
             {
                 LegendTreeNode legendNode = node as LegendTreeNode;
                 if (legendNode != null)
                 {
-                    text = this.GetNodeText(legendNode);
+                    nodeText = this.GetNodeText(legendNode);
                     if (hasChecked)
                     {
-                        legendNode.ResolveStateFromLayers(text, stateMaps);
+                        legendNode.ResolveStateFromLayers(nodeText, stateMaps);
                         LegendTreeNode parent = legendNode.Parent as LegendTreeNode;
                         if (parent != null)
                         {
@@ -810,18 +810,18 @@ namespace PCSWMM
         /// </summary>
         private void ApplyBaseStatesToNodes(NTreeNodeCollection nodes, bool applyChecked, Dictionary<string, DragState> states)
         {
-            string text;
+            string nodeText;
             foreach (NTreeNode node in nodes)
             {
                 LegendTreeNode legendNode = node as LegendTreeNode;
                 if (legendNode != null)
                 {
-                    text = this.GetNodeText(legendNode);
+                    nodeText = this.GetNodeText(legendNode);
                     if (applyChecked)
                     {
-                        if (states.ContainsKey(text))
+                        if (states.ContainsKey(nodeText))
                         {
-                            legendNode.TryActivate(states[text]);
+                            legendNode.TryActivate(states[nodeText]);
                         }
                     }
                     else
@@ -964,18 +964,18 @@ namespace PCSWMM
             if (this.formMain.IsSwmmEngine() && this.formMain.method_11().imethod_0())
             {
                 TGIS_LayerVector layer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get("ARM Subcatchments");
-                List<long> list;
+                List<long> shapeIds;
                 if (selectedOnly)
                 {
-                    list = AppHelpers.GetSelectedShapeIds(layer);
+                    shapeIds = AppHelpers.GetSelectedShapeIds(layer);
                 }
                 else
                 {
-                    list = AppHelpers.GetAllShapeIds(layer);
+                    shapeIds = AppHelpers.GetAllShapeIds(layer);
                 }
                 // With no shapes, selected or not, no node is added, so the item is missing from
                 // the tree.
-                if (list.Count > 0)
+                if (shapeIds.Count > 0)
                 {
                     SubcatchmentLayer armLayer = layer as SubcatchmentLayer;
                     if (armLayer != null)
@@ -993,7 +993,7 @@ namespace PCSWMM
                         }
                         if (selectedOnly)
                         {
-                            result.Text = this.formMain.GetLayerDisplayName(layer) + string.Format(" ({0})", list.Count);
+                            result.Text = this.formMain.GetLayerDisplayName(layer) + string.Format(" ({0})", shapeIds.Count);
                         }
                         else
                         {
@@ -1128,7 +1128,7 @@ namespace PCSWMM
         /// </summary>
         private string GetNodePath(NTreeNode node)
         {
-            string text = GetNodeText(node);
+            string path = GetNodeText(node);
             while (node.Parent != null)
             {
                 NTreeNode parent = node.Parent as NTreeNode;
@@ -1137,7 +1137,7 @@ namespace PCSWMM
                     break;
                 }
                 node = parent;
-                text = GetNodeText(node) + "\\" + text;
+                path = GetNodeText(node) + "\\" + path;
             }
             // The prefix uses the root node's caption, because the loop above has walked node up
             // to the root.
@@ -1147,12 +1147,12 @@ namespace PCSWMM
                 {
                     int index = this.formMain.GetLayerNameIndex(GetNodeText(node));
                     if (formMain.IsLayerTypeEnabled(index))
-                        return this.nodesGroupText + "\\" + text;
+                        return this.nodesGroupText + "\\" + path;
                     else if (formMain.IsLayerTypeExtended(index))
-                        return this.linksGroupText + "\\" + text;
+                        return this.linksGroupText + "\\" + path;
                 }
             }
-            return text;
+            return path;
         }
 
         /// <summary>
@@ -1161,16 +1161,16 @@ namespace PCSWMM
         /// </summary>
         private string GetNodeText(NTreeNode node)
         {
-            string text = node.Text;
+            string caption = node.Text;
             if (object.ReferenceEquals(node.TreeView, this.selectedTree))
             {
-                int num = text.IndexOf(" (");
-                if (num > 0)
+                int suffixIndex = caption.IndexOf(" (");
+                if (suffixIndex > 0)
                 {
-                    text = text.Substring(0, num);
+                    caption = caption.Substring(0, suffixIndex);
                 }
             }
-            return text;
+            return caption;
         }
 
         /// <summary>
@@ -1516,7 +1516,7 @@ namespace PCSWMM
             }
             // Only fields that exist, are not result fields, and that the task says it can import
             // become pickable child nodes.
-            List<NTreeNode> list = FormPrefers.CreateFieldNodes(layer, new Func<TField, bool>(delegate (TField field)
+            List<NTreeNode> fieldNodes = FormPrefers.CreateFieldNodes(layer, new Func<TField, bool>(delegate (TField field)
             {
                 if (field == null)
                     return false;
@@ -1535,20 +1535,20 @@ namespace PCSWMM
                 if (this.formMain.GetProject().Lists[32].Count > 0)
                 {
                     node = new KindedTreeNode(ProjectControl.RadarFolderPath, AnchorKind.Option0);
-                    list.Add(node);
+                    fieldNodes.Add(node);
                 }
                 node = new KindedTreeNode(text, AnchorKind.Option1);
-                list.Add(node);
+                fieldNodes.Add(node);
             }
             else if (layerTask is ExistingLayerSyncTask)
             {
                 node = new KindedTreeNode(text, AnchorKind.Option1);
-                list.Add(node);
+                fieldNodes.Add(node);
             }
             else if (layerTask is InletUsageFieldCopier || layerTask.IsLinkLayer())
             {
                 node = new KindedTreeNode(text, AnchorKind.Option1);
-                list.Add(node);
+                fieldNodes.Add(node);
             }
             else
             {
@@ -1558,26 +1558,26 @@ namespace PCSWMM
                     if (layerTask.GetLayerIndex() == 4 && this.formMain.IsSwmmVersionAtLeast())
                     {
                         node = new KindedTreeNode(text, AnchorKind.Option1);
-                        list.Add(node);
+                        fieldNodes.Add(node);
                     }
                     // Adds two pollutant groups, each with one child per item in project list 26,
                     // read as TPollutant IDs. No groups are added when that list is empty.
                     if (this.formMain.GetProject().Lists[26].Count > 0)
                     {
                         string prefix = Localizer2.GetLocalizedString("4069");
-                        AddPollutantNodes(list, prefix + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("6372").ToLower(), AnchorKind.Option2);
-                        AddPollutantNodes(list, prefix + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("1542").ToLower(), AnchorKind.Option3);
+                        AddPollutantNodes(fieldNodes, prefix + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("6372").ToLower(), AnchorKind.Option2);
+                        AddPollutantNodes(fieldNodes, prefix + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("1542").ToLower(), AnchorKind.Option3);
                     }
                 }
             }
 
-            parent.Nodes.AddRange(list.ToArray());
+            parent.Nodes.AddRange(fieldNodes.ToArray());
         }
 
-        private void AddPollutantNodes(List<NTreeNode> list, string text, AnchorKind kind)
+        private void AddPollutantNodes(List<NTreeNode> nodes, string caption, AnchorKind kind)
         {
-            KindedTreeNode node = new KindedTreeNode(text, kind);
-            list.Add(node);
+            KindedTreeNode node = new KindedTreeNode(caption, kind);
+            nodes.Add(node);
             foreach (TObject item in this.formMain.GetProject().Lists[26].Values)
             {
                 KindedTreeNode child = new KindedTreeNode(((TPollutant)item).ID, kind);
@@ -1596,15 +1596,15 @@ namespace PCSWMM
             {
                 return;
             }
-            List<int> list = new List<int>();
+            List<int> scenarioIndexes = new List<int>();
             // When input paths repeat, the first index wins, and the comparison ignores case, like
             // selectedScenarios.
-            Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+            Dictionary<string, int> indexByPath = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
             for (int i = 0; i < this.formMain.gclass1_0.list_0.Count; i++)
             {
-                if (!dictionary.ContainsKey(this.formMain.gclass1_0.list_0[i].InputPath))
+                if (!indexByPath.ContainsKey(this.formMain.gclass1_0.list_0[i].InputPath))
                 {
-                    dictionary.Add(this.formMain.gclass1_0.list_0[i].InputPath, i);
+                    indexByPath.Add(this.formMain.gclass1_0.list_0[i].InputPath, i);
                 }
             }
             for (int i = 0; i < this.lstScenarios.Items.Count; i++)
@@ -1612,15 +1612,15 @@ namespace PCSWMM
                 if (this.lstScenarios.Items[i].Checked)
                 {
                     var scenario = (ProjectScenario)this.lstScenarios.Items[i].Tag;
-                    if (dictionary.ContainsKey(scenario.InputPath))
+                    if (indexByPath.ContainsKey(scenario.InputPath))
                     {
                         int index;
-                        dictionary.TryGetValue(scenario.InputPath, out index);
-                        list.Add(index);
+                        indexByPath.TryGetValue(scenario.InputPath, out index);
+                        scenarioIndexes.Add(index);
                     }
                 }
             }
-            Tag = list;
+            Tag = scenarioIndexes;
             DialogResult = DialogResult.OK;
             Close();
         }
@@ -1645,8 +1645,8 @@ namespace PCSWMM
         private bool PushChanges()
         {
             StringBuilder oneError = null;
-            List<ProjectScenario> list = this.GetCheckedScenarios();
-            if (list.Count == 0)
+            List<ProjectScenario> scenarios = this.GetCheckedScenarios();
+            if (scenarios.Count == 0)
             {
                 string arg = this.lblScenarios.Text;
                 // The label text is lowercased and its last character dropped for the message, for
@@ -1681,8 +1681,8 @@ namespace PCSWMM
                 if (!pushSelected)
                     lastMode = tag;
 
-                for (int i = 0; i < list.Count; i++)
-                    PushToScenario(list[i], tag, tasks, oneError);
+                for (int i = 0; i < scenarios.Count; i++)
+                    PushToScenario(scenarios[i], tag, tasks, oneError);
 
                 return true;
             }
@@ -1712,14 +1712,14 @@ namespace PCSWMM
 
         private void StoreChecked(PushFavorite favorite)
         {
-            Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+            Dictionary<string, int> checkedItems = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
             foreach (NTreeNode current in this.GetActiveTree().Nodes)
             {
-                this.CollectChecked(dictionary, current);
+                this.CollectChecked(checkedItems, current);
             }
             if (favorite != null)
             {
-                favorite.SetAttributes(dictionary);
+                favorite.SetAttributes(checkedItems);
             }
         }
 
@@ -1729,7 +1729,7 @@ namespace PCSWMM
         /// </summary>
         private List<ProjectScenario> GetCheckedScenarios()
         {
-            List<ProjectScenario> list = new List<ProjectScenario>();
+            List<ProjectScenario> scenarios = new List<ProjectScenario>();
             selectedScenarios.Clear();
             for (var i = 0; i < this.lstScenarios.Items.Count; i++)
             {
@@ -1739,11 +1739,11 @@ namespace PCSWMM
                     if (!FormPushChanges.selectedScenarios.ContainsKey(scenario.InputPath))
                     {
                         FormPushChanges.selectedScenarios.Add(scenario.InputPath, i);
-                        list.Add(scenario);
+                        scenarios.Add(scenario);
                     }
                 }
             }
-            return list;
+            return scenarios;
         }
 
         /// <summary>
@@ -1800,14 +1800,14 @@ namespace PCSWMM
             try
             {
                 var project = scenario.LoadProject(scenarioErrors);
-                string text = Localizer2.GetLocalizedString("8641");
+                string heading = Localizer2.GetLocalizedString("8641");
                 // For language 0, the scenarios caption is made singular for the per-scenario log
                 // heading.
                 if (Localizer2.GetLanguage() == 0)
                 {
-                    text = text.Replace("Scenarios", "Scenario");
+                    heading = heading.Replace("Scenarios", "Scenario");
                 }
-                this.AppendLog(text + AppConstants.WordSpacing() + scenario.FilePath);
+                this.AppendLog(heading + AppConstants.WordSpacing() + scenario.FilePath);
                 for (int j = 0; j < tasks.Count; j++)
                 {
                     // A version check runs only on the SWMM engine; a task that fails it is
@@ -1855,9 +1855,9 @@ namespace PCSWMM
         {
             // The toggle's caption doubles as its state: "select all" ticks every root of the
             // active tree; any other caption unticks them.
-            bool flag = this.flagCommand.Properties.Text == this.selectAllText;
-            this.SetAllChecked(flag);
-            if (flag)
+            bool selectAll = this.flagCommand.Properties.Text == this.selectAllText;
+            this.SetAllChecked(selectAll);
+            if (selectAll)
             {
                 this.flagCommand.Properties.Text = this.selectNoneText;
             }

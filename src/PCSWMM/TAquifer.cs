@@ -18,7 +18,7 @@ namespace PCSWMM
 		/// UncertainData holds 12 flags while Data holds 14 values, so the two arrays are not
 		/// indexed one to one.
 		/// </summary>
-		public override TObject vmethod_0()
+		public override TObject CreateCopy()
 		{
 			TAquifer ta = new TAquifer
 			{

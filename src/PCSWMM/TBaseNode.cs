@@ -42,7 +42,7 @@ namespace PCSWMM
 			// returns one point.
 			if (this is TNode node && this.ObjType == 7 && node.IsPolygon)
 			{
-				return this.method_26(node.Vertices);
+				return this.PackVertices(node.Vertices);
 			}
 			return new List<TGIS_Point>
 			{
@@ -65,7 +65,7 @@ namespace PCSWMM
 
 		internal override void LoadGeometry(object state)
 		{
-			List<List<Vertex>> list = this.method_27(state);
+			List<List<Vertex>> list = this.UnpackVertices(state);
 			if (list != null)
 			{
 				// Only storage nodes keep the full ring list. Every node takes its X/Y from the
@@ -621,7 +621,7 @@ namespace PCSWMM
 			{
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(Links[i].Node1, ID))
 				{
-					method_15(Links[i]);
+					AddDownstream(Links[i]);
 				}
 			}
 		}
@@ -875,7 +875,7 @@ namespace PCSWMM
 						{
 							GeneralNotes = value;
 						}
-						method_3();
+						CommitNotes();
 					}
 					else
 					{

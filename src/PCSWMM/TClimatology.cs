@@ -116,18 +116,18 @@ namespace PCSWMM
 		/// </summary>
 		internal string GetTempDataSourceName()
 		{
-			string text = FormClimatology.string_4[0];
+			string text = FormClimatology.TemperatureSources[0];
 			int tempDataSource = this.TempDataSource;
 			if (tempDataSource != 2)
 			{
 				if (tempDataSource == 1)
 				{
-					text = FormClimatology.string_4[1];
+					text = FormClimatology.TemperatureSources[1];
 				}
 			}
 			else
 			{
-				text = FormClimatology.string_4[2];
+				text = FormClimatology.TemperatureSources[2];
 			}
 			return text;
 		}
@@ -135,7 +135,7 @@ namespace PCSWMM
 		internal void SetTempDataSourceFromName(string name)
 		{
 			// An index of 0 and a failed lookup both map to source 0.
-			int num = AppHelpers.FindPrefixIndex(name, FormClimatology.string_4, 4);
+			int num = AppHelpers.FindPrefixIndex(name, FormClimatology.TemperatureSources, 4);
 			if (num > 0)
 			{
 				this.TempDataSource = num;

@@ -361,7 +361,7 @@ namespace PCSWMM
             // Data stores whatever validation returns, not the raw input.
             var headerName = fields[fieldIndex].ShortName;
 
-            var validated = PyValidate.SetField(vmethod_2(), headerName, inputText);
+            var validated = PyValidate.SetField(GetMapShape(), headerName, inputText);
 
 
 

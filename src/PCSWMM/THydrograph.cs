@@ -23,7 +23,7 @@ namespace PCSWMM
 			this.HasChanged = true;
 		}
 
-		public override TObject vmethod_0()
+		public override TObject CreateCopy()
 		{
 			THydrograph thydrograph = new THydrograph
 			{

@@ -205,7 +205,7 @@ namespace PCSWMM
 		/// </summary>
 		private TPattern BuildMergedPattern(List<TInflow> chain, TPattern basePattern, out double average)
 		{
-			TPattern tpattern = (TPattern)basePattern.vmethod_0();
+			TPattern tpattern = (TPattern)basePattern.CreateCopy();
 			double total = 0.0;
 			double[] periodSums = this.SumPeriodValues(chain, basePattern);
 			for (int i = 0; i < periodSums.Length; i++)

@@ -51,7 +51,7 @@ namespace PCSWMM
 		/// Each nonpoint source is cloned rather than shared, so edits to the copy do not reach the
 		/// original.
 		/// </summary>
-		public override TObject vmethod_0()
+		public override TObject CreateCopy()
 		{
 			TLanduse tl = new TLanduse
 			{
@@ -63,7 +63,7 @@ namespace PCSWMM
 			}
 			for (int i = 0; i < this.NonpointSources.Count; i++)
 			{
-				tl.NonpointSources.Add((TNonpointSource)this.NonpointSources[i].vmethod_0());
+				tl.NonpointSources.Add((TNonpointSource)this.NonpointSources[i].CreateCopy());
 			}
 			this.UncertainData.CopyTo(tl.UncertainData, 0);
 			this.UncertainNonData.CopyTo(tl.UncertainNonData, 0);

@@ -421,7 +421,7 @@ namespace PCSWMM
                 if (!string.IsNullOrEmpty(subcatchId))
                 {
                     TSubcatch subcatch = AppContext.MainForm.GetProject().LookupSubcatch(subcatchId);
-                    base.method_15(subcatch);
+                    base.AddDownstream(subcatch);
                     return;
                 }
             }
@@ -431,7 +431,7 @@ namespace PCSWMM
                 if (!string.IsNullOrEmpty(subcatchId))
                 {
                     TLink link = AppContext.MainForm.GetProject().FindLinkInAnyList(subcatchId);
-                    base.method_15(link);
+                    base.AddDownstream(link);
                 }
             }
         }

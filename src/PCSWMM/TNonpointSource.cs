@@ -17,7 +17,7 @@ namespace PCSWMM
 		/// <summary>
 		/// Copies only the ID and the two data arrays. ObjType is not set in this class.
 		/// </summary>
-		public override TObject vmethod_0()
+		public override TObject CreateCopy()
 		{
 			TNonpointSource tn = new TNonpointSource
 			{

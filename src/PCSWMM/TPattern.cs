@@ -33,7 +33,7 @@ namespace PCSWMM
 			this.Multipliers = new List<string>();
 		}
 
-		public override TObject vmethod_0()
+		public override TObject CreateCopy()
 		{
 			TPattern tp = new TPattern(this.ObjType)
 			{

@@ -14,7 +14,7 @@ namespace PCSWMM
 			this.UncertainData = new int[7];
 		}
 
-		public override TObject vmethod_0()
+		public override TObject CreateCopy()
 		{
 			TPollutant tp = new TPollutant
 			{

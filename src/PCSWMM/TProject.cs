@@ -1223,19 +1223,19 @@ namespace PCSWMM
             int bit = index % 8;
 
             Stack<TObject> pending = new Stack<TObject>();
-            start.method_16(pending, false);
+            start.PushDownstream(pending, false);
             while (pending.Count > 0)
             {
                 current = pending.Pop();
                 // Runs on every popped object before the visited test. chunkCount sets how many
                 // chunks each object must be able to hold.
-                current.method_4(chunkCount);
+                current.EnsureVisitMarks(chunkCount);
                 // Already visited from this start, so it is skipped. This stops cycles and shared
                 // downstream paths from adding the value twice.
-                if (current.method_6(chunk, bit)) continue;
-                current.method_5(chunk, bit);
-                current.method_14(value);
-                current.method_16(pending, false);
+                if (current.IsVisited(chunk, bit)) continue;
+                current.MarkVisited(chunk, bit);
+                current.AddUpLength(value);
+                current.PushDownstream(pending, false);
             }
             onDone();
         }
@@ -2407,7 +2407,7 @@ namespace PCSWMM
             {
                 foreach (TObject item in Lists[listIndex].Values)
                 {
-                    item.method_13();
+                    item.ReleaseVisitMarks();
                 }
             }
         }
@@ -2421,7 +2421,7 @@ namespace PCSWMM
             {
                 foreach (TObject item in Lists[listIndex].Values)
                 {
-                    item.method_10();
+                    item.ResetWalkState();
                 }
             }
 
@@ -2429,7 +2429,7 @@ namespace PCSWMM
             {
                 foreach (TObject item in Lists[listIndex].Values)
                 {
-                    item.vmethod_1();
+                    item.ConnectDownstream();
                 }
             }
         }

@@ -21,7 +21,7 @@ namespace PCSWMM
 		/// The uncertainty flags are copied into the array that the new object's constructor
 		/// already sized.
 		/// </summary>
-		public override TObject vmethod_0()
+		public override TObject CreateCopy()
 		{
 			TRaingage tr = new TRaingage
 			{

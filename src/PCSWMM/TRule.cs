@@ -8,7 +8,7 @@ namespace PCSWMM
 		/// <summary>
 		/// The rule text is a string, so sharing it between the copies is harmless.
 		/// </summary>
-		public override TObject vmethod_0()
+		public override TObject CreateCopy()
 		{
 			return new TRule
 			{

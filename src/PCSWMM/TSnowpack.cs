@@ -51,7 +51,7 @@ namespace PCSWMM
 			this.UncertainData = new int[27];
 		}
 
-		public override TObject vmethod_0()
+		public override TObject CreateCopy()
 		{
 			// The non-US constructor is enough here, because every unit-dependent field is
 			// overwritten below.

@@ -394,7 +394,7 @@ public class GisShapeTests
     {
         TGIS_Shape j1 = main.LayerSync.FindShapeInLayer(1, "J1");
         main.SetCurrentLayer(j1.Layer);
-        main.attrCtrl.method_44(j1);
+        main.attrCtrl.ShowShapeFields(j1);
         ExtendedPropertyGrid grid = main.attrCtrl.propGrid;
         if (field != null)
             System.ComponentModel.TypeDescriptor.GetProperties(grid.SelectedObject).Find(field, true).SetValue(grid.SelectedObject, value);

@@ -107,7 +107,7 @@ public class ModelEditTests
                 main.ShowRestructureDialog(false);
             }
             // J1's Owner set in the property editor, as its grid does.
-            main.attrCtrl.method_44(main.gclass27_0.FindShapeInLayer(1, "J1"));
+            main.attrCtrl.ShowShapeFields(main.gclass27_0.FindShapeInLayer(1, "J1"));
             object shown = main.attrCtrl.propGrid.SelectedObject;
             TypeDescriptor.GetProperties(shown).Find("Owner", true).SetValue(shown, "City");
             Assert.True(main.SaveProject());

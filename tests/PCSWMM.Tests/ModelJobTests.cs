@@ -55,7 +55,7 @@ public class ModelJobTests
     /// <summary>Sets a value in the property editor as its grid does for the shown shape.</summary>
     private static void EditProperty(FormMain main, TGIS_Shape shape, string field, string value)
     {
-        main.attrCtrl.method_44(shape);
+        main.attrCtrl.ShowShapeFields(shape);
         object shown = main.attrCtrl.propGrid.SelectedObject;
         TypeDescriptor.GetProperties(shown).Find(field, true).SetValue(shown, value);
     }

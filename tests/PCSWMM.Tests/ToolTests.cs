@@ -151,7 +151,7 @@ public class ToolTests
             main.OpenProject(inp);
             MainWindow.Pump(300);
             // Width 100 -> 50 in the property editor: the Length field's expression gives 1.5 ha * 10000 / 50.
-            main.attrCtrl.method_44(main.gclass27_0.FindShapeInLayer(0, "S1"));
+            main.attrCtrl.ShowShapeFields(main.gclass27_0.FindShapeInLayer(0, "S1"));
             object shown = main.attrCtrl.propGrid.SelectedObject;
             System.ComponentModel.TypeDescriptor.GetProperties(shown).Find("Width", true).SetValue(shown, "50");
             length = main.gclass27_0.FindShapeInLayer(0, "S1").GetField("Length");

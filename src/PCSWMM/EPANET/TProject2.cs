@@ -1242,7 +1242,7 @@ namespace PCSWMM.EPANET
             {
                 foreach (var obj_ in Lists[i].Values)
                 {
-                    obj_.method_10();
+                    obj_.ResetWalkState();
                 }
             }
 
@@ -1250,7 +1250,7 @@ namespace PCSWMM.EPANET
             {
                 foreach (var obj_ in Lists[i].Values)
                 {
-                    obj_.vmethod_1();
+                    obj_.ConnectDownstream();
                 }
             }
         }

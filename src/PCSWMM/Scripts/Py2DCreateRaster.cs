@@ -113,23 +113,23 @@ namespace PCSWMM.Scripts
                 }
                 TGIS_LayerPixel oLayer = new TGIS_LayerFLT();
                 oLayer.Build(true, layer2D.CS, extent, CellSize);
-                // grid_ receives the interpolated values. grid_2 is a mask that marks which raster
+                // values receives the interpolated values. mask is a mask that marks which raster
                 // cells lie inside a contributing 2D cell.
-                FloatGrid grid_ = new FloatGrid(oLayer);
-                FloatGrid grid_2 = new FloatGrid(oLayer);
-                createRaster(grid_, grid_2, layer2D, fieldName, depthField);
+                FloatGrid values = new FloatGrid(oLayer);
+                FloatGrid mask = new FloatGrid(oLayer);
+                createRaster(values, mask, layer2D, fieldName, depthField);
                 TGIS_LayerVector obsLayer;
                 // Obstructions are cleared after interpolation and DEM subtraction, so nothing is
                 // interpolated back into them.
                 if (mainForm.method_10().method_30(out obsLayer))
                 {
-                    removeObstructions(grid_, obsLayer);
+                    removeObstructions(values, obsLayer);
                 }
                 // The raster is saved before the layer is reloaded. The view then picks up the new
                 // file, not stale data.
-                grid_.SaveWithProjection(OutRasterFilePath, layer2D.CS);
+                values.SaveWithProjection(OutRasterFilePath, layer2D.CS);
                 float minV, maxV;
-                grid_.GetMinMax(out minV, out maxV);
+                values.GetMinMax(out minV, out maxV);
                 GridInterpolator.SaveLayer(OutRasterFilePath, ColorRamp2.GetOutputUnits(), maxV, minV);
                 string name = Path.GetFileNameWithoutExtension(OutRasterFilePath);
                 // Any existing layer with the file's base name is deleted first, so the reload

@@ -63,7 +63,7 @@ namespace PCSWMM.Scripts
 					}
 					else if (AppHelpers.EqualsIgnoreCaseTrimmed(inflow.Data[2], "FLOW"))
 					{
-						inflow.Data[2] = FormInflows.string_1[1]; //Concentration
+						inflow.Data[2] = FormInflows.InflowTypes[1]; //Concentration
 					}
 
 					node.UpdateInflowField();
@@ -113,7 +113,7 @@ namespace PCSWMM.Scripts
 				}
 				else
 				{
-					inflow.Data[2] = PyValidate.CheckList(FormInflows.string_1, value);
+					inflow.Data[2] = PyValidate.CheckList(FormInflows.InflowTypes, value);
 				}
 
 				node.Changed();

@@ -50,10 +50,10 @@ namespace PCSWMM.Scripts
 
         private bool okFlag;
 
-        internal PyProfile(TBaseProject project, TProfileFavorite tprofileFavorite_0)
+        internal PyProfile(TBaseProject project, TProfileFavorite favorite)
         {
             this.project = project;
-            this.profile = tprofileFavorite_0;
+            this.profile = favorite;
         }
 
         /// <summary>
@@ -118,12 +118,12 @@ namespace PCSWMM.Scripts
             }
         }
 
-        private void getLinkList(List<PyLink> list_0)
+        private void getLinkList(List<PyLink> links)
         {
             // profileList alternates node, link, node, so links sit at odd positions.
             for (int i = 1; i < this.profileList.Count; i += 2)
             {
-                list_0.Add(this.linkList[this.profileList[i]].CreatePyLink(this.project));
+                links.Add(this.linkList[this.profileList[i]].CreatePyLink(this.project));
             }
         }
 
@@ -182,27 +182,27 @@ namespace PCSWMM.Scripts
 
         private PyVisualObject[] getProfileNodes()
         {
-            List<PyVisualObject> list_ = new List<PyVisualObject>();
+            List<PyVisualObject> nodes = new List<PyVisualObject>();
             this.findPath();
             if (this.okFlag)
             {
-                this.getNodeList(list_);
+                this.getNodeList(nodes);
             }
-            return list_.ToArray();
+            return nodes.ToArray();
         }
 
         private PyLink[] getProfileLinks()
         {
-            List<PyLink> list_ = new List<PyLink>();
+            List<PyLink> links = new List<PyLink>();
             this.findPath();
             if (this.okFlag)
             {
-                this.getLinkList(list_);
+                this.getLinkList(links);
             }
-            return list_.ToArray();
+            return links.ToArray();
         }
 
-        private void getNodeList(List<PyVisualObject> list_0)
+        private void getNodeList(List<PyVisualObject> nodes)
         {
             // Nodes sit at even positions of profileList.
             for (int i = 0; i < this.profileList.Count; i += 2)
@@ -213,7 +213,7 @@ namespace PCSWMM.Scripts
                 {
                     throw new Exception(string.Format(StringTable.LookupText("2633"), str));
                 }
-                list_0.Add(node.CreatePyVisualObject(this.project));
+                nodes.Add(node.CreatePyVisualObject(this.project));
             }
         }
 
@@ -312,9 +312,9 @@ namespace PCSWMM.Scripts
             this.errLog = new StringBuilder();
         }
 
-        private void logErrorMsg(string string_0)
+        private void logErrorMsg(string message)
         {
-            this.errLog.AppendLine(string_0);
+            this.errLog.AppendLine(message);
         }
 
         private void refreshList()
