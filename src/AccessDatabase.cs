@@ -116,7 +116,7 @@ internal static class AccessDatabase
 		tableNames[path] = tableName;
 		if (mainForm != null)
 		{
-			isActiveDB = (mainForm.gclass309_0 != null && AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.gclass309_0.AccessDatabasePath, path)) || (mainForm.GetRealtimeSettings() != null && AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.GetRealtimeSettings().DatabasePath, path));
+			isActiveDB = (mainForm.radarDataManager != null && AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.radarDataManager.AccessDatabasePath, path)) || (mainForm.GetRealtimeSettings() != null && AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.GetRealtimeSettings().DatabasePath, path));
 		}
 		return true;
 	}

@@ -6,8 +6,6 @@ using System.IO;
 /// </summary>
 internal partial class AnalysisState
 {
-    internal LayerStyle class988_0 => EpanetStyle;
-
     /// <summary>
     /// The 2D animation style; its arrows are drawn while it is enabled.
     /// </summary>

@@ -350,7 +350,7 @@ internal partial class AnalysisState
     /// </summary>
     internal string GetLongestDescription()
     {
-        string currentDescription = AppContext.MainForm.GIStable.method_8().Description;
+        string currentDescription = AppContext.MainForm.GIStable.GetViewModel().Description;
         foreach (FavoritePage value in Favorites.Values)
         {
             if (value.Description.Length > currentDescription.Length)

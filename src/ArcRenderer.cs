@@ -26,7 +26,7 @@ internal class ArcRenderer : ShapeArrowRenderer
 		{
 			// The mode is cached here so RenderArrow can reuse it, which means CanDraw must run
 			// before RenderArrow for each shape.
-			this.renderMode = this.mainForm.method_498(((TatukGIS.NDK.TGIS_Layer)this.shape.Layer).Name);
+			this.renderMode = this.mainForm.GetLayerNameIndex(((TatukGIS.NDK.TGIS_Layer)this.shape.Layer).Name);
 			if (this.renderMode == 4)
 			{
 				result = true;
@@ -138,11 +138,11 @@ internal class ArcRenderer : ShapeArrowRenderer
 		float reach = 3f * radius / 2f;
 		TGIS_Point pt = new TGIS_Point((double)basePoint.X, (double)basePoint.Y);
 		TGIS_Point pt2 = new TGIS_Point((double)center.X, (double)center.Y);
-		angle = this.mainForm.mapControl_0.method_231(pt, pt2);
+		angle = this.mainForm.MapPanel.method_231(pt, pt2);
 		// The angle is compared with pi to choose which side of the radius the arrowhead's offset
 		// points are placed on.
 		bool belowPi = angle < 3.141592653589793;
-		TGIS_Point ptGeo = this.mainForm.mapControl_0.method_232(pt2, angle, radius, belowPi, true);
+		TGIS_Point ptGeo = this.mainForm.MapPanel.method_232(pt2, angle, radius, belowPi, true);
 		PointF[] points = new PointF[5];
 		points[points.Length - 1] = (points[0] = center);
 		points[3] = new PointF((float)ptGeo.X, (float)ptGeo.Y);
@@ -150,7 +150,7 @@ internal class ArcRenderer : ShapeArrowRenderer
 		// beyond center.
 		points[1] = new PointF(points[0].X + (points[0].X - basePoint.X) * reach / radius, points[0].Y + (points[0].Y - basePoint.Y) * reach / radius);
 		pt = new TGIS_Point((double)points[1].X, (double)points[1].Y);
-		ptGeo = this.mainForm.mapControl_0.method_232(pt, angle, radius, belowPi, true);
+		ptGeo = this.mainForm.MapPanel.method_232(pt, angle, radius, belowPi, true);
 		points[2] = new PointF((float)ptGeo.X, (float)ptGeo.Y);
 		return points;
 	}
@@ -180,7 +180,7 @@ internal class ArcRenderer : ShapeArrowRenderer
 		// The tip is moved to the midpoint between the old tip and the base centre, so the two
 		// arrowheads meet there.
 		triangle[0] = (PointF)Point.Round(new PointF((triangle[0].X + baseCenter.X) / 2f, (triangle[0].Y + baseCenter.Y) / 2f));
-		this.mainForm.mapControl_0.method_12().HeadStyle = MapControl.ArrowStyle.Filled;
+		this.mainForm.MapPanel.method_12().HeadStyle = MapControl.ArrowStyle.Filled;
 		base.RenderArrow(triangle);
 		PointF[] mirrored = new PointF[3];
 		mirrored[0] = triangle[0];

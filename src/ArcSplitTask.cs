@@ -66,7 +66,7 @@ internal class ArcSplitTask
 		// Field names are compared case-insensitively, so two fields that differ only in case keep
 		// only the first.
 		Dictionary<string, TGIS_FieldType> fieldTypes = new Dictionary<string, TGIS_FieldType>(StringComparer.InvariantCultureIgnoreCase);
-		bool isManagedLayer = this.formMain.method_11().method_3(this.layer);
+		bool isManagedLayer = this.formMain.GetRunoffSettings().IsSubcatchmentLayer(this.layer);
 		TGIS_Topology topology = new TGIS_Topology();
 		List<TField> fields = LayerFieldConfig.GetCachedFields(this.layer);
 		TGIS_Extent visibleExtent = this.formMain.tgis_ViewerWnd_0.VisibleExtent;
@@ -142,7 +142,7 @@ internal class ArcSplitTask
 						}
 						else if (isManagedLayer)
 						{
-							this.formMain.method_11().DeleteShape(shape);
+							this.formMain.GetRunoffSettings().DeleteShape(shape);
 						}
 						else
 						{
@@ -225,7 +225,7 @@ internal class ArcSplitTask
 			}
 			if (isManagedLayer)
 			{
-				this.formMain.method_11().method_29(part, false, null);
+				this.formMain.GetRunoffSettings().AddShape(part, false, null);
 			}
 			else
 			{
@@ -242,7 +242,7 @@ internal class ArcSplitTask
 	{
 		string prefix = ArcSplitTask.GetNamePrefix(name);
 		int suffix = 1;
-		while (this.formMain.method_11().method_37(prefix + suffix.ToString()))
+		while (this.formMain.GetRunoffSettings().IdExists(prefix + suffix.ToString()))
 		{
 			suffix++;
 		}

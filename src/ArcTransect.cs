@@ -17,7 +17,7 @@ internal class ArcTransect : TTransect
 	{
 		this.ID = Localizer2.GetLocalizedString("7723");
 		FormMain formMain = AppContext.MainForm;
-        double num = formMain.method_7().double_3;
+        double num = formMain.GetTransectManager().IntervalValue;
         TGIS_LayerPixel pixelLayer = formMain.GetActivePixelLayer();
 		bool flag = false;
 		if (formMain.GetProject() == null && arcShape.Layer != null && ((TGIS_Layer)arcShape.Layer).CS is TGIS_CSGeographicCoordinateSystem)

@@ -729,7 +729,7 @@ public class ArmInterfaceExporter
 
     internal static void RemoveInflowReferences(TProject swmmProject, ProjectFile projectFile)
     {
-      if (AppContext.MainForm.method_636() || swmmProject == null)
+      if (AppContext.MainForm.IsEpanetEngine() || swmmProject == null)
         return;
       string arm_filename = ArmInterfaceExporter.GetInterfaceFileName(projectFile);
       // Iterates backwards so that RemoveAt does not shift entries that have not been checked yet.
@@ -812,12 +812,12 @@ public class ArmInterfaceExporter
     {
       TaskDialog oformMessage0 = new TaskDialog(AppContext.MainForm);
       string str = Localizer2.GetLocalizedString("9723");
-      oformMessage0.method_8(1, null, Localizer2.GetLocalizedString("604"), str);
+      oformMessage0.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("604"), str);
       str = Localizer2.GetLocalizedString("9724");
-      oformMessage0.method_8(2, null, Localizer2.GetLocalizedString("32"), str);
+      oformMessage0.AddButtonWithDetail(2, null, Localizer2.GetLocalizedString("32"), str);
       string Message = Localizer2.GetLocalizedString("9725") + "<br/><br/>" + Localizer2.GetLocalizedString("9728");
-      oformMessage0.method_10(Localizer2.GetLocalizedString("9726"), Localizer2.GetLocalizedString("9727"), Message, 0, 2);
-      return oformMessage0.method_11() == 1;
+      oformMessage0.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("9726"), Localizer2.GetLocalizedString("9727"), Message, 0, 2);
+      return oformMessage0.ShowDialog() == 1;
     }
 
     /// <summary>Returns the Interface file line that uses the ARM inflows</summary>
@@ -909,13 +909,13 @@ public class ArmInterfaceExporter
       {
         TaskDialog oformMessage0 = new TaskDialog(AppContext.MainForm);
         string continueText = Localizer2.GetLocalizedString("8484");
-        oformMessage0.method_8(1, PCSWMM.Properties.Resources.greenCheckMark48, continueText, (string) null);
+        oformMessage0.AddButtonWithDetail(1, PCSWMM.Properties.Resources.greenCheckMark48, continueText, (string) null);
         string cancelText = Localizer2.GetLocalizedString("740");
-        oformMessage0.method_8(2, PCSWMM.Properties.Resources.cancel48, cancelText, (string) null);
+        oformMessage0.AddButtonWithDetail(2, PCSWMM.Properties.Resources.cancel48, cancelText, (string) null);
         string instruction = Localizer2.GetLocalizedString("9730");
         string Message = Localizer2.GetLocalizedString("1238") + AppConstants.WordSpacing() + Math.Round(scaledDuration).ToString() + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("4296");
-        oformMessage0.method_10(Localizer2.GetLocalizedString("1182") + AppConstants.ColonSeparator() + this.InterfaceSettings().ProjectName, instruction, Message, 0, 2);
-        if (oformMessage0.method_11() != 1)
+        oformMessage0.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("1182") + AppConstants.ColonSeparator() + this.InterfaceSettings().ProjectName, instruction, Message, 0, 2);
+        if (oformMessage0.ShowDialog() != 1)
           return false;
       }
       return true;
@@ -1006,14 +1006,14 @@ public class ArmInterfaceExporter
     {
       start = end = DateTime.Now;
       string Text = this.project.Options.Data[3] + " " + this.project.Options.Data[4];
-      if (!AppHelpers.TryParseDateTimeWithFormat(Text, AppContext.MainForm.dateTimeFormatInfo_0, ref start))
+      if (!AppHelpers.TryParseDateTimeWithFormat(Text, AppContext.MainForm.dateTimeFormat, ref start))
       {
         this.LogError(string.Format(Localizer2.GetLocalizedString("3571"), (object) Text));
         return false;
       }
       end = DateTime.Now;
       Text = this.project.Options.Data[7] + " " + this.project.Options.Data[8];
-      if (!AppHelpers.TryParseDateTimeWithFormat(Text, AppContext.MainForm.dateTimeFormatInfo_0, ref end))
+      if (!AppHelpers.TryParseDateTimeWithFormat(Text, AppContext.MainForm.dateTimeFormat, ref end))
       {
         this.LogError(string.Format(Localizer2.GetLocalizedString("3573"), (object) Text));
         return false;
@@ -1150,7 +1150,7 @@ public class ArmInterfaceExporter
     internal void ShowResult()
     {
       if (this.HasErrors())
-        AppContext.MainForm.method_766(this.GetErrorSummary(), AppConstants.ApplicationTitle);
+        AppContext.MainForm.WriteLogMessage(this.GetErrorSummary(), AppConstants.ApplicationTitle);
       else
         FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("3559"), Localizer2.GetLocalizedString("3560") + this.InterfaceSettings().ProjectName, MessageBoxIcon.Hand);
     }

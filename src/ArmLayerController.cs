@@ -79,7 +79,7 @@ public class ArmLayerController
 
 	public void SaveSubcatchmentFile()
 	{
-		mainForm.GetContext().method_5(mainForm.gclass1_0.string_114);
+		mainForm.GetContext().RemoveByPath(mainForm.gclass1_0.string_114);
 	}
 
 	private void MoveLayerToSubcatchments()
@@ -94,7 +94,7 @@ public class ArmLayerController
 				mainForm.tgis_ViewerWnd_0.Items[num3] = mainForm.tgis_ViewerWnd_0.Items[num3 - 1];
 			}
 			mainForm.tgis_ViewerWnd_0.Items[num2] = (TGIS_Layer)layer;
-			mainForm.layerCtrl.gclass283_0.method_9();
+			mainForm.layerCtrl.gclass283_0.RefreshGallery();
 		}
 	}
 
@@ -117,7 +117,7 @@ public class ArmLayerController
 
 	protected void RefreshSubcatchments()
 	{
-		if (mainForm.method_11().imethod_0())
+		if (mainForm.GetRunoffSettings().IsEnabled())
 		{
 			mainForm.gclass1_0.method_116();
 			// Style is applied before the layer is moved, and the move is only done when the check

@@ -66,7 +66,7 @@ internal class BackStageButton : NDecorator
 		// Text takes the accent colour when not hovered and the palette text colour when hovered.
 		if (!this.DrawHoverState(graphics))
 		{
-			text.Color = FormMain.color_7;
+			text.Color = FormMain.darkGrayColor;
 		}
 		// Text is drawn one pixel higher than the true centre.
 		clip.Offset(0, -1);

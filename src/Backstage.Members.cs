@@ -9,13 +9,7 @@ using Nevron.UI.WinForm.Controls;
 /// </summary>
 public partial class Backstage
 {
-    internal static string smethod_2(string text, string color) => FormatGalleryLabel(text, color);
-
-    public static void smethod_3(NGalleryPanel galleryPanel, Image image, string text, object tag) => AddGalleryItem(galleryPanel, image, text, tag);
-
     public static void AddItem(NGalleryPanel galleryPanel, Image image, string text, object tag) => AddGalleryItem(galleryPanel, image, text, tag);
-
-    internal static string smethod_4(string text, int maxWidth, Graphics graphics, Font font) => TruncateText(text, maxWidth, graphics, font);
 
     public static Image smethod_6(string path, Size maxSize, Image fallback, out bool isDefault) => LoadProjectThumbnail(path, maxSize, fallback, out isDefault);
 
@@ -23,15 +17,7 @@ public partial class Backstage
 
     public static bool smethod_14(string caption, ProjectFile project, string path, ReportSection kind, out string newPath) => RenameProjectFiles(caption, project, path, kind, out newPath);
 
-    public static bool smethod_21(string caption, ProjectFile project, string path, ReportSection kind, StringBuilder log) => DeleteProjectFiles(caption, project, path, kind, log);
-
-    public static void smethod_23(FileStream[] fileStreams) => CloseStreams(fileStreams);
-
-    public static bool smethod_24(StringBuilder log, List<string> files, FileStream[] fileStreams) => LockFiles(log, files, fileStreams);
-
     public static bool HasLockedFiles(StringBuilder log, List<string> files, FileStream[] fileStreams) => LockFiles(log, files, fileStreams);
 
     internal static bool VerifyAccess(ProjectPackager packager, QualityKind action) => CheckFileLock(packager, action);
-
-    internal void method_0(ProjectScenario scenario) => LoadProject(scenario);
 }

@@ -79,7 +79,7 @@ internal partial class BaseFavoriteManager : MyPopup, IViewHost
 		InitializeManagerComponent();
 		// Title is cleared before it is used as the caption of the input and overwrite dialogs.
 		Title = null;
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		// InitializeCommands relies on AddCommand and barCommands, which
 		// InitializeManagerComponent creates, so the two calls must stay in this order.
 		InitializeCommands();

@@ -110,7 +110,7 @@ public partial class BaseLayerProperties : UserControl
 			{
 				// chartFields is replaced by a new list here, so the list cleared in
 				// LoadLayerSettings is not the one used afterwards.
-				chartFields = mainForm.GIStable.method_63(layer, true, false);
+				chartFields = mainForm.GIStable.GetFieldsForLayer(layer, true, false);
 				AddMissingFieldsToList(layer);
 				queryTextHelper.BindLayer(layer, chartFields);
 			}
@@ -125,7 +125,7 @@ public partial class BaseLayerProperties : UserControl
 	{
 		// Does nothing unless method_636 returns true, and also when there is no layer or no field
 		// list.
-		if (!mainForm.method_636() || layer == null || chartFields == null)
+		if (!mainForm.IsEpanetEngine() || layer == null || chartFields == null)
 		{
 			return;
 		}
@@ -229,7 +229,7 @@ public partial class BaseLayerProperties : UserControl
 		{
 			PopulateChartAttributeCell(dataGridViewComboBoxCell);
 		}
-		bool advanced = currentLayer != null && mainForm.method_235(currentLayer.LayerIndex);
+		bool advanced = currentLayer != null && mainForm.IsValidLayerType(currentLayer.LayerIndex);
 		InitializeChartStyleCombo(advanced);
 	}
 
@@ -582,18 +582,18 @@ public partial class BaseLayerProperties : UserControl
 		line1 = new SeparatorLine();
 		pnlMain.Controls.Add(line1);
 		line1.BackColor = Color.Transparent;
-		line1.method_9(true);
-		line1.method_11(0);
-		line1.method_5(DashStyle.Custom);
-		line1.method_1(1);
+		line1.Expandable = true;
+		line1.ScrollPosition = 0;
+		line1.LineStyle = DashStyle.Custom;
+		line1.Thickness = 1;
 		line1.Location = new Point(classGallery.Bounds.Right + 2, -40);
 		line1.Name = "line1";
-		line1.method_3(ToggleState.Value1);
+		line1.Direction = ToggleState.Value1;
 		// The line reaches 40 pixels above and below the panel, so its ends stay out of view.
 		line1.Size = new Size(3, pnlMain.Height + 80);
 		line1.TabIndex = 154;
-		line1.method_15(classGallery);
-		line1.method_13(0);
+		line1.GalleryPanel = classGallery;
+		line1.ThumbLength = 0;
 	}
 
 	private void BindQueryButtons()
@@ -625,11 +625,11 @@ public partial class BaseLayerProperties : UserControl
 		lineLight.Location = new Point(btnChart.Location.X, btnQuery.Bounds.Bottom - 1);
 		lineBorder.Location = new Point(btnQuery.Location.X, btnQuery.Bounds.Bottom - 1);
 		lineLight.Width = btnQuery.Width - 2;
-		lineLight.method_7(mainForm.color_3);
+		lineLight.LineColor = mainForm.color_3;
 		SeparatorLine borderLine = lineBorder;
 		Color color;
-		line1.method_7(color = Nevron.UI.WinForm.Controls.NUIManager.Palette.ControlBorder);
-		borderLine.method_7(color);
+		line1.LineColor = color = Nevron.UI.WinForm.Controls.NUIManager.Palette.ControlBorder;
+		borderLine.LineColor = color;
 		lineBorder.BringToFront();
 		lineLight.BringToFront();
 		line1.Location = new Point(lineBorder.Location.X, lineBorder.Location.Y);

@@ -11,7 +11,7 @@ public partial class BaseLayerProperties : UserControl
 {
 	private void WireChartEvents()
 	{
-		cmbChartStyle.method_18(OnChartStyleChanged);
+		cmbChartStyle.SelectedIndexChanged(OnChartStyleChanged);
 		numChartSize.ValueChanged += numChartSize_ValueChanged;
 		txtChartMaxY.TextChanged += txtChartMaxY_TextChanged;
 		txtChartMaxY.KeyPress += AppHelpers.HandleDecimalKeyPress;
@@ -23,7 +23,7 @@ public partial class BaseLayerProperties : UserControl
 		gclass101_0.CellContentClick += OnCellContentClick;
 		gclass101_0.CellEndEdit += scenarioGrid_CellEndEdit;
 		gclass101_0.DataError += HandleDataError;
-		cmbChartAttribute.method_18(OnChartAttributeChanged);
+		cmbChartAttribute.SelectedIndexChanged(OnChartAttributeChanged);
 	}
 
 	private void gridChart_CellValidating(object sender, DataGridViewCellValidatingEventArgs e)
@@ -78,8 +78,8 @@ public partial class BaseLayerProperties : UserControl
 	{
 		if (!SuppressEvents && gclass259_0 != null)
 		{
-			gclass259_0.method_5(cmbChartAttribute.Text);
-			gclass259_0.method_1(true);
+			gclass259_0.ChartField = cmbChartAttribute.Text;
+			gclass259_0.NeedsRefresh = true;
 		}
 	}
 
@@ -181,24 +181,24 @@ public partial class BaseLayerProperties : UserControl
 
 	private void LoadChartColors()
 	{
-		if (gclass259_0 == null || gclass259_0.list_2 == null)
+		if (gclass259_0 == null || gclass259_0.ChartColors == null)
 		{
 			return;
 		}
 		// Only as many colours as both the eight chart rows and the stored list hold are copied,
 		// so either side may be shorter without going out of range.
-		int count = Math.Min(gridChart.Rows.Count, gclass259_0.list_2.Count);
+		int count = Math.Min(gridChart.Rows.Count, gclass259_0.ChartColors.Count);
 		for (int i = 0; i < count; i++)
 		{
-			gridChart.Rows[i].Cells[0].Value = gclass259_0.list_2[i];
+			gridChart.Rows[i].Cells[0].Value = gclass259_0.ChartColors[i];
 		}
 	}
 
 	private void SaveChartColors()
 	{
-		if (gclass259_0 != null && gclass259_0.list_2 != null)
+		if (gclass259_0 != null && gclass259_0.ChartColors != null)
 		{
-			int count = Math.Min(gridChart.Rows.Count, gclass259_0.list_2.Count);
+			int count = Math.Min(gridChart.Rows.Count, gclass259_0.ChartColors.Count);
 			for (int i = 0; i < count; i++)
 			{
 				// Cells whose value is not a Color, such as cleared ones, leave the stored colour
@@ -206,10 +206,10 @@ public partial class BaseLayerProperties : UserControl
 				if (gridChart.Rows[i].Cells[0].Value is Color)
 				{
 					Color value = (Color)gridChart.Rows[i].Cells[0].Value;
-					gclass259_0.list_2[i] = value;
+					gclass259_0.ChartColors[i] = value;
 				}
 			}
-			gclass259_0.method_1(true);
+			gclass259_0.NeedsRefresh = true;
 		}
 	}
 
@@ -348,7 +348,7 @@ public partial class BaseLayerProperties : UserControl
 				{
 					sections[i].Labels.Position = position;
 				}
-				gclass259_0.method_1(true);
+				gclass259_0.NeedsRefresh = true;
 			}
 		}
 	}
@@ -364,20 +364,20 @@ public partial class BaseLayerProperties : UserControl
 		{
 			return;
 		}
-		if (gcontrol5_0.method_2() >= 0)
+		if (gcontrol5_0.SelectedIndex() >= 0)
 		{
-			FavoriteEntry entry = (FavoriteEntry)gcontrol5_0.class232_0.method_10(gcontrol5_0.method_2()).object_0;
+			FavoriteEntry entry = (FavoriteEntry)gcontrol5_0.items.method_10(gcontrol5_0.SelectedIndex()).object_0;
 			txtExpression.Text = entry.GetDescription();
 			btnBackColor.SetSelectedColor(entry.Color);
 			numFontSize.Value = entry.Padding;
 			// A stored alignment index past the end of the alignment list falls back to item 1.
-			if (entry.Rank < cmbAlignment.class232_0.method_2())
+			if (entry.Rank < cmbAlignment.items.method_2())
 			{
-				cmbAlignment.method_3(entry.Rank);
+				cmbAlignment.SelectedIndex(entry.Rank);
 			}
 			else
 			{
-				cmbAlignment.method_3(1);
+				cmbAlignment.SelectedIndex(1);
 			}
 			numRotate.Value = entry.Weight;
 			chkLabelOutline.Checked = entry.IsVisible;
@@ -406,7 +406,7 @@ public partial class BaseLayerProperties : UserControl
 				{
 					sections[i].Labels.Value = expression;
 				}
-				gclass259_0.method_1(true);
+				gclass259_0.NeedsRefresh = true;
 				// When the expression matches a favourite it is shown as selected; otherwise the
 				// favourites selection is cleared.
 				if (TryBuildLabelSettings(out item))
@@ -415,7 +415,7 @@ public partial class BaseLayerProperties : UserControl
 				}
 				else
 				{
-					gcontrol5_0.method_3(-1);
+					gcontrol5_0.SelectedIndex(-1);
 				}
 			}
 		}
@@ -431,7 +431,7 @@ public partial class BaseLayerProperties : UserControl
 			}
 			NPopup nPopup = mainForm.CreatePopup(this);
 			InsertExpression insertExpression = new InsertExpression(chartFields, nPopup);
-			nPopup.PlacementTarget = gclass113_3;
+			nPopup.PlacementTarget = this.labelCommandBar;
 			nPopup.PlacementInfo.Offset = new NPoint(2.0, -3.0);
 			nPopup.HasShadow = false;
 			nPopup.BorderStyle = PopupBorderStyle.OnePixel;
@@ -498,13 +498,13 @@ public partial class BaseLayerProperties : UserControl
 		{
 			return;
 		}
-		gclass259_0.list_0.Clear();
+		gclass259_0.SectionStyles.Clear();
 		for (int i = 0; i < gclass201_0.Items.Count; i++)
 		{
 			StyleSection item = (StyleSection)gclass201_0.Items[i].Label.Tag;
-			gclass259_0.list_0.Add(item);
+			gclass259_0.SectionStyles.Add(item);
 		}
-		gclass259_0.method_1(true);
+		gclass259_0.NeedsRefresh = true;
 	}
 
 	private void copyCommand_Click(object sender, CommandEventArgs e)
@@ -534,13 +534,13 @@ public partial class BaseLayerProperties : UserControl
 							copyNumber = number + 1;
 						}
 						section.Legend = legend + " " + copyNumber.ToString();
-						gclass259_0.list_0.Add(section);
+						gclass259_0.SectionStyles.Add(section);
 					}
 					RefreshClassGallery();
 					gclass201_0.DeselectAll();
 					// Only the new copies, appended after the old count, are left selected.
 					gclass201_0.SelectRange(count, gclass201_0.Items.Count - 1);
-					gclass259_0.method_1(true);
+					gclass259_0.NeedsRefresh = true;
 				}
 			}
 		}
@@ -581,7 +581,7 @@ public partial class BaseLayerProperties : UserControl
 				// Removal runs in descending index order, so each RemoveAt leaves the indices
 				// still pending valid. The last entry is the lowest selected index and becomes the
 				// merged class.
-				StyleSection section = gclass259_0.list_0[selectedIndexes[num2]];
+				StyleSection section = gclass259_0.SectionStyles[selectedIndexes[num2]];
 				// Legends and queries are prepended because rows are visited from highest index
 				// down, so the result reads in gallery order. Example: rows 1 and 4 give "(q1) OR
 				// (q4)".
@@ -593,16 +593,16 @@ public partial class BaseLayerProperties : UserControl
 				{
 					break;
 				}
-				gclass259_0.list_0.RemoveAt(selectedIndexes[num2]);
+				gclass259_0.SectionStyles.RemoveAt(selectedIndexes[num2]);
 				gclass201_0.Items.RemoveAt(selectedIndexes[num2]);
 			}
-			StyleSection merged = gclass259_0.list_0[index];
+			StyleSection merged = gclass259_0.SectionStyles[index];
 			merged.Query = mergedQuery;
 			merged.Legend = mergedLegend;
 			UpdateLayout();
 			gclass201_0.Items[index].Label.Text = BuildSectionText(merged);
 			gclass201_0.Refresh();
-			gclass259_0.method_1(true);
+			gclass259_0.NeedsRefresh = true;
 			GroupCommand.Enabled = false;
 			gallery_ItemSelectionChanged(null, null);
 		}
@@ -665,7 +665,7 @@ public partial class BaseLayerProperties : UserControl
 			layerWizard.ShowDialog();
 			if (layerWizard.IsApplied)
 			{
-				gclass259_0.method_1(true);
+				gclass259_0.NeedsRefresh = true;
 				if (gclass259_0.IsVector)
 				{
 					RefreshClassGallery();
@@ -697,12 +697,12 @@ public partial class BaseLayerProperties : UserControl
 			{
 				StyleSection section = new StyleSection(gclass259_0.gclass260_0, gclass259_0.tgis_ShapeType_0);
 				section.Query = string.Empty;
-				gclass259_0.list_0.Add(section);
+				gclass259_0.SectionStyles.Add(section);
 				CreateSectionItem(section, out var nGalleryItem);
 				gclass201_0.Items.Add(nGalleryItem);
 				gclass201_0.DeselectAllButOne(nGalleryItem);
 				nGalleryItem.Selected = true;
-				gclass259_0.method_1(true);
+				gclass259_0.NeedsRefresh = true;
 			}
 		}
 		catch (Exception value)
@@ -737,12 +737,12 @@ public partial class BaseLayerProperties : UserControl
 			// indices pointing at the same items.
 			for (int num2 = 0; num2 < selectedIndexes.Count; num2++)
 			{
-				gclass259_0.list_0.RemoveAt(selectedIndexes[num2]);
+				gclass259_0.SectionStyles.RemoveAt(selectedIndexes[num2]);
 				gclass201_0.Items.RemoveAt(selectedIndexes[num2]);
 			}
 			// A layer is never left with zero classes: when every class is deleted, the layer's
 			// default section is restored as its only class.
-			if (gclass259_0.list_0.Count == 0)
+			if (gclass259_0.SectionStyles.Count == 0)
 			{
 				ResetCurrentLayer();
 				CreateSectionItem(gclass259_0.gclass260_0, out var nGalleryItem);
@@ -761,7 +761,7 @@ public partial class BaseLayerProperties : UserControl
 				gclass201_0.Items[index].Selected = true;
 			}
 			gclass201_0.Refresh();
-			gclass259_0.method_1(true);
+			gclass259_0.NeedsRefresh = true;
 			UpdateLayout();
 		}
 		catch (Exception value)
@@ -774,7 +774,7 @@ public partial class BaseLayerProperties : UserControl
 	{
 		StyleSection section = gclass259_0.gclass260_0;
 		LayerProperties.ResetSectionStyle(section, gclass259_0);
-		gclass259_0.list_0.Add(section);
+		gclass259_0.SectionStyles.Add(section);
 		gclass259_0.gclass260_0 = section;
 		owner?.OnSectionReset(gclass259_0);
 	}

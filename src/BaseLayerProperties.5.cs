@@ -88,7 +88,7 @@ public partial class BaseLayerProperties : UserControl
             }
             // For the "2D cells" layer with that option on, the default colour is forced to white
             // after the ramp is applied.
-            if (this.mainForm.method_10().bool_4 && this.gclass259_0.LayerName == "2D cells")
+            if (this.mainForm.GetMeshBuilder().bool_4 && this.gclass259_0.LayerName == "2D cells")
             {
               item.Render.ColorDefault = ConversionExtensions.ToTatukColor(Color.White);
             }

@@ -52,8 +52,6 @@ public partial class BaseLayerProperties
 		set { fieldDefinitions = value; }
 	}
 
-	private StyledToolbar gclass113_0 => this.wizardBar;
-
 	private StyledToolbar minScaleToolbar
 	{
 		get { return this.scaleBarOne; }
@@ -71,8 +69,6 @@ public partial class BaseLayerProperties
 		get { return this.labelCommandBar; }
 		set { this.labelCommandBar = value; }
 	}
-
-	private StyledToolbar gclass113_3 => this.labelCommandBar;
 
 	private StyledToolbar pixelToolbar
 	{

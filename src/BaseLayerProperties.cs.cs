@@ -149,7 +149,7 @@ public partial class BaseLayerProperties : UserControl
         // The panel must be at least wide enough for the owner's offset plus the gallery, command
         // bar and query panel side by side, with fixed gaps of 12, 6, 18 and 12 pixels between
         // them.
-        requiredWidth = requiredWidth + 12 + this.gclass113_0.Width + 6 + this.barCommands.Width + 18 + this.pnlQuery.Width + 12;
+        requiredWidth = requiredWidth + 12 + this.wizardBar.Width + 6 + this.barCommands.Width + 18 + this.pnlQuery.Width + 12;
         if (minWidth < requiredWidth)
         {
             minWidth = requiredWidth;
@@ -170,7 +170,7 @@ public partial class BaseLayerProperties : UserControl
         int targetWidth = AppHelpers.MeasureTextWidth(longestQuery, this.gclass201_0.Font);
         // The longest query text sets the content width, but it is never narrower than the gallery
         // plus command bar plus an 18-pixel gap.
-        targetWidth = Math.Max(targetWidth, this.gclass113_0.Width + this.barCommands.Width + 18);
+        targetWidth = Math.Max(targetWidth, this.wizardBar.Width + this.barCommands.Width + 18);
         // The target width is the base width less 158, plus the widest content, plus a 6-pixel
         // margin.
         targetWidth = baseWidth + targetWidth + 6;

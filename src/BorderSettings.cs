@@ -43,13 +43,13 @@ public class BorderSettings
                     return;
                 // A sequence marker resizes the canvas to the paper before repainting.
                 marker.Canvas.ResizeToPaper();
-                marker.Canvas.method_63();
+                marker.Canvas.InvalidatePageImage();
             }
             else
             {
                 if (value == TBorderStyle.None && this.owner is IconItem)
                     ((IconItem) this.owner).DescStyle = TDescStyle.Transparent;
-                this.owner.Canvas.method_63();
+                this.owner.Canvas.InvalidatePageImage();
             }
         }
     }
@@ -78,10 +78,10 @@ public class BorderSettings
                 if (marker.Canvas == null)
                     return;
                 marker.Canvas.ResizeToPaper();
-                marker.Canvas.method_63();
+                marker.Canvas.InvalidatePageImage();
             }
             else
-                this.owner.Canvas.method_63();
+                this.owner.Canvas.InvalidatePageImage();
         }
     }
 
@@ -107,10 +107,10 @@ public class BorderSettings
                 if (marker.Canvas == null)
                     return;
                 marker.Canvas.ResizeToPaper();
-                marker.Canvas.method_63();
+                marker.Canvas.InvalidatePageImage();
             }
             else
-                this.owner.Canvas.method_63();
+                this.owner.Canvas.InvalidatePageImage();
         }
     }
 

@@ -116,7 +116,7 @@ internal class CalibrationManager
       this.selectedNodes.Clear();
       this.selectedLinks.Clear();
       this.CollectSeries();
-      PCSWMM.FileType actFile = this.formMain.GetContext().method_1();
+      PCSWMM.FileType actFile = this.formMain.GetContext().GetSelectedFile();
       if (actFile.subNames == null)
         actFile.LoadObjectNames();
       this.filteredNodes = new System.Collections.Generic.List<System.Windows.Forms.TreeNode>();

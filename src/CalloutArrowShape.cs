@@ -26,7 +26,7 @@ internal class CalloutArrowShape : CalloutShape
 			}
 			if (this.Canvas != null)
 			{
-				this.Canvas.method_63();
+				this.Canvas.InvalidatePageImage();
 			}
 		}
 	}

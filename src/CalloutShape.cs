@@ -28,7 +28,7 @@ internal class CalloutShape : TextBoxObject
         this.anchorPoint = value;
         if((this.Canvas != null) && !this.IsLoadingTemplate)
         {
-            this.Canvas.method_63();
+            this.Canvas.InvalidatePageImage();
         }
     }
     public bool ShouldSerializeAnchorPoint()
@@ -159,25 +159,25 @@ internal class CalloutShape : TextBoxObject
     public override void DrawResizeHandles(Graphics graphics, SolidBrush brush, Pen pen)
     {
         base.DrawResizeHandles(graphics, brush, pen);
-        Rectangle rectangle1 = this.Canvas.method_22();
+        Rectangle rectangle1 = this.Canvas.ViewRect;
         float num = rectangle1.X;
-        rectangle1 = this.Canvas.method_22();
+        rectangle1 = this.Canvas.ViewRect;
         float num2 = rectangle1.X;
-        RectangleF ef2 = this.Canvas.method_21();
+        RectangleF ef2 = this.Canvas.SourceRect;
         float offsetX = ef2.X - this.anchorScreen.X;
-        rectangle1 = this.Canvas.method_22();
+        rectangle1 = this.Canvas.ViewRect;
         float num4 = num2 - (offsetX * rectangle1.Width);
-        ef2 = this.Canvas.method_21();
+        ef2 = this.Canvas.SourceRect;
         float handleX = num + (num4 /  ef2.Width);
-        rectangle1 = this.Canvas.method_22();
+        rectangle1 = this.Canvas.ViewRect;
         float num6 = rectangle1.Y;
-        rectangle1 = this.Canvas.method_22();
+        rectangle1 = this.Canvas.ViewRect;
         float num7 = rectangle1.Y;
-        ef2 = this.Canvas.method_21();
+        ef2 = this.Canvas.SourceRect;
         float offsetY = ef2.Y - this.anchorScreen.Y;
-        rectangle1 = this.Canvas.method_22();
+        rectangle1 = this.Canvas.ViewRect;
         float num9 = num7 - (offsetY * rectangle1.Height);
-        ef2 = this.Canvas.method_21();
+        ef2 = this.Canvas.SourceRect;
         float handleY = num6 + (num9 / ef2.Height);
         this.anchorHandleRect = this.DrawHandle(graphics, brush, pen, handleX, handleY, 3);
     }

@@ -369,7 +369,7 @@ internal class CellOverlayPanel : Panel
         }
         // In two-range mode both colour brushes must already be built, or cells are left
         // unchanged.
-        if (formMain.ModelBridge.gclass313_4.IsTwoRange && brushCache.BrushCount() < 2)
+        if (formMain.ModelBridge.FifthStyle.IsTwoRange && brushCache.BrushCount() < 2)
         {
             return;
         }
@@ -384,11 +384,11 @@ internal class CellOverlayPanel : Panel
                 {
                     if (!rawValues)
                     {
-                        value = formMain.method_10().method_236(cell.FieldName, cell.baseValue, series.Value[formMain.MapPanel.AnimateControl.method_0()]);
+                        value = formMain.GetMeshBuilder().method_236(cell.FieldName, cell.baseValue, series.Value[formMain.MapPanel.AnimateControl.GetCurrentValue()]);
                     }
                     else
                     {
-                        value = series.Value[formMain.MapPanel.AnimateControl.method_0()];
+                        value = series.Value[formMain.MapPanel.AnimateControl.GetCurrentValue()];
                     }
                     // Mode 2 multiplies the value by the cell's own scale factor.
                     if (formMain.MapPanel.int_20 == 2)
@@ -401,7 +401,7 @@ internal class CellOverlayPanel : Panel
                     value = 0d;
                 }
 
-                if (formMain.ModelBridge.gclass313_4.IsTwoRange)
+                if (formMain.ModelBridge.FifthStyle.IsTwoRange)
                 {
                     cell.isVisible = true;
                     cell.brushHandle = brushCache.GetBrush(value);
@@ -474,9 +474,9 @@ internal class CellOverlayPanel : Panel
                         break;
                     }
                 }
-                if (AppContext.MainForm.ModelBridge.gclass313_5.IsEnabled)
+                if (AppContext.MainForm.ModelBridge.SixthStyle.IsEnabled)
                 {
-                    AppContext.MainForm.method_10().method_152(AppContext.MainForm.MapPanel.AnimateControl.method_0(), graphics, true);
+                    AppContext.MainForm.GetMeshBuilder().method_152(AppContext.MainForm.MapPanel.AnimateControl.GetCurrentValue(), graphics, true);
                 }
                 // The foreground snapshot goes on last, so upper layers cover the cells.
                 if (hasForeground)

@@ -14,7 +14,7 @@ internal class ChannelSection : ArcPointSnapper
 		ResetState();
 		LoadArc(shape);
 		formMain = AppContext.MainForm;
-		transectManager = formMain.method_7();
+		transectManager = formMain.GetTransectManager();
 		SectionId = shape != null ? ShapeExtensions.GetName(shape) : null;
 		if (shape != null)
 		{
@@ -300,7 +300,7 @@ internal class ChannelSection : ArcPointSnapper
 		// When the crossing point is under water, the search walks outward from the crossing
 		// instead of from the left end. This keeps a higher pool elsewhere on the section from
 		// being picked as the bank.
-		if (AppContext.MainForm.method_7().UseCrossPt && IsSubmerged && WaterElevation < level)
+		if (AppContext.MainForm.GetTransectManager().UseCrossPt && IsSubmerged && WaterElevation < level)
 		{
 			// The water level falls inside the segment that holds the crossing, so the crossing
 			// itself is the bank.
@@ -386,7 +386,7 @@ internal class ChannelSection : ArcPointSnapper
 
 	public TGIS_Point GetRightBankPoint(double level)
 	{
-		if (AppContext.MainForm.method_7().UseCrossPt && IsSubmerged && WaterElevation < level)
+		if (AppContext.MainForm.GetTransectManager().UseCrossPt && IsSubmerged && WaterElevation < level)
 		{
 			// The check pairs < on upperIndex with <= on upperIndex-1, which does not mirror the
 			// left-side check.
@@ -463,9 +463,9 @@ internal class ChannelSection : ArcPointSnapper
 	private TGIS_Shape GetEditableShape()
 	{
 		FormMain main = AppContext.MainForm;
-		if (!string.IsNullOrEmpty(main.method_7().TransectLayerName))
+		if (!string.IsNullOrEmpty(main.GetTransectManager().TransectLayerName))
 		{
-			TGIS_LayerVector layer = (TGIS_LayerVector)main.tgis_ViewerWnd_0.Get(main.method_7().TransectLayerName);
+			TGIS_LayerVector layer = (TGIS_LayerVector)main.tgis_ViewerWnd_0.Get(main.GetTransectManager().TransectLayerName);
 			if (layer != null)
 			{
 				return layer.GetShape(Uid)?.MakeEditable();
@@ -647,7 +647,7 @@ internal class ChannelSection : ArcPointSnapper
 				return;
 			}
 			int left;
-			if (formMain.method_7().UseCrossPt && IsSubmerged && WaterElevation < level)
+			if (formMain.GetTransectManager().UseCrossPt && IsSubmerged && WaterElevation < level)
 			{
 				left = FindLeftIndexAbove(lowerIndex, level);
 			}
@@ -656,7 +656,7 @@ internal class ChannelSection : ArcPointSnapper
 				left = FindLeftIndexAbove(lowestIndex, level);
 			}
 			int right;
-			if (formMain.method_7().UseCrossPt && IsSubmerged && WaterElevation < level)
+			if (formMain.GetTransectManager().UseCrossPt && IsSubmerged && WaterElevation < level)
 			{
 				right = FindRightIndexAbove(upperIndex, level);
 			}
@@ -759,13 +759,13 @@ internal class ChannelSection : ArcPointSnapper
 			if (beforeFirst)
 			{
 				points.Insert(0, point);
-				first = FlowLineBuilder.ExtendPoint(points[0], points[1], formMain.method_7().SpacingValue);
+				first = FlowLineBuilder.ExtendPoint(points[0], points[1], formMain.GetTransectManager().SpacingValue);
 				points.Insert(0, first);
 			}
 			else
 			{
 				points.Add(point);
-				last = FlowLineBuilder.ExtendPoint(points[points.Count - 1], points[points.Count - 2], formMain.method_7().SpacingValue);
+				last = FlowLineBuilder.ExtendPoint(points[points.Count - 1], points[points.Count - 2], formMain.GetTransectManager().SpacingValue);
 				points.Add(last);
 			}
 			AppHelpers.SetShapePoints(shape, points.ToArray());
@@ -1026,7 +1026,7 @@ internal class ChannelSection : ArcPointSnapper
 	{
 		if (IsSubmerged)
 		{
-			return (!formMain.method_7().UseCrossPt) ? lowestPoint : crossingPoint;
+			return (!formMain.GetTransectManager().UseCrossPt) ? lowestPoint : crossingPoint;
 		}
 		return lowestPoint;
 	}
@@ -1039,7 +1039,7 @@ internal class ChannelSection : ArcPointSnapper
 		{
 			if (layer == null)
 			{
-				layer = (TGIS_LayerVector)(formMain.tgis_ViewerWnd_0.Get(formMain.method_7().TransectLayerName));
+				layer = (TGIS_LayerVector)(formMain.tgis_ViewerWnd_0.Get(formMain.GetTransectManager().TransectLayerName));
 			}
 			TGIS_Shape shape = layer?.GetShape(Uid);
 			if (shape == null)

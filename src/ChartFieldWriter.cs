@@ -151,7 +151,7 @@ internal class ChartFieldWriter
 		mainForm.LayerSync.ApplyShapeProperties(shape, fields);
 		obj.WriteShapeFields(shape, fields);
 		int index = mainForm.IsEpanetEngine() ? objType : objType - 3;
-		mainForm.struct37_0[index].Register(shape, obj.ID);
+		mainForm.shapeNameIndexes[index].Register(shape, obj.ID);
 	}
 
 	internal void AddEntity(TGIS_LayerVector layer, int objType, TObject obj, List<PCSWMM.LyrProp.TField> fields)

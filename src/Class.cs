@@ -764,7 +764,7 @@ internal class ProjectObjectList : LinkGridBuilder
         {
             string itemId = ((ListView)this.shapeListView).Items[i].SubItems[0].Text;
 
-            shape = base.mainForm.method_11().method_17(itemId);
+            shape = base.mainForm.GetRunoffSettings().GetShape(itemId);
 
             if (shape == null)
             {
@@ -798,7 +798,7 @@ internal class ProjectObjectList : LinkGridBuilder
             }
         }
 
-        base.mainForm.method_11().LoadShapes();
+        base.mainForm.GetRunoffSettings().LoadShapes();
     }
 
     internal string BuildIdWithAffixes(string baseId, int number)
@@ -976,7 +976,7 @@ internal class LayerIdAssigner
 
             TatukGIS.NDK.TGIS_LayerPixel pixelLayer;
 
-            if (!this.mainForm.method_7().method_46(this.layerName, out pixelLayer))
+            if (!this.mainForm.GetTransectManager().method_46(this.layerName, out pixelLayer))
             {
                 return;
             }
@@ -1019,9 +1019,9 @@ internal class LayerIdAssigner
 
             if (selectionMode == 0)
             {
-                this.mainForm.ProjectCtrl.method_36();
+                this.mainForm.ProjectCtrl.RefreshGallery();
 
-                this.mainForm.GIStable.method_18(this.mainForm.GIStable.method_20());
+                this.mainForm.GIStable.RefreshGallery(this.mainForm.GIStable.IsFiltered());
             }
 
             this.mainForm.RefreshAttributesAsync();

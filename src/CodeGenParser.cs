@@ -1049,7 +1049,7 @@ internal class AttributeTerm
 
         // Every other name is a field on the object's layer, read once from the shape found by
         // layer index and object name.
-        field = TField.smethod_0(layer, RawText);
+        field = TField.FindField(layer, RawText);
         int fieldIndex = layer.FindField(RawText);
         if (fieldIndex < 0)
         {
@@ -1154,7 +1154,7 @@ internal class AttributeTerm
         }
 
         TGIS_LayerVector layerVector = shape.Layer;
-        field = TField.smethod_0(layerVector, RawText);
+        field = TField.FindField(layerVector, RawText);
         int fieldIndex = layerVector.FindField(RawText);
         if (fieldIndex < 0)
         {

@@ -16,10 +16,10 @@ internal partial class LayerGallery : CollapsiblePanel
 {
     // Fields
     private FormMain formMain = AppContext.MainForm;
-    private NGalleryPanel layersPanel = GISTable.smethod_28();
+    private NGalleryPanel layersPanel = GISTable.CreateGalleryPanel();
     private Image hoverLockImage = null;
     private CollapsiblePanel scenarioPanel = null;
-    private NGalleryPanel scenarioGalleryPanel = GISTable.smethod_28();
+    private NGalleryPanel scenarioGalleryPanel = GISTable.CreateGalleryPanel();
 
     // Methods
     internal LayerGallery()
@@ -270,7 +270,7 @@ internal partial class LayerGallery : CollapsiblePanel
 
     internal void SyncSummaryPanel()
     {
-        this.formMain.ModelBridge.class824_0.FillGallery(this.scenarioGalleryPanel);
+        this.formMain.ModelBridge.FavoriteStore.FillGallery(this.scenarioGalleryPanel);
         // Matches the scenario rows to the layer rows before the visibility check, which measures
         // with the layer item height.
         this.scenarioGalleryPanel.ItemSize = this.layersPanel.ItemSize;

@@ -74,7 +74,7 @@ public class ColorRampManager : MyPopup
         OnPopupShown();
         lblMore.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(lblMore_LinkClicked);
         lblMore.MouseEnter += new System.EventHandler(lblMore_MouseEnter);
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         btnClose.Click += new System.EventHandler(btnClose_Click);
         btnApply.Click += new System.EventHandler(btnApply_Click);
         galleryPanel.ItemSelectionChanged += new NGalleryItemSelectionChangedEventHandler(galleryPanel_ItemSelectionChanged);

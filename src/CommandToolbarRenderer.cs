@@ -8,7 +8,7 @@ class CommandToolbarRenderer : Nevron.UI.WinForm.Controls.NToolbarRenderer {
     private System.Drawing.Color textColor;
     private StyledToolbar toolbar;
     public CommandToolbarRenderer(Nevron.UI.WinForm.Controls.NCommandParent parent) : base(parent) {
-        textColor = FormMain.color_7;
+        textColor = FormMain.darkGrayColor;
         // Null when the parent is not a StyledToolbar; DrawArrow dereferences it, so this renderer
         // only suits StyledToolbar parents.
         toolbar = parent as StyledToolbar;

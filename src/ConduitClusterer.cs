@@ -19,7 +19,7 @@ internal class ConduitClusterer
     internal ConduitClusterer()
     {
         formMain = AppContext.MainForm;
-        transectManager = formMain.method_7();
+        transectManager = formMain.GetTransectManager();
         // Conduit names are grouped case-insensitively, so "C1" and "c1" share one list.
         shapesByConduit = new Dictionary<string, List<long>>(StringComparer.OrdinalIgnoreCase);
         excludedUids = new List<long>();

@@ -416,7 +416,7 @@ public partial class ConduitLink : LabelLayout
 		{
 			// Irregular and street depths come from their transect or street data and not from
 			// Geom1. The overbank heights are set only when the transect is found.
-			Depth = ProfileTracer.smethod_1(formMain.GetProject(), shape);
+			Depth = ProfileTracer.GetShapeTransectDepth(formMain.GetProject(), shape);
 			IsIrregular = true;
 			TTransect tTransect = formMain.GetProject().LookupTransect(AppHelpers.GetShapeFieldString(shape, "Transect"));
 			if (tTransect != null)
@@ -459,7 +459,7 @@ public partial class ConduitLink : LabelLayout
 			IsRectangular = false;
 		}
 		Slope = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "Slope"));
-		if (formMain.method_10().bool_4 && ShapeExtensions.IsAny2DTag(shape))
+		if (formMain.GetMeshBuilder().bool_4 && ShapeExtensions.IsAny2DTag(shape))
 		{
 			Is2D = true;
 		}

@@ -981,10 +981,10 @@ public class ConduitPreview : UserControl
 			node.SubItems[1].FillInfo.FillStyle = (FillStyle)1;
 			if (value1 == value2)
 			{
-				((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.color_6;
+				((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.okColor;
 				return;
 			}
-			((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.color_4;
+			((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.errorColor;
 			matches = false;
 		}
 	}
@@ -1006,15 +1006,15 @@ public class ConduitPreview : UserControl
 			// colour, and values that differ but lie within tolerance get the "close" colour.
 			if (value1 == value2)
 			{
-				((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.color_6;
+				((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.okColor;
 			}
 			else if (difference <= tolerance)
 			{
-				((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.color_5;
+				((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.warningColor;
 			}
 			else
 			{
-				((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.color_4;
+				((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.errorColor;
 				matches = false;
 			}
 		}
@@ -1035,15 +1035,15 @@ public class ConduitPreview : UserControl
 			double difference = Math.Abs(value1 - value2);
 			if (value1 == value2)
 			{
-				((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.color_6;
+				((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.okColor;
 			}
 			else if (difference <= tolerance)
 			{
-				((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.color_5;
+				((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.warningColor;
 			}
 			else
 			{
-				((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.color_4;
+				((NRenderInfo)node.SubItems[1].FillInfo).Color = formMain.errorColor;
 				matches = false;
 			}
 		}

@@ -3,8 +3,6 @@
 /// </summary>
 public partial class Configure
 {
-    internal int method_0() => GetCurrentValue();
-
     internal int GetCurrentStep() => GetCurrentValue();
 
     internal int GetPosition() => GetCurrentValue();
@@ -22,15 +20,7 @@ public partial class Configure
 
     internal int EndIndex => RangeEnd;
 
-    internal int int_4 => RangeEnd;
-
-    internal void method_4(MapControl control) => AttachMapControl(control);
-
-    internal bool method_12() => CanDecrease();
-
     internal bool CanStepBack() => CanDecrease();
-
-    internal bool method_13() => CanIncrease();
 
     internal bool CanStepForward() => CanIncrease();
 

@@ -351,7 +351,7 @@ public partial class Configure : UserControl
                         }
                         if (num3 > num)
                         {
-                            profileView.mainForm.mapControl_0.method_206(profileView.gclass93_0.Timestamps[num], profileView.gclass93_0.Timestamps[num3]);
+                            profileView.mainForm.MapPanel.method_206(profileView.gclass93_0.Timestamps[num], profileView.gclass93_0.Timestamps[num3]);
                         }
                     }
                 }
@@ -524,7 +524,7 @@ public partial class Configure : UserControl
                     int num3 = RangeStart + 1;
                     if (profileView.gclass93_0.Timestamps != null && num < profileView.gclass93_0.Timestamps.Length)
                     {
-                        profileView.mainForm.mapControl_0.method_206(profileView.gclass93_0.Timestamps[num3], profileView.gclass93_0.Timestamps[num]);
+                        profileView.mainForm.MapPanel.method_206(profileView.gclass93_0.Timestamps[num3], profileView.gclass93_0.Timestamps[num]);
                     }
                 }
             }

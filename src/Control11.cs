@@ -104,12 +104,12 @@ class Control11 : Control
 
             Polygons.Clear();
 
-            TGIS_Layer profileLayer = VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, formMain.method_7().FloodLayerName);
+            TGIS_Layer profileLayer = VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, formMain.GetTransectManager().FloodLayerName);
             bool isItCS = profileLayer == null ? false : VectorLayerExtensions.IsReprojectionNeeded(profileLayer);
 
-            for (k = 0; k < formMain.method_7().list_0.Count; k++)
+            for (k = 0; k < formMain.GetTransectManager().conduitChains.Count; k++)
             {
-                profile = formMain.method_7().list_0[k];
+                profile = formMain.GetTransectManager().conduitChains[k];
 
                 dataArc.Clear();
                 dataArcReverse.Clear();
@@ -120,8 +120,8 @@ class Control11 : Control
                     //check for zero length
                     if (profile.Reaches[i].profiles.Count > 0)
                     {
-                        formMain.method_7().dictionary_1.TryGetValue(profile.Reaches[i].upstreamShapeName, out upstreamHead);
-                        formMain.method_7().dictionary_1.TryGetValue(profile.Reaches[i].downstreamShapeName, out downstreamHead);
+                        formMain.GetTransectManager().elevationByName.TryGetValue(profile.Reaches[i].upstreamShapeName, out upstreamHead);
+                        formMain.GetTransectManager().elevationByName.TryGetValue(profile.Reaches[i].downstreamShapeName, out downstreamHead);
                         if (i == 0)
                         {
                             dataArc.Add(profile.Reaches[i].startPoint);

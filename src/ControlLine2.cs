@@ -31,7 +31,7 @@ public class ControlLine2
 		{
 			// The EPANET offset drops the leading LINK entry, clamped at 0, then starts at 3; SWMM
 			// starts at 8, e.g. PUMP gives 9.
-			if (AppContext.MainForm.method_636())
+			if (AppContext.MainForm.IsEpanetEngine())
 			{
 				index--;
 				if (index < 0)

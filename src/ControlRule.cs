@@ -102,7 +102,7 @@ public class ControlRule
 	{
 		Prefix = prefix;
 		string[] array;
-		if (AppContext.MainForm.method_636())
+		if (AppContext.MainForm.IsEpanetEngine())
 		{
 			array = PremiseRule.PremiseOperators;
 		}
@@ -171,7 +171,7 @@ public class ControlRule
 
 	private bool IsValidObjectValue()
 	{
-		if (AppContext.MainForm.method_636())
+		if (AppContext.MainForm.IsEpanetEngine())
 		{
 			return IsValidEpanetObjectValue();
 		}
@@ -264,7 +264,7 @@ public class ControlRule
 
 	private bool IsValidTimeValue()
 	{
-		if (AppContext.MainForm.method_636())
+		if (AppContext.MainForm.IsEpanetEngine())
 		{
 			return IsValidEpanetTimeValue();
 		}
@@ -408,7 +408,7 @@ public class ControlRule
 	{
 		attribute = attribute.ToUpper();
 		Attribute = attribute;
-		if (AppContext.MainForm.method_635())
+		if (AppContext.MainForm.IsSwmmEngine())
 		{
 			if (CategoryCode == 1)
 			{

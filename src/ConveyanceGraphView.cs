@@ -262,7 +262,7 @@ internal class ConveyanceGraphView
         if (e.KeyCode == Keys.Up || e.KeyCode == Keys.Down || e.KeyCode == Keys.Left || e.KeyCode == Keys.Right)
         {
             e.IsInputKey = true;
-            AppContext.MainForm.method_7().layerSettings.ProcessKey(e.KeyCode);
+            AppContext.MainForm.GetTransectManager().layerSettings.ProcessKey(e.KeyCode);
         }
     }
 
@@ -335,7 +335,7 @@ internal class ConveyanceGraphView
         {
             profile.ApplyDistanceFilter(distance);
             EnsureFocus();
-            AppContext.MainForm.method_484();
+            AppContext.MainForm.SaveAll();
         }
         catch (Exception e)
         {
@@ -360,7 +360,7 @@ internal class ConveyanceGraphView
             List<long> uids = profile.GetAllUids();
             profile.SetFieldValue(uids, value);
             EnsureFocus();
-            AppContext.MainForm.method_484();
+            AppContext.MainForm.SaveAll();
         }
         catch (Exception e)
         {
@@ -414,7 +414,7 @@ internal class ConveyanceGraphView
         {
             List<long> uids = profile.GetCurrentUids();
             profile.SetFieldValue(uids, value);
-            AppContext.MainForm.method_484();
+            AppContext.MainForm.SaveAll();
         }
         catch (Exception e)
         {
@@ -470,7 +470,7 @@ internal class ConveyanceGraphView
 
     private void SetLabels()
     {
-        string units = AppContext.MainForm.method_629();
+        string units = AppContext.MainForm.GetUnitsText();
         ((TextItems)conveyanceGraph.PeString).SubTitle = string.Empty;
         ((BaseGraphTextItems)conveyanceGraph.PeString).YAxisLabel = AppConstants.ConnectionLabel + " (" + units + ")";
         ((BaseGraphTextItems)conveyanceGraph.PeString).XAxisLabel = Localizer2.GetLocalizedString("10016");

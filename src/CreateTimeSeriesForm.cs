@@ -160,7 +160,7 @@ public class CreateTimeSeriesForm : Form
 		base.Owner = owner;
 		formMain = owner;
 		InitializeComponent();
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		btnOK.Text = Localizer2.GetLocalizedString("4");
 		optGraph.Text = Localizer2.GetLocalizedString("7334");
 		optSQL.Text = Localizer2.GetLocalizedString("6091");
@@ -209,9 +209,9 @@ public class CreateTimeSeriesForm : Form
 		}
 		LoadLayers();
 		TGIS_LayerVector tGIS_LayerVector = null;
-		if (!string.IsNullOrEmpty(owner.gclass309_0.LayerName2))
+		if (!string.IsNullOrEmpty(owner.radarDataManager.LayerName2))
 		{
-			TGIS_Layer tGIS_Layer = VectorLayerExtensions.FindLayerByName(owner.tgis_ViewerWnd_0, owner.gclass309_0.LayerName2);
+			TGIS_Layer tGIS_Layer = VectorLayerExtensions.FindLayerByName(owner.tgis_ViewerWnd_0, owner.radarDataManager.LayerName2);
 			if (tGIS_Layer != null && tGIS_Layer is TGIS_LayerVector)
 			{
 				tGIS_LayerVector = (TGIS_LayerVector)(object)tGIS_Layer;
@@ -222,7 +222,7 @@ public class CreateTimeSeriesForm : Form
 		txtRadarlocal.Enabled = false;
 		cmbLayer.SelectedIndexChanged += cmbLayer_SelectedIndexChanged;
 		cmbLayer_SelectedIndexChanged(null, null);
-		lblTitle.Text = Localizer2.GetLocalizedString("7345") + "\r\n" + formMain.gclass309_0.AnimateProduct;
+		lblTitle.Text = Localizer2.GetLocalizedString("7345") + "\r\n" + formMain.radarDataManager.AnimateProduct;
 		optFollowing.Text = Localizer2.GetLocalizedString("858");
 		optPreceding.Text = Localizer2.GetLocalizedString("7412");
 		lblGraphMethod.Text = Localizer2.GetLocalizedString("7413");
@@ -249,13 +249,13 @@ public class CreateTimeSeriesForm : Form
 		{
 			cmbLayer.Location = new Point(num, cmbLayer.Location.Y);
 		}
-		if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
+		if (formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid)
 		{
 			ConfigureGridRadar();
 		}
-		else if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Both)
+		else if (formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Both)
 		{
-			formMain.gclass309_0.TryGetProductFile(out var productIndex, out var _);
+			formMain.radarDataManager.TryGetProductFile(out var productIndex, out var _);
 			if (productIndex == 6)
 			{
 				optSQL.Checked = false;
@@ -288,11 +288,11 @@ public class CreateTimeSeriesForm : Form
 			text = AppHelpers.CapitalizeFirstLetter(text);
 		}
 		label3.Text = text + AppConstants.ColonSeparator();
-		if (formMain.gclass309_0.SecondaryDatabaseType == RadarDataManager.DatabaseType.SQL && formMain.gclass309_0.PlotTimeSeriesLink != null)
+		if (formMain.radarDataManager.SecondaryDatabaseType == RadarDataManager.DatabaseType.SQL && formMain.radarDataManager.PlotTimeSeriesLink != null)
 		{
-			selectedLink = formMain.gclass309_0.PlotTimeSeriesLink;
+			selectedLink = formMain.radarDataManager.PlotTimeSeriesLink;
 			optSQL.Checked = true;
-			txtSQL.Text = formMain.gclass309_0.PlotTimeSeriesLink.FilePath;
+			txtSQL.Text = formMain.radarDataManager.PlotTimeSeriesLink.FilePath;
 		}
 		else
 		{
@@ -317,7 +317,7 @@ public class CreateTimeSeriesForm : Form
 				cmbLayer.Items.Add(tGIS_LayerVector.Name);
 			}
 		}
-		cmbLayer.SelectMatchingItem(formMain.gclass309_0.SubDatabaseName);
+		cmbLayer.SelectMatchingItem(formMain.radarDataManager.SubDatabaseName);
 	}
 
 	private void CreateTimeSeriesForm_FormClosing(object sender, FormClosingEventArgs e)
@@ -330,8 +330,8 @@ public class CreateTimeSeriesForm : Form
 			e.Cancel = true;
 			return;
 		}
-		formMain.gclass309_0.IsForecast = false;
-		formMain.gclass309_0.CreateTimeSeriesDialog = null;
+		formMain.radarDataManager.IsForecast = false;
+		formMain.radarDataManager.CreateTimeSeriesDialog = null;
 		StopListener();
 	}
 
@@ -353,7 +353,7 @@ public class CreateTimeSeriesForm : Form
 					fileType.FilePath = txtSQL.Text;
 					if (timeseriesLink.LoadTimeseries(fileType))
 					{
-						formMain.GetContext().method_13(fileType);
+						formMain.GetContext().ReplaceFile(fileType);
 					}
 				}
 				Close();
@@ -375,7 +375,7 @@ public class CreateTimeSeriesForm : Form
 				ProjectFile.SaveLayerSafely(tGIS_LayerVector);
 			}
 			int num = 0;
-			if (formMain.gclass309_0.RadarType != RadarDataManager.TRadarType.Both && formMain.gclass309_0.RadarType != RadarDataManager.TRadarType.UF)
+			if (formMain.radarDataManager.RadarType != RadarDataManager.TRadarType.Both && formMain.radarDataManager.RadarType != RadarDataManager.TRadarType.UF)
 			{
 				Close();
 			}
@@ -393,11 +393,11 @@ public class CreateTimeSeriesForm : Form
 				Enabled = false;
 				if (tGIS_LayerVector.DefaultShapeType == TGIS_ShapeType.Point)
 				{
-					formMain.ProjectCtrl.method_108(tGIS_LayerVector.Name, optFollowing.Checked, num, chkCalculateStatistics.Checked);
+					formMain.ProjectCtrl.ExportTracking(tGIS_LayerVector.Name, optFollowing.Checked, num, chkCalculateStatistics.Checked);
 				}
 				else
 				{
-					formMain.ProjectCtrl.method_116(tGIS_LayerVector.Name, optFollowing.Checked, num, chkCalculateStatistics.Checked, calibrated);
+					formMain.ProjectCtrl.RunComputation(tGIS_LayerVector.Name, optFollowing.Checked, num, chkCalculateStatistics.Checked, calibrated);
 				}
 				Enabled = true;
 				Close();
@@ -421,13 +421,13 @@ public class CreateTimeSeriesForm : Form
 					return;
 				}
 				List<AreaBasedShape> value = new List<AreaBasedShape>();
-				if (!formMain.gclass309_0.LoadGages(tGIS_LayerVector, value, true))
+				if (!formMain.radarDataManager.LoadGages(tGIS_LayerVector, value, true))
 				{
 					return;
 				}
 				if (chkGrid.Checked)
 				{
-					if (!Directory.Exists(formMain.gclass309_0.OutputRootFolder.Replace(txtRadarlocal.Text, txtRadarShared.Text)))
+					if (!Directory.Exists(formMain.radarDataManager.OutputRootFolder.Replace(txtRadarlocal.Text, txtRadarShared.Text)))
 					{
 						FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("7348"), txtLyrShared.Text), MessageBoxIcon.Hand);
 						return;
@@ -437,8 +437,8 @@ public class CreateTimeSeriesForm : Form
 						FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("7348"), txtLyrShared.Text), MessageBoxIcon.Hand);
 						return;
 					}
-					formMain.gclass309_0.LayerSharedName = txtLyrShared.Text;
-					formMain.gclass309_0.RealtimeProductName = txtRadarShared.Text;
+					formMain.radarDataManager.LayerSharedName = txtLyrShared.Text;
+					formMain.radarDataManager.RealtimeProductName = txtRadarShared.Text;
 				}
 				foreach (Control control in Controls)
 				{
@@ -455,10 +455,10 @@ public class CreateTimeSeriesForm : Form
 				isRunning = true;
 				btnOK.Text = Localizer2.GetLocalizedString("1201");
 				timeArray = DateTime.Now;
-				if (!AppHelpers.EqualsIgnoreCaseTrimmed(cmbLayer.Text, formMain.gclass309_0.SubDatabaseName))
+				if (!AppHelpers.EqualsIgnoreCaseTrimmed(cmbLayer.Text, formMain.radarDataManager.SubDatabaseName))
 				{
-					formMain.gclass309_0.SubDatabaseName = cmbLayer.Text;
-					formMain.gclass309_0.RequestProjectRefresh();
+					formMain.radarDataManager.SubDatabaseName = cmbLayer.Text;
+					formMain.radarDataManager.RequestProjectRefresh();
 				}
 				if (chkGrid.Checked)
 				{
@@ -687,23 +687,23 @@ public class CreateTimeSeriesForm : Form
 				}
 				else
 				{
-					tMultiProcessing.SharedFolder = formMain.gclass309_0.OutputRootFolder;
-					tMultiProcessing.RealFolder = formMain.gclass309_0.OutputRootFolder;
+					tMultiProcessing.SharedFolder = formMain.radarDataManager.OutputRootFolder;
+					tMultiProcessing.RealFolder = formMain.radarDataManager.OutputRootFolder;
 				}
 				tMultiProcessing.IsPoint = tGIS_LayerVector.DefaultShapeType == TGIS_ShapeType.Point;
-				tMultiProcessing.UseLimit = formMain.gclass309_0.ClampRainfall;
+				tMultiProcessing.UseLimit = formMain.radarDataManager.ClampRainfall;
 				if (tMultiProcessing.UseLimit)
 				{
-					tMultiProcessing.MinValidRF = formMain.gclass309_0.MinRainfall;
-					tMultiProcessing.MaxValidRF = formMain.gclass309_0.MaxRainfall;
+					tMultiProcessing.MinValidRF = formMain.radarDataManager.MinRainfall;
+					tMultiProcessing.MaxValidRF = formMain.radarDataManager.MaxRainfall;
 				}
 				jobs.Add(tMultiProcessing);
 			}
-			radarFiles = formMain.ProjectCtrl.method_117(false);
+			radarFiles = formMain.ProjectCtrl.GetPendingFiles(false);
 			nextFileIndex = 0;
 			finishedFiles.Clear();
-			formMain.gclass309_0.IsForecast = true;
-			formMain.gclass309_0.CreateTimeSeriesDialog = this;
+			formMain.radarDataManager.IsForecast = true;
+			formMain.radarDataManager.CreateTimeSeriesDialog = this;
 			totalFileCount = radarFiles.Count;
 			barTotal.Properties.Maximum = radarFiles.Count;
 			lblTotalFiles.Text = string.Format(totalFilesFormat, totalFileCount);
@@ -1068,13 +1068,13 @@ public class CreateTimeSeriesForm : Form
 		if (tGIS_LayerVector.DefaultShapeType == TGIS_ShapeType.Polygon)
 		{
 			lblMethod.Text = Localizer2.GetLocalizedString("7353");
-			if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Both || formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.UF)
+			if (formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Both || formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.UF)
 			{
 				if (selectedLink == null)
 				{
-					selectedLink = formMain.gclass309_0.PrimaryTimeseriesLink;
+					selectedLink = formMain.radarDataManager.PrimaryTimeseriesLink;
 				}
-				if (formMain.gclass309_0.DatabaseKind == RadarDataManager.DatabaseType.SQL && optSQL.Enabled)
+				if (formMain.radarDataManager.DatabaseKind == RadarDataManager.DatabaseType.SQL && optSQL.Enabled)
 				{
 					optSQL.Checked = true;
 				}
@@ -1084,7 +1084,7 @@ public class CreateTimeSeriesForm : Form
 				}
 				if (optSQL.Checked)
 				{
-					txtSQL.Text = formMain.gclass309_0.PrimaryTimeseriesLink.FilePath;
+					txtSQL.Text = formMain.radarDataManager.PrimaryTimeseriesLink.FilePath;
 				}
 				else
 				{
@@ -1096,12 +1096,12 @@ public class CreateTimeSeriesForm : Form
 		{
 			lblMethod.Text = Localizer2.GetLocalizedString("7354");
 		}
-		if (formMain.gclass309_0.RadarType != RadarDataManager.TRadarType.Both && formMain.gclass309_0.RadarType != RadarDataManager.TRadarType.UF)
+		if (formMain.radarDataManager.RadarType != RadarDataManager.TRadarType.Both && formMain.radarDataManager.RadarType != RadarDataManager.TRadarType.UF)
 		{
 			return;
 		}
 		txtLyrLocal.Text = Path.GetDirectoryName(tGIS_LayerVector.Path);
-		string text = formMain.gclass309_0.LayerSharedName;
+		string text = formMain.radarDataManager.LayerSharedName;
 		if (txtLyrLocal.Text != null)
 		{
 			text = FindSharedPath(txtLyrLocal.Text);
@@ -1116,8 +1116,8 @@ public class CreateTimeSeriesForm : Form
 			}
 		}
 		txtLyrShared.Text = text;
-		txtRadarlocal.Text = formMain.gclass309_0.OutputRootFolder;
-		text = formMain.gclass309_0.RealtimeProductName;
+		txtRadarlocal.Text = formMain.radarDataManager.OutputRootFolder;
+		text = formMain.radarDataManager.RealtimeProductName;
 		if (string.IsNullOrEmpty(text) && txtRadarlocal.Text != null)
 		{
 			text = FindSharedPath(txtRadarlocal.Text);
@@ -1174,7 +1174,7 @@ public class CreateTimeSeriesForm : Form
 
 	private void UpdateLayout()
 	{
-		if (formMain.gclass309_0.RadarType != RadarDataManager.TRadarType.Both && formMain.gclass309_0.RadarType != RadarDataManager.TRadarType.UF)
+		if (formMain.radarDataManager.RadarType != RadarDataManager.TRadarType.Both && formMain.radarDataManager.RadarType != RadarDataManager.TRadarType.UF)
 		{
 			return;
 		}
@@ -1230,9 +1230,9 @@ public class CreateTimeSeriesForm : Form
 				FileType fileType = FileType.FromPath(null);
 				if (loader.LoadTimeseries(selectedLink, fileType))
 				{
-					formMain.GetContext().method_13(fileType);
+					formMain.GetContext().ReplaceFile(fileType);
 					formMain.Graph.method_102(true);
-					formMain.gclass309_0.RequestProjectRefresh();
+					formMain.radarDataManager.RequestProjectRefresh();
 				}
 			}
 		}
@@ -1249,13 +1249,13 @@ public class CreateTimeSeriesForm : Form
 		{
 			string filter = Localizer2.GetLocalizedString("256");
 			openFileDialog.Filter = filter;
-			openFileDialog.InitialDirectory = formMain.method_5().method_5(37);
+			openFileDialog.InitialDirectory = formMain.locationPaths.GetPath(37);
 			openFileDialog.CheckFileExists = true;
 			openFileDialog.Title = btnOpenSQL.Text;
 			if (openFileDialog.ShowDialog() == DialogResult.OK)
 			{
 				txtSQL.Text = openFileDialog.FileName;
-				formMain.method_5().method_6(37, Path.GetDirectoryName(openFileDialog.FileName));
+				formMain.locationPaths.SetPath(37, Path.GetDirectoryName(openFileDialog.FileName));
 				if (selectedLink == null)
 				{
 					selectedLink = new TimeseriesLink();

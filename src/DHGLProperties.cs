@@ -228,7 +228,7 @@ public class DHGLProperties : MyPopup
             txtYMax.TextChanged += chkSlope_CheckedChanged;
             txtYMin.TextChanged += chkSlope_CheckedChanged;
         }
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         // If a localized title caption is wider than the space left of the title combos, both
         // combos are moved right so they start after the widest caption.
         int rightEdge = AppHelpers.GetMaxRightEdge(new Control[] { label8, label9 });
@@ -1068,7 +1068,7 @@ public class DHGLProperties : MyPopup
             int index;
             for (index = 0; index < cmbLinkLabel.items.method_2(); index++)
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbLinkLabel.items.method_10(index).method_0(), properties.LinkLabelField))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbLinkLabel.items.method_10(index).GetText(), properties.LinkLabelField))
                 {
                     cmbLinkLabel.SelectedIndex(index);
                     break;

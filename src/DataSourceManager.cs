@@ -23,7 +23,7 @@ internal class DataSourceManager
 
   internal void ClearAll()
   {
-    this.formMain.ModelBridge.dictionary_3.Clear();
+    this.formMain.ModelBridge.Favorites.Clear();
     if (DataSourceManager.pageCache == null)
       return;
     DataSourceManager.pageCache.Clear();
@@ -33,12 +33,12 @@ internal class DataSourceManager
   {
     if (page == null)
       return (FavoritePage) null;
-    FavoritePage existing = this.formMain.ModelBridge.method_11(page.Title);
+    FavoritePage existing = this.formMain.ModelBridge.FindFavoriteByTitle(page.Title);
     if (existing != null)
       return existing;
-    page.FavoriteId = this.formMain.ModelBridge.method_22();
-    this.formMain.ModelBridge.method_10(page);
-    this.formMain.GIStable.method_231();
+    page.FavoriteId = this.formMain.ModelBridge.NextFavoriteId();
+    this.formMain.ModelBridge.AddFavorite(page);
+    this.formMain.GIStable.ReloadFavorites();
     return page;
   }
 
@@ -49,7 +49,7 @@ internal class DataSourceManager
     galleryPanel.Items.Clear();
     if (DataSourceManager.pageCache == null)
       return;
-    foreach (FavoritePage page in this.formMain.ModelBridge.dictionary_3.Values)
+    foreach (FavoritePage page in this.formMain.ModelBridge.Favorites.Values)
     {
       if (DataSourceManager.pageCache.ContainsKey(page.FavoriteId))
       {
@@ -96,7 +96,7 @@ internal class DataSourceManager
   private bool FindDuplicate(FavoritePage page, out FavoritePage duplicate)
   {
     duplicate = (FavoritePage) null;
-    using (Dictionary<int, FavoritePage>.ValueCollection.Enumerator enumerator = this.formMain.ModelBridge.dictionary_3.Values.GetEnumerator())
+    using (Dictionary<int, FavoritePage>.ValueCollection.Enumerator enumerator = this.formMain.ModelBridge.Favorites.Values.GetEnumerator())
     {
       while (enumerator.MoveNext())
       {
@@ -115,9 +115,9 @@ internal class DataSourceManager
   {
     string[] layerNames = this.formMain.GetLayerNames();
     for (int index = 0; index < layerNames.Length; ++index)
-      this.formMain.ModelBridge.class826_0[index].UnbindPage(page, duplicate);
-    if (this.formMain.ModelBridge.dictionary_3.ContainsKey(duplicate.FavoriteId))
-      this.formMain.ModelBridge.dictionary_3.Remove(duplicate.FavoriteId);
+      this.formMain.ModelBridge.PageSlots[index].UnbindPage(page, duplicate);
+    if (this.formMain.ModelBridge.Favorites.ContainsKey(duplicate.FavoriteId))
+      this.formMain.ModelBridge.Favorites.Remove(duplicate.FavoriteId);
     this.formMain.gclass1_0.RequestRefresh();
   }
 
@@ -131,7 +131,7 @@ internal class DataSourceManager
     {
       FavoritePage imported = pages[index];
       string title = imported.Title;
-      FavoritePage existing = this.formMain.ModelBridge.method_11(title);
+      FavoritePage existing = this.formMain.ModelBridge.FindFavoriteByTitle(title);
       if (existing != null)
       {
         if (overwriteAll)
@@ -159,8 +159,8 @@ internal class DataSourceManager
       }
       else
       {
-        imported.FavoriteId = this.formMain.ModelBridge.method_22();
-        this.formMain.ModelBridge.method_10(imported);
+        imported.FavoriteId = this.formMain.ModelBridge.NextFavoriteId();
+        this.formMain.ModelBridge.AddFavorite(imported);
         ++addedCount;
       }
     }
@@ -182,7 +182,7 @@ internal class DataSourceManager
 
   internal void SavePages()
   {
-    if (this.formMain.ModelBridge.dictionary_3.Count == 0)
+    if (this.formMain.ModelBridge.Favorites.Count == 0)
     {
       if (File.Exists(this.GetDefaultsFilePath()))
         File.Delete(this.GetDefaultsFilePath());
@@ -239,8 +239,8 @@ internal class DataSourceManager
   internal void ReloadPages()
   {
     string path = this.GetDefaultsFilePath();
-    this.formMain.ModelBridge.dictionary_3.Clear();
-    this.LoadPagesFrom(path, this.formMain.ModelBridge.dictionary_3);
+    this.formMain.ModelBridge.Favorites.Clear();
+    this.LoadPagesFrom(path, this.formMain.ModelBridge.Favorites);
   }
 
   internal void ResetSelection()
@@ -248,7 +248,7 @@ internal class DataSourceManager
     this.headerNames = (string[]) null;
     this.tableIndex = -1;
     this.layerIndex = -1;
-    this.formMain.ModelBridge.method_14();
+    this.formMain.ModelBridge.ReloadPages();
   }
 
   internal void SelectRow(int table, string[] headers)
@@ -265,7 +265,7 @@ internal class DataSourceManager
   {
     for (int index = 1; index < this.headerNames.Length; ++index)
     {
-      if (!this.formMain.ModelBridge.class826_0[this.layerIndex].HasField(this.headerNames[index]))
+      if (!this.formMain.ModelBridge.PageSlots[this.layerIndex].HasField(this.headerNames[index]))
         this.headerNames[index] = (string) null;
     }
   }
@@ -286,7 +286,7 @@ internal class DataSourceManager
       {
         FavoritePage page;
         if (this.headerNames[index] != null && this.TryGetPage(values[index], out page))
-          this.formMain.ModelBridge.class826_0[this.layerIndex].BindPage(this.headerNames[index], values[0], page);
+          this.formMain.ModelBridge.PageSlots[this.layerIndex].BindPage(this.headerNames[index], values[0], page);
       }
     }
   }
@@ -295,36 +295,36 @@ internal class DataSourceManager
   {
     page = (FavoritePage) null;
     int result;
-    if (!AppHelpers.TryToInt(value, out result) || !this.formMain.ModelBridge.dictionary_3.ContainsKey(result))
+    if (!AppHelpers.TryToInt(value, out result) || !this.formMain.ModelBridge.Favorites.ContainsKey(result))
       return false;
-    this.formMain.ModelBridge.dictionary_3.TryGetValue(result, out page);
+    this.formMain.ModelBridge.Favorites.TryGetValue(result, out page);
     return page != null;
   }
 
   private void AddPageFromFields(string[] fields)
   {
     FavoritePage page = FavoritePage.FromFields(fields);
-    this.formMain.ModelBridge.method_10(page);
+    this.formMain.ModelBridge.AddFavorite(page);
   }
 
   internal void ExportToText(ProjectFile project)
   {
-    if (this.formMain.ModelBridge.dictionary_3.Count == 0 || project == null)
+    if (this.formMain.ModelBridge.Favorites.Count == 0 || project == null)
       return;
     string[] layerNames = this.formMain.GetLayerNames();
     StringBuilder builder = new StringBuilder();
     this.WritePages(line => builder.AppendLine(line));
     for (int index = 0; index < layerNames.Length; ++index)
-      this.formMain.ModelBridge.class826_0[index].WriteTable(builder);
+      this.formMain.ModelBridge.PageSlots[index].WriteTable(builder);
     project.SaveSecondTextRecord(builder);
   }
 
   private void WritePages(Action<string> writeLine)
   {
-    if (this.formMain.ModelBridge.dictionary_3.Count == 0)
+    if (this.formMain.ModelBridge.Favorites.Count == 0)
       return;
     writeLine("[DS_Tables]");
-    foreach (FavoritePage page in this.formMain.ModelBridge.dictionary_3.Values)
+    foreach (FavoritePage page in this.formMain.ModelBridge.Favorites.Values)
       writeLine(page.ToRecord2());
     writeLine("");
   }

@@ -39,7 +39,7 @@ internal class DataSourcePicker : PopupControl
     // A null choice falls back to the tag supplied by the table, so the picker never keeps null
     // when that call returns a tag.
     if (page == null)
-      page = AppContext.MainForm.GIStable.method_8();
+      page = AppContext.MainForm.GIStable.GetViewModel();
     this.selectedPage = page;
     this.RefreshDisplay();
     this.Refresh();

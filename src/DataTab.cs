@@ -26,7 +26,7 @@ public class DataTab : UserControl {
 		this.InitializeComponent();
 		this.ApplyLabelText();
         this.SizeChanged += new System.EventHandler(this.DataTab_SizeChanged);
-        this.cmbList.method_18(new EventHandler(this.cmbList_SelectedIndexChanged));
+        this.cmbList.SelectedIndexChanged(new EventHandler(this.cmbList_SelectedIndexChanged));
         this.grid.SelectionChanged += new EventHandler(this.grid_SelectionChanged);
         this.grid.CellDoubleClick += new DataGridViewCellEventHandler(this.grid_CellDoubleClick);
         this.formMain = AppContext.MainForm;
@@ -62,7 +62,7 @@ public class DataTab : UserControl {
 	}
 
 	public void ClearSeries() {
-		this.cmbList.class232_0.method_11();
+		this.cmbList.items.method_11();
 		this.grid.Rows.Clear();
 		this.grid.Visible = false;
 	}
@@ -75,23 +75,23 @@ public class DataTab : UserControl {
 			this.isLoading = true;
 			int tmp1;
             string previousText = this.cmbList.Text;
-            this.cmbList.class232_0.method_11();
+            this.cmbList.items.method_11();
 			// The list stays empty unless the context has entries and items is non-empty.
 			if (this.formMain.GetContext() != null && this.formMain.GetContext().list_0.Count > 0 && items != null && items.Count > 0) {
-				this.cmbList.class232_0.method_8(items.ToArray());
+				this.cmbList.items.method_8(items.ToArray());
 				if (!string.IsNullOrEmpty(previousText)) {
-					for (tmp1 = 0; tmp1 < this.cmbList.class232_0.method_2(); tmp1++) {
-						if (this.cmbList.class232_0.method_10(tmp1).GetText() == previousText) {
+					for (tmp1 = 0; tmp1 < this.cmbList.items.method_2(); tmp1++) {
+						if (this.cmbList.items.method_10(tmp1).GetText() == previousText) {
 							break;
 						}
 					}
-					if (tmp1 < this.cmbList.class232_0.method_2()) {
-						this.cmbList.method_3(tmp1);
+					if (tmp1 < this.cmbList.items.method_2()) {
+						this.cmbList.SelectedIndex(tmp1);
 					}
 				}
 			}
 			this.cmbList.Refresh();
-			if (this.cmbList.method_2() < 0) {
+			if (this.cmbList.SelectedIndex() < 0) {
 				this.grid.Visible = false;
 				this.lblError.Visible = true;
 			}
@@ -113,7 +113,7 @@ public class DataTab : UserControl {
 	}
 
 	internal void ClearComboSelection() {
-		this.cmbList.method_3(-1);
+		this.cmbList.SelectedIndex(-1);
 	}
 
 	public void SelectFromTree() {
@@ -128,27 +128,27 @@ public class DataTab : UserControl {
 							// a TimeSeriesType.
 							if (treeNode1.Level == 3) {
 								TimeSeriesType selectedSeries = (TimeSeriesType)treeNode1.Tag;
-								for (tmp1 = 0; tmp1 < this.cmbList.class232_0.method_2(); tmp1++) {
-									if (!(this.cmbList.class232_0.method_10(tmp1).Value is FunctionType) && this.cmbList.class232_0.method_10(tmp1).Value is TimeSeriesType) {
-										TimeSeriesType listedSeries = (TimeSeriesType)this.cmbList.class232_0.method_10(tmp1).Value;
+								for (tmp1 = 0; tmp1 < this.cmbList.items.method_2(); tmp1++) {
+									if (!(this.cmbList.items.method_10(tmp1).Value is FunctionType) && this.cmbList.items.method_10(tmp1).Value is TimeSeriesType) {
+										TimeSeriesType listedSeries = (TimeSeriesType)this.cmbList.items.method_10(tmp1).Value;
 										if (listedSeries == selectedSeries) {
 											break;
 										}
 									}
 								}
-								if (tmp1 < this.cmbList.class232_0.method_2()) {
-									this.cmbList.method_3(tmp1);
+								if (tmp1 < this.cmbList.items.method_2()) {
+									this.cmbList.SelectedIndex(tmp1);
 								}
 								// An unlisted series is appended from Graph.method_65 and
 								// selected; a null item clears the selection instead.
-								if (tmp1 >= this.cmbList.class232_0.method_2()) {
+								if (tmp1 >= this.cmbList.items.method_2()) {
 									ListItem newItem = this.formMain.Graph.method_65();
 									if (newItem != null) {
-										this.cmbList.class232_0.method_6(newItem);
-										this.cmbList.method_3(this.cmbList.class232_0.method_2() - 1);
+										this.cmbList.items.method_6(newItem);
+										this.cmbList.SelectedIndex(this.cmbList.items.method_2() - 1);
 									}
 									else {
-										this.cmbList.method_3(-1);
+										this.cmbList.SelectedIndex(-1);
 									}
 								}
 							}
@@ -167,13 +167,13 @@ public class DataTab : UserControl {
 	}
 
 	internal bool SelectSeries(TimeSeriesType series) {
-		for (int tmp1 = 0; tmp1 < this.cmbList.class232_0.method_2(); tmp1++) {
-			ListItem item = this.cmbList.class232_0.method_10(tmp1);
+		for (int tmp1 = 0; tmp1 < this.cmbList.items.method_2(); tmp1++) {
+			ListItem item = this.cmbList.items.method_10(tmp1);
 			if (item.Value is TimeSeriesType && (TimeSeriesType)item.Value == series) {
 				// Returns true for a match even when it is already selected; method_3 is called
 				// only when the index differs.
-				if (this.cmbList.method_2() != tmp1) {
-					this.cmbList.method_3(tmp1);
+				if (this.cmbList.SelectedIndex() != tmp1) {
+					this.cmbList.SelectedIndex(tmp1);
 				}
 				return true;
 			}
@@ -188,7 +188,7 @@ public class DataTab : UserControl {
 		}
 		try {
 			if (this.formMain != null && this.formMain.Graph != null) {
-				if (this.cmbList.method_2() < 0) {
+				if (this.cmbList.SelectedIndex() < 0) {
 					this.grid.Visible = false;
 					this.lblError.Visible = true;
 					return;
@@ -196,8 +196,8 @@ public class DataTab : UserControl {
 				this.lblError.Visible = false;
 				this.grid.DataSource = null;
 				bool tmp1 = false;
-				if (this.cmbList.method_2() >= 0 && this.cmbList.method_2() < this.cmbList.class232_0.method_2()) {
-					ListItem item = this.cmbList.class232_0.method_10(this.cmbList.method_2());
+				if (this.cmbList.SelectedIndex() >= 0 && this.cmbList.SelectedIndex() < this.cmbList.items.method_2()) {
+					ListItem item = this.cmbList.items.method_10(this.cmbList.SelectedIndex());
 					if (item.Value is TimeSeriesType) {
 						timeSeriesType = (TimeSeriesType)item.Value;
 						TreeNode treeNode1;
@@ -287,19 +287,19 @@ public class DataTab : UserControl {
 	}
 
 	private void grid_CellDoubleClick(object sender, DataGridViewCellEventArgs e) {
-		if (this.grid.HasSingleSelectedRow() && this.cmbList.method_2() >= 0) {
+		if (this.grid.HasSingleSelectedRow() && this.cmbList.SelectedIndex() >= 0) {
 			// Uses the first selected row and expects the selected list item to hold a
 			// TimeSeriesType.
 			int tmp1 = this.grid.SelectedRows[0].Index;
-			TimeSeriesType series = (TimeSeriesType)this.cmbList.class232_0.method_10(this.cmbList.method_2()).Value;
+			TimeSeriesType series = (TimeSeriesType)this.cmbList.items.method_10(this.cmbList.SelectedIndex()).Value;
 			this.formMain.Graph.method_313(series, tmp1);
 		}
 	}
 
 	internal void SelectTimeByDate(double oaDate) {
 		DateTime date = DateTime.FromOADate(oaDate);
-		if (this.cmbList.method_2() >= 0) {
-			TimeSeriesType ts = (TimeSeriesType)this.cmbList.class232_0.method_10(this.cmbList.method_2()).Value;
+		if (this.cmbList.SelectedIndex() >= 0) {
+			TimeSeriesType ts = (TimeSeriesType)this.cmbList.items.method_10(this.cmbList.SelectedIndex()).Value;
 			// Picks the sample nearest the date. The search index is clamped to the last row, then
 			// stepped back when the previous time is strictly closer. With samples at 10:00 and
 			// 10:30 and an index of 1 for 10:10, 10 < 20 minutes, so row 0 is chosen; an exact
@@ -360,7 +360,7 @@ public class DataTab : UserControl {
 								if (location.ID != series.ID && location != null && location.Fn != null && location.Fn.TSFile != null && location.Fn.TSFile.IsOutput) {
 									bool isOpen = false;
 									for (int j = 0; j < this.formMain.gclass1_0.list_0.Count; j++) {
-										if (this.formMain.gclass1_0.list_0[j].bool_3 && this.formMain.gclass1_0.list_0[j].method_11() == location.Fn.TSFile.FilePath) {
+										if (this.formMain.gclass1_0.list_0[j].bool_3 && this.formMain.gclass1_0.list_0[j].ModelPath == location.Fn.TSFile.FilePath) {
 											isOpen = true;
 											break;
 										}
@@ -385,8 +385,8 @@ public class DataTab : UserControl {
 							// string_110, falling back to string_124.
 							string tmp2 = this.formMain.gclass1_0.string_124;
 							for (int j = 0; j < this.formMain.gclass1_0.list_0.Count; j++) {
-								if (this.formMain.gclass1_0.list_0[j].method_11() == this.formMain.gclass1_0.string_110) {
-									tmp2 = this.formMain.gclass1_0.list_0[j].method_4();
+								if (this.formMain.gclass1_0.list_0[j].ModelPath == this.formMain.gclass1_0.string_110) {
+									tmp2 = this.formMain.gclass1_0.list_0[j].DisplayName;
 									break;
 								}
 							}
@@ -432,11 +432,11 @@ public class DataTab : UserControl {
 		this.lblError = new Label();
         ((System.ComponentModel.ISupportInitialize)this.grid).BeginInit();
 		this.SuspendLayout();
-		this.cmbList.method_15(false);
-		this.cmbList.method_17(Color.White);
-		this.cmbList.method_11(null);
-		this.cmbList.method_9(303);
-		this.cmbList.method_13(true);
+		this.cmbList.SetEditable(false);
+		this.cmbList.SetListBackColor(Color.White);
+		this.cmbList.SetImageList(null);
+		this.cmbList.SetDropDownWidth(303);
+		this.cmbList.SetSorted(true);
 		this.cmbList.Location = new Point(90, 2);
 		this.cmbList.Name = "cmbList";
 		this.cmbList.Size = new Size(303, 21);

@@ -806,7 +806,7 @@ public class DataTreatment : UserControl
             string message = string.Format(Localizer2.GetLocalizedString("5115"), events.Count);
             FormMessage.ShowTextWithCaptionAndIcon(message, this.pageCommandTwo.Properties.Text, MessageBoxIcon.Asterisk);
 
-            this.formMain.Graph.EventsManager.method_70(events);
+            this.formMain.Graph.EventsManager.AddEvents(events);
         }
         catch (Exception exception)
         {
@@ -1273,13 +1273,13 @@ public class DataTreatment : UserControl
 
                 if (dataType == DataType.B)
                 {
-                    GigaChart.AddRangeAnnotations(this.formMain.Graph.Graph, ref annotationIndex, this.formMain.Graph.functionTypes.Count, chargeInterval, this.formMain.color_5, true, false);
+                    GigaChart.AddRangeAnnotations(this.formMain.Graph.Graph, ref annotationIndex, this.formMain.Graph.functionTypes.Count, chargeInterval, this.formMain.warningColor, true, false);
                     return;
                 }
 
                 if (dataType == DataType.C)
                 {
-                    GigaChart.AddRangeAnnotations(this.formMain.Graph.Graph, ref annotationIndex, this.formMain.Graph.functionTypes.Count, chargeInterval, this.formMain.color_4, true, false);
+                    GigaChart.AddRangeAnnotations(this.formMain.Graph.Graph, ref annotationIndex, this.formMain.Graph.functionTypes.Count, chargeInterval, this.formMain.errorColor, true, false);
                     return;
                 }
 
@@ -1363,8 +1363,8 @@ public class DataTreatment : UserControl
             AppHelpers.ApplyGridStyle(this.summaryGrid, false, 23, true);
 
             var cellStyle = this.summaryGrid.DefaultCellStyle;
-            // Empty summary cells show FormMain.string_46 instead of a blank.
-            cellStyle.NullValue = FormMain.string_46;
+            // Empty summary cells show FormMain.localizedLabel6 instead of a blank.
+            cellStyle.NullValue = FormMain.localizedLabel6;
             this.summaryGrid.DefaultCellStyle = cellStyle;
             this.summaryGrid.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
         }
@@ -1486,8 +1486,8 @@ public class DataTreatment : UserControl
             // still set from index, which stays at -1.
             if (events.Count < 500)
             {
-                this.typeBColor = this.formMain.color_5;
-                this.typeCColor = this.formMain.color_4;
+                this.typeBColor = this.formMain.warningColor;
+                this.typeCColor = this.formMain.errorColor;
 
                 // Missing is drawn between B and C, so C annotations are added last and take the
                 // highest annotation indexes.

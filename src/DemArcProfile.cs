@@ -5,7 +5,7 @@ using TatukGIS.NDK;
 internal class DemArcProfile : ProfileLine
 {
 	internal DemArcProfile(TGIS_ShapeArc arc, TGIS_LayerPixel layer)
-		: base(arc, AppContext.MainForm.method_7().double_3, layer, true)
+		: base(arc, AppContext.MainForm.GetTransectManager().IntervalValue, layer, true)
 	{
 	}
 

@@ -36,7 +36,7 @@ internal class DemConduitConnector
             progressBarMax /= 100;
             int stepCounter = 0;
             processed = 0;
-            main.gclass34_0.method_24();
+            main.gclass34_0.PrepareProject();
             // Work list of WDT conduits still to process. Processing one can push more onto it, so
             // the loop runs until the list is empty.
             ChunkedStack<PCSWMM.TLink> stack = new ChunkedStack<PCSWMM.TLink>();
@@ -169,7 +169,7 @@ internal class DemConduitConnector
             if (this.HasNonDemDownstreamConduit(linkShape, link, errors) && this.ConnectUpstreamNode(stack, linkShape, link, searchDistance, errors))
             {
                 linkShape.Layer.Delete(linkShape.Uid);
-                main.struct37_0[5].method_9(link.ID);
+                main.shapeNameIndexes[5].Unregister(link.ID);
                 main.GetProject().Lists[8].Remove(link.ID);
                 this.removedConduits.Add(link.ID);
             }
@@ -204,7 +204,7 @@ internal class DemConduitConnector
                                 // Assumes a shape exists for every self-loop link; a missing shape
                                 // would throw here.
                                 linkShape.Layer.Delete(linkShape.Uid);
-                                main.struct37_0[5].method_9(link.ID);
+                                main.shapeNameIndexes[5].Unregister(link.ID);
                                 main.GetProject().Lists[8].Remove(link.ID);
                                 this.removedConduits.Add(link.ID);
                             }
@@ -293,7 +293,7 @@ internal class DemConduitConnector
         string text = ShapeExtensions.GetName(nodeShape);
         int index = main.GetLayerNameIndex(nodeShape.Layer.Name);
         nodeShape.Layer.Delete(nodeShape.Uid);
-        main.struct37_0[index].method_9(text);
+        main.shapeNameIndexes[index].Unregister(text);
         int key = index + 3;
         PCSWMM.TNode node = main.GetProject().FindNodeInList(key, text);
         main.GetProject().Lists[key].Remove(text);

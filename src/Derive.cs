@@ -312,9 +312,9 @@ public class Derive : UserControl
 		OpenFileDialog openFileDialog = null;
 		try
 		{
-			if (formMain.method_6().method_0())
+			if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.method_6().method_40();
+				formMain.GetRealtimeRunManager().method_40();
 			}
 			else
 			{
@@ -344,9 +344,9 @@ public class Derive : UserControl
 		SaveFileDialog saveFileDialog = null;
 		try
 		{
-			if (formMain.method_6().method_0())
+			if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.method_6().method_40();
+				formMain.GetRealtimeRunManager().method_40();
 			}
 			else
 			{
@@ -1238,7 +1238,7 @@ public class Derive : UserControl
 				{
 					fileType.ImportData();
 					fileType.LastCheckDate = DateTime.Now;
-					if (formMain.GetContext().method_3(fileType.FilePath) == null)
+					if (formMain.GetContext().FindByPath(fileType.FilePath) == null)
 					{
 						formMain.GetContext().list_0.Add(fileType);
 					}
@@ -1282,7 +1282,7 @@ public class Derive : UserControl
 			UpdateVelocityUnits();
 			// A file that is not yet registered is added only when it has functions. A registered
 			// file left with none is unregistered and its graph node removed.
-			if (formMain.GetContext().method_3(fileType.FilePath) == null)
+			if (formMain.GetContext().FindByPath(fileType.FilePath) == null)
 			{
 				if (fileType.Fns.Count == 0)
 				{
@@ -1293,7 +1293,7 @@ public class Derive : UserControl
 			else if (fileType.Fns.Count == 0 && formMain.GetContext().method_10(fileType, out var fileIndex))
 			{
 				formMain.GetContext().list_0.RemoveAt(fileIndex);
-				formMain.GetContext().method_15();
+				formMain.GetContext().UpdateSelectedIndex();
 				formMain.Graph.RemoveFileNode(fileType);
 				return;
 			}
@@ -1362,7 +1362,7 @@ public class Derive : UserControl
 	private void UpdateVelocityUnits()
 	{
 		string units = null;
-		FileType fileType = formMain.GetContext().method_1();
+		FileType fileType = formMain.GetContext().GetSelectedFile();
 		if (fileType != null && fileType.TryFindFunction(AppConstants.PrintMenuTitle, AppConstants.RemoveLabel, out var function))
 		{
 			units = function.DataUnits;

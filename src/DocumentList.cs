@@ -76,8 +76,8 @@ public partial class DocumentList : UserControl
 		this.Width = 168;
 		this.pnlType.Dock = DockStyle.Fill;
 		SeparatorLine separatorLine = new SeparatorLine();
-		separatorLine.method_3(ToggleState.Value1);
-		separatorLine.method_5(DashStyle.Solid);
+		separatorLine.Direction = ToggleState.Value1;
+		separatorLine.LineStyle = DashStyle.Solid;
 		this.divider = separatorLine;
 		this.pnlType.Controls.Add(this.divider);
 		this.lstTypes.ItemSelectionChanged += new NGalleryItemSelectionChangedEventHandler(this.lstTypes_ItemSelectionChanged);
@@ -221,7 +221,7 @@ public partial class DocumentList : UserControl
 		this.pnlType.BackColor = this.formMain.color_3;
 		(this.pnlType.FillInfo as NRenderInfo).Color = this.formMain.color_3;
 		(this.lstTypes.FillInfo as NRenderInfo).Color = this.formMain.color_3;
-		this.divider.method_7(NUIManager.Palette.ControlBorder);
+		this.divider.LineColor = NUIManager.Palette.ControlBorder;
 	}
 
 	internal void RefreshTypeList()

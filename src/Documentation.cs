@@ -153,7 +153,7 @@ public class Documentation : UserControl, ITabHost, IListHost
 				}
 				this.hostControl.Controls.Add(this.listControl);
 				this.listControl.Dock = DockStyle.Fill;
-				this.formMain.ProjectCtrl.method_13();
+				this.formMain.ProjectCtrl.SyncHostLayout();
 			}
 			this.listControl.BringToFront();
 			this.documentList.GetPanelHeader().UseDarkBackground = true;
@@ -278,11 +278,11 @@ public class Documentation : UserControl, ITabHost, IListHost
 	internal void RefreshCommands(bool refresh)
 	{
 		this.webServicesCommand.Properties.Text = Localizer2.GetLocalizedString("201");
-		this.addCommand.Properties.TooltipText = TaskDialog.smethod_0(Localizer2.GetLocalizedString("7735"));
-		this.removeCommand.Properties.TooltipText = TaskDialog.smethod_0(Localizer2.GetLocalizedString("7736"));
+		this.addCommand.Properties.TooltipText = TaskDialog.WrapWithFont(Localizer2.GetLocalizedString("7735"));
+		this.removeCommand.Properties.TooltipText = TaskDialog.WrapWithFont(Localizer2.GetLocalizedString("7736"));
 		this.documentList.LocalizeControls();
 		this.fileMenuCommand.Properties.Text = Localizer2.GetLocalizedString("1619");
-		this.fileMenuCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.fileMenuCommand.Properties.Text) + Localizer2.GetLocalizedString("7742"));
+		this.fileMenuCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.fileMenuCommand.Properties.Text) + Localizer2.GetLocalizedString("7742"));
 		this.editCommand.Properties.Text = Localizer2.GetLocalizedString("599");
 		this.addCommand.Properties.Text = Localizer2.GetLocalizedString("37");
 		this.removeCommand.Properties.Text = Localizer2.GetLocalizedString("244");
@@ -292,10 +292,10 @@ public class Documentation : UserControl, ITabHost, IListHost
 		this.packageProjectCommand.Properties.Text = Localizer2.GetLocalizedString("2830") + "...";
 		this.showPdfCommand.Properties.Text = Localizer2.GetLocalizedString("7748");
 		this.closeProjectCommand.Properties.Text = Localizer2.GetLocalizedString("7749");
-		this.editCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("2246")) + Localizer2.GetLocalizedString("7750"));
-		this.addCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("24")) + Localizer2.GetLocalizedString("7753"));
-		this.removeCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("7754")) + Localizer2.GetLocalizedString("7755"));
-		this.webServicesCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.webServicesCommand.Properties.Text) + Localizer2.GetLocalizedString("7760"));
+		this.editCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("2246")) + Localizer2.GetLocalizedString("7750"));
+		this.addCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("24")) + Localizer2.GetLocalizedString("7753"));
+		this.removeCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("7754")) + Localizer2.GetLocalizedString("7755"));
+		this.webServicesCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.webServicesCommand.Properties.Text) + Localizer2.GetLocalizedString("7760"));
 		if (this.formMain != null)
 		{
 
@@ -390,7 +390,7 @@ public class Documentation : UserControl, ITabHost, IListHost
 	internal void MarkDirty()
 	{
 		this.hasUnsavedChanges = true;
-		this.formMain.ProjectCtrl.method_49();
+		this.formMain.ProjectCtrl.EnableSaveSafe();
 		this.formMain.SaveAll();
 	}
 
@@ -404,10 +404,10 @@ public class Documentation : UserControl, ITabHost, IListHost
 		if (this.hasUnsavedChanges)
 		{
 			TaskDialog taskDialog = new TaskDialog(this.formMain);
-			taskDialog.method_8(0, PCSWMM.Properties.Resources.save48, Localizer2.GetLocalizedString("7737"), Localizer2.GetLocalizedString("7738"));
-			taskDialog.method_8(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("7739"), Localizer2.GetLocalizedString("7740"));
-			taskDialog.method_10(Localizer2.GetLocalizedString("7737"), Localizer2.GetLocalizedString("7741"), null, TaskDialogButtons.Cancel, 0);
-			int choice = taskDialog.method_11();
+			taskDialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources.save48, Localizer2.GetLocalizedString("7737"), Localizer2.GetLocalizedString("7738"));
+			taskDialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("7739"), Localizer2.GetLocalizedString("7740"));
+			taskDialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("7737"), Localizer2.GetLocalizedString("7741"), null, TaskDialogButtons.Cancel, 0);
+			int choice = taskDialog.ShowDialog();
 			if (choice == 0)
 			{
 				// After a save the dirty flag is cleared, so a later call asks nothing until
@@ -555,7 +555,7 @@ public class Documentation : UserControl, ITabHost, IListHost
 				}
 				else
 				{
-					startFolder = this.formMain.method_5().method_5(41);
+					startFolder = this.formMain.locationPaths.GetPath(41);
 				}
 				saveFileDialog = new SaveFileDialog
 				{
@@ -576,7 +576,7 @@ public class Documentation : UserControl, ITabHost, IListHost
 					}
 					new ProjectPackager(this.formMain, startFolder).SavePackage(startFolder);
 					// The folder is remembered only after the package has been written.
-					this.formMain.method_5().method_6(41, Path.GetDirectoryName(startFolder));
+					this.formMain.locationPaths.SetPath(41, Path.GetDirectoryName(startFolder));
 				}
 			}
 		}
@@ -619,7 +619,7 @@ public class Documentation : UserControl, ITabHost, IListHost
     {
         // Returns early only when the control size is unchanged and the tab check on the toolbar
         // and mode returns true. A size change always forces the icon size to be re-evaluated.
-        if (this.Width == this.lastWidth && this.Height == this.lastHeight && this.tab.gcontrol11_0.method_69(this.barCommands, mode))
+        if (this.Width == this.lastWidth && this.Height == this.lastHeight && this.tab.gcontrol11_0.IsToolbarIconSize(this.barCommands, mode))
         {
             return;
         }
@@ -702,7 +702,7 @@ public class Documentation : UserControl, ITabHost, IListHost
         {
             enabled = true;
         }
-        else if (this.formMain.gclass309_0.method_8())
+        else if (this.formMain.radarDataManager.HasShapeFile())
         {
             enabled = true;
         }
@@ -758,9 +758,9 @@ public class Documentation : UserControl, ITabHost, IListHost
     {
         // While this mode is active, the remove click is routed to it instead of deleting POIs.
         // The same guard is used for add, edit and add-from-file.
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
             return;
         }
         // The POI count is taken before the delete, so the project is marked dirty only when
@@ -789,11 +789,11 @@ public class Documentation : UserControl, ITabHost, IListHost
             int indexNew = 0;
             int indexOpen = 1;
             // The open choice is the default button.
-            dialog.method_10(Localizer2.GetLocalizedString("478"), Localizer2.GetLocalizedString("7761"), Localizer2.GetLocalizedString("7762"), Nevron.UI.WinForm.Controls.TaskDialogButtons.Cancel, indexOpen);
+            dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("478"), Localizer2.GetLocalizedString("7761"), Localizer2.GetLocalizedString("7762"), Nevron.UI.WinForm.Controls.TaskDialogButtons.Cancel, indexOpen);
 
-            dialog.method_8(indexNew, PCSWMM.Properties.Resources.new48, Localizer2.GetLocalizedString("7763"), Localizer2.GetLocalizedString("7764"));
-            dialog.method_8(indexOpen, PCSWMM.Properties.Resources.OpenProject, Localizer2.GetLocalizedString("7765"), Localizer2.GetLocalizedString("7766"));
-            int res = dialog.method_11();
+            dialog.AddButtonWithDetail(indexNew, PCSWMM.Properties.Resources.new48, Localizer2.GetLocalizedString("7763"), Localizer2.GetLocalizedString("7764"));
+            dialog.AddButtonWithDetail(indexOpen, PCSWMM.Properties.Resources.OpenProject, Localizer2.GetLocalizedString("7765"), Localizer2.GetLocalizedString("7766"));
+            int res = dialog.ShowDialog();
 
             if (res == indexNew)
             {
@@ -827,9 +827,9 @@ public class Documentation : UserControl, ITabHost, IListHost
         FormAddPOI formAddPOI = null;
         try
         {
-            if (this.formMain.method_6().method_0())
+            if (this.formMain.GetRealtimeRunManager().method_0())
             {
-                this.formMain.method_6().method_40();
+                this.formMain.GetRealtimeRunManager().method_40();
                 return;
             }
             if (string.IsNullOrEmpty(this.formMain.GetNotes()) || !File.Exists(this.formMain.GetNotes()))
@@ -1121,7 +1121,7 @@ public class Documentation : UserControl, ITabHost, IListHost
                 }
                 else
                 {
-                    startFolder = this.formMain.method_5().method_5(41);
+                    startFolder = this.formMain.locationPaths.GetPath(41);
                 }
                 saveFileDialog = new SaveFileDialog
                 {
@@ -1145,7 +1145,7 @@ public class Documentation : UserControl, ITabHost, IListHost
                     }
                     // The chosen folder is remembered under slot 41, the same slot every project
                     // dialog here starts from.
-                    this.formMain.method_5().method_6(41, Path.GetDirectoryName(startFolder));
+                    this.formMain.locationPaths.SetPath(41, Path.GetDirectoryName(startFolder));
                     this.formMain.SetNotes(startFolder);
                     this.formMain.SaveAll();
                     this.RefreshAfterOpen();
@@ -1186,7 +1186,7 @@ public class Documentation : UserControl, ITabHost, IListHost
             }
             else
             {
-                startFolder = this.formMain.method_5().method_5(41);
+                startFolder = this.formMain.locationPaths.GetPath(41);
             }
             saveFileDialog = new SaveFileDialog
             {
@@ -1205,7 +1205,7 @@ public class Documentation : UserControl, ITabHost, IListHost
                         return;
                     }
                 }
-                this.formMain.method_5().method_6(41, Path.GetDirectoryName(startFolder));
+                this.formMain.locationPaths.SetPath(41, Path.GetDirectoryName(startFolder));
                 this.formMain.SetNotes(startFolder);
                 this.formMain.SaveAll();
                 // The POI file is written to the new path only after SetNotes and SaveAll. Then
@@ -1253,9 +1253,9 @@ public class Documentation : UserControl, ITabHost, IListHost
     {
         try
         {
-            if (this.formMain.method_6().method_0())
+            if (this.formMain.GetRealtimeRunManager().method_0())
             {
-                this.formMain.method_6().method_40();
+                this.formMain.GetRealtimeRunManager().method_40();
             }
             else
             {
@@ -1300,7 +1300,7 @@ public class Documentation : UserControl, ITabHost, IListHost
                 }
                 else
                 {
-                    startFolder = this.formMain.method_5().method_5(41);
+                    startFolder = this.formMain.locationPaths.GetPath(41);
                 }
                 OpenFileDialog openFileDialog2 = new OpenFileDialog();
                 openFileDialog2.InitialDirectory = startFolder;
@@ -1316,7 +1316,7 @@ public class Documentation : UserControl, ITabHost, IListHost
                     startFolder = openFileDialog.FileName;
                     if (File.Exists(startFolder))
                     {
-                        this.formMain.method_5().method_6(41, Path.GetDirectoryName(startFolder));
+                        this.formMain.locationPaths.SetPath(41, Path.GetDirectoryName(startFolder));
                         // A .doccatz package is unpacked to a folder chosen by the user.
                         // ImportPackage replaces the path with the project file extracted from the
                         // package, and that file is the one opened.
@@ -1376,9 +1376,9 @@ public class Documentation : UserControl, ITabHost, IListHost
     /// </summary>
     internal void SearchPois(string entity)
     {
-        if (!this.formMain.gclass280_4.Visible)
+        if (!this.formMain.draggableTab5.Visible)
         {
-            this.formMain.gclass280_4.Activate();
+            this.formMain.draggableTab5.Activate();
         }
         this.GetDocumentList().DeselectFirstItem();
         this.poiControl.FilterByEntity(entity);
@@ -1425,9 +1425,9 @@ public class Documentation : UserControl, ITabHost, IListHost
     /// </summary>
     internal void AddPoiFromFile(string filePath)
     {
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
             return;
         }
         if (string.IsNullOrEmpty(this.formMain.GetNotes()) || !File.Exists(this.formMain.GetNotes()))

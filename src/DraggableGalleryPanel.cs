@@ -200,7 +200,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 					DraggableGalleryPanel drag_owner = null;
 					for (int i = 0; i < this.ownerControl.TilePanels.Length; i++)
 					{
-						if (this.ownerControl.TilePanels[i].GetVisibleBounds().IntersectsWith(this.dragItem.hostGallery.DragInfo.method_8()))
+						if (this.ownerControl.TilePanels[i].GetVisibleBounds().IntersectsWith(this.dragItem.hostGallery.DragInfo.GetFloatingBounds()))
 						{
 							drag_owner = this.ownerControl.TilePanels[i];
 							break;
@@ -294,7 +294,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 
 				int index_new = -1;
 
-				Rectangle rect_drag = DragInfo.method_8();
+				Rectangle rect_drag = DragInfo.GetFloatingBounds();
 
 				// Behind the last column?
 				if (gallery_indices.Length > 0)
@@ -575,7 +575,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 
 		public virtual void ResetDrag()
 		{
-			ExportFormat atCursorDirection = this.DragInfo.method_10();
+			ExportFormat atCursorDirection = this.DragInfo.GetFormat();
 			if (atCursorDirection == ExportFormat.Value1 || atCursorDirection == ExportFormat.Value2 || atCursorDirection == ExportFormat.Value3)
 			{
 				this.UpdateDragBounds();
@@ -586,7 +586,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 		{
 			Point mousePos = Control.MousePosition;
 			DragInfo dragInfo = this.DragInfo;
-			dragInfo.method_9(new Rectangle(mousePos.X - dragInfo.method_2().X, mousePos.Y - dragInfo.method_2().Y, dragInfo.method_8().Width, dragInfo.method_8().Height));
+			dragInfo.SetFloatingBounds(new Rectangle(mousePos.X - dragInfo.GetGrabOffset().X, mousePos.Y - dragInfo.GetGrabOffset().Y, dragInfo.GetFloatingBounds().Width, dragInfo.GetFloatingBounds().Height));
 		}
 
 		#endregion
@@ -902,17 +902,17 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 			rectangle.Inflate(2, 2);
 			Bitmap image = new Bitmap(rectangle.Width, rectangle.Height);
 			DragInfo dragInfo = this.DragInfo;
-			dragInfo.method_1(rectangle);
-			dragInfo.method_9(new Rectangle(0, 0, image.Width, image.Height));
-			dragInfo.method_5(screenPoint);
+			dragInfo.SetSourceBounds(rectangle);
+			dragInfo.SetFloatingBounds(new Rectangle(0, 0, image.Width, image.Height));
+			dragInfo.SetStartPoint(screenPoint);
 			Point location = rectangle.Location;
 			location = base.PointToScreen(location);
-			dragInfo.method_7(new Rectangle(location, rectangle.Size));
+			dragInfo.SetTargetBounds(new Rectangle(location, rectangle.Size));
 			this.isDragging = true;
 			rectangle.Inflate(2, 2);
 			base.Invalidate(rectangle);
 			Graphics graphics = Graphics.FromImage(image);
-			rectangle = dragInfo.method_8();
+			rectangle = dragInfo.GetFloatingBounds();
 			rectangle.Inflate(-2, -2);
 			this.dragItem.PaintItem(graphics, rectangle);
 			this.ownerControl.OnTileDragStarted();

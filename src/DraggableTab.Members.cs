@@ -28,7 +28,4 @@ public partial class DraggableTab
 	}
 
 	internal IPanelHost HostPanel => host;
-
-	/// <summary>Shows this tab: selects it in its strip, or focuses its content when already selected.</summary>
-	internal void method_7() => Activate();
 }

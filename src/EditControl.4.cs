@@ -624,7 +624,7 @@ public partial class EditControl : UserControl
 			{
 				// With no selected event, or when the option is off, every storm event known to
 				// the events manager is used.
-				list = this.mainForm.Graph.EventsManager.method_90();
+				list = this.mainForm.Graph.EventsManager.GetAllEvents();
 			}
 			if (list != null && list.Count != 0)
 			{

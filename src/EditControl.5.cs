@@ -394,16 +394,16 @@ public partial class EditControl : UserControl
 		this.chkExtendSum.Enabled = false;
 		// isUpdating is set while the index is changed here, so the combo-changed handlers do not
 		// react to this change.
-		if (this.gcontrol4_0.SelectedIndex() < 0)
+		if (this.cmbBaseLocation.SelectedIndex() < 0)
 		{
 			this.isUpdating = true;
-			this.gcontrol4_0.SelectedIndex(0);
+			this.cmbBaseLocation.SelectedIndex(0);
 			this.isUpdating = false;
 		}
-		if (this.gcontrol4_0.SelectedIndex() >= 0 && this.gcontrol4_0.SelectedIndex() < this.gcontrol4_0.items.method_2() && this.gcontrol4_0.items.method_10(this.gcontrol4_0.SelectedIndex()).object_0 is TimeSeriesType)
+		if (this.cmbBaseLocation.SelectedIndex() >= 0 && this.cmbBaseLocation.SelectedIndex() < this.cmbBaseLocation.items.method_2() && this.cmbBaseLocation.items.method_10(this.cmbBaseLocation.SelectedIndex()).object_0 is TimeSeriesType)
 		{
 			this.isUpdating = true;
-			this.gcontrol4_0.SelectedIndex(0);
+			this.cmbBaseLocation.SelectedIndex(0);
 			this.isUpdating = false;
 		}
 	}

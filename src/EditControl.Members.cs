@@ -6,6 +6,4 @@ public partial class EditControl
 	private ItemGridControl cmbSource => this.cmbItem;
 
 	private ItemGridControl cmbLocation => this.cmbBaseLocation;
-
-	private ItemGridControl gcontrol4_0 => this.cmbBaseLocation;
 }

@@ -197,7 +197,7 @@ public class EditStyle : HelpAwareForm
         AppHelpers.ResizeCheckAndRadioButtons(this);
         this.BackColor = NUIManager.Palette.Control;
         NUIManager.ApplyPalette(this);
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         this.cmbFontSize.Editable = true;
         this.setText();
         this.attachEventHandlers();

@@ -1315,7 +1315,7 @@ internal partial class EventAnalysis2
     {
         EventAnalysis2.ResultRowContext context;
         context.Result = point;
-        context.NotAvailable = FormMain.string_46;
+        context.NotAvailable = FormMain.localizedLabel6;
         context.Cells = new List<string>();
         this.AddEventCells(context.Cells, context.Result.Series);
         context.Cells.Add(context.Result.rawValue.ToString());

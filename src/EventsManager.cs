@@ -478,7 +478,7 @@ public partial class EventsManager : UserControl
 			dgvEvents.Columns.Clear();
 			AppHelpers.ApplyGridStyle(dgvEvents, false, 23, true);
 			System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle = dgvEvents.DefaultCellStyle;
-			dataGridViewCellStyle.NullValue = FormMain.string_46;
+			dataGridViewCellStyle.NullValue = FormMain.localizedLabel6;
 			dgvEvents.DefaultCellStyle = dataGridViewCellStyle;
 			dgvEvents.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
 			LayoutControls();
@@ -827,9 +827,9 @@ public partial class EventsManager : UserControl
 		SaveFileDialog saveFileDialog = null;
 		try
 		{
-			if (formMain.method_6().method_0())
+			if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.method_6().method_40();
+				formMain.GetRealtimeRunManager().method_40();
 				return false;
 			}
 			if (events.Count == 0)
@@ -845,7 +845,7 @@ public partial class EventsManager : UserControl
 			{
 				saveFileDialog = new SaveFileDialog();
 				saveFileDialog.Filter = GigaChart.SectionLabelC();
-				saveFileDialog.InitialDirectory = formMain.method_5().method_5(26);
+				saveFileDialog.InitialDirectory = formMain.locationPaths.GetPath(26);
 				if (formMain.gclass1_0 != null)
 				{
 					projectName = formMain.gclass1_0.string_124;
@@ -872,7 +872,7 @@ public partial class EventsManager : UserControl
 				if (saveFileDialog.ShowDialog() != DialogResult.Cancel)
 				{
 					path = saveFileDialog.FileName;
-					formMain.method_5().method_6(26, Path.GetDirectoryName(path));
+					formMain.locationPaths.SetPath(26, Path.GetDirectoryName(path));
 				}
 			}
 			if (!string.IsNullOrEmpty(path))
@@ -2298,7 +2298,7 @@ public partial class EventsManager : UserControl
 		try
 		{
 			openFileDialog.Filter = string.Format("{0} ({1})|{1}", GigaChart.SourceNames()[8], GigaChart.FilterExtensions[8]) + "|" + Localizer2.GetLocalizedString("4773") + "|" + Localizer2.GetLocalizedString("485");
-			openFileDialog.InitialDirectory = formMain.method_5().method_5(26);
+			openFileDialog.InitialDirectory = formMain.locationPaths.GetPath(26);
 			openFileDialog.Multiselect = false;
 			if (openFileDialog.ShowDialog() != DialogResult.Cancel)
 			{
@@ -2307,7 +2307,7 @@ public partial class EventsManager : UserControl
 					FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("4775"), MessageBoxIcon.Hand);
 					return;
 				}
-				formMain.method_5().method_6(26, Path.GetDirectoryName(openFileDialog.FileName));
+				formMain.locationPaths.SetPath(26, Path.GetDirectoryName(openFileDialog.FileName));
 				FormOpenDatabase formOpenDatabase = new FormOpenDatabase(AppContext.MainForm, true);
 				formOpenDatabase.filePath = openFileDialog.FileName;
 				formOpenDatabase.sourceKey = Path.GetFileName(formOpenDatabase.filePath);
@@ -2961,7 +2961,7 @@ public partial class EventsManager : UserControl
 				string text;
 				if (dgvEvents.Rows[j].Cells[k].Value == null)
 				{
-					text = FormMain.string_46;
+					text = FormMain.localizedLabel6;
 				}
 				else
 				{

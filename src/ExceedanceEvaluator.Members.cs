@@ -52,7 +52,7 @@ internal partial class ExceedanceEvaluator
     resultsGrid.Rows.Clear();
     resultsGrid.Columns.Clear();
     resultsGrid.Columns.Add("Event", string.Empty);
-    foreach (double duration in idfCurve.list_4)
+    foreach (double duration in idfCurve.Durations)
     {
       resultsGrid.Columns.Add(null, IdfCurve.FormatDurationLabel(duration));
     }
@@ -76,13 +76,13 @@ internal partial class ExceedanceEvaluator
   /// </summary>
   protected float[] RateEvent(DisaggregationEngine.StormEvent stormEvent, TimeSeriesType timeSeries, double minStep)
   {
-    float[] values = CreateEmptyValues(idfCurve.list_4.Count);
-    double scale = idfCurve.method_94(timeSeries);
+    float[] values = CreateEmptyValues(idfCurve.Durations.Count);
+    double scale = idfCurve.GetUnitConversionFactor(timeSeries);
     for (int index = 0; index < values.Length; index++)
     {
-      if (idfCurve.list_4[index] >= minStep
-        && stormEvent.Duration.TotalMinutes >= idfCurve.list_4[index]
-        && TryGetMaxIntensity(timeSeries, stormEvent, idfCurve.list_4[index], out double value))
+      if (idfCurve.Durations[index] >= minStep
+        && stormEvent.Duration.TotalMinutes >= idfCurve.Durations[index]
+        && TryGetMaxIntensity(timeSeries, stormEvent, idfCurve.Durations[index], out double value))
       {
         values[index] = (float)Math.Round(value * scale, 3);
       }

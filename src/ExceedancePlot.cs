@@ -1157,12 +1157,12 @@ public partial class ExceedancePlot : UserControl
 		string result;
 		if (percentWithin >= controlLevel)
 		{
-			series.PlotColor = formMain.color_6;
+			series.PlotColor = formMain.okColor;
 			result = Localizer2.GetLocalizedString("8998");
 		}
 		else
 		{
-			series.PlotColor = formMain.color_4;
+			series.PlotColor = formMain.errorColor;
 			result = Localizer2.GetLocalizedString("8999");
 		}
 		series.Summary = string.Format("{0}% {1}", percentWithin, result);

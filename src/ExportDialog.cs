@@ -62,7 +62,7 @@ public class ExportDialog : Form {
         txtHeight.KeyPress += AppHelpers.HandleIntegerKeyPress;
         txtWidth.KeyPress += AppHelpers.HandleIntegerKeyPress;
 
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
 
         // The default is rounded down to a multiple of 10, so 833 becomes 830. A stored registry
         // value takes precedence over it.

@@ -60,8 +60,8 @@ public class ExtendedPropertyGrid : PropertyGrid
 		{
 			Dock = DockStyle.Top
 		};
-		line.method_3(ToggleState.Value0);
-		line.method_5(DashStyle.Solid);
+		line.Direction = ToggleState.Value0;
+		line.LineStyle = DashStyle.Solid;
 		SeparatorLine item = line;
 		docComment.Controls.Add(item);
 		separators = new List<SeparatorLine>
@@ -326,7 +326,7 @@ public class ExtendedPropertyGrid : PropertyGrid
 			if (descriptor != null)
 			{
 				string fieldName = descriptor.GetItem().GetKey();
-				tField = PCSWMM.LyrProp.TField.smethod_0(layer, fieldName);
+				tField = PCSWMM.LyrProp.TField.FindField(layer, fieldName);
 				if (formMain.IsSwmmEngine() && formMain.IsKnownLayerName(layer.Name) && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Name"))
 				{
 					tField = null;
@@ -428,7 +428,7 @@ public class ExtendedPropertyGrid : PropertyGrid
 				{
 					continue;
 				}
-				PCSWMM.LyrProp.TField tField = PCSWMM.LyrProp.TField.smethod_0(layer, descriptor.GetItem().GetKey());
+				PCSWMM.LyrProp.TField tField = PCSWMM.LyrProp.TField.FindField(layer, descriptor.GetItem().GetKey());
 				if (tField != null)
 				{
 					FieldEditorService instance = new FieldEditorService(tField);
@@ -801,7 +801,7 @@ public class ExtendedPropertyGrid : PropertyGrid
 		}
 		for (int i = 0; i < separators.Count; i++)
 		{
-			separators[i].method_7(NUIManager.Palette.ControlBorder);
+			separators[i].LineColor = NUIManager.Palette.ControlBorder;
 		}
 	}
 
@@ -845,8 +845,8 @@ public class ExtendedPropertyGrid : PropertyGrid
 			Dock = DockStyle.Top,
 			Height = 1
 		};
-		line.method_3(ToggleState.Value0);
-		line.method_5(DashStyle.Solid);
+		line.Direction = ToggleState.Value0;
+		line.LineStyle = DashStyle.Solid;
 		SeparatorLine separator = line;
 		target.Controls.Add(separator);
 		separators.Add(separator);
@@ -855,8 +855,8 @@ public class ExtendedPropertyGrid : PropertyGrid
 			Dock = DockStyle.Bottom,
 			Height = 1
 		};
-		line.method_3(ToggleState.Value0);
-		line.method_5(DashStyle.Solid);
+		line.Direction = ToggleState.Value0;
+		line.LineStyle = DashStyle.Solid;
 		separator = line;
 		target.Controls.Add(separator);
 		separators.Add(separator);
@@ -865,8 +865,8 @@ public class ExtendedPropertyGrid : PropertyGrid
 			Dock = DockStyle.Left,
 			Width = 1
 		};
-		line.method_3(ToggleState.Value1);
-		line.method_5(DashStyle.Solid);
+		line.Direction = ToggleState.Value1;
+		line.LineStyle = DashStyle.Solid;
 		separator = line;
 		target.Controls.Add(separator);
 		separators.Add(separator);
@@ -875,8 +875,8 @@ public class ExtendedPropertyGrid : PropertyGrid
 			Dock = DockStyle.Right,
 			Width = 1
 		};
-		line.method_3(ToggleState.Value1);
-		line.method_5(DashStyle.Solid);
+		line.Direction = ToggleState.Value1;
+		line.LineStyle = DashStyle.Solid;
 		separator = line;
 		target.Controls.Add(separator);
 		separators.Add(separator);

@@ -156,7 +156,7 @@ public class ExtentManager : MyPopup
 		NUIManager.ApplyPalette(this);
 		BackColor = NUIManager.Palette.Control;
 		extents = new List<ExtentThumbnail>();
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		btnApply.Click += btnApply_Click;
 		lstSavedExtents.ItemLayout = GalleryPanelLayout.ListView;
 		lstSavedExtents.SelectionMode = GalleryPanelSelectionMode.RadioButton;
@@ -344,7 +344,7 @@ public class ExtentManager : MyPopup
 		if (graphics.MeasureString(label, font).Width > maxWidth)
 		{
 			// Names wider than the list, less 18 pixels, are shortened to fit.
-			label = Backstage.smethod_4(label, maxWidth, graphics, font);
+			label = Backstage.TruncateText(label, maxWidth, graphics, font);
 		}
 		// The tag is set before the null check, so a null thumbnail leaves a null tag and the item
 		// is shown in gray; a null tag is what makes the layer handlers deselect the item.

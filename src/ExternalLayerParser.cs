@@ -146,7 +146,7 @@ public class ExternalLayerParser
       layer.Name = this.Name;
       layer.Caption = this.Caption;
       ((TStrings) layer.UseLayers).Add(this.Name);
-      AppContext.MainForm.method_797(layer, false);
+      AppContext.MainForm.AddLayerWithRefresh(layer, false);
       return VectorLayerExtensions.FindLayerByName(AppContext.MainForm.tgis_ViewerWnd_0, this.Name);
     }
     catch
@@ -167,19 +167,4 @@ public class ExternalLayerParser
       Caption = caption
     }.CreateLayer();
   }
-
-  // Other names under which the project file reads the key's parts.
-  internal string string_4 => this.Path;
-
-  internal string string_5 => this.Name;
-
-  internal string string_6 => this.Caption;
-
-  internal string string_7 => this.Format;
-
-  internal bool method_3(string key) => this.TryParse(key);
-
-  internal TGIS_Layer method_4() => this.CreateLayer();
-
-  internal string method_5() => this.GetParentPath();
 }

@@ -61,7 +61,7 @@ public class FavoriteEditor : MyPopup
 		btnSave.Text = Localizer2.GetLocalizedString("6314");
 		lblLinks.Text = Localizer2.GetLocalizedString("7792");
 		lblGroup.Text = Localizer2.GetLocalizedString("904") + AppConstants.ColonSeparator();
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		cboName = new ComboBoxWithDefaultText();
 		cboGroup = new ComboBoxWithDefaultText();
 		cboName.DefaultText = null;
@@ -196,9 +196,9 @@ public class FavoriteEditor : MyPopup
 		int index = 0;
 		List<string> names = new List<string>();
 		Dictionary<string, int> groupFirstIndex = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-		for (index = 0; index < viewHost.GetPanel().class232_0.method_2(); index++)
+		for (index = 0; index < viewHost.GetPanel().items.method_2(); index++)
 		{
-			BaseFavorite fav = viewHost.GetPanel().class232_0.method_10(index).object_0 as BaseFavorite;
+			BaseFavorite fav = viewHost.GetPanel().items.method_10(index).object_0 as BaseFavorite;
 			if (fav != null)
 			{
 				names.Add(fav.Name);

@@ -87,7 +87,7 @@ public class FavoriteExpression : MyPopup
         renameOnly = isRename;
         InitializeComponent_1();
         cmbName.Editable = true;
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         lblName.Text = Localizer2.GetLocalizedString("22");
         lblExpression.Text = Localizer2.GetLocalizedString("8595");
         btnSave.Text = Localizer2.GetLocalizedString("6314");
@@ -104,7 +104,7 @@ public class FavoriteExpression : MyPopup
         chkSelectOnly.Renderer.StringFormat.Alignment = StringAlignment.Near;
         // Prefer the field's display form when it has a long name, so the check box names the
         // attribute as the user sees it.
-        TField tField = TField.smethod_0(vectorLayer, attribute);
+        TField tField = TField.FindField(vectorLayer, attribute);
         string text;
         if (tField != null && !string.IsNullOrEmpty(tField.LongName))
         {
@@ -253,7 +253,7 @@ public class FavoriteExpression : MyPopup
                 foreach (string text3 in dictionary.Keys)
                 {
                     this.grid.Rows[index].Tag = text3;
-                    TField tfield = TField.smethod_0(this.layer, text3);
+                    TField tfield = TField.FindField(this.layer, text3);
                     if (tfield == null)
                     {
                         this.grid.Rows[index].Cells[0].Value = text3;
@@ -397,7 +397,7 @@ public class FavoriteExpression : MyPopup
                         }
                         // AttrUnits is left unset when the target attribute is not found on the
                         // layer.
-                        TField tfield = TField.smethod_0(this.layer, this.attributeName);
+                        TField tfield = TField.FindField(this.layer, this.attributeName);
                         if (tfield != null)
                         {
                             texpressionFavorite.AttrUnits = tfield.Units;

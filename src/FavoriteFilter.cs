@@ -32,7 +32,7 @@ public class FavoriteFilter : MyPopup
         this.btnClose.Text = Localizer2.GetLocalizedString("168");
         this.btnApply.Text = Localizer2.GetLocalizedString("31");
         this.label1.Text = Localizer2.GetLocalizedString("904") + AppConstants.ColonSeparator();
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         this.BackColor = NUIManager.Palette.Control;
         NUIManager.ApplyPalette(this);
         AppHelpers.ResizeCheckAndRadioButtons(this);

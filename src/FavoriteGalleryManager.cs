@@ -40,7 +40,7 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
         Width = AppHelpers.ScaleVertical(388);
         // The data source manager is taken once here; import, defaults and rename all go through
         // this reference.
-        this.dataSourceManager = this.formMain.ModelBridge.class824_0;
+        this.dataSourceManager = this.formMain.ModelBridge.FavoriteStore;
         SetRowHeight(AppHelpers.ScaleVertical(32));
         CreateToolbarCommands();
         CreateContextMenu();
@@ -49,10 +49,10 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
         OnPopupShown();
         // Drag index 0 keeps the pinned current-view row out of dragging, as far as the panel
         // honours it.
-        this.gclass201_0.SetDragIndex(0);
+        this.galleryPanel.SetDragIndex(0);
         // Every drag move ends in Gallery_ItemMoved, which persists the new order.
-        this.gclass201_0.AddItemMovedHandler(new GalleryDragPanel.ItemMovedHandler(this.Gallery_ItemMoved));
-        this.gclass201_0.MouseUp += new MouseEventHandler(this.Gallery_MouseUp);
+        this.galleryPanel.AddItemMovedHandler(new GalleryDragPanel.ItemMovedHandler(this.Gallery_ItemMoved));
+        this.galleryPanel.MouseUp += new MouseEventHandler(this.Gallery_MouseUp);
     }
     private void CreateContextMenu()
     {
@@ -105,13 +105,13 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
                 // The item is removed and reinserted instead of swapped. It is deselected during
                 // the move and reselected afterwards so the gallery ends with exactly this one
                 // item selected.
-                this.gclass201_0.Items.RemoveAt(selectedIndex);
+                this.galleryPanel.Items.RemoveAt(selectedIndex);
                 TableGalleryItem.Deselect(g);
-                this.gclass201_0.Items.Insert(1, g);
+                this.galleryPanel.Items.Insert(1, g);
                 g.Selected = true;
                 // Persists the gallery order through method_17, then resets the table editor so it
                 // picks up the change.
-                formMain.ModelBridge.method_17(this.gclass201_0);
+                formMain.ModelBridge.LoadFavoritesFromControl(this.galleryPanel);
                 formMain.GIStable.ResetEditor();
             }
         }
@@ -133,12 +133,12 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
             if (g != null && selectedIndex > 1)
             {
 
-                this.gclass201_0.Items.RemoveAt(selectedIndex);
+                this.galleryPanel.Items.RemoveAt(selectedIndex);
                 TableGalleryItem.Deselect(g);
                 selectedIndex--;
-                this.gclass201_0.Items.Insert(selectedIndex, g);
+                this.galleryPanel.Items.Insert(selectedIndex, g);
                 g.Selected = true;
-                formMain.ModelBridge.method_17(this.gclass201_0);
+                formMain.ModelBridge.LoadFavoritesFromControl(this.galleryPanel);
                 formMain.GIStable.ResetEditor();
             }
         }
@@ -156,15 +156,15 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
             var g = GetSingleSelectedItem(out selectedIndex);
 
             // The last row is Count - 1, so a view already at the bottom is left alone.
-            if (g != null && selectedIndex < this.gclass201_0.Items.Count - 1)
+            if (g != null && selectedIndex < this.galleryPanel.Items.Count - 1)
             {
 
-                this.gclass201_0.Items.RemoveAt(selectedIndex);
+                this.galleryPanel.Items.RemoveAt(selectedIndex);
                 TableGalleryItem.Deselect(g);
                 selectedIndex++;
-                this.gclass201_0.Items.Insert(selectedIndex, g);
+                this.galleryPanel.Items.Insert(selectedIndex, g);
                 g.Selected = true;
-                formMain.ModelBridge.method_17(this.gclass201_0);
+                formMain.ModelBridge.LoadFavoritesFromControl(this.galleryPanel);
                 formMain.GIStable.ResetEditor();
             }
         }
@@ -186,11 +186,11 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
             if (g != null)
             {
 
-                this.gclass201_0.Items.RemoveAt(selectedIndex);
+                this.galleryPanel.Items.RemoveAt(selectedIndex);
                 TableGalleryItem.Deselect(g);
-                this.gclass201_0.Items.Add(g);
+                this.galleryPanel.Items.Add(g);
                 g.Selected = true;
-                formMain.ModelBridge.method_17(this.gclass201_0);
+                formMain.ModelBridge.LoadFavoritesFromControl(this.galleryPanel);
                 formMain.GIStable.ResetEditor();
             }
         }
@@ -207,9 +207,9 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
     {
         index = -1;
         NGalleryItem result = null;
-        if (this.gclass201_0.SelectedItems != null && this.gclass201_0.SelectedItems.Length == 1)
+        if (this.galleryPanel.SelectedItems != null && this.galleryPanel.SelectedItems.Length == 1)
         {
-            result = this.gclass201_0.SelectedItems[0];
+            result = this.galleryPanel.SelectedItems[0];
             index = result.Index;
         }
         return result;
@@ -224,7 +224,7 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
         {
             // Right-click anywhere on the gallery opens the shared context menu. Which entries are
             // enabled is decided in UpdateCommandStates.
-            this.formMain.gclass84_6.Show(this.gclass201_0.PointToScreen(e.Location));
+            this.formMain.gclass84_6.Show(this.galleryPanel.PointToScreen(e.Location));
         }
     }
     private void Gallery_ItemMoved(object sender, GalleryItemEventArgs e)
@@ -238,16 +238,16 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
 
                 var g = e.Item;
 
-                this.gclass201_0.Items.RemoveAt(0);
+                this.galleryPanel.Items.RemoveAt(0);
                 TableGalleryItem.Deselect(g);
-                this.gclass201_0.Items.Insert(1, g);
+                this.galleryPanel.Items.Insert(1, g);
                 g.Selected = true;
 
 
             }
 
             // The order is persisted after every drag, whether or not the item was adjusted.
-            formMain.ModelBridge.method_17(this.gclass201_0);
+            formMain.ModelBridge.LoadFavoritesFromControl(this.galleryPanel);
 
             formMain.GIStable.ResetEditor();
 
@@ -337,8 +337,8 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
         base.UpdateCommandStates();
         // Edit and all move commands need exactly one selected item. If that item is the pinned
         // row 0, edit and delete are both disabled.
-        editCommand.Enabled = (gclass201_0.SelectedItems != null && gclass201_0.SelectedItems.Length == 1);
-        if (editCommand.Enabled && gclass201_0.Items[0].Selected)
+        editCommand.Enabled = (galleryPanel.SelectedItems != null && galleryPanel.SelectedItems.Length == 1);
+        if (editCommand.Enabled && galleryPanel.Items[0].Selected)
         {
             editCommand.Enabled = (DeleteCommand.Enabled = false);
         }
@@ -351,11 +351,11 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
 
         if (moveBottomCommand.Enabled)
         {
-            int index = gclass201_0.SelectedItems[0].Index;
+            int index = galleryPanel.SelectedItems[0].Index;
             // Top and Up need index > 1, and Down and Bottom need index < Count - 1. With 4 rows,
             // an item at index 1 can only move down, and one at index 3 can only move up.
             moveTopCommand.Enabled = moveUpCommand.Enabled = index > 1;
-            moveDownCommand.Enabled = moveBottomCommand.Enabled = index < gclass201_0.Items.Count - 1;
+            moveDownCommand.Enabled = moveBottomCommand.Enabled = index < galleryPanel.Items.Count - 1;
         }
     }
     protected override void AddFavorite()
@@ -419,7 +419,7 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
             {
                 return;
             }
-            formMain.ModelBridge.method_16(selectedPages);
+            formMain.ModelBridge.RemoveFavorites(selectedPages);
             RefreshAfterChange();
         }
         catch (Exception ex)
@@ -443,11 +443,11 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
         List<FavoritePage> pages = new List<FavoritePage>();
         // Starts at 1 so the pinned current view is never gathered for deletion. Items whose tag
         // is null are skipped.
-        for (int i = 1; i < this.gclass201_0.Items.Count; i++)
+        for (int i = 1; i < this.galleryPanel.Items.Count; i++)
         {
-            if (this.gclass201_0.Items[i].Selected)
+            if (this.galleryPanel.Items[i].Selected)
             {
-                FavoritePage page = (FavoritePage)this.gclass201_0.Items[i].Label.Tag;
+                FavoritePage page = (FavoritePage)this.galleryPanel.Items[i].Label.Tag;
                 if (page != null)
                 {
                     pages.Add(page);
@@ -460,9 +460,9 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
     {
         try
         {
-            if (this.gclass201_0.SelectedItems != null && this.gclass201_0.SelectedItems.Length == 1)
+            if (this.galleryPanel.SelectedItems != null && this.galleryPanel.SelectedItems.Length == 1)
             {
-                NGalleryItem nGalleryItem = this.gclass201_0.SelectedItems[0];
+                NGalleryItem nGalleryItem = this.galleryPanel.SelectedItems[0];
                 FavoritePage page = (FavoritePage)nGalleryItem.Label.Tag;
                 // The pinned current view cannot be edited. Reference equality is enough because
                 // row 0 holds the same object returned by GetViewModel.
@@ -517,13 +517,13 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
     }
     private void SelectFavorite(BaseFavorite favorite)
     {
-        this.gclass201_0.DeselectAll();
+        this.galleryPanel.DeselectAll();
         // Matches by reference on the label tag and selects only the first match.
-        for (int i = 0; i < this.gclass201_0.Items.Count; i++)
+        for (int i = 0; i < this.galleryPanel.Items.Count; i++)
         {
-            if (this.gclass201_0.Items[i].Label.Tag == (object)favorite)
+            if (this.galleryPanel.Items[i].Label.Tag == (object)favorite)
             {
-                this.gclass201_0.Items[i].Selected = true;
+                this.galleryPanel.Items[i].Selected = true;
                 return;
             }
         }
@@ -531,7 +531,7 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
     protected override List<BaseFavorite> GetFavoriteList()
     {
         List<BaseFavorite> favorites = base.GetFavoriteList();
-        formMain.ModelBridge.method_12(favorites);
+        formMain.ModelBridge.CopyFavoritesTo(favorites);
         // The current view model always goes at index 0. This is what creates the pinned first row
         // the rest of the class relies on.
         favorites.Insert(0, (BaseFavorite)formMain.GIStable.GetViewModel());
@@ -554,10 +554,10 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
     }
     private int CalculateWidth()
     {
-        var text = this.formMain.ModelBridge.method_13();
+        var text = this.formMain.ModelBridge.GetLongestDescription();
         var minWidth = AppHelpers.ScaleHorizontal(268);
         var maxWidth = AppHelpers.ScaleHorizontal(800);
-        var width = AppHelpers.MeasureTextWidth(text, this.gclass201_0.Font) + AppHelpers.ScaleHorizontal(68);
+        var width = AppHelpers.MeasureTextWidth(text, this.galleryPanel.Font) + AppHelpers.ScaleHorizontal(68);
 
         // The text width plus 68 scaled pixels of padding is clamped to between 268 and 800 scaled
         // pixels.
@@ -567,10 +567,10 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
     {
         // Row count plus two extra rows. The total height is clamped to between 180 and 800
         // pixels, unscaled, unlike the width.
-        int rowCount = formMain.ModelBridge.method_1() + 2;
+        int rowCount = formMain.ModelBridge.FavoriteCount() + 2;
         int minHeight = 180;
 
-        Point location = this.gclass201_0.Location;
+        Point location = this.galleryPanel.Location;
         int height = location.Y + rowCount * GetRowHeight() + 18 + this.btnSelect.Height;
 
         return Math.Min(800, Math.Max(minHeight, height));
@@ -624,7 +624,7 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
             openFileDialog.Title = Localizer2.GetLocalizedString("9531");
             // Slot 40 is the remembered folder for this dialog. It is updated only when the user
             // picks a file.
-            openFileDialog.InitialDirectory = this.formMain.method_5().method_5(40);
+            openFileDialog.InitialDirectory = this.formMain.locationPaths.GetPath(40);
             if (openFileDialog.ShowDialog() != DialogResult.OK)
             {
                 result = null;
@@ -632,7 +632,7 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
             else
             {
                 string fileName = openFileDialog.FileName;
-                this.formMain.method_5().method_6(40, Path.GetDirectoryName(fileName));
+                this.formMain.locationPaths.SetPath(40, Path.GetDirectoryName(fileName));
                 result = fileName;
             }
         }

@@ -413,12 +413,12 @@ public class FavoriteManager : MyPopup, IViewHost
                     AppContext.MainForm.gclass1_0.method_115();
                     if (mode == ButtonStyle.const_0)
                     {
-                        AppContext.MainForm.DetailsPanel.method_7(true);
+                        AppContext.MainForm.DetailsPanel.SetPendingRefresh(true);
                     }
                 }
                 else
                 {
-                    AppContext.MainForm.gclass309_0.method_5();
+                    AppContext.MainForm.radarDataManager.RequestProjectRefresh();
                 }
             }
             grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value = baseFavorite.IsShared;
@@ -635,9 +635,9 @@ public class FavoriteManager : MyPopup, IViewHost
     {
         try
         {
-            if (formMain.method_6().method_0())
+            if (formMain.GetRealtimeRunManager().method_0())
             {
-                formMain.method_6().method_40();
+                formMain.GetRealtimeRunManager().method_40();
                 return;
             }
             BaseFavorite baseFavorite = GetStore().GetSelected();
@@ -897,7 +897,7 @@ public class FavoriteManager : MyPopup, IViewHost
             // The width comes from the selector each time the list is rebuilt. PopupWidth is
             // assigned only if the control rejected that width, for example because of a size
             // limit.
-            Width = (num = profileSelector.method_26());
+            Width = (num = profileSelector.PreferredWidth);
             if (Width != num)
             {
                 profileSelector.PopupWidth(num);

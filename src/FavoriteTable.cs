@@ -117,7 +117,7 @@ public class FavoriteTable : PCSWMM.BaseFavorite
     {
         try
         {
-            if (!AppContext.MainForm.method_636())
+            if (!AppContext.MainForm.IsEpanetEngine())
             {
                 switch (this.TableKind)
                 {

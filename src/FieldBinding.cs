@@ -33,7 +33,7 @@ internal class FieldBinding
   {
     this.fieldName = name;
     this.isNumeric = numeric;
-    this.columnStyle = AppContext.MainForm.GIStable.method_189();
+    this.columnStyle = AppContext.MainForm.GIStable.CloneDefaultCellStyle();
     if (numeric)
       this.columnStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
     this.pages = new Dictionary<string, FavoritePage>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);

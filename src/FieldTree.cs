@@ -32,7 +32,7 @@ internal class FieldTree : ProjectTreeView
       return;
     this.layerIndex = this.formMain.GetLayerNameIndex(((TatukGIS.NDK.TGIS_Layer) layer).Name);
     this.isEditable = this.formMain.IsValidLayerType(this.layerIndex);
-    this.isSelectable = this.formMain.method_11().method_3(layer);
+    this.isSelectable = this.formMain.GetRunoffSettings().IsSubcatchmentLayer(layer);
     this.catalog = VectorLayerExtensions.GetOrCreateLayerWrapper(layer);
     // Category nodes are created first, in saved order, so that later calls to GetCategoryNode
     // find them and fields land under them in that order.

@@ -27,8 +27,6 @@ public sealed partial class FileRegistry
 		set { SelectedIndex = value; }
 	}
 
-	public FileType method_1() => GetSelectedFile();
-
 	public FileType GetOutputFile() => GetSelectedFile();
 
 	public FileType GetResultsFile() => GetSelectedFile();
@@ -39,11 +37,7 @@ public sealed partial class FileRegistry
 
 	public FileType GetTimeSeriesFile() => GetSelectedFile();
 
-	public FileType method_2() => FindProjectFile();
-
 	public FileType GetInputFile() => FindProjectFile();
-
-	public FileType method_3(string path) => FindByPath(path);
 
 	public FileType FindFile(string path) => FindByPath(path);
 
@@ -54,10 +48,6 @@ public sealed partial class FileRegistry
 	public FileType GetFileByPath(string path) => FindByPath(path);
 
 	public FileType GetFileType(string path) => FindByPath(path);
-
-	internal FileType method_4(Regex pattern, string name, string functionKey) => CollectMatchingFunctions(pattern, name, functionKey);
-
-	public void method_5(string path) => RemoveByPath(path);
 
 	public bool method_6(FileType fileType, bool prompt = true) => RemoveFile(fileType, prompt);
 
@@ -71,8 +61,6 @@ public sealed partial class FileRegistry
 
 	public bool TryGetFileIndex(FileType fileType, out int index) => TryFindIndex(fileType, out index);
 
-	internal Dictionary<string, int> method_11() => BuildPathIndex();
-
 	internal Dictionary<string, int> GetFileIndex() => BuildPathIndex();
 
 	public bool method_12(string path, bool force, bool isScenario, out FileType fileType) => LoadFile(path, force, isScenario, out fileType);
@@ -84,16 +72,6 @@ public sealed partial class FileRegistry
 	public bool TryOpenFileType(string path, bool force, bool isScenario, out FileType fileType) => LoadFile(path, force, isScenario, out fileType);
 
 	public bool ReloadFile(string path, bool force, bool isScenario, out FileType fileType) => LoadFile(path, force, isScenario, out fileType);
-
-	public void method_13(FileType fileType) => ReplaceFile(fileType);
-
-	public bool method_14(FileType fileType) => AddFile(fileType);
-
-	internal void method_15() => UpdateSelectedIndex();
-
-	public bool method_24(FunctionType function, string path) => ExportDatFile(function, path);
-
-	public bool method_25(FileType fileType, string path) => ExportSwmmInterface(fileType, path);
 
 	public bool WriteNcdcHourly(FunctionType function, string path) => ExportHourlyPrecip(function, path);
 

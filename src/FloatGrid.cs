@@ -755,7 +755,7 @@ internal class FloatGrid : RasterGeometry
 				layer.Name = System.IO.Path.GetFileNameWithoutExtension(path);
 				layer.PutGrid(extent, grid);
 				AppContext.MainForm.tgis_ViewerWnd_0.Add(layer);
-				AppContext.MainForm.layerCtrl.gclass283_0.method_9();
+				AppContext.MainForm.layerCtrl.gclass283_0.RefreshGallery();
 				AppContext.MainForm.tgis_ViewerWnd_0.VisibleExtent = extent;
 				ViewerExtensions.InvalidateMapSafe(AppContext.MainForm.tgis_ViewerWnd_0);
 			}

@@ -155,7 +155,7 @@ internal class FlowLine
 	internal void AddTransects(Action<TGIS_Shape> applyFields)
 	{
 		TGIS_LayerVector layer = owner.GetFlowLinesLayer();
-		double interval = AppContext.MainForm.method_7().IntervalValue;
+		double interval = AppContext.MainForm.GetTransectManager().IntervalValue;
 		List<TGIS_Point> points = AppHelpers.GetShapePoints(line);
 		if (layer == null || interval <= 0.0 || points.Count < 2)
 		{
@@ -195,7 +195,7 @@ internal class FlowLine
 	/// </summary>
 	internal void AddWithBanks(List<FlowLine> lines, TGIS_ShapeArc centerline)
 	{
-		banks = new FlowLineBuilder(this, GetTransectLength() / 2.0, AppContext.MainForm.method_7().parameterSet.Straightening);
+		banks = new FlowLineBuilder(this, GetTransectLength() / 2.0, AppContext.MainForm.GetTransectManager().parameterSet.Straightening);
 		TGIS_LayerVector layer = GetFlowLinesOutput();
 		if (layer != null)
 		{
@@ -294,7 +294,7 @@ internal class FlowLineIndex
 	/// </summary>
 	internal List<FlowLine> BuildOutputLines(List<FlowLine> merged)
 	{
-		LineToolOptions options = AppContext.MainForm.method_7().parameterSet;
+		LineToolOptions options = AppContext.MainForm.GetTransectManager().parameterSet;
 		List<FlowLine> result = new List<FlowLine>();
 		TGIS_ShapeArc centerline = null;
 		for (int i = 0; i < merged.Count; i++)

@@ -62,7 +62,7 @@ internal class FlowLineBuilder2
     internal FlowLineBuilder2()
     {
         formMain = AppContext.MainForm;
-        manager = formMain.method_7();
+        manager = formMain.GetTransectManager();
         useNetworkCenterline = formMain.IsSwmmEngine() && formMain.GetLayerNameIndex(manager.CenterLineLayerName) == 5;
     }
     #endregion
@@ -319,10 +319,10 @@ internal class FlowLineBuilder2
             {
                 manager.RefreshAll();
             }
-            formMain.method_7().ApplyTransectResults();
+            formMain.GetTransectManager().ApplyTransectResults();
             formMain.GIStable.bool_2 = true;
-            formMain.method_7().EnsureLayerParams(transectLayer);
-            formMain.layerCtrl.gclass283_0.method_9();
+            formMain.GetTransectManager().EnsureLayerParams(transectLayer);
+            formMain.layerCtrl.gclass283_0.RefreshGallery();
             formMain.RefreshViewer();
             formMain.gclass1_0.method_115(); // Refresh the map query tool
 
@@ -734,7 +734,7 @@ internal class FlowLineBuilder2
         }
         if (!manager.TryGetVectorLayer(manager.SwmmTransectLayerName, out transectLayer))
         {
-            FormMessage.ShowTextWithIcon(string.Format(TransectManager2.smethod_4(), manager.SwmmTransectLayerName), MessageBoxIcon.Hand);
+            FormMessage.ShowTextWithIcon(string.Format(TransectManager2.GetTransectLayerMessage(), manager.SwmmTransectLayerName), MessageBoxIcon.Hand);
             return false;
         }
         // Both the centerline and the grid are checked against the transect layer. reprojected

@@ -257,7 +257,7 @@ internal class FlowPathBuilder
             foreach (TBaseNode tBaseNode in this.project.Lists[i].Values)
             {
                 // When bool_4 is set, 2D nodes are excluded.
-                if (!this.mainForm.method_10().bool_4 || !tBaseNode.Is2DNode)
+                if (!this.mainForm.GetMeshBuilder().bool_4 || !tBaseNode.Is2DNode)
                 {
                     if (tBaseNode.HasNoOpenLinks(true))
                     {
@@ -274,7 +274,7 @@ internal class FlowPathBuilder
     /// </summary>
     private void AddOpen2DLinkNodes()
     {
-        if (!this.mainForm.method_10().bool_4)
+        if (!this.mainForm.GetMeshBuilder().bool_4)
         {
             return;
         }
@@ -301,7 +301,7 @@ internal class FlowPathBuilder
             foreach (TNode tNode in this.project.Lists[5].Values)
             {
                 // When bool_4 is set, outfalls tagged "2D_OUT" are not used as start points.
-                if (!this.mainForm.method_10().bool_4 || !(tNode.Data[4] == "2D_OUT"))
+                if (!this.mainForm.GetMeshBuilder().bool_4 || !(tNode.Data[4] == "2D_OUT"))
                 {
                     this.AddStartNode(tNode);
                 }

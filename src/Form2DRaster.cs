@@ -62,7 +62,7 @@ public class Form2DRaster : HelpAwareForm {
         formMain = AppContext.MainForm;
         this.Owner = formMain;
 
-        AppHelpers.ConfigureDialog(this, btnCreate, btnCancel, FormMain.smethod_37);
+        AppHelpers.ConfigureDialog(this, btnCreate, btnCancel, FormMain.ApplyButtonTheme);
         setText();
         attachEventHandlers();
     }
@@ -89,9 +89,9 @@ public class Form2DRaster : HelpAwareForm {
         TGIS_LayerPixel snapRaster = null;
         //make sure there is a snap grid
         if (cmbRasterType.SelectedIndex < 2) {
-            if (!formMain.method_7().TryGetGridLayer(formMain.method_10().DemLayerName, out snapRaster)) {
+            if (!formMain.GetTransectManager().TryGetGridLayer(formMain.GetMeshBuilder().DemLayerName, out snapRaster)) {
                 string message = "\r\n" + Localizer2.GetLocalizedString("10853");
-                FormMessage.ShowTextWithIcon(string.Format(TransectManager2.GetErrorPrefix() + message, formMain.method_10().DemLayerName), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(string.Format(TransectManager2.GetErrorPrefix() + message, formMain.GetMeshBuilder().DemLayerName), MessageBoxIcon.Hand);
                 formMain.Show2DSetupDialog();
                 return;
             }
@@ -225,13 +225,13 @@ public class Form2DRaster : HelpAwareForm {
         AddRasterType("MaxVelocity", MeshBuilder.NodeFields()[(int)TransectManager2.Category.MaxVelocity], ref state);
         rasterTypeCount = state.Items.Count;
 
-        if (formMain.method_10().gclass38_9 != null) {
-            for (int i = 0; i < formMain.method_10().gclass38_9.Length; i++) {
-                string text = formMain.method_10().gclass38_9[i].ShortName;
+        if (formMain.GetMeshBuilder().gclass38_9 != null) {
+            for (int i = 0; i < formMain.GetMeshBuilder().gclass38_9.Length; i++) {
+                string text = formMain.GetMeshBuilder().gclass38_9[i].ShortName;
                 // Fields starting with "MM_" or "AM_" are skipped. Because of the i == 0 check, no
                 // header is set if the first field is one of them.
                 if (!text.StartsWith("MM_") && !text.StartsWith("AM_")) {
-                    AddRasterType(null, formMain.method_10().gclass38_9[i], ref state);
+                    AddRasterType(null, formMain.GetMeshBuilder().gclass38_9[i], ref state);
                     if (i == 0) {
                         state.Current.IsGroupHeader = true;
                     }
@@ -242,7 +242,7 @@ public class Form2DRaster : HelpAwareForm {
             rasterTypeCount = state.Items.Count;
             // Aggregated pairs are offered only when this string does not start with "Mass ". The
             // cell style's label is null until a 2D animation attribute is chosen.
-            if (!((formMain.ModelBridge.gclass313_4.string_1 ?? string.Empty).StartsWith("Mass "))) {
+            if (!((formMain.ModelBridge.FifthStyle.string_1 ?? string.Empty).StartsWith("Mass "))) {
                 string aggregateStatic = Localizer2.GetLocalizedString("5305") + AppConstants.WordSpacing();
                 // This takes every second entry starting at index 3, i.e. 3, 5, 7 and so on.
                 for (int i = 3; i < formMain.MapPanel.gclass38_10.Length; i += 2) {
@@ -337,7 +337,7 @@ public class Form2DRaster : HelpAwareForm {
         // named like the project DEM.
         cmbSnapLayer.SelectedIndex = lastSnapLayerIndex;
         if (cmbSnapLayer.SelectedIndex < 0) {
-            cmbSnapLayer.SelectMatchingItem(formMain.method_10().DemLayerName);
+            cmbSnapLayer.SelectMatchingItem(formMain.GetMeshBuilder().DemLayerName);
         }
     }
 

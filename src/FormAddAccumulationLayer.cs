@@ -35,7 +35,7 @@ public class FormAddAccumulationLayer : Form
         FormClosing += FormAddAccumulationLayer_FormClosing;
         btnCancel.Click += btnCancel_Click;
         btnAdd.Click += btnAdd_Click;
-        AppHelpers.ConfigureDialog(this, btnAdd, btnCancel, FormMain.smethod_37);
+        AppHelpers.ConfigureDialog(this, btnAdd, btnCancel, FormMain.ApplyButtonTheme);
     }
 
     /// <summary>
@@ -63,7 +63,7 @@ public class FormAddAccumulationLayer : Form
         {
             // Only file-backed polygon layers are listed. Radar layers and names already in the
             // passed dictionary are skipped.
-            if (formMain.tgis_ViewerWnd_0.Items[i] is TGIS_LayerVector && !string.IsNullOrEmpty(((TGIS_Layer)(formMain.tgis_ViewerWnd_0.Items[i] as TGIS_LayerVector)).Path) && !existingLayers.ContainsKey(((TGIS_Layer)(formMain.tgis_ViewerWnd_0.Items[i] as TGIS_LayerVector)).Name) && !formMain.gclass309_0.IsRadarFile(((TGIS_Layer)(formMain.tgis_ViewerWnd_0.Items[i] as TGIS_LayerVector)).Name) && (formMain.tgis_ViewerWnd_0.Items[i] as TGIS_LayerVector).DefaultShapeType == TGIS_ShapeType.Polygon)
+            if (formMain.tgis_ViewerWnd_0.Items[i] is TGIS_LayerVector && !string.IsNullOrEmpty(((TGIS_Layer)(formMain.tgis_ViewerWnd_0.Items[i] as TGIS_LayerVector)).Path) && !existingLayers.ContainsKey(((TGIS_Layer)(formMain.tgis_ViewerWnd_0.Items[i] as TGIS_LayerVector)).Name) && !formMain.radarDataManager.IsRadarFile(((TGIS_Layer)(formMain.tgis_ViewerWnd_0.Items[i] as TGIS_LayerVector)).Name) && (formMain.tgis_ViewerWnd_0.Items[i] as TGIS_LayerVector).DefaultShapeType == TGIS_ShapeType.Polygon)
             {
                 cmbTarget.Items.Add(((TGIS_Layer)(formMain.tgis_ViewerWnd_0.Items[i] as TGIS_LayerVector)).Name);
             }

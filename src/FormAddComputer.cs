@@ -38,7 +38,7 @@ public class FormAddComputer : Form
         //Set the title of the form
         Text = Localizer2.GetLocalizedString("5");
         //Set the icon of the form
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
   }
 
     //Configure the form when it has finished loading

@@ -79,23 +79,23 @@ public class FormAddCustom : HelpAwareForm
         //Set the title of the form
         Text = Localizer2.GetLocalizedString("14");
         //Set the icon of the form
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
 
         Nevron.UI.WinForm.Controls.NUIManager.ApplyPalette(this);
         this.BackColor = Nevron.UI.WinForm.Controls.NUIManager.Palette.Control;
 
         //Link the event handlers
         FormClosing += new FormClosingEventHandler(FormAddCustom_FormClosing);
-        cmbLayer.method_18(new EventHandler(cmbLayer_OnEditIndexChange));
+        cmbLayer.SelectedIndexChanged(new EventHandler(cmbLayer_OnEditIndexChange));
         btnOK.Click += new EventHandler(btnOK_Click);
 
         //Load the layer names into the combo box
-        cmbLayer.class232_0.method_7(AppConstants.ToolbarLabels());
+        cmbLayer.items.method_7(AppConstants.ToolbarLabels());
         //Set the starting layer in the combo box
-        cmbLayer.method_3(iLayer);
+        cmbLayer.SelectedIndex(iLayer);
 
         //Set the number of visible rows in the layer list
-        cmbLayer.SetMaxVisibleRows(cmbLayer.class232_0.method_2());
+        cmbLayer.SetMaxVisibleRows(cmbLayer.items.method_2());
 
         AppHelpers.ResizeCheckAndRadioButtons(grpEntities);
 
@@ -161,7 +161,7 @@ public class FormAddCustom : HelpAwareForm
     {
         // The layer index must fall inside ObjectTypeNames, because Entry and the lookups use it
         // as an index.
-        if ((cmbLayer.method_2() >= 0) && (cmbLayer.method_2() < AppConstants.ObjectTypeNames.Length))
+        if ((cmbLayer.SelectedIndex() >= 0) && (cmbLayer.SelectedIndex() < AppConstants.ObjectTypeNames.Length))
         {
             //Confirm that some entities have been selected
             int iTest;
@@ -218,7 +218,7 @@ public class FormAddCustom : HelpAwareForm
                         {
                             sEntity = lstEntities.Items[i].Text;
 
-                            ceItem = new Entry(cmbLayer.method_2(), sEntity, sAttribName);
+                            ceItem = new Entry(cmbLayer.SelectedIndex(), sEntity, sAttribName);
                             Selections.Add(ceItem);                                                    
                         }
                     }
@@ -242,23 +242,23 @@ public class FormAddCustom : HelpAwareForm
     {
 
         // A negative index leaves both lists as they were.
-        if (cmbLayer.method_2() < 0)
+        if (cmbLayer.SelectedIndex() < 0)
         {
             return;
         }
 
         // This is a direct cast, so a layer of another type under this name throws
         // InvalidCastException.
-        TatukGIS.NDK.TGIS_LayerVector lvInputLayer = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[cmbLayer.method_2()]);
+        TatukGIS.NDK.TGIS_LayerVector lvInputLayer = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[cmbLayer.SelectedIndex()]);
         // The dictionary is reused across layer changes, so it is cleared before the refill.
         _aAttribs.Clear();
         FieldCatalog.GetLayerFieldNames(lvInputLayer, ref _aAttribs, true);
          
         //Check that the user is selecting attributes for the subcatchment layer
-        bool bIsSubcatchment = cmbLayer.method_2() == 0;
+        bool bIsSubcatchment = cmbLayer.SelectedIndex() == 0;
 
         //Check whether the layer type is enabled
-        bool bNPPLUExist = formMain.IsLayerTypeEnabled(cmbLayer.method_2());
+        bool bNPPLUExist = formMain.IsLayerTypeEnabled(cmbLayer.SelectedIndex());
 
         //Remove the ID from the dictionary
         _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[0].CaptionText);
@@ -312,7 +312,7 @@ public class FormAddCustom : HelpAwareForm
             }
 
             // Fields from this list are also hidden for subcatchments.
-            List<FieldCatalog.FieldDefinition> utilities = formMain.method_12().GetFields();
+            List<FieldCatalog.FieldDefinition> utilities = formMain.GetErosionLabels().GetFields();
 
             for (int i = 0; i < utilities.Count; i++)
             {
@@ -322,7 +322,7 @@ public class FormAddCustom : HelpAwareForm
                 }
             }
         }
-        else if (cmbLayer.method_2() == 5)
+        else if (cmbLayer.SelectedIndex() == 5)
         {
             // Layer 5 drops two further fields, if present.
             sParam = FieldCatalog.ConduitFields()[28].CaptionText;
@@ -341,7 +341,7 @@ public class FormAddCustom : HelpAwareForm
         }
 
         //Remove the layer specific fields from the attributes
-        LayerAreaCalculator.RemoveFieldKeys(cmbLayer.method_2(), _aAttribs);
+        LayerAreaCalculator.RemoveFieldKeys(cmbLayer.SelectedIndex(), _aAttribs);
 
         //Update the list of available attributes
         lstAttributes.Items.Clear();
@@ -396,7 +396,7 @@ public class FormAddCustom : HelpAwareForm
         lstEntities.Items.Clear();
 
         // An empty name dictionary leaves the entity list empty.
-        Dictionary<string, NamedShapeRef> aNames = formMain.struct37_0[cmbLayer.method_2()].method_1();
+        Dictionary<string, NamedShapeRef> aNames = formMain.shapeNameIndexes[cmbLayer.SelectedIndex()].EnsureEntries();
 
         if (aNames.Count > 0)
         {
@@ -451,12 +451,12 @@ public class FormAddCustom : HelpAwareForm
         // Filtering discards earlier ticks, because every item is re-added unchecked.
         chkAllEntities.Checked = false;
 
-        if (cmbLayer.method_2() < 0)
+        if (cmbLayer.SelectedIndex() < 0)
         {
             return;
         }
 
-        TatukGIS.NDK.TGIS_LayerVector lvInputLayer = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[cmbLayer.method_2()]);
+        TatukGIS.NDK.TGIS_LayerVector lvInputLayer = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[cmbLayer.SelectedIndex()]);
 
         //Check if the filter is set to all objects
         if (tbxSource.Text == _sAll)
@@ -478,7 +478,7 @@ public class FormAddCustom : HelpAwareForm
             string sFilter = tbxSource.Text.Trim();
 
             //Insert the names into the check boxes if the filter matches
-            foreach (string sName in formMain.struct37_0[cmbLayer.method_2()].method_1().Keys)
+            foreach (string sName in formMain.shapeNameIndexes[cmbLayer.SelectedIndex()].EnsureEntries().Keys)
             {
                 // An empty or whitespace filter lists every name. Otherwise String.Contains
                 // matches case-sensitively.
@@ -532,9 +532,9 @@ public class FormAddCustom : HelpAwareForm
         //
         // cmbLayer
         //
-        cmbLayer.method_11(null);
-        cmbLayer.method_9(330);
-        cmbLayer.method_13(true);
+        cmbLayer.SetImageList(null);
+        cmbLayer.SetDropDownWidth(330);
+        cmbLayer.SetSorted(true);
         cmbLayer.Location = new System.Drawing.Point(102, 26);
         cmbLayer.Name = "cmbLayer";
         cmbLayer.Size = new System.Drawing.Size(330, 19);

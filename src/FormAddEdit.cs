@@ -27,7 +27,7 @@ public class FormAddEdit : Form
         txtURL.Text = url;
         txtURL.Focus();
         txtURL.SelectAll();
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         btnOK.Click += new EventHandler(btnOK_Click);
         base.FormClosing += new FormClosingEventHandler(FormAddEdit_FormClosing);
     }

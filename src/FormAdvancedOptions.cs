@@ -67,11 +67,11 @@ public class FormAdvancedOptions : HelpAwareForm
 		this.HelpTopic = 231;
 		this.formMain = AppContext.MainForm;
 		// Holds the live options object, not a copy; SaveOptions mutates it directly.
-		this.options = this.formMain.method_7().class677_0;
+		this.options = this.formMain.GetTransectManager().parameterSet;
 		this.InitializeComponent();
 		this.setText();
 		// Runs after setText, so the dialog is configured with the localized and resized controls.
-		AppHelpers.ConfigureDialog(this, this.btnOK, this.btnCancel, FormMain.smethod_37);
+		AppHelpers.ConfigureDialog(this, this.btnOK, this.btnCancel, FormMain.ApplyButtonTheme);
 		base.BackColor = Nevron.UI.WinForm.Controls.NUIManager.Palette.Control;
 		Nevron.UI.WinForm.Controls.NUIManager.ApplyPalette(this);
 		// Items must exist before LoadOptions, or SelectFlowLines finds nothing to select.

@@ -90,7 +90,7 @@ public class FormAlignConduit : HelpAwareForm
         lblNote.Text = Localizer2.GetLocalizedString("6412");
         this.Text = Localizer2.GetLocalizedString("6408");
         this.optionsPopupCommand.Properties.Text = Localizer2.GetLocalizedString("13");
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
             lblTitle.Font = new Font(this.Font.Name, this.Font.Size, FontStyle.Bold);
@@ -314,9 +314,9 @@ public class FormAlignConduit : HelpAwareForm
     {
         // When this condition holds the action is handed off to method_40 and nothing is copied.
         // btnReport_Click and btnOK_Click use the same guard.
-        if (formMain.method_6().method_0())
+        if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.method_6().method_40();
+            formMain.GetRealtimeRunManager().method_40();
             return;
         }
 
@@ -379,9 +379,9 @@ public class FormAlignConduit : HelpAwareForm
 
     void btnReport_Click(object sender, EventArgs e)
     {
-        if (formMain.method_6().method_0())
+        if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.method_6().method_40();
+            formMain.GetRealtimeRunManager().method_40();
             return;
         }
 
@@ -690,7 +690,7 @@ public class FormAlignConduit : HelpAwareForm
 
         if (btnOK.Text == AppConstants.ErrorDialogTitle)
         {
-            if (!formMain.method_6().method_0() && !formMain.method_6().method_1())
+            if (!formMain.GetRealtimeRunManager().method_0() && !formMain.GetRealtimeRunManager().method_1())
             {
                 // Field-edit prompts come before any write, so declining either prompt leaves the
                 // map untouched.
@@ -719,7 +719,7 @@ public class FormAlignConduit : HelpAwareForm
                 return;
             }
 
-            formMain.method_6().method_40();
+            formMain.GetRealtimeRunManager().method_40();
         }
         else
         {
@@ -836,7 +836,7 @@ public class FormAlignConduit : HelpAwareForm
                     }
                 }
 
-                this.formMain.gclass34_0.method_24();
+                this.formMain.gclass34_0.PrepareProject();
                 Analyze();
 
                 // The options are stored only after a successful Analyze, so a run that throws

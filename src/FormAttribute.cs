@@ -98,7 +98,7 @@ public class FormAttribute : HelpAwareForm
 		this.Owner = mainForm;
 		InitializeComponent();
 		this.setText();
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 
 		FormBorderStyle = FormBorderStyle.Sizable;
 		SizeChanged += FormAttribute_SizeChanged;
@@ -281,9 +281,9 @@ public class FormAttribute : HelpAwareForm
 
 	private Nevron.UI.WinForm.Controls.NTreeNode CreateDualDrainageNode()
 	{
-		if (this.formMain.IsSwmmEngine() && this.formMain.method_10().bool_4)
+		if (this.formMain.IsSwmmEngine() && this.formMain.GetMeshBuilder().bool_4)
 		{
-			FileType fileType = this.formMain.method_10().method_239();
+			FileType fileType = this.formMain.GetMeshBuilder().method_239();
 			if (fileType != null)
 			{
 				Nevron.UI.WinForm.Controls.NTreeNode nTreeNode = new Nevron.UI.WinForm.Controls.NTreeNode();
@@ -303,7 +303,7 @@ public class FormAttribute : HelpAwareForm
 	{
 		if (this.formMain.IsEpanetEngine() || this.formMain.IsSwmmEngine())
 		{
-			FileType fileType = this.formMain.GetContext().method_1();
+			FileType fileType = this.formMain.GetContext().GetSelectedFile();
 			if (fileType != null)
 			{
 				Nevron.UI.WinForm.Controls.NTreeNode nTreeNode = new Nevron.UI.WinForm.Controls.NTreeNode();
@@ -1410,9 +1410,9 @@ public class FormAttribute : HelpAwareForm
 	/// </summary>
 	private void btnCopy_Click(object sender, EventArgs e)
 	{
-		if (formMain.method_6().method_0())
+		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.method_6().method_40();
+			formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 
@@ -1494,9 +1494,9 @@ public class FormAttribute : HelpAwareForm
 	{
 		try
 		{
-			if (formMain.method_6().method_0())
+			if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.method_6().method_40();
+				formMain.GetRealtimeRunManager().method_40();
 				return;
 			}
 			if (!this.graph.Visible && !this.pieChart.Visible)

@@ -42,7 +42,7 @@ public class FormAutoConnect : HelpAwareForm
 		InitializeComponent();
 		setText();
 		attachEventHandlers();
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		numDistance.Value = lastDistance;
 		chkSelectedOnly.Checked = lastSelectedOnly;
 	}

@@ -24,7 +24,7 @@ public class FormAutoGroup : HelpAwareForm
 		this.InitializeComponent();
 		AppHelpers.ConfigureDialog(this, this.btnOK, this.btnCancel, delegate(Form form)
 		{
-			FormMain.smethod_37(form);
+			FormMain.ApplyButtonTheme(form);
 		});
 		NUIManager.ApplyPalette(this);
 		this.BackColor = NUIManager.Palette.Control;
@@ -220,9 +220,9 @@ public class FormAutoGroup : HelpAwareForm
 		{
 			this.cmbList.SelectedIndex(0);
 		}
-		if (this.formMain.Graph.EventsManager.dictionary_1.Count > 0)
+		if (this.formMain.Graph.EventsManager.EventGroups.Count > 0)
 		{
-			foreach (string item in this.formMain.Graph.EventsManager.dictionary_1.Keys)
+			foreach (string item in this.formMain.Graph.EventsManager.EventGroups.Keys)
 			{
 				this.cmbGroup.Items.Add(item);
 			}
@@ -324,7 +324,7 @@ public class FormAutoGroup : HelpAwareForm
 		{
 			return;
 		}
-		this.formMain.Graph.EventsManager.method_84();
+		this.formMain.Graph.EventsManager.ClearGroupTags();
 	}
 
 	/// <summary>
@@ -343,13 +343,13 @@ public class FormAutoGroup : HelpAwareForm
 				{
 					DateTime value = this.datStart.Value;
 					DateTime value2 = this.datEnd.Value;
-					this.formMain.Graph.EventsManager.method_82(value, value2, this.cmbGroup.Text);
+					this.formMain.Graph.EventsManager.TagEventsByDate(value, value2, this.cmbGroup.Text);
 				}
 				if (this.chkDuration.Checked)
 				{
 					double value = AppHelpers.ParseDoubleOrZero(this.txtDuration1.Text);
 					double value2 = AppHelpers.ParseDoubleOrZero(this.txtDuration2.Text);
-					this.formMain.Graph.EventsManager.method_83(value, value2, this.cmbGroup.Text);
+					this.formMain.Graph.EventsManager.TagEventsByDuration(value, value2, this.cmbGroup.Text);
 				}
 				// fn0 stays null when nothing is selected or the item holds another type. The
 				// statistic branches still pass it on in that case.
@@ -368,25 +368,25 @@ public class FormAutoGroup : HelpAwareForm
 					double value2 = AppHelpers.ParseDoubleOrZero(this.txtMax2.Text);
 					// The second argument selects the statistic: 0, 1, 2 and 9 for max, min, mean
 					// and total, matching the checks.
-					this.formMain.Graph.EventsManager.method_81(fn0, 0, value, value2, this.cmbGroup.Text);
+					this.formMain.Graph.EventsManager.TagEventsInRange(fn0, 0, value, value2, this.cmbGroup.Text);
 				}
 				if (this.chkMin.Enabled && this.chkMin.Checked)
 				{
 					double value = AppHelpers.ParseDoubleOrZero(this.txtMin1.Text);
 					double value2 = AppHelpers.ParseDoubleOrZero(this.txtMin2.Text);
-					this.formMain.Graph.EventsManager.method_81(fn0, 1, value, value2, this.cmbGroup.Text);
+					this.formMain.Graph.EventsManager.TagEventsInRange(fn0, 1, value, value2, this.cmbGroup.Text);
 				}
 				if (this.chkMean.Enabled && this.chkMean.Checked)
 				{
 					double value = AppHelpers.ParseDoubleOrZero(this.txtMean1.Text);
 					double value2 = AppHelpers.ParseDoubleOrZero(this.txtMean2.Text);
-					this.formMain.Graph.EventsManager.method_81(fn0, 2, value, value2, this.cmbGroup.Text);
+					this.formMain.Graph.EventsManager.TagEventsInRange(fn0, 2, value, value2, this.cmbGroup.Text);
 				}
 				if (this.chkTotal.Enabled && this.chkTotal.Checked)
 				{
 					double value = AppHelpers.ParseDoubleOrZero(this.txtTotal1.Text);
 					double value2 = AppHelpers.ParseDoubleOrZero(this.txtTotal2.Text);
-					this.formMain.Graph.EventsManager.method_81(fn0, 9, value, value2, this.cmbGroup.Text);
+					this.formMain.Graph.EventsManager.TagEventsInRange(fn0, 9, value, value2, this.cmbGroup.Text);
 				}
 				this.accepted = true;
 				base.Close();

@@ -68,7 +68,7 @@ public class FormAverageTransects : HelpAwareForm
 		Text = Localizer2.GetLocalizedString("3727");
 		txtName.Text = name;
 		AppHelpers.ResizeCheckAndRadioButtons(this);
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 	}
 
 	private void FormAverageTransects_Load(object sender, EventArgs e)
@@ -248,7 +248,7 @@ public class FormAverageTransects : HelpAwareForm
 	{
 		// When either check on the main form's object is true, the dialog closes without accepting
 		// and calls method_40 instead.
-		if (!formMain.method_6().method_0() && !formMain.method_6().method_1())
+		if (!formMain.GetRealtimeRunManager().method_0() && !formMain.GetRealtimeRunManager().method_1())
 		{
 			if (chkUpdateConduits.Checked)
 			{
@@ -279,7 +279,7 @@ public class FormAverageTransects : HelpAwareForm
 		}
 		else
 		{
-			formMain.method_6().method_40();
+			formMain.GetRealtimeRunManager().method_40();
 			Close();
 		}
 	}

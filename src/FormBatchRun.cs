@@ -42,7 +42,7 @@ public class FormBatchRun : Form
 		this.lblStatus.Text = Localizer2.GetLocalizedString("239");
 		this.Text = Localizer2.GetLocalizedString("7310");
 		this.chkUseRealtimeTS.Text = Localizer2.GetLocalizedString("7398");
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		// Cleared after the localization pass so the status line starts out blank.
 		this.lblStatus.Text = null;
 		this.optFollowing.Text = Localizer2.GetLocalizedString("858");
@@ -88,9 +88,9 @@ public class FormBatchRun : Form
 		AppHelpers.ResizeCheckAndRadioButtons(this.pnlStatistics);
 		AppHelpers.ResizeCheckAndRadioButtons(this.pnlTS);
 		// Names are added in stored order. The batch later looks each event up again by this name.
-		for (int num = 0; num < this.formMain.gclass309_0.Events.Count; num++)
+		for (int num = 0; num < this.formMain.radarDataManager.Events.Count; num++)
 		{
-			this.lstEvents.Items.Add(this.formMain.gclass309_0.Events[num].FileName);
+			this.lstEvents.Items.Add(this.formMain.radarDataManager.Events[num].FileName);
 		}
 	}
 
@@ -112,9 +112,9 @@ public class FormBatchRun : Form
 
 	private void btnBrowse_Click(object sender, EventArgs e)
 	{
-		if (this.formMain.GetPOIStore().SelectFile(null, this.txtLocation, this.formMain.method_5().method_5(30), this, null))
+		if (this.formMain.GetPOIStore().SelectFile(null, this.txtLocation, this.formMain.locationPaths.GetPath(30), this, null))
 		{
-			this.formMain.method_5().method_6(30, this.txtLocation.Text);
+			this.formMain.locationPaths.SetPath(30, this.txtLocation.Text);
 		}
 	}
 
@@ -141,7 +141,7 @@ public class FormBatchRun : Form
 	private bool ValidateInput()
 	{
 		bool flag = false;
-		this.sourceIndex = this.formMain.gclass309_0.GetSourceIndex();
+		this.sourceIndex = this.formMain.radarDataManager.GetSourceIndex();
 		// Only source indices 0 to 5 are accepted. Any other value, including a negative "none",
 		// ends with message "7311".
 		if (this.sourceIndex < 6 && this.sourceIndex >= 0)
@@ -165,12 +165,12 @@ public class FormBatchRun : Form
 				string text2;
 				if (this.optSubcatch.Checked)
 				{
-					text = this.formMain.gclass309_0.RainfallLayerName;
+					text = this.formMain.radarDataManager.RainfallLayerName;
 					text2 = Localizer2.GetLocalizedString("7313");
 				}
 				else
 				{
-					text = this.formMain.gclass309_0.LayerName2;
+					text = this.formMain.radarDataManager.LayerName2;
 					text2 = Localizer2.GetLocalizedString("7314");
 				}
 				if (string.IsNullOrEmpty(text))
@@ -229,7 +229,7 @@ public class FormBatchRun : Form
 						this.txtStatisticsLocation.Focus();
 						return false;
 					}
-					if (!this.formMain.gclass309_0.EnsureRainfallFields(this.targetLayer))
+					if (!this.formMain.radarDataManager.EnsureRainfallFields(this.targetLayer))
 					{
 						return false;
 					}
@@ -263,8 +263,8 @@ public class FormBatchRun : Form
 		this.log = new StringBuilder();
 		// Saved here so the range can be restored at the end, even when the loop stops early on
 		// cancel.
-		DateTime savedStart = this.batchStartDate = this.formMain.gclass309_0.StartDate;
-		DateTime savedEnd = this.batchEndDate = this.formMain.gclass309_0.EndDate;
+		DateTime savedStart = this.batchStartDate = this.formMain.radarDataManager.StartDate;
+		DateTime savedEnd = this.batchEndDate = this.formMain.radarDataManager.EndDate;
 		for (int i = 0; i < this.lstEvents.Items.Count; i++)
 		{
 			if (this.lstEvents.Items[i].Checked)
@@ -279,7 +279,7 @@ public class FormBatchRun : Form
 				break;
 			}
 			// An event name that no longer resolves is skipped without a log line.
-			batchEvent = this.formMain.gclass309_0.FindEvent(list[i]);
+			batchEvent = this.formMain.radarDataManager.FindEvent(list[i]);
 			if (batchEvent != null)
 			{
 				// Arguments are the event name, a 1-based position and the total, giving text such
@@ -287,19 +287,19 @@ public class FormBatchRun : Form
 				this.lblStatus.Text = string.Format(text, list[i], i + 1, list.Count);
 				// The dates must be set before LoadTable, which loads data for the current
 				// start/end range.
-				this.formMain.gclass309_0.StartDate = batchEvent.StartTime;
-				this.formMain.gclass309_0.EndDate = batchEvent.EndTime;
-				DataTable dataTable = this.formMain.gclass309_0.LoadTable();
+				this.formMain.radarDataManager.StartDate = batchEvent.StartTime;
+				this.formMain.radarDataManager.EndDate = batchEvent.EndTime;
+				DataTable dataTable = this.formMain.radarDataManager.LoadTable();
 				// When no table is returned for the event, nothing is processed or saved and no
 				// completion line is logged.
 				if (dataTable != null)
 				{
-					this.formMain.ProjectCtrl.method_63(dataTable, true);
+					this.formMain.ProjectCtrl.FillFileTable(dataTable, true);
 					if (this.optCreateTS.Checked)
 					{
 						if (this.optSubcatch.Checked)
 						{
-							this.formMain.gclass309_0.BuildRainfallTable(this.targetLayer.Name, this.optFollowing.Checked, timeStep, this.chkCal.Checked, this.chkUseRealtimeTS.Checked, this.log);
+							this.formMain.radarDataManager.BuildRainfallTable(this.targetLayer.Name, this.optFollowing.Checked, timeStep, this.chkCal.Checked, this.chkUseRealtimeTS.Checked, this.log);
 							if (this.chkCal.Checked)
 							{
 								this.SaveStatisticsLayer(list[i], this.log);
@@ -307,7 +307,7 @@ public class FormBatchRun : Form
 						}
 						else
 						{
-							this.formMain.gclass309_0.ExportRainfallLayers(this.formMain.gclass309_0.LayerName2, this.optFollowing.Checked, timeStep, this.chkCal.Checked, this.log);
+							this.formMain.radarDataManager.ExportRainfallLayers(this.formMain.radarDataManager.LayerName2, this.optFollowing.Checked, timeStep, this.chkCal.Checked, this.log);
 						}
 						if (this.chkSave.Checked)
 						{
@@ -323,7 +323,7 @@ public class FormBatchRun : Form
 					}
 					else
 					{
-						this.formMain.gclass309_0.RunRadarProcessing(this.sourceIndex, false);
+						this.formMain.radarDataManager.RunRadarProcessing(this.sourceIndex, false);
 					}
 					// One line is logged per event that loaded a table, whichever operation ran.
 					this.log.AppendLine(string.Format(Localizer2.GetLocalizedString("7322"), list[i]));
@@ -336,10 +336,10 @@ public class FormBatchRun : Form
 		}
 		// Restoring the dates and reloading the table returns the project view to the range it had
 		// before the batch.
-		this.formMain.gclass309_0.StartDate = savedStart;
-		this.formMain.gclass309_0.EndDate = savedEnd;
-		DataTable dataTable2 = this.formMain.gclass309_0.LoadTable();
-		this.formMain.ProjectCtrl.method_63(dataTable2, true);
+		this.formMain.radarDataManager.StartDate = savedStart;
+		this.formMain.radarDataManager.EndDate = savedEnd;
+		DataTable dataTable2 = this.formMain.radarDataManager.LoadTable();
+		this.formMain.ProjectCtrl.FillFileTable(dataTable2, true);
 		string text2 = this.log.ToString();
 		// The log window appears only when something was logged.
 		if (!string.IsNullOrEmpty(text2))
@@ -355,7 +355,7 @@ public class FormBatchRun : Form
 	/// </summary>
 	private void SaveTimeSeries(bool asTimeSeriesFile)
 	{
-		string text = this.formMain.gclass309_0.BuildRainfallLayerName(this.targetLayer, true);
+		string text = this.formMain.radarDataManager.BuildRainfallLayerName(this.targetLayer, true);
 		FileType fileType = null;
 		StringBuilder sb = new StringBuilder();
 		bool flag = true;
@@ -404,10 +404,10 @@ public class FormBatchRun : Form
 				TimeSeriesType location = functionType.Locations[j];
 				// The flag and the interval are passed by ref and carry over from one location to
 				// the next. Only the locations for which an interval is obtained get a .stm file.
-				if (this.formMain.gclass309_0.TryGetRainfallInterval(functionType, location, ref flag, ref num, sb))
+				if (this.formMain.radarDataManager.TryGetRainfallInterval(functionType, location, ref flag, ref num, sb))
 				{
 					string stormFile = outputPath + "\\" + location.ID + ".stm";
-					this.formMain.gclass309_0.WriteTimeseriesFile(stormFile, location, flag, num, false);
+					this.formMain.radarDataManager.WriteTimeseriesFile(stormFile, location, flag, num, false);
 				}
 			}
 		}
@@ -426,9 +426,9 @@ public class FormBatchRun : Form
 		this.btnRun.Text = Localizer2.GetLocalizedString("7300");
 		if (e.Error != null)
 		{
-			this.formMain.gclass309_0.StartDate = this.batchStartDate;
-			this.formMain.gclass309_0.EndDate = this.batchEndDate;
-			this.formMain.ProjectCtrl.method_63(this.formMain.gclass309_0.LoadTable(), true);
+			this.formMain.radarDataManager.StartDate = this.batchStartDate;
+			this.formMain.radarDataManager.EndDate = this.batchEndDate;
+			this.formMain.ProjectCtrl.FillFileTable(this.formMain.radarDataManager.LoadTable(), true);
 			this.lblStatus.Text = "";
 			FormMessage.ShowTextWithIcon(e.Error.Message, MessageBoxIcon.Hand);
 			return;
@@ -535,7 +535,7 @@ public class FormBatchRun : Form
 	{
 		// The name combines the rainfall layer name and the event, e.g. "Subs - Storm1.shp" in the
 		// statistics folder. Running the same event again overwrites the earlier file.
-		string path = this.txtStatisticsLocation.Text + "\\" + this.formMain.gclass309_0.RainfallLayerName + " - " + eventName + ".shp";
+		string path = this.txtStatisticsLocation.Text + "\\" + this.formMain.radarDataManager.RainfallLayerName + " - " + eventName + ".shp";
 		TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)TGIS_Utils.GisCreateLayer(this.targetLayer.Name, path);
 		TGIS_ShapeType defaultShapeType = this.targetLayer.DefaultShapeType;
 		// The whole extent with an empty constraint copies every non-deleted shape of the target
@@ -556,9 +556,9 @@ public class FormBatchRun : Form
 
 	private void btnBrowseStatistics_Click(object sender, EventArgs e)
 	{
-		if (this.formMain.GetPOIStore().SelectFile(null, this.txtStatisticsLocation, this.formMain.method_5().method_5(29), this, null))
+		if (this.formMain.GetPOIStore().SelectFile(null, this.txtStatisticsLocation, this.formMain.locationPaths.GetPath(29), this, null))
 		{
-			this.formMain.method_5().method_6(29, this.txtStatisticsLocation.Text);
+			this.formMain.locationPaths.SetPath(29, this.txtStatisticsLocation.Text);
 		}
 	}
 

@@ -67,7 +67,7 @@ public class FormBuffer: HelpAwareForm
             LayoutHelpers.AlignRightOf(this.barPolygon, this.cmbPolygon);
             AppHelpers.ConfigureDialog(this, this.btnBuffer, this.btnCancel, delegate(Form form)
             {
-                FormMain.smethod_37(form);
+                FormMain.ApplyButtonTheme(form);
             });
             this.ApplyLocalizedText();
             // Left edge for both labels is the smaller of the two gaps, so each label ends at
@@ -182,7 +182,7 @@ public class FormBuffer: HelpAwareForm
             bool flag2 = this.formMain.IsSwmmEngine() && this.formMain.GetLayerNameIndex(layer.Name) == 0;
             LayerFieldConfig fieldConfig = VectorLayerExtensions.GetOrCreateLayerWrapper(layer);
             List<PCSWMM.LyrProp.TField> fields = LayerFieldConfig.GetCachedFields(layer);
-            bool flag3 = this.formMain.method_11().method_3(layer);
+            bool flag3 = this.formMain.GetRunoffSettings().IsSubcatchmentLayer(layer);
             List<PCSWMM.LyrProp.TField> rainGageFields = null;
             if (flag2 || flag3)
             {
@@ -245,9 +245,9 @@ public class FormBuffer: HelpAwareForm
                             }
                             else if (flag3)
                             {
-                                text2 = this.formMain.method_11().method_38();
+                                text2 = this.formMain.GetRunoffSettings().GenerateId();
                                 shape.SetField("Name", (object)text2);
-                                this.formMain.method_11().method_29(shape, true, null);
+                                this.formMain.GetRunoffSettings().AddShape(shape, true, null);
                             }
                             this.formMain.AssignOutlet(shape, null);
                             this.formMain.AssignRainGage(shape, text, rainGageFields);
@@ -257,7 +257,7 @@ public class FormBuffer: HelpAwareForm
                 this.formMain.RefreshViewer();
                 this.formMain.RefreshStatusSafe(flag2);
                 this.formMain.RefreshStableView();
-                this.formMain.layerCtrl.gclass283_0.method_22(layer);
+                this.formMain.layerCtrl.gclass283_0.RefreshLayerLabel(layer);
                 // Closing here removes the preview before the target layer becomes current and its
                 // attributes refresh.
                 this.Enabled = true;

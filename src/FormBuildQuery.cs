@@ -104,7 +104,7 @@ public class FormBuildQuery : HelpAwareForm
         this.btnAdd.Text = Localizer2.GetLocalizedString("37");
         this.btnNOT.Text = Localizer2.GetLocalizedString("38");
         this.Text = Localizer2.GetLocalizedString("39");
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         this.Owner = mainForm;
         this.applied = false;
         this.cmbFieldValues.Height = this.cmbOperator.Height;
@@ -365,7 +365,7 @@ public class FormBuildQuery : HelpAwareForm
         if (layerColumns == null)
         {
             // Without a given column list, the columns are read from the layer.
-            layerColumns = this.formMain.GIStable.method_63(vectorLayer, true, false);
+            layerColumns = this.formMain.GIStable.GetFieldsForLayer(vectorLayer, true, false);
         }
         this.columns = layerColumns;
         FormSelect.FillAttributeCombo(this.cmbAttribute, layerColumns);
@@ -387,7 +387,7 @@ public class FormBuildQuery : HelpAwareForm
 
     internal void InitializeForLayer(TGIS_LayerVector vectorLayer)
     {
-        this.columns = this.formMain.GIStable.method_63(vectorLayer, true, true);
+        this.columns = this.formMain.GIStable.GetFieldsForLayer(vectorLayer, true, true);
         FormSelect.FillAttributeCombo(this.cmbAttribute, this.columns);
         // This assumes at least one column and one value entry exist.
         this.cmbAttribute.SelectedIndex(0);

@@ -32,7 +32,7 @@ public class FormChooseProfile : HelpAwareForm
         InitializeComponent();
         setText();
         Owner = mainForm;
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         AlignComboBoxes();
         FitWidthToLabel();
         NUIManager.ApplyPalette(this);

@@ -42,7 +42,7 @@ public class FormCleanPolygon : HelpAwareForm
         this.Text = Localizer2.GetLocalizedString("6582");
         this.formMain = mainForm;
         base.Owner = mainForm;
-        AppHelpers.ConfigureDialog(this, this.btnClean, this.btnCancel, new Action<Form>(FormMain.smethod_37));
+        AppHelpers.ConfigureDialog(this, this.btnClean, this.btnCancel, new Action<Form>(FormMain.ApplyButtonTheme));
         NUIManager.ApplyPalette(this);
         this.BackColor = NUIManager.Palette.Control;
         this.txtTolerance.KeyPress += new KeyPressEventHandler(AppHelpers.HandleDecimalKeyPress);

@@ -41,7 +41,7 @@ public class FormClipDEM : HelpAwareForm
         HelpTopic = 61;
         InitializeComponent();
         LayoutHelpers.AlignRightOf(barDEM, txtDEMPath);
-        AppHelpers.ConfigureDialog(this, btnClip, btnCancel, FormMain.smethod_37);
+        AppHelpers.ConfigureDialog(this, btnClip, btnCancel, FormMain.ApplyButtonTheme);
         Initialize();
         int sourceGap = cmbSrcDEM.Location.X - 6 - lblSrcDEM.Width;
         int keepGap = cmbKeep.Location.X - 6 - lblKeep.Width;

@@ -53,7 +53,7 @@ public class FormClipPolygon : HelpAwareForm
         
         this.InitializeComponent();
 
-        AppHelpers.ConfigureDialog((Form)this, this.btnClip, this.btnCancel, (Action<Form>)(DelegateCache.Handler ?? (DelegateCache.Handler = new Action<Form>(FormMain.smethod_37))));
+        AppHelpers.ConfigureDialog((Form)this, this.btnClip, this.btnCancel, (Action<Form>)(DelegateCache.Handler ?? (DelegateCache.Handler = new Action<Form>(FormMain.ApplyButtonTheme))));
         this.ApplyLocalization();
         // Both labels are right-aligned against the nearer of the two combos with a 6 px gap.
         // Taking the smaller x keeps the wider label from overlapping its combo.
@@ -178,7 +178,7 @@ public class FormClipPolygon : HelpAwareForm
 
             // Areas are recomputed for the first SWMM layer or for layers accepted by method_3.
             // ConfirmLayerUpdate is then called with that layer.
-            this.recalculateAreas = (this.formMain.IsSwmmEngine() && this.formMain.GetLayerNameIndex(ngisLayerVector.Name) == 0) || this.formMain.method_11().method_3(ngisLayerVector);
+            this.recalculateAreas = (this.formMain.IsSwmmEngine() && this.formMain.GetLayerNameIndex(ngisLayerVector.Name) == 0) || this.formMain.GetRunoffSettings().IsSubcatchmentLayer(ngisLayerVector);
             if (this.recalculateAreas)
             {
                 bool flag;
@@ -212,7 +212,7 @@ public class FormClipPolygon : HelpAwareForm
             this.formMain.RefreshStatusSafe(someFlag);
             this.formMain.RefreshStableView();
 
-            this.formMain.layerCtrl.gclass283_0.method_22(ngisLayerVector);
+            this.formMain.layerCtrl.gclass283_0.RefreshLayerLabel(ngisLayerVector);
             this.Enabled = true;
             this.Close();
         }
@@ -415,7 +415,7 @@ public class FormClipPolygon : HelpAwareForm
             // Split mode uses one colour for the whole preview, because the Type split is not
             // shown.
             if (this.cmbKeep.SelectedIndex() == 0)
-                this.previewLayer.Params.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.color_6);
+                this.previewLayer.Params.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.okColor);
             else if (this.cmbKeep.SelectedIndex() == 2)
                 this.AddPreviewSections();
             else if (this.cmbKeep.SelectedIndex() == 1)
@@ -440,13 +440,13 @@ public class FormClipPolygon : HelpAwareForm
         // keep outside.
         if (this.cmbKeep.SelectedIndex() == 1)
         {
-            typeOneSection.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.color_6);
-            typeTwoSection.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.color_4);
+            typeOneSection.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.okColor);
+            typeTwoSection.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.errorColor);
         }
         else
         {
-            typeOneSection.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.color_4);
-            typeTwoSection.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.color_6);
+            typeOneSection.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.errorColor);
+            typeTwoSection.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.okColor);
         }
     }
 

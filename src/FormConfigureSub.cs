@@ -57,7 +57,7 @@ public class FormConfigureSub : Form
 		optSQLfile.Text = Localizer2.GetLocalizedString("257");
 		btnBrowseSQL.Text = btnBrowse.Text;
 		btnOpenSQL.Text = Localizer2.GetLocalizedString("5156");
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		AppHelpers.ResizeCheckAndRadioButtons(this);
 		NUIManager.ApplyPalette(this);
 		BackColor = NUIManager.Palette.Control;
@@ -72,7 +72,7 @@ public class FormConfigureSub : Form
 			txtSQL.Width = txtRealtimeDB.Width;
 			btnOpenSQL.Text = Localizer2.GetLocalizedString("6094") + "...";
 			optSQLfile.Text = Localizer2.GetLocalizedString("6091");
-			if (formMain.method_6().bool_4)
+			if (formMain.GetRealtimeRunManager().bool_4)
 			{
 				optSQLfile.Checked = true;
 				txtSQL.Enabled = true;
@@ -88,14 +88,14 @@ public class FormConfigureSub : Form
 				txtSQL.Enabled = false;
 				btnOpenSQL.Enabled = false;
 				btnBrowseSQL.Enabled = false;
-				txtRealtimeDB.Text = formMain.method_6().string_30;
+				txtRealtimeDB.Text = formMain.GetRealtimeRunManager().string_30;
 			}
 		}
 		else
 		{
 			// If the database kind is neither SQL nor Access, no option is changed here, and the
 			// designer default (Access checked) stays with every field enabled.
-			switch (formMain.gclass309_0.DatabaseKind)
+			switch (formMain.radarDataManager.DatabaseKind)
 			{
 			case RadarDataManager.DatabaseType.SQL:
 				optSQLfile.Checked = true;
@@ -111,7 +111,7 @@ public class FormConfigureSub : Form
 				txtSQL.Enabled = false;
 				btnOpenSQL.Enabled = false;
 				btnBrowseSQL.Enabled = false;
-				txtRealtimeDB.Text = formMain.gclass309_0.AccessDatabasePath;
+				txtRealtimeDB.Text = formMain.radarDataManager.AccessDatabasePath;
 				break;
 			}
 		}
@@ -177,17 +177,17 @@ public class FormConfigureSub : Form
 				{
 					if (optAccess.Checked)
 					{
-						formMain.method_6().bool_4 = false;
-						formMain.method_6().string_30 = txtRealtimeDB.Text;
+						formMain.GetRealtimeRunManager().bool_4 = false;
+						formMain.GetRealtimeRunManager().string_30 = txtRealtimeDB.Text;
 					}
 					else
 					{
-						formMain.method_6().bool_4 = true;
-						formMain.method_6().timeseriesLink_0 = link;
+						formMain.GetRealtimeRunManager().bool_4 = true;
+						formMain.GetRealtimeRunManager().timeseriesLink_0 = link;
 					}
 					// In SWMM engine mode there is no file or empty-path check, and the chosen
 					// path or link is stored as entered.
-					formMain.method_6().bool_3 = true;
+					formMain.GetRealtimeRunManager().bool_3 = true;
 					formMain.gclass1_0.method_115();
 				}
 				else
@@ -208,22 +208,22 @@ public class FormConfigureSub : Form
 							FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("376"), txtSQL.Text), MessageBoxIcon.Hand);
 							return;
 						}
-						if (formMain.gclass309_0.PrimaryTimeseriesLink == null)
+						if (formMain.radarDataManager.PrimaryTimeseriesLink == null)
 						{
-							formMain.gclass309_0.PrimaryTimeseriesLink = new TimeseriesLink();
+							formMain.radarDataManager.PrimaryTimeseriesLink = new TimeseriesLink();
 						}
-						if (!formMain.gclass309_0.PrimaryTimeseriesLink.LoadFromFile(txtSQL.Text))
+						if (!formMain.radarDataManager.PrimaryTimeseriesLink.LoadFromFile(txtSQL.Text))
 						{
 							return;
 						}
 						// PI Server and DBF links load, but they are refused here, so the stored
 						// kind stays as it was.
-						if (formMain.gclass309_0.PrimaryTimeseriesLink.Type == TSLType.PIServer)
+						if (formMain.radarDataManager.PrimaryTimeseriesLink.Type == TSLType.PIServer)
 						{
 							FormMessage.ShowTextWithIcon("PI Server is not supported.", MessageBoxIcon.Hand);
 							return;
 						}
-						if (formMain.gclass309_0.PrimaryTimeseriesLink.Type == TSLType.DBF)
+						if (formMain.radarDataManager.PrimaryTimeseriesLink.Type == TSLType.DBF)
 						{
 							FormMessage.ShowTextWithIcon("DBF is not supported.", MessageBoxIcon.Hand);
 							// The link file must load before its type is checked, and a failed
@@ -231,7 +231,7 @@ public class FormConfigureSub : Form
 							// kind.
 							return;
 						}
-						formMain.gclass309_0.DatabaseKind = RadarDataManager.DatabaseType.SQL;
+						formMain.radarDataManager.DatabaseKind = RadarDataManager.DatabaseType.SQL;
 					}
 					else
 					{
@@ -247,10 +247,10 @@ public class FormConfigureSub : Form
 							FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("376"), txtRealtimeDB.Text), MessageBoxIcon.Hand);
 							return;
 						}
-						formMain.gclass309_0.DatabaseKind = RadarDataManager.DatabaseType.Access;
-						formMain.gclass309_0.AccessDatabasePath = txtRealtimeDB.Text;
+						formMain.radarDataManager.DatabaseKind = RadarDataManager.DatabaseType.Access;
+						formMain.radarDataManager.AccessDatabasePath = txtRealtimeDB.Text;
 					}
-					formMain.gclass309_0.RequestProjectRefresh();
+					formMain.radarDataManager.RequestProjectRefresh();
 				}
 			}
 			// This is reached only when every check passes or nothing changed, and it is what
@@ -270,7 +270,7 @@ public class FormConfigureSub : Form
 		try
 		{
 			openFileDialog.Filter = Localizer2.GetLocalizedString("6103");
-			openFileDialog.InitialDirectory = formMain.method_5().method_5(37);
+			openFileDialog.InitialDirectory = formMain.locationPaths.GetPath(37);
 			// A path that does not exist yet is allowed here, but OK still rejects it later. The
 			// path is accepted only if AccessDatabase.CheckDatabase returns true.
 			openFileDialog.CheckFileExists = false;
@@ -278,7 +278,7 @@ public class FormConfigureSub : Form
 			{
 				// The folder is remembered under key 37 even when the chosen file is then
 				// rejected.
-				formMain.method_5().method_6(37, System.IO.Path.GetDirectoryName(openFileDialog.FileName));
+				formMain.locationPaths.SetPath(37, System.IO.Path.GetDirectoryName(openFileDialog.FileName));
 				if (AccessDatabase.CheckDatabase(openFileDialog.FileName, formMain, true, out var _))
 				{
 					txtRealtimeDB.Text = openFileDialog.FileName;
@@ -334,9 +334,9 @@ public class FormConfigureSub : Form
 				FileType fileType = FileType.FromPath(null);
 				if (loader.LoadTimeseries(link, fileType))
 				{
-					formMain.GetContext().method_13(fileType);
+					formMain.GetContext().ReplaceFile(fileType);
 					formMain.Graph.method_102(true);
-					formMain.gclass309_0.RequestProjectRefresh();
+					formMain.radarDataManager.RequestProjectRefresh();
 				}
 			}
 		}
@@ -353,13 +353,13 @@ public class FormConfigureSub : Form
 		{
 			string text = Localizer2.GetLocalizedString("256");
 			openFileDialog.Filter = text;
-			openFileDialog.InitialDirectory = formMain.method_5().method_5(37);
+			openFileDialog.InitialDirectory = formMain.locationPaths.GetPath(37);
 			openFileDialog.CheckFileExists = true;
 			openFileDialog.Title = btnOpenSQL.Text;
 			if (openFileDialog.ShowDialog() == DialogResult.OK)
 			{
 				txtSQL.Text = openFileDialog.FileName;
-				formMain.method_5().method_6(37, System.IO.Path.GetDirectoryName(openFileDialog.FileName));
+				formMain.locationPaths.SetPath(37, System.IO.Path.GetDirectoryName(openFileDialog.FileName));
 				if (link == null)
 				{
 					link = new TimeseriesLink();

@@ -39,7 +39,7 @@ public class FormConfirm : Form
         this.snappers = snappers;
         this.formMain = mainForm;
         base.Owner = mainForm;
-        AppHelpers.ConfigureDialog(this, null, null, new Action<Form>(FormMain.smethod_37));
+        AppHelpers.ConfigureDialog(this, null, null, new Action<Form>(FormMain.ApplyButtonTheme));
         NUIManager.ApplyPalette(this);
         this.BackColor = NUIManager.Palette.Control;
         base.TopMost = true;
@@ -138,7 +138,7 @@ public class FormConfirm : Form
         // for every shape.
         TGIS_LayerVector layer = this.snappers[0].layer;
         bool isSubcatchLayer = this.formMain.IsSwmmEngine() && this.formMain.GetLayerNameIndex(layer.Name) == 0;
-        if (this.formMain.method_11().method_3(layer))
+        if (this.formMain.GetRunoffSettings().IsSubcatchmentLayer(layer))
         {
             isSubcatchLayer = true;
         }

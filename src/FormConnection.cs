@@ -49,7 +49,7 @@ public class FormConnection : System.Windows.Forms.Form
 		btnCancel.Text = Localizer2.GetLocalizedString("3");
 		Text = AppHelpers.StripUnitSuffix(lblServer.Text);
 		txtPassword.UseSystemPasswordChar = true;
-		AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.smethod_37);
+		AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.ApplyButtonTheme);
 		btnOK.Click += btnOK_Click;
 		btnCancel.Click += btnCancel_Click;
 		NUIManager.ApplyPalette(this);
@@ -105,10 +105,10 @@ public class FormConnection : System.Windows.Forms.Form
 			ftpSettings.EncryptedPassword = txtPassword.Text;
 			// When method_8 holds, only the remote folder is pushed to gclass309_0 before method_5
 			// runs; otherwise the whole application state is saved.
-			if (formMain.gclass309_0.method_8())
+			if (formMain.radarDataManager.HasShapeFile())
 			{
-				formMain.gclass309_0.ExportFileName = ftpSettings.RemotePath;
-				formMain.gclass309_0.method_5();
+				formMain.radarDataManager.ExportFileName = ftpSettings.RemotePath;
+				formMain.radarDataManager.RequestProjectRefresh();
 			}
 			else
 			{

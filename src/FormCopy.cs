@@ -54,7 +54,7 @@ public class FormCopy : MyPopup
 			this.btnCopyPPT.Width = width;
 			this.btnCopyPPT.Location = new System.Drawing.Point(this.btnCopy.Location.X - 6 - width, this.btnCopy.Location.Y);
 		}
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		AppHelpers.ResizeCheckAndRadioButtons(this);
 		this.cmbMainTitle.EditControl.KeyDown += EditControl_KeyDown;
 		this.cmbSubTitle.EditControl.KeyDown += EditControl_KeyDown;

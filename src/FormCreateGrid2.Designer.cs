@@ -45,7 +45,7 @@ public class FormCreateGrid2 : Form
     this.btnOK.Text = Localizer2.GetLocalizedString("4");
     this.btnCancel.Text = Localizer2.GetLocalizedString("3");
     this.Text = Localizer2.GetLocalizedString("7328");
-    FormMain.smethod_37((Form) this);
+    FormMain.ApplyButtonTheme((Form) this);
     this.e = new TGIS_Extent();
     this.e.XMax = East;
     this.e.XMin = West;
@@ -90,7 +90,7 @@ public class FormCreateGrid2 : Form
   {
     SaveFileDialog saveFileDialog = new SaveFileDialog();
     saveFileDialog.Filter = "Shape file (*.shp)|*.shp";
-    saveFileDialog.InitialDirectory = this.formMain.method_5().method_5(36);
+    saveFileDialog.InitialDirectory = this.formMain.locationPaths.GetPath(36);
     DialogResult dialogResult = saveFileDialog.ShowDialog();
     string fileName = saveFileDialog.FileName;
     saveFileDialog.Dispose();
@@ -103,7 +103,7 @@ public class FormCreateGrid2 : Form
         return;
       this.gisViewer.Delete(name);
     }
-    this.formMain.method_5().method_6(36, Path.GetDirectoryName(fileName));
+    this.formMain.locationPaths.SetPath(36, Path.GetDirectoryName(fileName));
     TGIS_LayerVector vector = new TGIS_LayerVector();
     vector.Name = name;
     vector.Caption = name;

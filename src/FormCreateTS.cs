@@ -130,7 +130,7 @@ public class FormCreateTS : HelpAwareForm
 		this.formMain = AppContext.MainForm;
 		AppHelpers.ResizeCheckAndRadioButtons(this.pnlBias);
 		AppHelpers.ResizeCheckAndRadioButtons(this);
-		AppHelpers.ConfigureDialog(this, this.btnCreate, this.btnCancel, new Action<Form>(FormMain.smethod_37));
+		AppHelpers.ConfigureDialog(this, this.btnCreate, this.btnCancel, new Action<Form>(FormMain.ApplyButtonTheme));
 		NUIManager.ApplyPalette(this);
 		this.BackColor = NUIManager.Palette.Control;
 		base.Load += this.FormCreateTS_Load;
@@ -164,7 +164,7 @@ public class FormCreateTS : HelpAwareForm
 		try
 		{
 			openFileDialog.Filter = this.formMain.string_57;
-			openFileDialog.InitialDirectory = this.formMain.method_5().method_5(36);
+			openFileDialog.InitialDirectory = this.formMain.locationPaths.GetPath(36);
 			openFileDialog.Title = Localizer2.GetLocalizedString("7500");
 			TGIS_Layer tgis_Layer;
 			// The browse starts in the folder of the current gauge layer when that layer has a
@@ -197,7 +197,7 @@ public class FormCreateTS : HelpAwareForm
 					{
 						// The folder is saved only after the layer was actually added, so a failed
 						// add keeps the previous folder.
-						this.formMain.method_5().method_6(36, Path.GetDirectoryName(fileName));
+						this.formMain.locationPaths.SetPath(36, Path.GetDirectoryName(fileName));
 						if (((TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(text)).DefaultShapeType == TGIS_ShapeType.Point)
 						{
 							this.cmbRainGauge.Items.Add(text);
@@ -238,7 +238,7 @@ public class FormCreateTS : HelpAwareForm
 					// lists.
 					if (!string.IsNullOrEmpty(tgis_LayerVector.Path) && (tgis_LayerVector.DefaultShapeType == TGIS_ShapeType.Point || tgis_LayerVector.DefaultShapeType == TGIS_ShapeType.Polygon))
 					{
-						if (this.formMain.gclass309_0.HasShapeFile() && this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Text)
+						if (this.formMain.radarDataManager.HasShapeFile() && this.formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Text)
 						{
 							// When radar text data is present, point or polygon layers whose names
 							// parse as a radar file date are left out of every list. The ref
@@ -248,7 +248,7 @@ public class FormCreateTS : HelpAwareForm
 								continue;
 							}
 						}
-						else if (this.formMain.gclass309_0.HasShapeFile() && this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && GridHelper.IsRadarGridLayer(tgis_LayerVector))
+						else if (this.formMain.radarDataManager.HasShapeFile() && this.formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid && GridHelper.IsRadarGridLayer(tgis_LayerVector))
 						{
 							LayerLinks layerLinks = new LayerLinks(tgis_LayerVector, false);
 							if (layerLinks.Links.Count > 0)

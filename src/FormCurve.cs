@@ -245,7 +245,7 @@ public class FormCurve : HelpAwareForm
 		accepted = false;
 		cmbType.AddItems(PumpTypeNames);
 		ClientSize = new Size(((Control)btnCancel).Bounds.Right + 12, ((Control)btnCancel).Bounds.Bottom + 12);
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		CreateOptionsMenu();
 		flowUnits = formMain.GetActiveProject().GetUnitSystemName();
 		((Control)btnOptions).Click += new EventHandler(btnOptions_Click);
@@ -1185,9 +1185,9 @@ public class FormCurve : HelpAwareForm
 
 	private void btnSave_Click(object sender, EventArgs e)
 	{
-		if (formMain.method_6().method_0())
+		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.method_6().method_40();
+			formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		SaveFileDialog saveFileDialog = CreateSaveDialog();
@@ -1195,7 +1195,7 @@ public class FormCurve : HelpAwareForm
 		{
 			if (saveFileDialog.ShowDialog() != DialogResult.Cancel)
 			{
-				formMain.method_5().method_6(19, Path.GetDirectoryName(saveFileDialog.FileName));
+				formMain.locationPaths.SetPath(19, Path.GetDirectoryName(saveFileDialog.FileName));
 				SaveCurveFile(saveFileDialog.FileName);
 			}
 		}
@@ -1246,14 +1246,14 @@ public class FormCurve : HelpAwareForm
 		{
 			Title = SaveDialogTitle(),
 			Filter = FileFilter(),
-			InitialDirectory = formMain.method_5().method_5(19),
+			InitialDirectory = formMain.locationPaths.GetPath(19),
 			FileName = "*.dat"
 		};
 	}
 
 	private void btnLoad_Click(object sender, EventArgs e)
 	{
-		if (!formMain.method_6().method_0() && !formMain.method_6().method_1())
+		if (!formMain.GetRealtimeRunManager().method_0() && !formMain.GetRealtimeRunManager().method_1())
 		{
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 			try
@@ -1263,10 +1263,10 @@ public class FormCurve : HelpAwareForm
 				openFileDialog.FileName = "*.dat";
 				openFileDialog.CheckFileExists = true;
 				openFileDialog.AddExtension = true;
-				openFileDialog.InitialDirectory = formMain.method_5().method_5(19);
+				openFileDialog.InitialDirectory = formMain.locationPaths.GetPath(19);
 				if (openFileDialog.ShowDialog() != DialogResult.Cancel)
 				{
-					formMain.method_5().method_6(19, Path.GetDirectoryName(openFileDialog.FileName));
+					formMain.locationPaths.SetPath(19, Path.GetDirectoryName(openFileDialog.FileName));
 					// Files with fewer than 3 lines are rejected. The first two lines are header
 					// and description and are not read back; only lines with at least two tab- or
 					// space-separated fields become points.
@@ -1321,7 +1321,7 @@ public class FormCurve : HelpAwareForm
 		}
 		else
 		{
-			formMain.method_6().method_40();
+			formMain.GetRealtimeRunManager().method_40();
 		}
 	}
 
@@ -1333,7 +1333,7 @@ public class FormCurve : HelpAwareForm
 	/// </summary>
 	private bool CommitCurrentCurve()
 	{
-		if (!formMain.method_6().method_0() && !formMain.method_6().method_1())
+		if (!formMain.GetRealtimeRunManager().method_0() && !formMain.GetRealtimeRunManager().method_1())
 		{
 			// No curve is loaded, so there is nothing to save and the caller may go on.
 			TCurve curve = (TCurve)grid.Tag;
@@ -1402,7 +1402,7 @@ public class FormCurve : HelpAwareForm
 		}
 		// The method_6 checks above block editing. In that case a message is shown through
 		// method_40 and the commit counts as failed.
-		formMain.method_6().method_40();
+		formMain.GetRealtimeRunManager().method_40();
 		return false;
 	}
 
@@ -1653,7 +1653,7 @@ public class FormCurve : HelpAwareForm
 
 	private void btnAdd_Click(object sender, EventArgs e)
 	{
-		if (!formMain.method_6().method_0() && !formMain.method_6().method_1())
+		if (!formMain.GetRealtimeRunManager().method_0() && !formMain.GetRealtimeRunManager().method_1())
 		{
 			if (!isDirty || CommitCurrentCurve())
 			{
@@ -1674,7 +1674,7 @@ public class FormCurve : HelpAwareForm
 		}
 		else
 		{
-			formMain.method_6().method_40();
+			formMain.GetRealtimeRunManager().method_40();
 		}
 	}
 

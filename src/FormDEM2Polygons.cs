@@ -54,7 +54,7 @@ public partial class FormDEM2Polygons : HelpAwareForm
         LayoutHelpers.AlignRightOf(barDEM, cmbDEM);
         LayoutHelpers.AlignRightOf(barPolygon, cmbPolygonsLyr);
 
-        AppHelpers.ConfigureDialog(this, btnCreate, btnCancel, new Action<Form>(FormMain.smethod_37));
+        AppHelpers.ConfigureDialog(this, btnCreate, btnCancel, new Action<Form>(FormMain.ApplyButtonTheme));
         // Chinese text gets a bold title drawn in the form's own font instead of the designer's
         // font.
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)

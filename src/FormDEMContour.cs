@@ -108,7 +108,7 @@ public class FormDEMContour : HelpAwareForm
 		base.Owner = formMain;
 		LayoutHelpers.AlignRightOf(barDEM, cmbDEM);
 		LayoutHelpers.AlignRightOf(barContour, cmbContourLyr);
-		AppHelpers.ConfigureDialog(this, btnCreate, btnCancel, new Action<Form>(FormMain.smethod_37));
+		AppHelpers.ConfigureDialog(this, btnCreate, btnCancel, new Action<Form>(FormMain.ApplyButtonTheme));
 		if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 		{
 			lblTitle.Font = new Font(base.Font.Name, base.Font.Size, FontStyle.Bold);

@@ -71,7 +71,7 @@ public class FormDEMSlope : HelpAwareForm
         FormMain owner = AppContext.MainForm;
         base.Owner = owner;
         this.formMain = owner;
-        AppHelpers.ConfigureDialog(this, this.btnAnalyze, this.btnCancel, new System.Action<System.Windows.Forms.Form>(FormMain.smethod_37));
+        AppHelpers.ConfigureDialog(this, this.btnAnalyze, this.btnCancel, new System.Action<System.Windows.Forms.Form>(FormMain.ApplyButtonTheme));
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
             this.lblTitle.Font = new System.Drawing.Font(this.Font.Name, this.Font.Size, System.Drawing.FontStyle.Bold);
@@ -257,9 +257,9 @@ public class FormDEMSlope : HelpAwareForm
 
     private void btnApply_Click(object sender, EventArgs e)
     {
-        if ((this.formMain.method_6().method_0() ? true : this.formMain.method_6().method_1()))
+        if ((this.formMain.GetRealtimeRunManager().method_0() ? true : this.formMain.GetRealtimeRunManager().method_1()))
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
         }
         else
         {
@@ -384,12 +384,12 @@ public class FormDEMSlope : HelpAwareForm
         TaskDialog dialog = new TaskDialog(this);
         string heading = Localizer2.GetLocalizedString("9196");
         string description = Localizer2.GetLocalizedString("9197");
-        dialog.method_8(0, Resources.removeLayer48, heading, description);
+        dialog.AddButtonWithDetail(0, Resources.removeLayer48, heading, description);
         description = Localizer2.GetLocalizedString("8749");
-        dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(description, this.Text));
+        dialog.AddButtonWithDetail(1, Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(description, this.Text));
         heading = Localizer2.GetLocalizedString("9198");
-        dialog.method_10(this.Text, string.Format(heading, "DEM Slope"), null, 0, 0);
-        if (dialog.method_11() == 0)
+        dialog.ConfigureDialogWithDetails(this.Text, string.Format(heading, "DEM Slope"), null, 0, 0);
+        if (dialog.ShowDialog() == 0)
         {
             this.formMain.DeleteLayerByName("DEM Slope");
             this.formMain.RefreshViewer();
@@ -403,22 +403,22 @@ public class FormDEMSlope : HelpAwareForm
         TaskDialog dialog = new TaskDialog(this);
         string heading = Localizer2.GetLocalizedString("9199");
         string description = Localizer2.GetLocalizedString("9200");
-        dialog.method_8(0, null, heading, description);
+        dialog.AddButtonWithDetail(0, null, heading, description);
         heading = Localizer2.GetLocalizedString("9201");
         description = string.Format(Localizer2.GetLocalizedString("9202"), "DEM Slope.flt");
-        dialog.method_8(1, null, heading, description);
+        dialog.AddButtonWithDetail(1, null, heading, description);
         heading = Localizer2.GetLocalizedString("9203");
-        dialog.method_10(this.Text, heading, null, 0, 0);
-        return dialog.method_11();
+        dialog.ConfigureDialogWithDetails(this.Text, heading, null, 0, 0);
+        return dialog.ShowDialog();
     }
 
     private void btnAnalyze_Click(object sender, EventArgs e)
     {
         if (this.btnAnalyze.Text == AppConstants.ErrorDialogTitle)
         {
-            if ((this.formMain.method_6().method_0() ? true : this.formMain.method_6().method_1()))
+            if ((this.formMain.GetRealtimeRunManager().method_0() ? true : this.formMain.GetRealtimeRunManager().method_1()))
             {
-                this.formMain.method_6().method_40();
+                this.formMain.GetRealtimeRunManager().method_40();
             }
             else
             {
@@ -486,9 +486,9 @@ public class FormDEMSlope : HelpAwareForm
         int num3;
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
         string text = null;
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
         }
         else
         {
@@ -533,9 +533,9 @@ public class FormDEMSlope : HelpAwareForm
 
     private void btnReport_Click(object sender, EventArgs e)
     {
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
         }
         else
         {
@@ -720,7 +720,7 @@ public class FormDEMSlope : HelpAwareForm
         double currentSlope = AppHelpers.ParseDoubleOrZero(currentValue);
         if (currentSlope == 0.0)
         {
-            item.SubItems.Add(FormMain.string_46);
+            item.SubItems.Add(FormMain.localizedLabel6);
         }
         else
         {
@@ -765,7 +765,7 @@ public class FormDEMSlope : HelpAwareForm
         string fieldName = FormSelect.GetSelectedAttributeName(this.cmbSlopeAttr);
         List<PCSWMM.LyrProp.TField> slopeFields = LayerFieldConfig.GetFieldsByAttribute(this.polygonLayer, fieldName);
         bool reportMissing = this.formMain.GetLayerNameIndex(this.polygonLayer.Name) == 0;
-        if (this.formMain.method_11().method_3(this.polygonLayer))
+        if (this.formMain.GetRunoffSettings().IsSubcatchmentLayer(this.polygonLayer))
         {
             reportMissing = true;
         }

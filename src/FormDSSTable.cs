@@ -46,7 +46,7 @@ public class FormDSSTable : Form
         this.btnOptions.Text = Localizer2.GetLocalizedString("215") + "...";
         this.btnSelectAll.Text = Localizer2.GetLocalizedString("13");
         this.Shown += new EventHandler(this.FormDSSTable_Shown);
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         this.MinimumSize = new Size(500, 300);
         try
         {

@@ -135,7 +135,7 @@ public class FormDataTreatment : HelpAwareForm
         this.lblMissing.Text = Localizer2.GetLocalizedString("8416");
         this.lblMissingUnits.Text = Localizer2.GetLocalizedString("4291");
         this.Load += new EventHandler(this.FormDataTreatment_Load);
-        AppHelpers.ConfigureDialog((Form)this, this.btnOK, this.btnCancel, (Action<Form>)(form => FormMain.smethod_37(form)));
+        AppHelpers.ConfigureDialog((Form)this, this.btnOK, this.btnCancel, (Action<Form>)(form => FormMain.ApplyButtonTheme(form)));
         this.Text = Localizer2.GetLocalizedString("4827");
         this.chk1.Text = GetCheckLabels()[0];
         this.chk1.Tag = (object)TreatmentType.SensorPerformance;
@@ -731,11 +731,11 @@ public class FormDataTreatment : HelpAwareForm
             // The initial folder is only taken from the saved setting when the main form reports
             // that object as present.
             if (this.formMain.gclass1_0 != null)
-                openFileDialog.InitialDirectory = this.formMain.method_5().method_5(26);
+                openFileDialog.InitialDirectory = this.formMain.locationPaths.GetPath(26);
             if (openFileDialog.ShowDialog() != DialogResult.Cancel)
             {
                 this.txtFile.Text = openFileDialog.FileName;
-                this.formMain.method_5().method_6(26, Path.GetDirectoryName(this.txtFile.Text));
+                this.formMain.locationPaths.SetPath(26, Path.GetDirectoryName(this.txtFile.Text));
             }
         }
         catch (Exception ex)

@@ -173,7 +173,7 @@ public class FormDatabase : Form
 		formMain = mainForm;
 		Owner = mainForm;
 		accepted = false;
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		// Despite its name, this field holds the path of the custom connections file, Custom.ini
 		// in the app data directory.
 		unitsLabel = AppHelpers.GetAppDataDirectory() + "Custom.ini";

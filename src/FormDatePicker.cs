@@ -97,7 +97,7 @@ public class FormDatePicker : System.Windows.Forms.Form
         optionsPopupCommand.Properties.TooltipText = Localizer2.GetLocalizedString("7356");
         pageCommandOne.Properties.TooltipText = Localizer2.GetLocalizedString("7357");
         hasTimeArray = true;
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         label1.SendToBack();
         int width = AppHelpers.MeasureTextWidth(btnBatch.Text, btnBatch.Font) + 8;
         if (width > btnBatch.Width)
@@ -111,9 +111,9 @@ public class FormDatePicker : System.Windows.Forms.Form
         // Blocks the change handlers while the controls are filled from the stored settings, so
         // loading never marks a pending change.
         suppressEvents = true;
-        formMain.gclass309_0.LoadEvents();
+        formMain.radarDataManager.LoadEvents();
         AppHelpers.ResizeCheckBoxToText(chkAuto);
-        this.Text = this.Text + ": " + formMain.gclass309_0.AnimateProduct;
+        this.Text = this.Text + ": " + formMain.radarDataManager.AnimateProduct;
         Nevron.UI.WinForm.Controls.NUIManager.ApplyPalette(this);
         base.BackColor = Nevron.UI.WinForm.Controls.NUIManager.Palette.Control;
         cmbEvents.ListProperties.Sorted = false;
@@ -124,19 +124,19 @@ public class FormDatePicker : System.Windows.Forms.Form
         cmbEvents.Items.Add(Localizer2.GetLocalizedString("7363"));
         int i;
         string selectedName = null;
-        for (i = 0; i < formMain.gclass309_0.Events.Count; i++)
+        for (i = 0; i < formMain.radarDataManager.Events.Count; i++)
         {
-            cmbEvents.Items.Add(formMain.gclass309_0.Events[i].FileName);
+            cmbEvents.Items.Add(formMain.radarDataManager.Events[i].FileName);
             // A saved event is selected only when both its start and end match the stored range
             // exactly.
-            if (formMain.gclass309_0.Events[i].StartTime == formMain.gclass309_0.StartDate && formMain.gclass309_0.Events[i].EndTime == formMain.gclass309_0.EndDate)
+            if (formMain.radarDataManager.Events[i].StartTime == formMain.radarDataManager.StartDate && formMain.radarDataManager.Events[i].EndTime == formMain.radarDataManager.EndDate)
             {
-                selectedName = formMain.gclass309_0.Events[i].FileName;
+                selectedName = formMain.radarDataManager.Events[i].FileName;
             }
         }
         UpdateBatchButton();
-        datEnd.Value = formMain.gclass309_0.EndDate;
-        datStart.Value = formMain.gclass309_0.StartDate;
+        datEnd.Value = formMain.radarDataManager.EndDate;
+        datStart.Value = formMain.radarDataManager.StartDate;
         datEnd.Palette.Scheme = Nevron.UI.WinForm.Controls.ColorScheme.Normal;
         datStart.Palette.Scheme = Nevron.UI.WinForm.Controls.ColorScheme.Normal;
         // Hooked up after the values are set, so the initial assignment does not clear the
@@ -145,15 +145,15 @@ public class FormDatePicker : System.Windows.Forms.Form
         datStart.ValueChanged += new System.EventHandler(datStart_ValueChanged);
         AppHelpers.ResizeCheckAndRadioButtons(this);
         lblText.Location = new System.Drawing.Point(chkAuto.Location.X + chkAuto.Width + 6, lblText.Location.Y);
-        if (formMain.gclass309_0.RefreshType == FormDatePicker.TRefresh.Hour3)
+        if (formMain.radarDataManager.RefreshType == FormDatePicker.TRefresh.Hour3)
         {
             cmbEvents.SelectedIndex = 0;
         }
-        else if (formMain.gclass309_0.RefreshType == FormDatePicker.TRefresh.Hour24)
+        else if (formMain.radarDataManager.RefreshType == FormDatePicker.TRefresh.Hour24)
         {
             cmbEvents.SelectedIndex = 1;
         }
-        else if (formMain.gclass309_0.RefreshType == FormDatePicker.TRefresh.Hour48)
+        else if (formMain.radarDataManager.RefreshType == FormDatePicker.TRefresh.Hour48)
         {
             cmbEvents.SelectedIndex = 2;
         }
@@ -161,9 +161,9 @@ public class FormDatePicker : System.Windows.Forms.Form
         {
             cmbEvents.SelectMatchingItem(selectedName);
         }
-        chkAuto.Checked = formMain.gclass309_0.AutoRefresh;
+        chkAuto.Checked = formMain.radarDataManager.AutoRefresh;
         // Auto refresh only applies to the preset ranges.
-        chkAuto.Enabled = (formMain.gclass309_0.RefreshType != FormDatePicker.TRefresh.Custom);
+        chkAuto.Enabled = (formMain.radarDataManager.RefreshType != FormDatePicker.TRefresh.Custom);
         chkAuto.CheckedChanged += new System.EventHandler(cmbEvents_SelectedIndexChanged);
         suppressEvents = false;
     }
@@ -193,7 +193,7 @@ public class FormDatePicker : System.Windows.Forms.Form
                 // The range runs to 1 January after the last record's year, so the last year gets
                 // a full slot.
                 int endYear = lastTime.Year + 1;
-                maxRainfall = FormDatePicker.QueryMaxRainfall(formMain.gclass309_0, tableName);
+                maxRainfall = FormDatePicker.QueryMaxRainfall(formMain.radarDataManager, tableName);
                 // GetColorIndex works on this log scale while hasTimeArray is true. A maximum of 1
                 // or less gives a log of 0 or below, and then every peak falls into the top
                 // colour.
@@ -278,11 +278,11 @@ public class FormDatePicker : System.Windows.Forms.Form
                 RadarDataManager.ImportedSeries series = new RadarDataManager.ImportedSeries(eventName, datStart.Value, datEnd.Value);
                 // The combo is only extended when the manager accepts the event. On a replace the
                 // name is already listed.
-                if (formMain.gclass309_0.AddOrReplaceEvent(series))
+                if (formMain.radarDataManager.AddOrReplaceEvent(series))
                 {
                     cmbEvents.Items.Add(series.FileName);
                     cmbEvents.SelectedIndex = cmbEvents.Items.Count - 1;
-                    formMain.gclass309_0.SaveEvents();
+                    formMain.radarDataManager.SaveEvents();
                 }
             }
             this.UpdateBatchButton();
@@ -303,7 +303,7 @@ public class FormDatePicker : System.Windows.Forms.Form
             {
                 return;
             }
-            if (formMain.gclass309_0.RemoveEvent(eventName))
+            if (formMain.radarDataManager.RemoveEvent(eventName))
             {
                 // Handlers are suppressed while the list is edited. The next item is then selected
                 // explicitly so its dates are loaded once.
@@ -330,7 +330,7 @@ public class FormDatePicker : System.Windows.Forms.Form
                 {
                     pendingChange = true;
                 }
-                formMain.gclass309_0.SaveEvents();
+                formMain.radarDataManager.SaveEvents();
                 this.UpdateBatchButton();
             }
         }
@@ -361,7 +361,7 @@ public class FormDatePicker : System.Windows.Forms.Form
                     else
                     {
                         chkAuto.Enabled = false;
-                        RadarDataManager.ImportedSeries series = formMain.gclass309_0.FindEvent(cmbEvents.Text);
+                        RadarDataManager.ImportedSeries series = formMain.radarDataManager.FindEvent(cmbEvents.Text);
                         if (series != null)
                         {
                             suppressEvents = true;
@@ -387,28 +387,28 @@ public class FormDatePicker : System.Windows.Forms.Form
     private void ApplySelection()
     {
         System.DateTime start = System.DateTime.SpecifyKind(datStart.Value, System.DateTimeKind.Local);
-        formMain.gclass309_0.EndDate = System.DateTime.SpecifyKind(datEnd.Value, System.DateTimeKind.Local);
+        formMain.radarDataManager.EndDate = System.DateTime.SpecifyKind(datEnd.Value, System.DateTimeKind.Local);
         // Seconds are dropped from the start but not from the end.
-        formMain.gclass309_0.StartDate = new System.DateTime(start.Year, start.Month, start.Day, start.Hour, start.Minute, 0);
+        formMain.radarDataManager.StartDate = new System.DateTime(start.Year, start.Month, start.Day, start.Hour, start.Minute, 0);
         if (cmbEvents.SelectedIndex == 0)
         {
-            formMain.gclass309_0.RefreshType = FormDatePicker.TRefresh.Hour3;
+            formMain.radarDataManager.RefreshType = FormDatePicker.TRefresh.Hour3;
         }
         else if (cmbEvents.SelectedIndex == 1)
         {
-            formMain.gclass309_0.RefreshType = FormDatePicker.TRefresh.Hour24;
+            formMain.radarDataManager.RefreshType = FormDatePicker.TRefresh.Hour24;
         }
         else if (cmbEvents.SelectedIndex == 2)
         {
-            formMain.gclass309_0.RefreshType = FormDatePicker.TRefresh.Hour48;
+            formMain.radarDataManager.RefreshType = FormDatePicker.TRefresh.Hour48;
         }
         else
         {
-            formMain.gclass309_0.RefreshType = FormDatePicker.TRefresh.Custom;
+            formMain.radarDataManager.RefreshType = FormDatePicker.TRefresh.Custom;
         }
         // A custom range never keeps auto refresh on, even if the box is checked.
-        formMain.gclass309_0.AutoRefresh = (chkAuto.Enabled && chkAuto.Checked);
-        formMain.gclass309_0.RequestProjectRefresh();
+        formMain.radarDataManager.AutoRefresh = (chkAuto.Enabled && chkAuto.Checked);
+        formMain.radarDataManager.RequestProjectRefresh();
     }
 
     private void btnOK_Click(object sender, System.EventArgs e)
@@ -770,16 +770,16 @@ public class FormDatePicker : System.Windows.Forms.Form
 
     private void UpdateBatchButton()
     {
-        if (formMain.gclass309_0.RadarType != RadarDataManager.TRadarType.DHGL)
+        if (formMain.radarDataManager.RadarType != RadarDataManager.TRadarType.DHGL)
         {
             btnBatch.Visible = false;
             return;
         }
-        int sourceIndex = formMain.gclass309_0.GetSourceIndex();
+        int sourceIndex = formMain.radarDataManager.GetSourceIndex();
         // Batch runs are enabled only for source indexes 0..5 and only when saved events exist.
         if (sourceIndex < 6 && sourceIndex >= 0)
         {
-            btnBatch.Enabled = (formMain.gclass309_0.Events.Count > 0);
+            btnBatch.Enabled = (formMain.radarDataManager.Events.Count > 0);
             return;
         }
         btnBatch.Enabled = false;

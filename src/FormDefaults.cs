@@ -165,7 +165,7 @@ public class FormDefaults : HelpAwareForm
 		}
 		originalUnitSystem = project.UnitSystem;
 		isModified = false;
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		unitIndex = (int)project.UnitSystem;
 		originalFlowUnits = project.Options.Data[0];
 		originalFlowOption = project.Options.Data[27];
@@ -692,9 +692,9 @@ public class FormDefaults : HelpAwareForm
 	/// </summary>
 	private void btnOK_Click(object sender, EventArgs e)
 	{
-		if (formMain.method_6().method_0())
+		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.method_6().method_40();
+			formMain.GetRealtimeRunManager().method_40();
 			Close();
 			return;
 		}
@@ -729,7 +729,7 @@ public class FormDefaults : HelpAwareForm
 		if (isModified)
 		{
 			project.SetHasChanged(false);
-			formMain.DetailsPanel.method_36();
+			formMain.DetailsPanel.SetPendingRefresh(true);
 		}
 		// Compared against the values captured in the constructor, so the refresh runs only on a
 		// real change.

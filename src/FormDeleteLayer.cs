@@ -36,7 +36,7 @@ public class FormDeleteLayer : HelpAwareForm
 		((Control)chkSelectAll).Text = Localizer2.GetLocalizedString("13");
 		base.Owner = mainForm;
 		base.Text = Localizer2.GetLocalizedString("159") + AppConstants.ColonSeparator() + mainForm.GetCurrentLayer().Name;
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		AppHelpers.ResizeCheckAndRadioButtons(this);
 	}
 
@@ -66,9 +66,9 @@ public class FormDeleteLayer : HelpAwareForm
 			{
 				// When this check is true the layer and files are left alone and the dialog stays
 				// open.
-				if (formMain.method_6().method_0())
+				if (formMain.GetRealtimeRunManager().method_0())
 				{
-					formMain.method_6().method_40();
+					formMain.GetRealtimeRunManager().method_40();
 					return;
 				}
 				List<string> checkedFiles = GetCheckedFiles();
@@ -94,7 +94,7 @@ public class FormDeleteLayer : HelpAwareForm
 			}
 			formMain.DeleteLayerByName(layerToDelete.Name);
 			ViewerExtensions.InvalidateMapSafe(formMain.tgis_ViewerWnd_0);
-			formMain.layerCtrl.gclass283_0.method_9();
+			formMain.layerCtrl.gclass283_0.RefreshGallery();
 			formMain.MapPanel.method_78();
 			if (formMain.gclass1_0 != null)
 			{
@@ -102,9 +102,9 @@ public class FormDeleteLayer : HelpAwareForm
 				FormOpenLayer.RemoveRecentLayer(layerToDelete.Path);
 				formMain.gclass1_0.method_84(layerToDelete.Path);
 			}
-			if (formMain.gclass309_0 != null)
+			if (formMain.radarDataManager != null)
 			{
-				formMain.gclass309_0.method_5();
+				formMain.radarDataManager.RequestProjectRefresh();
 			}
 			DeleteLayerFiles(layerToDelete, files);
 		}

@@ -191,7 +191,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 		CreateIdfButton();
 		StoreLayoutMetrics();
 
-		AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.smethod_37);
+		AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.ApplyButtonTheme);
 		FormBorderStyle = System.Windows.Forms.FormBorderStyle.Sizable;
 
 		lstStormType.IntegralHeight = false;
@@ -2062,8 +2062,8 @@ public partial class FormDesignStorm : HelpAwareForm {
 		bool conflictExists = false;
 
 		// if this dialog is being called from output plot, skip this bit
-		if (!formMain.method_6().method_0()
-			&& !formMain.method_6().method_1()) {
+		if (!formMain.GetRealtimeRunManager().method_0()
+			&& !formMain.GetRealtimeRunManager().method_1()) {
 			string newTimeseriesFormat = cmbRainFormat.Text;
 
 			if (formMain.GetProject().Lists[22].ContainsKey(newRaingageName)) {
@@ -2114,7 +2114,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 			return true;
 		}
 
-		formMain.method_6().method_40();
+		formMain.GetRealtimeRunManager().method_40();
 		return false;
 	}
 
@@ -2286,7 +2286,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 				if (gridTS.Rows[i].Cells[0].Value != null
 					&& gridTS.Rows[i].Cells[0].Value.ToString() != "") {
 					startDate = DateTime.Parse(gridTS.Rows[i].Cells[0].Value.ToString(),
-										formMain.dateTimeFormatInfo_0,
+										formMain.dateTimeFormat,
 										DateTimeStyles.NoCurrentDateDefault);
 				}
 

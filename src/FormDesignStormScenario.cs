@@ -58,7 +58,7 @@ public class FormDesignStormScenario : HelpAwareForm
         InitializeComponent();
         setText();
 
-        AppHelpers.ConfigureDialog(this, btnCreate, null, new Action<Form>(FormMain.smethod_37));
+        AppHelpers.ConfigureDialog(this, btnCreate, null, new Action<Form>(FormMain.ApplyButtonTheme));
         attachEventHandlers();
 
         AppHelpers.ResizeCheckAndRadioButtons(this);
@@ -488,7 +488,7 @@ public class FormDesignStormScenario : HelpAwareForm
 
             string[] array = FormDesignStormScenario.GetProjectOptions(formMain.GetProject());
             Dictionary<string, string> dictionary2 = this.GetSubcatchRaingages();
-            Dictionary<string, string> dictionary3 = formMain.method_11().ReadRainGageMap();
+            Dictionary<string, string> dictionary3 = formMain.GetRunoffSettings().ReadRainGageMap();
             // Fresh case-insensitive dictionaries keep the project's own lists untouched while
             // scenarios are written.
             formMain.GetProject().Lists[2] = new Dictionary<string, PCSWMM.TObject>(StringComparer.InvariantCultureIgnoreCase);
@@ -512,7 +512,7 @@ public class FormDesignStormScenario : HelpAwareForm
                 // hydrographs up by ID, so it runs last, after the original lists are back.
                 FormDesignStormScenario.SetProjectOptions(formMain.GetProject(), array);
                 RestoreSubcatchRaingages(dictionary2);
-                formMain.method_11().ApplyRainGageMap(dictionary3);
+                formMain.GetRunoffSettings().ApplyRainGageMap(dictionary3);
                 formMain.GetProject().Lists[2] = savedRaingages;
                 formMain.GetProject().Lists[22] = savedTimeseries;
                 RestoreHydrographRaingages(dictionary);
@@ -565,7 +565,7 @@ public class FormDesignStormScenario : HelpAwareForm
         rgOne = CreateRaingage(series, tsOne.ID);
         this.ReplaceRaingages(this.savedRaingages, rgOne);
         this.AssignRaingageToSubcatchments(rgOne.ID);
-        formMain.method_11().SetAllRainGages(rgOne.ID);
+        formMain.GetRunoffSettings().SetAllRainGages(rgOne.ID);
         this.AssignRaingageToHydrographs(rgOne.ID);
         stormEvent = CreateStormEvent(series);
 
@@ -599,11 +599,11 @@ public class FormDesignStormScenario : HelpAwareForm
             if (formMain.GetProject().Lists[2].ContainsKey(text) || formMain.GetProject().Lists[22].ContainsKey(text))
             {
                 TaskDialog taskDialog = new TaskDialog(this);
-                taskDialog.method_8(0, null, Localizer2.GetLocalizedString("963"), Localizer2.GetLocalizedString("8433"));
-                taskDialog.method_8(1, null, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("8434"));
-                taskDialog.method_10(this.Text, Localizer2.GetLocalizedString("8435"), string.Empty, TaskDialogButtons.None, 1);
+                taskDialog.AddButtonWithDetail(0, null, Localizer2.GetLocalizedString("963"), Localizer2.GetLocalizedString("8433"));
+                taskDialog.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("8434"));
+                taskDialog.ConfigureDialogWithDetails(this.Text, Localizer2.GetLocalizedString("8435"), string.Empty, TaskDialogButtons.None, 1);
 
-                if (taskDialog.method_11() != 0) return false;
+                if (taskDialog.ShowDialog() != 0) return false;
                 break;
             }
         }
@@ -864,7 +864,7 @@ public class FormDesignStormScenario : HelpAwareForm
         {
             for (int j = 0; j < formMain.gclass1_0.list_0.Count; j++)
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(formMain.gclass1_0.list_0[j].method_12(), names[i]))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(formMain.gclass1_0.list_0[j].InputPath, names[i]))
                 {
                     list.Add(j);
                     break;

@@ -27,7 +27,7 @@ public class FormDisaggregationReport : Form {
 			// Form, formMain itself owns the dialog.
 			base.Owner = (Form)formMain;
 		}
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
 	}
 
 	private void FormDisaggregationReport_Load(object sender, EventArgs e) {

@@ -87,7 +87,7 @@ public class FormENDefaults : Form {
         ((Control) (object) chkDefaults).Text = Localizer2.GetLocalizedString("138");
         Text = Localizer2.GetLocalizedString("139");
         modified = false;
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         project = formMain.GetActiveProject();
         unitSystem = (int)project.UnitSystem;
         // Kept so a rejected flow-unit change can be rolled back and so OK can tell whether the
@@ -269,8 +269,8 @@ public class FormENDefaults : Form {
 
     private void btnOK_Click(object sender, EventArgs e) {
         // When this condition holds, the dialog closes without validating or saving anything.
-        if (formMain.method_6().method_0()) {
-            formMain.method_6().method_40();
+        if (formMain.GetRealtimeRunManager().method_0()) {
+            formMain.GetRealtimeRunManager().method_40();
             Close();
             return;
         }
@@ -297,7 +297,7 @@ public class FormENDefaults : Form {
         }
         if (modified) {
             project.SetHasChanged(false);
-            formMain.DetailsPanel.method_7(true);
+            formMain.DetailsPanel.SetPendingRefresh(true);
             formMain.GetEpanetProject().SaveSettings(formMain.gclass1_0.IniFilePath2, false);
         }
         // Compared trimmed and case-insensitively, so a change only in case or spacing does not

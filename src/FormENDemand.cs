@@ -69,7 +69,7 @@ public class FormENDemand : HelpAwareForm, IWorkflow {
 	private void ConfigureOwner() {
 		Owner = formMain;
 		accepted = false;
-		AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.smethod_37);
+		AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.ApplyButtonTheme);
 	}
 
 	internal static void BuildColumns(ScrollableDataGridView gridView) {

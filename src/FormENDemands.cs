@@ -184,7 +184,7 @@ public class FormENDemands : HelpAwareForm, IWorkflow {
 	private void ConfigureOwner() {
 		Owner = formMain;
 		accepted = false;
-		AppHelpers.ConfigureDialog(this, btnOK, btnClose, FormMain.smethod_37);
+		AppHelpers.ConfigureDialog(this, btnOK, btnClose, FormMain.ApplyButtonTheme);
 	}
 
 	private void FormENDemands_FormClosing(object sender, FormClosingEventArgs e) {

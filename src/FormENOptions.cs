@@ -53,7 +53,7 @@ public class FormENOptions : HelpAwareForm
     {
         this.isModified = false;
         base.Owner = this.formMain = AppContext.MainForm;
-        AppHelpers.ConfigureDialog(this, null, this.btnCancel, new Action<System.Windows.Forms.Form>(FormMain.smethod_37));
+        AppHelpers.ConfigureDialog(this, null, this.btnCancel, new Action<System.Windows.Forms.Form>(FormMain.ApplyButtonTheme));
         this.customProperty = new PCSWMM.CustomProperty();
         // The designer sets MultiExtended; this forces single selection, and lstOptions_MouseUp
         // still disables the grid whenever the count is not exactly one.

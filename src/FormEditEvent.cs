@@ -45,7 +45,7 @@ public class FormEditEvent : HelpAwareForm
 			this.Text = this.Text + ": " + Localizer2.GetLocalizedString("6192");
 		}
 		this.cmbGroup.DefaultText = Localizer2.GetLocalizedString("4332");
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 	}
 
 	#region Methods
@@ -78,9 +78,9 @@ public class FormEditEvent : HelpAwareForm
 		this.timStart.ValueChanged += this.timEnd_ValueChanged;
 		this.datEnd.ValueChanged += this.timEnd_ValueChanged;
 		this.timEnd.ValueChanged += this.timEnd_ValueChanged;
-		if (this.formMain.Graph.EventsManager.dictionary_1.Count > 0)
+		if (this.formMain.Graph.EventsManager.EventGroups.Count > 0)
 		{
-			foreach (string text in this.formMain.Graph.EventsManager.dictionary_1.Keys)
+			foreach (string text in this.formMain.Graph.EventsManager.EventGroups.Keys)
 			{
 				this.cmbGroup.Items.Add(text);
 			}

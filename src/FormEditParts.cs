@@ -58,7 +58,7 @@ public partial class FormEditParts : HelpAwareForm
         this.Shown += new EventHandler(this.FormEditParts_Shown);
         this.Text = FormMain.ActiveLayerName;
         this.chkKeepHoles.Text = Localizer2.GetLocalizedString("10913");
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         this.KeyPreview = true;
         this.KeyDown += new KeyEventHandler(this.FormEditParts_KeyDown);
 
@@ -607,7 +607,7 @@ public partial class FormEditParts : HelpAwareForm
     private void SeparateSelectedParts()
     {
         bool isPrimaryLayer = this.formMain.GetLayerNameIndex(this.sourceLayer.Name) == 0;
-        bool isSecondaryLayer = this.formMain.method_11().method_3(this.sourceLayer);
+        bool isSecondaryLayer = this.formMain.GetRunoffSettings().IsSubcatchmentLayer(this.sourceLayer);
         TGIS_Shape originalShape = this.sourceLayer.GetShape(this.shapeUid);
         if (originalShape == null) { return; }
         originalShape = originalShape.MakeEditable();
@@ -644,9 +644,9 @@ public partial class FormEditParts : HelpAwareForm
                     }
                     else
                     {
-                        currentParcelName = this.formMain.method_11().method_38();
+                        currentParcelName = this.formMain.GetRunoffSettings().GenerateId();
                         newShape.SetField("Name", currentParcelName);
-                        this.formMain.method_11().method_29(newShape, false, null);
+                        this.formMain.GetRunoffSettings().AddShape(newShape, false, null);
                     }
                     double area = AppHelpers.GetShapeArea(newShape, out bool _);
                     // Each new feature gets the stored area times its share of the measured area:
@@ -673,9 +673,9 @@ public partial class FormEditParts : HelpAwareForm
                     }
                     else
                     {
-                        currentParcelName = this.formMain.method_11().method_38();
+                        currentParcelName = this.formMain.GetRunoffSettings().GenerateId();
                         newShape.SetField("Name", currentParcelName);
-                        this.formMain.method_11().method_29(newShape, false, null);
+                        this.formMain.GetRunoffSettings().AddShape(newShape, false, null);
                     }
                     double area = AppHelpers.GetShapeArea(newShape, out bool _);
                     this.formMain.SetShapeAttribute(newShape, "Area", originalAreaValue * area / originalArea, true, fields, false);
@@ -722,7 +722,7 @@ public partial class FormEditParts : HelpAwareForm
     {
 
 
-        bool updateArea = this.formMain.GetLayerNameIndex(this.sourceLayer.Name) == 0 || this.formMain.method_11().method_3(this.sourceLayer);
+        bool updateArea = this.formMain.GetLayerNameIndex(this.sourceLayer.Name) == 0 || this.formMain.GetRunoffSettings().IsSubcatchmentLayer(this.sourceLayer);
         List<PCSWMM.LyrProp.TField> fields = LayerFieldConfig.GetFieldsByAttribute(this.sourceLayer, "Area");
         int selectedCount = this.grid.SelectedRows.Count;
         double areaValue;
@@ -782,7 +782,7 @@ public partial class FormEditParts : HelpAwareForm
     /// </summary>
     private void RemoveSelectedRings(bool isDelete)
     {
-        bool updateArea = this.formMain.GetLayerNameIndex(this.sourceLayer.Name) == 0 || this.formMain.method_11().method_3(this.sourceLayer);
+        bool updateArea = this.formMain.GetLayerNameIndex(this.sourceLayer.Name) == 0 || this.formMain.GetRunoffSettings().IsSubcatchmentLayer(this.sourceLayer);
         List<PCSWMM.LyrProp.TField> fields = LayerFieldConfig.GetFieldsByAttribute(this.sourceLayer, "Area");
         int selectedCount = this.grid.SelectedRows.Count;
         double newArea, areaValue;

@@ -45,7 +45,7 @@ public  class FormEnergyReport : HelpAwareForm
 		{
 			return null;
 		}
-		FileType fileType = formMain.GetContext().method_1();
+		FileType fileType = formMain.GetContext().GetSelectedFile();
 		if (fileType == null)
 		{
 			FormMessage.ShowTextWithIcon(ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("2316"), false), MessageBoxIcon.Error);
@@ -74,7 +74,7 @@ public  class FormEnergyReport : HelpAwareForm
 		setText();
 		CreateColumns();
 		FillGraphTypes();
-		AppHelpers.ConfigureDialog(this, null, btnClose, FormMain.smethod_37);
+		AppHelpers.ConfigureDialog(this, null, btnClose, FormMain.ApplyButtonTheme);
 		base.MinimumSize = new System.Drawing.Size(800, 600);
 		attachEventHandlers();
 		BackColor = NUIManager.Palette.Control;
@@ -401,9 +401,9 @@ public  class FormEnergyReport : HelpAwareForm
 		try
 		{
 			// While that state is active, Print only calls method_40 and returns.
-			if (formMain.method_6().method_0())
+			if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.method_6().method_40();
+				formMain.GetRealtimeRunManager().method_40();
 				return;
 			}
 			if (tabControl.SelectedTab == ntpTable)
@@ -430,9 +430,9 @@ public  class FormEnergyReport : HelpAwareForm
 	private void btnCopy_Click(object sender, System.EventArgs e)
 	{
 		// While that state is active, Copy only calls method_40 and returns.
-		if (formMain.method_6().method_0())
+		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.method_6().method_40();
+			formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		try

@@ -54,7 +54,7 @@ public class FormErosion : HelpAwareForm
 		barC.TabStop = false;
 		Text = ErosionLabels.GetFunctionName();
 		AppHelpers.ResizeCheckAndRadioButtons(this);
-		AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.smethod_37);
+		AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.ApplyButtonTheme);
 		// Right-align the exponent box with the scenario list's right edge, then put the label 6
 		// px to its left. If that would start past the list's left edge, the label snaps back to
 		// the list's left edge.
@@ -71,7 +71,7 @@ public class FormErosion : HelpAwareForm
 		{
 			NListBoxItem nListBoxItem = new NListBoxItem();
 			nListBoxItem.Text = key;
-			nListBoxItem.Checked = mainForm.method_12().IsScenarioChecked(key);
+			nListBoxItem.Checked = mainForm.GetErosionLabels().IsScenarioChecked(key);
 			lstScenarios.Items.Add(nListBoxItem);
 		}
 		lstScenarios.CheckedChanged += lstScenarios_CheckedChanged;
@@ -79,21 +79,21 @@ public class FormErosion : HelpAwareForm
 		btnCancel.Click += btnCancel_Click;
 		NUIManager.ApplyPalette(this);
 		BackColor = NUIManager.Palette.Control;
-		chkErosion.Checked = mainForm.method_12().enabled;
-		chkUseC.Checked = mainForm.method_12().useCoverFile;
-		chkUseTSS.Checked = mainForm.method_12().useTss;
-		chkCalculateLS.Checked = mainForm.method_12().calculateLS;
+		chkErosion.Checked = mainForm.GetErosionLabels().enabled;
+		chkUseC.Checked = mainForm.GetErosionLabels().useCoverFile;
+		chkUseTSS.Checked = mainForm.GetErosionLabels().useTss;
+		chkCalculateLS.Checked = mainForm.GetErosionLabels().calculateLS;
 		// A stored exponent outside 0 to 5 is written back clamped before it is shown, so the box
 		// never opens with a value that OK would reject.
-		if (mainForm.method_12().exponentN < 0.0)
+		if (mainForm.GetErosionLabels().exponentN < 0.0)
 		{
-			mainForm.method_12().exponentN = 0.0;
+			mainForm.GetErosionLabels().exponentN = 0.0;
 		}
-		if (mainForm.method_12().exponentN > 5.0)
+		if (mainForm.GetErosionLabels().exponentN > 5.0)
 		{
-			mainForm.method_12().exponentN = 5.0;
+			mainForm.GetErosionLabels().exponentN = 5.0;
 		}
-		numn.Text = mainForm.method_12().exponentN.ToString();
+		numn.Text = mainForm.GetErosionLabels().exponentN.ToString();
 		chkErosion.CheckedChanged += chkErosion_CheckedChanged;
 		chkUseC.CheckedChanged += chkUseC_CheckedChanged;
 		chkUseTSS.CheckedChanged += chkUseTSS_CheckedChanged;
@@ -173,7 +173,7 @@ public class FormErosion : HelpAwareForm
 		if (coverFunction != null)
 		{
 			cmbC.items.method_5(ErosionLabels.GetCoverLayerLabel());
-			if (formMain.method_12().coverFilePath == ErosionLabels.GetCoverLayerLabel())
+			if (formMain.GetErosionLabels().coverFilePath == ErosionLabels.GetCoverLayerLabel())
 			{
 				selected = 0;
 			}
@@ -183,7 +183,7 @@ public class FormErosion : HelpAwareForm
 			FileType fileType = formMain.GetContext().list_0[j];
 			if (fileType != layerFile && ((int)fileType.Format == 0 || fileType.Format == FileFormat.const_2 || fileType.Format == FileFormat.const_3))
 			{
-				if (fileType.FilePath == formMain.method_12().coverFilePath)
+				if (fileType.FilePath == formMain.GetErosionLabels().coverFilePath)
 				{
 					selected = cmbC.items.method_2();
 				}
@@ -248,23 +248,23 @@ public class FormErosion : HelpAwareForm
 		{
 			bool changed = false;
 			// Only the first difference matters; any one of them is enough to require a save.
-			if (formMain.method_12().enabled != chkErosion.Checked)
+			if (formMain.GetErosionLabels().enabled != chkErosion.Checked)
 			{
 				changed = true;
 			}
-			else if (formMain.method_12().useCoverFile != chkUseC.Checked)
+			else if (formMain.GetErosionLabels().useCoverFile != chkUseC.Checked)
 			{
 				changed = true;
 			}
-			else if (formMain.method_12().calculateLS != chkCalculateLS.Checked)
+			else if (formMain.GetErosionLabels().calculateLS != chkCalculateLS.Checked)
 			{
 				changed = true;
 			}
-			else if (formMain.method_12().useTss != chkUseTSS.Checked)
+			else if (formMain.GetErosionLabels().useTss != chkUseTSS.Checked)
 			{
 				changed = true;
 			}
-			else if (formMain.method_12().exponentN != exponent)
+			else if (formMain.GetErosionLabels().exponentN != exponent)
 			{
 				changed = true;
 			}
@@ -274,50 +274,50 @@ public class FormErosion : HelpAwareForm
 			}
 			// Turning erosion off calls method_39(true) and refreshes the status before the flag
 			// is cleared.
-			if (formMain.method_12().enabled && !chkErosion.Checked)
+			if (formMain.GetErosionLabels().enabled && !chkErosion.Checked)
 			{
-				formMain.method_12().ClearSummaries(true);
+				formMain.GetErosionLabels().ClearSummaries(true);
 				formMain.RefreshStatusSafe(true);
 			}
-			formMain.method_12().enabled = chkErosion.Checked;
+			formMain.GetErosionLabels().enabled = chkErosion.Checked;
 			// Cleared even when erosion is off, so the scenario list only holds entries rebuilt
 			// below.
-			formMain.method_12().checkedScenarios.Clear();
+			formMain.GetErosionLabels().checkedScenarios.Clear();
 			if (chkErosion.Checked)
 			{
-				if (formMain.method_12().useTss && !chkUseTSS.Checked)
+				if (formMain.GetErosionLabels().useTss && !chkUseTSS.Checked)
 				{
-					formMain.method_12().ClearSummaries(false);
+					formMain.GetErosionLabels().ClearSummaries(false);
 					formMain.RefreshStatusSafe(true);
 				}
-				formMain.method_12().useTss = chkUseTSS.Checked;
-				formMain.method_12().exponentN = exponent;
-				if (formMain.method_12().useTss)
+				formMain.GetErosionLabels().useTss = chkUseTSS.Checked;
+				formMain.GetErosionLabels().exponentN = exponent;
+				if (formMain.GetErosionLabels().useTss)
 				{
 					for (int i = 0; i < lstScenarios.Items.Count; i++)
 					{
 						if (lstScenarios.Items[i].Checked)
 						{
-							formMain.method_12().checkedScenarios.Add(new ResultField(lstScenarios.Items[i].Text));
+							formMain.GetErosionLabels().checkedScenarios.Add(new ResultField(lstScenarios.Items[i].Text));
 							formMain.gclass27_0.method_46("ER_", lstScenarios.Items[i].Text);
 						}
 					}
 				}
-				formMain.method_12().useCoverFile = chkUseC.Checked;
+				formMain.GetErosionLabels().useCoverFile = chkUseC.Checked;
 				if (chkUseC.Checked)
 				{
 					// The index is non-negative here because OK returns earlier when the cover
 					// option is checked with nothing selected.
 					string path = (string)cmbC.items.method_10(cmbC.SelectedIndex()).Value;
-					if (formMain.method_12().coverFilePath != path)
+					if (formMain.GetErosionLabels().coverFilePath != path)
 					{
-						formMain.method_12().coverFilePath = path;
+						formMain.GetErosionLabels().coverFilePath = path;
 						// A new cover source counts as a change even when every other setting
 						// matches.
 						changed = true;
 					}
 				}
-				formMain.method_12().calculateLS = chkCalculateLS.Checked;
+				formMain.GetErosionLabels().calculateLS = chkCalculateLS.Checked;
 			}
 			if (changed)
 			{

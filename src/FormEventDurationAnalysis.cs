@@ -189,7 +189,7 @@ public class FormEventDurationAnalysis : HelpAwareForm
 		base.FormClosing += FormEventDurationAnalysis_FormClosing;
 		base.Resize += FormEventDurationAnalysis_Resize;
 		base.StartPosition = FormStartPosition.Manual;
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		CreateCopyCommands();
 	}
 
@@ -391,7 +391,7 @@ public class FormEventDurationAnalysis : HelpAwareForm
 	private void ApplyNullValueStyle()
 	{
 		DataGridViewCellStyle dataGridViewCellStyle = gridRank.DefaultCellStyle.Clone();
-		dataGridViewCellStyle.NullValue = FormMain.string_46;
+		dataGridViewCellStyle.NullValue = FormMain.localizedLabel6;
 		gridRank.DefaultCellStyle = dataGridViewCellStyle;
 		gridReturn.DefaultCellStyle = dataGridViewCellStyle;
 		gridABC.DefaultCellStyle = dataGridViewCellStyle;

@@ -59,7 +59,7 @@ public class FormEventScenario : HelpAwareForm
 
         LayoutGroupSelector();
         setText();
-        AppHelpers.ConfigureDialog(this, this.btnCreate, null, x => FormMain.smethod_37(x));
+        AppHelpers.ConfigureDialog(this, this.btnCreate, null, x => FormMain.ApplyButtonTheme(x));
         AppHelpers.ResizeCheckAndRadioButtons(this);
         LayoutDayFields();
 
@@ -228,7 +228,7 @@ public class FormEventScenario : HelpAwareForm
 
         string mainScenario = Localizer2.GetLocalizedString("2048");
         eventGroupSelector.items.method_5(mainScenario);
-        List<SeriesStyle> list = this.formMain.Graph.EventsManager.method_67();
+        List<SeriesStyle> list = this.formMain.Graph.EventsManager.GetGroupList();
         if (list != null && list.Count > 0)
         {
             for (int i = 0; i < list.Count; i++)
@@ -577,7 +577,7 @@ public class FormEventScenario : HelpAwareForm
                 dictionary.Add(this.eventGroupSelector.Text, style);
             }
 
-            this.events = this.formMain.Graph.EventsManager.method_78(dictionary);
+            this.events = this.formMain.Graph.EventsManager.GetEventsInGroups(dictionary);
 
             // When the folder cannot be read, the grid stays empty. The finally block still
             // updates the count label.

@@ -51,7 +51,7 @@ public class FormEventsAnalysis : HelpAwareForm
 		// reads formMain.
 		this.Owner = this.formMain = AppContext.MainForm;
 		this.InitializeComponent();
-		AppHelpers.ConfigureDialog(this, this.btnOK, this.btnCancel, FormMain.smethod_37);
+		AppHelpers.ConfigureDialog(this, this.btnOK, this.btnCancel, FormMain.ApplyButtonTheme);
 		this.CreateIdfButton();
 		this.setText();
 		this.attachEventHandlers();
@@ -200,7 +200,7 @@ public class FormEventsAnalysis : HelpAwareForm
 			this.cmbPP.Items[index].Tag = positions[i];
 			// Preselects the model's stored method. If none matches, the first entry is used
 			// below.
-			if (positions[i] == this.formMain.ModelBridge.class702_0.PlottingPosition)
+			if (positions[i] == this.formMain.ModelBridge.ExportOptions.PlottingPosition)
 			{
 				this.cmbPP.SelectedIndex = index;
 			}
@@ -235,7 +235,7 @@ public class FormEventsAnalysis : HelpAwareForm
 
 	private void LoadSettings()
 	{
-		EventAnalysis2 settings = this.formMain.ModelBridge.class702_0;
+		EventAnalysis2 settings = this.formMain.ModelBridge.ExportOptions;
 		this.chkEventsAnalysis.Checked = settings.IsEnabled;
 		this.txtEventFile.Text = settings.EventFilePath;
 		this.optIDF.Checked = settings.UseIdf;
@@ -255,7 +255,7 @@ public class FormEventsAnalysis : HelpAwareForm
 		{
 			return;
 		}
-		EventAnalysis2 settings = this.formMain.ModelBridge.class702_0;
+		EventAnalysis2 settings = this.formMain.ModelBridge.ExportOptions;
 		settings.IsEnabled = this.chkEventsAnalysis.Checked;
 		settings.EventFilePath = this.txtEventFile.Text;
 		settings.UseIdf = this.optIDF.Checked;
@@ -410,7 +410,7 @@ public class FormEventsAnalysis : HelpAwareForm
 			{
 				arg = Localizer2.GetLocalizedString("218") + " " + Localizer2.GetLocalizedString("5104");
 			}
-			FileDialogs.ShowOpenFileDialog(arg, this.txtEventFile, GigaChart.SectionLabelC(), this.formMain.method_5().method_5(26), this, out string fileName, false);
+			FileDialogs.ShowOpenFileDialog(arg, this.txtEventFile, GigaChart.SectionLabelC(), this.formMain.locationPaths.GetPath(26), this, out string fileName, false);
 		}
 		catch (System.Exception exception)
 		{

@@ -62,7 +62,7 @@ public class FormExport : HelpAwareForm
         NUIManager.ApplyPalette(this);
         this.BackColor = NUIManager.Palette.Control;
 
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
     }
 
     protected override void setText()

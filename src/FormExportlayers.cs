@@ -90,7 +90,7 @@ public class FormExportLayers : MyPopup
         csButton = CreateCsButton();
         // OnPopupHidden subscribes every event handler, so each further call adds another
         // subscription and the handlers run once more per event.
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         OnPopupShown();
         OnPopupHidden();
     }
@@ -206,7 +206,7 @@ public class FormExportLayers : MyPopup
         }
         if (string.IsNullOrEmpty(str))
         {
-            str = formMain.method_5().method_5(8);
+            str = formMain.locationPaths.GetPath(8);
         }
         formMain.GetPOIStore().SelectFile(pageCommandTwo.Properties.TooltipText, txtFolder, str, formMain, null);
     }

@@ -62,7 +62,7 @@ public class FormFileSelector : Form
 		base.Owner = owner;
 		mode = selectorMode;
 		InitializeComponent();
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		((Control)btnCancel).Text = Localizer2.GetLocalizedString("32");
 		((Control)btnOK).Text = Localizer2.GetLocalizedString("66");
 		label24.Text = Localizer2.GetLocalizedString("174");
@@ -167,7 +167,7 @@ public class FormFileSelector : Form
 			saveFileDialog.Filter = filter;
 			// Starts in the remembered folder at slot 12, but prefers the folder of the typed path
 			// when it exists; the chosen folder is stored back to slot 12.
-			saveFileDialog.InitialDirectory = mainForm.method_5().method_5(12);
+			saveFileDialog.InitialDirectory = mainForm.locationPaths.GetPath(12);
 			if (!string.IsNullOrEmpty(txtFileName.Text))
 			{
 				string directoryName = Path.GetDirectoryName(txtFileName.Text);
@@ -179,13 +179,13 @@ public class FormFileSelector : Form
 			if (saveFileDialog.ShowDialog() != DialogResult.Cancel)
 			{
 				txtFileName.Text = saveFileDialog.FileName;
-				mainForm.method_5().method_6(12, Path.GetDirectoryName(saveFileDialog.FileName));
+				mainForm.locationPaths.SetPath(12, Path.GetDirectoryName(saveFileDialog.FileName));
 			}
 		}
 		else if (optUse.Checked)
 		{
 			openFileDialog.Filter = filter;
-			openFileDialog.InitialDirectory = mainForm.method_5().method_5(12);
+			openFileDialog.InitialDirectory = mainForm.locationPaths.GetPath(12);
 			if (!string.IsNullOrEmpty(txtFileName.Text))
 			{
 				string directoryName2 = Path.GetDirectoryName(txtFileName.Text);
@@ -197,7 +197,7 @@ public class FormFileSelector : Form
 			if (openFileDialog.ShowDialog() != DialogResult.Cancel)
 			{
 				txtFileName.Text = openFileDialog.FileName;
-				mainForm.method_5().method_6(12, Path.GetDirectoryName(openFileDialog.FileName));
+				mainForm.locationPaths.SetPath(12, Path.GetDirectoryName(openFileDialog.FileName));
 			}
 		}
 	}

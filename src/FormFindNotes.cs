@@ -71,7 +71,7 @@ public class FormFindNotes : HelpAwareForm
         this.formMain = AppContext.MainForm;
         // The show action is created once and cached in a static field, so every dialog passes the
         // same delegate instance.
-        AppHelpers.ConfigureDialog(this, this.btnFind, null, FormFindNotes.ActionCache.ShowAction ?? (FormFindNotes.ActionCache.ShowAction = new System.Action<Form>(FormMain.smethod_37)));
+        AppHelpers.ConfigureDialog(this, this.btnFind, null, FormFindNotes.ActionCache.ShowAction ?? (FormFindNotes.ActionCache.ShowAction = new System.Action<Form>(FormMain.ApplyButtonTheme)));
         base.Owner = this.formMain;
         Nevron.UI.WinForm.Controls.NUIManager.ApplyPalette(this);
         this.BackColor = Nevron.UI.WinForm.Controls.NUIManager.Palette.Control;
@@ -413,10 +413,10 @@ public class FormFindNotes : HelpAwareForm
             return;
         }
         TaskDialog dialog = new TaskDialog(this.formMain);
-        dialog.method_8(0, PCSWMM.Properties.Resources._32_deleteShape, Localizer2.GetLocalizedString("8875"), string.Format(Localizer2.GetLocalizedString("8876"), this.noteCount));
-        dialog.method_8(1, PCSWMM.Properties.Resources._32_deleteShape, HttpUtility.HtmlEncode(Localizer2.GetLocalizedString("8877")), string.Format(Localizer2.GetLocalizedString("8878"), this.noteCount, this.descriptionCount));
-        dialog.method_9(this.Text, string.Empty, Nevron.UI.WinForm.Controls.TaskDialogButtons.Cancel, 0);
-        int choice = dialog.method_11();
+        dialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources._32_deleteShape, Localizer2.GetLocalizedString("8875"), string.Format(Localizer2.GetLocalizedString("8876"), this.noteCount));
+        dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources._32_deleteShape, HttpUtility.HtmlEncode(Localizer2.GetLocalizedString("8877")), string.Format(Localizer2.GetLocalizedString("8878"), this.noteCount, this.descriptionCount));
+        dialog.ConfigureDialog(this.Text, string.Empty, Nevron.UI.WinForm.Controls.TaskDialogButtons.Cancel, 0);
+        int choice = dialog.ShowDialog();
         // Any choice other than the two command links, such as Cancel or closing the dialog,
         // leaves everything unchanged.
         if (choice != 0 && choice != 1)

@@ -134,7 +134,7 @@ public class FormFloodTransect : HelpAwareForm
         this.InitializeComponent();
         this.setText();
         this.AddOptionsCommand();
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
             this.label2.Font = new Font(this.Font.Name, this.Font.Size, FontStyle.Bold);
@@ -340,7 +340,7 @@ public class FormFloodTransect : HelpAwareForm
             }
             // Turns on "selected center lines only" when the saved center line layer has a
             // selection.
-            List<long> selectedIds = AppHelpers.GetSelectedShapeIds((TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(this.formMain.method_7().CenterLineLayerName));
+            List<long> selectedIds = AppHelpers.GetSelectedShapeIds((TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(this.formMain.GetTransectManager().CenterLineLayerName));
             this.chkSelectedFlowpath.Checked = selectedIds.Count > 0;
             if (hasTimeArray)
             {
@@ -437,20 +437,20 @@ public class FormFloodTransect : HelpAwareForm
 
     private void LoadSettings()
     {
-        this.txtTransectInterval.Text = this.formMain.method_7().IntervalValue.ToString();
-        this.txtMaxTransectLength.Text = this.formMain.method_7().LengthValue.ToString();
-        this.txtMinTransectLength.Text = this.formMain.method_7().MinLengthValue.ToString();
-        this.txtStations.Text = this.formMain.method_7().SpacingValue.ToString();
+        this.txtTransectInterval.Text = this.formMain.GetTransectManager().IntervalValue.ToString();
+        this.txtMaxTransectLength.Text = this.formMain.GetTransectManager().LengthValue.ToString();
+        this.txtMinTransectLength.Text = this.formMain.GetTransectManager().MinLengthValue.ToString();
+        this.txtStations.Text = this.formMain.GetTransectManager().SpacingValue.ToString();
         // ArcDirection stores the index of the auto-length combo.
-        this.cmbAutoLength.SelectedIndex(this.formMain.method_7().ArcDirection);
-        this.txtFixedDepth.Text = this.formMain.method_7().FixedDepth.ToString();
-        this.chkKeepInvalidLines.Checked = this.formMain.method_7().ApplyToSelection;
-        this.cmbUseFilter.SelectedIndex(this.formMain.method_7().FilterCount);
+        this.cmbAutoLength.SelectedIndex(this.formMain.GetTransectManager().ArcDirection);
+        this.txtFixedDepth.Text = this.formMain.GetTransectManager().FixedDepth.ToString();
+        this.chkKeepInvalidLines.Checked = this.formMain.GetTransectManager().ApplyToSelection;
+        this.cmbUseFilter.SelectedIndex(this.formMain.GetTransectManager().FilterCount);
         // Called directly so the fixed depth field is enabled to match the restored choice.
         this.AutoLength_SelectedIndexChanged(null, null);
-        this.cmbTransect.DisplayText(this.formMain.method_7().SwmmTransectLayerName);
-        this.cmbCenterLine.DisplayText(this.formMain.method_7().CenterLineLayerName);
-        FormDelineation.SelectLayer(this.cmbDEM, this.formMain.method_7().DemLayerName);
+        this.cmbTransect.DisplayText(this.formMain.GetTransectManager().SwmmTransectLayerName);
+        this.cmbCenterLine.DisplayText(this.formMain.GetTransectManager().CenterLineLayerName);
+        FormDelineation.SelectLayer(this.cmbDEM, this.formMain.GetTransectManager().DemLayerName);
         FormDelineation.SelectLayer(this.cmbDEM2, lastDemLayerName);
         // The transect combo on this page falls back first to the saved transect layer, then to
         // the first item.
@@ -458,7 +458,7 @@ public class FormFloodTransect : HelpAwareForm
         {
             if (this.cmbTransect2.SelectedIndex() < 0)
             {
-                this.cmbTransect2.DisplayText(this.formMain.method_7().SwmmTransectLayerName);
+                this.cmbTransect2.DisplayText(this.formMain.GetTransectManager().SwmmTransectLayerName);
             }
             if (this.cmbTransect2.SelectedIndex() < 0)
             {
@@ -623,7 +623,7 @@ public class FormFloodTransect : HelpAwareForm
             TransectSampler sampler = new TransectSampler();
             if (sampler.RunSampling(this.chkSelectedFlowpath.Checked, this.cmbTransect.Text))
             {
-                this.formMain.method_7().RefreshAll();
+                this.formMain.GetTransectManager().RefreshAll();
             }
         }
         catch (Exception exception)
@@ -644,7 +644,7 @@ public class FormFloodTransect : HelpAwareForm
         if (!this.ValidateInput(false))
         {
             // Spacing is stored even when validation fails.
-            this.formMain.method_7().SpacingValue = Convert.ToDouble(this.txtStations.Text);
+            this.formMain.GetTransectManager().SpacingValue = Convert.ToDouble(this.txtStations.Text);
             return;
         }
         try
@@ -668,17 +668,17 @@ public class FormFloodTransect : HelpAwareForm
 
     private void SaveSettings()
     {
-        this.formMain.method_7().SwmmTransectLayerName = this.cmbTransect.Text;
-        this.formMain.method_7().DemLayerName = this.cmbDEM.Text;
-        this.formMain.method_7().CenterLineLayerName = this.cmbCenterLine.Text;
-        this.formMain.method_7().IntervalValue = Convert.ToDouble(this.txtTransectInterval.Text);
-        this.formMain.method_7().LengthValue = Convert.ToDouble(this.txtMaxTransectLength.Text);
-        this.formMain.method_7().MinLengthValue = Convert.ToDouble(this.txtMinTransectLength.Text);
-        this.formMain.method_7().SpacingValue = Convert.ToDouble(this.txtStations.Text);
-        this.formMain.method_7().ArcDirection = this.cmbAutoLength.SelectedIndex();
-        this.formMain.method_7().ApplyToSelection = this.chkKeepInvalidLines.Checked;
-        this.formMain.method_7().FixedDepth = Convert.ToDouble(this.txtFixedDepth.Text);
-        this.formMain.method_7().FilterCount = this.cmbUseFilter.SelectedIndex();
+        this.formMain.GetTransectManager().SwmmTransectLayerName = this.cmbTransect.Text;
+        this.formMain.GetTransectManager().DemLayerName = this.cmbDEM.Text;
+        this.formMain.GetTransectManager().CenterLineLayerName = this.cmbCenterLine.Text;
+        this.formMain.GetTransectManager().IntervalValue = Convert.ToDouble(this.txtTransectInterval.Text);
+        this.formMain.GetTransectManager().LengthValue = Convert.ToDouble(this.txtMaxTransectLength.Text);
+        this.formMain.GetTransectManager().MinLengthValue = Convert.ToDouble(this.txtMinTransectLength.Text);
+        this.formMain.GetTransectManager().SpacingValue = Convert.ToDouble(this.txtStations.Text);
+        this.formMain.GetTransectManager().ArcDirection = this.cmbAutoLength.SelectedIndex();
+        this.formMain.GetTransectManager().ApplyToSelection = this.chkKeepInvalidLines.Checked;
+        this.formMain.GetTransectManager().FixedDepth = Convert.ToDouble(this.txtFixedDepth.Text);
+        this.formMain.GetTransectManager().FilterCount = this.cmbUseFilter.SelectedIndex();
     }
 
     private void OpenTransectLayer_Click(object sender, CommandEventArgs e)
@@ -688,7 +688,7 @@ public class FormFloodTransect : HelpAwareForm
         string layerName = Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Arc, caption, prompt, this.cmbTransect);
         if (!string.IsNullOrEmpty(layerName))
         {
-            this.formMain.method_7().MoveLayerBeforeFva(layerName);
+            this.formMain.GetTransectManager().MoveLayerBeforeFva(layerName);
             this.cmbTransect2.items.method_5(layerName);
             this.cmbTransect2.SelectedIndex(this.cmbTransect2.items.method_2() - 1);
         }
@@ -704,10 +704,10 @@ public class FormFloodTransect : HelpAwareForm
             // The new layer's display parameters are cleared before the transect layer setup is
             // applied.
             newLayer.ParamsList.Clear();
-            this.formMain.method_7().ResetTransectLayer(newLayer);
+            this.formMain.GetTransectManager().ResetTransectLayer(newLayer);
             this.cmbTransect.AddItem(newLayer.Name);
             this.cmbTransect2.AddItem(newLayer.Name);
-            this.formMain.method_7().GetTransectStateForLayer(newLayer.Name);
+            this.formMain.GetTransectManager().GetTransectStateForLayer(newLayer.Name);
         }
     }
 
@@ -738,11 +738,11 @@ public class FormFloodTransect : HelpAwareForm
         {
             dialog.Filter = "All grid files|*.ADF;*.BT;*.DEM;*.DT0;*.DT1;*.DT2;*.GRD;*.ASC;*.FLT;*.TIF;*.TIFF;*.img|" + Localizer2.GetLocalizedString("485");
             dialog.Title = title;
-            dialog.InitialDirectory = mainForm.method_5().method_5(0x16);
+            dialog.InitialDirectory = mainForm.locationPaths.GetPath(0x16);
             if (dialog.ShowDialog() != DialogResult.Cancel)
             {
                 string fileName = dialog.FileName;
-                mainForm.method_5().method_6(0x16, Path.GetDirectoryName(fileName));
+                mainForm.locationPaths.SetPath(0x16, Path.GetDirectoryName(fileName));
                 return AddDemLayer(fileName, out layerName);
             }
         }
@@ -793,14 +793,14 @@ public class FormFloodTransect : HelpAwareForm
         string layerName = Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Arc, caption, prompt, this.cmbCenterLine);
         if (!string.IsNullOrEmpty(layerName))
         {
-            this.formMain.method_7().MoveLayerBeforeFva(layerName);
+            this.formMain.GetTransectManager().MoveLayerBeforeFva(layerName);
         }
     }
 
     private void btnCancel_Click(object sender, EventArgs e)
     {
-        this.formMain.method_7().SwmmTransectLayerName = this.cmbTransect.Text;
-        this.formMain.method_7().DemLayerName = this.cmbDEM.Text;
+        this.formMain.GetTransectManager().SwmmTransectLayerName = this.cmbTransect.Text;
+        this.formMain.GetTransectManager().DemLayerName = this.cmbDEM.Text;
         base.Close();
     }
 
@@ -856,7 +856,7 @@ public class FormFloodTransect : HelpAwareForm
     {
         // The flag is cleared first so one release triggers one update.
         this.isPlaying = false;
-        if (this.formMain.method_7().TryGetVectorLayer(this.cmbTransect2.Text, out this.transectLayer))
+        if (this.formMain.GetTransectManager().TryGetVectorLayer(this.cmbTransect2.Text, out this.transectLayer))
         {
             new ShapeSelection(this.grid, this.chkCenterSelection.Checked, false, null).ProcessSelectedShapes(new Func<ListViewItem, TGIS_Shape>(this.SelectItemShapes), this.transectLayer, null);
         }
@@ -880,7 +880,7 @@ public class FormFloodTransect : HelpAwareForm
             vector.Params.Line.OutlineWidth = 0;
             this.cmbOverbank.items.method_5(vector.Name);
             this.cmbOverbank.SelectedIndex(this.cmbOverbank.items.method_2() - 1);
-            this.formMain.method_7().MoveLayerBeforeFva(vector.Name);
+            this.formMain.GetTransectManager().MoveLayerBeforeFva(vector.Name);
             // Answering yes saves, closes this form and starts editing the new layer.
             if (FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("6715"), MessageButtons.YesNo, MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.Yes)
             {
@@ -959,7 +959,7 @@ public class FormFloodTransect : HelpAwareForm
     {
         TGIS_LayerVector roughnessLayer = null;
         string roughnessField = null;
-        TransectManager2 manager = AppContext.MainForm.method_7();
+        TransectManager2 manager = AppContext.MainForm.GetTransectManager();
         string roughnessLayerName = this.cmbRoughnessLayer.Text;
         TGIS_LayerVector candidate;
         TGIS_LayerVector overbankLayer;
@@ -1153,21 +1153,21 @@ public class FormFloodTransect : HelpAwareForm
     private bool TryGetAnalysisLayers(out TGIS_LayerPixel demLayer, out TGIS_LayerVector transectLines, out TGIS_LayerVector conduitLayer)
     {
         transectLines = conduitLayer = null;
-        if (!this.formMain.method_7().TryGetGridLayer(this.cmbDEM2.Text, out demLayer))
+        if (!this.formMain.GetTransectManager().TryGetGridLayer(this.cmbDEM2.Text, out demLayer))
         {
             FormMessage.ShowTextWithIcon(string.Format(TransectManager2.GetErrorPrefix(), this.cmbDEM2.Text), MessageBoxIcon.Hand);
             this.cmbDEM2.Focus();
             return false;
         }
-        if (!this.formMain.method_7().TryGetVectorLayer(this.cmbTransect2.Text, out transectLines))
+        if (!this.formMain.GetTransectManager().TryGetVectorLayer(this.cmbTransect2.Text, out transectLines))
         {
-            FormMessage.ShowTextWithIcon(string.Format(TransectManager2.smethod_4(), this.cmbTransect2.Text), MessageBoxIcon.Hand);
+            FormMessage.ShowTextWithIcon(string.Format(TransectManager2.GetTransectLayerMessage(), this.cmbTransect2.Text), MessageBoxIcon.Hand);
             this.cmbTransect2.Focus();
             return false;
         }
         // Conduits are always read from the fixed layer at ObjectTypeNames[5]. If it is missing,
         // Analyze is disabled.
-        if (!this.formMain.method_7().TryGetVectorLayer(AppConstants.ObjectTypeNames[5], out conduitLayer))
+        if (!this.formMain.GetTransectManager().TryGetVectorLayer(AppConstants.ObjectTypeNames[5], out conduitLayer))
         {
             FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("731"), MessageBoxIcon.Hand);
             this.btnAnalyze.Enabled = false;
@@ -1176,7 +1176,7 @@ public class FormFloodTransect : HelpAwareForm
         if (this.cmbOverbank.SelectedIndex() >= 0)
         {
             TGIS_LayerVector overbankLayer;
-            if (!this.formMain.method_7().TryGetVectorLayer(this.cmbOverbank.Text, out overbankLayer))
+            if (!this.formMain.GetTransectManager().TryGetVectorLayer(this.cmbOverbank.Text, out overbankLayer))
             {
                 FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("6700"), this.cmbOverbank.Text), MessageBoxIcon.Hand);
                 this.cmbOverbank.Focus();
@@ -1288,7 +1288,7 @@ public class FormFloodTransect : HelpAwareForm
                             }
                             // A profile comes from the transect object when one exists for the
                             // line. Otherwise it is sampled through the analysis context.
-                            PCSWMM.TTransect transect = this.formMain.method_7().CreateTransectObject(editableShape);
+                            PCSWMM.TTransect transect = this.formMain.GetTransectManager().CreateTransectObject(editableShape);
                             if (transect == null)
                             {
                                 transect = context.SampleTransect(editableShape);
@@ -1320,7 +1320,7 @@ public class FormFloodTransect : HelpAwareForm
                                 {
                                     TGIS_ShapeArc transectArc = (TGIS_ShapeArc) editableShape;
                                     double distance = 0.0;
-                                    if ((conduit != null) && !this.formMain.method_7().TryComputeTransectLength(transectArc, conduit, out distance))
+                                    if ((conduit != null) && !this.formMain.GetTransectManager().TryComputeTransectLength(transectArc, conduit, out distance))
                                     {
                                         log.AppendLine(string.Format("Failed calculating distance of transect line {0} (Conduit = {1})", section.Uid, AppHelpers.GetShapeFieldString(conduit, "Name")));
                                         continue;
@@ -1679,9 +1679,9 @@ public class FormFloodTransect : HelpAwareForm
 
     private void btnClose_Click(object sender, EventArgs e)
     {
-        this.formMain.method_7().SwmmTransectLayerName = this.cmbTransect.Text;
-        this.formMain.method_7().DemLayerName = this.cmbDEM.Text;
-        this.formMain.method_7().CenterLineLayerName = this.cmbCenterLine.Text;
+        this.formMain.GetTransectManager().SwmmTransectLayerName = this.cmbTransect.Text;
+        this.formMain.GetTransectManager().DemLayerName = this.cmbDEM.Text;
+        this.formMain.GetTransectManager().CenterLineLayerName = this.cmbCenterLine.Text;
         base.Close();
     }
 
@@ -1707,7 +1707,7 @@ public class FormFloodTransect : HelpAwareForm
                 this.cmbTransect.Focus();
                 return false;
             }
-            if (!this.formMain.method_7().EnsureTransectFields(this.cmbTransect.Text))
+            if (!this.formMain.GetTransectManager().EnsureTransectFields(this.cmbTransect.Text))
             {
                 return false;
             }
@@ -1752,7 +1752,7 @@ public class FormFloodTransect : HelpAwareForm
             }
             // Auto-length choice 1 needs the context's method_1 to return something. Otherwise the
             // choice is refused.
-            if ((this.cmbAutoLength.SelectedIndex() == 1) && (this.formMain.GetContext().method_1() == null))
+            if ((this.cmbAutoLength.SelectedIndex() == 1) && (this.formMain.GetContext().GetSelectedFile() == null))
             {
                 FormMessage.ShowTextWithIcon(this.lblAutoShorten.Text + AppConstants.WordSpacing() + this.cmbAutoLength.Text + "\r\n\r\n" + Localizer2.GetLocalizedString("2316"), MessageBoxIcon.Hand);
                 this.cmbAutoLength.Focus();
@@ -1786,9 +1786,9 @@ public class FormFloodTransect : HelpAwareForm
     private bool ValidateStationSpacing()
     {
         // When method_0 of method_6 reports true, method_40 is called and analysis does not start.
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
             return false;
         }
         double spacing = Convert.ToDouble(this.txtStations.Text);
@@ -1801,7 +1801,7 @@ public class FormFloodTransect : HelpAwareForm
             return false;
         }
         // Stored so the analysis reads the spacing just checked.
-        this.formMain.method_7().SpacingValue = spacing;
+        this.formMain.GetTransectManager().SpacingValue = spacing;
         return true;
     }
 
@@ -1946,7 +1946,7 @@ public class FormFloodTransect : HelpAwareForm
             this.formMain.RefreshStatusSafe(changed);
             this.formMain.ApplyStableState();
             this.formMain.RefreshAttributesAsync();
-            this.formMain.ProjectCtrl.method_36();
+            this.formMain.ProjectCtrl.RefreshGallery();
             // Apply works once per analysis. A second run would add the same transects and split
             // the conduits again.
             this.btnApply.Enabled = false;
@@ -1971,9 +1971,9 @@ public class FormFloodTransect : HelpAwareForm
         List<ChannelSection> sections = null;
         Dictionary<string, string> conduitNames = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
         TGIS_LayerVector transectLines;
-        if (!this.formMain.method_7().TryGetVectorLayer(this.cmbTransect2.Text, out transectLines))
+        if (!this.formMain.GetTransectManager().TryGetVectorLayer(this.cmbTransect2.Text, out transectLines))
         {
-            builder.AppendLine(string.Format(TransectManager2.smethod_4(), this.cmbTransect2.Text));
+            builder.AppendLine(string.Format(TransectManager2.GetTransectLayerMessage(), this.cmbTransect2.Text));
             transectLines = null;
         }
         List<PCSWMM.LyrProp.TField> transectAttributes = LayerFieldConfig.GetFieldsByAttribute(transectLines, "Conduit");
@@ -2000,8 +2000,8 @@ public class FormFloodTransect : HelpAwareForm
             // split, but the log is still written.
             if ((transectLines != null) && (junctionLayer != null) && (conduitLayer != null))
             {
-                PCSWMM.LyrProp.TField inOffsetField = PCSWMM.LyrProp.TField.smethod_0(conduitLayer, "InOffset");
-                PCSWMM.LyrProp.TField outOffsetField = PCSWMM.LyrProp.TField.smethod_0(conduitLayer, "OutOffset");
+                PCSWMM.LyrProp.TField inOffsetField = PCSWMM.LyrProp.TField.FindField(conduitLayer, "InOffset");
+                PCSWMM.LyrProp.TField outOffsetField = PCSWMM.LyrProp.TField.FindField(conduitLayer, "OutOffset");
                 if (sections == null)
                 {
                     sections = new List<ChannelSection>();

@@ -30,7 +30,7 @@ internal class SubcatchmentLayer : PcswmmVectorLayer
 	protected override void AddSpecificFields()
 	{
 		base.AddSpecificFields();
-		AddFieldDefinitions(MainForm.method_10().gclass38_9);
+		AddFieldDefinitions(MainForm.GetMeshBuilder().gclass38_9);
 	}
 
 	protected override void AddShapesFromTable(Dictionary<string, int> firstIndexMap, Dictionary<string, int> secondIndexMap)

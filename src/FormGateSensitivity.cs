@@ -241,7 +241,7 @@ public class FormGateSensitivity : HelpAwareForm
 		txtMinPressure.Text = lastMinPressure;
 		chkSaveResults.Checked = lastSaveResults;
 		cmbTag.Text = lastTag;
-		AppHelpers.ConfigureDialog(this, null, btnCancel, FormMain.smethod_37);
+		AppHelpers.ConfigureDialog(this, null, btnCancel, FormMain.ApplyButtonTheme);
 		cmbTag.Editable = true;
 	}
 
@@ -375,7 +375,7 @@ public class FormGateSensitivity : HelpAwareForm
 
 	private string GetPressureUnits()
 	{
-		PCSWMM.FileType fileType = formMain.GetContext().method_1();
+		PCSWMM.FileType fileType = formMain.GetContext().GetSelectedFile();
 		if (fileType != null && fileType.TryFindFunction(AppConstants.SaveMenuLabel, ModelConstants.ProjectKeyAlt(), out var functionType))
 		{
 			return functionType.DataUnits;

@@ -61,7 +61,7 @@ public class FormGridComputers : HelpAwareForm
 		btnEdit.Text = Localizer2.GetLocalizedString("599") + "...";
 		btnRefresh.Text = Localizer2.GetLocalizedString("198");
 		Text = Localizer2.GetLocalizedString("247");
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 	}
 
 	private void FormGridComputers_Load(object sender, EventArgs e)

@@ -63,7 +63,7 @@ public class FormGroundwater:HelpAwareForm
 		{
 			label3.Font = new Font(Font.Name, Font.Size, FontStyle.Bold);
 		}
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 
 		Load += new System.EventHandler(FormGroundwater_Load);
 		FormClosing += new FormClosingEventHandler(FormGroundwater_FormClosing);
@@ -254,7 +254,7 @@ public class FormGroundwater:HelpAwareForm
 		{
 			// Apply runs only when both checks on method_6() return false; otherwise method_40()
 			// is called and nothing is written.
-			if (!formMain.method_6().method_0() && !formMain.method_6().method_1())
+			if (!formMain.GetRealtimeRunManager().method_0() && !formMain.GetRealtimeRunManager().method_1())
 			{
 				ApplyGroundwater();
 				// After applying, Analyze stays disabled, so the results cannot be written twice
@@ -264,7 +264,7 @@ public class FormGroundwater:HelpAwareForm
 			}
 			else
 			{
-				formMain.method_6().method_40();
+				formMain.GetRealtimeRunManager().method_40();
 				return;
 			}
 			return;
@@ -501,9 +501,9 @@ public class FormGroundwater:HelpAwareForm
 		StringBuilder stringBuilder = new StringBuilder();
 		string value = null;
 
-		if (formMain.method_6().method_0())
+		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.method_6().method_40();
+			formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		NListView grid;
@@ -557,9 +557,9 @@ public class FormGroundwater:HelpAwareForm
 
 	private void btnReport_Click(object sender, EventArgs e)
 	{
-		if (formMain.method_6().method_0())
+		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.method_6().method_40();
+			formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		ShowReport();
@@ -721,8 +721,8 @@ public class FormGroundwater:HelpAwareForm
 		// non-empty.
 		if (nExistingAq == 0&& nNewAq > 0)
 		{
-			formMain.ProjectCtrl.method_36();
-			formMain.GIStable.method_18(formMain.GIStable.method_20());
+			formMain.ProjectCtrl.RefreshGallery();
+			formMain.GIStable.RefreshGallery(formMain.GIStable.IsFiltered());
 		}
 
 	}

@@ -28,12 +28,12 @@ public class FormHRAPGrid : Form
 		this.btnCreate.Text = Localizer2.GetLocalizedString("598");
 		AppHelpers.ConfigureDialog(this, this.btnCreate, this.btnCancel, delegate(Form form)
 		{
-			FormMain.smethod_37(form);
+			FormMain.ApplyButtonTheme(form);
 		});
 		this.formMain = AppContext.MainForm;
 		// Pre-fills the destination with the path of the layer returned for string_144, if there
 		// is one, so an existing grid layer is offered for reuse.
-		TatukGIS.NDK.TGIS_LayerVector layer = this.formMain.gclass309_0.FindVectorLayer(this.formMain.gclass309_0.ProductFileName);
+		TatukGIS.NDK.TGIS_LayerVector layer = this.formMain.radarDataManager.FindVectorLayer(this.formMain.radarDataManager.ProductFileName);
 		if (layer != null)
 		{
 			this.txtDst.Text = layer.Path;
@@ -80,7 +80,7 @@ public class FormHRAPGrid : Form
 			// Suggests a file named after the importer's GetVersion value with a .shp extension;
 			// CheckFileExists is false so a new file name can be typed.
 			openFileDialog.FileName = this.importer.GetVersion() + ".shp";
-			TatukGIS.NDK.TGIS_LayerVector layer = this.formMain.gclass309_0.FindVectorLayer(this.formMain.gclass309_0.ProductFileName);
+			TatukGIS.NDK.TGIS_LayerVector layer = this.formMain.radarDataManager.FindVectorLayer(this.formMain.radarDataManager.ProductFileName);
 			string path;
 			if (layer != null)
 			{
@@ -94,7 +94,7 @@ public class FormHRAPGrid : Form
 			// otherwise it is the current layer's folder.
 			if (string.IsNullOrEmpty(path))
 			{
-				openFileDialog.InitialDirectory = this.formMain.method_5().method_5(8);
+				openFileDialog.InitialDirectory = this.formMain.locationPaths.GetPath(8);
 			}
 			else
 			{

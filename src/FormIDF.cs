@@ -1229,7 +1229,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 	private void InitializeDialog()
 	{
 		this.Owner = formMain;
-		AppHelpers.ConfigureDialog(this, null, this.btnCancel, FormMain.smethod_37);
+		AppHelpers.ConfigureDialog(this, null, this.btnCancel, FormMain.ApplyButtonTheme);
 		this.FormBorderStyle = FormBorderStyle.Sizable;
 		FormIDF.AddTimeUnitItems(this.cmbTimeUnits);
 		this.FillRainUnits();
@@ -1901,7 +1901,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 	private bool CanAddIdf()
 	{
 		// When either method_6 check is true, no curve can be added and method_40 runs instead.
-		if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+		if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
 		{
 			if (this.isDirty && !this.SaveCurrent())
 			{
@@ -1911,7 +1911,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		}
 		else
 		{
-			this.formMain.method_6().method_40();
+			this.formMain.GetRealtimeRunManager().method_40();
 		}
 		return false;
 	}
@@ -1937,7 +1937,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 
 	private void ImportFromFile(object sender, System.EventArgs e)
 	{
-		if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+		if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
 		{
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 			try
@@ -1976,7 +1976,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			}
 			return;
 		}
-		this.formMain.method_6().method_40();
+		this.formMain.GetRealtimeRunManager().method_40();
 	}
 
 	private void btnCancel_Click(object sender, System.EventArgs e)
@@ -2284,7 +2284,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 	{
 		// When either method_6 check is true, nothing is saved, method_40 runs, and false is
 		// returned. Callers then stop what they were doing.
-		if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+		if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
 		{
 			IdfCurve idf;
 			this.GetCurrentIdf(out idf);
@@ -2325,7 +2325,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		}
 		else
 		{
-			this.formMain.method_6().method_40();
+			this.formMain.GetRealtimeRunManager().method_40();
 		}
 		return false;
 	}

@@ -21,7 +21,7 @@ public class FormIDFRemoveColumns : Form
         this.chkAll.Text = Localizer2.GetLocalizedString("2048");
         this.btnOK.Text = Localizer2.GetLocalizedString("244");
         this.btnCancel.Text = Localizer2.GetLocalizedString("32");
-        AppHelpers.ConfigureDialog(this, this.btnOK, this.btnCancel, new Action<Form>(FormMain.smethod_37));
+        AppHelpers.ConfigureDialog(this, this.btnOK, this.btnCancel, new Action<Form>(FormMain.ApplyButtonTheme));
 
         Nevron.UI.WinForm.Controls.NUIManager.ApplyPalette(this);
         this.BackColor = Nevron.UI.WinForm.Controls.NUIManager.Palette.Control;

@@ -45,7 +45,7 @@ public class FormImportGrib2File : Form
 		InitializeComponent();
 		LocalizeTexts();
 		WireEvents();
-		AppHelpers.ConfigureDialog(this, null, btnCancel, FormMain.smethod_37);
+		AppHelpers.ConfigureDialog(this, null, btnCancel, FormMain.ApplyButtonTheme);
 		NUIManager.ApplyPalette(this);
 		base.BackColor = NUIManager.Palette.Control;
 		AppHelpers.ResizeCheckAndRadioButtons(this);
@@ -89,7 +89,7 @@ public class FormImportGrib2File : Form
 			// worker but lets the form close. "No" keeps the form open.
 			if (FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("7393"), MessageButtons.YesNo, MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.Yes)
 			{
-				formMain.gclass309_0.method_78();
+				formMain.radarDataManager.RequestCancel();
 				importWorker.CancelAsync();
 				return;
 			}
@@ -99,9 +99,9 @@ public class FormImportGrib2File : Form
 
 	private void btnBrowseFolder_Click(object sender, EventArgs e)
 	{
-		if (formMain.GetPOIStore().SelectFile(Text, txtFolder, formMain.method_5().method_5(31), this, null))
+		if (formMain.GetPOIStore().SelectFile(Text, txtFolder, formMain.locationPaths.GetPath(31), this, null))
 		{
-			formMain.method_5().method_6(31, txtFolder.Text);
+			formMain.locationPaths.SetPath(31, txtFolder.Text);
 		}
 	}
 
@@ -116,7 +116,7 @@ public class FormImportGrib2File : Form
 		// constructor, so they must stay distinct.
 		if (btnImport.Text == stopText)
 		{
-			formMain.gclass309_0.method_78();
+			formMain.radarDataManager.RequestCancel();
 			formMain.ShowRadarWait(Localizer2.GetLocalizedString("7386"));
 			importWorker.CancelAsync();
 		}
@@ -159,7 +159,7 @@ public class FormImportGrib2File : Form
 		}
 		// Runs on the UI thread after the import, whether it finished or was cancelled, and passes
 		// the result to the project control.
-		formMain.ProjectCtrl.method_63(formMain.gclass309_0.LoadTable(), true);
+		formMain.ProjectCtrl.FillFileTable(formMain.radarDataManager.LoadTable(), true);
 	}
 
 	protected override void Dispose(bool disposing)

@@ -77,7 +77,7 @@ public class FormImportGridRadarFiles : Form
 		chkDeleteSrcFile.Text = Localizer2.GetLocalizedString("7296");
 		// The delegate is created once and cached in ActionHolder so every instance passes the
 		// same Action.
-		AppHelpers.ConfigureDialog(this, null, btnCancel, ActionHolder.FormAction ?? (ActionHolder.FormAction = FormMain.smethod_37));
+		AppHelpers.ConfigureDialog(this, null, btnCancel, ActionHolder.FormAction ?? (ActionHolder.FormAction = FormMain.ApplyButtonTheme));
 		chkZip.CheckedChanged += chkZip_CheckedChanged;
 		chkgz.CheckedChanged += chkgz_CheckedChanged;
 		importWorker = new BackgroundWorker();
@@ -117,11 +117,11 @@ public class FormImportGridRadarFiles : Form
 			// The archive defaults depend on the grid type: HRAP checks gz, McGill checks zip,
 			// other types leave both clear.
 			chkZip.Checked = false;
-			if (formMain.gclass309_0.GridTypeSetting == RadarDataManager.TGridType.HRAP)
+			if (formMain.radarDataManager.GridTypeSetting == RadarDataManager.TGridType.HRAP)
 			{
 				chkgz.Checked = true;
 			}
-			else if (formMain.gclass309_0.GridTypeSetting == RadarDataManager.TGridType.McGill)
+			else if (formMain.radarDataManager.GridTypeSetting == RadarDataManager.TGridType.McGill)
 			{
 				chkZip.Checked = true;
 			}
@@ -134,11 +134,11 @@ public class FormImportGridRadarFiles : Form
 
 	private void btnBrowseFolder_Click(object sender, EventArgs e)
 	{
-		if (formMain.GetPOIStore().SelectFile(((Control)this).Text, txtFolder, formMain.method_5().method_5(31), this, null))
+		if (formMain.GetPOIStore().SelectFile(((Control)this).Text, txtFolder, formMain.locationPaths.GetPath(31), this, null))
 		{
 			// The chosen folder is saved in setting slot 31, the same slot read above as the
 			// browser's start folder.
-			formMain.method_5().method_6(31, txtFolder.Text);
+			formMain.locationPaths.SetPath(31, txtFolder.Text);
 		}
 	}
 
@@ -153,7 +153,7 @@ public class FormImportGridRadarFiles : Form
 		// importText to equal strings would make every click a stop request.
 		if (((Control)btnImport).Text == stopText)
 		{
-			formMain.gclass309_0.method_78();
+			formMain.radarDataManager.RequestCancel();
 			formMain.ShowRadarWait(Localizer2.GetLocalizedString("7386"));
 			// The worker only sees CancellationPending if the import routine polls it; the call
 			// above on gclass309_0 is what signals the running import to stop.
@@ -191,7 +191,7 @@ public class FormImportGridRadarFiles : Form
 			}
 			// For McGill grids the lookup must load before starting; on failure queued messages
 			// are flushed and no import runs.
-			if (formMain.gclass309_0.GridTypeSetting == RadarDataManager.TGridType.McGill && !new McGillGridLayer().LoadLookup())
+			if (formMain.radarDataManager.GridTypeSetting == RadarDataManager.TGridType.McGill && !new McGillGridLayer().LoadLookup())
 			{
 				FormMain.FlushMessages("");
 				return;
@@ -231,7 +231,7 @@ public class FormImportGridRadarFiles : Form
 		formMain.HideRadarWait();
 		// Runs on the UI thread after the worker ends, whether it finished, was cancelled or
 		// threw, so the project table is reloaded in every case.
-		formMain.ProjectCtrl.method_63(formMain.gclass309_0.LoadTable(), true);
+		formMain.ProjectCtrl.FillFileTable(formMain.radarDataManager.LoadTable(), true);
 	}
 
 	private void FormImportGridRadarFiles_FormClosing(object sender, FormClosingEventArgs e)
@@ -242,7 +242,7 @@ public class FormImportGridRadarFiles : Form
 			// closes without waiting for the worker.
 			if (FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("7393"), MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
 			{
-				formMain.gclass309_0.method_78();
+				formMain.radarDataManager.RequestCancel();
 				importWorker.CancelAsync();
 			}
 			else

@@ -150,7 +150,7 @@ public class FormImportRadarFiles : Form
         ClientSize = new Size(btnCancel.Bounds.Right + 12, btnCancel.Bounds.Bottom + 12);
         chkAll.Text = Localizer2.GetLocalizedString("2048");
         chkAll.CheckedChanged += chkAll_CheckedChanged;
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         // Moves the HAS and FTP text boxes right when the localized label would otherwise overlap
         // them, keeping 6 pixels after the label.
         int textLeft = label3.Bounds.Right + 6;
@@ -177,7 +177,7 @@ public class FormImportRadarFiles : Form
         {
             NUIManager.ApplyPalette(this);
             BackColor = NUIManager.Palette.Control;
-            txtDst.Text = formMain.gclass309_0.OutputRootFolder;
+            txtDst.Text = formMain.radarDataManager.OutputRootFolder;
             txtDst.BackColor = NUIManager.Palette.Control;
             AppHelpers.ResizeCheckAndRadioButtons(this);
             AppHelpers.ResizeCheckAndRadioButtons(pnlFirstPage);
@@ -269,9 +269,9 @@ public class FormImportRadarFiles : Form
 
     private void btnBrowse_Click(object sender, EventArgs e)
     {
-        if (formMain.GetPOIStore().SelectFile(label2.Text, txtLocation, formMain.method_5().method_5(32), this, null))
+        if (formMain.GetPOIStore().SelectFile(label2.Text, txtLocation, formMain.locationPaths.GetPath(32), this, null))
         {
-            formMain.method_5().method_6(32, txtLocation.Text);
+            formMain.locationPaths.SetPath(32, txtLocation.Text);
         }
     }
 
@@ -335,7 +335,7 @@ public class FormImportRadarFiles : Form
             return;
         }
         // Importing from the project output folder into itself is refused.
-        if (AppHelpers.EqualsIgnoreCaseTrimmed(folder, formMain.gclass309_0.OutputRootFolder))
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(folder, formMain.radarDataManager.OutputRootFolder))
         {
             FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("7384"), MessageBoxIcon.Hand);
             return;
@@ -389,7 +389,7 @@ public class FormImportRadarFiles : Form
             // The import object is told to stop first because CancelAsync only sets
             // CancellationPending, and DoWork never checks it; the worker ends only when the
             // called import returns.
-            formMain.gclass309_0.method_78();
+            formMain.radarDataManager.RequestCancel();
             formMain.ShowRadarWait(Localizer2.GetLocalizedString("7386"));
             backgroundWorker.CancelAsync();
             return;
@@ -548,7 +548,7 @@ public class FormImportRadarFiles : Form
             txtHAS.Focus();
             // For this station the FTP server is set back to its default text, undoing any edit
             // made before this page was shown.
-            if (formMain.gclass309_0.StationId == "KCMH")
+            if (formMain.radarDataManager.StationId == "KCMH")
             {
                 txtFTP.Text = "ftp.ncei.noaa.gov";
             }
@@ -589,9 +589,9 @@ public class FormImportRadarFiles : Form
 
     private void btnBrowseFolder_Click(object sender, EventArgs e)
     {
-        if (formMain.GetPOIStore().SelectFile(label1.Text, txtFolder, formMain.method_5().method_5(31), this, null))
+        if (formMain.GetPOIStore().SelectFile(label1.Text, txtFolder, formMain.locationPaths.GetPath(31), this, null))
         {
-            formMain.method_5().method_6(31, txtFolder.Text);
+            formMain.locationPaths.SetPath(31, txtFolder.Text);
         }
     }
 
@@ -611,27 +611,27 @@ public class FormImportRadarFiles : Form
         {
             if (chkGz.Checked)
             {
-                formMain.gclass309_0.ImportRadarFiles(selectedProducts, txtFolder.Text, optOverwriteExisting.Checked, chkIncludeSubfolder.Checked, true);
+                formMain.radarDataManager.ImportRadarFiles(selectedProducts, txtFolder.Text, optOverwriteExisting.Checked, chkIncludeSubfolder.Checked, true);
             }
             else if (chkTar.Checked)
             {
-                formMain.gclass309_0.ImportRadarFiles(selectedProducts, txtFolder.Text, optOverwriteExisting.Checked, chkIncludeSubfolder.Checked, false);
+                formMain.radarDataManager.ImportRadarFiles(selectedProducts, txtFolder.Text, optOverwriteExisting.Checked, chkIncludeSubfolder.Checked, false);
             }
             else
             {
-                formMain.gclass309_0.ImportRadarFolder(txtFolder.Text, optOverwriteExisting.Checked, chkIncludeSubfolder.Checked, chkDebug.Checked);
+                formMain.radarDataManager.ImportRadarFolder(txtFolder.Text, optOverwriteExisting.Checked, chkIncludeSubfolder.Checked, chkDebug.Checked);
             }
         }
         else
         {
             if (optHAS.Checked)
             {
-                formMain.gclass309_0.DownloadHasProducts(txtHAS.Text, txtFTP.Text, optOverwriteExisting.Checked, chkDebug.Checked);
+                formMain.radarDataManager.DownloadHasProducts(txtHAS.Text, txtFTP.Text, optOverwriteExisting.Checked, chkDebug.Checked);
                 return;
             }
             if (optRepository.Checked)
             {
-                formMain.gclass309_0.ImportSelectedFolders(this, fileExtensions, selectedNodes, txtLocation.Text, optReplaceAll.Checked, optImportMissing.Checked);
+                formMain.radarDataManager.ImportSelectedFolders(this, fileExtensions, selectedNodes, txtLocation.Text, optReplaceAll.Checked, optImportMissing.Checked);
             }
         }
     }
@@ -649,7 +649,7 @@ public class FormImportRadarFiles : Form
         }
         // The project table is reloaded after every run, including a cancelled one, so partially
         // imported data becomes visible.
-        formMain.ProjectCtrl.method_63(formMain.gclass309_0.LoadTable(), true);
+        formMain.ProjectCtrl.FillFileTable(formMain.radarDataManager.LoadTable(), true);
     }
 
     /// <summary>
@@ -662,7 +662,7 @@ public class FormImportRadarFiles : Form
         {
             if (FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("7393"), MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
             {
-                formMain.gclass309_0.method_78();
+                formMain.radarDataManager.RequestCancel();
                 backgroundWorker.CancelAsync();
             }
             else

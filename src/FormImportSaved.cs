@@ -42,7 +42,7 @@ public class FormImportSaved : Form
 		btnSelectAll.Text = Localizer2.GetLocalizedString("13");
 		btnImport.Text = Localizer2.GetLocalizedString("442");
 		btnCancel.Text = Localizer2.GetLocalizedString("32");
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		SelectedIndices = new List<int>();
 		importConfirmed = false;
 		Text = string.Format(Localizer2.GetLocalizedString("443"), itemKind);

@@ -46,7 +46,7 @@ public class FormImportTransect : HelpAwareForm
         this.btnCancel.Text = Localizer2.GetLocalizedString("3");
         this.btnOK.Text = Localizer2.GetLocalizedString("4");
         _caption = Text = Localizer2.GetLocalizedString("3997");
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
     }
 
     private void FormImportTransect_Load(object sender, EventArgs e)
@@ -64,11 +64,11 @@ public class FormImportTransect : HelpAwareForm
         dlg.CheckFileExists = true;
         dlg.AddExtension = true;
         dlg.Title = Localizer2.GetLocalizedString("4001");
-        dlg.InitialDirectory = this.formMain.method_5().method_5(21);
+        dlg.InitialDirectory = this.formMain.locationPaths.GetPath(21);
         if (dlg.ShowDialog() !=  DialogResult.Cancel)
         {
             txtAttr.Text = dlg.FileName;
-            this.formMain.method_5().method_6(21, System.IO.Path.GetDirectoryName(dlg.FileName));
+            this.formMain.locationPaths.SetPath(21, System.IO.Path.GetDirectoryName(dlg.FileName));
         }
         dlg.Dispose();
     }
@@ -80,11 +80,11 @@ public class FormImportTransect : HelpAwareForm
         dlg.CheckFileExists = true;
         dlg.AddExtension = true;
         dlg.Title = Localizer2.GetLocalizedString("4003");
-        dlg.InitialDirectory = this.formMain.method_5().method_5(20);
+        dlg.InitialDirectory = this.formMain.locationPaths.GetPath(20);
         if ( dlg.ShowDialog() != DialogResult.Cancel)
         {
             txtData.Text = dlg.FileName;
-            this.formMain.method_5().method_6(20, System.IO.Path.GetDirectoryName(dlg.FileName));
+            this.formMain.locationPaths.SetPath(20, System.IO.Path.GetDirectoryName(dlg.FileName));
         }
         dlg.Dispose();
     }

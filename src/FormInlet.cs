@@ -367,7 +367,7 @@ public class FormInlet : HelpAwareForm
         this.cmbCurves.Editable = true;
         this.CancelButton = this.btnCancel;
         this.AcceptButton = this.btnOK;
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         this.attachEventHandlers();
     }
 
@@ -908,7 +908,7 @@ public class FormInlet : HelpAwareForm
     {
         // While either check on method_6 is true, no inlet is added and method_40 is called
         // instead; StoreInlet follows the same rule.
-        if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+        if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
         {
             if (this.isDirty && !this.StoreInlet())
             {
@@ -919,7 +919,7 @@ public class FormInlet : HelpAwareForm
             this.txtName.Focus();
             return;
         }
-        this.formMain.method_6().method_40();
+        this.formMain.GetRealtimeRunManager().method_40();
     }
     /// <summary>
     /// The new ID is unique against both maps and is added to each as an unrenamed entry (key
@@ -1128,7 +1128,7 @@ public class FormInlet : HelpAwareForm
     /// </summary>
     private bool StoreInlet()
     {
-        if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+        if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
         {
             TInlet tag = (TInlet)this.lstInlet.Tag;
             if (tag == null)
@@ -1178,7 +1178,7 @@ public class FormInlet : HelpAwareForm
             this.hasChanges = true;
             return true;
         }
-        this.formMain.method_6().method_40();
+        this.formMain.GetRealtimeRunManager().method_40();
         return false;
     }
     /// <summary>

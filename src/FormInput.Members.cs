@@ -59,8 +59,6 @@ public partial class FormInput
 		set { this.comboItems = value; }
 	}
 
-	internal static string smethod_0(string caption, string prompt, string defaultValue) => ShowInput(caption, prompt, defaultValue);
-
 	/// <summary>When set, the dialog can be left with Cancel, giving no value.</summary>
 	internal bool AllowEmpty
 	{

@@ -114,7 +114,7 @@ public class FormLaterals : HelpAwareForm
 		{
 			base.Owner = this.formMain;
 		}
-		AppHelpers.ConfigureDialog(this, this.btnSelect, this.btnClose, new System.Action<System.Windows.Forms.Form>(FormMain.smethod_37));
+		AppHelpers.ConfigureDialog(this, this.btnSelect, this.btnClose, new System.Action<System.Windows.Forms.Form>(FormMain.ApplyButtonTheme));
 		if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 		{
 			this.lblTitle.Font = new System.Drawing.Font(this.Font.Name, this.Font.Size, System.Drawing.FontStyle.Bold);
@@ -318,7 +318,7 @@ public class FormLaterals : HelpAwareForm
 		StringBuilder log = new StringBuilder();
 		double maxLength = AppHelpers.ParseDoubleOrZero(this.txtLength.Text);
 		int maxLinks = (int)this.numLinks.Value;
-		this.formMain.gclass34_0.method_24();
+		this.formMain.gclass34_0.PrepareProject();
 		List<TNode> nodes = new List<TNode>();
 		// Only project lists 4 through 7 are scanned as node lists. Every object in them is cast
 		// to TNode, so a non-node object in those lists would throw here.
@@ -438,9 +438,9 @@ public class FormLaterals : HelpAwareForm
 		StringBuilder report = new StringBuilder();
 		// If that check on the main form's component is true, it takes its own action, and the
 		// report is not built.
-		if (this.formMain.method_6().method_0())
+		if (this.formMain.GetRealtimeRunManager().method_0())
 		{
-			this.formMain.method_6().method_40();
+			this.formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		report.AppendLine(AppHelpers.BuildCopyrightLine(this.Text, this.formMain.gclass1_0.string_124));
@@ -557,9 +557,9 @@ public class FormLaterals : HelpAwareForm
 				{
 					lateral.BuildRecords();
 				}
-				if (!this.formMain.gclass280_1.Visible)
+				if (!this.formMain.draggableTab2.Visible)
 				{
-					this.formMain.gclass280_1.method_7();
+					this.formMain.draggableTab2.Activate();
 				}
 				this.formMain.HydraulicPanel.method_119(lateral.LinkRecords, lateral.NodeRecords, lateral.PartIndices, false, null, null, null);
 			}

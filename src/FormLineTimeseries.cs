@@ -57,7 +57,7 @@ public class FormLineTimeseries : HelpAwareForm
 
         AppHelpers.ConfigureDialog(this, btnCreate, btnClose, delegate(System.Windows.Forms.Form form)
         {
-            FormMain.smethod_37(form);
+            FormMain.ApplyButtonTheme(form);
         });
 
         setText();
@@ -152,7 +152,7 @@ public class FormLineTimeseries : HelpAwareForm
             }
             // The chosen layer name is stored on the main form before export, and restoring
             // settings falls back to it when no layer was remembered this session.
-            formMain.method_10().ConduitLayerName = cmbHydrograph.Text;
+            formMain.GetMeshBuilder().ConduitLayerName = cmbHydrograph.Text;
 
             ShapeSeriesBuilder builder = new ShapeSeriesBuilder(cmbHydrograph.Text);
             // The dialog closes only when the export reports success. On failure it stays open
@@ -230,7 +230,7 @@ public class FormLineTimeseries : HelpAwareForm
         string text;
         FunctionType fns;
         // With no file type there are no variables to list, and the variable box stays empty.
-        FileType fileType = formMain.GetContext().method_1();
+        FileType fileType = formMain.GetContext().GetSelectedFile();
         if (fileType == null)
         {
             return;
@@ -287,7 +287,7 @@ public class FormLineTimeseries : HelpAwareForm
     {
         if (lastHydrographLayer == null)
         {
-            lastHydrographLayer = formMain.method_10().ConduitLayerName;
+            lastHydrographLayer = formMain.GetMeshBuilder().ConduitLayerName;
         }
         cmbHydrograph.DisplayText(lastHydrographLayer);
         // Restores by position, not by name, so a changed variable list can select a different

@@ -112,15 +112,15 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	internal TGIS_LayerPixel GetActivePixelLayer()
 	{
 		TGIS_LayerPixel pixelLayer = null;
-		if (method_7().Enabled)
+		if (GetTransectManager().Enabled)
 		{
 			// A failed lookup or cast of the named layer is swallowed so that the fallbacks below
 			// still run.
 			try
 			{
-				if (!string.IsNullOrEmpty(method_7().DemLayerName))
+				if (!string.IsNullOrEmpty(GetTransectManager().DemLayerName))
 				{
-					pixelLayer = (TGIS_LayerPixel)tgis_ViewerWnd_0.Get(method_7().DemLayerName);
+					pixelLayer = (TGIS_LayerPixel)tgis_ViewerWnd_0.Get(GetTransectManager().DemLayerName);
 				}
 			}
 			catch
@@ -498,7 +498,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				AddAreaUnitCommands(parentCommand, layerType);
 				return;
 			}
-			if (IsSwmmEngine() && ((layerType == 0) || method_11().IsSubcatchmentLayer(GetCurrentLayer())))
+			if (IsSwmmEngine() && ((layerType == 0) || GetRunoffSettings().IsSubcatchmentLayer(GetCurrentLayer())))
 			{
 				AddDefaultContextCommand(parentCommand, layerType);
 			}
@@ -802,7 +802,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			return;
 		}
-		if (!method_6().method_0() && !method_6().method_1())
+		if (!GetRealtimeRunManager().method_0() && !GetRealtimeRunManager().method_1())
 		{
 			if (VectorLayerExtensions.HasShapeTypeFlags(layer.DefaultShapeType, TGIS_ShapeType.Point) && MapPanel.ncommand_16.Checked)
 			{
@@ -869,7 +869,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			volumeTool.TryPickPolygon();
 		}
-		if (HasResults && method_10().bool_4 && AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, method_10().string_61))
+		if (HasResults && GetMeshBuilder().bool_4 && AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, GetMeshBuilder().string_61))
 		{
 			TGIS_Shape shape = tgis_ViewerWnd_0.Editor.CurrentShape as TGIS_Shape;
 			if (shape != null)
@@ -947,7 +947,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			return;
 		}
-		if (!method_6().method_0() && !method_6().method_1())
+		if (!GetRealtimeRunManager().method_0() && !GetRealtimeRunManager().method_1())
 		{
 			bool isKnownLayer = IsKnownLayerName(layer.Name);
 			if (IsDirty && tgis_LayerVector_0 != null)

@@ -132,8 +132,8 @@ public partial class FormMain
                 ShapeMeasures.UpdateShapeLength(drawnArrowShape, null);
             // A count of one means this is the first link of its type, so the layer control is
             // updated once.
-            if (struct37_0[iType].Count() == 1)
-                layerCtrl.gclass283_0.method_9();
+            if (shapeNameIndexes[iType].Count() == 1)
+                layerCtrl.gclass283_0.RefreshGallery();
 
             RefreshViewer();
         }
@@ -647,9 +647,9 @@ public partial class FormMain
         {
             return;
         }
-        // The editing path runs only when neither method_0 nor method_1 of method_6 holds;
+        // The editing path runs only when neither method_0 nor method_1 of GetRealtimeRunManager holds;
         // otherwise method_40 handles the request.
-        if (!method_6().method_0() && !method_6().method_1())
+        if (!GetRealtimeRunManager().method_0() && !GetRealtimeRunManager().method_1())
         {
             TGIS_LayerVector theLayer = GetCurrentVectorLayer();
             if (theLayer == null)
@@ -680,7 +680,7 @@ public partial class FormMain
             MapPanel.method_104();
             return;
         }
-        method_6().method_40();
+        GetRealtimeRunManager().method_40();
     }
 
     internal void MarkDirty()
@@ -726,7 +726,7 @@ public partial class FormMain
                 // when bool_4 is set.
                 if (!isNode && !isLink)
                 {
-                    if (IsSwmmEngine() && method_10().bool_4 && shape.ShapeType == TGIS_ShapeType.Arc)
+                    if (IsSwmmEngine() && GetMeshBuilder().bool_4 && shape.ShapeType == TGIS_ShapeType.Arc)
                     {
                         ConduitProfileBuilder.GetInstance().BuildProfile(shape, null);
                     }
@@ -763,7 +763,7 @@ public partial class FormMain
     {
         string message;
         TBaseProject project = GetActiveProject();
-        if (!method_6().method_0() && !method_6().method_1())
+        if (!GetRealtimeRunManager().method_0() && !GetRealtimeRunManager().method_1())
         {
             TLink link = project != null ? project.FindLinkInAnyList(linkName) : null;
             TGIS_Shape shape = link != null ? link.GetLinkShape() : null;
@@ -815,7 +815,7 @@ public partial class FormMain
                 messages.AppendLine(message);
             return false;
         }
-        method_6().method_40();
+        GetRealtimeRunManager().method_40();
         return false;
     }
 
@@ -890,9 +890,9 @@ public partial class FormMain
             TaskDialog dialog = new TaskDialog(owner);
             string mainText;
             string text = Localizer2.GetLocalizedString("8748");
-            dialog.method_8(0, PCSWMM.Properties.Resources.greenCheckMark48, Localizer2.GetLocalizedString("604"), string.Format(text, title));
+            dialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources.greenCheckMark48, Localizer2.GetLocalizedString("604"), string.Format(text, title));
             text = Localizer2.GetLocalizedString("8749");
-            dialog.method_8(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(text, title));
+            dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(text, title));
             if (expressionFields.Count == 1)
             {
                 mainText = string.Format(Localizer2.GetLocalizedString("8750"), expressionFields[0].LongName, layer.Caption);
@@ -903,8 +903,8 @@ public partial class FormMain
                 mainText = string.Format(Localizer2.GetLocalizedString("8751"), expressionFields.Count, layer.Caption);
                 text = fieldList.ToString();
             }
-            dialog.method_10(title, mainText, text, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 0);
-            int result = dialog.method_11();
+            dialog.ConfigureDialogWithDetails(title, mainText, text, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 0);
+            int result = dialog.ShowDialog();
             if (result == 0)
             {
                 for (int i = 0; i < expressionFields.Count; i++)
@@ -993,7 +993,7 @@ public partial class FormMain
         bool anyCommitted = false;
         List<long> ids;
         StringBuilder messages = new StringBuilder();
-        if (!method_6().method_0() && !method_6().method_1())
+        if (!GetRealtimeRunManager().method_0() && !GetRealtimeRunManager().method_1())
         {
             layer = GetCurrentVectorLayer();
             if (layer == null)
@@ -1002,10 +1002,10 @@ public partial class FormMain
                 return;
             index = GetLayerNameIndex(layer.Name);
             // Arcs that are not link types are reversed geometrically only, after method_88 runs
-            // on each of them when method_7 allows it.
+            // on each of them when GetTransectManager allows it.
             if (!IsLayerTypeExtended(index))
             {
-                if (method_7().bool_0 && method_7().method_16(layer))
+                if (GetTransectManager().bool_0 && GetTransectManager().method_16(layer))
                 {
                     ids = AppHelpers.GetSelectedShapeIds(layer);
                     for (index = 0; index < ids.Count; index++)
@@ -1014,7 +1014,7 @@ public partial class FormMain
                         if (shape != null)
                         {
                             shape = shape.MakeEditable();
-                            method_7().method_88(shape);
+                            GetTransectManager().ReverseTransectShape(shape);
                         }
                     }
                     RefreshStatusSafe(false);
@@ -1058,7 +1058,7 @@ public partial class FormMain
             }
             return;
         }
-        method_6().method_40();
+        GetRealtimeRunManager().method_40();
     }
 
     /// <summary>

@@ -91,8 +91,8 @@ public partial class FormMain {
           }
 
         handler.context.saveCommandEnabled = false;
-        if (IsSwmmEngine() && method_11().imethod_0()) {
-          var exporter = method_11().GetValidator();
+        if (IsSwmmEngine() && GetRunoffSettings().IsEnabled()) {
+          var exporter = GetRunoffSettings().GetValidator();
 
           if (!exporter.TryPrepareRun(out var cancelled)) {
             // When preparation fails without the user cancelling, the exporter is still told to
@@ -113,7 +113,7 @@ public partial class FormMain {
           message = message + "\r\n\r\n" + Localizer2.GetLocalizedString("743");
           // Silent runs write the failure to the log panel instead of showing a message box.
           if (handler.context.silent)
-            method_6().method_38(message);
+            GetRealtimeRunManager().method_38(message);
           else
             FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
 
@@ -121,7 +121,7 @@ public partial class FormMain {
         }
 
         handler.context.commandsDisabled = ProjectCtrl.DisableCommandsTemporarily();
-        method_12().LoadSummaryValues();
+        GetErosionLabels().LoadSummaryValues();
         handler.handled            = false;
         handler.runForm = new FormRunSWMM5(this, GetActiveProject(), gclass1_0, handler.context.silent);
 
@@ -141,7 +141,7 @@ public partial class FormMain {
         // they are only written to the console.
         Console.Write(ex.Message);
         if (context.silent)
-          method_6().method_38(Localizer2.GetLocalizedString("742") + "\r\n" + ex.Message + ex.StackTrace);
+          GetRealtimeRunManager().method_38(Localizer2.GetLocalizedString("742") + "\r\n" + ex.Message + ex.StackTrace);
       } finally {
         // The context's finish step is called here for modal runs and for non-modal runs that end
         // before the run form is shown; otherwise the form-closed handler calls it.
@@ -158,15 +158,15 @@ public partial class FormMain {
   internal void RunSuccessful(bool silent) {
     try {
       if (silent)
-        method_6().method_37(ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("744"), false));
+        GetRealtimeRunManager().method_37(ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("744"), false));
 
       ResetMessageBuffer();
       GetContext().method_12(gclass1_0.OutputFilePath, true, false, out _);
-      method_10().bool_5 = true;
-      if (HasResults && method_10().bool_4)
-        method_10().method_153(false);
+      GetMeshBuilder().bool_5 = true;
+      if (HasResults && GetMeshBuilder().bool_4)
+        GetMeshBuilder().method_153(false);
 
-      var fileType = GetContext().method_3(gclass1_0.ReportFilePath);
+      var fileType = GetContext().FindByPath(gclass1_0.ReportFilePath);
       GetContext().method_6(fileType, true);
 
       // The report file is added to the file tree only for SWMM, only when it exists, and only
@@ -189,7 +189,7 @@ public partial class FormMain {
       MapPanel.method_126();
       ResetTimeRange();
       RightStatus.SetPendingRefresh(true);
-      if (gclass280_6.Visible)
+      if (draggableTab8.Visible)
         RightStatus.LoadScenarioAsync(gclass1_0.ReportFilePath);
 
       if (IsSwmmEngine()) {
@@ -208,15 +208,15 @@ public partial class FormMain {
       ini.WriteSetting("Results", "Saved", "1");
 
       if (IsSwmmEngine()) {
-        method_7().method_66(false);
+        GetTransectManager().RefreshTransectLayers(false);
         ModelBridge.ExportOptions.Run();
       }
 
       RefreshStableView();
-      method_8().WriteAllLogs(false);
+      GetReportManager().WriteAllLogs(false);
     } catch (Exception ex) {
       if (silent)
-        method_6().method_37(
+        GetRealtimeRunManager().method_37(
           "\r\nError in mainForm.RunSuccessful(): " + ex.Message + "\r\n" + ex.StackTrace);
       else
         AppHelpers.ShowErrorDialog(ex, null);
@@ -240,11 +240,11 @@ public partial class FormMain {
     if (IsSwmmEngine()) {
       var importer = new SwmmReportImporter(this);
 
-      if (HasResults && method_10().bool_4)
-        method_10().method_254();
+      if (HasResults && GetMeshBuilder().bool_4)
+        GetMeshBuilder().method_254();
 
-      if (method_11().imethod_0())
-        method_11().ProcessLayer();
+      if (GetRunoffSettings().IsEnabled())
+        GetRunoffSettings().ProcessLayer();
 
       importer.ReapplyAllLayers();
     }
@@ -263,7 +263,7 @@ public partial class FormMain {
         Graph.RemoveFileNode(GetContext().list_0[i]);
         GetContext().list_0.RemoveAt(i--);
       }
-      else if (method_11().imethod_0() && AppHelpers.EqualsIgnoreCaseTrimmed(gclass1_0.ArmFilePath,
+      else if (GetRunoffSettings().IsEnabled() && AppHelpers.EqualsIgnoreCaseTrimmed(gclass1_0.ArmFilePath,
                                             GetContext().list_0[i].FilePath)) {
         Graph.RemoveFileNode(GetContext().list_0[i]);
         GetContext().list_0.RemoveAt(i--);
@@ -271,14 +271,14 @@ public partial class FormMain {
 
     GetContext().int_0 = -1;
     if (silent) {
-      method_6().method_37(ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("745"), false));
+      GetRealtimeRunManager().method_37(ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("745"), false));
       var title = SwmmReportImporter.ReadReportFileTitle(this);
-      if (!string.IsNullOrEmpty(title)) method_6().method_37(title);
+      if (!string.IsNullOrEmpty(title)) GetRealtimeRunManager().method_37(title);
     }
 
     RefreshStableView();
 
-    if (File.Exists(gclass1_0.ReportFilePath) && !gclass280_6.Visible) gclass280_6.Activate();
+    if (File.Exists(gclass1_0.ReportFilePath) && !draggableTab8.Visible) draggableTab8.Activate();
   }
 
   internal void ApplyShapeSettings(TGIS_Shape shape) {
@@ -290,7 +290,7 @@ public partial class FormMain {
 
     // Only layer indices 0 to 9 have a name registry; shapes without a name are not registered.
     if (index >= 0 && index <= 9 && !string.IsNullOrEmpty(name))
-      struct37_0[index].Register(shape, name);
+      shapeNameIndexes[index].Register(shape, name);
   }
 
   private void ProcessSelectedShapes(int targetType) {
@@ -298,7 +298,7 @@ public partial class FormMain {
     // Type 0 under SWMM, or any negative type, goes to the edit-layer path; other types must be
     // valid conversion targets.
     if (targetType == 0 && IsSwmmEngine() || targetType < 0) {
-      if (targetType < 0 && !method_11().imethod_0() && !ShowHelpDialog()) return;
+      if (targetType < 0 && !GetRunoffSettings().IsEnabled() && !ShowHelpDialog()) return;
 
       if (!TryGetEditLayer(targetType, out targetLayer)) return;
     }
@@ -312,7 +312,7 @@ public partial class FormMain {
     var isEnabledType  = IsLayerTypeEnabled(sourceType);
     // SWMM type 0 can always be converted; other types depend on method_3 of the source layer.
     var canConvert =
-      sourceType != 0 || !IsSwmmEngine() ? method_11().method_3(sourceLayer) : true;
+      sourceType != 0 || !IsSwmmEngine() ? GetRunoffSettings().IsSubcatchmentLayer(sourceLayer) : true;
 
     // The viewer lock is released in finally, so an exception during conversion does not leave the
     // map locked.
@@ -345,9 +345,9 @@ public partial class FormMain {
         }
         else if (canConvert) {
           if (sourceType == 0 && IsSwmmEngine())
-            method_11().ReplaceShape(shape, targetLayer, messages);
+            GetRunoffSettings().ReplaceShape(shape, targetLayer, messages);
           else
-            method_11().ConvertShape(shape, targetLayer, messages);
+            GetRunoffSettings().ConvertShape(shape, targetLayer, messages);
         }
       }
 
@@ -362,7 +362,7 @@ public partial class FormMain {
       else if (isEnabledType)
         HydraulicPanel.ResetAllGroups();
 
-      layerCtrl.gclass283_0.method_9();
+      layerCtrl.gclass283_0.RefreshGallery();
       RefreshStatusSafe(true);
     }
     finally {
@@ -379,22 +379,20 @@ public partial class FormMain {
     var text2 =
       Localizer2.GetLocalizedString("9616");
 
-    dialog.method_8(1, null, text, text2);
+    dialog.AddButtonWithDetail(1, null, text, text2);
     text = Localizer2.GetLocalizedString("9617");
-    dialog.method_8(2, null, Localizer2.GetLocalizedString("32"), text);
+    dialog.AddButtonWithDetail(2, null, Localizer2.GetLocalizedString("32"), text);
     text = Localizer2.GetLocalizedString("9618");
-    dialog.method_10(Localizer2.GetLocalizedString("498"), text, null,
-                       default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 2);
+    dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("498"), text, null, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 2);
 
     text = Localizer2.GetLocalizedString("9619");
     // Help topic 218 is built from the fixed base link, the topic number and a hash parameter.
-    dialog.method_12("https://www.vendor.example/help.aspx?index=" + 218 + Help.GetHashParameter(),
-                       text);
+    dialog.SetFooterLink("https://www.vendor.example/help.aspx?index=" + 218 + Help.GetHashParameter(), text);
 
     // Only choice 1 switches the option on and allows the conversion to go ahead.
-    if (dialog.method_11() == 1) {
-      method_11().SetEnabled(true);
-      method_11().RefreshLayer();
+    if (dialog.ShowDialog() == 1) {
+      GetRunoffSettings().SetEnabled(true);
+      GetRunoffSettings().RefreshLayer();
       return true;
     }
 
@@ -462,7 +460,7 @@ public partial class FormMain {
     if (GetSettingsFlag() && IsKindFiveName(targetLayer.Name)) ShapeMeasures.UpdateShapeLength(shape, null);
 
     tproject.Lists[sourceIndex].Remove(name);
-    struct37_0[sourceType].Unregister(name);
+    shapeNameIndexes[sourceType].Unregister(name);
     tlink = tproject.FindLink(targetIndex, name);
 
     if (tlink != null) {
@@ -493,8 +491,8 @@ public partial class FormMain {
     layer = null;
     // While method_0 or method_1 of the log panel is true, the lookup is refused and method_40 is
     // called instead.
-    if (method_6().method_0() || method_6().method_1()) {
-      method_6().method_40();
+    if (GetRealtimeRunManager().method_0() || GetRealtimeRunManager().method_1()) {
+      GetRealtimeRunManager().method_40();
       return false;
     }
 
@@ -510,8 +508,8 @@ public partial class FormMain {
 
   private bool TryGetTargetLayer(int type, out TGIS_LayerVector layer) {
     layer = null;
-    if (method_6().method_0() || method_6().method_1()) {
-      method_6().method_40();
+    if (GetRealtimeRunManager().method_0() || GetRealtimeRunManager().method_1()) {
+      GetRealtimeRunManager().method_40();
       return false;
     }
 
@@ -612,11 +610,11 @@ public partial class FormMain {
           ProjectFile.ReloadLayerState(path);
           this.gclass1_0.SaveProject(true, null, true);
         } else if (FormMain.IsNetworkLoaded && kind == ReportSection.Value2) {
-          this.gclass309_0.ResetState();
-          this.gclass309_0.OutputPath = path;
+          this.radarDataManager.ResetState();
+          this.radarDataManager.OutputPath = path;
           ProjectFile.ReloadLayerState(path);
-          method_5().method_1(null);
-          this.gclass309_0.SaveSettings();
+          locationPaths.LoadPaths(null);
+          this.radarDataManager.SaveSettings();
         }
 
         OpenProjectFile2(path);
@@ -625,16 +623,16 @@ public partial class FormMain {
         // scenario after loading.
         if (kind == ReportSection.Value0 && this.gclass1_0 != null && this.gclass1_0.Scenarios != null &&
             this.gclass1_0.Scenarios.Count > 0) {
-          this.gclass1_0.Scenarios[0].method_5(abbreviation);
+          this.gclass1_0.Scenarios[0].DisplayName = abbreviation;
           this.gclass1_0.SaveScenarios();
         }
 
-        method_9().Tilt = 45.0;
-        method_9().LayerOptions.Clear();
+        GetKmlSettings().Tilt = 45.0;
+        GetKmlSettings().LayerOptions.Clear();
 
         if (kind == ReportSection.Value0 || kind == ReportSection.Value1) {
           ModelBridge.FavoriteStore.ReloadPages();
-          GIStable.method_231();
+          GIStable.ReloadFavorites();
         }
 
         RefreshStatusSafe(true);
@@ -810,8 +808,8 @@ public partial class FormMain {
             poiLayer.Active = false;
         }
       }
-      else if (gclass309_0.HasShapeFile()) {
-        gclass309_0.RequestProjectRefresh();
+      else if (radarDataManager.HasShapeFile()) {
+        radarDataManager.RequestProjectRefresh();
       }
 
       RefreshViewer();

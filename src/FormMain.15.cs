@@ -102,7 +102,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 }
                 // Only scenario output files are touched; a missing file type, a non-scenario file
                 // or a null function list leaves every ID unchanged.
-                PCSWMM.FileType fileType = GetContext().method_3(scenario.gclass1_0.OutputFilePath);
+                PCSWMM.FileType fileType = GetContext().FindByPath(scenario.gclass1_0.OutputFilePath);
                 if (fileType != null && fileType.IsScenario && fileType.Fns != null)
                 {
                     int length = oldName.Length;
@@ -445,7 +445,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             AppHelpers.ShowWaitCursor();
             // The assignment keeps the load result to return; profile and attribute refresh run
             // only after a successful load.
-            if (result = gclass34_0.method_5(fromName, toName, ModelBridge.CurrentMode, ModelBridge.ProfileName))
+            if (result = gclass34_0.TraceProfile(fromName, toName, ModelBridge.CurrentMode, ModelBridge.ProfileName))
             {
                 HydraulicPanel.SelectMatchingProfile();
                 RefreshAttributesAsync();
@@ -498,7 +498,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                     layers.Add(tGIS_LayerVector);
                     continue;
                 }
-                tGIS_Shape = method_397(tGIS_LayerVector, mapPoint);
+                tGIS_Shape = FindShapeAt(tGIS_LayerVector, mapPoint);
                 if (tGIS_Shape != null)
                 {
                     // Nulling the list marks a point hit and skips the second pass.
@@ -522,7 +522,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                         item = tGIS_LayerVector2;
                         continue;
                     }
-                    tGIS_Shape = method_397(tGIS_LayerVector2, mapPoint);
+                    tGIS_Shape = FindShapeAt(tGIS_LayerVector2, mapPoint);
                     if (tGIS_Shape != null)
                     {
                         break;
@@ -532,7 +532,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         }
         if (tGIS_Shape == null && item != null)
         {
-            tGIS_Shape = method_397(item, mapPoint);
+            tGIS_Shape = FindShapeAt(item, mapPoint);
         }
         if (tGIS_Shape != null)
         {
@@ -658,7 +658,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 CloseBar();
                 if (IsSwmmEngine())
                 {
-                    method_11().LoadShapes();
+                    GetRunoffSettings().LoadShapes();
                 }
             }
             catch (Exception ex)
@@ -676,9 +676,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             {
                 int layerIndex = GetLayerNameIndex(layer.Name);
                 // A layer whose name is unknown or past the end of the state array is skipped.
-                if (layerIndex >= 0 && layerIndex < struct37_0.Length)
+                if (layerIndex >= 0 && layerIndex < shapeNameIndexes.Length)
                 {
-                    struct37_0[layerIndex].ReportUnnamedShapes(layer);
+                    shapeNameIndexes[layerIndex].ReportUnnamedShapes(layer);
                 }
             }
         }
@@ -759,9 +759,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     /// </summary>
     internal void MarkLayerDirty(int index)
     {
-        if (index >= 0 && index < struct37_0.Length)
+        if (index >= 0 && index < shapeNameIndexes.Length)
         {
-            struct37_0[index].Modified = true;
+            shapeNameIndexes[index].Modified = true;
             ForceSave = true;
         }
     }
@@ -770,9 +770,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     {
         checked
         {
-            if (index >= 0 && index < struct37_0.Length)
+            if (index >= 0 && index < shapeNameIndexes.Length)
             {
-                return struct37_0[index].GetEditableShape(name);
+                return shapeNameIndexes[index].GetEditableShape(name);
             }
         }
         return null;
@@ -910,11 +910,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         }
         else
         {
-            method_9().ApplyCurrentView();
+            GetKmlSettings().ApplyCurrentView();
         }
         // With a shape file the radar outputs are written; otherwise the map is exported as KML
         // only after the projection check passes.
-        if (gclass309_0.HasShapeFile())
+        if (radarDataManager.HasShapeFile())
         {
             WriteOutputs(reportItem, log);
         }
@@ -976,7 +976,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     private void WriteOutputs(ReportItem reportItem, StringBuilder log)
     {
         // The report's own settings are used when given, else the current view settings.
-        KmlSettings settings = reportItem?.TimeseriesConfig ?? method_9();
+        KmlSettings settings = reportItem?.TimeseriesConfig ?? GetKmlSettings();
         KmlExporter exporter = new KmlExporter(this);
         if (reportItem == null)
         {

@@ -88,11 +88,11 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         else
         {
             TaskDialog dialog = new TaskDialog(owner);
-            dialog.method_8(1, Resources.world48, Localizer2.GetLocalizedString("782"), Localizer2.GetLocalizedString("783"));
-            dialog.method_8(2, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("784"));
+            dialog.AddButtonWithDetail(1, Resources.world48, Localizer2.GetLocalizedString("782"), Localizer2.GetLocalizedString("783"));
+            dialog.AddButtonWithDetail(2, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("784"));
             layerNote = layerNote.Substring(0, layerNote.Length - 1);
-            dialog.method_10(string.Empty, layerNote, null, TaskDialogButtons.Yes, 2);
-            choice = dialog.method_11();
+            dialog.ConfigureDialogWithDetails(string.Empty, layerNote, null, TaskDialogButtons.Yes, 2);
+            choice = dialog.ShowDialog();
             if (choice == 1)
             {
                 MapPanel.method_90();
@@ -119,7 +119,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
     internal TatukGIS.NDK.TGIS_CSCoordinateSystem GetActiveCoordinateSystem()
     {
         TatukGIS.NDK.TGIS_CSCoordinateSystem coordinateSystem = tgis_ViewerWnd_0.CS;
-        if (layerCtrl.method_26() != null && tgis_CSCoordinateSystem_1 != null)
+        if (layerCtrl.FindWebTilesLayer() != null && tgis_CSCoordinateSystem_1 != null)
         {
             coordinateSystem = tgis_CSCoordinateSystem_1;
         }
@@ -149,7 +149,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
 
     internal bool IsPanelHidden()
     {
-        return !gclass280_3.Visible;
+        return !draggableTab4.Visible;
     }
 
     private void RegisterFileAssociations()
@@ -276,10 +276,10 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                 return;
             }
 
-            if (class975_0 != null && class975_0.MainLayout != null && !class975_0.MainLayout.IsApplying)
+            if (layoutManager != null && layoutManager.MainLayout != null && !layoutManager.MainLayout.IsApplying)
             {
-                class975_0.MainLayout.Bounds = Bounds;
-                class975_0.MainLayout.WindowState = WindowState;
+                layoutManager.MainLayout.Bounds = Bounds;
+                layoutManager.MainLayout.WindowState = WindowState;
             }
 
             // adjust backstage size
@@ -300,8 +300,8 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             {
                 UpdateItemSizes();
                 ApplyStatusMode(section);
-                gcontrol11_1.ApplyIconSize();
-                if (gclass280_2.gcontrol11_0.genum4_0 == FormMain.ExportMode.Alternate)
+                tabStrip2.ApplyIconSize();
+                if (draggableTab3.gcontrol11_0.genum4_0 == FormMain.ExportMode.Alternate)
                 {
                     Graph.method_115();
                 }
@@ -326,7 +326,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         finally
         {
-            if (gclass280_0 != null && MapPanel != null && MapPanel.TopLevelControl == this)
+            if (draggableTab1 != null && MapPanel != null && MapPanel.TopLevelControl == this)
             {
                 MapPanel.method_158();
             }
@@ -341,26 +341,26 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             isRefreshDeferred = false;
             if (!wasDeferred)
             {
-                gcontrol11_1.ApplyIconSize();
+                tabStrip2.ApplyIconSize();
             }
             ApplyLayoutMode(GetEngine());
-            if (gcontrol11_1.genum4_0 == FormMain.ExportMode.Alternate)
+            if (tabStrip2.genum4_0 == FormMain.ExportMode.Alternate)
             {
-                if (gclass280_0.gcontrol11_0 == gcontrol11_1)
+                if (draggableTab1.gcontrol11_0 == tabStrip2)
                 {
                     MapPanel.method_108(size_1.Width < Width);
                 }
-                if (gclass280_7.gcontrol11_0 == gcontrol11_1)
+                if (draggableTab6.gcontrol11_0 == tabStrip2)
                 {
                     scriptsForm.method_19(size_1.Width < Width);
                 }
-                if (gclass280_2.gcontrol11_0 == gcontrol11_1)
+                if (draggableTab3.gcontrol11_0 == tabStrip2)
                 {
                     Graph.method_115();
                 }
-                if (gclass280_3.gcontrol11_0 == gcontrol11_1)
+                if (draggableTab4.gcontrol11_0 == tabStrip2)
                 {
-                    GIStable.method_271(size_1.Width < Width);
+                    GIStable.AdjustToolbarStyles(size_1.Width < Width);
                 }
             }
         }
@@ -402,24 +402,24 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         Graph.method_19().lstItems.ItemSize = new NSize(width, int_16);
         GIStable.RefreshGallery();
 
-        if (IsSwmmEngine() && int_16 != ProjectCtrl.ngalleryPanel_0.ItemSize.Height)
+        if (IsSwmmEngine() && int_16 != ProjectCtrl.GalleryPanel.ItemSize.Height)
         {
-            width = ProjectCtrl.ngalleryPanel_0.ItemSize.Width;
-            ProjectCtrl.ngalleryPanel_0.ItemSize = new NSize(width, int_16);
-            ProjectCtrl.method_13();
+            width = ProjectCtrl.GalleryPanel.ItemSize.Width;
+            ProjectCtrl.GalleryPanel.ItemSize = new NSize(width, int_16);
+            ProjectCtrl.SyncHostLayout();
         }
     }
 
     private void ApplySplitterDistance()
     {
         ComputeSplitterLimits();
-        if (class975_0 != null)
+        if (layoutManager != null)
         {
-            if (class975_0.ProjectWidth != splitOuter.SplitterDistance)
+            if (layoutManager.ProjectWidth != splitOuter.SplitterDistance)
             {
-                if (class975_0.ProjectWidth > 0)
+                if (layoutManager.ProjectWidth > 0)
                 {
-                    splitOuter.SplitterDistance = class975_0.ProjectWidth;
+                    splitOuter.SplitterDistance = layoutManager.ProjectWidth;
                 }
             }
         }
@@ -436,7 +436,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
     {
         int panel1Min;
         int size = AppHelpers.ScaleHorizontal(325);
-        if (gclass309_0 != null && gclass309_0.method_8())
+        if (radarDataManager != null && radarDataManager.HasShapeFile())
         {
             panel1Min = size;
             size = ProjectCtrl.method_50();
@@ -457,7 +457,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             {
                 panel1Min = 168;
             }
-            size = ProjectCtrl.method_6();
+            size = ProjectCtrl.GetGalleryContentBottom();
             if (panel1Min < size)
             {
                 panel1Min = size;
@@ -483,7 +483,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         {
             splitOuter.Panel2MinSize = panel2Min;
         }
-        class975_0?.ClampWidth(true, panel1Min, width);
+        layoutManager?.ClampWidth(true, panel1Min, width);
     }
 
     internal void ApplyCurrentStatusMode()
@@ -569,7 +569,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             csStatusButton.Visible = true;
         }
         HideOptionalStatusPanels();
-        if (gclass309_0.method_8())
+        if (radarDataManager.HasShapeFile())
         {
             staRadarProgress.Visible = true;
             staRadarWait.Visible = true;
@@ -588,7 +588,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             staRadarProgress.Visible = false;
             if (nstatusBarPanel_1 != null)
             {
-                SetPanelWidth(nstatusBarPanel_1, int_6);
+                SetPanelWidth(nstatusBarPanel_1, projectionLabelWidth);
                 int panelWidth = statusBar.Width - nstatusBarPanel_1.Width - 15;
                 if (panelWidth >= staProgress.MinWidth)
                 {
@@ -635,7 +635,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         HideOptionalStatusPanels();
         staRadarWait.Visible = false;
         staRadarProgress.Visible = false;
-        SetPanelWidth(nstatusBarPanel_1, int_6);
+        SetPanelWidth(nstatusBarPanel_1, projectionLabelWidth);
         staProgress.Width = statusBar.Width - nstatusBarPanel_1.Width - 15;
     }
 
@@ -647,8 +647,8 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         StatusButtonPrimary.Visible = false;
         StatusButtonSecondary.Visible = false;
         StatusButtonTertiary.Visible = false;
-        nstatusBarPanel_0.Visible = false;
-        statusButton_3.Visible = false;
+        statusPanel1.Visible = false;
+        extraStatusButton1.Visible = false;
     }
 
     private void ShowRunStatusBar()
@@ -683,11 +683,11 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             statusButton_7.Visible = true;
         }
 
-        SetPanelWidth(staAutoLength, int_2);
+        SetPanelWidth(staAutoLength, modeLabelWidth);
         SetPanelWidth(staOffset, 0);
         SetPanelWidth(nstatusBarPanel_2, InstanceCount);
-        SetPanelWidth(staSWMMVersion, int_5);
-        SetPanelWidth(nstatusBarPanel_1, int_6);
+        SetPanelWidth(staSWMMVersion, versionLabelWidth);
+        SetPanelWidth(nstatusBarPanel_1, projectionLabelWidth);
         ResetRealtimePanel();
         HideOptionalStatusPanels();
         staRadarWait.MinWidth = 0;
@@ -709,7 +709,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
 
     private void UpdateRealtimeClock()
     {
-        string timeText = method_6().method_27(DateTime.Now);
+        string timeText = GetRealtimeRunManager().method_27(DateTime.Now);
         SetRealtimeStatus(timeText);
     }
 
@@ -773,9 +773,9 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         {
             width -= staGW.Width;
         }
-        if (nstatusBarPanel_0.Visible)
+        if (statusPanel1.Visible)
         {
-            width -= nstatusBarPanel_0.Width;
+            width -= statusPanel1.Width;
         }
         return width;
     }
@@ -811,12 +811,12 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         staRunoff.Visible = true;
         staRouting.Visible = true;
         staGW.Visible = true;
-        nstatusBarPanel_0.Visible = true;
-        SetPanelWidth(staAutoLength, int_2);
-        SetPanelWidth(staOffset, int_3);
+        statusPanel1.Visible = true;
+        SetPanelWidth(staAutoLength, modeLabelWidth);
+        SetPanelWidth(staOffset, unitLabelWidth);
         SetPanelWidth(nstatusBarPanel_2, InstanceCount);
-        SetPanelWidth(staSWMMVersion, int_5);
-        SetPanelWidth(nstatusBarPanel_1, int_6);
+        SetPanelWidth(staSWMMVersion, versionLabelWidth);
+        SetPanelWidth(nstatusBarPanel_1, projectionLabelWidth);
         ResetRealtimePanel();
         LayoutStatusButtons();
         staRadarWait.MinWidth = 0;
@@ -837,7 +837,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
 
         // check the user text and readjust for new available space
-        string labelsText = string_41 + string_46 + "   " + string_42 + string_46 + string_43 + string_46;
+        string labelsText = localizedLabel2 + localizedLabel6 + "   " + localizedLabel3 + localizedLabel6 + localizedLabel4 + localizedLabel6;
         int labelsWidth = AppHelpers.MeasureTextWidth(labelsText, statusBar.Font) + 39;
 
         if (labelsWidth < available - reserve)
@@ -865,7 +865,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         labelsText = StatusButtonPrimary.Text;
         if (string.IsNullOrEmpty(labelsText))
         {
-            labelsText = string_41 + string_46;
+            labelsText = localizedLabel2 + localizedLabel6;
         }
 
         int buttonWidth = AppHelpers.MeasureTextWidth(labelsText, StatusButtonPrimary.Font) + 12;
@@ -880,7 +880,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         staRunoff.Width = buttonWidth;
 
-        labelsText = string_46;
+        labelsText = localizedLabel6;
         if (StatusButtonPrimary.Tag is string t)
         {
             labelsText = t;
@@ -891,7 +891,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         else
         {
-            StatusButtonPrimary.Visible = labelsText != string_46;
+            StatusButtonPrimary.Visible = labelsText != localizedLabel6;
         }
         if (!StatusButtonPrimary.Visible)
         {
@@ -903,7 +903,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         labelsText = StatusButtonSecondary.Text;
         if (string.IsNullOrEmpty(labelsText))
         {
-            labelsText = string_42 + string_46;
+            labelsText = localizedLabel3 + localizedLabel6;
         }
 
         buttonWidth = AppHelpers.MeasureTextWidth(labelsText, statusBar.Font) + 12;
@@ -918,7 +918,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         staRouting.Width = buttonWidth;
 
-        labelsText = string_46;
+        labelsText = localizedLabel6;
         if (StatusButtonSecondary.Tag is string t2)
         {
             labelsText = t2;
@@ -929,7 +929,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         else
         {
-            StatusButtonSecondary.Visible = labelsText != string_46;
+            StatusButtonSecondary.Visible = labelsText != localizedLabel6;
         }
         if (!StatusButtonSecondary.Visible)
         {
@@ -941,7 +941,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         labelsText = StatusButtonTertiary.Text;
         if (string.IsNullOrEmpty(labelsText))
         {
-            labelsText = string_43 + string_46;
+            labelsText = localizedLabel4 + localizedLabel6;
         }
 
         buttonWidth = AppHelpers.MeasureTextWidth(labelsText, statusBar.Font) + 12;
@@ -956,7 +956,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         staGW.Width = buttonWidth;
 
-        labelsText = string_46;
+        labelsText = localizedLabel6;
         if (StatusButtonTertiary.Tag is string t3)
         {
             labelsText = t3;
@@ -967,7 +967,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         else
         {
-            StatusButtonTertiary.Visible = labelsText != string_46;
+            StatusButtonTertiary.Visible = labelsText != localizedLabel6;
         }
         if (!StatusButtonTertiary.Visible)
         {
@@ -975,22 +975,22 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             staGW.Width = 0;
         }
         staGW.Visible = StatusButtonTertiary.Visible;
-        if (string.IsNullOrEmpty(statusButton_3.Text))
+        if (string.IsNullOrEmpty(extraStatusButton1.Text))
         {
-            labelsText = string_44;
+            labelsText = localizedLabel5;
         }
         else
         {
-            labelsText = statusButton_3.Text;
+            labelsText = extraStatusButton1.Text;
         }
-        buttonWidth = AppHelpers.MeasureTextWidth(labelsText, statusButton_3.Font) + 12;
-        if (nstatusBarPanel_0.MinWidth > buttonWidth)
+        buttonWidth = AppHelpers.MeasureTextWidth(labelsText, extraStatusButton1.Font) + 12;
+        if (statusPanel1.MinWidth > buttonWidth)
         {
-            nstatusBarPanel_0.MinWidth = buttonWidth;
+            statusPanel1.MinWidth = buttonWidth;
         }
-        nstatusBarPanel_0.Width = buttonWidth;
+        statusPanel1.Width = buttonWidth;
 
-        nstatusBarPanel_0.Visible = statusButton_3.Visible;
+        statusPanel1.Visible = extraStatusButton1.Visible;
 
         if (IsEditingActive)
         {
@@ -1022,21 +1022,21 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             {
                 if (StatusButtonPrimary.Tag is string t7)
                 {
-                    StatusButtonPrimary.Text = string_41 + " " + t7;
+                    StatusButtonPrimary.Text = localizedLabel2 + " " + t7;
                 }
             }
             if (!string.IsNullOrEmpty(StatusButtonSecondary.Text))
             {
                 if (StatusButtonSecondary.Tag is string t8)
                 {
-                    StatusButtonSecondary.Text = string_42 + " " + t8;
+                    StatusButtonSecondary.Text = localizedLabel3 + " " + t8;
                 }
             }
             if (!string.IsNullOrEmpty(StatusButtonTertiary.Text))
             {
                 if (StatusButtonTertiary.Tag is string t9)
                 {
-                    StatusButtonTertiary.Text = string_43 + " " + t9;
+                    StatusButtonTertiary.Text = localizedLabel4 + " " + t9;
                 }
             }
         }
@@ -1090,7 +1090,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             }
             if (flag)
             {
-                gclass280_6.method_7();
+                draggableTab8.Activate();
                 RightStatus.SelectContinuity();
             }
         }
@@ -1108,14 +1108,14 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             {
                 return;
             }
-            if (nstatusBarPanel_0.Visible)
+            if (statusPanel1.Visible)
             {
-                gclass280_6.method_7();
-                if (statusButton_3.Text == AppDataFolder)
+                draggableTab8.Activate();
+                if (extraStatusButton1.Text == AppDataFolder)
                 {
                     RightStatus.SetSearchTerm(StatusDetail.reportSectionTitles[31]);
                 }
-                else if (statusButton_3.Text == string_44)
+                else if (extraStatusButton1.Text == localizedLabel5)
                 {
                     RightStatus.SetSearchTerm(StatusDetail.reportSectionTitles[25]);
                 }
@@ -1137,7 +1137,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             }
             if (staRunStatus.Visible && staRunStatus.Bounds.Contains(e.Location))
             {
-                gclass280_6.method_7();
+                draggableTab8.Activate();
                 RightStatus.SelectSummary();
             }
             else

@@ -154,15 +154,15 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
   {
     if (tabs != null && tabs.Count > 0)
     {
-      this.gcontrol11_1.AddTabs(tabs.ToArray());
-      this.gcontrol11_1.Refresh();
+      this.tabStrip2.AddTabs(tabs.ToArray());
+      this.tabStrip2.Refresh();
     }
   }
 
   public void RemoveTabs(List<DraggableTab> tabs)
   {
     List<DraggableTab> ordered = new List<DraggableTab>();
-    DraggableTab[] standardTabs = new DraggableTab[] { this.gclass280_0, this.gclass280_3, this.gclass280_2, this.gclass280_1, this.gclass280_5, this.gclass280_6, this.gclass280_4, this.gclass280_7 };
+    DraggableTab[] standardTabs = new DraggableTab[] { this.draggableTab1, this.draggableTab4, this.draggableTab3, this.draggableTab2, this.draggableTab7, this.draggableTab8, this.draggableTab5, this.draggableTab6 };
     for (int i = 0; i < standardTabs.Length; i++)
     {
       for (int j = 0; j < tabs.Count; j++)
@@ -193,9 +193,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
   {
     Dictionary<string, int> seen = new Dictionary<string, int>();
     List<string> names = new List<string>();
-    if (this.method_26() != null)
+    if (this.GetGraphFavorites() != null)
     {
-      foreach (GraphFavorite favorite in this.method_26().Values)
+      foreach (GraphFavorite favorite in this.GetGraphFavorites().Values)
       {
         if (favorite.Stage == stage && !string.IsNullOrEmpty(favorite.SeriesXName) && !seen.ContainsKey(favorite.SeriesXName))
         {
@@ -214,9 +214,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
   {
     Dictionary<string, int> seen = new Dictionary<string, int>();
     List<string> names = new List<string>();
-    if (this.method_26() != null)
+    if (this.GetGraphFavorites() != null)
     {
-      foreach (GraphFavorite favorite in this.method_26().Values)
+      foreach (GraphFavorite favorite in this.GetGraphFavorites().Values)
       {
         if (favorite.Stage == stage && !string.IsNullOrEmpty(favorite.SeriesYName) && !seen.ContainsKey(favorite.SeriesYName))
         {
@@ -281,7 +281,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         }
       }
     }
-    else if (this.IsSwmmEngine() && this.method_10().IsEnabled && layer.Name == this.method_10().NodeLayerName)
+    else if (this.IsSwmmEngine() && this.GetMeshBuilder().IsEnabled && layer.Name == this.GetMeshBuilder().NodeLayerName)
     {
       Dictionary<string, int> hiddenFields = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
       for (int i = 0; i < MeshBuilder.HeadFields().Length; i++)
@@ -292,11 +292,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
           hiddenFields.Add(definition.ShortName, i);
         }
       }
-      if (this.method_10().gclass38_10 != null)
+      if (this.GetMeshBuilder().gclass38_10 != null)
       {
-        for (int i = 0; i < this.method_10().gclass38_10.Length; i++)
+        for (int i = 0; i < this.GetMeshBuilder().gclass38_10.Length; i++)
         {
-          FieldCatalog.FieldDefinition definition = this.method_10().gclass38_10[i];
+          FieldCatalog.FieldDefinition definition = this.GetMeshBuilder().gclass38_10[i];
           if (definition.IsReadOnlyStyle())
           {
             hiddenFields.Add(definition.ShortName, i);
@@ -565,12 +565,12 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     TaskDialog dialog = new TaskDialog(this);
     string title = Localizer2.GetLocalizedString("244");
     string text = Localizer2.GetLocalizedString("10581");
-    dialog.method_8(0, PCSWMM.Properties.Resources.lock48, title, text);
-    dialog.method_8(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(Localizer2.GetLocalizedString("8749"), title.ToLower()));
+    dialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources.lock48, title, text);
+    dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(Localizer2.GetLocalizedString("8749"), title.ToLower()));
     LicenseInfo license = LicenseManager.GetInstance().LoadLicense();
     text = string.Format("{0} ({1})", license.GetUserName(), license.GetLicenseNumber());
-    dialog.method_10(title, Localizer2.GetLocalizedString("10582"), text, (TaskDialogButtons)2, 1);
-    if (dialog.method_11() != 0)
+    dialog.ConfigureDialogWithDetails(title, Localizer2.GetLocalizedString("10582"), text, (TaskDialogButtons)2, 1);
+    if (dialog.ShowDialog() != 0)
     {
       return;
     }

@@ -39,7 +39,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			#endregion GIS
 
 			#region Map
-			ProjectCtrl.method_24(false);
+			ProjectCtrl.SetGalleryMode(false);
 
 			this.tgis_ViewerWnd_0.Dock = DockStyle.Fill;
 
@@ -114,7 +114,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		this.statusBar.Panels.Add(staProgress);
         this.statusBar.Panels.Add(staRadarProgress);
 		this.statusBar.Panels.Add(staRadarWait);
-		this.statusBar.Panels.Add(nstatusBarPanel_0);
+		this.statusBar.Panels.Add(statusPanel1);
 		this.statusBar.Panels.Add(staRunoff);
 		this.statusBar.Panels.Add(staRouting);
 		this.statusBar.Panels.Add(staGW);
@@ -147,14 +147,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 	private void UpdateVersionTooltip()
 	{
-		// EPANET tooltips show a shortened legacy title, while SWMM shows string_63 unchanged.
+		// EPANET tooltips show a shortened legacy title, while SWMM shows formattedHelpMessage unchanged.
 		if (IsEpanetEngine())
 		{
-			statusButton_7.Tooltip.ContentText = ModelConstants.ToShortTitle(ModelConstants.ToLegacyTitle(string_63, false), false);
+			statusButton_7.Tooltip.ContentText = ModelConstants.ToShortTitle(ModelConstants.ToLegacyTitle(formattedHelpMessage, false), false);
 		}
 		else
 		{
-			statusButton_7.Tooltip.ContentText = string_63;
+			statusButton_7.Tooltip.ContentText = formattedHelpMessage;
 		}
 	}
 
@@ -359,9 +359,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			this.MapPanel.method_120();
 
 			GIStable.ClearLayerViewStates();
-			GIStable.method_18(GIStable.method_20());
+			GIStable.RefreshGallery(GIStable.IsFiltered());
 
-            ProjectCtrl.method_40(ProjectCtrl.method_39());
+            ProjectCtrl.PopulateGallery(ProjectCtrl.CompactMode);
 
 			RefreshStableView();
 			RefreshAttributesAsync();
@@ -390,7 +390,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	{
         // This warning appears only when results exist, bool_4 is set and the target's numeric
         // version is below 51006. Choice 0 continues; any other choice cancels the change.
-        if(HasResults && this.method_10().bool_4 && SwmmVersions.GetNumber(version) < 51006)
+        if(HasResults && this.GetMeshBuilder().bool_4 && SwmmVersions.GetNumber(version) < 51006)
         {
             string strHeading;
 			string strDescription;
@@ -404,18 +404,18 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			strHeading = string.Format(Localizer2.GetLocalizedString("8737"), SwmmVersions.GetName(version));
 			strDescription = string.Format(Localizer2.GetLocalizedString("8738"), SwmmVersions.GetName(version));
 
-			formCustomDiag.method_8(0, PCSWMM.Properties.Resources.greenCheckMark48, strHeading, strDescription);
+			formCustomDiag.AddButtonWithDetail(0, PCSWMM.Properties.Resources.greenCheckMark48, strHeading, strDescription);
 
 			strDescription = string.Format(Localizer2.GetLocalizedString("8739"), SwmmVersions.GetName(this.gclass1_0.tswmm_0));
 
-			formCustomDiag.method_8(1, PCSWMM.Properties.Resources.CancelOpen, Localizer2.GetLocalizedString("32"), strDescription);
+			formCustomDiag.AddButtonWithDetail(1, PCSWMM.Properties.Resources.CancelOpen, Localizer2.GetLocalizedString("32"), strDescription);
 
-			formCustomDiag.method_10(this.gclass1_0.string_124, mainText, string.Empty, TaskDialogButtons.None, 0);
+			formCustomDiag.ConfigureDialogWithDetails(this.gclass1_0.string_124, mainText, string.Empty, TaskDialogButtons.None, 0);
 
 			strHeading = Localizer2.GetLocalizedString("8740");
-			formCustomDiag.method_12("https://www.vendor.example/PCSWMMredirect.aspx?item=pcswmm2Dupdate" + Help.GetHashParameter(), strHeading);
+			formCustomDiag.SetFooterLink("https://www.vendor.example/PCSWMMredirect.aspx?item=pcswmm2Dupdate" + Help.GetHashParameter(), strHeading);
 
-            if (formCustomDiag.method_11() != 0)
+            if (formCustomDiag.ShowDialog() != 0)
             {
                 return false;
             }
@@ -429,17 +429,17 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 			string strCaption = Localizer2.GetLocalizedString("604");
 			string swmm_series = GetSwmmVersionText(version);
-			formCustomDiag2.method_8(0, PCSWMM.Properties.Resources.greenCheckMark48, strCaption, Localizer2.GetLocalizedString("8741"));
+			formCustomDiag2.AddButtonWithDetail(0, PCSWMM.Properties.Resources.greenCheckMark48, strCaption, Localizer2.GetLocalizedString("8741"));
 
 			strCaption = Localizer2.GetLocalizedString("32");
-			formCustomDiag2.method_8(1, PCSWMM.Properties.Resources.CancelOpen, strCaption, string.Format(Localizer2.GetLocalizedString("8742"), swmm_series));
+			formCustomDiag2.AddButtonWithDetail(1, PCSWMM.Properties.Resources.CancelOpen, strCaption, string.Format(Localizer2.GetLocalizedString("8742"), swmm_series));
 
-			formCustomDiag2.method_10(this.gclass1_0.string_124, string.Format(Localizer2.GetLocalizedString("8743"), swmm_series), string.Empty, TaskDialogButtons.None, 0);
+			formCustomDiag2.ConfigureDialogWithDetails(this.gclass1_0.string_124, string.Format(Localizer2.GetLocalizedString("8743"), swmm_series), string.Empty, TaskDialogButtons.None, 0);
 
 			strCaption = string.Format(Localizer2.GetLocalizedString("8744"), swmm_series);
-			formCustomDiag2.method_12("https://www.vendor.example/PCSWMMredirect.aspx?item=pcswmm" + SwmmVersions.GetName(version), strCaption);
+			formCustomDiag2.SetFooterLink("https://www.vendor.example/PCSWMMredirect.aspx?item=pcswmm" + SwmmVersions.GetName(version), strCaption);
 
-			if (formCustomDiag2.method_11() != 0)
+			if (formCustomDiag2.ShowDialog() != 0)
             {
                 return false;
             }
@@ -492,23 +492,23 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	{
 		Color buttonColor;
 
-		// The default version gets color_6, beta and legacy versions share color_5, and all others
-		// get color_4.
+		// The default version gets okColor, beta and legacy versions share warningColor, and all others
+		// get errorColor.
 		if (version == VEPANET.EPANET2_2)
 		{
-			buttonColor = this.color_6;
+			buttonColor = this.okColor;
 		}
 		else if (EngineWrapper.IsBeta(version))
 		{
-			buttonColor = this.color_5;
+			buttonColor = this.warningColor;
 		}
 		else if (EngineWrapper.IsLegacyVersion(version))
 		{
-			buttonColor = this.color_5;
+			buttonColor = this.warningColor;
 		}
 		else
 		{
-			buttonColor = this.color_4;
+			buttonColor = this.errorColor;
 		}
 
 		return buttonColor;
@@ -522,19 +522,19 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		// then the rest.
 		if (version == SwmmVersions.SwmmVersion.SWMM5_2_4)
 		{
-			buttonColor = this.color_6;
+			buttonColor = this.okColor;
 		}
         else if (SwmmVersions.IsVersion52(version))
 		{
-			buttonColor = this.color_5;
+			buttonColor = this.warningColor;
 		}
         else if (SwmmVersions.IsVersion51(version))
 		{
-			buttonColor = this.color_5;
+			buttonColor = this.warningColor;
 		}
 		else
 		{
-			buttonColor = this.color_4;
+			buttonColor = this.errorColor;
 		}
 		
         return buttonColor;
@@ -549,14 +549,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	{
 		string text;
 
-		// Versions where smethod_1 is true use the string_25 prefix; all others use string_24.
+		// Versions where smethod_1 is true use the openSwmmName prefix; all others use string_24.
 		if (SwmmVersions.IsVersion52(version))
 		{
-			text = string_25 + SwmmVersions.GetName(version);
+			text = openSwmmName + SwmmVersions.GetName(version);
 		}
 		else
 		{
-			text = string_24 + SwmmVersions.GetName(version);
+			text = "SWMM" + SwmmVersions.GetName(version);
 		}
 
 		return text;
@@ -692,13 +692,13 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
         if (IsEpanetEngine())
 		{
-			// For EPANET only collection 3 is checked; for SWMM collections 0 and 5 and method_11
+			// For EPANET only collection 3 is checked; for SWMM collections 0 and 5 and GetRunoffSettings
 			// are checked.
-			hasData = (struct37_0[3].method_0() > 0);
+			hasData = (shapeNameIndexes[3].Count() > 0);
 		}
 		else
 		{
-            hasData = (struct37_0[0].method_0() > 0) || (struct37_0[5].method_0() > 0) || this.method_11().HasSelectedVectorLayer();
+            hasData = (shapeNameIndexes[0].Count() > 0) || (shapeNameIndexes[5].Count() > 0) || this.GetRunoffSettings().HasSelectedVectorLayer();
         }
 
         return hasData;
@@ -892,7 +892,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			RefreshAttributesAsync();
 			this.HydraulicPanel.method_131();
 
-			this.DetailsPanel.method_55(false, false);
+			this.DetailsPanel.RefreshAsync(false, false);
 
 			this.RefreshStableView();
 
@@ -1031,10 +1031,10 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 		ComputeAllSlopes();
 
-		GIStable.method_255(AppConstants.ObjectTypeNames[5]);
-		GIStable.method_255(AppConstants.ObjectTypeNames[7]);
-		GIStable.method_255(AppConstants.ObjectTypeNames[8]);
-		GIStable.method_255(AppConstants.ObjectTypeNames[9]);
+		GIStable.RemoveViewState(AppConstants.ObjectTypeNames[5]);
+		GIStable.RemoveViewState(AppConstants.ObjectTypeNames[7]);
+		GIStable.RemoveViewState(AppConstants.ObjectTypeNames[8]);
+		GIStable.RemoveViewState(AppConstants.ObjectTypeNames[9]);
 
 		UpdateStatusText();
 	}
@@ -1349,14 +1349,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			for (int intIdx = 0; intIdx < ModelConstants.ObjectGroupNames.Length; intIdx++)
 			{
-				GIStable.method_255(ModelConstants.ObjectGroupNames[intIdx]);
+				GIStable.RemoveViewState(ModelConstants.ObjectGroupNames[intIdx]);
 			}
 		}
 		else
 		{
 			for (int intIdx = 0; intIdx < AppConstants.ObjectTypeNames.Length; intIdx++)
 			{
-				GIStable.method_255(AppConstants.ObjectTypeNames[intIdx]);
+				GIStable.RemoveViewState(AppConstants.ObjectTypeNames[intIdx]);
 			}
 		}
 	}

@@ -323,7 +323,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	
 	private void RefreshLayersAndMap()
 	{
-		layerCtrl.gclass283_0.method_9();
+		layerCtrl.gclass283_0.RefreshGallery();
 		tgis_ViewerWnd_0.RecalcExtent();
 		((Control)tgis_ViewerWnd_0).Update();
 	}
@@ -553,10 +553,10 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		((Control)SplitterPanelHost).Width = pnlTop.Width;
 		((Control)SplitterPanelHost).Height = LayoutHelpers.RowHeight + 1;
 		Controls.Add((Control)SplitterPanelHost);
-		gcontrol11_1.Height = ((Control)SplitterPanelHost).Height;
-		gcontrol11_1.Location = new Point(0, 0);
-		gcontrol11_1.SelectionChanged += new TabStrip.TabChangedHandler(OnTopItemChanged);
-		gcontrol11_1.MouseClick += TabStrip_MouseClick;
+		tabStrip2.Height = ((Control)SplitterPanelHost).Height;
+		tabStrip2.Location = new Point(0, 0);
+		tabStrip2.SelectionChanged += new TabStrip.TabChangedHandler(OnTopItemChanged);
+		tabStrip2.MouseClick += TabStrip_MouseClick;
 		gcontrol11_2 = new TabStrip();
 		gcontrol11_2.MouseClick += TabStrip_MouseClick;
 		gcontrol11_2.SelectionChanged += new TabStrip.TabChangedHandler(OnRightItemChanged);
@@ -590,32 +590,32 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		RefreshToolsCommand();
 		((Control)SplitterPanelHost).Controls.Add((Control)BackstageToggle);
 		((Control)SplitterPanelHost).BringToFront();
-		gcontrol11_1.BringToFront();
+		tabStrip2.BringToFront();
 		gcontrol11_2.BringToFront();
 		((Control)gclass113_0).BringToFront();
 		gcontrol11_0.BringToFront();
 		((Control)BackstageToggle).BringToFront();
 		DraggableTab[] mainTabs = new DraggableTab[]
 		{
-			gclass280_0,
-			gclass280_3,
-			gclass280_2,
-			gclass280_1,
-			gclass280_5,
-			gclass280_6,
-			gclass280_4,
-			gclass280_7
+			draggableTab1,
+			draggableTab4,
+			draggableTab3,
+			draggableTab2,
+			draggableTab7,
+			draggableTab8,
+			draggableTab5,
+			draggableTab6
 		};
 		for (int i = 0; i < mainTabs.Length; i++)
 		{
 			DraggableTab tab = mainTabs[i];
 			((Control)tab.content).Size = ((Control)pnlMain).Size;
 		}
-		gcontrol11_2.AddTab(gclass280_8);
-		gcontrol11_2.AddTab(gclass280_9);
-		gcontrol11_2.SelectedTab = gclass280_8;
-		gcontrol11_0.AddTab(gclass280_11);
-		gcontrol11_0.SelectedTab = gclass280_11;
+		gcontrol11_2.AddTab(draggableTab9);
+		gcontrol11_2.AddTab(draggableTab10);
+		gcontrol11_2.SelectedTab = draggableTab9;
+		gcontrol11_0.AddTab(draggableTab12);
+		gcontrol11_0.SelectedTab = draggableTab12;
 	}
 	
 	
@@ -689,7 +689,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		gcontrol11_2.Location = new Point(((Control)this).ClientSize.Width - splitInner.Panel2.Width, 0);
 		gcontrol11_2.Margin = 0;
 		gcontrol11_2.Width = splitInner.SplitterWidth + ((Control)pnlRight).Width;
-		((Control)gclass113_0).Location = new Point(gcontrol11_2.Location.X + gclass280_9.bounds.Right + 1, ((Control)SplitterPanelHost).Height - ((Control)gclass113_0).Height);
+		((Control)gclass113_0).Location = new Point(gcontrol11_2.Location.X + draggableTab10.bounds.Right + 1, ((Control)SplitterPanelHost).Height - ((Control)gclass113_0).Height);
 		((Control)gclass113_0).Refresh();
 		gcontrol11_2.Refresh();
 	}
@@ -707,7 +707,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		TabStrip[] strips = new TabStrip[]
 		{
 			gcontrol11_0,
-			gcontrol11_1,
+			tabStrip2,
 			gcontrol11_2
 		};
 		for (int i = 0; i < strips.Length; i++)
@@ -743,14 +743,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		if (tab != null)
 		{
 			bool isAttributesTab = false;
-			if (tab == gclass280_8)
+			if (tab == draggableTab9)
 			{
 				// Remembers the last selected right-hand tab. Only the first tab refreshes the
 				// attribute control, and this happens after its content is shown.
 				gclass280_10 = tab;
 				isAttributesTab = true;
 			}
-			else if (tab == gclass280_9)
+			else if (tab == draggableTab10)
 			{
 				gclass280_10 = tab;
 			}
@@ -760,7 +760,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				attrCtrl.OnTabActivated();
 			}
 		}
-		((Control)gclass113_0).Visible = IsSwmmEngine() && tab != gclass280_9;
+		((Control)gclass113_0).Visible = IsSwmmEngine() && tab != draggableTab10;
 	}
 	
 	
@@ -815,9 +815,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			}
 		}
 
-		if (gcontrol11_1.SelectedTab != null)
+		if (tabStrip2.SelectedTab != null)
 		{
-			Control content = gcontrol11_1.SelectedTab.content;
+			Control content = tabStrip2.SelectedTab.content;
 			IListHost listHost = content as IListHost;
 			if (listHost != null)
 			{
@@ -848,8 +848,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 						listHost.DockList(null, LeftPanelWidth());
 					}
 				}
-				control7_0.Refresh();
-				if (content == GIStable && gcontrol11_1.genum4_0 == ExportMode.Alternate)
+				extraControl.Refresh();
+				if (content == GIStable && tabStrip2.genum4_0 == ExportMode.Alternate)
 				{
 					GIStable.UpdateSwmmToolbar();
 				}
@@ -862,30 +862,30 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	{
 		string text = "<br/><br/>" + Localizer2.GetLocalizedString("718");
 		BackstageToggle.Text = Localizer2.GetLocalizedString("509");
-		gclass280_0.header = Localizer2.GetLocalizedString("471");
-		gclass280_0.Tooltips = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", gclass280_0.header) + Localizer2.GetLocalizedString("510")) + text;
-		gclass280_3.header = Localizer2.GetLocalizedString("472");
-		gclass280_3.Tooltips = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", gclass280_3.header) + Localizer2.GetLocalizedString("511")) + text;
-		gclass280_1.header = Localizer2.GetLocalizedString("475");
-		gclass280_1.Tooltips = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", gclass280_1.header) + Localizer2.GetLocalizedString("512")) + text;
-		gclass280_2.header = Localizer2.GetLocalizedString("473");
-		gclass280_2.Tooltips = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", gclass280_2.header) + Localizer2.GetLocalizedString("513")) + text;
-		gclass280_5.header = Localizer2.GetLocalizedString("474");
-		gclass280_5.Tooltips = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", gclass280_5.header) + Localizer2.GetLocalizedString("514")) + text;
-		gclass280_6.header = Localizer2.GetLocalizedString("239");
-		gclass280_6.Tooltips = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", gclass280_6.header) + Localizer2.GetLocalizedString("515")) + text;
-		gclass280_4.header = Localizer2.GetLocalizedString("478");
-		gclass280_4.Tooltips = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", gclass280_4.header) + Localizer2.GetLocalizedString("516")) + text;
-		gclass280_7.header = Localizer2.GetLocalizedString("10248");
-		gclass280_7.Tooltips = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", gclass280_7.header) + Localizer2.GetLocalizedString("10631")) + text;
-		gcontrol11_1.UpdateTabBounds();
-		gclass280_11.header = Localizer2.GetLocalizedString("5630");
-		gclass280_8.header = Localizer2.GetLocalizedString("477");
-		gclass280_8.Tooltips = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", gclass280_8.header)) + Localizer2.GetLocalizedString("10111") + text;
-		gclass280_9.header = Localizer2.GetLocalizedString("8884");
-		gclass280_9.Tooltips = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", gclass280_9.header)) + Localizer2.GetLocalizedString("10112") + text;
+		draggableTab1.header = Localizer2.GetLocalizedString("471");
+		draggableTab1.Tooltips = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", draggableTab1.header) + Localizer2.GetLocalizedString("510")) + text;
+		draggableTab4.header = Localizer2.GetLocalizedString("472");
+		draggableTab4.Tooltips = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", draggableTab4.header) + Localizer2.GetLocalizedString("511")) + text;
+		draggableTab2.header = Localizer2.GetLocalizedString("475");
+		draggableTab2.Tooltips = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", draggableTab2.header) + Localizer2.GetLocalizedString("512")) + text;
+		draggableTab3.header = Localizer2.GetLocalizedString("473");
+		draggableTab3.Tooltips = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", draggableTab3.header) + Localizer2.GetLocalizedString("513")) + text;
+		draggableTab7.header = Localizer2.GetLocalizedString("474");
+		draggableTab7.Tooltips = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", draggableTab7.header) + Localizer2.GetLocalizedString("514")) + text;
+		draggableTab8.header = Localizer2.GetLocalizedString("239");
+		draggableTab8.Tooltips = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", draggableTab8.header) + Localizer2.GetLocalizedString("515")) + text;
+		draggableTab5.header = Localizer2.GetLocalizedString("478");
+		draggableTab5.Tooltips = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", draggableTab5.header) + Localizer2.GetLocalizedString("516")) + text;
+		draggableTab6.header = Localizer2.GetLocalizedString("10248");
+		draggableTab6.Tooltips = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", draggableTab6.header) + Localizer2.GetLocalizedString("10631")) + text;
+		tabStrip2.UpdateTabBounds();
+		draggableTab12.header = Localizer2.GetLocalizedString("5630");
+		draggableTab9.header = Localizer2.GetLocalizedString("477");
+		draggableTab9.Tooltips = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", draggableTab9.header)) + Localizer2.GetLocalizedString("10111") + text;
+		draggableTab10.header = Localizer2.GetLocalizedString("8884");
+		draggableTab10.Tooltips = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", draggableTab10.header)) + Localizer2.GetLocalizedString("10112") + text;
 		AddNotesCommand.Properties.Text = Localizer2.GetLocalizedString("8885");
-		AddNotesCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", AddNotesCommand.Properties.Text) + Localizer2.GetLocalizedString("8886"));
+		AddNotesCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", AddNotesCommand.Properties.Text) + Localizer2.GetLocalizedString("8886"));
 		gcontrol11_0.UpdateTabBounds();
 		gcontrol11_2.UpdateTabBounds();
 		StatusButtonPrimary.Tooltip.ContentText = Localizer2.GetLocalizedString("479");
@@ -910,7 +910,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		BackstageView.HideBackstage();
 		((Control)BackstageToggle).Refresh();
 		gcontrol11_2.Visible = true;
-		((Control)gclass113_0).Visible = (IsSwmmEngine() && gclass1_0 != null && gcontrol11_2.SelectedTab == gclass280_8);
+		((Control)gclass113_0).Visible = (IsSwmmEngine() && gclass1_0 != null && gcontrol11_2.SelectedTab == draggableTab9);
 		((Control)pnlLeft).Refresh();
 	}
 	
@@ -1078,14 +1078,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		TaskDialog dialog = new TaskDialog(this);
 		string caption = Localizer2.GetLocalizedString("604");
 		string description = Localizer2.GetLocalizedString("9518");
-		dialog.method_8(1, PCSWMM.Properties.Resources.greenCheckMark48, caption, description);
+		dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.greenCheckMark48, caption, description);
 		caption = Localizer2.GetLocalizedString("32");
 		description = Localizer2.GetLocalizedString("2572");
-		dialog.method_8(2, PCSWMM.Properties.Resources.CancelOpen, caption, description);
+		dialog.AddButtonWithDetail(2, PCSWMM.Properties.Resources.CancelOpen, caption, description);
 		caption = Localizer2.GetLocalizedString("542");
 		description = Localizer2.GetLocalizedString("2114");
-		dialog.method_10(caption, description, path, (TaskDialogButtons)0, 0);
-		return dialog.method_11();
+		dialog.ConfigureDialogWithDetails(caption, description, path, (TaskDialogButtons)0, 0);
+		return dialog.ShowDialog();
 	}
 	
 	

@@ -60,7 +60,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             if (!MapPanel.method_12().ShowLine)
             {
-                if (method_10().bool_4)
+                if (GetMeshBuilder().bool_4)
                 {
                     // With the SWMM engine, when the first flag is off and the second is on,
                     // shapes tagged as 2D get no arrow; every other case draws the arrow.
@@ -97,7 +97,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 }
                 else
                 {
-                    if (method_11().IsSubcatchmentLayer(layer))
+                    if (GetRunoffSettings().IsSubcatchmentLayer(layer))
                     {
                         layer.Caption = ArmLayerController.savedLayerName;
                     }
@@ -113,7 +113,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             }
         }
         // The layer control is refreshed once after all captions change, not per layer.
-        layerCtrl.gclass283_0.method_9();
+        layerCtrl.gclass283_0.RefreshGallery();
     }
 
     internal void UpdateStatusText()
@@ -376,11 +376,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                     if (otherVersion.IsOlderThan(versionNumber))
                     {
                         TaskDialog updateDialog = new TaskDialog(this);
-                        updateDialog.method_8(0, Resources.Update, Localizer2.GetLocalizedString("553"), Localizer2.GetLocalizedString("554"));
-                        updateDialog.method_12("https://www.software-vendor.example/PCSWMMredirect.aspx?item=ForwardCompatible" + Help.GetHashParameter(), Localizer2.GetLocalizedString("555"));
+                        updateDialog.AddButtonWithDetail(0, Resources.Update, Localizer2.GetLocalizedString("553"), Localizer2.GetLocalizedString("554"));
+                        updateDialog.SetFooterLink("https://www.software-vendor.example/PCSWMMredirect.aspx?item=ForwardCompatible" + Help.GetHashParameter(), Localizer2.GetLocalizedString("555"));
                         value = string.Format("<font size='11' color='{2}'><b>{3}</b></font><br/><br/>{0} ({1})", value, HttpUtility.HtmlEncode(Path.GetDirectoryName(projectFile.InputFilePath)), value2, "This project was created for a later version of US EPA SWMM5") + "<br/><br/>" + string.Format(Localizer2.GetLocalizedString("556"), versionNumber.Source(), otherVersion.Source());
-                        updateDialog.method_9(ErrorCaption(), value, Nevron.UI.WinForm.Controls.TaskDialogButtons.Cancel, 0);
-                        choice = updateDialog.method_11();
+                        updateDialog.ConfigureDialog(ErrorCaption(), value, Nevron.UI.WinForm.Controls.TaskDialogButtons.Cancel, 0);
+                        choice = updateDialog.ShowDialog();
                         // Any answer other than the update button is reported as -1, and the
                         // method always returns false on this path.
                         if (choice != 0)
@@ -390,12 +390,12 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                         return false;
                     }
                     TaskDialog openDialog = new TaskDialog(this);
-                    openDialog.method_8(1, Resources.OpenProject, Localizer2.GetLocalizedString("557"), string.Empty);
-                    openDialog.method_8(0, Resources.Update, Localizer2.GetLocalizedString("553"), Localizer2.GetLocalizedString("554") + string.Format(Localizer2.GetLocalizedString("559"), savedVersion.Source()));
+                    openDialog.AddButtonWithDetail(1, Resources.OpenProject, Localizer2.GetLocalizedString("557"), string.Empty);
+                    openDialog.AddButtonWithDetail(0, Resources.Update, Localizer2.GetLocalizedString("553"), Localizer2.GetLocalizedString("554") + string.Format(Localizer2.GetLocalizedString("559"), savedVersion.Source()));
                     value = string.Format("<font size='11' color='{2}'><b>{3}</b></font><br/><br/>{0} ({1})", value, HttpUtility.HtmlEncode(Path.GetDirectoryName(projectFile.InputFilePath)), value2, Localizer2.GetLocalizedString("560"));
-                    openDialog.method_9(ErrorCaption(), value, Nevron.UI.WinForm.Controls.TaskDialogButtons.Cancel, 0);
-                    openDialog.method_12("https://www.software-vendor.example/PCSWMMredirect.aspx?item=OpenLaterPrj" + Help.GetHashParameter(), Localizer2.GetLocalizedString("561"));
-                    choice = openDialog.method_11();
+                    openDialog.ConfigureDialog(ErrorCaption(), value, Nevron.UI.WinForm.Controls.TaskDialogButtons.Cancel, 0);
+                    openDialog.SetFooterLink("https://www.software-vendor.example/PCSWMMredirect.aspx?item=OpenLaterPrj" + Help.GetHashParameter(), Localizer2.GetLocalizedString("561"));
+                    choice = openDialog.ShowDialog();
                     // Here 0 means update and 1 means open anyway; anything else, including
                     // closing the dialog, becomes -1.
                     if (choice != 0 && choice != 1)
@@ -489,9 +489,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             SyncMapDimension();
             ComputeAllSlopes();
             ApplyDefaultLayerStyles();
-            method_5().method_0();
-            method_9().Tilt = 45.0;
-            method_9().Range = gclass1_0.ComputeExtentSize(tgis_ViewerWnd_0.VisibleExtent);
+            locationPaths.ResetPaths();
+            GetKmlSettings().Tilt = 45.0;
+            GetKmlSettings().Range = gclass1_0.ComputeExtentSize(tgis_ViewerWnd_0.VisibleExtent);
             gclass1_0.ValidateRunOutputs();
             if (File.Exists(gclass1_0.ReportFilePath))
             {
@@ -700,12 +700,12 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             if (!hasCommonSystem)
             {
                 TaskDialog dialog = new TaskDialog(this);
-                dialog.method_8(1, null, Localizer2.GetLocalizedString("604"), Localizer2.GetLocalizedString("9068"));
-                dialog.method_8(2, null, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("9069"));
-                dialog.method_10(Localizer2.GetLocalizedString("2555"), Localizer2.GetLocalizedString("9070"), Localizer2.GetLocalizedString("9071"), Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 2);
+                dialog.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("604"), Localizer2.GetLocalizedString("9068"));
+                dialog.AddButtonWithDetail(2, null, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("9069"));
+                dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("2555"), Localizer2.GetLocalizedString("9070"), Localizer2.GetLocalizedString("9071"), Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 2);
                 // Saving goes on only when the first option is chosen; the other option or closing
                 // the dialog cancels the save.
-                if (dialog.method_11() != 1)
+                if (dialog.ShowDialog() != 1)
                 {
                     return false;
                 }
@@ -739,7 +739,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             bool saveEnabled;
             // When a network is loaded from a shapefile the save goes through SaveProjectAs
             // instead.
-            if (!IsNetworkLoaded || !gclass309_0.HasShapeFile())
+            if (!IsNetworkLoaded || !radarDataManager.HasShapeFile())
             {
                 saveEnabled = ProjectCtrl.SaveEnabled;
                 bool commandsDisabled = false;
@@ -754,16 +754,16 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                     {
                         return false;
                     }
-                    gclass34_0.method_24();
+                    gclass34_0.PrepareProject();
                     // Nothing to write counts as a successful save; the finally block still
                     // restarts the auto-save timer.
                     if (!HasUnsavedChanges())
                     {
                         return true;
                     }
-                    if (method_6().method_0())
+                    if (GetRealtimeRunManager().method_0())
                     {
-                        method_6().method_40();
+                        GetRealtimeRunManager().method_40();
                         return false;
                     }
                     if (gclass1_0 != null && gclass1_0.swmmVersion != SwmmVersions.SwmmVersion.SWMM5_2_4 && IsSwmmEngine() && !TryApplySwmmVersion(gclass1_0.swmmVersion))
@@ -801,7 +801,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                         PoiLayerManager.SavePoiFile(GetNotes(), false, null, null, null);
                     }
                     Documentation.hasUnsavedChanges = false;
-                    method_7().RefreshTransectSpans();
+                    GetTransectManager().RefreshTransectSpans();
                     UpdateRunStatus(false);
                     RefreshStableView();
                     saveEnabled = false;
@@ -923,7 +923,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
     private bool SaveProjectAs()
     {
-        if (string.IsNullOrEmpty(gclass309_0.OutputPath))
+        if (string.IsNullOrEmpty(radarDataManager.OutputPath))
         {
             SaveFileDialog saveFileDialog = new SaveFileDialog();
             try
@@ -934,7 +934,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 {
                     return false;
                 }
-                gclass309_0.OutputPath = saveFileDialog.FileName;
+                radarDataManager.OutputPath = saveFileDialog.FileName;
             }
             finally
             {
@@ -942,7 +942,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             }
         }
         bool hasChanges = HasUnsavedChanges();
-        gclass309_0.SaveSettings();
+        radarDataManager.SaveSettings();
         if (Documentation.hasUnsavedChanges)
         {
             PoiLayerManager.SavePoiFile(GetNotes(), false, null, null, null);
@@ -1031,7 +1031,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             {
                 return;
             }
-            selectedTab = gclass280_0.gcontrol11_0.SelectedTab;
+            selectedTab = draggableTab1.gcontrol11_0.SelectedTab;
             string thumbnailPath;
             if (gclass1_0 != null)
             {
@@ -1046,12 +1046,12 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             }
             else
             {
-                if (gclass309_0 == null || string.IsNullOrEmpty(gclass309_0.OutputPath))
+                if (radarDataManager == null || string.IsNullOrEmpty(radarDataManager.OutputPath))
                 {
                     return;
                 }
-                thumbnailPath = Path.GetFileNameWithoutExtension(gclass309_0.OutputPath);
-                thumbnailPath = Path.GetDirectoryName(gclass309_0.OutputPath) + "\\" + thumbnailPath + ".thm";
+                thumbnailPath = Path.GetFileNameWithoutExtension(radarDataManager.OutputPath);
+                thumbnailPath = Path.GetDirectoryName(radarDataManager.OutputPath) + "\\" + thumbnailPath + ".thm";
             }
             if (!File.Exists(thumbnailPath))
             {
@@ -1083,9 +1083,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         finally
         {
             // The tab that was selected before the capture is restored, even after an error.
-            if (selectedTab != null && selectedTab != gclass280_0)
+            if (selectedTab != null && selectedTab != draggableTab1)
             {
-                gclass280_0.gcontrol11_0.SelectedTab = selectedTab;
+                draggableTab1.gcontrol11_0.SelectedTab = selectedTab;
             }
         }
     }
@@ -1159,7 +1159,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             if (vectorLayer != null && (object)vectorLayer == GetCurrentLayer())
             {
                 SetCurrentLayer(null);
-                layerCtrl.gclass283_0.method_9();
+                layerCtrl.gclass283_0.RefreshGallery();
             }
             return false;
         }

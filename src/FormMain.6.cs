@@ -49,14 +49,14 @@ public partial class FormMain {
 					((TatukGIS.NDK.TGIS_Layer)shape.Layer).RecalcExtent();
 					VectorLayerExtensions.AssignDefaultNames(shape.Layer);
 					if (AppHelpers.HasSingleSelectedShape(shape.Layer)) {
-						this.layerCtrl.gclass283_0.method_9();
+						this.layerCtrl.gclass283_0.RefreshGallery();
 					}
 				}
 			}
 			if (shape != null) {
 				this.ProcessMultiPartShape(shape);
-				if (this.method_10().bool_4 && shape.Layer.Name == this.method_10().string_54) {
-					this.method_10().method_246(shape);
+				if (this.GetMeshBuilder().bool_4 && shape.Layer.Name == this.GetMeshBuilder().string_54) {
+					this.GetMeshBuilder().method_246(shape);
 				}
 				this.MapPanel.method_294(shape);
 			}
@@ -334,7 +334,7 @@ public partial class FormMain {
 					} else {
 						instruction = Localizer2.GetLocalizedString("582");
 					}
-					dialog.method_8(0, Resources.greenCheckMark48, Localizer2.GetLocalizedString("578"), Localizer2.GetLocalizedString("579"));
+					dialog.AddButtonWithDetail(0, Resources.greenCheckMark48, Localizer2.GetLocalizedString("578"), Localizer2.GetLocalizedString("579"));
 					if (offerAlternative) {
 						string title;
 						string description;
@@ -348,16 +348,16 @@ public partial class FormMain {
 							title = Localizer2.GetLocalizedString("10066");
 							description = Localizer2.GetLocalizedString("10067");
 						}
-						dialog.method_8(8, Resources.greenCheckMark1_48, title, description);
+						dialog.AddButtonWithDetail(8, Resources.greenCheckMark1_48, title, description);
 					}
-					dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("580"), Localizer2.GetLocalizedString("581"));
-					dialog.method_10(FormMain.ProjectPrefix, instruction, null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 0);
-					dialog.method_6(Localizer2.GetLocalizedString("5551"));
-					int result = dialog.method_11();
+					dialog.AddButtonWithDetail(1, Resources.cancel48, Localizer2.GetLocalizedString("580"), Localizer2.GetLocalizedString("581"));
+					dialog.ConfigureDialogWithDetails(FormMain.ProjectPrefix, instruction, null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 0);
+					dialog.SetVerificationText(Localizer2.GetLocalizedString("5551"));
+					int result = dialog.ShowDialog();
 					alternativeChosen = (result == 8);
 					// Any result other than 2 clears IsStartupComplete when the dialog's check is
 					// set.
-					if (dialog.method_0() && result != 2) {
+					if (dialog.VerificationChecked && result != 2) {
 						FormMain.IsStartupComplete = false;
 						if (alternativeChosen) {
 							this.IsProjectSaved = true;
@@ -809,7 +809,7 @@ public partial class FormMain {
 	}
 
 	internal bool HasOpenProject() {
-		return (this.gclass1_0 != null && this.gclass1_0.KeepTempFiles) || (this.gclass309_0 != null && this.gclass309_0.HasShapeFile()) || ((this.IsSwmmEngine() || this.IsEpanetEngine()) && this.gclass1_0 != null);
+		return (this.gclass1_0 != null && this.gclass1_0.KeepTempFiles) || (this.radarDataManager != null && this.radarDataManager.HasShapeFile()) || ((this.IsSwmmEngine() || this.IsEpanetEngine()) && this.gclass1_0 != null);
 	}
 
 	internal bool SaveProject2() {
@@ -824,7 +824,7 @@ public partial class FormMain {
 		// temp-file projects go through Save As, engine projects get a new path, and shape-file
 		// projects are saved to a new file. Otherwise method_40 handles the save and the method
 		// returns false.
-		if (!this.method_6().method_0() && !this.method_6().method_1()) {
+		if (!this.GetRealtimeRunManager().method_0() && !this.GetRealtimeRunManager().method_1()) {
 			if (this.gclass1_0 != null && this.gclass1_0.KeepTempFiles) {
 				this.SaveProjectAs2();
 				return true;
@@ -835,11 +835,11 @@ public partial class FormMain {
 					return false;
 				}
 				return this.SwitchToProjectFile(path);
-			} else if (this.gclass309_0 != null && this.gclass309_0.HasShapeFile()) {
+			} else if (this.radarDataManager != null && this.radarDataManager.HasShapeFile()) {
 				return this.SaveProjectToNewFile();
 			}
 		} else {
-			this.method_6().method_40();
+			this.GetRealtimeRunManager().method_40();
 		}
 		return false;
 	}

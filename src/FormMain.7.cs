@@ -105,7 +105,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 						CleanupMeasureLayer();
 						if (!HydraulicPanel.ContainsFocus)
 						{
-									gclass280_0.Activate();
+									draggableTab1.Activate();
 						}
 						tgis_ViewerWnd_0.Mode = TGIS_ViewerMode.Select;
 						MapPanel.CheckSelectTool();
@@ -151,9 +151,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 												RefreshMapState();
 									}
 									CleanupMeasureLayer();
-									if (showPanel && !gclass280_0.Visible)
+									if (showPanel && !draggableTab1.Visible)
 									{
-												gclass280_0.Activate();
+												draggableTab1.Activate();
 									}
 									// Flips the measure toggle. Turning it on starts measuring,
 									// and turning it off asks gclass1_0 for a refresh.
@@ -162,7 +162,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 									if (isChecked)
 									{
 												MapPanel.method_306();
-												method_7().method_66(isChecked);
+												GetTransectManager().RefreshTransectLayers(isChecked);
 									}
 									else
 									{
@@ -200,7 +200,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 						ActivateDrawMode(true);
 						if (!HydraulicPanel.ContainsFocus)
 						{
-									gclass280_0.Activate();
+									draggableTab1.Activate();
 						}
 			}
 
@@ -309,7 +309,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 						try
 						{
 									openFileDialog.Filter = OpenFileFilter;
-									openFileDialog.InitialDirectory = method_5().method_5(2);
+									openFileDialog.InitialDirectory = locationPaths.GetPath(2);
 									openFileDialog.Multiselect = true;
 									openFileDialog.Title = Localizer2.GetLocalizedString("2228");
 									if (Localizer2.GetLanguage() == Localizer2.Languages.English)
@@ -329,7 +329,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 																		// saved as the next start folder.
 																		if (!folderSaved)
 																		{
-																					method_5().method_6(2, Path.GetDirectoryName(fileNames[i]));
+																					locationPaths.SetPath(2, Path.GetDirectoryName(fileNames[i]));
 																					folderSaved = true;
 																		}
 															}
@@ -443,7 +443,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 												}
 									}
 									tgis_ViewerWnd_0.Items.set_Items(index, layer);
-									layerCtrl.gclass283_0.method_9();
+									layerCtrl.gclass283_0.RefreshGallery();
 									ViewerExtensions.InvalidateMapSafe(tgis_ViewerWnd_0);
 						}
 						catch
@@ -476,9 +476,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 												// In SWMM mode the map zooms only when no model
 												// objects exist yet and no more layers are present
 												// than there are model object types.
-												for (int i = 0; i < struct37_0.Length; i++)
+												for (int i = 0; i < shapeNameIndexes.Length; i++)
 												{
-															if (struct37_0[i].Count() <= 0)
+															if (shapeNameIndexes[i].Count() <= 0)
 															{
 																		continue;
 															}
@@ -572,17 +572,17 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 									AppHelpers.ResetCursor();
 						}
 						RefreshViewer();
-						layerCtrl.gclass283_0.method_9();
+						layerCtrl.gclass283_0.RefreshGallery();
 						RefreshCurrentView();
 			}
 
 			private void ShowLayerPanel()
 			{
-						if (gclass280_0.Visible)
+						if (draggableTab1.Visible)
 						{
 									return;
 						}
-						gclass280_0.Activate();
+						draggableTab1.Activate();
 						Control parent = MapPanel == null ? null : MapPanel.Parent;
 						if (parent != null)
 						{
@@ -780,7 +780,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 															}
 															else
 															{
-																		layerCtrl.gclass283_0.method_9();
+																		layerCtrl.gclass283_0.RefreshGallery();
 															}
 															tgis_ViewerWnd_0.Reposition();
 															FitViewToLayer(layer);
@@ -864,16 +864,16 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 									TaskDialog dialog = new TaskDialog(this);
 									for (int i = 0; i < choices.Count; i++)
 									{
-												dialog.method_8(100 + i, null, FormatCsStatus(choices[i]), null);
+												dialog.AddButtonWithDetail(100 + i, null, FormatCsStatus(choices[i]), null);
 									}
 									string customTitle = Localizer2.GetLocalizedString("8987");
 									string customDescription = Localizer2.GetLocalizedString("8988");
-									dialog.method_8(100 + choices.Count, null, customTitle, customDescription);
+									dialog.AddButtonWithDetail(100 + choices.Count, null, customTitle, customDescription);
 									string instruction = Localizer2.GetLocalizedString("8989");
 									instruction = instruction + "<br/><br/>" + layer.Name;
-									dialog.method_10(Localizer2.GetLocalizedString("2064"), Localizer2.GetLocalizedString("782"), instruction, TaskDialogButtons.Cancel, 100);
-									int choice = dialog.method_11();
-									if (dialog.method_3())
+									dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("2064"), Localizer2.GetLocalizedString("782"), instruction, TaskDialogButtons.Cancel, 100);
+									int choice = dialog.ShowDialog();
+									if (dialog.IsOpen)
 									{
 												DeleteLayerByName(layer.Name);
 												return false;
@@ -920,9 +920,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 						{
 									gclass1_0.RequestRefresh();
 						}
-						if (!IsBusy && gclass309_0 != null)
+						if (!IsBusy && radarDataManager != null)
 						{
-									gclass309_0.RequestProjectRefresh();
+									radarDataManager.RequestProjectRefresh();
 						}
 						TGIS_Extent layerExtent;
 						if (layer.CS != tgis_ViewerWnd_0.CS)
@@ -1025,7 +1025,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 												}
 												else
 												{
-															layerCtrl.gclass283_0.method_19(false);
+															layerCtrl.gclass283_0.DeleteCurrentLayer(false);
 												}
 									}
 									if (layer is TGIS_LayerVector vectorLayer)
@@ -1033,7 +1033,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 												ApplyStableState();
 												LayerOps.RegisterLayer(vectorLayer, option);
 									}
-									layerCtrl.gclass283_0.method_9();
+									layerCtrl.gclass283_0.RefreshGallery();
 						}
 						catch (System.Exception exception)
 						{

@@ -46,10 +46,10 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			if (ContainsLayerName(((TatukGIS.NDK.TGIS_Layer)layer).Name))
 			{
 				TaskDialog dialog = new TaskDialog(this);
-				dialog.method_8(1, Resources.unlock48, Localizer2.GetLocalizedString("633"), Localizer2.GetLocalizedString("634"));
-				dialog.method_8(2, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("635"));
-				dialog.method_10(restrucutre.Text, string.Format(Localizer2.GetLocalizedString("636"), ((TatukGIS.NDK.TGIS_Layer)layer).Caption), null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 2);
-				if (dialog.method_11() != 1)
+				dialog.AddButtonWithDetail(1, Resources.unlock48, Localizer2.GetLocalizedString("633"), Localizer2.GetLocalizedString("634"));
+				dialog.AddButtonWithDetail(2, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("635"));
+				dialog.ConfigureDialogWithDetails(restrucutre.Text, string.Format(Localizer2.GetLocalizedString("636"), ((TatukGIS.NDK.TGIS_Layer)layer).Caption), null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 2);
+				if (dialog.ShowDialog() != 1)
 				{
 					return;
 				}
@@ -119,7 +119,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			// imethod_10 when imethod_0 is true.
 			TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector)(object)tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
 			DrawOutletLinks(e.Renderer, layer);
-			if (method_11().imethod_0() && method_11().imethod_10(out layer))
+			if (GetRunoffSettings().IsEnabled() && GetRunoffSettings().imethod_10(out layer))
 			{
 				DrawOutletLinks(e.Renderer, layer);
 			}
@@ -128,7 +128,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				ShapeArrowRenderer.GetInstance().DrawInletArrows(e.Renderer);
 			}
-			method_10().method_172(e.Renderer);
+			GetMeshBuilder().method_172(e.Renderer);
 		}
 	}
 
@@ -357,7 +357,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			}
 			// While the script editor is docked in this window and has focus or its tab is
 			// selected, it receives every key, so the editor shortcuts override the map shortcuts.
-			if (scriptsForm.TopLevelControl == this && (scriptsForm.ContainsFocus || gclass280_1.IsSelected))
+			if (scriptsForm.TopLevelControl == this && (scriptsForm.ContainsFocus || draggableTab2.IsSelected))
 			{
 				scriptsForm.HandleKeyDown(scriptsForm, e);
 			}
@@ -422,7 +422,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		else if (key == Keys.J)
 		{
-			if (HydraulicPanel.ContainsFocus || gclass280_1.IsSelected)
+			if (HydraulicPanel.ContainsFocus || draggableTab2.IsSelected)
 			{
 				HydraulicPanel.RedrawProfiles();
 			}
@@ -433,7 +433,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		else if (key == Keys.M)
 		{
-			if (gcontrol11_1.SelectedTab.content is IListHost listHost)
+			if (tabStrip2.SelectedTab.content is IListHost listHost)
 			{
 				listHost.ShowMenu();
 			}
@@ -469,7 +469,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		if (key == Keys.H)
 		{
-			ShowReplaceDialog(GIStable.ContainsFocus || gclass280_3.IsSelected);
+			ShowReplaceDialog(GIStable.ContainsFocus || draggableTab4.IsSelected);
 			return;
 		}
 		if (key == Keys.I)
@@ -479,7 +479,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		if (key == Keys.L)
 		{
-			if (MapPanel.ContainsFocus || gclass280_0.IsSelected || layerCtrl.ContainsFocus)
+			if (MapPanel.ContainsFocus || draggableTab1.IsSelected || layerCtrl.ContainsFocus)
 			{
 				RegisterLayer(GetCurrentLayer(), false);
 				RefreshCurrentView();
@@ -526,7 +526,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			// Undo applies only when one of the three edit commands is checked, a shape is being
 			// edited, the editor can undo, and the map has focus. When ncommand_21 is checked, the
 			// attribute view is refreshed with the shape after undo.
-			if ((MapPanel.ncommand_16.Checked || MapPanel.ncommand_17.Checked || MapPanel.ncommand_21.Checked) && tgis_ViewerWnd_0.Editor.CurrentShape != null && tgis_ViewerWnd_0.Editor.CanUndo && (MapPanel.ContainsFocus || gclass280_0.IsSelected))
+			if ((MapPanel.ncommand_16.Checked || MapPanel.ncommand_17.Checked || MapPanel.ncommand_21.Checked) && tgis_ViewerWnd_0.Editor.CurrentShape != null && tgis_ViewerWnd_0.Editor.CanUndo && (MapPanel.ContainsFocus || draggableTab1.IsSelected))
 			{
 				tgis_ViewerWnd_0.Editor.Undo();
 				if (MapPanel.ncommand_21.Checked)
@@ -597,7 +597,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 	internal void ZoomToLayer(TatukGIS.NDK.TGIS_Layer layer)
 	{
-		if (layer != null && gclass280_0.Visible)
+		if (layer != null && draggableTab1.Visible)
 		{
 			// An extent starting at (0,0) is treated as never computed and is recalculated first.
 			if (layer.Extent.XMin == 0.0 && layer.Extent.YMin == 0.0)
@@ -627,19 +627,19 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 	private void HandleDeleteKey()
 	{
-		if ((MapPanel.ContainsFocus || gclass280_0.IsSelected) && MapPanel.ActiveControl is Nevron.UI.WinForm.Controls.NTextBox)
+		if ((MapPanel.ContainsFocus || draggableTab1.IsSelected) && MapPanel.ActiveControl is Nevron.UI.WinForm.Controls.NTextBox)
 		{
 			return;
 		}
-		if (!MapPanel.ContainsFocus && !gclass280_0.IsSelected && !layerCtrl.ContainsFocus)
+		if (!MapPanel.ContainsFocus && !draggableTab1.IsSelected && !layerCtrl.ContainsFocus)
 		{
 			if (Graph.ContainsFocus && Graph.EventsManager.dgvEvents.Focused)
 			{
-				Graph.EventsManager.method_25();
+				Graph.EventsManager.DeleteSelectedEvents();
 			}
-			else if (!HydraulicPanel.ContainsFocus && !gclass280_1.IsSelected)
+			else if (!HydraulicPanel.ContainsFocus && !draggableTab2.IsSelected)
 			{
-				if (NotesPanel.ContainsFocus || gclass280_9.IsSelected)
+				if (NotesPanel.ContainsFocus || draggableTab10.IsSelected)
 				{
 					NotesPanel.RemoveSelectedNotes(false);
 				}
@@ -668,17 +668,17 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			MapPanel.method_341();
 		}
-		else if (!HydraulicPanel.ContainsFocus && !gclass280_1.IsSelected)
+		else if (!HydraulicPanel.ContainsFocus && !draggableTab2.IsSelected)
 		{
-			if (!DetailsPanel.ContainsFocus && !gclass280_5.IsSelected)
+			if (!DetailsPanel.ContainsFocus && !draggableTab7.IsSelected)
 			{
-				if (!RightStatus.ContainsFocus && !gclass280_6.IsSelected)
+				if (!RightStatus.ContainsFocus && !draggableTab8.IsSelected)
 				{
-					if (!NotesPanel.ContainsFocus && !gclass280_9.IsSelected)
+					if (!NotesPanel.ContainsFocus && !draggableTab10.IsSelected)
 					{
-						if (!Graph.ContainsFocus && !gclass280_2.IsSelected)
+						if (!Graph.ContainsFocus && !draggableTab3.IsSelected)
 						{
-							if (!MapPanel.ContainsFocus && !gclass280_0.IsSelected)
+							if (!MapPanel.ContainsFocus && !draggableTab1.IsSelected)
 							{
 								if (layerCtrl.ContainsFocus)
 								{

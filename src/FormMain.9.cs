@@ -31,13 +31,13 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             if (layer == null || project == null)
             {
                 // With no vector layer or no project there is nothing to walk, so the key goes to
-                // method_370, which also handles keys for non-network layers.
-                method_370(key);
+                // PanViewer, which also handles keys for non-network layers.
+                PanViewer(key);
                 return;
             }
             // Under the SWMM engine, layers recognised by method_16 or method_17 get their own key
-            // handling first. If method_25 consumes the key, network stepping is skipped.
-            if (IsSwmmEngine() && (method_7().method_16(layer) || method_7().method_17(layer)) && method_7().layerSettings.ProcessKey(key))
+            // handling first. If GetMapFavorites consumes the key, network stepping is skipped.
+            if (IsSwmmEngine() && (GetTransectManager().method_16(layer) || GetTransectManager().method_17(layer)) && GetTransectManager().layerSettings.ProcessKey(key))
             {
                 return;
             }
@@ -47,7 +47,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             // stepping. Every other layer gets the generic key handling.
             if (!IsLayerTypeExtended(typeIndex) && !isNode)
             {
-                method_370(key);
+                PanViewer(key);
                 return;
             }
 
@@ -72,10 +72,10 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             else
             {
                 // Without Ctrl, stepping needs exactly one selected shape. With none or several
-                // selected, the key falls back to method_370.
+                // selected, the key falls back to PanViewer.
                 if (!AppHelpers.TryGetSingleSelectedShape(layer, out shape))
                 {
-                    method_370(key);
+                    PanViewer(key);
                     return;
                 }
             }
@@ -154,7 +154,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                 // nothing and the method returns.
                 if (node.Links.Count <= 0)
                 {
-                    gclass34_0.method_24();
+                    gclass34_0.PrepareProject();
                 }
                 link = null;
                 if (isNode)
@@ -306,7 +306,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
 
                 if (node.Links.Count <= 0)
                 {
-                    gclass34_0.method_24();
+                    gclass34_0.PrepareProject();
                 }
                 link = null;
                 if (isNode)
@@ -484,7 +484,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
 
                 if (node.Links.Count <= 0)
                 {
-                    gclass34_0.method_24();
+                    gclass34_0.PrepareProject();
                 }
                 link = null;
                 // Finds where the reference link sits in the node's link list. If it is absent,
@@ -740,7 +740,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
 
                 if (node.Links.Count <= 0)
                 {
-                    gclass34_0.method_24();
+                    gclass34_0.PrepareProject();
                 }
                 link = null;
                 for (index = 0; index < node.Links.Count; index++)
@@ -1029,7 +1029,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                 nodeShape = gclass27_0.FindShapeInAnyLayer(inletNode);
                 // Nothing is added unless both the node data and the link data can be filled in,
                 // which keeps the two lists aligned.
-                if (gclass34_0.method_21(nodeShape, nodeData, true) && gclass34_0.method_19(shape, linkData))
+                if (gclass34_0.LoadNode(nodeShape, nodeData, true) && gclass34_0.LoadConduit(shape, linkData))
                 {
                     NodeChain.Insert(0, nodeData);
                     Categories.Insert(0, linkData);
@@ -1041,7 +1041,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             else if (AppHelpers.EqualsIgnoreCaseTrimmed(NodeChain[NodeChain.Count - 1].string_0, inletNode))
             {
                 nodeShape = gclass27_0.FindShapeInAnyLayer(outletNode);
-                if (gclass34_0.method_21(nodeShape, nodeData, true) && gclass34_0.method_19(shape, linkData))
+                if (gclass34_0.LoadNode(nodeShape, nodeData, true) && gclass34_0.LoadConduit(shape, linkData))
                 {
                     NodeChain.Add(nodeData);
                     Categories.Add(linkData);
@@ -1055,7 +1055,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         {
             // An empty chain starts as inlet node, link, outlet node.
             nodeShape = gclass27_0.FindShapeInAnyLayer(inletNode);
-            if (gclass34_0.method_21(nodeShape, nodeData, true) && gclass34_0.method_19(shape, linkData))
+            if (gclass34_0.LoadNode(nodeShape, nodeData, true) && gclass34_0.LoadConduit(shape, linkData))
             {
                 NodeChain.Add(nodeData);
                 Categories.Add(linkData);
@@ -1064,7 +1064,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             }
             nodeShape = gclass27_0.FindShapeInAnyLayer(outletNode);
             nodeData = new NodeElevationData();
-            if (gclass34_0.method_21(nodeShape, nodeData, true))
+            if (gclass34_0.LoadNode(nodeShape, nodeData, true))
             {
                 NodeChain.Add(nodeData);
                 SetShapeSelected(nodeShape, true);
@@ -1250,7 +1250,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             {
                 text = "https://support.example/redirect.aspx?item=Contact";
             }
-            else if (gclass280_1.Visible && HydraulicPanel.IsOverPanelLayoutButton())
+            else if (draggableTab2.Visible && HydraulicPanel.IsOverPanelLayoutButton())
             {
                 text = "https://support.example/redirect.aspx?item=Contact";
             }
@@ -1258,34 +1258,34 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             {
                 // Each gclass280 field is tested together with the control it sits beside, so a
                 // selected dock tab counts the same as focus.
-                if (!DetailsPanel.ContainsFocus && !gclass280_5.IsSelected)
+                if (!DetailsPanel.ContainsFocus && !draggableTab7.IsSelected)
                 {
-                    if (!Graph.ContainsFocus && !gclass280_2.IsSelected)
+                    if (!Graph.ContainsFocus && !draggableTab3.IsSelected)
                     {
-                        if (!MapPanel.ContainsFocus && !gclass280_0.IsSelected)
+                        if (!MapPanel.ContainsFocus && !draggableTab1.IsSelected)
                         {
-                            if (!HydraulicPanel.ContainsFocus && !gclass280_1.IsSelected)
+                            if (!HydraulicPanel.ContainsFocus && !draggableTab2.IsSelected)
                             {
-                                if (!RightStatus.ContainsFocus && !gclass280_6.IsSelected)
+                                if (!RightStatus.ContainsFocus && !draggableTab8.IsSelected)
                                 {
-                                    if (!GIStable.ContainsFocus && !gclass280_3.IsSelected)
+                                    if (!GIStable.ContainsFocus && !draggableTab4.IsSelected)
                                     {
-                                        if (!this.Documentation.ContainsFocus && !gclass280_4.IsSelected)
+                                        if (!this.Documentation.ContainsFocus && !draggableTab5.IsSelected)
                                         {
-                                            if (!scriptsForm.ContainsFocus && !gclass280_7.IsSelected)
+                                            if (!scriptsForm.ContainsFocus && !draggableTab6.IsSelected)
                                             {
-                                                if (!attrCtrl.ContainsFocus && !gclass280_8.IsSelected)
+                                                if (!attrCtrl.ContainsFocus && !draggableTab9.IsSelected)
                                                 {
-                                                    if (!NotesPanel.ContainsFocus && !gclass280_9.IsSelected)
+                                                    if (!NotesPanel.ContainsFocus && !draggableTab10.IsSelected)
                                                     {
-                                                        if (!scriptsForm.ContainsFocus && !gclass280_7.IsSelected)
+                                                        if (!scriptsForm.ContainsFocus && !draggableTab6.IsSelected)
                                                         {
                                                             if (BackstageVisible())
                                                             {
                                                                 HelpAwareForm.OpenHelpTopic(111);
                                                                 return;
                                                             }
-                                                            if (pnlLeft.ContainsFocus || gclass280_11.IsSelected)
+                                                            if (pnlLeft.ContainsFocus || draggableTab12.IsSelected)
                                                             {
                                                                 item = "project";
                                                             }
@@ -1388,13 +1388,13 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         {
             return;
         }
-        // While gclass309_0 holds a shape file, the arrow keys go to method_370 instead of network
+        // While radarDataManager holds a shape file, the arrow keys go to PanViewer instead of network
         // stepping, and only while the map has focus.
-        if (gclass309_0 != null && gclass309_0.HasShapeFile() && ( e.KeyCode == Keys.Up || e.KeyCode == Keys.Down || e.KeyCode == Keys.Left || e.KeyCode == Keys.Right ))
+        if (radarDataManager != null && radarDataManager.HasShapeFile() && ( e.KeyCode == Keys.Up || e.KeyCode == Keys.Down || e.KeyCode == Keys.Left || e.KeyCode == Keys.Right ))
         {
-            if (MapPanel.ContainsFocus || gclass280_0.IsSelected)
+            if (MapPanel.ContainsFocus || draggableTab1.IsSelected)
             {
-                method_370(e.KeyCode);
+                PanViewer(e.KeyCode);
             }
 
             return;
@@ -1421,7 +1421,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
 
             if (e.KeyCode == Keys.Up || e.KeyCode == Keys.Down || e.KeyCode == Keys.Left || e.KeyCode == Keys.Right)
             {
-                if (MapPanel.ContainsFocus || gclass280_0.IsSelected)
+                if (MapPanel.ContainsFocus || draggableTab1.IsSelected)
                 {
                     NavigateSelection(e.KeyCode);
                 }
@@ -1447,7 +1447,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                     RunSimulation(false, false, true, null);
                 }
             }
-            else if ((e.KeyCode == Keys.ControlKey || e.KeyValue == 17) && (MapPanel.ContainsFocus || gclass280_0.IsSelected))
+            else if ((e.KeyCode == Keys.ControlKey || e.KeyValue == 17) && (MapPanel.ContainsFocus || draggableTab1.IsSelected))
             {
                 // Pressing Ctrl over the map resets the viewer mode. This can switch the map into
                 // edit mode when method_63 reports editing.

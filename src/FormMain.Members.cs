@@ -39,8 +39,6 @@ public partial class FormMain
 
 	internal TGIS_ViewerWnd GIS => viewerWnd;
 
-	internal MapControl mapControl_0 => MapPanel;
-
 	// The open project file.
 	internal ProjectFile gclass1_0
 	{
@@ -61,8 +59,6 @@ public partial class FormMain
 	internal ProjectFile State => projectFile;
 
 	internal ProjectFile ScenarioManager => projectFile;
-
-	internal RadarDataManager gclass309_0 => radarDataManager;
 
 	internal RadarDataManager RadarManager => radarDataManager;
 
@@ -114,16 +110,11 @@ public partial class FormMain
 		set => startupArguments = value;
 	}
 
-	// One ShapeNameIndex per object type.
-	internal ShapeNameIndex[] struct37_0 => shapeNameIndexes;
-
 	internal ShapeNameIndex[] shapeIndexes
 	{
 		get => shapeNameIndexes;
 		set => shapeNameIndexes = value;
 	}
-
-	internal LocationPaths method_5() => locationPaths;
 
 	internal LocationPaths GetSettings() => locationPaths;
 
@@ -131,48 +122,20 @@ public partial class FormMain
 
 	internal LocationPaths GetFolderHistory() => locationPaths;
 
-	internal RealtimeRunManager method_6() => GetRealtimeRunManager();
-
-	internal TransectManager2 method_7() => GetTransectManager();
-
-	internal ReportManager method_8() => GetReportManager();
-
-	internal KmlSettings method_9() => GetKmlSettings();
-
-	internal MeshBuilder method_10() => GetMeshBuilder();
-
 	internal MeshBuilder Get2DSetup() => GetMeshBuilder();
 
-	internal RunoffSettings method_11() => GetRunoffSettings();
-
-	internal ErosionLabels method_12() => GetErosionLabels();
-
-	internal Dictionary<string, MapFavorite> method_25() => GetMapFavorites();
-
 	internal Dictionary<string, MapFavorite> GetSavedMaps() => GetMapFavorites();
-
-	internal Dictionary<string, GraphFavorite> method_26() => GetGraphFavorites();
 
 	internal Dictionary<string, GraphFavorite> GetSavedGraphs() => GetGraphFavorites();
 
 	internal Dictionary<string, GraphFavorite> GetFavorites() => GetGraphFavorites();
 
-	internal Dictionary<string, bool> method_27() => GetFlagsByName();
-
-	internal Dictionary<string, bool> method_28() => GetVisibilityByName();
-
 	// IProjectProvider and IProgressBar members under their other names.
 	internal TProject imethod_0() => GetProject();
-
-	internal PCSWMM.EPANET.TProject2 imethod_1() => GetEpanetProject();
-
-	internal FileRegistry imethod_2() => GetContext();
 
 	internal void imethod_15(int value, int doEvents) => SetRange(value, doEvents);
 
 	internal void imethod_16(int value) => Step(value);
-
-	internal int method_111() => ProgressMaximum2();
 
 	internal void RestoreExtent(bool animate, TGIS_Extent extent) => ZoomToExtent(extent, animate);
 
@@ -195,12 +158,7 @@ public partial class FormMain
 
 	internal bool IsEpanetProject() => IsEpanetEngine();
 
-	internal TGIS_Layer method_19() => GetCurrentLayer();
-
 	internal TGIS_Layer GetSelectedLayer() => GetCurrentLayer();
-
-	// Dialogs take the main window's font and button look.
-	internal static void smethod_37(Control form) => ApplyButtonTheme(form);
 
 	internal static void ApplyFormStyle(Form form) => ApplyButtonTheme(form);
 
@@ -218,8 +176,6 @@ public partial class FormMain
 
 	internal static void ApplyDialogSettings(Form form) => ApplyButtonTheme(form);
 
-	internal static void smethod_36(List<NButton> buttons) => ApplyButtonRenderers(buttons);
-
 	// Panel colours, set by ApplyColorScheme and when the settings load.
 	internal Color windowColor;
 
@@ -233,19 +189,11 @@ public partial class FormMain
 
 	internal Color PanelColor => windowColor;
 
-	internal Color color_4 => errorColor;
-
-	internal Color color_5 => warningColor;
-
-	internal Color color_6 => okColor;
-
 	internal Color statusErrorColor => errorColor;
 
 	internal Color statusWarningColor => warningColor;
 
 	internal Color statusOkColor => okColor;
-
-	internal static Color color_7 => darkGrayColor;
 
 	// The height of list rows, set when the settings load.
 	internal int rowHeight;
@@ -325,33 +273,11 @@ public partial class FormMain
 		set => draggableTab12 = value;
 	}
 
-	internal DraggableTab gclass280_0 => draggableTab1;
-
-	internal DraggableTab gclass280_1 => draggableTab2;
-
-	internal DraggableTab gclass280_2 => draggableTab3;
-
-	internal DraggableTab gclass280_3 => draggableTab4;
-
-	internal DraggableTab gclass280_4 => draggableTab5;
-
-	internal DraggableTab gclass280_5 => draggableTab7;
-
-	internal DraggableTab gclass280_6 => draggableTab8;
-
-	internal DraggableTab gclass280_7 => draggableTab6;
-
-	internal DraggableTab gclass280_8 => draggableTab9;
-
-	internal DraggableTab gclass280_9 => draggableTab10;
-
 	internal DraggableTab gclass280_10
 	{
 		get => draggableTab11;
 		set => draggableTab11 = value;
 	}
-
-	internal DraggableTab gclass280_11 => draggableTab12;
 
 	// The tab strips and the toolbar of the top bar, created in InitializeToolbars.
 	internal TabStrip gcontrol11_0
@@ -359,8 +285,6 @@ public partial class FormMain
 		get => tabStrip1;
 		set => tabStrip1 = value;
 	}
-
-	internal TabStrip gcontrol11_1 => tabStrip2;
 
 	internal TabStrip gcontrol11_2
 	{
@@ -373,10 +297,6 @@ public partial class FormMain
 		get => styledToolbar;
 		set => styledToolbar = value;
 	}
-
-	// The status bar's buttons and panels.
-	// The flooding and surcharge warning button and its panel.
-	internal StatusButton statusButton_3 => extraStatusButton1;
 
 	internal StatusButton StatusButtonWarning => extraStatusButton1;
 
@@ -415,8 +335,6 @@ public partial class FormMain
 		get => extraStatusButton3;
 		set => extraStatusButton3 = value;
 	}
-
-	internal NStatusBarPanel nstatusBarPanel_0 => statusPanel1;
 
 	internal NStatusBarPanel staWarning => statusPanel1;
 
@@ -600,8 +518,6 @@ public partial class FormMain
 		set => dateTimeFormat = value;
 	}
 
-	internal DateTimeFormatInfo dateTimeFormatInfo_0 => dateTimeFormat;
-
 	internal List<int> selectedIndexes
 	{
 		get => indexList;
@@ -618,8 +534,6 @@ public partial class FormMain
 
 	internal Process mainProcess => childProcess;
 
-	internal LayoutManager class975_0 => layoutManager;
-
 	internal IndexSetHelper class344_0
 	{
 		get => indexSetHelper;
@@ -634,8 +548,6 @@ public partial class FormMain
 
 	internal Control7 splitterControl => extraControl;
 
-	internal Control7 control7_0 => extraControl;
-
 	// Set while the constructor runs.
 	private bool isStarting;
 
@@ -649,14 +561,6 @@ public partial class FormMain
 	private int projectionLabelWidth;
 
 	private int versionLabelWidth;
-
-	private int int_2 => modeLabelWidth;
-
-	private int int_3 => unitLabelWidth;
-
-	private int int_5 => versionLabelWidth;
-
-	private int int_6 => projectionLabelWidth;
 
 	// File dialog filters, built by BuildFileFilters.
 	private string vectorFileFilter
@@ -760,15 +664,6 @@ public partial class FormMain
 
 	internal bool drawObstructions;
 
-	// Captions loaded by InitializeResources.
-	internal static string string_41 => localizedLabel2;
-
-	internal static string string_42 => localizedLabel3;
-
-	internal static string string_43 => localizedLabel4;
-
-	internal static string string_44 => localizedLabel5;
-
 	private string runoffLabel => localizedLabel2;
 
 	private string routingLabel => localizedLabel3;
@@ -779,9 +674,6 @@ public partial class FormMain
 
 	private string floodingLabel => AppDataFolder;
 
-	// The text shown for a value that is not available.
-	internal static string string_46 => localizedLabel6;
-
 	internal static string MissingValueText => localizedLabel6;
 
 	internal static string NotAvailableText => localizedLabel6;
@@ -791,9 +683,6 @@ public partial class FormMain
 	internal static string NullDisplayText => localizedLabel6;
 
 	private string notAvailableText => localizedLabel6;
-
-	// The user's name, used as the author of notes and packages.
-	internal static string string_48 => userDisplayName;
 
 	// The program's folder, set at start-up.
 	internal static string string_60

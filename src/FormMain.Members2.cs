@@ -101,8 +101,6 @@ public partial class FormMain
 
 	internal TGIS_Shape GetLinkShape(string name) => FindLinkShape(name);
 
-	internal TGIS_Shape method_64(string name) => FindLinkShape(name);
-
 	// Any object type: subcatchments, then nodes, then links.
 	internal TGIS_Shape FindShape(string name) => FindShapeInRange(0, LastLinkIndex, name);
 
@@ -124,8 +122,6 @@ public partial class FormMain
 	internal string SetShapeValue(TGIS_Shape shape, string field, object value, bool refresh, List<PCSWMM.LyrProp.TField> fields, bool updateModel) => SetShapeAttribute(shape, field, value, refresh, fields, updateModel);
 
 	internal string SetShapeField(TGIS_Shape shape, string field, object value, bool refresh, List<PCSWMM.LyrProp.TField> fields, bool updateModel) => SetShapeAttribute(shape, field, value, refresh, fields, updateModel);
-
-	internal string method_470(TGIS_Shape shape, string field, object value, bool refresh, List<PCSWMM.LyrProp.TField> fields, bool updateModel) => SetShapeAttribute(shape, field, value, refresh, fields, updateModel);
 
 	// The managers the window holds, under the names their callers use.
 	internal MeshBuilder Get2DManager() => GetMeshBuilder();
@@ -253,13 +249,6 @@ public partial class FormMain
 		form.Location = new Point(topRight.X - form.Width, topRight.Y);
 	}
 
-	// Engine tests under their other names.
-	internal bool method_635() => IsSwmmEngine();
-
-	internal bool method_636() => IsEpanetEngine();
-
-	internal TBaseProject method_4() => GetActiveProject();
-
 	internal bool IsProjectOpen() => HasOpenProject();
 
 	internal bool IsModelOpen() => GetActiveProject() != null;
@@ -275,9 +264,6 @@ public partial class FormMain
 		}
 		return SwmmVersions.GetNumber(gclass1_0.swmmVersion) >= 52001;
 	}
-
-	// Messages: long texts go to the log window or a text viewer, errors to the error box.
-	internal void method_766(string text, string caption) => WriteLogMessage(text, caption);
 
 	internal void ShowReport(string text, string caption) => WriteLogMessage(text, caption);
 
@@ -295,10 +281,6 @@ public partial class FormMain
 	internal void ClearStatus() => HideRadarWait();
 
 	internal void HideStatus() => HideRadarWait();
-
-	internal string method_627(TGIS_CSCoordinateSystem cs) => GetCsDescription(cs);
-
-	internal int method_498(string layerName) => GetLayerNameIndex(layerName);
 
 	internal bool IsProjectLayer(string layerName) => GetLayerNameIndex(layerName) >= 0;
 
@@ -403,11 +385,6 @@ public partial class FormMain
 
 	internal ProfileView ProfilePanel => HydraulicPanel;
 
-	// The hydraulic grade line (profile) view.
-	internal ProfileView dhgl_0 => HydraulicPanel;
-
-	internal PrintSettings[] gclass125_0 => printSettings;
-
 	// The window is the host of its docked panels.
 	internal FormMain dockHost => this;
 
@@ -504,9 +481,6 @@ public partial class FormMain
 	// Tools that take the map's mouse-move for a while hand it back through this name.
 	internal void Viewer_MouseMove(object sender, MouseEventArgs e) => gisViewer_MouseMove(sender, e);
 
-	// Arrow keys that no network step takes pan the map.
-	private void method_370(Keys key) => PanViewer(key);
-
 	// The folders last used by the file dialogs.
 	internal LocationPaths GetUserSettings() => locationPaths;
 
@@ -518,8 +492,6 @@ public partial class FormMain
 	internal ProjectFile swmmModel => projectFile;
 
 	internal KmlSettings GetKmlExporter() => GetKmlSettings();
-
-	internal AnalysisState class154_0 => ModelBridge;
 
 	internal ProjectControl projectWindow => ProjectCtrl;
 
@@ -577,10 +549,6 @@ public partial class FormMain
 
 	internal ShapeNameIndex[] LayerIndexes => shapeNameIndexes;
 
-	internal TGIS_Shape method_396(TGIS_LayerVector layer, TGIS_Point point) => FindShapeAt(layer, point);
-
-	private TGIS_Shape method_397(TGIS_LayerVector layer, TGIS_Point point) => FindShapeAt(layer, point);
-
 	internal string GetChineseFontName() => GetFontName();
 
 	internal TGIS_Layer GetActiveLayer() => GetCurrentLayer();
@@ -607,7 +575,7 @@ public partial class FormMain
 	// The program's folder and the user's name.
 	internal static string ApplicationFolder => string_60;
 
-	internal static string UserName => string_48;
+	internal static string UserName => userDisplayName;
 
 	// Marks the project modified and refreshes its save and run status.
 	internal void SetProjectChanged(bool changed) => RefreshStatusSafe(changed);
@@ -615,14 +583,6 @@ public partial class FormMain
 	internal void method_487(bool checkResults) => RefreshStatusSafe(checkResults);
 
 	internal void MarkModified(bool changed) => SetProjectChanged(changed);
-
-	// Whether the layer is one of the project's own layers.
-	internal bool method_236(string layerName) => IsKnownLayerName(layerName);
-
-	// After shapes change: the map is drawn again and the attribute panel refreshed.
-	internal void method_771() => RefreshViewer();
-
-	internal void method_459() => RefreshAttributesAsync();
 
 	// The remembered folders, by slot.
 	internal LocationPaths GetMapControl() => locationPaths;
@@ -789,8 +749,6 @@ public partial class FormMain
 
 	internal void AddLayer(IGIS_Viewer viewer, TGIS_Layer layer, bool refreshLayerList) => AddLayerMarshalled(viewer, layer, refreshLayerList);
 
-	internal void method_797(TGIS_Layer layer, bool refreshLayerList) => AddLayerWithRefresh(layer, refreshLayerList);
-
 	internal RealtimeRunManager GetEditState() => GetRealtimeRunManager();
 
 	internal FormMain GetProfileEditor() => this;
@@ -798,8 +756,6 @@ public partial class FormMain
 	internal FormMain GetAttributeEditor() => this;
 
 	internal TransectManager2 Layers() => GetTransectManager();
-
-	internal AnalysisState class26_0 => ModelBridge;
 
 	internal ProjectFile ProfileLoader => projectFile;
 
@@ -835,8 +791,6 @@ public partial class FormMain
 
 	// Layers registered with the layer manager (Ctrl+L) are locked against editing.
 	internal bool IsLayerLocked(string layerName) => ContainsLayerName(layerName);
-
-	internal bool method_346(string layerName) => ContainsLayerName(layerName);
 
 	internal bool RegisterLayerOption => bool_8;
 
@@ -928,15 +882,11 @@ public partial class FormMain
 
 	internal Color CursorLineColor => Nevron.UI.WinForm.Controls.NUIManager.Palette.Highlight;
 
-	internal Color color_1 => Nevron.UI.WinForm.Controls.NUIManager.Palette.Highlight;
-
 	// The grid-run requester sends its address (kept in SecondaryLockName) and then the port it
 	// listens on, which RemoteListener.HandleRequest stores in remoteJobCount; workers report back there.
 	internal int remote_port => remoteJobCount;
 
 	internal void method_827(Graphics graphics, ToolbarDecorator decorator) => PaintSplitterLines(graphics, decorator);
-
-	internal void method_352(bool addNewField, PCSWMM.LyrProp.TField field) => ShowRestructureDialog(addNewField, field);
 
 	internal void UpdateLayerList() => RefreshLayerList();
 
@@ -954,8 +904,6 @@ public partial class FormMain
 
 	// Offsets are depths when the project's LINK_OFFSETS option (Options slot 27) is DEPTH.
 	internal bool UsesDepthOffsets() => GetProject() != null && GetProject().IsSpecialOptionSet();
-
-	internal bool method_579() => HasValidConduits();
 
 	internal void GetSelectionState(out bool hasSelection, out bool isMultiple, out TGIS_Shape selectedShape) => GetSelectedShapeState(out hasSelection, out isMultiple, out selectedShape);
 
@@ -1032,21 +980,7 @@ public partial class FormMain
 
 	internal bool method_452(out TGIS_LayerVector layer) => TryGetVectorLayer(out layer);
 
-	internal void method_523(List<TGIS_LayerVector> layers) => DeleteLayerShapes(layers);
-
-	internal string[] method_190() => GetLayerNames();
-
-	internal void method_619(FieldCatalog.MapUnitKind units, bool apply) => SetMapUnits(units, apply);
-
-	internal void method_620(TGIS_CSCoordinateSystem cs) => SetCoordinateSystem(cs);
-
-	internal void method_623(TGIS_CSCoordinateSystem cs) => ChangeCoordinateSystem(cs);
-
-	internal void method_625() => SyncUnitsWithCs();
-
 	internal ConduitProfileBuilder PathwayTracer => ConduitProfileBuilder.GetInstance();
-
-	internal void method_321(string layerName) => RemoveLayerIfPresent(layerName);
 
 	internal bool ShowInletFields() => HasInletSupport();
 
@@ -1124,12 +1058,7 @@ public partial class FormMain
 		new FormSelect(this).Show();
 	}
 
-	internal void method_529() => ShowSelectDialog();
-
 	private Color progressColor => NUIManager.Palette.ControlText;
-
-	// After the first layer is added to an empty viewer, the view zooms to it.
-	private void method_363(TGIS_Layer layer) => ZoomToLayer(layer);
 
 	// The subcatchment controller and the shape reader are the window's own shape registration
 	// and the profile tracer's node and conduit loaders.
@@ -1154,8 +1083,6 @@ public partial class FormMain
 	// The mouse wheel zoom speed setting (1 to 100).
 	internal int int_17 => mouseWheelSpeed;
 
-	internal NPopup method_809(Control control) => CreatePopup(control);
-
 	// Re-enables the map commands for the current selection.
 	internal void UpdateCommandStates() => MapPanel.RefreshCommandStatesFromForm();
 
@@ -1168,21 +1095,8 @@ public partial class FormMain
 		}
 	}
 
-	internal void method_425(MapControl.EditModes editMode) => SetEditMode(editMode);
-
-	// The union command opens its dialog instead of entering an edit mode.
-	internal void method_518() => ShowShapeUnionDialog();
-
-	internal void method_515(bool animate, TGIS_Extent extent) => RestoreExtent(animate, extent);
-
 	// The map's previous and next extent commands step through the zoom history.
 	internal bool CanRedo() => CanGoForward();
-
-	internal void method_551() => DecrementBusyDepth();
-
-	internal void method_552() => IncrementBusyDepth();
-
-	internal void method_491() => DeleteSelection();
 
 	// Commits the shape edit in progress before the active layer is exported.
 	internal FormMain LayerEditor => this;

@@ -54,9 +54,6 @@ public partial class FormMain
 		new ShapePaster().Paste();
 	}
 
-	// The clipboard button runs the same action when its arrow style offers no pop-up.
-	internal void method_526() => RunFocusedClipboardAction();
-
 	internal GClass301 Options => ModelBridge.Options;
 
 	internal GClass301 GetOptions() => ModelBridge.Options;

@@ -13,14 +13,7 @@ public partial class FormMain
 	// Flags the window keeps; the tools read them to choose between fields and code paths.
 	internal bool bool_9;
 
-	internal bool bool_10 => IsMapReady;
-
-	// The tools' depth-or-rim choice: the "Update Rim Elev" setting, as FormSetDrop and FormSetRim read it.
-	internal bool bool_11 => ShowNotes;
-
 	internal bool bool_15;
-
-	internal bool bool_33 => IsToolsBrowserShown;
 
 	internal bool HighlightSelection;
 

@@ -6,15 +6,6 @@ using TatukGIS.NDK;
 /// </summary>
 public partial class FormMain
 {
-	// The engine version button: the prefix of the 5.2 (and later) versions, and of the earlier
-	// ones; the version name follows directly, as for EPANET.
-	private static string string_25 => openSwmmName;
-
-	private static string string_24 => "SWMM";
-
-	// The tooltip of the engine version button, rebuilt with the other captions.
-	private static string string_63 => formattedHelpMessage;
-
 	// The line over the docked panels that follows the documents list (DocumentList.linkedView).
 	internal Control7 previewPopup
 	{

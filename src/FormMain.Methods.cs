@@ -184,9 +184,9 @@ public partial class FormMain
 				FormFloating floatingForm = new FormFloating();
 				if (section == ReportSection.Value0)
 				{
-					floatingForm.ShowForItem(this.gclass280_5);
+					floatingForm.ShowForItem(this.draggableTab7);
 				}
-				floatingForm.ShowForItem(this.gclass280_2);
+				floatingForm.ShowForItem(this.draggableTab3);
 				floatingForm.Location = new System.Drawing.Point(left, top);
 				floatingForm.Size = new System.Drawing.Size(width, height);
 				floatingForm.WindowState = FormWindowState.Maximized;
@@ -258,25 +258,25 @@ public partial class FormMain
 		{
 			return;
 		}
-		// While results are loaded, 2D cell layers and the two result layers named in method_10
+		// While results are loaded, 2D cell layers and the two result layers named in GetMeshBuilder
 		// cannot be deleted.
-		if (FormMain.HasResults && this.method_10().bool_4)
+		if (FormMain.HasResults && this.GetMeshBuilder().bool_4)
 		{
 			if (VectorLayerExtensions.Is2DCellsLayer(this.GetCurrentLayer()))
 			{
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("666"), MessageBoxIcon.Hand);
 				return;
 			}
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(this.GetCurrentLayer().Name, this.method_10().string_53))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(this.GetCurrentLayer().Name, this.GetMeshBuilder().string_53))
 			{
 				return;
 			}
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(this.GetCurrentLayer().Name, this.method_10().string_54))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(this.GetCurrentLayer().Name, this.GetMeshBuilder().string_54))
 			{
 				return;
 			}
 		}
-		if (this.method_11().method_3(this.GetCurrentLayer()))
+		if (this.GetRunoffSettings().IsSubcatchmentLayer(this.GetCurrentLayer()))
 		{
 			return;
 		}
@@ -301,9 +301,9 @@ public partial class FormMain
 				return;
 			}
 		}
-		if (this.gclass309_0 != null && this.GetProject() == null)
+		if (this.radarDataManager != null && this.GetProject() == null)
 		{
-			this.gclass309_0.RequestProjectRefresh();
+			this.radarDataManager.RequestProjectRefresh();
 		}
 	}
 
@@ -332,16 +332,16 @@ public partial class FormMain
 		{
 			this.RefreshStatusSafe(false);
 			this.DetailsPanel.SetPendingRefresh(true);
-			if (this.gclass280_5.Visible)
+			if (this.draggableTab7.Visible)
 			{
 				this.DetailsPanel.RefreshAsync(true, false);
 			}
 			for (int i = 0; i < this.gclass1_0.Scenarios.Count; i++)
 			{
 				// Only the scenario whose file matches the current input file gets the new title.
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(this.gclass1_0.InputFilePath, this.gclass1_0.Scenarios[i].method_12()))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(this.gclass1_0.InputFilePath, this.gclass1_0.Scenarios[i].InputPath))
 				{
-					this.gclass1_0.Scenarios[i].method_24(project.Title);
+					this.gclass1_0.Scenarios[i].SetDescriptionFirstLine(project.Title);
 					return;
 				}
 			}
@@ -367,9 +367,9 @@ public partial class FormMain
 		TBaseProject tbaseProject = this.GetActiveProject();
 		if (tbaseProject == null)
 		{
-			if (this.gclass309_0.HasShapeFile())
+			if (this.radarDataManager.HasShapeFile())
 			{
-				this.gclass309_0.RequestProjectRefresh();
+				this.radarDataManager.RequestProjectRefresh();
 			}
 			return;
 		}
@@ -405,7 +405,7 @@ public partial class FormMain
 
 	private void CommitLastFunction()
 	{
-		FileType fileType = this.GetContext().method_1();
+		FileType fileType = this.GetContext().GetSelectedFile();
 		if (fileType != null && fileType.Fns != null)
 		{
 			// Scans backwards and stops at index 1, so the entry at index 0 is never examined;
@@ -469,11 +469,11 @@ public partial class FormMain
 		{
 			return false;
 		}
-		if (!this.method_6().method_0() && !this.method_6().method_1())
+		if (!this.GetRealtimeRunManager().method_0() && !this.GetRealtimeRunManager().method_1())
 		{
 			if (this.GetCurrentLayer() != null && !(this.GetCurrentLayer() is TGIS_LayerPixel))
 			{
-				if (!this.gclass280_0.Visible)
+				if (!this.draggableTab1.Visible)
 				{
 					FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("667"), MessageBoxIcon.Hand);
 					return false;
@@ -482,7 +482,7 @@ public partial class FormMain
 			}
 			return false;
 		}
-		this.method_6().method_40();
+		this.GetRealtimeRunManager().method_40();
 		return false;
 	}
 
@@ -544,9 +544,9 @@ public partial class FormMain
 						return;
 					}
 				}
-				else if (this.method_7().method_16(tgis_Shape.Layer) || this.method_7().method_17(tgis_Shape.Layer))
+				else if (this.GetTransectManager().method_16(tgis_Shape.Layer) || this.GetTransectManager().method_17(tgis_Shape.Layer))
 				{
-					this.method_7().method_50(tgis_Shape, true);
+					this.GetTransectManager().OnTransectShapeChanged(tgis_Shape, true);
 				}
 				this.tgis_ViewerWnd_0.Editor.DeleteShape();
 				this.RefreshStatusSafe(isNetworkLayer);
@@ -836,19 +836,19 @@ public partial class FormMain
 		{
 			this.DeleteNodesAndLinks(layer, uids, null);
 		}
-		else if (!this.method_7().method_16(layer) && !this.method_7().method_17(layer))
+		else if (!this.GetTransectManager().method_16(layer) && !this.GetTransectManager().method_17(layer))
 		{
 			ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("679"), layer.Name), uids.Count, false);
-			bool isTracked = this.method_11().method_3(layer);
+			bool isTracked = this.GetRunoffSettings().IsSubcatchmentLayer(layer);
 			for (int i = 0; i < uids.Count; i++)
 			{
-				// Tracked layers hand each shape to method_11 rather than deleting it directly
+				// Tracked layers hand each shape to GetRunoffSettings rather than deleting it directly
 				// from the layer.
 				if (isTracked)
 				{
 					TGIS_Shape tgis_Shape = layer.GetShape(uids[i]);
 					tgis_Shape = tgis_Shape.MakeEditable();
-					this.method_11().DeleteShape(tgis_Shape);
+					this.GetRunoffSettings().DeleteShape(tgis_Shape);
 				}
 				else
 				{
@@ -860,16 +860,16 @@ public partial class FormMain
 		}
 		else
 		{
-			this.method_7().method_51(layer, uids);
+			this.GetTransectManager().DeleteTransects(layer, uids);
 		}
 		// The layer extent is recalculated after removal so zoom-to-layer does not include the
 		// deleted shapes.
 		layer.RecalcExtent();
-		if (this.IsSwmmEngine() && this.method_10().bool_4)
+		if (this.IsSwmmEngine() && this.GetMeshBuilder().bool_4)
 		{
-			this.method_10().method_275(layer);
+			this.GetMeshBuilder().method_275(layer);
 		}
-		this.layerCtrl.gclass283_0.method_9();
+		this.layerCtrl.gclass283_0.RefreshGallery();
 		this.RefreshStatusSafe(isNetworkLayer);
 		if (this.GIStable.IsLayerNamed(layer.Name))
 		{
@@ -913,7 +913,7 @@ public partial class FormMain
 		}
 		if (this.IsLayerTypeEnabled(typeIndex))
 		{
-			this.gclass34_0.method_24();
+			this.gclass34_0.PrepareProject();
 			for (int j = 0; j < names.Count; j++)
 			{
 				TBaseNode tbaseNode = tbaseProject.LookupNode(objectType, names[j]);
@@ -977,7 +977,7 @@ public partial class FormMain
 		{
 			layer.Delete(uids[m]);
 			// names[m] corresponds to uids[m] because both lists were filled in the same order.
-			this.struct37_0[typeIndex].Unregister(names[m]);
+			this.shapeNameIndexes[typeIndex].Unregister(names[m]);
 			progress.Increment(0);
 		}
 		tbaseProject.DeleteObjects(objectType, names);
@@ -1018,7 +1018,7 @@ public partial class FormMain
 					layer = (TGIS_LayerVector)this.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[typeIndex]);
 				}
 				string id = value.ID;
-				this.struct37_0[typeIndex].DeleteByName(id);
+				this.shapeNameIndexes[typeIndex].DeleteByName(id);
 				List<string> typeIds;
 				if (!idsByType.ContainsKey(objectType))
 				{
@@ -1049,7 +1049,7 @@ public partial class FormMain
 		{
 			return;
 		}
-		this.gclass34_0.method_24();
+		this.gclass34_0.PrepareProject();
 		this.HydraulicPanel.RefreshProfileView();
 	}
 

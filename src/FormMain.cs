@@ -1215,7 +1215,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 	internal TGIS_Layer GetCurrentLayer()
 	{
-		return layerCtrl?.gclass283_0.method_2();
+		return layerCtrl?.gclass283_0.GetCurrentLayer();
 	}
 
 	/// <summary>
@@ -1234,7 +1234,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		else
 		{
-			layerCtrl.gclass283_0.method_3(context.layer);
+			layerCtrl.gclass283_0.SelectLayer(context.layer);
 		}
 	}
 
@@ -1243,7 +1243,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	/// </summary>
 	internal TGIS_LayerVector GetCurrentVectorLayer()
 	{
-		if (layerCtrl?.gclass283_0.method_2() is TGIS_LayerVector result)
+		if (layerCtrl?.gclass283_0.GetCurrentLayer() is TGIS_LayerVector result)
 		{
 			return result;
 		}

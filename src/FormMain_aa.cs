@@ -129,7 +129,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             {
                 if ((layerType == 0) && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Erosion"))
                 {
-                    if (!method_12().ValidateErosionValue(ref value, name, out var message))
+                    if (!GetErosionLabels().ValidateErosionValue(ref value, name, out var message))
                     {
                         if (showMessages)
                         {
@@ -144,14 +144,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                     value = SetShapeAttribute(shape, fieldName, value, false, list, true);
                     // Setting Erosion to "no" while that component's flag is set records a summary
                     // that carries the shape's Outlet value.
-                    if (method_12().enabled && AppHelpers.EqualsIgnoreCaseTrimmed(value, "no"))
+                    if (GetErosionLabels().enabled && AppHelpers.EqualsIgnoreCaseTrimmed(value, "no"))
                     {
-                        SubcatchSummary summary = new SubcatchSummary(method_12())
+                        SubcatchSummary summary = new SubcatchSummary(GetErosionLabels())
                         {
                             Name = name,
                             Label = AppHelpers.GetShapeFieldString(shape, "Outlet")
                         };
-                        method_12().RecordDisabledSubcatch(summary);
+                        GetErosionLabels().RecordDisabledSubcatch(summary);
                     }
                 }
                 else if (IsSwmmEngine() && (layerType == 5) && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "InletName") && GetProject().RequiresSWMM52())
@@ -248,7 +248,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 }
                 else
                 {
-                    LyrProp.TField tField = LyrProp.TField.smethod_0(layer, fieldName);
+                    LyrProp.TField tField = LyrProp.TField.FindField(layer, fieldName);
                     if (tField != null && !tField.ValidateLookup(ref value, out var fieldError))
                     {
                         if (showMessages)
@@ -310,8 +310,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                         if (IsSwmmEngine() && objectType == 8)
                         {
                             // Only layer 5 (object type 8) links also rename their entry in
-                            // method_7.
-                            method_7()?.method_63(name, value);
+                            // GetTransectManager.
+                            GetTransectManager()?.method_63(name, value);
                         }
                     }
                     else
@@ -361,7 +361,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             if (layerType == 0 && IsSwmmEngine() && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Outlet"))
             {
                 refreshViewer = true;
-                gclass34_0.method_25();
+                gclass34_0.RebuildOutletSubcatchments();
             }
             // Coordinate and connectivity edits change what the map draws, so the whole viewer is
             // redrawn. Other edits only update that field's expression.
@@ -400,14 +400,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     }
 
     /// <summary>
-    /// Generic edit path. Each check runs in turn, the field's own rules, then method_10, then
-    /// method_11, and the first failure reports its message and returns false with the shape left
+    /// Generic edit path. Each check runs in turn, the field's own rules, then GetMeshBuilder, then
+    /// GetRunoffSettings, and the first failure reports its message and returns false with the shape left
     /// unchanged. hasDependents is only ever set to true here, never reset, so the caller must
     /// initialise it.
     /// </summary>
     internal bool ApplyShapeFieldValue(TGIS_LayerVector layer, TGIS_Shape shape, string fieldName, ref string value, bool fromTable, ref bool hasDependents, bool showMessages = true)
     {
-        LyrProp.TField tField = LyrProp.TField.smethod_0(layer, fieldName);
+        LyrProp.TField tField = LyrProp.TField.FindField(layer, fieldName);
         if (tField != null && !tField.ValidateLookup(ref value, out var text))
         {
             if (showMessages)
@@ -420,7 +420,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             }
             return false;
         }
-        method_10().method_253(layer, fieldName, ref value, out text);
+        GetMeshBuilder().method_253(layer, fieldName, ref value, out text);
         if (text != null)
         {
             if (showMessages)
@@ -433,7 +433,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             }
             return false;
         }
-        if (!method_11().ValidateFieldValue(shape, fieldName, ref value, out text))
+        if (!GetRunoffSettings().ValidateFieldValue(shape, fieldName, ref value, out text))
         {
             if (showMessages)
             {
@@ -445,7 +445,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             }
             return false;
         }
-        if (method_7().method_16(layer) || method_7().method_17(layer))
+        if (GetTransectManager().method_16(layer) || GetTransectManager().method_17(layer))
         {
             // On transect layers, a new name must be non-empty and must not already exist. The
             // rename is passed to the transect manager using the old field value, read before the
@@ -465,7 +465,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                     }
                     return false;
                 }
-                TransectManager transects = method_7().method_15(layer.Name);
+                TransectManager transects = GetTransectManager().GetTransectStateForLayer(layer.Name);
                 if (transects.TryGetTransect(value, out ChannelSection _))
                 {
                     text = Localizer2.GetLocalizedString("5711");
@@ -483,16 +483,16 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 transects.RenameTransect(oldName, value);
             }
         }
-        if (method_11().method_3(layer))
+        if (GetRunoffSettings().IsSubcatchmentLayer(layer))
         {
-            method_11().SetFieldValue(shape, fieldName, value);
+            GetRunoffSettings().SetFieldValue(shape, fieldName, value);
             if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "X") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Y") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Outlet"))
             {
                 RefreshViewer();
             }
             if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "RunoffType"))
             {
-                method_11().NormalizeRunoffType(shape);
+                GetRunoffSettings().NormalizeRunoffType(shape);
             }
         }
         List<LyrProp.TField> list = LayerFieldConfig.GetFieldsByAttribute(layer, fieldName);
@@ -511,10 +511,10 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             hasDependents = true;
         }
-        // Table-originated edits notify method_10 after the write has been made.
+        // Table-originated edits notify GetMeshBuilder after the write has been made.
         if (fromTable)
         {
-            method_10().method_273(layer, fieldName);
+            GetMeshBuilder().method_273(layer, fieldName);
         }
         return true;
     }
@@ -552,7 +552,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         finally
         {
             // Refreshes the layer control whether the dialog ran, was skipped or threw.
-            layerCtrl.gclass283_0.method_9();
+            layerCtrl.gclass283_0.RefreshGallery();
         }
     }
 
@@ -608,7 +608,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         }
         finally
         {
-            layerCtrl.gclass283_0.method_9();
+            layerCtrl.gclass283_0.RefreshGallery();
         }
     }
 
@@ -640,7 +640,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         }
         finally
         {
-            layerCtrl.gclass283_0.method_9();
+            layerCtrl.gclass283_0.RefreshGallery();
         }
     }
 
@@ -648,16 +648,16 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     {
         try
         {
-            // If either method_6 state is set, the call is handed to method_6().method_40 instead
+            // If either GetRealtimeRunManager state is set, the call is handed to GetRealtimeRunManager().method_40 instead
             // of opening the dialog.
-            if (!method_6().method_0() && !method_6().method_1())
+            if (!GetRealtimeRunManager().method_0() && !GetRealtimeRunManager().method_1())
             {
                 if (!IsSwmmEngine() || GetProject() == null || gclass1_0 == null)
                 {
                     FormMessage.ShowTextWithIcon(KeyStore.FirstKey, MessageBoxIcon.Hand);
                     return;
                 }
-                if (GetContext().method_1() == null)
+                if (GetContext().GetSelectedFile() == null)
                 {
                     FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("711"), MessageBoxIcon.Hand);
                     return;
@@ -680,11 +680,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 formSensitivity.ShowDialog();
                 formSensitivity.Dispose();
                 Graph.EventsManager.RebuildGroupList();
-                Graph.EventsManager.method_30();
+                Graph.EventsManager.RefreshEventGrid();
             }
             else
             {
-                method_6().method_40();
+                GetRealtimeRunManager().method_40();
             }
         }
         catch (Exception ex)
@@ -737,25 +737,25 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
     internal void ActivateGraphView()
     {
-        gclass280_2.Activate();
+        draggableTab3.Activate();
         Graph.ExportImage();
     }
 
     internal void ActivateGraphSummary()
     {
-        gclass280_2.Activate();
+        draggableTab3.Activate();
         Graph.ExportData(false);
     }
 
     internal void ActivateHydraulicView()
     {
-        gclass280_1.Activate();
+        draggableTab2.Activate();
         HydraulicPanel.ExportSelectedLayer();
     }
 
     internal void ActivateDocumentView()
     {
-        gclass280_4.Activate();
+        draggableTab5.Activate();
         Documentation.ExportPackage();
     }
 
@@ -901,10 +901,10 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 if (@default.CodePage != 936)
                 {
                     TaskDialog taskDialog = new TaskDialog(this);
-                    taskDialog.method_8(0, null, Resources.strContinue, Resources.strContinueDesc);
-                    taskDialog.method_8(1, null, Resources.strHelp, Resources.strHelpDesc);
-                    taskDialog.method_10(string.Format("{0} ({1})", @default.EncodingName, @default.CodePage), Resources.strTitle, "", (TaskDialogButtons)2, 1);
-                    int choice = taskDialog.method_11();
+                    taskDialog.AddButtonWithDetail(0, null, Resources.strContinue, Resources.strContinueDesc);
+                    taskDialog.AddButtonWithDetail(1, null, Resources.strHelp, Resources.strHelpDesc);
+                    taskDialog.ConfigureDialogWithDetails(string.Format("{0} ({1})", @default.EncodingName, @default.CodePage), Resources.strTitle, "", (TaskDialogButtons)2, 1);
+                    int choice = taskDialog.ShowDialog();
                     if (choice == 1)
                     {
                         AppHelpers.OpenFileInBackground("https://www.vendor.example/PCSWMMredirect.aspx?item=Chinese" + Help.GetHashParameter());
@@ -943,13 +943,13 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             {
                 gclass1_0.SelectedNames.Add(HelpCaption(), true);
             }
-            if (method_28() != null && !method_28().ContainsKey(HelpCaption()))
+            if (GetVisibilityByName() != null && !GetVisibilityByName().ContainsKey(HelpCaption()))
             {
-                method_28().Add(HelpCaption(), true);
+                GetVisibilityByName().Add(HelpCaption(), true);
             }
-            if (method_27() != null && !method_27().ContainsKey(HelpCaption()))
+            if (GetFlagsByName() != null && !GetFlagsByName().ContainsKey(HelpCaption()))
             {
-                method_27().Add(HelpCaption(), true);
+                GetFlagsByName().Add(HelpCaption(), true);
             }
             // Every vector layer's properties are saved. On the SWMM engine, the EA_Func lookup
             // list is also rebuilt from the layer's exported function names.
@@ -1003,10 +1003,10 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         if (@default.CodePage != 949)
         {
             TaskDialog taskDialog = new TaskDialog(this);
-            taskDialog.method_8(0, null, Resources.strKrContinue, Resources.strKrContinueDesc);
-            taskDialog.method_8(1, null, Resources.strKrHelp, Resources.strKrHelpDesc);
-            taskDialog.method_10(string.Format("{0} ({1})", @default.EncodingName, @default.CodePage), Resources.strKrTitle, "", (TaskDialogButtons)2, 1);
-            int choice = taskDialog.method_11();
+            taskDialog.AddButtonWithDetail(0, null, Resources.strKrContinue, Resources.strKrContinueDesc);
+            taskDialog.AddButtonWithDetail(1, null, Resources.strKrHelp, Resources.strKrHelpDesc);
+            taskDialog.ConfigureDialogWithDetails(string.Format("{0} ({1})", @default.EncodingName, @default.CodePage), Resources.strKrTitle, "", (TaskDialogButtons)2, 1);
+            int choice = taskDialog.ShowDialog();
             if (choice == 1)
             {
                 AppHelpers.OpenFileInBackground("https://www.vendor.example/PCSWMMredirect.aspx?item=Korean" + Help.GetHashParameter());
@@ -1071,7 +1071,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         ProjectCtrl.Font = Font;
         layerCtrl.Font = Font;
         ((Control)layerCtrl.gclass283_0).Font = Font;
-        layerCtrl.gclass283_0.method_9();
+        layerCtrl.gclass283_0.RefreshGallery();
         UpdateItemSizes();
         ApplyThemeFont();
         SetMapUnits(FormCS.GetMapUnits(tgis_ViewerWnd_0.CS, genum0_0), false);
@@ -1082,7 +1082,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         ProjectCtrl.ApplyLocalizedText();
         if (!IsSwmmEngine() && !IsEpanetEngine())
         {
-            layerCtrl.gclass283_0.method_9();
+            layerCtrl.gclass283_0.RefreshGallery();
         }
         else
         {
@@ -1106,7 +1106,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         ModelBridge.ExportOptions.RefreshFunctionNames();
         RefreshAttributesAsync();
         ReloadLayerSettings();
-        if (gclass280_3.Visible)
+        if (draggableTab4.Visible)
         {
             if (GetCurrentLayer() != null && GIStable.IsLayerNamed(GetCurrentLayer().Name))
             {
@@ -1146,8 +1146,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         if (MapPanel.method_12().Filled2)
         {
             poiLayer.Active = true;
-            layerCtrl.gclass283_0.method_3(poiLayer);
-            layerCtrl.gclass283_0.method_18(false);
+            layerCtrl.gclass283_0.SelectLayer(poiLayer);
+            layerCtrl.gclass283_0.RemoveCurrentLayer(false);
         }
         else if (poiLayer != null)
         {
@@ -1169,9 +1169,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     {
         try
         {
-            if (method_6().method_0())
+            if (GetRealtimeRunManager().method_0())
             {
-                method_6().method_40();
+                GetRealtimeRunManager().method_40();
             }
             else
             {
@@ -1194,9 +1194,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     {
         try
         {
-            if (method_6().method_0())
+            if (GetRealtimeRunManager().method_0())
             {
-                method_6().method_40();
+                GetRealtimeRunManager().method_40();
             }
             else
             {
@@ -1215,7 +1215,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         }
         finally
         {
-            layerCtrl.gclass283_0.method_9();
+            layerCtrl.gclass283_0.RefreshGallery();
         }
     }
 
@@ -1223,9 +1223,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     {
         try
         {
-            if (method_6().method_0())
+            if (GetRealtimeRunManager().method_0())
             {
-                method_6().method_40();
+                GetRealtimeRunManager().method_40();
             }
             else
             {
@@ -1251,9 +1251,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     {
         try
         {
-            if (method_6().method_0())
+            if (GetRealtimeRunManager().method_0())
             {
-                method_6().method_40();
+                GetRealtimeRunManager().method_40();
                 return;
             }
             if (!CanEditNetwork())

@@ -46,7 +46,7 @@ public class FormMajorProperties : Form
         this.BackColor = NUIManager.Palette.Control;
         Shown += new EventHandler(FormMajorProperties_Shown);
         AppHelpers.ResizeCheckAndRadioButtons(this);
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
     }
 
     /// <summary>

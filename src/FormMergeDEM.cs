@@ -62,7 +62,7 @@ public class FormMergeDEM : HelpAwareForm
         InitializeComponent();
         formMain = AppContext.MainForm;
         Owner = formMain;
-        AppHelpers.ConfigureDialog(this, btnMerge, btnCancel, HandlerCache.MainFormAction ?? (HandlerCache.MainFormAction = new Action<Form>(FormMain.smethod_37)));
+        AppHelpers.ConfigureDialog(this, btnMerge, btnCancel, HandlerCache.MainFormAction ?? (HandlerCache.MainFormAction = new Action<Form>(FormMain.ApplyButtonTheme)));
         LocalizeControls();
         csButton = CreateCsButton();
         CreateMergeViewer();

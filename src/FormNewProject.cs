@@ -51,7 +51,7 @@ public class FormNewProject : System.Windows.Forms.Form
 		this.formMain = mainForm;
 		this.Owner = this.formMain;
 		this.InitializeComponent();
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		this.label1.Text = Localizer2.GetLocalizedString("22");
 		this.btnOK.Text = Localizer2.GetLocalizedString("880");
 		this.btnCancel.Text = Localizer2.GetLocalizedString("32");
@@ -163,9 +163,9 @@ public class FormNewProject : System.Windows.Forms.Form
 	{
 		// If the state checked here holds, hand off to method_40 and leave the dialog open without
 		// validating or building a path.
-		if (this.formMain.method_6().method_0())
+		if (this.formMain.GetRealtimeRunManager().method_0())
 		{
-			this.formMain.method_6().method_40();
+			this.formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		if (!this.ValidateInput())

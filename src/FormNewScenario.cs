@@ -79,7 +79,7 @@ public class FormNewScenario : Form
         {
             this.chkIncludeResults.Enabled = false;
         }
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         AppHelpers.ResizeCheckAndRadioButtons(this);
         base.FormClosing += this.FormNewScenario_FormClosing;
         base.Load += this.FormNewScenario_Load;
@@ -104,7 +104,7 @@ public class FormNewScenario : Form
         this.txtDesc.Text = this.formMain.GetActiveProject()?.Title;
         // The folder comes from stored setting slot 4. If that is blank, the folder from
         // gclass1_0.string_104 is used.
-        this.txtLocation.Text = this.formMain.method_5().method_5(4);
+        this.txtLocation.Text = this.formMain.locationPaths.GetPath(4);
         if (string.IsNullOrWhiteSpace(this.txtLocation.Text))
         {
             this.txtLocation.Text = this.formMain.gclass1_0?.string_104;
@@ -159,7 +159,7 @@ public class FormNewScenario : Form
         if (this.formMain.GetPOIStore().SelectFile(Localizer2.GetLocalizedString("901"), this.txtLocation, null, this, null))
         {
             // Stores the chosen folder back in slot 4 only when the picker reports a selection.
-            this.formMain.method_5().method_6(4, this.txtLocation.Text);
+            this.formMain.locationPaths.SetPath(4, this.txtLocation.Text);
         }
     }
 
@@ -167,9 +167,9 @@ public class FormNewScenario : Form
     {
         // When method_0 reports true, method_40 runs instead and no validation or creation
         // happens; the dialog stays open.
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
         }
         else if (this.ValidateInputs())
         {

@@ -144,12 +144,12 @@ public partial class FormOpenLayer : MyPopup
         {
             for (int j = 0; j < toolbar.Commands.Count; j++)
             {
-                toolbar.Commands[j].Properties.TooltipText = TaskDialog.smethod_0(toolbar.Commands[j].Properties.TooltipText);
+                toolbar.Commands[j].Properties.TooltipText = TaskDialog.WrapWithFont(toolbar.Commands[j].Properties.TooltipText);
             }
         }
         if (AppContext.MainForm != null)
         {
-            FormMain.smethod_37(this);
+            FormMain.ApplyButtonTheme(this);
         }
     }
 
@@ -986,7 +986,7 @@ public partial class FormOpenLayer : MyPopup
                     label.ImageAlign = ContentAlignment.TopCenter;
                     label.TextAlign = ContentAlignment.BottomCenter;
                     label.ImageTextRelation = ImageTextRelation.TextOnBottom;
-                    label.Text = TaskDialog.smethod_0(entries[index2].Label);
+                    label.Text = TaskDialog.WrapWithFont(entries[index2].Label);
                     label.TooltipText = this.entries[index2].Tooltip;
                     ((NUIFrameworkElement)label).Tag = index2;
                     ((NUINode)label).Resume(false);

@@ -98,7 +98,7 @@ public class FormOpenSQL : HelpAwareForm
         this.grpFunction.FlatStyle = FlatStyle.Standard;
         this.grpField.FlatStyle = FlatStyle.Standard;
         this.lstTables.SelectionMode = SelectionMode.One;
-        AppHelpers.ConfigureDialog(this, this.btnOK, this.btnCancel, new Action<Form>(FormMain.smethod_37));
+        AppHelpers.ConfigureDialog(this, this.btnOK, this.btnCancel, new Action<Form>(FormMain.ApplyButtonTheme));
         this.formMain = AppContext.MainForm;
         base.Shown += new EventHandler(this.FormOpenSQL_Shown);
         this.btnRefresh.Click += new EventHandler(this.btnRefresh_Click);
@@ -312,12 +312,12 @@ public class FormOpenSQL : HelpAwareForm
                 dialog.AddExtension = true;
                 dialog.Title = Localizer2.GetLocalizedString("5358");
                 dialog.FileName = this.currentLink.FilePath;
-                dialog.InitialDirectory = this.formMain.method_5().method_5(this.directoryIndex);
+                dialog.InitialDirectory = this.formMain.locationPaths.GetPath(this.directoryIndex);
                 if (dialog.ShowDialog() == DialogResult.OK)
                 {
                     this.currentLink.FilePath = dialog.FileName;
                     // Remembers the chosen folder for the next save in this directory slot.
-                    this.formMain.method_5().method_6(this.directoryIndex, Path.GetDirectoryName(dialog.FileName));
+                    this.formMain.locationPaths.SetPath(this.directoryIndex, Path.GetDirectoryName(dialog.FileName));
                 }
                 else
                 {

@@ -79,7 +79,7 @@ public class FormOpenSqlLayer : Form
         this.btnOK.Click += btnOK_Click;
         this.btnCancel.Click += btnCancel_Click;
 
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
 
     }
 
@@ -208,7 +208,7 @@ public class FormOpenSqlLayer : Form
             formMain.RefreshViewer();
             if (IsEmpty)
                 formMain.tgis_ViewerWnd_0.FullExtent();
-            formMain.layerCtrl.gclass283_0.method_9();
+            formMain.layerCtrl.gclass283_0.RefreshGallery();
             formMain.RefreshCurrentView();
             // The dialog closes only when the whole batch ran without throwing; on an exception it
             // stays open and the details go to the log.

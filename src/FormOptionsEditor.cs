@@ -65,7 +65,7 @@ public partial class FormOptionsEditor : HelpAwareForm
                 // becomes 2 hours here and 2 in numReportDays.
                 hours %= 24;
                 text = hours.ToString() + text;
-                if (AppHelpers.TryParseDateTimeWithFormat(text, mainForm.dateTimeFormatInfo_0, ref time))
+                if (AppHelpers.TryParseDateTimeWithFormat(text, mainForm.dateTimeFormat, ref time))
                 {
                     timReport.Value = time;
                 }
@@ -117,7 +117,7 @@ public partial class FormOptionsEditor : HelpAwareForm
                 numDryDays.Value = days;
                 hours %= 24;
                 text = hours.ToString() + text;
-                if (AppHelpers.TryParseDateTimeWithFormat(text, mainForm.dateTimeFormatInfo_0, ref time))
+                if (AppHelpers.TryParseDateTimeWithFormat(text, mainForm.dateTimeFormat, ref time))
                 {
                     timDry.Value = time;
                 }
@@ -167,7 +167,7 @@ public partial class FormOptionsEditor : HelpAwareForm
                 numWetDays.Value = days;
                 hours %= 24;
                 text = hours.ToString() + text;
-                if (AppHelpers.TryParseDateTimeWithFormat(text, mainForm.dateTimeFormatInfo_0, ref time))
+                if (AppHelpers.TryParseDateTimeWithFormat(text, mainForm.dateTimeFormat, ref time))
                 {
                     timWet.Value = time;
                 }
@@ -194,13 +194,13 @@ public partial class FormOptionsEditor : HelpAwareForm
             // Moving focus here makes the control being edited lose focus, so its pending edit is
             // committed before any values are read.
             btnOK.Focus();
-            if (!mainForm.method_6().method_0() && !mainForm.method_6().method_1())
+            if (!mainForm.GetRealtimeRunManager().method_0() && !mainForm.GetRealtimeRunManager().method_1())
             {
                 // If no flow unit is selected, the first entry is used so that flowUnits is never
                 // blank.
-                if (cmbFlowUnits.method_2() < 0)
+                if (cmbFlowUnits.SelectedIndex() < 0)
                 {
-                    cmbFlowUnits.method_3(0);
+                    cmbFlowUnits.SelectedIndex(0);
                 }
 
                 string flowUnits = cmbFlowUnits.Text;
@@ -213,7 +213,7 @@ public partial class FormOptionsEditor : HelpAwareForm
                         lstItems.SelectedIndex = 0;
                     }
 
-                    if (!mainForm.method_98(flowUnits))
+                    if (!mainForm.ConfirmProjectSwitch(flowUnits))
                     {
                         cmbFlowUnits.Focus();
                         return;
@@ -253,9 +253,9 @@ public partial class FormOptionsEditor : HelpAwareForm
                 }
 
                 // This runs only when an infiltration option button fired its change handler.
-                if (infiltrationModelChanged && mainForm.method_654() == 0)
+                if (infiltrationModelChanged && mainForm.GetSelectedLayerIndex() == 0)
                 {
-                    mainForm.method_459();
+                    mainForm.RefreshAttributesAsync();
                 }
 
                 if (isChanged)
@@ -266,14 +266,14 @@ public partial class FormOptionsEditor : HelpAwareForm
 
                 if (pondingChanged)
                 {
-                    mainForm.dhgl_0.method_45();
+                    mainForm.HydraulicPanel.method_45();
                 }
 
                 Close();
             }
             else
             {
-                mainForm.method_6().method_40();
+                mainForm.GetRealtimeRunManager().method_40();
                 Close();
             }
         }
@@ -318,7 +318,7 @@ public partial class FormOptionsEditor : HelpAwareForm
         }
 
         string oldInfiltration = project.Options.Data[1];
-        mainForm.method_101(optionText, mainForm.method_102(oldInfiltration, optionText));
+        mainForm.ChangeProjectOption(optionText, mainForm.ConfirmReplace(oldInfiltration, optionText));
         if (optKinWave.Checked)
         {
             project.Options.Data[2] = "KINWAVE";

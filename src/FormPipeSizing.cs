@@ -184,7 +184,7 @@ public class FormPipeSizing : HelpAwareForm
         btnClose.Text = Localizer2.GetLocalizedString("3");
         optionsPopupCommand.Properties.Text = Localizer2.GetLocalizedString("13");
         Text = Localizer2.GetLocalizedString("6767");
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
             label1.Font = new System.Drawing.Font(Font.Name, Font.Size, System.Drawing.FontStyle.Bold);
@@ -252,7 +252,7 @@ public class FormPipeSizing : HelpAwareForm
             // depending on the unit system.
             cmbMinDia.SelectedIndex(2);
             slopeUnit = formMain.HydraulicPanel.method_138();
-            formMain.gclass34_0.method_24();
+            formMain.gclass34_0.PrepareProject();
             pnlResults.Visible = false;
             tabResults.CloseTabOnMiddleClick = false;
             AppHelpers.ResizeCheckAndRadioButtons(pnlMain);
@@ -591,9 +591,9 @@ public class FormPipeSizing : HelpAwareForm
         string textValue = string.Empty;
         // When formMain.method_6().method_0() is true, the action is handed to method_40 and
         // nothing is copied.
-        if (formMain.method_6().method_0())
+        if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.method_6().method_40();
+            formMain.GetRealtimeRunManager().method_40();
             return;
         }
 
@@ -649,9 +649,9 @@ public class FormPipeSizing : HelpAwareForm
         StringBuilder stringBuilder = new StringBuilder();
         int[] columnWidths;
         int x = 12;
-        if (formMain.method_6().method_0())
+        if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.method_6().method_40();
+            formMain.GetRealtimeRunManager().method_40();
             return;
         }
 
@@ -843,7 +843,7 @@ public class FormPipeSizing : HelpAwareForm
     {
         // Changes are committed only when method_6 reports neither method_0 nor method_1.
         // Otherwise the action is handed to method_40.
-        if (!formMain.method_6().method_0() && !formMain.method_6().method_1())
+        if (!formMain.GetRealtimeRunManager().method_0() && !formMain.GetRealtimeRunManager().method_1())
         {
             // If the user is prompted about expressions on the diameter or offset fields and the
             // prompt returns true, nothing is committed.
@@ -860,7 +860,7 @@ public class FormPipeSizing : HelpAwareForm
             return;
         }
 
-        formMain.method_6().method_40();
+        formMain.GetRealtimeRunManager().method_40();
     }
 
     private void FormPipeSizing_FormClosing(object sender, FormClosingEventArgs e)

@@ -60,7 +60,7 @@ public class FormPollutant : HelpAwareForm
 		isModified = false;
 		base.Owner = owner;
 		formMain = owner;
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		pollutantProperties = new CustomProperty();
 		pollutantProperties.GetValue += OnGetPropertyValue;
 		pollutantProperties.SetValue += OnSetPropertyValue;
@@ -305,7 +305,7 @@ public class FormPollutant : HelpAwareForm
 				formMain.MapPanel.method_120();
 				for (int j = 0; j < AppConstants.ObjectTypeNames.Length; j++)
 				{
-					formMain.GIStable.method_255(AppConstants.ObjectTypeNames[j]);
+					formMain.GIStable.RemoveViewState(AppConstants.ObjectTypeNames[j]);
 					TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[j]);
 					if (layer != null)
 					{
@@ -341,9 +341,9 @@ public class FormPollutant : HelpAwareForm
 	{
 		// When either project state check holds, the add is refused and method_40 is called
 		// instead.
-		if (formMain.method_6().method_0() || formMain.method_6().method_1())
+		if (formMain.GetRealtimeRunManager().method_0() || formMain.GetRealtimeRunManager().method_1())
 		{
-			formMain.method_6().method_40();
+			formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		AddPollutant();

@@ -77,7 +77,7 @@ public class FormPolygon2Raster : HelpAwareForm
 		InitializeComponent();
 		formMain = AppContext.MainForm;
 		Owner = formMain;
-		AppHelpers.ConfigureDialog(this, btnCreate, btnCancel, new Action<Form>(FormMain.smethod_37));
+		AppHelpers.ConfigureDialog(this, btnCreate, btnCancel, new Action<Form>(FormMain.ApplyButtonTheme));
 		setText();
 		attachEventHandlers();
 		AppHelpers.ResizeCheckAndRadioButtons(this);

@@ -98,7 +98,7 @@ public class FormProcessTS : Form
         this.Text = Localizer2.GetLocalizedString("7514");
         this.btnBrowseDst.Text = this.btnBrowseSrc.Text = Localizer2.GetLocalizedString("178");
         this.btnConfigSrc.Text = this.btnConfigDst.Text = Localizer2.GetLocalizedString("5156");
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         this.label12.SendToBack();
         NUIManager.ApplyPalette(this);
         this.BackColor = NUIManager.Palette.Control;
@@ -149,8 +149,8 @@ public class FormProcessTS : Form
         lastDestinationPath = dstSQL.FilePath;
         lastTimeStep = this.txtStep.Text;
         lastUseGrid = this.chkGrid.Checked;
-        formMain.gclass309_0.IsRealtime = false;
-        formMain.gclass309_0.CreateTimeSeriesDialog = null;
+        formMain.radarDataManager.IsRealtime = false;
+        formMain.radarDataManager.CreateTimeSeriesDialog = null;
         StopListening();
     }
 
@@ -357,8 +357,8 @@ public class FormProcessTS : Form
             this.nextSeriesIndex = 0;
             completedSeries.Clear();
 
-            this.formMain.gclass309_0.IsRealtime = true;
-            this.formMain.gclass309_0.ProcessTimeSeriesDialog = this;
+            this.formMain.radarDataManager.IsRealtime = true;
+            this.formMain.radarDataManager.ProcessTimeSeriesDialog = this;
 
             barTotal.Properties.Maximum = seriesNames.Count;
             this.lblTotalFiles.Text = string.Format(TOTAL_TS, totalSeriesCount);
@@ -728,13 +728,13 @@ public class FormProcessTS : Form
         {
             string filter = Localizer2.GetLocalizedString("256");
             dialog.Filter = filter;
-            dialog.InitialDirectory = formMain.method_5().method_5(37);
+            dialog.InitialDirectory = formMain.locationPaths.GetPath(37);
             dialog.CheckFileExists = true;
             dialog.Title = this.btnConfigDst.Text;
             if (dialog.ShowDialog() == DialogResult.OK)
             {
                 this.txtDst.Text = dialog.FileName;
-                formMain.method_5().method_6(37, Path.GetDirectoryName(dialog.FileName));
+                formMain.locationPaths.SetPath(37, Path.GetDirectoryName(dialog.FileName));
                 dstSQL.LoadFromFile(dialog.FileName);
             }
         }
@@ -757,13 +757,13 @@ public class FormProcessTS : Form
         {
             string filter = Localizer2.GetLocalizedString("256");
             dialog.Filter = filter;
-            dialog.InitialDirectory = formMain.method_5().method_5(37);
+            dialog.InitialDirectory = formMain.locationPaths.GetPath(37);
             dialog.CheckFileExists = true;
             dialog.Title = this.btnConfigDst.Text;
             if (dialog.ShowDialog() == DialogResult.OK)
             {
                 this.txtSrc.Text = dialog.FileName;
-                formMain.method_5().method_6(37, Path.GetDirectoryName(dialog.FileName));
+                formMain.locationPaths.SetPath(37, Path.GetDirectoryName(dialog.FileName));
                 srcSQL.LoadFromFile(dialog.FileName);
             }
         }

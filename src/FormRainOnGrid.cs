@@ -47,7 +47,7 @@ public class FormRainOnGrid : HelpAwareForm
         this.Owner = formMain;
         AppHelpers.ConfigureDialog(this, btnCreate, btnCancel, delegate(System.Windows.Forms.Form form)
         {
-            FormMain.smethod_37(form);
+            FormMain.ApplyButtonTheme(form);
         });
 
         setText();

@@ -43,7 +43,7 @@ public class FormReactionReport : HelpAwareForm
         {
             return null;
         }
-        FileType fileType = formMain.GetContext().method_1();
+        FileType fileType = formMain.GetContext().GetSelectedFile();
         if (fileType == null)
         {
             FormMessage.ShowTextWithIcon(ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("2316"), false), MessageBoxIcon.Hand);
@@ -80,7 +80,7 @@ public class FormReactionReport : HelpAwareForm
         InitializeComponent();
         this.MinimumSize = new Size(600, 588);
         setText();
-        AppHelpers.ConfigureDialog(this, null, btnClose, FormMain.smethod_37);
+        AppHelpers.ConfigureDialog(this, null, btnClose, FormMain.ApplyButtonTheme);
         attachEventHandlers();
     }
 
@@ -224,9 +224,9 @@ public class FormReactionReport : HelpAwareForm
         {
             // Printing and copying are blocked under this main-form condition, which instead runs
             // its own handling.
-            if (formMain.method_6().method_0())
+            if (formMain.GetRealtimeRunManager().method_0())
             {
-                formMain.method_6().method_40();
+                formMain.GetRealtimeRunManager().method_40();
                 return;
             }
             if (printDialog == null)
@@ -252,9 +252,9 @@ public class FormReactionReport : HelpAwareForm
 
     private void btnCopy_Click(object sender, EventArgs e)
     {
-        if (formMain.method_6().method_0())
+        if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.method_6().method_40();
+            formMain.GetRealtimeRunManager().method_40();
             return;
         }
         try

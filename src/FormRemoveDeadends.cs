@@ -73,7 +73,7 @@ public class FormRemoveDeadends : HelpAwareForm
 		this.lblNote.Text = Localizer2.GetLocalizedString("6800");
 		this.Text = Localizer2.GetLocalizedString("6801");
 		this.label5.Text = this.Text;
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		this.label5.Font = new Font(this.Font.Name, this.Font.Size, FontStyle.Bold);
 		this.AcceptButton = this.btnAnalyze;
 		this.CancelButton = this.btnClose;
@@ -192,7 +192,7 @@ public class FormRemoveDeadends : HelpAwareForm
 		try
 		{
 			AppHelpers.ShowWaitCursor();
-			this.formMain.gclass34_0.method_24();
+			this.formMain.gclass34_0.PrepareProject();
 			this.grid.Items.Clear();
 			foreach (TNode tjunction in this.formMain.GetProject().Lists[4].Values)
 			{
@@ -327,9 +327,9 @@ public class FormRemoveDeadends : HelpAwareForm
 			return;
 		}
 		// In either of these main-form states nothing is deleted and method_40 is called instead.
-		if (this.formMain.method_6().method_0() || this.formMain.method_6().method_1())
+		if (this.formMain.GetRealtimeRunManager().method_0() || this.formMain.GetRealtimeRunManager().method_1())
 		{
-			this.formMain.method_6().method_40();
+			this.formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		// Any answer other than Yes leaves the model unchanged.

@@ -44,7 +44,7 @@ public class FormRemoveMultiLayers : HelpAwareForm
 		label1.Text = Localizer2.GetLocalizedString("8084");
 		Text = Localizer2.GetLocalizedString("8458");
 		btnOK.Text = Localizer2.GetLocalizedString("5159");
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		int width = AppHelpers.MeasureTextWidth(btnSelectAll.Text, btnSelectAll.Font) + LayoutHelpers.LabelGap;
 		if (width > btnSelectAll.Width)
 		{

@@ -40,7 +40,7 @@ public class FormRename : Form
 		accepted = false;
 		ControlBox = false;
 		NUIManager.ApplyPalette(this);
-		AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.smethod_37);
+		AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.ApplyButtonTheme);
 		BackColor = NUIManager.Palette.Control;
 		FormClosing += FormRename_FormClosing;
 		btnCancel.Click += btnCancel_Click;

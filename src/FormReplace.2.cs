@@ -425,7 +425,7 @@ public partial class FormReplace : HelpAwareForm
                 selectedName = lstFavorites.Items[lstFavorites.SelectedIndex].Text;
 
             lstFavorites.Items.Clear();
-            if (cmbAttribute.method_2() < 0)
+            if (cmbAttribute.SelectedIndex() < 0)
                 return;
             lstFavorites.Items.Add(baseTitle);
 
@@ -667,13 +667,13 @@ public partial class FormReplace : HelpAwareForm
                 {
                     bool attributeFound = false;
 
-                    for (int i = 0; i < cmbAttribute.class232_0.method_2(); i++)
+                    for (int i = 0; i < cmbAttribute.items.method_2(); i++)
                     {
-                        if (((ColumnInfo2)cmbAttribute.class232_0.method_10(i).object_0).name == favorite.Attribute)
+                        if (((ColumnInfo2)cmbAttribute.items.method_10(i).object_0).name == favorite.Attribute)
                         {
                             isDirty = true;
-                            cmbAttribute.method_3(i);
-                            cmbAttribute.method_15(true);
+                            cmbAttribute.SelectedIndex(i);
+                            cmbAttribute.SetEditable(true);
                             lblWarning2.Visible = true;
                             lblWarning.Visible = false;
                             isDirty = false;
@@ -689,7 +689,7 @@ public partial class FormReplace : HelpAwareForm
                 }
                 else
                 {
-                    cmbAttribute.method_15(false);
+                    cmbAttribute.SetEditable(false);
                     lblWarning.Visible = false;
                     lblWarning2.Visible = false;
                 }
@@ -703,7 +703,7 @@ public partial class FormReplace : HelpAwareForm
     /// <param name="attributeName">Expression.Attribute</param>
     private void ShowAttributeWarning(string attributeName)
     {
-        TField tField = PCSWMM.LyrProp.TField.smethod_0(tgis_LayerVector_0, attributeName);
+        TField tField = PCSWMM.LyrProp.TField.FindField(tgis_LayerVector_0, attributeName);
         string fieldName;
         string units;
         if (tField == null)
@@ -716,7 +716,7 @@ public partial class FormReplace : HelpAwareForm
             fieldName = tField.Name;
             units = tField.Units;
         }
-        cmbAttribute.method_15(true);
+        cmbAttribute.SetEditable(true);
         lblWarning.Text = string.Format(Localizer2.GetLocalizedString("2883"), fieldName);
         if (!string.IsNullOrEmpty(units))
         {
@@ -752,7 +752,7 @@ public partial class FormReplace : HelpAwareForm
                     }
                     else
                     {
-                        tField = PCSWMM.LyrProp.TField.smethod_0(tgis_LayerVector_0, favorite.Attribute);
+                        tField = PCSWMM.LyrProp.TField.FindField(tgis_LayerVector_0, favorite.Attribute);
                         // A unit mismatch counts only when the units differ and at least one is
                         // not empty, so null and empty compare as equal.
                         if (tField != null && tField.Units != favorite.AttrUnits && (!string.IsNullOrEmpty(tField.Units) || !string.IsNullOrEmpty(favorite.AttrUnits)))
@@ -767,7 +767,7 @@ public partial class FormReplace : HelpAwareForm
                 {
                     foreach (KeyValuePair<string, string> item in favorite.AttrAndUnits)
                     {
-                        tField = PCSWMM.LyrProp.TField.smethod_0(tgis_LayerVector_0, item.Key);
+                        tField = PCSWMM.LyrProp.TField.FindField(tgis_LayerVector_0, item.Key);
                         if (tField != null && tField.Units != item.Value && (!string.IsNullOrEmpty(tField.Units) || !string.IsNullOrEmpty(item.Value)) && !reported.ContainsKey(item.Key))
                         {
                             reported.Add(item.Key, 0);
@@ -795,9 +795,9 @@ public partial class FormReplace : HelpAwareForm
     private void btnReport_Click(object sender, EventArgs e)
     {
         // When that mode is active its action runs instead of the text report.
-        if (mainForm.method_6().method_0())
+        if (mainForm.GetRealtimeRunManager().method_0())
         {
-            mainForm.method_6().method_40();
+            mainForm.GetRealtimeRunManager().method_40();
             return;
         }
         ShowGridAsText();
@@ -933,11 +933,11 @@ public partial class FormReplace : HelpAwareForm
             string message = Localizer2.GetLocalizedString("8760");
             message = string.Format(message, targetInfo.LongName);
             TaskDialog dialog = new TaskDialog(formMain);
-            dialog.method_8(0, PCSWMM.Properties.Resources.greenCheckMark48, Localizer2.GetLocalizedString("604"), string.Format(resultsText, sourceInfo.LongName, targetInfo.LongName));
-            dialog.method_8(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(expressionText, sourceInfo.LongName, targetInfo.LongName));
-            dialog.method_10(null, message, string.Format(Localizer2.GetLocalizedString("6560"), layer.Caption), 0, 0);
+            dialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources.greenCheckMark48, Localizer2.GetLocalizedString("604"), string.Format(resultsText, sourceInfo.LongName, targetInfo.LongName));
+            dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(expressionText, sourceInfo.LongName, targetInfo.LongName));
+            dialog.ConfigureDialogWithDetails(null, message, string.Format(Localizer2.GetLocalizedString("6560"), layer.Caption), 0, 0);
             // Any choice but the first (keep results) cancels.
-            if (dialog.method_11() != 0)
+            if (dialog.ShowDialog() != 0)
             {
                 return false;
             }
@@ -958,9 +958,9 @@ public partial class FormReplace : HelpAwareForm
             return false;
         }
 
-        if (formMain.method_11().imethod_0())
+        if (formMain.GetRunoffSettings().IsEnabled())
         {
-            formMain.method_11().imethod_10(out layer);
+            formMain.GetRunoffSettings().imethod_10(out layer);
             ApplyWidthLengthMode(layer, kind);
         }
         AppHelpers.WriteRegistryObject(null, "General", "Update Flow Length", formMain.IsMapReady);

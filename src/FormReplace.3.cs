@@ -107,12 +107,12 @@ public partial class FormReplace : HelpAwareForm
 				string cancelText = Localizer2.GetLocalizedString("8759");
 				string questionText = Localizer2.GetLocalizedString("8760");
 				TaskDialog dialog = new TaskDialog(main);
-				dialog.method_8(0, PCSWMM.Properties.Resources.greenCheckMark48, Localizer2.GetLocalizedString("604"), string.Format(confirmText, manualField.LongName, computedField.LongName));
-				dialog.method_8(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(cancelText, manualField.LongName, computedField.LongName));
-				dialog.method_10(null, string.Format(questionText, computedField.LongName), null, TaskDialogButtons.None, 0);
+				dialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources.greenCheckMark48, Localizer2.GetLocalizedString("604"), string.Format(confirmText, manualField.LongName, computedField.LongName));
+				dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(cancelText, manualField.LongName, computedField.LongName));
+				dialog.ConfigureDialogWithDetails(null, string.Format(questionText, computedField.LongName), null, TaskDialogButtons.None, 0);
 				// Only choice 0, the confirm button, lets the swap proceed; cancel or closing the
 				// dialog leaves both fields untouched.
-				if (dialog.method_11() != 0)
+				if (dialog.ShowDialog() != 0)
 					return false;
 			}
 
@@ -141,7 +141,7 @@ public partial class FormReplace : HelpAwareForm
 	{
 		try
 		{
-			if (cmbLayers.method_2() >= 0 && tgis_LayerVector_0 != null)
+			if (cmbLayers.SelectedIndex() >= 0 && tgis_LayerVector_0 != null)
 			{
 				if (string.IsNullOrEmpty(cmbAttribute.Text))
 				{
@@ -152,7 +152,7 @@ public partial class FormReplace : HelpAwareForm
 
 				PCSWMM.LyrProp.TField field;
 				string fieldname = FormSelect.GetSelectedAttributeName(cmbAttribute);
-				field = PCSWMM.LyrProp.TField.smethod_0(tgis_LayerVector_0, fieldname);
+				field = PCSWMM.LyrProp.TField.FindField(tgis_LayerVector_0, fieldname);
 				if (field == null)
 				{
 					FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("17"), MessageBoxIcon.Error);
@@ -213,7 +213,7 @@ public partial class FormReplace : HelpAwareForm
 		{
 			// Changes are applied only when neither check on method_6 returns true; otherwise
 			// method_40 runs and nothing is written.
-			if (mainForm.method_6().method_0() == false && mainForm.method_6().method_1() == false)
+			if (mainForm.GetRealtimeRunManager().method_0() == false && mainForm.GetRealtimeRunManager().method_1() == false)
 			{
 				ApplyChanges();
 
@@ -224,7 +224,7 @@ public partial class FormReplace : HelpAwareForm
 
 			else
 			{
-				mainForm.method_6().method_40();
+				mainForm.GetRealtimeRunManager().method_40();
 			}
 			return;
 		}
@@ -342,7 +342,7 @@ public partial class FormReplace : HelpAwareForm
 			return null;
 		}
 
-		var field = PCSWMM.LyrProp.TField.smethod_0(layer, fieldName);
+		var field = PCSWMM.LyrProp.TField.FindField(layer, fieldName);
 
 		bool onIds;
 		TGIS_Shape shape = null;
@@ -368,7 +368,7 @@ public partial class FormReplace : HelpAwareForm
 		ConstantCondition.ConstantValue = shapeIds.Count;
 		ObjectEntry[] entries = new ObjectEntry[shapeIds.Count];
 
-		main.gclass34_0.method_24();
+		main.gclass34_0.PrepareProject();
 
 		for (int i = 0; i < shapeIds.Count; i++)
 		{
@@ -476,7 +476,7 @@ public partial class FormReplace : HelpAwareForm
 		{
 			LayerExpressions = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 		}
-		if (cmbLayers.method_2() >= 0 && cmbAttribute.method_2() >= 0)
+		if (cmbLayers.SelectedIndex() >= 0 && cmbAttribute.SelectedIndex() >= 0)
 		{
 			if (LayerExpressions.ContainsKey(cmbLayers.Text))
 			{
@@ -492,9 +492,9 @@ public partial class FormReplace : HelpAwareForm
 	
 		// The same method_6 checks as in btnAnalyze_Click; if either returns true, method_40 runs
 		// and analysis stops.
-		if (mainForm.method_6().method_0() == false && mainForm.method_6().method_1() == false)
+		if (mainForm.GetRealtimeRunManager().method_0() == false && mainForm.GetRealtimeRunManager().method_1() == false)
 		{
-			if (cmbLayers.method_2() < 0)
+			if (cmbLayers.SelectedIndex() < 0)
 			{
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("972"), MessageBoxIcon.Hand);
 				cmbLayers.Focus();
@@ -510,7 +510,7 @@ public partial class FormReplace : HelpAwareForm
 
 			string fieldname = FormSelect.GetSelectedAttributeName(cmbAttribute);
 
-			int layerIndex = this.cmbLayers.method_2();
+			int layerIndex = this.cmbLayers.SelectedIndex();
 
 			List<long> shapes;
 			// Id lists are cached per layer index and built on first use, so later runs reuse the
@@ -568,13 +568,13 @@ public partial class FormReplace : HelpAwareForm
 
 			// Renaming via the Name field bypasses expression evaluation; flag 0 is the
 			// model-layer flag.
-			if (!selectionFlags[0] && !mainForm.method_11().method_3(tgis_LayerVector_0))
+			if (!selectionFlags[0] && !mainForm.GetRunoffSettings().IsSubcatchmentLayer(tgis_LayerVector_0))
 			{
 				if (mainForm.IsSwmmEngine())
 				{
 					if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldname, "Name"))
 					{
-						if (mainForm.method_7().method_16(tgis_LayerVector_0) || mainForm.method_7().method_17(tgis_LayerVector_0))
+						if (mainForm.GetTransectManager().method_16(tgis_LayerVector_0) || mainForm.GetTransectManager().method_17(tgis_LayerVector_0))
 						{
 							isRename = true;
 							return ApplyToShapes(shapes, applyNow, false, out skippedCount);
@@ -651,7 +651,7 @@ public partial class FormReplace : HelpAwareForm
 			}
 			return true;
 		}
-		mainForm.method_6().method_40();
+		mainForm.GetRealtimeRunManager().method_40();
 		return false;
 	}
 
@@ -766,7 +766,7 @@ public partial class FormReplace : HelpAwareForm
 		main.RefreshStableView();
 		if (isOutlet)
 		{
-			main.gclass34_0.method_25();
+			main.gclass34_0.RebuildOutletSubcatchments();
 		}
 		if (refreshAll)
 		{
@@ -798,9 +798,9 @@ public partial class FormReplace : HelpAwareForm
 				}
 			}
 		}
-		if (main.gclass309_0.HasShapeFile())
+		if (main.radarDataManager.HasShapeFile())
 		{
-			main.gclass309_0.RequestProjectRefresh();
+			main.radarDataManager.RequestProjectRefresh();
 		}
 		else
 		{
@@ -858,7 +858,7 @@ public partial class FormReplace : HelpAwareForm
 		bool isModelLayer = main.IsValidLayerType(layerIndex);
 		bool isGeometryField = main.IsLinkGeometryField(layerIndex, fieldName);
 		bool isPattern = main.IsSwmmEngine() && layerIndex == 0 && SeasonalPatterns.TryFindPattern(fieldName, out patternIndex);
-		bool isRunoffType = (main.method_11().method_3(layer) && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "RunoffType"));
+		bool isRunoffType = (main.GetRunoffSettings().IsSubcatchmentLayer(layer) && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "RunoffType"));
 		try
 		{
 			if (!isModelLayer)
@@ -1072,13 +1072,13 @@ public partial class FormReplace : HelpAwareForm
 			var shapeLayer = shape?.Layer;
 			if (shapeLayer != null)
 			{
-				main.method_10().method_253(shapeLayer, fieldName, ref value, out error);
+				main.GetMeshBuilder().method_253(shapeLayer, fieldName, ref value, out error);
 				if (!string.IsNullOrEmpty(error))
 				{
 					return false;
 				}
-				if (main.method_11().method_3(shapeLayer)
-					&& main.method_11().ValidateFieldValue(shape, fieldName, ref value, out error) == false)
+				if (main.GetRunoffSettings().IsSubcatchmentLayer(shapeLayer)
+					&& main.GetRunoffSettings().ValidateFieldValue(shape, fieldName, ref value, out error) == false)
 				{
 					return false;
 				}
@@ -1115,7 +1115,7 @@ public partial class FormReplace : HelpAwareForm
 		{
 			if (isErosion)
 			{
-				if (AppContext.MainForm.method_12().ValidateErosionValue(ref value, shapeName, out error) == false)
+				if (AppContext.MainForm.GetErosionLabels().ValidateErosionValue(ref value, shapeName, out error) == false)
 				{
 					return false;
 				}

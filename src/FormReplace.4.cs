@@ -41,15 +41,15 @@ public partial class FormReplace : HelpAwareForm
 			// Extra step when a "no" value is written on this path and the model flag allows it:
 			// the shape is registered in a summary keyed by its name, with its Outlet field as the
 			// label.
-			if (!formMain.method_12().enabled || !AppHelpers.EqualsIgnoreCaseTrimmed(value, "no"))
+			if (!formMain.GetErosionLabels().enabled || !AppHelpers.EqualsIgnoreCaseTrimmed(value, "no"))
 			{
 				return;
 			}
 			string uniqueKey = ShapeExtensions.GetName(shape);
-			SubcatchSummary summary = new SubcatchSummary(formMain.method_12());
+			SubcatchSummary summary = new SubcatchSummary(formMain.GetErosionLabels());
 			summary.Name = uniqueKey;
 			summary.Label = AppHelpers.GetShapeFieldString(shape, "Outlet");
-			formMain.method_12().RecordDisabledSubcatch(summary);
+			formMain.GetErosionLabels().RecordDisabledSubcatch(summary);
 		}
 		else if (isModelField)
 		{
@@ -177,7 +177,7 @@ public partial class FormReplace : HelpAwareForm
 		bool isModelField = flags[1];
 		int typeIndex = indexes[1];
 		int fieldIndex = indexes[2];
-		bool isArmLayer = fm.method_11().method_3(layer);
+		bool isArmLayer = fm.GetRunoffSettings().IsSubcatchmentLayer(layer);
 		// Nothing is applied or refreshed for a null or empty entry list.
 		if (entries == null || entries.Length == 0)
 		{
@@ -233,14 +233,14 @@ public partial class FormReplace : HelpAwareForm
 			}
 			else if (isArmLayer)
 			{
-				fm.method_11().SetFieldValue(shape, fieldName, entry.Text);
+				fm.GetRunoffSettings().SetFieldValue(shape, fieldName, entry.Text);
 			}
 			ApplyShapeChange(indexes, flags, shape, fieldName, entry.Text, expressionFields, log, ref confirmed);
 		}
 		int layerIndex = fm.GetLayerNameIndex(layer.Name);
-		if (fm.ModelBridge.class702_0.IsColumnName(layerIndex, fieldName))
+		if (fm.ModelBridge.ExportOptions.IsColumnName(layerIndex, fieldName))
 		{
-			fm.ModelBridge.class702_0.RecalculateLayer(layer, handles);
+			fm.ModelBridge.ExportOptions.RecalculateLayer(layer, handles);
 		}
 		RefreshAfterChange(indexes, flags, layer, fieldName, expressionFields.Count > 0);
 		// Changing X or Y moves features, so the viewer is unlocked, if needed, before redrawing.
@@ -389,7 +389,7 @@ public partial class FormReplace : HelpAwareForm
 				if (start >= 0 && end > start)
 				{
 					expression = expression.Substring(start, end - start);
-					tField = PCSWMM.LyrProp.TField.smethod_0(tgis_LayerVector_0, expression);
+					tField = PCSWMM.LyrProp.TField.FindField(tgis_LayerVector_0, expression);
 				}
 			}
 			if (tField == null)
@@ -798,7 +798,7 @@ public partial class FormReplace : HelpAwareForm
 		{
 			return;
 		}
-		cmbAttribute.method_15(false);
+		cmbAttribute.SetEditable(false);
 		lblWarning.Visible = false;
 		lblWarning2.Visible = false;
 		if (isDirty)
@@ -854,19 +854,19 @@ public partial class FormReplace : HelpAwareForm
 					// first use.
 					if (chkSelectedOnly.Enabled && chkSelectedOnly.Checked)
 					{
-						if (layerSelectedIds[cmbLayers.method_2()] == null)
+						if (layerSelectedIds[cmbLayers.SelectedIndex()] == null)
 						{
-							layerSelectedIds[cmbLayers.method_2()] = AppHelpers.GetSelectedShapeIds(tgis_LayerVector_0);
+							layerSelectedIds[cmbLayers.SelectedIndex()] = AppHelpers.GetSelectedShapeIds(tgis_LayerVector_0);
 						}
-						favoriteExpression = "1.0 / " + layerSelectedIds[cmbLayers.method_2()].Count;
+						favoriteExpression = "1.0 / " + layerSelectedIds[cmbLayers.SelectedIndex()].Count;
 					}
 					else
 					{
-						if (allFeatureIds[cmbLayers.method_2()] == null)
+						if (allFeatureIds[cmbLayers.SelectedIndex()] == null)
 						{
-							allFeatureIds[cmbLayers.method_2()] = AppHelpers.GetAllShapeIds(tgis_LayerVector_0);
+							allFeatureIds[cmbLayers.SelectedIndex()] = AppHelpers.GetAllShapeIds(tgis_LayerVector_0);
 						}
-						favoriteExpression = "1.0 / " + allFeatureIds[cmbLayers.method_2()].Count;
+						favoriteExpression = "1.0 / " + allFeatureIds[cmbLayers.SelectedIndex()].Count;
 					}
 				}
 				else if (nListBoxItem.Text == weightFavorite)

@@ -194,16 +194,16 @@ public partial class FormReplace : HelpAwareForm
       // 
       // cmbAttribute
       // 
-      this.cmbAttribute.method_15(false);
-      this.cmbAttribute.method_17(System.Drawing.Color.White);
-      this.cmbAttribute.method_11(null);
-      this.cmbAttribute.method_9(218);
-      this.cmbAttribute.method_13(true);
+      this.cmbAttribute.SetEditable(false);
+      this.cmbAttribute.SetListBackColor(System.Drawing.Color.White);
+      this.cmbAttribute.SetImageList(null);
+      this.cmbAttribute.SetDropDownWidth(218);
+      this.cmbAttribute.SetSorted(true);
       this.cmbAttribute.Location = new System.Drawing.Point(215, 33);
       this.cmbAttribute.Name = "cmbAttribute";
       this.cmbAttribute.Size = new System.Drawing.Size(218, 21);
       this.cmbAttribute.TabIndex = 3;
-      this.cmbAttribute.method_18(new System.EventHandler(this.OnAttributeChanged));
+      this.cmbAttribute.SelectedIndexChanged(new System.EventHandler(this.OnAttributeChanged));
       // 
       // btnReport
       // 

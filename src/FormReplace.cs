@@ -402,7 +402,7 @@ public partial class FormReplace : HelpAwareForm
 		base.AcceptButton = this.btnApply;
 		this.Text = this.baseTitle;
 		this.btnAutoExpr.Text = Localizer2.GetLocalizedString("8236") + "...";
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		this.FormBorderStyle = FormBorderStyle.Sizable;
 		Rectangle bounds = this.pnlMain.Bounds;
 		// The client height is the panel bottom plus a 6 px gap, one button height and a 12 px

@@ -91,7 +91,7 @@ public class FormReplaceInTable : HelpAwareForm
 		formMain = mainForm;
 		tableName = layerName;
 		grid = dataGridView;
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		AppHelpers.ResizeCheckAndRadioButtons(this);
 		// The form is resized to fit the summary group, replacing the designer's larger size.
 		ClientSize = new System.Drawing.Size(grpSummary.Bounds.Right + 12, grpSummary.Bounds.Bottom + 12);
@@ -158,7 +158,7 @@ public class FormReplaceInTable : HelpAwareForm
 		{
 			for (int index = 0; index < cmbAttribute.items.method_2(); index++)
 			{
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(attribute, cmbAttribute.items.method_10(index).method_0()))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(attribute, cmbAttribute.items.method_10(index).GetText()))
 				{
 					cmbAttribute.SelectedIndex(index);
 					break;
@@ -191,9 +191,9 @@ public class FormReplaceInTable : HelpAwareForm
 		{
 			// If either of these state checks is true, nothing is edited and the main form's
 			// handler runs instead.
-			if (formMain.method_6().method_0() || formMain.method_6().method_1())
+			if (formMain.GetRealtimeRunManager().method_0() || formMain.GetRealtimeRunManager().method_1())
 			{
-				formMain.method_6().method_40();
+				formMain.GetRealtimeRunManager().method_40();
 				return;
 			}
 			// A visible changed-count label means this dialog has already applied once, so the
@@ -579,7 +579,7 @@ public class FormReplaceInTable : HelpAwareForm
 			{
 				for (int num = 0; num < cmbOperator.items.method_2(); num++)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, cmbOperator.items.method_10(num).method_0()))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, cmbOperator.items.method_10(num).GetText()))
 					{
 						cmbOperator.SelectedIndex(num);
 						break;

@@ -49,7 +49,7 @@ public partial class FormReporting : HelpAwareForm, IFileManagerParent
         CreateTabs();
         // This runs after the tabs exist and before the panels are arranged, so it applies to
         // controls that have already been created.
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         ArrangeButtons();
         FillTabList();
         ArrangeTabPanels();
@@ -232,7 +232,7 @@ public partial class FormReporting : HelpAwareForm, IFileManagerParent
         // unsaved changes were handled, so a cancelled close keeps the old value.
         lastReportName = pnlLeft.LastFileItem?.Name;
         List<IFileItem> allFiles = pnlLeft.GetAllFiles();
-        formMain.method_8().SetFileItems(allFiles);
+        formMain.GetReportManager().SetFileItems(allFiles);
     }
 
     private void FormReporting_Shown(object sender, EventArgs e)
@@ -312,7 +312,7 @@ public partial class FormReporting : HelpAwareForm, IFileManagerParent
     {
         if (currentReport != null && ApplyChanges())
         {
-            formMain.method_8().WriteReportLogs(new List<ReportItem>
+            formMain.GetReportManager().WriteReportLogs(new List<ReportItem>
             {
                 currentReport
             }, true);
@@ -381,7 +381,7 @@ public partial class FormReporting : HelpAwareForm, IFileManagerParent
         }
         else
         {
-            formMain.gclass309_0.method_5();
+            formMain.radarDataManager.RequestProjectRefresh();
         }
         return true;
     }
@@ -436,7 +436,7 @@ public partial class FormReporting : HelpAwareForm, IFileManagerParent
 
     public List<IFileItem> GetFileList()
     {
-        return formMain.method_8().GetFileItems();
+        return formMain.GetReportManager().GetFileItems();
     }
 
     public void LoadFile(IFileItem temp)

@@ -226,7 +226,7 @@ public class FormRestructure : HelpAwareForm
 		this.btnImport.Text = Localizer2.GetLocalizedString("1160");
 		this.btnCancel.Text = Localizer2.GetLocalizedString("3");
 		this.label2.Text = Localizer2.GetLocalizedString("477") + AppConstants.ColonSeparator();
-		this.cmbDataType.class232_0.method_7(FormRestructure.dataTypeNames);
+		this.cmbDataType.items.method_7(FormRestructure.dataTypeNames);
 		this.btnOK.Text = Localizer2.GetLocalizedString("1163");
 		// OK stays off until something is edited. AcceptButton is cleared so Enter in an editor
 		// does not trigger OK.
@@ -267,7 +267,7 @@ public class FormRestructure : HelpAwareForm
 		this.numDecimal.Location = this.numWidth.Location;
 		this.lblDecimal.Visible = (this.numDecimal.Visible = false);
 		this.numDecimal.ValueChanged += new EventHandler(this.numDecimal_ValueChanged);
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		// Only vector layers can be restructured. Otherwise layer stays null and Load closes the
 		// form.
 		if (this.formMain.GetCurrentLayer() != null && this.formMain.GetCurrentLayer() is TGIS_LayerVector)
@@ -289,7 +289,7 @@ public class FormRestructure : HelpAwareForm
 		this.valueListText = Localizer2.GetLocalizedString("2852");
 		this.expressionText = Localizer2.GetLocalizedString("1050");
 		this.flagSettingKey = Localizer2.GetLocalizedString("10814");
-		this.cmbDataEntry.method_18(new EventHandler(this.cmbDataEntry_SelectedIndexChanged));
+		this.cmbDataEntry.SelectedIndexChanged(new EventHandler(this.cmbDataEntry_SelectedIndexChanged));
 		FormRestructure.WrapInPanel(this.lstFields);
 		this.ClientSize = new Size(this.btnCancel.Bounds.Right + 12, this.btnCancel.Bounds.Bottom + 12);
 		this.InitializeCurrencyUnits();
@@ -659,7 +659,7 @@ public class FormRestructure : HelpAwareForm
 		this.txtLongName.TextChanged += new EventHandler(this.txtLongName_TextChanged);
 		this.txtUnits.TextChanged += new EventHandler(this.txtUnits_TextChanged);
 		this.txtDesc.TextChanged += new EventHandler(this.txtDesc_TextChanged);
-		this.cmbCategory.method_18(new EventHandler(this.cmbCategory_SelectedIndexChanged));
+		this.cmbCategory.SelectedIndexChanged(new EventHandler(this.cmbCategory_SelectedIndexChanged));
 		this.txtDefault.Leave += new EventHandler(this.txtDefault_Leave);
 		this.txtDefault.TextChanged += new EventHandler(this.txtDefault_TextChanged);
 		this.FormClosing += new FormClosingEventHandler(this.FormRestructure_FormClosing);
@@ -735,7 +735,7 @@ public class FormRestructure : HelpAwareForm
 	/// </summary>
 	private void LayoutForNewField()
 	{
-		this.cmbDataEntry.method_3(0);
+		this.cmbDataEntry.SelectedIndex(0);
 		this.lblDataEntry.Visible = (this.cmbDataEntry.Visible = false);
 		this.lblExpression.Visible = (this.txtExpression.Visible = false);
 		this.lblValueList.Visible = (this.lstLookup.Visible = false);
@@ -925,14 +925,14 @@ public class FormRestructure : HelpAwareForm
 	/// </summary>
 	private void LoadDataEntryOptions(LyrProp.TField field)
 	{
-		this.cmbDataEntry.class232_0.method_11();
-		this.cmbDataEntry.class232_0.method_5(this.manualEntryText);
+		this.cmbDataEntry.items.method_11();
+		this.cmbDataEntry.items.method_5(this.manualEntryText);
 		bool existingField = !field.IsNew && this.fieldConfig.HasField(field.Name);
 		if (field.IsResults)
 		{
-			this.cmbDataEntry.class232_0.method_11();
-			this.cmbDataEntry.class232_0.method_5(this.flagSettingKey);
-			this.cmbDataEntry.method_3(0);
+			this.cmbDataEntry.items.method_11();
+			this.cmbDataEntry.items.method_5(this.flagSettingKey);
+			this.cmbDataEntry.SelectedIndex(0);
 			// Results fields are forced to manual entry.
 			if (field.DataEntryType != 0)
 			{
@@ -944,8 +944,8 @@ public class FormRestructure : HelpAwareForm
 		}
 		if (existingField && field.DataEntryType == 1)
 		{
-			this.cmbDataEntry.class232_0.method_5(this.valueListText);
-			this.cmbDataEntry.method_3(field.DataEntryType);
+			this.cmbDataEntry.items.method_5(this.valueListText);
+			this.cmbDataEntry.SelectedIndex(field.DataEntryType);
 			this.lblDataEntry.Enabled = (this.cmbDataEntry.Enabled = (this.horizontalPanelsCommand.Enabled = (this.expressionToolbar.Enabled = (this.expressionEditor.Enabled = false))));
 			return;
 		}
@@ -955,18 +955,18 @@ public class FormRestructure : HelpAwareForm
 			// Fields named by IsProtectedField are locked to manual entry.
 			if (locked = FormRestructure.IsProtectedField(this.layer.Name, field.Name))
 			{
-				this.cmbDataEntry.method_3(0);
+				this.cmbDataEntry.SelectedIndex(0);
 			}
 			else
 			{
-				this.cmbDataEntry.class232_0.method_5(this.expressionText);
+				this.cmbDataEntry.items.method_5(this.expressionText);
 				if (field.DataEntryType == 2)
 				{
-					this.cmbDataEntry.method_3(1);
+					this.cmbDataEntry.SelectedIndex(1);
 				}
 				else
 				{
-					this.cmbDataEntry.method_3(0);
+					this.cmbDataEntry.SelectedIndex(0);
 				}
 				// Under the SWMM engine, two specific built-in long names on layer indexes 0 and 5
 				// are also locked, after the expression item has been added.
@@ -989,10 +989,10 @@ public class FormRestructure : HelpAwareForm
 		}
 		else
 		{
-			this.cmbDataEntry.class232_0.method_5(this.valueListText);
-			this.cmbDataEntry.class232_0.method_5(this.expressionText);
-			this.cmbDataEntry.class232_0.method_5(this.flagSettingKey);
-			this.cmbDataEntry.method_3(field.DataEntryType);
+			this.cmbDataEntry.items.method_5(this.valueListText);
+			this.cmbDataEntry.items.method_5(this.expressionText);
+			this.cmbDataEntry.items.method_5(this.flagSettingKey);
+			this.cmbDataEntry.SelectedIndex(field.DataEntryType);
 		}
 		this.lblDataEntry.Enabled = (this.cmbDataEntry.Enabled = !locked);
 		// A field that already carries a valid expression has the data-entry combo and the
@@ -1129,45 +1129,45 @@ public class FormRestructure : HelpAwareForm
 		{
 			if (field.EditInViewer)
 			{
-				this.cmbDataType.method_3(6);
+				this.cmbDataType.SelectedIndex(6);
 				return;
 			}
-			this.cmbDataType.method_3(5);
+			this.cmbDataType.SelectedIndex(5);
 			return;
 		}
 		else if (field.NewType == TGIS_FieldType.Number)
 		{
 			if (field.NewDecimal == 0)
 			{
-				this.cmbDataType.method_3(2);
+				this.cmbDataType.SelectedIndex(2);
 				return;
 			}
-			this.cmbDataType.method_3(3);
+			this.cmbDataType.SelectedIndex(3);
 			return;
 		}
 		else if (field.NewType == TGIS_FieldType.Float)
 		{
 			if (field.IsCurrency)
 			{
-				this.cmbDataType.method_3(4);
+				this.cmbDataType.SelectedIndex(4);
 				return;
 			}
-			this.cmbDataType.method_3(3);
+			this.cmbDataType.SelectedIndex(3);
 			return;
 		}
 		else
 		{
 			if (field.NewType == TGIS_FieldType.Date)
 			{
-				this.cmbDataType.method_3(1);
+				this.cmbDataType.SelectedIndex(1);
 				return;
 			}
 			if (field.NewType == TGIS_FieldType.Boolean)
 			{
-				this.cmbDataType.method_3(0);
+				this.cmbDataType.SelectedIndex(0);
 				return;
 			}
-			this.cmbDataType.method_3(-1);
+			this.cmbDataType.SelectedIndex(-1);
 			return;
 		}
 	}
@@ -1192,15 +1192,15 @@ public class FormRestructure : HelpAwareForm
 			}
 			list.Add(treeNode.Text);
 		}
-		if (this.cmbCategory.class232_0.method_2() != list.Count)
+		if (this.cmbCategory.items.method_2() != list.Count)
 		{
 			flag = true;
 		}
 		else
 		{
-			for (int i = 0; i < this.cmbCategory.class232_0.method_2(); i++)
+			for (int i = 0; i < this.cmbCategory.items.method_2(); i++)
 			{
-				if (this.cmbCategory.class232_0.method_10(i).method_0() != list[i])
+				if (this.cmbCategory.items.method_10(i).GetText() != list[i])
 				{
 					flag = true;
 					break;
@@ -1209,10 +1209,10 @@ public class FormRestructure : HelpAwareForm
 		}
 		if (flag)
 		{
-			this.cmbCategory.class232_0.method_11();
-			this.cmbCategory.class232_0.method_7(list.ToArray());
+			this.cmbCategory.items.method_11();
+			this.cmbCategory.items.method_7(list.ToArray());
 		}
-		this.cmbCategory.method_5(category);
+		this.cmbCategory.ApplyText(category);
 	}
 
 	/// <summary>
@@ -1237,9 +1237,9 @@ public class FormRestructure : HelpAwareForm
 		{
 			// While method_6().method_0() is true, method_40 runs instead and nothing is applied.
 			// The dialog stays open.
-			if (this.formMain.method_6().method_0())
+			if (this.formMain.GetRealtimeRunManager().method_0())
 			{
-				this.formMain.method_6().method_40();
+				this.formMain.GetRealtimeRunManager().method_40();
 				return;
 			}
 			// The cache is reset before the HasField lookups made during validation and applying.
@@ -1301,11 +1301,11 @@ public class FormRestructure : HelpAwareForm
 				{
 					this.formMain.gclass1_0.RequestRefresh();
 				}
-				else if (this.formMain.gclass309_0 != null)
+				else if (this.formMain.radarDataManager != null)
 				{
-					this.formMain.gclass309_0.method_5();
+					this.formMain.radarDataManager.RequestProjectRefresh();
 				}
-				this.formMain.GIStable.method_255(this.layer.Name);
+				this.formMain.GIStable.RemoveViewState(this.layer.Name);
 			}
 			PcswmmVectorLayer vectorLayer = this.layer as PcswmmVectorLayer;
 			if (vectorLayer != null)
@@ -1332,7 +1332,7 @@ public class FormRestructure : HelpAwareForm
 			if (this.formMain.IsSwmmEngine() && this.lstFields.IsEditable)
 			{
 				int layerTypeIndex = this.formMain.GetLayerTypeIndex(this.layer);
-				this.formMain.ModelBridge.method_15(layerTypeIndex);
+				this.formMain.ModelBridge.ResetPage(layerTypeIndex);
 			}
 		}
 		if (stringBuilder.Length > 0)
@@ -1963,18 +1963,18 @@ public class FormRestructure : HelpAwareForm
 		{
 			LyrProp.TField field = selectedNode.Tag as LyrProp.TField;
 			previousType = field.NewType;
-			field.IsCurrency = (this.cmbDataType.method_2() == 4);
-			if (this.cmbDataType.method_2() == 6)
+			field.IsCurrency = (this.cmbDataType.SelectedIndex() == 4);
+			if (this.cmbDataType.SelectedIndex() == 6)
 			{
 				field.NewType = TGIS_FieldType.String;
 				field.EditInViewer = true;
 			}
-			else if (this.cmbDataType.method_2() == 5)
+			else if (this.cmbDataType.SelectedIndex() == 5)
 			{
 				field.NewType = TGIS_FieldType.String;
 				field.EditInViewer = false;
 			}
-			else if (this.cmbDataType.method_2() == 2)
+			else if (this.cmbDataType.SelectedIndex() == 2)
 			{
 				// A field already typed Number returns here with its decimals unchanged, and the
 				// checks below do not run.
@@ -1986,7 +1986,7 @@ public class FormRestructure : HelpAwareForm
 				field.NewDecimal = 0;
 				field.NewWidth = 64;
 			}
-			else if (this.cmbDataType.method_2() == 3 || this.cmbDataType.method_2() == 4)
+			else if (this.cmbDataType.SelectedIndex() == 3 || this.cmbDataType.SelectedIndex() == 4)
 			{
 				field.NewType = TGIS_FieldType.Float;
 				if (field.NewWidth < 20)
@@ -1994,11 +1994,11 @@ public class FormRestructure : HelpAwareForm
 					field.NewWidth = 20;
 				}
 			}
-			else if (this.cmbDataType.method_2() == 1)
+			else if (this.cmbDataType.SelectedIndex() == 1)
 			{
 				field.NewType = TGIS_FieldType.Date;
 			}
-			else if (this.cmbDataType.method_2() == 0)
+			else if (this.cmbDataType.SelectedIndex() == 0)
 			{
 				field.NewType = TGIS_FieldType.Boolean;
 			}
@@ -3268,7 +3268,7 @@ public class FormRestructure : HelpAwareForm
 					if (field.DataEntryType == 1)
 					{
 						this.isUpdating = true;
-						this.cmbDataEntry.method_3(1);
+						this.cmbDataEntry.SelectedIndex(1);
 						this.isUpdating = false;
 					}
 					else if (dataEntryType == 2)
@@ -3285,7 +3285,7 @@ public class FormRestructure : HelpAwareForm
 						this.isUpdating = true;
 						if (dataEntryType != 0)
 						{
-							this.cmbDataEntry.method_3(0);
+							this.cmbDataEntry.SelectedIndex(0);
 						}
 						field.DataEntryType = 0;
 						this.isUpdating = false;
@@ -3508,11 +3508,11 @@ public class FormRestructure : HelpAwareForm
 		this.lblDataEntry.Size = new System.Drawing.Size(56, 13);
 		this.lblDataEntry.TabIndex = 34;
 		this.lblDataEntry.Text = "Data entry";
-		this.cmbDataEntry.method_15(false);
-		this.cmbDataEntry.method_17(System.Drawing.Color.White);
-		this.cmbDataEntry.method_11(null);
-		this.cmbDataEntry.method_9(198);
-		this.cmbDataEntry.method_13(true);
+		this.cmbDataEntry.SetEditable(false);
+		this.cmbDataEntry.SetListBackColor(System.Drawing.Color.White);
+		this.cmbDataEntry.SetImageList(null);
+		this.cmbDataEntry.SetDropDownWidth(198);
+		this.cmbDataEntry.SetSorted(true);
 		this.cmbDataEntry.Location = new System.Drawing.Point(271, 329);
 		this.cmbDataEntry.Name = "cmbDataEntry";
 		this.cmbDataEntry.Size = new System.Drawing.Size(198, 21);
@@ -3531,11 +3531,11 @@ public class FormRestructure : HelpAwareForm
 		this.lstLookup.TabIndex = 16;
 		this.lstLookup.UseCompatibleStateImageBehavior = false;
 		this.lstLookup.View = System.Windows.Forms.View.Details;
-		this.cmbCategory.method_15(false);
-		this.cmbCategory.method_17(System.Drawing.Color.White);
-		this.cmbCategory.method_11(null);
-		this.cmbCategory.method_9(198);
-		this.cmbCategory.method_13(true);
+		this.cmbCategory.SetEditable(false);
+		this.cmbCategory.SetListBackColor(System.Drawing.Color.White);
+		this.cmbCategory.SetImageList(null);
+		this.cmbCategory.SetDropDownWidth(198);
+		this.cmbCategory.SetSorted(true);
 		this.cmbCategory.Location = new System.Drawing.Point(271, 249);
 		this.cmbCategory.Name = "cmbCategory";
 		this.cmbCategory.Size = new System.Drawing.Size(198, 21);
@@ -3549,16 +3549,16 @@ public class FormRestructure : HelpAwareForm
 		this.lstFields.ShowRootLines = false;
 		this.lstFields.Size = new System.Drawing.Size(248, 356);
 		this.lstFields.TabIndex = 1;
-		this.cmbDataType.method_15(false);
-		this.cmbDataType.method_17(System.Drawing.Color.White);
-		this.cmbDataType.method_11(null);
-		this.cmbDataType.method_9(118);
-		this.cmbDataType.method_13(true);
+		this.cmbDataType.SetEditable(false);
+		this.cmbDataType.SetListBackColor(System.Drawing.Color.White);
+		this.cmbDataType.SetImageList(null);
+		this.cmbDataType.SetDropDownWidth(118);
+		this.cmbDataType.SetSorted(true);
 		this.cmbDataType.Location = new System.Drawing.Point(271, 289);
 		this.cmbDataType.Name = "cmbDataType";
 		this.cmbDataType.Size = new System.Drawing.Size(118, 21);
 		this.cmbDataType.TabIndex = 9;
-		this.cmbDataType.method_18(new System.EventHandler(this.cmbDataType_SelectedIndexChanged));
+		this.cmbDataType.SelectedIndexChanged(new System.EventHandler(this.cmbDataType_SelectedIndexChanged));
 		this.txtExpression.Location = new System.Drawing.Point(735, 31);
 		this.txtExpression.Name = "txtExpression";
 		this.txtExpression.Size = new System.Drawing.Size(238, 356);

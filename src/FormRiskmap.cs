@@ -31,7 +31,7 @@ public class FormRiskmap : HelpAwareForm
         base.Owner = ownerForm;
         this.isCreated = false;
         this.InitializeComponent();
-        AppHelpers.ConfigureDialog(this, this.btnCreate, this.btnCancel, new Action<Form>(FormMain.smethod_37));
+        AppHelpers.ConfigureDialog(this, this.btnCreate, this.btnCancel, new Action<Form>(FormMain.ApplyButtonTheme));
         this.lblBounding.Text = Localizer2.GetLocalizedString("1803");
         this.btnCreate.Text = Localizer2.GetLocalizedString("598");
         this.btnCancel.Text = Localizer2.GetLocalizedString("3");
@@ -98,10 +98,10 @@ public class FormRiskmap : HelpAwareForm
             // offered.
             if (vectorLayer != null && !string.IsNullOrEmpty(vectorLayer.Path) && !VectorLayerExtensions.IsCellLayerType(vectorLayer) && vectorLayer.DefaultShapeType == TatukGIS.NDK.TGIS_ShapeType.Polygon)
             {
-                this.cmbRiskmap.class232_0.method_5(vectorLayer.Name);
+                this.cmbRiskmap.items.method_5(vectorLayer.Name);
             }
         }
-        this.cmbRiskmap.method_5(FormRiskmap.lastRiskmapName);
+        this.cmbRiskmap.ApplyText(FormRiskmap.lastRiskmapName);
         this.chkSplit.Checked = FormRiskmap.lastSplit;
         this.grid.Columns.Add("col0", string.Empty);
         this.grid.Columns.Add("col1", string.Empty);
@@ -273,8 +273,8 @@ public class FormRiskmap : HelpAwareForm
         // The new layer is added to the combo only when the prompt returns true.
         if (MeshBuilder.PromptNewLayer(TatukGIS.NDK.TGIS_ShapeType.Polygon, layerName, Localizer2.GetLocalizedString("1814"), out newLayer, true))
         {
-            this.cmbRiskmap.class232_0.method_5(newLayer.Name);
-            this.cmbRiskmap.method_3(this.cmbRiskmap.class232_0.method_2() - 1);
+            this.cmbRiskmap.items.method_5(newLayer.Name);
+            this.cmbRiskmap.SelectedIndex(this.cmbRiskmap.items.method_2() - 1);
         }
     }
 
@@ -357,7 +357,7 @@ public class FormRiskmap : HelpAwareForm
     private void btnCreate_Click(object sender, EventArgs e)
     {
         // A negative result from method_2 stops creation with a message.
-        if (this.cmbRiskmap.method_2() < 0)
+        if (this.cmbRiskmap.SelectedIndex() < 0)
         {
             FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("1815"), this.Text, MessageBoxIcon.Hand);
             this.cmbRiskmap.Focus();

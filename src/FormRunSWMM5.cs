@@ -193,7 +193,7 @@ public class FormRunSWMM5 : Form
 		{
 			lblVersion2.Text = lblVersion2.Text + " " + SwmmVersions.GetName(file.swmmVersion);
 		}
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		ShowIcon = false;
 		ShowInTaskbar = false;
 		picBox.BackgroundImage = Resources.error;
@@ -1423,7 +1423,7 @@ public class FormRunSWMM5 : Form
 			{
 				html = $"<br>{lblVersion.Text + lblVersionNumber.Text}</br><br/><br>{Localizer2.GetLocalizedString("10436")}</br><br>{Localizer2.GetLocalizedString("10437")}</br>";
 				picBox.BackgroundImage = Resources.information;
-				mainForm.gclass280_6.method_7();
+				mainForm.draggableTab8.Activate();
 			}
 		}
 		return html;

@@ -994,7 +994,7 @@ internal class FunctionDisplayInfo
             return;
         }
 
-        FunctionGraph functionGraph = AppContext.MainForm.Graph.gclass69_0.method_1(function.Type, function.DataUnits);
+        FunctionGraph functionGraph = AppContext.MainForm.Graph.gclass69_0.GetGraphStyle(function.Type, function.DataUnits);
         this.lowerLimit = functionGraph.RangeMin;
         this.upperLimit = functionGraph.RangeMax;
         this.interval = functionGraph.Spacing;

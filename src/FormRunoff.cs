@@ -38,7 +38,7 @@ public class FormRunoff : HelpAwareForm
         AppHelpers.ResizeCheckAndRadioButtons(this);
         // Options must be wired up before the registration-dependent layout below reads panel
         // bounds, since the dialog configuration may resize controls.
-        AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.smethod_37);
+        AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.ApplyButtonTheme);
         attachEventHandlers();
 
         LayoutButtons();
@@ -102,9 +102,9 @@ public class FormRunoff : HelpAwareForm
 
     private void LoadSettings()
     {
-        txtAbatt.Text = formMain.method_11().GetOpacity().ToString();
-        txtXlagFactor.Text = formMain.method_11().GetScale().ToString();
-        chkRunoff.Checked = formMain.method_11().imethod_0();
+        txtAbatt.Text = formMain.GetRunoffSettings().GetOpacity().ToString();
+        txtXlagFactor.Text = formMain.GetRunoffSettings().GetScale().ToString();
+        chkRunoff.Checked = formMain.GetRunoffSettings().IsEnabled();
         pnlDesbordes.Enabled = chkRunoff.Checked;
     }
 
@@ -127,11 +127,11 @@ public class FormRunoff : HelpAwareForm
                 {
                     // Stored values are written only when one of them differs, so an unchanged
                     // dialog does not mark the project as modified.
-                    if (num != formMain.method_11().GetOpacity() || num2 != formMain.method_11().GetScale())
+                    if (num != formMain.GetRunoffSettings().GetOpacity() || num2 != formMain.GetRunoffSettings().GetScale())
                     {
                         result = true;
-                        formMain.method_11().SetOpacity(num);
-                        formMain.method_11().SetScale(num2);
+                        formMain.GetRunoffSettings().SetOpacity(num);
+                        formMain.GetRunoffSettings().SetScale(num2);
                     }
                 }
                 else
@@ -148,11 +148,11 @@ public class FormRunoff : HelpAwareForm
         }
         // Enabling needs the inflow reference in place first, and failing that blocks the toggle
         // entirely.
-        if (chkRunoff.Checked && !formMain.method_11().IsValid())
+        if (chkRunoff.Checked && !formMain.GetRunoffSettings().IsValid())
         {
             return false;
         }
-        if (formMain.method_11().imethod_0() != chkRunoff.Checked)
+        if (formMain.GetRunoffSettings().IsEnabled() != chkRunoff.Checked)
         {
             // Only switching off asks for confirmation, and cancelling leaves the stored state
             // untouched.
@@ -161,7 +161,7 @@ public class FormRunoff : HelpAwareForm
                 return false;
             }
             result = true;
-            formMain.method_11().SetEnabled(chkRunoff.Checked);
+            formMain.GetRunoffSettings().SetEnabled(chkRunoff.Checked);
         }
         // The refresh runs once for either kind of change, whether factors or the toggle.
         if (result)
@@ -170,15 +170,15 @@ public class FormRunoff : HelpAwareForm
         }
         // Projection or removal of inflow references runs on every OK, even when nothing changed,
         // so the model stays in step with the stored flag.
-        if (formMain.method_11().imethod_0())
+        if (formMain.GetRunoffSettings().IsEnabled())
         {
-            formMain.method_11().IsValid();
+            formMain.GetRunoffSettings().IsValid();
         }
         else
         {
             ArmInterfaceExporter.RemoveInflowReferences(formMain.GetProject(), formMain.gclass1_0);
         }
-        formMain.method_11().LoadShapes();
+        formMain.GetRunoffSettings().LoadShapes();
         formMain.RefreshAttributesAsync();
         return true;
     }
@@ -188,24 +188,24 @@ public class FormRunoff : HelpAwareForm
         TaskDialog taskDialog = new TaskDialog(this);
         string title = Localizer2.GetLocalizedString("9731");
         string description = Localizer2.GetLocalizedString("9732");
-        taskDialog.method_8(0, PCSWMM.Properties.Resources.CancelOpen, title, description);
+        taskDialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources.CancelOpen, title, description);
         title = Localizer2.GetLocalizedString("9733");
         description = Localizer2.GetLocalizedString("9734");
-        taskDialog.method_8(1, PCSWMM.Properties.Resources.greenCheckMark48, title, description);
+        taskDialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.greenCheckMark48, title, description);
         title = Localizer2.GetLocalizedString("9735");
-        taskDialog.method_10(Text, title, string.Empty, TaskDialogButtons.Cancel, 0);
+        taskDialog.ConfigureDialogWithDetails(Text, title, string.Empty, TaskDialogButtons.Cancel, 0);
         // Result 2 is the Cancel button. Choice 1 performs an extra step before the shared one,
         // and choice 0 does only the shared step.
-        int num = taskDialog.method_11();
+        int num = taskDialog.ShowDialog();
         if (num == 2)
         {
             return false;
         }
         if (num == 1)
         {
-            formMain.method_11().ConvertAllShapes();
+            formMain.GetRunoffSettings().ConvertAllShapes();
         }
-        formMain.method_11().DeleteLayer();
+        formMain.GetRunoffSettings().DeleteLayer();
         return true;
     }
 

@@ -347,12 +347,12 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 		pnlEditorB.ApplyTheme();
 		NControlBorder border = pnlEditorA.Border;
 		NControlBorder border2 = pnlEditorB.Border;
-		lnOverStatus.method_7(paletteColor = NUIManager.Palette.ControlBorder);
+		lnOverStatus.LineColor = paletteColor = NUIManager.Palette.ControlBorder;
 		border2.BaseColor = (border.BaseColor = paletteColor);
 		Color backColor = (splitOutput.BackColor = (splitViews.BackColor = NUIManager.Palette.ControlBorder));
 		paletteColor = (splitMain.BackColor = (splitWatch.BackColor = NUIManager.Palette.Control));
 		backColor = (staPosition.BackColor = (staRunStatus.BackColor = (staManager.BackColor = paletteColor)));
-		backColor = (staPosition.ForeColor = (staRunStatus.ForeColor = (staManager.ForeColor = FormMain.color_7)));
+		backColor = (staPosition.ForeColor = (staRunStatus.ForeColor = (staManager.ForeColor = FormMain.darkGrayColor)));
 		codeExplorer.UpdateScheme();
 		scriptWatch.UpdateScheme();
 		statusBar.Palette.BlendStyle = BlendStyle.LinearSweep;

@@ -708,7 +708,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.commentCommand2.Checked = true;
         this.UpdateLayoutIcon();
         this.splitViews.Panel2Collapsed = true;
-        this.editorA.ScrollOffset = this.gclass113_0.Width;
+        this.editorA.ScrollOffset = this.optionsToolbar.Width;
         this.splitMain.Invalidate(this.splitMain.SplitterRectangle);
     }
 
@@ -725,7 +725,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.UpdateLayoutIcon();
         this.splitViews.Panel2Collapsed = false;
         this.editorA.ScrollOffset = 0;
-        this.editorB.ScrollOffset = this.gclass113_0.Width;
+        this.editorB.ScrollOffset = this.optionsToolbar.Width;
         this.splitMain.Invalidate(this.splitMain.SplitterRectangle);
     }
 
@@ -739,7 +739,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.horizontalLayoutCommand.Checked = true;
         this.UpdateLayoutIcon();
         this.splitViews.Panel2Collapsed = false;
-        this.editorA.ScrollOffset = this.gclass113_0.Width;
+        this.editorA.ScrollOffset = this.optionsToolbar.Width;
         this.editorB.ScrollOffset = 0;
         this.splitMain.Invalidate(this.splitMain.SplitterRectangle);
     }
@@ -1012,8 +1012,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         if (formMain != null)
         {
             formMain.RefreshAttributesAsync();
-            formMain.ProjectCtrl.method_36();
-            formMain.layerCtrl.gclass283_0.method_9();
+            formMain.ProjectCtrl.RefreshGallery();
+            formMain.layerCtrl.gclass283_0.RefreshGallery();
             if (formMain.tgis_ViewerWnd_0.IsLocked)
             {
                 formMain.tgis_ViewerWnd_0.Unlock();

@@ -11,11 +11,6 @@ public partial class FormScripts
     /// <summary>The side bar that stands in for the hidden watch panel.</summary>
     private StyledToolbar tabWatch => optionsToolbar;
 
-    /// <summary>The tab that hosts this panel.</summary>
-    private DraggableTab gclass280_0 => tab;
-
-    private StyledToolbar gclass113_0 => optionsToolbar;
-
     private StyledToolbar gclass113_1
     {
         get { return toolbar1; }
@@ -81,10 +76,6 @@ public partial class FormScripts
 
     /// <summary>The find command (text 2052, as the other find buttons).</summary>
     private void copyCommand_Click(object sender, CommandEventArgs e) => ncommand_39_Click(sender, e);
-
-    internal void method_15(FormMain.ExportMode iconSize) => ApplyIconSize(iconSize);
-
-    internal int method_17() => GetIconSize();
 
     /// <summary>As the map panel: only the docked (Alternate) toolbar follows the width.</summary>
     internal void method_19(bool widened) => ApplyIconSize(FormMain.ExportMode.Alternate);

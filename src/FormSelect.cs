@@ -125,7 +125,7 @@ public class FormSelect : HelpAwareForm
         attributeList = new System.Collections.Generic.List<ColumnInfo2>();
         InitializeComponent();
         setText();
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         savedQueries = new System.Collections.Generic.Dictionary<string, string>(System.StringComparer.InvariantCultureIgnoreCase);
         btnBack_Click(null, null);
         if (formMain.tgis_ViewerWnd_0.TopLevelControl is System.Windows.Forms.Form)
@@ -693,7 +693,7 @@ public class FormSelect : HelpAwareForm
                 SelectInCurrentLayer(query, ref found, false, withinSelection);
             }
             formMain.RefreshAttributesAsync();
-            formMain.GIStable.method_78();
+            formMain.GIStable.RefreshIfSelected();
             if (found)
             {
                 if (chkCenterSelection.Checked)
@@ -808,7 +808,7 @@ public class FormSelect : HelpAwareForm
         {
             SelectInLayer(layerName, query, ref found, toList, withinSelection, list);
         }
-        if (formMain.method_11().imethod_0())
+        if (formMain.GetRunoffSettings().IsEnabled())
         {
             SelectInLayer("ARM Subcatchments", query, ref found, toList, withinSelection, list);
         }
@@ -873,7 +873,7 @@ public class FormSelect : HelpAwareForm
             if (formMain.tgis_ViewerWnd_0.Items[i] is TGIS_LayerVector)
             {
                 currentLayer = (TGIS_LayerVector)(formMain.tgis_ViewerWnd_0.Items[i]);
-                if (!formMain.IsKnownLayerName(currentLayer.Name) && !formMain.method_11().method_3(currentLayer))
+                if (!formMain.IsKnownLayerName(currentLayer.Name) && !formMain.GetRunoffSettings().IsSubcatchmentLayer(currentLayer))
                 {
                     currentLayer.DeselectAll();
                 }
@@ -1157,7 +1157,7 @@ public class FormSelect : HelpAwareForm
         }
         currentLayer = (TGIS_LayerVector)(formMain.GetCurrentLayer());
         Text = titlePrefix + currentLayer.Name;
-        attributeList = formMain.GIStable.method_63(currentLayer, true, false);
+        attributeList = formMain.GIStable.GetFieldsForLayer(currentLayer, true, false);
         // These pseudo-fields are added as float columns, so they can be queried even though the
         // layer itself does not list them.
         string[] array = new string[3] { "GIS_AREA", "GIS_LENGTH", "GIS_UID" };
@@ -1171,15 +1171,15 @@ public class FormSelect : HelpAwareForm
         try
         {
             int layerIndex = formMain.GetLayerNameIndex(currentLayer.Name);
-            if (layerIndex >= 0 && layerIndex < formMain.gclass125_0.Length)
+            if (layerIndex >= 0 && layerIndex < formMain.printSettings.Length)
             {
                 chkAllSWMM5.Enabled = true;
-                ApplyLayerSettings(formMain.gclass125_0[layerIndex]);
+                ApplyLayerSettings(formMain.printSettings[layerIndex]);
             }
             else
             {
                 cmbAttribute.SelectedIndex(0);
-                chkAllSWMM5.Enabled = formMain.method_11().method_3(currentLayer);
+                chkAllSWMM5.Enabled = formMain.GetRunoffSettings().IsSubcatchmentLayer(currentLayer);
                 PrintSettings value;
                 formMain.LayerLookup.TryGetValue(currentLayer.Name, out value);
                 ApplyLayerSettings(value);
@@ -1189,7 +1189,7 @@ public class FormSelect : HelpAwareForm
         {
         }
         cmbField.Focus();
-        isModelLayer = formMain.IsKnownLayerName(currentLayer.Name) || formMain.method_11().method_3(currentLayer);
+        isModelLayer = formMain.IsKnownLayerName(currentLayer.Name) || formMain.GetRunoffSettings().IsSubcatchmentLayer(currentLayer);
         listController.SetColumnLayout(isModelLayer);
     }
 
@@ -1248,11 +1248,11 @@ public class FormSelect : HelpAwareForm
             return;
         }
         int layerIndex = formMain.GetLayerNameIndex(currentLayer.Name);
-        if (layerIndex >= 0 && layerIndex < formMain.gclass125_0.Length)
+        if (layerIndex >= 0 && layerIndex < formMain.printSettings.Length)
         {
-            formMain.gclass125_0[layerIndex].Header = txtQuery.Text;
-            formMain.gclass125_0[layerIndex].ShowHeader = chkAllSWMM5.Checked;
-            formMain.gclass125_0[layerIndex].ShowLineNumbers = chkCenterSelection.Checked;
+            formMain.printSettings[layerIndex].Header = txtQuery.Text;
+            formMain.printSettings[layerIndex].ShowHeader = chkAllSWMM5.Checked;
+            formMain.printSettings[layerIndex].ShowLineNumbers = chkCenterSelection.Checked;
             return;
         }
         PrintSettings value;
@@ -1267,7 +1267,7 @@ public class FormSelect : HelpAwareForm
         }
         value.Header = txtQuery.Text;
         value.ShowLineNumbers = chkCenterSelection.Checked;
-        if (formMain.method_11().method_3(currentLayer))
+        if (formMain.GetRunoffSettings().IsSubcatchmentLayer(currentLayer))
         {
             value.ShowHeader = chkAllSWMM5.Checked;
         }
@@ -1572,7 +1572,7 @@ public class FormSelect : HelpAwareForm
         if (FormMain.HasResults && formMain.IsSwmmEngine())
         {
             TGIS_LayerVector armLayer;
-            formMain.method_10().method_43(out armLayer);
+            formMain.GetMeshBuilder().method_43(out armLayer);
             if (armLayer != null && (armLayer == currentLayer || chkAllSWMM5.Checked))
             {
                 SelectNamesInLayer(armLayer, array, ref found, toList);
@@ -1598,7 +1598,7 @@ public class FormSelect : HelpAwareForm
             tGIS_LayerVector.DeselectAll();
             for (int k = 0; k < array.Length; k++)
             {
-                TGIS_Shape tGIS_Shape = formMain.struct37_0[j].method_12(array[k]);
+                TGIS_Shape tGIS_Shape = formMain.shapeNameIndexes[j].GetEditableShape(array[k]);
                 if (tGIS_Shape != null)
                 {
                     AddNamedShape(tGIS_Shape, ShapeExtensions.GetName(tGIS_Shape), toList);

@@ -40,7 +40,7 @@ public class FormSelectByAngle : HelpAwareForm
 
     this.formMain = formMain;
     this.Owner = formMain;
-    AppHelpers.ConfigureDialog(this, btnSelect, btnClose, FormMain.smethod_37);
+    AppHelpers.ConfigureDialog(this, btnSelect, btnClose, FormMain.ApplyButtonTheme);
 
     this.label4.Font = new Font(this.Font.Name, this.Font.Size, FontStyle.Bold);
     NUIManager.ApplyPalette(this);
@@ -292,7 +292,7 @@ public class FormSelectByAngle : HelpAwareForm
     try
     {
       AppHelpers.ShowWaitCursor();
-      formMain.gclass34_0.method_24();
+      formMain.gclass34_0.PrepareProject();
 
       this.layerConduit.DeselectAll();
 
@@ -443,7 +443,7 @@ public class FormSelectByAngle : HelpAwareForm
       // Make conduits the current layer so the new selection shows in the attribute view.
       ActivateConduitLayer();
       this.formMain.RefreshAttributesAsync();
-      formMain.GIStable.method_78();
+      formMain.GIStable.RefreshIfSelected();
       string ssRet = sb.ToString();
       // The log is written only when some conduit was skipped.
       if (!string.IsNullOrEmpty(ssRet))

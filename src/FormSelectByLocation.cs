@@ -104,7 +104,7 @@ public class FormSelectByLocation : HelpAwareForm
         listedKeys = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         formMain = AppContext.MainForm;
         Owner = formMain;
-        AppHelpers.ConfigureDialog(this, btnSelect, btnCancel, new Action<Form>(FormMain.smethod_37));
+        AppHelpers.ConfigureDialog(this, btnSelect, btnCancel, new Action<Form>(FormMain.ApplyButtonTheme));
         this.setText();
         this.attachEventHandlers();
         // The form is sized to end just past the Cancel button, which hides the results panel
@@ -725,10 +725,10 @@ public class FormSelectByLocation : HelpAwareForm
 
             string description = Localizer2.GetLocalizedString("10338");
 
-            wDialog.method_8(1, PCSWMM.Properties.Resources.unlock48, Localizer2.GetLocalizedString("671"), description);
-            wDialog.method_8(2, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("635"));
-            wDialog.method_10(this.Text, string.Format(Localizer2.GetLocalizedString("636"), cmbDstLayer.Text), null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 2);
-            if (wDialog.method_11() != 1)
+            wDialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.unlock48, Localizer2.GetLocalizedString("671"), description);
+            wDialog.AddButtonWithDetail(2, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("635"));
+            wDialog.ConfigureDialogWithDetails(this.Text, string.Format(Localizer2.GetLocalizedString("636"), cmbDstLayer.Text), null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 2);
+            if (wDialog.ShowDialog() != 1)
             {
                 return false;
             }
@@ -887,7 +887,7 @@ public class FormSelectByLocation : HelpAwareForm
             }
 
             formMain.RefreshAttributesAsync();
-            formMain.GIStable.method_78();
+            formMain.GIStable.RefreshIfSelected();
         }
         catch (Exception ex) { AppHelpers.ShowErrorDialog(ex, null); }
         finally
@@ -919,7 +919,7 @@ public class FormSelectByLocation : HelpAwareForm
         // Layers are compared by name to decide whether self-matches must be removed.
         sameLayer = targetLayer.Name == sourceLayer.Name;
         isModelLayer = formMain.IsKnownLayerName(targetLayer.Name) ||
-            formMain.method_11().method_3(targetLayer);
+            formMain.GetRunoffSettings().IsSubcatchmentLayer(targetLayer);
 
         listedKeys.Clear();
         if (CanIntersect() && chkIntersects.Checked)

@@ -51,7 +51,7 @@ public class FormSelectByPolygon : HelpAwareForm
         this.lblPolygon.Location = new System.Drawing.Point(this.lblPolygon.Location.X,
             this.lblNotes.Bounds.Bottom + 6);
 
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
 
         // The combo only ever moves right, when the localized caption of label2 would reach it. It
         // never moves back left.
@@ -95,7 +95,7 @@ public class FormSelectByPolygon : HelpAwareForm
             int num = 0;
             string item = ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("1326"), false);
             // The first entry stands for every layer. SelectFeatures treats index 0 that way.
-            this.cmbLayer.class232_0.method_5(item);
+            this.cmbLayer.items.method_5(item);
             for (int i = 0; i < this.formMain.tgis_ViewerWnd_0.Items.Count; i++)
             {
                 layer = (TGIS_Layer)this.formMain.tgis_ViewerWnd_0.Items[i];
@@ -107,12 +107,12 @@ public class FormSelectByPolygon : HelpAwareForm
                     // entry is chosen.
                     if (layer.Name == lastSelectedLayer)
                     {
-                        num = this.cmbLayer.class232_0.method_2();
+                        num = this.cmbLayer.items.method_2();
                     }
-                    this.cmbLayer.class232_0.method_5(layer.Name);
+                    this.cmbLayer.items.method_5(layer.Name);
                 }
             }
-            this.cmbLayer.method_3(num);
+            this.cmbLayer.SelectedIndex(num);
             if (lastTouchBy)
             {
                 this.optTouchBy.Checked = true;
@@ -143,7 +143,7 @@ public class FormSelectByPolygon : HelpAwareForm
     {
         // With no entry chosen but text typed, this falls through. SelectFeatures then returns at
         // once and the dialog still closes.
-        if (this.cmbLayer.method_2() < 0)
+        if (this.cmbLayer.SelectedIndex() < 0)
         {
             if (string.IsNullOrEmpty(this.cmbLayer.Text))
             {
@@ -153,7 +153,7 @@ public class FormSelectByPolygon : HelpAwareForm
                 return;
             }
         }
-        else if ((this.cmbLayer.method_2() > 0) && this.formMain.ContainsLayerName(this.cmbLayer.Text))
+        else if ((this.cmbLayer.SelectedIndex() > 0) && this.formMain.ContainsLayerName(this.cmbLayer.Text))
         {
             TaskDialog dialog = new TaskDialog(this);
              
@@ -180,7 +180,7 @@ public class FormSelectByPolygon : HelpAwareForm
     {
         try
         {
-            if (this.cmbLayer.method_2() < 0)
+            if (this.cmbLayer.SelectedIndex() < 0)
             {
                 return;
             }
@@ -188,7 +188,7 @@ public class FormSelectByPolygon : HelpAwareForm
             List<long> list = AppHelpers.GetSelectedShapeIds(this.polygonLayer);
             this.formMain.ResetViewer();
             
-            if (this.cmbLayer.method_2() == 0)
+            if (this.cmbLayer.SelectedIndex() == 0)
             {
                 string[] strArray = this.formMain.GetLayerNames();
                 for (int i = 0; i < (int)strArray.Length; i++)
@@ -204,7 +204,7 @@ public class FormSelectByPolygon : HelpAwareForm
             }
             else
             {
-                String name = this.cmbLayer.class232_0.method_10(this.cmbLayer.method_2()).method_0();
+                String name = this.cmbLayer.items.method_10(this.cmbLayer.SelectedIndex()).GetText();
                 TGIS_LayerVector targetLayer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(name);
                 this.SelectInLayer(list, targetLayer);
 
@@ -216,7 +216,7 @@ public class FormSelectByPolygon : HelpAwareForm
                 this.formMain.RefreshMapState();
             }
             this.formMain.RefreshAttributesAsync();
-            this.formMain.GIStable.method_78();
+            this.formMain.GIStable.RefreshIfSelected();
 
 
         }
@@ -292,11 +292,11 @@ public class FormSelectByPolygon : HelpAwareForm
         this.lblNotes = new Label();
         this.lblPolygon = new Label();
         base.SuspendLayout();
-        this.cmbLayer.method_15(false);
-        this.cmbLayer.method_17(System.Drawing.Color.White);
-        this.cmbLayer.method_11(null);
-        this.cmbLayer.method_9(198);
-        this.cmbLayer.method_13(true);
+        this.cmbLayer.SetEditable(false);
+        this.cmbLayer.SetListBackColor(System.Drawing.Color.White);
+        this.cmbLayer.SetImageList(null);
+        this.cmbLayer.SetDropDownWidth(198);
+        this.cmbLayer.SetSorted(true);
         this.cmbLayer.Location = new System.Drawing.Point(154, 102);
         this.cmbLayer.Name = "cmbLayer";
         this.cmbLayer.Size = new System.Drawing.Size(198, 20);

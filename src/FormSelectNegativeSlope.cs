@@ -128,7 +128,7 @@ public class FormSelectNegativeSlope : HelpAwareForm
 		{
 			Text = AppHelpers.TitleCaseWords(Text);
 		}
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		if (mainForm.GetProject().UnitSystem == FieldCatalog.TUnitSystem.SI)
 		{
 			slopeUnit = AppConstants.WarningCaption;
@@ -431,9 +431,9 @@ public class FormSelectNegativeSlope : HelpAwareForm
 		StringBuilder stringBuilder = new StringBuilder();
 		// When this check holds, the report is replaced by the method_40 call and nothing is
 		// printed; btnReverse makes the same check before editing.
-		if (formMain.method_6().method_0())
+		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.method_6().method_40();
+			formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		stringBuilder.AppendLine(AppHelpers.BuildCopyrightLine(Localizer2.GetLocalizedString("6862"), formMain.gclass1_0.string_124));
@@ -546,7 +546,7 @@ public class FormSelectNegativeSlope : HelpAwareForm
 		List<ListViewItem> list = ShapeSelection.GetSelectedItems(grid);
 		// Reversal only proceeds when neither method_0 nor method_1 holds; otherwise method_40 is
 		// called instead.
-		if (!formMain.method_6().method_0() && !formMain.method_6().method_1())
+		if (!formMain.GetRealtimeRunManager().method_0() && !formMain.GetRealtimeRunManager().method_1())
 		{
 			if (list.Count == 0)
 			{
@@ -590,7 +590,7 @@ public class FormSelectNegativeSlope : HelpAwareForm
 		}
 		else
 		{
-			formMain.method_6().method_40();
+			formMain.GetRealtimeRunManager().method_40();
 		}
 	}
 

@@ -29,7 +29,7 @@ public class FormSelectOrphans : HelpAwareForm
     {
         int typeIndex = (int)item.Tag;
         if (typeIndex == -8)
-            return formMain.method_11().GetShape(item);
+            return formMain.GetRunoffSettings().GetShape(item);
         return formMain.FindShapeForItem(typeIndex, item);
     }
     /// <summary>
@@ -77,7 +77,7 @@ public class FormSelectOrphans : HelpAwareForm
     {
         if (typeIndex == -8)
         {
-            formMain.method_11().RemoveId(name);
+            formMain.GetRunoffSettings().RemoveId(name);
             return true;
         }
         TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(layerNames[typeIndex]);
@@ -87,13 +87,13 @@ public class FormSelectOrphans : HelpAwareForm
         // Project lists are indexed by the adjusted type index, while layerNames and struct37_0
         // use the raw type index. Mixing the two would remove the object from the wrong list.
         project.Lists[listIndex].Remove(name);
-        long uid = formMain.struct37_0[typeIndex].method_10(name);
+        long uid = formMain.shapeNameIndexes[typeIndex].DeleteByName(name);
         // A positive id from the name index means the shape can be deleted through GIStable.
         // Otherwise the shape is looked up by its Name attribute.
         if (uid > 0L)
         {
-            if (formMain.GIStable.method_91(layer.Name))
-                formMain.GIStable.method_83(uid);
+            if (formMain.GIStable.IsLayerNamed(layer.Name))
+                formMain.GIStable.RemoveRowByUid(uid);
         }
         else
         {
@@ -125,7 +125,7 @@ public class FormSelectOrphans : HelpAwareForm
             // The layer header goes into the report only once, before the first orphan, so a layer
             // with no orphans adds no header.
             bool isFirstOrphan = true;
-            foreach (KeyValuePair<string, NamedShapeRef> entry in formMain.struct37_0[0].method_1())
+            foreach (KeyValuePair<string, NamedShapeRef> entry in formMain.shapeNameIndexes[0].EnsureEntries())
             {
                 TGIS_Shape shape = layer.GetShape(entry.Value.Uid);
                 if (shape != null)
@@ -234,7 +234,7 @@ public class FormSelectOrphans : HelpAwareForm
         {
             base.Owner = this.formMain;
         }
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         // Chinese uses a bold title font built from the form's font name. This overrides the fixed
         // designer font.
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
@@ -303,7 +303,7 @@ public class FormSelectOrphans : HelpAwareForm
         this.BackColor = NUIManager.Palette.Control;
         TGIS_Layer currentLayer = this.formMain.GetCurrentLayer();
         ((RadioButton)this.optAllLayers).Checked = true;
-        if (currentLayer != null && (this.formMain.IsKnownLayerName(currentLayer.Name) || this.formMain.method_11().IsSubcatchmentLayer(currentLayer)))
+        if (currentLayer != null && (this.formMain.IsKnownLayerName(currentLayer.Name) || this.formMain.GetRunoffSettings().IsSubcatchmentLayer(currentLayer)))
         {
             Control control = this.optCurrentLayer;
             control.Text = control.Text + " (" + this.formMain.GetLayerDisplayName(currentLayer) + ")";
@@ -344,7 +344,7 @@ public class FormSelectOrphans : HelpAwareForm
         try
         {
             TGIS_LayerVector armLayer;
-            if (this.formMain.method_11().IsEnabled() && this.formMain.method_11().imethod_10(out armLayer))
+            if (this.formMain.GetRunoffSettings().IsEnabled() && this.formMain.GetRunoffSettings().imethod_10(out armLayer))
             {
                 List<long> ids = AppHelpers.GetAllShapeIds(armLayer);
                 for (int i = 0; i < ids.Count; i++)
@@ -391,7 +391,7 @@ public class FormSelectOrphans : HelpAwareForm
         {
             AppHelpers.ShowWaitCursor();
             this.formMain.ResetViewer();
-            this.formMain.gclass34_0.method_24();
+            this.formMain.gclass34_0.PrepareProject();
             this.report = new StringBuilder();
             // Also checks Enabled, because the radio button can stay checked after it is disabled.
             if (this.optCurrentLayer.Checked && this.optCurrentLayer.Enabled)
@@ -428,7 +428,7 @@ public class FormSelectOrphans : HelpAwareForm
         }
         // ARM subcatchments are not among layerNames, so they are searched separately when that
         // feature is enabled.
-        if (this.formMain.method_11().IsEnabled())
+        if (this.formMain.GetRunoffSettings().IsEnabled())
         {
             this.FindOrphanArmSubcatchments();
         }
@@ -460,7 +460,7 @@ public class FormSelectOrphans : HelpAwareForm
     {
         string emptyFormat = Localizer2.GetLocalizedString("6881");
         int orphanCount;
-        if (this.formMain.method_11().IsSubcatchmentLayer(this.formMain.GetCurrentLayer()))
+        if (this.formMain.GetRunoffSettings().IsSubcatchmentLayer(this.formMain.GetCurrentLayer()))
         {
             this.FindOrphanArmSubcatchments();
             // Counts come from armCount for the ARM layer and from layerCounts for ordinary
@@ -485,9 +485,9 @@ public class FormSelectOrphans : HelpAwareForm
     /// </summary>
     private void ShowLog()
     {
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
             return;
         }
         string log = this.report.ToString();
@@ -627,7 +627,7 @@ public class FormSelectOrphans : HelpAwareForm
             int listIndex = this.formMain.AdjustTypeIndex(typeIndex);
             ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("6891"), layerName), project.Lists[listIndex].Count, false);
             bool firstOrphan = true;
-            foreach (KeyValuePair<string, NamedShapeRef> entry in this.formMain.struct37_0[typeIndex].method_1())
+            foreach (KeyValuePair<string, NamedShapeRef> entry in this.formMain.shapeNameIndexes[typeIndex].EnsureEntries())
             {
                 TGIS_Shape shape = layer.GetShape(entry.Value.Uid);
                 if (shape != null)
@@ -773,7 +773,7 @@ public class FormSelectOrphans : HelpAwareForm
             // an earlier count.
             this.armCount = 0;
             string layerName = "ARM Subcatchments";
-            if (this.formMain.method_11().IsEnabled())
+            if (this.formMain.GetRunoffSettings().IsEnabled())
             {
                 layer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(layerName);
             }
@@ -832,7 +832,7 @@ public class FormSelectOrphans : HelpAwareForm
     /// </summary>
     private void btnDelete_Click(object sender, EventArgs e)
     {
-        if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+        if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
         {
             List<ListViewItem> selectedItems = ShapeSelection.GetSelectedItems(this.grid);
             if (selectedItems.Count == 0)
@@ -853,7 +853,7 @@ public class FormSelectOrphans : HelpAwareForm
                     ViewerExtensions.InvalidateMapSafe(this.formMain.tgis_ViewerWnd_0);
                     this.formMain.RefreshStatusSafe(true);
                     this.formMain.RefreshAttributesAsync();
-                    this.formMain.layerCtrl.gclass283_0.method_9();
+                    this.formMain.layerCtrl.gclass283_0.RefreshGallery();
                 }
                 ((Control)this.grid).Focus();
                 return;
@@ -864,7 +864,7 @@ public class FormSelectOrphans : HelpAwareForm
                 return;
             }
         }
-        this.formMain.method_6().method_40();
+        this.formMain.GetRealtimeRunManager().method_40();
     }
     private void btnSelectAll_Click(object sender, EventArgs e)
     {

@@ -32,9 +32,9 @@ public partial class FormSensitivity : Form
             this.control4_0.TabPages.Add(this.ntpErrFn);
             this.control4_0.TabPages.Add(this.ntpEvents);
             this.control4_0.TabPages.Add(this.mainTabPage);
-            this.eventsManager.method_14(this.MainForm, this);
+            this.eventsManager.AttachSensitivityForm(this.MainForm, this);
             this.eventsManager.RefreshPalette();
-            this.eventsManager.method_72(this.MainForm.Graph.EventsManager);
+            this.eventsManager.ShareStateWith(this.MainForm.Graph.EventsManager);
             this.eventsManager.RebuildGroupList();
             this.control4_0.SelectedTabChanged += new EventHandler(this.tabControl_SelectedTabChanged);
             this.tvwProject.AfterCollapse += new TreeViewEventHandler(this.tvwProject_AfterCollapse);
@@ -63,7 +63,7 @@ public partial class FormSensitivity : Form
             this.BackStepCommand.Checked = RedrawOnChange;
             this.BackStepCommand.Click += new CommandEventHandler(this.BackStepCommand_Click);
             this.ReportCommand.Checked = this.MainForm.Graph.HasEvents;
-            this.eventsManager.ncommand_10.Checked = this.MainForm.Graph.HasEvents;
+            this.eventsManager.ShowChartCommand.Checked = this.MainForm.Graph.HasEvents;
             this.ReportCommand.Click += new CommandEventHandler(this.ReportCommand_Click);
             this.RetryCommand.Checked = backupObservedFlag;
             this.RetryCommand.Click += new CommandEventHandler(this.RetryCommand_Click);
@@ -312,13 +312,13 @@ public partial class FormSensitivity : Form
         string title = Localizer2.GetLocalizedString("9964");
         string txt = Localizer2.GetLocalizedString("9965");
         this.ConfirmRealizationCommand.Properties.TooltipHeading = false;
-        this.ConfirmRealizationCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", title) + txt);
+        this.ConfirmRealizationCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", title) + txt);
         this.ConfirmRealizationCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.gradientGraph24;
         this.ConfirmRealizationCommand.Click += new CommandEventHandler(this.ConfirmRealizationCommand_Click);
         title = Localizer2.GetLocalizedString("9966");
         txt = Localizer2.GetLocalizedString("9967");
         this.CancelRealizationCommand.Properties.TooltipHeading = false;
-        this.CancelRealizationCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", title) + txt);
+        this.CancelRealizationCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", title) + txt);
         this.CancelRealizationCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.rankedGraph24;
         this.CancelRealizationCommand.Click += new CommandEventHandler(this.CancelRealizationCommand_Click);
     }

@@ -854,7 +854,7 @@ public partial class FormSensitivity : Form
 
     private void InitFileTypes()
     {
-        this.inputFileType = this.MainForm.GetContext().method_1();
+        this.inputFileType = this.MainForm.GetContext().GetSelectedFile();
         this.InputFile = FileType.FromPath(null);
         this.InputFile.GetOrAddFunction("General", GetExtension(), string.Empty);
     }
@@ -865,7 +865,7 @@ public partial class FormSensitivity : Form
     /// </summary>
     private bool LoadProjectTree()
     {
-        this.MainForm.Graph.AddFileNode(this.tvwProject, this.MainForm.GetContext().method_1(), true);
+        this.MainForm.Graph.AddFileNode(this.tvwProject, this.MainForm.GetContext().GetSelectedFile(), true);
         if (this.tvwProject.Nodes.Count != 1)
         {
             FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("6272"), MessageBoxIcon.Hand);

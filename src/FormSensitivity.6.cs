@@ -91,7 +91,7 @@ public partial class FormSensitivity : Form
                 chartPanel.HostPanel.Visible = true;
 
                 chartPanel.StatusPanel.string_11 = GetReportPath();
-                chartPanel.StatusPanel.method_68();
+                chartPanel.StatusPanel.ReloadViews();
             }
             RefreshAllViews(false);
         }
@@ -365,7 +365,7 @@ public partial class FormSensitivity : Form
                         eventsManager.UpdateEventsTab();
                         if (!string.IsNullOrEmpty(sBadDataLabel))
                         {
-                            eventsManager.method_40(null, sBadDataLabel, false);
+                            eventsManager.SelectEventRow(null, sBadDataLabel, false);
                         }
                     }
                 }
@@ -385,7 +385,7 @@ public partial class FormSensitivity : Form
             int iAxis = 0;
             if (FunctionTypes != null && FunctionTypes.Count != 0)
             {
-                FunctionGraph functionGraph = fittingPanel.method_1(FunctionTypes[0].Type, FunctionTypes[0].DataUnits);
+                FunctionGraph functionGraph = fittingPanel.GetGraphStyle(FunctionTypes[0].Type, FunctionTypes[0].DataUnits);
                 // Note the crossover: upperLimit takes RangeMin and lowerLimit takes RangeMax, and
                 // the labels below follow these local names.
                 float upperLimit = functionGraph.RangeMin;
@@ -491,15 +491,15 @@ public partial class FormSensitivity : Form
                 if (selectedTypes[pass])
                 {
                     nSeries = pass + 3;
-                    MainForm.class26_0.WritePageTable(nSeries, stringBuilder);
+                    MainForm.ModelBridge.WritePageTable(nSeries, stringBuilder);
                 }
                 text = stringBuilder.ToString();
                 if (!string.IsNullOrEmpty(text))
                 {
-                    MainForm.method_766(text, AppConstants.ApplicationTitle);
+                    MainForm.WriteLogMessage(text, AppConstants.ApplicationTitle);
                 }
             }
-            MainForm.method_773();
+            MainForm.RefreshStableView();
             MainForm.method_487(true);
         }
         catch (Exception ex)
@@ -802,13 +802,13 @@ public partial class FormSensitivity : Form
             {
                 ProjectScenario scenario = new ProjectScenario(newPath, true);
                 MainForm.gclass1_0.Scenarios.Add(scenario);
-                MainForm.method_159();
+                MainForm.ResetStatusDetails();
                 if (System.IO.File.Exists(scenario.gclass1_0.OutputFilePath))
                 {
                     // The flag is true when the new scenario is not the main project's own input.
                     bool flag = !AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath, MainForm.gclass1_0.InputFilePath);
                     FileType loadedFile;
-                    MainForm.imethod_2().method_12(scenario.gclass1_0.OutputFilePath, false, flag, out loadedFile);
+                    MainForm.GetContext().method_12(scenario.gclass1_0.OutputFilePath, false, flag, out loadedFile);
                 }
             }
             MainForm.gclass1_0.RefreshLinkedScenarios();
@@ -854,7 +854,7 @@ public partial class FormSensitivity : Form
             tag.SetText(string.Format("{0} {1}", fittingPanel.Properties.Location, GigaChart.FormatLabel(fittingPanel.Properties.TypeName, fittingPanel.Properties.Units)));
             tags.Add(tag);
         }
-        eventsManager.method_61(tags);
+        eventsManager.LoadSeriesList(tags);
 
         // restore UI
         tvwProject.Enabled = true;
@@ -1062,7 +1062,7 @@ public partial class FormSensitivity : Form
     {
         MainForm.Graph.HasEvents = !MainForm.Graph.HasEvents;
         ReportCommand.Checked = MainForm.Graph.HasEvents;
-        eventsManager.ncommand_10.Checked = MainForm.Graph.HasEvents;
+        eventsManager.ShowChartCommand.Checked = MainForm.Graph.HasEvents;
         RefreshAllViews(false);
     }
 
@@ -1118,7 +1118,7 @@ public partial class FormSensitivity : Form
         if (methods_panels != null && methods_panels.Length != 0)
         {
             // Read once for all panels; only summary panels use the event values.
-            object[] eventTimes = eventsManager.method_28();
+            object[] eventTimes = eventsManager.GetSelectedRowValues();
             for (int i = 0; i < methods_panels.Length; i++)
             {
                 if (methods_panels[i].GetViewMode() == ScaleUnit.Value0)

@@ -70,7 +70,7 @@ public partial class FormSensitivity : Form
                     // were found.
                     if (rowRunoff >= 0 && rowAttribute >= 0)
                     {
-                        eventsManager.method_41(x, rowRunoff, y, rowAttribute);
+                        eventsManager.SelectRowByValues(x, rowRunoff, y, rowAttribute);
                     }
                     return;
                 }
@@ -177,8 +177,8 @@ public partial class FormSensitivity : Form
     /// </summary>
     int GetRealizationFactor()
     {
-        if (cmbRealization.method_2() == 1) return 4;
-        if (cmbRealization.method_2() == 2) return 8;
+        if (cmbRealization.SelectedIndex() == 1) return 4;
+        if (cmbRealization.SelectedIndex() == 2) return 8;
         return 2;
     }
 
@@ -904,7 +904,7 @@ public partial class FormSensitivity : Form
                         if (plotInfo[i].GetViewMode() == ScaleUnit.Value3)
                         {
                             plotInfo[i].StatusPanel.string_11 = GetReportPath();
-                            plotInfo[i].StatusPanel.method_68();
+                            plotInfo[i].StatusPanel.ReloadViews();
                         }
                     }
                     RefreshAllViews(true);

@@ -271,7 +271,7 @@ public partial class FormSensitivity : Form{
 				// The fourth panel shows the report, so it needs the report path before it is
 				// refreshed.
 				this.gclass135_0[3].StatusPanel.string_11 = this.GetReportPath();
-				this.gclass135_0[3].StatusPanel.method_68();
+				this.gclass135_0[3].StatusPanel.ReloadViews();
 				break;
 			}
 			this.RefreshAllViews(refreshAll);

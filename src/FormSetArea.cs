@@ -95,7 +95,7 @@ public class FormSetArea : HelpAwareForm
 		this.lblResultsSummary.Text = string.Empty;
 		this.formMain = mainForm;
 		base.Owner = mainForm;
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 		{
 			this.lblTitle.Font = new System.Drawing.Font(this.Font.Name, this.Font.Size, System.Drawing.FontStyle.Bold);
@@ -140,7 +140,7 @@ public class FormSetArea : HelpAwareForm
 			// null and the error dialog below catches what follows.
 			this.layer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.GetCurrentLayer();
 			this.isLengthMode = this.formMain.IsKindFiveName(layer.Name);
-			this.isOverlayLayer = this.formMain.method_11().method_3(layer);
+			this.isOverlayLayer = this.formMain.GetRunoffSettings().IsSubcatchmentLayer(layer);
 			if (this.isLengthMode)
 			{
 				this.Text = Localizer2.GetLocalizedString("6911");
@@ -424,7 +424,7 @@ public class FormSetArea : HelpAwareForm
 	/// </summary>
 	private void btnApply_Click(object sender, System.EventArgs e)
 	{
-		if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+		if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
 		{
 			try
 			{
@@ -464,7 +464,7 @@ public class FormSetArea : HelpAwareForm
 			this.Close();
 			return;
 		}
-		this.formMain.method_6().method_40();
+		this.formMain.GetRealtimeRunManager().method_40();
 	}
 
 	private void btnAnalyze_Click(object sender, System.EventArgs e)
@@ -474,7 +474,7 @@ public class FormSetArea : HelpAwareForm
 		// Changing either caption breaks this test.
 		if (this.btnAnalyze.Text == AppConstants.ErrorDialogTitle)
 		{
-			if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+			if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
 			{
 				this.ApplyResults();
 				// Disabled after writing, so the same rows are never written twice from one
@@ -483,7 +483,7 @@ public class FormSetArea : HelpAwareForm
 				this.btnCancel.Text = AppConstants.WarningDialogTitle;
 				return;
 			}
-			this.formMain.method_6().method_40();
+			this.formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		else
@@ -600,7 +600,7 @@ public class FormSetArea : HelpAwareForm
 			shape = shape.MakeEditable();
 			// Shapes tagged 2D or 2D OUT are skipped here and get no row, so the row count can be
 			// less than the shape count.
-			if (this.formMain.method_10().bool_4 && this.formMain.IsSwmmEngine())
+			if (this.formMain.GetMeshBuilder().bool_4 && this.formMain.IsSwmmEngine())
 			{
 				string tag = AppHelpers.GetShapeFieldString(shape, "TAG");
 				if (tag == "2D" || tag == "2D OUT")
@@ -768,9 +768,9 @@ public class FormSetArea : HelpAwareForm
 
 	private void btnCopy_Click(object sender, System.EventArgs e)
 	{
-		if (this.formMain.method_6().method_0())
+		if (this.formMain.GetRealtimeRunManager().method_0())
 		{
-			this.formMain.method_6().method_40();
+			this.formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		StringBuilder clipboardText = new StringBuilder();
@@ -782,9 +782,9 @@ public class FormSetArea : HelpAwareForm
 
 	private void btnReport_Click(object sender, System.EventArgs e)
 	{
-		if (this.formMain.method_6().method_0())
+		if (this.formMain.GetRealtimeRunManager().method_0())
 		{
-			this.formMain.method_6().method_40();
+			this.formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		this.ShowReport();
@@ -840,7 +840,7 @@ public class FormSetArea : HelpAwareForm
 		// by the item itself.
 		if (this.isOverlayLayer)
 		{
-			Func<ListViewItem, TatukGIS.NDK.TGIS_Shape> selector = this.formMain.method_11().GetShape;
+			Func<ListViewItem, TatukGIS.NDK.TGIS_Shape> selector = this.formMain.GetRunoffSettings().GetShape;
 			selection.ProcessSelectedShapes(selector, this.layer, null);
 			return;
 		}
@@ -948,7 +948,7 @@ public class FormSetArea : HelpAwareForm
                 // how the grid was filled.
                 if (this.isOverlayLayer)
                 {
-                    shape = this.formMain.method_11().method_17(name);
+                    shape = this.formMain.GetRunoffSettings().GetShape(name);
                 }
                 else
                 {

@@ -75,7 +75,7 @@ public class FormSetConduitOffset : HelpAwareForm
         // Shrinks the client area to just past the Cancel button, so only the input panel and the
         // two lower buttons show until an analysis runs.
         this.ClientSize = new Size(this.btnCancel.Bounds.Right + 12, this.btnCancel.Bounds.Bottom + 12);
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
             this.label3.Font = new System.Drawing.Font(this.Font.Name, this.Font.Size, FontStyle.Bold);
@@ -307,7 +307,7 @@ public class FormSetConduitOffset : HelpAwareForm
             {
                 // Offsets are applied only when both status checks on method_6() are false.
                 // Otherwise method_40 is called and nothing is written, so the user can retry.
-                if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+                if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
                 {
                     this.ApplyOffsets();
                     // After applying, Analyze is disabled so the same offsets cannot be written
@@ -316,7 +316,7 @@ public class FormSetConduitOffset : HelpAwareForm
                     this.btnCancel.Text = AppConstants.WarningDialogTitle;
                     return;
                 }
-                this.formMain.method_6().method_40();
+                this.formMain.GetRealtimeRunManager().method_40();
                 return;
             }
             List<long> shapeIds;
@@ -382,9 +382,9 @@ public class FormSetConduitOffset : HelpAwareForm
         int i, j;
         StringBuilder builder = new StringBuilder();
         string item = null;
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
             return;
         }
         // Builds tab-separated text, with a header row followed by one row per grid item, so it
@@ -423,9 +423,9 @@ public class FormSetConduitOffset : HelpAwareForm
 
     private void btnReport_Click(object sender, EventArgs e)
     {
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
             return;
         }
         this.ShowReport();

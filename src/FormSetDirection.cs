@@ -30,7 +30,7 @@ public class FormSetDirection : HelpAwareForm
         this.Text = this.lblTitle.Text;
         AppHelpers.ConfigureDialog(this, this.btnAnalyze, this.btnCancel, delegate (Form form)
         {
-            FormMain.smethod_37(form);
+            FormMain.ApplyButtonTheme(form);
         });
         this.lblNote.Text = Localizer2.GetLocalizedString("6933");
         base.ClientSize = new Size(this.btnCancel.Bounds.Right + 12, this.btnCancel.Bounds.Bottom + 12);
@@ -113,7 +113,7 @@ public class FormSetDirection : HelpAwareForm
             // to applying.
             if (this.btnAnalyze.Text == AppConstants.ErrorDialogTitle)
             {
-                if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+                if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
                 {
                     this.ApplyDirections();
                     // Apply runs once; the button is disabled and Cancel is relabelled so the
@@ -123,7 +123,7 @@ public class FormSetDirection : HelpAwareForm
                 }
                 else
                 {
-                    this.formMain.method_6().method_40();
+                    this.formMain.GetRealtimeRunManager().method_40();
                 }
             }
             else
@@ -176,9 +176,9 @@ public class FormSetDirection : HelpAwareForm
     {
         // When this check on the main form's object succeeds, copying is not allowed and that
         // object handles the case instead.
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
             return;
         }
         string text = null;
@@ -219,9 +219,9 @@ public class FormSetDirection : HelpAwareForm
 
     private void btnReport_Click(object sender, EventArgs e)
     {
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
             return;
         }
         this.ShowReport();
@@ -410,7 +410,7 @@ public class FormSetDirection : HelpAwareForm
     /// </summary>
     private void TraceNetwork()
     {
-        this.formMain.gclass34_0.method_24();
+        this.formMain.gclass34_0.PrepareProject();
         // The viewer is locked for the whole trace so selecting many link shapes does not redraw
         // the map each time; the lock is released even when the trace throws.
         ViewerLock viewerLock = new ViewerLock(this.formMain.tgis_ViewerWnd_0);

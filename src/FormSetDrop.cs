@@ -214,7 +214,7 @@ public class FormSetDrop : HelpAwareForm
         insertRowCommand.Click += insertRowCommand_Click;
         pasteCommand.Click += pasteCommand_Click;
         btnCancel.Text = Localizer2.GetLocalizedString("3");
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
             lblTitle.Font = new Font(Font.Name, Font.Size, FontStyle.Bold);
@@ -489,9 +489,9 @@ public class FormSetDrop : HelpAwareForm
     {
         var stringBuilder = new StringBuilder();
         string text = null;
-        if (formMain.method_6().method_0())
+        if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.method_6().method_40();
+            formMain.GetRealtimeRunManager().method_40();
             return;
         }
         NListView nListView;
@@ -537,9 +537,9 @@ public class FormSetDrop : HelpAwareForm
 
     private void btnReport_Click(object sender, EventArgs e)
     {
-        if (formMain.method_6().method_0())
+        if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.method_6().method_40();
+            formMain.GetRealtimeRunManager().method_40();
         }
         else
         {
@@ -806,9 +806,9 @@ public class FormSetDrop : HelpAwareForm
     {
         if (btnOK.Text == AppConstants.ErrorDialogTitle)
         {
-            if (formMain.method_6().method_0() || formMain.method_6().method_1())
+            if (formMain.GetRealtimeRunManager().method_0() || formMain.GetRealtimeRunManager().method_1())
             {
-                formMain.method_6().method_40();
+                formMain.GetRealtimeRunManager().method_40();
                 return;
             }
             // Node fields are prepared only when rims are kept. If the prompt is declined, nothing
@@ -939,7 +939,7 @@ public class FormSetDrop : HelpAwareForm
                     gridNodes.Columns[NodeRimResultColumn].Text = string.Format(Localizer2.GetLocalizedString("6420"), lengthUnit);
                 }
             }
-            formMain.gclass34_0.method_24();
+            formMain.gclass34_0.PrepareProject();
             // A bad or empty angle table stops the operation here, before Analyze runs, and the
             // dialog stays in the analyze phase.
             if (!ReadAngleTable())

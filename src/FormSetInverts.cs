@@ -190,7 +190,7 @@ public partial class FormSetInverts : HelpAwareForm
         int height = pnlMain.Bounds.Bottom + 12 + btnAnalyze.Height + 12;
         ClientSize = new Size(pnlMain.Bounds.Right + 12, height);
         chkShowProfile.CheckedChanged += chkShowProfile_CheckedChanged;
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
             label3.Font = new Font(Font.Name, Font.Size, FontStyle.Bold);
@@ -289,7 +289,7 @@ public partial class FormSetInverts : HelpAwareForm
         {
             // Writing back goes ahead only when neither state check on method_6 reports true;
             // otherwise method_40 runs and nothing is written.
-            if (!formMain.method_6().method_0() && !formMain.method_6().method_1())
+            if (!formMain.GetRealtimeRunManager().method_0() && !formMain.GetRealtimeRunManager().method_1())
             {
                 layerIndexes = new List<int>();
                 if (!PrepareLayerFields(layerIndexes))
@@ -304,7 +304,7 @@ public partial class FormSetInverts : HelpAwareForm
             }
             else
             {
-                formMain.method_6().method_40();
+                formMain.GetRealtimeRunManager().method_40();
             }
             return;
         }
@@ -321,7 +321,7 @@ public partial class FormSetInverts : HelpAwareForm
         try
         {
             AppHelpers.ShowWaitCursor();
-            formMain.gclass34_0.method_24();
+            formMain.gclass34_0.PrepareProject();
             if (optLengthWeighted.Checked)
             {
                 AddLengthWeightedColumns();
@@ -955,9 +955,9 @@ public partial class FormSetInverts : HelpAwareForm
     {
         StringBuilder stringBuilder = new StringBuilder();
         string line = null;
-        if (formMain.method_6().method_0())
+        if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.method_6().method_40();
+            formMain.GetRealtimeRunManager().method_40();
             return;
         }
         for (int i = 0; i < grid.Columns.Count; i++)
@@ -994,9 +994,9 @@ public partial class FormSetInverts : HelpAwareForm
 
     private void btnReport_Click(object sender, EventArgs e)
     {
-        if (formMain.method_6().method_0())
+        if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.method_6().method_40();
+            formMain.GetRealtimeRunManager().method_40();
             return;
         }
         WriteReport();

@@ -131,7 +131,7 @@ public class FormSetRim : HelpAwareForm
 		this.interpolatedHeaderFormat = string.Concat(Localizer2.GetLocalizedString("7030"), Localizer2.GetLocalizedString("7031"), Localizer2.GetLocalizedString("7032"));
 		this.negativeDepthHeaderFormat = string.Concat(Localizer2.GetLocalizedString("7033"), Localizer2.GetLocalizedString("7034"));
 		this.columnHeaders = new string[] { Localizer2.GetLocalizedString("6399"), Localizer2.GetLocalizedString("7035"), Localizer2.GetLocalizedString("7036"), Localizer2.GetLocalizedString("7037"), Localizer2.GetLocalizedString("7038"), Localizer2.GetLocalizedString("7039"), Localizer2.GetLocalizedString("7040"), Localizer2.GetLocalizedString("7041"), Localizer2.GetLocalizedString("7042"), Localizer2.GetLocalizedString("7043") };
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 		{
 			this.label5.Font = new Font(this.Font.Name, this.Font.Size, FontStyle.Bold);
@@ -233,7 +233,7 @@ public class FormSetRim : HelpAwareForm
 			{
 				// Results are applied only when neither check on the main form's helper is true.
 				// Otherwise that helper handles the click and the dialog stays open.
-				if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+				if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
 				{
 					string[] strArrays = new string[] { (this.formMain.ShowNotes ? "Depth" : "RimElev") };
 					TGIS_LayerVector vectorLayer = (TGIS_LayerVector)this.formMain.GetCurrentLayer();
@@ -248,7 +248,7 @@ public class FormSetRim : HelpAwareForm
 				}
 				else
 				{
-					this.formMain.method_6().method_40();
+					this.formMain.GetRealtimeRunManager().method_40();
 					return;
 				}
 			}
@@ -313,7 +313,7 @@ public class FormSetRim : HelpAwareForm
 		this.interpolatedReport = new StringBuilder();
 		this.negativeDepthReport = new StringBuilder();
 		this.errorReport = new StringBuilder();
-		this.formMain.gclass34_0.method_24();
+		this.formMain.gclass34_0.PrepareProject();
 
 		List<long> uIDs;
 		if (this.chkSelectedOnly.Checked)
@@ -871,9 +871,9 @@ public class FormSetRim : HelpAwareForm
 		int i;
 		StringBuilder stringBuilder = new StringBuilder();
 		string str = null;
-		if (this.formMain.method_6().method_0())
+		if (this.formMain.GetRealtimeRunManager().method_0())
 		{
-			this.formMain.method_6().method_40();
+			this.formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		for (i = 0; i < this.grid.Columns.Count; i++)
@@ -910,9 +910,9 @@ public class FormSetRim : HelpAwareForm
 
 	private void btnReport_Click(object sender, EventArgs e)
 	{
-		if (this.formMain.method_6().method_0())
+		if (this.formMain.GetRealtimeRunManager().method_0())
 		{
-			this.formMain.method_6().method_40();
+			this.formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		this.ShowReport();

@@ -53,7 +53,7 @@ public class FormSetSQLDB : Form
 		((Control)(object)btnCancel).Text = Localizer2.GetLocalizedString("3");
 		Text = Localizer2.GetLocalizedString("6185");
 		((TextBox)(object)txtPassword).UseSystemPasswordChar = true;
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		// The closing handler, not the buttons, decides the dialog result, so closing by the title
 		// bar or Escape also ends as Cancel unless a test connection succeeded.
 		base.FormClosing += new FormClosingEventHandler(FormSetSQLDB_FormClosing);

@@ -67,7 +67,7 @@ public class FormSetSlope : HelpAwareForm
         chkSelectedOnly.Text = Localizer2.GetLocalizedString("6407");
         chkAdjustUpstream.Text = Localizer2.GetLocalizedString("7059");
         lblResults.Text = String.Empty;
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
             lblTitle.Font = new Font(Font.Name, Font.Size, FontStyle.Bold);
@@ -251,7 +251,7 @@ public class FormSetSlope : HelpAwareForm
             // Apply only runs when neither of these two checks on the main form's state is set;
             // otherwise that object's method_40 is called instead and nothing in the model
             // changes.
-            if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+            if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
             {
                 // Apply receives only the node IDs that CheckNodes returns, and only when it
                 // returns true; when it returns false nothing is applied and the dialog stays in
@@ -266,13 +266,13 @@ public class FormSetSlope : HelpAwareForm
                 }
                 return;
             }
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
             return;
         }
         try
         {
             AppHelpers.ShowWaitCursor();
-            this.formMain.gclass34_0.method_24();
+            this.formMain.gclass34_0.PrepareProject();
             if (!this.Analyze())
             {
                 return;
@@ -339,9 +339,9 @@ public class FormSetSlope : HelpAwareForm
         int j;
         StringBuilder sb = new StringBuilder();
         String s = null;
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
             return;
         }
         for (i = 0; i < this.grid.Columns.Count; i++)
@@ -387,9 +387,9 @@ public class FormSetSlope : HelpAwareForm
 
     private void btnReport_Click(System.Object sender, System.EventArgs e)
     {
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
             return;
         }
         this.ShowReport();

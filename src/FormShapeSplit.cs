@@ -737,8 +737,8 @@ public class FormShapeSplit : UserControl
       formMain.RefreshStatusSafe(polylineSplit);
       if (polylineSplit)
       {
-        formMain.gclass34_0.method_24();
-        formMain.DetailsPanel.method_7(true);
+        formMain.gclass34_0.PrepareProject();
+        formMain.DetailsPanel.SetPendingRefresh(true);
       }
       formMain.CloseBar();
     }
@@ -1093,7 +1093,7 @@ public class FormShapeSplit : UserControl
       fm.gclass27_0.method_53(inputShape);
       if (fm.IsSwmmEngine())
       {
-        fm.method_7()?.method_37(splitShapesIDs);
+        fm.GetTransectManager()?.method_37(splitShapesIDs);
       }
       PCSWMM.TBaseProject project = fm.GetActiveProject();
       if (project != null)

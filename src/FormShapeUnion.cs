@@ -127,7 +127,7 @@ public class FormShapeUnion : HelpAwareForm
         this.Text = Localizer2.GetLocalizedString("1364");
         this.lblNoFields.Text = Localizer2.GetLocalizedString("9082");
         this.lblNoFields.Visible = false;
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         this.CancelButton = this.btnCancel;
         this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.Fixed3D;
         this.lblResults.Text = null;
@@ -397,7 +397,7 @@ public class FormShapeUnion : HelpAwareForm
     {
         try
         {
-            if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+            if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
             {
                 TatukGIS.NDK.TGIS_LayerVector iLayerVector = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.GetCurrentLayer();
                 int layerIndex = this.formMain.GetLayerNameIndex(iLayerVector.Name);
@@ -430,7 +430,7 @@ public class FormShapeUnion : HelpAwareForm
                     if (this.formMain.IsKindFiveName(iLayerVector.Name))
                     {
                         this.lengthWeighted = true;
-                        this.formMain.gclass34_0.method_24();
+                        this.formMain.gclass34_0.PrepareProject();
                         if (this.formMain.IsEpanetEngine())
                         {
                             this.AnalyzeEpanetLinks();
@@ -475,7 +475,7 @@ public class FormShapeUnion : HelpAwareForm
                         this.lblResults.Text = string.Format(Localizer2.GetLocalizedString("1370"), 1, (AppConstants.DisplayLabels()[0].ToLower()), ((this.grid.Columns.Count - 3)), AppConstants.ToolbarLabels()[0].ToLower());
                     }
                 }
-                else if (this.formMain.method_11().method_3(iLayerVector))
+                else if (this.formMain.GetRunoffSettings().IsSubcatchmentLayer(iLayerVector))
                 {
                     this.AnalyzeAreaUnion(iLayerVector);
                     this.lblResults.Text = string.Format(Localizer2.GetLocalizedString("1370"), 1, ArmLayerController.savedLayerName, (this.grid.Columns.Count - 3), ArmLayerController.savedLayerName);
@@ -498,7 +498,7 @@ public class FormShapeUnion : HelpAwareForm
                 this.btnApply.Focus();
                 return;
             }
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
         }
         catch (System.Exception ex)
         {
@@ -593,7 +593,7 @@ public class FormShapeUnion : HelpAwareForm
     /// </summary>
     private void AnalyzeAreaUnion(TatukGIS.NDK.TGIS_LayerVector layer)
     {
-        bool bool2 = this.formMain.method_11().method_3(layer);
+        bool bool2 = this.formMain.GetRunoffSettings().IsSubcatchmentLayer(layer);
         System.Collections.Generic.List<string> numericFields = LayerUtils.GetNumericFieldNames(layer);
         // X and Y are set from the merged centroid below, so they must not be averaged.
         numericFields.Remove("X");
@@ -625,7 +625,7 @@ public class FormShapeUnion : HelpAwareForm
         string str = null;
         if (bool2)
         {
-            str = this.formMain.method_11().method_38();
+            str = this.formMain.GetRunoffSettings().GenerateId();
         }
         else
         {
@@ -661,7 +661,7 @@ public class FormShapeUnion : HelpAwareForm
         string weightedNote = Localizer2.GetLocalizedString("1378");
         string zeroedNote = Localizer2.GetLocalizedString("1379");
         LayerFieldConfig vi = VectorLayerExtensions.GetOrCreateLayerWrapper(layer);
-        System.Collections.Generic.List<ColumnInfo2> columns = this.formMain.GIStable.method_63(layer, true, true);
+        System.Collections.Generic.List<ColumnInfo2> columns = this.formMain.GIStable.GetFieldsForLayer(layer, true, true);
         str = ShapeExtensions.GetName(sourceShape);
         string largestShapeNote = string.Format(Localizer2.GetLocalizedString("1373"), str);
         // Each row holds the caption in column 0, the merged value in column 1, how it was
@@ -1009,13 +1009,13 @@ public class FormShapeUnion : HelpAwareForm
         {
             if (isArmLayer)
             {
-                if (!this.formMain.method_11().method_37(item))
+                if (!this.formMain.GetRunoffSettings().IdExists(item))
                 {
                     shape.SetField("Name", item);
                     return;
                 }
             }
-            else if (!this.formMain.struct37_0[0].method_13(item))
+            else if (!this.formMain.shapeNameIndexes[0].Contains(item))
             {
                 shape.SetField("Name", item);
             }
@@ -1243,7 +1243,7 @@ public class FormShapeUnion : HelpAwareForm
     {
         FormMain mainForm = AppContext.MainForm;
         System.Collections.Generic.Dictionary<string, int> layerIndexByName = new System.Collections.Generic.Dictionary<string, int>((System.Collections.Generic.IEqualityComparer<string>)System.StringComparer.InvariantCultureIgnoreCase);
-        if (mainForm.struct37_0 != null)
+        if (mainForm.shapeNameIndexes != null)
         {
             int firstLayer;
             int lastLayer;
@@ -1259,9 +1259,9 @@ public class FormShapeUnion : HelpAwareForm
             }
             for (int i = firstLayer; i <= lastLayer; i++)
             {
-                if (mainForm.struct37_0[i].method_0() != 0)
+                if (mainForm.shapeNameIndexes[i].Count() != 0)
                 {
-                    foreach (string name in mainForm.struct37_0[i].method_1().Keys)
+                    foreach (string name in mainForm.shapeNameIndexes[i].EnsureEntries().Keys)
                     {
                         if (!layerIndexByName.ContainsKey(name))
                         {
@@ -1287,7 +1287,7 @@ public class FormShapeUnion : HelpAwareForm
         {
             return;
         }
-        System.Collections.Generic.List<ColumnInfo2> columns = this.formMain.GIStable.method_63(layer, true, true);
+        System.Collections.Generic.List<ColumnInfo2> columns = this.formMain.GIStable.GetFieldsForLayer(layer, true, true);
         System.Collections.Generic.Dictionary<string, string> expressionFields = FieldCatalog.GetReadOnlyFields(layer);
         System.Collections.Generic.Dictionary<string, int> fieldIndexMap = FormShapeUnion.BuildFieldIndexMap();
         bool multipleSegments;
@@ -1513,7 +1513,7 @@ public class FormShapeUnion : HelpAwareForm
         {
             return;
         }
-        System.Collections.Generic.List<ColumnInfo2> columns = this.formMain.GIStable.method_63(LyrProjectSubs, true, true);
+        System.Collections.Generic.List<ColumnInfo2> columns = this.formMain.GIStable.GetFieldsForLayer(LyrProjectSubs, true, true);
         System.Collections.Generic.Dictionary<string, string> expressionFields = FieldCatalog.GetReadOnlyFields(LyrProjectSubs);
         System.Collections.Generic.Dictionary<string, int> fieldIndexMap = FormShapeUnion.BuildFieldIndexMap();
         bool multipleMerges;
@@ -2440,9 +2440,9 @@ public class FormShapeUnion : HelpAwareForm
                 // Expression fields are filled only after the shape is added, because the table
                 // left them blank.
                 ShapeExtensions.ApplyAutoExpressions(resultShape);
-                if (this.formMain.method_11().method_3(layer))
+                if (this.formMain.GetRunoffSettings().IsSubcatchmentLayer(layer))
                 {
-                    this.formMain.method_11().method_29(resultShape, false, null);
+                    this.formMain.GetRunoffSettings().AddShape(resultShape, false, null);
                 }
             }
             this.formMain.RefreshStableView();
@@ -2513,7 +2513,7 @@ public class FormShapeUnion : HelpAwareForm
             PCSWMM.TBaseNode tbaseNode = this.nodeSelection[i];
             if (tbaseNode != null)
             {
-                TatukGIS.NDK.TGIS_Shape nodeShape = formMain.struct37_0[tbaseNode.GetShapeLayerType()].method_12(tbaseNode.ID);
+                TatukGIS.NDK.TGIS_Shape nodeShape = formMain.shapeNameIndexes[tbaseNode.GetShapeLayerType()].GetEditableShape(tbaseNode.ID);
                 if (nodeShape != null)
                 {
                     this.formMain.gclass27_0.method_53(nodeShape);
@@ -2545,11 +2545,11 @@ public class FormShapeUnion : HelpAwareForm
             }
         }
 
-        formMain.gclass34_0.method_24();
+        formMain.gclass34_0.PrepareProject();
         this.hasChanges = true;
         if (this.formMain.IsSwmmEngine())
         {
-            this.formMain.method_7()?.method_37(list);
+            this.formMain.GetTransectManager()?.method_37(list);
         }
     }
 

@@ -207,7 +207,7 @@ public class FormSimplify : HelpAwareForm
 
 	private void InitializeForm()
 	{
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 		{
 			lblTitle.Font = new Font(Font.Name, Font.Size, FontStyle.Bold);
@@ -321,7 +321,7 @@ public class FormSimplify : HelpAwareForm
 			}
 			// Columns, field map and field-to-layer index are built once here and passed to every
 			// union so merged attributes follow the same rules.
-			columns = formMain.GIStable.method_63(layer, true, true);
+			columns = formMain.GIStable.GetFieldsForLayer(layer, true, true);
 			fieldMap = FieldCatalog.GetReadOnlyFields(layer);
 			BuildFieldLayerIndex();
 			// "Selected only" is offered only when something is selected, and is checked by
@@ -399,7 +399,7 @@ public class FormSimplify : HelpAwareForm
 		for (int i = 0; i < list.Count; i++)
 		{
 			int key = formMain.GetLayerNameIndex(list[i]);
-			foreach (string fieldName in formMain.struct37_0[key].method_1().Keys)
+			foreach (string fieldName in formMain.shapeNameIndexes[key].EnsureEntries().Keys)
 			{
 				if (!fieldLayerIndex.ContainsKey(fieldName))
 				{
@@ -512,7 +512,7 @@ public class FormSimplify : HelpAwareForm
 			}
 			else
 			{
-				formMain.gclass34_0.method_24();
+				formMain.gclass34_0.PrepareProject();
 				candidates = FindShortConduits();
 				if (FillGrid())
 				{
@@ -1334,10 +1334,10 @@ public class FormSimplify : HelpAwareForm
 	{
 		string question = FormSetArea.ReplaceOutletTerm(Localizer2.GetLocalizedString("7156"));
 		TaskDialog dialog = new TaskDialog(this);
-		dialog.method_8(0, Resources.greenCheckMark48, Localizer2.GetLocalizedString("963"), question);
-		dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("7157"));
-		dialog.method_10(btnSimplify.Text, Localizer2.GetLocalizedString("7158"), string.Empty, (Nevron.UI.WinForm.Controls.TaskDialogButtons)0, 0);
-		if (dialog.method_11() != 0)
+		dialog.AddButtonWithDetail(0, Resources.greenCheckMark48, Localizer2.GetLocalizedString("963"), question);
+		dialog.AddButtonWithDetail(1, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("7157"));
+		dialog.ConfigureDialogWithDetails(btnSimplify.Text, Localizer2.GetLocalizedString("7158"), string.Empty, (Nevron.UI.WinForm.Controls.TaskDialogButtons)0, 0);
+		if (dialog.ShowDialog() != 0)
 		{
 			return;
 		}
@@ -1361,13 +1361,13 @@ public class FormSimplify : HelpAwareForm
 		{
 			return;
 		}
-		formMain.gclass34_0.method_24();
+		formMain.gclass34_0.PrepareProject();
 		StringBuilder report = new StringBuilder();
 		for (int num = 0; num < list.Count; num++)
 		{
 			SimplifyFromNode(list[num], report);
 		}
-		formMain.gclass34_0.method_24();
+		formMain.gclass34_0.PrepareProject();
 		formMain.RefreshViewer();
 		formMain.RefreshStableView();
 		formMain.RefreshStatusSafe(true);
@@ -1486,7 +1486,7 @@ public class FormSimplify : HelpAwareForm
 			{
 				nodeShape.Layer.Delete(nodeShape.Uid);
 			}
-			formMain.struct37_0[tBaseNode.GetShapeLayerType()].method_9(tBaseNode.ID);
+			formMain.shapeNameIndexes[tBaseNode.GetShapeLayerType()].Unregister(tBaseNode.ID);
 			project.Lists[tBaseNode.ObjType].Remove(tBaseNode.ID);
 			if (i == 0)
 			{
@@ -1561,10 +1561,10 @@ public class FormSimplify : HelpAwareForm
 		{
 			TaskDialog dialog = new TaskDialog(this);
 			string question = FormSetArea.ReplaceOutletTerm(Localizer2.GetLocalizedString("7163"));
-			dialog.method_8(0, Resources.greenCheckMark48, Localizer2.GetLocalizedString("7162"), question);
-			dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("7164"));
-			dialog.method_10(btnAcceptAll.Text, Localizer2.GetLocalizedString("7165"), string.Empty, (Nevron.UI.WinForm.Controls.TaskDialogButtons)0, 0);
-			if (dialog.method_11() != 0)
+			dialog.AddButtonWithDetail(0, Resources.greenCheckMark48, Localizer2.GetLocalizedString("7162"), question);
+			dialog.AddButtonWithDetail(1, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("7164"));
+			dialog.ConfigureDialogWithDetails(btnAcceptAll.Text, Localizer2.GetLocalizedString("7165"), string.Empty, (Nevron.UI.WinForm.Controls.TaskDialogButtons)0, 0);
+			if (dialog.ShowDialog() != 0)
 			{
 				return;
 			}

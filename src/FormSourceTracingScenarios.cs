@@ -43,7 +43,7 @@ public class FormSourceTracingScenarios : HelpAwareForm
         InitializeComponent();
         CreateHiddenViewer();
         setText();
-        AppHelpers.ConfigureDialog(this, this.btnCreate, null, (Form form) => FormMain.smethod_37(form));
+        AppHelpers.ConfigureDialog(this, this.btnCreate, null, (Form form) => FormMain.ApplyButtonTheme(form));
         NUIManager.ApplyPalette(this);
         BackColor = NUIManager.Palette.Control;
         attachEventHandlers();

@@ -16,7 +16,7 @@ public class FormStorageCreator : HelpAwareForm
 		InitializeComponent();
 		InitializeCommands();
 		setText();
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		// Bold fonts are rebuilt from the form font for Chinese, since the designer font is fixed.
 		if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 		{
@@ -245,7 +245,7 @@ public class FormStorageCreator : HelpAwareForm
 	private bool ValidateCurveSettings(out LayerIdAssigner settings)
 	{
 		settings = GetCurveSettings();
-		if (!formMain.method_7().TryGetGridLayer(settings.layerName, out TGIS_LayerPixel demLayer))
+		if (!formMain.GetTransectManager().TryGetGridLayer(settings.layerName, out TGIS_LayerPixel demLayer))
 		{
 			FormMessage.ShowTextWithIcon(string.Format(TransectManager2.GetErrorPrefix(), settings.layerName), MessageBoxIcon.Hand);
 			cmbDEM2.Focus();
@@ -255,7 +255,7 @@ public class FormStorageCreator : HelpAwareForm
 		{
 			return false;
 		}
-		if (!formMain.method_7().TryGetVectorLayer(settings.prefixText, out TGIS_LayerVector storageLayer))
+		if (!formMain.GetTransectManager().TryGetVectorLayer(settings.prefixText, out TGIS_LayerVector storageLayer))
 		{
 			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("6089"), storageName), MessageBoxIcon.Hand);
 			cmbStorageLayer2.Focus();
@@ -308,7 +308,7 @@ public class FormStorageCreator : HelpAwareForm
 	private bool ValidatePolygonSettings(out StorageGenerator settings)
 	{
 		settings = GetPolygonSettings();
-		if (!formMain.method_7().TryGetGridLayer(settings.storageLayerName, out TGIS_LayerPixel demLayer))
+		if (!formMain.GetTransectManager().TryGetGridLayer(settings.storageLayerName, out TGIS_LayerPixel demLayer))
 		{
 			FormMessage.ShowTextWithIcon(string.Format(TransectManager2.GetErrorPrefix(), settings.storageLayerName), MessageBoxIcon.Hand);
 			cmbDEM.Focus();
@@ -318,7 +318,7 @@ public class FormStorageCreator : HelpAwareForm
 		{
 			return false;
 		}
-		if (!formMain.method_7().TryGetVectorLayer(settings.extraLayerName, out TGIS_LayerVector storageLayer))
+		if (!formMain.GetTransectManager().TryGetVectorLayer(settings.extraLayerName, out TGIS_LayerVector storageLayer))
 		{
 			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("6089"), storageName), MessageBoxIcon.Hand);
 			cmbStorageLayer.Focus();
@@ -399,7 +399,7 @@ public class FormStorageCreator : HelpAwareForm
 					cmbMask.LoadLayer(vectorLayer);
 					// Layers of kind zero and those flagged by method_3 are offered as masks but
 					// not as storage targets.
-					if (!formMain.IsKindZeroLayer(layer.Name) && !formMain.method_11().method_3(layer))
+					if (!formMain.IsKindZeroLayer(layer.Name) && !formMain.GetRunoffSettings().IsSubcatchmentLayer(layer))
 					{
 						cmbStorageLayer.items.method_5(layer.Name);
 						cmbStorageLayer2.items.method_5(layer.Name);

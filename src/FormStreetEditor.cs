@@ -229,7 +229,7 @@ public class FormStreetEditor : HelpAwareForm
         this.optFull_CheckedChanged(null, null);
         this.CancelButton = this.btnCancel;
         this.AcceptButton = this.btnOK;
-        FormMain.smethod_37((Form)this);
+        FormMain.ApplyButtonTheme((Form)this);
         AppHelpers.ResizeCheckAndRadioButtons(this.optFull.Parent);
         // Pick mode allows only a single selection and restyles btnOK with the pattern text.
         // btnOptions is then moved to sit 6 pixels left of the resized OK button.
@@ -391,7 +391,7 @@ public class FormStreetEditor : HelpAwareForm
     /// </summary>
     private void optionsPopupCommand_Click(object sender, EventArgs e)
     {
-        if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+        if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
         {
             List<TStreet> list = new List<TStreet>();
             foreach (TObject obj2 in this.formMain.GetProject().Lists[0x18].Values)
@@ -410,7 +410,7 @@ public class FormStreetEditor : HelpAwareForm
         }
         else
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
         }
     }
 
@@ -473,7 +473,7 @@ public class FormStreetEditor : HelpAwareForm
 
     private void btnAdd_Click(object sender, EventArgs e)
     {
-        if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+        if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
         {
             if (this.isDirty && !this.SaveCurrentStreet())
             {
@@ -485,7 +485,7 @@ public class FormStreetEditor : HelpAwareForm
         }
         else
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
         }
     }
 
@@ -997,7 +997,7 @@ public class FormStreetEditor : HelpAwareForm
     /// </summary>
     private bool SaveCurrentStreet()
     {
-        if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+        if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
         {
             TStreet tag = (TStreet)this.lstStreet.Tag;
             if (tag != null)
@@ -1023,7 +1023,7 @@ public class FormStreetEditor : HelpAwareForm
             }
             return true;
         }
-        this.formMain.method_6().method_40();
+        this.formMain.GetRealtimeRunManager().method_40();
         return false;
     }
 

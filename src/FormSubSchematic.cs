@@ -55,7 +55,7 @@ public class FormSubSchematic : HelpAwareForm
 		this.chkSelectedOnly.Text = Localizer2.GetLocalizedString("1782");
 		this.formMain = formMain;
 		this.Owner = formMain;
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		lblTitle.Font = new Font(this.Font.Name, this.Font.Size, FontStyle.Bold);
 		AppHelpers.ResizeCheckAndRadioButtons(this);
 		this.editedShapes = new List<PolygonSnapper>();
@@ -106,7 +106,7 @@ public class FormSubSchematic : HelpAwareForm
 
 	private void SelectLayer()
 	{
-		if (this.formMain.method_11().method_3(this.formMain.GetCurrentLayer()))
+		if (this.formMain.GetRunoffSettings().IsSubcatchmentLayer(this.formMain.GetCurrentLayer()))
 		{
 			this.layer = (TGIS_LayerVector)this.formMain.GetCurrentLayer();
 			this.usingCurrentLayer = true;

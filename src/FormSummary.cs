@@ -685,9 +685,9 @@ public class FormSummary : Form
 		bool headerPerSection = false;
 		try
 		{
-			if (this.formMain.method_6().method_0())
+			if (this.formMain.GetRealtimeRunManager().method_0())
 			{
-				this.formMain.method_6().method_40();
+				this.formMain.GetRealtimeRunManager().method_40();
 			}
 			else
 			{
@@ -741,9 +741,9 @@ public class FormSummary : Form
 		bool headerPerSection = false;
 		try
 		{
-			if (this.formMain.method_6().method_0())
+			if (this.formMain.GetRealtimeRunManager().method_0())
 			{
-				this.formMain.method_6().method_40();
+				this.formMain.GetRealtimeRunManager().method_40();
 			}
 			else
 			{
@@ -959,7 +959,7 @@ public class FormSummary : Form
 		this.optionsPopupCommand.Commands.Add(this.onePanelCommand);
 		this.toolbarDecorator.Controls.Add(this.barOptions);
 		this.Controls.Add(this.emptyTableBar);
-		if (this.formMain.gcontrol11_1.genum4_0 == FormMain.ExportMode.Alternate)
+		if (this.formMain.tabStrip2.genum4_0 == FormMain.ExportMode.Alternate)
 		{
 			this.UseLargeImages();
 		}
@@ -1094,7 +1094,7 @@ public class FormSummary : Form
 					{
 						continue;
 					}
-					if (!this.formMain.struct37_0[entry.Column].method_13(entry.ObjectId))
+					if (!this.formMain.shapeNameIndexes[entry.Column].Contains(entry.ObjectId))
 					{
 						if (noToAll)
 						{

@@ -34,7 +34,7 @@ public class FormSummaryFilter : HelpAwareForm
         {
             this.Text = Localizer2.GetLocalizedString("1654");
         }
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         this.Load += this.FormSummaryFilter_Load;
         this.FormClosing += this.FormSummaryFilter_FormClosing;
         this.btnOK.Click += this.btnOK_Click;

@@ -205,8 +205,8 @@ public partial class FormTemplate : Form, INamedLayer
       // applies, values 0 to 3 keep whatever they held before.
       if (mainForm.IsSwmmEngine() && mainForm.gclass1_0 != null)
         path = mainForm.gclass1_0.string_108;
-      else if (mainForm.gclass309_0 != null && mainForm.gclass309_0.method_8())
-        path = mainForm.gclass309_0.OutputPath;
+      else if (mainForm.radarDataManager != null && mainForm.radarDataManager.HasShapeFile())
+        path = mainForm.radarDataManager.OutputPath;
       else if (mainForm.gclass1_0 != null && mainForm.gclass1_0.bool_7)
         path = mainForm.gclass1_0.string_107;
       if (!string.IsNullOrEmpty(path))
@@ -313,9 +313,9 @@ public partial class FormTemplate : Form, INamedLayer
       // Graph names are the units label, when there is plottable data, followed by each key of
       // method_26. Profile names are set only when a project is active, so otherwise they keep
       // their earlier value.
-      if (mainForm != null && mainForm.method_26() != null)
+      if (mainForm != null && mainForm.GetGraphFavorites() != null)
       {
-        foreach (string key in mainForm.method_26().Keys)
+        foreach (string key in mainForm.GetGraphFavorites().Keys)
           stringList.Add(key);
         TPrintObject.graphNames = stringList.ToArray();
         TBaseProject tbaseProject = mainForm.GetActiveProject();
@@ -443,7 +443,7 @@ public partial class FormTemplate : Form, INamedLayer
       this.galPages.Height = this.pnlLeft.Height - this.galPages.Location.Y;
       this.pnlTplToolbar.Height = this.gclass113_6.Height + 2;
       this.pnlObjToolbar.Height = this.gclass113_7.Height + 2;
-      this.pnlToolbar.Height = this.gclass113_1.Height + this.gclass113_1.Location.Y * 2;
+      this.pnlToolbar.Height = this.fileToolbar.Height + this.fileToolbar.Location.Y * 2;
       // Repositioned here because the object toolbar height has just changed.
       this.gclass202_0.Location = new Point(this.gclass202_0.Location.X, this.pnlObjToolbar.Location.Y + this.pnlObjToolbar.Height - 1);
       // Runs the resize logic once with null arguments so sizes are right before the first real
@@ -451,10 +451,10 @@ public partial class FormTemplate : Form, INamedLayer
       this.FormTemplate_Resize((object) null, (EventArgs) null);
       // A mouse down on any toolbar ends an in-place text edit first, so that command acts on the
       // committed text.
-      this.gclass113_2.MouseDown += new MouseEventHandler(this.toolbar_MouseDown);
-      this.gclass113_1.MouseDown += new MouseEventHandler(this.toolbar_MouseDown);
+      this.modeToolbar.MouseDown += new MouseEventHandler(this.toolbar_MouseDown);
+      this.fileToolbar.MouseDown += new MouseEventHandler(this.toolbar_MouseDown);
       this.gclass113_7.MouseDown += new MouseEventHandler(this.toolbar_MouseDown);
-      this.gclass113_0.MouseDown += new MouseEventHandler(this.toolbar_MouseDown);
+      this.printToolbar.MouseDown += new MouseEventHandler(this.toolbar_MouseDown);
       this.gclass113_6.MouseDown += new MouseEventHandler(this.toolbar_MouseDown);
       TPrintObject.RefreshCategories();
       this.UpdateSavedMapNames();

@@ -301,7 +301,7 @@ public partial class FormTemplate
     public void SetDeleteEnabled(bool enabled)
     {
         this.SavePageCommand.Enabled = enabled;
-        this.gclass113_1.Refresh();
+        this.fileToolbar.Refresh();
     }
 
     /// <summary>
@@ -861,14 +861,14 @@ public partial class FormTemplate
         {
             saveFileDialog.Filter = AppHelpers.GetApplicationTitle();
             saveFileDialog.Title = Localizer2.GetLocalizedString("5668");
-            saveFileDialog.InitialDirectory = this.mainForm.method_5().method_5(11);
+            saveFileDialog.InitialDirectory = this.mainForm.locationPaths.GetPath(11);
             // Selects the fourth entry of the filter list.
             saveFileDialog.FilterIndex = 4;
             if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // The chosen folder is stored under key 11, the same key used to read the initial
                 // directory.
-                this.mainForm.method_5().method_6(11, Path.GetDirectoryName(saveFileDialog.FileName));
+                this.mainForm.locationPaths.SetPath(11, Path.GetDirectoryName(saveFileDialog.FileName));
                 Image image = this.gcontrol9_0.CreatePrintImage(300f);
                 this.SyncPageGallery();
                 if (image != null)
@@ -968,7 +968,7 @@ public partial class FormTemplate
     {
         try
         {
-            Point point = this.gclass113_2.PointToClient(System.Windows.Forms.Control.MousePosition);
+            Point point = this.modeToolbar.PointToClient(System.Windows.Forms.Control.MousePosition);
             int x = point.X;
             // A click left of the arrow area activates the tool itself. A click on the arrow, the
             // last ArrowWidth pixels of the button, opens the picker.
@@ -1010,7 +1010,7 @@ public partial class FormTemplate
         }
         FormCompassSelector selector = new FormCompassSelector(null, popup, icon);
         selector.TopLevel = false;
-        popup.PlacementTarget = this.gclass113_2;
+        popup.PlacementTarget = this.modeToolbar;
         popup.PlacementInfo.Offset = new NPoint(offsetX, -2);
         popup.HostedControl = selector;
         popup.Owner = this;
@@ -1044,7 +1044,7 @@ public partial class FormTemplate
                 command.Properties.ImageInfo.Image = null;
             }
             command.Properties.ImageInfo.Image = new Bitmap(image);
-            this.gclass113_2.Refresh();
+            this.modeToolbar.Refresh();
             command.Properties.Tag = cursor;
             // Picking an icon also activates the tool, passing null event arguments.
             this.OnToolCommandClick(command, null);
@@ -1055,7 +1055,7 @@ public partial class FormTemplate
     {
         try
         {
-            Point point = this.gclass113_2.PointToClient(System.Windows.Forms.Control.MousePosition);
+            Point point = this.modeToolbar.PointToClient(System.Windows.Forms.Control.MousePosition);
             int x = point.X;
             int arrowStart = this.GridCommand.VisualState.Bounds.Right - StyledToolbar.ArrowWidth;
             if (x < arrowStart)
@@ -1077,7 +1077,7 @@ public partial class FormTemplate
     {
         try
         {
-            Point point = this.gclass113_2.PointToClient(System.Windows.Forms.Control.MousePosition);
+            Point point = this.modeToolbar.PointToClient(System.Windows.Forms.Control.MousePosition);
             int x = point.X;
             int arrowStart = this.SequenceCommand.VisualState.Bounds.Right - StyledToolbar.ArrowWidth;
             if (x < arrowStart)

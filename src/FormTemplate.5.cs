@@ -538,7 +538,7 @@ public partial class FormTemplate : Form, INamedLayer
     private void UpdateSavedMapNames()
     {
       List<string> savedNames = new List<string>();
-      foreach (string key in this.mainForm.method_25().Keys)
+      foreach (string key in this.mainForm.GetMapFavorites().Keys)
         savedNames.Add(key);
       TPrintObject.savedMapNames = savedNames.ToArray();
     }
@@ -628,7 +628,7 @@ public partial class FormTemplate : Form, INamedLayer
         zoom.SetZoomLevel(this.gcontrol9_0.Zoom);
         NPopup popup = new NPopup()
         {
-          PlacementTarget = (Control) this.gclass113_2
+          PlacementTarget = (Control) this.modeToolbar
         };
         popup.PlacementInfo.Offset = new NPoint(this.ZoomCommand.VisualState.Bounds.Left, -2);
         popup.HostedControl = (Control) zoom;

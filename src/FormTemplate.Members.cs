@@ -43,25 +43,13 @@ public partial class FormTemplate
 		set { imageDialog = value; }
 	}
 
-	private StyledToolbar gclass113_0 => printToolbar;
-
-	private StyledToolbar gclass113_1 => fileToolbar;
-
 	private StyledToolbar outputBar => fileToolbar;
-
-	private StyledToolbar gclass113_2 => modeToolbar;
-
-	private StyledToolbar gclass113_3 => clipboardToolbar;
 
 	private StyledToolbar clipboardBar => clipboardToolbar;
 
 	private StyledToolbar editBar => clipboardToolbar;
 
-	private StyledToolbar gclass113_4 => objectsToolbar;
-
 	private StyledToolbar deleteBar => objectsToolbar;
-
-	private StyledToolbar gclass113_5 => smallObjectsToolbar;
 
 	private StyledToolbar compactEditBar => smallObjectsToolbar;
 

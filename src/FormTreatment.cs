@@ -58,7 +58,7 @@ public class FormTreatment : HelpAwareForm
 		txtHint.Location = new Point(txtHint.Location.X, height);
 		height = height - 12 - grid.Location.Y;
 		grid.Height = height;
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 	}
 
 	private void FormTreatment_Load(object sender, System.EventArgs e)
@@ -175,7 +175,7 @@ public class FormTreatment : HelpAwareForm
 						break;
 					}
 				}
-				field = TField.smethod_0(layer, pollutant);
+				field = TField.FindField(layer, pollutant);
 				// A cell left null by ShowCommonTreatments is passed to the builder as an empty
 				// expression.
 				string oldExpression = ((grid.Rows[e.RowIndex].Cells[1].Value != null) ? grid.Rows[e.RowIndex].Cells[1].Value.ToString() : string.Empty);

@@ -91,7 +91,7 @@ public class FormUserDB : HelpAwareForm
 		AlignTableCombos();
 		attachEventHandlers();
 		txtUser.Text = item.UserDatabase;
-		AppHelpers.ConfigureDialog(this, null, btnClose, (Form form) => FormMain.smethod_37(form));
+		AppHelpers.ConfigureDialog(this, null, btnClose, (Form form) => FormMain.ApplyButtonTheme(form));
 		NUIManager.ApplyPalette(this);
 		BackColor = NUIManager.Palette.Control;
 	}
@@ -913,12 +913,12 @@ public class FormUserDB : HelpAwareForm
 		}
 		else if (cmbTable.SelectedIndex() == 4)
 		{
-			if (mainForm.method_26().Count == 0)
+			if (mainForm.GetGraphFavorites().Count == 0)
 			{
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("6157"), MessageBoxIcon.Hand);
 				return null;
 			}
-			foreach (string key in mainForm.method_26().Keys)
+			foreach (string key in mainForm.GetGraphFavorites().Keys)
 			{
 				if (!existingNames.ContainsKey(key))
 				{

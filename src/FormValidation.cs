@@ -331,7 +331,7 @@ public class FormValidation : HelpAwareForm
 		}
 		errorLog = new StringBuilder();
 		isValidated = false;
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 		{
 			label3.Font = new Font(Font.Name, Font.Size, FontStyle.Bold);
@@ -477,7 +477,7 @@ public class FormValidation : HelpAwareForm
 		int index;
 		for (index = 0; index < cmbValSrc.items.method_2(); index++)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbValSrc.items.method_10(index).method_0(), source))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbValSrc.items.method_10(index).GetText(), source))
 			{
 				break;
 			}
@@ -815,9 +815,9 @@ public class FormValidation : HelpAwareForm
 				chkShowProfile.Visible = true;
 				btnSelectAll.Visible = true;
 			}
-			else if (formMain.method_6().method_0())
+			else if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.method_6().method_40();
+				formMain.GetRealtimeRunManager().method_40();
 			}
 			else
 			{
@@ -1022,9 +1022,9 @@ public class FormValidation : HelpAwareForm
 				foreach (KeyValuePair<string, NamedRange> item in rangesByType[typeIndex])
 				{
 					NamedRange range = item.Value;
-					ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("7212"), range.Title, AppConstants.ObjectTypeNames[typeIndex]), formMain.struct37_0[typeIndex].method_0(), false);
+					ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("7212"), range.Title, AppConstants.ObjectTypeNames[typeIndex]), formMain.shapeNameIndexes[typeIndex].Count(), false);
 					Dictionary<string, int> ignoredShapes = GetIgnoredShapes(layer);
-					foreach (KeyValuePair<string, NamedShapeRef> shapeItem in formMain.struct37_0[typeIndex].method_1())
+					foreach (KeyValuePair<string, NamedShapeRef> shapeItem in formMain.shapeNameIndexes[typeIndex].EnsureEntries())
 					{
 						if (!ignoredShapes.ContainsKey(shapeItem.Key))
 						{
@@ -1250,9 +1250,9 @@ public class FormValidation : HelpAwareForm
 		string text = cmbValSrc.Text;
 		try
 		{
-			if (formMain.method_6().method_0() || formMain.method_6().method_1())
+			if (formMain.GetRealtimeRunManager().method_0() || formMain.GetRealtimeRunManager().method_1())
 			{
-				formMain.method_6().method_40();
+				formMain.GetRealtimeRunManager().method_40();
 				return;
 			}
 			if (string.IsNullOrEmpty(text) || AppHelpers.EqualsIgnoreCaseTrimmed(text, DefaultSource))
@@ -1281,16 +1281,16 @@ public class FormValidation : HelpAwareForm
 	private void cmdSave_Click(object sender, CommandEventArgs e)
 	{
 		List<string> savedNames = new List<string>();
-		if (formMain.method_6().method_0())
+		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.method_6().method_40();
+			formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		for (int i = 0; i < cmbValSrc.items.method_2(); i++)
 		{
-			if (!AppHelpers.EqualsIgnoreCaseTrimmed(cmbValSrc.items.method_10(i).method_0(), DefaultSource) && !AppHelpers.EqualsIgnoreCaseTrimmed(cmbValSrc.items.method_10(i).method_0(), CustomSource))
+			if (!AppHelpers.EqualsIgnoreCaseTrimmed(cmbValSrc.items.method_10(i).GetText(), DefaultSource) && !AppHelpers.EqualsIgnoreCaseTrimmed(cmbValSrc.items.method_10(i).GetText(), CustomSource))
 			{
-				savedNames.Add(cmbValSrc.items.method_10(i).method_0());
+				savedNames.Add(cmbValSrc.items.method_10(i).GetText());
 			}
 		}
 		FormSaveValidate formSaveValidate = new FormSaveValidate(formMain, savedNames, cmbValSrc.Text);
@@ -1626,7 +1626,7 @@ public class FormValidation : HelpAwareForm
 		}
 		for (int i = 0; i < cmbValSrc.items.method_2(); i++)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbValSrc.items.method_10(i).method_0(), CustomSource))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbValSrc.items.method_10(i).GetText(), CustomSource))
 			{
 				cmbValSrc.SelectedIndex(i);
 				return;

@@ -109,7 +109,7 @@ public class FormVoronoi : HelpAwareForm
 		{
 			lblTitle.Font = new Font(base.Font.Name, base.Font.Size, FontStyle.Bold);
 		}
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		base.ClientSize = new Size(btnCancel.Bounds.Right + 12, btnCancel.Bounds.Bottom + 12);
 		base.Load += FormVoronoi_Load;
 		btnAnalyze.Click += btnAnalyze_Click;
@@ -242,7 +242,7 @@ public class FormVoronoi : HelpAwareForm
 		pnlNonSub.Location = pnlSub.Location;
 		sourceLayer = (TGIS_LayerVector)formMain.GetCurrentLayer();
 		isSubcatchmentLayer = formMain.IsSwmmEngine() && formMain.GetLayerNameIndex(sourceLayer.Name) == 0;
-		isRunoffLayer = formMain.method_11().method_3(sourceLayer);
+		isRunoffLayer = formMain.GetRunoffSettings().IsSubcatchmentLayer(sourceLayer);
 		lblLyr.Text = sourceLayer.Name;
 		if (!isSubcatchmentLayer && !isRunoffLayer)
 		{
@@ -471,7 +471,7 @@ public class FormVoronoi : HelpAwareForm
 		// main form blocks editing; otherwise the main form handles the block.
 		if (btnAnalyze.Text == AppConstants.ErrorDialogTitle)
 		{
-			if (!formMain.method_6().method_0() && !formMain.method_6().method_1())
+			if (!formMain.GetRealtimeRunManager().method_0() && !formMain.GetRealtimeRunManager().method_1())
 			{
 				Enabled = false;
 				ApplyResults();
@@ -480,7 +480,7 @@ public class FormVoronoi : HelpAwareForm
 			}
 			else
 			{
-				formMain.method_6().method_40();
+				formMain.GetRealtimeRunManager().method_40();
 			}
 			return;
 		}
@@ -587,7 +587,7 @@ public class FormVoronoi : HelpAwareForm
 		}
 		else if (isRunoffLayer)
 		{
-			foreach (string key2 in formMain.method_11().GetShapeIds().Keys)
+			foreach (string key2 in formMain.GetRunoffSettings().GetShapeIds().Keys)
 			{
 				usedNames.Add(key2, key2);
 			}
@@ -1036,7 +1036,7 @@ public class FormVoronoi : HelpAwareForm
 				{
 					name = formMain.GetProject().IDPrefixRunoff.GetNextId(formMain.GetProject().IDincrement);
 				}
-				while (usedNames.ContainsKey(name) || formMain.method_11().method_37(name));
+				while (usedNames.ContainsKey(name) || formMain.GetRunoffSettings().IdExists(name));
 			}
 			else
 			{
@@ -1054,7 +1054,7 @@ public class FormVoronoi : HelpAwareForm
 	{
 		if (isRunoffLayer)
 		{
-			return usedNames.ContainsKey(name) || formMain.method_11().method_37(name);
+			return usedNames.ContainsKey(name) || formMain.GetRunoffSettings().IdExists(name);
 		}
 		return usedNames.ContainsKey(name) || formMain.GetProject().IsIdOnMap(name);
 	}

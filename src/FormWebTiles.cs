@@ -99,7 +99,7 @@ public class FormWebTiles : HelpAwareForm
         this.m_IsAccepted = false;
         this.m_MainForm = AppContext.MainForm;
         this.Owner = this.m_MainForm;
-        AppHelpers.ConfigureDialog(this, null, this.btnCancel, new Action<System.Windows.Forms.Form>(FormMain.smethod_37));
+        AppHelpers.ConfigureDialog(this, null, this.btnCancel, new Action<System.Windows.Forms.Form>(FormMain.ApplyButtonTheme));
         this.Load += new System.EventHandler(this.FormWebTiles_Load);
         this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
         this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FormWebTiles_KeyDown);

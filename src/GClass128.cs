@@ -74,10 +74,10 @@ public class BiasSettings
 		// When the project provides dates, they are used and treated as a fixed range. Otherwise
 		// the last 48 hours up to the current whole hour are used, and the range is left open so
 		// Execute may derive it from the data.
-		if (formMain.gclass309_0.HasShapeFile())
+		if (formMain.radarDataManager.HasShapeFile())
 		{
-			this.StartTime = formMain.gclass309_0.StartDate;
-			this.EndTime = formMain.gclass309_0.EndDate;
+			this.StartTime = formMain.radarDataManager.StartDate;
+			this.EndTime = formMain.radarDataManager.EndDate;
 			this.HasDateRange = true;
 		}
 		else
@@ -187,10 +187,10 @@ public class BiasSettings
 								EndTime = rhs2;
 							}
 						}
-						if (!formMain.gclass309_0.ValidateGages(this, false))
+						if (!formMain.radarDataManager.ValidateGages(this, false))
 						{
 							formMain.HideRadarWait();
-							formMain.WriteLogMessage(formMain.gclass309_0.GetLogText(), AppConstants.ApplicationTitle);
+							formMain.WriteLogMessage(formMain.radarDataManager.GetLogText(), AppConstants.ApplicationTitle);
 							return;
 						}
 						DataLoaded = true;
@@ -198,7 +198,7 @@ public class BiasSettings
 					else
 					{
 						string message;
-						if (BiasMode == 2 && !formMain.gclass309_0.TryPrepareRainGage(tGIS_Layer, false, out message))
+						if (BiasMode == 2 && !formMain.radarDataManager.TryPrepareRainGage(tGIS_Layer, false, out message))
 						{
 							FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
 							return;
@@ -236,7 +236,7 @@ public class BiasSettings
 		TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(SourceLayerName);
 		Dictionary<long, int> usedCells = new Dictionary<long, int>();
 		List<GageEntry> usedEntries = new List<GageEntry>();
-		if (!formMain.gclass309_0.LoadGages(layer, areas, true))
+		if (!formMain.radarDataManager.LoadGages(layer, areas, true))
 		{
 			return;
 		}
@@ -312,11 +312,11 @@ public class BiasSettings
 		// export function below.
 		if (BiasApplied && BiasMode == ModeRadar)
 		{
-			radarFunction = formMain.gclass309_0.ExportFileType.Fns[0];
-			for (int i = 0; i < formMain.gclass309_0.RadarRecords.Count; i++)
+			radarFunction = formMain.radarDataManager.ExportFileType.Fns[0];
+			for (int i = 0; i < formMain.radarDataManager.RadarRecords.Count; i++)
 			{
-				series = radarFunction.Locations[formMain.gclass309_0.RadarRecords[i].Row];
-				TGIS_Shape cell = AppHelpers.FindShapeAtPoint(matcher._layer, formMain.gclass309_0.RadarRecords[i].Location);
+				series = radarFunction.Locations[formMain.radarDataManager.RadarRecords[i].Row];
+				TGIS_Shape cell = AppHelpers.FindShapeAtPoint(matcher._layer, formMain.radarDataManager.RadarRecords[i].Location);
 				if (cell == null)
 				{
 					log.AppendLine(string.Format("Point '{0}' is not covered by any radar cells.", series.ID));
@@ -327,7 +327,7 @@ public class BiasSettings
 					{
 						usedCells.Add(cell.Uid, i);
 					}
-					formMain.gclass309_0.RadarRecords[i].LastShapeId = cell.Uid;
+					formMain.radarDataManager.RadarRecords[i].LastShapeId = cell.Uid;
 				}
 			}
 		}
@@ -358,14 +358,14 @@ public class BiasSettings
 		int index;
 		if (BiasApplied && BiasMode == ModeRadar)
 		{
-			radarFunction = formMain.gclass309_0.ExportFileType.Fns[0];
-			for (int i = 0; i < formMain.gclass309_0.RadarRecords.Count; i++)
+			radarFunction = formMain.radarDataManager.ExportFileType.Fns[0];
+			for (int i = 0; i < formMain.radarDataManager.RadarRecords.Count; i++)
 			{
 				// If the cell has no entry, TryGetValue leaves index at 0, so the first entry's
 				// series is used.
-				usedCells.TryGetValue(formMain.gclass309_0.RadarRecords[i].LastShapeId, out index);
+				usedCells.TryGetValue(formMain.radarDataManager.RadarRecords[i].LastShapeId, out index);
 				TimeSeriesType source = usedEntries[index].Series;
-				series = radarFunction.Locations[formMain.gclass309_0.RadarRecords[i].Row];
+				series = radarFunction.Locations[formMain.radarDataManager.RadarRecords[i].Row];
 				series.CopyDataFrom(source);
 			}
 		}
@@ -419,8 +419,8 @@ public class BiasSettings
 			if (BiasApplied && BiasMode == ModeRadar)
 			{
 				biasLog.Length = 0;
-				bool hasAverage = AppContext.MainForm.gclass309_0.ComputeMovingAverageBias(this, null, timeBase.Time[t], biasLog);
-				bias = AppContext.MainForm.gclass309_0.ComputeBiasFactor(this, timeBase.Time[t], hasAverage, biasLog, out text);
+				bool hasAverage = AppContext.MainForm.radarDataManager.ComputeMovingAverageBias(this, null, timeBase.Time[t], biasLog);
+				bias = AppContext.MainForm.radarDataManager.ComputeBiasFactor(this, timeBase.Time[t], hasAverage, biasLog, out text);
 				report.AppendLine(timeBase.Time[t].ToString("MM/dd/yyyy HH:mm") + "\t" + text);
 				if (biasLogPath != null)
 				{
@@ -458,7 +458,7 @@ public class BiasSettings
 			// Gage mode rescales every area at this step so that the area-weighted mean matches
 			// the gage average. This only happens when GetAverageRainfall reports success, with at
 			// least MinGageCount and at most MaxGageCount gages.
-			if (BiasApplied && BiasMode == ModeGage && formMain.gclass309_0.GetAverageRainfall(timeBase.Time[t], MaxGageCount, MinGageCount, out average, out gageCount))
+			if (BiasApplied && BiasMode == ModeGage && formMain.radarDataManager.GetAverageRainfall(timeBase.Time[t], MaxGageCount, MinGageCount, out average, out gageCount))
 			{
 				double weighted = 0.0;
 				for (int i = 0; i < areas.Count; i++)
@@ -937,7 +937,7 @@ public class BiasSettings
 					fileType.Format = FileFormat.const_0;
 					fileType.HasChanged = true;
 					fileType.tgis_LayerVector_0 = layer;
-					formMain.GetContext().method_13(fileType);
+					formMain.GetContext().ReplaceFile(fileType);
 					result = true;
 				}
 				else

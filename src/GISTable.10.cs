@@ -153,7 +153,7 @@ public partial class GISTable
         {
             columns = new List<ColumnInfo2>();
         }
-        Dictionary<string, ColumnInfo2> layerColumns = GISTable.smethod_33(layer);
+        Dictionary<string, ColumnInfo2> layerColumns = GISTable.GetLayerFieldMap(layer);
         for (int i = 0; i < fields.Length; i++)
         {
             FieldCatalog.FieldDefinition field = fields[i];
@@ -188,11 +188,11 @@ public partial class GISTable
         // same instance these calls return.
         if (fields == MeshBuilder.HeadFields())
         {
-            other = AppContext.MainForm.method_10().gclass38_10;
+            other = AppContext.MainForm.GetMeshBuilder().gclass38_10;
         }
         else if (fields == MeshBuilder.NodeFields())
         {
-            other = AppContext.MainForm.method_10().gclass38_9;
+            other = AppContext.MainForm.GetMeshBuilder().gclass38_9;
         }
         else
         {
@@ -524,6 +524,6 @@ public partial class GISTable
     private void ShowErrorAndReset(string message)
     {
         FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
-        this.gcontrol7_0.method_3(-1);
+        this.gcontrol7_0.SelectedIndex(-1);
     }
 }

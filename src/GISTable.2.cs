@@ -34,17 +34,17 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			this.commandMenu.Properties.Text = Localizer2.GetLocalizedString("1619");
 			// Each tooltip uses the same shape: the command's caption in bold, a blank line, then
 			// the localized body text.
-			this.commandMenu.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.commandMenu.Properties.Text) + Localizer2.GetLocalizedString("7894"));
+			this.commandMenu.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.commandMenu.Properties.Text) + Localizer2.GetLocalizedString("7894"));
 			this.cellAlignCommand.Properties.Text = Localizer2.GetLocalizedString("3787");
-			this.cellAlignCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.cellAlignCommand.Properties.Text) + Localizer2.GetLocalizedString("7896"));
+			this.cellAlignCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.cellAlignCommand.Properties.Text) + Localizer2.GetLocalizedString("7896"));
 			this.commandSynchronize.Properties.Text = Localizer2.GetLocalizedString("7897");
-			this.commandSynchronize.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.commandSynchronize.Properties.Text) + GetWarningLabel());
+			this.commandSynchronize.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.commandSynchronize.Properties.Text) + GetWarningLabel());
 			this.commandOpen.Properties.Text = Localizer2.GetLocalizedString("451");
-			this.commandOpen.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.commandOpen.Properties.Text) + Localizer2.GetLocalizedString("7898"));
+			this.commandOpen.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.commandOpen.Properties.Text) + Localizer2.GetLocalizedString("7898"));
 			this.commandSave.Properties.Text = Localizer2.GetLocalizedString("993");
-			this.commandSave.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.commandSave.Properties.Text) + Localizer2.GetLocalizedString("7899"));
+			this.commandSave.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.commandSave.Properties.Text) + Localizer2.GetLocalizedString("7899"));
 			this.commandClose.Properties.Text = Localizer2.GetLocalizedString("35");
-			this.commandClose.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.commandClose.Properties.Text) + GetHintLabel());
+			this.commandClose.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.commandClose.Properties.Text) + GetHintLabel());
 			// The French caption is cut to its first four characters plus a period. A caption
 			// shorter than four characters makes Substring throw, which the catch below absorbs
 			// and which skips every later step.
@@ -53,9 +53,9 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 				this.commandClose.Properties.Text = this.commandClose.Properties.Text.Substring(0, 4) + ".";
 			}
 			this.beginGroupCommand.Properties.Text = Localizer2.GetLocalizedString("7645");
-			this.beginGroupCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.beginGroupCommand.Properties.Text) + GetPromptLabel());
+			this.beginGroupCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.beginGroupCommand.Properties.Text) + GetPromptLabel());
 			this.commandDeleteRow.Properties.Text = Localizer2.GetLocalizedString("1285");
-			this.commandDeleteRow.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.commandDeleteRow.Properties.Text) + GetInfoLabel());
+			this.commandDeleteRow.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.commandDeleteRow.Properties.Text) + GetInfoLabel());
 			if (Localizer2.GetLanguage() == Localizer2.Languages.French)
 			{
 				// Same shortening as above, using six characters.
@@ -65,17 +65,17 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			this.commandMoveDown.Properties.TooltipText = GetDeleteHelpHtml();
 			this.commandMoveDown.Properties.Text = Localizer2.GetLocalizedString("1062");
 			this.commandCopy.Properties.Text = Localizer2.GetLocalizedString("2272");
-			this.commandCopy.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.commandCopy.Properties.Text) + Localizer2.GetLocalizedString("9588"));
+			this.commandCopy.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.commandCopy.Properties.Text) + Localizer2.GetLocalizedString("9588"));
 			this.commandPaste.Properties.Text = Localizer2.GetLocalizedString("5105");
-			this.commandPaste.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.commandPaste.Properties.Text) + Localizer2.GetLocalizedString("7903"));
+			this.commandPaste.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.commandPaste.Properties.Text) + Localizer2.GetLocalizedString("7903"));
 			this.commandPanelRight.Properties.Text = Localizer2.GetLocalizedString("8");
-			this.commandPanelRight.Properties.TooltipText = TaskDialog.smethod_0(GetConfirmLabel());
+			this.commandPanelRight.Properties.TooltipText = TaskDialog.WrapWithFont(GetConfirmLabel());
 			this.commandPanelDouble.Properties.Text = Localizer2.GetLocalizedString("10228");
 			this.commandPanelDouble.Properties.TooltipText = Localizer2.GetLocalizedString("10229");
 			this.centerSelectionCommand.Properties.Text = Localizer2.GetLocalizedString("1287");
 			this.commandExport.Properties.Text = Localizer2.GetLocalizedString("13");
-			this.commandExport.Properties.TooltipText = TaskDialog.smethod_0(GetErrorLabel());
-			this.addRecordCommand.Properties.TooltipText = TaskDialog.smethod_0(GetStatusLabel());
+			this.commandExport.Properties.TooltipText = TaskDialog.WrapWithFont(GetErrorLabel());
+			this.addRecordCommand.Properties.TooltipText = TaskDialog.WrapWithFont(GetStatusLabel());
 			this.addRecordCommand.Properties.Text = Localizer2.GetLocalizedString("599") + "...";
 			this.commandRefresh.Properties.Text = Localizer2.GetLocalizedString("7904");
 			this.commandFilter.Properties.Text = Localizer2.GetLocalizedString("7906");
@@ -84,8 +84,8 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			this.commandRenameFavorite.Properties.Text = Localizer2.GetLocalizedString("993");
 			this.centerViewCommand.Properties.Text = Localizer2.GetLocalizedString("35");
 			this.centerLabel.Text = Localizer2.GetLocalizedString("5166");
-			this.commandRefresh.Properties.TooltipText = TaskDialog.smethod_0(Localizer2.GetLocalizedString("95"));
-			this.commandFilter.Properties.TooltipText = TaskDialog.smethod_0(Localizer2.GetLocalizedString("3881"));
+			this.commandRefresh.Properties.TooltipText = TaskDialog.WrapWithFont(Localizer2.GetLocalizedString("95"));
+			this.commandFilter.Properties.TooltipText = TaskDialog.WrapWithFont(Localizer2.GetLocalizedString("3881"));
 			this.commandSort.Properties.Text = Localizer2.GetLocalizedString("1045") + "...";
 			this.secondaryInfoLabel.Text = Localizer2.GetLocalizedString("4272");
 			// Title casing applies only to the English captions; other languages keep the case the
@@ -114,7 +114,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			// columnKeys to label each gallery item.
 			this.BuildColumnNames();
 			this.layerGallery.LocalizeHeaders();
-			this.gclass49_0.SetHeaderText(Localizer2.GetLocalizedString("8968"));
+			this.galleryPanelHost.SetHeaderText(Localizer2.GetLocalizedString("8968"));
 			this.RefreshGallery(this.isPanelVisible);
 			this.summaryStyle.Title = Localizer2.GetLocalizedString("462");
 			this.summaryStyle.Description = Localizer2.GetLocalizedString("9589");
@@ -122,7 +122,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			// relocalizes text and rebuilds the gallery.
 			if (fullReset)
 			{
-				this.gcontrol7_0.method_29(Localizer2.GetLocalizedString("7908"), Localizer2.GetLocalizedString("472"));
+				this.gcontrol7_0.UpdateFavorite(Localizer2.GetLocalizedString("7908"), Localizer2.GetLocalizedString("472"));
 				this.favoritesBackup.Clear();
 				this.gclass44_0 = null;
 				this.rowLayout.ClearChoice();
@@ -464,7 +464,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 						this.UpdatePanelVisibility();
 						if (!this.isExporting)
 						{
-							this.gcontrol7_0.method_3(-1);
+							this.gcontrol7_0.SelectedIndex(-1);
 						}
 						this.isSynchronized = false;
 						if (this.mainForm.IsEpanetEngine())

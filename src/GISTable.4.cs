@@ -44,7 +44,7 @@ public partial class GISTable : UserControl
     {
       // Edits are rejected and the cell restored when either state check on the helper is true;
       // the follow-up call runs only in that case.
-      if (!this.mainForm.method_6().method_0() && !this.mainForm.method_6().method_1())
+      if (!this.mainForm.GetRealtimeRunManager().method_0() && !this.mainForm.GetRealtimeRunManager().method_1())
       {
         object obj = this.grid.Rows[rowIndex].Cells[columnIndex].Value;
         if (this.IsCellValueUnchanged(obj, columnIndex))
@@ -58,7 +58,7 @@ public partial class GISTable : UserControl
       else
       {
         this.RestoreCellValue(rowIndex, columnIndex);
-        this.mainForm.method_6().method_40();
+        this.mainForm.GetRealtimeRunManager().method_40();
       }
     }
     catch (System.Exception ex)
@@ -203,8 +203,8 @@ public partial class GISTable : UserControl
         {
           if (this.mainForm.attrCtrl.IsShowingSelectionOf(tgisLayerVector))
             this.mainForm.attrCtrl.UpdateSelectionField(tgisLayerVector, AppHelpers.GetSelectedShapeIds(tgisLayerVector), columnName);
-          if (this.mainForm.gclass309_0.method_8())
-            this.mainForm.gclass309_0.method_5();
+          if (this.mainForm.radarDataManager.HasShapeFile())
+            this.mainForm.radarDataManager.RequestProjectRefresh();
           else if (this.mainForm.IsSwmmEngine())
             this.mainForm.RefreshStatusSafe(this.mainForm.IsKnownLayerName(((TGIS_Layer) tgisLayerVector).Name));
           else if (this.mainForm.IsEpanetEngine())
@@ -255,7 +255,7 @@ public partial class GISTable : UserControl
       TGIS_LayerVector tgisLayerVector;
       if ((tgisLayerVector = this.tgis_Layer_0 as TGIS_LayerVector) != null)
       {
-        LyrProp.TField tfield = LyrProp.TField.smethod_0(tgisLayerVector, this.grid.Columns[cells[0].ColumnIndex].Name);
+        LyrProp.TField tfield = LyrProp.TField.FindField(tgisLayerVector, this.grid.Columns[cells[0].ColumnIndex].Name);
         if (tfield != null && tfield.IsNumeric)
           certainty = tfield.FracDigits;
       }

@@ -586,7 +586,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             this.pnlMain.SetHeaderText(GetHeaderCaption());
         }
         this.baseViewName = null;
-        this.profileSelector.method_3(-1);
+        this.profileSelector.SelectedIndex(-1);
         this.pnlMain.GetHeader().ActionText = null;
     }
 
@@ -968,7 +968,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             int inUseColumn = this.dataTable.Columns.Count - 1;
             Dictionary<string, int> dictionary = this.mainForm.GetProject().GetReferencedNames();
             DateTime dateTime = default(DateTime);
-            AppHelpers.TryParseDateTimeWithFormat(this.mainForm.GetProject().Options.Data[3], this.mainForm.dateTimeFormatInfo_0, ref dateTime);
+            AppHelpers.TryParseDateTimeWithFormat(this.mainForm.GetProject().Options.Data[3], this.mainForm.dateTimeFormat, ref dateTime);
             string hoursFormat = Localizer2.GetLocalizedString("1246");
             string daysFormat = Localizer2.GetLocalizedString("1245");
             string progressFormat = Localizer2.GetLocalizedString("299");

@@ -35,7 +35,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         {
             RefreshHeaderStyles();
         }
-        else if (e.KeyCode == Keys.V && ctrlDown && mainForm.gclass280_3.Visible)
+        else if (e.KeyCode == Keys.V && ctrlDown && mainForm.draggableTab4.Visible)
         {
             PasteFromClipboard();
         }
@@ -47,7 +47,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         {
             // When either of these states holds, Delete goes to that object's own handler and the
             // grid is left untouched.
-            if (!mainForm.method_6().method_0() && !mainForm.method_6().method_1())
+            if (!mainForm.GetRealtimeRunManager().method_0() && !mainForm.GetRealtimeRunManager().method_1())
             {
                 DataGridViewSelectedCellCollection selectedCells = grid.SelectedCells;
                 // Exactly one selected cell means the cell is cleared for editing; only a
@@ -84,7 +84,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             }
             else
             {
-                mainForm.method_6().method_40();
+                mainForm.GetRealtimeRunManager().method_40();
             }
         }
         catch (Exception ex)
@@ -1035,7 +1035,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
     {
         // Until the tab controls exist the header is not laid out, and the label text is not
         // changed either.
-        if (gclass280_0 == null || Tab.gcontrol11_0 == null)
+        if (this.tab == null || Tab.gcontrol11_0 == null)
         {
             return;
         }

@@ -72,9 +72,9 @@ public partial class GISTable : UserControl
 			x = this.ClientSize.Width - 6 - gcontrol7_0.Location.X;
 			// A method_26() result of zero or less means no preferred width, so the box stretches
 			// to the panel edge; otherwise it is capped at that width.
-			if (gcontrol7_0.method_26() > 0 && x > gcontrol7_0.method_26())
+			if (gcontrol7_0.PreferredWidth > 0 && x > gcontrol7_0.PreferredWidth)
 			{
-				x = gcontrol7_0.method_26();
+				x = gcontrol7_0.PreferredWidth;
 			}
 			gcontrol7_0.Width = x;
 		}
@@ -322,7 +322,7 @@ public partial class GISTable : UserControl
 			rowLayout.Enabled = true;
 			ApplyColumnStyles();
 			int layerIndex = this.mainForm.GetLayerNameIndex(this.tgis_Layer_0.Name);
-			this.mainForm.ModelBridge.method_23(layerIndex, this.grid);
+			this.mainForm.ModelBridge.OpenPage(layerIndex, this.grid);
 			ResetEditor();
 		}
 	}
@@ -406,7 +406,7 @@ public partial class GISTable : UserControl
 		int top = gclass113_0.Height;
 		pnlLeft.Location = new Point(-1, top);
 		this.pnlLeft.Height = this.ClientSize.Height - top + 1;
-		this.gclass49_0.Height = this.pnlLeft.Height;
+		this.galleryPanelHost.Height = this.pnlLeft.Height;
 		// Without pending changes the main panel starts at X -1, overlapping the left edge by one
 		// pixel. With pending changes it starts right of the side list and the splitter, and moves
 		// up one pixel to share the border.
@@ -414,12 +414,12 @@ public partial class GISTable : UserControl
 		if ((this.hasPendingChanges))
 		{
 			left = this.pnlLeft.Bounds.Right + this.mainForm.OuterSplitterWidth();
-			this.gclass49_0.Visible = true;
+			this.galleryPanelHost.Visible = true;
 			top--;
 		}
 		else
 		{
-			this.gclass49_0.Visible = false;
+			this.galleryPanelHost.Visible = false;
 		}
 		pnlMain.Location = new Point(left, top);
 		this.pnlMain.Width = this.Width + 1 - left;
@@ -516,7 +516,7 @@ public partial class GISTable : UserControl
 	{
 		// When the size is unchanged and method_69 reports true, only the search box is laid out
 		// again, and the full toolbar rebuild is skipped.
-		if (this.Width == this.lastWidth && this.Height == this.lastHeight && Tab.gcontrol11_0.method_69(this.gclass113_0, mode))
+		if (this.Width == this.lastWidth && this.Height == this.lastHeight && Tab.gcontrol11_0.IsToolbarIconSize(this.gclass113_0, mode))
 		{
 			this.LayoutSearchBox();
 			return;
@@ -524,14 +524,14 @@ public partial class GISTable : UserControl
 		this.lastHeight = this.Height;
 		this.lastWidth = this.Width;
 		// The first test is redundant, because Alternate is already not const_0; only Alternate
-		// takes the method_227 path.
+		// takes the ApplyLargeToolbarLayout path.
 		if (mode != FormMain.ExportMode.Standard && mode == FormMain.ExportMode.Alternate)
 		{
-			this.method_227();
+			this.ApplyLargeToolbarLayout();
 		}
 		else
 		{
-			this.method_229();
+			this.ApplySmallToolbarLayout();
 		}
 		this.LayoutPanels();
 	}
@@ -681,7 +681,7 @@ public partial class GISTable : UserControl
 		this.leftSeparator = MapControl.smethod_18(this.leftPanelHost, headerPanel);
 		this.bottomSeparator = MapControl.smethod_18(this.rightPanelHost, headerPanel);
 		CreateSummaryControls();
-		this.method_229();
+		this.ApplySmallToolbarLayout();
 		headerPanel.ResumeLayout(false);
 		this.headerPanel.PerformLayout();
 		this.ResumeLayout(false);
@@ -705,7 +705,7 @@ public partial class GISTable : UserControl
 		{
 			AutoSize = true,
 			BackColor = Color.Transparent,
-			ForeColor = FormMain.color_7
+			ForeColor = FormMain.darkGrayColor
 		};
 	}
 	private void CreateFilterBox()
@@ -716,8 +716,8 @@ public partial class GISTable : UserControl
 			Size = new Size(166, AppHelpers.ScaleVertical(21)),
 			TabIndex = 23
 		};
-		gcontrol7_0.method_18(new EventHandler(OnFilterChanged));
-		gcontrol7_0.method_28(Localizer2.GetLocalizedString("7908"), Localizer2.GetLocalizedString("472"), ButtonStyle.const_2, this);
+		gcontrol7_0.SelectedIndexChanged(new EventHandler(OnFilterChanged));
+		gcontrol7_0.AddFavorite(Localizer2.GetLocalizedString("7908"), Localizer2.GetLocalizedString("472"), ButtonStyle.const_2, this);
 		this.headerPanel.Controls.Add(this.gcontrol7_0);
 	}
 	private void CreateViewCommand()
@@ -775,7 +775,7 @@ public partial class GISTable : UserControl
 	}
 	private void headerPanel_Paint(object sender, PaintEventArgs e)
 	{
-		if ((this.gclass280_0.gcontrol11_0 == null))
+		if ((this.tab.gcontrol11_0 == null))
 		{
 			return;
 		}
@@ -813,17 +813,17 @@ public partial class GISTable : UserControl
 			// A negative selection resets the remembered index. While the favourites list is open,
 			// the index is only recorded; a table is loaded only when the selection actually
 			// changes.
-			if (this.gcontrol7_0.method_2() < 0)
+			if (this.gcontrol7_0.SelectedIndex() < 0)
 			{
 				this.favoriteCount = -1;
 			}
 			else if (this.isFavoritesVisible)
 			{
-				this.favoriteCount = this.gcontrol7_0.method_2();
+				this.favoriteCount = this.gcontrol7_0.SelectedIndex();
 			}
 			else
 			{
-				if (this.gcontrol7_0.method_2() != this.favoriteCount)
+				if (this.gcontrol7_0.SelectedIndex() != this.favoriteCount)
 				{
 					// The control is disabled while a favourite loads, to block re-entry; the
 					// finally block always re-enables it and gives focus back to the box.
@@ -851,7 +851,7 @@ public partial class GISTable : UserControl
 					}
 					this.Enabled = true;
 					this.gcontrol7_0.Focus();
-					this.favoriteCount = this.gcontrol7_0.method_2();
+					this.favoriteCount = this.gcontrol7_0.SelectedIndex();
 				}
 			}
 		}
@@ -907,7 +907,7 @@ public partial class GISTable : UserControl
 			else
 			{
 				this.mainForm.SetCurrentLayer(VectorLayerExtensions.FindLayerByName(this.mainForm.tgis_ViewerWnd_0, favoriteName));
-				if (!this.mainForm.gclass280_3.Visible || !this.IsCommand17On())
+				if (!this.mainForm.draggableTab4.Visible || !this.IsCommand17On())
 				{
 					this.RefreshLayerAsync(this.mainForm.GetCurrentLayer());
 				}

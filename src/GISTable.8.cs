@@ -22,7 +22,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         {
             columns = new List<ColumnInfo2>();
         }
-        Dictionary<string, ColumnInfo2> fields = GISTable.smethod_33(layer);
+        Dictionary<string, ColumnInfo2> fields = GISTable.GetLayerFieldMap(layer);
         if (mainForm.GetProject() != null)
         {
             if (applyLayerFields)
@@ -47,13 +47,13 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             AppendColumns(mainForm.gclass27_0.gclass38_0, unitSystem, fields, columns, null, false);
             if (ErosionLabels.loaded)
             {
-                AppendColumns(mainForm.method_12().GetFields().ToArray(), unitSystem, fields, columns, null, false);
+                AppendColumns(mainForm.GetErosionLabels().GetFields().ToArray(), unitSystem, fields, columns, null, false);
             }
             if (SeasonalPatterns.Ready)
             {
                 AppendColumns(SeasonalPatterns.Patterns(), unitSystem, fields, columns, null, false);
             }
-            if (mainForm.ModelBridge.class702_0.UpdateColumns(null, AppConstants.OpenMenuLabel))
+            if (mainForm.ModelBridge.ExportOptions.UpdateColumns(null, AppConstants.OpenMenuLabel))
             {
                 AppendColumns(EventAnalysis2.GetColumnDefinitions(), unitSystem, fields, columns, null, false);
             }
@@ -387,7 +387,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         {
             columns = new List<ColumnInfo2>();
         }
-        Dictionary<string, ColumnInfo2> fields = GISTable.smethod_33(layer);
+        Dictionary<string, ColumnInfo2> fields = GISTable.GetLayerFieldMap(layer);
         if (mainForm.IsEpanetEngine())
         {
             int unitSystem = (int)mainForm.GetEpanetProject().UnitSystem;
@@ -426,7 +426,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 {
                     AppendColumns(FieldCatalog.GetSeepageLossFields(), unitSystem, fields, columns, null, false);
                 }
-                if (mainForm.ModelBridge.class702_0.UpdateColumns(null, AppConstants.SaveMenuLabel))
+                if (mainForm.ModelBridge.ExportOptions.UpdateColumns(null, AppConstants.SaveMenuLabel))
                 {
                     AppendColumns(EventAnalysis2.GetColumnDefinitions(), unitSystem, fields, columns, null, false);
                 }
@@ -500,7 +500,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         {
             columns = new List<ColumnInfo2>();
         }
-        Dictionary<string, ColumnInfo2> fields = GISTable.smethod_33(layer);
+        Dictionary<string, ColumnInfo2> fields = GISTable.GetLayerFieldMap(layer);
         if (mainForm.IsEpanetEngine())
         {
             int unitSystem = (int)mainForm.GetEpanetProject().UnitSystem;
@@ -537,7 +537,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             if (definitions != null)
             {
                 AppendColumns(definitions, unitSystem, fields, columns, null, false);
-                if (mainForm.ModelBridge.class702_0.UpdateColumns(null, AppConstants.PrintMenuTitle))
+                if (mainForm.ModelBridge.ExportOptions.UpdateColumns(null, AppConstants.PrintMenuTitle))
                 {
                     AppendColumns(EventAnalysis2.GetColumnDefinitions(), unitSystem, fields, columns, null, false);
                 }
@@ -642,7 +642,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 layout = null;
             }
             int layerIndex = this.mainForm.GetLayerNameIndex(this.tgis_Layer_0.Name);
-            this.mainForm.ModelBridge.method_24(layerIndex, this.grid, layout);
+            this.mainForm.ModelBridge.AssignPage(layerIndex, this.grid, layout);
             this.RefreshLayerTable();
             this.mainForm.gclass1_0.method_115();
         }
@@ -662,7 +662,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 return;
             }
             List<int> rows = this.GetSelectedRowIndexes();
-            List<int> columns = this.method_235();
+            List<int> columns = this.GetSelectedColumnIndexes();
             if (columns.Count > 0 && rows.Count > 0)
             {
                 this.mainForm.class344_0.BeforeColoring();
@@ -751,9 +751,9 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         {
             // In either of these states the paste is redirected to method_40 instead of going into
             // the grid.
-            if (this.mainForm.method_6().method_0() || this.mainForm.method_6().method_1())
+            if (this.mainForm.GetRealtimeRunManager().method_0() || this.mainForm.GetRealtimeRunManager().method_1())
             {
-                this.mainForm.method_6().method_40();
+                this.mainForm.GetRealtimeRunManager().method_40();
                 return;
             }
             AppHelpers.ShowWaitCursor();

@@ -41,11 +41,6 @@ public partial class GISTable
         set { this.currentFavorite = value; }
     }
 
-    private CollapsiblePanel gclass49_0 => this.galleryPanelHost;
-
-    /// <summary>The tab that hosts the table.</summary>
-    private DraggableTab gclass280_0 => this.tab;
-
     private StyledToolbar gclass113_0
     {
         get { return mainToolbar; }
@@ -76,11 +71,7 @@ public partial class GISTable
         set { fifthToolbar = value; }
     }
 
-    internal List<ColumnInfo2> method_63(TGIS_LayerVector layer, bool includeHidden, bool includeExtra) => this.GetFieldsForLayer(layer, includeHidden, includeExtra);
-
     internal List<ColumnInfo2> GetColumns(TGIS_LayerVector layer, bool includeHidden, bool includeExtra) => this.GetFieldsForLayer(layer, includeHidden, includeExtra);
-
-    internal FavoritePage method_8() => this.GetViewModel();
 
     /// <summary>
     /// Set when the table was hidden while its layer changed; the table is loaded again when it is
@@ -117,11 +108,7 @@ public partial class GISTable
         return dictionary;
     }
 
-    internal static Dictionary<string, ColumnInfo2> smethod_33(TGIS_LayerVector layer) => GetLayerFieldMap(layer);
-
     internal static Dictionary<string, ColumnInfo2> GetColumnInfos(TGIS_LayerVector layer) => GetLayerFieldMap(layer);
-
-    internal static NGalleryPanel smethod_28() => CreateGalleryPanel();
 
     /// <summary>
     /// Loads the attribute table of a vector layer: its columns, then one row per shape (the
@@ -194,8 +181,6 @@ public partial class GISTable
 
     internal void RefreshLayerAsync(TGIS_Layer layer) => this.ShowLayer(layer);
 
-    internal void method_54(TGIS_Layer layer) => this.ShowLayer(layer);
-
     internal void ReloadLayer(string layerName)
     {
         if (this.IsLayerNamed(layerName))
@@ -222,61 +207,21 @@ public partial class GISTable
         }
     }
 
-    internal bool method_91(string layerName) => this.IsLayerNamed(layerName);
-
-    internal void method_83(long uid) => this.RemoveRowByUid(uid);
-
-    internal void method_72(TGIS_Shape shape, string columnName, object value) => this.SetCellValueForShape(shape, columnName, value);
-
-    internal void method_255(string layerName) => this.RemoveViewState(layerName);
-
-    internal bool method_53() => this.TryCommitGridEdit();
-
     internal bool ConfirmPendingEdits() => this.TryCommitGridEdit();
 
     internal bool CommitEdits() => this.TryCommitGridEdit();
 
     internal bool CanClose() => this.TryCommitGridEdit();
 
-    internal DataGridViewCellStyle method_189() => this.CloneDefaultCellStyle();
-
-    internal bool method_20() => this.IsFiltered();
-
-    internal void method_18(bool filtered) => this.RefreshGallery(filtered);
-
-    internal void method_24(string key) => this.RemoveGalleryItem(key);
-
-    internal void method_25(string key, int count) => this.UpdateGalleryItemCount(key, count);
-
-    internal void method_15(List<string> items, int index) => this.ForwardListItems(items, index);
-
-    internal void method_17(TGIS_Layer layer) => this.SetActiveLayer(layer);
-
-    internal int method_207() => this.GetPanelWidth();
-
-    internal void method_208(FormMain.ExportMode mode) => this.ApplyIconSize(mode);
-
-    internal void method_271(bool expand) => this.AdjustToolbarStyles(expand);
-
     internal void UpdateToolbarLayout(bool expand) => this.AdjustToolbarStyles(expand);
-
-    internal void method_78() => this.RefreshIfSelected();
 
     internal bool IsShowingSelected() => this.IsCommand4On();
 
     internal bool IsFilteredView() => this.IsCommand5On();
 
-    internal bool method_5() => this.IsCommand5On();
-
     internal bool IsEditable() => this.IsEditableTable();
 
     internal void Clear(bool clearGallery) => this.ResetGrid(clearGallery);
-
-    internal void method_74() => this.UpdateCommandStates();
-
-    internal void method_80() => this.ReloadView(true);
-
-    internal bool method_188() => this.IsGisLayerBound();
 
     internal string string_29 => this.currentLayer != null ? this.currentLayer.Name : null;
 
@@ -285,8 +230,6 @@ public partial class GISTable
         get { return this.NeedsRefresh; }
         set { this.NeedsRefresh = value; }
     }
-
-    private List<int> method_235() => this.GetSelectedColumnIndexes();
 
     /// <summary>The name of the column holding the current cell, or null.</summary>
     internal string GetCurrentColumnName()
@@ -456,19 +399,7 @@ public partial class GISTable
 
     private void ncommand_11_Click(object sender, CommandEventArgs e) => this.commandPaste_Click(sender, e);
 
-    private void method_227() => this.ApplyLargeToolbarLayout();
-
-    private void method_229() => this.ApplySmallToolbarLayout();
-
     internal void ngalleryPanel_0_ItemClick(object sender, NGalleryItemEventArgs e) => this.galleryPanel_ItemClick(sender, e);
-
-    internal void method_224(FavoriteTable favorite) => this.ApplyFavorite(favorite);
-
-    internal void method_231() => this.ReloadFavorites();
-
-    internal string method_219() => this.SelectedFavoriteName;
-
-    internal void method_218(string favoriteName) => this.SelectFavorite(favoriteName);
 
     internal void RefreshTable(bool fullReset) => this.ReloadView(fullReset);
 

@@ -182,7 +182,7 @@ internal class ComboButtonPainter
         // or past the end reads nothing.
         if (this.owner.SelectedIndex() >= 0 && this.owner.SelectedIndex() < this.owner.items.method_2())
         {
-            value = this.owner.items.method_10(this.owner.SelectedIndex()).method_0();
+            value = this.owner.items.method_10(this.owner.SelectedIndex()).GetText();
             solidBrush.Color = NUIManager.Palette.ControlText;
             if (!this.owner.Enabled)
             {

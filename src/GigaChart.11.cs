@@ -83,7 +83,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             graphScatter.MouseUp += graphScatter_MouseUp_1;
 
             var dataGridViewCellStyle1 = dgvEvents.DefaultCellStyle;
-            dataGridViewCellStyle1.NullValue = FormMain.string_46;
+            dataGridViewCellStyle1.NullValue = FormMain.localizedLabel6;
             dgvEvents.DefaultCellStyle = dataGridViewCellStyle1;
             dgvEvents.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
 
@@ -629,7 +629,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 }
                 else if (control4_0.SelectedTab == ntpEvents)  //Events
                 {
-                    EventsManager.method_30();
+                    EventsManager.RefreshEventGrid();
                 }
                 else if (control4_0.SelectedTab == dataTab) //DataTreatment
                 {
@@ -680,7 +680,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         // reports, the plot is rebuilt on the first view and then switched back. Suppression stops
         // those index changes from firing this handler again, and finally clears it even if the
         // rebuild throws.
-        if (gclass199_0.SelectedIndex == 1 && GetScatterType() != 0 && dgvEvents.Rows.Count < EventsManager.method_3())
+        if (gclass199_0.SelectedIndex == 1 && GetScatterType() != 0 && dgvEvents.Rows.Count < EventsManager.EventCount())
         {
             try
             {
@@ -716,7 +716,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         try
         {
             HasEvents = !HasEvents;
-            EventsManager.ncommand_10.Checked = HasEvents;
+            EventsManager.ShowChartCommand.Checked = HasEvents;
             Redraw(false);
 
         }
@@ -907,9 +907,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         // When method_0 reports true, the save is handed to method_40 and the selected file is not
         // exported.
-        if (mainForm.method_6().method_0())
+        if (mainForm.GetRealtimeRunManager().method_0())
         {
-            mainForm.method_6().method_40();
+            mainForm.GetRealtimeRunManager().method_40();
             return;
         }
         else
@@ -935,15 +935,15 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     string heading = Localizer2.GetLocalizedString("10425");
                     string message = Localizer2.GetLocalizedString("10426");
 
-                    dialog.method_8(1, Resources.graph48, heading, string.Format(message, fileType.Name));
+                    dialog.AddButtonWithDetail(1, Resources.graph48, heading, string.Format(message, fileType.Name));
 
                     heading = Localizer2.GetLocalizedString("10414");
                     message = Localizer2.GetLocalizedString("10427");
 
-                    dialog.method_8(0, Resources.graph48, heading, string.Format(message, fileType.Name));
+                    dialog.AddButtonWithDetail(0, Resources.graph48, heading, string.Format(message, fileType.Name));
 
-                    dialog.method_10(UnitsHeader(), fileType.Name, fileType.FilePath, (TaskDialogButtons)2, 2);
-                    int result = dialog.method_11();
+                    dialog.ConfigureDialogWithDetails(UnitsHeader(), fileType.Name, fileType.FilePath, (TaskDialogButtons)2, 2);
+                    int result = dialog.ShowDialog();
 
                     // Result 1 saves the file, result 0 opens the export form, and any other
                     // result cancels.
@@ -1007,7 +1007,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             int format;
             if (fileType.ShowSaveDialog(true, out path, out copyOnly, out format))
             {
-                mainForm.method_5().method_6(25, Path.GetDirectoryName(path));
+                mainForm.locationPaths.SetPath(25, Path.GetDirectoryName(path));
                 // Saving under a different path than the current file calls method_115 on
                 // gclass1_0.
                 if (!AppHelpers.EqualsIgnoreCaseTrimmed(path, fileType.FilePath) && mainForm.gclass1_0 != null)

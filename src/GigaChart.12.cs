@@ -48,7 +48,7 @@ public partial class GigaChart : UserControl
                 saveFileDialog1.Filter = Localizer2.GetLocalizedString("5214");
                 saveFileDialog1.FileName = filename;
                 saveFileDialog1.Title = Localizer2.GetLocalizedString("614");
-                saveFileDialog1.InitialDirectory = this.mainForm.method_5().method_5(GigaChart.ExportDirectoryIndex);
+                saveFileDialog1.InitialDirectory = this.mainForm.locationPaths.GetPath(GigaChart.ExportDirectoryIndex);
                 // The last image format used is remembered in the registry, and the default filter
                 // index is 2.
                 int savedFilterIndex = AppHelpers.ReadRegistryInt(GigaChart.GraphSection, GigaChart.GeneralGroup, GigaChart.ImageFormatKey, 2);
@@ -60,7 +60,7 @@ public partial class GigaChart : UserControl
                 int filterIndex = saveFileDialog1.FilterIndex;
                 AppHelpers.WriteRegistryInt(GigaChart.GraphSection, GigaChart.GeneralGroup, GigaChart.ImageFormatKey, filterIndex);
                 string fileName = saveFileDialog1.FileName;
-                this.mainForm.method_5().method_6(GigaChart.ExportDirectoryIndex, Path.GetDirectoryName(saveFileDialog1.FileName));
+                this.mainForm.locationPaths.SetPath(GigaChart.ExportDirectoryIndex, Path.GetDirectoryName(saveFileDialog1.FileName));
                 string extension = Path.GetExtension(fileName);
                 bool isJpeg = false;
                 bool isBitmap = false;
@@ -188,9 +188,9 @@ public partial class GigaChart : UserControl
         SaveFileDialog saveFileDialog = (SaveFileDialog)null;
         try
         {
-            if (this.mainForm.method_6().method_0())
+            if (this.mainForm.GetRealtimeRunManager().method_0())
             {
-                this.mainForm.method_6().method_40();
+                this.mainForm.GetRealtimeRunManager().method_40();
             }
             else
             {
@@ -207,7 +207,7 @@ public partial class GigaChart : UserControl
                     Filter = this.currentGraphTitle,
                     FileName = defaultFileName,
                     Title = Localizer2.GetLocalizedString("2537"),
-                    InitialDirectory = this.mainForm.method_5().method_5(25),
+                    InitialDirectory = this.mainForm.locationPaths.GetPath(25),
                     OverwritePrompt = false
                 };
                 DialogResult dialogResult = saveFileDialog.ShowDialog();
@@ -217,7 +217,7 @@ public partial class GigaChart : UserControl
                     return;
                 if (!this.ConfirmFileSave(fileName))
                     return;
-                this.mainForm.method_5().method_6(25, Path.GetDirectoryName(fileName));
+                this.mainForm.locationPaths.SetPath(25, Path.GetDirectoryName(fileName));
                 bool rangeOnly = false;
                 // The user may cancel here or choose to export only the selected time range, which
                 // is returned in rangeOnly.
@@ -663,7 +663,7 @@ public partial class GigaChart : UserControl
         fn.DataUnits = rateUnits;
         // The tree node is rebuilt from the project's copy of the file, when one exists, so the
         // new units show there.
-        FileType fileType1 = this.GetProjectModel().method_3(fileType.FilePath);
+        FileType fileType1 = this.GetProjectModel().FindByPath(fileType.FilePath);
         if (fileType1 != null)
             this.AddFileNode(this.fileTree, fileType1, true);
         return true;
@@ -710,11 +710,11 @@ public partial class GigaChart : UserControl
                     FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("5227"), MessageBoxIcon.Hand);
                     return false;
                 }
-                this.GetProjectModel().method_24(fn, path);
+                this.GetProjectModel().ExportDatFile(fn, path);
             }
             else if (format == 8)
             {
-                if (!this.GetProjectModel().method_25(fileType, path))
+                if (!this.GetProjectModel().ExportSwmmInterface(fileType, path))
                     return false;
             }
             else if (format == 5)
@@ -822,14 +822,14 @@ public partial class GigaChart : UserControl
         for (int index = 0; index < fn.Locations.Count; ++index)
         {
             TimeSeriesType location = fn.Locations[index];
-            if (!this.mainForm.gclass309_0.TryGetRainfallInterval(fn, location, ref flag, ref num, stringBuilder))
+            if (!this.mainForm.radarDataManager.TryGetRainfallInterval(fn, location, ref flag, ref num, stringBuilder))
             {
                 stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("5224"), (object)location.ID));
             }
             else
             {
                 string stmPath = pathPrefix + location.ID + ".stm";
-                this.mainForm.gclass309_0.WriteTimeseriesFile(stmPath, location, flag, num, true);
+                this.mainForm.radarDataManager.WriteTimeseriesFile(stmPath, location, flag, num, true);
                 stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("5225"), (object)location.ID, (object)stmPath));
             }
         }
@@ -1004,11 +1004,11 @@ public partial class GigaChart : UserControl
             // For Chinese the two title parts are joined without a space.
             openFileDialog.Title = Localizer2.GetLanguage() != Localizer2.Languages.Chinese ? Localizer2.GetLocalizedString("218") + " " + Localizer2.GetLocalizedString("5104") : Localizer2.GetLocalizedString("218") + Localizer2.GetLocalizedString("5104");
             if (this.mainForm.gclass1_0 != null)
-                openFileDialog.InitialDirectory = this.mainForm.method_5().method_5(26);
+                openFileDialog.InitialDirectory = this.mainForm.locationPaths.GetPath(26);
             if (openFileDialog.ShowDialog() == DialogResult.Cancel)
                 return;
             string fileName = openFileDialog.FileName;
-            this.mainForm.method_5().method_6(26, Path.GetDirectoryName(fileName));
+            this.mainForm.locationPaths.SetPath(26, Path.GetDirectoryName(fileName));
             // Pending work is saved before the file is loaded and the graph selection changes.
             this.mainForm.SaveAll();
             this.SelectEventsByName(fileName, true);

@@ -112,7 +112,7 @@ public partial class GigaChart
 	{
 		try
 		{
-			FileType fileType = GetProjectModel().method_1();
+			FileType fileType = GetProjectModel().GetSelectedFile();
 			AddFileNode(fileTree, fileType, true);
 			SyncFunctionTreeWithFile(fileType);
 			data.ClearComboSelection();
@@ -533,11 +533,11 @@ public partial class GigaChart
 		try
 		{
 			isHandlingSelection = true;
-			if (!IsSelectionSuppressed && gcontrol7_0.method_2() >= 0)
+			if (!IsSelectionSuppressed && gcontrol7_0.SelectedIndex() >= 0)
 			{
 				// Reselecting the same entry does nothing. The finally block still re-enables the
 				// control and restores focus.
-				if (gcontrol7_0.method_2() == lastSelectedIndex)
+				if (gcontrol7_0.SelectedIndex() == lastSelectedIndex)
 				{
 					return;
 				}
@@ -549,7 +549,7 @@ public partial class GigaChart
 				mainForm.IsBusy = true;
 				gcontrol7_0.Focus();
 				mainForm.IsBusy = false;
-				lastSelectedIndex = gcontrol7_0.method_2();
+				lastSelectedIndex = gcontrol7_0.SelectedIndex();
 			}
 		}
 		catch (Exception ex)
@@ -577,15 +577,15 @@ public partial class GigaChart
 		{
 			return false;
 		}
-		if (mainForm.method_26() == null)
+		if (mainForm.GetGraphFavorites() == null)
 		{
 			return false;
 		}
 		// If the name is missing, or its stored entry is null, favorite stays null, the message is
 		// appended to the log, and false is returned.
-		if (mainForm.method_26().ContainsKey(name))
+		if (mainForm.GetGraphFavorites().ContainsKey(name))
 		{
-			mainForm.method_26().TryGetValue(name, out favorite);
+			mainForm.GetGraphFavorites().TryGetValue(name, out favorite);
 		}
 		else if (log != null)
 		{

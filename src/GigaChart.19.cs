@@ -91,11 +91,11 @@ public partial class GigaChart : UserControl
 		{
 			if (!string.IsNullOrEmpty(Path) && File.Exists(Path))
 			{
-				List<DisaggregationEngine.StormEvent> events = EventsFile.Load(Path, Owner.EventsManager.dictionary_1);
+				List<DisaggregationEngine.StormEvent> events = EventsFile.Load(Path, Owner.EventsManager.EventGroups);
 				Owner.mainForm.ModelBridge.string_7 = Path;
 				for (int i = 0; i < events.Count; i++)
 				{
-					Owner.EventsManager.method_71(events[i]);
+					Owner.EventsManager.AddOrReplaceEvent(events[i]);
 				}
 			}
 		}
@@ -153,9 +153,9 @@ public partial class GigaChart : UserControl
 				// Follow-up calls on EventsManager are made only if it reports more than zero
 				// through method_3. The third argument passes whether the events tab is the one
 				// currently selected.
-				if (gigaChart.EventsManager.method_3() > 0)
+				if (gigaChart.EventsManager.EventCount() > 0)
 				{
-					gigaChart.EventsManager.method_44(null, true, gigaChart.control4_0.SelectedTab == gigaChart.ntpEvents);
+					gigaChart.EventsManager.RenumberEvents(null, true, gigaChart.control4_0.SelectedTab == gigaChart.ntpEvents);
 					gigaChart.EventsManager.SelectCurrentSeries();
 				}
 			}

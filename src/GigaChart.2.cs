@@ -160,10 +160,10 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             gclass199_0.Width = cmbScatter.Width;
             barSRTC.Location = new Point(ntpScatter.ClientSize.Width - barSRTC.Width, 0);
             barSRTC.Visible = true;
-            titleLabel.ForeColor = FormMain.color_7;
+            titleLabel.ForeColor = FormMain.darkGrayColor;
             SeparatorLine separator = new SeparatorLine();
-            separator.method_3(ToggleState.Value1);
-            separator.method_5(DashStyle.Solid);
+            separator.Direction = ToggleState.Value1;
+            separator.LineStyle = DashStyle.Solid;
             separator.Location = new Point(0, 0);
             separator.Visible = false;
             this.gcontrol12_0 = separator;

@@ -421,7 +421,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				if (changed)
 					this.RefreshView(true);
 
-				this.profileSelector.method_29(Localizer2.GetLocalizedString("5165"), Localizer2.GetLocalizedString("473"));
+				this.profileSelector.UpdateFavorite(Localizer2.GetLocalizedString("5165"), Localizer2.GetLocalizedString("473"));
 
 				this.data.ApplyLabelText();
 				this.objFn.RefreshLabels();

@@ -99,11 +99,11 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 
 	internal void AddForecastMarkers()
 	{
-		if (mainForm.gclass309_0 == null || !mainForm.gclass309_0.HasShapeFile())
+		if (mainForm.radarDataManager == null || !mainForm.radarDataManager.HasShapeFile())
 		{
 			return;
 		}
-		string filePath = mainForm.gclass309_0.PrimaryTimeseriesLink.FilePath;
+		string filePath = mainForm.radarDataManager.PrimaryTimeseriesLink.FilePath;
 		// Only the first rainfall function receives the forecast marker. If there is none, nothing
 		// is drawn.
 		int i;
@@ -126,7 +126,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 			// On exit from this loop, tSFile holds the matched location's file only when found is
 			// true.
 			tSFile = locations[j].Fn.TSFile;
-			if (mainForm.gclass309_0.DatabaseKind == RadarDataManager.DatabaseType.SQL)
+			if (mainForm.radarDataManager.DatabaseKind == RadarDataManager.DatabaseType.SQL)
 			{
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(tSFile.FilePath, filePath) && tSFile.Format == FileFormat.const_5)
 				{

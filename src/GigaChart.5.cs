@@ -455,7 +455,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
         fileType.HasChanged = true;
 
-        if (GetProjectModel().method_14(fileType))
+        if (GetProjectModel().AddFile(fileType))
         {
             // The file path is cleared after the project accepts the file. FindOrAddTreeNode then
             // matches this node by name, and IsTemporaryFile returns false for it.
@@ -625,7 +625,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             else
                 openFileDialog.Filter = FileDialogFilter();
 
-            openFileDialog.InitialDirectory = mainForm.method_5().method_5(25);
+            openFileDialog.InitialDirectory = mainForm.locationPaths.GetPath(25);
             openFileDialog.Multiselect = true;
             openFileDialog.Title = Localizer2.GetLocalizedString("5142");
             if (Localizer2.GetLanguage() == 0)
@@ -643,7 +643,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     listFiles.Add(openFileDialog.FileNames[i]);
                     if (!directoryFound)
                     {
-                        mainForm.method_5().method_6(25, Path.GetDirectoryName(listFiles[i]));
+                        mainForm.locationPaths.SetPath(25, Path.GetDirectoryName(listFiles[i]));
                         directoryFound = true;
                     }
                 }
@@ -813,7 +813,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 continue;
             }
-            if (mainForm.IsSwmmEngine() && mainForm.method_10().method_41(fileName))
+            if (mainForm.IsSwmmEngine() && mainForm.GetMeshBuilder().method_41(fileName))
             {
                 continue;
             }

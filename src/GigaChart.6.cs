@@ -656,7 +656,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
     {
         try
         {
-            if (mainForm != null && mainForm.gclass280_2 != null && this.Tab != null)
+            if (mainForm != null && mainForm.draggableTab3 != null && this.Tab != null)
             {
                 // Stopping then restarting the timer means it fires only once the resize events
                 // stop arriving.
@@ -860,9 +860,9 @@ public partial class GigaChart : System.Windows.Forms.UserControl
         {
             width = this.ClientSize.Width - 6 - this.gcontrol7_0.Location.X;
             // A positive value from method_26 caps the width; zero or less means no cap.
-            if (this.gcontrol7_0.method_26() > 0 && width > this.gcontrol7_0.method_26())
+            if (this.gcontrol7_0.PreferredWidth > 0 && width > this.gcontrol7_0.PreferredWidth)
             {
-                width = this.gcontrol7_0.method_26();
+                width = this.gcontrol7_0.PreferredWidth;
             }
             this.gcontrol7_0.Width = width;
         }
@@ -903,7 +903,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
     {
         // Skips the relayout when the size matches the last stored size and method_69 returns
         // true.
-        if (this.Width == this.gridDivisions && this.Height == this.bandCount && this.gclass280_0.gcontrol11_0.method_69(this.gclass113_2, iconSize))
+        if (this.Width == this.gridDivisions && this.Height == this.bandCount && this.gclass280_0.gcontrol11_0.IsToolbarIconSize(this.gclass113_2, iconSize))
         {
             return;
         }

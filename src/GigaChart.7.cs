@@ -250,8 +250,8 @@ public partial class GigaChart : UserControl
 		// The height is scaled, so the selector keeps its proportion on high-DPI displays.
 		this.profileSelector.Size = new Size(166, AppHelpers.ScaleVertical(21));
 		this.profileSelector.TabIndex = 23;
-		this.profileSelector.method_18(new EventHandler(this.OnFunctionSelectionChanged));
-		this.profileSelector.method_28(Localizer2.GetLocalizedString("5165"), Localizer2.GetLocalizedString("473"), ButtonStyle.const_1, this);
+		this.profileSelector.SelectedIndexChanged(new EventHandler(this.OnFunctionSelectionChanged));
+		this.profileSelector.AddFavorite(Localizer2.GetLocalizedString("5165"), Localizer2.GetLocalizedString("473"), ButtonStyle.const_1, this);
 
 		this.headerPanel.Controls.Add(this.optionsToolbar);
 		this.headerPanel.Controls.Add(this.profileSelector);
@@ -277,9 +277,9 @@ public partial class GigaChart : UserControl
 	{
 		// When either of these states is active, the action is handed to method_40 and no pattern
 		// export happens.
-		if (this.mainForm.method_6().method_0() || this.mainForm.method_6().method_1())
+		if (this.mainForm.GetRealtimeRunManager().method_0() || this.mainForm.GetRealtimeRunManager().method_1())
 		{
-			this.mainForm.method_6().method_40();
+			this.mainForm.GetRealtimeRunManager().method_40();
 			return;
 		}
 		if (this.mainForm.IsEpanetEngine() && this.mainForm.GetEpanetProject() != null)
@@ -326,14 +326,14 @@ public partial class GigaChart : UserControl
 			TaskDialog dialog = new TaskDialog(this.mainForm);
 			string heading = Localizer2.GetLocalizedString("5268");
 			string text = Localizer2.GetLocalizedString("9672");
-			dialog.method_8(1, PCSWMM.Properties.Resources.graph48S, heading, string.Format(text, seriesCount, Math.Round(span.TotalHours, 2)));
+			dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.graph48S, heading, string.Format(text, seriesCount, Math.Round(span.TotalHours, 2)));
 			heading = Localizer2.GetLocalizedString("5270");
 			text = Localizer2.GetLocalizedString("9673");
-			dialog.method_8(0, PCSWMM.Properties.Resources.graph48, heading, string.Format(text, seriesCount));
+			dialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources.graph48, heading, string.Format(text, seriesCount));
 			heading = Localizer2.GetLocalizedString("9674");
 			text = Localizer2.GetLocalizedString("9675");
-			dialog.method_10(heading, string.Format(text, seriesCount), null, (TaskDialogButtons)2, 1);
-			int choice = dialog.method_11();
+			dialog.ConfigureDialogWithDetails(heading, string.Format(text, seriesCount), null, (TaskDialogButtons)2, 1);
+			int choice = dialog.ShowDialog();
 			// Choice 0 exports the whole series, ignoring the range, and choice 1 exports with the
 			// range applied. Any other answer, or an exception, falls through to false and cancels
 			// the export.
@@ -380,7 +380,7 @@ public partial class GigaChart : UserControl
 				this.mainForm.WriteLogMessage(log.ToString(), AppConstants.ApplicationTitle);
 			}
 			this.mainForm.RefreshStatusSafe(true);
-			this.mainForm.ProjectCtrl.method_36();
+			this.mainForm.ProjectCtrl.RefreshGallery();
 			// firstName is used only when at least one pattern was written.
 			if (exported > 0)
 			{
@@ -446,7 +446,7 @@ public partial class GigaChart : UserControl
 						// In the SWMM engine with bool_4 set, the "2D cells" layer is left out of
 						// the choices. Layers with no file path are always left out, because the
 						// target file path is derived from the layer path.
-						if (!this.mainForm.IsSwmmEngine() || !this.mainForm.method_10().bool_4 || layer.Name != "2D cells")
+						if (!this.mainForm.IsSwmmEngine() || !this.mainForm.GetMeshBuilder().bool_4 || layer.Name != "2D cells")
 						{
 							// selectedIndex is a position in names, not in the viewer's item list,
 							// since skipped layers are not counted.
@@ -611,11 +611,11 @@ public partial class GigaChart : UserControl
 					messages.AppendLine("......<br/>");
 					messages.AppendLine(string.Format(Localizer2.GetLocalizedString("8148"), names.Count - 5));
 				}
-				dialog.method_8(0, null, Localizer2.GetLocalizedString("2865"), Localizer2.GetLocalizedString("12"));
-				dialog.method_8(1, null, Localizer2.GetLocalizedString("29"), Localizer2.GetLocalizedString("1361"));
+				dialog.AddButtonWithDetail(0, null, Localizer2.GetLocalizedString("2865"), Localizer2.GetLocalizedString("12"));
+				dialog.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("29"), Localizer2.GetLocalizedString("1361"));
 				string text = string.Format(Localizer2.GetLocalizedString("2212"), layerName);
-				dialog.method_10(Localizer2.GetLocalizedString("8558"), text, messages.ToString(), (TaskDialogButtons)2, 1);
-				int choice = dialog.method_11();
+				dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("8558"), text, messages.ToString(), (TaskDialogButtons)2, 1);
+				int choice = dialog.ShowDialog();
 				// Choice 0 copies everything, and choice 1 skips the unmatched IDs. Any other
 				// answer cancels before the target file is touched.
 				if (choice == 0)
@@ -659,7 +659,7 @@ public partial class GigaChart : UserControl
 			}
 			// A file already open in the context for that path is reused, so copied series merge
 			// into it rather than a second copy.
-			FileType target = this.mainForm.GetContext().method_3(targetPath);
+			FileType target = this.mainForm.GetContext().FindByPath(targetPath);
 			if (target == null)
 			{
 				target = FileType.FromPath(targetPath);
@@ -740,7 +740,7 @@ public partial class GigaChart : UserControl
 			}
 			// The file is linked to the layer before it is handed to the context.
 			target.tgis_LayerVector_0 = layer;
-			this.mainForm.GetContext().method_13(target);
+			this.mainForm.GetContext().ReplaceFile(target);
 		}
 		catch (Exception ex)
 		{

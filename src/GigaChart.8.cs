@@ -141,7 +141,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
 
         mainForm.GetProject().ApplyDateRange(stormEvent, 0.0);
-        mainForm.ProjectCtrl.method_36();
+        mainForm.ProjectCtrl.RefreshGallery();
         mainForm.RefreshStatusSafe(true);
     }
 
@@ -274,12 +274,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 // Nothing is added or refreshed when loading fails.
                 if (timeseriesLink.LoadTimeseries(fileType))
                 {
-                    mainForm.GetContext().method_13(fileType);
+                    mainForm.GetContext().ReplaceFile(fileType);
                     RefreshView(true);
                     // Which follow-up runs depends on whether a SWMM or EPANET engine is active.
                     if (!mainForm.IsSwmmEngine() && !mainForm.IsEpanetEngine())
                     {
-                        mainForm.gclass309_0.method_5();
+                        mainForm.radarDataManager.RequestProjectRefresh();
                     }
                     else
                     {

@@ -394,7 +394,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             this.Host.Controls.Add(this.List);
             // Dock is set after Add so Fill applies within the new parent.
             this.List.Dock = DockStyle.Fill;
-            this.mainForm.ProjectCtrl.method_13();
+            this.mainForm.ProjectCtrl.SyncHostLayout();
         }
         // Brought to the front so it is not covered by sibling controls in the host.
         this.List.BringToFront();
@@ -411,12 +411,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         if (favorite == null)
             return false;
-        if (!this.mainForm.method_26().ContainsKey(favorite.Name))
+        if (!this.mainForm.GetGraphFavorites().ContainsKey(favorite.Name))
         {
             GraphFavorite graphFavorite = favorite as GraphFavorite;
             if (graphFavorite != null)
             {
-                this.mainForm.method_26().Add(favorite.Name, graphFavorite);
+                this.mainForm.GetGraphFavorites().Add(favorite.Name, graphFavorite);
                 return true;
             }
         }
@@ -439,9 +439,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         if (string.IsNullOrEmpty(favoriteSetKey))
             favoriteSetKey = FormMain.HelpCaption();
-        if (this.mainForm.method_28().ContainsKey(favoriteSetKey))
+        if (this.mainForm.GetVisibilityByName().ContainsKey(favoriteSetKey))
             return;
-        this.mainForm.method_28().Add(favoriteSetKey, true);
+        this.mainForm.GetVisibilityByName().Add(favoriteSetKey, true);
     }
 
     public string GetName()
@@ -469,7 +469,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("7801"), (object)newName), MessageBoxIcon.Hand);
             return false;
         }
-        if (this.mainForm.method_26().ContainsKey(newName))
+        if (this.mainForm.GetGraphFavorites().ContainsKey(newName))
             flag = true;
         if (flag)
         {
@@ -489,16 +489,16 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 // both the old and the overwritten entry, so exactly one slot remains for the
                 // caller to fill.
                 if (saveAs)
-                    this.mainForm.method_26().Remove(newName);
+                    this.mainForm.GetGraphFavorites().Remove(newName);
                 else
                 {
-                    this.mainForm.method_26().Remove(oldName);
-                    this.mainForm.method_26().Remove(newName);
+                    this.mainForm.GetGraphFavorites().Remove(oldName);
+                    this.mainForm.GetGraphFavorites().Remove(newName);
                 }
             }
         }
         else if (!saveAs && oldName != newName)
-            this.mainForm.method_26().Remove(oldName);
+            this.mainForm.GetGraphFavorites().Remove(oldName);
         return true;
     }
 
@@ -512,9 +512,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         string caption = (string)null;
         // The dialog caption comes from the selector's FavoriteManager when there is one.
         // Otherwise it stays null.
-        if (this.favoriteSelector.method_6() != null)
+        if (this.favoriteSelector.HostedControl() != null)
         {
-            FavoriteManager manager = this.favoriteSelector.method_6() as FavoriteManager;
+            FavoriteManager manager = this.favoriteSelector.HostedControl() as FavoriteManager;
             if (manager != null)
                 caption = manager.Title;
         }
@@ -530,8 +530,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         for (int index = 0; index < favoritesToDelete.Count; ++index)
         {
             // Names already missing are skipped, so a stale or duplicate entry does no harm.
-            if (this.mainForm.method_26().ContainsKey(favoritesToDelete[index].Name))
-                this.mainForm.method_26().Remove(favoritesToDelete[index].Name);
+            if (this.mainForm.GetGraphFavorites().ContainsKey(favoritesToDelete[index].Name))
+                this.mainForm.GetGraphFavorites().Remove(favoritesToDelete[index].Name);
         }
         this.LoadFavoriteByName(this.favoriteSelector.Text);
         this.mainForm.RefreshStatusSafe(false);

@@ -103,7 +103,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
                 SelectFileAt(j);
                 GetProjectModel().list_0[j]?.ClearSelection();
             }
-            gcontrol7_0.method_3(-1);
+            gcontrol7_0.SelectedIndex(-1);
             gcontrol7_0.Refresh();
             lastSelectedIndex = -1;
             if (idfTab != null)
@@ -482,11 +482,11 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
         {
             if (IsScatterTabSelected())
             {
-                result = envelopeListSecondary.Count > 0 && envelopeEnd > 0 && mainForm.gclass280_2.Visible;
+                result = envelopeListSecondary.Count > 0 && envelopeEnd > 0 && mainForm.draggableTab3.Visible;
             }
             else
             {
-                result = envelopeList.Count > 0 && envelopeStart > 0 && mainForm.gclass280_2.Visible;
+                result = envelopeList.Count > 0 && envelopeStart > 0 && mainForm.draggableTab3.Visible;
             }
         }
         catch (Exception ex)
@@ -504,11 +504,11 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
         {
             if (IsScatterTabSelected())
             {
-                result = envelopeListSecondary.Count > 0 && envelopeEnd < envelopeListSecondary.Count - 1 && mainForm.gclass280_2.Visible;
+                result = envelopeListSecondary.Count > 0 && envelopeEnd < envelopeListSecondary.Count - 1 && mainForm.draggableTab3.Visible;
             }
             else
             {
-                result = envelopeList.Count > 0 && envelopeStart < envelopeList.Count - 1 && mainForm.gclass280_2.Visible;
+                result = envelopeList.Count > 0 && envelopeStart < envelopeList.Count - 1 && mainForm.draggableTab3.Visible;
             }
         }
         catch (Exception ex)

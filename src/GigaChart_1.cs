@@ -286,15 +286,15 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         string heading = Localizer2.GetLocalizedString("2588");
         string content = fileName;
         TaskDialog dialog = new TaskDialog(null);
-        dialog.method_10(Localizer2.GetLocalizedString("2589"), heading, content, buttons, 0);
+        dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("2589"), heading, content, buttons, 0);
         string removeText = this.CommandRemoveFunction.Properties.Text.ToLower();
         if (Localizer2.GetLanguage() == 0 && count > 1)
             removeText += "s";
         string saveNote = string.Format(Localizer2.GetLocalizedString("2592"), (object)removeText);
-        dialog.method_8(0, Resources.save48, Localizer2.GetLocalizedString("2589"), saveNote);
+        dialog.AddButtonWithDetail(0, Resources.save48, Localizer2.GetLocalizedString("2589"), saveNote);
         string cancelNote = string.Format(Localizer2.GetLocalizedString("2595"), (object)string.Empty);
-        dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2596"), cancelNote);
-        return dialog.method_11();
+        dialog.AddButtonWithDetail(1, Resources.cancel48, Localizer2.GetLocalizedString("2596"), cancelNote);
+        return dialog.ShowDialog();
     }
 
     /// <summary>
@@ -304,7 +304,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         if (!this.GetProjectModel().method_6(file, true))
             return;
-        this.mainForm.method_484();
+        this.mainForm.SaveAll();
     }
 
     /// <summary>
@@ -346,7 +346,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         {
             if (!keepProject)
             {
-                this.EventsManager.method_29();
+                this.EventsManager.ClearAllEvents();
                 this.PropertiesCommand.Checked = false;
                 this.GetProjectModel().list_0.Clear();
             }
@@ -356,11 +356,11 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             // they end up empty in either case.
             this.timeSeriesTypes.Clear();
             this.functionTypes.Clear();
-            this.gcontrol7_0.class232_0.method_11();
+            this.gcontrol7_0.items.method_11();
             this.fileTree.Nodes.Clear();
             this.treatmentPanel.ClearEventData();
             this.derivePanel.ResetInputs();
-            this.gclass69_0.method_0();
+            this.gclass69_0.Reset();
             this.functionTypes.Clear();
             this.timeSeriesTypes.Clear();
             this.Graph.Visible = false;
@@ -369,7 +369,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             this.data.ClearSeries();
             this.idfTab.ClearSeries();
             this.graphScatter.Refresh();
-            this.cmbScatter.class232_0.method_11();
+            this.cmbScatter.items.method_11();
             this.dgvEvents.DataSource = (object)null;
             this.dgvEvents.Columns.Clear();
             this.lblCalibration.Text = (string)null;
@@ -637,7 +637,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         else
         {
             if (this.control4_0.SelectedTab == this.ntpEvents)
-                this.EventsManager.method_40(null, string.Empty, false);
+                this.EventsManager.SelectEventRow(null, string.Empty, false);
             else if (this.control4_0.SelectedTab == this.ntpData && (this.data.GetGrid().IsCurrentCellInEditMode || this.idfTab.GetCurveGrid().IsCurrentCellInEditMode))
                 return;
             this.CancelSelection();
@@ -828,7 +828,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                             ++this.legendPosition;
                             // The bar is reset if something else changed its maximum during the
                             // run.
-                            if (total != this.mainForm.method_111())
+                            if (total != this.mainForm.ProgressMaximum2())
                                 this.mainForm.SetProgressBar(Localizer2.GetLocalizedString("5196"), total);
                             ++progress;
                             this.mainForm.imethod_15(progress, 1);
@@ -1025,7 +1025,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             else if (treeNode.Level == 0)
             {
                 fileType = (FileType)treeNode.Tag;
-                this.mainForm.imethod_2().method_10(fileType, out int fileIndex);
+                this.mainForm.GetContext().method_10(fileType, out int fileIndex);
                 this.SelectFileAt(fileIndex);
             }
             // If the cleared file is the one linked to the main form's scenario and auto refresh

@@ -306,7 +306,7 @@ using Nevron.UI.WinForm.Controls;
 			ownerForm.ApplyPickedGradient(num, applyCommand, popup);
 			return;
 		}
-		selectedStyle = AppContext.MainForm.mapControl_0.list_1[num];
+		selectedStyle = AppContext.MainForm.MapPanel.list_1[num];
 		selectionMade = true;
 		ClosePopup();
 	}

@@ -524,14 +524,14 @@ internal class GridCommandHandler
         TaskDialog localizer = new TaskDialog(null);
         string mainInstruction = Localizer2.GetLocalizedString("604");
         string content = Localizer2.GetLocalizedString("9660");
-        localizer.method_8(1, Resources.greenCheckMark48, mainInstruction, content);
+        localizer.AddButtonWithDetail(1, Resources.greenCheckMark48, mainInstruction, content);
         mainInstruction = Localizer2.GetLocalizedString("32");
         content = Localizer2.GetLocalizedString("9661");
-        localizer.method_8(2, Resources.cancel48, mainInstruction, content);
+        localizer.AddButtonWithDetail(2, Resources.cancel48, mainInstruction, content);
         mainInstruction = Localizer2.GetLocalizedString("9662");
-        localizer.method_10(Localizer2.GetLocalizedString("8037"), mainInstruction, missingColumns, default(TaskDialogButtons), 2);
+        localizer.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("8037"), mainInstruction, missingColumns, default(TaskDialogButtons), 2);
         // Only the first custom choice, id 1, counts as continuing.
-        return (localizer.method_11() == 1);
+        return (localizer.ShowDialog() == 1);
     }
 
     private Dictionary<string, int> GetColumnIndexesByHeader()

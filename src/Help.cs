@@ -231,41 +231,41 @@ public class Help : UserControl, IFlushable
 		});
 		if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 		{
-			this.lblLicense.Text = TaskDialog.smethod_0(this.lblLicense.Text);
-			this.lblAbout.Text = TaskDialog.smethod_0(this.lblAbout.Text);
+			this.lblLicense.Text = TaskDialog.WrapWithFont(this.lblLicense.Text);
+			this.lblAbout.Text = TaskDialog.WrapWithFont(this.lblAbout.Text);
 		}
 		string value = 22000.ToString("N0");
 		string value2 = 600.ToString("N0");
 		this.supportGallery.Items.Clear();
-		string text6 = TaskDialog.smethod_2(Localizer2.GetLocalizedString("8819"), Localizer2.GetLocalizedString("8820"));
-		Backstage.smethod_3(this.supportGallery, PCSWMM.Properties.Resources.start48, text6, "https://www.vendor.example/redirect.aspx?item=Training" + Help.GetHashParameter());
-		text6 = TaskDialog.smethod_2(Localizer2.GetLocalizedString("2417"), Localizer2.GetLocalizedString("2418"));
-		Backstage.smethod_3(this.supportGallery, PCSWMM.Properties.Resources.help48, text6, "https://www.vendor.example/redirect.aspx?item=Help" + Help.GetHashParameter());
-		text6 = TaskDialog.smethod_2(Localizer2.GetLocalizedString("2427"), string.Format(Localizer2.GetLocalizedString("2428"), value));
-		Backstage.smethod_3(this.supportGallery, PCSWMM.Properties.Resources.kb48, text6, "https://www.vendor.example/redirect.aspx?item=BBS");
+		string text6 = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("8819"), Localizer2.GetLocalizedString("8820"));
+		Backstage.AddGalleryItem(this.supportGallery, PCSWMM.Properties.Resources.start48, text6, "https://www.vendor.example/redirect.aspx?item=Training" + Help.GetHashParameter());
+		text6 = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("2417"), Localizer2.GetLocalizedString("2418"));
+		Backstage.AddGalleryItem(this.supportGallery, PCSWMM.Properties.Resources.help48, text6, "https://www.vendor.example/redirect.aspx?item=Help" + Help.GetHashParameter());
+		text6 = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("2427"), string.Format(Localizer2.GetLocalizedString("2428"), value));
+		Backstage.AddGalleryItem(this.supportGallery, PCSWMM.Properties.Resources.kb48, text6, "https://www.vendor.example/redirect.aspx?item=BBS");
 		string text7 = Localizer2.GetLocalizedString("8896");
 		text6 = Localizer2.GetLocalizedString("8821");
 		text6 = text6.Replace("500", value2);
-		text6 = TaskDialog.smethod_2(text7, text6);
-		Backstage.smethod_3(this.supportGallery, PCSWMM.Properties.Resources.Journal48, text6, "https://www.vendor.example/redirect.aspx?item=Journal");
-		text6 = TaskDialog.smethod_2(Localizer2.GetLocalizedString("2431"), Localizer2.GetLocalizedString("8822"));
-		Backstage.smethod_3(this.supportGallery, PCSWMM.Properties.Resources.contact48, text6, "https://www.vendor.example/redirect.aspx?item=Contact" + Help.GetHashParameter());
+		text6 = TaskDialog.BuildHeadedText(text7, text6);
+		Backstage.AddGalleryItem(this.supportGallery, PCSWMM.Properties.Resources.Journal48, text6, "https://www.vendor.example/redirect.aspx?item=Journal");
+		text6 = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("2431"), Localizer2.GetLocalizedString("8822"));
+		Backstage.AddGalleryItem(this.supportGallery, PCSWMM.Properties.Resources.contact48, text6, "https://www.vendor.example/redirect.aspx?item=Contact" + Help.GetHashParameter());
 		this.trainingGallery.Items.Clear();
-		text6 = TaskDialog.smethod_2(Localizer2.GetLocalizedString("2434"), Localizer2.GetLocalizedString("2435"));
-		Backstage.smethod_3(this.trainingGallery, null, text6, "https://www.vendor.example/redirect.aspx?item=Workshop");
-		text6 = TaskDialog.smethod_2(Localizer2.GetLocalizedString("8825"), Localizer2.GetLocalizedString("8826"));
-		Backstage.smethod_3(this.trainingGallery, null, text6, "https://www.vendor.example/redirect.aspx?item=Conference");
-		text6 = TaskDialog.smethod_2(Localizer2.GetLocalizedString("2438"), Localizer2.GetLocalizedString("2439"));
-		Backstage.smethod_3(this.trainingGallery, null, text6, "https://www.vendor.example/redirect.aspx?item=ModelReview");
-		text6 = TaskDialog.smethod_2(Localizer2.GetLocalizedString("2440"), Localizer2.GetLocalizedString("8827"));
-		Backstage.smethod_3(this.trainingGallery, null, text6, "https://www.vendor.example/redirect.aspx?item=CustomSoftware");
+		text6 = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("2434"), Localizer2.GetLocalizedString("2435"));
+		Backstage.AddGalleryItem(this.trainingGallery, null, text6, "https://www.vendor.example/redirect.aspx?item=Workshop");
+		text6 = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("8825"), Localizer2.GetLocalizedString("8826"));
+		Backstage.AddGalleryItem(this.trainingGallery, null, text6, "https://www.vendor.example/redirect.aspx?item=Conference");
+		text6 = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("2438"), Localizer2.GetLocalizedString("2439"));
+		Backstage.AddGalleryItem(this.trainingGallery, null, text6, "https://www.vendor.example/redirect.aspx?item=ModelReview");
+		text6 = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("2440"), Localizer2.GetLocalizedString("8827"));
+		Backstage.AddGalleryItem(this.trainingGallery, null, text6, "https://www.vendor.example/redirect.aspx?item=CustomSoftware");
 		this.toolsGallery.Items.Clear();
-		text6 = TaskDialog.smethod_2(Localizer2.GetLocalizedString("492"), Localizer2.GetLocalizedString("2445"));
-		Backstage.smethod_3(this.toolsGallery, PCSWMM.Properties.Resources.download48, text6, Help.GetDownloadUrl());
-		text6 = TaskDialog.smethod_2(Localizer2.GetLocalizedString("2446"), Localizer2.GetLocalizedString("8828"));
-		Backstage.smethod_3(this.toolsGallery, PCSWMM.Properties.Resources.unlock48, text6, ToggleKind.Option0);
-		text6 = TaskDialog.smethod_2(Localizer2.GetLocalizedString("8823"), Localizer2.GetLocalizedString("8824"));
-		Backstage.smethod_3(this.toolsGallery, PCSWMM.Properties.Resources.activate48, text6, "https://www.vendor.example/redirect.aspx?item=Subscription");
+		text6 = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("492"), Localizer2.GetLocalizedString("2445"));
+		Backstage.AddGalleryItem(this.toolsGallery, PCSWMM.Properties.Resources.download48, text6, Help.GetDownloadUrl());
+		text6 = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("2446"), Localizer2.GetLocalizedString("8828"));
+		Backstage.AddGalleryItem(this.toolsGallery, PCSWMM.Properties.Resources.unlock48, text6, ToggleKind.Option0);
+		text6 = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("8823"), Localizer2.GetLocalizedString("8824"));
+		Backstage.AddGalleryItem(this.toolsGallery, PCSWMM.Properties.Resources.activate48, text6, "https://www.vendor.example/redirect.aspx?item=Subscription");
 		this.AddPythonItemAsync();
 		this.ArrangeLayout();
 	}
@@ -274,13 +274,13 @@ public class Help : UserControl, IFlushable
 	{
 		if (await DefaultPythonInterpreter.GetInstance().IsReadyAsync())
 		{
-			string text = TaskDialog.smethod_2(Localizer2.GetLocalizedString("10967"), Localizer2.GetLocalizedString("10968"));
-			Backstage.smethod_3(this.toolsGallery, PCSWMM.Properties.Resources.pythonOK48, text, ToggleKind.Option1);
+			string text = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("10967"), Localizer2.GetLocalizedString("10968"));
+			Backstage.AddGalleryItem(this.toolsGallery, PCSWMM.Properties.Resources.pythonOK48, text, ToggleKind.Option1);
 		}
 		else
 		{
-			string text = TaskDialog.smethod_2(Localizer2.GetLocalizedString("10969"), Localizer2.GetLocalizedString("10970"));
-			Backstage.smethod_3(this.toolsGallery, PCSWMM.Properties.Resources.noPython48, text, ToggleKind.Option1);
+			string text = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("10969"), Localizer2.GetLocalizedString("10970"));
+			Backstage.AddGalleryItem(this.toolsGallery, PCSWMM.Properties.Resources.noPython48, text, ToggleKind.Option1);
 		}
 		this.toolsGallery.Height = this.toolsGallery.ItemSize.Height * this.toolsGallery.Items.Count + 3;
 		this.toolsGallery.Refresh();
@@ -834,15 +834,15 @@ public class Help : UserControl, IFlushable
         this.headerLicense.Size = new System.Drawing.Size(514, 31);
         this.headerLicense.TabIndex = 4;
         this.line1.BackColor = Color.Transparent;
-        this.line1.method_9(false);
-        this.line1.method_11(0);
-        this.line1.method_7(Color.Gray);
-        this.line1.method_5(System.Drawing.Drawing2D.DashStyle.Custom);
-        this.line1.method_1(1);
-        this.line1.method_15(null);
+        this.line1.Expandable = false;
+        this.line1.ScrollPosition = 0;
+        this.line1.LineColor = Color.Gray;
+        this.line1.LineStyle = System.Drawing.Drawing2D.DashStyle.Custom;
+        this.line1.Thickness = 1;
+        this.line1.GalleryPanel = null;
         this.line1.Location = new System.Drawing.Point(399, 4);
         this.line1.Name = "line1";
-        this.line1.method_3(ToggleState.Value1);
+        this.line1.Direction = ToggleState.Value1;
         this.line1.Size = new System.Drawing.Size(3, 543);
         this.line1.TabIndex = 2;
         this.line1.TabStop = false;

@@ -12,7 +12,7 @@ internal class HighlightNoteItem : NoteItemBase
 {
     protected override Color TextColor()
     {
-        return FormMain.color_7;
+        return FormMain.darkGrayColor;
     }
 
     protected override bool CanEdit()

@@ -136,7 +136,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
         this.dataSourcePicker.Location = new Point(this.chkTag.Location.X, this.lblDataSource.Bounds.Bottom + 6);
         this.dataSourcePicker.Width = this.txtTag.Bounds.Right - this.dataSourcePicker.Location.X;
         this.dataSourcePicker.ApplyInputFieldStyle();
-        this.dataSourcePicker.SetSelectedPage(this.formMain.GIStable.method_8());
+        this.dataSourcePicker.SetSelectedPage(this.formMain.GIStable.GetViewModel());
         this.grpOptions.Controls.Add(this.dataSourcePicker);
 
     }
@@ -185,10 +185,10 @@ public class ImportToLayers : UserControl, IFavoriteStore
         {
             // Setting slot 13 holds the last import folder. It seeds the folder picker, and the
             // folder chosen is written back to the same slot.
-            if (this.formMain.GetPOIStore().SelectFile(this.optionsPopupCommand.Properties.TooltipText, null, this.formMain.method_5().method_5(13), this.formImport, Localizer2.GetLocalizedString("10430")))
+            if (this.formMain.GetPOIStore().SelectFile(this.optionsPopupCommand.Properties.TooltipText, null, this.formMain.locationPaths.GetPath(13), this.formImport, Localizer2.GetLocalizedString("10430")))
             {
                 context.sourceFolder = this.formMain.GetPOIStore().CurrentFile();
-                this.formMain.method_5().method_6(13, context.sourceFolder);
+                this.formMain.locationPaths.SetPath(13, context.sourceFolder);
                 // Remember the single selected layer so it can be reselected after the items are
                 // reset. With no selection, or more than one, the first layer is reselected
                 // afterwards.
@@ -432,7 +432,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
     private void ReplaceFieldValues(ReportField reportField)
     {
         TGIS_LayerVector layer = this.currentItem.tgis_LayerVector_0;
-        TField field = TField.smethod_0(layer, reportField.FieldName);
+        TField field = TField.FindField(layer, reportField.FieldName);
         this.formMain.ReplaceFieldValues(layer, field, null);
         this.lstLayers_ItemSelectionChanged(null, null);
     }
@@ -545,7 +545,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
         this.chkRememberSettings.Checked = true;
         for (int i = 0; i < this.favoritesControl.items.method_2(); i++)
         {
-            if (this.favoritesControl.items.method_10(i).method_0() == name)
+            if (this.favoritesControl.items.method_10(i).GetText() == name)
             {
                 this.favoritesControl.SelectedIndex(i);
                 break;
@@ -594,7 +594,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
             this.formMain.SetCurrentLayer(this.currentItem.tgis_LayerVector_0);
             List<TGIS_FieldInfo> fieldsBefore = LayerUtils.GetActiveFields(this.currentItem.tgis_LayerVector_0);
             TField tfield = this.GetCommandField(command);
-            this.formMain.method_352(true, tfield);
+            this.formMain.ShowRestructureDialog(true, tfield);
             if (this.FieldsChanged(fieldsBefore))
             {
                 this.currentItem.RefreshMappings();
@@ -1268,11 +1268,11 @@ public class ImportToLayers : UserControl, IFavoriteStore
         try
         {
             openFileDialog.Filter = this.GetSourceLayerFilter();
-            openFileDialog.InitialDirectory = this.formMain.method_5().method_5(13);
+            openFileDialog.InitialDirectory = this.formMain.locationPaths.GetPath(13);
             if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
                 string fileName = openFileDialog.FileName;
-                this.formMain.method_5().method_6(13, Path.GetDirectoryName(fileName));
+                this.formMain.locationPaths.SetPath(13, Path.GetDirectoryName(fileName));
                 FormMain.ResetMessageBuffer();
                 if (this.currentItem.SetSourceFromPath(fileName, null, true))
                 {
@@ -1336,11 +1336,11 @@ public class ImportToLayers : UserControl, IFavoriteStore
         try
         {
             openFileDialog.Filter = this.dataFileFilter;
-            openFileDialog.InitialDirectory = this.formMain.method_5().method_5(13);
+            openFileDialog.InitialDirectory = this.formMain.locationPaths.GetPath(13);
             if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
                 string fileName = openFileDialog.FileName;
-                this.formMain.method_5().method_6(13, Path.GetDirectoryName(fileName));
+                this.formMain.locationPaths.SetPath(13, Path.GetDirectoryName(fileName));
                 this.LoadDataFileTables(fileName);
                 // For data-file sources, SourceXColumn holds the file path and SourceYColumn holds
                 // the table name.

@@ -44,7 +44,7 @@ internal class InflowImporter
         nodesToDelete.Clear();
         usedNodeUids.Clear();
         formMain = AppContext.MainForm;
-        if (!formMain.method_10().IsEnabled)
+        if (!formMain.GetMeshBuilder().IsEnabled)
         {
             return;
         }
@@ -53,9 +53,9 @@ internal class InflowImporter
         {
             errors = new StringBuilder();
             TGIS_LayerVector inflowLayer;
-            if (!formMain.method_10().TryGetInflowLayer(out inflowLayer))
+            if (!formMain.GetMeshBuilder().TryGetInflowLayer(out inflowLayer))
             {
-                if (string.IsNullOrEmpty(formMain.method_10().InflowLayerName))
+                if (string.IsNullOrEmpty(formMain.GetMeshBuilder().InflowLayerName))
                 {
                     FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1719"), Localizer2.GetLocalizedString("10854").ToLower()), MessageBoxIcon.Hand);
                     formMain.Show2DSetupDialog();
@@ -63,7 +63,7 @@ internal class InflowImporter
                 return;
             }
             TGIS_LayerVector cellLayer;
-            if (!formMain.method_10().TryGetCellLayer(out cellLayer))
+            if (!formMain.GetMeshBuilder().TryGetCellLayer(out cellLayer))
             {
                 return;
             }
@@ -112,8 +112,8 @@ internal class InflowImporter
             {
                 formMain.DeleteShapesSafe(nodeLayer, nodesToDelete);
             }
-            formMain.method_10().StyleInflowNodesLayer(nodeLayer);
-            formMain.method_10().StyleInflowLinksLayer((TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]));
+            formMain.GetMeshBuilder().StyleInflowNodesLayer(nodeLayer);
+            formMain.GetMeshBuilder().StyleInflowLinksLayer((TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]));
             formMain.RefreshStatusSafe(true);
             formMain.RefreshAttributesAsync();
             formMain.RefreshViewer();
@@ -173,8 +173,8 @@ internal class InflowImporter
     {
         TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[1]);
         timeSeriesFieldName = FieldCatalog.GetNodeInflowFields()[2].ShortName;
-        baseFlowField = PCSWMM.LyrProp.TField.smethod_0(layer, FieldCatalog.GetNodeInflowFields()[0].ShortName);
-        inflowFactorField = PCSWMM.LyrProp.TField.smethod_0(layer, FieldCatalog.GetNodeInflowFields()[3].ShortName);
+        baseFlowField = PCSWMM.LyrProp.TField.FindField(layer, FieldCatalog.GetNodeInflowFields()[0].ShortName);
+        inflowFactorField = PCSWMM.LyrProp.TField.FindField(layer, FieldCatalog.GetNodeInflowFields()[3].ShortName);
         fieldList = LayerFieldConfig.GetFieldsByNames(layer, new string[]
         {
             timeSeriesFieldName,

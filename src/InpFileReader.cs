@@ -359,9 +359,9 @@ public class InpFileReader
 			{
 				formMain.gclass27_0.method_13(shape, true, log, null);
 			}
-			else if (!formMain.struct37_0[0].method_13(id))
+			else if (!formMain.shapeNameIndexes[0].Contains(id))
 			{
-				formMain.struct37_0[0].method_7(shape, id);
+				formMain.shapeNameIndexes[0].Register(shape, id);
 			}
 		}
 	}
@@ -394,9 +394,9 @@ public class InpFileReader
 				else
 				{
 					int layerIndex = formMain.GetLayerNameIndex(layer.Name);
-					if (!formMain.struct37_0[layerIndex].method_13(id))
+					if (!formMain.shapeNameIndexes[layerIndex].Contains(id))
 					{
-						formMain.struct37_0[layerIndex].method_7(shape, id);
+						formMain.shapeNameIndexes[layerIndex].Register(shape, id);
 					}
 				}
 			}
@@ -483,9 +483,9 @@ public class InpFileReader
 				else
 				{
 					int layerIndex = formMain.GetLayerNameIndex(layer.Name);
-					if (!formMain.struct37_0[layerIndex].method_13(id))
+					if (!formMain.shapeNameIndexes[layerIndex].Contains(id))
 					{
-						formMain.struct37_0[layerIndex].method_7(shape, id);
+						formMain.shapeNameIndexes[layerIndex].Register(shape, id);
 					}
 				}
 			}

@@ -82,7 +82,7 @@ internal class InpFileWriter : ProjectTextExporter {
         if (targetProject == null) {
             return VEPANET.EPANET2_2;
         }
-        if ((targetProject == AppContext.MainForm.imethod_1()) && (AppContext.MainForm.gclass1_0 != null)) {
+        if ((targetProject == AppContext.MainForm.GetEpanetProject()) && (AppContext.MainForm.gclass1_0 != null)) {
             return AppContext.MainForm.gclass1_0.vepanet_0;
         }
         return targetProject.Version;

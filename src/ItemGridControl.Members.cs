@@ -17,36 +17,26 @@ public partial class ItemGridControl
 
 	private ImageList imageList;
 
-	internal void method_9(int width) => this.SetDropDownWidth(width);
-
 	internal void SetDropDownWidth(int width)
 	{
 		this.dropDownWidth = width;
 	}
-
-	internal void method_13(bool sorted) => this.SetSorted(sorted);
 
 	internal void SetSorted(bool sorted)
 	{
 		this.items.Sorted = sorted;
 	}
 
-	internal void method_15(bool value) => this.SetEditable(value);
-
 	internal void SetEditable(bool value)
 	{
 		this.editable = value;
 	}
-
-	internal void method_17(Color color) => this.SetListBackColor(color);
 
 	internal void SetListBackColor(Color color)
 	{
 		this.itemGrid.BackgroundColor = color;
 		this.itemGrid.DefaultCellStyle.BackColor = color;
 	}
-
-	internal void method_11(ImageList images) => this.SetImageList(images);
 
 	internal void SetImageList(ImageList images)
 	{

@@ -33,7 +33,7 @@ public class ItemPosition
             // owner must not be null; every setter dereferences it.
             if (this.owner.Canvas == null)
                 return;
-            this.owner.Canvas.method_63();
+            this.owner.Canvas.InvalidatePageImage();
         }
     }
 
@@ -52,7 +52,7 @@ public class ItemPosition
             this.horizontalPos = value;
             if (this.owner.Canvas == null)
                 return;
-            this.owner.Canvas.method_63();
+            this.owner.Canvas.InvalidatePageImage();
         }
     }
 
@@ -71,7 +71,7 @@ public class ItemPosition
             this.verticalPos = value;
             if (this.owner.Canvas == null)
                 return;
-            this.owner.Canvas.method_63();
+            this.owner.Canvas.InvalidatePageImage();
         }
     }
 

@@ -105,7 +105,7 @@ internal class KMLOptions : MyPopup
 		internal bool IsCellLayer()
 		{
 			TGIS_LayerVector cellLayer;
-			return AppContext.MainForm.method_10().method_43(out cellLayer) && cellLayer != null
+			return AppContext.MainForm.GetMeshBuilder().method_43(out cellLayer) && cellLayer != null
 				&& AppHelpers.EqualsIgnoreCaseTrimmed(cellLayer.Name, layerName);
 		}
 

@@ -180,7 +180,7 @@ public class KmlExporter
     {
       AppHelpers.ShowWaitCursor();
       // The report's own settings take priority over the application's.
-      this.kmlSettings = reportItem?.TimeseriesConfig ?? this.formMain.method_9();
+      this.kmlSettings = reportItem?.TimeseriesConfig ?? this.formMain.GetKmlSettings();
       // Custom per-layer files are allowed only when a log is supplied. Interactive exports always
       // produce a single file.
       if (log == null)
@@ -326,7 +326,7 @@ public class KmlExporter
     KMLOptions.KmlOptionSet options)
   {
     // Radar polygons are written with their vertex order reversed.
-    bool reversePoints = this.formMain.gclass309_0.IsRadarLayer(layer);
+    bool reversePoints = this.formMain.radarDataManager.IsRadarLayer(layer);
     TGIS_ParamsSectionVector paramsSectionVector;
     if (this.viewerParams == null)
       paramsSectionVector = layer.Params;
@@ -625,13 +625,13 @@ public class KmlExporter
         // For 2D cells under the enabled mode, MaxWSE is an elevation and is written as absolute
         // altitude. MaxDepth is written relative to the ground. Both use the raw field value with
         // no scaling.
-        if (this.formMain.method_10().bool_4 && AppHelpers.EqualsIgnoreCaseTrimmed(((TGIS_Layer) shape.Layer).Name, "2D cells") && AppHelpers.EqualsIgnoreCaseTrimmed(options.valueField, "MaxWSE"))
+        if (this.formMain.GetMeshBuilder().bool_4 && AppHelpers.EqualsIgnoreCaseTrimmed(((TGIS_Layer) shape.Layer).Name, "2D cells") && AppHelpers.EqualsIgnoreCaseTrimmed(options.valueField, "MaxWSE"))
         {
           altitudeMode = 2;
           extrude = true;
           height = value;
         }
-        else if (this.formMain.method_10().bool_4 && AppHelpers.EqualsIgnoreCaseTrimmed(((TGIS_Layer) shape.Layer).Name, "2D cells") && AppHelpers.EqualsIgnoreCaseTrimmed(options.valueField, "MaxDepth"))
+        else if (this.formMain.GetMeshBuilder().bool_4 && AppHelpers.EqualsIgnoreCaseTrimmed(((TGIS_Layer) shape.Layer).Name, "2D cells") && AppHelpers.EqualsIgnoreCaseTrimmed(options.valueField, "MaxDepth"))
         {
           altitudeMode = 1;
           extrude = true;
@@ -1329,8 +1329,8 @@ public class KmlExporter
       return;
     this.viewerParams = viewerLayer.Params;
     this.transparency = viewerLayer.Transparency;
-    if (!this.formMain.gclass280_0.Visible)
-      this.formMain.gclass280_0.method_7();
+    if (!this.formMain.draggableTab1.Visible)
+      this.formMain.draggableTab1.Activate();
     // The handler has to be attached before the redraw and removed afterwards. Otherwise later map
     // repaints would keep overwriting shapeStyles.
     viewerLayer.PaintShapeEvent += new TGIS_ShapeEvent(this.OnPaintShape);
@@ -1351,7 +1351,7 @@ public class KmlExporter
   {
     try
     {
-      RadarDataManager radarManager = this.formMain.gclass309_0;
+      RadarDataManager radarManager = this.formMain.radarDataManager;
       if (radarManager.HasShapeFile() && radarManager.IsGridFormat && radarManager.ProductFileName == layer.Name && radarManager.IsGridDefault())
       {
         RadarStation station = radarManager.LayerStyleInstance;
@@ -1452,8 +1452,8 @@ public class KmlExporter
     }
     else
     {
-      xOffset = half / this.formMain.gclass309_0.DegreeLengthCache;
-      yOffset = half / this.formMain.gclass309_0.DegreeLengthMeters;
+      xOffset = half / this.formMain.radarDataManager.DegreeLengthCache;
+      yOffset = half / this.formMain.radarDataManager.DegreeLengthMeters;
     }
     double step;
     double radius;
@@ -1888,7 +1888,7 @@ public class KmlExporter
         this.WriteShapeName(writer, editableShape);
         // With export-once enabled, descriptions are written only in the first frame to keep the
         // file small.
-        if (options != null && options.exportLegend && (!this.formMain.gclass309_0.KmlExportEnabled || this.formMain.gclass309_0.KmlExportEnabled && frameIndex == 0))
+        if (options != null && options.exportLegend && (!this.formMain.radarDataManager.KmlExportEnabled || this.formMain.radarDataManager.KmlExportEnabled && frameIndex == 0))
         {
           writer.WriteStartElement("description");
           writer.WriteCData(options.GetInfoBuilder().BuildDescriptionHtml(editableShape, this.kmlSettings));
@@ -2008,37 +2008,37 @@ public class KmlExporter
     {
       string folder;
       if (reportItem == null)
-        folder = Path.GetDirectoryName(this.formMain.gclass309_0.OutputPath);
+        folder = Path.GetDirectoryName(this.formMain.radarDataManager.OutputPath);
       else
         folder = reportItem.ReportFolder;
-      this.kmlSettings = reportItem?.TimeseriesConfig ?? this.formMain.method_9();
+      this.kmlSettings = reportItem?.TimeseriesConfig ?? this.formMain.GetKmlSettings();
       if (!folder.EndsWith("\\"))
         folder += "\\";
-      string kmzFile = folder + Path.GetFileNameWithoutExtension(this.formMain.gclass309_0.OutputPath) + ".kmz";
-      this.formMain.gclass309_0.ReportPath = kmzFile;
+      string kmzFile = folder + Path.GetFileNameWithoutExtension(this.formMain.radarDataManager.OutputPath) + ".kmz";
+      this.formMain.radarDataManager.ReportPath = kmzFile;
       this.suppressProgress = true;
       AppHelpers.ShowWaitCursor();
-      if (!this.formMain.gclass309_0.HasShapeFile())
+      if (!this.formMain.radarDataManager.HasShapeFile())
         return false;
       if (log == null)
         this.kmlSettings.IsCustom = false;
-      DataTable table = this.formMain.gclass309_0.LoadTable();
-      if (!this.formMain.gclass309_0.KmlOptions.exportLabels)
+      DataTable table = this.formMain.radarDataManager.LoadTable();
+      if (!this.formMain.radarDataManager.KmlOptions.exportLabels)
         this.formMain.tgis_ViewerWnd_0.VisibleExtent = KMLOptions.GetExportExtent(this.kmlSettings);
       this.CreateRadarExport(out this.radarExport);
-      string productFolder = this.formMain.gclass309_0.GetProductFolder();
+      string productFolder = this.formMain.radarDataManager.GetProductFolder();
       if (!this.kmlSettings.IsCustom)
         this.OpenKmlWriter(kmzFile, out xmlWriter);
       this.showLayerProgress = false;
-      bool isGrid = this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid || this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2;
+      bool isGrid = this.formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid || this.formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grib2;
       TGIS_LayerVector radarLayer = (TGIS_LayerVector) null;
       if (isGrid)
       {
         // For grids these flags are cleared and set again only if a marked layer is the grid layer
         // with animation on. They then decide whether an animation is produced.
-        this.formMain.gclass309_0.KmlOptions.exportLayer = false;
-        this.formMain.gclass309_0.KmlOptions.exportLabels = false;
-        if (this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
+        this.formMain.radarDataManager.KmlOptions.exportLayer = false;
+        this.formMain.radarDataManager.KmlOptions.exportLabels = false;
+        if (this.formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grib2)
           RadarRainfall.TryGetRadarLayer(out radarLayer);
         else
           GridHelper.TryFindGridLayer(out radarLayer);
@@ -2055,10 +2055,10 @@ public class KmlExporter
           {
             if (isGrid && GridHelper.IsRadarGridLayer(layer) && options.exportLabels)
             {
-              this.formMain.gclass309_0.KmlOptions.exportLayer = true;
-              this.formMain.gclass309_0.KmlOptions.exportLabels = true;
-              this.formMain.gclass309_0.KmlOptions.layerName = options.layerName;
-              this.formMain.gclass309_0.KmlOptions.altitudeValue = options.altitudeValue;
+              this.formMain.radarDataManager.KmlOptions.exportLayer = true;
+              this.formMain.radarDataManager.KmlOptions.exportLabels = true;
+              this.formMain.radarDataManager.KmlOptions.layerName = options.layerName;
+              this.formMain.radarDataManager.KmlOptions.altitudeValue = options.altitudeValue;
             }
             else
             {
@@ -2087,19 +2087,19 @@ public class KmlExporter
       }
       string path = (string) null;
       List<string> imageFiles = new List<string>();
-      if (this.formMain.gclass309_0.KmlOptions.exportLayer)
+      if (this.formMain.radarDataManager.KmlOptions.exportLayer)
       {
-        if (this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && this.formMain.gclass309_0.KmlOptions.extrudeShapes)
-          this.formMain.gclass309_0.UpdateMaxRainfall();
-        this.formMain.gclass309_0.KmlExportEnabled = AppHelpers.ReadRegistryBool("Google", "Radar Layer", "Export Once", true);
-        if (this.formMain.gclass309_0.KmlOptions.exportLabels)
+        if (this.formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid && this.formMain.radarDataManager.KmlOptions.extrudeShapes)
+          this.formMain.radarDataManager.UpdateMaxRainfall();
+        this.formMain.radarDataManager.KmlExportEnabled = AppHelpers.ReadRegistryBool("Google", "Radar Layer", "Export Once", true);
+        if (this.formMain.radarDataManager.KmlOptions.exportLabels)
         {
-          if (this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
+          if (this.formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid)
             this.UpdateColorIndexMode();
           this.formMain.ShowRadarProgress(Localizer2.GetLocalizedString("2130"), table.Rows.Count);
           if (this.kmlSettings.IsCustom)
           {
-            path = Path.GetDirectoryName(this.formMain.gclass309_0.OutputPath);
+            path = Path.GetDirectoryName(this.formMain.radarDataManager.OutputPath);
             if (!path.EndsWith("\\"))
               path += "\\";
             path += "Radar Animation.kmz";
@@ -2117,7 +2117,7 @@ public class KmlExporter
           bool drawDirect = false;
           if (isGrid)
           {
-            animatedLayer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(this.formMain.gclass309_0.KmlOptions.layerName);
+            animatedLayer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(this.formMain.radarDataManager.KmlOptions.layerName);
             this.formMain.tgis_ViewerWnd_0.VisibleExtent = animatedLayer.Extent;
             if (animatedLayer.Transparency < 100)
             {
@@ -2139,11 +2139,11 @@ public class KmlExporter
                 item.Active = false;
               }
             }
-            if (this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && this.formMain.gclass309_0.GridTypeSetting == RadarDataManager.TGridType.PercentSingleHour && this.formMain.gclass309_0.IsGridFormat)
+            if (this.formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid && this.formMain.radarDataManager.GridTypeSetting == RadarDataManager.TGridType.PercentSingleHour && this.formMain.radarDataManager.IsGridFormat)
             {
               brushCache = new BrushCache();
-              brushCache.Build((int) byte.MaxValue, this.formMain.gclass309_0.RainfallStyle, false);
-              RadarStation station = this.formMain.gclass309_0.LayerStyleInstance;
+              brushCache.Build((int) byte.MaxValue, this.formMain.radarDataManager.RainfallStyle, false);
+              RadarStation station = this.formMain.radarDataManager.LayerStyleInstance;
               TGIS_Point lowerLeft = new TGIS_Point(animatedLayer.Extent.XMin, animatedLayer.Extent.YMin);
               origin = this.formMain.tgis_ViewerWnd_0.MapToScreen(lowerLeft);
               TGIS_Point upperRight = new TGIS_Point(animatedLayer.Extent.XMax, animatedLayer.Extent.YMax);
@@ -2179,11 +2179,11 @@ public class KmlExporter
             {
               hasFrame = true;
               byte[] fromDataBaseBlob = (byte[]) table.Rows[rowIndex].ItemArray[3];
-              if (this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
+              if (this.formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grib2)
                 RadarRainfall.ApplyRainfallValues(fromDataBaseBlob, radarLayer);
               else
                 GridHelper.ShowFrame(fromDataBaseBlob, drawDirect, radarLayer);
-              imageFile = this.formMain.gclass309_0.InputFolder2 + "\\" + frameName + ".png";
+              imageFile = this.formMain.radarDataManager.InputFolder2 + "\\" + frameName + ".png";
               Bitmap bitmap;
               if (drawDirect)
               {
@@ -2195,7 +2195,7 @@ public class KmlExporter
                 // drawing needs it.
                 IntPtr nativeGraphics = (IntPtr) graphics.GetType().GetProperty("NativeGraphics", BindingFlags.Instance | BindingFlags.NonPublic).GetValue((object) graphics, (object[]) null);
                 HandleRef hdc = new HandleRef((object) graphics, nativeGraphics);
-                GridHelper.DrawFrameCells(origin, scaleX, scaleY, hdc, this.formMain.gclass309_0.LayerStyleInstance, brushCache, image.Width + 5, image.Height + 5);
+                GridHelper.DrawFrameCells(origin, scaleX, scaleY, hdc, this.formMain.radarDataManager.LayerStyleInstance, brushCache, image.Width + 5, image.Height + 5);
                 bitmap = image;
               }
               else
@@ -2217,7 +2217,7 @@ public class KmlExporter
               else
                 hasFrame = false;
             }
-            else if (this.formMain.gclass309_0.TryGetOutputFile(productFolder, frameName + ".shp", ref path) && File.Exists(path))
+            else if (this.formMain.radarDataManager.TryGetOutputFile(productFolder, frameName + ".shp", ref path) && File.Exists(path))
               hasFrame = true;
             if (hasFrame)
             {
@@ -2254,7 +2254,7 @@ public class KmlExporter
               if (isGrid)
                 this.WriteGroundOverlay(xmlWriter, imageFile, this.formMain.tgis_ViewerWnd_0.VisibleExtent, overlayColor);
               else
-                this.WriteRadarShapes(path, xmlWriter, this.formMain.gclass309_0.KmlOptions, rowIndex);
+                this.WriteRadarShapes(path, xmlWriter, this.formMain.radarDataManager.KmlOptions, rowIndex);
               xmlWriter.WriteEndElement();
             }
             this.formMain.SetRadarProgressValue(rowIndex + 1);
@@ -2275,11 +2275,11 @@ public class KmlExporter
         }
         else
         {
-          KMLOptions.KmlOptionSet options = this.formMain.gclass309_0.KmlOptions;
+          KMLOptions.KmlOptionSet options = this.formMain.radarDataManager.KmlOptions;
           TGIS_LayerVector layer = (TGIS_LayerVector) null;
           for (int index = 0; index < this.formMain.tgis_ViewerWnd_0.Items.Count; ++index)
           {
-            if (this.formMain.tgis_ViewerWnd_0.Items.get_Items(index) is TGIS_LayerVector candidate && this.formMain.gclass309_0.IsRadarFile(candidate.Name))
+            if (this.formMain.tgis_ViewerWnd_0.Items.get_Items(index) is TGIS_LayerVector candidate && this.formMain.radarDataManager.IsRadarFile(candidate.Name))
             {
               layer = candidate;
               break;
@@ -2289,7 +2289,7 @@ public class KmlExporter
           {
             if (this.kmlSettings.IsCustom)
             {
-              path = Path.GetDirectoryName(this.formMain.gclass309_0.OutputPath);
+              path = Path.GetDirectoryName(this.formMain.radarDataManager.OutputPath);
               if (!path.EndsWith("\\"))
                 path += "\\";
               path += "Radar.kmz";
@@ -2333,7 +2333,7 @@ public class KmlExporter
     {
       this.suppressProgress = false;
       AppHelpers.ResetCursor();
-      if (!this.formMain.gclass309_0.KmlOptions.exportLabels)
+      if (!this.formMain.radarDataManager.KmlOptions.exportLabels)
         this.formMain.tgis_ViewerWnd_0.VisibleExtent = visibleExtent;
       for (int index = 0; index < hiddenLayers.Count; ++index)
       {
@@ -2396,13 +2396,13 @@ public class KmlExporter
       writer.WriteString(overlayColor);
       writer.WriteEndElement();
     }
-    if (this.formMain.gclass309_0.KmlOptions.altitudeValue > 0)
+    if (this.formMain.radarDataManager.KmlOptions.altitudeValue > 0)
     {
       writer.WriteStartElement("altitudeMode");
       writer.WriteString("absolute");
       writer.WriteEndElement();
       writer.WriteStartElement("altitude");
-      writer.WriteString(this.formMain.gclass309_0.KmlOptions.altitudeValue.ToString());
+      writer.WriteString(this.formMain.radarDataManager.KmlOptions.altitudeValue.ToString());
       writer.WriteEndElement();
     }
     writer.WriteStartElement("Icon");
@@ -2474,7 +2474,7 @@ public class KmlExporter
       return;
     // This layer's heights come from computed levels rather than a field range, so it is skipped
     // here.
-    if (AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, this.formMain.method_7().FvaLayerName))
+    if (AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, this.formMain.GetTransectManager().FvaLayerName))
       return;
     string fieldName = options.valueField;
     int fieldIndex = layer.FindField(fieldName);
@@ -2578,8 +2578,8 @@ public class KmlExporter
   /// </summary>
   private void CreateRadarExport(out KmlExporter.ExportLayer export)
   {
-    int sourceIndex = this.formMain.gclass309_0.GetSourceIndex();
-    string path = this.formMain.gclass309_0.GetRenderFolder(sourceIndex);
+    int sourceIndex = this.formMain.radarDataManager.GetSourceIndex();
+    string path = this.formMain.radarDataManager.GetRenderFolder(sourceIndex);
     TGIS_ParamsSectionVector sectionVector = new TGIS_ParamsSectionVector();
     export = new KmlExporter.ExportLayer((TGIS_LayerVector) null);
     export.Opacity = 178;
@@ -2635,8 +2635,8 @@ public class KmlExporter
   /// </summary>
   private void UpdateColorIndexMode()
   {
-    int sourceIndex = this.formMain.gclass309_0.GetSourceIndex();
-    string path = this.formMain.gclass309_0.GetRenderFolder(sourceIndex);
+    int sourceIndex = this.formMain.radarDataManager.GetSourceIndex();
+    string path = this.formMain.radarDataManager.GetRenderFolder(sourceIndex);
     TGIS_LayerVector layer = new TGIS_LayerVector();
     this.useColorIndex = true;
     if (!File.Exists(path + ".ini"))
@@ -2776,13 +2776,13 @@ public class KmlExporter
     {
       this.suppressProgress = true;
       AppHelpers.ShowWaitCursor();
-      if ((this.formMain.ModelBridge.gclass313_0.IsEnabled || this.formMain.ModelBridge.gclass313_1.IsEnabled || this.formMain.ModelBridge.gclass313_2.IsEnabled || this.formMain.ModelBridge.bool_2 || this.formMain.ModelBridge.gclass313_3.IsEnabled || this.formMain.ModelBridge.gclass313_4.IsEnabled) && this.animationOptions != null && this.animationOptions.Count != 0)
+      if ((this.formMain.ModelBridge.FirstStyle.IsEnabled || this.formMain.ModelBridge.SecondStyle.IsEnabled || this.formMain.ModelBridge.ThirdStyle.IsEnabled || this.formMain.ModelBridge.bool_2 || this.formMain.ModelBridge.DifferenceStyle.IsEnabled || this.formMain.ModelBridge.FifthStyle.IsEnabled) && this.animationOptions != null && this.animationOptions.Count != 0)
       {
-        this.outputFile = this.formMain.GetContext().method_1();
+        this.outputFile = this.formMain.GetContext().GetSelectedFile();
         if (this.outputFile != null && this.outputFile.Fns != null && this.PrepareTransectExports())
         {
-          if (this.formMain.ModelBridge.bool_2 || this.formMain.ModelBridge.gclass313_3.IsEnabled)
-            this.formMain.method_7().ProjectCoordinates();
+          if (this.formMain.ModelBridge.bool_2 || this.formMain.ModelBridge.DifferenceStyle.IsEnabled)
+            this.formMain.GetTransectManager().ProjectCoordinates();
           if (!this.PrepareLayerExports())
             return;
           this.ApplyRendererRanges(this.animationOptions);
@@ -2850,7 +2850,7 @@ public class KmlExporter
   {
     for (int index = 0; index < this.animationOptions.Count; ++index)
     {
-      if (AppHelpers.EqualsIgnoreCaseTrimmed(this.animationOptions[index].layerName, this.formMain.method_7().FloodLayerName) || AppHelpers.EqualsIgnoreCaseTrimmed(this.animationOptions[index].layerName, this.formMain.method_7().FvaLayerName))
+      if (AppHelpers.EqualsIgnoreCaseTrimmed(this.animationOptions[index].layerName, this.formMain.GetTransectManager().FloodLayerName) || AppHelpers.EqualsIgnoreCaseTrimmed(this.animationOptions[index].layerName, this.formMain.GetTransectManager().FvaLayerName))
         return true;
     }
     return false;
@@ -2901,23 +2901,23 @@ public class KmlExporter
       int layerIndex = options.layerTypeIndex;
       if (layerIndex == 0 && this.formMain.IsSwmmEngine())
         this.WriteAreaFrame(writer, this.layerExports[layerIndex], frame, options);
-      else if (this.formMain.method_11().imethod_0() && options.layerName == "ARM Subcatchments")
+      else if (this.formMain.GetRunoffSettings().IsEnabled() && options.layerName == "ARM Subcatchments")
         this.WriteAreaFrame(writer, this.armExport, frame, options);
       else if (this.formMain.IsLayerTypeEnabled(layerIndex))
         this.WriteNodeFrame(layerIndex, writer, frame, options);
       else if (this.formMain.IsLayerTypeExtended(layerIndex))
         this.WriteLinkFrame(layerIndex, writer, frame, options);
-      else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.method_7().FloodLayerName) || AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.method_7().FvaLayerName))
+      else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.GetTransectManager().FloodLayerName) || AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.GetTransectManager().FvaLayerName))
       {
         // The shared elevation map is filled for this frame before the flood or FVA frame reads
         // it.
-        this.formMain.method_7().elevationByName.Clear();
+        this.formMain.GetTransectManager().elevationByName.Clear();
         if (this.hglFunction != null && this.hglFunction.Locations != null)
         {
           this.FillElevations(this.hglFunction, frame);
-          if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.method_7().FloodLayerName))
+          if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.GetTransectManager().FloodLayerName))
             this.WriteHglFrame(writer);
-          else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.method_7().FvaLayerName))
+          else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.GetTransectManager().FvaLayerName))
             this.WriteFvaFrame(writer, options);
         }
       }
@@ -2944,12 +2944,12 @@ public class KmlExporter
   {
     if (this.formMain.ModelBridge.bool_2)
     {
-      if (!this.formMain.method_7().HasValidLayers())
+      if (!this.formMain.GetTransectManager().HasValidLayers())
       {
         FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("2122"), MessageBoxIcon.Hand);
         return false;
       }
-      TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(this.formMain.method_7().FloodLayerName);
+      TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(this.formMain.GetTransectManager().FloodLayerName);
       if (layer == null)
       {
         FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("2123"), MessageBoxIcon.Hand);
@@ -2974,17 +2974,17 @@ public class KmlExporter
       this.hglExport = new KmlExporter.ExportLayer(layer);
       this.hglExport.Opacity = layer.Transparency * (int) byte.MaxValue / 100;
     }
-    if (this.formMain.ModelBridge.gclass313_3.IsEnabled)
+    if (this.formMain.ModelBridge.DifferenceStyle.IsEnabled)
     {
-      if (string.IsNullOrEmpty(this.formMain.method_7().FvaLayerName))
+      if (string.IsNullOrEmpty(this.formMain.GetTransectManager().FvaLayerName))
       {
         FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("2125"), MessageBoxIcon.Hand);
         return false;
       }
-      TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(this.formMain.method_7().FvaLayerName);
+      TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(this.formMain.GetTransectManager().FvaLayerName);
       if (layer == null)
       {
-        FormMessage.ShowTextWithIcon(string.Format(TransectManager2.smethod_6(), (object) this.formMain.method_7().FvaLayerName), MessageBoxIcon.Hand);
+        FormMessage.ShowTextWithIcon(string.Format(TransectManager2.GetFvaLayerMessage(), (object) this.formMain.GetTransectManager().FvaLayerName), MessageBoxIcon.Hand);
         return false;
       }
       int functionIndex;
@@ -3014,7 +3014,7 @@ public class KmlExporter
     try
     {
       // Any failed preparation cancels the whole animation; a message has already been shown.
-      if (this.formMain.ModelBridge.gclass313_0.IsEnabled && this.formMain.IsSwmmEngine() && !this.PrepareSubcatchmentExport() || this.formMain.ModelBridge.gclass313_1.IsEnabled && !this.PrepareNodeExports() || this.formMain.ModelBridge.gclass313_2.IsEnabled && !this.PrepareLinkExports())
+      if (this.formMain.ModelBridge.FirstStyle.IsEnabled && this.formMain.IsSwmmEngine() && !this.PrepareSubcatchmentExport() || this.formMain.ModelBridge.SecondStyle.IsEnabled && !this.PrepareNodeExports() || this.formMain.ModelBridge.ThirdStyle.IsEnabled && !this.PrepareLinkExports())
         return false;
       foreach (KMLOptions.KmlOptionSet options in this.animationOptions)
       {
@@ -3034,31 +3034,31 @@ public class KmlExporter
   {
     int layerIndex = 0;
     int functionIndex;
-    if (!this.TryFindFunction(this.formMain.ModelBridge.gclass313_0, AppConstants.OpenMenuLabel, this.outputFile, out functionIndex))
+    if (!this.TryFindFunction(this.formMain.ModelBridge.FirstStyle, AppConstants.OpenMenuLabel, this.outputFile, out functionIndex))
       return false;
     FunctionType function = this.outputFile.Fns[functionIndex];
     string layerName = AppConstants.ObjectTypeNames[layerIndex];
     TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(layerName);
     this.layerExports[layerIndex] = this.CreateExportLayer(layer, function, false);
-    this.layerExports[layerIndex].ApplyColorRamp(this.formMain.ModelBridge.gclass313_0, function.Min, function.Max, false);
+    this.layerExports[layerIndex].ApplyColorRamp(this.formMain.ModelBridge.FirstStyle, function.Min, function.Max, false);
     this.PrepareArmExport();
     if (this.armExport != null)
-      this.armExport.ApplyColorRamp(this.formMain.ModelBridge.gclass313_0, function.Min, function.Max, false);
+      this.armExport.ApplyColorRamp(this.formMain.ModelBridge.FirstStyle, function.Min, function.Max, false);
     return true;
   }
 
   private void PrepareArmExport()
   {
-    if (!this.formMain.method_11().imethod_0())
+    if (!this.formMain.GetRunoffSettings().IsEnabled())
       return;
-    FileType fileType = this.formMain.GetContext().method_3(this.formMain.gclass1_0.string_114);
+    FileType fileType = this.formMain.GetContext().FindByPath(this.formMain.gclass1_0.string_114);
     TGIS_LayerVector armLayer;
-    if (fileType == null || !this.formMain.method_11().imethod_10(out armLayer))
+    if (fileType == null || !this.formMain.GetRunoffSettings().imethod_10(out armLayer))
       return;
     for (int index = 0; index < fileType.Fns.Count; ++index)
     {
       FunctionType function = fileType.Fns[index];
-      if (function.CategoryIs(AppConstants.OpenMenuLabel) && function.TypeIs(this.formMain.ModelBridge.gclass313_0.LowLabel))
+      if (function.CategoryIs(AppConstants.OpenMenuLabel) && function.TypeIs(this.formMain.ModelBridge.FirstStyle.LowLabel))
       {
         if (function.Locations == null || function.Locations.Count == 0)
           return;
@@ -3081,7 +3081,7 @@ public class KmlExporter
   private bool PrepareNodeExports()
   {
     int functionIndex;
-    if (!this.TryFindFunction(this.formMain.ModelBridge.gclass313_1, AppConstants.SaveMenuLabel, this.outputFile, out functionIndex))
+    if (!this.TryFindFunction(this.formMain.ModelBridge.SecondStyle, AppConstants.SaveMenuLabel, this.outputFile, out functionIndex))
       return false;
     FunctionType function = this.outputFile.Fns[functionIndex];
     foreach (string name in this.formMain.MapPanel.method_137())
@@ -3089,7 +3089,7 @@ public class KmlExporter
       TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(name);
       int layerIndex = this.formMain.GetLayerNameIndex(name);
       this.layerExports[layerIndex] = this.CreateExportLayer(layer, function, true);
-      this.layerExports[layerIndex].ApplyColorRamp(this.formMain.ModelBridge.gclass313_1, function.Min, function.Max, false);
+      this.layerExports[layerIndex].ApplyColorRamp(this.formMain.ModelBridge.SecondStyle, function.Min, function.Max, false);
     }
     return true;
   }
@@ -3097,7 +3097,7 @@ public class KmlExporter
   private bool PrepareLinkExports()
   {
     int functionIndex;
-    if (!this.TryFindFunction(this.formMain.ModelBridge.gclass313_2, AppConstants.PrintMenuTitle, this.outputFile, out functionIndex))
+    if (!this.TryFindFunction(this.formMain.ModelBridge.ThirdStyle, AppConstants.PrintMenuTitle, this.outputFile, out functionIndex))
       return false;
     FunctionType function = this.outputFile.Fns[functionIndex];
     foreach (string name in this.formMain.MapPanel.method_140())
@@ -3105,7 +3105,7 @@ public class KmlExporter
       TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(name);
       int layerIndex = this.formMain.GetLayerNameIndex(name);
       this.layerExports[layerIndex] = this.CreateExportLayer(layer, function, false);
-      this.layerExports[layerIndex].ApplyColorRamp(this.formMain.ModelBridge.gclass313_2, function.Min, function.Max, false);
+      this.layerExports[layerIndex].ApplyColorRamp(this.formMain.ModelBridge.ThirdStyle, function.Min, function.Max, false);
     }
     return true;
   }
@@ -3158,15 +3158,15 @@ public class KmlExporter
       int layerIndex = options.layerTypeIndex;
       if (layerIndex == 0 && this.formMain.IsSwmmEngine())
         this.WriteAreaStyle(writer, this.layerExports[0], options);
-      else if (this.formMain.method_11().imethod_0() && options.layerName == "ARM Subcatchments")
+      else if (this.formMain.GetRunoffSettings().IsEnabled() && options.layerName == "ARM Subcatchments")
         this.WriteAreaStyle(writer, this.armExport, options);
       else if (this.formMain.IsLayerTypeEnabled(layerIndex))
         this.WriteNodeStyle(writer, this.layerExports[layerIndex], options);
       else if (this.formMain.IsLayerTypeExtended(layerIndex))
         this.WriteLinkStyle(writer, this.layerExports[layerIndex], options);
-      else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.method_7().FloodLayerName))
+      else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.GetTransectManager().FloodLayerName))
         this.WriteHglStyle(writer);
-      else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.method_7().FvaLayerName))
+      else if (AppHelpers.EqualsIgnoreCaseTrimmed(options.layerName, this.formMain.GetTransectManager().FvaLayerName))
         this.WriteFvaStyle(writer, options);
       else if (options.IsCellLayer())
         this.WriteCellsStyle(writer, options);
@@ -3279,7 +3279,7 @@ public class KmlExporter
     if (!this.formMain.ModelBridge.bool_2)
       return;
     writer.WriteStartElement("Style");
-    writer.WriteAttributeString((string) null, "id", (string) null, "ani_" + this.formMain.method_7().FloodLayerName);
+    writer.WriteAttributeString((string) null, "id", (string) null, "ani_" + this.formMain.GetTransectManager().FloodLayerName);
     writer.WriteStartElement("IconStyle");
     writer.WriteStartElement("scale");
     writer.WriteString("0");
@@ -3318,11 +3318,11 @@ public class KmlExporter
 
   private void WriteFvaStyle(XmlWriter writer, KMLOptions.KmlOptionSet options)
   {
-    TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(this.formMain.method_7().FvaLayerName);
-    if (!this.formMain.ModelBridge.gclass313_3.IsEnabled || layer == null)
+    TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(this.formMain.GetTransectManager().FvaLayerName);
+    if (!this.formMain.ModelBridge.DifferenceStyle.IsEnabled || layer == null)
       return;
     writer.WriteStartElement("Style");
-    writer.WriteAttributeString((string) null, "id", (string) null, "ani_" + this.formMain.method_7().FvaLayerName);
+    writer.WriteAttributeString((string) null, "id", (string) null, "ani_" + this.formMain.GetTransectManager().FvaLayerName);
     writer.WriteStartElement("IconStyle");
     writer.WriteStartElement("scale");
     if (options.showIcons)
@@ -3442,11 +3442,11 @@ public class KmlExporter
       int layerIndex = this.formMain.GetLayerNameIndex(options.layerName);
       LayerStyle style;
       if (layerIndex == 0 && this.formMain.IsSwmmEngine())
-        style = this.formMain.ModelBridge.gclass313_0;
+        style = this.formMain.ModelBridge.FirstStyle;
       else if (this.formMain.IsLayerTypeEnabled(layerIndex))
-        style = this.formMain.ModelBridge.gclass313_1;
+        style = this.formMain.ModelBridge.SecondStyle;
       else if (this.formMain.IsLayerTypeExtended(layerIndex))
-        style = this.formMain.ModelBridge.gclass313_2;
+        style = this.formMain.ModelBridge.ThirdStyle;
       else
         continue;
       // The maximum field receives the renderer's minimum, and the minimum field receives its
@@ -3501,16 +3501,16 @@ public class KmlExporter
         int markerSize = export.Params.Marker.Size;
         Color color;
         bool highlight = false;
-        if (this.formMain.ModelBridge.gclass313_1.IsTwoRange)
+        if (this.formMain.ModelBridge.SecondStyle.IsTwoRange)
         {
-          if ((double) value < this.formMain.ModelBridge.gclass313_1.Scale)
+          if ((double) value < this.formMain.ModelBridge.SecondStyle.Scale)
           {
-            color = this.formMain.ModelBridge.gclass313_1.StartColor;
+            color = this.formMain.ModelBridge.SecondStyle.StartColor;
             markerSize = 140;
           }
           else
           {
-            color = this.formMain.ModelBridge.gclass313_1.EndColor;
+            color = this.formMain.ModelBridge.SecondStyle.EndColor;
             markerSize = 400;
             highlight = true;
           }
@@ -3519,8 +3519,8 @@ public class KmlExporter
         {
           color = this.layerExports[layerIndex].ColorRamp.GetColor((double) value);
           // Example: with min 0 and max 10, a value of 5 gives (5-10)·260/(0-10)+140 = 270.
-          if (this.formMain.ModelBridge.gclass313_1.UseSizeScaling)
-            markerSize = (int) (((double) value - this.formMain.ModelBridge.gclass313_1.GetMaxValue()) * 260.0 / (this.formMain.ModelBridge.gclass313_1.GetMinValue() - this.formMain.ModelBridge.gclass313_1.GetMaxValue())) + 140;
+          if (this.formMain.ModelBridge.SecondStyle.UseSizeScaling)
+            markerSize = (int) (((double) value - this.formMain.ModelBridge.SecondStyle.GetMaxValue()) * 260.0 / (this.formMain.ModelBridge.SecondStyle.GetMinValue() - this.formMain.ModelBridge.SecondStyle.GetMaxValue())) + 140;
         }
         string kmlColor = this.FormatKmlDrawingColor(color, export.Opacity);
         writer.WriteString(kmlColor);
@@ -3607,18 +3607,18 @@ public class KmlExporter
         writer.WriteStartElement("LineStyle");
         int lineWidth = export.Params.Line.Width;
         Color color;
-        if (this.formMain.ModelBridge.gclass313_2.IsTwoRange)
+        if (this.formMain.ModelBridge.ThirdStyle.IsTwoRange)
         {
-          if ((double) value < this.formMain.ModelBridge.gclass313_2.Scale)
+          if ((double) value < this.formMain.ModelBridge.ThirdStyle.Scale)
           {
-            color = this.formMain.ModelBridge.gclass313_2.StartColor;
-            if (this.formMain.ModelBridge.gclass313_2.UseSizeScaling)
+            color = this.formMain.ModelBridge.ThirdStyle.StartColor;
+            if (this.formMain.ModelBridge.ThirdStyle.UseSizeScaling)
               lineWidth = 40;
           }
           else
           {
-            color = this.formMain.ModelBridge.gclass313_2.EndColor;
-            if (this.formMain.ModelBridge.gclass313_2.UseSizeScaling)
+            color = this.formMain.ModelBridge.ThirdStyle.EndColor;
+            if (this.formMain.ModelBridge.ThirdStyle.UseSizeScaling)
               lineWidth = 120;
           }
         }
@@ -3626,8 +3626,8 @@ public class KmlExporter
         {
           // The colour ramp is always read from slot 5, whatever the layer index.
           color = this.layerExports[5].ColorRamp.GetColor((double) value);
-          if (this.formMain.ModelBridge.gclass313_2.UseSizeScaling)
-            lineWidth = (int) (((double) value - this.formMain.ModelBridge.gclass313_2.GetMaxValue()) * 80.0 / (this.formMain.ModelBridge.gclass313_2.GetMinValue() - this.formMain.ModelBridge.gclass313_2.GetMaxValue())) + 40;
+          if (this.formMain.ModelBridge.ThirdStyle.UseSizeScaling)
+            lineWidth = (int) (((double) value - this.formMain.ModelBridge.ThirdStyle.GetMaxValue()) * 80.0 / (this.formMain.ModelBridge.ThirdStyle.GetMinValue() - this.formMain.ModelBridge.ThirdStyle.GetMaxValue())) + 40;
         }
         double width = this.ToKmlWidth(lineWidth);
         if (width > 0.0)
@@ -3713,12 +3713,12 @@ public class KmlExporter
         writer.WriteStartElement("PolyStyle");
         writer.WriteStartElement("color");
         Color color;
-        if (this.formMain.ModelBridge.gclass313_0.IsTwoRange)
+        if (this.formMain.ModelBridge.FirstStyle.IsTwoRange)
         {
-          if ((double) value < this.formMain.ModelBridge.gclass313_0.Scale)
-            color = this.formMain.ModelBridge.gclass313_0.StartColor;
+          if ((double) value < this.formMain.ModelBridge.FirstStyle.Scale)
+            color = this.formMain.ModelBridge.FirstStyle.StartColor;
           else
-            color = this.formMain.ModelBridge.gclass313_0.EndColor;
+            color = this.formMain.ModelBridge.FirstStyle.EndColor;
         }
         else
           color = export.ColorRamp.GetColor((double) value);
@@ -3789,14 +3789,14 @@ public class KmlExporter
 
   private void WriteHglFrame(XmlWriter writer)
   {
-    if (this.formMain.method_7().conduitChains == null || this.formMain.method_7().conduitChains.Count == 0)
+    if (this.formMain.GetTransectManager().conduitChains == null || this.formMain.GetTransectManager().conduitChains.Count == 0)
       return;
     writer.WriteStartElement("Folder");
     writer.WriteStartElement("name");
-    writer.WriteString(this.formMain.method_7().FloodLayerName);
+    writer.WriteString(this.formMain.GetTransectManager().FloodLayerName);
     writer.WriteEndElement();
-    for (int index = 0; index < this.formMain.method_7().conduitChains.Count; ++index)
-      this.WriteHglProfile(writer, this.formMain.method_7().conduitChains[index]);
+    for (int index = 0; index < this.formMain.GetTransectManager().conduitChains.Count; ++index)
+      this.WriteHglProfile(writer, this.formMain.GetTransectManager().conduitChains[index]);
     writer.WriteEndElement();
   }
 
@@ -3809,7 +3809,7 @@ public class KmlExporter
   {
     Dictionary<string, int> locationIndex = new Dictionary<string, int>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
     TGIS_LayerVector layer;
-    if (!this.formMain.method_10().method_43(out layer))
+    if (!this.formMain.GetMeshBuilder().method_43(out layer))
       return;
     options?.LoadStoredSettings(layer);
     this.cellsExport = new KmlExporter.ExportLayer(layer);
@@ -3870,7 +3870,7 @@ public class KmlExporter
           maxValue = high;
       }
     }
-    this.cellsExport.ApplyColorRamp(this.formMain.ModelBridge.gclass313_4, minValue, maxValue, true);
+    this.cellsExport.ApplyColorRamp(this.formMain.ModelBridge.FifthStyle, minValue, maxValue, true);
   }
 
   /// <summary>
@@ -3901,12 +3901,12 @@ public class KmlExporter
         else
           value = 0.0;
         Color color;
-        if (this.formMain.ModelBridge.gclass313_4.IsTwoRange)
+        if (this.formMain.ModelBridge.FifthStyle.IsTwoRange)
         {
-          if (value < this.formMain.ModelBridge.gclass313_4.Scale)
-            color = this.formMain.ModelBridge.gclass313_4.StartColor;
+          if (value < this.formMain.ModelBridge.FifthStyle.Scale)
+            color = this.formMain.ModelBridge.FifthStyle.StartColor;
           else
-            color = this.formMain.ModelBridge.gclass313_4.EndColor;
+            color = this.formMain.ModelBridge.FifthStyle.EndColor;
         }
         else
         {
@@ -3973,22 +3973,22 @@ public class KmlExporter
   /// </summary>
   private void WriteFvaFrame(XmlWriter writer, KMLOptions.KmlOptionSet options)
   {
-    if (this.formMain.method_7().conduitsWithSamples == null || this.formMain.method_7().conduitsWithSamples.Count == 0)
+    if (this.formMain.GetTransectManager().conduitsWithSamples == null || this.formMain.GetTransectManager().conduitsWithSamples.Count == 0)
       return;
     writer.WriteStartElement("Folder");
     writer.WriteStartElement("name");
-    writer.WriteString(this.formMain.method_7().FvaLayerName);
+    writer.WriteString(this.formMain.GetTransectManager().FvaLayerName);
     writer.WriteEndElement();
-    TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(this.formMain.method_7().FvaLayerName);
+    TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(this.formMain.GetTransectManager().FvaLayerName);
     bool isPolygonLayer = layer != null && layer.DefaultShapeType == TGIS_ShapeType.Polygon;
-    foreach (Transect transect in this.formMain.method_7().conduitsWithSamples.Values)
+    foreach (Transect transect in this.formMain.GetTransectManager().conduitsWithSamples.Values)
     {
       if (transect.sections != null && transect.sections.Count != 0)
       {
         double upstreamElevation;
-        this.formMain.method_7().elevationByName.TryGetValue(transect.upstreamShapeName, out upstreamElevation);
+        this.formMain.GetTransectManager().elevationByName.TryGetValue(transect.upstreamShapeName, out upstreamElevation);
         double downstreamElevation;
-        this.formMain.method_7().elevationByName.TryGetValue(transect.downstreamShapeName, out downstreamElevation);
+        this.formMain.GetTransectManager().elevationByName.TryGetValue(transect.downstreamShapeName, out downstreamElevation);
         for (int index = 0; index < transect.sections.Count; ++index)
         {
           double drop = upstreamElevation - downstreamElevation;
@@ -4019,7 +4019,7 @@ public class KmlExporter
       return;
     writer.WriteStartElement("Placemark");
     writer.WriteStartElement("styleUrl");
-    writer.WriteString("#ani_" + this.formMain.method_7().FvaLayerName);
+    writer.WriteString("#ani_" + this.formMain.GetTransectManager().FvaLayerName);
     writer.WriteEndElement();
     writer.WriteStartElement("Style");
     writer.WriteStartElement("PolyStyle");
@@ -4029,23 +4029,23 @@ public class KmlExporter
     string kmlColor;
     double height;
     bool highlight;
-    if (level < this.formMain.ModelBridge.gclass313_3.Offset)
+    if (level < this.formMain.ModelBridge.DifferenceStyle.Offset)
     {
-      color = this.formMain.ModelBridge.gclass313_3.StartColor;
+      color = this.formMain.ModelBridge.DifferenceStyle.StartColor;
       markerSize = 140;
       height = options.minExtrude;
       highlight = false;
     }
-    else if (level >= this.formMain.ModelBridge.gclass313_3.Offset && level <= this.formMain.ModelBridge.gclass313_3.Scale)
+    else if (level >= this.formMain.ModelBridge.DifferenceStyle.Offset && level <= this.formMain.ModelBridge.DifferenceStyle.Scale)
     {
-      color = this.formMain.ModelBridge.gclass313_3.MidColor;
+      color = this.formMain.ModelBridge.DifferenceStyle.MidColor;
       markerSize = 400;
       height = (double) options.extrudeHeight + options.minExtrude;
       highlight = true;
     }
     else
     {
-      color = this.formMain.ModelBridge.gclass313_3.EndColor;
+      color = this.formMain.ModelBridge.DifferenceStyle.EndColor;
       markerSize = 400;
       height = (double) options.extrudeHeight + options.minExtrude;
       highlight = true;
@@ -4106,7 +4106,7 @@ public class KmlExporter
     TGIS_Shape tgisShape = mutableShape.MakeEditable();
     writer.WriteStartElement("Placemark");
     writer.WriteStartElement("styleUrl");
-    writer.WriteString("#ani_" + this.formMain.method_7().FvaLayerName);
+    writer.WriteString("#ani_" + this.formMain.GetTransectManager().FvaLayerName);
     writer.WriteEndElement();
     writer.WriteStartElement("Style");
     double width = this.ToKmlWidth(((TGIS_ParamsFeature) tgisShape.Params.Area).OutlineWidth);
@@ -4124,12 +4124,12 @@ public class KmlExporter
     writer.WriteStartElement("PolyStyle");
     writer.WriteStartElement("color");
     Color color;
-    if (level < this.formMain.ModelBridge.gclass313_3.Offset)
-      color = this.formMain.ModelBridge.gclass313_3.StartColor;
-    else if (level >= this.formMain.ModelBridge.gclass313_3.Offset && level <= this.formMain.ModelBridge.gclass313_3.Scale)
-      color = this.formMain.ModelBridge.gclass313_3.MidColor;
+    if (level < this.formMain.ModelBridge.DifferenceStyle.Offset)
+      color = this.formMain.ModelBridge.DifferenceStyle.StartColor;
+    else if (level >= this.formMain.ModelBridge.DifferenceStyle.Offset && level <= this.formMain.ModelBridge.DifferenceStyle.Scale)
+      color = this.formMain.ModelBridge.DifferenceStyle.MidColor;
     else
-      color = this.formMain.ModelBridge.gclass313_3.EndColor;
+      color = this.formMain.ModelBridge.DifferenceStyle.EndColor;
     string kmlColor = this.FormatKmlDrawingColor(color, this.fvaExport.Opacity);
     writer.WriteString(kmlColor);
     writer.WriteEndElement();
@@ -4168,7 +4168,7 @@ public class KmlExporter
     for (int index = 0; index < function.Locations.Count; ++index)
     {
       TimeSeriesType location = function.Locations[index];
-      this.formMain.method_7().elevationByName.Add(location.ID, (double) location.Value[frame]);
+      this.formMain.GetTransectManager().elevationByName.Add(location.ID, (double) location.Value[frame]);
     }
   }
 
@@ -4179,7 +4179,7 @@ public class KmlExporter
       return;
     writer.WriteStartElement("Placemark");
     writer.WriteStartElement("styleUrl");
-    writer.WriteString("#ani_" + this.formMain.method_7().FloodLayerName);
+    writer.WriteString("#ani_" + this.formMain.GetTransectManager().FloodLayerName);
     writer.WriteEndElement();
     writer.WriteStartElement("Polygon");
     this.WriteOuterBoundary(writer, tgisPointList, 0.0);

@@ -46,7 +46,7 @@ internal class KmlLayerSource : LayerLoader
             layerName = prefix + layerName;
         }
         kmlLayer.Name = layerName;
-        AppContext.MainForm.method_797(kmlLayer, false);
+        AppContext.MainForm.AddLayerWithRefresh(kmlLayer, false);
         return kmlLayer;
     }
 }

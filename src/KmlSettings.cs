@@ -75,9 +75,9 @@ internal class KmlSettings {
             {
                 Range = formMain.gclass1_0.ComputeExtentSize(extent);
             }
-            else if (formMain.gclass309_0.method_8()) 
+            else if (formMain.radarDataManager.HasShapeFile()) 
             {
-                Range = formMain.gclass309_0.CalculateSearchRadius(extent);
+                Range = formMain.radarDataManager.CalculateSearchRadius(extent);
             }
         }
         catch 

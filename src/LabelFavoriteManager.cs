@@ -52,7 +52,7 @@ public class LabelFavoriteManager : MyPopup
         this.btnSelect.Text = Localizer2.GetLocalizedString("1285");
         btnClose.Text = Localizer2.GetLocalizedString("168");
 
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
 
         // Add Button
         editShapeCommand.Properties.Style = CommandStyle.ImageAndText;

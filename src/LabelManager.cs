@@ -105,15 +105,15 @@ internal class LabelManager
 			{
 				for (int i = 0; i < renderer.PointCount; i++)
 				{
-					NodeElevationData node = renderer.Nodes[renderer.gclass91_0[i].int_0];
+					NodeElevationData node = renderer.Nodes[renderer.gclass91_0[i].ItemIndex];
 					// Skips nodes with no tooltip and nodes whose vertical span lies wholly
 					// outside the clip rectangle.
-					if (node == null || node.IsLabelHidden() || string.IsNullOrEmpty(node.Tooltip) || (double)renderer.gclass91_0[i].float_1 > (double)clipBounds.Bottom || (double)renderer.gclass91_0[i].float_2 < (double)clipBounds.Top)
+					if (node == null || node.IsLabelHidden() || string.IsNullOrEmpty(node.Tooltip) || (double)renderer.gclass91_0[i].Width > (double)clipBounds.Bottom || (double)renderer.gclass91_0[i].MaxValue < (double)clipBounds.Top)
 					{
 						continue;
 					}
-					float x = renderer.gclass91_0[i].float_0 + offset;
-					float y = renderer.gclass91_0[i].float_1 - lift;
+					float x = renderer.gclass91_0[i].OriginX + offset;
+					float y = renderer.gclass91_0[i].Width - lift;
 					CalloutShape callout = null;
 					Font labelFont = font;
 					float labelHeight = fontHeight;
@@ -127,10 +127,10 @@ internal class LabelManager
 							// The callout colour stays in fontColor for every later label,
 							// including those without a callout.
 							fontColor = callout.FontColor;
-							y = renderer.gclass91_0[i].float_1 - offset - labelHeight;
+							y = renderer.gclass91_0[i].Width - offset - labelHeight;
 						}
 					}
-					LabelOverlay label = new LabelOverlay(renderer, node, new PointF(renderer.gclass91_0[i].float_0, y + labelHeight), new PointF(renderer.gclass91_0[i].float_0, renderer.gclass91_0[i].float_2 + offset));
+					LabelOverlay label = new LabelOverlay(renderer, node, new PointF(renderer.gclass91_0[i].OriginX, y + labelHeight), new PointF(renderer.gclass91_0[i].OriginX, renderer.gclass91_0[i].MaxValue + offset));
 					label.PositionLabel(graphics, labelFont, fontColor, x, y, labelHeight, renderer.HasPreviewSegments, lift, clipBounds);
 					labels.Add(label);
 				}
@@ -142,23 +142,23 @@ internal class LabelManager
 			// Conduit j runs between points j and j+1, so the loop stops one short of PointCount.
 			for (int j = 0; j < renderer.PointCount - 1; j++)
 			{
-				ConduitLink link = renderer.Conduits[renderer.gclass91_0[j].int_1];
+				ConduitLink link = renderer.Conduits[renderer.gclass91_0[j].LinkIndex];
 				if (string.IsNullOrEmpty(link.Tooltip))
 				{
 					continue;
 				}
-				float centerX = (renderer.gclass91_0[j].float_0 + renderer.gclass91_0[j + 1].float_0) / 2f + offset;
+				float centerX = (renderer.gclass91_0[j].OriginX + renderer.gclass91_0[j + 1].OriginX) / 2f + offset;
 				float startY;
 				float endY;
 				if (renderer.GetProfile().LinkLabelGround)
 				{
-					startY = renderer.gclass91_0[j].float_1;
-					endY = renderer.gclass91_0[j + 1].float_1;
+					startY = renderer.gclass91_0[j].Width;
+					endY = renderer.gclass91_0[j + 1].Width;
 				}
 				else
 				{
-					startY = renderer.gclass91_0[j].float_9;
-					endY = renderer.gclass91_0[j + 1].float_8;
+					startY = renderer.gclass91_0[j].MinB;
+					endY = renderer.gclass91_0[j + 1].MinA;
 				}
 				float labelY = (startY + endY) / 2f - lift;
 				// Conduit labels that would start above the plot top margin are not created.
@@ -167,7 +167,7 @@ internal class LabelManager
 					CalloutShape linkCallout = null;
 					Font linkFont = font;
 					float linkHeight = fontHeight;
-					float pointerY = (renderer.gclass91_0[j].float_9 + renderer.gclass91_0[j + 1].float_8) / 2f + lift;
+					float pointerY = (renderer.gclass91_0[j].MinB + renderer.gclass91_0[j + 1].MinA) / 2f + lift;
 					if (!renderer.HasPreviewSegments)
 					{
 						linkCallout = GetCallout(link.Index);
@@ -327,7 +327,7 @@ internal class LabelManager
 		}
 		for (int i = 0; i < renderer.gclass91_0.Length; i++)
 		{
-			NodeElevationData node = renderer.Nodes[renderer.gclass91_0[i].int_0];
+			NodeElevationData node = renderer.Nodes[renderer.gclass91_0[i].ItemIndex];
 			if (node == null || (node.IsLabelHidden() && !renderer.GetProfile().Show2DCrossLinks) || node.Links.Count == 0)
 			{
 				continue;
@@ -369,15 +369,15 @@ internal class LabelManager
 				{
 					width = 6f;
 				}
-				float x = renderer.gclass91_0[i].float_0 - width / 2f;
+				float x = renderer.gclass91_0[i].OriginX - width / 2f;
 				float y;
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(link.string_4, node.Caption))
 				{
-					y = renderer.gclass91_0[i].float_2 - link.float_2 * renderer.OverbankScale - height;
+					y = renderer.gclass91_0[i].MaxValue - link.float_2 * renderer.OverbankScale - height;
 				}
 				else
 				{
-					y = renderer.gclass91_0[i].float_2 - link.float_3 * renderer.OverbankScale - height;
+					y = renderer.gclass91_0[i].MaxValue - link.float_3 * renderer.OverbankScale - height;
 				}
 				SelectableShape shape;
 				if (link.bool_3)
@@ -407,7 +407,7 @@ internal class LabelManager
 				// stacked one row per link index j.
 				if (!((double)sizeF.Width > (double)(right - left)))
 				{
-					x = renderer.gclass91_0[i].float_0 - sizeF.Width / 2f;
+					x = renderer.gclass91_0[i].OriginX - sizeF.Width / 2f;
 					if (x < left)
 					{
 						x = left;
@@ -425,7 +425,7 @@ internal class LabelManager
 						shape.HitBounds = labelBounds;
 						occupiedRects.Add(labelBounds);
 						shape.Anchor = new PointF(x, y - (float)j * (View.gridLeft + 2f));
-						shape.Offset = new PointF(renderer.gclass91_0[i].float_0, y);
+						shape.Offset = new PointF(renderer.gclass91_0[i].OriginX, y);
 					}
 				}
 			}

@@ -48,7 +48,7 @@ class LandXmlImporter : ProjectMerger
         pipes = new List<PipeItem>();
         parcels = new List<IIdentified>();
         armParcels = new List<IIdentified>();
-        useDepthOffsets = AppContext.MainForm.method_579();
+        useDepthOffsets = AppContext.MainForm.HasValidConduits();
         TProject tProject = AppContext.MainForm.imethod_0();
         if (tProject != null && tProject.UnitSystem == FieldCatalog.TUnitSystem.US)
         {
@@ -1095,7 +1095,7 @@ class LandXmlImporter : ProjectMerger
     /// </summary>
     private void BuildProject()
     {
-        if (mainForm.method_635())
+        if (mainForm.IsSwmmEngine())
         {
             CreateImportProject();
             AddSubcatchments();
@@ -1198,10 +1198,10 @@ class LandXmlImporter : ProjectMerger
 
     private void ImportArmSubcatchments()
     {
-        mainForm.method_11().SetEnabled(true);
-        mainForm.method_11().RefreshLayer();
+        mainForm.GetRunoffSettings().SetEnabled(true);
+        mainForm.GetRunoffSettings().RefreshLayer();
         // If no target layer is available, the ARM parcels are silently skipped.
-        if (!mainForm.method_11().imethod_10(out var layer))
+        if (!mainForm.GetRunoffSettings().imethod_10(out var layer))
         {
             return;
         }

@@ -1120,7 +1120,7 @@ public partial class LayerControl : UserControl
 
     private void RestructureCommand_Click(object sender, CommandEventArgs e)
     {
-        formMain.method_352(false, null);
+        formMain.ShowRestructureDialog(false, null);
     }
 
     private void SaveLayerCommand_Click(object sender, CommandEventArgs e)
@@ -1140,7 +1140,7 @@ public partial class LayerControl : UserControl
         }
         else
         {
-            formMain.gclass309_0.method_5();
+            formMain.radarDataManager.RequestProjectRefresh();
         }
     }
 
@@ -1154,7 +1154,7 @@ public partial class LayerControl : UserControl
         }
         else
         {
-            formMain.gclass309_0.method_5();
+            formMain.radarDataManager.RequestProjectRefresh();
         }
     }
 
@@ -1168,7 +1168,7 @@ public partial class LayerControl : UserControl
         }
         else
         {
-            formMain.gclass309_0.method_5();
+            formMain.radarDataManager.RequestProjectRefresh();
         }
     }
 
@@ -1183,7 +1183,7 @@ public partial class LayerControl : UserControl
         }
         else
         {
-            formMain.gclass309_0.method_5();
+            formMain.radarDataManager.RequestProjectRefresh();
         }
     }
 
@@ -1216,7 +1216,7 @@ public partial class LayerControl : UserControl
         // null test is redundant but harmless.
         restructureCommand.Enabled = tGIS_Layer != null & (tGIS_Layer is TGIS_LayerVector) && !isLocked;
         exportLayerCommand.Enabled = !formMain.tgis_ViewerWnd_0.IsEmpty && tGIS_Layer != null;
-        openDocumentCommand.Enabled = tGIS_Layer != null && !formMain.IsKnownLayerName(tGIS_Layer.Name) && !formMain.method_11().method_3(tGIS_Layer);
+        openDocumentCommand.Enabled = tGIS_Layer != null && !formMain.IsKnownLayerName(tGIS_Layer.Name) && !formMain.GetRunoffSettings().IsSubcatchmentLayer(tGIS_Layer);
         openFolderCommand.Enabled = tGIS_Layer != null;
         lockCommand.Enabled = tGIS_Layer is TGIS_LayerVector;
         if (isLocked)
@@ -1344,7 +1344,7 @@ public partial class LayerControl : UserControl
         form.Text = Localizer2.GetLocalizedString("7960");
         form.Controls.Add(nRichTextLabel);
         form.Controls.Add(nButton);
-        AppHelpers.ConfigureDialog(form, nButton, nButton, FormMain.smethod_37);
+        AppHelpers.ConfigureDialog(form, nButton, nButton, FormMain.ApplyButtonTheme);
         NUIManager.ApplyPalette(form);
         form.BackColor = NUIManager.Palette.Control;
         NRectangle elementBounds = nRichTextLabel.ElementBounds;

@@ -172,7 +172,7 @@ internal partial class LayerExporter
                 // skips this layer.
                 while (GpkgLayerImporter.ValidateLayerName(layerName))
                 {
-                    layerName = FormInput.smethod_0(prompt, Localizer2.GetLocalizedString("8254"), layerName);
+                    layerName = FormInput.ShowInput(prompt, Localizer2.GetLocalizedString("8254"), layerName);
                     if (layerName == null)
                     {
                         return null;

@@ -119,7 +119,7 @@ internal class LayerFieldWriter
     }
     private bool PrepareTimeStep(int index)
     {
-        fileType = formMain.GetContext().method_1();
+        fileType = formMain.GetContext().GetSelectedFile();
         timeIndex = index;
 
         // is it a loaded timeseries project
@@ -202,7 +202,7 @@ internal class LayerFieldWriter
         // get each attribute to update by index on the vectorLayer
         for (var i = 0; i < array.Length; i++)
         {
-            array[i] = new FieldBinding2 { FieldName = allFields[i].ShortName, LayerField = PCSWMM.LyrProp.TField.smethod_0(vectorLayer, allFields[i].ShortName) };
+            array[i] = new FieldBinding2 { FieldName = allFields[i].ShortName, LayerField = PCSWMM.LyrProp.TField.FindField(vectorLayer, allFields[i].ShortName) };
 
             int index;
             bool useAbs;

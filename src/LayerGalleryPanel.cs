@@ -451,7 +451,7 @@ public partial class LayerGalleryPanel : NGalleryPanel
 		}
 		base.ScrollAmount = new NSize(0, scroll);
 		this.Refresh();
-		formMain.GIStable.method_15(layerNames, base.ItemSize.Height);
+		formMain.GIStable.ForwardListItems(layerNames, base.ItemSize.Height);
 		formMain.MapPanel.method_75();
 	}
 
@@ -501,7 +501,7 @@ public partial class LayerGalleryPanel : NGalleryPanel
 			}
 			if (graphics.MeasureString(text, font).Width > (float)availableWidth)
 			{
-				text = Backstage.smethod_4(text, availableWidth, graphics, font);
+				text = Backstage.TruncateText(text, availableWidth, graphics, font);
 				isElided = true;
 			}
 		}
@@ -847,7 +847,7 @@ public partial class LayerGalleryPanel : NGalleryPanel
 					}
 					else
 					{
-						formMain.gclass309_0.method_5();
+						formMain.radarDataManager.RequestProjectRefresh();
 					}
 				}
 			}

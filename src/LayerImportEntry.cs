@@ -210,7 +210,7 @@ internal class LayerImportEntry
 		}
 		// Data Source is written only when it differs from the main form's default, so presets
 		// without it load with the current default.
-		if (Options.Style != AppContext.MainForm.GIStable.method_8())
+		if (Options.Style != AppContext.MainForm.GIStable.GetViewModel())
 		{
 			writer.WriteLine("Data Source=" + Options.Style.ToRecord2());
 		}

@@ -192,7 +192,7 @@ internal partial class LayerImportItem
 			objectListIndex = layerIndex + 3;
 		}
 		isProjectLayer = formMain.IsValidLayerType(layerIndex);
-		isArmLayer = (formMain.method_11().method_3(TargetLayer));
+		isArmLayer = (formMain.GetRunoffSettings().IsSubcatchmentLayer(TargetLayer));
 		// This is true when the target layer has at least one shape in the whole-world extent,
 		// which means the layer is not empty.
 		hasWholeWorldShape = (TargetLayer.FindFirst(TGIS_Utils.GisWholeWorld()) != null);
@@ -237,7 +237,7 @@ internal partial class LayerImportItem
 			RemoveExistingFields();
 			// Area is checked first. SWMM layer 0 or an arm layer counts as an area even if it
 			// would also qualify as a node or link layer.
-			if ((layerIndex == 0 && formMain.IsSwmmEngine()) || formMain.method_11().method_3(TargetLayer))
+			if ((layerIndex == 0 && formMain.IsSwmmEngine()) || formMain.GetRunoffSettings().IsSubcatchmentLayer(TargetLayer))
 			{
 				isAreaLayer = true;
 				RemoveAreaFields();
@@ -958,13 +958,13 @@ internal partial class LayerImportItem
 			List<long> ids = AppHelpers.GetAllShapeIds(TargetLayer);
 			if (isProjectLayer)
 			{
-				formMain.struct37_0[GetLayerIndex()].method_6(false);
+				formMain.shapeNameIndexes[GetLayerIndex()].method_6(false);
 				formMain.GetProject().Lists[objectListIndex].Clear();
 				formMain.MarkLayerDirty(GetLayerIndex());
 			}
 			else if (isArmLayer)
 			{
-				formMain.method_11().ClearShapes();
+				formMain.GetRunoffSettings().ClearShapes();
 			}
 			for (int i = 0; i < ids.Count; i++)
 			{
@@ -1367,7 +1367,7 @@ internal partial class LayerImportItem
 		}
 		else if (isArmLayer)
 		{
-			result = formMain.method_11().method_17(id);
+			result = formMain.GetRunoffSettings().GetShape(id);
 		}
 		else
 		{
@@ -1553,7 +1553,7 @@ internal partial class LayerImportItem
 		if (AppHelpers.EqualsIgnoreCaseTrimmed(currentValue, value))
 		{
 			// Even when the value is unchanged, the style is still applied to the model object.
-			if (hasName && isProjectLayer && Options.Style != formMain.GIStable.method_8())
+			if (hasName && isProjectLayer && Options.Style != formMain.GIStable.GetViewModel())
 			{
 				formMain.ModelBridge.UpdatePage(GetLayerIndex(), fieldName, name, Options.Style);
 			}
@@ -1567,7 +1567,7 @@ internal partial class LayerImportItem
 		try
 		{
 			shape.SetField(fieldName, value);
-			if (hasName && isProjectLayer && Options.Style != formMain.GIStable.method_8())
+			if (hasName && isProjectLayer && Options.Style != formMain.GIStable.GetViewModel())
 			{
 				formMain.ModelBridge.UpdatePage(GetLayerIndex(), fieldName, name, Options.Style);
 			}
@@ -2413,7 +2413,7 @@ internal partial class LayerImportItem
 
 	private void CreateArmObject(TGIS_Shape shape)
 	{
-		formMain.method_11().method_29(shape, true, cachedFields);
+		formMain.GetRunoffSettings().AddShape(shape, true, cachedFields);
 	}
 
 	private void CreateEpanetObject(TGIS_Shape shape)
@@ -2554,9 +2554,9 @@ internal partial class LayerImportItem
 
 	private void RegisterShape(TGIS_Shape shape, int layerKind, string name)
 	{
-		if (!formMain.struct37_0[layerKind].method_13(name))
+		if (!formMain.shapeNameIndexes[layerKind].Contains(name))
 		{
-			formMain.struct37_0[layerKind].method_7(shape, name);
+			formMain.shapeNameIndexes[layerKind].Register(shape, name);
 		}
 	}
 

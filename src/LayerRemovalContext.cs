@@ -10,6 +10,6 @@ internal class LayerRemovalContext
 	/// <summary>Makes the layer the current one of the layer control.</summary>
 	public void MakeLayerCurrent()
 	{
-		this.mainForm.layerCtrl.gclass283_0.method_3(this.layer);
+		this.mainForm.layerCtrl.gclass283_0.SelectLayer(this.layer);
 	}
 }

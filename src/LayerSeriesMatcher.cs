@@ -155,11 +155,11 @@ internal class LayerSeriesMatcher {
 			sbTSInfo.Length = 0;
 			sbTSInfo.AppendLine("Invalid source layer: " + _layer.Caption);
 			sbTSInfo.AppendLine();
-			AppContext.MainForm.method_766(sbTSInfo.ToString() + sbLocTest.ToString(), AppConstants.ApplicationTitle);
+			AppContext.MainForm.WriteLogMessage(sbTSInfo.ToString() + sbLocTest.ToString(), AppConstants.ApplicationTitle);
 			return false;
 		} else {
 			if(sbReport.Length > 0) {
-				AppContext.MainForm.method_766(sbReport.ToString(), Localizer2.GetLocalizedString("8165"));
+				AppContext.MainForm.WriteLogMessage(sbReport.ToString(), Localizer2.GetLocalizedString("8165"));
 				sbReport.Length = 0;
 			}
 		}

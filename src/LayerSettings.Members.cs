@@ -7,12 +7,6 @@ using TatukGIS.NDK;
 /// </summary>
 public partial class LayerSettings
 {
-	public List<StyleSection> list_0 => SectionStyles;
-
-	public List<ProjectScenario> list_1 => ChartFields;
-
-	public List<Color> list_2 => ChartColors;
-
 	public StyleSection gclass260_0
 	{
 		get { return CurrentSection; }
@@ -40,16 +34,4 @@ public partial class LayerSettings
 	public TGIS_ParamsSectionPixel PixelSection => PixelParams;
 
 	public TGIS_CSCoordinateSystem tgis_CSCoordinateSystem_0 => CoordinateSystem;
-
-	public bool method_0() => NeedsRefresh;
-
-	public void method_1(bool value) => NeedsRefresh = value;
-
-	public bool method_2() => IsChecked;
-
-	public void method_3(bool value) => IsChecked = value;
-
-	public string method_4() => ChartField;
-
-	public void method_5(string value) => ChartField = value;
 }

@@ -158,14 +158,14 @@ public partial class LayerSettings
 	internal void ReadLayerState(TGIS_Layer layer)
 	{
 		LayerName = layer.Name;
-		LayerIndex = AppContext.MainForm.method_498(LayerName);
+		LayerIndex = AppContext.MainForm.GetLayerNameIndex(LayerName);
 		IsActive = layer.Active;
 		Transparency = layer.Transparency;
 		Caption = layer.Caption;
 		FileDescription = layer.FileInfo ?? string.Empty;
 		IsVector = layer is TGIS_LayerVector;
 		CoordinateSystem = layer.CS;
-		IsInView = AppContext.MainForm.method_236(layer.Name);
+		IsInView = AppContext.MainForm.IsKnownLayerName(layer.Name);
 		if (layer is TGIS_LayerVector vectorLayer)
 		{
 			ShapeType = vectorLayer.DefaultShapeType;
@@ -221,7 +221,7 @@ public partial class LayerSettings
 		SupportedShapes = layer.SupportedShapes;
 		LoadSectionStyles(layer);
 		ReadDisplayColor(layer);
-		Style = AppContext.MainForm.mapControl_0.method_189(layer, ShapeType);
+		Style = AppContext.MainForm.MapPanel.method_189(layer, ShapeType);
 		// Runs after LoadSectionStyles because it reads CurrentSection, which that method always
 		// sets.
 		ReadChartColors();

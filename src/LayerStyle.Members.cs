@@ -67,8 +67,4 @@ public partial class LayerStyle
         get { return Scale; }
         set { Scale = value; }
     }
-
-    internal void method_16(string layerName) => ApplyToLayerNamed(layerName);
-
-    internal void method_17(TGIS_LayerVector layer) => ApplyToLayer(layer);
 }

@@ -785,7 +785,7 @@ public partial class LayerStyle
                 TGIS_LayerVector layer = AppContext.MainForm.tgis_ViewerWnd_0.Get(layerName) as TGIS_LayerVector;
                 if (layer != null)
                 {
-                    PCSWMM.LyrProp.TField field = PCSWMM.LyrProp.TField.smethod_0(layer, Expression);
+                    PCSWMM.LyrProp.TField field = PCSWMM.LyrProp.TField.FindField(layer, Expression);
                     if (field != null)
                     {
                         string result = " - " + (string.IsNullOrEmpty(field.LongName) ? field.Name : field.LongName);

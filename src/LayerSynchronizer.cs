@@ -110,16 +110,16 @@ internal class LayerSynchronizer
 					}
 					else
 					{
-						if (!formMain.method_11().IsEnabled())
+						if (!formMain.GetRunoffSettings().IsEnabled())
 						{
-							formMain.method_11().SetEnabled(true);
-							formMain.method_11().RefreshLayer();
+							formMain.GetRunoffSettings().SetEnabled(true);
+							formMain.GetRunoffSettings().RefreshLayer();
 						}
 						if (armLayer == null)
 						{
 							armLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get("ARM Subcatchments");
 						}
-						formMain.method_11().ReplaceShape(shape, armLayer, null);
+						formMain.GetRunoffSettings().ReplaceShape(shape, armLayer, null);
 					}
 				}
 			}

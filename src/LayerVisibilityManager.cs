@@ -56,7 +56,7 @@ class LayerVisibilityManager
 		}
 		SetState(layer.Name, false);
 		// The control repaints the layer after its flag changes.
-		formMain.layerCtrl.gclass283_0.method_17(layer);
+		formMain.layerCtrl.gclass283_0.RefreshLayerItem(layer);
 	}
 
     /// <summary>
@@ -121,8 +121,8 @@ class LayerVisibilityManager
 			}
 		}
 		SetState(vectorLayer.Name, b);
-		formMain.layerCtrl.gclass283_0.method_17(vectorLayer);
-		formMain.GIStable.method_17(vectorLayer);
+		formMain.layerCtrl.gclass283_0.RefreshLayerItem(vectorLayer);
+		formMain.GIStable.SetActiveLayer(vectorLayer);
 		if (vectorLayer == formMain.GetCurrentLayer())
 		{
 			formMain.ApplyStableState();
@@ -188,7 +188,7 @@ class LayerVisibilityManager
 				formMain.tgis_ViewerWnd_0.Items.set_Items(index, layer);
 			}
 			formMain.SetCurrentLayer(layer);
-			formMain.layerCtrl.gclass283_0.method_9();
+			formMain.layerCtrl.gclass283_0.RefreshGallery();
 			formMain.tgis_ViewerWnd_0.Unlock();
 			formMain.SaveAll();
 			return layer;
@@ -212,19 +212,19 @@ class LayerVisibilityManager
 		string title = Localizer2.GetLocalizedString("748");
 		int num = 0;
 		TaskDialog dialog = new TaskDialog(formMain);
-		dialog.method_8(num, Resources.unlock48, Localizer2.GetLocalizedString("671"), Localizer2.GetLocalizedString("749"));
-		dialog.method_8(++num, Resources.copy48, Localizer2.GetLocalizedString("750"), Localizer2.GetLocalizedString("751"));
-		dialog.method_6(Localizer2.GetLocalizedString("752"));
+		dialog.AddButtonWithDetail(num, Resources.unlock48, Localizer2.GetLocalizedString("671"), Localizer2.GetLocalizedString("749"));
+		dialog.AddButtonWithDetail(++num, Resources.copy48, Localizer2.GetLocalizedString("750"), Localizer2.GetLocalizedString("751"));
+		dialog.SetVerificationText(Localizer2.GetLocalizedString("752"));
 		string text = VectorLayerExtensions.GetLayerSourcePath(layer, true);
 		if (string.IsNullOrEmpty(text))
 		{
 			text = layer.Name;
 		}
 
-        dialog.method_10(title, Localizer2.GetLocalizedString("753"), text, TaskDialogButtons.Cancel, 0);
-		int result = dialog.method_11();
+        dialog.ConfigureDialogWithDetails(title, Localizer2.GetLocalizedString("753"), text, TaskDialogButtons.Cancel, 0);
+		int result = dialog.ShowDialog();
 		// This flag on the dialog clears a main-form setting, which changes later prompting.
-		if (dialog.method_0())
+		if (dialog.VerificationChecked)
 		{
 			formMain.bool_8 = false;
 		}
@@ -329,7 +329,7 @@ class LayerVisibilityManager
 		bool state = false;
 		// A non-short-circuit | is used, so both sides are evaluated; the result is true only when
 		// the name is unknown and cleared is false.
-		if (!(formMain.IsKnownLayerName(layerName) | cleared) && !(layerName == "__PCSWMM_POI_Layer__") && !formMain.method_11().IsSubcatchmentSelected(layerName))
+		if (!(formMain.IsKnownLayerName(layerName) | cleared) && !(layerName == "__PCSWMM_POI_Layer__") && !formMain.GetRunoffSettings().IsSubcatchmentSelected(layerName))
 		{
 			TGIS_LayerVector vectorLayer = formMain.tgis_ViewerWnd_0.Get(layerName) as TGIS_LayerVector;
 			if (vectorLayer != null)

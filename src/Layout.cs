@@ -147,7 +147,7 @@ public class Layout : UserControl, IFlushable
 		ListItem item = new ListItem(FormMain.InfoCaption());
 		// The first entry carries the caption text, which is not a skin key, so choosing it clears
 		// the skin.
-		skinControl.class232_0.method_6(item);
+		skinControl.items.method_6(item);
 		// Any failure while listing skins is ignored, and the list keeps at least the caption
 		// entry.
 		try
@@ -155,14 +155,14 @@ public class Layout : UserControl, IFlushable
 			foreach (string key in GetSkinNames().Keys)
 			{
 				item = new ListItem(key);
-				skinControl.class232_0.method_6(item);
+				skinControl.items.method_6(item);
 			}
 		}
 		catch
 		{
 		}
-		skinControl.method_5(AppHelpers.ReadRegistryString(null, "General", SkinKey, FormMain.InfoCaption()));
-		skinControl.method_18(SkinSelectionChanged);
+		skinControl.ApplyText(AppHelpers.ReadRegistryString(null, "General", SkinKey, FormMain.InfoCaption()));
+		skinControl.SelectedIndexChanged(SkinSelectionChanged);
 		ApplySkin(((Control)skinControl).Text);
 	}
 
@@ -186,7 +186,7 @@ public class Layout : UserControl, IFlushable
 		ItemGridControl obj = sender as ItemGridControl;
 		// The caption name is kept unless the sender is an ItemGridControl whose method_2() is
 		// positive.
-		if (obj != null && obj.method_2() > 0)
+		if (obj != null && obj.SelectedIndex() > 0)
 		{
 			caption = ((Control)obj).Text;
 		}
@@ -342,9 +342,9 @@ public class Layout : UserControl, IFlushable
 		{
 			FormMain formMain = AppContext.MainForm;
 			// When method_0() is true, method_40() runs instead and nothing is saved.
-			if (formMain.method_6().method_0())
+			if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.method_6().method_40();
+				formMain.GetRealtimeRunManager().method_40();
 				return;
 			}
 			Dictionary<string, int> dictionary = FormMain.BuildFileIndexMap();

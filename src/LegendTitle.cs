@@ -45,7 +45,7 @@ public class LegendTitle
                 return;
             this.legend.RequestRefresh();
             if (this.legend.Canvas != null)
-                this.legend.Canvas.method_63();
+                this.legend.Canvas.InvalidatePageImage();
             if (this.legend.ParentForm == null)
                 return;
             // Only the text setter refreshes the grid, presumably because ToString shows the text
@@ -76,7 +76,7 @@ public class LegendTitle
             this.legend.RequestRefresh();
             if (this.legend.Canvas == null)
                 return;
-            this.legend.Canvas.method_63();
+            this.legend.Canvas.InvalidatePageImage();
         }
     }
 
@@ -99,7 +99,7 @@ public class LegendTitle
             this.legend.RequestRefresh();
             if (this.legend.Canvas == null)
                 return;
-            this.legend.Canvas.method_63();
+            this.legend.Canvas.InvalidatePageImage();
         }
     }
 
@@ -122,7 +122,7 @@ public class LegendTitle
             this.legend.RequestRefresh();
             if (this.legend.Canvas == null)
                 return;
-            this.legend.Canvas.method_63();
+            this.legend.Canvas.InvalidatePageImage();
         }
     }
 

@@ -84,7 +84,7 @@ internal class LinkGridBuilder
     {
         if (GetLayerName() == "ARM Subcatchments")
         {
-            return mainForm.method_11().GetShape(item);
+            return mainForm.GetRunoffSettings().GetShape(item);
         }
         return mainForm.FindShape(GetLayerIndex(), item.SubItems[0].Text);
     }

@@ -32,7 +32,7 @@ internal class LinkLayer2 : TypedSwmmLayer
 		slopeDigits = 5;
 		SupportedShapes = TGIS_ShapeType.Arc;
 		DefaultShapeType = TGIS_ShapeType.Arc;
-		offsetsAreDepths = GetIsProjectBacked() && MainForm.method_579();
+		offsetsAreDepths = GetIsProjectBacked() && MainForm.HasValidConduits();
 	}
 
 	internal override void ApplyFieldChange(TGIS_ShapeFieldChangeEventArgs e)
@@ -82,7 +82,7 @@ internal class LinkLayer2 : TypedSwmmLayer
 						// MainForm.method_771.
 						if (index == 0 || index == 1)
 						{
-							MainForm.method_771();
+							MainForm.RefreshViewer();
 						}
 					}
 				}
@@ -229,7 +229,7 @@ internal class LinkLayer2 : TypedSwmmLayer
 		base.AddObjectFields();
 		if (GetIsProjectBacked() && GetObjectType() == 5)
 		{
-			TField tField = TField.smethod_0(this, "Slope");
+			TField tField = TField.FindField(this, "Slope");
 			if (tField != null)
 			{
 				slopeDigits = tField.FracDigits;
@@ -316,7 +316,7 @@ internal class LinkLayer2 : TypedSwmmLayer
 	protected override void AddSpecificFields()
 	{
 		base.AddSpecificFields();
-		if (MainForm.class154_0.class702_0.IsEnabled)
+		if (MainForm.ModelBridge.ExportOptions.IsEnabled)
 		{
 			AddFieldDefinitions(EventAnalysis2.GetColumnDefinitions());
 		}

@@ -3,10 +3,6 @@
 /// </summary>
 public partial class ListItem
 {
-	internal string method_0() => GetText();
-
-	internal void method_1(string value) => SetText(value);
-
 	internal object object_0
 	{
 		get { return Value; }

@@ -127,12 +127,12 @@ public partial class LocationPaths
         }
         else
         {
-            if (!mainForm.gclass309_0.method_8())
+            if (!mainForm.radarDataManager.HasShapeFile())
             {
                 return;
             }
-            text = mainForm.gclass309_0.OutputPath;
-            pathToSettings = System.IO.Path.GetDirectoryName(mainForm.gclass309_0.OutputPath);
+            text = mainForm.radarDataManager.OutputPath;
+            pathToSettings = System.IO.Path.GetDirectoryName(mainForm.radarDataManager.OutputPath);
         }
         IniFile iniFile = new IniFile(text);
         for (int i = 0; i < paths.Length; i++)

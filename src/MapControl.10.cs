@@ -774,7 +774,7 @@ public partial class MapControl
 
         if (!keepSource)
         {
-            this.mainForm.struct37_0[fromType].method_9(shapeName);
+            this.mainForm.shapeNameIndexes[fromType].Unregister(shapeName);
         }
 
         var newNode = projectObj.LookupNode(targetList, shapeName);

@@ -126,7 +126,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			if (function != null)
 			{
 				int step = AnimateControl.GetCurrentStep();
-				mainForm.method_7().elevationByName.Clear();
+				mainForm.GetTransectManager().elevationByName.Clear();
 				for (int j = 0; j < function.Locations.Count; j++)
 				{
 					TimeSeriesType series = function.Locations[j];
@@ -137,12 +137,12 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 						break;
 					}
 					double value = series.Value[step];
-					mainForm.method_7().elevationByName.Add(series.ID, value);
+					mainForm.GetTransectManager().elevationByName.Add(series.ID, value);
 				}
 			}
 			// Runs even when no matching function was found. In that case ThemeValues has not been
 			// cleared and still holds the previous values.
-			mainForm.method_7().RefreshTransectLayers(true);
+			mainForm.GetTransectManager().RefreshTransectLayers(true);
 		}
 		catch (Exception ex)
 		{
@@ -156,7 +156,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			FileType fileType = mainForm.GetResultsManager().GetActiveFile();
 			bool wasActive = false;
-			TGIS_LayerVector themeLayer = (TGIS_LayerVector)GisViewer.Get(mainForm.method_7().FloodLayerName);
+			TGIS_LayerVector themeLayer = (TGIS_LayerVector)GisViewer.Get(mainForm.GetTransectManager().FloodLayerName);
 			if (fileType != null && themeLayer != null)
 			{
 				// The theme layer is switched off and isEnabled is set, so the overlay control
@@ -193,7 +193,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 					// Uses the step after the current one, while UpdateTimeSeriesValues uses the
 					// current step itself.
 					int step = AnimateControl.GetCurrentStep() + 1;
-					mainForm.method_7().elevationByName.Clear();
+					mainForm.GetTransectManager().elevationByName.Clear();
 					for (int k = 0; k < function.Locations.Count; k++)
 					{
 						TimeSeriesType series = function.Locations[k];
@@ -202,7 +202,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 							break;
 						}
 						double value = series.Value[step];
-						mainForm.method_7().elevationByName.Add(series.ID, value);
+						mainForm.GetTransectManager().elevationByName.Add(series.ID, value);
 					}
 				}
 				if (shapeIds.Count > 0 | wasActive)

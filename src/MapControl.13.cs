@@ -135,10 +135,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(editState.TargetShape, "GeoRef"), AppConstants.FooterLabel))
 			{
 				TaskDialog dialog = new TaskDialog(mainForm);
-				dialog.method_8(1, Resources.greenCheckMark48, Localizer2.GetLocalizedString("2165"), Localizer2.GetLocalizedString("2371"));
-				dialog.method_8(2, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("2372"));
-				dialog.method_10(Localizer2.GetLocalizedString("2165"), Localizer2.GetLocalizedString("2373"), null, default(TaskDialogButtons), 2);
-				int result = dialog.method_11();
+				dialog.AddButtonWithDetail(1, Resources.greenCheckMark48, Localizer2.GetLocalizedString("2165"), Localizer2.GetLocalizedString("2371"));
+				dialog.AddButtonWithDetail(2, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("2372"));
+				dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("2165"), Localizer2.GetLocalizedString("2373"), null, default(TaskDialogButtons), 2);
+				int result = dialog.ShowDialog();
 				if (result != 1)
 				{
 					return false;
@@ -147,7 +147,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				mainForm.RefreshAttributesAsync();
 			}
 			dragHandles.Clear();
-			mainForm.gclass34_0.method_24();
+			mainForm.gclass34_0.PrepareProject();
 			string name = AppHelpers.GetShapeFieldString(editState.TargetShape, "Name");
 			PCSWMM.TBaseNode node = project?.FindNodeInAnyList(name);
 			if (node == null)

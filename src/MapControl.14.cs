@@ -249,7 +249,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			this.GisViewer.Refresh();
 			if (!this.mainForm.IsSplitEditActive)
 			{
-				this.mainForm.method_408();
+				this.mainForm.StartSplitEdit();
 			}
 		}
 		catch (Exception ex)
@@ -392,7 +392,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     {
         if (!mainForm.IsSplitEditActive)
         {
-            mainForm.method_408();
+            mainForm.StartSplitEdit();
         }
         try
         {
@@ -598,7 +598,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         try
         {
             RestoreMapState();
-            mainForm.method_7().method_66(false);
+            mainForm.GetTransectManager().RefreshTransectLayers(false);
             Application.DoEvents();
         }
         finally
@@ -622,7 +622,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             GisViewer.Controls.Remove(control11_0);
             control11_0.Dispose();
             control11_0 = null;
-            TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)GisViewer.Get(mainForm.method_7().FloodLayerName);
+            TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)GisViewer.Get(mainForm.GetTransectManager().FloodLayerName);
             if (tgis_LayerVector != null)
             {
                 ((TatukGIS.NDK.TGIS_Layer)tgis_LayerVector).Active = isEnabled;
@@ -635,8 +635,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             StopAnimation();
         }
         SyncLayers();
-        mainForm.layerCtrl.gclass283_0.method_9();
-        if (mainForm.ModelBridge.bool_1)
+        mainForm.layerCtrl.gclass283_0.RefreshGallery();
+        if (mainForm.ModelBridge.IsLoaded)
         {
             RestoreLayerVisibility();
         }
@@ -659,10 +659,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         {
             busyIndicator = null;
             isEnabled = false;
-            if (!ShouldRedrawMap() && (mainForm.ModelBridge.bool_2 || mainForm.ModelBridge.gclass313_3.bool_0))
+            if (!ShouldRedrawMap() && (mainForm.ModelBridge.bool_2 || mainForm.ModelBridge.DifferenceStyle.bool_0))
             {
                 busyIndicator = new ViewStateSnapshot();
-                busyIndicator.ActivateLayers(mainForm.method_7().string_26, new string[]
+                busyIndicator.ActivateLayers(mainForm.GetTransectManager().TransectLayerName, new string[]
                     {
                         AppConstants.ObjectTypeNames[1]
                     });
@@ -670,7 +670,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             UpdateAnimationBar(false);
             CaptureLayers();
             ApplyLayerFilters();
-            if (mainForm.ModelBridge.bool_1)
+            if (mainForm.ModelBridge.IsLoaded)
             {
                 SaveAndHideLayers();
             }
@@ -705,44 +705,44 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// </summary>
     private void ApplyLayerFilters()
     {
-        if (mainForm.ModelBridge.gclass313_0.bool_0)
+        if (mainForm.ModelBridge.FirstStyle.bool_0)
         {
             ApplyLayerGroupFilter();
         }
-        if (mainForm.ModelBridge.gclass313_1.bool_0)
+        if (mainForm.ModelBridge.SecondStyle.bool_0)
         {
             ApplyAttributeFilters();
         }
-        if (mainForm.ModelBridge.gclass313_2.bool_0)
+        if (mainForm.ModelBridge.ThirdStyle.bool_0)
         {
             ApplyStyleFilters();
         }
-        if (mainForm.ModelBridge.gclass313_4.bool_0)
+        if (mainForm.ModelBridge.FifthStyle.bool_0)
         {
             ApplyVectorLayerFilter();
         }
-        if (mainForm.IsEpanetEngine() && mainForm.ModelBridge.class988_0.bool_0)
+        if (mainForm.IsEpanetEngine() && mainForm.ModelBridge.EpanetStyle.bool_0)
         {
-            mainForm.ModelBridge.class988_0.ApplyToNetworkLayers();
+            mainForm.ModelBridge.EpanetStyle.ApplyToNetworkLayers();
         }
     }
 
     private void ApplyVectorLayerFilter()
     {
         TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector;
-        if (mainForm.method_10().TryGetCellLayer(out tgis_LayerVector))
+        if (mainForm.GetMeshBuilder().TryGetCellLayer(out tgis_LayerVector))
         {
-            mainForm.ModelBridge.gclass313_4.method_17(tgis_LayerVector);
+            mainForm.ModelBridge.FifthStyle.ApplyToLayer(tgis_LayerVector);
         }
    }
 
     private void ApplyLayerGroupFilter()
     {
-        if (mainForm.ModelBridge.gclass313_0 != null)
+        if (mainForm.ModelBridge.FirstStyle != null)
         {
-            mainForm.ModelBridge.gclass313_0.method_16(AppConstants.ObjectTypeNames[0]);
+            mainForm.ModelBridge.FirstStyle.ApplyToLayerNamed(AppConstants.ObjectTypeNames[0]);
         }
-        mainForm.method_11().ApplyToLayerTarget(mainForm.ModelBridge.gclass313_0);
+        mainForm.GetRunoffSettings().ApplyToLayerTarget(mainForm.ModelBridge.FirstStyle);
     }
 
     private void ApplyAttributeFilters()
@@ -750,9 +750,9 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         string[] array = GetLayerNames().ToArray();
         foreach (string str in array)
         {
-            if (mainForm.ModelBridge.gclass313_1 != null)
+            if (mainForm.ModelBridge.SecondStyle != null)
             {
-                mainForm.ModelBridge.gclass313_1.method_16(str);
+                mainForm.ModelBridge.SecondStyle.ApplyToLayerNamed(str);
             }
         }
     }
@@ -762,9 +762,9 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         string[] array = GetChemicalLayerNames().ToArray();
         foreach (string str in array)
         {
-            if (mainForm.ModelBridge.gclass313_2 != null)
+            if (mainForm.ModelBridge.ThirdStyle != null)
             {
-                mainForm.ModelBridge.gclass313_2.method_16(str);
+                mainForm.ModelBridge.ThirdStyle.ApplyToLayerNamed(str);
             }
         }
     }
@@ -798,7 +798,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             return;
         }
         TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector;
-        if (!mainForm.method_10().TryGetCellLayer(out tgis_LayerVector))
+        if (!mainForm.GetMeshBuilder().TryGetCellLayer(out tgis_LayerVector))
         {
             return;
         }
@@ -806,7 +806,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         {
             if (depthFunction != null && depthFunction.Loaded)
             {
-                Dictionary<string, MeshBuilder.MeshCell> dictionary = mainForm.method_10().GetSubcatchmentMap();
+                Dictionary<string, MeshBuilder.MeshCell> dictionary = mainForm.GetMeshBuilder().GetSubcatchmentMap();
                 for (int i = 0; i < animatedShapes.Count; i++)
                 {
                     CellSource cellSource = animatedShapes[i];
@@ -828,7 +828,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         if (source.UpstreamIndex >= 0)
         {
             locationType = depthFunction.Locations[source.UpstreamIndex];
-            float num = mainForm.method_10().method_236(source.Label, source.GetDepth(), locationType.Value[AnimateControl.GetCurrentValue()]);
+            float num = mainForm.GetMeshBuilder().method_236(source.Label, source.GetDepth(), locationType.Value[AnimateControl.GetCurrentValue()]);
             tgis_Shape.SetField("Depth", Convert.ToDouble(Math.Round((double)num, 3)));
             tgis_Shape.SetField("Time", locationType.Time[AnimateControl.GetCurrentValue()].ToString("yyyy/MM/dd h:mm tt"));
 			// Volume is the displayed depth times the shape's Elevation, rounded to 3 decimals.
@@ -867,7 +867,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         if (functionCount > 2 && source.OutletIndex >= 0)
         {
             locationType = activeFunction.Locations[source.OutletIndex];
-            tgis_Shape.SetField(mainForm.ModelBridge.gclass313_4.string_2, Math.Round((double)locationType.Value[AnimateControl.GetCurrentValue()], 3));
+            tgis_Shape.SetField(mainForm.ModelBridge.FifthStyle.string_2, Math.Round((double)locationType.Value[AnimateControl.GetCurrentValue()], 3));
         }
     }
 
@@ -884,7 +884,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             string fieldName = definition.ShortName;
             // When the selected quantity starts with "Mass ", only definitions whose name also
             // starts with "Mass " qualify.
-            if (fieldIndex.ContainsKey(fieldName) && (!mainForm.ModelBridge.gclass313_4.string_1.StartsWith("Mass ") || definition.CaptionText.StartsWith("Mass ")))
+            if (fieldIndex.ContainsKey(fieldName) && (!mainForm.ModelBridge.FifthStyle.string_1.StartsWith("Mass ") || definition.CaptionText.StartsWith("Mass ")))
             {
                 fieldIndex.Remove(fieldName);
                 string fieldValue = AppHelpers.GetShapeFieldString(shape, fieldName);
@@ -936,7 +936,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			return;
 		isSwmmNodeLayer = mainForm.IsSwmmEngine() && mainForm.IsValidLayerType(editState.TargetLayerIndex);
 		if (mainForm.GetSettingsFlag())
-			refreshAttributes = isSwmmNodeLayer || mainForm.method_11().method_3(editState.TargetLayer);
+			refreshAttributes = isSwmmNodeLayer || mainForm.GetRunoffSettings().IsSubcatchmentLayer(editState.TargetLayer);
 		mapPoint = GetSnappedPoint(mapPoint, 5);
 		if (editState.Candidates != null && editState.Candidates.Count > 0) {
 			for (i = 0; i < editState.Candidates.Count; i++) {

@@ -290,15 +290,15 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 	/// </summary>
 	internal FieldCatalog.FieldDefinition[] GetSeriesForScenario(LayerStyle layerStyle)
 	{
-		if (layerStyle == mainForm.ModelBridge.gclass313_0)
+		if (layerStyle == mainForm.ModelBridge.FirstStyle)
 		{
 			return gclass38_7;
 		}
-		if (layerStyle == mainForm.ModelBridge.gclass313_1)
+		if (layerStyle == mainForm.ModelBridge.SecondStyle)
 		{
 			return gclass38_8;
 		}
-		if (layerStyle == mainForm.ModelBridge.gclass313_2)
+		if (layerStyle == mainForm.ModelBridge.ThirdStyle)
 		{
 			return gclass38_9;
 		}
@@ -483,7 +483,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
 	public int GetRemainingFrames()
 	{
-		return AnimateControl.int_4 - AnimateControl.method_0();
+		return AnimateControl.RangeEnd - AnimateControl.GetCurrentValue();
 	}
 
 	public int FrameCount = 5;
@@ -514,7 +514,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		lblDeltaY.Text = Localizer2.GetLocalizedString("2879");
 		((Control)txtMaxDistance).Text = "1";
 		((Control)txtMaxDensifyDistance).Text = "1";
-		AnimateControl.method_4(this);
+		AnimateControl.AttachMapControl(this);
 		playTimer = new Timer
 		{
 			Interval = 50

@@ -378,8 +378,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             // One pop reverts one whole Simplify or Densify click, covering every shape selected
             // at the time.
             stack_0.Pop().Apply();
-            mainForm.method_771();
-            mainForm.method_459();
+            mainForm.RefreshViewer();
+            mainForm.RefreshAttributesAsync();
             // Both undo buttons are disabled together because they share one stack. An emptied
             // stack leaves nothing for either to revert.
             if (stack_0.Count == 0)
@@ -439,8 +439,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             // The extent is recalculated because simplifying can move vertices that defined the
             // old layer bounds.
             editState.TargetLayer.RecalcExtent();
-            mainForm.method_487(mainForm.method_236(editState.TargetLayer.Name));
-            mainForm.method_459();
+            mainForm.method_487(mainForm.IsKnownLayerName(editState.TargetLayer.Name));
+            mainForm.RefreshAttributesAsync();
         }
         catch (Exception exception)
         {
@@ -451,7 +451,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             // These run in finally so the viewer is unlocked and the form refreshed even when an
             // edit throws.
             viewerLock.ReleaseLock();
-            mainForm.method_771();
+            mainForm.RefreshViewer();
         }
     }
 
@@ -480,8 +480,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             btnUndoDensify.Enabled = true;
             // Densify adds vertices in place, and the extent is refreshed as after a simplify.
             editState.TargetLayer.RecalcExtent();
-            mainForm.method_487(mainForm.method_236(editState.TargetLayer.Name));
-            mainForm.method_459();
+            mainForm.method_487(mainForm.IsKnownLayerName(editState.TargetLayer.Name));
+            mainForm.RefreshAttributesAsync();
         }
         catch (Exception exception)
         {
@@ -490,7 +490,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         finally
         {
             viewerLock.ReleaseLock();
-            mainForm.method_771();
+            mainForm.RefreshViewer();
         }
     }
 

@@ -436,14 +436,14 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             {
                 // Flood and FVA animation are switched off, with a message, when the transect
                 // layers they draw on are missing.
-                if (mainForm.ModelBridge.AnimateFlooding && !mainForm.method_7().HasValidLayers())
+                if (mainForm.ModelBridge.AnimateFlooding && !mainForm.GetTransectManager().HasValidLayers())
                 {
                     FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("2122"), MessageBoxIcon.Hand);
 
                     mainForm.ModelBridge.AnimateFlooding = false;
                 }
 
-                if (directionStyle.IsEnabled && !mainForm.method_7().HasActiveTransectLayer())
+                if (directionStyle.IsEnabled && !mainForm.GetTransectManager().HasActiveTransectLayer())
                 {
                     FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("2125"), MessageBoxIcon.Hand);
 

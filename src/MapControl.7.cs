@@ -23,7 +23,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				return;
 			}
-			if (!mainForm.GIStable.method_53())
+			if (!mainForm.GIStable.TryCommitGridEdit())
 			{
 				return;
 			}
@@ -104,7 +104,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				tGIS_Layer.Active = item.Value;
 			}
 		}
-		mainForm.layerCtrl.gclass283_0.method_9();
+		mainForm.layerCtrl.gclass283_0.RefreshGallery();
 		mainForm.RefreshViewer();
 	}
 
@@ -123,7 +123,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				tGIS_Layer.Active = false;
 			}
 		}
-		mainForm.layerCtrl.gclass283_0.method_9();
+		mainForm.layerCtrl.gclass283_0.RefreshGallery();
 		mainForm.RefreshViewer();
 	}
 
@@ -143,7 +143,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				AllowEdit = false;
 				moveCommand.Properties.ImageInfo.Image = Resources.Play24;
 				moveCommand.Properties.Text = FlowLabel();
-				moveCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", moveCommand.Properties.Text) + ColumnLabels()[1]);
+				moveCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", moveCommand.Properties.Text) + ColumnLabels()[1]);
 				if (mainForm.ModelBridge.bool_2)
 				{
 					UpdateTimeSeriesValues();
@@ -155,7 +155,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				AllowEdit = true;
 				moveCommand.Properties.ImageInfo.Image = Resources.Pause24;
 				moveCommand.Properties.Text = RainfallLabel();
-				moveCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", moveCommand.Properties.Text) + ElevationLabel());
+				moveCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", moveCommand.Properties.Text) + ElevationLabel());
 				playTimer.Enabled = true;
 			}
 			if (((Control)AnimateControl).Visible)
@@ -178,11 +178,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		// disabled on entry, and only then are the range and position reset at lines 259-262.
 		bool flag = !moveCommand.Enabled;
 		hasPendingChanges = false;
-		LayerStyle linkStyle = mainForm.ModelBridge.gclass313_2;
-		LayerStyle nodeStyle = mainForm.ModelBridge.gclass313_1;
-		LayerStyle subcatchmentStyle = mainForm.ModelBridge.gclass313_0;
-		LayerStyle cellStyle = mainForm.ModelBridge.gclass313_4;
-		LayerStyle systemStyle = mainForm.ModelBridge.gclass313_3;
+		LayerStyle linkStyle = mainForm.ModelBridge.ThirdStyle;
+		LayerStyle nodeStyle = mainForm.ModelBridge.SecondStyle;
+		LayerStyle subcatchmentStyle = mainForm.ModelBridge.FirstStyle;
+		LayerStyle cellStyle = mainForm.ModelBridge.FifthStyle;
+		LayerStyle systemStyle = mainForm.ModelBridge.DifferenceStyle;
 		if (!linkStyle.IsEnabled && TryAssignField(linkStyle.LowLabel, gclass38_9, linkStyle))
 		{
 			messages.AppendLine(string.Format(Localizer2.GetLocalizedString("3396"), linkStyle.LowLabel));
@@ -196,7 +196,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			return false;
 		}
-		if (!mainForm.ModelBridge.method_0())
+		if (!mainForm.ModelBridge.IsModified())
 		{
 			messages.AppendLine(Localizer2.GetLocalizedString("2317"));
 			return false;
@@ -220,7 +220,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				seriesByLayer[num] = new Dictionary<long, TimeSeriesType>();
 			}
 			elevationSeries = new Dictionary<long, TimeSeriesType>();
-			fileType = mainForm.GetContext().method_1();
+			fileType = mainForm.GetContext().GetSelectedFile();
 			if (subcatchmentStyle.IsEnabled)
 			{
 				tGIS_DataModel = mainForm.GetLayerByIndex(0);
@@ -236,7 +236,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 					{
 						return false;
 					}
-					if (mainForm.method_11().imethod_0() && mainForm.GetContext().method_3(mainForm.gclass1_0.string_114) is FileType inflowfileType && mainForm.method_11().imethod_10(out tGIS_DataModel))
+					if (mainForm.GetRunoffSettings().IsEnabled() && mainForm.GetContext().FindByPath(mainForm.gclass1_0.string_114) is FileType inflowfileType && mainForm.GetRunoffSettings().imethod_10(out tGIS_DataModel))
 					{
 						TryLinkSeriesToLayer(inflowfileType, AppConstants.OpenMenuLabel, subcatchmentStyle, tGIS_DataModel, elevationSeries);
 					}
@@ -259,11 +259,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				cellStyle.IsEnabled = false;
 				return false;
 			}
-			if (mainForm.ModelBridge.gclass313_5.IsEnabled)
+			if (mainForm.ModelBridge.SixthStyle.IsEnabled)
 			{
 				LoadTimeStepsFromFunction(fileType, AppConstants.PrintMenuTitle, AppConstants.RemoveLabel);
 			}
-			if (mainForm.IsEpanetEngine() && mainForm.ModelBridge.class988_0.bool_0 && TimeSteps == null && fileType != null)
+			if (mainForm.IsEpanetEngine() && mainForm.ModelBridge.EpanetStyle.bool_0 && TimeSteps == null && fileType != null)
 			{
 				TimeSteps = new DateTime[fileType.TimeArray.Length];
 				Array.Copy(fileType.TimeArray, TimeSteps, fileType.TimeArray.Length);
@@ -344,7 +344,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			firstLayer = 1;
 			lastLayer = 4;
 		}
-		LayerStyle nodeStyle = mainForm.ModelBridge.gclass313_1;
+		LayerStyle nodeStyle = mainForm.ModelBridge.SecondStyle;
 		for (int i = firstLayer; i <= lastLayer; i++)
 		{
 			TGIS_LayerVector tGIS_DataModel = mainForm.GetLayerByIndex(i);
@@ -377,7 +377,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			firstLayer = 5;
 			lastLayer = 9;
 		}
-		LayerStyle linkStyle = mainForm.ModelBridge.gclass313_2;
+		LayerStyle linkStyle = mainForm.ModelBridge.ThirdStyle;
 		for (int i = firstLayer; i <= lastLayer; i++)
 		{
 			TGIS_LayerVector tGIS_DataModel = mainForm.GetLayerByIndex(i);
@@ -399,29 +399,29 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			return;
 		}
-		LayerStyle cellStyle = mainForm.ModelBridge.gclass313_4;
+		LayerStyle cellStyle = mainForm.ModelBridge.FifthStyle;
 		// The overlay is used only when no subcatchment, node, link or system style and no bool_2
 		// is active.
-		if (animateCommand.Checked && !mainForm.ModelBridge.gclass313_0.IsEnabled && !mainForm.ModelBridge.gclass313_1.IsEnabled && !mainForm.ModelBridge.gclass313_2.IsEnabled && !mainForm.ModelBridge.bool_2 && !mainForm.ModelBridge.gclass313_3.IsEnabled)
+		if (animateCommand.Checked && !mainForm.ModelBridge.FirstStyle.IsEnabled && !mainForm.ModelBridge.SecondStyle.IsEnabled && !mainForm.ModelBridge.ThirdStyle.IsEnabled && !mainForm.ModelBridge.bool_2 && !mainForm.ModelBridge.DifferenceStyle.IsEnabled)
 		{
 			if (cellStyle.IsEnabled)
 			{
 				animateOverlay.UpdateStyle(cellStyle);
 			}
-			if (cellStyle.IsEnabled || mainForm.ModelBridge.gclass313_5.IsEnabled)
+			if (cellStyle.IsEnabled || mainForm.ModelBridge.SixthStyle.IsEnabled)
 			{
 				animateOverlay.RebuildCells(GisViewer, animatedShapes, cellStyle.IsEnabled, functionCount == 1);
 				((Control)animateOverlay).Visible = true;
 			}
-			if (mainForm.ModelBridge.gclass313_5.IsEnabled || cellStyle.IsEnabled)
+			if (mainForm.ModelBridge.SixthStyle.IsEnabled || cellStyle.IsEnabled)
 			{
-				mainForm.method_10().method_153(true);
+				mainForm.GetMeshBuilder().method_153(true);
 			}
 		}
 		selectedJunction = null;
 		if (cellStyle.IsEnabled)
 		{
-			mainForm.method_10().method_177(null);
+			mainForm.GetMeshBuilder().method_177(null);
 			TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)(object)GisViewer.Get("2D cells");
 			// A selected junction is looked up only when "2D cells" is the current layer, matched
 			// by shape Uid.
@@ -447,7 +447,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
 	internal void UpdateAnimationState()
 	{
-		if (mainForm.ModelBridge.gclass313_4 == null || mainForm.ModelBridge.gclass313_0 == null)
+		if (mainForm.ModelBridge.FifthStyle == null || mainForm.ModelBridge.FirstStyle == null)
 		{
 			return;
 		}
@@ -458,7 +458,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		}
 		// The overlay is rebuilt only when just the cell or gclass313_5 styles are active and its
 		// size has changed.
-		if (!((Control)this).Visible || mainForm.BackstageVisible() || mainForm.ModelBridge.gclass313_0.IsEnabled || mainForm.ModelBridge.gclass313_1.IsEnabled || mainForm.ModelBridge.gclass313_2.IsEnabled || mainForm.ModelBridge.bool_2 || mainForm.ModelBridge.gclass313_3.IsEnabled || (!mainForm.ModelBridge.gclass313_4.IsEnabled && !mainForm.ModelBridge.gclass313_5.IsEnabled) || !animateCommand.Checked || !((Control)pnlAnimate).Visible || !animateOverlay.HasSizeChanged())
+		if (!((Control)this).Visible || mainForm.BackstageVisible() || mainForm.ModelBridge.FirstStyle.IsEnabled || mainForm.ModelBridge.SecondStyle.IsEnabled || mainForm.ModelBridge.ThirdStyle.IsEnabled || mainForm.ModelBridge.bool_2 || mainForm.ModelBridge.DifferenceStyle.IsEnabled || (!mainForm.ModelBridge.FifthStyle.IsEnabled && !mainForm.ModelBridge.SixthStyle.IsEnabled) || !animateCommand.Checked || !((Control)pnlAnimate).Visible || !animateOverlay.HasSizeChanged())
 		{
 			return;
 		}
@@ -490,7 +490,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				return false;
 			}
-			if (!mainForm.method_10().method_43(out var tGIS_DataModel))
+			if (!mainForm.GetMeshBuilder().method_43(out var tGIS_DataModel))
 			{
 				return false;
 			}
@@ -515,9 +515,9 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			}
 			else
 			{
-				if (mainForm.ModelBridge.gclass313_4.IsDirty)
+				if (mainForm.ModelBridge.FifthStyle.IsDirty)
 				{
-					function = mainForm.ModelBridge.gclass313_4.SelectedFunction;
+					function = mainForm.ModelBridge.FifthStyle.SelectedFunction;
 					int num = 0;
 					while (num < function.Locations.Count)
 					{
@@ -536,7 +536,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				}
 				else
 				{
-					CollectFunctionIndex(fileType, mainForm.ModelBridge.gclass313_4.LowLabel, activeIndex, out function);
+					CollectFunctionIndex(fileType, mainForm.ModelBridge.FifthStyle.LowLabel, activeIndex, out function);
 				}
 				activeFunction = function;
 			}
@@ -581,7 +581,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				{
 					cell.OutletIndex = cell.UpstreamIndex;
 				}
-				else if (mainForm.ModelBridge.gclass313_4.IsDirty)
+				else if (mainForm.ModelBridge.FifthStyle.IsDirty)
 				{
 					text = ShapeExtensions.GetName(sourceShape);
 					if (!activeIndex.ContainsKey(text))
@@ -618,7 +618,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				}
 				if (maxRange > 0.0)
 				{
-					mainForm.ModelBridge.gclass313_4.SetRange(maxRange, 0.0);
+					mainForm.ModelBridge.FifthStyle.SetRange(maxRange, 0.0);
 				}
 			}
 			tgis_LayerVector_0 = tGIS_DataModel;
@@ -638,7 +638,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 	/// </summary>
 	internal FunctionType GetActiveFunction()
 	{
-		FileType fileType = mainForm.GetContext().method_1();
+		FileType fileType = mainForm.GetContext().GetSelectedFile();
 		if (functionCount == 0)
 		{
 			activeFunction = fileType.GetOrAddFunctionByCategory(AppConstants.SaveMenuLabel, AppConstants.ConnectionLabel);
@@ -653,7 +653,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		}
 		else
 		{
-			activeFunction = fileType.GetOrAddFunctionByCategory(AppConstants.SaveMenuLabel, mainForm.ModelBridge.gclass313_4.LowLabel);
+			activeFunction = fileType.GetOrAddFunctionByCategory(AppConstants.SaveMenuLabel, mainForm.ModelBridge.FifthStyle.LowLabel);
 		}
 		if (activeFunction != null && !activeFunction.Loaded)
 		{
@@ -704,7 +704,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				return false;
 			}
-			if (mainForm.method_11().method_3(layer) && AppHelpers.EqualsIgnoreCaseTrimmed(AppConstants.ViewLabel, text))
+			if (mainForm.GetRunoffSettings().IsSubcatchmentLayer(layer) && AppHelpers.EqualsIgnoreCaseTrimmed(AppConstants.ViewLabel, text))
 			{
 				text = AppConstants.ToolsLabel;
 			}
@@ -865,7 +865,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		AnimateControl.ResetToRangeStart();
 		moveCommand.Properties.ImageInfo.Image = Resources.Play24;
 		moveCommand.Properties.Text = FlowLabel();
-		moveCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", moveCommand.Properties.Text) + ColumnLabels()[1]);
+		moveCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", moveCommand.Properties.Text) + ColumnLabels()[1]);
 		if (mainForm.ModelBridge.bool_2)
 		{
 			UpdateTimeSeriesValues();
@@ -920,35 +920,35 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 	private bool ShouldRedrawMap()
 	{
 		bool result = mainForm.ModelBridge.bool_2;
-		if (mainForm.ModelBridge.gclass313_4.IsEnabled && !string.IsNullOrEmpty(mainForm.ModelBridge.gclass313_4.Expression) && depthFunction != null && !((Control)animateOverlay).Visible)
+		if (mainForm.ModelBridge.FifthStyle.IsEnabled && !string.IsNullOrEmpty(mainForm.ModelBridge.FifthStyle.Expression) && depthFunction != null && !((Control)animateOverlay).Visible)
 		{
 			result = false;
 		}
-		if (mainForm.ModelBridge.gclass313_0.IsEnabled)
+		if (mainForm.ModelBridge.FirstStyle.IsEnabled)
 		{
 			result = false;
 		}
-		if (mainForm.ModelBridge.gclass313_1.IsEnabled)
+		if (mainForm.ModelBridge.SecondStyle.IsEnabled)
 		{
 			result = false;
 		}
-		if (mainForm.ModelBridge.gclass313_2.IsEnabled)
+		if (mainForm.ModelBridge.ThirdStyle.IsEnabled)
 		{
 			result = false;
 		}
-		if (mainForm.IsEpanetEngine() && mainForm.ModelBridge.class988_0.bool_0)
+		if (mainForm.IsEpanetEngine() && mainForm.ModelBridge.EpanetStyle.bool_0)
 		{
 			result = false;
 		}
-		if (mainForm.ModelBridge.gclass313_3.IsEnabled)
+		if (mainForm.ModelBridge.DifferenceStyle.IsEnabled)
 		{
 			result = false;
 		}
-		if (mainForm.ModelBridge.gclass313_4.IsEnabled)
+		if (mainForm.ModelBridge.FifthStyle.IsEnabled)
 		{
 			result = false;
 		}
-		if (mainForm.ModelBridge.gclass313_5.IsEnabled)
+		if (mainForm.ModelBridge.SixthStyle.IsEnabled)
 		{
 			result = false;
 		}
@@ -959,14 +959,14 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 	{
 		// Nothing is drawn while the control is hidden during playback, or when the position lies
 		// past the loaded time steps.
-		if (mainForm.ModelBridge.gclass313_0 == null || !((Control)this).Visible && AllowEdit || !animateCommand.Checked || TimeSteps == null || AnimateControl.GetCurrentValue() >= TimeSteps.Length)
+		if (mainForm.ModelBridge.FirstStyle == null || !((Control)this).Visible && AllowEdit || !animateCommand.Checked || TimeSteps == null || AnimateControl.GetCurrentValue() >= TimeSteps.Length)
 		{
 			return;
 		}
 		UpdateTimeLabel();
-		if (mainForm.ModelBridge.gclass313_4.IsEnabled)
+		if (mainForm.ModelBridge.FifthStyle.IsEnabled)
 		{
-			if (!string.IsNullOrEmpty(mainForm.ModelBridge.gclass313_4.Expression) && depthFunction != null)
+			if (!string.IsNullOrEmpty(mainForm.ModelBridge.FifthStyle.Expression) && depthFunction != null)
 			{
 				if (((Control)animateOverlay).Visible)
 				{
@@ -977,7 +977,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 					if (!((TGIS_Layer)tgis_LayerVector_0).Active)
 					{
 						((TGIS_Layer)tgis_LayerVector_0).Active = true;
-						mainForm.layerCtrl.gclass283_0.method_17(tgis_LayerVector_0);
+						mainForm.layerCtrl.gclass283_0.RefreshLayerItem(tgis_LayerVector_0);
 					}
 					foreach (CellSource item in animatedShapes)
 					{
@@ -989,19 +989,19 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				// A cell style without an expression or a depth series turns itself off instead of
 				// drawing.
-				mainForm.ModelBridge.gclass313_4.IsEnabled = false;
+				mainForm.ModelBridge.FifthStyle.IsEnabled = false;
 			}
 		}
-		if (mainForm.ModelBridge.gclass313_5.IsEnabled)
+		if (mainForm.ModelBridge.SixthStyle.IsEnabled)
 		{
 			if ((object)tgis_LayerVector_0 == null)
 			{
-				mainForm.method_10().method_43(out workLayer);
+				mainForm.GetMeshBuilder().method_43(out workLayer);
 			}
 			if ((object)tgis_LayerVector_0 != null && !((TGIS_Layer)tgis_LayerVector_0).Active && !((Control)animateOverlay).Visible)
 			{
 				((TGIS_Layer)tgis_LayerVector_0).Active = true;
-				mainForm.layerCtrl.gclass283_0.method_17(tgis_LayerVector_0);
+				mainForm.layerCtrl.gclass283_0.RefreshLayerItem(tgis_LayerVector_0);
 			}
 		}
 		if (((Control)animateOverlay).Visible)
@@ -1013,23 +1013,23 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			LayerFieldWriter.WriteTimeStep(AnimateControl.GetCurrentValue());
 		}
-		if (mainForm.ModelBridge.gclass313_0.IsEnabled)
+		if (mainForm.ModelBridge.FirstStyle.IsEnabled)
 		{
-			RefreshTimeSeriesLayers(mainForm.ModelBridge.gclass313_0.UseAbsoluteRange);
+			RefreshTimeSeriesLayers(mainForm.ModelBridge.FirstStyle.UseAbsoluteRange);
 		}
-		if (mainForm.ModelBridge.gclass313_1.IsEnabled)
+		if (mainForm.ModelBridge.SecondStyle.IsEnabled)
 		{
-			ApplyNodeTimeSeries(mainForm.ModelBridge.gclass313_1.UseAbsoluteRange);
+			ApplyNodeTimeSeries(mainForm.ModelBridge.SecondStyle.UseAbsoluteRange);
 		}
-		if (mainForm.ModelBridge.gclass313_2.IsEnabled)
+		if (mainForm.ModelBridge.ThirdStyle.IsEnabled)
 		{
-			ApplyLinkTimeSeries(mainForm.ModelBridge.gclass313_2.UseAbsoluteRange);
+			ApplyLinkTimeSeries(mainForm.ModelBridge.ThirdStyle.UseAbsoluteRange);
 		}
 		if (mainForm.IsEpanetEngine())
 		{
-			if (mainForm.ModelBridge.class988_0.bool_0)
+			if (mainForm.ModelBridge.EpanetStyle.bool_0)
 			{
-				mainForm.ModelBridge.class988_0.ApplyAnimationStep(AnimateControl.GetCurrentValue());
+				mainForm.ModelBridge.EpanetStyle.ApplyAnimationStep(AnimateControl.GetCurrentValue());
 			}
 		}
 		else
@@ -1040,7 +1040,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			RefreshAnimatedLayer();
 		}
-		else if (!mainForm.ModelBridge.bool_2 && !mainForm.ModelBridge.gclass313_3.IsEnabled)
+		else if (!mainForm.ModelBridge.bool_2 && !mainForm.ModelBridge.DifferenceStyle.IsEnabled)
 		{
 			if (!((Control)animateOverlay).Visible)
 			{

@@ -93,11 +93,11 @@ public partial class MapControl
 					gclass259_0[i] = new LayerSettings(tGIS_LayerVector, null);
 				}
 			}
-			if (mainForm.method_10().bool_4 && mainForm.method_10().method_43(out var extraLayer))
+			if (mainForm.GetMeshBuilder().bool_4 && mainForm.GetMeshBuilder().method_43(out var extraLayer))
 			{
 				gclass259_1 = new LayerSettings(extraLayer, null);
 			}
-			gclass259_2 = mainForm.method_11().CreateLayerWrapper();
+			gclass259_2 = mainForm.GetRunoffSettings().CreateLayerWrapper();
 		}
 	}
 
@@ -143,11 +143,11 @@ public partial class MapControl
 			TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)GisViewer.Get(AppConstants.ObjectTypeNames[i]);
 			gclass259_0[i].ApplyToLayer(tGIS_LayerVector);
 		}
-		if (mainForm.method_10().bool_4 && mainForm.method_10().method_43(out var extraLayer))
+		if (mainForm.GetMeshBuilder().bool_4 && mainForm.GetMeshBuilder().method_43(out var extraLayer))
 		{
 			gclass259_1.ApplyToLayer(extraLayer);
 		}
-		mainForm.method_11().ApplyLayerWrapper(gclass259_2);
+		mainForm.GetRunoffSettings().ApplyLayerWrapper(gclass259_2);
 	}
 
 	private void PushNamedLayerData()
@@ -427,7 +427,7 @@ public partial class MapControl
 		{
 			int num = mainForm.GetLayerNameIndex(((TGIS_Layer)layer).Name);
 			FieldCatalog.FieldDefinition[] array;
-			if (mainForm.IsSwmmEngine() && mainForm.method_11().method_3(layer))
+			if (mainForm.IsSwmmEngine() && mainForm.GetRunoffSettings().IsSubcatchmentLayer(layer))
 			{
 				array = gclass38_7;
 			}
@@ -528,7 +528,7 @@ public partial class MapControl
 			shape = shape.MakeEditable();
 			List<TField> fields = LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "Name");
 			TGIS_LayerVector tGIS_LayerVector2 = (TGIS_LayerVector)GisViewer.Get(AppConstants.ObjectTypeNames[0]);
-			if (mainForm.method_11().imethod_0())
+			if (mainForm.GetRunoffSettings().IsEnabled())
 			{
 				tGIS_LayerVector = (TGIS_LayerVector)GisViewer.Get("ARM Subcatchments");
 			}
@@ -610,14 +610,14 @@ public partial class MapControl
 				formSplitModel = new FormSplitModel(mainForm, this);
 				if (formSplitModel.ShowDialog() == DialogResult.OK)
 				{
-					if (!mainForm.method_6().method_0() && !mainForm.method_6().method_1())
+					if (!mainForm.GetRealtimeRunManager().method_0() && !mainForm.GetRealtimeRunManager().method_1())
 					{
 						CheckNodeConnections();
 						RunModelSplit();
 					}
 					else
 					{
-						mainForm.method_6().method_40();
+						mainForm.GetRealtimeRunManager().method_40();
 					}
 				}
 			}
@@ -771,7 +771,7 @@ public partial class MapControl
 				return true;
 			}
 		}
-		if (mainForm.method_11().imethod_0() && mainForm.method_11().imethod_10(out var extraLayer) && AppHelpers.HasSelectedShapes(extraLayer))
+		if (mainForm.GetRunoffSettings().IsEnabled() && mainForm.GetRunoffSettings().imethod_10(out var extraLayer) && AppHelpers.HasSelectedShapes(extraLayer))
 		{
 			return true;
 		}
@@ -922,7 +922,7 @@ public partial class MapControl
 			LayerOverrides overrides = new LayerOverrides(AppConstants.ObjectTypeNames[i], i);
 			dictionary.Add(overrides.LayerName(), overrides);
 		}
-		if (mainForm.method_11().imethod_0() && mainForm.method_11().imethod_10(out var tGIS_LayerVector))
+		if (mainForm.GetRunoffSettings().IsEnabled() && mainForm.GetRunoffSettings().imethod_10(out var tGIS_LayerVector))
 		{
 			dictionary.Add(((TGIS_Layer)tGIS_LayerVector).Name, new ShapeResult(((TGIS_Layer)tGIS_LayerVector).Name, -1));
 		}
@@ -944,14 +944,14 @@ public partial class MapControl
 			{
 				string text = ShapeExtensions.GetName(tGIS_LayerVector.GetShape(list[j]).MakeEditable());
 				tGIS_LayerVector.Delete(list[j]);
-				mainForm.struct37_0[i].method_9(text);
+				mainForm.shapeNameIndexes[i].Unregister(text);
 				// Project lists are offset by 3 from the object type index, the same offset the
 				// split report uses.
 				mainForm.GetProject().Lists[3 + i].Remove(text);
 			}
 			mainForm.MarkLayerDirty(i);
 		}
-		mainForm.gclass34_0.method_24();
+		mainForm.gclass34_0.PrepareProject();
 		for (int k = 0; k < 5; k++)
 		{
 			TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)GisViewer.Get(AppConstants.ObjectTypeNames[k]);
@@ -968,7 +968,7 @@ public partial class MapControl
 					}
 				}
 				tGIS_LayerVector.Delete(list[j]);
-				mainForm.struct37_0[k].method_9(text);
+				mainForm.shapeNameIndexes[k].Unregister(text);
 				mainForm.GetProject().Lists[3 + k].Remove(text);
 			}
 			mainForm.MarkLayerDirty(k);

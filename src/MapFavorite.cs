@@ -94,7 +94,7 @@ public class MapFavorite : BaseFavorite
             i++;
         }
 
-        if (mainForm.method_11().imethod_0())
+        if (mainForm.GetRunoffSettings().IsEnabled())
         {
             TGIS_LayerVector armLayer = VectorLayerExtensions.FindLayerByName(mainForm.tgis_ViewerWnd_0, "ARM Subcatchments") as TGIS_LayerVector;
             if (armLayer != null)
@@ -105,7 +105,7 @@ public class MapFavorite : BaseFavorite
                 favorite.snapshots.Add(item2);
             }
         }
-        if (mainForm.method_10().bool_4)
+        if (mainForm.GetMeshBuilder().bool_4)
         {
             TGIS_Layer cellsLayer = VectorLayerExtensions.FindLayerByName(mainForm.tgis_ViewerWnd_0, "2D cells");
             if (cellsLayer != null)
@@ -140,11 +140,11 @@ public class MapFavorite : BaseFavorite
             this.RestoreDrawOrder(viewer);
             if (!string.IsNullOrEmpty(this.basemapLayerName))
             {
-                mainForm.layerCtrl.method_7(this.basemapLayerName);
+                mainForm.layerCtrl.SelectTileLayer(this.basemapLayerName);
             }
             // The viewer lock is held while layers are toggled and moved, so the map is redrawn
             // only once, in the finally block.
-            mainForm.layerCtrl.gclass283_0.method_9();
+            mainForm.layerCtrl.gclass283_0.RefreshGallery();
         }
         finally
         {

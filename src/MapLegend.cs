@@ -77,7 +77,7 @@ internal partial class MapLegend : BaseLegend
 			this.RequestRefresh();
 			if (this.Canvas != null && !this.IsLoadingTemplate)
 			{
-				this.Canvas.method_63();
+				this.Canvas.InvalidatePageImage();
 			}
 		}
 	}
@@ -301,7 +301,7 @@ internal partial class MapLegend : BaseLegend
 		{
 			if (this.Canvas != null)
 			{
-				this.Canvas.method_51(false);
+				this.Canvas.IsSuspended = false;
 			}
 			// Icons with no description are left out; icons sharing an image key and rotation
 			// appear once, first on the page winning.
@@ -365,7 +365,7 @@ internal partial class MapLegend : BaseLegend
 		{
 			if (this.Canvas != null)
 			{
-				this.Canvas.method_49(false);
+				this.Canvas.IsLocked = false;
 			}
 			// Markers are ordered by sequence number; a duplicate number keeps the first marker
 			// found.

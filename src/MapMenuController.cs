@@ -180,8 +180,8 @@ internal class MapMenuController
             if (this.formMain.IsSwmmEngine())
             {
                 isLookupLayer = layerType == 2;
-                isLinked = (!this.formMain.method_7().bool_0 ? false : this.formMain.method_7().method_16(layer));
-                canPickOutlet = (!this.formMain.method_11().method_3(layer) ? layerType == 0 : true);
+                isLinked = (!this.formMain.GetTransectManager().bool_0 ? false : this.formMain.GetTransectManager().method_16(layer));
+                canPickOutlet = (!this.formMain.GetRunoffSettings().IsSubcatchmentLayer(layer) ? layerType == 0 : true);
             }
             hasSelection = AppHelpers.HasSelectedShapes(layer);
             if (AppHelpers.HasSingleSelectedShape(layer))
@@ -194,7 +194,7 @@ internal class MapMenuController
                 partCount = shape.GetNumParts();
                 // The polygon flag is set only under the SWMM engine and only when
                 // method_10().bool_4 is true; otherwise it stays false.
-                if ((!this.formMain.IsSwmmEngine() ? false : this.formMain.method_10().bool_4))
+                if ((!this.formMain.IsSwmmEngine() ? false : this.formMain.GetMeshBuilder().bool_4))
                 {
                     isPolygonShape = shape.ShapeType == TatukGIS.NDK.TGIS_ShapeType.Polygon;
                 }
@@ -386,9 +386,9 @@ internal class MapMenuController
             List<LayerLinks> layerLinks = LinkToSelection.CollectLinkedLayers();
             // The panel is opened first if it is hidden, before the graph receives the linked
             // layers.
-            if (!this.formMain.gclass280_2.Visible)
+            if (!this.formMain.draggableTab3.Visible)
             {
-                this.formMain.gclass280_2.method_7();
+                this.formMain.draggableTab3.Activate();
             }
             this.formMain.Graph.method_276();
             this.formMain.Graph.method_283(layerLinks);

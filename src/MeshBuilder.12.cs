@@ -69,7 +69,7 @@ internal partial class MeshBuilder
                     this.mainForm.tgis_ViewerWnd_0.Items[index] = cellLayer;
                     // The layer control is refreshed only after a real move, so its list matches
                     // the new viewer order.
-                    this.mainForm.layerCtrl.gclass283_0.method_9();
+                    this.mainForm.layerCtrl.gclass283_0.RefreshGallery();
                 }
             }
         }
@@ -97,7 +97,7 @@ internal partial class MeshBuilder
         if (!layerVect.Active)
         {
             layerVect.Active = true;
-            this.mainForm.layerCtrl.gclass283_0.method_17(layerVect);
+            this.mainForm.layerCtrl.gclass283_0.RefreshLayerItem(layerVect);
         }
         // Hides the tagged sections on the other layers so they do not draw over the coloured
         // cells.
@@ -139,7 +139,7 @@ internal partial class MeshBuilder
         if (!layerVect.Active)
         {
             layerVect.Active = true;
-            this.mainForm.layerCtrl.gclass283_0.method_17(layerVect);
+            this.mainForm.layerCtrl.gclass283_0.RefreshLayerItem(layerVect);
         }
         this.HideTaggedSections();
 
@@ -167,7 +167,7 @@ internal partial class MeshBuilder
         if (!layerVect.Active)
         {
             layerVect.Active = true;
-            this.mainForm.layerCtrl.gclass283_0.method_17(layerVect);
+            this.mainForm.layerCtrl.gclass283_0.RefreshLayerItem(layerVect);
         }
 
         HideTaggedSections();
@@ -213,7 +213,7 @@ internal partial class MeshBuilder
         if (!layerVect.Active)
         {
             layerVect.Active = true;
-            this.mainForm.layerCtrl.gclass283_0.method_17(layerVect);
+            this.mainForm.layerCtrl.gclass283_0.RefreshLayerItem(layerVect);
         }
         HideTaggedSections();
 
@@ -279,7 +279,7 @@ internal partial class MeshBuilder
 
         this.HideTaggedSections();
         layerVect.Active = false;
-        this.mainForm.layerCtrl.gclass283_0.method_17(layerVect);
+        this.mainForm.layerCtrl.gclass283_0.RefreshLayerItem(layerVect);
         this.mainForm.RefreshViewer();
     }
 
@@ -500,7 +500,7 @@ internal partial class MeshBuilder
     /// </summary>
     public void SyncPropertyVisibility(TGIS_LayerVector inLayer, string inPropName, CustomProperty customProperty, string typeValue)
     {
-        if (!(FormMain.HasResults && this.mainForm.IsSwmmEngine() && this.mainForm.method_10().IsEnabled && inLayer != null && inLayer.Name == this.mainForm.method_10().LayerName && AppHelpers.EqualsIgnoreCaseTrimmed(inPropName, SampleFields()[0].ShortName)))
+        if (!(FormMain.HasResults && this.mainForm.IsSwmmEngine() && this.mainForm.GetMeshBuilder().IsEnabled && inLayer != null && inLayer.Name == this.mainForm.GetMeshBuilder().LayerName && AppHelpers.EqualsIgnoreCaseTrimmed(inPropName, SampleFields()[0].ShortName)))
         {
             return;
         }

@@ -122,11 +122,11 @@ internal partial class MeshBuilder
 		if (fields == HeadFields())
 		{
 			Type type = typeof(float);
-			if (mainForm.method_10().gclass38_10 != null)
+			if (mainForm.GetMeshBuilder().gclass38_10 != null)
 			{
-				for (int j = 0; j < mainForm.method_10().gclass38_10.Length; j++)
+				for (int j = 0; j < mainForm.GetMeshBuilder().gclass38_10.Length; j++)
 				{
-					FieldCatalog.FieldDefinition field = mainForm.method_10().gclass38_10[j];
+					FieldCatalog.FieldDefinition field = mainForm.GetMeshBuilder().gclass38_10[j];
 					string resultFieldName = field.ShortName;
 					if (!extraFields.ContainsKey(resultFieldName))
 					{
@@ -318,7 +318,7 @@ internal partial class MeshBuilder
 			return;
 		}
 		shape.SetField(StyleField, MeshTypes()[3][0]);
-		if (mainForm.method_7().method_46(DemLayerName, out var raster) && raster != null)
+		if (mainForm.GetTransectManager().method_46(DemLayerName, out var raster) && raster != null)
 		{
 			TGIS_Point point = shape.GetPoint(0, 0);
 			double value = SampleRasterOrDefault(raster, point, 0.0);
@@ -351,12 +351,12 @@ internal partial class MeshBuilder
 		string details = string.Format(Localizer2.GetLocalizedString("8480"), current, text);
 		text = string.Format(Localizer2.GetLocalizedString("8481"), limit, text);
 		TaskDialog dialog = new TaskDialog(mainForm);
-		dialog.method_8(0, null, Localizer2.GetLocalizedString("8482"), Localizer2.GetLocalizedString("8483"));
-		dialog.method_8(1, null, Localizer2.GetLocalizedString("8484"), details);
-		dialog.method_10(string.Empty, text, null, (Nevron.UI.WinForm.Controls.TaskDialogButtons)2, 0);
+		dialog.AddButtonWithDetail(0, null, Localizer2.GetLocalizedString("8482"), Localizer2.GetLocalizedString("8483"));
+		dialog.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("8484"), details);
+		dialog.ConfigureDialogWithDetails(string.Empty, text, null, (Nevron.UI.WinForm.Controls.TaskDialogButtons)2, 0);
 		// Choice 0 opens the options editor and returns false. Choice 1 accepts and continues. Any
 		// other result cancels.
-		switch (dialog.method_11())
+		switch (dialog.ShowDialog())
 		{
 		case 0:
 			mainForm.gclass27_0.ShowOptionsEditor(3, false);
@@ -453,11 +453,11 @@ internal partial class MeshBuilder
 			string details = string.Format(Localizer2.GetLocalizedString("8485"), result);
 			s = string.Format(Localizer2.GetLocalizedString("8486"), step);
 			dialog = new TaskDialog(mainForm);
-			dialog.method_8(0, null, Localizer2.GetLocalizedString("8487"), Localizer2.GetLocalizedString("8488"));
-			dialog.method_8(1, null, Localizer2.GetLocalizedString("8484"), details);
-			dialog.method_10(string.Empty, s, null, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
-			dialog.method_6(Localizer2.GetLocalizedString("5551"));
-			choice = dialog.method_11();
+			dialog.AddButtonWithDetail(0, null, Localizer2.GetLocalizedString("8487"), Localizer2.GetLocalizedString("8488"));
+			dialog.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("8484"), details);
+			dialog.ConfigureDialogWithDetails(string.Empty, s, null, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
+			dialog.SetVerificationText(Localizer2.GetLocalizedString("5551"));
+			choice = dialog.ShowDialog();
 		}
 		else
 		{
@@ -471,7 +471,7 @@ internal partial class MeshBuilder
 		case 0:
 			// Setting HasInitialized to false and remembering the choice only happens when the
 			// dialog's method_0 returns true. Otherwise the dialog appears again next time.
-			if (dialog != null && dialog.method_0())
+			if (dialog != null && dialog.VerificationChecked)
 			{
 				HasInitialized = false;
 				lastSelectedRow = choice;
@@ -479,7 +479,7 @@ internal partial class MeshBuilder
 			mainForm.gclass27_0.ShowOptionsEditor(2, false);
 			break;
 		case 1:
-			if (dialog != null && dialog.method_0())
+			if (dialog != null && dialog.VerificationChecked)
 			{
 				HasInitialized = false;
 				lastSelectedRow = choice;
@@ -502,13 +502,13 @@ internal partial class MeshBuilder
 		if (isCalculating)
 		{
 			dialog = new TaskDialog(mainForm);
-			dialog.method_8(0, null, Localizer2.GetLocalizedString("8517"), Localizer2.GetLocalizedString("8518"));
+			dialog.AddButtonWithDetail(0, null, Localizer2.GetLocalizedString("8517"), Localizer2.GetLocalizedString("8518"));
 			text = string.Format(Localizer2.GetLocalizedString("8519"), text);
-			dialog.method_8(1, null, Localizer2.GetLocalizedString("8484"), text);
+			dialog.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("8484"), text);
 			text = Localizer2.GetLocalizedString("8520");
-			dialog.method_10(string.Empty, text, null, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
-			dialog.method_6(Localizer2.GetLocalizedString("5551"));
-			choice = dialog.method_11();
+			dialog.ConfigureDialogWithDetails(string.Empty, text, null, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
+			dialog.SetVerificationText(Localizer2.GetLocalizedString("5551"));
+			choice = dialog.ShowDialog();
 		}
 		else
 		{
@@ -518,7 +518,7 @@ internal partial class MeshBuilder
 		switch (choice)
 		{
 		case 0:
-			if (dialog != null && dialog.method_0())
+			if (dialog != null && dialog.VerificationChecked)
 			{
 				isCalculating = false;
 				lastSelectedColumn = choice;
@@ -526,7 +526,7 @@ internal partial class MeshBuilder
 			mainForm.gclass27_0.ShowOptionsEditor(3, false);
 			break;
 		case 1:
-			if (dialog != null && dialog.method_0())
+			if (dialog != null && dialog.VerificationChecked)
 			{
 				isCalculating = false;
 				lastSelectedColumn = choice;
@@ -548,13 +548,13 @@ internal partial class MeshBuilder
 		if (IsInitialized)
 		{
 			dialog = new TaskDialog(mainForm);
-			dialog.method_8(0, null, Localizer2.GetLocalizedString("1433"), Localizer2.GetLocalizedString("6540"));
+			dialog.AddButtonWithDetail(0, null, Localizer2.GetLocalizedString("1433"), Localizer2.GetLocalizedString("6540"));
 			text = Localizer2.GetLocalizedString("3713");
-			dialog.method_8(1, null, Localizer2.GetLocalizedString("8484"), text);
+			dialog.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("8484"), text);
 			text = Localizer2.GetLocalizedString("4729");
-			dialog.method_10(string.Empty, text, null, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
-			dialog.method_6(Localizer2.GetLocalizedString("5551"));
-			choice = dialog.method_11();
+			dialog.ConfigureDialogWithDetails(string.Empty, text, null, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
+			dialog.SetVerificationText(Localizer2.GetLocalizedString("5551"));
+			choice = dialog.ShowDialog();
 		}
 		else
 		{
@@ -564,7 +564,7 @@ internal partial class MeshBuilder
 		switch (choice)
 		{
 		case 0:
-			if (dialog != null && dialog.method_0())
+			if (dialog != null && dialog.VerificationChecked)
 			{
 				IsInitialized = false;
 				pendingIndex = choice;
@@ -572,7 +572,7 @@ internal partial class MeshBuilder
 			mainForm.gclass27_0.ShowOptionsEditor(5, false);
 			break;
 		case 1:
-			if (dialog != null && dialog.method_0())
+			if (dialog != null && dialog.VerificationChecked)
 			{
 				IsInitialized = false;
 				pendingIndex = choice;
@@ -590,12 +590,12 @@ internal partial class MeshBuilder
 		}
 		TaskDialog dialog = new TaskDialog(mainForm);
 		string text = Localizer2.GetLocalizedString("10815");
-		dialog.method_8(0, null, text, Localizer2.GetLocalizedString("6540"));
+		dialog.AddButtonWithDetail(0, null, text, Localizer2.GetLocalizedString("6540"));
 		text = Localizer2.GetLocalizedString("10816");
-		dialog.method_8(1, null, Localizer2.GetLocalizedString("8484"), text);
+		dialog.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("8484"), text);
 		text = Localizer2.GetLocalizedString("10817");
-		dialog.method_10(string.Empty, text, null, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
-		switch (dialog.method_11())
+		dialog.ConfigureDialogWithDetails(string.Empty, text, null, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
+		switch (dialog.ShowDialog())
 		{
 		case 0:
 			mainForm.gclass27_0.ShowOptionsEditor(5, false);
@@ -618,16 +618,16 @@ internal partial class MeshBuilder
 		{
 			TaskDialog dialog = new TaskDialog(mainForm);
 			string text = Localizer2.GetLocalizedString("7747");
-			dialog.method_8(0, null, Localizer2.GetLocalizedString("696"), text);
+			dialog.AddButtonWithDetail(0, null, Localizer2.GetLocalizedString("696"), text);
 			text = Localizer2.GetLocalizedString("4219");
-			dialog.method_8(1, null, Localizer2.GetLocalizedString("8484"), text);
+			dialog.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("8484"), text);
 			text = Localizer2.GetLocalizedString("4209");
-			dialog.method_10(string.Empty, text, null, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
-			dialog.method_6(Localizer2.GetLocalizedString("5551"));
+			dialog.ConfigureDialogWithDetails(string.Empty, text, null, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
+			dialog.SetVerificationText(Localizer2.GetLocalizedString("5551"));
 			// The result is stored in flowUnits, but it is the dialog choice: 0 opens the options
 			// editor, 1 continues, and anything else cancels.
-			flowUnits = dialog.method_11();
-			if (dialog.method_0())
+			flowUnits = dialog.ShowDialog();
+			if (dialog.VerificationChecked)
 			{
 				IsReady = false;
 				cachedIndex = flowUnits;
@@ -651,11 +651,11 @@ internal partial class MeshBuilder
 	internal void ValidateEditValue(TGIS_LayerVector layer, string fieldName, ref string value, out string error)
 	{
 		error = null;
-		if (!FormMain.HasResults || !mainForm.IsSwmmEngine() || !mainForm.method_10().IsEnabled || layer == null)
+		if (!FormMain.HasResults || !mainForm.IsSwmmEngine() || !mainForm.GetMeshBuilder().IsEnabled || layer == null)
 		{
 			return;
 		}
-		if (layer.Name == mainForm.method_10().LayerName)
+		if (layer.Name == mainForm.GetMeshBuilder().LayerName)
 		{
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, SampleFields()[0].ShortName))
 			{
@@ -698,7 +698,7 @@ internal partial class MeshBuilder
 		}
 		else
 		{
-			if (!AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, mainForm.method_10().GetObstructionLayerName()) || !AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, OutletFields()[4].ShortName))
+			if (!AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, mainForm.GetMeshBuilder().GetObstructionLayerName()) || !AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, OutletFields()[4].ShortName))
 			{
 				return;
 			}
@@ -737,14 +737,14 @@ internal partial class MeshBuilder
 				mainForm.Graph.method_324(false);
 			}
 			string settingsPath = GetSettingsFilePath(layerVector);
-			FileType fileType = mainForm.GetContext().method_3(settingsPath);
+			FileType fileType = mainForm.GetContext().FindByPath(settingsPath);
 			if (fileType != null)
 			{
 				// The layer reference is cleared before the file entry is removed and the settings
 				// file is deleted.
 				fileType.tgis_LayerVector_0 = null;
 			}
-			mainForm.GetContext().method_5(settingsPath);
+			mainForm.GetContext().RemoveByPath(settingsPath);
 			mainForm.Graph.method_183(fileType);
 			if (File.Exists(settingsPath))
 			{
@@ -771,7 +771,7 @@ internal partial class MeshBuilder
 		{
 			AppHelpers.ShowWaitCursor();
 			BuildFieldDefinitions(true);
-			if (!mainForm.method_10().TryGetCellLayer(out var layerVector))
+			if (!mainForm.GetMeshBuilder().TryGetCellLayer(out var layerVector))
 			{
 				return;
 			}
@@ -804,7 +804,7 @@ internal partial class MeshBuilder
 				FunctionType function;
 				// Any function that cannot be found stops the build, but finally still flushes the
 				// log and refreshes the views.
-				if (!mainForm.method_10().TryFindFunction(AppConstants.SaveMenuLabel, AppConstants.MessageTitleText, true, builder.Log, out function))
+				if (!mainForm.GetMeshBuilder().TryFindFunction(AppConstants.SaveMenuLabel, AppConstants.MessageTitleText, true, builder.Log, out function))
 				{
 					return;
 				}
@@ -844,7 +844,7 @@ internal partial class MeshBuilder
 				if (fileType.Fns.Count > 0)
 				{
 					fileType.ImportData();
-					mainForm.GetContext().method_13(fileType);
+					mainForm.GetContext().ReplaceFile(fileType);
 				}
 				fileType.tgis_LayerVector_0 = nodeLayer;
 				ProjectFile.SaveLayerSafely(nodeLayer);
@@ -988,7 +988,7 @@ internal partial class MeshBuilder
 				}
 			}
 			ProjectFile.SaveLayerProperties(layer, true);
-			mainForm.GIStable.method_255(layer.Name);
+			mainForm.GIStable.RemoveViewState(layer.Name);
 		}
 		// The node layer is handled even when no cell layer was found.
 		if (!TryGetNodeLayer(out layer, out var message))
@@ -1009,6 +1009,6 @@ internal partial class MeshBuilder
 			}
 		}
 		ProjectFile.SaveLayerProperties(layer, true);
-		mainForm.GIStable.method_255(layer.Name);
+		mainForm.GIStable.RemoveViewState(layer.Name);
 	}
 }

@@ -131,7 +131,7 @@ internal partial class MeshBuilder {
                 // Layer properties are saved only after every field rename in the loop has
                 // finished.
                 ProjectFile.SaveLayerProperties(cellLayer, true);
-                mainForm.GIStable.method_255(cellLayer.Name);
+                mainForm.GIStable.RemoveViewState(cellLayer.Name);
             }
             // The result layer holds only the max and average fields, so it builds a shorter pair
             // of key lists.
@@ -156,7 +156,7 @@ internal partial class MeshBuilder {
                     ProjectLayerSync.RenameOrAddField(resultLayer, oldKeys[i], newKeys[i], 32, 5);
                 }
                 ProjectFile.SaveLayerProperties(resultLayer, true);
-                mainForm.GIStable.method_255(resultLayer.Name);
+                mainForm.GIStable.RemoveViewState(resultLayer.Name);
             }
         }
     }
@@ -380,12 +380,12 @@ internal partial class MeshBuilder {
         }
         if (mainForm.tgis_ViewerWnd_0.Get(layerName) is TGIS_LayerVector layer)
         {
-            Dictionary<string, int> loadedFiles = mainForm.GetContext().method_11();
+            Dictionary<string, int> loadedFiles = mainForm.GetContext().BuildPathIndex();
             string path = layer.Path;
             for (int i = 0; i < mainForm.gclass1_0.Scenarios.Count; i++)
             {
                 // Skips the current scenario, whose file is already open.
-                if (!AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.gclass1_0.Scenarios[i].method_12(), mainForm.gclass1_0.InputFilePath))
+                if (!AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.gclass1_0.Scenarios[i].InputPath, mainForm.gclass1_0.InputFilePath))
                 {
                     string tsbPath = mainForm.gclass1_0.Scenarios[i].gclass1_0.GetScenarioTsbPath(path);
                     // Files that are missing or already loaded are skipped, which keeps a path

@@ -352,7 +352,7 @@ internal partial class MeshBuilder
 			// The "Length" field receives Depth and "Geom2" receives Span; the in-memory Length is
 			// not written.
 			Shape.SetField("Length", Depth);
-			AppContext.MainForm.method_470(Shape, "Geom2", Span, true, fields, false);
+			AppContext.MainForm.SetShapeAttribute(Shape, "Geom2", Span, true, fields, false);
 		}
 	}
 

@@ -246,7 +246,7 @@ internal partial class MeshBuilder
             }
             names.Add(linkName);
             linkLayer.Delete(linkIds[i]);
-            formMain.struct37_0[5].method_9(linkName);
+            formMain.shapeNameIndexes[5].Unregister(linkName);
         }
         // The project-level updates run once for the whole batch, and are skipped when nothing was
         // deleted.

@@ -594,7 +594,7 @@ partial class MeshBuilder {
         if (this.mainForm.GetProject().Lists[4].ContainsKey(junctionName)) {
             this.mainForm.GetProject().Lists[4].Remove(junctionName);
         }
-        this.mainForm.struct37_0[1].method_9(junctionName);
+        this.mainForm.shapeNameIndexes[1].Unregister(junctionName);
     }
     /// <summary>
     /// Places the 2D conduit in the layer and gives it field values for the modified cells.
@@ -830,7 +830,7 @@ partial class MeshBuilder {
         try {
             if (BuildMesh(selectedIds) && BuildConduitShapes()) {
                 meshTool.AddConduitsToProject();
-                formMain.gclass34_0.method_24();
+                formMain.gclass34_0.PrepareProject();
                 ProcessSelectedBoundaries();
                 AssignLinkNodes();
                 formMain.RefreshViewer();
@@ -842,7 +842,7 @@ partial class MeshBuilder {
                 if (RemoveOrphanCells()) {
                     RefreshLinkRecords(null);
                 }
-                formMain.gclass34_0.method_24();
+                formMain.gclass34_0.PrepareProject();
                 formMain.MarkLayerDirty(1);
                 formMain.MarkLayerDirty(5);
                 flag = true;

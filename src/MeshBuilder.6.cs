@@ -74,7 +74,7 @@ internal partial class MeshBuilder {
                     var elevation = Math.Round(radiusSum / entries.Count, 3);
                     cell.SetField(ElevationField, elevation);
                     var junName = AppHelpers.GetShapeFieldString(cell, JunctionNameField);
-                    var junction = mainForm.struct37_0[AppConstants.JunctionsIndex].method_12(junName);
+                    var junction = mainForm.shapeNameIndexes[AppConstants.JunctionsIndex].GetEditableShape(junName);
                     // A cell without a matching junction still gets its elevation. The continue
                     // skips the progress count for that cell, so the bar can lag behind.
                     if (junction == null) { continue; }
@@ -291,8 +291,8 @@ internal partial class MeshBuilder {
             var conduits = py2DCreateMesh_0.Conduits;
             try {
                 if (conduits.Count == 0) { return; }
-                if (!string.IsNullOrEmpty(mainForm.method_10().method_0()))
-                    boundaryLayer = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(mainForm.method_10().method_0());
+                if (!string.IsNullOrEmpty(mainForm.GetMeshBuilder().method_0()))
+                    boundaryLayer = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(mainForm.GetMeshBuilder().method_0());
                 if (boundaryLayer == null) { return; }
                 var boundaryIds = AppHelpers.GetAllShapeIds(boundaryLayer);
                 if (boundaryIds.Count == 0) { return; }
@@ -555,7 +555,7 @@ internal partial class MeshBuilder {
             var threshold = AppHelpers.ToDoubleOrZero(polygon.GetField(ResolutionField)) / 2.0;
             if (threshold == 0.0)
                 return;
-            var progress = new ProgressCounter(Localizer2.GetLocalizedString("1903"), mainForm.struct37_0[AppConstants.JunctionsIndex].method_0(), false);
+            var progress = new ProgressCounter(Localizer2.GetLocalizedString("1903"), mainForm.shapeNameIndexes[AppConstants.JunctionsIndex].Count(), false);
             var nodeNames = new Dictionary<string, int>();
             var nodes = CollectPolygonNodes(polygon, nodeNames, progress);
             if (nodes.Count == 0)

@@ -78,7 +78,7 @@ internal partial class MeshBuilder
 			}
 		}
 		mainForm.GetProject().Lists[8].Remove(link.ID);
-		mainForm.struct37_0[5].method_10(link.ID);
+		mainForm.shapeNameIndexes[5].DeleteByName(link.ID);
 	}
 
 	/// <summary>
@@ -596,7 +596,7 @@ internal partial class MeshBuilder
 		AppHelpers.CopyStringArray(mainForm.GetProject().DefProp[objectType].Data, node.Data);
 		// The layer slot is the object type minus 3.
 		int layerSlot = objectType - 3;
-		mainForm.struct37_0[layerSlot].method_7(shape, name);
+		mainForm.shapeNameIndexes[layerSlot].Register(shape, name);
 		node.SyncPositionFromShape(shape);
 		shape = shape.MakeEditable();
 		shape.SetField("Name", node.ID);
@@ -693,45 +693,45 @@ internal partial class MeshBuilder
 	/// </summary>
 	private void ApplyArrowColor(Pen pen, double value)
 	{
-		bool noColorSettings = mainForm.ModelBridge.gclass313_5 == null;
+		bool noColorSettings = mainForm.ModelBridge.SixthStyle == null;
 		if (!noColorSettings)
 		{
-			bool useThreshold = mainForm.ModelBridge.gclass313_5.bool_3;
+			bool useThreshold = mainForm.ModelBridge.SixthStyle.bool_3;
 			if (useThreshold)
 			{
-				bool belowThreshold = value < mainForm.ModelBridge.gclass313_5.double_0;
+				bool belowThreshold = value < mainForm.ModelBridge.SixthStyle.double_0;
 				if (belowThreshold)
 				{
-					pen.Color = mainForm.ModelBridge.gclass313_5.color_0;
+					pen.Color = mainForm.ModelBridge.SixthStyle.color_0;
 				}
 				else
 				{
-					pen.Color = mainForm.ModelBridge.gclass313_5.color_1;
+					pen.Color = mainForm.ModelBridge.SixthStyle.color_1;
 				}
 			}
 			else
 			{
-				bool useMidColor = this.mainForm.ModelBridge.gclass313_5.bool_2;
+				bool useMidColor = this.mainForm.ModelBridge.SixthStyle.bool_2;
 				if (useMidColor)
 				{
 					bool flag3 = value <= this.MinLevel;
 					if (flag3)
 					{
-						pen.Color = mainForm.ModelBridge.gclass313_5.color_0;
+						pen.Color = mainForm.ModelBridge.SixthStyle.color_0;
 					}
 					else
 					{
 						bool flag4 = value >= this.MaxLevel;
 						if (flag4)
 						{
-							pen.Color = mainForm.ModelBridge.gclass313_5.color_1;
+							pen.Color = mainForm.ModelBridge.SixthStyle.color_1;
 						}
 						else
 						{
 							bool flag5 = value == this.MidLevel;
 							if (flag5)
 							{
-								pen.Color = mainForm.ModelBridge.gclass313_5.color_3;
+								pen.Color = mainForm.ModelBridge.SixthStyle.color_3;
 							}
 							else
 							{
@@ -742,8 +742,8 @@ internal partial class MeshBuilder
 									// value 2.5 gives t = 0.5, halfway between color_0 and
 									// color_3.
 									double fraction = (value - this.MinLevel) / (this.MidLevel - this.MinLevel);
-									Color lowColor = mainForm.ModelBridge.gclass313_5.color_0;
-									Color midColor = mainForm.ModelBridge.gclass313_5.color_3;
+									Color lowColor = mainForm.ModelBridge.SixthStyle.color_0;
+									Color midColor = mainForm.ModelBridge.SixthStyle.color_3;
 									double lowMidRed = (double)lowColor.R + (double)(midColor.R - lowColor.R) * fraction;
 									double lowMidGreen = (double)lowColor.G + (double)(midColor.G - lowColor.G) * fraction;
 									double lowMidBlue = (double)lowColor.B + (double)(midColor.B - lowColor.B) * fraction;
@@ -784,8 +784,8 @@ internal partial class MeshBuilder
 								else
 								{
 									double upperFraction = (value - this.MidLevel) / (this.MaxLevel - this.MidLevel);
-									Color midColor2 = mainForm.ModelBridge.gclass313_5.color_3;
-									Color highColor = mainForm.ModelBridge.gclass313_5.color_1;
+									Color midColor2 = mainForm.ModelBridge.SixthStyle.color_3;
+									Color highColor = mainForm.ModelBridge.SixthStyle.color_1;
 									double midHighRed = (double)midColor2.R + (double)(highColor.R - midColor2.R) * upperFraction;
 									double midHighGreen = (double)midColor2.G + (double)(highColor.G - midColor2.G) * upperFraction;
 									double midHighBlue = (double)midColor2.B + (double)(highColor.B - midColor2.B) * upperFraction;
@@ -830,22 +830,22 @@ internal partial class MeshBuilder
 					bool flag19 = value <= this.MinLevel;
 					if (flag19)
 					{
-						pen.Color = mainForm.ModelBridge.gclass313_5.color_0;
+						pen.Color = mainForm.ModelBridge.SixthStyle.color_0;
 					}
 					else
 					{
 						bool flag20 = value >= this.MaxLevel;
 						if (flag20)
 						{
-							pen.Color = mainForm.ModelBridge.gclass313_5.color_1;
+							pen.Color = mainForm.ModelBridge.SixthStyle.color_1;
 						}
 						else
 						{
 							// Example: Min 0, Max 10, value 2 gives t = 0.2, so each channel moves
 							// 20% from color_0 toward color_1.
 							double rangeFraction = (value - this.MinLevel) / (this.MaxLevel - this.MinLevel);
-							Color lowColor = mainForm.ModelBridge.gclass313_5.color_0;
-							Color highColor = mainForm.ModelBridge.gclass313_5.color_1;
+							Color lowColor = mainForm.ModelBridge.SixthStyle.color_0;
+							Color highColor = mainForm.ModelBridge.SixthStyle.color_1;
 							double red = (double)lowColor.R + (double)(highColor.R - lowColor.R) * rangeFraction;
 							double green = (double)lowColor.G + (double)(highColor.G - lowColor.G) * rangeFraction;
 							double blue = (double)lowColor.B + (double)(highColor.B - lowColor.B) * rangeFraction;

@@ -1626,7 +1626,7 @@ internal partial class ModelConstants
 	/// </summary>
 	internal static string GetElevationLabel(int groupIndex)
 	{
-		if (AppContext.MainForm.method_636())
+		if (AppContext.MainForm.IsEpanetEngine())
 		{
 			if (groupIndex == 1)
 			{
@@ -1643,7 +1643,7 @@ internal partial class ModelConstants
 	/// </summary>
 	internal static string ToLegacyTitle(string name, bool force = false)
 	{
-		if (!force && !AppContext.MainForm.method_636())
+		if (!force && !AppContext.MainForm.IsEpanetEngine())
 		{
 			return name;
 		}
@@ -1656,7 +1656,7 @@ internal partial class ModelConstants
 	/// </summary>
 	internal static string ToShortTitle(string name, bool force = false)
 	{
-		if (AppContext.MainForm.method_636() || force)
+		if (AppContext.MainForm.IsEpanetEngine() || force)
 		{
 			return name?.Replace(SwmmText, Epanet2Text);
 		}

@@ -38,7 +38,7 @@ internal class ModelExporter
         {
             TGIS_Shape shape = Links[i].GetLinkShape();
             ConduitLink link = new ConduitLink();
-            if (!formMain.gclass34_0.method_19(shape, link))
+            if (!formMain.gclass34_0.LoadConduit(shape, link))
             {
                 // Returning here leaves earlier records in the lists, and no node records or part
                 // indices are built.
@@ -51,7 +51,7 @@ internal class ModelExporter
         {
             TGIS_Shape shape = Nodes[i].GetShape();
             NodeElevationData node = new NodeElevationData();
-            if (!formMain.gclass34_0.method_21(shape, node, true))
+            if (!formMain.gclass34_0.LoadNode(shape, node, true))
             {
                 return;
             }
@@ -73,8 +73,8 @@ internal class ModelExporter
         NodeElevationData endNodeData = new NodeElevationData();
         // The result of this call is not checked, so the end node's record is added even when it
         // cannot be read.
-        formMain.gclass34_0.method_21(endShape, endNodeData, true);
+        formMain.gclass34_0.LoadNode(endShape, endNodeData, true);
         NodeRecords.Add(endNodeData);
-        formMain.gclass34_0.method_16(endNodeData, dictionary);
+        formMain.gclass34_0.AddConnectedConduits(endNodeData, dictionary);
     }
 }

@@ -88,7 +88,7 @@ internal class MultiProcessingTSWorker
 	/// </summary>
 	private string Exchange(string text, bool isError)
 	{
-		FormProcessTS dialog = formMain.gclass309_0.ProcessTimeSeriesDialog;
+		FormProcessTS dialog = formMain.radarDataManager.ProcessTimeSeriesDialog;
 		if (dialog != null && !dialog.IsDisposed)
 		{
 			string next;

@@ -308,11 +308,11 @@ public class NewPage : MyPopup, IToggle
 				// sourceFiles and targetFiles stay index-aligned, and the stream array has one
 				// slot per source file.
 				array = new FileStream[sourceFiles.Count];
-				// When Backstage.smethod_24 returns true, the handler returns early and no file is
+				// When Backstage.LockFiles returns true, the handler returns early and no file is
 				// moved; the streams it opened are passed to smethod_23.
-				if (Backstage.smethod_24(errors, sourceFiles, array))
+				if (Backstage.LockFiles(errors, sourceFiles, array))
 				{
-					Backstage.smethod_23(array);
+					Backstage.CloseStreams(array);
 					return;
 				}
 				for (index = 0; index < sourceFiles.Count; index++)
@@ -402,9 +402,9 @@ public class NewPage : MyPopup, IToggle
 					array = new FileStream[files.Count];
 					// A true result cancels the delete before any file is removed, the same way as
 					// in the rename.
-					if (Backstage.smethod_24(errors, files, array))
+					if (Backstage.LockFiles(errors, files, array))
 					{
-						Backstage.smethod_23(array);
+						Backstage.CloseStreams(array);
 						return;
 					}
 					for (index = 0; index < files.Count; index++)
@@ -604,7 +604,7 @@ public class NewPage : MyPopup, IToggle
 		{
 			// Paired with the method_71 and method_70 calls in finally, so the canvas calls are
 			// balanced whichever branch runs or throws.
-			page.Canvas.method_69();
+			page.Canvas.SuspendRefresh();
 			if (layoutIndex == 0)
 			{
 				page.SetLandscape(true);
@@ -858,9 +858,9 @@ public class NewPage : MyPopup, IToggle
 		finally
 		{
 			page.ResizeToPaper();
-			page.Canvas.method_71();
-			page.Canvas.method_70();
-			page.Canvas.method_34();
+			page.Canvas.ToggleSuspended();
+			page.Canvas.ResumeRefresh();
+			page.Canvas.ResetView();
 			page.RefreshLayout();
 			page.RunBackgroundRefresh();
 		}

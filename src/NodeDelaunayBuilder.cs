@@ -251,7 +251,7 @@ class NodeDelaunayBuilder
         {
             this.samplers[index2].ValueCache = new object[4];
             this.samplers[index2].ObjectBuffer = new object[4];
-            this.samplers[index2].ValueBuffer = new double[formMain.method_10().gclass38_10.Length];
+            this.samplers[index2].ValueBuffer = new double[formMain.GetMeshBuilder().gclass38_10.Length];
         }
     }
     private TGIS_LayerVector CreateCenterLayer(TGIS_LayerVector sourceLayer, string layerName)
@@ -471,9 +471,9 @@ class NodeDelaunayBuilder
         Dictionary<long, int> keptIds = (Dictionary<long, int>)null;
         List<long> hits = (List<long>)null;
         int hitIndex = 0;
-        if (!string.IsNullOrEmpty(this.formMain.method_10().GetObstructionLayerName()))
+        if (!string.IsNullOrEmpty(this.formMain.GetMeshBuilder().GetObstructionLayerName()))
         {
-            TGIS_LayerVector obstructionLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(this.formMain.method_10().GetObstructionLayerName());
+            TGIS_LayerVector obstructionLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(this.formMain.GetMeshBuilder().GetObstructionLayerName());
             if (obstructionLayer != null)
             {
                 List<long> listIds = AppHelpers.GetAllShapeIds(obstructionLayer);
@@ -504,17 +504,17 @@ class NodeDelaunayBuilder
         }
         // The obstruction layer name is cleared while the bounding layer is combined, and the
         // finally block restores it even if that step throws.
-        string obstructionName = this.formMain.method_10().GetObstructionLayerName();
+        string obstructionName = this.formMain.GetMeshBuilder().GetObstructionLayerName();
 
         try
         {
-            this.formMain.method_10().SetObstructionLayer((string)null);
+            this.formMain.GetMeshBuilder().SetObstructionLayer((string)null);
             TGIS_LayerVector boundingLayer;
-            if (this.formMain.method_10().TryGetBoundingLayer(out boundingLayer))
+            if (this.formMain.GetMeshBuilder().TryGetBoundingLayer(out boundingLayer))
             {
                 List<long> listIds = AppHelpers.GetAllShapeIds(boundingLayer);
                 TGIS_Shape combined;
-                if (this.formMain.method_10().CombineShapes(boundingLayer, listIds, out combined))
+                if (this.formMain.GetMeshBuilder().CombineShapes(boundingLayer, listIds, out combined))
                 {
                     using (ShapeQuadTree tree = new ShapeQuadTree((TGIS_LayerVector)triangles, 0.0))
                     {
@@ -546,7 +546,7 @@ class NodeDelaunayBuilder
         }
         finally
         {
-            this.formMain.method_10().SetObstructionLayer(obstructionName);
+            this.formMain.GetMeshBuilder().SetObstructionLayer(obstructionName);
         }
 
     }
@@ -555,10 +555,10 @@ class NodeDelaunayBuilder
         // Field order is the per-function value fields, then eight heading fields: max, min, mean
         // and peak time from ValueCache, then three ObjectBuffer values, with the fourth written
         // last.
-        string[] fieldNames = new string[8 + formMain.method_10().gclass38_10.Length];
+        string[] fieldNames = new string[8 + formMain.GetMeshBuilder().gclass38_10.Length];
         int index = 0;
-        for (; index < formMain.method_10().gclass38_10.Length; ++index)
-            fieldNames[index] = formMain.method_10().gclass38_10[index].ShortName;
+        for (; index < formMain.GetMeshBuilder().gclass38_10.Length; ++index)
+            fieldNames[index] = formMain.GetMeshBuilder().gclass38_10[index].ShortName;
 
         fieldNames[index++] = MeshBuilder.HeadFields()[1].ShortName;
         fieldNames[index++] = MeshBuilder.HeadFields()[2].ShortName;
@@ -576,8 +576,8 @@ class NodeDelaunayBuilder
             TGIS_Shape shape = this.nodeLayer.GetShape(this.samplers[index9].ShapeUid);
             shape = shape.MakeEditable();
             int field = 0;
-            for (; field < formMain.method_10().gclass38_10.Length; ++field)
-                shape.SetField(formMain.method_10().gclass38_10[field].ShortName, (object)this.samplers[index9].ValueBuffer[field]);
+            for (; field < formMain.GetMeshBuilder().gclass38_10.Length; ++field)
+                shape.SetField(formMain.GetMeshBuilder().gclass38_10[field].ShortName, (object)this.samplers[index9].ValueBuffer[field]);
 
             shape.SetField(fieldNames[field++], this.samplers[index9].ValueCache[0]);
             shape.SetField(fieldNames[field++], this.samplers[index9].ValueCache[1]);

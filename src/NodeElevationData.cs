@@ -226,7 +226,7 @@ public partial class NodeElevationData : LabelLayout
 
     private void LoadJunctionSideElevation(TGIS_Shape shape)
     {
-        if (AppContext.MainForm.method_10().bool_4 && ShapeExtensions.IsIn2D(shape))
+        if (AppContext.MainForm.GetMeshBuilder().bool_4 && ShapeExtensions.IsIn2D(shape))
         {
             string field = HydraulicFields.GetDefinitions()[2].ShortName;
             this.IsOverridden = true;
@@ -244,7 +244,7 @@ public partial class NodeElevationData : LabelLayout
 
     private void LoadOutfallSideElevation(TGIS_Shape shape)
     {
-        if (AppContext.MainForm.method_10().bool_4 && ShapeExtensions.IsOut2D(shape))
+        if (AppContext.MainForm.GetMeshBuilder().bool_4 && ShapeExtensions.IsOut2D(shape))
         {
             string field = HydraulicFields.GetDefinitions()[2].ShortName;
             this.IsOverridden = true;

@@ -143,7 +143,7 @@ internal class NodeLayer : TypedSwmmLayer
 	{
 		base.AddSpecificFields();
 		// Event analysis columns are added only while the bridge component is enabled.
-		if (MainForm.ModelBridge.class702_0.IsEnabled)
+		if (MainForm.ModelBridge.ExportOptions.IsEnabled)
 		{
 			AddFieldDefinitions(EventAnalysis2.GetColumnDefinitions());
 		}

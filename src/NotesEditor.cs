@@ -105,7 +105,7 @@ public class NotesEditor : MyPopup
             }
             if (string.IsNullOrEmpty(text))
             {
-                text = FormMain.string_48;
+                text = FormMain.userDisplayName;
             }
             return text;
         }
@@ -149,7 +149,7 @@ public class NotesEditor : MyPopup
         // Filled from the registry, falling back to the default author when nothing usable is
         // stored.
         this.txtAuthor.Text = NotesEditor.LoadAuthor();
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         this.btnClose.Click += new System.EventHandler(this.btnClose_Click);
         this.btnSave.Click += new System.EventHandler(this.btnSave_Click);
         base.Size = new System.Drawing.Size(this.btnClose.Bounds.Right + 9, this.btnClose.Bounds.Bottom + 9);
@@ -198,7 +198,7 @@ public class NotesEditor : MyPopup
         }
         if (string.IsNullOrEmpty(text))
         {
-            text = FormMain.string_48;
+            text = FormMain.userDisplayName;
         }
         return text;
     }

@@ -301,14 +301,14 @@ public class NotesTab : UserControl, ITabHost
 				int i;
 				for (i = 0; i < this.formMain.gclass1_0.list_0.Count; i++)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, this.formMain.gclass1_0.list_0[i].method_12()))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, this.formMain.gclass1_0.list_0[i].InputPath))
 					{
 						break;
 					}
 				}
 				if (i < this.formMain.gclass1_0.list_0.Count)
 				{
-					this.formMain.gclass1_0.list_0[i].method_24(text);
+					this.formMain.gclass1_0.list_0[i].SetDescriptionFirstLine(text);
 				}
 				return;
 			}
@@ -847,7 +847,7 @@ public class NotesTab : UserControl, ITabHost
 		}
 		// Nothing is relaid out when the size is unchanged and method_69 returns true for this
 		// toolbar and mode.
-		if (base.Width == this.lastWidth && base.Height == this.lastHeight && this.tab.gcontrol11_0.method_69(this.mainToolbar, mode))
+		if (base.Width == this.lastWidth && base.Height == this.lastHeight && this.tab.gcontrol11_0.IsToolbarIconSize(this.mainToolbar, mode))
 		{
 			return;
 		}
@@ -919,17 +919,17 @@ public class NotesTab : UserControl, ITabHost
 	internal void ApplyCommandText()
 	{
 		this.findCommand.Properties.Text = Localizer2.GetLocalizedString("8977");
-		this.findCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.findCommand.Properties.Text) + Localizer2.GetLocalizedString("8978"));
+		this.findCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.findCommand.Properties.Text) + Localizer2.GetLocalizedString("8978"));
 		this.addCommand.Properties.Text = Localizer2.GetLocalizedString("37");
-		this.addCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.addCommand.Properties.Text) + Localizer2.GetLocalizedString("8979"));
+		this.addCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.addCommand.Properties.Text) + Localizer2.GetLocalizedString("8979"));
 		this.pasteCommand.Properties.Text = Localizer2.GetLocalizedString("993");
-		this.pasteCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.pasteCommand.Properties.Text) + Localizer2.GetLocalizedString("8980"));
+		this.pasteCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.pasteCommand.Properties.Text) + Localizer2.GetLocalizedString("8980"));
 		this.cutCommand.Properties.Text = Localizer2.GetLocalizedString("2288");
-		this.cutCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.cutCommand.Properties.Text) + Localizer2.GetLocalizedString("8981"));
+		this.cutCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.cutCommand.Properties.Text) + Localizer2.GetLocalizedString("8981"));
 		this.copyCommand.Properties.Text = Localizer2.GetLocalizedString("451");
-		this.copyCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.copyCommand.Properties.Text) + Localizer2.GetLocalizedString("8982"));
+		this.copyCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.copyCommand.Properties.Text) + Localizer2.GetLocalizedString("8982"));
 		this.deleteCommand.Properties.Text = Localizer2.GetLocalizedString("35");
-		this.deleteCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", this.deleteCommand.Properties.Text) + Localizer2.GetLocalizedString("8983"));
+		this.deleteCommand.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", this.deleteCommand.Properties.Text) + Localizer2.GetLocalizedString("8983"));
 	}
 
 	private void UseLargeToolbar()
@@ -1247,11 +1247,11 @@ public class NotesTab : UserControl, ITabHost
 		}
 		// gclass280_10 takes gclass280_9, and gclass280_9 is activated only when it is not already
 		// visible.
-		this.formMain.gclass280_10 = this.formMain.gclass280_9;
+		this.formMain.gclass280_10 = this.formMain.draggableTab10;
 		this.formMain.attrCtrl.ShowShapeFields(shape);
-		if (!this.formMain.gclass280_9.Visible)
+		if (!this.formMain.draggableTab10.Visible)
 		{
-			this.formMain.gclass280_9.Activate();
+			this.formMain.draggableTab10.Activate();
 		}
 		// The gallery is in MultiSimple mode while matches are selected and returns to
 		// MultiExtended afterwards.

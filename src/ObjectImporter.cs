@@ -92,7 +92,7 @@ internal class ObjectImporter
 			{
 				return true;
 			}
-			if (mainForm.struct37_0[0].method_13(id))
+			if (mainForm.shapeNameIndexes[0].Contains(id))
 			{
 				return true;
 			}

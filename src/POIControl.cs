@@ -428,9 +428,9 @@ public class POIControl : MyPopup
 				list.Add(selectedPois[i].FilePath);
 			}
 		}
-		if (!formMain.gclass280_2.Visible)
+		if (!formMain.draggableTab3.Visible)
 		{
-			formMain.gclass280_2.method_7();
+			formMain.draggableTab3.Activate();
 		}
 		// A single event file is graphed in its own way. Any other selection is graphed as a list
 		// of files.
@@ -2726,9 +2726,9 @@ public class POIControl : MyPopup
 			}
 			// While method_0 of method_6 is true, the drop is handed to method_40 and nothing is
 			// added here.
-			if (formMain.method_6().method_0())
+			if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.method_6().method_40();
+				formMain.GetRealtimeRunManager().method_40();
 				return;
 			}
 			// A project notes file must exist before documents can be added. If it is missing, the
@@ -2794,7 +2794,7 @@ public class POIControl : MyPopup
 						if (!alreadyPresent)
 						{
 							// The folder of the dropped file is remembered under slot 7.
-							formMain.method_5().method_6(7, Path.GetDirectoryName(text));
+							formMain.locationPaths.SetPath(7, Path.GetDirectoryName(text));
 							PoiEntry tPOI = new PoiEntry(text, string.Empty, Path.GetFileNameWithoutExtension(text))
 							{
 								DateReceived = DateTime.Now
@@ -2956,7 +2956,7 @@ public class POIControl : MyPopup
 			poi.FilePath = text;
 			poi.Source = PoiEntry.PoiSource.File;
 			poi.Name = Path.GetFileName(text);
-			formMain.method_5().method_6(7, Path.GetDirectoryName(text));
+			formMain.locationPaths.SetPath(7, Path.GetDirectoryName(text));
 			return true;
 		}
 		catch (Exception ex2)

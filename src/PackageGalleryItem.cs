@@ -295,15 +295,15 @@ internal class PackageGalleryItem : NGalleryItem
             // main-form colour.
             if (scenario.MissingValue > 5.0)
             {
-                color = AppContext.MainForm.color_4;
+                color = AppContext.MainForm.errorColor;
             }
             else if (scenario.MissingValue > 1.0)
             {
-                color = AppContext.MainForm.color_5;
+                color = AppContext.MainForm.warningColor;
             }
             else
             {
-                color = AppContext.MainForm.color_6;
+                color = AppContext.MainForm.okColor;
             }
             Rectangle bounds = this.GetBounds();
             int lineY = bounds.Bottom - 6;

@@ -69,7 +69,7 @@ public class PageSetup
                     this.page.ResizeToPaper();
                     if (this.page.Canvas != null)
                     {
-                        this.page.Canvas.method_62();
+                        this.page.Canvas.RebuildPageImage();
                     }
                     // Swapping orientation swaps width and height, so items are stretched by
                     // width/height on one axis and height/width on the other. For example, 8 x
@@ -84,7 +84,7 @@ public class PageSetup
                     this.page.RefreshLayout();
                     if (this.page.Canvas != null)
                     {
-                        this.page.Canvas.method_63();
+                        this.page.Canvas.InvalidatePageImage();
                     }
                 }
             }
@@ -109,7 +109,7 @@ public class PageSetup
             this.page.RefreshLayout();
             if (this.page.Canvas != null)
             {
-                this.page.Canvas.method_63();
+                this.page.Canvas.InvalidatePageImage();
             }
         }
     }
@@ -294,7 +294,7 @@ public class PageSetup
             this.page.ResizeToPaper();
             if (this.page.Canvas != null)
             {
-                this.page.Canvas.method_62();
+                this.page.Canvas.RebuildPageImage();
             }
             if (flag)
             {
@@ -303,7 +303,7 @@ public class PageSetup
             this.page.RefreshLayout();
             if (this.page.Canvas != null)
             {
-                this.page.Canvas.method_63();
+                this.page.Canvas.InvalidatePageImage();
             }
         }
     }

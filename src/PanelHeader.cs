@@ -254,7 +254,7 @@ public class PanelHeader : UserControl
 		};
 		// The same brush filled the background and is now reused for the text colour; the draw
 		// helpers change its colour for highlights and restore it only in the help button.
-		solidBrush.Color = (useAccentText ? FormMain.color_7 : NUIManager.Palette.ControlText);
+		solidBrush.Color = (useAccentText ? FormMain.darkGrayColor : NUIManager.Palette.ControlText);
 		Pen pen = new Pen(NUIManager.Palette.ControlBorder);
 		if (showTopBorder)
 		{
@@ -388,7 +388,7 @@ public class PanelHeader : UserControl
 			// Example: Width 200, left 150, height 15 gives text width 200-6-150-12-15 = 17. This
 			// can be zero or negative when the buttons start near the right edge.
 			width = Width - 6 - left - 12 - height;
-			shownText = Backstage.smethod_4(shownText, width, graphics, Font);
+			shownText = Backstage.TruncateText(shownText, width, graphics, Font);
 		}
 		// The returned width includes padding and close mark, so DrawButton takes the height back
 		// off to find the text area.

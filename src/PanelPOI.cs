@@ -1225,9 +1225,9 @@ public class PanelPOI : UserControl
     {
         // This check runs before every change to the group. When it is true, the alternate action
         // is taken and the change is skipped.
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
         }
         else
         {
@@ -1352,7 +1352,7 @@ public class PanelPOI : UserControl
 
     private void addPoiCommand_Click(object sender, CommandEventArgs e)
     {
-        if (!this.formMain.method_6().method_0())
+        if (!this.formMain.GetRealtimeRunManager().method_0())
         {
             if (this.poiGroup != null)
             {
@@ -1407,15 +1407,15 @@ public class PanelPOI : UserControl
         }
         else
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
         }
     }
 
     private void editPoiCommand_Click(object sender, CommandEventArgs e)
     {
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
         }
         else
         {
@@ -1805,9 +1805,9 @@ public class PanelPOI : UserControl
     {
         if (e.Data != null)
         {
-            if (this.formMain.method_6().method_0())
+            if (this.formMain.GetRealtimeRunManager().method_0())
             {
-                this.formMain.method_6().method_40();
+                this.formMain.GetRealtimeRunManager().method_40();
             }
             else if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
@@ -1855,8 +1855,7 @@ public class PanelPOI : UserControl
                             {
                                 // The folder of each added file is passed on with the key 7,
                                 // before the entry is created.
-                                this.formMain.method_5().method_6(7,
-                                    Path.GetDirectoryName(text));
+                                this.formMain.locationPaths.SetPath(7, Path.GetDirectoryName(text));
                                 PoiEntry newPoi = new PoiEntry(text, this.poiGroup.GroupKey, Path.GetFileNameWithoutExtension(text));
                                 this.poiGroup.Pois.Add(newPoi);
                                 this.formMain.GetPOIs().Add(newPoi);
@@ -1999,9 +1998,9 @@ public class PanelPOI : UserControl
     /// </summary>
     private void pasteClipboardCommand_Click(object sender, CommandEventArgs e)
     {
-        if (this.formMain.method_6().method_0())
+        if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
         }
         else
         {
@@ -2055,8 +2054,7 @@ public class PanelPOI : UserControl
 
                             if (!alreadyListed)
                             {
-                                this.formMain.method_5().method_6(7,
-                                    Path.GetDirectoryName(text));
+                                this.formMain.locationPaths.SetPath(7, Path.GetDirectoryName(text));
                                 PoiEntry newPoi = new PoiEntry(text, this.poiGroup.GroupKey, Path.GetFileNameWithoutExtension(text));
                                 this.poiGroup.Pois.Add(newPoi);
                                 this.formMain.GetPOIs().Add(newPoi);

@@ -88,7 +88,7 @@ public class PatternCreator : UserControl
 
         // lblDesc is shown in place of the pattern controls, so it starts at their top.
         lblDesc.Location = new Point(lblDesc.Location.X, lbl1.Location.Y);
-        cmbList.method_18(cmbList_SelectedIndexChanged);
+        cmbList.SelectedIndexChanged(cmbList_SelectedIndexChanged);
 
         ApplyLocalizedText();
         HelpButton.AttachTo(this, 27);
@@ -236,7 +236,7 @@ public class PatternCreator : UserControl
 
     private void btnGeneratePattern_Click(object sender, EventArgs e)
     {
-        if (!formMain.method_6().method_0() && !formMain.method_6().method_1())
+        if (!formMain.GetRealtimeRunManager().method_0() && !formMain.GetRealtimeRunManager().method_1())
         {
             string strCtr = Localizer2.GetLocalizedString("5366");
             if (formMain.GetProject() == null)
@@ -299,7 +299,7 @@ public class PatternCreator : UserControl
         {
             formMain.GetProject().SetHasChanged(false);
             formMain.RefreshStatusSafe(true);
-            formMain.ProjectCtrl.method_36();
+            formMain.ProjectCtrl.RefreshGallery();
 
             string strMsg;
             if (added == 1)
@@ -328,7 +328,7 @@ public class PatternCreator : UserControl
         }
         else
         {
-            formMain.method_6().method_40();
+            formMain.GetRealtimeRunManager().method_40();
         }
     }//-------
 
@@ -472,7 +472,7 @@ public class PatternCreator : UserControl
             patterns.Clear();
             dictAverage.Clear();
 
-            if (cmbList.method_2() < 0)
+            if (cmbList.SelectedIndex() < 0)
             {
                 FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("5371"), MessageBoxIcon.Hand);
                 return false;
@@ -500,7 +500,7 @@ public class PatternCreator : UserControl
 
             // selected
             List<TimeSeriesType> tsList = new List<TimeSeriesType>();
-            ListItem comGItem = cmbList.class232_0.method_10(cmbList.method_2());
+            ListItem comGItem = cmbList.items.method_10(cmbList.SelectedIndex());
             if (comGItem.Value is FunctionType)
             {
                 tsList = ((FunctionType)comGItem.Value).Locations;
@@ -519,7 +519,7 @@ public class PatternCreator : UserControl
             // Range priority is marked events first, then a valid zoom, then the first series' own
             // times. ShouldInclude and UpdateDateLabel follow the same order, so all three must
             // change together.
-            if (formMain.Graph.EventsManager.list_0.Count > 0)
+            if (formMain.Graph.EventsManager.selectedEvents.Count > 0)
             {
                 useEvents = true;
                 // Events bound the outer range; each slot window is later tested against the
@@ -1476,7 +1476,7 @@ public class PatternCreator : UserControl
             bool doit = false;
             if (useEvents)
             {
-                foreach (DisaggregationEngine.StormEvent ee in formMain.Graph.EventsManager.list_0)
+                foreach (DisaggregationEngine.StormEvent ee in formMain.Graph.EventsManager.selectedEvents)
                 {
                     if (IsInOrOutTime(ndt1, ee, suby))
                     {
@@ -1691,9 +1691,9 @@ public class PatternCreator : UserControl
         cv.LineType = LineType.MediumSolid;
         cv.PointType = PointType.Dot;
 
-        if (!formMain.Graph.gclass69_0.dictionary_0.ContainsKey(cv.Key))
+        if (!formMain.Graph.gclass69_0.LocationStyles.ContainsKey(cv.Key))
         {
-            formMain.Graph.gclass69_0.dictionary_0.Add(cv.Key, cv);
+            formMain.Graph.gclass69_0.LocationStyles.Add(cv.Key, cv);
         }
     }//------
 
@@ -1862,7 +1862,7 @@ public class PatternCreator : UserControl
     double GetEventsMinimumDateTime()
     {
         DateTime tmp_ = DateTime.Now;
-        foreach (DisaggregationEngine.StormEvent ee in formMain.Graph.EventsManager.list_0)
+        foreach (DisaggregationEngine.StormEvent ee in formMain.Graph.EventsManager.selectedEvents)
         {
             if (ee.StartTime < tmp_)
             {
@@ -1883,7 +1883,7 @@ public class PatternCreator : UserControl
     {
         DateTime tmp_ = new DateTime(0);
 
-        foreach (DisaggregationEngine.StormEvent ee in formMain.Graph.EventsManager.list_0)
+        foreach (DisaggregationEngine.StormEvent ee in formMain.Graph.EventsManager.selectedEvents)
         {
             if (ee.StartTime > tmp_)
             {
@@ -1960,7 +1960,7 @@ public class PatternCreator : UserControl
         try
         {
             string strTmp = cmbList.Text;
-            cmbList.class232_0.method_11();
+            cmbList.items.method_11();
 
             if (formMain.GetContext() != null && formMain.GetContext().FileTypes.Count != 0)
             {
@@ -1981,7 +1981,7 @@ public class PatternCreator : UserControl
                         {
                             var compTS = new ListItem(formMain.Graph.functionTypes[ii]);
                             compTS.SetText(string.Format(Localizer2.GetLocalizedString("4651"), formMain.Graph.functionTypes[ii].Name));
-                            cmbList.class232_0.method_6(compTS);
+                            cmbList.items.method_6(compTS);
                         }
 
                         // ii is reused here; the break right after this loop ends the outer loop,
@@ -1997,7 +1997,7 @@ public class PatternCreator : UserControl
                         } // End for
 
                         tsList.Sort();
-                        cmbList.class232_0.method_8(tsList.ToArray());
+                        cmbList.items.method_8(tsList.ToArray());
                         break;
                     }
                 }
@@ -2007,17 +2007,17 @@ public class PatternCreator : UserControl
                 {
                     // Restores the previous choice by its display text, because every item object
                     // was rebuilt.
-                    for (ii = 0; ii < cmbList.class232_0.method_2(); ii++)
+                    for (ii = 0; ii < cmbList.items.method_2(); ii++)
                     {
-                        if (cmbList.class232_0.method_10(ii).GetText() == strTmp)
+                        if (cmbList.items.method_10(ii).GetText() == strTmp)
                         {
                             break;
                         }
                     }
-                    if (ii < cmbList.class232_0.method_2())
+                    if (ii < cmbList.items.method_2())
                     {
                         changingCmbList = true;
-                        cmbList.method_3(ii);
+                        cmbList.SelectedIndex(ii);
                         changingCmbList = false;
                     }
                 }
@@ -2058,33 +2058,33 @@ public class PatternCreator : UserControl
             {
                 type = (TimeSeriesType)(NodeClicked.Tag);
                 int i;
-                for (i = 0; i < cmbList.class232_0.method_2(); ++i)
+                for (i = 0; i < cmbList.items.method_2(); ++i)
                 {
-                    if (cmbList.class232_0.method_10(i).Value is TimeSeriesType && ((TimeSeriesType)cmbList.class232_0.method_10(i).Value) == type)
+                    if (cmbList.items.method_10(i).Value is TimeSeriesType && ((TimeSeriesType)cmbList.items.method_10(i).Value) == type)
                     {
                         changingCmbList = true;
-                        cmbList.method_3(i);
+                        cmbList.SelectedIndex(i);
                         changingCmbList = false;
                         break;
                     }
                 }
                 // No matching entry clears the selection.
-                if (i >= cmbList.class232_0.method_2())
+                if (i >= cmbList.items.method_2())
                 {
                     changingCmbList = true;
-                    cmbList.method_3(-1);
+                    cmbList.SelectedIndex(-1);
                     changingCmbList = false;
                 }
             }
             else if (NodeClicked.Level == 2)
             {
-                for (int i = 0; i < cmbList.class232_0.method_2(); ++i)
+                for (int i = 0; i < cmbList.items.method_2(); ++i)
                 {
-                    FunctionType function = cmbList.class232_0.method_10(i).Value as FunctionType;
+                    FunctionType function = cmbList.items.method_10(i).Value as FunctionType;
                     if (function != null && function.Name == NodeClicked.Text)
                     {
                         changingCmbList = true;
-                        cmbList.method_3(i);
+                        cmbList.SelectedIndex(i);
                         changingCmbList = false;
                         break;
                     }
@@ -2123,7 +2123,7 @@ public class PatternCreator : UserControl
     /// </summary>
     public void UpdateDateLabel()
     {
-        if (cmbList.class232_0.method_2() == 0)
+        if (cmbList.items.method_2() == 0)
         {
             lblFnDate.Text = string.Empty;
             return;
@@ -2131,15 +2131,15 @@ public class PatternCreator : UserControl
         
         TimeRange tw = formMain.Graph.gclass65_0;
 
-        if (formMain.Graph.EventsManager.list_0.Count > 0)
+        if (formMain.Graph.EventsManager.selectedEvents.Count > 0)
         {
             lblFnDate.Text = String.Format(Localizer2.GetLocalizedString("5394"),
-                formMain.Graph.EventsManager.list_0.Count);
+                formMain.Graph.EventsManager.selectedEvents.Count);
 
-            if (formMain.Graph.EventsManager.method_4())
+            if (formMain.Graph.EventsManager.IsGroupSelected())
             {
                 lblFnDate.Text += String.Format(Localizer2.GetLocalizedString("5395"),
-                    formMain.Graph.EventsManager.method_5());
+                    formMain.Graph.EventsManager.SelectedGroupTag());
             }
         }
         else if (tw != null && tw.IsValid)
@@ -2181,18 +2181,18 @@ public class PatternCreator : UserControl
                 return;
         }
         // An index of -1 means nothing is selected.
-        if (cmbList.method_2() >= 0 && cmbList.method_2() < cmbList.class232_0.method_2())
+        if (cmbList.SelectedIndex() >= 0 && cmbList.SelectedIndex() < cmbList.items.method_2())
         {
-                if (cmbList.class232_0.method_10(cmbList.method_2()).Value is FunctionType)
+                if (cmbList.items.method_10(cmbList.SelectedIndex()).Value is FunctionType)
                 {
-                    function = ((FunctionType)cmbList.class232_0.method_10(cmbList.method_2()).Value);
+                    function = ((FunctionType)cmbList.items.method_10(cmbList.SelectedIndex()).Value);
                     // A whole-function entry passes its first location, with isLocation left
                     // false.
                     timeSeries = function.Locations[0];
                 }
-                else if (cmbList.class232_0.method_10(cmbList.method_2()).Value is TimeSeriesType)
+                else if (cmbList.items.method_10(cmbList.SelectedIndex()).Value is TimeSeriesType)
             {
-                    timeSeries = (TimeSeriesType)cmbList.class232_0.method_10(cmbList.method_2()).Value;
+                    timeSeries = (TimeSeriesType)cmbList.items.method_10(cmbList.SelectedIndex()).Value;
                     isLocation = true;
                 }
 				
@@ -2340,11 +2340,11 @@ public class PatternCreator : UserControl
         // 
         // cmbList
         // 
-        this.cmbList.method_15(false);
-        this.cmbList.method_17(System.Drawing.Color.White);
-        this.cmbList.method_11(null);
-        this.cmbList.method_9(337);
-        this.cmbList.method_13(true);
+        this.cmbList.SetEditable(false);
+        this.cmbList.SetListBackColor(System.Drawing.Color.White);
+        this.cmbList.SetImageList(null);
+        this.cmbList.SetDropDownWidth(337);
+        this.cmbList.SetSorted(true);
         this.cmbList.Location = new System.Drawing.Point(56, 2);
         this.cmbList.Name = "cmbList";
         this.cmbList.Size = new System.Drawing.Size(337, 21);

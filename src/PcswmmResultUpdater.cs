@@ -149,7 +149,7 @@ internal class PcswmmResultUpdater
     {
         try
         {
-            PCSWMM.FileType fileType = AppContext.MainForm.GetContext().method_1();
+            PCSWMM.FileType fileType = AppContext.MainForm.GetContext().GetSelectedFile();
             if (fileType != null && fileType.TryFindFunction(AppConstants.SaveMenuLabel, ModelConstants.LegacyProjectKey(), out PCSWMM.FunctionType functionType))
             {
                 units = functionType.DataUnits;
@@ -175,7 +175,7 @@ internal class PcswmmResultUpdater
     {
         try
         {
-            PCSWMM.FileType fileType = AppContext.MainForm.GetContext().method_1();
+            PCSWMM.FileType fileType = AppContext.MainForm.GetContext().GetSelectedFile();
             if (fileType != null && fileType.Fns != null && fileType.Fns.Count > 3)
             {
                 PCSWMM.FunctionType functionType = fileType.Fns[3];
@@ -442,7 +442,7 @@ internal class PcswmmResultUpdater
     /// </summary>
     private bool TryLoadFunction(string fileKey, string functionKey, out FunctionDisplayInfo displayInfo)
     {
-        PCSWMM.FileType fileType = this.formMain.GetContext().method_1();
+        PCSWMM.FileType fileType = this.formMain.GetContext().GetSelectedFile();
         displayInfo = null;
         this.function = null;
         if (fileType == null)

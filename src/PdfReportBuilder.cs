@@ -63,7 +63,7 @@ internal class PdfReportBuilder : IExporter
         FormMain mainForm = AppContext.MainForm;
         if (!mainForm.IsEpanetEngine() && !mainForm.IsSwmmEngine())
         {
-            projectName = mainForm.gclass309_0.GetShapeFileName();
+            projectName = mainForm.radarDataManager.GetShapeFileName();
             return;
         }
         projectName = mainForm.gclass1_0?.ProjectName;

@@ -59,7 +59,7 @@ internal class PipeSizingRun
 		this.LoadConduits(shapeIds);
 		this.LoadNodes();
 		FileType fileType;
-		fileType = this.formMain.GetContext().method_1();
+		fileType = this.formMain.GetContext().GetSelectedFile();
 		FileType results;
 		results = fileType;
 		// With no results file every conduit is later marked as not sizable rather than failing.

@@ -70,7 +70,7 @@ internal class PointChain
         projectedCS = null;
         bool result = false;
         var formMain = AppContext.MainForm;
-        var vcsLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(formMain.method_7().TransectLayerName);
+        var vcsLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(formMain.GetTransectManager().TransectLayerName);
         if (vcsLayer != null && vcsLayer.CS != null && vcsLayer.CS is TGIS_CSProjectedCoordinateSystem)
         {
             result = true;

@@ -163,7 +163,7 @@ public class PrintFontSetting
             // every font.
             if(this.printObject.Canvas != null && this.printObject.IsLoadingTemplate != true)
             {
-                this.printObject.Canvas.method_63();
+                this.printObject.Canvas.InvalidatePageImage();
             }
         }
     }

@@ -119,7 +119,7 @@ public class PrintFontSizeEditor : UITypeEditor
                         {
                             // method_69 and method_70 bracket the bulk change; finally makes sure
                             // method_70 runs even if one object throws.
-                            selectedObjects[0].Canvas.method_69();
+                            selectedObjects[0].Canvas.SuspendRefresh();
                             for(int j = 0; j < selectedObjects.Length; j++)
                             {
                                 selectedObjects[j].FontStyle.SetFontSize(fontSize);
@@ -127,7 +127,7 @@ public class PrintFontSizeEditor : UITypeEditor
                         }
                         finally
                         {
-                            selectedObjects[0].Canvas.method_70();
+                            selectedObjects[0].Canvas.ResumeRefresh();
                         }
                     }
                 }

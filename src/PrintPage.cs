@@ -622,7 +622,7 @@ public partial class PrintPage : TPrintObject
 		}
 		else
 		{
-			this.Canvas.method_61();
+			this.Canvas.RebuildPageImage();
 			this.PageSetup.IsLandscape = true;
 			bool isSi = this.GetUnitSystem() == FieldCatalog.TUnitSystem.SI;
 			if (isSi)
@@ -698,9 +698,9 @@ public partial class PrintPage : TPrintObject
 		this.IsSelected = true;
 		this.formTemplate.RebuildObjectList();
 		this.formTemplate.propGrid.Refresh();
-		this.Canvas.method_63();
+		this.Canvas.InvalidatePageImage();
 		this.ResizeToPaper();
-		this.Canvas.method_34();
+		this.Canvas.ResetView();
 		this.RunBackgroundRefresh();
 	}
 
@@ -730,7 +730,7 @@ public partial class PrintPage : TPrintObject
 		}
 		else
 		{
-			this.Canvas.method_61();
+			this.Canvas.RebuildPageImage();
 			this.PageSetup.IsLandscape = true;
 			bool isSi = this.GetUnitSystem() == FieldCatalog.TUnitSystem.SI;
 			if (isSi)
@@ -763,9 +763,9 @@ public partial class PrintPage : TPrintObject
 		this.IsSelected = true;
 		this.formTemplate.RebuildObjectList();
 		this.formTemplate.propGrid.Refresh();
-		this.Canvas.method_63();
+		this.Canvas.InvalidatePageImage();
 		this.ResizeToPaper();
-		this.Canvas.method_34();
+		this.Canvas.ResetView();
 		this.RunBackgroundRefresh();
 	}
 
@@ -804,7 +804,7 @@ public partial class PrintPage : TPrintObject
 		}
 		else
 		{
-			this.Canvas.method_61();
+			this.Canvas.RebuildPageImage();
 			this.SetLandscape(true);
 			this.BGColor = Color.White;
 			this.DropShadow = false;
@@ -826,9 +826,9 @@ public partial class PrintPage : TPrintObject
 		this.IsSelected = true;
 		this.formTemplate.RebuildObjectList();
 		this.formTemplate.propGrid.Refresh();
-		this.Canvas.method_63();
+		this.Canvas.InvalidatePageImage();
 		this.ResizeToPaper();
-		this.Canvas.method_34();
+		this.Canvas.ResetView();
 		this.RunBackgroundRefresh();
 	}
 
@@ -1096,10 +1096,10 @@ public partial class PrintPage : TPrintObject
 			}
 			streams = new FileStream[sourceFiles.Count];
 			// If the check reports a problem, the streams are released and nothing is moved.
-			bool locked = Backstage.smethod_24(messages, sourceFiles, streams);
+			bool locked = Backstage.LockFiles(messages, sourceFiles, streams);
 			if (locked)
 			{
-				Backstage.smethod_23(streams);
+				Backstage.CloseStreams(streams);
 				return false;
 			}
 			bool sameFile = string.Equals(sourceFiles[0], targetFiles[0], StringComparison.OrdinalIgnoreCase);
@@ -1207,10 +1207,10 @@ public partial class PrintPage : TPrintObject
 				targetFiles.Add(targetThumbnail);
 			}
 			streams = new FileStream[sourceFiles.Count];
-			bool locked = Backstage.smethod_24(messages, sourceFiles, streams);
+			bool locked = Backstage.LockFiles(messages, sourceFiles, streams);
 			if (locked)
 			{
-				Backstage.smethod_23(streams);
+				Backstage.CloseStreams(streams);
 				return false;
 			}
 			for (int i = 0; i < sourceFiles.Count; i++)
@@ -1283,10 +1283,10 @@ public partial class PrintPage : TPrintObject
 			if (hasFiles)
 			{
 				streams = new FileStream[files.Count];
-				bool locked = Backstage.smethod_24(messages, files, streams);
+				bool locked = Backstage.LockFiles(messages, files, streams);
 				if (locked)
 				{
-					Backstage.smethod_23(streams);
+					Backstage.CloseStreams(streams);
 					return false;
 				}
 				for (int i = 0; i < files.Count; i++)
@@ -1308,7 +1308,7 @@ public partial class PrintPage : TPrintObject
 			this.IsSelected = true;
 			this.formTemplate.RebuildObjectList();
 			this.formTemplate.propGrid.Refresh();
-			this.Canvas.method_63();
+			this.Canvas.InvalidatePageImage();
 			return true;
 		}
 		catch (Exception ex)
@@ -2106,7 +2106,7 @@ public partial class PrintPage : TPrintObject
 			// extension. If the canvas gives no image, the template is still saved without a
 			// thumbnail.
 			path = Path.ChangeExtension(path, ".thm");
-			Image image = this.Canvas.method_2();
+			Image image = this.Canvas.Image;
 			bool hasImage = image != null;
 			if (hasImage)
 			{
@@ -2255,7 +2255,7 @@ public partial class PrintPage : TPrintObject
 				}
 				else
 				{
-					this.Canvas.method_69();
+					this.Canvas.SuspendRefresh();
 					this.isPasting = true;
 					AppHelpers.ShowWaitCursor();
 					StringReader input = new StringReader(text);
@@ -2413,12 +2413,12 @@ public partial class PrintPage : TPrintObject
 					{
 						string instruction = Localizer2.GetLocalizedString("8407");
 						TaskDialog dialog = new TaskDialog(this.formTemplate);
-						dialog.method_8(0, null, Localizer2.GetLocalizedString("8409"), string.Format(Localizer2.GetLocalizedString("8410"), availableWidth, availableHeight));
-						dialog.method_8(1, null, Localizer2.GetLocalizedString("8411"), string.Format(Localizer2.GetLocalizedString("8412"), pastedWidth, pastedHeight));
+						dialog.AddButtonWithDetail(0, null, Localizer2.GetLocalizedString("8409"), string.Format(Localizer2.GetLocalizedString("8410"), availableWidth, availableHeight));
+						dialog.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("8411"), string.Format(Localizer2.GetLocalizedString("8412"), pastedWidth, pastedHeight));
 						// Choice 0 rescales, 1 pastes unchanged and 2 cancels. choice stays -1
 						// when the sizes agree, so the paste then goes ahead without scaling.
-						dialog.method_10(Localizer2.GetLocalizedString("993"), instruction, string.Empty, PrintPage.ChoiceDialogButtons, 0);
-						choice = dialog.method_11();
+						dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("993"), instruction, string.Empty, PrintPage.ChoiceDialogButtons, 0);
+						choice = dialog.ShowDialog();
 					}
 					bool rescale = choice == 0;
 					if (rescale)
@@ -2467,8 +2467,8 @@ public partial class PrintPage : TPrintObject
 								}
 							}
 						}
-						this.Canvas.method_73();
-						this.Canvas.method_72();
+						this.Canvas.UpdateSequenceNumbers();
+						this.Canvas.ToggleLocked();
 					}
 				}
 			}
@@ -2483,10 +2483,10 @@ public partial class PrintPage : TPrintObject
 			this.isPasting = false;
 			// Canvas updates stopped at the start of the paste are resumed here, even after an
 			// error.
-			bool resume = this.Canvas.method_47();
+			bool resume = this.Canvas.IsRefreshPaused;
 			if (resume)
 			{
-				this.Canvas.method_70();
+				this.Canvas.ResumeRefresh();
 			}
 		}
 	}
@@ -2543,10 +2543,10 @@ public partial class PrintPage : TPrintObject
 					fileName = HttpUtility.HtmlEncode(Path.GetFileName(this.templateName));
 				}
 				TaskDialog dialog = new TaskDialog(this.formTemplate);
-				dialog.method_8(0, Resources.save48, Localizer2.GetLocalizedString("5734"), Localizer2.GetLocalizedString("5736"));
-				dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("5737"), Localizer2.GetLocalizedString("5738"));
-				dialog.method_10(Localizer2.GetLocalizedString("5734"), Localizer2.GetLocalizedString("5739"), fileName, PrintPage.ChoiceDialogButtons, 0);
-				int choice = dialog.method_11();
+				dialog.AddButtonWithDetail(0, Resources.save48, Localizer2.GetLocalizedString("5734"), Localizer2.GetLocalizedString("5736"));
+				dialog.AddButtonWithDetail(1, Resources.cancel48, Localizer2.GetLocalizedString("5737"), Localizer2.GetLocalizedString("5738"));
+				dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("5734"), Localizer2.GetLocalizedString("5739"), fileName, PrintPage.ChoiceDialogButtons, 0);
+				int choice = dialog.ShowDialog();
 				bool cancelled = choice == 2;
 				if (cancelled)
 				{
@@ -2574,7 +2574,7 @@ public partial class PrintPage : TPrintObject
 			bool hasCanvas = this.Canvas != null;
 			if (hasCanvas)
 			{
-				this.Canvas.method_61();
+				this.Canvas.RebuildPageImage();
 				this.Canvas.Refresh();
 			}
 			result = true;
@@ -2642,8 +2642,8 @@ public partial class PrintPage : TPrintObject
 		try
 		{
 			AppHelpers.ShowWaitCursor();
-			this.Canvas.method_69();
-			this.Canvas.method_53(stringBuilder);
+			this.Canvas.SuspendRefresh();
+			this.Canvas.TextBuffer = stringBuilder;
 			this.isDirty = false;
 			XmlReaderSettings settings = new XmlReaderSettings
 			{
@@ -2860,12 +2860,12 @@ public partial class PrintPage : TPrintObject
 			}
 			AppContext.MainForm.HydraulicPanel.StartRenderThread(links, nodes, profiles);
 			this.ResizeToPaper();
-			this.Canvas.method_71();
-			this.Canvas.method_70();
-			this.Canvas.method_34();
-			this.Canvas.method_53(null);
-			this.Canvas.method_72();
-			this.Canvas.method_73();
+			this.Canvas.ToggleSuspended();
+			this.Canvas.ResumeRefresh();
+			this.Canvas.ResetView();
+			this.Canvas.TextBuffer = null;
+			this.Canvas.ToggleLocked();
+			this.Canvas.UpdateSequenceNumbers();
 			this.RefreshLayout();
 			this.RunBackgroundRefresh();
 			AppHelpers.ResetCursor();
@@ -2904,7 +2904,7 @@ public partial class PrintPage : TPrintObject
 		bool changed = result is bool && (bool)result;
 		if (changed)
 		{
-			this.Canvas.method_63();
+			this.Canvas.InvalidatePageImage();
 		}
 	}
 

@@ -147,7 +147,7 @@ public class PrintableMap : TPrintObject, IMapView
         RequestRedraw(true);
         if (Canvas != null)
         {
-          Canvas.method_63();
+          Canvas.InvalidatePageImage();
         }
       }
     }
@@ -175,7 +175,7 @@ public class PrintableMap : TPrintObject, IMapView
       RequestRedraw(true);
       if (Canvas != null)
       {
-        Canvas.method_63();
+        Canvas.InvalidatePageImage();
       }
     }
   }
@@ -198,7 +198,7 @@ public class PrintableMap : TPrintObject, IMapView
       RequestRedraw(true);
       if (Canvas != null)
       {
-        Canvas.method_63();
+        Canvas.InvalidatePageImage();
       }
     }
   }
@@ -216,7 +216,7 @@ public class PrintableMap : TPrintObject, IMapView
       // The canvas is not notified while a template loads, to avoid work for every attribute read.
       if (Canvas != null && !IsLoadingTemplate)
       {
-        Canvas.method_63();
+        Canvas.InvalidatePageImage();
       }
     }
   }
@@ -241,7 +241,7 @@ public class PrintableMap : TPrintObject, IMapView
       FHighlightExtent = value;
       if (Canvas != null)
       {
-        Canvas.method_63();
+        Canvas.InvalidatePageImage();
       }
     }
   }

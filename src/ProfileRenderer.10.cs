@@ -303,7 +303,7 @@ public partial class ProfileRenderer
 			}
 			for (int i = 0; i < MainForm.gclass1_0.list_0.Count; i++)
 			{
-				if (MainForm.gclass1_0.list_0[i].bool_1 || !MainForm.gclass1_0.list_0[i].bool_2 || ScaledSeries == null || ScaledSeries[i] == null || !Host.TryGetSeriesValue(MainForm.gclass1_0.list_0[i].method_12(), ref timeIndex))
+				if (MainForm.gclass1_0.list_0[i].bool_1 || !MainForm.gclass1_0.list_0[i].bool_2 || ScaledSeries == null || ScaledSeries[i] == null || !Host.TryGetSeriesValue(MainForm.gclass1_0.list_0[i].InputPath, ref timeIndex))
 				{
 					continue;
 				}
@@ -321,14 +321,14 @@ public partial class ProfileRenderer
 					points.Add(new TGIS_Point(gclass91_0[j].OriginX, ScaledSeries[i][j, timeIndex]));
 					points.Add(new TGIS_Point(gclass91_0[j + 1].OriginX, ScaledSeries[i][j + 1, timeIndex]));
 				}
-				string text = Localizer2.GetLocalizedString("5860") + AppConstants.ColonSeparator() + MainForm.gclass1_0.list_0[i].method_4();
+				string text = Localizer2.GetLocalizedString("5860") + AppConstants.ColonSeparator() + MainForm.gclass1_0.list_0[i].DisplayName;
 				if (GetProfile().UseHGLThickLine)
 				{
-					DrawPolyline(layer, points, MainForm.gclass1_0.list_0[i].method_6(), -2, TGIS_PenStyle.Solid, text);
+					DrawPolyline(layer, points, MainForm.gclass1_0.list_0[i].TabColor, -2, TGIS_PenStyle.Solid, text);
 				}
 				else
 				{
-					DrawPolyline(layer, points, MainForm.gclass1_0.list_0[i].method_6(), -1, TGIS_PenStyle.Solid, text);
+					DrawPolyline(layer, points, MainForm.gclass1_0.list_0[i].TabColor, -1, TGIS_PenStyle.Solid, text);
 				}
 			}
 		}

@@ -488,7 +488,7 @@ public partial class ProfileRenderer
 				ResetChart();
 				return;
 			}
-			int timeStep = Host.AnimateControl.method_0();
+			int timeStep = Host.AnimateControl.GetCurrentValue();
 			// When a time series exists but the step can't be resolved, playback stops and nothing
 			// is drawn.
 			if (Host.gclass93_0.Timestamps != null && !Host.TryGetSeriesValue(MainForm.gclass1_0.string_108, ref timeStep))

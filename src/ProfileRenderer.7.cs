@@ -303,7 +303,7 @@ public partial class ProfileRenderer
 		// Makes this renderer the current profile before method_10 runs. When method_10 returns
 		// false, the code falls back to LoadInputFile with the stored node pair.
 		Host.SetCurrentProfile(this);
-		if (!MainForm.gclass34_0.method_10(names, false, null, ProfileCopy))
+		if (!MainForm.gclass34_0.LoadLinkIds(names, false, null, ProfileCopy))
 		{
 			MainForm.LoadInputFile(ExportFileName, AppConstants.SaveMenuLabel + "," + AppConstants.SaveMenuLabel);
 		}

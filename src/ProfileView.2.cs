@@ -14,7 +14,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         // Labels are reset first, so a unit missing from the file does not keep the previous
         // project's text.
         this.ResetUnitLabels();
-        FileType fileType = this.mainForm.GetContext().method_1();
+        FileType fileType = this.mainForm.GetContext().GetSelectedFile();
         this.ReadDataUnits(fileType);
     }
 
@@ -141,7 +141,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       if (this.GetCurrentProfile() != renderer)
       {
         this.SetCurrentProfile(renderer);
-        if (this.mainForm.GIStable.method_5())
+        if (this.mainForm.GIStable.IsCommand5On())
           this.mainForm.RefreshStableView();
       }
       this.RefreshProfilePanel();
@@ -195,7 +195,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       this.gcontrol7_0 = new ProfileSelector();
       this.gcontrol7_0.Location = new System.Drawing.Point(288, 8);
       this.gcontrol7_0.Size = new System.Drawing.Size(300, AppHelpers.ScaleVertical(21));
-      this.gcontrol7_0.method_28(Localizer2.GetLocalizedString("5897"), Localizer2.GetLocalizedString("475"), ButtonStyle.const_0, (IFavoriteStore) this);
+      this.gcontrol7_0.AddFavorite(Localizer2.GetLocalizedString("5897"), Localizer2.GetLocalizedString("475"), ButtonStyle.const_0, (IFavoriteStore) this);
       this.toolbarDecorator.Controls.Add((Control) this.gcontrol7_0);
       this.barOptions.ImageTextRelation = Nevron.UI.ImageTextRelation.ImageAboveText;
       this.CommandInfo = new NCommand();
@@ -364,7 +364,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
           return;
         this.GetCurrentProfile().ResetChart();
         // -1 clears the selection in both the selector and the stored index.
-        this.gcontrol7_0.method_3(-1);
+        this.gcontrol7_0.SelectedIndex(-1);
         this.LastSelectedIndex = -1;
         this.AnimatePlayCommand.Enabled = false;
         this.LastElementId = (string) null;
@@ -491,8 +491,8 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       }
       else
       {
-        this.AnimateRewindCommand.Enabled = this.AnimateControl.method_12();
-        this.AnimateStepCommand.Enabled = this.AnimateControl.method_13();
+        this.AnimateRewindCommand.Enabled = this.AnimateControl.CanDecrease();
+        this.AnimateStepCommand.Enabled = this.AnimateControl.CanIncrease();
         // Stop follows the state of Rewind, not its own query.
         this.AnimateStopCommand.Enabled = this.AnimateRewindCommand.Enabled;
         this.AnimateControl.Enabled = true;

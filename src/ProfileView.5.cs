@@ -31,9 +31,9 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 			{
 				for (int j = 0; j < this.gclass96_1[i].PointCount; j++)
 				{
-					NodeElevationData item = this.gclass96_1[i].Nodes[this.gclass96_1[i].gclass91_0[j].int_0];
+					NodeElevationData item = this.gclass96_1[i].Nodes[this.gclass96_1[i].gclass91_0[j].ItemIndex];
 					list.Add(item);
-					list2.Add(this.gclass96_1[i].gclass91_0[j].double_2);
+					list2.Add(this.gclass96_1[i].gclass91_0[j].Slope);
 				}
 			}
 		}
@@ -309,9 +309,9 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 	{
 		try
 		{
-			if (this.gcontrol7_0.method_2() >= 0)
+			if (this.gcontrol7_0.SelectedIndex() >= 0)
 			{
-				if (this.gcontrol7_0.method_2() != this.LastSelectedIndex)
+				if (this.gcontrol7_0.SelectedIndex() != this.LastSelectedIndex)
 				{
 					string text = this.gcontrol7_0.Text.Trim();
 					if (!this.isLoadingProfile)
@@ -333,20 +333,20 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 						this.IsSavingProfile = true;
 						// If loading fails, the user may remove the profile. The entry is taken
 						// out of the project's profiles and the list is cleared.
-						if (!this.mainForm.gclass34_0.method_9(text, false, null))
+						if (!this.mainForm.gclass34_0.LoadFavoriteProfile(text, false, null))
 						{
 							string profileName = this.gcontrol7_0.Text.Trim();
 							if (FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("5891"), MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
 							{
-								this.gcontrol7_0.method_2();
+								this.gcontrol7_0.SelectedIndex();
 								if (this.mainForm.GetActiveProject().Profiles.ContainsKey(profileName))
 								{
 									this.mainForm.GetActiveProject().Profiles.Remove(profileName);
 								}
-								this.gcontrol7_0.class232_0.method_13(this.gcontrol7_0.Text);
+								this.gcontrol7_0.items.method_13(this.gcontrol7_0.Text);
 								this.mainForm.RefreshStatusSafe(false);
-								this.mainForm.DetailsPanel.method_7(true);
-								this.gcontrol7_0.method_3(-1);
+								this.mainForm.DetailsPanel.SetPendingRefresh(true);
+								this.gcontrol7_0.SelectedIndex(-1);
 								this.gcontrol7_0.Text = null;
 								this.gcontrol7_0.Invalidate();
 							}
@@ -365,7 +365,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 							this.RefreshProfileView2();
 							// LastSelectedIndex is updated only after a successful load, so
 							// choosing a failed entry again retries it.
-							this.LastSelectedIndex = this.gcontrol7_0.method_2();
+							this.LastSelectedIndex = this.gcontrol7_0.SelectedIndex();
 						}
 					}
 				}
@@ -379,12 +379,12 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 
 	private void RefreshProfileView2()
 	{
-		if (this.mainForm.GIStable.method_5())
+		if (this.mainForm.GIStable.IsCommand5On())
 		{
 			this.mainForm.RefreshStableView();
 			return;
 		}
-		this.mainForm.GIStable.method_78();
+		this.mainForm.GIStable.RefreshIfSelected();
 	}
 
 	/// <summary>
@@ -953,7 +953,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 		if (this.GetCurrentProfile() != null && this.GetCurrentProfile().gclass91_0 != null)
 		{
 			bool canEdit = this.CommandPreview.Checked;
-			if (this.mainForm.method_6().method_0() || this.mainForm.method_6().method_1())
+			if (this.mainForm.GetRealtimeRunManager().method_0() || this.mainForm.GetRealtimeRunManager().method_1())
 			{
 				canEdit = false;
 			}

@@ -151,7 +151,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                     return;
                 }
                 ConduitLink conduit = new ConduitLink();
-                if (!mainForm.gclass34_0.method_19(linkShape, conduit))
+                if (!mainForm.gclass34_0.LoadConduit(linkShape, conduit))
                 {
                     return;
                 }
@@ -171,11 +171,11 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                     return;
                 }
                 NodeElevationData nodeData = new NodeElevationData();
-                if (!mainForm.gclass34_0.method_21(nodeShape, nodeData, true))
+                if (!mainForm.gclass34_0.LoadNode(nodeShape, nodeData, true))
                 {
                     return;
                 }
-                mainForm.gclass34_0.method_16(nodeData, conduitsById);
+                mainForm.gclass34_0.AddConnectedConduits(nodeData, conduitsById);
                 profileNodes.Add(nodeData);
                 // Builds segment index pairs (i-1, i). Example: for 3 nodes the list is {0, 0,1,
                 // 1,2}.
@@ -188,9 +188,9 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                     segmentIndexes.Add(i - 1);
                     segmentIndexes.Add(i);
                 }
-                if (!mainForm.gclass280_1.Visible)
+                if (!mainForm.draggableTab2.Visible)
                 {
-                    mainForm.gclass280_1.method_7();
+                    mainForm.draggableTab2.Activate();
                 }
             }
             LoadProfile(list, profileNodes, segmentIndexes, false, null, null, null);
@@ -514,7 +514,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                 return;
             }
             ConduitLink conduit = new ConduitLink();
-            if (!mainForm.gclass34_0.method_19(linkShape, conduit))
+            if (!mainForm.gclass34_0.LoadConduit(linkShape, conduit))
             {
                 return;
             }
@@ -529,11 +529,11 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                 return;
             }
             NodeElevationData nodeData = new NodeElevationData();
-            if (!mainForm.gclass34_0.method_21(nodeShape, nodeData, true))
+            if (!mainForm.gclass34_0.LoadNode(nodeShape, nodeData, true))
             {
                 return;
             }
-            mainForm.gclass34_0.method_16(nodeData, conduitsById);
+            mainForm.gclass34_0.AddConnectedConduits(nodeData, conduitsById);
             profileNodes.Add(nodeData);
             if (i == 0)
             {
@@ -552,9 +552,9 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
             LastElementId = string.Empty;
             HoverItemName = null;
             RefreshProfilePanel();
-            if (!mainForm.gclass280_1.Visible)
+            if (!mainForm.draggableTab2.Visible)
             {
-                mainForm.gclass280_1.method_7();
+                mainForm.draggableTab2.Activate();
                 return;
             }
         }

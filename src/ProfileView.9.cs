@@ -23,7 +23,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         spltMain.BackColor = Color.White;
         spltMain.Panel2.BackColor = NUIManager.Palette.Control;
 
-        gcontrol7_0.method_27();
+        gcontrol7_0.ResetState();
         RefreshProfilePanel();
     }
     internal void ShowLocation(String location, int offset)
@@ -199,7 +199,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         // saves must stay ahead of the try.
         savedRenderers = gclass96_1;
         savedProfile = GetCurrentProfile();
-        TblLayers = gcontrol7_0.method_2();
+        TblLayers = gcontrol7_0.SelectedIndex();
         Rendering = true;
         atFirst = true;
 
@@ -227,7 +227,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                     // A false result means the profile could not be read; its name and the
                     // reader's message go to the error list and the loop goes on with the next
                     // name.
-                    bool isReadSucess = mainForm.gclass34_0.method_9(text, true, null);
+                    bool isReadSucess = mainForm.gclass34_0.LoadFavoriteProfile(text, true, null);
 
                     if (isReadSucess)
                     {
@@ -288,7 +288,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                     else
                     {
                         errors.AppendLine(string.Format(Localizer2.GetLocalizedString("5899"), report.ProfileNames[j]));
-                        errors.AppendLine(mainForm.gclass34_0.method_8());
+                        errors.AppendLine(mainForm.gclass34_0.GetMessages());
                     }
                     }
                     catch (Exception ex)
@@ -313,7 +313,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
             SetCurrentProfile(savedProfile);
             Rendering = false;
             RefreshProfilePanel();
-            gcontrol7_0.method_3(TblLayers);
+            gcontrol7_0.SelectedIndex(TblLayers);
         }
         if (errors.Length > 0)
         {
@@ -453,7 +453,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         SetCurrentProfile(gclass215_0.GetProfileSource());
         Rendering = false;
         isLoadingProfile = true;
-        gcontrol7_0.method_5(this.gclass215_0.ProfileName);
+        gcontrol7_0.ApplyText(this.gclass215_0.ProfileName);
         isLoadingProfile = false;
         ResetLayout();
         RefreshProfilePanel();
@@ -798,14 +798,14 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         if (!String.IsNullOrEmpty(name))
         {
             int i = 0;
-            for (; i < gcontrol7_0.class232_0.method_2(); i++)
+            for (; i < gcontrol7_0.items.method_2(); i++)
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(gcontrol7_0.class232_0.method_10(i).ToString(), name))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(gcontrol7_0.items.method_10(i).ToString(), name))
                 {
                     break;
                 }
             }
-            if (i < gcontrol7_0.class232_0.method_2())
+            if (i < gcontrol7_0.items.method_2())
             {
                 PCSWMM.User_Controls.TProfileFavorite favorite;
                 if (GetCurrentProfile() != null && mainForm.GetActiveProject().Profiles.TryGetValue(name, out favorite) && GetCurrentProfile().GetProfile().Equals(favorite.Properties))
@@ -815,7 +815,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
             }
         }
         isLoadingProfile = true;
-        gcontrol7_0.method_3(selectLayout);
+        gcontrol7_0.SelectedIndex(selectLayout);
         gcontrol7_0.Text = null;
         gcontrol7_0.Refresh();
         isLoadingProfile = false;

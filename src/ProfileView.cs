@@ -332,9 +332,9 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
     string strMsgDescr = null;
 
     // Get a message string to give the user
-    if (profileSelector.method_6() != null)
+    if (profileSelector.HostedControl() != null)
     {
-      FavoriteManager fm = profileSelector.method_6() as FavoriteManager;
+      FavoriteManager fm = profileSelector.HostedControl() as FavoriteManager;
       if (fm != null)
         strMsgDescr = fm.Title;
     }
@@ -376,7 +376,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
     // Make sure user interface is consistent.
     mainForm.RefreshStatusSafe(false);
 
-    mainForm.DetailsPanel.method_7(true);
+    mainForm.DetailsPanel.SetPendingRefresh(true);
 
     return true;
   }
@@ -403,7 +403,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 
     mainForm.GetActiveProject().SetHasChanged(false);
 
-    mainForm.DetailsPanel.method_7(true);
+    mainForm.DetailsPanel.SetPendingRefresh(true);
 
     SetProfileName(name);
   }
@@ -559,8 +559,8 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       spltMain.Panel2.Controls.Add(AnimateControl);
 
       separatorLine = new SeparatorLine();
-      separatorLine.method_3(ToggleState.Value0);
-      separatorLine.method_5(DashStyle.Solid);
+      separatorLine.Direction = ToggleState.Value0;
+      separatorLine.LineStyle = DashStyle.Solid;
       spltMain.Panel2.Controls.Add(separatorLine);
       separatorLine.Dock = DockStyle.Top;
       separatorLine.BringToFront();
@@ -611,9 +611,9 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       barAnimate.TabStop = false;
       barAnimate.ImageSize = AppHelpers.ScaleDimensions(24, 24);
       barOptions.MouseDown += new MouseEventHandler(barOptions_MouseDown);
-      profileSelector.method_18(new EventHandler(ApplyProfileSelection));
+      profileSelector.SelectedIndexChanged(new EventHandler(ApplyProfileSelection));
       RefreshCaptions(false);
-      BusyLabel.ForeColor = FormMain.color_7;
+      BusyLabel.ForeColor = FormMain.darkGrayColor;
     }
     catch (Exception ex)
     {
@@ -880,11 +880,11 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
     {
       for (int i = 0; i < barOptions.Commands.Count; i++)
       {
-        barOptions.Commands[i].Properties.TooltipText = TaskDialog.smethod_0(barOptions.Commands[i].Properties.TooltipText);
+        barOptions.Commands[i].Properties.TooltipText = TaskDialog.WrapWithFont(barOptions.Commands[i].Properties.TooltipText);
       }
       for (int i = 0; i < barAnimate.Commands.Count; i++)
       {
-        barAnimate.Commands[i].Properties.TooltipText = TaskDialog.smethod_0(barAnimate.Commands[i].Properties.TooltipText);
+        barAnimate.Commands[i].Properties.TooltipText = TaskDialog.WrapWithFont(barAnimate.Commands[i].Properties.TooltipText);
       }
     }
     else if (Localizer2.GetLanguage() == Localizer2.Languages.English)
@@ -922,7 +922,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
     if (refreshProfiles)
     {
 
-      profileSelector.method_29(Localizer2.GetLocalizedString("5897"), Localizer2.GetLocalizedString("475"));
+      profileSelector.UpdateFavorite(Localizer2.GetLocalizedString("5897"), Localizer2.GetLocalizedString("475"));
 
       LoadFileUnits();
 

@@ -92,14 +92,14 @@ public partial class ProjectControl : UserControl, ITabHost
 	private void ApplyLargeCommandSet()
 	{
 		this.commandHost.SuspendLayout();
-		if (this.mainForm.gclass309_0 != null && this.mainForm.gclass309_0.method_8())
+		if (this.mainForm.radarDataManager != null && this.mainForm.radarDataManager.HasShapeFile())
 		{
 			// The command list is rebuilt only when its first command shows the other set is
 			// loaded. Repeated calls keep the existing commands and only restyle them.
-			if (this.gclass113_0.Commands.Count == 0 || this.gclass113_0.Commands[0] != this.optionsCommand)
+			if (this.commandBar.Commands.Count == 0 || this.commandBar.Commands[0] != this.optionsCommand)
 			{
-				this.gclass113_0.Commands.Clear();
-				ListBoxExtensions.AddCommands(this.gclass113_0.Commands, new NCommand[]
+				this.commandBar.Commands.Clear();
+				ListBoxExtensions.AddCommands(this.commandBar.Commands, new NCommand[]
 				{
 					this.optionsCommand,
 					this.currentCommand,
@@ -108,10 +108,10 @@ public partial class ProjectControl : UserControl, ITabHost
 				});
 			}
 		}
-		else if (this.gclass113_0.Commands.Count == 0 || this.gclass113_0.Commands[0] != this.scenarioCommand)
+		else if (this.commandBar.Commands.Count == 0 || this.commandBar.Commands[0] != this.scenarioCommand)
 		{
-			this.gclass113_0.Commands.Clear();
-			ListBoxExtensions.AddCommands(this.gclass113_0.Commands, new NCommand[]
+			this.commandBar.Commands.Clear();
+			ListBoxExtensions.AddCommands(this.commandBar.Commands, new NCommand[]
 			{
 				this.scenarioCommand,
 				this.currentCommand,
@@ -119,10 +119,10 @@ public partial class ProjectControl : UserControl, ITabHost
 				this.MenuCommand
 			});
 		}
-		ControlExtensions.ApplyLargeImageSize(this.gclass113_0);
-		for (int i = 0; i < this.gclass113_0.Commands.Count; i++)
+		ControlExtensions.ApplyLargeImageSize(this.commandBar);
+		for (int i = 0; i < this.commandBar.Commands.Count; i++)
 		{
-			this.gclass113_0.Commands[i].Properties.Style = CommandStyle.Tile;
+			this.commandBar.Commands[i].Properties.Style = CommandStyle.Tile;
 		}
 		// Images are set on all seven commands, including those not in the current set, so a later
 		// set switch already shows the right size.
@@ -139,13 +139,13 @@ public partial class ProjectControl : UserControl, ITabHost
 	private void ApplySmallCommandSet()
 	{
 		this.commandHost.SuspendLayout();
-		if (this.mainForm.gclass309_0 != null && this.mainForm.gclass309_0.method_8())
+		if (this.mainForm.radarDataManager != null && this.mainForm.radarDataManager.HasShapeFile())
 		{
 			// Same set selection as the large layout; only the style and image size differ.
-			if (this.gclass113_0.Commands.Count == 0 || this.gclass113_0.Commands[0] != this.optionsCommand)
+			if (this.commandBar.Commands.Count == 0 || this.commandBar.Commands[0] != this.optionsCommand)
 			{
-				this.gclass113_0.Commands.Clear();
-				ListBoxExtensions.AddCommands(this.gclass113_0.Commands, new NCommand[]
+				this.commandBar.Commands.Clear();
+				ListBoxExtensions.AddCommands(this.commandBar.Commands, new NCommand[]
 				{
 					this.optionsCommand,
 					this.currentCommand,
@@ -154,10 +154,10 @@ public partial class ProjectControl : UserControl, ITabHost
 				});
 			}
 		}
-		else if (this.gclass113_0.Commands.Count == 0 || this.gclass113_0.Commands[0] != this.scenarioCommand)
+		else if (this.commandBar.Commands.Count == 0 || this.commandBar.Commands[0] != this.scenarioCommand)
 		{
-			this.gclass113_0.Commands.Clear();
-			ListBoxExtensions.AddCommands(this.gclass113_0.Commands, new NCommand[]
+			this.commandBar.Commands.Clear();
+			ListBoxExtensions.AddCommands(this.commandBar.Commands, new NCommand[]
 			{
 				this.scenarioCommand,
 				this.currentCommand,
@@ -166,10 +166,10 @@ public partial class ProjectControl : UserControl, ITabHost
 			});
 		}
 		// Fixed 16 px here, while the large layout uses the helper's size.
-		this.gclass113_0.ImageSize = new Size(16, 16);
-		for (int i = 0; i < this.gclass113_0.Commands.Count; i++)
+		this.commandBar.ImageSize = new Size(16, 16);
+		for (int i = 0; i < this.commandBar.Commands.Count; i++)
 		{
-			this.gclass113_0.Commands[i].Properties.Style = CommandStyle.ImageAndText;
+			this.commandBar.Commands[i].Properties.Style = CommandStyle.ImageAndText;
 		}
 		this.scenarioCommand.Properties.ImageInfo.Image = Resources._16_scenario;
 		this.packCommand.Properties.ImageInfo.Image = Resources._16_package;
@@ -419,25 +419,25 @@ public partial class ProjectControl : UserControl, ITabHost
 				{
 					this.ApplyItemLabel(item.Label, key, after);
 				}
-				if (this.mainForm.GIStable.method_20())
+				if (this.mainForm.GIStable.IsFiltered())
 				{
-					this.mainForm.GIStable.method_24(key);
+					this.mainForm.GIStable.RemoveGalleryItem(key);
 				}
 				else
 				{
-					this.mainForm.GIStable.method_25(key, after);
+					this.mainForm.GIStable.UpdateGalleryItemCount(key, after);
 				}
 			}
 			else if (before == 0)
 			{
 				this.ApplyItemLabel(item.Label, key, after);
-				if (this.mainForm.GIStable.method_20())
+				if (this.mainForm.GIStable.IsFiltered())
 				{
-					this.mainForm.GIStable.method_18(true);
+					this.mainForm.GIStable.RefreshGallery(true);
 				}
 				else
 				{
-					this.mainForm.GIStable.method_25(key, after);
+					this.mainForm.GIStable.UpdateGalleryItemCount(key, after);
 				}
 			}
 		}
@@ -639,7 +639,7 @@ public partial class ProjectControl : UserControl, ITabHost
 
 	internal static string GetItemColorHex()
 	{
-		return AppHelpers.ColorToHex(FormMain.color_7);
+		return AppHelpers.ColorToHex(FormMain.darkGrayColor);
 	}
 
 	internal static NGalleryItem CreateToggleItem(bool expanded)
@@ -948,7 +948,7 @@ public partial class ProjectControl : UserControl, ITabHost
 	{
 		try
 		{
-			Point point = this.gclass113_0.PointToClient(Control.MousePosition);
+			Point point = this.commandBar.PointToClient(Control.MousePosition);
 			int x = point.X;
 			int left = this.MenuCommand.VisualState.Bounds.X;
 			// The right part of the button, ArrowWidth wide, is the dropdown arrow. A click left
@@ -983,7 +983,7 @@ public partial class ProjectControl : UserControl, ITabHost
 	{
 		try
 		{
-			if (this.mainForm.GIStable.method_53())
+			if (this.mainForm.GIStable.TryCommitGridEdit())
 			{
 				if (this.mainForm.gclass1_0 != null && this.mainForm.GetActiveProject() != null)
 				{
@@ -994,7 +994,7 @@ public partial class ProjectControl : UserControl, ITabHost
 						NPopup popup = this.mainForm.CreatePopup(this);
 						RunScenario runScenario = new RunScenario(this.mainForm);
 						runScenario.popup = popup;
-						popup.PlacementTarget = this.gclass113_0;
+						popup.PlacementTarget = this.commandBar;
 						// The popup is aligned to the run button's left edge and moved 2 px up.
 						popup.PlacementInfo.Offset = new NPoint((float)offsetX, -2f);
 						popup.HostedControl = runScenario;

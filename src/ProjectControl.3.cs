@@ -47,21 +47,21 @@ public partial class ProjectControl : UserControl, ITabHost
       // them, even when loading fails.
       this.IsReady = true;
       this.mainForm.IsBusy = true;
-      this.mainForm.gclass309_0.DataDestination = (string) null;
-      this.mainForm.gclass309_0.StationId = (string) null;
-      this.mainForm.gclass309_0.ConnectionString = (string) null;
+      this.mainForm.radarDataManager.DataDestination = (string) null;
+      this.mainForm.radarDataManager.StationId = (string) null;
+      this.mainForm.radarDataManager.ConnectionString = (string) null;
       this.LayoutRadarLabels();
       this.PopulateProducts();
-      this.mainForm.gclass309_0.RequestProjectRefresh();
+      this.mainForm.radarDataManager.RequestProjectRefresh();
       this.mainForm.RefreshCurrentView();
       // If the tables are not imported, the options dialog is opened so the user can set up the
       // data.
-      if (!this.mainForm.gclass309_0.EnsureTablesImported())
+      if (!this.mainForm.radarDataManager.EnsureTablesImported())
         this.btnOptions_Click((object) null, (EventArgs) null);
-      this.mainForm.gclass309_0.TryPrepareOutput();
-      if (File.Exists(this.mainForm.gclass309_0.ConnectionString))
+      this.mainForm.radarDataManager.TryPrepareOutput();
+      if (File.Exists(this.mainForm.radarDataManager.ConnectionString))
       {
-        FileInfo fileInfo = new FileInfo(this.mainForm.gclass309_0.ConnectionString);
+        FileInfo fileInfo = new FileInfo(this.mainForm.radarDataManager.ConnectionString);
         this.lastFileWriteTime = fileInfo.LastWriteTime;
       }
       else
@@ -72,7 +72,7 @@ public partial class ProjectControl : UserControl, ITabHost
       this.IsReady = false;
       this.mainForm.IsBusy = false;
       // The grid toggle is enabled only for Grid data that uses the grid default.
-      if (this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && this.mainForm.gclass309_0.IsGridDefault())
+      if (this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid && this.mainForm.radarDataManager.IsGridDefault())
         ((NCommandBase) this.GridToggleCommand).Enabled = true;
       else
         ((NCommandBase) this.GridToggleCommand).Enabled = false;
@@ -81,12 +81,12 @@ public partial class ProjectControl : UserControl, ITabHost
 
   internal void SyncOptionCheckBoxes()
   {
-    if (this.mainForm == null || this.mainForm.gclass309_0 == null)
+    if (this.mainForm == null || this.mainForm.radarDataManager == null)
       return;
-    this.chkOverLayST.Checked = this.mainForm.gclass309_0.ExportEnabled;
-    this.chkShowVelocity.Checked = this.mainForm.gclass309_0.BiasEnabled;
-    this.chkComponentVectors.Checked = this.mainForm.gclass309_0.IsDirty;
-    this.chkVelocityVector.Checked = this.mainForm.gclass309_0.IsEnabled;
+    this.chkOverLayST.Checked = this.mainForm.radarDataManager.ExportEnabled;
+    this.chkShowVelocity.Checked = this.mainForm.radarDataManager.BiasEnabled;
+    this.chkComponentVectors.Checked = this.mainForm.radarDataManager.IsDirty;
+    this.chkVelocityVector.Checked = this.mainForm.radarDataManager.IsEnabled;
   }
 
   private void InitializeControls()
@@ -133,16 +133,16 @@ public partial class ProjectControl : UserControl, ITabHost
 
   private void LayoutRadarLabels()
   {
-    if (this.mainForm == null || this.mainForm.gclass309_0 == null)
+    if (this.mainForm == null || this.mainForm.radarDataManager == null)
       return;
-    this.radarHintLabel.Text = this.mainForm.gclass309_0.RadarType.ToString();
-    if (this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2 || this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
+    this.radarHintLabel.Text = this.mainForm.radarDataManager.RadarType.ToString();
+    if (this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.Grib2 || this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid)
     {
       this.LayoutGridMode();
     }
     else
     {
-      if (this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.UF)
+      if (this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.UF)
         this.LayoutUfMode();
       else
         this.LayoutStandardMode();
@@ -175,14 +175,14 @@ public partial class ProjectControl : UserControl, ITabHost
     this.chkComponentVectors.Visible = false;
     this.detailLabel.Visible = false;
     ((Control) this.gclass199_0).Visible = false;
-    if (this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
+    if (this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid)
     {
       this.lblStationLbl.Text = Localizer2.GetLocalizedString("6114") + AppConstants.ColonSeparator();
       this.UpdateStationLabel();
     }
     else
     {
-      this.lblStation.Text = this.mainForm.gclass309_0.StatusReporterInstance?.GetName();
+      this.lblStation.Text = this.mainForm.radarDataManager.StatusReporterInstance?.GetName();
       this.lblStationLbl.Text = Localizer2.GetLocalizedString("5420");
     }
   }
@@ -197,7 +197,7 @@ public partial class ProjectControl : UserControl, ITabHost
     this.chkOverLayST.Visible = false;
     this.detailLabel.Visible = false;
     ((Control) this.gclass199_0).Visible = false;
-    this.lblStation.Text = this.mainForm.gclass309_0.DataDestination;
+    this.lblStation.Text = this.mainForm.radarDataManager.DataDestination;
     this.lblStationLbl.Text = Localizer2.GetLocalizedString("7459");
     int availableHeight = panelHeight;
     Point location = this.lstFiles.Location;
@@ -220,9 +220,9 @@ public partial class ProjectControl : UserControl, ITabHost
     this.chkShowVelocity.Visible = true;
     this.chkVelocityVector.Visible = true;
     this.chkComponentVectors.Visible = true;
-    this.lblStation.Text = this.mainForm.gclass309_0.DataDestination;
+    this.lblStation.Text = this.mainForm.radarDataManager.DataDestination;
     this.lblStationLbl.Text = Localizer2.GetLocalizedString("7459");
-    this.gclass199_0.SelectMatchingItem((object) this.mainForm.gclass309_0.ConeOption);
+    this.gclass199_0.SelectMatchingItem((object) this.mainForm.radarDataManager.ConeOption);
     int availableHeight = panelHeight;
     Point location1 = this.lstFiles.Location;
     int y1 = location1.Y;
@@ -235,7 +235,7 @@ public partial class ProjectControl : UserControl, ITabHost
     // box high plus a scaled 6-pixel gap.
     int y2 = availableHeight - y1 - gap - checkRowsHeight - height2;
     // When the degree combo may be shown, room is also kept for the combo and a 10-pixel gap.
-    if (this.mainForm.gclass309_0.ExtendToGround && this.mainForm.gclass309_0.ShowPcswmmVelocity)
+    if (this.mainForm.radarDataManager.ExtendToGround && this.mainForm.radarDataManager.ShowPcswmmVelocity)
     {
       int height3 = this.gclass199_0.Height;
       int comboGap = AppHelpers.ScaleVertical(10);
@@ -244,7 +244,7 @@ public partial class ProjectControl : UserControl, ITabHost
     this.lstFiles.Height = y2;
     Point point = this.lstFiles.Location;
     int y3 = point.Y + this.lstFiles.Height + AppHelpers.ScaleVertical(5);
-    if (this.mainForm.gclass309_0.GetSourceIndex() == this.mainForm.gclass309_0.ForecastSourceIndex && this.mainForm.gclass309_0.ShowPcswmmVelocity && this.mainForm.gclass309_0.ExtendToGround)
+    if (this.mainForm.radarDataManager.GetSourceIndex() == this.mainForm.radarDataManager.ForecastSourceIndex && this.mainForm.radarDataManager.ShowPcswmmVelocity && this.mainForm.radarDataManager.ExtendToGround)
     {
       this.detailLabel.Location = new Point(this.lstFiles.Location.X, y3 + 2);
       int comboX = this.detailLabel.Location.X + this.detailLabel.Width + 6;
@@ -280,15 +280,15 @@ public partial class ProjectControl : UserControl, ITabHost
     ((NCommandBase) this.dataCommand).Properties.Text = Localizer2.GetLocalizedString("8226");
     ((NCommandBase) this.GridToggleCommand).Properties.Text = Localizer2.GetLocalizedString("8352");
     this.mainForm.UpdateTitle(fileName);
-    this.radarHintLabel.Text = this.mainForm.gclass309_0.RadarType.ToString();
+    this.radarHintLabel.Text = this.mainForm.radarDataManager.RadarType.ToString();
     // The log of the largest rainfall value of the product is stored; ColorRow passes it to
     // GetColorForValue as the top of the colour scale.
-    double num = Math.Log(FormDatePicker.QueryMaxRainfall(this.mainForm.gclass309_0, this.mainForm.gclass309_0.GetTableName(this.mainForm.gclass309_0.AnimateProduct)));
+    double num = Math.Log(FormDatePicker.QueryMaxRainfall(this.mainForm.radarDataManager, this.mainForm.radarDataManager.GetTableName(this.mainForm.radarDataManager.AnimateProduct)));
     this.LogProductValue = num;
     this.LayoutRadarLabels();
     this.Refresh();
     this.PopulateProducts();
-    if (this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && this.mainForm.gclass309_0.IsGridDefault())
+    if (this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid && this.mainForm.radarDataManager.IsGridDefault())
     {
       ((NCommandBase) this.GridToggleCommand).Enabled = true;
       this.refreshTimer2.Enabled = false;
@@ -304,7 +304,7 @@ public partial class ProjectControl : UserControl, ITabHost
     this.cmbProduct_SelectedIndexChanged((object) null, (EventArgs) null);
     // If the user declines to overwrite files, the project is closed and the rest of the loading
     // is skipped.
-    if (!this.mainForm.gclass309_0.ConfirmOverwriteFiles())
+    if (!this.mainForm.radarDataManager.ConfirmOverwriteFiles())
     {
       this.mainForm.CloseProjectInternal(false, false, false, true, true, (string) null);
     }
@@ -313,68 +313,68 @@ public partial class ProjectControl : UserControl, ITabHost
       this.mainForm.GIStable.RefreshForProject();
       if (this.lstFiles.HasSingleSelectedRow())
         this.lstFiles_SelectionChanged((object) null, (EventArgs) null);
-      if (this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
+      if (this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid)
         GridHelper.BuildGridLayer();
-      List<FileType> fileTypeList = this.mainForm.gclass309_0.GetRadarFileTypes();
+      List<FileType> fileTypeList = this.mainForm.radarDataManager.GetRadarFileTypes();
       for (int index = 0; index < fileTypeList.Count; ++index)
-        this.mainForm.GetContext().method_13(fileTypeList[index]);
+        this.mainForm.GetContext().ReplaceFile(fileTypeList[index]);
       this.mainForm.RefreshCurrentView();
-      if (!this.mainForm.gclass309_0.EnsureTablesImported())
+      if (!this.mainForm.radarDataManager.EnsureTablesImported())
         this.btnOptions_Click((object) null, (EventArgs) null);
       // The time the database was last written is kept for later comparison. With no file,
       // DateTime's default value is stored.
-      if (File.Exists(this.mainForm.gclass309_0.ConnectionString))
+      if (File.Exists(this.mainForm.radarDataManager.ConnectionString))
       {
-        FileInfo fileInfo = new FileInfo(this.mainForm.gclass309_0.ConnectionString);
+        FileInfo fileInfo = new FileInfo(this.mainForm.radarDataManager.ConnectionString);
         this.lastFileWriteTime = fileInfo.LastWriteTime;
       }
       else
         this.lastFileWriteTime = new DateTime();
-      this.mainForm.layerCtrl.gclass283_0.method_9();
+      this.mainForm.layerCtrl.gclass283_0.RefreshGallery();
     }
   }
 
   internal void ResetFileList()
   {
     this.refreshTimer2.Enabled = false;
-    if (this.mainForm.gclass309_0 != null)
+    if (this.mainForm.radarDataManager != null)
     {
       // Any running download is asked to cancel before its data is cleared.
       if (this.ImportWorker.IsBusy)
         this.ImportWorker.CancelAsync();
-      this.mainForm.gclass309_0.StopAndReset();
+      this.mainForm.radarDataManager.StopAndReset();
       this.UpdateToggleTooltip(false);
       this.lstFiles.DataSource = (object) null;
       if (this.fileTable.Rows.Count > 0)
         this.fileTable.Rows.Clear();
-      this.mainForm.gclass309_0.OutputPath = (string) null;
-      if (this.mainForm.gclass309_0.CopyPath != null)
+      this.mainForm.radarDataManager.OutputPath = (string) null;
+      if (this.mainForm.radarDataManager.CopyPath != null)
       {
         try
         {
           // The copied file is removed if possible. A failed delete is ignored and the path is
           // cleared anyway.
-          if (File.Exists(this.mainForm.gclass309_0.CopyPath))
-            File.Delete(this.mainForm.gclass309_0.CopyPath);
+          if (File.Exists(this.mainForm.radarDataManager.CopyPath))
+            File.Delete(this.mainForm.radarDataManager.CopyPath);
         }
         catch
         {
         }
-        this.mainForm.gclass309_0.CopyPath = (string) null;
+        this.mainForm.radarDataManager.CopyPath = (string) null;
       }
     }
     this.ResetHeaderWidth();
-    for (int index = 0; index < ((CollectionBase) ((NCommandParent) this.gclass113_0).Commands).Count; ++index)
+    for (int index = 0; index < ((CollectionBase) ((NCommandParent) this.commandBar).Commands).Count; ++index)
     {
       // Text is cleared on every command except the current one.
-      if (((NCommandParent) this.gclass113_0).Commands[index] != this.currentCommand)
-        ((NCommandBase) ((NCommandParent) this.gclass113_0).Commands[index]).Properties.Text = string.Empty;
+      if (((NCommandParent) this.commandBar).Commands[index] != this.currentCommand)
+        ((NCommandBase) ((NCommandParent) this.commandBar).Commands[index]).Properties.Text = string.Empty;
     }
   }
 
   internal void OnRefreshTimerTick(object sender, EventArgs e)
   {
-    if (this.IsProjectReady && this.mainForm.gclass309_0 != null)
+    if (this.IsProjectReady && this.mainForm.radarDataManager != null)
     {
       // Whole minutes since the last refresh began; the cast truncates, so 4.9 minutes counts as
       // 4.
@@ -382,7 +382,7 @@ public partial class ProjectControl : UserControl, ITabHost
       int minutes = (int) timeSpan.TotalMinutes;
       // A download starts only after at least one full minute and once GageInterval minutes have
       // passed. The window restarts only when a download actually starts.
-      if (minutes > 0 && minutes >= this.mainForm.gclass309_0.GageInterval)
+      if (minutes > 0 && minutes >= this.mainForm.radarDataManager.GageInterval)
       {
         // If a download is still running, return and wait for a later tick, so the worker is never
         // started twice.
@@ -398,15 +398,15 @@ public partial class ProjectControl : UserControl, ITabHost
           return;
         // Minutes left until the next download. With an interval of 10 and 3 minutes gone, this
         // shows 7.
-        int val2 = this.mainForm.gclass309_0.GageInterval - minutes;
+        int val2 = this.mainForm.radarDataManager.GageInterval - minutes;
         // More than a full interval left means RefreshWindowStart lies in the future, for example
         // after the system clock was set back. The start is moved back by the excess and the
         // countdown is capped at one interval.
-        if (val2 > this.mainForm.gclass309_0.GageInterval)
+        if (val2 > this.mainForm.radarDataManager.GageInterval)
         {
-          val2 -= this.mainForm.gclass309_0.GageInterval;
+          val2 -= this.mainForm.radarDataManager.GageInterval;
           this.RefreshWindowStart = this.RefreshWindowStart.AddMinutes((double) -val2);
-          val2 = this.mainForm.gclass309_0.GageInterval;
+          val2 = this.mainForm.radarDataManager.GageInterval;
         }
         // At one minute or less a single fixed message is shown; otherwise the remaining minutes
         // are put into the formatted text.
@@ -430,7 +430,7 @@ public partial class ProjectControl : UserControl, ITabHost
     try
     {
       this.cmbProduct.Items.Clear();
-      LookupItem[] products = this.mainForm.gclass309_0.GetProductList();
+      LookupItem[] products = this.mainForm.radarDataManager.GetProductList();
       for (int index = 0; index < products.Length; ++index)
         this.cmbProduct.Items.Add((object) products[index].Name);
       this.cmbProduct.DropDownItems = products.Length;
@@ -438,7 +438,7 @@ public partial class ProjectControl : UserControl, ITabHost
         this.SetProductControlsEnabled(true);
       int index1;
       // Find the product whose name matches AnimateProduct, ignoring case and surrounding spaces.
-      for (index1 = 0; index1 < this.cmbProduct.Items.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(this.cmbProduct.Items[index1].Text, this.mainForm.gclass309_0.AnimateProduct); ++index1)
+      for (index1 = 0; index1 < this.cmbProduct.Items.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(this.cmbProduct.Items[index1].Text, this.mainForm.radarDataManager.AnimateProduct); ++index1)
         ;
       if (index1 < this.cmbProduct.Items.Count)
         this.cmbProduct.SelectedIndex = index1;
@@ -447,12 +447,12 @@ public partial class ProjectControl : UserControl, ITabHost
       if (index1 >= this.cmbProduct.Items.Count)
       {
         this.cmbProduct.SelectedIndex = 0;
-        this.mainForm.gclass309_0.AnimateProduct = ((Control) this.cmbProduct).Text;
-        this.mainForm.gclass309_0.RequestProjectRefresh();
+        this.mainForm.radarDataManager.AnimateProduct = ((Control) this.cmbProduct).Text;
+        this.mainForm.radarDataManager.RequestProjectRefresh();
       }
-      if (this.mainForm.gclass309_0.RadarType == default (RadarDataManager.TRadarType))
+      if (this.mainForm.radarDataManager.RadarType == default (RadarDataManager.TRadarType))
       {
-        this.ProductFileName = this.mainForm.gclass309_0.GetRenderFolder(this.cmbProduct.SelectedIndex);
+        this.ProductFileName = this.mainForm.radarDataManager.GetRenderFolder(this.cmbProduct.SelectedIndex);
         ((Control) this.btnProperty).Enabled = this.cmbProduct.SelectedIndex != 7;
       }
       else
@@ -466,7 +466,7 @@ public partial class ProjectControl : UserControl, ITabHost
 
   internal void RefreshFileList()
   {
-    this.FillFileTable(this.mainForm.gclass309_0.LoadTable(), true);
+    this.FillFileTable(this.mainForm.radarDataManager.LoadTable(), true);
   }
 
   internal void FillFileTable(DataTable sourceTable, bool showErrors)
@@ -474,18 +474,18 @@ public partial class ProjectControl : UserControl, ITabHost
     // IsReady is saved and restored in the finally block, so it is also put back when an exception
     // ends the fill early.
     bool flag = this.IsReady;
-    RainfallDataHelper rainfallHelper = new RainfallDataHelper(this.mainForm.gclass309_0);
+    RainfallDataHelper rainfallHelper = new RainfallDataHelper(this.mainForm.radarDataManager);
     try
     {
-      if (this.mainForm.gclass309_0.RadarType == default (RadarDataManager.TRadarType))
+      if (this.mainForm.radarDataManager.RadarType == default (RadarDataManager.TRadarType))
         this.RebuildConeItems();
       StringBuilder stringBuilder = new StringBuilder();
-      string productFolder = this.mainForm.gclass309_0.GetProductFolder();
+      string productFolder = this.mainForm.radarDataManager.GetProductFolder();
       this.fileTable.Rows.Clear();
       string format = Localizer2.GetDateTimeFormat();
-      this.lblDateRange.Text = string.Format(Localizer2.GetLocalizedString("5872"), (object) this.mainForm.gclass309_0.StartDate.ToString(format), (object) this.mainForm.gclass309_0.EndDate.ToString(format));
+      this.lblDateRange.Text = string.Format(Localizer2.GetLocalizedString("5872"), (object) this.mainForm.radarDataManager.StartDate.ToString(format), (object) this.mainForm.radarDataManager.EndDate.ToString(format));
       int index1 = 0;
-      DateTime minDate = this.mainForm.gclass309_0.StartDate;
+      DateTime minDate = this.mainForm.radarDataManager.StartDate;
       // IsReady is held true while the grid is rebuilt, so selection events caused by resetting
       // DataSource are seen as coming from code.
       this.IsReady = true;
@@ -513,7 +513,7 @@ public partial class ProjectControl : UserControl, ITabHost
         DateTime dateTime1 = minDate;
         // Forecast files are added only for the default radar type, when the forecast source is
         // selected and ExtendToGround is set.
-        if (this.mainForm.gclass309_0.RadarType == default (RadarDataManager.TRadarType) && this.mainForm.gclass309_0.GetSourceIndex() == this.mainForm.gclass309_0.ForecastSourceIndex && this.mainForm.gclass309_0.ExtendToGround)
+        if (this.mainForm.radarDataManager.RadarType == default (RadarDataManager.TRadarType) && this.mainForm.radarDataManager.GetSourceIndex() == this.mainForm.radarDataManager.ForecastSourceIndex && this.mainForm.radarDataManager.ExtendToGround)
         {
           double result = 0.0;
           bool hasAngle = false;
@@ -536,7 +536,7 @@ public partial class ProjectControl : UserControl, ITabHost
           }
           else
           {
-            List<double> forecastTimes = this.mainForm.gclass309_0.GetForecastTimes();
+            List<double> forecastTimes = this.mainForm.radarDataManager.GetForecastTimes();
             if (forecastTimes != null)
             {
               // With three forecast times the middle one is used; with one, that one. Any other
@@ -555,7 +555,7 @@ public partial class ProjectControl : UserControl, ITabHost
           }
           if (hasAngle)
           {
-            string[] forecastFilesFromForecastTime = this.mainForm.gclass309_0.FindForecastFilesForHour(result);
+            string[] forecastFilesFromForecastTime = this.mainForm.radarDataManager.FindForecastFilesForHour(result);
             if (forecastFilesFromForecastTime != null)
             {
               object[] objArray = new object[this.fileTable.Columns.Count];
@@ -570,7 +570,7 @@ public partial class ProjectControl : UserControl, ITabHost
                 {
                   objArray[0] = (object) withoutExtension;
                   string dateInFileName = withoutExtension.Substring(0, num);
-                  if (RadarDataManager.TryParseLocalFileDate(dateInFileName, ref dateTime1) && !(dateTime1 < minDate) && !(dateTime1 > this.mainForm.gclass309_0.EndDate))
+                  if (RadarDataManager.TryParseLocalFileDate(dateInFileName, ref dateTime1) && !(dateTime1 < minDate) && !(dateTime1 > this.mainForm.radarDataManager.EndDate))
                   {
                     objArray[1] = (object) dateTime1;
                     objArray[2] = (object) forecastFilesFromForecastTime[index2];
@@ -594,7 +594,7 @@ public partial class ProjectControl : UserControl, ITabHost
         this.lstFiles.Columns[2].Visible = false;
         this.lstFiles.Columns[3].Visible = false;
         this.lstFiles.Columns[4].Visible = false;
-        if (this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
+        if (this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid)
         {
           this.lstFiles.Columns[0].Visible = false;
           // The 20 pixels subtracted from each width leave room for the vertical scroll bar.
@@ -694,7 +694,7 @@ public partial class ProjectControl : UserControl, ITabHost
     if (value == -999.0)
       clone.BackColor = Color.LightGreen;
     else
-      clone.BackColor = this.mainForm.gclass309_0.GetColorForValue(value, this.LogProductValue);
+      clone.BackColor = this.mainForm.radarDataManager.GetColorForValue(value, this.LogProductValue);
     this.lstFiles.Rows[rowIndex].DefaultCellStyle = clone;
   }
 
@@ -759,8 +759,8 @@ public partial class ProjectControl : UserControl, ITabHost
     // Use the application's UI culture on the worker thread, so localized text built there matches
     // the UI.
     Thread.CurrentThread.CurrentUICulture = Localizer2.GetThreadCulture();
-    if (this.mainForm.gclass309_0 == null || this.mainForm.gclass309_0.RadarType != RadarDataManager.TRadarType.Grid || !this.mainForm.gclass309_0.IsGridDefault())
+    if (this.mainForm.radarDataManager == null || this.mainForm.radarDataManager.RadarType != RadarDataManager.TRadarType.Grid || !this.mainForm.radarDataManager.IsGridDefault())
       return;
-    this.mainForm.gclass309_0.DownloadRadarData();
+    this.mainForm.radarDataManager.DownloadRadarData();
   }
 }

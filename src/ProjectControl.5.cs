@@ -48,7 +48,7 @@ public partial class ProjectControl : UserControl, ITabHost
                 this.lstFiles.Refresh();
                 // Grib2 projects keep a single radar layer. Selecting a row only writes that row's
                 // rainfall values, held in cell 4, into the layer.
-                if (this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
+                if (this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.Grib2)
                 {
                     TGIS_LayerVector radarLayer;
                     if (RadarRainfall.TryGetRadarLayer(out radarLayer))
@@ -57,7 +57,7 @@ public partial class ProjectControl : UserControl, ITabHost
                     }
                     this.mainForm.RefreshAttributesAsync();
                 }
-                else if (this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
+                else if (this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid)
                 {
                     // Cell 4 of a Grid row is assumed to hold a byte array. Any other value makes
                     // this cast throw, and the outer catch then shows the error.
@@ -68,7 +68,7 @@ public partial class ProjectControl : UserControl, ITabHost
                         GridHelper.ShowFrame(buffer, false, gridLayer);
                     }
                     string detailText = GridHelper.GetFrameDetails(this.lstFiles.SelectedRows[0].Cells[0].Value.ToString());
-                    this.mainForm.DetailsPanel.method_67(detailText, this.IsVelocityVisible);
+                    this.mainForm.DetailsPanel.SetProjectText(detailText, this.IsVelocityVisible);
                     this.mainForm.RefreshAttributesAsync();
                     this.mainForm.RefreshStableView();
                 }
@@ -87,7 +87,7 @@ public partial class ProjectControl : UserControl, ITabHost
                         // "_details.txt".
                         if (this.cmbProduct.SelectedIndex >= 8 || this.cmbProduct.SelectedIndex == 7)
                         {
-                            this.mainForm.DetailsPanel.method_66(filePath + "_sup.txt", this.IsVelocityVisible);
+                            this.mainForm.DetailsPanel.LoadProjectFile(filePath + "_sup.txt", this.IsVelocityVisible);
                         }
                         else
                         {
@@ -103,9 +103,9 @@ public partial class ProjectControl : UserControl, ITabHost
                                     File.Move(velocityPath, detailsPath);
                                 }
                             }
-                            this.mainForm.DetailsPanel.method_66(detailsPath, this.IsVelocityVisible);
+                            this.mainForm.DetailsPanel.LoadProjectFile(detailsPath, this.IsVelocityVisible);
                         }
-                        this.mainForm.layerCtrl.gclass283_0.method_9();
+                        this.mainForm.layerCtrl.gclass283_0.RefreshGallery();
                     }
                     else
                     {
@@ -121,9 +121,9 @@ public partial class ProjectControl : UserControl, ITabHost
                             {
                                 this.mainForm.attrCtrl.ShowShapeFields(null);
                             }
-                            if (this.mainForm.gclass280_3.Visible && !this.mainForm.GIStable.method_91(layer.Name))
+                            if (this.mainForm.draggableTab4.Visible && !this.mainForm.GIStable.IsLayerNamed(layer.Name))
                             {
-                                this.mainForm.GIStable.method_54(this.mainForm.GetCurrentLayer());
+                                this.mainForm.GIStable.ShowLayer(this.mainForm.GetCurrentLayer());
                             }
                             // lastFileName is remembered so ClearPreviousTrack can delete this
                             // layer, and its companion layers, on the next selection.
@@ -166,7 +166,7 @@ public partial class ProjectControl : UserControl, ITabHost
                             // so a loaded layer shows the same details text.
                             if (this.cmbProduct.SelectedIndex >= 8 || this.cmbProduct.SelectedIndex == 7)
                             {
-                                this.mainForm.DetailsPanel.method_66(filePath + "_sup.txt", this.IsVelocityVisible);
+                                this.mainForm.DetailsPanel.LoadProjectFile(filePath + "_sup.txt", this.IsVelocityVisible);
                             }
                             else
                             {
@@ -179,15 +179,15 @@ public partial class ProjectControl : UserControl, ITabHost
                                         File.Move(velocityPath, detailsPath);
                                     }
                                 }
-                                this.mainForm.DetailsPanel.method_66(detailsPath, this.IsVelocityVisible);
+                                this.mainForm.DetailsPanel.LoadProjectFile(detailsPath, this.IsVelocityVisible);
                             }
                             if (this.cmbProduct.SelectedIndex == 7)
                             {
                                 this.LoadSupplementLine(filePath);
                             }
-                            else if (this.mainForm.gclass309_0.ExportEnabled)
+                            else if (this.mainForm.radarDataManager.ExportEnabled)
                             {
-                                filePath = this.mainForm.gclass309_0.BuildShapefilePath(filePath);
+                                filePath = this.mainForm.radarDataManager.BuildShapefilePath(filePath);
                                 name = Path.GetFileNameWithoutExtension(filePath);
                                 if (File.Exists(filePath))
                                 {
@@ -214,7 +214,7 @@ public partial class ProjectControl : UserControl, ITabHost
                                 if (layer is TGIS_LayerVector)
                                 {
                                     layer = (TGIS_LayerVector)layer;
-                                    if (this.mainForm.gclass309_0.IsRadarFile(layer.Path))
+                                    if (this.mainForm.radarDataManager.IsRadarFile(layer.Path))
                                     {
                                         layerNames.Add(layer.Name);
                                     }
@@ -256,7 +256,7 @@ public partial class ProjectControl : UserControl, ITabHost
         TGIS_LayerVector vectorLayer = layer as TGIS_LayerVector;
         if (vectorLayer != null && this.cmbProduct.SelectedIndex != 7)
         {
-            string configName = this.mainForm.gclass309_0.GetRenderFolder(this.cmbProduct.SelectedIndex);
+            string configName = this.mainForm.radarDataManager.GetRenderFolder(this.cmbProduct.SelectedIndex);
             if (File.Exists(configName + ".ini"))
             {
                 vectorLayer.ConfigName = configName;
@@ -295,9 +295,9 @@ public partial class ProjectControl : UserControl, ITabHost
                 this.mainForm.tgis_ViewerWnd_0.Unlock();
             }
             this.mainForm.RefreshViewer();
-            if ((this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.WSR88D_NWS) || (this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.UF))
+            if ((this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.WSR88D_NWS) || (this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.UF))
             {
-                this.mainForm.layerCtrl.gclass283_0.method_9();
+                this.mainForm.layerCtrl.gclass283_0.RefreshGallery();
             }
         }
         catch (Exception ex)
@@ -313,23 +313,23 @@ public partial class ProjectControl : UserControl, ITabHost
     /// </summary>
     private void ClearPreviousTrack()
     {
-        if (this.mainForm.gclass309_0.RadarType != RadarDataManager.TRadarType.Grib2 && this.mainForm.gclass309_0.RadarType != RadarDataManager.TRadarType.Grid && !string.IsNullOrEmpty(this.lastFileName))
+        if (this.mainForm.radarDataManager.RadarType != RadarDataManager.TRadarType.Grib2 && this.mainForm.radarDataManager.RadarType != RadarDataManager.TRadarType.Grid && !string.IsNullOrEmpty(this.lastFileName))
         {
             TGIS_LayerVector previousLayer = VectorLayerExtensions.FindLayerByName(this.mainForm.tgis_ViewerWnd_0, this.lastFileName) as TGIS_LayerVector;
             if (previousLayer != null)
             {
                 this.mainForm.DeleteLayerByName(this.lastFileName);
             }
-            if (this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.WSR88D_NWS)
+            if (this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.WSR88D_NWS)
             {
                 if (this.cmbProduct.SelectedIndex == 7)
                 {
                     string lineLayerName = this.lastFileName + ".line";
                     this.mainForm.RemoveLayerIfPresent(lineLayerName);
                 }
-                else if (this.mainForm.gclass309_0.ExportEnabled || this.mainForm.gclass309_0.BiasEnabled)
+                else if (this.mainForm.radarDataManager.ExportEnabled || this.mainForm.radarDataManager.BiasEnabled)
                 {
-                    string shapeName = this.mainForm.gclass309_0.BuildShapefilePath(this.lastFileName);
+                    string shapeName = this.mainForm.radarDataManager.BuildShapefilePath(this.lastFileName);
                     shapeName = Path.GetFileNameWithoutExtension(shapeName);
                     this.mainForm.RemoveLayerIfPresent(shapeName);
                     shapeName += ".line";
@@ -346,18 +346,18 @@ public partial class ProjectControl : UserControl, ITabHost
     private void ShowTrackingOverlays()
     {
         if (this.lstFiles.HasSingleSelectedRow() 
-            && this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.WSR88D_NWS)
+            && this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.WSR88D_NWS)
         {
             string filePath = this.lstFiles.SelectedRows[0].Cells[2].Value.ToString();
-            if (this.cmbProduct.SelectedIndex != 7 && this.mainForm.gclass309_0.ExportEnabled)
+            if (this.cmbProduct.SelectedIndex != 7 && this.mainForm.radarDataManager.ExportEnabled)
             {
-                filePath = this.mainForm.gclass309_0.BuildShapefilePath(filePath);
+                filePath = this.mainForm.radarDataManager.BuildShapefilePath(filePath);
             }
-            if (this.mainForm.gclass309_0.BiasEnabled)
+            if (this.mainForm.radarDataManager.BiasEnabled)
             {
                 this.ShowTrackingInfo(this.lstFiles.SelectedRows[0].Cells[2].Value.ToString(), false);
             }
-            if (this.mainForm.gclass309_0.IsEnabled && this.chkVelocityVector.Enabled)
+            if (this.mainForm.radarDataManager.IsEnabled && this.chkVelocityVector.Enabled)
             {
                 if (this.cmbProduct.SelectedIndex < 6 || this.cmbProduct.SelectedIndex >= 8)
                 {
@@ -405,13 +405,13 @@ public partial class ProjectControl : UserControl, ITabHost
         double speed = 0f;
         double directionValue = direction;
         double speedValue = speed;
-        bool found = this.mainForm.gclass309_0.ReadStormSpeedDirection(filePath, ref directionValue, ref speedValue);
+        bool found = this.mainForm.radarDataManager.ReadStormSpeedDirection(filePath, ref directionValue, ref speedValue);
         // The label is left unchanged when the supplement file gives no values.
         if (found)
         {
             direction = directionValue;
             speed = speedValue;
-            this.lblTracking.Text = this.mainForm.gclass309_0.FormatSpeed(direction, speed);
+            this.lblTracking.Text = this.mainForm.radarDataManager.FormatSpeed(direction, speed);
         }
     }
 
@@ -432,7 +432,7 @@ public partial class ProjectControl : UserControl, ITabHost
                     this.mainForm.tgis_ViewerWnd_0.Items.set_Items(i, (TGIS_LayerAbstract)this.mainForm.tgis_ViewerWnd_0.Items.get_Items(i - 1));
                     this.mainForm.tgis_ViewerWnd_0.Items.set_Items(i - 1, (TGIS_LayerAbstract)movedLayer);
                     this.mainForm.RefreshViewer();
-                    this.mainForm.layerCtrl.gclass283_0.method_9();
+                    this.mainForm.layerCtrl.gclass283_0.RefreshGallery();
                     break;
                 }
             }
@@ -465,12 +465,12 @@ public partial class ProjectControl : UserControl, ITabHost
             // parsing succeeds, so the supplement file is never consulted.
             if (isVelocity && File.Exists(detailsPath))
             {
-                bool found = this.mainForm.gclass309_0.ReadStormSpeedDirection(detailsPath, ref directionValue, ref speedValue);
+                bool found = this.mainForm.radarDataManager.ReadStormSpeedDirection(detailsPath, ref directionValue, ref speedValue);
                 if (found)
                 {
                     direction = directionValue;
                     speed = speedValue;
-                    string speedText = this.mainForm.gclass309_0.FormatSpeed(direction, speed);
+                    string speedText = this.mainForm.radarDataManager.FormatSpeed(direction, speed);
                     if (isVelocity)
                     {
                         this.lblTracking2.Text = speedText;
@@ -490,15 +490,15 @@ public partial class ProjectControl : UserControl, ITabHost
         }
         if (this.cmbProduct.SelectedIndex != 7)
         {
-            filePath = this.mainForm.gclass309_0.BuildShapefilePath(filePath);
+            filePath = this.mainForm.radarDataManager.BuildShapefilePath(filePath);
         }
         filePath += "_sup.txt";
-        bool supplementFound = this.mainForm.gclass309_0.ReadStormSpeedDirection(filePath, ref directionValue, ref speedValue);
+        bool supplementFound = this.mainForm.radarDataManager.ReadStormSpeedDirection(filePath, ref directionValue, ref speedValue);
         if (supplementFound)
         {
             direction = directionValue;
             speed = speedValue;
-            this.lblTracking.Text = this.mainForm.gclass309_0.FormatSpeed(direction, speed);
+            this.lblTracking.Text = this.mainForm.radarDataManager.FormatSpeed(direction, speed);
             this.DrawTrackingCone(direction, speed, isVelocity);
         }
     }
@@ -518,7 +518,7 @@ public partial class ProjectControl : UserControl, ITabHost
             {
                 double speed;
                 double direction;
-                bool found = this.mainForm.gclass309_0.ParseForecastFile(detailsPath,
+                bool found = this.mainForm.radarDataManager.ParseForecastFile(detailsPath,
                     out speed, out direction, out bool hasCone, out double spread, out RadarDataManager.TCone cone);
                 if (found)
                 {
@@ -669,7 +669,7 @@ public partial class ProjectControl : UserControl, ITabHost
             string label = $"{roundedSpeed} km/h";
             if (isForecast)
             {
-                label = label + "\r\n" + this.mainForm.gclass309_0.GetCompassDirection(direction);
+                label = label + "\r\n" + this.mainForm.radarDataManager.GetCompassDirection(direction);
             }
             else
             {
@@ -979,7 +979,7 @@ public partial class ProjectControl : UserControl, ITabHost
     internal void ReloadProject()
     {
         this.LayoutRadarLabels();
-        this.FillFileTable(this.mainForm.gclass309_0.LoadTable(), true);
+        this.FillFileTable(this.mainForm.radarDataManager.LoadTable(), true);
     }
 
     private void lstFiles_MouseUp(object sender, MouseEventArgs e)
@@ -991,7 +991,7 @@ public partial class ProjectControl : UserControl, ITabHost
         if (e.Button == MouseButtons.Right)
         {
             // The export and clear menu items are enabled only for NEXRAD projects.
-            this.exportCommand.Enabled = (this.clearCommand.Enabled = ((this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.NEXRAD) ? true : false));
+            this.exportCommand.Enabled = (this.clearCommand.Enabled = ((this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.NEXRAD) ? true : false));
             this.gclass84_0.Show(Control.MousePosition);
             return;
         }
@@ -1015,21 +1015,21 @@ public partial class ProjectControl : UserControl, ITabHost
     {
         StringBuilder messages = new StringBuilder();
         if (!this.IsProjectReady ||
-            (this.mainForm.gclass309_0.RadarType != RadarDataManager.TRadarType.WSR88D_NWS && 
-             this.mainForm.gclass309_0.RadarType != RadarDataManager.TRadarType.UF) ||
+            (this.mainForm.radarDataManager.RadarType != RadarDataManager.TRadarType.WSR88D_NWS && 
+             this.mainForm.radarDataManager.RadarType != RadarDataManager.TRadarType.UF) ||
             !this.ValidateShapeKeys(filePath))
         {
             return;
         }
         this.Enabled = false;
-        if (this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.WSR88D_NWS &&
+        if (this.mainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.WSR88D_NWS &&
             this.cmbProduct.SelectedIndex == 6)
         {
-            this.mainForm.gclass309_0.ImportKbufRadar(filePath, overwrite, timeStep, messages);
+            this.mainForm.radarDataManager.ImportKbufRadar(filePath, overwrite, timeStep, messages);
         }
         else
         {
-            this.mainForm.gclass309_0.ExportRainfallLayers(filePath, overwrite, timeStep, includeExtras, messages);
+            this.mainForm.radarDataManager.ExportRainfallLayers(filePath, overwrite, timeStep, includeExtras, messages);
         }
         string message = messages.ToString();
         if (!string.IsNullOrEmpty(message))

@@ -95,12 +95,12 @@ public partial class ProjectControl : UserControl, ITabHost
 	private delegate bool RadarOptionDelegate(bool value);
 
 	/// <summary>
-	/// Resumes the host layout and matches its width to this control and its height to gclass113_0
+	/// Resumes the host layout and matches its width to this control and its height to commandBar
 	/// before repainting.
 	/// </summary>
 	internal void SyncHostLayout()
 	{
-		int height = gclass113_0.Height;
+		int height = this.commandBar.Height;
 		commandHost.ResumeLayout();
 		commandHost.Width = Width;
 		if (commandHost.Height != height)
@@ -402,7 +402,7 @@ public class RasterExpression : MyPopup
 		expressionText = expression;
 		isNameOnly = nameOnly;
 		InitializeComponent_1();
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		lblName.Text = Localizer2.GetLocalizedString("22");
 		lblExpression.Text = Localizer2.GetLocalizedString("8595");
 		btnSave.Text = Localizer2.GetLocalizedString("6314");

@@ -8,8 +8,6 @@ using TatukGIS.NDK;
 /// </summary>
 public partial class ProjectControl
 {
-	private StyledToolbar gclass113_0 => this.commandBar;
-
 	private TGIS_LayerVector tgis_LayerVector_0
 	{
 		get { return this.markerLayer; }
@@ -27,8 +25,6 @@ public partial class ProjectControl
 		get { return this.contextMenu; }
 		set { this.contextMenu = value; }
 	}
-
-	internal NGalleryPanel ngalleryPanel_0 => this.GalleryPanel;
 
 	internal ToolbarDecorator headerPanel => this.commandHost;
 
@@ -48,29 +44,7 @@ public partial class ProjectControl
 	/// <summary>The radar project's path, shown before the panel's status texts.</summary>
 	internal void SetProjectPath(string path) => this.ActiveFilePath = path;
 
-	internal void method_36() => this.RefreshGallery();
-
-	internal bool method_39() => this.CompactMode;
-
-	internal void method_40(bool compact) => this.PopulateGallery(compact);
-
-	internal void method_13() => this.SyncHostLayout();
-
-	internal void method_18(FormMain.ExportMode mode) => this.ApplyPanelMode(mode);
-
-	internal void method_24(bool showRadar) => this.SetGalleryMode(showRadar);
-
-	internal int method_44(string key) => this.GetItemCode(key);
-
-	internal void method_46(bool saveEnabled) => this.SetCommandsEnabled(saveEnabled);
-
-	internal void method_49() => this.EnableSaveSafe();
-
 	internal int method_50() => this.CalculateContentHeight();
-
-	internal int method_6() => this.GetGalleryContentBottom();
-
-	internal void method_122() => this.ApplyTheme();
 
 	internal void RefreshContent() => this.RefreshRadarPanel();
 
@@ -78,23 +52,11 @@ public partial class ProjectControl
 
 	internal bool TryGetRunPeriod(ref System.DateTime start, ref System.DateTime end) => this.TryGetDateRange(ref start, ref end);
 
-	internal void method_63(DataTable table, bool showErrors) => this.FillFileTable(table, showErrors);
-
-	internal void method_107(bool enabled) => this.SetFileListEnabled(enabled);
-
-	internal void method_108(string layerName, bool following, int timeStep, bool statistics) => this.ExportTracking(layerName, following, timeStep, statistics);
-
 	internal void CreateRainfallSeries(string layerName, bool following, int timeStep, bool statistics) => this.ExportTracking(layerName, following, timeStep, statistics);
-
-	internal void method_116(string layerName, bool following, int timeStep, bool statistics, bool calibrated) => this.RunComputation(layerName, following, timeStep, statistics, calibrated);
-
-	internal List<string> method_117(bool includeMissing) => this.GetPendingFiles(includeMissing);
 
 	internal List<string> GetRadarFiles(bool includeMissing) => this.GetPendingFiles(includeMissing);
 
 	internal List<string> GetRadarFileList(bool includeMissing) => this.GetPendingFiles(includeMissing);
-
-	internal void method_118(string name, TGIS_LayerVector layer, List<AreaBasedShape> shapes, bool option) => this.LoadRadarData(name, layer, shapes, option);
 
 	internal void AddRainfallToLayer(string name, TGIS_LayerVector layer, List<AreaBasedShape> shapes, bool option) => this.LoadRadarData(name, layer, shapes, option);
 
@@ -172,12 +134,6 @@ public partial class ProjectControl
 	{
 		this.IsProjectReady = loaded;
 	}
-
-	/// <summary>Shows the radar project of this file.</summary>
-	internal void method_59(string fileName) => this.LoadRadarFile(fileName);
-
-	/// <summary>Reads the radar file list again after the grid files were processed.</summary>
-	internal void method_62() => this.ReloadProject();
 
 	/// <summary>Re-reads the radar store when its file was written since the last read.</summary>
 	internal void RequestRefresh() => this.RefreshRadarFile();

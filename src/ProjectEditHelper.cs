@@ -160,7 +160,7 @@ internal class ProjectEditHelper
         }
         else
         {
-            PCSWMM.LyrProp.TField tfield = PCSWMM.LyrProp.TField.smethod_0(layer, fieldName);
+            PCSWMM.LyrProp.TField tfield = PCSWMM.LyrProp.TField.FindField(layer, fieldName);
             string error;
             if (tfield != null && !tfield.ValidateLookup(ref value, out error))
             {
@@ -199,7 +199,7 @@ internal class ProjectEditHelper
                 for (int index1 = 0; index1 < lyrProp.Count; ++index1)
                 {
                     string name = lyrProp[index1].Name;
-                    mainForm.GIStable.method_72(tgisShapeEditable, name, AppHelpers.GetShapeFieldString(tgisShapeEditable, name));
+                    mainForm.GIStable.SetCellValueForShape(tgisShapeEditable, name, AppHelpers.GetShapeFieldString(tgisShapeEditable, name));
                 }
                 mainForm.RefreshAttributesAsync();
             }
@@ -209,12 +209,12 @@ internal class ProjectEditHelper
             // The table for this layer gets either a state reapply or a single-cell update. Pump
             // or valve curve edits on the first layer instead push node values and reapply state
             // slot 13.
-            if (mainForm.GIStable.method_91(((TGIS_Layer) layer).Name))
+            if (mainForm.GIStable.IsLayerNamed(((TGIS_Layer) layer).Name))
             {
                 if (lyrProp.Count > 0)
                     mainForm.ApplyStableState();
                 else
-                    mainForm.GIStable.method_72(tgisShapeEditable, fieldName, value);
+                    mainForm.GIStable.SetCellValueForShape(tgisShapeEditable, fieldName, value);
             }
             else if (mainForm.GIStable.IsInletTable() && index == 0 && ModelConstants.IsPumpOrValveCurve(fieldName))
             {
@@ -283,7 +283,7 @@ internal class ProjectEditHelper
                     }
                     else
                     {
-                        PCSWMM.LyrProp.TField tfield = PCSWMM.LyrProp.TField.smethod_0(layer, fieldName);
+                        PCSWMM.LyrProp.TField tfield = PCSWMM.LyrProp.TField.FindField(layer, fieldName);
                         string error;
                         if (tfield != null && !tfield.ValidateLookup(ref value, out error))
                         {

@@ -222,9 +222,9 @@ public partial class ProjectFile
 		FormMain form = AppContext.MainForm;
 		string kmlFile = null;
 		bool isModel = form.IsSwmmEngine() || form.IsEpanetEngine();
-		if (form.gclass309_0 != null)
+		if (form.radarDataManager != null)
 		{
-			kmlFile = form.gclass309_0.KmlFileName;
+			kmlFile = form.radarDataManager.KmlFileName;
 		}
 		List<string> list = new List<string>();
 		for (int i = 0; i < form.GetContext().timeSeriesTypes.Count; i++)
@@ -235,7 +235,7 @@ public partial class ProjectFile
 				continue;
 			}
 			string extension = Path.GetExtension(filePath);
-			if (!(AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".out") && isModel) && !AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".xls") && !AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".xlsx") && !AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".csv") && !form.GetContext().timeSeriesTypes[i].IsScenario && (!isModel || form.gclass1_0 == null || !AppHelpers.EqualsIgnoreCaseTrimmed(filePath, form.gclass1_0.ReportFilePath)) && (!isModel || form.gclass1_0 == null || !AppHelpers.EqualsIgnoreCaseTrimmed(filePath, form.gclass1_0.ExtraLayerPath)) && (form.gclass309_0 == null || !form.gclass309_0.HasShapeFile() || form.gclass309_0.RadarType != RadarDataManager.TRadarType.Grid || form.gclass309_0.PlotTimeSeriesLink == null || !AppHelpers.EqualsIgnoreCaseTrimmed(filePath, form.gclass309_0.PlotTimeSeriesLink.FilePath)) && (!form.IsSwmmEngine() || form.gclass1_0 == null || !AppHelpers.EqualsIgnoreCaseTrimmed(form.GetContext().timeSeriesTypes[i].FilePath, form.gclass1_0.ArmFilePath)))
+			if (!(AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".out") && isModel) && !AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".xls") && !AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".xlsx") && !AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".csv") && !form.GetContext().timeSeriesTypes[i].IsScenario && (!isModel || form.gclass1_0 == null || !AppHelpers.EqualsIgnoreCaseTrimmed(filePath, form.gclass1_0.ReportFilePath)) && (!isModel || form.gclass1_0 == null || !AppHelpers.EqualsIgnoreCaseTrimmed(filePath, form.gclass1_0.ExtraLayerPath)) && (form.radarDataManager == null || !form.radarDataManager.HasShapeFile() || form.radarDataManager.RadarType != RadarDataManager.TRadarType.Grid || form.radarDataManager.PlotTimeSeriesLink == null || !AppHelpers.EqualsIgnoreCaseTrimmed(filePath, form.radarDataManager.PlotTimeSeriesLink.FilePath)) && (!form.IsSwmmEngine() || form.gclass1_0 == null || !AppHelpers.EqualsIgnoreCaseTrimmed(form.GetContext().timeSeriesTypes[i].FilePath, form.gclass1_0.ArmFilePath)))
 			{
 				list.Add(filePath);
 			}
@@ -326,7 +326,7 @@ public partial class ProjectFile
 				return false;
 			}
 			date = DateTime.Now;
-			if (AppHelpers.TryParseDateTimeWithFormat(lastReportDate, mainForm.dateTimeFormatInfo_0, ref date))
+			if (AppHelpers.TryParseDateTimeWithFormat(lastReportDate, mainForm.dateTimeFormat, ref date))
 			{
 				lastImportDate = date;
 				return true;
@@ -388,13 +388,13 @@ public partial class ProjectFile
 		if (FormMain.IsNetworkLoaded && !FormMain.HasResults)
 		{
 			IniFile iniFile = new IniFile(IniFilePath);
-			if (mainForm.method_10().method_18(iniFile))
+			if (mainForm.GetMeshBuilder().method_18(iniFile))
 			{
 				TaskDialog dialog = new TaskDialog(mainForm);
-				dialog.method_8(0, Resources.logo_icon_48, Localizer2.GetLocalizedString("859"), Localizer2.GetLocalizedString("2147"));
-				dialog.method_8(1, Resources.CancelOpen, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("2572"));
-				dialog.method_10(FormMessage.DefaultCaption, Localizer2.GetLocalizedString("6409"), string.Empty, default(TaskDialogButtons), 0);
-				if (dialog.method_11() == 0)
+				dialog.AddButtonWithDetail(0, Resources.logo_icon_48, Localizer2.GetLocalizedString("859"), Localizer2.GetLocalizedString("2147"));
+				dialog.AddButtonWithDetail(1, Resources.CancelOpen, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("2572"));
+				dialog.ConfigureDialogWithDetails(FormMessage.DefaultCaption, Localizer2.GetLocalizedString("6409"), string.Empty, default(TaskDialogButtons), 0);
+				if (dialog.ShowDialog() == 0)
 				{
 					AppHelpers.OpenFileInBackground("www.modelsuite.example");
 				}
@@ -418,12 +418,12 @@ public partial class ProjectFile
 		{
 			description = description.Replace("2D", "EPANET");
 		}
-		dialog.method_8(0, Resources.logo_icon_48, title, description);
-		dialog.method_8(1, Resources.CancelOpen, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("2572"));
+		dialog.AddButtonWithDetail(0, Resources.logo_icon_48, title, description);
+		dialog.AddButtonWithDetail(1, Resources.CancelOpen, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("2572"));
 		title = Localizer2.GetLocalizedString("6409");
 		title = title.Replace("2D", "EPANET");
-		dialog.method_10(FormMessage.DefaultCaption, title, string.Empty, default(TaskDialogButtons), 0);
-		if (dialog.method_11() == 0)
+		dialog.ConfigureDialogWithDetails(FormMessage.DefaultCaption, title, string.Empty, default(TaskDialogButtons), 0);
+		if (dialog.ShowDialog() == 0)
 		{
 			AppHelpers.OpenFileInBackground("www.modelsuite.example");
 		}
@@ -496,11 +496,11 @@ public partial class ProjectFile
 					// The import page's remembered settings that the save stores (SaveScriptSettings).
 					ReadStoredRecord(stream => (currentScenario = new ImportLayerSettings(string.Empty)).ReadFrom(new StreamReader(stream)), lastImportKey);
 					mainForm.ModelBridge.ExportOptions.AddColumnsToLayers();
-					if (!mainForm.method_10().bool_4 && mainForm.tgis_ViewerWnd_0.Get("2D cells") is PcswmmVectorLayer)
+					if (!mainForm.GetMeshBuilder().bool_4 && mainForm.tgis_ViewerWnd_0.Get("2D cells") is PcswmmVectorLayer)
 					{
 						mainForm.tgis_ViewerWnd_0.Delete("2D cells");
 					}
-					mainForm.method_11().EnsureVectorSelected();
+					mainForm.GetRunoffSettings().EnsureVectorSelected();
 				}
 				else if (!PromptOpenOptions(iniFile))
 				{
@@ -510,7 +510,7 @@ public partial class ProjectFile
 				List<StyleInfo> labelStyles = StyleSelectorForm.CreateDefaultStyles();
 				labelStyles.AddRange(LoadReports());
 				mainForm.HydraulicPanel.LoadStyles(labelStyles);
-				mainForm.method_7().LoadAndRefresh();
+				mainForm.GetTransectManager().LoadAndRefresh();
 				SharedFavoriteManager.Instance().Reload();
 				RefreshPending = false;
 				if (IsActiveProject())
@@ -561,26 +561,26 @@ public partial class ProjectFile
 		TaskDialog dialog = new TaskDialog(mainForm);
 		string title = Localizer2.GetLocalizedString("10447");
 		string description = Localizer2.GetLocalizedString("10448") + $"<br/><br/>{ProjectName} ({InputFilePath})";
-		dialog.method_10(caption, title, description, default(TaskDialogButtons), 0);
+		dialog.ConfigureDialogWithDetails(caption, title, description, default(TaskDialogButtons), 0);
 		int maxWidth = AppHelpers.ScaleHorizontal(518);
-		if (dialog.method_1() > maxWidth)
+		if (dialog.PreferredWidth > maxWidth)
 		{
-			dialog.method_2(maxWidth);
+			dialog.PreferredWidth = maxWidth;
 		}
 		title = Localizer2.GetLocalizedString("10449");
 		description = Localizer2.GetLocalizedString("10450");
-		dialog.method_8(1, Resources.OpenProject, title, description);
+		dialog.AddButtonWithDetail(1, Resources.OpenProject, title, description);
 		if (unlinked.Count > 1)
 		{
 			title = Localizer2.GetLocalizedString("10461");
 			description = string.Format(Localizer2.GetLocalizedString("10462"), unlinked.Count);
-			dialog.method_8(8, Resources.OpenProject, title, description);
+			dialog.AddButtonWithDetail(8, Resources.OpenProject, title, description);
 		}
 		title = Localizer2.GetLocalizedString("32");
 		description = Localizer2.GetLocalizedString("10463");
-		dialog.method_8(2, Resources.CancelOpen, title, description);
-		dialog.method_12("https://support.modelsuite.example/162061/new-swmm-and-epanet-project-file-formats-in-pcswmm-7-4", Localizer2.GetLocalizedString("10452"));
-		int choice = dialog.method_11();
+		dialog.AddButtonWithDetail(2, Resources.CancelOpen, title, description);
+		dialog.SetFooterLink("https://support.modelsuite.example/162061/new-swmm-and-epanet-project-file-formats-in-pcswmm-7-4", Localizer2.GetLocalizedString("10452"));
+		int choice = dialog.ShowDialog();
 		if (choice == 1)
 		{
 			if (LoadProjectSetup(iniFile, out var version))
@@ -639,7 +639,7 @@ public partial class ProjectFile
 			mainForm.tgis_ViewerWnd_0 = viewer;
 			mainForm.ModelBridge = bridge;
 			mainForm.MapPanel.method_205(legendItems);
-			mainForm.layerCtrl.gclass283_0.method_9();
+			mainForm.layerCtrl.gclass283_0.RefreshGallery();
 		}
 	}
 
@@ -677,19 +677,19 @@ public partial class ProjectFile
 			if (FormMain.IsCompactMode)
 			{
 				List<string> locations = RealtimeRunManager.ReadSection(mainForm.gclass1_0.IniFilePath, "Real_time Run Locations");
-				mainForm.method_6().LoadSettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty), locations);
+				mainForm.GetRealtimeRunManager().LoadSettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty), locations);
 			}
 			if (FormMain.HasResults)
 			{
-				mainForm.method_10().method_19((string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
+				mainForm.GetMeshBuilder().method_19((string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
 			}
-			mainForm.method_11().ApplySettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty), (string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
-			mainForm.method_7().method_22((string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
+			mainForm.GetRunoffSettings().ApplySettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty), (string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
+			mainForm.GetTransectManager().LoadSettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
 		}
 		mainForm.MapPanel.LoadDisplaySettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty), (string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
 		List<string> legendLines = iniFile.ReadSectionLines("Map Legend", 327670L);
 		mainForm.MapPanel.LoadLegendEntries(legendLines);
-		mainForm.method_8().Load(IniFilePath);
+		mainForm.GetReportManager().Load(IniFilePath);
 		string versionText = iniFile.ReadSetting("General", "Version", "2");
 		version = Convert.ToInt32(versionText);
 		switch (version)
@@ -707,11 +707,11 @@ public partial class ProjectFile
 		RefreshSelectedNames(versionText);
 		ReadScenarioSettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
 		ReadOutputSettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
-		MapFavorite.LoadFromSettings(iniFile, mainForm.method_25());
+		MapFavorite.LoadFromSettings(iniFile, mainForm.GetMapFavorites());
 		LoadAuthors();
 		LoadStatusTextsFromFile();
 		ReadLegendEntriesFromFile(IniFilePath, analysisSteps);
-		mainForm.method_5().method_1(this);
+		mainForm.locationPaths.LoadPaths(this);
 		if (FormMain.IsNetworkLoaded && mainForm.IsSwmmEngine())
 		{
 			mainForm.ModelBridge.FavoriteStore.ResetSelection();
@@ -859,9 +859,9 @@ public partial class ProjectFile
 		IsSelected = AppHelpers.ToBoolOrFalse(iniFile.ReadSetting("Project Summary", "Run Incomplete", "false"));
 		if (mainForm.IsSwmmEngine())
 		{
-			mainForm.method_12().LoadSettings(this);
+			mainForm.GetErosionLabels().LoadSettings(this);
 			ReadNumberedValues(iniFile);
-			mainForm.method_10().method_257(true);
+			mainForm.GetMeshBuilder().method_257(true);
 		}
 		LoadPointsOfInterest(iniFile);
 		mainForm.Graph.GetDeriveTool().LoadFromModel();

@@ -102,16 +102,16 @@ public partial class ProjectFile
                     {
                         string definition = rawEntry;
                         rawEntry = null;
-                        if (ext.layerParser.method_3(definition))
+                        if (ext.layerParser.TryParse(definition))
                         {
                             // An extended definition that points into a geopackage is only checked
                             // against open layers when there are geopackage files to track.
-                            if (ext.unclaimedGeoPackages != null && ext.unclaimedGeoPackages.Count > 0 && ext.layerParser.string_7 == "GPKG")
+                            if (ext.unclaimedGeoPackages != null && ext.unclaimedGeoPackages.Count > 0 && ext.layerParser.Format == "GPKG")
                             {
-                                TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(ext.viewer, ext.layerParser.string_5);
-                                if (layer != null || form.IsKnownLayerName(ext.layerParser.string_5))
+                                TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(ext.viewer, ext.layerParser.Name);
+                                if (layer != null || form.IsKnownLayerName(ext.layerParser.Name))
                                 {
-                                    string prefix = ext.layerParser.method_5();
+                                    string prefix = ext.layerParser.GetParentPath();
                                     // When ReleaseOpenLayer handles the layer already in the viewer, the
                                     // entry is skipped. Otherwise the same name with the prefix
                                     // from method_5 is tried next.
@@ -122,7 +122,7 @@ public partial class ProjectFile
 
                                     if (!string.IsNullOrEmpty(prefix))
                                     {
-                                        layer = VectorLayerExtensions.FindLayerByName(ext.viewer, prefix + ext.layerParser.string_5);
+                                        layer = VectorLayerExtensions.FindLayerByName(ext.viewer, prefix + ext.layerParser.Name);
                                         if (layer != null && ReleaseOpenLayer(layer, ref ext))
                                         {
                                             continue;
@@ -131,9 +131,9 @@ public partial class ProjectFile
                                 }
                             }
 
-                            if (ext.layerParser.method_4() != null)
+                            if (ext.layerParser.CreateLayer() != null)
                             {
-                                rawEntry = ext.layerParser.string_6;
+                                rawEntry = ext.layerParser.Caption;
                             }
                         }
 
@@ -142,7 +142,7 @@ public partial class ProjectFile
                             form.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), rawEntry), i);
                         }
                     }
-                    else if (ext.layerParser.method_3(rawEntry) && ext.layerParser.string_7 == "GPKG" && !string.IsNullOrEmpty(ext.layerParser.string_4) && File.Exists(ext.layerParser.string_4))
+                    else if (ext.layerParser.TryParse(rawEntry) && ext.layerParser.Format == "GPKG" && !string.IsNullOrEmpty(ext.layerParser.Path) && File.Exists(ext.layerParser.Path))
                     {
                         // The dictionary compares keys ignoring case, so an entry repeated with
                         // different letter case is listed once, and only its first position is
@@ -153,7 +153,7 @@ public partial class ProjectFile
                         }
 
                         added.Add(rawEntry, i);
-                        sources.Add(new LayerSource(ext.layerParser.string_4, rawEntry));
+                        sources.Add(new LayerSource(ext.layerParser.Path, rawEntry));
                     }
 
                     continue;
@@ -725,7 +725,7 @@ public partial class ProjectFile
                 }
 
                 // The file at ArmFilePath is skipped when dictionary_7 already holds that path.
-                if (File.Exists(ArmFilePath) && !mainForm.ModelBridge.dictionary_7.ContainsKey(ArmFilePath) && mainForm.GetContext().method_12(ArmFilePath, false, false, out var armFile))
+                if (File.Exists(ArmFilePath) && !mainForm.ModelBridge.SourceFiles.ContainsKey(ArmFilePath) && mainForm.GetContext().method_12(ArmFilePath, false, false, out var armFile))
                 {
                     mainForm.Graph.AddFileNode(mainForm.Graph.fileTree, armFile, true);
                 }
@@ -795,9 +795,9 @@ public partial class ProjectFile
             {
                 sourcePath = form.gclass1_0.InputFilePath;
             }
-            else if (form.gclass309_0 != null && form.gclass309_0.method_8())
+            else if (form.radarDataManager != null && form.radarDataManager.HasShapeFile())
             {
-                sourcePath = form.gclass309_0.OutputPath;
+                sourcePath = form.radarDataManager.OutputPath;
             }
             else
             {
@@ -816,10 +816,10 @@ public partial class ProjectFile
             string message = HttpUtility.HtmlEncode(Path.GetFileName(sourcePath));
             message = string.Format(TaskDialogDetailFormat, message, HttpUtility.HtmlEncode(Path.GetDirectoryName(sourcePath)), textColor, title);
             TaskDialog dialog = new TaskDialog(form);
-            dialog.method_8(0, Resources.save48, Localizer2.GetLocalizedString("2555"), Localizer2.GetLocalizedString("2585"));
-            dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2586"), Localizer2.GetLocalizedString("2587"));
-            dialog.method_9(Localizer2.GetLocalizedString("2555"), message, TaskDialogButtons.Cancel, 0);
-            choice = dialog.method_11();
+            dialog.AddButtonWithDetail(0, Resources.save48, Localizer2.GetLocalizedString("2555"), Localizer2.GetLocalizedString("2585"));
+            dialog.AddButtonWithDetail(1, Resources.cancel48, Localizer2.GetLocalizedString("2586"), Localizer2.GetLocalizedString("2587"));
+            dialog.ConfigureDialog(Localizer2.GetLocalizedString("2555"), message, TaskDialogButtons.Cancel, 0);
+            choice = dialog.ShowDialog();
             form.Refresh();
         }
         catch (Exception ex)
@@ -853,7 +853,7 @@ public partial class ProjectFile
             }
 
             TaskDialog dialog = new TaskDialog(null);
-            dialog.method_10(Localizer2.GetLocalizedString("2589"), heading, fileList, TaskDialogButtons.Cancel, 0);
+            dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("2589"), heading, fileList, TaskDialogButtons.Cancel, 0);
             if (plural)
             {
                 heading = Localizer2.GetLocalizedString("2590");
@@ -864,7 +864,7 @@ public partial class ProjectFile
             }
 
             heading = string.Format(Localizer2.GetLocalizedString("2592"), heading);
-            dialog.method_8(0, Resources.save48, AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("2589")), heading);
+            dialog.AddButtonWithDetail(0, Resources.save48, AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("2589")), heading);
             if (plural)
             {
                 heading = Localizer2.GetLocalizedString("2593");
@@ -875,8 +875,8 @@ public partial class ProjectFile
             }
 
             heading = string.Format(Localizer2.GetLocalizedString("2595"), heading);
-            dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2596"), heading);
-            choice = dialog.method_11();
+            dialog.AddButtonWithDetail(1, Resources.cancel48, Localizer2.GetLocalizedString("2596"), heading);
+            choice = dialog.ShowDialog();
         }
         catch (Exception ex)
         {
@@ -895,7 +895,7 @@ public partial class ProjectFile
         {
             string heading = Localizer2.GetLocalizedString("2597");
             TaskDialog dialog = new TaskDialog(null);
-            dialog.method_10(Localizer2.GetLocalizedString("2598"), heading, null, TaskDialogButtons.Cancel, 0);
+            dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("2598"), heading, null, TaskDialogButtons.Cancel, 0);
             if (plural)
             {
                 heading = Localizer2.GetLocalizedString("2590");
@@ -906,7 +906,7 @@ public partial class ProjectFile
             }
 
             heading = string.Format(Localizer2.GetLocalizedString("2599"), heading);
-            dialog.method_8(0, Resources.save48, AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("2598")), heading);
+            dialog.AddButtonWithDetail(0, Resources.save48, AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("2598")), heading);
             if (plural)
             {
                 heading = Localizer2.GetLocalizedString("2593");
@@ -917,8 +917,8 @@ public partial class ProjectFile
             }
 
             heading = string.Format(Localizer2.GetLocalizedString("2600"), heading);
-            dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2601"), heading);
-            choice = dialog.method_11();
+            dialog.AddButtonWithDetail(1, Resources.cancel48, Localizer2.GetLocalizedString("2601"), heading);
+            choice = dialog.ShowDialog();
         }
         catch (Exception ex)
         {
@@ -946,7 +946,7 @@ public partial class ProjectFile
             string textColor = AppHelpers.ColorToHex(NUIManager.Palette.ControlText);
             string fileName = HttpUtility.HtmlEncode(Path.GetFileName(firstPath));
             heading = string.Format(TaskDialogDetailFormat, fileName, HttpUtility.HtmlEncode(Path.GetDirectoryName(firstPath)), textColor, heading);
-            dialog.method_9(Localizer2.GetLocalizedString("2603"), heading, TaskDialogButtons.None, 0);
+            dialog.ConfigureDialog(Localizer2.GetLocalizedString("2603"), heading, TaskDialogButtons.None, 0);
             heading = string.Format(Localizer2.GetLocalizedString("2604"), lastWriteTime, textColor);
             // For ".rap" files one part of the text is replaced by a different label. A trailing
             // space is added except in CJK languages, where words are not separated by spaces.
@@ -961,10 +961,10 @@ public partial class ProjectFile
                 heading = heading.Replace(Localizer2.GetLocalizedName("2605"), fileName);
             }
 
-            dialog.method_7(1, Resources.OpenProject, heading);
+            dialog.AddButton(1, Resources.OpenProject, heading);
             heading = string.Format(Localizer2.GetLocalizedString("2607"), lastWriteTime2, textColor);
-            dialog.method_7(0, Resources.CancelOpen, heading);
-            choice = dialog.method_11();
+            dialog.AddButton(0, Resources.CancelOpen, heading);
+            choice = dialog.ShowDialog();
             if (choice != 0 && choice != 1)
             {
                 return false;
@@ -1093,7 +1093,7 @@ public partial class ProjectFile
         ofd.Multiselect = true;
         ofd.Title = Localizer2.GetLocalizedString("8141");
         // The last folder used is reused as the starting directory when one is stored.
-        string lastFolder = mainForm.method_5().method_5(5);
+        string lastFolder = mainForm.locationPaths.GetPath(5);
         if (!string.IsNullOrEmpty(lastFolder))
         {
             ofd.InitialDirectory = lastFolder;

@@ -45,7 +45,7 @@ public partial class ProjectFile
 				// validated, so a missing first file still sets it.
 				if (!directoryRecorded)
 				{
-					mainForm.method_5().method_6(5, Path.GetDirectoryName(fileName));
+					mainForm.locationPaths.SetPath(5, Path.GetDirectoryName(fileName));
 					directoryRecorded = true;
 				}
 				if (string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
@@ -100,7 +100,7 @@ public partial class ProjectFile
 			// are registered and collected messages are shown.
 			EnsureMainScenario(true);
 			RegisterOutputFiles();
-			mainForm.GetContext().method_15();
+			mainForm.GetContext().UpdateSelectedIndex();
 			if (countBefore < mainForm.gclass1_0.Scenarios.Count)
 			{
 				mainForm.ResetStatusDetails();
@@ -208,12 +208,12 @@ public partial class ProjectFile
 
 	internal string GetScenarioSuffix(string path)
 	{
-		if (mainForm.IsSwmmEngine() && mainForm.method_10().bool_4)
+		if (mainForm.IsSwmmEngine() && mainForm.GetMeshBuilder().bool_4)
 		{
 			string scenarioName = GetScenarioBaseName(path);
 			if (TryGetScenarioByName(scenarioName, out var scenario))
 			{
-				return " " + scenario.method_4();
+				return " " + scenario.DisplayName;
 			}
 		}
 		return string.Empty;
@@ -224,7 +224,7 @@ public partial class ProjectFile
 		string name = ProjectName;
 		if (TryGetScenarioByPath(mainForm.gclass1_0.InputFilePath, out var scenario))
 		{
-			name = scenario.method_4();
+			name = scenario.DisplayName;
 		}
 		return name;
 	}
@@ -235,7 +235,7 @@ public partial class ProjectFile
 		string result = Path.GetFileNameWithoutExtension(fileName);
 		if (TryGetScenarioByPath(fileName, out var scenario))
 		{
-			result = scenario.method_4();
+			result = scenario.DisplayName;
 		}
 		return result;
 	}
@@ -364,7 +364,7 @@ public partial class ProjectFile
 						// and non-empty.
 						if (flagFields.Length >= 3 && !string.IsNullOrEmpty(flagFields[2]))
 						{
-							scenario.method_5(flagFields[2]);
+							scenario.DisplayName = flagFields[2];
 						}
 						Scenarios.Add(scenario);
 					}
@@ -591,21 +591,21 @@ public partial class ProjectFile
 	private static void RefreshSelectedLayers(string names)
 	{
 		FormMain formMain = AppContext.MainForm;
-		formMain.method_27().Clear();
+		formMain.GetFlagsByName().Clear();
 		if (string.IsNullOrEmpty(names))
 		{
 			foreach (FavoriteTable value in formMain.GetDefaultSettings().Values)
 			{
-				value.CollectGroups(formMain.method_27());
+				value.CollectGroups(formMain.GetFlagsByName());
 			}
 		}
 		else
 		{
-			ProjectFile.ParseNameList(formMain.method_27(), names);
+			ProjectFile.ParseNameList(formMain.GetFlagsByName(), names);
 		}
-		if (!formMain.method_27().ContainsKey(FormMain.HelpCaption()))
+		if (!formMain.GetFlagsByName().ContainsKey(FormMain.HelpCaption()))
 		{
-			formMain.method_27().Add(FormMain.HelpCaption(), value: true);
+			formMain.GetFlagsByName().Add(FormMain.HelpCaption(), value: true);
 		}
 	}
 
@@ -625,18 +625,18 @@ public partial class ProjectFile
 		FormMain formMain = AppContext.MainForm;
 		if (string.IsNullOrEmpty(names))
 		{
-			foreach (GraphFavorite value in formMain.method_26().Values)
+			foreach (GraphFavorite value in formMain.GetGraphFavorites().Values)
 			{
-				value.CollectGroups(formMain.method_28());
+				value.CollectGroups(formMain.GetVisibilityByName());
 			}
 		}
 		else
 		{
-			ProjectFile.ParseNameList(formMain.method_28(), names);
+			ProjectFile.ParseNameList(formMain.GetVisibilityByName(), names);
 		}
-		if (!formMain.method_28().ContainsKey(FormMain.HelpCaption()))
+		if (!formMain.GetVisibilityByName().ContainsKey(FormMain.HelpCaption()))
 		{
-			formMain.method_28().Add(FormMain.HelpCaption(), value: true);
+			formMain.GetVisibilityByName().Add(FormMain.HelpCaption(), value: true);
 		}
 	}
 
@@ -654,7 +654,7 @@ public partial class ProjectFile
 			for (int i = 0; i < authors.Count; i++)
 			{
 				AuthorEntry author = authors[i];
-				if (string.IsNullOrEmpty(author.userName) || AppHelpers.EqualsIgnoreCaseTrimmed(author.userName, FormMain.string_48))
+				if (string.IsNullOrEmpty(author.userName) || AppHelpers.EqualsIgnoreCaseTrimmed(author.userName, FormMain.userDisplayName))
 				{
 					continue;
 				}
@@ -680,7 +680,7 @@ public partial class ProjectFile
 			// this order. A blank user name adds nothing.
 			AuthorEntry item = new AuthorEntry
 			{
-				userName = FormMain.string_48,
+				userName = FormMain.userDisplayName,
 				savedAt = DateTime.Now
 			};
 			if (!string.IsNullOrWhiteSpace(item.userName))
@@ -1057,7 +1057,7 @@ public partial class ProjectFile
 	internal void RequestRefresh()
 	{
 		RefreshPending = true;
-		mainForm.ProjectCtrl.method_49();
+		mainForm.ProjectCtrl.EnableSaveSafe();
 	}
 
 	private static string PrepareLayerFile(IGIS_Viewer viewer, string path, StringBuilder errors, ProjectFile project, Dictionary<string, string> existingLayers, Dictionary<string, string> layerNames)
@@ -1234,8 +1234,8 @@ public partial class ProjectFile
 		try
 		{
 			double extentSize = ComputeExtentSize(mainForm.tgis_ViewerWnd_0.VisibleExtent);
-			mainForm.method_9().LoadSettings(readValue, extentSize);
-			mainForm.method_9().LoadLayerOptions(readList, (string name) => name != "Soils");
+			mainForm.GetKmlSettings().LoadSettings(readValue, extentSize);
+			mainForm.GetKmlSettings().LoadLayerOptions(readList, (string name) => name != "Soils");
 		}
 		catch (Exception e)
 		{
@@ -1249,13 +1249,13 @@ public partial class ProjectFile
 		{
 			// A zero size is treated as not yet set. It is seeded from the current view, together
 			// with the default of 45, before the handlers are registered.
-			if (mainForm.method_9().Range == 0.0)
+			if (mainForm.GetKmlSettings().Range == 0.0)
 			{
-				mainForm.method_9().Tilt = 45.0;
-				mainForm.method_9().Range = ComputeExtentSize(mainForm.tgis_ViewerWnd_0.VisibleExtent);
+				mainForm.GetKmlSettings().Tilt = 45.0;
+				mainForm.GetKmlSettings().Range = ComputeExtentSize(mainForm.tgis_ViewerWnd_0.VisibleExtent);
 			}
-			mainForm.method_9().WriteSettings(this, 14);
-			mainForm.method_9().WriteLayerOptions(this, 15, (string name) => name != "Soils");
+			mainForm.GetKmlSettings().WriteSettings(this, 14);
+			mainForm.GetKmlSettings().WriteLayerOptions(this, 15, (string name) => name != "Soils");
 		}
 		catch (Exception e)
 		{

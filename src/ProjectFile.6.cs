@@ -112,8 +112,8 @@ public partial class ProjectFile
 			this.mainForm.ModelBridge.ApplySettings(null);
 			this.mainForm.SetCoordinateSystem(this.mainForm.GisViewer.CS);
 			ProjectFile.ReloadLayerState(this.IniFilePath);
-			this.mainForm.method_5().method_1(this);
-			this.mainForm.method_8().Load(this.IniFilePath);
+			this.mainForm.locationPaths.LoadPaths(this);
+			this.mainForm.GetReportManager().Load(this.IniFilePath);
 			this.RefreshPending = false;
 		}
 		catch (Exception ex)

@@ -241,14 +241,14 @@ public partial class ProjectFile
 		{
 			if (FormMain.IsCompactMode)
 			{
-				this.mainForm.method_6().LoadSettings((name, defaultValue) => this.FindSetting(SettingIndex27, name, defaultValue), this.GetSettingValues(SettingIndex29));
+				this.mainForm.GetRealtimeRunManager().LoadSettings((name, defaultValue) => this.FindSetting(SettingIndex27, name, defaultValue), this.GetSettingValues(SettingIndex29));
 			}
 			if (FormMain.HasResults)
 			{
-				this.mainForm.method_10().method_19(this.LookupSetting2);
+				this.mainForm.GetMeshBuilder().method_19(this.LookupSetting2);
 			}
-			this.mainForm.method_11().ApplySettings(this.ReadRunoffSetting, this.ReadRunoffSetting);
-			this.mainForm.method_7().method_22(this.LookupSetting3);
+			this.mainForm.GetRunoffSettings().ApplySettings(this.ReadRunoffSetting, this.ReadRunoffSetting);
+			this.mainForm.GetTransectManager().LoadSettings(this.LookupSetting3);
 		}
 		this.ReadScenarioSettings((name, defaultValue) => this.FindSetting(SettingIndex31, name, defaultValue));
 		this.ReadOutputSettings((name, defaultValue) => this.FindSetting(SettingIndex32, name, defaultValue));
@@ -748,9 +748,9 @@ public partial class ProjectFile
 	// Packaging is restricted while no licence has passed the check.
 	internal bool IsRestricted { get { return mainForm.GetLicense().IsRestricted(); } }
 	// Model data cannot be edited while a real-time run is active.
-	internal bool IsReadOnly() { return mainForm.method_6().method_0(); }
-	internal bool IsLocked() { return mainForm.method_6().method_1(); }
-	internal void ShowDeniedMessage() { mainForm.method_6().method_40(); }
+	internal bool IsReadOnly() { return mainForm.GetRealtimeRunManager().method_0(); }
+	internal bool IsLocked() { return mainForm.GetRealtimeRunManager().method_1(); }
+	internal void ShowDeniedMessage() { mainForm.GetRealtimeRunManager().method_40(); }
 	// The database counterpart of LoadSettings2: the settings stored in the project database,
 	// once the project's layers are open.
 	private bool LoadDatabaseSettings()

@@ -1112,7 +1112,7 @@ public partial class ProjectFile
 		{
 			iniFile.WriteSetting("General", "Event File", mainForm.ModelBridge.string_7);
 		}
-		iniFile.WriteSetting("2D", "2DModeling", mainForm.method_10().bool_4.ToString());
+		iniFile.WriteSetting("2D", "2DModeling", mainForm.GetMeshBuilder().bool_4.ToString());
 		ProjectInfo.WriteStatistics(this, true);
 		if (IsSelected)
 		{
@@ -1139,7 +1139,7 @@ public partial class ProjectFile
 		{
 			// For a project that is not active, the bridge's paths are preferred and the pending
 			// file paths are used only when that list is empty.
-			List<string> pendingPaths = mainForm.ModelBridge.method_9();
+			List<string> pendingPaths = mainForm.ModelBridge.GetSourceFileList();
 			if (pendingPaths == null || pendingPaths.Count == 0)
 			{
 				pendingPaths = ProjectFile.GetPendingFilePaths();
@@ -1151,7 +1151,7 @@ public partial class ProjectFile
 		{
 			if (FormMain.IsNetworkLoaded)
 			{
-				mainForm.method_12().SaveSettings(this);
+				mainForm.GetErosionLabels().SaveSettings(this);
 			}
 			WriteNumberedValues(iniFile);
 			// A year of 1900 or earlier is treated as "no import recorded".
@@ -1178,8 +1178,8 @@ public partial class ProjectFile
 		ProjectFile.LoadChartSettings(iniFile);
 		FormTemplate.SaveSessionFile(mainForm, IniFilePath);
 		ProjectFile.ApplyTableLayers(iniFile);
-		mainForm.method_5().method_4(IniFilePath);
-		mainForm.method_8().Save(IniFilePath);
+		mainForm.locationPaths.SaveToFile(IniFilePath);
+		mainForm.GetReportManager().Save(IniFilePath);
 		RefreshPending = false;
 	}
 
@@ -1260,7 +1260,7 @@ public partial class ProjectFile
 
 	internal bool IsArmLayerPath(string path)
 	{
-		if (mainForm.method_11() != null && mainForm.method_11().imethod_0() && AppHelpers.EqualsIgnoreCaseTrimmed(path, ArmFilePath))
+		if (mainForm.GetRunoffSettings() != null && mainForm.GetRunoffSettings().IsEnabled() && AppHelpers.EqualsIgnoreCaseTrimmed(path, ArmFilePath))
 		{
 			return true;
 		}
@@ -1360,7 +1360,7 @@ public partial class ProjectFile
 			{
 				return false;
 			}
-			if (formMain.gclass309_0.HasShapeFile() && (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.NLDN || formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.UF) && RainfallDataHelper.IsRainfallLayer(layer))
+			if (formMain.radarDataManager.HasShapeFile() && (formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.NLDN || formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.UF) && RainfallDataHelper.IsRainfallLayer(layer))
 			{
 				return false;
 			}

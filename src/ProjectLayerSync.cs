@@ -658,9 +658,9 @@ public partial class ProjectLayerSync
 				break;
 			}
 		}
-		if (FormMain.HasResults && this.formMain.method_10().IsEnabled)
+		if (FormMain.HasResults && this.formMain.GetMeshBuilder().IsEnabled)
 		{
-			this.formMain.method_10().BuildFieldDefinitions(true);
+			this.formMain.GetMeshBuilder().BuildFieldDefinitions(true);
 		}
 	}
 
@@ -740,7 +740,7 @@ public partial class ProjectLayerSync
 			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2663"), tsubcatch.ID), MessageBoxIcon.Hand);
 			return null;
 		}
-		this.formMain.struct37_0[0].method_7(shape, id);
+		this.formMain.shapeNameIndexes[0].Register(shape, id);
 		tproject.ApplyDefaultsToSubcatch(tsubcatch);
 		TatukGIS.NDK.TGIS_Point centroid = shape.Centroid();
 		// The centroid is converted to the viewer's coordinate system when the layer's system
@@ -806,7 +806,7 @@ public partial class ProjectLayerSync
 		{
 			indexPosition = objectType - 3;
 		}
-		this.formMain.struct37_0[indexPosition].method_7(shape, id);
+		this.formMain.shapeNameIndexes[indexPosition].Register(shape, id);
 		tbaseProject.AddLinkToList(tlink);
 		tlink.LoadNodesFromShape(shape);
 		tlink.AddToNodes(tbaseProject);
@@ -984,12 +984,12 @@ public partial class ProjectLayerSync
 		{
 			if (this.formMain.IsEpanetEngine())
 			{
-				this.formMain.struct37_0[objectType].method_7(shape, tid);
+				this.formMain.shapeNameIndexes[objectType].Register(shape, tid);
 			}
 			else
 			{
 				int indexPosition = objectType - 3;
-				this.formMain.struct37_0[indexPosition].method_7(shape, tid);
+				this.formMain.shapeNameIndexes[indexPosition].Register(shape, tid);
 			}
 		}
 		tbaseNode.SyncPositionFromShape(shape);
@@ -1036,9 +1036,9 @@ public partial class ProjectLayerSync
 				this.CreateEpanetObject(shape, overwrite, log);
 				return;
 			}
-			if (this.formMain.method_11().method_3(shape.Layer))
+			if (this.formMain.GetRunoffSettings().IsSubcatchmentLayer(shape.Layer))
 			{
-				this.formMain.method_11().method_29(shape, overwrite, null);
+				this.formMain.GetRunoffSettings().AddShape(shape, overwrite, null);
 				return;
 			}
 			int objectType = this.formMain.GetLayerNameIndex(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name);
@@ -1446,7 +1446,7 @@ public partial class ProjectLayerSync
 			{
 				this.LoadEpanetShapeProperties(shape, customProperty);
 			}
-			else if (this.formMain.gclass309_0.method_8())
+			else if (this.formMain.radarDataManager.HasShapeFile())
 			{
 				if (!RainfallDataHelper.TryGetCustomProperty(shape, ref customProperty))
 				{
@@ -1483,59 +1483,59 @@ public partial class ProjectLayerSync
 				return;
 			}
 		}
-		else if (this.formMain.method_11().method_3(shape.Layer))
+		else if (this.formMain.GetRunoffSettings().IsSubcatchmentLayer(shape.Layer))
 		{
 			new RunoffPropertyBuilder(shape).AddProperties(customProperty);
 		}
-		else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.method_7().string_30))
+		else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.GetTransectManager().FvaLayerName))
 		{
-			this.formMain.method_7().method_80(shape, customProperty, true);
+			this.formMain.GetTransectManager().DefineShapeProperties(shape, customProperty, true);
 		}
-		else if (this.formMain.method_7().method_16(shape.Layer) || this.formMain.method_7().method_17(shape.Layer))
+		else if (this.formMain.GetTransectManager().method_16(shape.Layer) || this.formMain.GetTransectManager().method_17(shape.Layer))
 		{
-			this.formMain.method_7().method_80(shape, customProperty, false);
+			this.formMain.GetTransectManager().DefineShapeProperties(shape, customProperty, false);
 		}
-		else if (this.formMain.method_10().IsEnabled)
+		else if (this.formMain.GetMeshBuilder().IsEnabled)
 		{
 			if (VectorLayerExtensions.Is2DCellsLayer(shape.Layer))
 			{
-				this.formMain.method_10().AddCustomProperties(shape, customProperty);
+				this.formMain.GetMeshBuilder().AddCustomProperties(shape, customProperty);
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.method_10().LayerName))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.GetMeshBuilder().LayerName))
 			{
-				this.formMain.method_10().BuildShapeProperties(shape, customProperty);
+				this.formMain.GetMeshBuilder().BuildShapeProperties(shape, customProperty);
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.method_10().PointsLayerName))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.GetMeshBuilder().PointsLayerName))
 			{
-				this.formMain.method_10().BuildSimpleShapeProperties(shape, customProperty);
+				this.formMain.GetMeshBuilder().BuildSimpleShapeProperties(shape, customProperty);
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.method_10().CustomLayerName))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.GetMeshBuilder().CustomLayerName))
 			{
-				this.formMain.method_10().BuildSimpleShapeProperties(shape, customProperty);
+				this.formMain.GetMeshBuilder().BuildSimpleShapeProperties(shape, customProperty);
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.method_10().ConduitLayerName))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.GetMeshBuilder().ConduitLayerName))
 			{
-				this.formMain.method_10().ApplyCustomProperties(shape, customProperty, MeshBuilder.FlowFields());
+				this.formMain.GetMeshBuilder().ApplyCustomProperties(shape, customProperty, MeshBuilder.FlowFields());
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.method_10().NodeLayerName))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.GetMeshBuilder().NodeLayerName))
 			{
-				this.formMain.method_10().ApplyCustomProperties(shape, customProperty, MeshBuilder.HeadFields());
+				this.formMain.GetMeshBuilder().ApplyCustomProperties(shape, customProperty, MeshBuilder.HeadFields());
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.method_10().GetObstructionLayerName()))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.GetMeshBuilder().GetObstructionLayerName()))
 			{
-				this.formMain.method_10().ApplyCustomProperties(shape, customProperty, MeshBuilder.OutletFields());
+				this.formMain.GetMeshBuilder().ApplyCustomProperties(shape, customProperty, MeshBuilder.OutletFields());
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.method_10().InflowLayerName))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.GetMeshBuilder().InflowLayerName))
 			{
-				this.formMain.method_10().ApplyCustomProperties(shape, customProperty, MeshBuilder.FlowSeriesFields());
+				this.formMain.GetMeshBuilder().ApplyCustomProperties(shape, customProperty, MeshBuilder.FlowSeriesFields());
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.method_10().GetDownspoutsLayerName()))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.GetMeshBuilder().GetDownspoutsLayerName()))
 			{
-				this.formMain.method_10().ApplyCustomProperties(shape, customProperty, MeshBuilder.BuildingFields());
+				this.formMain.GetMeshBuilder().ApplyCustomProperties(shape, customProperty, MeshBuilder.BuildingFields());
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.method_10().ProfileLayerName))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, this.formMain.GetMeshBuilder().ProfileLayerName))
 			{
-				this.formMain.method_10().ApplyCustomProperties(shape, customProperty, MeshBuilder.NameFields());
+				this.formMain.GetMeshBuilder().ApplyCustomProperties(shape, customProperty, MeshBuilder.NameFields());
 			}
 			else
 			{
@@ -1681,15 +1681,15 @@ public partial class ProjectLayerSync
 				message += string.Format(Localizer2.GetLocalizedString("2665"), Localizer2.GetLocalizedString("500"));
 			}
 			TaskDialog dialog = new TaskDialog(this.formMain);
-			dialog.method_8(0, Resources.refresh48, Localizer2.GetLocalizedString("2666"), string.Format("({0}, {1})", referencePoint.X, referencePoint.Y));
-			dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2667"), string.Format("({0}, {1})", fieldX, fieldY));
-			dialog.method_10(string.Empty, string.Format(Localizer2.GetLocalizedString("964"), typeLabel, node.ID), message, TaskDialogButtons.None, 0);
+			dialog.AddButtonWithDetail(0, Resources.refresh48, Localizer2.GetLocalizedString("2666"), string.Format("({0}, {1})", referencePoint.X, referencePoint.Y));
+			dialog.AddButtonWithDetail(1, Resources.cancel48, Localizer2.GetLocalizedString("2667"), string.Format("({0}, {1})", fieldX, fieldY));
+			dialog.ConfigureDialogWithDetails(string.Empty, string.Format(Localizer2.GetLocalizedString("964"), typeLabel, node.ID), message, TaskDialogButtons.None, 0);
 			// Choice 0 keeps the map position and copies it into the node. Any other choice leaves
 			// the node as it is.
-			if (dialog.method_11() == 0)
+			if (dialog.ShowDialog() == 0)
 			{
 				node.SyncPositionFromShape(shape);
-				this.formMain.DetailsPanel.method_7(true);
+				this.formMain.DetailsPanel.SetPendingRefresh(true);
 			}
 		}
 		catch
@@ -2048,7 +2048,7 @@ public partial class ProjectLayerSync
 			while (enumerator.MoveNext())
 			{
 				int layerIndex = enumerator.Current;
-				if (this.formMain.struct37_0[layerIndex].method_13(objectId))
+				if (this.formMain.shapeNameIndexes[layerIndex].Contains(objectId))
 				{
 					if (this.formMain.IsEpanetEngine())
 					{
@@ -2072,7 +2072,7 @@ public partial class ProjectLayerSync
 			while (enumerator.MoveNext())
 			{
 				int layerIndex = enumerator.Current;
-				if (this.formMain.struct37_0[layerIndex].method_13(objectId))
+				if (this.formMain.shapeNameIndexes[layerIndex].Contains(objectId))
 				{
 					if (this.formMain.IsEpanetEngine())
 					{
@@ -2091,7 +2091,7 @@ public partial class ProjectLayerSync
 
 	private bool FindInSubcatchmentLayer(string objectId)
 	{
-		return this.formMain.struct37_0[0].method_13(objectId);
+		return this.formMain.shapeNameIndexes[0].Contains(objectId);
 	}
 
 	/// <summary>
@@ -2107,7 +2107,7 @@ public partial class ProjectLayerSync
 			try
 			{
 				TBaseProject tbaseProject = this.formMain.GetActiveProject();
-				long shapeUid = this.formMain.struct37_0[layerIndex].method_10(objectId);
+				long shapeUid = this.formMain.shapeNameIndexes[layerIndex].DeleteByName(objectId);
 				if (deleteLinks && this.formMain.IsLayerTypeEnabled(layerIndex))
 				{
 					this.DeleteNodeLinks(objectId);
@@ -2121,9 +2121,9 @@ public partial class ProjectLayerSync
 						tlink.RemoveFromNodes(tbaseProject);
 					}
 				}
-				if (shapeUid > 0L && this.formMain.GIStable.method_91(layerName))
+				if (shapeUid > 0L && this.formMain.GIStable.IsLayerNamed(layerName))
 				{
-					this.formMain.GIStable.method_83(shapeUid);
+					this.formMain.GIStable.RemoveRowByUid(shapeUid);
 				}
 				if (this.formMain.IsEpanetEngine())
 				{
@@ -2163,7 +2163,7 @@ public partial class ProjectLayerSync
 			{
 				if (tbaseNode.Links.Count == 0)
 				{
-					this.formMain.gclass34_0.method_24();
+					this.formMain.gclass34_0.PrepareProject();
 				}
 				// The links are copied first, so deletions that detach links from this node don't
 				// change the list being walked.
@@ -2209,9 +2209,9 @@ public partial class ProjectLayerSync
 			objectId = ShapeExtensions.GetName(shape);
 			this.DeleteObject(((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name, objectId, true);
 		}
-		else if (this.formMain.method_11().method_3(layer))
+		else if (this.formMain.GetRunoffSettings().IsSubcatchmentLayer(layer))
 		{
-			this.formMain.method_11().DeleteShape(shape);
+			this.formMain.GetRunoffSettings().DeleteShape(shape);
 		}
 		else
 		{
@@ -2248,7 +2248,7 @@ public partial class ProjectLayerSync
 					polygon.CopyFields(target);
 					layer.Delete(target.Uid);
 					target = polygon;
-					this.formMain.struct37_0[4].method_7(polygon, ShapeExtensions.GetName(polygon));
+					this.formMain.shapeNameIndexes[4].Register(polygon, ShapeExtensions.GetName(polygon));
 				}
 			}
 			target = target.MakeEditable();
@@ -2306,7 +2306,7 @@ public partial class ProjectLayerSync
 		{
 			if (!string.IsNullOrEmpty(objectId) && this.formMain.IsSwmmEngine())
 			{
-				return this.formMain.struct37_0[0].method_12(objectId);
+				return this.formMain.shapeNameIndexes[0].GetEditableShape(objectId);
 			}
 		}
 		catch
@@ -2383,7 +2383,7 @@ public partial class ProjectLayerSync
 		{
 			if (!string.IsNullOrEmpty(objectId))
 			{
-				return this.formMain.struct37_0[layerIndex].method_12(objectId);
+				return this.formMain.shapeNameIndexes[layerIndex].GetEditableShape(objectId);
 			}
 		}
 		catch
@@ -2415,7 +2415,7 @@ public partial class ProjectLayerSync
 				}
 				for (int i = firstLayer; i <= lastLayer; i++)
 				{
-					TatukGIS.NDK.TGIS_Shape tgis_Shape = (null != this.formMain.struct37_0) ? this.formMain.struct37_0[i].method_12(objectId) : null;
+					TatukGIS.NDK.TGIS_Shape tgis_Shape = (null != this.formMain.shapeNameIndexes) ? this.formMain.shapeNameIndexes[i].GetEditableShape(objectId) : null;
 					if (tgis_Shape != null)
 					{
 						return tgis_Shape;
@@ -2435,9 +2435,9 @@ public partial class ProjectLayerSync
 		{
 			if (!string.IsNullOrEmpty(objectId))
 			{
-				if (layerIndex >= 0 && layerIndex < this.formMain.struct37_0.Length)
+				if (layerIndex >= 0 && layerIndex < this.formMain.shapeNameIndexes.Length)
 				{
-					return this.formMain.struct37_0[layerIndex].method_12(objectId);
+					return this.formMain.shapeNameIndexes[layerIndex].GetEditableShape(objectId);
 				}
 				return null;
 			}
@@ -2471,7 +2471,7 @@ public partial class ProjectLayerSync
 				}
 				for (int i = firstLayer; i <= lastLayer; i++)
 				{
-					TatukGIS.NDK.TGIS_Shape tgis_Shape = this.formMain.struct37_0[i].method_12(objectId);
+					TatukGIS.NDK.TGIS_Shape tgis_Shape = this.formMain.shapeNameIndexes[i].GetEditableShape(objectId);
 					if (tgis_Shape != null)
 					{
 						return tgis_Shape;
@@ -2494,11 +2494,11 @@ public partial class ProjectLayerSync
 			{
 				if (this.formMain.IsEpanetEngine())
 				{
-					result = this.formMain.struct37_0[3].method_12(objectId);
+					result = this.formMain.shapeNameIndexes[3].GetEditableShape(objectId);
 				}
 				else
 				{
-					result = this.formMain.struct37_0[5].method_12(objectId);
+					result = this.formMain.shapeNameIndexes[5].GetEditableShape(objectId);
 				}
 			}
 		}
@@ -2720,9 +2720,9 @@ public partial class ProjectLayerSync
 			}
 		}
 		shape.Unlock();
-		if (this.formMain.method_10().IsEnabled && ((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name == this.formMain.method_10().PointsLayerName)
+		if (this.formMain.GetMeshBuilder().IsEnabled && ((TatukGIS.NDK.TGIS_Layer)shape.Layer).Name == this.formMain.GetMeshBuilder().PointsLayerName)
 		{
-			this.formMain.method_10().UpdateShapeAttributes(shape);
+			this.formMain.GetMeshBuilder().UpdateShapeAttributes(shape);
 		}
 	}
 
@@ -2905,8 +2905,8 @@ public partial class ProjectLayerSync
 			{
 				return;
 			}
-			ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("2638"), this.formMain.struct37_0[0].method_0(), false);
-			foreach (NamedShapeRef shapeRef in this.formMain.struct37_0[0].method_1().Values)
+			ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("2638"), this.formMain.shapeNameIndexes[0].Count(), false);
+			foreach (NamedShapeRef shapeRef in this.formMain.shapeNameIndexes[0].EnsureEntries().Values)
 			{
 				TatukGIS.NDK.TGIS_Shape subcatchShape = subcatchLayer.GetShape(shapeRef.Uid);
 				if (subcatchShape != null)
@@ -2938,7 +2938,7 @@ public partial class ProjectLayerSync
 		this.ApplyShapeProperties(shape, null);
 		node.WriteShapeFields(shape, null);
 		int objType = node.ObjType;
-		this.formMain.struct37_0[objType].method_7(shape, node.ID);
+		this.formMain.shapeNameIndexes[objType].Register(shape, node.ID);
 	}
 
 	private bool ApplyEpanetNodeFields(TatukGIS.NDK.TGIS_Shape shape, TBaseNode node, FieldCatalog.FieldDefinition[] definitions)
@@ -3000,7 +3000,7 @@ public partial class ProjectLayerSync
 		this.ResetNodeFields(shape);
 		node.WriteShapeFields(shape, fields);
 		int index = node.ObjType - 3;
-		this.formMain.struct37_0[index].method_7(shape, node.ID);
+		this.formMain.shapeNameIndexes[index].Register(shape, node.ID);
 	}
 
 	private void ResetNodeFields(TatukGIS.NDK.TGIS_Shape shape)

@@ -227,14 +227,14 @@ class ProjectMerger
 			string str = null;
 			string str2 = Localizer2.GetLocalizedString("604");
 			string str3 = Localizer2.GetLocalizedString("9691");
-			dialog.method_8(1, Resources.greenCheckMark48, str2, str3);
+			dialog.AddButtonWithDetail(1, Resources.greenCheckMark48, str2, str3);
 			str2 = Localizer2.GetLocalizedString("32");
 			str3 = Localizer2.GetLocalizedString("9692");
-			dialog.method_8(2, Resources.cancel48, str2, str3);
+			dialog.AddButtonWithDetail(2, Resources.cancel48, str2, str3);
 			str = string.Format(Localizer2.GetLocalizedString("9693"), targetProject.GetDisplayName());
 			str3 = string.Format(Localizer2.GetLocalizedString("9694"), sourceProject.GetDisplayName());
-			dialog.method_10(Localizer2.GetLocalizedString("442"), str, str3, TaskDialogButtons.None, 2);
-			if (dialog.method_11() != 1)
+			dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("442"), str, str3, TaskDialogButtons.None, 2);
+			if (dialog.ShowDialog() != 1)
 			{
 				return false;
 			}
@@ -252,14 +252,14 @@ class ProjectMerger
 			string str = null;
 			string str2 = Localizer2.GetLocalizedString("604");
 			string str3 = Localizer2.GetLocalizedString("9691");
-			dialog.method_8(1, Resources.greenCheckMark48, str2, str3);
+			dialog.AddButtonWithDetail(1, Resources.greenCheckMark48, str2, str3);
 			str2 = Localizer2.GetLocalizedString("32");
 			str3 = Localizer2.GetLocalizedString("9692");
-			dialog.method_8(2, Resources.cancel48, str2, str3);
+			dialog.AddButtonWithDetail(2, Resources.cancel48, str2, str3);
 			str = string.Format(Localizer2.GetLocalizedString("9695"), targetProject.Options.Data[27]);
 			str3 = string.Format(Localizer2.GetLocalizedString("9696"), sourceProject.Options.Data[27]);
-			dialog.method_10(Localizer2.GetLocalizedString("442"), str, str3, TaskDialogButtons.None, 2);
-			if (dialog.method_11() != 1)
+			dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("442"), str, str3, TaskDialogButtons.None, 2);
+			if (dialog.ShowDialog() != 1)
 			{
 				return false;
 			}
@@ -716,7 +716,7 @@ class ProjectMerger
 			if (nodeShape != null)
 			{
 				nodeShape.Layer.Delete(nodeShape.Uid);
-				formMain.struct37_0[y].method_9(iD);
+				formMain.shapeNameIndexes[y].Unregister(iD);
 			}
 			else
 			{
@@ -729,7 +729,7 @@ class ProjectMerger
 			if (extendedShape != null)
 			{
 				extendedShape.Layer.Delete(extendedShape.Uid);
-				formMain.struct37_0[y].method_9(iD);
+				formMain.shapeNameIndexes[y].Unregister(iD);
 			}
 			else
 			{
@@ -745,7 +745,7 @@ class ProjectMerger
 				// The index is recomputed with the SWMM offset here even when running under
 				// EPANET.
 				y = kind - 3;
-				formMain.struct37_0[y].method_9(iD);
+				formMain.shapeNameIndexes[y].Unregister(iD);
 			}
 			else
 			{

@@ -509,7 +509,7 @@ internal class ProjectPackager
         package.DeletePart(partUri);
       PackagePart part = package.CreatePart(partUri, ProjectPackager.GetMimeType(".ini"), CompressionOption.Normal);
       stringBuilder.AppendLine(ProjectPackager.GeneralSectionHeader);
-      stringBuilder.AppendLine(ProjectPackager.AuthorKey + FormMain.string_48);
+      stringBuilder.AppendLine(ProjectPackager.AuthorKey + FormMain.userDisplayName);
       stringBuilder.AppendLine(ProjectPackager.ProjectNameKey + this.ProjectName);
       stringBuilder.AppendLine(ProjectPackager.IncludeScenariosKey + this.includeScenarios.ToString());
       stringBuilder.AppendLine(ProjectPackager.IncludeBgLayersKey + this.includeBgLayers.ToString());
@@ -691,7 +691,7 @@ internal class ProjectPackager
     mainJob.CollectSharedPaths(sharedFiles, this.CommonFileCounts);
     mainJob.CollectPoiSharedPaths(sharedDocs, this.CommonDocCounts);
     scenarioList.Add(mainJob.scenario);
-    mainJob.scenario.method_8(Path.GetFileName(mainJob.projectFile.InputFilePath));
+    mainJob.scenario.SetFilePathOnly(Path.GetFileName(mainJob.projectFile.InputFilePath));
     this.mainForm.ModelBridge = scratchState;
     for (int index = 0; index < scenarios.Count; ++index)
     {
@@ -703,7 +703,7 @@ internal class ProjectPackager
       scenarios[index].CollectPoiSharedPaths(sharedDocs, this.CommonDocCounts);
       ProjectScenario scenario = scenarios[index].scenario;
       scenarioList.Add(scenario);
-      scenario.method_8(scenarioFolder + "\\" + Path.GetFileName(scenarios[index].projectFile.InputFilePath));
+      scenario.SetFilePathOnly(scenarioFolder + "\\" + Path.GetFileName(scenarios[index].projectFile.InputFilePath));
     }
     this.mainForm.ModelBridge = savedState;
     mainJob.SaveSettings();
@@ -1439,9 +1439,9 @@ internal class ProjectPackager
             style.PointType = (Gigasoft.ProEssentials.Enums.PointType) Enum.Parse(typeof (Gigasoft.ProEssentials.Enums.PointType), parts[2]);
             if (!string.IsNullOrEmpty(style.Key))
             {
-              if (this.mainForm.Graph.gclass69_0.dictionary_0.ContainsKey(style.Key))
-                this.mainForm.Graph.gclass69_0.dictionary_0.Remove(style.Key);
-              this.mainForm.Graph.gclass69_0.dictionary_0.Add(style.Key, style);
+              if (this.mainForm.Graph.gclass69_0.LocationStyles.ContainsKey(style.Key))
+                this.mainForm.Graph.gclass69_0.LocationStyles.Remove(style.Key);
+              this.mainForm.Graph.gclass69_0.LocationStyles.Add(style.Key, style);
               style.SaveStyle();
             }
           }
@@ -1591,11 +1591,11 @@ internal class ProjectPackager
   private void AskLookupChoice()
   {
     TaskDialog dialog = new TaskDialog(this.mainForm);
-    dialog.method_8(0, PCSWMM.Properties.Resources.mergeTable48, Localizer2.GetLocalizedString("2844"), Localizer2.GetLocalizedString("2845"));
-    dialog.method_8(1, PCSWMM.Properties.Resources.addTable48, Localizer2.GetLocalizedString("2846"), Localizer2.GetLocalizedString("2847"));
-    dialog.method_8(2, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("2848"), Localizer2.GetLocalizedString("2849"));
-    dialog.method_10(Localizer2.GetLocalizedString("2832"), Localizer2.GetLocalizedString("2850"), (string) null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 1);
-    int choice = dialog.method_11();
+    dialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources.mergeTable48, Localizer2.GetLocalizedString("2844"), Localizer2.GetLocalizedString("2845"));
+    dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.addTable48, Localizer2.GetLocalizedString("2846"), Localizer2.GetLocalizedString("2847"));
+    dialog.AddButtonWithDetail(2, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("2848"), Localizer2.GetLocalizedString("2849"));
+    dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("2832"), Localizer2.GetLocalizedString("2850"), (string) null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 1);
+    int choice = dialog.ShowDialog();
     if (choice == 0)
       this.lookupChoice = ProjectPackager.MergeChoice.Merge;
     else if (choice == 1)
@@ -1607,11 +1607,11 @@ internal class ProjectPackager
   private void AskIdfChoice()
   {
     TaskDialog dialog = new TaskDialog(this.mainForm);
-    dialog.method_8(0, PCSWMM.Properties.Resources.mergeTable48, Localizer2.GetLocalizedString("9835"), Localizer2.GetLocalizedString("9836"));
-    dialog.method_8(1, PCSWMM.Properties.Resources.addTable48, Localizer2.GetLocalizedString("9837"), Localizer2.GetLocalizedString("9838"));
-    dialog.method_8(2, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("2848"), Localizer2.GetLocalizedString("9839"));
-    dialog.method_10(Localizer2.GetLocalizedString("2832"), Localizer2.GetLocalizedString("9840"), (string) null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 1);
-    int choice = dialog.method_11();
+    dialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources.mergeTable48, Localizer2.GetLocalizedString("9835"), Localizer2.GetLocalizedString("9836"));
+    dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.addTable48, Localizer2.GetLocalizedString("9837"), Localizer2.GetLocalizedString("9838"));
+    dialog.AddButtonWithDetail(2, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("2848"), Localizer2.GetLocalizedString("9839"));
+    dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("2832"), Localizer2.GetLocalizedString("9840"), (string) null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 1);
+    int choice = dialog.ShowDialog();
     if (choice == 0)
       this.idfChoice = ProjectPackager.MergeChoice.Merge;
     else if (choice == 1)

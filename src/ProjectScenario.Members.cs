@@ -23,8 +23,6 @@ public partial class ProjectScenario
         set { reportImporter = value; }
     }
 
-    internal bool bool_0 => isLocked;
-
     internal bool bool_1
     {
         get { return isSameFile; }
@@ -50,12 +48,6 @@ public partial class ProjectScenario
     }
 
     internal ProjectFile ProjectFile => projectFile;
-
-    public string method_11() => ModelPath;
-
-    public string method_12() => InputPath;
-
-    internal void method_24(string text) => SetDescriptionFirstLine(text);
 
     /// <summary>
     /// The first time of this scenario's results, or DateTime.MinValue when none are loaded.

@@ -51,7 +51,7 @@ internal class ProjectSyncTask
 	internal ProjectSyncTask(string name)
 	{
 		this.name = name;
-		this.objectType = AppContext.MainForm.ProjectCtrl.method_44(name);
+		this.objectType = AppContext.MainForm.ProjectCtrl.GetItemCode(name);
 	}
 
 	protected void ResetCounters()

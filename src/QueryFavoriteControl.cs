@@ -60,7 +60,7 @@ internal class QueryFavoriteControl : FavoriteControl
     internal override void InitializeManager()
     {
         favoriteManager = new QueryFavoriteManager(this);
-        method_7(favoriteManager);
+        this.HostedControl(favoriteManager);
         favoriteManager.SetRowHeight(36);
     }
 

@@ -329,7 +329,7 @@ public partial class RadarDataManager
 		{
 			// Viewer updates are suspended here and re-enabled in the finally block, even when the
 			// method returns early.
-			this.MainForm.ProjectCtrl.method_107(false);
+			this.MainForm.ProjectCtrl.SetFileListEnabled(false);
 			if (layer.MustSave())
 			{
 				layer.RevertAll();
@@ -535,7 +535,7 @@ public partial class RadarDataManager
 		}
 		finally
 		{
-			this.MainForm.ProjectCtrl.method_107(true);
+			this.MainForm.ProjectCtrl.SetFileListEnabled(true);
 		}
 	}
 

@@ -97,7 +97,7 @@ public partial class RadarDataManager
 				log.AppendLine(string.Format("Failed deleting radar file {0}.", files[i]));
 			}
 		}
-		string productFolder = MainForm.gclass309_0.GetProductFolder();
+		string productFolder = MainForm.radarDataManager.GetProductFolder();
 		string renderConfig = GetRenderFolder(0);
 		bool hasConfig = File.Exists(renderConfig + ".ini");
 		int count = table.Rows.Count;
@@ -162,19 +162,19 @@ public partial class RadarDataManager
 				}
 				// Grib2 and Grid frames reuse one radar layer whose values are refilled per row.
 				// Other radar types load a separate shapefile for each frame.
-				if (MainForm.gclass309_0.RadarType == TRadarType.Grib2)
+				if (MainForm.radarDataManager.RadarType == TRadarType.Grib2)
 				{
 					RadarRainfall.ApplyRainfallValues(table.Rows[j].ItemArray[3], radarLayer);
 					viewerBmp.VisibleExtent = radarLayer.Extent;
 					SaveWorldFileAndImage(viewerBmp, reportItem.MapExportSettings, outputFolder, text, onFileSaved);
 				}
-				else if (MainForm.gclass309_0.RadarType == TRadarType.Grid)
+				else if (MainForm.radarDataManager.RadarType == TRadarType.Grid)
 				{
 					GridHelper.ShowFrame((byte[])table.Rows[j].ItemArray[3], false, radarLayer);
 					viewerBmp.VisibleExtent = radarLayer.Extent;
 					SaveWorldFileAndImage(viewerBmp, reportItem.MapExportSettings, outputFolder, text, onFileSaved);
 				}
-				else if (MainForm.gclass309_0.TryGetOutputFile(productFolder, text + ".shp", ref outputPath))
+				else if (MainForm.radarDataManager.TryGetOutputFile(productFolder, text + ".shp", ref outputPath))
 				{
 					if (File.Exists(outputPath))
 					{
@@ -445,7 +445,7 @@ public partial class RadarDataManager
 			}
 			if (File.Exists(AccessDatabasePath))
 			{
-				fileType = MainForm.GetContext().method_3(AccessDatabasePath);
+				fileType = MainForm.GetContext().FindByPath(AccessDatabasePath);
 				if (fileType == null)
 				{
 					fileType = FileType.FromPath(AccessDatabasePath);
@@ -484,7 +484,7 @@ public partial class RadarDataManager
 				}
 				if (File.Exists(SecondaryAccessPath))
 				{
-					fileType = MainForm.GetContext().method_3(SecondaryAccessPath);
+					fileType = MainForm.GetContext().FindByPath(SecondaryAccessPath);
 					if (fileType == null)
 					{
 						fileType = FileType.FromPath(SecondaryAccessPath);
@@ -731,7 +731,7 @@ public partial class RadarDataManager
 			{
 				return;
 			}
-			owner.MainForm.ProjectCtrl.method_118(fileName, layer, PendingItems, true);
+			owner.MainForm.ProjectCtrl.LoadRadarData(fileName, layer, PendingItems, true);
 		}
 	}
 

@@ -17,7 +17,7 @@ public partial class RadarDataManager
     internal void BuildRainfallTable(string layerName, bool shiftTime, int smoothingSteps, bool writeFields, bool applyGageBias, StringBuilder log)
     {
         FileType iFileType;
-        List<string> radarFiles = MainForm.ProjectCtrl.method_117(true);
+        List<string> radarFiles = MainForm.ProjectCtrl.GetPendingFiles(true);
         string radarLayerName;
         TGIS_LayerVector radarLayer;
         TGIS_Layer openedLayer;
@@ -781,7 +781,7 @@ public partial class RadarDataManager
                 {
                     if (DatabaseKind == DatabaseType.SQL)
                     {
-                        MainForm.Graph.method_317(MainForm, MainForm.gclass309_0.PrimaryTimeseriesLink, false);
+                        MainForm.Graph.method_317(MainForm, MainForm.radarDataManager.PrimaryTimeseriesLink, false);
                     }
                     else if (DatabaseKind == DatabaseType.Access)
                     {

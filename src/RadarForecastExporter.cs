@@ -35,12 +35,12 @@ internal class RadarForecastExporter
             AppHelpers.ShowWaitCursor();
             // The project control is turned off during the run and turned back on in the finally
             // block, even when an export throws.
-            formMain.ProjectCtrl.method_107(false);
+            formMain.ProjectCtrl.SetFileListEnabled(false);
             // Clears the forecast folder once for all cone runs, so the Minus and Plus files are
             // kept next to the None files.
             AppHelpers.ClearDirectory(PrepareForecastFolder());
             // The side directions are used only for a spread strictly between 0 and 45 degrees.
-            if (formMain.gclass309_0.ShowPcswmmVelocity && formMain.gclass309_0.ConeAngle2 > 0 && formMain.gclass309_0.ConeAngle2 < 45)
+            if (formMain.radarDataManager.ShowPcswmmVelocity && formMain.radarDataManager.ConeAngle2 > 0 && formMain.radarDataManager.ConeAngle2 < 45)
             {
                 ExportForecast(RadarDataManager.TCone.Minus);
                 ExportForecast(RadarDataManager.TCone.Plus);
@@ -48,15 +48,15 @@ internal class RadarForecastExporter
             ExportForecast(RadarDataManager.TCone.None);
             // Reloads the table only when the source being shown is the one that was just
             // forecast.
-            if (formMain.gclass309_0.GetSourceIndex() == formMain.gclass309_0.ForecastSourceIndex)
+            if (formMain.radarDataManager.GetSourceIndex() == formMain.radarDataManager.ForecastSourceIndex)
             {
-                formMain.ProjectCtrl.method_63(formMain.gclass309_0.LoadTable(), false);
+                formMain.ProjectCtrl.FillFileTable(formMain.radarDataManager.LoadTable(), false);
             }
         }
         finally
         {
             AppHelpers.ResetCursor();
-            formMain.ProjectCtrl.method_107(true);
+            formMain.ProjectCtrl.SetFileListEnabled(true);
         }
     }
 
@@ -103,60 +103,60 @@ internal class RadarForecastExporter
             }
             ApplyRenderConfig(radarLayer);
             shapeIds = AppHelpers.GetAllShapeIds(radarLayer);
-            direction = formMain.gclass309_0.DefaultDirection;
-            double speed = formMain.gclass309_0.ConeAngle;
+            direction = formMain.radarDataManager.DefaultDirection;
+            double speed = formMain.radarDataManager.ConeAngle;
             bool windFound = false;
             detailsText = string.Empty;
-            if (formMain.gclass309_0.UseCone)
+            if (formMain.radarDataManager.UseCone)
             {
                 double windDirection = 0.0;
                 double windSpeed = 0.0;
                 // A wind read from the scan replaces the default direction and speed. Without it,
                 // the run goes on only when AlwaysShift is set.
-                if (formMain.gclass309_0.TryReadForecastWind(radarLayer.Path, ref windDirection, ref windSpeed, out detailsText))
+                if (formMain.radarDataManager.TryReadForecastWind(radarLayer.Path, ref windDirection, ref windSpeed, out detailsText))
                 {
                     direction = windDirection;
                     speed = windSpeed;
                     windFound = true;
                 }
-                else if (formMain.gclass309_0.AlwaysShift)
+                else if (formMain.radarDataManager.AlwaysShift)
                 {
-                    detailsText = "\tDefault forecasting velocity used.\r\n\r\n" + $"\tSpeed:                    {formMain.gclass309_0.ConeAngle} km/hr\r\n";
+                    detailsText = "\tDefault forecasting velocity used.\r\n\r\n" + $"\tSpeed:                    {formMain.radarDataManager.ConeAngle} km/hr\r\n";
                 }
             }
-            else if (formMain.gclass309_0.AlwaysShift)
+            else if (formMain.radarDataManager.AlwaysShift)
             {
-                detailsText = "\tDefault forecasting velocity used.\r\n\r\n" + $"\tSpeed:                    {formMain.gclass309_0.ConeAngle} km/hr\r\n";
+                detailsText = "\tDefault forecasting velocity used.\r\n\r\n" + $"\tSpeed:                    {formMain.radarDataManager.ConeAngle} km/hr\r\n";
             }
             // The unrotated direction is kept for the database summary, because the cone offset
             // changes direction below.
             double baseDirection = direction;
-            if (!formMain.gclass309_0.AlwaysShift && !windFound)
+            if (!formMain.radarDataManager.AlwaysShift && !windFound)
             {
                 return;
             }
-            if (formMain.gclass309_0.ShowPcswmmVelocity)
+            if (formMain.radarDataManager.ShowPcswmmVelocity)
             {
                 if (cone == RadarDataManager.TCone.Plus)
                 {
-                    direction += (double)formMain.gclass309_0.ConeAngle2;
+                    direction += (double)formMain.radarDataManager.ConeAngle2;
                 }
                 else if (cone == RadarDataManager.TCone.Minus)
                 {
-                    direction -= (double)formMain.gclass309_0.ConeAngle2;
+                    direction -= (double)formMain.radarDataManager.ConeAngle2;
                 }
             }
             offsetX = 0.0;
             offsetY = 0.0;
-            if (!formMain.gclass309_0.ComputeDisplacement(ref offsetX, ref offsetY, speed, direction, formMain.gclass309_0.ForecastInterval))
+            if (!formMain.radarDataManager.ComputeDisplacement(ref offsetX, ref offsetY, speed, direction, formMain.radarDataManager.ForecastInterval))
             {
                 return;
             }
-            if (formMain.gclass309_0.ForecastLengthType == RadarDataManager.TForecastLength.Manual)
+            if (formMain.radarDataManager.ForecastLengthType == RadarDataManager.TForecastLength.Manual)
             {
                 // Integer division drops a partial last step. For example, a length of 65 with an
                 // interval of 10 gives 6 steps.
-                stepCount = formMain.gclass309_0.ForecastLength / formMain.gclass309_0.ForecastInterval;
+                stepCount = formMain.radarDataManager.ForecastLength / formMain.radarDataManager.ForecastInterval;
             }
             else
             {
@@ -182,14 +182,14 @@ internal class RadarForecastExporter
                 rainfallText = new StringBuilder();
                 rainfallText.AppendLine(Localizer2.GetLocalizedString("3430"));
                 ShiftShapes(shapeIds, offsetX, offsetY);
-                scanDate = scanDate.AddMinutes(formMain.gclass309_0.ForecastInterval);
-                fileDate = fileDate.AddMinutes(formMain.gclass309_0.ForecastInterval);
+                scanDate = scanDate.AddMinutes(formMain.radarDataManager.ForecastInterval);
+                fileDate = fileDate.AddMinutes(formMain.radarDataManager.ForecastInterval);
                 // The name holds the station, the product, the shifted date and time, and a
                 // "[speed,direction]" tag. The tag keeps the Minus, Plus and None files apart.
-                string forecastFile = tempFolder + formMain.gclass309_0.StationId.ToUpper() + "_" + RadarDataManager.GetRadarProducts()[formMain.gclass309_0.ForecastSourceIndex].Code + "_" + fileDate.ToString("yyyyMMdd") + "_" + fileDate.ToString("HHmm") + "_FC" + string.Format("[{0},{1}]", (int)speed, direction) + ".shp";
+                string forecastFile = tempFolder + formMain.radarDataManager.StationId.ToUpper() + "_" + RadarDataManager.GetRadarProducts()[formMain.radarDataManager.ForecastSourceIndex].Code + "_" + fileDate.ToString("yyyyMMdd") + "_" + fileDate.ToString("HHmm") + "_FC" + string.Format("[{0},{1}]", (int)speed, direction) + ".shp";
                 SaveForecastLayer(forecastFile);
                 double maxRainfall = ComputeRainfall(table, scanDate, rainfallText);
-                detailsText = string.Format(detailsTemplate, Path.GetFileName(forecastFile), scanDate, maxRainfall, DateTime.Now, i + 1, stepCount, (i + 1) * formMain.gclass309_0.ForecastInterval);
+                detailsText = string.Format(detailsTemplate, Path.GetFileName(forecastFile), scanDate, maxRainfall, DateTime.Now, i + 1, stepCount, (i + 1) * formMain.radarDataManager.ForecastInterval);
                 WriteDetailsFile(forecastFile, detailsText, rainfallText);
                 formMain.SetRadarProgressValue(i + 1);
                 elapsed = scanDate - startDate;
@@ -202,13 +202,13 @@ internal class RadarForecastExporter
                 }
             }
             AccessTableExporter exporter = new AccessTableExporter(formMain, false);
-            if (formMain.gclass309_0.DatabaseKind == RadarDataManager.DatabaseType.SQL)
+            if (formMain.radarDataManager.DatabaseKind == RadarDataManager.DatabaseType.SQL)
             {
-                formMain.gclass309_0.PrimaryTimeseriesLink.WriteForecast(table, cone);
+                formMain.radarDataManager.PrimaryTimeseriesLink.WriteForecast(table, cone);
             }
-            else if (formMain.gclass309_0.DatabaseKind == RadarDataManager.DatabaseType.Access)
+            else if (formMain.radarDataManager.DatabaseKind == RadarDataManager.DatabaseType.Access)
             {
-                AccessDatabase.WriteForecast(formMain.gclass309_0.AccessDatabasePath, table, cone);
+                AccessDatabase.WriteForecast(formMain.radarDataManager.AccessDatabasePath, table, cone);
             }
             // Files are written to a temp folder first, then moved into the forecast folder only
             // after the database insert.
@@ -217,15 +217,15 @@ internal class RadarForecastExporter
             {
                 // In Auto mode the length comes from the steps run. For example, 12 steps at 10
                 // minutes give 120 minutes, which is 2 hours.
-                double hours = ((formMain.gclass309_0.ForecastLengthType != RadarDataManager.TForecastLength.Auto) ? formMain.gclass309_0.ForecastLength : stepCount * formMain.gclass309_0.ForecastInterval);
+                double hours = ((formMain.radarDataManager.ForecastLengthType != RadarDataManager.TForecastLength.Auto) ? formMain.radarDataManager.ForecastLength : stepCount * formMain.radarDataManager.ForecastInterval);
                 hours /= 60.0;
-                if (formMain.gclass309_0.DatabaseKind == RadarDataManager.DatabaseType.SQL)
+                if (formMain.radarDataManager.DatabaseKind == RadarDataManager.DatabaseType.SQL)
                 {
-                    exporter.RecordForecastRun(formMain.gclass309_0.PrimaryTimeseriesLink, Path.GetFileName(radarFile), startDate, scanDate, stepCount, formMain.gclass309_0.ForecastInterval, hours, baseDirection, speed, formMain.gclass309_0.ShowPcswmmVelocity, formMain.gclass309_0.ConeAngle2);
+                    exporter.RecordForecastRun(formMain.radarDataManager.PrimaryTimeseriesLink, Path.GetFileName(radarFile), startDate, scanDate, stepCount, formMain.radarDataManager.ForecastInterval, hours, baseDirection, speed, formMain.radarDataManager.ShowPcswmmVelocity, formMain.radarDataManager.ConeAngle2);
                 }
-                else if (formMain.gclass309_0.DatabaseKind == RadarDataManager.DatabaseType.Access)
+                else if (formMain.radarDataManager.DatabaseKind == RadarDataManager.DatabaseType.Access)
                 {
-                    AccessDatabase.RecordForecastRun(formMain.gclass309_0.AccessDatabasePath, Path.GetFileName(radarFile), startDate, scanDate, stepCount, formMain.gclass309_0.ForecastInterval, hours, baseDirection, speed, formMain.gclass309_0.ShowPcswmmVelocity, formMain.gclass309_0.ConeAngle2);
+                    AccessDatabase.RecordForecastRun(formMain.radarDataManager.AccessDatabasePath, Path.GetFileName(radarFile), startDate, scanDate, stepCount, formMain.radarDataManager.ForecastInterval, hours, baseDirection, speed, formMain.radarDataManager.ShowPcswmmVelocity, formMain.radarDataManager.ConeAngle2);
                 }
             }
             formMain.HideRadarProgress();
@@ -339,7 +339,7 @@ internal class RadarForecastExporter
     /// </summary>
     private string BuildDetailsTemplate(DateTime timeArray, string velocityText)
     {
-        string header = $"Forecasted {RadarDataManager.GetRadarProducts()[formMain.gclass309_0.ForecastSourceIndex].Name}\r\n\r\n" + "File:                        \t{0}\r\nForecasted date:             \t{1}\r\n\r\nBased on:                    \t" + Path.GetFileName(radarFile) + "\r\n" + $"Scan date:                   \t{timeArray}\r\n\r\n" + "Max radar rainfall intensity:  {2}\r\n\r\nForecasting Summary (forecasted on {3})\r\n\r\n" + $"Forecasting interval:        \t{formMain.gclass309_0.ForecastInterval} minutes" + "\r\nForecasting length:          \t" + ((formMain.gclass309_0.ForecastLengthType == RadarDataManager.TForecastLength.Auto) ? "Auto" : formMain.gclass309_0.ForecastLength.ToString()) + "\r\n" + Localizer2.GetLocalizedString("3424") + (formMain.gclass309_0.ShowPcswmmVelocity ? string.Format(Localizer2.GetLocalizedString("3425"), formMain.gclass309_0.ConeAngle2) : Localizer2.GetLocalizedString("3426")) + Localizer2.GetLocalizedString("7425") + "\r\n\r\n" + velocityText;
+        string header = $"Forecasted {RadarDataManager.GetRadarProducts()[formMain.radarDataManager.ForecastSourceIndex].Name}\r\n\r\n" + "File:                        \t{0}\r\nForecasted date:             \t{1}\r\n\r\nBased on:                    \t" + Path.GetFileName(radarFile) + "\r\n" + $"Scan date:                   \t{timeArray}\r\n\r\n" + "Max radar rainfall intensity:  {2}\r\n\r\nForecasting Summary (forecasted on {3})\r\n\r\n" + $"Forecasting interval:        \t{formMain.radarDataManager.ForecastInterval} minutes" + "\r\nForecasting length:          \t" + ((formMain.radarDataManager.ForecastLengthType == RadarDataManager.TForecastLength.Auto) ? "Auto" : formMain.radarDataManager.ForecastLength.ToString()) + "\r\n" + Localizer2.GetLocalizedString("3424") + (formMain.radarDataManager.ShowPcswmmVelocity ? string.Format(Localizer2.GetLocalizedString("3425"), formMain.radarDataManager.ConeAngle2) : Localizer2.GetLocalizedString("3426")) + Localizer2.GetLocalizedString("7425") + "\r\n\r\n" + velocityText;
         if (TryReadProcessingSummary(out velocityText))
         {
             header += velocityText;
@@ -351,15 +351,15 @@ internal class RadarForecastExporter
     private string GetDirectionText(RadarDataManager.TCone cone, double direction)
     {
         string directionText;
-        if (formMain.gclass309_0.ShowPcswmmVelocity)
+        if (formMain.radarDataManager.ShowPcswmmVelocity)
         {
             if (cone == RadarDataManager.TCone.Plus)
             {
-                directionText = $"\tDirection:                {direction} degrees (+{formMain.gclass309_0.ConeAngle2} degrees from forecasted)\r\n\r\n";
+                directionText = $"\tDirection:                {direction} degrees (+{formMain.radarDataManager.ConeAngle2} degrees from forecasted)\r\n\r\n";
             }
             else if (cone == RadarDataManager.TCone.Minus)
             {
-                directionText = $"\tDirection:                {direction} degrees (-{formMain.gclass309_0.ConeAngle2} degrees from forecasted)\r\n\r\n";
+                directionText = $"\tDirection:                {direction} degrees (-{formMain.radarDataManager.ConeAngle2} degrees from forecasted)\r\n\r\n";
             }
             else
             {
@@ -440,7 +440,7 @@ internal class RadarForecastExporter
 
     private void ApplyRenderConfig(TGIS_LayerVector layer)
     {
-        string renderFolder = formMain.gclass309_0.GetRenderFolder(0);
+        string renderFolder = formMain.radarDataManager.GetRenderFolder(0);
         if (File.Exists(renderFolder + ".ini"))
         {
             layer.ConfigName = renderFolder;
@@ -476,7 +476,7 @@ internal class RadarForecastExporter
                 if (formMain.tgis_ViewerWnd_0.Items[i] is TGIS_LayerVector)
                 {
                     layer = (formMain.tgis_ViewerWnd_0.Items[i] as TGIS_LayerVector);
-                    if (formMain.gclass309_0.IsRadarFile(layer.Name) && layer.Active)
+                    if (formMain.radarDataManager.IsRadarFile(layer.Name) && layer.Active)
                     {
                         layer.Active = false;
                         deactivatedLayers.Add(layer.Name);
@@ -527,7 +527,7 @@ internal class RadarForecastExporter
             // Unnamed watersheds get no row and no report line.
             if (!string.IsNullOrEmpty(name))
             {
-                double rainfall = formMain.gclass309_0.ComputeRainfallAverage(clippedLayer, shape, formMain.gclass309_0.ClampRainfall);
+                double rainfall = formMain.radarDataManager.ComputeRainfallAverage(clippedLayer, shape, formMain.radarDataManager.ClampRainfall);
                 rainfallText.AppendLine($"\t{AppHelpers.PadWithSpaces(30, name)}\t{rainfall}");
                 row[0] = name;
                 row[1] = timeArray;
@@ -597,12 +597,12 @@ internal class RadarForecastExporter
 
     private string PrepareForecastFolder()
     {
-        string rootFolder = formMain.gclass309_0.GetRootFolder();
+        string rootFolder = formMain.radarDataManager.GetRootFolder();
         if (!rootFolder.EndsWith("\\"))
         {
             rootFolder += "\\";
         }
-        string forecastFolder = rootFolder + RadarDataManager.GetRadarProducts()[formMain.gclass309_0.ForecastSourceIndex].Name + "\\Forecast";
+        string forecastFolder = rootFolder + RadarDataManager.GetRadarProducts()[formMain.radarDataManager.ForecastSourceIndex].Name + "\\Forecast";
         if (!Directory.Exists(forecastFolder))
         {
             // If a plain file has the folder's name, it is renamed to the first free "<name>N.tmp"

@@ -39,7 +39,7 @@ public class RadarLayerPropertiesForm : Form
         this.label1.Text = Localizer2.GetLocalizedString("7518");
         this.lblValue.Text = Localizer2.GetLocalizedString("109");
         this.Text = Localizer2.GetLocalizedString("7519");
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
     }
 
     private void btnAdvance_Click(object sender, EventArgs e)

@@ -391,7 +391,7 @@ internal class RadarStation
 					return false;
 				}
 			}
-			AppContext.MainForm.gclass309_0.LayerStyleInstance = station;
+			AppContext.MainForm.radarDataManager.LayerStyleInstance = station;
 			return true;
 		}
 		catch (Exception ex)

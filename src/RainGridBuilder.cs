@@ -115,7 +115,7 @@ internal class RainGridBuilder
     internal void BuildRainGrid()
     {
         formMain = AppContext.MainForm;
-        if (!formMain.method_10().IsEnabled || !IsEnabled)
+        if (!formMain.GetMeshBuilder().IsEnabled || !IsEnabled)
         {
             return;
         }
@@ -128,7 +128,7 @@ internal class RainGridBuilder
             // is not reused.
             downspoutOutlets = null;
             obstructionIds = null;
-            if (formMain.method_10().TryGetCellLayer(out var cellLayer))
+            if (formMain.GetMeshBuilder().TryGetCellLayer(out var cellLayer))
             {
                 // Cell inflows have to be loaded before the confirmation step, because that step
                 // reads the current series field of each cell.
@@ -225,14 +225,14 @@ internal class RainGridBuilder
             TaskDialog dialog = new TaskDialog(formMain);
             string title = Localizer2.GetLocalizedString("8484");
             string description = Localizer2.GetLocalizedString("10887");
-            dialog.method_8(1, PCSWMM.Properties.Resources.greenCheckMark48, title, description);
+            dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.greenCheckMark48, title, description);
             title = Localizer2.GetLocalizedString("32");
             description = Localizer2.GetLocalizedString("10888");
-            dialog.method_8(2, PCSWMM.Properties.Resources.cancel48, title, description);
+            dialog.AddButtonWithDetail(2, PCSWMM.Properties.Resources.cancel48, title, description);
             title = Localizer2.GetLocalizedString("10889");
             description = Localizer2.GetLocalizedString("10890");
-            dialog.method_10(Localizer2.GetLocalizedString("10879"), title, warning + "<br/>" + description, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 2);
-            if (dialog.method_11() != 1)
+            dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("10879"), title, warning + "<br/>" + description, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 2);
+            if (dialog.ShowDialog() != 1)
             {
                 return false;
             }
@@ -244,7 +244,7 @@ internal class RainGridBuilder
     {
         TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[layerIndex]);
         fieldLists[layerIndex] = LayerFieldConfig.GetFieldsByNames(layer, new string[2] { timeseriesFieldName, inflowFieldName });
-        PCSWMM.LyrProp.TField tField = PCSWMM.LyrProp.TField.smethod_0(layer, inflowFieldName);
+        PCSWMM.LyrProp.TField tField = PCSWMM.LyrProp.TField.FindField(layer, inflowFieldName);
         // The field gets at least 6 fractional digits, because per-cell inflows (rate factor times
         // area) are very small values that would otherwise round to zero.
         if (tField != null && tField.FracDigits < 6)
@@ -380,11 +380,11 @@ internal class RainGridBuilder
     /// </summary>
     private void AssignObstructionInflows()
     {
-        if (string.IsNullOrEmpty(formMain.method_10().GetObstructionLayerName()))
+        if (string.IsNullOrEmpty(formMain.GetMeshBuilder().GetObstructionLayerName()))
         {
             return;
         }
-        if (!formMain.method_10().TryGetCellLayer(out var cellLayer))
+        if (!formMain.GetMeshBuilder().TryGetCellLayer(out var cellLayer))
         {
             return;
         }
@@ -393,7 +393,7 @@ internal class RainGridBuilder
         selector.ShapeQuery = new ShapeQuadTree(cellLayer, 0d);
         try
         {
-            if (formMain.tgis_ViewerWnd_0.Get(formMain.method_10().GetObstructionLayerName()) is TGIS_LayerVector obstructionLayer)
+            if (formMain.tgis_ViewerWnd_0.Get(formMain.GetMeshBuilder().GetObstructionLayerName()) is TGIS_LayerVector obstructionLayer)
             {
                 selector.IsGeographic = obstructionLayer.CS is TGIS_CSGeographicCoordinateSystem;
                 List<long> ids = AppHelpers.GetAllShapeIds(obstructionLayer);
@@ -401,8 +401,8 @@ internal class RainGridBuilder
                 // Derived mesh values are updated before downspouts are indexed, and downspouts
                 // must be indexed before distribution, because type 2 outlets read
                 // downspoutOutlets.
-                formMain.method_10().UpdateDerivedValues();
-                IndexDownspouts(formMain.method_10(), obstructionLayer);
+                formMain.GetMeshBuilder().UpdateDerivedValues();
+                IndexDownspouts(formMain.GetMeshBuilder(), obstructionLayer);
                 // Accumulation starts again on each run. Otherwise inflows from earlier runs would
                 // add up.
                 externalInflows.Clear();

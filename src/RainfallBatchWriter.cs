@@ -25,7 +25,7 @@ class RainfallBatchWriter
   internal RainfallBatchWriter()
   {
     this.formMain = AppContext.MainForm;
-    this.radarManager = this.formMain.gclass309_0;
+    this.radarManager = this.formMain.radarDataManager;
   }
 
   internal void LoadRecords(bool showErrors)
@@ -80,7 +80,7 @@ class RainfallBatchWriter
     {
       if (this.radarManager.DatabaseKind == RadarDataManager.DatabaseType.SQL)
       {
-        this.formMain.Graph.method_317(this.formMain, this.formMain.gclass309_0.PrimaryTimeseriesLink, refresh);
+        this.formMain.Graph.method_317(this.formMain, this.formMain.radarDataManager.PrimaryTimeseriesLink, refresh);
       }
       else
       {
@@ -125,7 +125,7 @@ class RainfallBatchWriter
   {
     // Values are used only when their count equals the expected cell count, since the part indices
     // below address the array directly.
-    if (this.dataLoaded && values != null && values.Length == this.formMain.gclass309_0.StatusReporterInstance.GetAnnualTotal())
+    if (this.dataLoaded && values != null && values.Length == this.formMain.radarDataManager.StatusReporterInstance.GetAnnualTotal())
     {
       this.WriteRainfall(fileName, this.shapes, values);
     }
@@ -140,7 +140,7 @@ class RainfallBatchWriter
     string headerText = Localizer2.GetLocalizedString("3401");
     string errorText = Localizer2.GetLocalizedString("3402");
     FormMain formMain = AppContext.MainForm;
-    RadarDataManager manager = formMain.gclass309_0;
+    RadarDataManager manager = formMain.radarDataManager;
     try
     {
       AppHelpers.ShowWaitCursor();

@@ -74,17 +74,17 @@ internal class RainfallDataHelper
     {
       return false;
     }
-    if (AppContext.MainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
+    if (AppContext.MainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.Grib2)
     {
       TGIS_LayerVector gribLayer = layer as TGIS_LayerVector;
       return gribLayer != null && GridHelper.IsRadarGridLayer(gribLayer);
     }
-    if (AppContext.MainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
+    if (AppContext.MainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid)
     {
       TGIS_LayerVector gridLayer = layer as TGIS_LayerVector;
       return gridLayer != null && GridHelper.IsRadarGridLayer(gridLayer);
     }
-    if (AppContext.MainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.UF)
+    if (AppContext.MainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.UF)
     {
       TGIS_LayerVector ufLayer = layer as TGIS_LayerVector;
       return ufLayer != null && UfImporter.TryParseFileDate(ufLayer.Name, ref dateTime);
@@ -97,7 +97,7 @@ internal class RainfallDataHelper
   internal static bool TryGetCustomProperty(TGIS_Shape shape, ref CustomProperty property)
   {
     FormMain formMain = AppContext.MainForm;
-    if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
+    if (formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grib2)
     {
       if (GridHelper.IsRadarGridLayer(shape.Layer))
       {
@@ -105,7 +105,7 @@ internal class RainfallDataHelper
         return true;
       }
     }
-    else if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
+    else if (formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid)
     {
       if (GridHelper.IsRadarGridLayer(shape.Layer))
       {
@@ -113,17 +113,17 @@ internal class RainfallDataHelper
         return true;
       }
     }
-    else if (AppContext.MainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.UF)
+    else if (AppContext.MainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.UF)
     {
       if (RainfallDataHelper.IsRainfallLayer(shape.Layer))
       {
-        property = formMain.gclass309_0.AddShapeProperties(shape, property);
+        property = formMain.radarDataManager.AddShapeProperties(shape, property);
         return true;
       }
     }
-    else if (formMain.gclass309_0 != null && formMain.gclass309_0.IsValidFile(shape.Layer.Name))
+    else if (formMain.radarDataManager != null && formMain.radarDataManager.IsValidFile(shape.Layer.Name))
     {
-      property = formMain.gclass309_0.AddShapeProperties(shape, property);
+      property = formMain.radarDataManager.AddShapeProperties(shape, property);
       return true;
     }
     return false;
@@ -132,19 +132,19 @@ internal class RainfallDataHelper
   internal static void GetImportTable(out DataTable table, out string tableName)
   {
     FormMain formMain = AppContext.MainForm;
-    if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
+    if (formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grib2)
     {
       table = RadarRainfall.LoadRadarTable();
-      tableName = LookupArrayExtensions.FindLookupText(RadarRainfall.GetRadarProducts(), formMain.gclass309_0.AnimateProduct);
+      tableName = LookupArrayExtensions.FindLookupText(RadarRainfall.GetRadarProducts(), formMain.radarDataManager.AnimateProduct);
       return;
     }
-    if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
+    if (formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid)
     {
       table = RadarRainfall.LoadRadarTable();
-      tableName = LookupArrayExtensions.FindLookupText(GridHelper.GetProductList(), formMain.gclass309_0.AnimateProduct);
+      tableName = LookupArrayExtensions.FindLookupText(GridHelper.GetProductList(), formMain.radarDataManager.AnimateProduct);
       return;
     }
-    if (AppContext.MainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.UF)
+    if (AppContext.MainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.UF)
     {
       table = RainfallDataHelper.LoadAccessTable(out tableName);
       return;
@@ -161,14 +161,14 @@ internal class RainfallDataHelper
     FormMain formMain = AppContext.MainForm;
     try
     {
-      conn = FormImport.OpenDatabase(formMain.gclass309_0.ConnectionString);
+      conn = FormImport.OpenDatabase(formMain.radarDataManager.ConnectionString);
       if (conn == null)
       {
         // Returns null when no connection can be opened; query errors also give null, with
         // tableName possibly already set.
         return null;
       }
-      tableName = formMain.gclass309_0.GetTableName(formMain.gclass309_0.AnimateProduct);
+      tableName = formMain.radarDataManager.GetTableName(formMain.radarDataManager.AnimateProduct);
       // Doubling "]" keeps the table name inside its bracket quoting.
       string escapedName = (tableName ?? string.Empty).Replace("]", "]]");
       using (OleDbDataAdapter oleDbDataAdapter = new OleDbDataAdapter(string.Format("Select [{1}], [{2}] from [{0}] ORDER BY [{1}]", escapedName, "Date", "MaxRainfall"), conn))
@@ -192,14 +192,14 @@ internal class RainfallDataHelper
     // Starts as the current time, so a caller must rely on the return value, not on date, when
     // parsing fails.
     date = DateTime.Now;
-    if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
+    if (formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grib2)
     {
       return RadarRainfall.TryParseGribDate(fileName, ref date);
     }
-    if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
+    if (formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid)
     {
       ImportFormatBase processor;
-      if (formMain.gclass309_0.TryGetGridProcessor(out processor))
+      if (formMain.radarDataManager.TryGetGridProcessor(out processor))
       {
         // The grid processor parses the bare file name, with no folder.
         fileName = Path.GetFileName(fileName);
@@ -208,11 +208,11 @@ internal class RainfallDataHelper
     }
     else
     {
-      if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.UF)
+      if (formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.UF)
       {
         return UfImporter.TryParseFileDate(fileName, ref date);
       }
-      if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.StageIV)
+      if (formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.StageIV)
       {
         return RadarDataManager.TryParseLocalFileDate(fileName, ref date);
       }
@@ -226,16 +226,16 @@ internal class RainfallDataHelper
     // Brackets with doubled "]" quote the name so spaces and brackets in it do not break the
     // statement.
     string quotedName = "[" + (tableName ?? string.Empty).Replace("]", "]]") + "]";
-    if (AppContext.MainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
+    if (AppContext.MainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.Grib2)
     {
       result = new OleDbCommand(string.Format("Create Table {0}([Name] TEXT(255), [Date] DATETIME, [MaxRainfall] NUMBER, [Data] OLEObject)", quotedName), connection);
     }
-    else if (AppContext.MainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
+    else if (AppContext.MainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid)
     {
       // Grid tables add bias columns to the Grib2 layout.
       result = new OleDbCommand(string.Format("Create Table {0}([Name] TEXT(255), [Date] DATETIME, [MaxRainfall] NUMBER, [Data] OLEObject, [Bias] NUMBER, [BiasLog] OLEObject)", quotedName), connection);
     }
-    else if (AppContext.MainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.UF)
+    else if (AppContext.MainForm.radarDataManager.RadarType == RadarDataManager.TRadarType.UF)
     {
       result = new OleDbCommand(string.Format("Create Table {0}([Name] TEXT(255), [Date] DATETIME, [MaxRainfall] NUMBER)", quotedName), connection);
     }
@@ -258,28 +258,28 @@ internal class RainfallDataHelper
         // Layers with no file path are never removed.
         if (!string.IsNullOrEmpty(layerVector.Path))
         {
-          if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
+          if (formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grib2)
           {
             if (!(GridHelper.IsRadarGridLayer(layerVector)))
             {
               continue;
             }
           }
-          else if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
+          else if (formMain.radarDataManager.RadarType == RadarDataManager.TRadarType.Grid)
           {
             if (!(GridHelper.IsRadarGridLayer(layerVector)))
             {
               continue;
             }
           }
-          else if (!(formMain.gclass309_0.IsRadarFile(layerVector.Path)))
+          else if (!(formMain.radarDataManager.IsRadarFile(layerVector.Path)))
           {
             continue;
           }
 
           //found it
           formMain.DeleteLayerByName(layerVector.Name);
-          formMain.layerCtrl.gclass283_0.method_9();
+          formMain.layerCtrl.gclass283_0.RefreshGallery();
           formMain.RefreshViewer();
           return;
         }

@@ -33,20 +33,20 @@ internal class RainfallEventLoader : ExceedanceEvaluator
     {
       if (seriesList.Count == 1)
       {
-        ret[0] = CreateEmptyValues(idfCurve.list_4.Count);
+        ret[0] = CreateEmptyValues(idfCurve.Durations.Count);
 
         if (seriesList[0].GetMinStepMinutes(out double minStep))
         {
 
-          double scale = idfCurve.method_94(seriesList[0]);
+          double scale = idfCurve.GetUnitConversionFactor(seriesList[0]);
 
-          Parallel.For(0, idfCurve.list_4.Count, index =>
+          Parallel.For(0, idfCurve.Durations.Count, index =>
           {
             // A duration is skipped if it is shorter than the series' smallest step or longer than
             // the event span. It then keeps the value method_3 put there.
-            if (idfCurve.list_4[index] >= minStep
-            && stormEvents[0].Duration.TotalMinutes >= idfCurve.list_4[index]
-            && TryGetMaxIntensity(seriesList[0], stormEvents[0], idfCurve.list_4[index], out double value))
+            if (idfCurve.Durations[index] >= minStep
+            && stormEvents[0].Duration.TotalMinutes >= idfCurve.Durations[index]
+            && TryGetMaxIntensity(seriesList[0], stormEvents[0], idfCurve.Durations[index], out double value))
               ret[0][index] = (float)Math.Round(value * scale, 3);
           }
           );

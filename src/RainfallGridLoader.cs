@@ -257,7 +257,7 @@ internal class RainfallGridLoader
 			// Index 6 selects the radar product; LoadRadarFiles reads from the folder at the same
 			// index, so the two must stay aligned.
 			style = RadarDataManager.GetRadarProducts()[6].Description;
-			DataTable dataTable = formMain.gclass309_0.LoadTableForRange(timeArray, endTime, style);
+			DataTable dataTable = formMain.radarDataManager.LoadTableForRange(timeArray, endTime, style);
 			if (dataTable == null || dataTable.Rows == null || dataTable.Rows.Count == 0)
 			{
 				FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("3343"), style), MessageBoxIcon.Hand);
@@ -278,7 +278,7 @@ internal class RainfallGridLoader
 			List<long> shapeIds = AppHelpers.GetAllShapeIds(targetLayer);
 			// Area series are matched to areaShapes by position (Locations[k]). This relies on the
 			// file holding one location per shape, in GetAllShapeIds order.
-			rainfallFile = formMain.gclass309_0.GetOrCreateRainfallFile(shapeIds, targetLayer, true);
+			rainfallFile = formMain.radarDataManager.GetOrCreateRainfallFile(shapeIds, targetLayer, true);
 			PCSWMM.FunctionType functionType = rainfallFile.Fns[0];
 			if (isPointLayer)
 			{
@@ -340,7 +340,7 @@ internal class RainfallGridLoader
 			// Runs on every exit, including failures, so the temporary grid layer never stays in
 			// the viewer.
 			formMain.RemoveLayerIfPresent("_layer_DPA");
-			formMain.layerCtrl.gclass283_0.method_9();
+			formMain.layerCtrl.gclass283_0.RefreshGallery();
 		}
 		return false;
 	}
@@ -357,7 +357,7 @@ internal class RainfallGridLoader
 		try
 		{
 			AppHelpers.ShowWaitCursor();
-			string productFolder = formMain.gclass309_0.GetProductFolderByIndex(6);
+			string productFolder = formMain.radarDataManager.GetProductFolderByIndex(6);
 			formMain.SetProgressBar(string.Format(Localizer2.GetLocalizedString("1948"), string.Empty), dataTable.Rows.Count);
 			for (int i = 0; i < dataTable.Rows.Count; i++)
 			{
@@ -367,7 +367,7 @@ internal class RainfallGridLoader
 					log.AppendLine(string.Format(Localizer2.GetLocalizedString("3413"), name));
 					continue;
 				}
-				if (!formMain.gclass309_0.TryGetOutputFile(productFolder, name + ".shp", ref fileName))
+				if (!formMain.radarDataManager.TryGetOutputFile(productFolder, name + ".shp", ref fileName))
 				{
 					log.AppendLine(string.Format(Localizer2.GetLocalizedString("3348"), fileName));
 					continue;

@@ -300,7 +300,7 @@ public partial class RealtimeRunManager
 					fileType = FileType.FromPath(GridLink.FilePath);
 					if (GridLink.LoadTimeseries(fileType))
 					{
-						mainForm.GetContext().method_13(fileType);
+						mainForm.GetContext().ReplaceFile(fileType);
 					}
 				}
 			}
@@ -1372,7 +1372,7 @@ public partial class RealtimeRunManager
 			fileType = FileType.FromPath(GridLink.FilePath);
 			if (GridLink.LoadTimeseries(fileType))
 			{
-				mainForm.GetContext().method_13(fileType);
+				mainForm.GetContext().ReplaceFile(fileType);
 			}
 			else
 			{
@@ -1748,13 +1748,13 @@ public partial class RealtimeRunManager
 		{
 			// Keeps the earliest data time: the previous last time fills the start only while that
 			// start is still unset.
-			if (LastFileTime.Year > 1900 && mainForm.method_8().modifiedTime.Year < 1900)
+			if (LastFileTime.Year > 1900 && mainForm.GetReportManager().modifiedTime.Year < 1900)
 			{
-				mainForm.method_8().modifiedTime = LastFileTime;
+				mainForm.GetReportManager().modifiedTime = LastFileTime;
 			}
 			mainForm.Graph.CheckFilesForChanges(true);
 			LastFileTime = latest;
-			mainForm.method_8().savedTime = latest;
+			mainForm.GetReportManager().savedTime = latest;
 			return true;
 		}
 		if (showMessages)

@@ -265,8 +265,8 @@ internal class RemoteListener
 		BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new TrustedTypesBinder() };
 		MemoryStream memoryStream = new MemoryStream();
 		List<TMultiProcessing> tasks = new List<TMultiProcessing>();
-		formMain.gclass309_0.IsRealtime = false;
-		formMain.gclass309_0.CreateTimeSeriesDialog = null;
+		formMain.radarDataManager.IsRealtime = false;
+		formMain.radarDataManager.CreateTimeSeriesDialog = null;
 		SendMessage(socket, "OK");
 		string reply;
 		for (reply = ReceiveMessage(socket); reply == "OK"; reply = ReceiveMessage(socket))
@@ -296,8 +296,8 @@ internal class RemoteListener
 		BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new TrustedTypesBinder() };
 		MemoryStream memoryStream = new MemoryStream();
 		List<TMultiProcessingTS> tasks = new List<TMultiProcessingTS>();
-		formMain.gclass309_0.IsRealtime = false;
-		formMain.gclass309_0.CreateTimeSeriesDialog = null;
+		formMain.radarDataManager.IsRealtime = false;
+		formMain.radarDataManager.CreateTimeSeriesDialog = null;
 		SendMessage(socket, "OK");
 		string reply;
 		for (reply = ReceiveMessage(socket); reply == "OK"; reply = ReceiveMessage(socket))

@@ -92,7 +92,7 @@ class ReportField
                 if (info.FieldType == TGIS_FieldType.Float || info.FieldType == TGIS_FieldType.Number)
                 {
                     this.isNumeric = true;
-                    PCSWMM.LyrProp.TField fieldProps = PCSWMM.LyrProp.TField.smethod_0(layer, this.FieldName);
+                    PCSWMM.LyrProp.TField fieldProps = PCSWMM.LyrProp.TField.FindField(layer, this.FieldName);
                     if (fieldProps != null)
                     {
                         this.decimals = fieldProps.FracDigits;

@@ -221,7 +221,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 		{
 			// Without a loaded file there are no object names to offer, and CanActivate keeps a
 			// second popup from opening over one still showing.
-			FileType fileType = formMain.GetContext().method_1();
+			FileType fileType = formMain.GetContext().GetSelectedFile();
 			if (fileType == null || !MyPopup.CanActivate())
 			{
 				return;
@@ -469,7 +469,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 		{
 			string filter = Localizer2.GetLocalizedString("256");
 			openFileDialog.Filter = filter;
-			openFileDialog.InitialDirectory = formMain.method_5().method_5(37);
+			openFileDialog.InitialDirectory = formMain.locationPaths.GetPath(37);
 			openFileDialog.CheckFileExists = true;
 			openFileDialog.Title = btnOpenSQLF.Text;
 			if (openFileDialog.ShowDialog() == DialogResult.OK)
@@ -477,7 +477,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 				txtSQLFTS.Text = openFileDialog.FileName;
 				// Remembers the chosen folder under slot 37 so the next SQL browse starts there;
 				// the file browse uses slot 25.
-				formMain.method_5().method_6(37, Path.GetDirectoryName(openFileDialog.FileName));
+				formMain.locationPaths.SetPath(37, Path.GetDirectoryName(openFileDialog.FileName));
 				if (reportItem.FtsLink == null)
 				{
 					reportItem.FtsLink = new PCSWMM.Timeseries.TimeseriesLink();
@@ -532,7 +532,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 		try
 		{
 			openFileDialog.Filter = Localizer2.GetLocalizedString("4773");
-			openFileDialog.InitialDirectory = formMain.method_5().method_5(25);
+			openFileDialog.InitialDirectory = formMain.locationPaths.GetPath(25);
 			openFileDialog.Multiselect = false;
 			openFileDialog.CheckFileExists = false;
 			// CheckFileExists is off so a new database name can be typed; IsVisible creates it
@@ -540,7 +540,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 			if (openFileDialog.ShowDialog() != DialogResult.Cancel)
 			{
 				txtFileFTS.Text = openFileDialog.FileName;
-				formMain.method_5().method_6(25, Path.GetDirectoryName(openFileDialog.FileName));
+				formMain.locationPaths.SetPath(25, Path.GetDirectoryName(openFileDialog.FileName));
 			}
 		}
 		catch (Exception ex)

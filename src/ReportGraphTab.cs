@@ -174,7 +174,7 @@ public class ReportGraphTab : System.Windows.Forms.UserControl, IReportHost
 		int checkedCount = 0;
 		// Only saved graphs that still exist are listed; names in item.GraphNames with no matching
 		// key are dropped and are not written back by Hide.
-		foreach (string key in formMain.method_26().Keys)
+		foreach (string key in formMain.GetGraphFavorites().Keys)
 		{
 			lstGraph.Items.Add(key);
 			for (int i = 0; i < item.GraphNames.Count; i++)

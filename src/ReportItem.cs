@@ -387,9 +387,9 @@ public class ReportItem : IFileItem, IReportOptions {
 		FormMain mainForm = AppContext.MainForm;
 		double extentSize;
 		Func<string, bool> isLayerOpen;
-		if (mainForm.gclass309_0.method_8()) {
-			isLayerOpen = mainForm.gclass309_0.IsRadarFile;
-			extentSize = mainForm.gclass309_0.CalculateSearchRadius(mainForm.tgis_ViewerWnd_0.VisibleExtent);
+		if (mainForm.radarDataManager.HasShapeFile()) {
+			isLayerOpen = mainForm.radarDataManager.IsRadarFile;
+			extentSize = mainForm.radarDataManager.CalculateSearchRadius(mainForm.tgis_ViewerWnd_0.VisibleExtent);
 		} else {
 			isLayerOpen = (string layerName) => false;
 			extentSize = ((mainForm.gclass1_0 != null) ? mainForm.gclass1_0.ComputeExtentSize(mainForm.tgis_ViewerWnd_0.VisibleExtent) : 0.0);
@@ -769,7 +769,7 @@ public class ReportItem : IFileItem, IReportOptions {
 
 	private void WriteKmlSettings(Action<string, string, string> writer, string section) {
 		if (TimeseriesConfig != null) {
-			Func<string, bool> isLayerOpen = ((AppContext.MainForm.gclass309_0.method_8() == true) ? new Func<string, bool>(AppContext.MainForm.gclass309_0.IsRadarFile) : ((Func<string, bool>)((string layerName) => false)));
+			Func<string, bool> isLayerOpen = ((AppContext.MainForm.radarDataManager.HasShapeFile() == true) ? new Func<string, bool>(AppContext.MainForm.radarDataManager.IsRadarFile) : ((Func<string, bool>)((string layerName) => false)));
 			TimeseriesConfig.SaveSettings(writer, section + "-Google");
 			TimeseriesConfig.SaveLayerOptions(section + "-Layers", isLayerOpen, writer);
 		}
@@ -855,8 +855,8 @@ public class ReportItem : IFileItem, IReportOptions {
 			if ((mainForm.IsSwmmEngine() || mainForm.IsEpanetEngine()) && mainForm.gclass1_0 != null) {
 				reportName = mainForm.gclass1_0.ProjectName;
 			}
-			else if (mainForm.gclass309_0.method_8()) {
-				reportName = Path.GetFileNameWithoutExtension(mainForm.gclass309_0.OutputPath);
+			else if (mainForm.radarDataManager.HasShapeFile()) {
+				reportName = Path.GetFileNameWithoutExtension(mainForm.radarDataManager.OutputPath);
 			}
 			else {
 				// Without an open project or map, a report is produced only when temp files are
@@ -872,8 +872,8 @@ public class ReportItem : IFileItem, IReportOptions {
 			// The PDF builder is created before any export runs, because each export step adds its
 			// pages to it.
 			pdfBuilder = (CreatePdf ? new PdfReportBuilder(false) : null);
-			if (!mainForm.gclass280_0.Visible) {
-				mainForm.gclass280_0.method_7();
+			if (!mainForm.draggableTab1.Visible) {
+				mainForm.draggableTab1.Activate();
 			}
 			StartHtmlPage(reportName);
 			ExportKml(log);
@@ -992,7 +992,7 @@ public class ReportItem : IFileItem, IReportOptions {
 			return;
 		}
 		// The link uses the KMZ path reported by the project or map, not the path built above.
-		string path = ((mainForm.gclass1_0 == null) ? mainForm.gclass309_0.ReportPath : mainForm.gclass1_0.KmzFilePath);
+		string path = ((mainForm.gclass1_0 == null) ? mainForm.radarDataManager.ReportPath : mainForm.gclass1_0.KmzFilePath);
 		string link = ((!CreateSubFolders) ? Path.GetFileName(path) : ("kml\\" + Path.GetFileName(path)));
 		htmlPage.AppendLine("<p><a href=\"" + link + "\">" + link + "</a></p>");
 	}
@@ -1101,12 +1101,12 @@ public class ReportItem : IFileItem, IReportOptions {
 
 	private void ExportRadar(StringBuilder messages) {
 		FormMain mainForm = AppContext.MainForm;
-		if (mainForm.gclass309_0 != null && mainForm.gclass309_0.method_8() && MapExportSettings.exportRadar) {
+		if (mainForm.radarDataManager != null && mainForm.radarDataManager.HasShapeFile() && MapExportSettings.exportRadar) {
 			PrepareSubfolder("radar", out var folder);
 			if (UploadFtp) {
-				mainForm.gclass309_0.ExportRadarFrames(this, folder, messages, publisher.AddRadarFile);
+				mainForm.radarDataManager.ExportRadarFrames(this, folder, messages, publisher.AddRadarFile);
 			} else {
-				mainForm.gclass309_0.ExportRadarFrames(this, folder, messages, null);
+				mainForm.radarDataManager.ExportRadarFrames(this, folder, messages, null);
 			}
 		}
 	}
@@ -1153,17 +1153,17 @@ public class ReportItem : IFileItem, IReportOptions {
 				return;
 			}
 			FormMain mainForm = AppContext.MainForm;
-			if (mainForm.method_8().modifiedTime.Year < 1900) {
+			if (mainForm.GetReportManager().modifiedTime.Year < 1900) {
 				return;
 			}
 			// A model end time not later than the last stored end time means no new results, so
 			// the FTS table is skipped.
-			if (mainForm.method_8().savedTime <= mainForm.method_8().modifiedTime) {
+			if (mainForm.GetReportManager().savedTime <= mainForm.GetReportManager().modifiedTime) {
 				return;
 			}
 			// The end time is stored before the table is written, so a failed write still blocks a
 			// second export of the same run.
-			mainForm.method_8().modifiedTime = mainForm.method_8().savedTime;
+			mainForm.GetReportManager().modifiedTime = mainForm.GetReportManager().savedTime;
 			List<TimeSeriesType> seriesList = GetFtsSeries(messages);
 			if (seriesList.Count == 0) {
 				return;
@@ -1178,7 +1178,7 @@ public class ReportItem : IFileItem, IReportOptions {
 			DateTime[] times = seriesList[0].Time;
 			object[] row = new object[dataTable.Columns.Count];
 			for (int i = 0; i < OffsetMinutes.Count; i++) {
-				DateTime time = mainForm.method_8().savedTime.AddMinutes(OffsetMinutes[i]);
+				DateTime time = mainForm.GetReportManager().savedTime.AddMinutes(OffsetMinutes[i]);
 				// Offsets that land on or outside the first and last sample are logged and
 				// skipped, so the interpolation below always has both neighbours.
 				if (time <= times[0] || time >= times[times.Length - 1]) {
@@ -1247,7 +1247,7 @@ public class ReportItem : IFileItem, IReportOptions {
 		char[] separator = new char[1] { ',' };
 		FormMain mainForm = AppContext.MainForm;
 		List<TimeSeriesType> list = new List<TimeSeriesType>();
-		FileType fileType = mainForm.GetContext().method_1();
+		FileType fileType = mainForm.GetContext().GetSelectedFile();
 		if (fileType == null) {
 			messages.AppendLine(string.Format(Localizer2.GetLocalizedString("1905"), Path.GetFileName(mainForm.gclass1_0.OutputFilePath)));
 			return list;

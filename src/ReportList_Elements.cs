@@ -200,7 +200,7 @@ internal class SummaryTableExport : TableExportBase
     {
         for (int i = 0; i < mainForm.gclass1_0.Scenarios.Count; i++)
         {
-            mainForm.gclass1_0.Scenarios[i].bool_4 = IsScenario(mainForm.gclass1_0.Scenarios[i].method_0());
+            mainForm.gclass1_0.Scenarios[i].bool_4 = IsScenario(mainForm.gclass1_0.Scenarios[i].BaseName);
         }
     }
 

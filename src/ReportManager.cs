@@ -63,9 +63,9 @@ public partial class ReportManager
             {
                 form.WriteLogMessage(stringBuilder.ToString(), AppConstants.ApplicationTitle);
             }
-            else if (form.method_6() != null && form.method_6().bool_0)
+            else if (form.GetRealtimeRunManager() != null && form.GetRealtimeRunManager().bool_0)
             {
-                form.method_6().method_37("\r\n" + Localizer2.GetLocalizedString("6207") + "\r\n" + stringBuilder.ToString());
+                form.GetRealtimeRunManager().method_37("\r\n" + Localizer2.GetLocalizedString("6207") + "\r\n" + stringBuilder.ToString());
             }
         }
     }

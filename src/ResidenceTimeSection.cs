@@ -220,7 +220,7 @@ internal class ResidenceTimeSection : DeriveBase
 	private bool FindWaterAgeFunction(out FunctionType function)
 	{
 		function = null;
-		FileType fileType = AppContext.MainForm.imethod_2().method_1();
+		FileType fileType = AppContext.MainForm.GetContext().GetSelectedFile();
 		if (fileType == null || !fileType.HasWaterAge)
 		{
 			return false;

@@ -168,9 +168,9 @@ internal class ResultSheet
 			}
 			for (int j = 0; j < array[i].Length; j++)
 			{
-				// Cells equal to FormMain.string_46 become null, so typed columns store DBNull
+				// Cells equal to FormMain.localizedLabel6 become null, so typed columns store DBNull
 				// instead of trying to convert that text.
-				if (array[i][j] is string && (string)array[i][j] == FormMain.string_46)
+				if (array[i][j] is string && (string)array[i][j] == FormMain.localizedLabel6)
 				{
 					array[i][j] = null;
 				}
@@ -187,7 +187,7 @@ internal class ResultSheet
 		Type numberType = typeof(double);
 		Type dateType = typeof(DateTime);
 		bool[] array = null;
-		EventAnalysis2 analysis = AppContext.MainForm.ModelBridge.class702_0;
+		EventAnalysis2 analysis = AppContext.MainForm.ModelBridge.ExportOptions;
 		if (Id == 0 || Id == 1)
 		{
 			for (int i = 0; i < captionRow.Length; i++)
@@ -349,7 +349,7 @@ internal class ResultSheet
 		string[] array = values.ToArray();
 		for (int i = 0; i < array.Length; i++)
 		{
-			if (array[i] == FormMain.string_46)
+			if (array[i] == FormMain.localizedLabel6)
 			{
 				array[i] = null;
 			}

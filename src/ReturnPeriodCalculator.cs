@@ -108,7 +108,7 @@ internal class ReturnPeriodCalculator
 
 	/// <summary>
 	/// Linear interpolation between the two neighbours whose probabilities bracket the target. If
-	/// nothing brackets it, or there are fewer than two values, FormMain.string_46 is returned
+	/// nothing brackets it, or there are fewer than two values, FormMain.localizedLabel6 is returned
 	/// instead of a number.
 	/// </summary>
 	private object Interpolate(double target)
@@ -123,6 +123,6 @@ internal class ReturnPeriodCalculator
 				}
 			}
 		}
-		return FormMain.string_46;
+		return FormMain.localizedLabel6;
 	}
 }

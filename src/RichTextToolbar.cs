@@ -166,7 +166,7 @@ internal class RichTextToolbar
 		{
 			if (MyPopup.CanActivate())
 			{
-				NPopup nPopup = AppContext.MainForm.method_809(toolbar.Parent);
+				NPopup nPopup = AppContext.MainForm.CreatePopup(toolbar.Parent);
 				nPopup.PlacementTarget = toolbar;
 				nPopup.PlacementInfo.Offset = new NPoint(2, -2);
 				nPopup.HostedControl = fieldGallery;

@@ -1232,7 +1232,7 @@ internal class RuleLexer : ScriptEditor2
 
 	private IEnumerable GetCurveNames()
 	{
-		bool includeAll = !AppContext.MainForm.method_10().bool_4;
+		bool includeAll = !AppContext.MainForm.GetMeshBuilder().bool_4;
 		Dictionary<string, int> names = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		AppContext.MainForm.GetProject().AddIndexEntries(8, names, !includeAll);
 		return names.Keys;

@@ -117,7 +117,7 @@ public partial class RunScenario : MyPopup
         {
             // Script items carry the module name as a string tag, which getRunStyle treats as a
             // script to run.
-            Backstage.smethod_3(galScript, Resources.Run_Script32, toolsBrowser.FormatToolLabel(item.ToolName, item.GetDescription()), item.GetModuleName());
+            Backstage.AddGalleryItem(galScript, Resources.Run_Script32, toolsBrowser.FormatToolLabel(item.ToolName, item.GetDescription()), item.GetModuleName());
         }
 
         // Runs after the scripts are added, so a remembered index that points at a script item is
@@ -127,7 +127,7 @@ public partial class RunScenario : MyPopup
 
     private void Add_A_Scenario(Image image, string header, string footer, int tag)
     {
-        Backstage.smethod_3(galScript, image, toolsBrowser.FormatToolLabel(header, footer), tag);
+        Backstage.AddGalleryItem(galScript, image, toolsBrowser.FormatToolLabel(header, footer), tag);
     }
 
     private void DeslectAllButOne()
@@ -265,14 +265,14 @@ public partial class RunScenario : MyPopup
                     if (formMain.CloseProjectInternal(true, true, false, true, true, null))
                     {
                         formMain.OpenProjectFile(allScenarios[I]);
-                        formMain.method_8().WriteAllLogs(false);
+                        formMain.GetReportManager().WriteAllLogs(false);
                     }
                 }
                 // Reopens the project that was open before the reports, using the path saved ahead
                 // of the loop.
                 if (formMain.CloseProjectInternal(true, true, false, true, true, null))
                 {
-                    formMain.Graph.EventsManager.method_29();
+                    formMain.Graph.EventsManager.ClearAllEvents();
                     formMain.OpenProjectFile(currentScen);
                 }
             }

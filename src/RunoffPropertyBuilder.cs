@@ -56,7 +56,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
     else
       AddUniformSelectionRows(customProperty);
     AddDimensionProperties(RunoffOptions.TotalDefinitions(), customProperty, AppConstants.ItemIndentText);
-    AddMapProperties(MainForm.mapControl_0.gclass38_7, customProperty, true);
+    AddMapProperties(MainForm.MapPanel.gclass38_7, customProperty, true);
     StoreCustomProperty(customProperty);
   }
 

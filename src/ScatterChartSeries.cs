@@ -305,7 +305,7 @@ internal class ScatterChartSeries
         {
             this.exportText.Length = 0;
         }
-        if (this.formMain.Graph.cmbScatter.class232_0.method_2() != 0 && this.formMain.Graph.cmbScatter.method_2() >= 0)
+        if (this.formMain.Graph.cmbScatter.items.method_2() != 0 && this.formMain.Graph.cmbScatter.SelectedIndex() >= 0)
         {
             if (this.usedObserved == null)
             {
@@ -320,7 +320,7 @@ internal class ScatterChartSeries
                 this.errorMessage = Localizer2.GetLocalizedString("4710");
                 return false;
             }
-            ListItem selectedItem = this.formMain.Graph.cmbScatter.class232_0.method_10(this.formMain.Graph.cmbScatter.method_2());
+            ListItem selectedItem = this.formMain.Graph.cmbScatter.items.method_10(this.formMain.Graph.cmbScatter.SelectedIndex());
             // An int item means "compare to observed". Any other item holds the TimeSeriesType
             // used as the shared X series.
             if (selectedItem.Value is int)
@@ -2305,11 +2305,11 @@ internal class ScatterChartSeries
                     }
                     if (k >= columnValues.Length)
                     {
-                        row[l] = FormMain.string_46;
+                        row[l] = FormMain.localizedLabel6;
                     }
                     else if (columnValues[k] == -99999f)
                     {
-                        row[l] = FormMain.string_46;
+                        row[l] = FormMain.localizedLabel6;
                     }
                     else
                     {

@@ -83,7 +83,7 @@ public class ScatterProperties : MyPopup
 		base.SizeChanged += ScatterProperties_SizeChanged;
 		chkAll.CheckedChanged += chkAll_CheckedChanged;
 		chkUseGroups.CheckedChanged += chkUseGroups_CheckedChanged;
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		NUIManager.ApplyPalette(this);
 		BackColor = NUIManager.Palette.Control;
 		propGrid.CategoryForeColor = NUIManager.Palette.WindowText;
@@ -160,7 +160,7 @@ public class ScatterProperties : MyPopup
 		formMain = mainForm;
 		if (formMain.Graph.method_266())
 		{
-			seriesStyles = formMain.Graph.EventsManager.method_67();
+			seriesStyles = formMain.Graph.EventsManager.GetGroupList();
 		}
 		else
 		{

@@ -32,7 +32,7 @@ public class ScenarioManager : MyPopup
         this.commandOpenScenario.Properties.Text = Localizer2.GetLocalizedString("220");
         this.btnClose.Text = Localizer2.GetLocalizedString("168");
 
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
 
         // The list is sized from btnClose's bounds, so it has to be built after
         // InitializeComponent.
@@ -61,11 +61,11 @@ public class ScenarioManager : MyPopup
         NUIManager.ApplyPalette(this);
         BackColor = NUIManager.Palette.Control;
 
-        // For Chinese, each toolbar tooltip is passed through TaskDialog.smethod_0 after all
+        // For Chinese, each toolbar tooltip is passed through TaskDialog.WrapWithFont after all
         // commands have been added, so commands added later would not get this treatment.
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese) {
             for (int i = 0; i < this.barCommands.Commands.Count; i++) {
-                this.barCommands.Commands[i].Properties.TooltipText = TaskDialog.smethod_0(this.barCommands.Commands[i].Properties.TooltipText);
+                this.barCommands.Commands[i].Properties.TooltipText = TaskDialog.WrapWithFont(this.barCommands.Commands[i].Properties.TooltipText);
             }
         }
 
@@ -671,7 +671,7 @@ public class ScenarioManager : MyPopup
         {
             return;
         }
-        if (formMain.gcontrol11_1.genum4_0 == FormMain.ExportMode.Alternate)
+        if (formMain.tabStrip2.genum4_0 == FormMain.ExportMode.Alternate)
         {
             this.ApplyLargeIcons();
         }
@@ -1186,7 +1186,7 @@ public class ScenarioManager : MyPopup
                 NGalleryItem nGalleryItem = ngalleryItems[i];
                 string gItemFileName = GetNGalleryItemFileName(nGalleryItem);
                 ProjectFile scenarioProject = new ProjectFile(gItemFileName, false);
-                if (Backstage.smethod_21(title, scenarioProject, gItemFileName, ReportSection.Value0, stringBuilder))
+                if (Backstage.DeleteProjectFiles(title, scenarioProject, gItemFileName, ReportSection.Value0, stringBuilder))
                 {
                     bool changed;
                     RemoveNGalleryItemByIndex(galleryPanel, nGalleryItem.Index, project, out changed);
@@ -1596,7 +1596,7 @@ public class ScenarioManager : MyPopup
         {
             // If either method_6 check is true, method_40 runs instead of adding. Otherwise the
             // list is rebuilt only if the scenario count grew.
-            if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+            if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
             {
                 if (this.formMain.gclass1_0 == null)
                 {
@@ -1612,7 +1612,7 @@ public class ScenarioManager : MyPopup
             }
             else
             {
-                this.formMain.method_6().method_40();
+                this.formMain.GetRealtimeRunManager().method_40();
                 return;
             }
         }
@@ -1628,7 +1628,7 @@ public class ScenarioManager : MyPopup
         {
             // Same gate as adding layer files. The list is rebuilt only if a scenario was actually
             // created.
-            if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+            if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
             {
                 if (this.formMain.gclass1_0 == null)
                 {
@@ -1645,7 +1645,7 @@ public class ScenarioManager : MyPopup
             }
             else
             {
-                this.formMain.method_6().method_40();
+                this.formMain.GetRealtimeRunManager().method_40();
                 return;
             }
         }
@@ -1657,11 +1657,11 @@ public class ScenarioManager : MyPopup
 
     private void checkedScenarioDialogCommand_Click(object sender, CommandEventArgs e)
     {
-        if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
+        if (!this.formMain.GetRealtimeRunManager().method_0() && !this.formMain.GetRealtimeRunManager().method_1())
         {
             // Needs a non-zero count from the events manager, otherwise a message is shown and the
             // dialog does not open.
-            if (this.formMain.Graph.EventsManager.method_3() == 0)
+            if (this.formMain.Graph.EventsManager.EventCount() == 0)
             {
                 FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("4670"), MessageBoxIcon.Hand);
                 return;
@@ -1672,7 +1672,7 @@ public class ScenarioManager : MyPopup
         }
         else
         {
-            this.formMain.method_6().method_40();
+            this.formMain.GetRealtimeRunManager().method_40();
             return;
         }
     }
@@ -1864,7 +1864,7 @@ public class ScenarioManager : MyPopup
             {
                 heading = string.Format(Localizer2.GetLocalizedString("8152"), style);
             }
-            taskDialog.method_7(1, global::PCSWMM.Properties.Resources.remove48, heading);
+            taskDialog.AddButton(1, global::PCSWMM.Properties.Resources.remove48, heading);
             if (missingCount == 1)
             {
                 heading = string.Format(Localizer2.GetLocalizedString("8153"), style);
@@ -1873,9 +1873,9 @@ public class ScenarioManager : MyPopup
             {
                 heading = string.Format(Localizer2.GetLocalizedString("8154"), style);
             }
-            taskDialog.method_7(2, global::PCSWMM.Properties.Resources.greenCheckMark48, heading);
-            taskDialog.method_10(title, message, details, TaskDialogButtons.None, 1);
-            choice = taskDialog.method_11();
+            taskDialog.AddButton(2, global::PCSWMM.Properties.Resources.greenCheckMark48, heading);
+            taskDialog.ConfigureDialogWithDetails(title, message, details, TaskDialogButtons.None, 1);
+            choice = taskDialog.ShowDialog();
             if (choice != 1 && choice != 2)
             {
                 return false;

@@ -99,7 +99,7 @@ public class ScenarioProperties : MyPopup
             this.btnSelectAll.Width = neededWidth;
         }
         base.BackColor = NUIManager.Palette.Control;
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         this.fileCheckWorker = new BackgroundWorker();
         this.fileCheckWorker.WorkerSupportsCancellation = true;
         this.fileCheckWorker.DoWork += this.fileCheckWorker_DoWork;
@@ -339,7 +339,7 @@ public class ScenarioProperties : MyPopup
                             if (!AppHelpers.SameArgbColor(scenario.TabColor, color))
                             {
                                 scenario.ChangeTabColor(color);
-                                this.formMain.BackstageView.method_0(scenario);
+                                this.formMain.BackstageView.LoadProject(scenario);
                                 if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
                                 {
                                     if (this.fillStyle == ScenarioFillStyle.Value2)

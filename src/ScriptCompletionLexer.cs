@@ -203,7 +203,7 @@ internal class ScriptCompletionLexer : ControlRuleParser
     private string SwitchIntellisenseState(ControlRuleParser.ControlClause type, string previousWord = null)
     {
         string autoList = null;
-        TBaseProject project = AppContext.MainForm.method_4();
+        TBaseProject project = AppContext.MainForm.GetActiveProject();
         switch (type)
         {
             case ControlRuleParser.ControlClause.Category1:

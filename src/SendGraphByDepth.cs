@@ -49,7 +49,7 @@ class ShapePickTool
 			{
 				return;
 			}
-			mainForm.gclass280_0.method_7();
+			mainForm.draggableTab1.Activate();
 			BuildKeyIndex();
 			mainForm.MapPanel.method_340(this);
 			// The cursor in use is saved so RestoreCursor can put it back. If picking never
@@ -310,7 +310,7 @@ public class CustomPropertyEditor : System.Drawing.Design.UITypeEditor
 			TGIS_LayerVector tgisLayerVector = (TGIS_LayerVector)AppContext.MainForm.GetCurrentLayer();
 			// The dialog opens only when the current layer passes this check; otherwise the value
 			// comes back unchanged.
-			if (formMain.method_11().method_3(tgisLayerVector))
+			if (formMain.GetRunoffSettings().IsSubcatchmentLayer(tgisLayerVector))
 			{
 				double num = 0.0;
 				CustomPropertyItem durationItem = FindDurationProperty();
@@ -540,7 +540,7 @@ public class AdvanceAnimateProperties : MyPopup
 		gradientPicker = picker;
 		InitializeComponent();
 		CreatePropertiesPanel();
-		FormMain.smethod_37(this);
+		FormMain.ApplyButtonTheme(this);
 		OnPopupShown();
 		ArrangeButtons();
 		Nevron.UI.WinForm.Controls.NUIManager.ApplyPalette((System.Windows.Forms.Control)this);
@@ -612,7 +612,7 @@ public class AdvanceAnimateProperties : MyPopup
 			// Layer settings are switched on before the layer is added. SetIsUpdating then runs
 			// before the popup closes.
 			layerStyle.UseLayerSettings = true;
-			if (layerStyle.gclass259_0.method_0())
+			if (layerStyle.gclass259_0.NeedsRefresh)
 			{
 				layerStyle.AddLayer();
 			}

@@ -7,29 +7,19 @@ using Nevron.UI.WinForm.Controls;
 /// </summary>
 public partial class SeparatorLine
 {
-	public void method_1(int value) => Thickness = value;
-
 	public void SetThickness(int value) => Thickness = value;
 
 	public void SetLineThickness(int value) => Thickness = value;
 
 	public void SetLineWidth(int value) => Thickness = value;
 
-	public void method_3(ToggleState value) => Direction = value;
-
 	public void SetToggleState(ToggleState value) => Direction = value;
 
 	public void SetOrientation(ToggleState value) => Direction = value;
 
-	public void method_5(DashStyle value) => LineStyle = value;
-
 	public void SetDashStyle(DashStyle value) => LineStyle = value;
 
-	public void method_7(Color value) => LineColor = value;
-
 	public void SetLineColor(Color value) => LineColor = value;
-
-	public void method_9(bool value) => Expandable = value;
 
 	public void SetFadeEnabled(bool value) => Expandable = value;
 
@@ -37,19 +27,13 @@ public partial class SeparatorLine
 
 	public void SetVertical(bool value) => Expandable = value;
 
-	public void method_11(int value) => ScrollPosition = value;
-
 	public void SetLineOffset(int value) => ScrollPosition = value;
 
 	public void SetOffset(int value) => ScrollPosition = value;
 
 	public void SetPadding(int value) => ScrollPosition = value;
 
-	public void method_13(int value) => ThumbLength = value;
-
 	public void SetFadePercent(int value) => ThumbLength = value;
-
-	public void method_15(NGalleryPanel value) => GalleryPanel = value;
 
 	public void SetCaption(NGalleryPanel value) => GalleryPanel = value;
 }

@@ -697,7 +697,7 @@ public class ShapeArrowRenderer
 	{
 		canvas.CanvasPen.Width = 2;
 		canvas.CanvasPen.Style = TatukGIS.NDK.TGIS_PenStyle.Dash;
-		canvas.CanvasPen.Color = ConversionExtensions.ToTatukColor(mainForm.color_1);
+		canvas.CanvasPen.Color = ConversionExtensions.ToTatukColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Highlight);
 		// Consumes the queue in start/end pairs; a single leftover point stays queued.
 		while (pendingLines.Count > 1)
 		{
@@ -731,7 +731,7 @@ public class ShapeArrowRenderer
 		renderer = canvas;
 		canvas.CanvasPen.Width = 2;
 		canvas.CanvasPen.Style = TatukGIS.NDK.TGIS_PenStyle.Dash;
-		canvas.CanvasPen.Color = ConversionExtensions.ToTatukColor(mainForm.color_1);
+		canvas.CanvasPen.Color = ConversionExtensions.ToTatukColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Highlight);
 		canvas.CanvasBrush.Style = TatukGIS.NDK.TGIS_BrushStyle.Clear;
 		int symbolSize = GetSymbolSize(canvas);
 		TatukGIS.NDK.TGIS_ShapePolygon surrounding = AppHelpers.CreateSurroundingPolygon(mainForm.tgis_ViewerWnd_0.VisibleExtent, symbolSize, out _);

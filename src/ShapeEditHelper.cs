@@ -57,7 +57,7 @@ partial class ShapeEditHelper
     internal bool ValidateShape(TGIS_Shape shape)
     {
         //the calling function must check for null shape
-        if (!formMain.IsKindZeroLayer(shape.Layer.Name) && !formMain.method_11().method_3(shape.Layer))
+        if (!formMain.IsKindZeroLayer(shape.Layer.Name) && !formMain.GetRunoffSettings().IsSubcatchmentLayer(shape.Layer))
         {
             // Layers this project treats as catchment links need both ends snapped to distinct
             // nodes before they are finalized.
@@ -84,14 +84,14 @@ partial class ShapeEditHelper
                     return false;
                 }
             }
-            else if (formMain.method_7().bool_0 && formMain.method_7().method_16(shape.Layer))
+            else if (formMain.GetTransectManager().bool_0 && formMain.GetTransectManager().method_16(shape.Layer))
             {
                 if (!this.ValidateMainline(shape))
                 {
                     return false;
                 }
             }
-            else if (formMain.method_7().method_17(shape.Layer))
+            else if (formMain.GetTransectManager().method_17(shape.Layer))
             {
                 if (!this.ValidateMainline(shape))
                 {
@@ -108,7 +108,7 @@ partial class ShapeEditHelper
                 }
 
 
-                formMain.method_10().method_274(shape);
+                formMain.GetMeshBuilder().method_274(shape);
             }
 
 
@@ -171,7 +171,7 @@ partial class ShapeEditHelper
             return AskRollback(message,shape);
         }
 
-        if (formMain.method_11().method_3(shape.Layer))
+        if (formMain.GetRunoffSettings().IsSubcatchmentLayer(shape.Layer))
         {
             return this.CommitLidShape(shape);
         }
@@ -194,9 +194,9 @@ partial class ShapeEditHelper
         if (formMain.MapPanel.ncommand_17.Checked)
         {
             string name;
-            name = formMain.method_11().method_38();
+            name = formMain.GetRunoffSettings().GenerateId();
             shape.SetField("Name", name);
-            formMain.method_11().method_29(shape, true, null);
+            formMain.GetRunoffSettings().AddShape(shape, true, null);
             ShapeExtensions.Select(shape);
             // This repeats the enclosing condition, so it is always true here.
             if (formMain.MapPanel.ncommand_17.Checked)
@@ -226,7 +226,7 @@ partial class ShapeEditHelper
     private bool FinalizeShape(TGIS_Shape shape)
     {
         bool isGridLink = formMain.IsKindFiveName(shape.Layer.Name);
-        bool isLidControl = formMain.IsKindZeroLayer(shape.Layer.Name) || formMain.method_11().method_3(shape.Layer);
+        bool isLidControl = formMain.IsKindZeroLayer(shape.Layer.Name) || formMain.GetRunoffSettings().IsSubcatchmentLayer(shape.Layer);
         bool layerUpdated = false;
         if (isGridLink || isLidControl)
         {
@@ -315,14 +315,14 @@ partial class ShapeEditHelper
         }
         // The mode ArcDirection == 1 needs a context value, so it falls back to 0 when method_1 returns
         // null.
-        if (formMain.method_7().ArcDirection == 1 && formMain.GetContext().method_1() == null)
+        if (formMain.GetTransectManager().ArcDirection == 1 && formMain.GetContext().GetSelectedFile() == null)
         {
-            formMain.method_7().ArcDirection = 0;
+            formMain.GetTransectManager().ArcDirection = 0;
         }
         // The cast assumes the editor's current shape is an arc and throws otherwise. The
         // exception reaches the caller because this is outside AskRollback's try.
         TGIS_ShapeArc currentArc = (TGIS_ShapeArc)formMain.tgis_ViewerWnd_0.Editor.CurrentShape;
-        if (!formMain.method_7().method_52(currentArc, out message))
+        if (!formMain.GetTransectManager().method_52(currentArc, out message))
         {
             // Covers a validator that fails without giving a reason, so the dialog still has text.
             if (message == null)
@@ -439,7 +439,7 @@ partial class ShapeEditHelper
             formMain.RefreshStatusSafe(formMain.IsKnownLayerName(shape.Layer.Name));
 
             ((TGIS_Layer) shape.Layer)?.RecalcExtent();
-            formMain.layerCtrl.gclass283_0.method_9();
+            formMain.layerCtrl.gclass283_0.RefreshGallery();
 
             return formMain.EndShapeEdit();
         }

@@ -691,7 +691,7 @@ internal static class ShapeExtensions
 		{
 			if (shape != null)
 			{
-				LyrProp.TField field = LyrProp.TField.smethod_0(shape.Layer, fieldName);
+				LyrProp.TField field = LyrProp.TField.FindField(shape.Layer, fieldName);
 				if (field != null)
 				{
 					if (resetField)
@@ -808,22 +808,22 @@ internal static class ShapeExtensions
 			// update position, length or area in that order of checks. Length and area are updated
 			// only when the settings flag is set.
 			ShapeDragTool.SetShapeCoordinates(shape, shape.GetPoint(0, 0));
-			formMain.DetailsPanel.method_7(true);
+			formMain.DetailsPanel.SetPendingRefresh(true);
 		}
 		else if (formMain.IsLayerTypeExtended(layerIndex))
 		{
 			if (formMain.GetSettingsFlag() && formMain.IsKindFiveIndex(layerIndex))
 			{
 				ShapeMeasures.UpdateShapeLength(shape, null);
-				formMain.DetailsPanel.method_7(true);
+				formMain.DetailsPanel.SetPendingRefresh(true);
 			}
 		}
-		else if ((formMain.IsSwmmEngine() && layerIndex == 0) || formMain.method_11().method_3(shape.Layer))
+		else if ((formMain.IsSwmmEngine() && layerIndex == 0) || formMain.GetRunoffSettings().IsSubcatchmentLayer(shape.Layer))
 		{
 			if (formMain.GetSettingsFlag())
 			{
 				ShapeMeasures.UpdateShapeArea(shape, null);
-				formMain.DetailsPanel.method_7(true);
+				formMain.DetailsPanel.SetPendingRefresh(true);
 			}
 		}
 	}

@@ -163,7 +163,7 @@ internal class ShapeFieldMapper
 		Dictionary<string, string> fieldNames = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 		Dictionary<string, string> reversedNames = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 		this.targetFields = new List<string>();
-		if (this.formMain.IsKnownLayerName(this.get_TargetLayer()?.Name) || this.formMain.method_11().method_3(this.get_TargetLayer()))
+		if (this.formMain.IsKnownLayerName(this.get_TargetLayer()?.Name) || this.formMain.GetRunoffSettings().IsSubcatchmentLayer(this.get_TargetLayer()))
 		{
 			int layerIndex = this.formMain.GetLayerNameIndex(this.get_TargetLayer().Name);
 			this.SetIsBusy(true);
@@ -276,7 +276,7 @@ internal class ShapeFieldMapper
 				string name2 = fieldInfo2.Name;
 				if (!reversedNames.ContainsKey(name2))
 				{
-					if (FormMain.HasResults && this.formMain.method_10().bool_4)
+					if (FormMain.HasResults && this.formMain.GetMeshBuilder().bool_4)
 					{
 						PCSWMM.LyrProp.TField field = fieldConfig.GetFieldFromDictionary(name2);
 						if (field != null && field.IsResults)
@@ -304,7 +304,7 @@ internal class ShapeFieldMapper
 		try
 		{
 			FieldCatalog.FieldDefinition[] definitions;
-			if (AppContext.MainForm.method_11().method_3(layer))
+			if (AppContext.MainForm.GetRunoffSettings().IsSubcatchmentLayer(layer))
 			{
 				definitions = MapControl.smethod_26(0);
 			}

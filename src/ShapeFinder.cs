@@ -186,7 +186,7 @@ internal abstract class LayerLoader
 				{
 					formMain.tgis_ViewerWnd_0.FullExtent();
 				}
-				formMain.layerCtrl.gclass283_0.method_9();
+				formMain.layerCtrl.gclass283_0.RefreshGallery();
 				formMain.RefreshCurrentView();
 			}
 			catch (Exception exception)

@@ -26,7 +26,7 @@ class ShapeHitPainter : IGraphicsPainter
     {
         try
         {
-            TGIS_Shape shape = AppContext.MainForm.method_396(this.layer, this.point);
+            TGIS_Shape shape = AppContext.MainForm.FindShapeAt(this.layer, this.point);
             if ((shape != null))
             {
                 this.onShapeFound(this.layer, shape);

@@ -49,7 +49,7 @@ internal class ShapeInfoBuilder
             this.isConduitLayer = layerIndex == 5 && mainForm.IsSwmmEngine();
             this.isModelLayer = mainForm.IsValidLayerType(layerIndex);
         }
-        this.isRunoffLayer = mainForm.method_11().method_3(layer);
+        this.isRunoffLayer = mainForm.GetRunoffSettings().IsSubcatchmentLayer(layer);
         this.fieldConfig.BuildCategoryIndex();
         // Categories are created in the configured order first, so the table keeps that order even
         // when fields arrive in a different order.
@@ -68,7 +68,7 @@ internal class ShapeInfoBuilder
         FieldCatalog.GetLayerFieldNames(layer, ref fields, false);
         // Exactly one filter applies: radar settings win over model settings, which win over the
         // per-file balloon settings.
-        if (mainForm.gclass309_0.IsRadarLayer(layer))
+        if (mainForm.radarDataManager.IsRadarLayer(layer))
         {
             this.FilterRadarFields(fields);
         }
@@ -80,7 +80,7 @@ internal class ShapeInfoBuilder
         {
             this.FilterByBalloonSettings(fields, layer);
         }
-        if (mainForm.method_11().method_3(layer))
+        if (mainForm.GetRunoffSettings().IsSubcatchmentLayer(layer))
         {
             this.RemoveExcludedFields(fields);
             // Runoff layers always drop this field, whichever filter ran before.

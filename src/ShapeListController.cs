@@ -92,9 +92,9 @@ internal class ShapeListController
 		StringBuilder report = new StringBuilder();
 		// When this check passes, its own handling runs instead of the report and no dialog is
 		// shown.
-		if (formMain.method_6().method_0())
+		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.method_6().method_40();
+			formMain.GetRealtimeRunManager().method_40();
 			return;
 		}
 		report.AppendLine(title);

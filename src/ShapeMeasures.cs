@@ -291,7 +291,7 @@ public class ShapeMeasures
 		TProject proj = mainForm.GetProject();
 		try
 		{
-			if (proj == null || shape == null || (mainForm.GetLayerNameIndex(shape.Layer.Name) != 0 && !mainForm.method_11().method_3(shape.Layer)))
+			if (proj == null || shape == null || (mainForm.GetLayerNameIndex(shape.Layer.Name) != 0 && !mainForm.GetRunoffSettings().IsSubcatchmentLayer(shape.Layer)))
 			{
 				return;
 			}
@@ -360,7 +360,7 @@ public class ShapeMeasures
 			{
 				shape = shape.MakeEditable();
 				// With bool_4 on, shapes tagged "2D" or "2D OUT" keep their stored length.
-				if (formMain.method_10().bool_4)
+				if (formMain.GetMeshBuilder().bool_4)
 				{
 					string tAG = AppHelpers.GetShapeFieldString(shape, "TAG");
 					if (tAG == "2D" || tAG == "2D OUT")
@@ -525,7 +525,7 @@ public class ShapeMeasures
 		// one.
 		TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
 		RecalculateLayerAreas(tgis_LayerVector);
-		if (mainForm.method_11().imethod_10(out tgis_LayerVector))
+		if (mainForm.GetRunoffSettings().imethod_10(out tgis_LayerVector))
 		{
 			RecalculateLayerAreas(tgis_LayerVector);
 		}
@@ -587,7 +587,7 @@ public class ShapeMeasures
 			{
 				shape = layer.GetShape(list[i]);
 				shape = shape.MakeEditable();
-				if (formMain.method_10().bool_4 && formMain.IsSwmmEngine())
+				if (formMain.GetMeshBuilder().bool_4 && formMain.IsSwmmEngine())
 				{
 					string text = AppHelpers.GetShapeFieldString(shape, "TAG");
 					if (text == "2D" || text == "2D OUT")

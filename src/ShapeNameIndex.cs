@@ -58,7 +58,7 @@ internal partial struct ShapeNameIndex
 		{
 			if (this.AskNameConflictAction() != 1)
 			{
-				formMain.method_11().SetEnabled(false);
+				formMain.GetRunoffSettings().SetEnabled(false);
 				return;
 			}
 		}
@@ -75,7 +75,7 @@ internal partial struct ShapeNameIndex
 				// entry key is unique.
 				if (string.IsNullOrEmpty(name) || this.Contains(name))
 				{
-					name = formMain.method_11().method_38();
+					name = formMain.GetRunoffSettings().GenerateId();
 					shape.SetField("Name", name);
 				}
 				NamedShapeRef value = new NamedShapeRef(shape, name);
@@ -95,13 +95,13 @@ internal partial struct ShapeNameIndex
 	{
 		TaskDialog dialog = new TaskDialog(AppContext.MainForm);
 		string optionText= Localizer2.GetLocalizedString("9664");
-		dialog.method_8(1, null, Localizer2.GetLocalizedString("604"), optionText);
+		dialog.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("604"), optionText);
 		optionText= Localizer2.GetLocalizedString("9665");
-		dialog.method_8(2, null, Localizer2.GetLocalizedString("32"), optionText);
+		dialog.AddButtonWithDetail(2, null, Localizer2.GetLocalizedString("32"), optionText);
 		string heading = Localizer2.GetLocalizedString("9666");
 		string details = Localizer2.GetLocalizedString("9667");
-		dialog.method_10(null, heading, details, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 2);
-		return dialog.method_11();
+		dialog.ConfigureDialogWithDetails(null, heading, details, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 2);
+		return dialog.ShowDialog();
 	}
 
 	/// <summary>
@@ -276,7 +276,7 @@ internal partial struct ShapeNameIndex
 				// active.
 				if (this.layerType == 5)
 				{
-					formMain.method_7().method_63(oldName, newName);
+					formMain.GetTransectManager().method_63(oldName, newName);
 				}
 			}
 		}

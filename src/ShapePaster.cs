@@ -266,7 +266,7 @@ internal class ShapePaster
         }
         else if (isOtherLayer)
         {
-            formMain.method_11().method_29(shape, false, fields);
+            formMain.GetRunoffSettings().AddShape(shape, false, fields);
         }
         ShapeExtensions.ApplyExpressionFields(shape, fields);
         // Only shapes pasted through this method are recorded for the selection report.
@@ -292,12 +292,12 @@ internal class ShapePaster
             {
                 nameExists = true;
             }
-            else if (isOtherLayer && formMain.method_11().method_37(shapeName))
+            else if (isOtherLayer && formMain.GetRunoffSettings().IdExists(shapeName))
             {
                 nameExists = true;
             }
         }
-        else if ((isModelLayer && formMain.gclass27_0.method_47(targetLayer, shapeName, out name) && !yesToAll && !noToAll) || (isOtherLayer && formMain.method_11().method_37(shapeName) && !yesToAll && !noToAll))
+        else if ((isModelLayer && formMain.gclass27_0.method_47(targetLayer, shapeName, out name) && !yesToAll && !noToAll) || (isOtherLayer && formMain.GetRunoffSettings().IdExists(shapeName) && !yesToAll && !noToAll))
         {
             // Skipped under No to all. The caller then sees Yes, but because noToAll is set the
             // shape is still renamed.
@@ -312,7 +312,7 @@ internal class ShapePaster
         {
             if (isOtherLayer)
             {
-                formMain.method_11().RemoveId(shapeName);
+                formMain.GetRunoffSettings().RemoveId(shapeName);
             }
             else
             {
@@ -325,13 +325,13 @@ internal class ShapePaster
     private void RefreshAfterPaste(bool wasEmpty)
     {
         targetLayer.RecalcExtent();
-        if (formMain.method_10().method_270(targetLayer.Name))
+        if (formMain.GetMeshBuilder().method_270(targetLayer.Name))
         {
-            formMain.method_10().method_271(targetLayer);
+            formMain.GetMeshBuilder().method_271(targetLayer);
         }
         if (wasEmpty)
         {
-            formMain.layerCtrl.gclass283_0.method_9();
+            formMain.layerCtrl.gclass283_0.RefreshGallery();
         }
         formMain.RefreshAttributesAsync();
         formMain.ApplyStableState();
@@ -369,7 +369,7 @@ internal class ShapePaster
             {
                 return;
             }
-            newName = formMain.method_11().method_38();
+            newName = formMain.GetRunoffSettings().GenerateId();
         }
         formMain.SetShapeAttribute(shape, "Name", newName, false, null, false);
     }
@@ -393,7 +393,7 @@ internal class ShapePaster
                 }
                 else if (isOtherLayer)
                 {
-                    name = formMain.method_11().method_38();
+                    name = formMain.GetRunoffSettings().GenerateId();
                 }
                 else
                 {
@@ -560,7 +560,7 @@ internal class ShapePaster
         layerIndex = formMain.GetLayerNameIndex(targetLayer.Name);
         isModelLayer = formMain.IsValidLayerType(layerIndex);
         typeIndex = formMain.AdjustTypeIndex(layerIndex);
-        isOtherLayer = formMain.method_11().method_3(targetLayer);
+        isOtherLayer = formMain.GetRunoffSettings().IsSubcatchmentLayer(targetLayer);
         if (isModelLayer)
         {
             isTypeEnabled = formMain.IsLayerTypeEnabled(layerIndex);
@@ -696,40 +696,40 @@ internal class ShapePaster
     private bool ConfirmPolygonsAsLines()
     {
         TaskDialog dialog = new TaskDialog(formMain);
-        dialog.method_8(0, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("691"), Localizer2.GetLocalizedString("692"));
-        dialog.method_8(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("688"));
-        dialog.method_10(Localizer2.GetLocalizedString("689"), Localizer2.GetLocalizedString("693"), string.Empty, TaskDialogButtons.Cancel, 1);
-        return dialog.method_11() == 0;
+        dialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("691"), Localizer2.GetLocalizedString("692"));
+        dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("688"));
+        dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("689"), Localizer2.GetLocalizedString("693"), string.Empty, TaskDialogButtons.Cancel, 1);
+        return dialog.ShowDialog() == 0;
     }
 
     private bool ConfirmLinesAsPolygons()
     {
         TaskDialog dialog = new TaskDialog(formMain);
-        dialog.method_8(0, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("686"), Localizer2.GetLocalizedString("687"));
-        dialog.method_8(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("688"));
-        dialog.method_10(Localizer2.GetLocalizedString("689"), Localizer2.GetLocalizedString("690"), string.Empty, TaskDialogButtons.Cancel, 1);
-        return dialog.method_11() == 0;
+        dialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("686"), Localizer2.GetLocalizedString("687"));
+        dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("688"));
+        dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("689"), Localizer2.GetLocalizedString("690"), string.Empty, TaskDialogButtons.Cancel, 1);
+        return dialog.ShowDialog() == 0;
     }
 
     private bool ConfirmLinesAsPoints()
     {
         TaskDialog dialog = new TaskDialog(formMain);
-        dialog.method_8(0, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("9995"), Localizer2.GetLocalizedString("9996"));
-        dialog.method_8(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("688"));
-        dialog.method_10(Localizer2.GetLocalizedString("689"), Localizer2.GetLocalizedString("9997"), string.Empty, TaskDialogButtons.Cancel, 1);
-        return dialog.method_11() == 0;
+        dialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("9995"), Localizer2.GetLocalizedString("9996"));
+        dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("688"));
+        dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("689"), Localizer2.GetLocalizedString("9997"), string.Empty, TaskDialogButtons.Cancel, 1);
+        return dialog.ShowDialog() == 0;
     }
 
     private bool ConfirmPolygonsAsPoints()
     {
         TaskDialog dialog = new TaskDialog(formMain);
-        dialog.method_8(0, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("10340"), Localizer2.GetLocalizedString("9998"));
-        dialog.method_8(1, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("10341"), Localizer2.GetLocalizedString("10342"));
-        dialog.method_8(2, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("688"));
+        dialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("10340"), Localizer2.GetLocalizedString("9998"));
+        dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("10341"), Localizer2.GetLocalizedString("10342"));
+        dialog.AddButtonWithDetail(2, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("688"));
         // The dialog returns 0 for vertices and 1 for centroids; both continue the paste. 2 is
         // Cancel and is also the default.
-        dialog.method_10(Localizer2.GetLocalizedString("689"), Localizer2.GetLocalizedString("9999"), string.Empty, TaskDialogButtons.Cancel, 2);
-        int choice = dialog.method_11();
+        dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("689"), Localizer2.GetLocalizedString("9999"), string.Empty, TaskDialogButtons.Cancel, 2);
+        int choice = dialog.ShowDialog();
         useCentroids = (choice == 1);
         return choice == 0 || choice == 1;
     }

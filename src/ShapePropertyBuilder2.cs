@@ -21,7 +21,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     // extra-field sections index allFields directly.
     allFields = MainForm?.gclass27_0?.gclass38_0;
     // Unlike the line above, this dereferences MainForm without a null check.
-    erosionFields = MainForm.method_12().GetFields().ToArray();
+    erosionFields = MainForm.GetErosionLabels().GetFields().ToArray();
   }
 
   internal override void AddProperties(CustomProperty customProperty)
@@ -42,7 +42,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     RemoveEntries(erosionFields);
     RemoveEntries(SeasonalPatterns.Patterns());
     // The event-analysis rows are added only when UpdateColumns reports true for this shape.
-    if (MainForm.class154_0.class702_0.UpdateColumns(shape, AppConstants.OpenMenuLabel))
+    if (MainForm.ModelBridge.ExportOptions.UpdateColumns(shape, AppConstants.OpenMenuLabel))
     {
       AddLookupProperties(EventAnalysis2.GetColumnDefinitions(), customProperty, EventAnalysis2.GetGroupName());
     }
@@ -54,7 +54,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     {
       AddUnitizedProperties(MainForm.gclass27_0.gclass38_1, MainForm.gclass27_0.string_16, MainForm.gclass27_0.string_18, customProperty);
     }
-    AddMapProperties(MainForm.mapControl_0.gclass38_7, customProperty, true);
+    AddMapProperties(MainForm.MapPanel.gclass38_7, customProperty, true);
     AddRequiredProperties(BaseLayerProperties.GetScenarioFields(0), customProperty);
     StoreCustomProperty(customProperty);
   }
@@ -101,7 +101,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     for (int i = 9; i < 25; i++)
       list.Add(FieldCatalog.GetSubcatchmentFields()[i]);
     list.Add(FieldCatalog.GetSubcatchmentFields()[50]);
-    list.Add(MainForm.method_12().GetFieldAt(0));
+    list.Add(MainForm.GetErosionLabels().GetFieldAt(0));
     AddInfiltrationFields(list);
     AddGroundwaterFields(list);
     AddFirstExtraFields(list);
@@ -125,12 +125,12 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
       field = erosionFields[i];
       // This mutates the shared erosion field definitions, so each build resets the style to
       // esEdit unless bool_3 is set.
-      if (i == 4 && MainForm.method_12().calculateLS)
+      if (i == 4 && MainForm.GetErosionLabels().calculateLS)
         field.Style = FieldCatalog.TEditStyle.esReadOnly;
       else
         field.Style = FieldCatalog.TEditStyle.esEdit;
       // When hidden, the entry is also removed from PropertyIndex, so no stale value remains.
-      if (i == 2 && MainForm.method_12().useCoverFile)
+      if (i == 2 && MainForm.GetErosionLabels().useCoverFile)
         PropertyIndex.Remove(field.GetLayerFieldName());
       else
         list.Add(field);

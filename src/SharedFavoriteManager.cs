@@ -243,9 +243,9 @@ internal class SharedFavoriteManager
             // After the merge, each view reloads whatever it is currently showing, so edits from
             // the shared file appear right away.
             this.formMain.HydraulicPanel.method_114(this.formMain.HydraulicPanel.method_115());
-            this.formMain.GIStable.method_218(this.formMain.GIStable.method_219());
+            this.formMain.GIStable.SelectFavorite(this.formMain.GIStable.SelectedFavoriteName);
             this.formMain.Graph.LoadFavoriteByName(this.formMain.Graph.GetControlText());
-            this.formMain.Graph.gclass69_0.method_0();
+            this.formMain.Graph.gclass69_0.Reset();
         }
     }
 
@@ -277,7 +277,7 @@ internal class SharedFavoriteManager
             }
         }
 
-        Dictionary<string, GraphFavorite> localGraphs = this.formMain.method_26();
+        Dictionary<string, GraphFavorite> localGraphs = this.formMain.GetGraphFavorites();
         using (Dictionary<string, GraphFavorite>.Enumerator enumerator3 = this.graphFavorites.GetEnumerator())
         {
             while (enumerator3.MoveNext())
@@ -375,9 +375,9 @@ internal class SharedFavoriteManager
         foreach (KeyValuePair<string, GraphFavorite> current2 in this.graphFavorites)
         {
             current2.Value.IsShared = true;
-            if (!this.formMain.method_26().ContainsKey(current2.Key))
+            if (!this.formMain.GetGraphFavorites().ContainsKey(current2.Key))
             {
-                this.formMain.method_26().Add(current2.Key, current2.Value);
+                this.formMain.GetGraphFavorites().Add(current2.Key, current2.Value);
             }
         }
         TBaseProject tBaseProject = this.formMain.GetActiveProject();

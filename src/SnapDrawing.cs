@@ -78,7 +78,7 @@ internal class SnapDrawing
                 this.IsSharedSnap = true;
                 return;
             }
-            if (formMain.method_11().method_3(layer))
+            if (formMain.GetRunoffSettings().IsSubcatchmentLayer(layer))
             {
                 this.IsSharedSnap = true;
             }
@@ -120,7 +120,7 @@ internal class SnapDrawing
                 TGIS_LayerVector targetLayer;
                 // An unknown target layer name ends the call quietly, leaving snapping off until
                 // the next call.
-                if (!formMain.method_7().method_45(this.TargetLayerName, out targetLayer))
+                if (!formMain.GetTransectManager().method_45(this.TargetLayerName, out targetLayer))
                 {
                     return;
                 }

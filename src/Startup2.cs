@@ -228,7 +228,7 @@ internal static class Startup2
 	{
 		FormMessage.DefaultCaption = GetAppTitle();
 		// The handler is cached so the same delegate instance is reused on repeated calls.
-		FormMessage.ButtonsCallback = HandlerCache.ButtonListHandler ?? (HandlerCache.ButtonListHandler = FormMain.smethod_36);
+		FormMessage.ButtonsCallback = HandlerCache.ButtonListHandler ?? (HandlerCache.ButtonListHandler = FormMain.ApplyButtonRenderers);
 		CultureInfo currentCulture = Thread.CurrentThread.CurrentCulture;
 		if (currentCulture.NumberFormat.NumberDecimalSeparator != ".")
 		{
@@ -291,7 +291,7 @@ internal static class Startup2
 					return false;
 				}
 			}
-			NotesEditor.SaveAuthor(FormMain.string_48);
+			NotesEditor.SaveAuthor(FormMain.userDisplayName);
 		}
 		else
 		{

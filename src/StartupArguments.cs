@@ -378,10 +378,10 @@ internal class StartupArguments
             // refresh, or the real-time run of any other project (when its real-time run is on).
             if (AppContext.MainForm.resumeRun)
             {
-                if (AppContext.MainForm.gclass309_0.HasShapeFile())
+                if (AppContext.MainForm.radarDataManager.HasShapeFile())
                     AppContext.MainForm.ProjectCtrl.StartDownload();
                 else if (AppContext.MainForm.gclass1_0 != null)
-                    AppContext.MainForm.method_6().StartRealtimeRun();
+                    AppContext.MainForm.GetRealtimeRunManager().StartRealtimeRun();
             }
             if (runCommand != null)
             {

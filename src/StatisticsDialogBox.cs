@@ -318,8 +318,8 @@ internal class ExceedanceSeries
 				}
 				index++;
 			}
-			LineStyle = mainForm.Graph.gclass69_0.lineType_0;
-			PointStyle = mainForm.Graph.gclass69_0.pointType_0;
+			LineStyle = mainForm.Graph.gclass69_0.DefaultLineType;
+			PointStyle = mainForm.Graph.gclass69_0.DefaultPointType;
 		}
 		else
 		{

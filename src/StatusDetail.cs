@@ -343,7 +343,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 		if(_bDynamicWave)
 		{
 			_bLoading = bValue;
-			if(!_bLoading && _bNeedReload && formMain.gclass280_5.Visible)
+			if(!_bLoading && _bNeedReload && formMain.draggableTab7.Visible)
 			{
 				RefreshAsync(false, false);
 			}
@@ -378,7 +378,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			else
 			{
 				_bNeedReload = bValue;
-				if(_bNeedReload && formMain.gclass280_5.Visible)
+				if(_bNeedReload && formMain.draggableTab7.Visible)
 				{
 					// The refresh is marshalled to the UI thread, because it touches controls.
 					if(this.InvokeRequired)
@@ -480,9 +480,9 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 		_panel = new CollapsiblePanel();
 		_panel.SetUseHeaderOffset(false);
 		_panel.SetContent(galSections);
-		lblProject.ForeColor = FormMain.color_7;
-		lblScenario.ForeColor = FormMain.color_7;
-		lblSections.ForeColor = FormMain.color_7;
+		lblProject.ForeColor = FormMain.darkGrayColor;
+		lblScenario.ForeColor = FormMain.darkGrayColor;
+		lblSections.ForeColor = FormMain.darkGrayColor;
 		List = _panel;
 
 		_legend = new Legend();
@@ -636,13 +636,13 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 
 		if(_bDynamicWave)
 		{
-			_btnProjShowBoth.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", _btnProjShowBoth.Properties.Text)
+			_btnProjShowBoth.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", _btnProjShowBoth.Properties.Text)
 				+ Localizer2.GetLocalizedString("8191"));
 
-			_btnProjShowProject.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", _btnProjShowProject.Properties.Text)
+			_btnProjShowProject.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", _btnProjShowProject.Properties.Text)
 				+ Localizer2.GetLocalizedString("8192"));
 
-			_btnProjShowScenario.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", _btnProjShowScenario.Properties.Text)
+			_btnProjShowScenario.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", _btnProjShowScenario.Properties.Text)
 				+ Localizer2.GetLocalizedString("8193"));
 
 			LoadSectionsFromList();
@@ -650,7 +650,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			if(_cmdPull != null)
 			{
 				_cmdPull.Properties.Text = Localizer2.GetLocalizedString("9037");
-				_cmdPull.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>",
+				_cmdPull.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>",
 					_cmdPull.Properties.Text) + Localizer2.GetLocalizedString("9038"));
 				_cmdPull.Properties.Text = _menuPull.Properties.Text;
 			}
@@ -658,19 +658,19 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			if(_btnCurrentRpt != null)
 			{
 				_btnCurrentRpt.Properties.Text = Localizer2.GetLocalizedString("10482");
-				_btnCurrentRpt.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>",
+				_btnCurrentRpt.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>",
 					_btnCurrentRpt.Properties.Text) + Localizer2.GetLocalizedString("10483"));
 			}
 		}
 		else
 		{
-			_btnProjShowBoth.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", _btnProjShowBoth.Properties.Text)
+			_btnProjShowBoth.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", _btnProjShowBoth.Properties.Text)
 				+ Localizer2.GetLocalizedString("8194"));
 
-			_btnProjShowProject.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", _btnProjShowProject.Properties.Text)
+			_btnProjShowProject.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", _btnProjShowProject.Properties.Text)
 				+ Localizer2.GetLocalizedString("8195"));
 
-			_btnProjShowScenario.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", _btnProjShowScenario.Properties.Text)
+			_btnProjShowScenario.Properties.TooltipText = TaskDialog.WrapWithFont(string.Format("<b>{0}</b><br/><br/>", _btnProjShowScenario.Properties.Text)
 				+ Localizer2.GetLocalizedString("8196"));
 
 			LoadSections(txtProject.Text);
@@ -870,7 +870,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 				bool bInArmText;
 				// ARM text is only checked in the report panel, and only with ARM active. Clicks
 				// there skip the section-line jump and highlight the ARM shape instead.
-				if(!_bDynamicWave && formMain.method_11().imethod_0())
+				if(!_bDynamicWave && formMain.GetRunoffSettings().IsEnabled())
 					bInArmText = IsInArmText(iRtbCharIndex);
 				else
 					bInArmText = false;
@@ -894,7 +894,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 		string sFind;
 		if(GetSelectedObjectName(out sFind))
 		{
-			TGIS_Shape ndkShape = formMain.method_11().method_17(sFind);
+			TGIS_Shape ndkShape = formMain.GetRunoffSettings().GetShape(sFind);
 			LayerShape_Select_LocateView(ndkShape, false);
 		}
 	}
@@ -1229,7 +1229,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 
 	internal void OnToolbarStateChanged(FormMain.ExportMode mode)
 	{
-		if(Tab.gcontrol11_0.method_69(barCommands, mode))
+		if(Tab.gcontrol11_0.IsToolbarIconSize(barCommands, mode))
 			return;
 
 		if(mode == FormMain.ExportMode.Alternate)
@@ -1371,7 +1371,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			}
 		}
 
-		if(formMain != null && formMain.gclass309_0.method_8())
+		if(formMain != null && formMain.radarDataManager.HasShapeFile())
 		{
 			pnlProject.Location = new System.Drawing.Point(-1, -1);
 			pnlProject.Width = this.Width + 2;
@@ -1416,7 +1416,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 		cmdToolHeight = toolbarDecorator.Height - 2;
 		int rptPnlLeft = -1;
 		// With the list docked, the panes start to the right of the section list and the splitter.
-		if(!formMain.gclass309_0.method_8() && _bListDocked)
+		if(!formMain.radarDataManager.HasShapeFile() && _bListDocked)
 			rptPnlLeft = _iMinPanelHeight + formMain.OuterSplitterWidth() - 1;
 
 		clientWidth = this.Width + 1 - rptPnlLeft;
@@ -1535,7 +1535,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 
 		cmdToolHeight = toolbarDecorator.Height - 2;
 		int rptPnlLeft = -1;
-		if(!formMain.gclass309_0.method_8() && _bListDocked)
+		if(!formMain.radarDataManager.HasShapeFile() && _bListDocked)
 			rptPnlLeft = _iMinPanelHeight + formMain.OuterSplitterWidth() - 1;
 
 		// For example, a width of 1000 with the list undocked (left = -1) gives panes 500 px wide
@@ -1758,7 +1758,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 
 		int toobarHeight = toolbarDecorator.Height - 2;
 		int panelLeft = -1;
-		if(!formMain.gclass309_0.method_8() && _bListDocked)
+		if(!formMain.radarDataManager.HasShapeFile() && _bListDocked)
 		{
 			panelLeft = _iMinPanelHeight + formMain.OuterSplitterWidth() - 1;
 		}
@@ -2698,7 +2698,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			{
 				if(sNodeName.StartsWith("line "))
 				{
-					formMain.gclass280_5.Activate();
+					formMain.draggableTab7.Activate();
 					formMain.DetailsPanel.JumpToLine(sNodeName);
 				}
 				else if(!sNodeName.StartsWith("http://") &&
@@ -3054,7 +3054,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 	private void AppendArmReport(StringBuilder sb, string sFilePath)
 	{
 		string sArmFile = ArmInterfaceExporter.GetReportFilePath(sFilePath);
-		if(File.Exists(sArmFile) && formMain.method_11().imethod_0())
+		if(File.Exists(sArmFile) && formMain.GetRunoffSettings().IsEnabled())
 		{
 			sb.Append(File.ReadAllText(sArmFile));
 		}
@@ -3379,10 +3379,10 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 	{
 		if(_bDynamicWave)
 		{
-			if(formMain.gclass280_5.IsSelected)
+			if(formMain.draggableTab7.IsSelected)
 				txtProject.Focus();
 		}
-		else if(formMain.gclass280_6.IsSelected)
+		else if(formMain.draggableTab8.IsSelected)
 		{
 			txtProject.Focus();
 		}
@@ -3527,7 +3527,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 				Update_MenuCmd();
 				SetViewCommandsEnabled(true);
 				lblProject.Text = Path.GetFileName(formMain.gclass1_0.string_108);
-				if(formMain.gclass280_5.Visible)
+				if(formMain.draggableTab7.Visible)
 				{
 					RefreshAsync(true, false);
 				}
@@ -3535,7 +3535,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			else
 			{
 				lblProject.Text = Path.GetFileName(formMain.gclass1_0.string_111);
-				if(formMain.gclass280_6.Visible)
+				if(formMain.draggableTab8.Visible)
 				{
 					SetPendingRefresh(true);
 					LoadScenarioAsync(formMain.gclass1_0.string_111);
@@ -3978,9 +3978,9 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			if(LayerShape_Select_LocateView(subcShape, bZoom))
 				return;
 		}
-		if(section == null && formMain.method_11().imethod_0())
+		if(section == null && formMain.GetRunoffSettings().IsEnabled())
 		{
-			subcShape = formMain.method_11().method_17(sName);
+			subcShape = formMain.GetRunoffSettings().GetShape(sName);
 			LayerShape_Select_LocateView(subcShape, bZoom);
 		}
 	}
@@ -4008,13 +4008,13 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 
 		if(bZoom)
 		{
-			if(formMain.gclass280_0.Visible)
+			if(formMain.draggableTab1.Visible)
 			{
 				formMain.MapPanel.Focus();
 			}
 			else
 			{
-				formMain.gclass280_0.Activate();
+				formMain.draggableTab1.Activate();
 			}
 
 			formMain.ZoomToLayers(true);

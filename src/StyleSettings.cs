@@ -28,7 +28,7 @@ class StyleSettings
         this.Text = string.Empty;
         // The default style comes from the main form's table, so constructing this needs the main
         // form to already exist.
-        this.Style = AppContext.MainForm.GIStable.method_8();
+        this.Style = AppContext.MainForm.GIStable.GetViewModel();
     }
 
     internal void CopyFrom(StyleSettings source)
@@ -47,6 +47,6 @@ class StyleSettings
     internal void LoadStyle(string line)
     {
         FavoritePage page = FavoritePage.ParseLine(line);
-        this.Style = AppContext.MainForm.class154_0.class824_0.GetOrAddPage(page);
+        this.Style = AppContext.MainForm.ModelBridge.FavoriteStore.GetOrAddPage(page);
     } // End Sub
 } // End Class

@@ -48,20 +48,20 @@ internal class SubcatchLayer : TypedSwmmLayer
 		base.AddObjectFields();
 		// May be null if the layer has no X field; FillCustomValues then stores unrounded centroid
 		// coordinates.
-		xField = TField.smethod_0(this, "X");
+		xField = TField.FindField(this, "X");
 	}
 
 	protected override void AddBaseFields()
 	{
 		base.AddBaseFields();
-		AddFieldDefinitions(MainForm.method_12().GetFields().ToArray());
+		AddFieldDefinitions(MainForm.GetErosionLabels().GetFields().ToArray());
 		AddFieldDefinitions(SeasonalPatterns.Patterns());
 	}
 
 	protected override void AddSpecificFields()
 	{
 		base.AddSpecificFields();
-		if (MainForm.class154_0.class702_0.IsEnabled)
+		if (MainForm.ModelBridge.ExportOptions.IsEnabled)
 		{
 			AddFieldDefinitions(EventAnalysis2.GetColumnDefinitions());
 		}
@@ -418,7 +418,7 @@ internal class SubcatchLayer : TypedSwmmLayer
 	private void BuildCustomIndex()
 	{
 		CustomIndex = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-		List<FieldCatalog.FieldDefinition> list = MainForm.method_12().GetFields();
+		List<FieldCatalog.FieldDefinition> list = MainForm.GetErosionLabels().GetFields();
 		for (int i = 0; i < list.Count; i++)
 		{
 			// Definitions beyond the length of ErosionLabels.defaultValues get no index, keeping

@@ -423,11 +423,11 @@ internal class SwmmFieldWriter
 				if (value == FieldCatalog.WeirShapeKeywords[0])
 				{
 					TaskDialog dialog = new TaskDialog(null);
-					dialog.method_7(101, null, FieldCatalog.WeirTypeKeywords[0]);
-					dialog.method_7(102, null, FieldCatalog.WeirTypeKeywords[1]);
-					dialog.method_7(103, null, FieldCatalog.WeirTypeKeywords[4]);
-					dialog.method_9("Pull values", Localizer2.GetLocalizedString("3123") + AppConstants.ColonSeparator(), Nevron.UI.WinForm.Controls.TaskDialogButtons.Cancel, 101);
-					int choice = dialog.method_11();
+					dialog.AddButton(101, null, FieldCatalog.WeirTypeKeywords[0]);
+					dialog.AddButton(102, null, FieldCatalog.WeirTypeKeywords[1]);
+					dialog.AddButton(103, null, FieldCatalog.WeirTypeKeywords[4]);
+					dialog.ConfigureDialog("Pull values", Localizer2.GetLocalizedString("3123") + AppConstants.ColonSeparator(), Nevron.UI.WinForm.Controls.TaskDialogButtons.Cancel, 101);
+					int choice = dialog.ShowDialog();
 					if (choice == 101)
 					{
 						value = FieldCatalog.WeirTypeKeywords[0];

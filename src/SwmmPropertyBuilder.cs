@@ -237,7 +237,7 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                 }
             }
         }
-        if (MainForm.ModelBridge.class702_0.UpdateColumns(shape, AppConstants.PrintMenuTitle))
+        if (MainForm.ModelBridge.ExportOptions.UpdateColumns(shape, AppConstants.PrintMenuTitle))
         {
             AddLookupProperties(EventAnalysis2.GetColumnDefinitions(), customProperty, EventAnalysis2.GetGroupName());
         }

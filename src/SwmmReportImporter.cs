@@ -919,20 +919,20 @@ public class SwmmReportImporter {
 					// Quiet mode removes the HTML line breaks, logs the message and imports
 					// nothing.
 					message = message.Replace("<br/>", "");
-					formMain.method_6().method_38(message);
+					formMain.GetRealtimeRunManager().method_38(message);
 					return;
 				}
 				formMain.gclass1_0.method_18();
 				if (!SuppressVersionPrompt) {
 					TaskDialog dialog = new TaskDialog(null);
 					string optionText = Localizer2.GetLocalizedString("9106");
-					dialog.method_8(7, null, Localizer2.GetLocalizedString("243"), optionText);
+					dialog.AddButtonWithDetail(7, null, Localizer2.GetLocalizedString("243"), optionText);
 					optionText = Localizer2.GetLocalizedString("9107");
-					dialog.method_8(8, null, Localizer2.GetLocalizedString("9108"), optionText);
+					dialog.AddButtonWithDetail(8, null, Localizer2.GetLocalizedString("9108"), optionText);
 					optionText = Localizer2.GetLocalizedString("9109");
-					dialog.method_8(9, null, Localizer2.GetLocalizedString("492"), optionText);
-					dialog.method_10(FormMessage.DefaultCaption, null, message, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
-					int choice = dialog.method_11();
+					dialog.AddButtonWithDetail(9, null, Localizer2.GetLocalizedString("492"), optionText);
+					dialog.ConfigureDialogWithDetails(FormMessage.DefaultCaption, null, message, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
+					int choice = dialog.ShowDialog();
 					// Choice 7 rewrites every layer with default values instead of reading this
 					// report. Choice 9 continues the import. Any other choice aborts.
 					if (choice == 7) {
@@ -1171,7 +1171,7 @@ public class SwmmReportImporter {
 		}
 		string text = stringBuilder.ToString();
 		if (quiet) {
-			formMain.method_6().method_38(caption + "\r\n\r\n" + text);
+			formMain.GetRealtimeRunManager().method_38(caption + "\r\n\r\n" + text);
 		} else {
 			formMain.WriteLogMessage(text, caption);
 		}
@@ -1833,11 +1833,11 @@ public class SwmmReportImporter {
 				TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
 				ApplyLayer(layer, i, calculator.ApplyConservedAreas);
 			}
-			if (formMain.method_10().bool_4) {
-				formMain.method_10().method_155();
+			if (formMain.GetMeshBuilder().bool_4) {
+				formMain.GetMeshBuilder().method_155();
 			}
-			if (formMain.method_7().bool_0) {
-				formMain.method_7().method_102();
+			if (formMain.GetTransectManager().bool_0) {
+				formMain.GetTransectManager().ApplyTransectResults();
 			}
 			if (warnings.Count > 0) {
 				ReportWarnings(quiet);
@@ -2205,8 +2205,8 @@ public class SwmmReportImporter {
 				TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
 				importer.ApplyLayerSectionSingle(layer, i);
 			}
-			if (formMain.method_10().bool_4) {
-				formMain.method_10().method_155();
+			if (formMain.GetMeshBuilder().bool_4) {
+				formMain.GetMeshBuilder().method_155();
 			}
 			formMain.gclass1_0.method_140();
 		} finally {

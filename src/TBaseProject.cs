@@ -1361,7 +1361,7 @@ namespace PCSWMM
 			{
 				// SWMM map layers start with the subcatchments of list 3; EPANET's match the lists.
 				int layerIndex = IsEPANETProject ? listIndex : listIndex - 3;
-				if (mainForm.struct37_0[layerIndex].method_13(id)) return true;
+				if (mainForm.shapeNameIndexes[layerIndex].Contains(id)) return true;
 			}
 			return false;
 		}
@@ -1651,9 +1651,9 @@ namespace PCSWMM
 			// The map's name index of the object's layer follows, as the replace dialog renames it.
 			FormMain mainForm = AppContext.MainForm;
 			int layerIndex = IsEPANETProject ? listIndex : listIndex - 3;
-			if (IsCurrentProject && layerIndex >= 0 && layerIndex < mainForm.struct37_0.Length)
+			if (IsCurrentProject && layerIndex >= 0 && layerIndex < mainForm.shapeNameIndexes.Length)
 			{
-				mainForm.struct37_0[layerIndex].method_8(oldName, newName);
+				mainForm.shapeNameIndexes[layerIndex].Rename(oldName, newName);
 			}
 			ApplyEditAction(listIndex, oldName, newName);
 			SetHasChanged(false);

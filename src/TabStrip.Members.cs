@@ -19,7 +19,5 @@ public partial class TabStrip
 
     internal void SetTabOffset(int offset) => this.Margin = offset;
 
-    internal bool method_69(NToolbar toolbar, FormMain.ExportMode mode) => this.IsToolbarIconSize(toolbar, mode);
-
     internal bool MatchesIconSize(NToolbar toolbar, FormMain.ExportMode mode) => this.IsToolbarIconSize(toolbar, mode);
 }

@@ -745,7 +745,7 @@ public partial class TabStrip : System.Windows.Forms.Control
             Point point = this.PointToClient(Control.MousePosition);
             // Ghost rectangle of the dragged tab: the mouse X less the grab offset recorded at
             // mouse down, so the tab keeps the same point under the cursor while it moves.
-            Rectangle t = new Rectangle(point.X - (this.pressedTab.DragInfo.method_4().X - this.pressedTab.DragInfo.method_6().X), this.pressedTab.bounds.Y, this.pressedTab.bounds.Width, this.pressedTab.bounds.Height);
+            Rectangle t = new Rectangle(point.X - (this.pressedTab.DragInfo.GetStartPoint().X - this.pressedTab.DragInfo.GetTargetBounds().X), this.pressedTab.bounds.Y, this.pressedTab.bounds.Width, this.pressedTab.bounds.Height);
             DraggableTab lastTab = this.visibleTabs[this.visibleTabs.Count - 1];
             // A drop point left of the first tab's middle, or one that mostly covers the first
             // tab, inserts at index 0; otherwise the last tab, the far right and then each gap are
@@ -784,7 +784,7 @@ public partial class TabStrip : System.Windows.Forms.Control
             {
                 index = 0;
             }
-            x = point.X - (this.pressedTab.DragInfo.method_4().X - this.pressedTab.DragInfo.method_6().X);
+            x = point.X - (this.pressedTab.DragInfo.GetStartPoint().X - this.pressedTab.DragInfo.GetTargetBounds().X);
             // Clamps the ghost between the left margin and the right edge, which moves left of the
             // overflow arrow and one gap when tabs are hidden.
             if (x < this.margin)
@@ -1019,7 +1019,7 @@ public partial class TabStrip : System.Windows.Forms.Control
                 }
                 else
                 {
-                    brush2.Color = FormMain.color_7;
+                    brush2.Color = FormMain.darkGrayColor;
                 }
                 format = this.CreateTextFormat();
                 if (drawClose)
@@ -1340,8 +1340,8 @@ public partial class TabStrip : System.Windows.Forms.Control
             DragInfo info = this.pressedTab.DragInfo;
             // The drag info is given the tab's place in the preview and the preview size so the
             // handler can position the image under the cursor.
-            info.method_1(rectangle);
-            info.method_9(new Rectangle(0, 0, bitmap.Width, bitmap.Height));
+            info.SetSourceBounds(rectangle);
+            info.SetFloatingBounds(new Rectangle(0, 0, bitmap.Width, bitmap.Height));
             pen.Dispose();
             bitmap2.Dispose();
             this.dragHandler.BeginDrag(this.pressedTab, bitmap);
@@ -1398,9 +1398,9 @@ public partial class TabStrip : System.Windows.Forms.Control
                         DragInfo info = this.pressedTab.DragInfo;
                         // The screen mouse position and tab rectangle at press give the grab
                         // offset used while dragging.
-                        info.method_5(Control.MousePosition);
+                        info.SetStartPoint(Control.MousePosition);
                         Point point = base.PointToScreen(this.pressedTab.bounds.Location);
-                        info.method_7(new Rectangle(point.X, point.Y, this.pressedTab.bounds.Width, this.pressedTab.bounds.Height));
+                        info.SetTargetBounds(new Rectangle(point.X, point.Y, this.pressedTab.bounds.Width, this.pressedTab.bounds.Height));
                         this.SelectedTab = this.pressedTab;
                         if (this.selectedTab != null)
                         {
@@ -1682,41 +1682,41 @@ public partial class TabStrip : System.Windows.Forms.Control
         try
         {
             this.IconMode = this.ComputeIconSize();
-            if (mainForm.gclass280_1.gcontrol11_0 == this)
+            if (mainForm.draggableTab2.gcontrol11_0 == this)
             {
                 mainForm.HydraulicPanel.method_33(this.IconMode);
             }
-            if (mainForm.gclass280_2.gcontrol11_0 == this)
+            if (mainForm.draggableTab3.gcontrol11_0 == this)
             {
                 mainForm.Graph.method_120(this.IconMode);
             }
-            if (mainForm.gclass280_3.gcontrol11_0 == this)
+            if (mainForm.draggableTab4.gcontrol11_0 == this)
             {
-                mainForm.GIStable.method_208(this.IconMode);
+                mainForm.GIStable.ApplyIconSize(this.IconMode);
             }
-            if (mainForm.gclass280_0.gcontrol11_0 == this)
+            if (mainForm.draggableTab1.gcontrol11_0 == this)
             {
                 mainForm.MapPanel.method_69(this.IconMode);
             }
-            if (mainForm.gclass280_4.gcontrol11_0 == this)
+            if (mainForm.draggableTab5.gcontrol11_0 == this)
             {
                 mainForm.Documentation.UpdateIconSize(this.IconMode);
             }
-            if (mainForm.gclass280_5.gcontrol11_0 == this)
+            if (mainForm.draggableTab7.gcontrol11_0 == this)
             {
-                mainForm.DetailsPanel.method_26(this.IconMode);
+                mainForm.DetailsPanel.OnToolbarStateChanged(this.IconMode);
             }
-            if (mainForm.gclass280_6.gcontrol11_0 == this)
+            if (mainForm.draggableTab8.gcontrol11_0 == this)
             {
-                mainForm.RightStatus.method_26(this.IconMode);
+                mainForm.RightStatus.OnToolbarStateChanged(this.IconMode);
             }
-            if (mainForm.gclass280_7.gcontrol11_0 == this)
+            if (mainForm.draggableTab6.gcontrol11_0 == this)
             {
-                mainForm.ScriptsForm().method_15(this.IconMode);
+                mainForm.ScriptsForm().ApplyIconSize(this.IconMode);
             }
-            if (this == mainForm.gcontrol11_1)
+            if (this == mainForm.tabStrip2)
             {
-                mainForm.ProjectCtrl.method_18(this.IconMode);
+                mainForm.ProjectCtrl.ApplyPanelMode(this.IconMode);
                 mainForm.attrCtrl.SetIconMode(this.IconMode);
                 mainForm.NotesPanel.ApplyToolbarSize(this.IconMode);
             }
@@ -1733,7 +1733,7 @@ public partial class TabStrip : System.Windows.Forms.Control
         // more means the alternate mode, anything less the standard one.
         int iconSize = 0x20;
         FormMain mainForm = AppContext.MainForm;
-        if (mainForm.gclass280_0.Visible && (mainForm.gclass280_0.gcontrol11_0 == this))
+        if (mainForm.draggableTab1.Visible && (mainForm.draggableTab1.gcontrol11_0 == this))
         {
             int mapLimit = mainForm.MapPanel.method_68();
             if (iconSize > mapLimit)
@@ -1741,7 +1741,7 @@ public partial class TabStrip : System.Windows.Forms.Control
                 iconSize = mapLimit;
             }
         }
-        if (mainForm.gclass280_1.Visible && (mainForm.gclass280_1.gcontrol11_0 == this))
+        if (mainForm.draggableTab2.Visible && (mainForm.draggableTab2.gcontrol11_0 == this))
         {
             int hydraulicLimit = mainForm.HydraulicPanel.method_32();
             if (iconSize > hydraulicLimit)
@@ -1749,7 +1749,7 @@ public partial class TabStrip : System.Windows.Forms.Control
                 iconSize = hydraulicLimit;
             }
         }
-        if (mainForm.gclass280_2.Visible && (mainForm.gclass280_2.gcontrol11_0 == this))
+        if (mainForm.draggableTab3.Visible && (mainForm.draggableTab3.gcontrol11_0 == this))
         {
             int graphLimit = mainForm.Graph.method_119();
             if (iconSize > graphLimit)
@@ -1757,17 +1757,17 @@ public partial class TabStrip : System.Windows.Forms.Control
                 iconSize = graphLimit;
             }
         }
-        if (mainForm.gclass280_3.Visible && (mainForm.gclass280_3.gcontrol11_0 == this))
+        if (mainForm.draggableTab4.Visible && (mainForm.draggableTab4.gcontrol11_0 == this))
         {
-            int tableLimit = mainForm.GIStable.method_207();
+            int tableLimit = mainForm.GIStable.GetPanelWidth();
             if (iconSize > tableLimit)
             {
                 iconSize = tableLimit;
             }
         }
-        if (mainForm.gclass280_7.Visible && (mainForm.gclass280_7.gcontrol11_0 == this))
+        if (mainForm.draggableTab6.Visible && (mainForm.draggableTab6.gcontrol11_0 == this))
         {
-            int scriptsLimit = mainForm.ScriptsForm().method_17();
+            int scriptsLimit = mainForm.ScriptsForm().GetIconSize();
             if (iconSize > scriptsLimit)
             {
                 iconSize = scriptsLimit;

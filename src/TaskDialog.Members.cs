@@ -6,25 +6,11 @@ using Nevron.UI.WinForm.Controls;
 /// </summary>
 public sealed partial class TaskDialog
 {
-  public bool method_0() => VerificationChecked;
-
   public bool IsVerificationChecked() => VerificationChecked;
-
-  public int method_1() => PreferredWidth;
-
-  public void method_2(int width) => PreferredWidth = width;
 
   public void SetWidth(int width) => PreferredWidth = width;
 
-  public bool method_3() => IsOpen;
-
   public void SetHelpTopic(int topic) => dialog?.SetHelpTopic(topic);
-
-  public void method_6(string text) => SetVerificationText(text);
-
-  public void method_7(int id, Image image, string text) => AddButton(id, image, text);
-
-  public void method_8(int id, Image image, string heading, string detail) => AddButtonWithDetail(id, image, heading, detail);
 
   public void AddCommandLink(int id, Image image, string heading, string detail) => AddButtonWithDetail(id, image, heading, detail);
 
@@ -38,8 +24,6 @@ public sealed partial class TaskDialog
 
   public void IconDown(int id, Image image, string heading, string detail) => AddButtonWithDetail(id, image, heading, detail);
 
-  public static string smethod_0(string text) => WrapWithFont(text);
-
   public static string FormatTooltip(string text) => WrapWithFont(text);
 
   public static string FormatContent(string text) => WrapWithFont(text);
@@ -48,29 +32,19 @@ public sealed partial class TaskDialog
 
   public static string ConvertText(string text) => WrapWithFont(text);
 
-  public static string smethod_1(string text, float size) => WrapWithFontSize(text, size);
-
-  public static string smethod_2(string heading, string detail) => BuildHeadedText(heading, detail);
-
   public static string EnabledItem(string heading, string detail) => BuildHeadedText(heading, detail);
 
   public static string FormatEnabledItem(string heading, string detail) => BuildHeadedText(heading, detail);
 
-  public static string smethod_3(string heading, string detail) => BuildHeadedTextGrayscale(heading, detail);
-
   public static string DisabledItem(string heading, string detail) => BuildHeadedTextGrayscale(heading, detail);
 
   public static string FormatDisabledItem(string heading, string detail) => BuildHeadedTextGrayscale(heading, detail);
-
-  public void method_9(string title, string text, TaskDialogButtons predefinedButtons, int defaultButtonId) => ConfigureDialog(title, text, predefinedButtons, defaultButtonId);
 
   public void SetText(string title, string text, TaskDialogButtons predefinedButtons, int defaultButtonId) => ConfigureDialog(title, text, predefinedButtons, defaultButtonId);
 
   public void SetMessage(string title, string text, TaskDialogButtons predefinedButtons, int defaultButtonId) => ConfigureDialog(title, text, predefinedButtons, defaultButtonId);
 
   public void Init(string title, string text, TaskDialogButtons predefinedButtons, int defaultButtonId) => ConfigureDialog(title, text, predefinedButtons, defaultButtonId);
-
-  public void method_10(string title, string heading, string details, TaskDialogButtons predefinedButtons, int defaultButtonId) => ConfigureDialogWithDetails(title, heading, details, predefinedButtons, defaultButtonId);
 
   public void SetContent(string title, string heading, string details, TaskDialogButtons predefinedButtons, int defaultButtonId) => ConfigureDialogWithDetails(title, heading, details, predefinedButtons, defaultButtonId);
 
@@ -100,8 +74,6 @@ public sealed partial class TaskDialog
 
   public void ShowTaskDialog(string title, string heading, string details, TaskDialogButtons predefinedButtons, int defaultButtonId) => ConfigureDialogWithDetails(title, heading, details, predefinedButtons, defaultButtonId);
 
-  public int method_11() => ShowDialog();
-
   public int Show() => ShowDialog();
 
   public int show() => ShowDialog();
@@ -125,8 +97,6 @@ public sealed partial class TaskDialog
   public int GetSelectedIndex() => ShowDialog();
 
   public int GetSelectedButton() => ShowDialog();
-
-  public void method_12(string url, string text) => SetFooterLink(url, text);
 
   public void SetHelpLink(string url, string text) => SetFooterLink(url, text);
 }

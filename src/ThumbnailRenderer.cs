@@ -79,7 +79,7 @@ internal class ThumbnailRenderer
 
     internal TGIS_LayerWebTiles DetachBasemap(out bool wasBasemap)
     {
-        TGIS_LayerWebTiles result = AppContext.MainForm.layerCtrl.method_26();
+        TGIS_LayerWebTiles result = AppContext.MainForm.layerCtrl.FindWebTilesLayer();
         wasBasemap = false;
         if (result != null)
         {

@@ -62,7 +62,7 @@ internal class TimeseriesSqlLoader
 			formMain.SetProgressBar(text, 2);
 			formMain.SetRange(1, 1);
 			// When this list is empty, the IDs are read from the table instead.
-			List<string> ids = formMain.gclass309_0.GetRadarFileNames(file.FilePath);
+			List<string> ids = formMain.radarDataManager.GetRadarFileNames(file.FilePath);
 			if (ids.Count == 0)
 			{
 				SqlCommand sqlCommand = new SqlCommand();

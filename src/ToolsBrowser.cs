@@ -857,7 +857,7 @@ public class toolsBrowser : MyPopup
         /// </summary>
         public static string FormatToolLabel(string title, string description)
 		{
-			string str = AppHelpers.ColorToHex(FormMain.color_7);
+			string str = AppHelpers.ColorToHex(FormMain.darkGrayColor);
             string str2;
 			if(Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 				str2 = string.Format("<font face='{3}' size='10' ><b>{0}</b><br/><shape shape='0' size='2000,3' color='transparent'></shape><font face='{3}' color='{1}'>{2}</font></font>", new object[]
@@ -983,9 +983,9 @@ public class toolsBrowser : MyPopup
             try
             {
                 //copy to clipboard
-                if (mainForm != null  && mainForm.method_6().method_0() )
+                if (mainForm != null  && mainForm.GetRealtimeRunManager().method_0() )
                 {
-                    mainForm.method_6().method_40() ;
+                    mainForm.GetRealtimeRunManager().method_40() ;
                     return;
                 }
 

@@ -138,9 +138,9 @@ class TransectManager
             if (!File.Exists(this.dataFilePath))
             {
                 // The file does not exist.
-                if (formMain.method_7().bool_0)
+                if (formMain.GetTransectManager().bool_0)
                 {
-                    if ((this.LayerName == formMain.method_7().string_26) || (this.LayerName == formMain.method_7().string_27))
+                    if ((this.LayerName == formMain.GetTransectManager().TransectLayerName) || (this.LayerName == formMain.GetTransectManager().SwmmTransectLayerName))
                     {
                         FormMessage.ShowText(Localizer2.GetLocalizedString("2003") + "\r\n\r\n" + this.dataFilePath);
                     }
@@ -224,7 +224,7 @@ class TransectManager
                 if (persShp != null)
                 {
                     string conduitName = AppHelpers.GetShapeFieldString(persShp, "Conduit");
-                    formMain.method_7().method_89(transect, persShp, conduitName);
+                    formMain.GetTransectManager().UpdateTransectGeometry(transect, persShp, conduitName);
                 }
             }
 

@@ -446,7 +446,7 @@ public partial class TransectManager2
     {
         if (this.OverrideFva)
         {
-            this.ApplyStyle(layer, this.formMain.ModelBridge.gclass313_3);
+            this.ApplyStyle(layer, this.formMain.ModelBridge.DifferenceStyle);
         }
     }
     internal void SetOverrideFva(bool value)
@@ -487,11 +487,11 @@ public partial class TransectManager2
             return;
         }
         TGIS_LayerVector fvaLayer;
-        if (!this.formMain.method_7().TryGetVectorLayer(this.FvaLayerName, out fvaLayer))
+        if (!this.formMain.GetTransectManager().TryGetVectorLayer(this.FvaLayerName, out fvaLayer))
         {
             throw new Exception(string.Format(TransectManager2.GetFvaLayerMessage(), this.FvaLayerName));
         }
-        if (!this.formMain.method_7().EnsureDemFields(this.FvaLayerName, true))
+        if (!this.formMain.GetTransectManager().EnsureDemFields(this.FvaLayerName, true))
         {
             return;
         }
@@ -515,7 +515,7 @@ public partial class TransectManager2
             this.formMain.RefreshStatusSafe(false);
             this.formMain.RefreshStableView();
             this.formMain.RefreshAttributesAsync();
-            this.formMain.method_7().RefreshAll();
+            this.formMain.GetTransectManager().RefreshAll();
         }
     }
     private void InitializeDefaults()
@@ -555,7 +555,7 @@ public partial class TransectManager2
         TGIS_Point point;
         TGIS_CSProjectedCoordinateSystem projectedCS = null;
         bool isProjected = this.TryGetProjectedCS(out projectedCS);
-        if (this.formMain.ModelBridge.gclass313_3.IsEnabled)
+        if (this.formMain.ModelBridge.DifferenceStyle.IsEnabled)
         {
             TGIS_LayerVector fvaLayer;
             if (!this.TryGetVectorLayer(this.FvaLayerName, out fvaLayer))
@@ -775,7 +775,7 @@ public partial class TransectManager2
         try
         {
             this.AttachSwmmTransectLayer(this.SwmmTransectLayerName);
-            if (!this.formMain.method_7().Enabled)
+            if (!this.formMain.GetTransectManager().Enabled)
             {
                 return;
             }
@@ -884,7 +884,7 @@ public partial class TransectManager2
         {
             VectorLayerExtensions.AddDefinedField(layer, TransectManager2.TransectFields()[i]);
         }
-        this.formMain.method_7().MoveLayerBeforeFva(layer.Name);
+        this.formMain.GetTransectManager().MoveLayerBeforeFva(layer.Name);
         this.EnsureLayerParams(layer);
         layer.UserObject = null;
     }
@@ -2338,7 +2338,7 @@ public partial class TransectManager2
         {
             if (this.formMain.GetProject() != null && this.formMain.gclass34_0 != null)
             {
-                this.formMain.gclass34_0.method_24();
+                this.formMain.gclass34_0.PrepareProject();
                 // Node lists 4 to 7 are scanned, skipping list 5.
                 for (int i = 4; i <= 7; i++)
                 {
@@ -2412,7 +2412,7 @@ public partial class TransectManager2
                     calculator.Generate(chains);
                 }
             }
-            bool updateFva = !fromResults || (fromResults && this.formMain.ModelBridge.gclass313_3.IsEnabled);
+            bool updateFva = !fromResults || (fromResults && this.formMain.ModelBridge.DifferenceStyle.IsEnabled);
             if (updateFva)
             {
                 this.UpdateFvaDepths(fromResults);
@@ -2581,8 +2581,8 @@ public partial class TransectManager2
             }
             // The classed style must be built on the same field that was just written, or the
             // legend would colour stale values.
-            this.formMain.ModelBridge.gclass313_3.Expression = TransectManager2.DemFields()[index].ShortName;
-            this.formMain.ModelBridge.gclass313_3.LowLabel = TransectManager2.DemFields()[index].ShortName;
+            this.formMain.ModelBridge.DifferenceStyle.Expression = TransectManager2.DemFields()[index].ShortName;
+            this.formMain.ModelBridge.DifferenceStyle.LowLabel = TransectManager2.DemFields()[index].ShortName;
             this.ApplyLayerParams(fvaLayer);
         }
         catch (Exception ex)
@@ -3006,7 +3006,7 @@ public partial class TransectManager2
                 }
                 this.formMain.tgis_ViewerWnd_0.Items.set_Items(insertIndex, topLayer);
             }
-            this.formMain.layerCtrl.gclass283_0.method_9();
+            this.formMain.layerCtrl.gclass283_0.RefreshGallery();
             this.formMain.RefreshViewer();
         }
         catch (Exception ex)
@@ -3058,7 +3058,7 @@ public partial class TransectManager2
                 }
                 this.formMain.tgis_ViewerWnd_0.Items.set_Items(insertIndex, topLayer);
             }
-            this.formMain.layerCtrl.gclass283_0.method_9();
+            this.formMain.layerCtrl.gclass283_0.RefreshGallery();
             this.formMain.RefreshViewer();
         }
         catch (Exception ex)
@@ -3106,7 +3106,7 @@ public partial class TransectManager2
                 }
                 this.formMain.tgis_ViewerWnd_0.Items.set_Items(insertIndex, topLayer);
             }
-            this.formMain.layerCtrl.gclass283_0.method_9();
+            this.formMain.layerCtrl.gclass283_0.RefreshGallery();
             this.formMain.RefreshViewer();
         }
         catch (Exception ex)
@@ -4492,7 +4492,7 @@ public partial class TransectManager2
     /// </summary>
     internal void ApplyTransectResults()
     {
-        TGIS_LayerVector transectLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(formMain.method_7().TransectLayerName);
+        TGIS_LayerVector transectLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(formMain.GetTransectManager().TransectLayerName);
         if (transectLayer == null)
         {
             return;

@@ -54,7 +54,7 @@ internal class TransparentButtonRenderer : ButtonThemeRenderer
 		if (this.parentButton.AccentTextEnabled && interactiveState != InteractiveState.Normal)
 		{
 			// Sets the colour through base.Brush, but DrawText paints with m_Brush.
-			base.Brush.Color = FormMain.color_7;
+			base.Brush.Color = FormMain.darkGrayColor;
 		}
 		else
 		{

@@ -20,11 +20,11 @@ public class TreatmentCell : DataGridViewTextBoxCell
 				string a = cellValue.ToString();
 				if (a == DataTreatment.GetTypeBLabel())
 				{
-					inheritedStyle.BackColor = AppContext.MainForm.color_5;
+					inheritedStyle.BackColor = AppContext.MainForm.warningColor;
 				}
 				else if (a == DataTreatment.GetTypeCLabel())
 				{
-					inheritedStyle.BackColor = AppContext.MainForm.color_4;
+					inheritedStyle.BackColor = AppContext.MainForm.errorColor;
 				}
 			}
 		}

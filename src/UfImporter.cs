@@ -81,7 +81,7 @@ internal class UfImporter {
             AppContext.MainForm.ShowErrorSafe(string.Format(Localizer2.GetLocalizedString("3343"), directoryPath));
             return;
         }
-        context.RadarManager = AppContext.MainForm.gclass309_0;
+        context.RadarManager = AppContext.MainForm.radarDataManager;
         // Output goes to <root>/<station>/precip, using the default parameter's name as the
         // subfolder.
         context.OutputFolder = Path.Combine(context.RadarManager.OutputRootFolder, context.RadarManager.StationId, UfImporter.GetDefaultParameters()[0].Name);

@@ -303,7 +303,7 @@ public class UncertaintyPicker : MyPopup
 		{
 			// If either of the main form's states is active, the value is not applied; the form
 			// gets method_40 and the popup closes.
-			if (!AppContext.MainForm.method_6().method_0() && !AppContext.MainForm.method_6().method_1())
+			if (!AppContext.MainForm.GetRealtimeRunManager().method_0() && !AppContext.MainForm.GetRealtimeRunManager().method_1())
 			{
 				// Pasted text can still hold anything, so parse failures and overflow fall through
 				// to the catch and show the same message.
@@ -324,7 +324,7 @@ public class UncertaintyPicker : MyPopup
 			}
 			else
 			{
-				AppContext.MainForm.method_6().method_40();
+				AppContext.MainForm.GetRealtimeRunManager().method_40();
 				ClosePopup();
 			}
 		}

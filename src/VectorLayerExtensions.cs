@@ -260,7 +260,7 @@ internal static class VectorLayerExtensions
 
     internal static int GetFieldDecimals(this TGIS_LayerVector layer, string fieldName)
     {
-        TField field = TField.smethod_0(layer, fieldName);
+        TField field = TField.FindField(layer, fieldName);
         if (field != null && field.IsNumeric)
         {
             return field.FracDigits;
@@ -283,7 +283,7 @@ internal static class VectorLayerExtensions
         FormMain mainForm = AppContext.MainForm;
         // For the scenario layers of the SWMM engine, the support file is the scenario's TSB path,
         // and no other file is searched for.
-        if (mainForm != null && mainForm.IsSwmmEngine() && mainForm.method_10().IsSelected && (layer.Name == mainForm.method_10().KeySubcatchArea || layer.Name == mainForm.method_10().GraphSection))
+        if (mainForm != null && mainForm.IsSwmmEngine() && mainForm.GetMeshBuilder().IsSelected && (layer.Name == mainForm.GetMeshBuilder().KeySubcatchArea || layer.Name == mainForm.GetMeshBuilder().GraphSection))
         {
             supportFile = mainForm.gclass1_0.GetScenarioTsbPath(path);
             return File.Exists(supportFile);
@@ -423,8 +423,8 @@ internal static class VectorLayerExtensions
     internal static void ReportSelectionResult(this TGIS_LayerVector layer, List<long> ids)
     {
         FormMain mainForm = AppContext.MainForm;
-        bool isSwmmTransect = mainForm.method_7().IsSwmmTransectLayer(layer);
-        if (!(mainForm.method_7().IsTransectLayer(layer) || isSwmmTransect))
+        bool isSwmmTransect = mainForm.GetTransectManager().IsSwmmTransectLayer(layer);
+        if (!(mainForm.GetTransectManager().IsTransectLayer(layer) || isSwmmTransect))
         {
             return;
         }
@@ -432,17 +432,17 @@ internal static class VectorLayerExtensions
         // defaulted to YES before sampling.
         List<long> unflaggedIds = GetUnflaggedShapeIds(layer);
         ConduitProfile.SetFieldOnLayer(layer, unflaggedIds, "YES");
-        bool applyToSelection = mainForm.method_7().ApplyToSelection;
+        bool applyToSelection = mainForm.GetTransectManager().ApplyToSelection;
         // ApplyToSelection is forced on while sampling runs and restored in finally, so the user's
         // setting survives an exception. A null id list samples the whole named transect layer,
         // and anything else samples only the given ids.
         try
         {
-            mainForm.method_7().ApplyToSelection = true;
+            mainForm.GetTransectManager().ApplyToSelection = true;
             TransectSampler sampler = new TransectSampler();
             if (ids == null)
             {
-                sampler.RunSampling(false, isSwmmTransect ? mainForm.method_7().SwmmTransectLayerName : mainForm.method_7().TransectLayerName);
+                sampler.RunSampling(false, isSwmmTransect ? mainForm.GetTransectManager().SwmmTransectLayerName : mainForm.GetTransectManager().TransectLayerName);
             }
             else
             {
@@ -451,7 +451,7 @@ internal static class VectorLayerExtensions
         }
         finally
         {
-            mainForm.method_7().ApplyToSelection = applyToSelection;
+            mainForm.GetTransectManager().ApplyToSelection = applyToSelection;
         }
     }
 
@@ -474,13 +474,13 @@ internal static class VectorLayerExtensions
     internal static void AssignDefaultNames(this TGIS_LayerVector layer)
     {
         FormMain mainForm = AppContext.MainForm;
-        if (mainForm.method_10().IsSelected)
+        if (mainForm.GetMeshBuilder().IsSelected)
         {
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, mainForm.method_10().KeySubcatchArea))
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, mainForm.GetMeshBuilder().KeySubcatchArea))
             {
                 layer.AssignMissingNames("Name", "HG");
             }
-            else if (AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, mainForm.method_10().GraphSection))
+            else if (AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, mainForm.GetMeshBuilder().GraphSection))
             {
                 layer.AssignMissingNames("Name", "WSE");
             }
@@ -1179,7 +1179,7 @@ internal static class VectorLayerExtensions
         {
             columns = new List<ColumnInfo2>();
         }
-        Dictionary<string, ColumnInfo2> columnInfos = GISTable.smethod_33(layer);
+        Dictionary<string, ColumnInfo2> columnInfos = GISTable.GetLayerFieldMap(layer);
         int unitSystem = 0;
         TBaseProject project = AppContext.MainForm.GetActiveProject();
         if (project != null)
@@ -1545,12 +1545,12 @@ internal static class VectorLayerExtensions
 
     internal static void SetCoordinateDecimals(this TGIS_LayerVector layer)
     {
-        TField field = TField.smethod_0(layer, "X");
+        TField field = TField.FindField(layer, "X");
         if (field != null)
         {
             field.FracDigits = 6;
         }
-        field = TField.smethod_0(layer, "Y");
+        field = TField.FindField(layer, "Y");
         if (field != null)
         {
             field.FracDigits = 6;

@@ -175,7 +175,7 @@ internal class WatershedDelineator
 		{
 			DateTime stepStart;
 			TimeSpan elapsed;
-			formMain.DetailsPanel.method_5(true);
+			formMain.DetailsPanel.SetLoading(true);
 			List<string> layerNames = new List<string>();
 			layerNames.Add(AppConstants.ObjectTypeNames[5]);
 			layerNames.Add(AppConstants.ObjectTypeNames[1]);
@@ -422,7 +422,7 @@ internal class WatershedDelineator
 			elapsed = DateTime.Now - stepStart;
 			report.AppendLine($"{Localizer2.GetLocalizedString("8842")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
 			RemoveLoopLinks();
-			formMain.gclass34_0.method_24();
+			formMain.gclass34_0.PrepareProject();
 			stepStart = DateTime.Now;
 			ComputeSubcatchmentDimensions(watersheds, flowDirection, accumulation);
 			elapsed = DateTime.Now - stepStart;
@@ -441,7 +441,7 @@ internal class WatershedDelineator
 				// Tool conduits are connected to the existing network within 5 cells, and the
 				// divider junctions this leaves are then merged away.
 				new DemConduitConnector().ConnectDemConduits(5.0 * cellSize, report);
-				formMain.gclass34_0.method_24();
+				formMain.gclass34_0.PrepareProject();
 				MergeDividerConduits(false);
 			}
 			RemoveLoopLinks();
@@ -478,7 +478,7 @@ internal class WatershedDelineator
 			NameChannelsByConduit();
 			SaveChannelsLayer(outputFolder, ChannelsLayerName);
 			formMain.MarkLayerDirty(1);
-			formMain.gclass34_0.method_24();
+			formMain.gclass34_0.PrepareProject();
 			if (restorePending)
 			{
 				restorePending = false;
@@ -802,7 +802,7 @@ internal class WatershedDelineator
 		Dictionary<string, PCSWMM.TObject> oldSubcatchments = formMain.GetProject().Lists[3];
 		TGIS_LayerVector subcatchmentLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
 		List<long> ids = AppHelpers.GetAllShapeIds(subcatchmentLayer);
-		formMain.struct37_0[0].method_6(false);
+		formMain.shapeNameIndexes[0].method_6(false);
 		formMain.GetProject().Lists[3] = new Dictionary<string, PCSWMM.TObject>(StringComparer.OrdinalIgnoreCase);
 		for (int i = 0; i < ids.Count; i++)
 		{
@@ -829,7 +829,7 @@ internal class WatershedDelineator
 				formMain.gclass27_0.method_14(shape, false);
 			}
 		}
-		formMain.struct37_0[0].method_5(subcatchmentLayer);
+		formMain.shapeNameIndexes[0].ReportUnnamedShapes(subcatchmentLayer);
 	}
 
     private void RenumberConduits()
@@ -853,7 +853,7 @@ internal class WatershedDelineator
                 oldConduits.Add(oldName, oldConduit);
             }
             formMain.GetProject().Lists[8].Remove(oldName);
-            formMain.struct37_0[5].method_9(oldName);
+            formMain.shapeNameIndexes[5].Unregister(oldName);
         }
         for (int i = 0; i < ids.Count; i++)
         {
@@ -881,7 +881,7 @@ internal class WatershedDelineator
             }
         }
         log.Length = 0;
-        formMain.struct37_0[5].method_5(conduitLayer);
+        formMain.shapeNameIndexes[5].ReportUnnamedShapes(conduitLayer);
     }
 
 	internal static void ApplySlopeColorMap(TGIS_LayerPixel layer)
@@ -1172,7 +1172,7 @@ internal class WatershedDelineator
 		{
 			return;
 		}
-		mainForm.gclass34_0.method_24();
+		mainForm.gclass34_0.PrepareProject();
 		Dictionary<string, int> fieldIndexes = FormShapeUnion.BuildFieldIndexMap();
 		List<long> shapeIds = new List<long>();
 		for (int i = 0; i < shortConduitIds.Count; i++)
@@ -1215,12 +1215,12 @@ internal class WatershedDelineator
 					mainForm.gclass27_0.method_55(divider.OutletSubcatchments[j].ID).SetField("Outlet", target.ID);
 				}
 				junctionLayer.Delete(dividerUid);
-				mainForm.struct37_0[1].method_9(divider.ID);
+				mainForm.shapeNameIndexes[1].Unregister(divider.ID);
 				mainForm.GetProject().Lists[4].Remove(divider.ID);
 				for (int j = 0; j < shapeIds.Count; j++)
 				{
 					((TGIS_LayerVector)conduitLayer).Delete(shapeIds[j]);
-					mainForm.struct37_0[5].method_9(mergedIds[j]);
+					mainForm.shapeNameIndexes[5].Unregister(mergedIds[j]);
 					mainForm.GetProject().RemoveObject(8, mergedIds[j]);
 				}
 				if (!TryFindDuplicateLink(shape, out string _))
@@ -1262,10 +1262,10 @@ internal class WatershedDelineator
 				mainForm.gclass27_0.method_55(inletNode.OutletSubcatchments[linkIndex].ID).SetField("Outlet", outletNode.ID);
 			}
 			junctionLayer.Delete(inletShape.Uid);
-			mainForm.struct37_0[1].method_9(inletNode.ID);
+			mainForm.shapeNameIndexes[1].Unregister(inletNode.ID);
 			mainForm.GetProject().Lists[4].Remove(inletNode.ID);
 			((TGIS_LayerVector)conduitLayer).Delete(shape.Uid);
-			mainForm.struct37_0[5].method_9(name);
+			mainForm.shapeNameIndexes[5].Unregister(name);
 			mainForm.GetProject().RemoveObject(8, name);
 			// The inlet's other links are re-pointed to the outlet node. A re-pointed link that
 			// now duplicates an existing tool link has that duplicate removed.
@@ -1298,7 +1298,7 @@ internal class WatershedDelineator
 						{
 							((TGIS_LayerVector)conduitLayer).Delete(otherShape.Uid);
 						}
-						mainForm.struct37_0[5].method_9(duplicateId);
+						mainForm.shapeNameIndexes[5].Unregister(duplicateId);
 						mainForm.GetProject().RemoveObject(8, duplicateId);
 					}
 				}
@@ -1413,7 +1413,7 @@ internal class WatershedDelineator
         TGIS_LayerVector subcatchmentLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
         StringBuilder log = new StringBuilder();
         TGIS_LayerPixel slopeSource = demLayer;
-        TField field = TField.smethod_0(subcatchmentLayer, "Length");
+        TField field = TField.FindField(subcatchmentLayer, "Length");
         int lengthDigits;
         if (field != null)
         {
@@ -1423,7 +1423,7 @@ internal class WatershedDelineator
         {
             lengthDigits = 3;
         }
-        field = TField.smethod_0(subcatchmentLayer, "Width");
+        field = TField.FindField(subcatchmentLayer, "Width");
         int widthDigits;
         if (field != null)
         {
@@ -2147,11 +2147,11 @@ internal class WatershedDelineator
                 if (link.Data[4] == ToolTag && shape != null)
                 {
                     shape.Layer.Delete(shape.Uid);
-                    formMain.struct37_0[5].method_9(link.ID);
+                    formMain.shapeNameIndexes[5].Unregister(link.ID);
                     formMain.GetProject().Lists[8].Remove(link.ID);
                     shape = node.GetShape();
                     shape.Layer.Delete(shape.Uid);
-                    formMain.struct37_0[1].method_9(node.ID);
+                    formMain.shapeNameIndexes[1].Unregister(node.ID);
                     removedNodes.Add(node.ID);
                 }
             }
@@ -2180,7 +2180,7 @@ internal class WatershedDelineator
         {
             TGIS_Shape shape = formMain.gclass27_0.method_64(loopLinks[i]);
             shape.Layer.Delete(shape.Uid);
-            formMain.struct37_0[5].method_9(loopLinks[i]);
+            formMain.shapeNameIndexes[5].Unregister(loopLinks[i]);
             formMain.GetProject().Lists[8].Remove(loopLinks[i]);
         }
     }
@@ -2228,7 +2228,7 @@ internal class WatershedDelineator
                         editsLayer.AddShape(shape).CopyFields(shape);
                         subcatchmentLayer.Delete(ids[i]);
                     }
-                    formMain.struct37_0[0].method_6(false);
+                    formMain.shapeNameIndexes[0].method_6(false);
                     formMain.GetProject().Lists[3].Clear();
                     ids.Clear();
                     string shapefilePath = folder + editsLayer.Name + ".shp";
@@ -2378,9 +2378,9 @@ internal class WatershedDelineator
                 {
                     ShapeMeasures.UpdateShapeArea(shape, null);
                 }
-                if (!formMain.struct37_0[0].method_13(name))
+                if (!formMain.shapeNameIndexes[0].Contains(name))
                 {
-                    formMain.struct37_0[0].method_7(shape, name);
+                    formMain.shapeNameIndexes[0].Register(shape, name);
                 }
                 counter++;
                 if (counter > step)
@@ -2635,7 +2635,7 @@ internal class WatershedDelineator
 	{
 		string name = ShapeExtensions.GetName(shape);
 		shape.Layer.Delete(shape.Uid);
-		formMain.struct37_0[0].method_9(name);
+		formMain.shapeNameIndexes[0].Unregister(name);
 		formMain.GetProject().Lists[3].Remove(name);
 		mergedSubcatchments.Add(name);
 	}
@@ -4275,7 +4275,7 @@ internal class WatershedDelineator
                 node.Data[7] = AppHelpers.GetShapeFieldString(shape, "InvertElev");
             }
             inletFound = inletId != null;
-            formMain.struct37_0[1].method_7(shape, inletId);
+            formMain.shapeNameIndexes[1].Register(shape, inletId);
             formMain.SetShapeAttribute(shape, "TAG", ToolTag, false, tagFields, false);
             node.Data[4] = ToolTag;
         }
@@ -4303,7 +4303,7 @@ internal class WatershedDelineator
                 node2.Data[7] = AppHelpers.GetShapeFieldString(shape, "InvertElev");
             }
             outletFound = outletId != null;
-            formMain.struct37_0[1].method_7(shape, outletId);
+            formMain.shapeNameIndexes[1].Register(shape, outletId);
             formMain.SetShapeAttribute(shape, "TAG", ToolTag, false, tagFields, false);
             node2.Data[4] = ToolTag;
         }
@@ -4884,7 +4884,7 @@ internal class WatershedDelineator
 			RemoveToolShapes(layer);
 			// Tool conduits are removed before the divider merge, so the junctions they served end
 			// up with two or fewer links.
-			formMain.gclass34_0.method_24();
+			formMain.gclass34_0.PrepareProject();
 			MergeDividerConduits(true);
 			layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
 			RemoveToolShapes(layer);
@@ -4892,7 +4892,7 @@ internal class WatershedDelineator
 			{
 				RestoreEditedSubcatchments();
 			}
-			formMain.layerCtrl.gclass283_0.method_9();
+			formMain.layerCtrl.gclass283_0.RefreshGallery();
 			formMain.RefreshStableView();
 			formMain.RefreshViewer();
 			formMain.RefreshAttributesAsync();
@@ -4954,7 +4954,7 @@ internal class WatershedDelineator
 			TGIS_Shape shape = layer.GetShape(ids[i]);
 			shape = shape.MakeEditable();
 			string name = ShapeExtensions.GetName(shape);
-			mainForm.struct37_0[layerIndex].method_9(name);
+			mainForm.shapeNameIndexes[layerIndex].Unregister(name);
 			if (mainForm.GetProject().Lists[index].ContainsKey(name))
 			{
 				mainForm.GetProject().Lists[index].Remove(name);
@@ -5060,7 +5060,7 @@ internal class WatershedDelineator
 			if (shape != null)
 			{
 				junctionLayer.Delete(junctionIds[i]);
-				mainForm.struct37_0[1].method_9(node.ID);
+				mainForm.shapeNameIndexes[1].Unregister(node.ID);
 				mainForm.GetProject().Lists[4].Remove(node.ID);
 				// Merged junctions are marked -1 so the orphan pass below skips them.
 				junctionIds[i] = -1L;
@@ -5073,7 +5073,7 @@ internal class WatershedDelineator
 						link.RemoveFromNodes(mainForm.GetProject());
 					}
 					((TGIS_LayerVector)conduitLayer).Delete(shapeIds[j]);
-					mainForm.struct37_0[5].method_9(linkIds[j]);
+					mainForm.shapeNameIndexes[5].Unregister(linkIds[j]);
 					mainForm.GetProject().Lists[8].Remove(linkIds[j]);
 				}
 				shape = ((TGIS_LayerVector)conduitLayer).AddShape(shape);
@@ -5105,7 +5105,7 @@ internal class WatershedDelineator
 					}
 					if (linkIndex >= node2.Links.Count)
 					{
-						mainForm.struct37_0[1].method_9(remainingName);
+						mainForm.shapeNameIndexes[1].Unregister(remainingName);
 						mainForm.GetProject().Lists[4].Remove(remainingName);
 						junctionLayer.Delete(shape.Uid);
 					}
@@ -5174,8 +5174,8 @@ internal class WatershedDelineator
                 state.Viewer.Unlock();
             }
             formMain.RefreshViewer();
-            formMain.layerCtrl.gclass283_0.method_9();
-            formMain.DetailsPanel.method_5(false);
+            formMain.layerCtrl.gclass283_0.RefreshGallery();
+            formMain.DetailsPanel.SetLoading(false);
             formMain.MapPanel.method_78();
             AppHelpers.ResetCursor();
         }

@@ -285,7 +285,7 @@ public class LayerGalleryPanel2 : PopupListControl
             // mapped back to it.
             itm.Label.Tag = (object)(i);
 
-            string sName = items.method_10(i).method_0();
+            string sName = items.method_10(i).GetText();
             sName = AppHelpers.TruncateWithEllipsis(sName, pnlExample.ItemSize.Width, pnlExample.Font);
             itm.Label.Text = sName;
             pnlExample.Items.Add(itm);

@@ -45,7 +45,7 @@ public class frmGraphSearch: MyPopup
         this.Title = Localizer2.GetLocalizedString("5049");
         #endregion
 
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
 
         int reserved = 6;
 

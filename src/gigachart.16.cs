@@ -25,9 +25,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 slot = ActiveSlot;
             }
-            else if (mainForm.method_26().ContainsKey(name))
+            else if (mainForm.GetGraphFavorites().ContainsKey(name))
             {
-                mainForm.method_26().TryGetValue(name, out slot);
+                mainForm.GetGraphFavorites().TryGetValue(name, out slot);
             }
             if (slot == null)
             {
@@ -636,7 +636,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         int x = (pnlMain.Width - lblError.Width) / 2;
         int y = (pnlMain.Height - lblError.Height) / 2;
         lblError.Location = new Point(x, y);
-        gcontrol7_0.method_3(-1);
+        gcontrol7_0.SelectedIndex(-1);
         lastSelectedIndex = -1;
     }
 
@@ -651,9 +651,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             if (dgvEvents.HasSelectedRows() && IsScatterTabSelected())
             {
                 Dictionary<string, int> selection = GetSelectedNameIndices(dgvEvents);
-                EventsManager.method_1(true);
+                EventsManager.SetSuppressSelection(true);
                 ApplySelectionByNames(EventsManager.dgvEvents, selection);
-                EventsManager.method_1(false);
+                EventsManager.SetSuppressSelection(false);
                 RefreshScatterPlot(false);
             }
             else
@@ -664,7 +664,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 }
                 if (dgvEvents.HasSingleSelectedRow())
                 {
-                    EventsManager.method_40(null, dgvEvents.SelectedRows[0].Cells[0].Value.ToString(), true);
+                    EventsManager.SelectEventRow(null, dgvEvents.SelectedRows[0].Cells[0].Value.ToString(), true);
                 }
             }
         }
@@ -807,13 +807,13 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 ProjectFile.ShowLayerConfirmDialog(out int result, allowCancel, files);
                 if (result == 0)
                 {
-                    if (mainForm.gclass280_2.Visible)
+                    if (mainForm.draggableTab3.Visible)
                     {
                         mainForm.Graph.Focus();
                     }
                     else
                     {
-                        mainForm.gclass280_2.method_7();
+                        mainForm.draggableTab3.Activate();
                     }
                     return false;
                 }
@@ -822,12 +822,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     return false;
                 }
             }
-            if (EventsManager.method_2() && EventsManager.method_3() > 0)
+            if (EventsManager.HasChanges() && EventsManager.EventCount() > 0)
             {
                 ProjectFile.ShowRemoveLayersDialog(out int result2, allowCancel);
                 if (result2 == 0)
                 {
-                    if (!EventsManager.method_22(false))
+                    if (!EventsManager.SaveEvents(false))
                     {
                         return false;
                     }
@@ -875,27 +875,27 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
     private void OnSaveAllClick(object sender, CommandEventArgs e)
     {
-        mainForm.method_790(true, true, true);
+        mainForm.SetToolsBrowserVisible(true, true, true);
     }
 
     internal void ReloadFavorites()
     {
-        if (mainForm != null && mainForm.method_26() != null)
+        if (mainForm != null && mainForm.GetGraphFavorites() != null)
         {
             bool wasSuppressed = IsSelectionSuppressed;
             try
             {
                 IsSelectionSuppressed = true;
-                gcontrol7_0.class232_0.method_11();
+                gcontrol7_0.items.method_11();
                 lastSelectedIndex = -1;
-                if (mainForm.method_26() != null)
+                if (mainForm.GetGraphFavorites() != null)
                 {
                     List<BaseFavorite> favorites = new List<BaseFavorite>();
-                    foreach (GraphFavorite value in mainForm.method_26().Values)
+                    foreach (GraphFavorite value in mainForm.GetGraphFavorites().Values)
                     {
                         favorites.Add(value);
                     }
-                    gcontrol7_0.method_30(favorites);
+                    gcontrol7_0.LoadFavorites(favorites);
                 }
             }
             catch (Exception ex)
@@ -915,7 +915,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         {
             IsSelectionSuppressed = true;
             ReloadFavorites();
-            gcontrol7_0.method_5(name);
+            gcontrol7_0.ApplyText(name);
             IsSelectionSuppressed = false;
         }
         catch (Exception e)

@@ -418,7 +418,7 @@ namespace PCSWMM
                 // The loop below still uses the Links list fetched above.
                 if (node.Links.Count == 0)
                 {
-                    formMain.gclass34_0.method_24();
+                    formMain.gclass34_0.PrepareProject();
                 }
 
                 List<BarSegment> inflows = new List<BarSegment>();
@@ -845,7 +845,7 @@ namespace PCSWMM
 
                 if (node.Links.Count == 0)
                 {
-                    formMain.gclass34_0.method_24();
+                    formMain.gclass34_0.PrepareProject();
                 }
 
                 // Find the outgoing link
@@ -1150,8 +1150,8 @@ namespace PCSWMM
         /// <summary>Marks the project changed after a value edit, as the GIS table does.</summary>
         private void MarkChanged(TGIS_LayerVector layer)
         {
-            if (this.formMain.gclass309_0.method_8())
-                this.formMain.gclass309_0.method_5();
+            if (this.formMain.radarDataManager.HasShapeFile())
+                this.formMain.radarDataManager.RequestProjectRefresh();
             else if (this.formMain.IsSwmmEngine())
                 this.formMain.RefreshStatusSafe(this.formMain.IsKnownLayerName(layer.Name));
             else if (this.formMain.IsEpanetEngine())

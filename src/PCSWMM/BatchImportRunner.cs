@@ -19,7 +19,7 @@ namespace PCSWMM
         internal BatchImportRunner()
         {
             formMain = AppContext.MainForm;
-            radarDataManager = formMain.gclass309_0;
+            radarDataManager = formMain.radarDataManager;
         }
 
         internal void AppendLog(string message)
@@ -66,12 +66,12 @@ namespace PCSWMM
                         {
                             if (item != null && flag2 && filter(item))
                             {
-                                formMain.ProjectCtrl.method_118(item, layer, shapes, true);
+                                formMain.ProjectCtrl.LoadRadarData(item, layer, shapes, true);
                             }
                         });
                         if (text2 != null && flag2 && filter(text2))
                         {
-                            formMain.ProjectCtrl.method_118(text2, layer, shapes, true);
+                            formMain.ProjectCtrl.LoadRadarData(text2, layer, shapes, true);
                         }
                     }
 
@@ -80,7 +80,7 @@ namespace PCSWMM
                     {
                         if (radarDataManager.DatabaseKind == RadarDataManager.DatabaseType.SQL)
                         {
-                            formMain.Graph.method_317(formMain, formMain.gclass309_0.PrimaryTimeseriesLink, false);
+                            formMain.Graph.method_317(formMain, formMain.radarDataManager.PrimaryTimeseriesLink, false);
                         }
                         else if (radarDataManager.DatabaseKind == RadarDataManager.DatabaseType.Access)
                         {

@@ -7,17 +7,9 @@ namespace PCSWMM
     /// </summary>
     public partial class DragInfo
     {
-        public Rectangle method_0() => GetSourceBounds();
-
-        public void method_1(Rectangle value) => SetSourceBounds(value);
-
         public Rectangle GetTabBounds() => GetSourceBounds();
 
         public Rectangle GetItemBounds() => GetSourceBounds();
-
-        public Point method_2() => GetGrabOffset();
-
-        public void method_3(Point value) => SetGrabOffset(value);
 
         public Point GetOffset() => GetGrabOffset();
 
@@ -25,19 +17,7 @@ namespace PCSWMM
 
         public void SetOffset(Point value) => SetGrabOffset(value);
 
-        public Point method_4() => GetStartPoint();
-
-        public void method_5(Point value) => SetStartPoint(value);
-
         public Point GetMouseDownPoint() => GetStartPoint();
-
-        public Rectangle method_6() => GetTargetBounds();
-
-        public void method_7(Rectangle value) => SetTargetBounds(value);
-
-        public Rectangle method_8() => GetFloatingBounds();
-
-        public void method_9(Rectangle value) => SetFloatingBounds(value);
 
         public Rectangle GetWindowBounds() => GetFloatingBounds();
 
@@ -50,10 +30,6 @@ namespace PCSWMM
         public void SetScreenBounds(Rectangle value) => SetFloatingBounds(value);
 
         public Rectangle GetDragBounds() => GetFloatingBounds();
-
-        public ExportFormat method_10() => GetFormat();
-
-        public void method_11(ExportFormat value) => SetFormat(value);
 
         public ExportFormat GetState() => GetFormat();
 

@@ -171,11 +171,11 @@ internal class ExportJob
 			if (IsFullExport)
 			{
 				graphFiles = mainForm.Graph.CollectFilePaths(supportFiles);
-				graphFavorites = mainForm.method_26();
+				graphFavorites = mainForm.GetGraphFavorites();
 			}
 			else
 			{
-				graphFiles = mainForm.ModelBridge.method_9();
+				graphFiles = mainForm.ModelBridge.GetSourceFileList();
 			}
 			if (!packager.includeBgLayers)
 			{
@@ -191,7 +191,7 @@ internal class ExportJob
 			string eventFile = EventFilePath;
 			if (IsFullExport)
 			{
-				if (mainForm.Graph.EventsManager.method_3() > 0)
+				if (mainForm.Graph.EventsManager.EventCount() > 0)
 				{
 					if (string.IsNullOrEmpty(eventFile) || !File.Exists(eventFile))
 					{
@@ -205,7 +205,7 @@ internal class ExportJob
 						mainForm.ModelBridge.string_7 = eventFile;
 						EventFilePath = eventFile;
 					}
-					mainForm.Graph.EventsManager.method_22(false);
+					mainForm.Graph.EventsManager.SaveEvents(false);
 					num++;
 				}
 				else if (!packager.includeScenarios)
@@ -264,7 +264,7 @@ internal class ExportJob
 					for (int i = 0; i < value.Sources.Count; i++)
 					{
 						string location = value.Sources[i].Units;
-						LocationStyle style = mainForm.Graph.gclass69_0.method_2(location);
+						LocationStyle style = mainForm.Graph.gclass69_0.GetLocationStyle(location);
 						ini.WriteSetting("Tmp saved locations", style.Key, style.Color.ToArgb() + "," + style.LineType.ToString() + "," + style.PointType.ToString());
 					}
 				}
@@ -565,12 +565,12 @@ internal class ExportJob
 	internal void CopyProjectData()
 	{
 		IniFile ini = new IniFile(projectFile.IniFilePath);
-		mainForm.ModelBridge.method_5(ini, null);
+		mainForm.ModelBridge.LoadEventFiles(ini, null);
 		graphFavorites = new Dictionary<string, GraphFavorite>(StringComparer.OrdinalIgnoreCase);
 		GigaChart.LoadGraphSettings(ini, graphFavorites, false);
 		if (mainForm.IsSwmmEngine())
 		{
-			mainForm.method_12().LoadSettings(projectFile);
+			mainForm.GetErosionLabels().LoadSettings(projectFile);
 			projectFile.ReadNumberedValues(ini);
 		}
 		projectFile.LoadPointsOfInterest(ini);
@@ -632,15 +632,15 @@ internal class ExportJob
 		if (FormMain.IsNetworkLoaded && projectFileExists)
 		{
 			string arg = GetTargetFolder(ProjectFilePath) + Path.GetFileName(ProjectFilePath);
-			mainForm.method_12().WriteCoverFile(ini, arg);
+			mainForm.GetErosionLabels().WriteCoverFile(ini, arg);
 		}
 	}
 
 	private void CheckProjectFile()
 	{
-		if (mainForm.method_12().enabled && mainForm.method_12().useCoverFile && !string.IsNullOrEmpty(mainForm.method_12().coverFilePath) && !(mainForm.method_12().coverFilePath == ErosionLabels.GetCoverLayerLabel()))
+		if (mainForm.GetErosionLabels().enabled && mainForm.GetErosionLabels().useCoverFile && !string.IsNullOrEmpty(mainForm.GetErosionLabels().coverFilePath) && !(mainForm.GetErosionLabels().coverFilePath == ErosionLabels.GetCoverLayerLabel()))
 		{
-			projectFileExists = File.Exists(mainForm.method_12().coverFilePath);
+			projectFileExists = File.Exists(mainForm.GetErosionLabels().coverFilePath);
 		}
 	}
 
@@ -665,7 +665,7 @@ internal class ExportJob
 		CheckProjectFile();
 		if (projectFileExists)
 		{
-			ProjectFilePath = mainForm.method_12().coverFilePath;
+			ProjectFilePath = mainForm.GetErosionLabels().coverFilePath;
 			if (!graphFiles.Contains(ProjectFilePath))
 			{
 				graphFiles.Add(ProjectFilePath);

@@ -124,7 +124,7 @@ public class Filter : MyPopup
         this.btnBuild.Text = Localizer2.GetLocalizedString("1286");
         this.btnClear.Text = Localizer2.GetLocalizedString("243");
         this.btnClearAll.Text = Localizer2.GetLocalizedString("36");
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         base.BackColor = Nevron.UI.WinForm.Controls.NUIManager.Palette.Control;
         Nevron.UI.WinForm.Controls.NUIManager.ApplyPalette(this);
         AppHelpers.ResizeCheckAndRadioButtons(this);
@@ -425,7 +425,7 @@ public class Filter : MyPopup
         }
         // The popup closes before the table view is applied to the attribute table.
         this.ClosePopup();
-        this.formMain.GIStable.method_224(this.favorite);
+        this.formMain.GIStable.ApplyFavorite(this.favorite);
     }
 
     /// <summary>

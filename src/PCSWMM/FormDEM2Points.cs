@@ -101,7 +101,7 @@ public class FormDEM2Points : HelpAwareForm
         base.Owner = formMain;
         LayoutHelpers.AlignRightOf(barDEM, cmbDEM);
         LayoutHelpers.AlignRightOf(barPoint, cmbPointsLyr);
-        AppHelpers.ConfigureDialog(this, btnCreate, btnCancel, FormMain.smethod_37);
+        AppHelpers.ConfigureDialog(this, btnCreate, btnCancel, FormMain.ApplyButtonTheme);
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
             lblTitle.Font = new Font(Font.Name, Font.Size, FontStyle.Bold);
@@ -407,7 +407,7 @@ public class FormDEM2Points : HelpAwareForm
     {
         // For file outputs pointsLayer is null and it is passed on as is. The later refresh calls
         // also receive null in that case.
-        List<TGIS_Point3D>[] points = SamplePoints(demLayer, PCSWMM.LyrProp.TField.smethod_0(pointsLayer, cmbElev.Text));
+        List<TGIS_Point3D>[] points = SamplePoints(demLayer, PCSWMM.LyrProp.TField.FindField(pointsLayer, cmbElev.Text));
         if (cmbPointsLyr.SelectedIndex() == CsvFileIndex)
         {
             WriteCsvFile(demLayer, points);
@@ -423,7 +423,7 @@ public class FormDEM2Points : HelpAwareForm
 
         formMain.RefreshStableView();
         formMain.RefreshAttributesAsync();
-        formMain.layerCtrl.gclass283_0.method_22(pointsLayer);
+        formMain.layerCtrl.gclass283_0.RefreshLayerLabel(pointsLayer);
         formMain.RefreshViewer();
     }
 

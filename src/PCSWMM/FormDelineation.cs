@@ -108,7 +108,7 @@ namespace PCSWMM
             picBox.BackgroundImage = Properties.Resources.Delineation;
             picBox.BackgroundImageLayout = ImageLayout.Center;
 
-            AppHelpers.ConfigureDialog(this, btnDelineate, btnCancel, delegate (Form f) { FormMain.smethod_37(f); });
+            AppHelpers.ConfigureDialog(this, btnDelineate, btnCancel, delegate (Form f) { FormMain.ApplyButtonTheme(f); });
 
             if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
                 lblTitle.Font = new Font(this.Font.Name, this.Font.Size, FontStyle.Bold);
@@ -363,7 +363,7 @@ namespace PCSWMM
                 TGIS_LayerPixel DEM;
                 // The name must resolve to a grid layer in the current map; otherwise nothing
                 // further is stored.
-                if (!this.formMain.method_7().TryGetGridLayer(cmbDEM.Text, out DEM))
+                if (!this.formMain.GetTransectManager().TryGetGridLayer(cmbDEM.Text, out DEM))
                 {
                     FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("6635"), this.Text, MessageBoxIcon.Hand);
                     cmbDEM.Focus();

@@ -70,7 +70,7 @@ namespace PCSWMM
 			btnCancel.Text = Localizer2.GetLocalizedString("3");
 			Text = AppHelpers.StripUnitSuffix(lblServer.Text);
 			txtPassword.UseSystemPasswordChar = true;
-			AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.smethod_37);
+			AppHelpers.ConfigureDialog(this, btnOK, btnCancel, FormMain.ApplyButtonTheme);
 			btnOK.Click += btnOK_Click;
 			btnCancel.Click += btnCancel_Click;
 			NUIManager.ApplyPalette(this);
@@ -181,10 +181,10 @@ namespace PCSWMM
 				}
 				// Either the gclass309_0 path takes the new remote path and runs method_5, or
 				// everything is saved; the dialog closes only if this does not throw.
-				if (formMain.gclass309_0.method_8())
+				if (formMain.radarDataManager.HasShapeFile())
 				{
-					formMain.gclass309_0.ExportFileName = settings.RemotePath;
-					formMain.gclass309_0.method_5();
+					formMain.radarDataManager.ExportFileName = settings.RemotePath;
+					formMain.radarDataManager.RequestProjectRefresh();
 				}
 				else
 				{

@@ -49,7 +49,7 @@ namespace PCSWMM
             setText();
             attachEventHandlers();
 
-            AppHelpers.ConfigureDialog(this, null, this.btnCancel, FormMain.smethod_37);
+            AppHelpers.ConfigureDialog(this, null, this.btnCancel, FormMain.ApplyButtonTheme);
 
             NUIManager.ApplyPalette(this);
             base.BackColor = NUIManager.Palette.Control;
@@ -102,7 +102,7 @@ namespace PCSWMM
                 {
                     // The manager-level stop is set as well as CancelAsync, since DoWork never
                     // checks CancellationPending.
-                    this.formMain.gclass309_0.method_78();
+                    this.formMain.radarDataManager.RequestCancel();
                     this.backgroundWorker.CancelAsync();
                     return;
                 }
@@ -113,9 +113,9 @@ namespace PCSWMM
         {
             var so = formMain.GetPOIStore();
 
-            if (so.SelectFile(Text, txtFolder, formMain.method_5().method_5(31), this, null))
+            if (so.SelectFile(Text, txtFolder, formMain.locationPaths.GetPath(31), this, null))
             {
-                formMain.method_5().method_6(31, txtFolder.Text);
+                formMain.locationPaths.SetPath(31, txtFolder.Text);
             }
         }
         private void btnCancel_Click(object sender, EventArgs e)
@@ -128,7 +128,7 @@ namespace PCSWMM
             // strings.
             if (this.btnImport.Text == this.cancelText)
             {
-                this.formMain.gclass309_0.method_78();
+                this.formMain.radarDataManager.RequestCancel();
                 this.formMain.ShowRadarWait(Localizer2.GetLocalizedString("7386"));
                 this.backgroundWorker.CancelAsync();
                 return;
@@ -170,7 +170,7 @@ namespace PCSWMM
             }
             // Runs on the UI thread even after a cancel or an error, and reloads the table in
             // either case.
-            this.formMain.ProjectCtrl.method_63(formMain.gclass309_0.LoadTable(), true);
+            this.formMain.ProjectCtrl.FillFileTable(formMain.radarDataManager.LoadTable(), true);
         }
         #endregion
 

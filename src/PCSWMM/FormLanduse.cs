@@ -314,7 +314,7 @@ namespace PCSWMM
 			base.Text = Localizer2.GetLocalizedString("4033");
 			base.Owner = mainForm;
 			this.formMain = mainForm;
-			FormMain.smethod_37(this);
+			FormMain.ApplyButtonTheme(this);
 			this.customProperty = new CustomProperty();
 			this.customProperty.GetValue += this.OnGetValue;
 			this.customProperty.SetValue += this.OnSetValue;
@@ -796,7 +796,7 @@ namespace PCSWMM
 					this.SyncLayerFields();
 					FormAquifer.SaveAquifers(this.lstLanduse, 27);
 					this.formMain.gclass27_0.RebuildFieldDefinitions();
-					this.formMain.GIStable.method_255(AppConstants.ObjectTypeNames[0]);
+					this.formMain.GIStable.RemoveViewState(AppConstants.ObjectTypeNames[0]);
 					TGIS_LayerVector subcatchLayer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
 					if (subcatchLayer != null)
 					{
@@ -880,9 +880,9 @@ namespace PCSWMM
 		{
 			// Adding is blocked while the main form's state checks report true. The user is
 			// notified instead.
-			if (this.formMain.method_6().method_0() || this.formMain.method_6().method_1())
+			if (this.formMain.GetRealtimeRunManager().method_0() || this.formMain.GetRealtimeRunManager().method_1())
 			{
-				this.formMain.method_6().method_40();
+				this.formMain.GetRealtimeRunManager().method_40();
 				return;
 			}
 			this.AddLanduse();

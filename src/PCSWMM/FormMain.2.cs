@@ -259,7 +259,7 @@ using ScintillaNET;
                     return;
                 }
                 // A project that isn't a radar project shows the project gallery, not the radar panel.
-                ProjectCtrl.method_24(false);
+                ProjectCtrl.SetGalleryMode(false);
                 // From here on, any return still goes through the finally block, which restores
                 // state, aligns coordinate systems and prompts about them.
                 if (this.IsAutoSaveBlocked())

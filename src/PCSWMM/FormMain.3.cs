@@ -42,12 +42,12 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				FormMessage.ShowTextWithIcon(string.Concat(Localizer2.GetLocalizedString("625"), layer.Name), MessageBoxIcon.Hand);
 				return;
 			}
-			if (HasResults && IsSwmmEngine() && method_10().bool_4 && VectorLayerExtensions.Is2DCellsLayer(layer))
+			if (HasResults && IsSwmmEngine() && GetMeshBuilder().bool_4 && VectorLayerExtensions.Is2DCellsLayer(layer))
 			{
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("626"), MessageBoxIcon.Hand);
 				return;
 			}
-			if (method_11().method_3(layer))
+			if (GetRunoffSettings().IsSubcatchmentLayer(layer))
 			{
 				FormMessage.ShowTextWithIcon(string.Concat(Localizer2.GetLocalizedString("625"), layer.Name), MessageBoxIcon.Hand);
 				return;
@@ -65,7 +65,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				{
 					ProjectFile.SaveLayerSafely(layer);
 					ProjectFile.SaveLayerProperties(layer, false);
-					method_7().RefreshLayerState(layer);
+					GetTransectManager().RefreshLayerState(layer);
 				}
 			}
 			// The viewer position is found by trimmed, case-insensitive name. The index is reused
@@ -84,7 +84,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			if (i >= tgis_ViewerWnd_0.Items.Count)
 			{
 				SetCurrentLayer(null);
-				layerCtrl.gclass283_0.method_9();
+				layerCtrl.gclass283_0.RefreshGallery();
 				RefreshViewer();
 				return;
 			}
@@ -109,9 +109,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				gclass1_0.RequestRefresh();
 			}
-			if (gclass309_0 != null)
+			if (radarDataManager != null)
 			{
-				gclass309_0.RequestProjectRefresh();
+				radarDataManager.RequestProjectRefresh();
 			}
 			// When only the measuring layer is left, the map counts as empty. That helper layer is
 			// cleaned up and the viewer is closed.
@@ -135,7 +135,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				SetCurrentLayer(null);
 			}
 			LayerOps.RefreshStates(false);
-			layerCtrl.gclass283_0.method_9();
+			layerCtrl.gclass283_0.RefreshGallery();
 			RefreshViewer();
 			if (wasCurrent)
 			{
@@ -217,7 +217,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	}
 
 	/// <summary>
-	/// Lookup order is a direct file-type link, then the ARM file for layers claimed by method_11,
+	/// Lookup order is a direct file-type link, then the ARM file for layers claimed by GetRunoffSettings,
 	/// then the radar grid's linked time series. A time-series file type is created and registered
 	/// only when no existing one is found and the link accepts it.
 	/// </summary>
@@ -233,21 +233,21 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			return true;
 		}
-		if (method_11().method_3(layer))
+		if (GetRunoffSettings().IsSubcatchmentLayer(layer))
 		{
-			fileType = GetContext().method_3(gclass1_0?.ArmFilePath);
+			fileType = GetContext().FindByPath(gclass1_0?.ArmFilePath);
 			return fileType != null;
 		}
-		if (gclass309_0 != null && gclass309_0.HasShapeFile() && gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && GridHelper.IsRadarGridLayer((TatukGIS.NDK.TGIS_LayerVector)layer) && gclass309_0.PlotTimeSeriesLink != null)
+		if (radarDataManager != null && radarDataManager.HasShapeFile() && radarDataManager.RadarType == RadarDataManager.TRadarType.Grid && GridHelper.IsRadarGridLayer((TatukGIS.NDK.TGIS_LayerVector)layer) && radarDataManager.PlotTimeSeriesLink != null)
 		{
-			PCSWMM.FileType linkedFileType = new AccessTableExporter(this, true).FindLinkedFile(gclass309_0.PlotTimeSeriesLink);
+			PCSWMM.FileType linkedFileType = new AccessTableExporter(this, true).FindLinkedFile(radarDataManager.PlotTimeSeriesLink);
 			if (linkedFileType == null)
 			{
-				linkedFileType = PCSWMM.FileType.FromPath(gclass309_0.PlotTimeSeriesLink.FilePath);
-				if (gclass309_0.PlotTimeSeriesLink.LoadTimeseries(linkedFileType))
+				linkedFileType = PCSWMM.FileType.FromPath(radarDataManager.PlotTimeSeriesLink.FilePath);
+				if (radarDataManager.PlotTimeSeriesLink.LoadTimeseries(linkedFileType))
 				{
 					fileType = linkedFileType;
-					GetContext().method_13(linkedFileType);
+					GetContext().ReplaceFile(linkedFileType);
 					return true;
 				}
 			}
@@ -482,7 +482,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				else
 				{
 					LayerOps.RegisterLayer(sourceLayer, true);
-					layerCtrl.gclass283_0.method_9();
+					layerCtrl.gclass283_0.RefreshGallery();
 				}
 				MapPanel.method_78();
 				tgis_ViewerWnd_0.Reposition();
@@ -526,7 +526,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				if (refresh)
 				{
 					RefreshViewer();
-					layerCtrl.gclass283_0.method_9();
+					layerCtrl.gclass283_0.RefreshGallery();
 				}
 				break;
 			}
@@ -571,7 +571,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		tgis_ViewerWnd_0.Items[i] = tgis_ViewerWnd_0.Items[target];
 		tgis_ViewerWnd_0.Items[target] = layer;
 		RefreshViewer();
-		layerCtrl.gclass283_0.method_9();
+		layerCtrl.gclass283_0.RefreshGallery();
 	}
 
 	/// <summary>
@@ -580,7 +580,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	/// </summary>
 	private void MoveLayersUntilMatch()
 	{
-		layerCtrl.gclass283_0.method_19(false);
+		layerCtrl.gclass283_0.DeleteCurrentLayer(false);
 		for (int i = 1; i < tgis_ViewerWnd_0.Items.Count; i++)
 		{
 			TatukGIS.NDK.TGIS_Layer layer = tgis_ViewerWnd_0.Items[i] as TatukGIS.NDK.TGIS_Layer;
@@ -594,8 +594,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 	internal void RefreshLayerList()
 	{
-		layerCtrl.gclass283_0.method_18(false);
-		layerCtrl.gclass283_0.method_9();
+		layerCtrl.gclass283_0.RemoveCurrentLayer(false);
+		layerCtrl.gclass283_0.RefreshGallery();
 	}
 
 	internal void ExportActiveLayer()
@@ -636,14 +636,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				TaskDialog dialog = new TaskDialog(this);
 				string text = string.Format(Localizer2.GetLocalizedString("9215"), vectorLayer.Name);
-				dialog.method_8(8, Resources.exportLyr48, Localizer2.GetLocalizedString("9216"), text);
+				dialog.AddButtonWithDetail(8, Resources.exportLyr48, Localizer2.GetLocalizedString("9216"), text);
 				text = string.Format(Localizer2.GetLocalizedString("9217"), vectorLayer.Name);
-				dialog.method_8(9, Resources.exportLyr48, Localizer2.GetLocalizedString("9218"), text);
+				dialog.AddButtonWithDetail(9, Resources.exportLyr48, Localizer2.GetLocalizedString("9218"), text);
 				text = Localizer2.GetLocalizedString("9179") + AppConstants.ColonSeparator() + vectorLayer.Name;
-				dialog.method_10(text, Localizer2.GetLocalizedString("9219"), string.Empty, Nevron.UI.WinForm.Controls.TaskDialogButtons.Cancel, 8);
+				dialog.ConfigureDialogWithDetails(text, Localizer2.GetLocalizedString("9219"), string.Empty, Nevron.UI.WinForm.Controls.TaskDialogButtons.Cancel, 8);
 				// Result 8 exports only the selected shapes through the filter, and result 9
 				// exports all shapes. Any other result, such as Cancel, aborts the export.
-				switch (dialog.method_11())
+				switch (dialog.ShowDialog())
 				{
 				default:
 					return;
@@ -707,7 +707,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			string fileName = saveFileDialog.FileName;
 			// The chosen folder is remembered in slot 11, which is the slot
 			// GetDefaultExportFileName reads.
-			method_5().method_6(11, Path.GetDirectoryName(saveFileDialog.FileName));
+			locationPaths.SetPath(11, Path.GetDirectoryName(saveFileDialog.FileName));
 			if (File.Exists(fileName) && FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("5217"), Path.GetFileName(fileName)), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
 			{
 				return;
@@ -766,10 +766,10 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				return;
 			}
 			exportSettings = formExportImage.exportOptions.CurrentSettings;
-			// When method_6 reports true, the export stops after calling method_40.
-			if (method_6().method_0())
+			// When GetRealtimeRunManager reports true, the export stops after calling method_40.
+			if (GetRealtimeRunManager().method_0())
 			{
-				method_6().method_40();
+				GetRealtimeRunManager().method_40();
 				return;
 			}
 			// Every other layer is hidden so that the image shows only this raster. The previous
@@ -822,13 +822,13 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			tgis_ViewerWnd_0.Unlock();
 		}
-		layerCtrl.gclass283_0.method_9();
+		layerCtrl.gclass283_0.RefreshGallery();
 		AppHelpers.ResetCursor();
 	}
 
 	private string GetDefaultExportFileName(TatukGIS.NDK.TGIS_Layer layer, out string folder)
 	{
-		folder = method_5().method_5(11);
+		folder = locationPaths.GetPath(11);
 		try
 		{
 			if (string.IsNullOrEmpty(folder))

@@ -282,12 +282,12 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			Color color = controlDark;
 			splitOuter.BackColor = (splitInner.BackColor = controlDark);
 			control.SetLineColor(color);
-			ProjectCtrl.method_122();
-			layerCtrl.method_15();
+			ProjectCtrl.ApplyTheme();
+			layerCtrl.ApplyTheme();
 			Graph.method_36();
 			attrCtrl.ApplyPalette();
 			NotesPanel.ApplyColorScheme();
-			GIStable.method_80();
+			GIStable.ReloadView(true);
 			MapPanel.method_203();
 			HydraulicPanel.method_184();
 			Documentation.ApplyTheme();
@@ -388,7 +388,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		try
 		{
 			GetLayerTypeIndex(layer);
-			bool isLocked = IsKnownLayerName(layer.Name) || method_11().method_3(layer);
+			bool isLocked = IsKnownLayerName(layer.Name) || GetRunoffSettings().IsSubcatchmentLayer(layer);
 			if (IsEpanetEngine())
 			{
 				if (GetEpanetProject() == null)
@@ -411,9 +411,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			}
 			bool hasUnsavedChanges = HasUnsavedChanges();
 			bool containsLayer = ContainsLayerName(layer.Name);
-			ProjectCtrl.method_46(hasUnsavedChanges);
-			layerCtrl.method_24(hasCurrentLayer && !isLocked, containsLayer, CanMoveLayerDown(), CanMoveLayerUp(), hasCurrentLayer && IsLayerModified(GetCurrentLayer()) && !isLocked);
-			GIStable.method_74();
+			ProjectCtrl.SetCommandsEnabled(hasUnsavedChanges);
+			layerCtrl.UpdateCommandStates(hasCurrentLayer && !isLocked, containsLayer, CanMoveLayerDown(), CanMoveLayerUp(), hasCurrentLayer && IsLayerModified(GetCurrentLayer()) && !isLocked);
+			GIStable.UpdateCommandStates();
 			if (graphDock.Visible)
 			{
 				Graph.method_153();
@@ -433,7 +433,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			// docks are hidden.
 			if (!mainDock.Visible && !secondaryDock.Visible)
 			{
-				mainDock.method_7();
+				mainDock.Activate();
 			}
 			// The command's Tag must hold a boxed int; any other type throws and is reported
 			// through the error dialog.
@@ -568,8 +568,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 	internal void ResetStatusDetails()
 	{
-		DetailsPanel.method_80();
-		RightStatus.method_80();
+		DetailsPanel.ClearAll();
+		RightStatus.ClearAll();
 	}
 
 	internal void OpenProjectFile(string projectPath)
@@ -794,7 +794,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			// Only links of object type 8 get a slope.
 			if (link.ObjType == 8)
 			{
-				TGIS_Shape linkShape = shapeLookup.method_64(link.ID);
+				TGIS_Shape linkShape = shapeLookup.FindLinkShape(link.ID);
 				AppendShapeSlope(linkShape, messages);
 			}
 		}
@@ -831,9 +831,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		TGIS_Layer currentLayer = GetCurrentLayer();
 		// When the open attribute table is showing the conduit layer, the edited cell is refreshed
 		// in it as well.
-		if (!(currentLayer == null) && GIStable.method_188() && GetStandardTypeIndex(currentLayer.Name) == 5 && GIStable.string_29 == currentLayer.Name)
+		if (!(currentLayer == null) && GIStable.IsGisLayerBound() && GetStandardTypeIndex(currentLayer.Name) == 5 && GIStable.string_29 == currentLayer.Name)
 		{
-			GIStable.method_72(shape, fieldName, storedValue);
+			GIStable.SetCellValueForShape(shape, fieldName, storedValue);
 		}
 	}
 
@@ -963,14 +963,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			}
 			if (!mainDock.Visible)
 			{
-				mainDock.method_7();
+				mainDock.Activate();
 			}
 			projectLoader.LoadSettings(projectPath);
 			SetEngine(ReportSection.Value2);
 			ApplySplitterDistance();
 			ApplyPanelLayout(ReportSection.Value2);
 			ApplyStatusMode(ReportSection.Value2);
-			layerCtrl.gclass283_0.method_9();
+			layerCtrl.gclass283_0.RefreshGallery();
 			// The viewer is moved to WGS84 while the visible extent is kept; layers with no known
 			// coordinate system take the project's instead.
 			if (GisViewer.CS == null || GisViewer.CS.EPSG != Wgs84Epsg)
@@ -989,8 +989,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			}
 			SetMapUnits(FormCS.GetMapUnits(GisViewer.CS, mapUnitKind), false);
 			ProjectCtrl.pnlRadarProject.Visible = true;
-			ProjectCtrl.ngalleryPanel_0.Visible = false;
-			ProjectCtrl.method_59(projectPath);
+			ProjectCtrl.GalleryPanel.Visible = false;
+			ProjectCtrl.LoadRadarFile(projectPath);
 			BackstageView.AddRecentFile(projectPath, null);
 			ProjectCtrl.bool_1 = false;
 		}
@@ -1017,7 +1017,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		if (projectLoader.TryGetGridProcessor(out var importFormat))
 		{
 			importFormat.ClearState();
-			ProjectCtrl.method_62();
+			ProjectCtrl.ReloadProject();
 		}
 		RefreshCurrentView();
 	}

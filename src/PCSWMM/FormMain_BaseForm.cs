@@ -38,11 +38,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			try
 			{
 				TaskDialog dialog = new TaskDialog(null);
-				dialog.method_8(1, Resources.download48, Localizer2.GetLocalizedString("842"), Localizer2.GetLocalizedString("843"));
-				dialog.method_8(2, Resources.cancel48, Localizer2.GetLocalizedString("844"), Localizer2.GetLocalizedString("845"));
-				dialog.method_10(Localizer2.GetLocalizedString("846"), Localizer2.GetLocalizedString("847"), null, TaskDialogButtons.None, 1);
+				dialog.AddButtonWithDetail(1, Resources.download48, Localizer2.GetLocalizedString("842"), Localizer2.GetLocalizedString("843"));
+				dialog.AddButtonWithDetail(2, Resources.cancel48, Localizer2.GetLocalizedString("844"), Localizer2.GetLocalizedString("845"));
+				dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("846"), Localizer2.GetLocalizedString("847"), null, TaskDialogButtons.None, 1);
 				// Button 1 is the download choice.
-				if (dialog.method_11() == 1)
+				if (dialog.ShowDialog() == 1)
 				{
 					AppHelpers.OpenFileInBackground("http://www.vendor.example/files/dotNetFx40_Full_setup.exe");
 				}
@@ -206,7 +206,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 	/// <summary>
 	/// Remembers whether the viewer was empty before adding, so only the first layer triggers
-	/// method_363. The layer list is refreshed once here rather than inside AddLayerInternal.
+	/// ZoomToLayer. The layer list is refreshed once here rather than inside AddLayerInternal.
 	/// </summary>
 	public void AddLayerToViewer(TGIS_Layer layer)
 	{
@@ -216,9 +216,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		RefreshViewer();
 		if (isEmpty)
 		{
-			method_363(layer);
+			ZoomToLayer(layer);
 		}
-		layerCtrl.gclass283_0.method_9();
+		layerCtrl.gclass283_0.RefreshGallery();
 	}
 
 	public void AddLayerWithRefresh(TGIS_Layer layer, bool refreshLayerList)
@@ -272,7 +272,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				if (refreshLayerList)
 				{
-					layerCtrl.gclass283_0.method_9();
+					layerCtrl.gclass283_0.RefreshGallery();
 				}
 				// The CS status is refreshed only when adding this layer changed the viewer's
 				// coordinate system.
@@ -413,7 +413,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 	/// <summary>
 	/// Restarts the program with a resume argument when a scheduled run is due. The project's
-	/// schedule takes precedence, and the download settings in gclass309_0 are the fallback.
+	/// schedule takes precedence, and the download settings in radarDataManager are the fallback.
 	/// Returns true only when the new process started. In that case this form has already been
 	/// saved and closed.
 	/// </summary>
@@ -425,23 +425,23 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			string dayName = "";
 			DateTime scheduledTime = default(DateTime);
 			ProcessStartInfo processStartInfo = new ProcessStartInfo(Application.ExecutablePath);
-			if (gclass1_0 != null && ((IsSwmmEngine() && method_6() != null) || (IsEpanetEngine() && method_6() != null)))
+			if (gclass1_0 != null && ((IsSwmmEngine() && GetRealtimeRunManager() != null) || (IsEpanetEngine() && GetRealtimeRunManager() != null)))
 			{
-				shouldRestart = method_6().bool_5 && method_6().bool_0;
-				dayName = method_6().string_31;
-				scheduledTime = method_6().dateTime_2;
+				shouldRestart = GetRealtimeRunManager().bool_5 && GetRealtimeRunManager().bool_0;
+				dayName = GetRealtimeRunManager().string_31;
+				scheduledTime = GetRealtimeRunManager().dateTime_2;
 				processStartInfo.Arguments = $"\"{gclass1_0.InputFilePath}\" -resume";
 			}
 			else
 			{
-				if (gclass309_0 == null || !gclass309_0.HasShapeFile())
+				if (radarDataManager == null || !radarDataManager.HasShapeFile())
 				{
 					return false;
 				}
-				shouldRestart = gclass309_0.Restart;
-				dayName = gclass309_0.LastFileName;
-				scheduledTime = gclass309_0.LastRadarTime;
-				processStartInfo.Arguments = $"\"{gclass309_0.OutputPath}\" -resumeDownload";
+				shouldRestart = radarDataManager.Restart;
+				dayName = radarDataManager.LastFileName;
+				scheduledTime = radarDataManager.LastRadarTime;
+				processStartInfo.Arguments = $"\"{radarDataManager.OutputPath}\" -resumeDownload";
 			}
 			if (shouldRestart)
 			{
@@ -509,38 +509,38 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		string text = "<br/><br/>" + Localizer2.GetLocalizedString("718");
 		if (IsNetworkLoaded)
 		{
-			Backstage.smethod_3(galleryPanel, Resources.f_rainfall, Backstage.smethod_2(Localizer2.GetLocalizedString("9620"), colorHex), CategoryKind.Option13);
-			Backstage.smethod_3(galleryPanel, Resources.f_house, Backstage.smethod_2(Localizer2.GetLocalizedString("848"), colorHex), CategoryKind.Option4);
+			Backstage.AddGalleryItem(galleryPanel, Resources.f_rainfall, Backstage.FormatGalleryLabel(Localizer2.GetLocalizedString("9620"), colorHex), CategoryKind.Option13);
+			Backstage.AddGalleryItem(galleryPanel, Resources.f_house, Backstage.FormatGalleryLabel(Localizer2.GetLocalizedString("848"), colorHex), CategoryKind.Option4);
 			// When a network is loaded, text is replaced by a different string. This changes the
 			// tooltip suffix appended to the real-time item below.
 			text = Localizer2.GetLocalizedString("10473");
-			Backstage.smethod_3(galleryPanel, Resources.calendar16, Backstage.smethod_2(text, colorHex), CategoryKind.Option14);
+			Backstage.AddGalleryItem(galleryPanel, Resources.calendar16, Backstage.FormatGalleryLabel(text, colorHex), CategoryKind.Option14);
 			if (ErosionLabels.loaded)
 			{
-				Backstage.smethod_3(galleryPanel, Resources.f_erosion, Backstage.smethod_2(ErosionLabels.GetFunctionName(), colorHex), CategoryKind.Option5);
+				Backstage.AddGalleryItem(galleryPanel, Resources.f_erosion, Backstage.FormatGalleryLabel(ErosionLabels.GetFunctionName(), colorHex), CategoryKind.Option5);
 			}
 		}
 		else
 		{
-			Backstage.smethod_3(galleryPanel, Resources.f_house, Backstage.smethod_2(Localizer2.GetLocalizedString("848"), grayHex), CategoryKind.Option4);
+			Backstage.AddGalleryItem(galleryPanel, Resources.f_house, Backstage.FormatGalleryLabel(Localizer2.GetLocalizedString("848"), grayHex), CategoryKind.Option4);
 			galleryPanel.Items[0].Label.Enabled = false;
 			((NMouseInputElement)galleryPanel.Items[0].Label).TooltipText = BuildErrorNoticeHtml();
-			Backstage.smethod_3(galleryPanel, Resources.f_erosion, Backstage.smethod_2(ErosionLabels.GetFunctionName(), grayHex), CategoryKind.Option5);
+			Backstage.AddGalleryItem(galleryPanel, Resources.f_erosion, Backstage.FormatGalleryLabel(ErosionLabels.GetFunctionName(), grayHex), CategoryKind.Option5);
 			int lastIndex = galleryPanel.Items.Count - 1;
 			galleryPanel.Items[lastIndex].Label.Enabled = false;
 			((NMouseInputElement)galleryPanel.Items[lastIndex].Label).TooltipText = BuildErrorNoticeHtml();
 		}
-		Backstage.smethod_3(galleryPanel, Resources.f_2d, Backstage.smethod_2(Localizer2.GetLocalizedString("849"), colorHex), CategoryKind.Option6);
-		Backstage.smethod_3(galleryPanel, Resources._16_realtime, Backstage.smethod_2(Localizer2.GetLocalizedString("851"), grayHex), CategoryKind.Option7);
+		Backstage.AddGalleryItem(galleryPanel, Resources.f_2d, Backstage.FormatGalleryLabel(Localizer2.GetLocalizedString("849"), colorHex), CategoryKind.Option6);
+		Backstage.AddGalleryItem(galleryPanel, Resources._16_realtime, Backstage.FormatGalleryLabel(Localizer2.GetLocalizedString("851"), grayHex), CategoryKind.Option7);
 		int index = galleryPanel.Items.Count - 1;
 		galleryPanel.Items[index].Label.Enabled = false;
 		((NMouseInputElement)galleryPanel.Items[index].Label).TooltipText = Localizer2.GetLocalizedString("852") + text;
 		if (IsNetworkLoaded)
 		{
-			Backstage.smethod_3(galleryPanel, Resources.report16, Backstage.smethod_2(Localizer2.GetLocalizedString("853"), colorHex), CategoryKind.Option8);
+			Backstage.AddGalleryItem(galleryPanel, Resources.report16, Backstage.FormatGalleryLabel(Localizer2.GetLocalizedString("853"), colorHex), CategoryKind.Option8);
 			return;
 		}
-		Backstage.smethod_3(galleryPanel, Resources.report16, Backstage.smethod_2(Localizer2.GetLocalizedString("853"), grayHex), CategoryKind.Option8);
+		Backstage.AddGalleryItem(galleryPanel, Resources.report16, Backstage.FormatGalleryLabel(Localizer2.GetLocalizedString("853"), grayHex), CategoryKind.Option8);
 		index = galleryPanel.Items.Count - 1;
 		galleryPanel.Items[index].Label.Enabled = false;
 		((NMouseInputElement)galleryPanel.Items[index].Label).TooltipText = BuildErrorNoticeHtml();
@@ -550,9 +550,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	{
 		try
 		{
-			if (method_6().method_0())
+			if (GetRealtimeRunManager().method_0())
 			{
-				method_6().method_40();
+				GetRealtimeRunManager().method_40();
 				return;
 			}
 			T val = GetOwnedForm<T>();
@@ -585,15 +585,15 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		result = view;
 		try
 		{
-			if (method_6().method_0())
+			if (GetRealtimeRunManager().method_0())
 			{
-				method_6().method_40();
+				GetRealtimeRunManager().method_40();
 			}
 			else if (IsNetworkLoaded)
 			{
 				if (!ProjectCtrl.IsBusyWithRadarLoad(true))
 				{
-					gclass280_7.Activate();
+					draggableTab6.Activate();
 				}
 			}
 			else
@@ -638,11 +638,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		else if (style == ButtonStyle.const_2)
 		{
-			filter = method_27();
+			filter = GetFlagsByName();
 		}
 		else if (style == ButtonStyle.const_1)
 		{
-			filter = method_28();
+			filter = GetVisibilityByName();
 		}
 		// Unknown styles and null results give a new empty dictionary that ignores case, so
 		// callers never receive null.
@@ -668,7 +668,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		if (IsSwmmEngine())
 		{
-			if (method_11().IsSubcatchmentLayer(layer))
+			if (GetRunoffSettings().IsSubcatchmentLayer(layer))
 			{
 				return ArmLayerController.savedLayerName;
 			}

@@ -213,7 +213,7 @@ using Properties = PCSWMM.Properties;
 				}
 
 				AppHelpers.ResizeCheckAndRadioButtons(this);
-				FormMain.smethod_37(this);
+				FormMain.ApplyButtonTheme(this);
 			}
 			// The size is fitted before the buttons are arranged, because ArrangeButtons centres
 			// them within the final client width.

@@ -234,7 +234,7 @@ public class FormOpenDatabase : HelpAwareForm
         CreateGrid();
         nameComboTemplate = CreateNameCombo(nameOptions);
         setText();
-        FormMain.smethod_37(this);
+        FormMain.ApplyButtonTheme(this);
         grid.DataError += grid_DataError;
         grid.ColumnAdded += grid_ColumnAdded;
         // Horizontal scrolling is mirrored onto the header grid by grid_Scroll.
@@ -1869,7 +1869,7 @@ public class FormOpenDatabase : HelpAwareForm
                 importedEventCount = 0;
                 if (chk24Hours.Checked)
                 {
-                    mainForm.Graph.EventsManager.method_69();
+                    mainForm.Graph.EventsManager.ClearEvents();
                 }
                 int counter = 1;
                 for (var i = 0; i < dates.Count; i++)
@@ -1884,10 +1884,10 @@ public class FormOpenDatabase : HelpAwareForm
                     // at 10:00 ends at 12:30.
                     stormEvent.Duration = stormEvent.EndTime - stormEvent.StartTime;
                     stormEvent.Group.SetGroupsFromText(keys[i]);
-                    mainForm.Graph.EventsManager.method_71(stormEvent);
+                    mainForm.Graph.EventsManager.AddOrReplaceEvent(stormEvent);
                     importedEventCount++;
                 }
-                mainForm.Graph.EventsManager.method_44(null, true, true);
+                mainForm.Graph.EventsManager.RenumberEvents(null, true, true);
             }
             return true;
         }
@@ -2009,10 +2009,10 @@ public class FormOpenDatabase : HelpAwareForm
         try
         {
             TaskDialog dialog = new TaskDialog(this);
-            dialog.method_8(0, null, Localizer2.GetLocalizedString("954"), Localizer2.GetLocalizedString("955"));
-            dialog.method_8(1, null, Localizer2.GetLocalizedString("956"), Localizer2.GetLocalizedString("957"));
-            dialog.method_10(Text, Localizer2.GetLocalizedString("958"), null, TaskDialogButtons.Cancel, 1);
-            int choice = dialog.method_11();
+            dialog.AddButtonWithDetail(0, null, Localizer2.GetLocalizedString("954"), Localizer2.GetLocalizedString("955"));
+            dialog.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("956"), Localizer2.GetLocalizedString("957"));
+            dialog.ConfigureDialogWithDetails(Text, Localizer2.GetLocalizedString("958"), null, TaskDialogButtons.Cancel, 1);
+            int choice = dialog.ShowDialog();
             if (choice != 1 && choice != 0)
             {
                 choice = 2;
@@ -2348,7 +2348,7 @@ public class FormOpenDatabase : HelpAwareForm
         {
             // When either check on method_6() holds, nothing is deleted; method_40 is called
             // instead.
-            if (!mainForm.method_6().method_0() && !mainForm.method_6().method_1())
+            if (!mainForm.GetRealtimeRunManager().method_0() && !mainForm.GetRealtimeRunManager().method_1())
             {
                 if (string.IsNullOrEmpty(text))
                 {
@@ -2369,7 +2369,7 @@ public class FormOpenDatabase : HelpAwareForm
                 cmbConfig.SelectedIndex = -1;
                 return;
             }
-            mainForm.method_6().method_40();
+            mainForm.GetRealtimeRunManager().method_40();
         }
         catch (Exception ex)
         {
@@ -2382,9 +2382,9 @@ public class FormOpenDatabase : HelpAwareForm
     /// </summary>
     private void cmdSave_Click(object sender, CommandEventArgs e)
     {
-        if (mainForm.method_6().method_0())
+        if (mainForm.GetRealtimeRunManager().method_0())
         {
-            mainForm.method_6().method_40();
+            mainForm.GetRealtimeRunManager().method_40();
             return;
         }
         // Ending the pending edit first puts text still being typed into a header cell into the

@@ -306,7 +306,7 @@ namespace PCSWMM
             this.btnCancel.Text = Localizer2.GetLocalizedString("32");
             this.Text = Localizer2.GetLocalizedString("8642");
 
-            AppHelpers.ConfigureDialog(this, null, this.btnCancel, new Action<Form>(FormMain.smethod_37));
+            AppHelpers.ConfigureDialog(this, null, this.btnCancel, new Action<Form>(FormMain.ApplyButtonTheme));
         }
 
         private void CreateItemsToolbar()
@@ -961,7 +961,7 @@ namespace PCSWMM
         /// </summary>
         private void AddArmSubcatchmentNode(NTreeNodeCollection nodes, bool withFields, bool selectedOnly)
         {
-            if (this.formMain.IsSwmmEngine() && this.formMain.method_11().imethod_0())
+            if (this.formMain.IsSwmmEngine() && this.formMain.GetRunoffSettings().IsEnabled())
             {
                 TGIS_LayerVector layer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get("ARM Subcatchments");
                 List<long> shapeIds;
@@ -1827,7 +1827,7 @@ namespace PCSWMM
                 scenario.gclass1_0.method_18();
 
                 // Update the status details for this pushed changes
-                formMain.DetailsPanel.method_97(scenario.InputPath);
+                formMain.DetailsPanel.OnScenarioChanged(scenario.InputPath);
                 // Releases the loaded project only after it has been written and the instance and
                 // details panel have been refreshed.
                 scenario.Project = null;
@@ -1932,7 +1932,7 @@ namespace PCSWMM
             {
                 manager.displayText = name;
             }
-            this.favoritesControl.method_5(name);
+            this.favoritesControl.ApplyText(name);
         }
 
         void IFavoriteStore.Delete(string name)

@@ -627,10 +627,10 @@ using PCSWMM;
 							if (this.selectedField.Expression != null && this.selectedField.Expression.Expression != null)
 							{
 								TaskDialog gclass = new TaskDialog(this);
-								gclass.method_8(0, Resources.remove48, Localizer2.GetLocalizedString("1448"), string.Format(Localizer2.GetLocalizedString("1037"), this.cmbAttribute.Text));
-								gclass.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(Localizer2.GetLocalizedString("1041"), this.cmbAttribute.Text));
-								gclass.method_9(this.Text, null, default(TaskDialogButtons), 0);
-								if (gclass.method_11() == 0)
+								gclass.AddButtonWithDetail(0, Resources.remove48, Localizer2.GetLocalizedString("1448"), string.Format(Localizer2.GetLocalizedString("1037"), this.cmbAttribute.Text));
+								gclass.AddButtonWithDetail(1, Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(Localizer2.GetLocalizedString("1041"), this.cmbAttribute.Text));
+								gclass.ConfigureDialog(this.Text, null, default(TaskDialogButtons), 0);
+								if (gclass.ShowDialog() == 0)
 								{
 									this.selectedField.class261_0 = null;
 									this.selectedField.Expression = null;
@@ -891,7 +891,7 @@ using PCSWMM;
 		{
 			FormMain formMain_ = AppContext.MainForm;
 			bool isKnownLayer = formMain_.IsKnownLayerName(layerVector.Name);
-			List<ColumnInfo2> columns = formMain_.GIStable.method_63(layerVector, true, true);
+			List<ColumnInfo2> columns = formMain_.GIStable.GetFieldsForLayer(layerVector, true, true);
 			Dictionary<string, int> columnIndexes = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 			int index;
 			// Extra pending fields are added only when their new name is not already a layer

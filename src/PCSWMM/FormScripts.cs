@@ -113,7 +113,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 
     private void pnlHeader_Paint(object sender, PaintEventArgs e)
     {
-        if (gclass280_0.gcontrol11_0 == null)
+        if (tab.gcontrol11_0 == null)
         {
             return;
         }
@@ -298,7 +298,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     {
         // Nothing is rebuilt unless the size has changed or the bar no longer matches the
         // requested icon size. This prevents a rebuild on every resize event.
-        if (Width == lastMainSplit && Height == lastHeight && gclass280_0.gcontrol11_0.IsToolbarIconSize(barControls, iconSize))
+        if (Width == lastMainSplit && Height == lastHeight && tab.gcontrol11_0.IsToolbarIconSize(barControls, iconSize))
         {
             return;
         }
@@ -507,8 +507,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     {
         // The bar is detached from any previous parent before it is added, so it is never hosted
         // twice. It is then pinned to the top-right corner with a 1-pixel inset.
-        gclass113_0.Parent?.Controls.Remove(gclass113_0);
-        tabStrip.Controls.Add(gclass113_0);
-        gclass113_0.Location = new Point(tabStrip.Width - gclass113_0.Width - 1, 1);
+        optionsToolbar.Parent?.Controls.Remove(optionsToolbar);
+        tabStrip.Controls.Add(optionsToolbar);
+        optionsToolbar.Location = new Point(tabStrip.Width - optionsToolbar.Width - 1, 1);
     }
 }

@@ -62,7 +62,7 @@ namespace PCSWMM
             this.setText();
             this.formMain = mainForm;
             this.Owner = (Form) mainForm;
-            FormMain.smethod_37((Form) this);
+            FormMain.ApplyButtonTheme((Form) this);
             if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
                 this.lblTitle.Font = new Font(this.Font.Name, this.Font.Size, FontStyle.Bold);
             LayoutHelpers.AlignRightOf(this.barLayer, this.cmbLayer);
@@ -189,7 +189,7 @@ namespace PCSWMM
             int index = 0;
             // Scans for the stored layer name, ignoring case and surrounding spaces; with no match
             // the combo box keeps its default.
-            while (index < this.cmbLayer.items.method_2() && !AppHelpers.EqualsIgnoreCaseTrimmed(this.cmbLayer.items.method_10(index).method_0(), this.formMain.gclass1_0.string_131))
+            while (index < this.cmbLayer.items.method_2() && !AppHelpers.EqualsIgnoreCaseTrimmed(this.cmbLayer.items.method_10(index).GetText(), this.formMain.gclass1_0.string_131))
                 ++index;
             if (index < this.cmbLayer.items.method_2())
                 this.cmbLayer.SelectedIndex(index);
@@ -212,7 +212,7 @@ namespace PCSWMM
         {
             // The current layer is used when it is an ARM subcatchment layer; otherwise the
             // standard subcatchment layer is taken by name.
-            if (this.formMain.method_11().method_3(this.formMain.GetCurrentLayer()))
+            if (this.formMain.GetRunoffSettings().IsSubcatchmentLayer(this.formMain.GetCurrentLayer()))
             {
                 this.subcatchLayer = (TGIS_LayerVector) this.formMain.GetCurrentLayer();
                 this.isArmSubcatchments = true;
@@ -236,9 +236,9 @@ namespace PCSWMM
         {
             // Both checks of this state object stop the run and hand off to its method_40, so
             // nothing is computed or written.
-            if (this.formMain.method_6().method_0() || this.formMain.method_6().method_1())
+            if (this.formMain.GetRealtimeRunManager().method_0() || this.formMain.GetRealtimeRunManager().method_1())
             {
-                this.formMain.method_6().method_40();
+                this.formMain.GetRealtimeRunManager().method_40();
             }
             else
             {
@@ -398,9 +398,9 @@ namespace PCSWMM
             // means a preview already exists and this click writes it to the model.
             if (this.btnAnalyze.Text == AppConstants.ErrorDialogTitle)
             {
-                if (this.formMain.method_6().method_0() || this.formMain.method_6().method_1())
+                if (this.formMain.GetRealtimeRunManager().method_0() || this.formMain.GetRealtimeRunManager().method_1())
                 {
-                    this.formMain.method_6().method_40();
+                    this.formMain.GetRealtimeRunManager().method_40();
                 }
                 else
                 {
@@ -502,9 +502,9 @@ namespace PCSWMM
         {
             // Unlike Apply and Analyze, Copy and Report only test method_0, so they still work
             // when only method_1 holds.
-            if (this.formMain.method_6().method_0())
+            if (this.formMain.GetRealtimeRunManager().method_0())
             {
-                this.formMain.method_6().method_40();
+                this.formMain.GetRealtimeRunManager().method_40();
             }
             else
             {
@@ -518,9 +518,9 @@ namespace PCSWMM
 
         private void btnReport_Click(object sender, EventArgs e)
         {
-            if (this.formMain.method_6().method_0())
+            if (this.formMain.GetRealtimeRunManager().method_0())
             {
-                this.formMain.method_6().method_40();
+                this.formMain.GetRealtimeRunManager().method_40();
             }
             else
             {
@@ -569,7 +569,7 @@ namespace PCSWMM
             ShapeSelection selection = new ShapeSelection(this.grid, this.chkCenterSelection.Checked, false, (Action) null);
             if (this.isArmSubcatchments)
             {
-                selection.ProcessSelectedShapes(new Func<ListViewItem, TGIS_Shape>(this.formMain.method_11().GetShape), this.subcatchLayer, null);
+                selection.ProcessSelectedShapes(new Func<ListViewItem, TGIS_Shape>(this.formMain.GetRunoffSettings().GetShape), this.subcatchLayer, null);
             }
             else
             {
@@ -596,7 +596,7 @@ namespace PCSWMM
                 // Column 0 holds the entity name, and the lookup depends on the target: ARM
                 // subcatchments and ordinary subcatchments are looked up through different
                 // objects.
-                TGIS_Shape shape = !this.isArmSubcatchments ? this.formMain.gclass27_0.method_55(shapeId) : this.formMain.method_11().method_17(shapeId);
+                TGIS_Shape shape = !this.isArmSubcatchments ? this.formMain.gclass27_0.method_55(shapeId) : this.formMain.GetRunoffSettings().GetShape(shapeId);
                 // A name with no matching shape is not written; it is collected and logged once
                 // after the loop, and the progress counter does not advance for it.
                 if (shape == null)

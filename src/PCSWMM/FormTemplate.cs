@@ -86,11 +86,11 @@ using PCSWMM;
 					{
 						// The model check runs twice. The first call gives the user a chance to
 						// satisfy it, and the second aborts if that did not happen.
-						if (!this.mainForm.ModelBridge.method_0())
+						if (!this.mainForm.ModelBridge.IsModified())
 						{
 							MapControl.smethod_21(this, this.CdCommand);
 						}
-						if (!this.mainForm.ModelBridge.method_0())
+						if (!this.mainForm.ModelBridge.IsModified())
 						{
 							return;
 						}
@@ -467,11 +467,11 @@ using PCSWMM;
 					}
 				}
 			}
-			else if (formMain.gclass309_0 != null && formMain.gclass309_0.method_8())
+			else if (formMain.radarDataManager != null && formMain.radarDataManager.HasShapeFile())
 			{
-				if (File.Exists(formMain.gclass309_0.OutputPath))
+				if (File.Exists(formMain.radarDataManager.OutputPath))
 				{
-					list.Add(formMain.gclass309_0.OutputPath);
+					list.Add(formMain.radarDataManager.OutputPath);
 				}
 			}
 			else if (formMain.gclass1_0 != null && formMain.gclass1_0.bool_7 && File.Exists(formMain.gclass1_0.string_107))

@@ -77,7 +77,7 @@ namespace PCSWMM
                 this.Owner = (Form)formMain;
             }
 
-            AppHelpers.ConfigureDialog(this, btnApply, btnClose, new Action<System.Windows.Forms.Form>(FormMain.smethod_37));
+            AppHelpers.ConfigureDialog(this, btnApply, btnClose, new Action<System.Windows.Forms.Form>(FormMain.ApplyButtonTheme));
 
             if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
             {
@@ -389,7 +389,7 @@ namespace PCSWMM
                     updateMeasures = formMain.IsSwmmEngine() && this.layerIndex == 0;
                     // updateMeasures is also forced on when method_3 accepts the target layer,
                     // even for layers that have no area fields.
-                    if (formMain.method_11().method_3(targetLayer))
+                    if (formMain.GetRunoffSettings().IsSubcatchmentLayer(targetLayer))
                     {
                         updateMeasures = true;
                     }

@@ -20,7 +20,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			AppHelpers.WriteRegistryObject(GraphSection, GeneralGroup, ShowFnPanelSetting, GetHideFunctionPanel());
 			AppHelpers.WriteRegistryObject(GraphSection, GeneralGroup, ShowScenariosSetting, IsShowScenariosChecked());
 			AppHelpers.WriteRegistryObject(GraphSection, GeneralGroup, ShowEventAnnotationsSetting, HasEvents);
-			AppHelpers.WriteRegistryObject(GraphSection, GeneralGroup, ShowEventTitleSetting, EventsManager.ncommand_11.Checked);
+			AppHelpers.WriteRegistryObject(GraphSection, GeneralGroup, ShowEventTitleSetting, EventsManager.ClearTitleCommand.Checked);
 			AppHelpers.WriteRegistryObject(GraphSection, GeneralGroup, ShowErrorAnnotationSetting, GetIsDeriveEnabled());
 			AppHelpers.WriteRegistryObject(GraphSection, GeneralGroup, ShowObjectiveSetting, ForceRedraw);
 			AppHelpers.WriteRegistryInt(GraphSection, GeneralGroup, EditTabName, editControl.GetSelectedIndex());
@@ -70,9 +70,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, GridBandsKey, gclass69_0.Properties.GridBands.ToString());
 			value = gclass69_0.Properties.MinorTicks.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, MinorTicksKey, value);
-			value = gclass69_0.lineType_0.ToString();
+			value = gclass69_0.DefaultLineType.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, DefaultLineStyleSetting, value);
-			value = gclass69_0.pointType_0.ToString();
+			value = gclass69_0.DefaultPointType.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, DefaultPointStyleSetting, value);
 		}
 		catch (Exception ex)
@@ -592,7 +592,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	{
 		// This is true only when scenarios are shown, method_636 returns true, and both type
 		// strings start with the last-run prefix.
-		if (IsShowScenariosChecked() && mainForm.method_636() && first.StartsWith(AppConstants.LastRunMessage) && second.StartsWith(AppConstants.LastRunMessage))
+		if (IsShowScenariosChecked() && mainForm.IsEpanetEngine() && first.StartsWith(AppConstants.LastRunMessage) && second.StartsWith(AppConstants.LastRunMessage))
 		{
 			return true;
 		}
@@ -655,7 +655,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		storageFn.SetSeriesList(seriesItems);
 		editControl.RefreshLocationLists(seriesItems);
 		patternCreator.RefreshPatternSources();
-		this.EventsManager.method_61(seriesItems);
+		this.EventsManager.LoadSeriesList(seriesItems);
 		treatmentPanel.SetSeriesItems(seriesItems);
 		FillScatterOptions(seriesItems);
 		data.LoadSeries(seriesItems);

@@ -69,20 +69,20 @@ internal class LayerLinks
 			{
 				return;
 			}
-			FileType fileType = mainForm.GetContext().method_1();
+			FileType fileType = mainForm.GetContext().GetSelectedFile();
 			if (fileType != null)
 			{
 				GetOrAddGroup(layer, fileType, category, false).AddMatchingFunctions(fileType, category);
 			}
-			FileType fileType2 = mainForm.GetContext().method_3(mainForm.gclass1_0.string_115);
+			FileType fileType2 = mainForm.GetContext().FindByPath(mainForm.gclass1_0.string_115);
 			if (fileType2 != null)
 			{
 				GetOrAddGroup(layer, fileType2, category, false).AddMatchingFunctions(fileType2, category);
 			}
 		}
-		else if (mainForm.method_11().method_3(layer))
+		else if (mainForm.GetRunoffSettings().IsSubcatchmentLayer(layer))
 		{
-			FileType fileType3 = mainForm.GetContext().method_3(mainForm.gclass1_0.string_114);
+			FileType fileType3 = mainForm.GetContext().FindByPath(mainForm.gclass1_0.string_114);
 			if (fileType3 != null)
 			{
 				string category2 = global::AppConstants.OpenMenuLabel;

@@ -259,9 +259,9 @@ public class LinkToSelection : MyPopup
 			// The popup is closed before the graph is rebuilt. The layerLinks list built here,
 			// with its current IsChecked flags, is handed to the graph.
 			ClosePopup();
-			if (!formMain.gclass280_2.Visible)
+			if (!formMain.draggableTab3.Visible)
 			{
-				formMain.gclass280_2.method_7();
+				formMain.draggableTab3.Activate();
 			}
 			formMain.Graph.ResetSelectedTab();
 			formMain.Graph.RebuildGraphAsync(layerLinks);

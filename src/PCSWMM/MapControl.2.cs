@@ -29,14 +29,14 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             {
                 // The viewer takes focus only when gclass280_0 is not selected and this control
                 // does not already contain focus.
-                if (!mainForm.gclass280_0.IsSelected && !ContainsFocus)
+                if (!mainForm.draggableTab1.IsSelected && !ContainsFocus)
                     GisViewer.Focus();
 
                 // In DropDown arrow style the whole button runs the clipboard action, and no popup
                 // is offered.
                 if (clipboardCommand.Properties.ShowArrowStyle == ShowArrowStyle.DropDown)
                 {
-                    mainForm.method_526();
+                    mainForm.RunFocusedClipboardAction();
                     return;
                 }
                 // The cursor is converted to the parent's client space because VisualState.Bounds
@@ -46,7 +46,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                 int arrowX = clipboardCommand.VisualState.Bounds.Right - StyledToolbar.ArrowWidth;
                 if (cursorX < arrowX)
                 {
-                    mainForm.method_526();
+                    mainForm.RunFocusedClipboardAction();
                     return;
                 }
                 else if (cursorX >= arrowX)  //clicked on arrow
@@ -67,19 +67,19 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
         private void OnUndoEditClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            mainForm.method_427();
+            mainForm.UndoLastEdit();
         }
 
         private void OnShapeUnionClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-           mainForm.method_518();
+           mainForm.ShowShapeUnionDialog();
         }
 
         private void OnSplitCommandClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             // Validation runs first, and the edit mode is set to Split only when it is accepted.
             if (ValidateSplitLayer())
-                mainForm.method_425(EditModes.Split);
+                mainForm.SetEditMode(EditModes.Split);
         }
 
 
@@ -97,9 +97,9 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                 List<long> selectedIds = null;
                 // When the active layer is not vector, layer stays null and the "nothing selected"
                 // message is shown.
-                if (mainForm.method_19() is TGIS_LayerVector)
+                if (mainForm.GetCurrentLayer() is TGIS_LayerVector)
                 {
-                    layer = mainForm.method_19() as TGIS_LayerVector;
+                    layer = mainForm.GetCurrentLayer() as TGIS_LayerVector;
                     selectedIds = AppHelpers.GetSelectedShapeIds(layer);
 
                 }
@@ -111,10 +111,10 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                         FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("1347"), MessageBoxIcon.Hand);
                         closeSplitCommand.Checked = false;
                     }
-                    else if ((int)defaultShapeType != 16 || FormShapeSplit.CheckSplitAllowed(mainForm.method_498(layer.Name)))
+                    else if ((int)defaultShapeType != 16 || FormShapeSplit.CheckSplitAllowed(mainForm.GetLayerNameIndex(layer.Name)))
                     {
                         // method_478 runs before the split panel is shown for the layer.
-                        mainForm.method_478();
+                        mainForm.StartSplitMode();
                         ShowSplitPanel(layer);
                         return true;
                     }
@@ -149,7 +149,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
         /// </summary>
         private void ShowLayerPropertiesPopup()
         {
-            if (!mainForm.GIStable.method_53())
+            if (!mainForm.GIStable.TryCommitGridEdit())
             {
                 return;
             }
@@ -159,19 +159,19 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                 {
                     return;
                 }
-                Nevron.UI.WinForm.Controls.NPopup NPopup = mainForm.method_809(this);
-                if (mainForm.method_635() && mainForm.mapControl_0.AnimateControl.Visible && mainForm.method_19() != null)
+                Nevron.UI.WinForm.Controls.NPopup NPopup = mainForm.CreatePopup(this);
+                if (mainForm.IsSwmmEngine() && mainForm.MapPanel.AnimateControl.Visible && mainForm.GetCurrentLayer() != null)
                 {
                     // The name match ignores case and surrounding spaces, so " 2D Cells " also
                     // counts.
-                    bool isCellLayer = mainForm.method_10().bool_4 && AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.method_19().Name, "2D cells");
-                    if (mainForm.method_236(mainForm.method_19().Name) | isCellLayer)
+                    bool isCellLayer = mainForm.GetMeshBuilder().bool_4 && AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.GetCurrentLayer().Name, "2D cells");
+                    if (mainForm.IsKnownLayerName(mainForm.GetCurrentLayer().Name) | isCellLayer)
                     {
-                        if (FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("2301"), mainForm.method_19().Name), MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.No)
+                        if (FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("2301"), mainForm.GetCurrentLayer().Name), MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.No)
                         {
                             return;
                         }
-                        mainForm.method_295(true);
+                        mainForm.ToggleMeasureMode(true);
                     }
                 }
                 LayerProperties layerProperties = new LayerProperties();
@@ -337,7 +337,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
         {
             try
             {
-                if (this.mainForm.method_4() != null && this.mainForm.gclass1_0 != null)
+                if (this.mainForm.GetActiveProject() != null && this.mainForm.gclass1_0 != null)
                 {
                     FormSelectByAngle formSelectByAngle = new FormSelectByAngle(this.mainForm);
                     formSelectByAngle.ShowDialog();
@@ -366,14 +366,14 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             bool hasSelection = false;
             bool isActive = false;
             
-            bool hasNetwork = this.mainForm.method_635() || this.mainForm.method_636();
+            bool hasNetwork = this.mainForm.IsSwmmEngine() || this.mainForm.IsEpanetEngine();
             TGIS_LayerVector layer;
             if (this.mainForm.method_452(out layer))
             {
                 hasLayer = true;
                 hasSelection = AppHelpers.GetSelectedShapeIds(layer).Count > 0;
                 isActive = layer.Active;
-                isLocked = this.mainForm.method_346(this.mainForm.method_19().Name);
+                isLocked = this.mainForm.ContainsLayerName(this.mainForm.GetCurrentLayer().Name);
             }
             ncommand_68.Enabled = ((!this.GisViewer.IsEmpty & hasLayer) & isActive && !isLocked);
             ncommand_69.Enabled = (isActive & (hasSelection && !isLocked));
@@ -426,7 +426,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                 }
                 if (layers.Count == 1)
                 {
-                    mainForm.method_523(layers);
+                    mainForm.DeleteLayerShapes(layers);
                 }
                 else if (ConfirmDeleteAcrossLayers(out deselectOthers))
                 {
@@ -436,11 +436,11 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                     {
                         DeselectUnlockedLayers(layers);
                         layers = CollectSelectedLayers();
-                        mainForm.method_523(layers);
+                        mainForm.DeleteLayerShapes(layers);
                     }
                     else
                     {
-                        mainForm.method_523(layers);
+                        mainForm.DeleteLayerShapes(layers);
                     }
                 }
             }
@@ -457,7 +457,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
         private List<TGIS_LayerVector> CollectSelectedLayers()
         {
             List<TGIS_LayerVector> list = new List<TGIS_LayerVector>();
-            foreach (string item in mainForm.method_190())
+            foreach (string item in mainForm.GetLayerNames())
             {
                 TGIS_LayerVector layer = VectorLayerExtensions.FindLayerByName(GisViewer, item) as TGIS_LayerVector;
                 if (layer != null)
@@ -466,7 +466,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                 }                
             }
             TGIS_LayerVector extraLayer;
-            if (mainForm.method_635() && mainForm.method_11().imethod_10(out extraLayer))
+            if (mainForm.IsSwmmEngine() && mainForm.GetRunoffSettings().imethod_10(out extraLayer))
             {
                 list.Add(extraLayer);
             }
@@ -477,7 +477,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
         {
             foreach (TGIS_LayerVector current in layers)
             {
-                if (!mainForm.method_11().IsSubcatchmentSelected(current.Name) && !mainForm.method_236(current.Name))
+                if (!mainForm.GetRunoffSettings().IsSubcatchmentSelected(current.Name) && !mainForm.IsKnownLayerName(current.Name))
                 {
                     current.DeselectAll();
                 }
@@ -495,12 +495,12 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             TaskDialog taskDialog = new TaskDialog(mainForm);
             string text = ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("1326"), false);
             string text2 = ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("10267"), false);
-            taskDialog.method_8(0, null, text, text2);
+            taskDialog.AddButtonWithDetail(0, null, text, text2);
             text = Localizer2.GetLocalizedString("10268");
             text2 = Localizer2.GetLocalizedString("10269");
-            taskDialog.method_8(1, null, text, text2);
-            taskDialog.method_9(ncommand_70.Properties.Text, null, TaskDialogButtons.Cancel, 0);
-            int choice = taskDialog.method_11();
+            taskDialog.AddButtonWithDetail(1, null, text, text2);
+            taskDialog.ConfigureDialog(ncommand_70.Properties.Text, null, TaskDialogButtons.Cancel, 0);
+            int choice = taskDialog.ShowDialog();
             if (choice == 0)
             {
                 deselectOthers = true;
@@ -510,17 +510,17 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
         private void OnDeselectOtherLayersClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            ViewerExtensions.DeselectOtherVectorLayers(GisViewer, mainForm.method_19());
+            ViewerExtensions.DeselectOtherVectorLayers(GisViewer, mainForm.GetCurrentLayer());
         }
 
         private void OnOpenDisplayDialogAllClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            mainForm.method_661();
+            mainForm.OpenDisplayDialogAll();
         }
 
         private void OnOpenDisplayDialogClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            mainForm.method_660();
+            mainForm.OpenDisplayDialog();
         }
 
         /// <summary>
@@ -565,12 +565,12 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
         private void OnChooseProfileClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            mainForm.dhgl_0.ShowChooseProfileDialog();
+            mainForm.HydraulicPanel.ShowChooseProfileDialog();
         }
 
         private void OnSaveSelectionClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            mainForm.method_530();
+            SelectionStore.SaveCurrentSelection();
         }
 
         private void OnDhglOptionsClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
@@ -582,12 +582,12 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
         private void OnExportImageClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            mainForm.method_281();
+            mainForm.ExportImage();
         }
 
         private void OnPreferencesClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            mainForm.method_554(true, false, false);
+            mainForm.ShowPreferences(true, false, false);
         }
 
         private void OnCoordinateSystemClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
@@ -612,7 +612,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             bool result;
             try
             {
-                if (mainForm.method_42())
+                if (mainForm.HasGeoreferenceOwner())
                 {
                     FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("9101"), MessageBoxIcon.Hand);
                     result = false;
@@ -649,13 +649,13 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                         if (isLayerRequest)
                         {
                             TaskDialog layerDialog = new TaskDialog(mainForm);
-                            layerDialog.method_8(0, null, Localizer2.GetLocalizedString("4653") + " " + Localizer2.GetLocalizedString("6210").ToLower(), string.Format(Localizer2.GetLocalizedString("886"), mainForm.method_627(coordinateSystem)));
-                            layerDialog.method_8(1, null, Localizer2.GetLocalizedString("887"), string.Format(Localizer2.GetLocalizedString("8472"), mainForm.method_627(FormDefaults.GetCoordinateSystem())));
-                            layerDialog.method_10(null, Localizer2.GetLocalizedString("7955"), mainForm.method_627(coordinateSystem), TaskDialogButtons.Cancel, 0);
-                            layerDialog.method_6(Localizer2.GetLocalizedString("2051"));
+                            layerDialog.AddButtonWithDetail(0, null, Localizer2.GetLocalizedString("4653") + " " + Localizer2.GetLocalizedString("6210").ToLower(), string.Format(Localizer2.GetLocalizedString("886"), mainForm.GetCsDescription(coordinateSystem)));
+                            layerDialog.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("887"), string.Format(Localizer2.GetLocalizedString("8472"), mainForm.GetCsDescription(FormDefaults.GetCoordinateSystem())));
+                            layerDialog.ConfigureDialogWithDetails(null, Localizer2.GetLocalizedString("7955"), mainForm.GetCsDescription(coordinateSystem), TaskDialogButtons.Cancel, 0);
+                            layerDialog.SetVerificationText(Localizer2.GetLocalizedString("2051"));
 
-                            int choice = layerDialog.method_11();
-                            applyToAll = layerDialog.method_0();
+                            int choice = layerDialog.ShowDialog();
+                            applyToAll = layerDialog.VerificationChecked;
                             if (choice == 2)
                             {
                                 result = false;
@@ -678,13 +678,13 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                             if (value)
                             {
                                 TaskDialog defaultDialog = new TaskDialog(mainForm);
-                                defaultDialog.method_8(0, null, Localizer2.GetLocalizedString("884"), string.Format(Localizer2.GetLocalizedString("876"), mainForm.method_627(coordinateSystem)));
-                                defaultDialog.method_8(1, null, Localizer2.GetLocalizedString("7967"), string.Format(Localizer2.GetLocalizedString("877"), mainForm.method_627(FormDefaults.GetCoordinateSystem())));
-                                defaultDialog.method_10(null, Localizer2.GetLocalizedString("879"), string.Empty, TaskDialogButtons.Cancel, 0);
-                                defaultDialog.method_6(Localizer2.GetLocalizedString("62"));
-                                int choice2 = defaultDialog.method_11();
+                                defaultDialog.AddButtonWithDetail(0, null, Localizer2.GetLocalizedString("884"), string.Format(Localizer2.GetLocalizedString("876"), mainForm.GetCsDescription(coordinateSystem)));
+                                defaultDialog.AddButtonWithDetail(1, null, Localizer2.GetLocalizedString("7967"), string.Format(Localizer2.GetLocalizedString("877"), mainForm.GetCsDescription(FormDefaults.GetCoordinateSystem())));
+                                defaultDialog.ConfigureDialogWithDetails(null, Localizer2.GetLocalizedString("879"), string.Empty, TaskDialogButtons.Cancel, 0);
+                                defaultDialog.SetVerificationText(Localizer2.GetLocalizedString("62"));
+                                int choice2 = defaultDialog.ShowDialog();
                                 setAsDefault = (choice2 == 0);
-                                if (defaultDialog.method_0() && (choice2 == 0 || choice2 == 1))
+                                if (defaultDialog.VerificationChecked && (choice2 == 0 || choice2 == 1))
                                 {
                                     AppHelpers.WriteRegistryObject(null, "General", CheckCsLabel, false);
                                     AppHelpers.WriteRegistryObject(null, "General", SetDefaultCsLabel, setAsDefault);
@@ -728,7 +728,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                             }
                             if (changed && this.GisViewer.CS.IsSame(coordinateSystem))
                             {
-                                mainForm.method_771();
+                                mainForm.RefreshViewer();
                             }
                         }
                         else if (CoordinateHelper.IsProjectedOrGeographic(coordinateSystem))
@@ -750,8 +750,8 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                             {
                                 // The viewer is switched to an unknown system before the user is
                                 // asked, whatever the answer.
-                                mainForm.method_620(new TGIS_CSUnknownCoordinateSystem());
-                                text = Localizer2.GetLocalizedString("2312") + text + string.Format(Localizer2.GetLocalizedString("2313"), mainForm.method_627(coordinateSystem));
+                                mainForm.SetCoordinateSystem(new TGIS_CSUnknownCoordinateSystem());
+                                text = Localizer2.GetLocalizedString("2312") + text + string.Format(Localizer2.GetLocalizedString("2313"), mainForm.GetCsDescription(coordinateSystem));
                                 if (FormMessage.ShowTextWithKindAndIcon(text, MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
                                 {
                                     // This loop checks only the system, not Path, so any layer
@@ -775,15 +775,15 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                                 }
                             }
                         }
-                        mainForm.method_623(coordinateSystem);
+                        mainForm.ChangeCoordinateSystem(coordinateSystem);
                         if (coordinateSystem is TGIS_CSUnknownCoordinateSystem)
                         {
-                            mainForm.method_619(mapUnits, true);
+                            mainForm.SetMapUnits(mapUnits, true);
                         }
                         else
                         {
-                            mainForm.method_625();
-                            mainForm.method_619(mapUnits, false);
+                            mainForm.SyncUnitsWithCs();
+                            mainForm.SetMapUnits(mapUnits, false);
                         }
                         result = true;
                     }
@@ -803,7 +803,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
         private void OnTimeSeriesCommandClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            if (!mainForm.bool_33)
+            if (!mainForm.IsToolsBrowserShown)
             {
                 return;
             }
@@ -812,13 +812,13 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
         private void OnSelectDialogClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            mainForm.method_529();
+            mainForm.ShowSelectDialog();
             RefreshCommandStatesFromForm();
         }
 
         private void OnDeleteSelectionClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            this.mainForm.method_491();
+            this.mainForm.DeleteSelection();
             this.RefreshCommandStatesFromForm();
         }
 
@@ -842,7 +842,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
         {
             try
             {
-                if (!mainForm.GIStable.method_53())
+                if (!mainForm.GIStable.TryCommitGridEdit())
                 {
                     return;
                 }
@@ -851,7 +851,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                     return;
                 }
                 mainForm.tgis_Extent_0 = GisViewer.VisibleExtent;
-                Nevron.UI.WinForm.Controls.NPopup NPopup = this.mainForm.method_809(this);
+                Nevron.UI.WinForm.Controls.NPopup NPopup = this.mainForm.CreatePopup(this);
                 ExtentManager extentManager = new ExtentManager(this.mainForm);
                 // The gallery height must be applied before the popup size is read from
                 // extentManager.Size.
@@ -874,7 +874,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                 {
                     TGIS_Extent tGIS_Extent = extentManager.pendingExtent;
                     extentManager.CancelBackgroundWork();
-                    this.mainForm.method_515(true, tGIS_Extent );
+                    this.mainForm.RestoreExtent(true, tGIS_Extent);
                 }
                 extentManager = null;
             }
@@ -895,18 +895,18 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
         private void OnNextExtentClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            this.mainForm.method_552();
+            this.mainForm.IncrementBusyDepth();
             this.RefreshCommandStatesFromForm();
         }
 
         private void OnPreviousExtentClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            this.mainForm.method_551();
+            this.mainForm.DecrementBusyDepth();
             this.RefreshCommandStatesFromForm();
         }
         private void ncommand_21_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            mainForm.method_476();
+            mainForm.RunPeriodicUpdate();
          
         }
 
@@ -956,7 +956,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             this.ncommand_23.Checked = false;
             this.ncommand_24.Checked = false;
             this.ncommand_25.Checked = false;
-            this.mainForm.method_476();
+            this.mainForm.RunPeriodicUpdate();
         }
         private void ncommand_23_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
@@ -965,7 +965,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             this.ncommand_23.Checked = true;
             this.ncommand_24.Checked = false;
             this.ncommand_25.Checked = false;
-            this.mainForm.method_476();
+            this.mainForm.RunPeriodicUpdate();
         }
         private void ncommand_24_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
@@ -974,7 +974,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             this.ncommand_23.Checked = false;
             this.ncommand_24.Checked = true;
             this.ncommand_25.Checked = false;
-            this.mainForm.method_476();
+            this.mainForm.RunPeriodicUpdate();
         }
         private void ncommand_25_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
@@ -983,7 +983,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             this.ncommand_23.Checked = false;
             this.ncommand_24.Checked = false;
             this.ncommand_25.Checked = true;
-            this.mainForm.method_476();
+            this.mainForm.RunPeriodicUpdate();
         }
 
         /// <summary>

@@ -187,7 +187,7 @@ namespace PCSWMM
             openFileDialog.Filter = Localizer2.GetLocalizedString("4773") + "|" + Localizer2.GetLocalizedString("1647");
             // Slot 25 in the main form's settings holds the last folder used for table files; it
             // seeds the dialog here and is written back on success.
-            openFileDialog.InitialDirectory = mainForm.method_5().method_5(25);
+            openFileDialog.InitialDirectory = mainForm.locationPaths.GetPath(25);
             openFileDialog.Multiselect = false;
             // CheckFileExists is off so the user can name a file that does not exist yet;
             // IsVisible creates it later.
@@ -197,7 +197,7 @@ namespace PCSWMM
             if (openFileDialog.ShowDialog() != DialogResult.Cancel)
             {
                 result = openFileDialog.FileName;
-                mainForm.method_5().method_6(25, Path.GetDirectoryName(openFileDialog.FileName));
+                mainForm.locationPaths.SetPath(25, Path.GetDirectoryName(openFileDialog.FileName));
             }
             openFileDialog.Dispose();
             return result;

@@ -18,7 +18,7 @@ namespace PCSWMM
 		public int NumUpLinks;
 		public int NumDownLinks;
 		internal bool Is2DNode =>
-			AppContext.MainForm.method_10().bool_4 && (this.Data[4] == "2D" || this.Data[4] == "2D_In" || this.Data[4] == "2D_OUT");
+			AppContext.MainForm.GetMeshBuilder().bool_4 && (this.Data[4] == "2D" || this.Data[4] == "2D_In" || this.Data[4] == "2D_OUT");
 
 		public TBaseNode()
 		{
@@ -198,7 +198,7 @@ namespace PCSWMM
 				link = Links[i];
 				// Under the SWMM engine with the 2D option on, type-8 links tagged "2D" are never
 				// reported as incoming.
-				if (mainForm.IsSwmmEngine() && link.ObjType == 8 && mainForm.method_10().bool_4 && link.Data[4] == "2D")
+				if (mainForm.IsSwmmEngine() && link.ObjType == 8 && mainForm.GetMeshBuilder().bool_4 && link.Data[4] == "2D")
 				{
 					continue;
 				}

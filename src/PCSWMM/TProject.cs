@@ -308,14 +308,14 @@ namespace PCSWMM
                     if (isCleared)
                     {
                         mainForm.gclass27_0.method_0("IB_", oldName);
-                        mainForm.method_12().RemoveScenario(oldName);
-                        mainForm.method_10().method_258(oldName);
+                        mainForm.GetErosionLabels().RemoveScenario(oldName);
+                        mainForm.GetMeshBuilder().method_258(oldName);
                     }
                     else
                     {
                         mainForm.gclass27_0.method_3("IB_", oldName, newName);
-                        mainForm.method_12().RenameScenario(oldName, newName);
-                        mainForm.method_10().method_259(oldName, newName);
+                        mainForm.GetErosionLabels().RenameScenario(oldName, newName);
+                        mainForm.GetMeshBuilder().method_259(oldName, newName);
                     }
 
                     if (refreshFields) mainForm.gclass27_0.method_4();
@@ -1066,7 +1066,7 @@ namespace PCSWMM
         private void RenameRunoffOutlets(TranslationTables renames)
         {
             bool isCurrent = IsCurrentProject;
-            RunoffSettings runoffSettings = AppContext.MainForm.method_11();
+            RunoffSettings runoffSettings = AppContext.MainForm.GetRunoffSettings();
             if (!isCurrent) return;
 
             if (renames.Translations.Count == 0 || !runoffSettings.IsEnabled() || !runoffSettings.TryGetLayer(out TatukGIS.NDK.TGIS_LayerVector layer)) return;
@@ -1243,7 +1243,7 @@ namespace PCSWMM
         {
             List<TObject> links = new List<TObject>();
 
-            bool skip2D = AppContext.MainForm.method_10().bool_4;
+            bool skip2D = AppContext.MainForm.GetMeshBuilder().bool_4;
             foreach (TObject link in Lists[8].Values)
             {
                 if (skip2D && ShapeExtensions.IsAny2DTag(link)) continue;
@@ -1831,7 +1831,7 @@ namespace PCSWMM
             for (int listIndex = 8; listIndex <= 12; listIndex++)
             {
                 skip = false;
-                if (skip2D && listIndex == 8) skip = AppContext.MainForm.method_10().bool_4;
+                if (skip2D && listIndex == 8) skip = AppContext.MainForm.GetMeshBuilder().bool_4;
                 AddIndexEntries(listIndex, index, skip);
             }
 
@@ -1844,7 +1844,7 @@ namespace PCSWMM
             for (int listIndex = 4; listIndex <= 7; listIndex++)
             {
                 skip = false;
-                if (skip2D && listIndex == 4) skip = AppContext.MainForm.method_10().bool_4;
+                if (skip2D && listIndex == 4) skip = AppContext.MainForm.GetMeshBuilder().bool_4;
                 AddIndexEntries(listIndex, index, skip);
             }
             return index;
@@ -2011,7 +2011,7 @@ namespace PCSWMM
         /// </summary>
         public string[] GetNodeIds(bool includeSubcatchments)
         {
-            List<string> ids = new List<string> { FormMain.string_28, FormMain.string_27 };
+            List<string> ids = new List<string> { FormMain.commandLabel, FormMain.commandEllipsisLabel };
             if (Lists[4].Count + Lists[3].Count > 1000) ids.Add(FormMain.StatusLabelSuffix());
             else
             {
@@ -2035,7 +2035,7 @@ namespace PCSWMM
         }
         public string[] GetSubcatchIds()
         {
-            List<string> ids = new List<string> { FormMain.string_28, FormMain.string_27 };
+            List<string> ids = new List<string> { FormMain.commandLabel, FormMain.commandEllipsisLabel };
             if (Lists[3].Count > 1000) ids.Add(FormMain.StatusLabelSuffix());
             else
             {
@@ -2171,7 +2171,7 @@ namespace PCSWMM
         internal override bool IsIdUsed(string id)
         {
             if (Lists[3].ContainsKey(id)) return true;
-            if (AppContext.MainForm.struct37_0[0].method_13(id)) return true;
+            if (AppContext.MainForm.shapeNameIndexes[0].Contains(id)) return true;
             return false;
         }
         public override bool IsIdUsedAnywhere(string id)
@@ -2182,7 +2182,7 @@ namespace PCSWMM
             }
             for (int layerIndex = 5; layerIndex <= 9; layerIndex++)
             {
-                if (AppContext.MainForm.struct37_0[layerIndex].method_13(id)) return true;
+                if (AppContext.MainForm.shapeNameIndexes[layerIndex].Contains(id)) return true;
             }
             return false;
         }
@@ -2288,14 +2288,14 @@ namespace PCSWMM
             TaskDialog dialog = new TaskDialog(null);
             string title = Localizer2.GetLocalizedString("9258");
             string text = Localizer2.GetLocalizedString("9259");
-            dialog.method_8(0, null, title, text);
+            dialog.AddButtonWithDetail(0, null, title, text);
             title = Localizer2.GetLocalizedString("9260");
             text = Localizer2.GetLocalizedString("9261");
-            dialog.method_8(1, null, title, text);
+            dialog.AddButtonWithDetail(1, null, title, text);
             title = Localizer2.GetLocalizedString("9262");
             text = Localizer2.GetLocalizedString("9263");
-            dialog.method_10(FormMessage.DefaultCaption, title, text, Nevron.UI.WinForm.Controls.TaskDialogButtons.Yes, 2);
-            return dialog.method_11();
+            dialog.ConfigureDialogWithDetails(FormMessage.DefaultCaption, title, text, Nevron.UI.WinForm.Controls.TaskDialogButtons.Yes, 2);
+            return dialog.ShowDialog();
         }
         internal List<LidSection.TLID> GetLidsByProcessType(int processType)
         {
@@ -2569,7 +2569,7 @@ namespace PCSWMM
             {
                 FormMain mainForm = AppContext.MainForm;
 
-                if (mainForm != null && mainForm.method_6() != null && mainForm.method_6().bool_9)
+                if (mainForm != null && mainForm.GetRealtimeRunManager() != null && mainForm.GetRealtimeRunManager().bool_9)
                 {
                     string message = Localizer2.GetLocalizedString("5276");
                     if (replacedCount > 0)
@@ -2583,7 +2583,7 @@ namespace PCSWMM
                         message = message + "\r\n" + String.Format(Localizer2.GetLocalizedString("5275"), addedCount) + "\r\n" + addedNames.ToString();
                     }
 
-                    mainForm.method_6().method_37(message);
+                    mainForm.GetRealtimeRunManager().method_37(message);
                 }
             }
 

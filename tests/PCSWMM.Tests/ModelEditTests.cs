@@ -123,7 +123,7 @@ public class ModelEditTests
                 var tree = (TreeView)MainWindow.Field(form, "lstFields");
                 tree.SelectedNode = tree.Nodes.Cast<TreeNode>().SelectMany(c => c.Nodes.Cast<TreeNode>()).First(n => ((PCSWMM.LyrProp.TField)n.Tag).Name == "Owner");
                 ((TextBox)MainWindow.Field(form, "txtName")).Text = "Holder";
-                ((ItemGridControl)MainWindow.Field(form, "cmbDataType")).method_3(2);
+                ((ItemGridControl)MainWindow.Field(form, "cmbDataType")).SelectedIndex(2);
                 MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
             };
             main.SetCurrentLayer(layer);

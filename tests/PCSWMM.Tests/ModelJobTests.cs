@@ -108,7 +108,7 @@ public class ModelJobTests
         MainWindow.Run(Job(main =>
         {
             Assert.True(main.NewProject(ReportSection.Value2));
-            rapPath = main.gclass309_0.OutputPath;
+            rapPath = main.radarDataManager.OutputPath;
         }), null, onDialog);
         Assert.Empty(failures);
         Assert.Equal(Path.Combine(folder, "fresh.inp"), inputPath);

@@ -109,7 +109,7 @@ public class ProjectPanelTests
             var step = replace.Dequeue();
             var attribute = (ItemGridControl)MainWindow.Field(form, "cmbAttribute");
             string column = ((DataGridView)MainWindow.Field(form, "grid")).Columns[step.Item1].Name;
-            attribute.SelectedIndex(Enumerable.Range(0, attribute.items.method_2()).First(i => attribute.items.method_10(i).method_0() == column));
+            attribute.SelectedIndex(Enumerable.Range(0, attribute.items.method_2()).First(i => attribute.items.method_10(i).GetText() == column));
             ((ItemGridControl)MainWindow.Field(form, "cmbOperator")).SelectedIndex(step.Item2);
             ((Control)MainWindow.Field(form, "txtValue")).Text = step.Item3;
             MainWindow.Call(form, "btnApply_Click", null, EventArgs.Empty);

@@ -45,7 +45,7 @@ public class RadarProjectTests
                 Assert.True(main.CloseProjectInternal(false, false, true, true, false, inp));
                 main.OpenProject(inp);
                 MainWindow.Pump(300);
-                galleryAfterInput = panel.ngalleryPanel_0.Visible;
+                galleryAfterInput = panel.GalleryPanel.Visible;
                 radarPanelAfterInput = panel.pnlRadarProject.Visible;
             }
             finally { main.CloseProjectInternal(false, false, false, false, true, null); }

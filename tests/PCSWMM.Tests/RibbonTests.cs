@@ -55,7 +55,7 @@ public class RibbonTests
         {
             main.OpenProject(inp);
             MainWindow.Pump(500);
-            main.tableTab.method_7();
+            main.tableTab.Activate();
             MainWindow.Pump(500);
             shown = main.GIStable.Visible;
             main.CloseProjectInternal(false, false, false, false, true, null);

@@ -67,7 +67,7 @@ public class ToolTests
             Assert.True(main.CloseProjectInternal(false, false, false, false, true, null));
             main.OpenProject(inp);
             MainWindow.Pump(300);
-            factors = new[] { main.method_11().GetOpacity(), main.method_11().GetScale() };
+            factors = new[] { main.GetRunoffSettings().GetOpacity(), main.GetRunoffSettings().GetScale() };
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form =>
         {
@@ -161,7 +161,7 @@ public class ToolTests
             s1.Layer.AddField("TCMethod", TatukGIS.NDK.TGIS_FieldType.String, 50, 0);
             s1.MakeEditable().SetField("RunoffType", RunoffOptions.UnitHydrographMethods[0]);
             s1.SetField("TCMethod", RunoffTypeValues.MethodNames[4]);
-            concentration = RunoffTypeValues.ComputeConcentrationTime(s1, new SubcatchmentModel(s1, new ArmInterfaceExporter(main.method_11(), main.GetProject(), null)));
+            concentration = RunoffTypeValues.ComputeConcentrationTime(s1, new SubcatchmentModel(s1, new ArmInterfaceExporter(main.GetRunoffSettings(), main.GetProject(), null)));
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form => { dialogs.Add(form.GetType().Name + ": " + MainWindow.Texts(form)); return false; });
         Directory.Delete(Path.GetDirectoryName(inp), true);

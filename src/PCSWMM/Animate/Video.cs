@@ -346,10 +346,10 @@ namespace PCSWMM.Animate
       // nothing.
       int openFolderOption = 1;
       TaskDialog dialog = new TaskDialog(null);
-      dialog.method_8(0, PCSWMM.Properties.Resources.video48, Localizer2.GetLocalizedString("2383"), Localizer2.GetLocalizedString("2384"));
-      dialog.method_8(1, PCSWMM.Properties.Resources.OpenProject, Localizer2.GetLocalizedString("2385"), Localizer2.GetLocalizedString("2386"));
-      dialog.method_10(Localizer2.GetLocalizedString("2103"), Localizer2.GetLocalizedString("2387"), string.Format("{0} ({1})", Path.GetFileName(fileName), ProjectInfo.GetFileSizeText(fileName)), TaskDialogButtons.Cancel, 0);
-      int choice = dialog.method_11();
+      dialog.AddButtonWithDetail(0, PCSWMM.Properties.Resources.video48, Localizer2.GetLocalizedString("2383"), Localizer2.GetLocalizedString("2384"));
+      dialog.AddButtonWithDetail(1, PCSWMM.Properties.Resources.OpenProject, Localizer2.GetLocalizedString("2385"), Localizer2.GetLocalizedString("2386"));
+      dialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("2103"), Localizer2.GetLocalizedString("2387"), string.Format("{0} ({1})", Path.GetFileName(fileName), ProjectInfo.GetFileSizeText(fileName)), TaskDialogButtons.Cancel, 0);
+      int choice = dialog.ShowDialog();
       if (choice == 0)
       {
         AppHelpers.OpenFileInBackground(fileName);

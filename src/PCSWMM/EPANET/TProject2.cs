@@ -705,7 +705,7 @@ namespace PCSWMM.EPANET
                     break;
                 }
 
-                if (bThisPrj && frm.struct37_0[i_].method_13(id))
+                if (bThisPrj && frm.shapeNameIndexes[i_].Contains(id))
                 {
                     bID_ = true;
                     break;

@@ -5,8 +5,6 @@ namespace PCSWMM.LyrProp
     /// </summary>
     partial class TField
     {
-        public static TField smethod_0(TatukGIS.NDK.TGIS_LayerVector layer, string field_name) => FindField(layer, field_name);
-
         internal ExpressionParser class261_0 { get { return expressionCache; } set { expressionCache = value; } }
     }
 }

@@ -100,7 +100,7 @@ namespace PCSWMM.Print
 				this.RequestRefresh();
 				if (this.Canvas != null && !this.IsLoadingTemplate)
 				{
-					this.Canvas.method_63();
+					this.Canvas.InvalidatePageImage();
 				}
 			}
 		}
@@ -123,7 +123,7 @@ namespace PCSWMM.Print
 				this.RequestRefresh();
 				if (this.Canvas != null && !this.IsLoadingTemplate)
 				{
-					this.Canvas.method_63();
+					this.Canvas.InvalidatePageImage();
 				}
 			}
 		}
@@ -146,8 +146,8 @@ namespace PCSWMM.Print
 				this.RequestRefresh();
 				if (this.Canvas != null && !this.IsLoadingTemplate)
 				{
-					this.Canvas.method_73();
-					this.Canvas.method_63();
+					this.Canvas.UpdateSequenceNumbers();
+					this.Canvas.InvalidatePageImage();
 				}
 			}
 		}
@@ -170,8 +170,8 @@ namespace PCSWMM.Print
 				this.RequestRefresh();
 				if (this.Canvas != null && !this.IsLoadingTemplate)
 				{
-					this.Canvas.method_73();
-					this.Canvas.method_63();
+					this.Canvas.UpdateSequenceNumbers();
+					this.Canvas.InvalidatePageImage();
 				}
 			}
 		}
@@ -194,8 +194,8 @@ namespace PCSWMM.Print
 				this.RequestRefresh();
 				if (this.Canvas != null && !this.IsLoadingTemplate)
 				{
-					this.Canvas.method_73();
-					this.Canvas.method_63();
+					this.Canvas.UpdateSequenceNumbers();
+					this.Canvas.InvalidatePageImage();
 				}
 			}
 		}
@@ -218,8 +218,8 @@ namespace PCSWMM.Print
 				this.RequestRefresh();
 				if (this.Canvas != null && !this.IsLoadingTemplate)
 				{
-					this.Canvas.method_73();
-					this.Canvas.method_63();
+					this.Canvas.UpdateSequenceNumbers();
+					this.Canvas.InvalidatePageImage();
 				}
 			}
 		}
@@ -248,8 +248,8 @@ namespace PCSWMM.Print
 				this.RequestRefresh();
 				if (this.Canvas != null && !this.IsLoadingTemplate)
 				{
-					this.Canvas.method_73();
-					this.Canvas.method_63();
+					this.Canvas.UpdateSequenceNumbers();
+					this.Canvas.InvalidatePageImage();
 				}
 			}
 		}

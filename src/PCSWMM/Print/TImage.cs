@@ -83,7 +83,7 @@ namespace PCSWMM.Print
                         if (!File.Exists(s))
                         {
                             string err = String.Format(StringTable.GetLocalizedString("5801"), s);  //Image file is missing: {0}
-                            if (IsLoadingTemplate && Canvas != null && Canvas.method_52() != null)
+                            if (IsLoadingTemplate && Canvas != null && Canvas.TextBuffer != null)
                                 LogMessage(err);
                             else
                                 FormMessage.ShowTextWithIcon(err, MessageBoxIcon.Hand);
@@ -128,11 +128,11 @@ namespace PCSWMM.Print
                     }
 
                     if (Canvas != null && !IsLoadingTemplate)
-                        Canvas.method_63();
+                        Canvas.InvalidatePageImage();
                 }
                 catch (System.Exception ex)
                 {
-                    if (IsLoadingTemplate && Canvas != null && Canvas.method_52() != null)
+                    if (IsLoadingTemplate && Canvas != null && Canvas.TextBuffer != null)
                         LogMessage(ex.Message);
                     else
                         FormMessage.ShowTextWithIcon(ex.Message, MessageBoxIcon.Hand);
@@ -169,7 +169,7 @@ namespace PCSWMM.Print
                 // stored rotation later.
                 TImage.ApplyRotation(ref image, originalImg, rotation, true);
                 if (Canvas != null && !IsLoadingTemplate)
-                    Canvas.method_63();
+                    Canvas.InvalidatePageImage();
             }
         }
 

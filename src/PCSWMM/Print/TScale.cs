@@ -26,7 +26,7 @@ namespace PCSWMM.Print
                 UpdateScaleBitmap();
 
                 if (Canvas != null && !IsLoadingTemplate)
-                    Canvas.method_63();
+                    Canvas.InvalidatePageImage();
             }
         }
 
@@ -69,7 +69,7 @@ namespace PCSWMM.Print
                             UpdateScaleBitmap();
 
                             if (Canvas != null && !IsLoadingTemplate)
-                                Canvas.method_63();
+                                Canvas.InvalidatePageImage();
                             return;
                         }
                     }
@@ -106,7 +106,7 @@ namespace PCSWMM.Print
                     UpdateScaleBitmap();
 
                     if (Canvas != null && !IsLoadingTemplate)
-                        Canvas.method_63();
+                        Canvas.InvalidatePageImage();
                 }
             }
         }
@@ -124,7 +124,7 @@ namespace PCSWMM.Print
                 ApplyFontStyle(value);
                 UpdateScaleBitmap();
                 if (Canvas != null && !IsLoadingTemplate)
-                    Canvas.method_63();
+                    Canvas.InvalidatePageImage();
             }
         }
 
@@ -327,7 +327,7 @@ namespace PCSWMM.Print
             }
             else
             {
-                if (AppContext.MainForm.method_44())
+                if (AppContext.MainForm.IsPcswmmThread())
                     RebuildBitmap();
             }
         }

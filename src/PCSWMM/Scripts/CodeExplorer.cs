@@ -541,12 +541,12 @@ namespace PCSWMM.Scripts
                 IEnumerable<ScriptInfo> scriptInfos;
                 if (useExtTags)
                 {
-                    // Each suffix in FormMain.string_64 is appended to the searched tag, so
+                    // Each suffix in FormMain.projectTypeNames is appended to the searched tag, so
                     // scripts tagged with any suffixed variant get their own group next to the
                     // base tag.
-                    for (int i = 0; i < FormMain.string_64.Length; i++)
+                    for (int i = 0; i < FormMain.projectTypeNames.Length; i++)
                     {
-                        searchPython.Add(searchPython[0] + FormMain.string_64[i]);
+                        searchPython.Add(searchPython[0] + FormMain.projectTypeNames[i]);
                     }
                 }
                 foreach (string tag in searchPython)
@@ -1742,9 +1742,9 @@ namespace PCSWMM.Scripts
         }
         static void removeTags(List<string> list, string baseTag)
         {
-            for (int i = 0; i < FormMain.string_64.Length; i++)
+            for (int i = 0; i < FormMain.projectTypeNames.Length; i++)
             {
-                list.Remove(baseTag + FormMain.string_64[i]);
+                list.Remove(baseTag + FormMain.projectTypeNames[i]);
             }
         }
         /// <summary>
@@ -2084,7 +2084,7 @@ namespace PCSWMM.Scripts
             NUIManager.ApplyPalette(this);
 
             SeparatorLine line = this.lnRightCodeExplorer;
-            line.method_7(NUIManager.Palette.ControlBorder);
+            line.LineColor = NUIManager.Palette.ControlBorder;
         }
 
         private void codeExplorer_Load(object sender, EventArgs e)
@@ -2221,16 +2221,16 @@ namespace PCSWMM.Scripts
             // 
             this.lnRightCodeExplorer.BackColor = System.Drawing.Color.Transparent;
             this.lnRightCodeExplorer.Dock = System.Windows.Forms.DockStyle.Right;
-            this.lnRightCodeExplorer.method_13(40);
-            this.lnRightCodeExplorer.method_9(false);
-            this.lnRightCodeExplorer.method_11(0);
-            this.lnRightCodeExplorer.method_7(System.Drawing.Color.FromArgb(180, 180, 180));
-            this.lnRightCodeExplorer.method_5(System.Drawing.Drawing2D.DashStyle.Solid);
-            this.lnRightCodeExplorer.method_1(1);
-            this.lnRightCodeExplorer.method_15(null);
+            this.lnRightCodeExplorer.ThumbLength = 40;
+            this.lnRightCodeExplorer.Expandable = false;
+            this.lnRightCodeExplorer.ScrollPosition = 0;
+            this.lnRightCodeExplorer.LineColor = System.Drawing.Color.FromArgb(180, 180, 180);
+            this.lnRightCodeExplorer.LineStyle = System.Drawing.Drawing2D.DashStyle.Solid;
+            this.lnRightCodeExplorer.Thickness = 1;
+            this.lnRightCodeExplorer.GalleryPanel = null;
             this.lnRightCodeExplorer.Location = new System.Drawing.Point(214, 26);
             this.lnRightCodeExplorer.Name = "lnRightCodeExplorer";
-            this.lnRightCodeExplorer.method_3(ToggleState.Value1);
+            this.lnRightCodeExplorer.Direction = ToggleState.Value1;
             this.lnRightCodeExplorer.Size = new System.Drawing.Size(1, 486);
             this.lnRightCodeExplorer.TabIndex = 19;
             this.lnRightCodeExplorer.TabStop = false;

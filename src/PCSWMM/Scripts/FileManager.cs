@@ -1028,7 +1028,7 @@ namespace PCSWMM.Scripts
                 {
                     refreshList(fileItems);
                 }
-                else if (cmbFilter.SelectedIndex == 1 && AppContext.MainForm.method_262())
+                else if (cmbFilter.SelectedIndex == 1 && AppContext.MainForm.HasOpenProject())
                 {
                     refreshList(parentHost.GetProjectList(fileItems));
                 }

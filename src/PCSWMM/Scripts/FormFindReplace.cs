@@ -800,7 +800,7 @@ namespace PCSWMM.Scripts
 
 		private void initializeControls()
 		{
-			AppHelpers.ConfigureDialog(this, null, null, FormMain.smethod_37);
+			AppHelpers.ConfigureDialog(this, null, null, FormMain.ApplyButtonTheme);
 			cmbFind1.Editable = true;
 			cmbFind2.Editable = true;
 			cmbReplace.Editable = true;

@@ -517,7 +517,7 @@ using PCSWMM.Scripts;
 
                     listControl.Dock = DockStyle.Fill;
 
-                    mainForm.ProjectCtrl.method_13();
+                    mainForm.ProjectCtrl.SyncHostLayout();
                 }
                 listControl.BringToFront();
 
@@ -945,16 +945,16 @@ using PCSWMM.Scripts;
             // 
             lnOverStatus.BackColor = System.Drawing.Color.Transparent;
             lnOverStatus.Dock = System.Windows.Forms.DockStyle.Bottom;
-            lnOverStatus.method_13(40);
-            lnOverStatus.method_9(false);
-            lnOverStatus.method_11(0);
-            lnOverStatus.method_7(System.Drawing.Color.FromArgb(180, 180, 180));
-            lnOverStatus.method_5(System.Drawing.Drawing2D.DashStyle.Solid);
-            lnOverStatus.method_1(1);
-            lnOverStatus.method_15(null);
+            lnOverStatus.ThumbLength = 40;
+            lnOverStatus.Expandable = false;
+            lnOverStatus.ScrollPosition = 0;
+            lnOverStatus.LineColor = System.Drawing.Color.FromArgb(180, 180, 180);
+            lnOverStatus.LineStyle = System.Drawing.Drawing2D.DashStyle.Solid;
+            lnOverStatus.Thickness = 1;
+            lnOverStatus.GalleryPanel = null;
             lnOverStatus.Location = new System.Drawing.Point(0, 538);
             lnOverStatus.Name = "lnOverStatus";
-            lnOverStatus.method_3(ToggleState.Value0);
+            lnOverStatus.Direction = ToggleState.Value0;
             lnOverStatus.Size = new System.Drawing.Size(941, 1);
             lnOverStatus.TabIndex = 1;
             lnOverStatus.TabStop = false;

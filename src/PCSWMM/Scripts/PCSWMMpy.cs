@@ -517,7 +517,7 @@ namespace PCSWMM.Scripts
             if (string.IsNullOrEmpty(content))
                 return null;
 
-            if (author == null) author = FormMain.string_48;
+            if (author == null) author = FormMain.userDisplayName;
 
             return new PyNote(new TNote()
             {

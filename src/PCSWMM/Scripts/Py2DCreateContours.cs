@@ -86,7 +86,7 @@ namespace PCSWMM.Scripts
                 HandleError(Localizer2.GetLocalizedString("1798"));
                 return false;
             }
-            if (!mainForm.method_10().TryGetCellLayer(out lyr2D))
+            if (!mainForm.GetMeshBuilder().TryGetCellLayer(out lyr2D))
             {
                 return false;
             }
@@ -201,7 +201,7 @@ namespace PCSWMM.Scripts
                 createContourFromDEM(lyrIntermediate);
 
                 TGIS_LayerVector lyrObstruction;
-                if(mainForm.method_10().TryGetObstructionLayer(out lyrObstruction))
+                if(mainForm.GetMeshBuilder().TryGetObstructionLayer(out lyrObstruction))
                 {
                     removeGaps(lyrObstruction, distTol*1.3, distTol*2);
                 }
@@ -446,7 +446,7 @@ namespace PCSWMM.Scripts
             finally
             {
                 string path = lyrDEM.Path;
-                mainForm.method_321(lyrDEM.Name);
+                mainForm.RemoveLayerIfPresent(lyrDEM.Name);
                 File.Delete(path);
             }
         }
@@ -459,12 +459,12 @@ namespace PCSWMM.Scripts
             // left as is.
             py2DCreateRaster.OutRasterFilePath = Path.GetTempFileName() + ".flt";
 
-            var lyrBasedOn = mainForm.tgis_ViewerWnd_0.Get(mainForm.method_10().DemLayerName) as TGIS_LayerPixel;
+            var lyrBasedOn = mainForm.tgis_ViewerWnd_0.Get(mainForm.GetMeshBuilder().DemLayerName) as TGIS_LayerPixel;
             // With a DEM loaded, the raster snaps to its grid and cell size; otherwise it uses a
             // cell size of 1 over another layer's extent.
             if(lyrBasedOn!= null)
             {
-                py2DCreateRaster.SnapRasterLayer = mainForm.method_10().DemLayerName;
+                py2DCreateRaster.SnapRasterLayer = mainForm.GetMeshBuilder().DemLayerName;
                 py2DCreateRaster.OutputExtent = PyOutputExtent.SnapRaster;
                 py2DCreateRaster.CellSize = VectorLayerExtensions.GetPixelCellWidth(lyrBasedOn);
             }
@@ -524,7 +524,7 @@ namespace PCSWMM.Scripts
         }
         protected override void Finish()
         {
-            this.mainForm.layerCtrl.gclass283_0.method_9();
+            this.mainForm.layerCtrl.gclass283_0.RefreshGallery();
             base.Finish();
         }
 

@@ -77,7 +77,7 @@ namespace PCSWMM.Scripts
         {
             Title = Localizer2.GetLocalizedString("1709");
 
-            Tool2D = mainForm.method_10();
+            Tool2D = mainForm.GetMeshBuilder();
         }
 
         #endregion Constructor
@@ -314,7 +314,7 @@ namespace PCSWMM.Scripts
             // requires it.
             if (UseDEMElevation || UseBreaklines)
             {
-                if (!mainForm.method_7().TryGetGridLayer(DEMLayer, out lyrDEM))
+                if (!mainForm.GetTransectManager().TryGetGridLayer(DEMLayer, out lyrDEM))
                 {
                     string text = "\r\n" + Localizer2.GetLocalizedString("10853");
                     HandleError(string.Format(TransectManager2.GetErrorPrefix() + text, DEMLayer));
@@ -380,9 +380,9 @@ namespace PCSWMM.Scripts
             lstLyrs.Add(lyrConduit);
 
             TGIS_LayerVector l;
-            if (!string.IsNullOrEmpty(mainForm.method_10().GetObstructionLayerName()))
+            if (!string.IsNullOrEmpty(mainForm.GetMeshBuilder().GetObstructionLayerName()))
             {
-                l = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(mainForm.method_10().GetObstructionLayerName());
+                l = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(mainForm.GetMeshBuilder().GetObstructionLayerName());
                 lstLyrs.Add(l);
             }
             if (UseBreaklines && !string.IsNullOrEmpty(BreaklineLayer))
@@ -430,7 +430,7 @@ namespace PCSWMM.Scripts
 
             if (done && !mainForm.InvokeRequired)
             {
-                mainForm.mapControl_0.method_78();
+                mainForm.MapPanel.method_78();
             }
         }
 
@@ -533,7 +533,7 @@ namespace PCSWMM.Scripts
                 }
                 rtNode = rtNode.MakeEditable();
                 string rtLink = AppHelpers.GetShapeFieldString(rtNode, "JunName");
-                mainForm.method_470(outletShape, "Outlet", rtLink, true, fields, false);
+                mainForm.SetShapeAttribute(outletShape, "Outlet", rtLink, true, fields, false);
             }
             progress.Finish();
         }
@@ -980,7 +980,7 @@ namespace PCSWMM.Scripts
         internal List<long> GetDirectionalMesh()
         {
             var selected = new List<long>();
-            if (SelectedOnly && mainForm.method_10().IsDirectionalBoundary(selectedBoundingPolygon))
+            if (SelectedOnly && mainForm.GetMeshBuilder().IsDirectionalBoundary(selectedBoundingPolygon))
             {
                 selected.Add(selectedBoundingPolygon.Uid);
             }

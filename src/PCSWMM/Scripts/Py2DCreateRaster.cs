@@ -73,10 +73,10 @@ namespace PCSWMM.Scripts
                 // layer to exist.
                 if (SelectedRasterTypeIndex < 2)
                 {
-                    if (!mainForm.method_7().TryGetGridLayer(mainForm.method_10().string_58, out lyrDEM))
+                    if (!mainForm.GetTransectManager().TryGetGridLayer(mainForm.GetMeshBuilder().string_58, out lyrDEM))
                     {
                         string DEM = "\r\n" + StringTable.LookupText("10853");
-                        throw new Exception(string.Format(TransectManager2.GetErrorPrefix() + DEM, mainForm.method_10().string_58));
+                        throw new Exception(string.Format(TransectManager2.GetErrorPrefix() + DEM, mainForm.GetMeshBuilder().string_58));
                     }
                 }
             }
@@ -121,7 +121,7 @@ namespace PCSWMM.Scripts
                 TGIS_LayerVector obsLayer;
                 // Obstructions are cleared after interpolation and DEM subtraction, so nothing is
                 // interpolated back into them.
-                if (mainForm.method_10().method_30(out obsLayer))
+                if (mainForm.GetMeshBuilder().method_30(out obsLayer))
                 {
                     removeObstructions(values, obsLayer);
                 }
@@ -680,15 +680,15 @@ namespace PCSWMM.Scripts
             // The name is taken up to the first '/'. A RasterType without '/' gives IndexOf -1,
             // and Substring then throws.
             name = name.Substring(0, index);
-            for (index = 0; index < mainForm.method_10().gclass38_9.Length; index++)
+            for (index = 0; index < mainForm.GetMeshBuilder().gclass38_9.Length; index++)
             {
-                fieldName = mainForm.method_10().gclass38_9[index].ShortName;
-                if (fieldName.StartsWith("Max") && mainForm.method_10().gclass38_9[index].ModelObjectName == name)
+                fieldName = mainForm.GetMeshBuilder().gclass38_9[index].ShortName;
+                if (fieldName.StartsWith("Max") && mainForm.GetMeshBuilder().gclass38_9[index].ModelObjectName == name)
                 {
                     break;
                 }
             }
-            if (index == mainForm.method_10().gclass38_9.Length)
+            if (index == mainForm.GetMeshBuilder().gclass38_9.Length)
             {
                 // Reaching the end of the list means no Max field matched. Failing here keeps the
                 // last unrelated field from being used.

@@ -112,7 +112,7 @@ namespace PCSWMM.Scripts
         internal Py2DGeneratePoints()
         {
             Title = Localizer2.GetLocalizedString("1718");
-            Tool2D = mainForm.method_10();
+            Tool2D = mainForm.GetMeshBuilder();
         }
         private void setPointsLyr(string name)
         {
@@ -127,7 +127,7 @@ namespace PCSWMM.Scripts
         protected override void Finish()
         {
             lyrPoints = lyrBounding = lyrCenterLine = null;
-            mainForm.method_771();
+            mainForm.RefreshViewer();
             base.Finish();
         }
         
@@ -180,7 +180,7 @@ namespace PCSWMM.Scripts
             if (UseDEMElevation)
             {
                 TGIS_LayerPixel lyrElevation;
-                if (!mainForm.method_7().method_46(DEMLayer, out lyrElevation))
+                if (!mainForm.GetTransectManager().method_46(DEMLayer, out lyrElevation))
                 {
                     return false;
                 }

@@ -352,7 +352,7 @@ namespace PCSWMM.Scripts
                 var layer = AppContext.MainForm.tgis_ViewerWnd_0.Get(layerCtrl.Text) as TatukGIS.NDK.TGIS_LayerVector;
                 if (layer != null)
                 {
-                    var fields = AppContext.MainForm.GIStable.method_63(layer, true, false);
+                    var fields = AppContext.MainForm.GIStable.GetFieldsForLayer(layer, true, false);
                     var attrs = new List<string>();
                     for (int i = 0; i < fields.Count; i++)
                     {

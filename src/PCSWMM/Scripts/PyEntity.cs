@@ -222,7 +222,7 @@ namespace PCSWMM.Scripts
                 int iLayer = main.GetLayerTypeIndex(shape.Layer);
                 if (main.IsValidLayerType(iLayer))
                 {
-                    file = main.GetContext().method_1();
+                    file = main.GetContext().GetSelectedFile();
                     // This overwrites the caller's category, so passing one has no effect on model
                     // layers.
                     category = getCategory(iLayer);

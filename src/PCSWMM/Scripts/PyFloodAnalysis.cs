@@ -140,7 +140,7 @@ namespace PCSWMM.Scripts
             }
             // If the vulnerable-assets layer cannot get its DEM fields, analysis stays disabled
             // and nothing is reported.
-            if (!string.IsNullOrEmpty(mainForm.GetTransectManager().FvaLayerName) && !mainForm.method_7().EnsureDemFields(mainForm.method_7().FvaLayerName, true))
+            if (!string.IsNullOrEmpty(mainForm.GetTransectManager().FvaLayerName) && !mainForm.GetTransectManager().EnsureDemFields(mainForm.GetTransectManager().FvaLayerName, true))
             {
                 return;
             }
@@ -148,7 +148,7 @@ namespace PCSWMM.Scripts
             // Refreshes go through Invoke because scripts can run off the UI thread.
             mainForm.Invoke((Action)(() =>
             {
-                mainForm.method_7().RefreshTransectLayers(false);
+                mainForm.GetTransectManager().RefreshTransectLayers(false);
                 mainForm.gclass1_0.method_115();
                 mainForm.RefreshAttributesAsync();
             }));

@@ -261,7 +261,7 @@ namespace PCSWMM.Scripts {
     public void delete_attribute(string fieldName) {
       string msg_prefix = "PyLayer.delete_attribute()";
       // Reserved fields are refused; an unknown name falls through to DeleteField.
-      TField fld = TField.smethod_0(tgis_LayerVector, fieldName);
+      TField fld = TField.FindField(tgis_LayerVector, fieldName);
       if (fld != null && fld.IsSystem)
         throw new Exception(msg_prefix + ": Cannot delete reserved field: " + fieldName);
 

@@ -162,13 +162,13 @@ namespace PCSWMM.Scripts
                 else continue;
                 // Layer index 2 always uses RimElev; other node layers use Depth only when bool_11
                 // is set.
-                if (mainForm.bool_11 && layerIndex != 2)
+                if (mainForm.ShowNotes && layerIndex != 2)
                     invertAttr = "Depth";
                 else
                     invertAttr = "RimElev";
 
                 TGIS_LayerVector queryLyr = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[layerIndex]);
-                if (mainForm.method_469(Title, queryLyr, new string[] { "InvertElev", invertAttr }, owner))
+                if (mainForm.PromptExpressionFields(Title, queryLyr, new string[] { "InvertElev", invertAttr }, owner))
                     return false;
             }
             // Each node layer is listed once, however many of its nodes changed.
@@ -202,10 +202,10 @@ namespace PCSWMM.Scripts
                         continue;
                     }
                     shp = shp.MakeEditable();
-                    int temp = mainForm.method_498(shp.Layer.Name);
+                    int temp = mainForm.GetLayerNameIndex(shp.Layer.Name);
                     // Depth is written for every layer except index 2 when bool_11 is set,
                     // matching CheckNodes.
-                    if (mainForm.bool_11 && temp != 2)
+                    if (mainForm.ShowNotes && temp != 2)
                     {
                         newProp2 = "Depth";
                         // A kept rim leaves depth = rim - new invert; otherwise the depth is kept
@@ -224,20 +224,20 @@ namespace PCSWMM.Scripts
                             val2 = node.MaxY;
                     }
 
-                    mainForm.method_470(shp, "InvertElev", node.MaxX, true, LayerFieldConfig.GetFieldsByAttribute(shp.Layer, "InvertElev"), false);
-                    mainForm.method_470(shp, newProp2, val2, true, LayerFieldConfig.GetFieldsByAttribute(shp.Layer, newProp2), false);
+                    mainForm.SetShapeAttribute(shp, "InvertElev", node.MaxX, true, LayerFieldConfig.GetFieldsByAttribute(shp.Layer, "InvertElev"), false);
+                    mainForm.SetShapeAttribute(shp, newProp2, val2, true, LayerFieldConfig.GetFieldsByAttribute(shp.Layer, newProp2), false);
                     pgBar.Increment(0);
                 }
-                mainForm.dhgl_0.method_132();
-                mainForm.dhgl_0.method_131();
+                mainForm.HydraulicPanel.method_132();
+                mainForm.HydraulicPanel.method_131();
                 // Runs once per changed node after all invert and rim values are written.
                 foreach (string name2 in nodes.Keys)
-                    mainForm.method_165(name2);
+                    mainForm.ComputeLinkSlopes(name2);
 
                 List<string> lyrNullAtts = new List<string>();
                 for (int i = 0; i < lyrs.Count; i++)
                 {
-                    if (mainForm.bool_11 && lyrs[i] != 2)
+                    if (mainForm.ShowNotes && lyrs[i] != 2)
                         newProp2 = "Depth";
                     else
                         newProp2 = "RimElev";
@@ -247,7 +247,7 @@ namespace PCSWMM.Scripts
                     TGIS_LayerVector lyrTemp = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[lyrs[i]]);
                     // Stops at the first layer for which method_468 returns true; later layers are
                     // not passed.
-                    if (mainForm.method_468(lyrTemp, lyrNullAtts))
+                    if (mainForm.TryAddExpressionFields(lyrTemp, lyrNullAtts))
                         break;
                 }
 
@@ -255,13 +255,13 @@ namespace PCSWMM.Scripts
 
                 mainForm.method_487(true);
                 mainForm.imethod_0()?.SetHasChanged(false);
-                mainForm.method_773();
-                mainForm.method_459();
-                mainForm.method_771();
+                mainForm.RefreshStableView();
+                mainForm.RefreshAttributesAsync();
+                mainForm.RefreshViewer();
 
                 string err = errorList.ToString();
                 if (!string.IsNullOrEmpty(err))
-                    mainForm.method_766(err, Localizer2.GetLocalizedString("1223"));
+                    mainForm.WriteLogMessage(err, Localizer2.GetLocalizedString("1223"));
             }
             catch (Exception ex)
             {
@@ -531,7 +531,7 @@ namespace PCSWMM.Scripts
             if (hasError)
             {
                 tg = AppConstants.ApplicationTitle + "\r\n" + string.Format(Localizer2.GetLocalizedString("6415"), ErrCount) + ErrList.ToString();
-                mainForm.method_766(tg, Title);
+                mainForm.WriteLogMessage(tg, Title);
             }
         }
 
@@ -546,7 +546,7 @@ namespace PCSWMM.Scripts
                 message.AppendLine(hah);
             }
             hah = message.ToString();
-            mainForm.method_766(hah, Localizer2.GetLocalizedString("7067"));
+            mainForm.WriteLogMessage(hah, Localizer2.GetLocalizedString("7067"));
         }
     }
 }

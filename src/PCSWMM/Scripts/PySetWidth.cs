@@ -72,7 +72,7 @@ namespace PCSWMM.Scripts
             //Subcatchments
             if (ToARMSubcatchments)
             {
-                if (!mainForm.method_11().imethod_10(out lyrSub))
+                if (!mainForm.GetRunoffSettings().imethod_10(out lyrSub))
                 {
                     HandleError("ARM subcatchments is not enabled or not found.");
                     return false;
@@ -141,7 +141,7 @@ namespace PCSWMM.Scripts
             }
             pgBar.Finish();
             if (errors.Length > 0)
-                mainForm.method_766(errors.ToString(), AppConstants.ApplicationTitle);
+                mainForm.WriteLogMessage(errors.ToString(), AppConstants.ApplicationTitle);
         }
 
         private double getLength(string name, out bool useAvg)
@@ -252,7 +252,7 @@ namespace PCSWMM.Scripts
             string s;
             // Width is written only when bool_10 is set and the layer is not ARM; otherwise the
             // flow length is written instead.
-            if (mainForm.bool_10 && !ToARMSubcatchments)
+            if (mainForm.IsMapReady && !ToARMSubcatchments)
                 s = "Width";
             else
                 s = "Length";
@@ -262,13 +262,13 @@ namespace PCSWMM.Scripts
             {
                 TGIS_Shape shp = lyrSub.GetShape(dat.UID);
                 shp = shp.MakeEditable();
-                if (mainForm.bool_10 && !ToARMSubcatchments)
-                    mainForm.method_470(shp, s, dat.Width, true, fields, false);
+                if (mainForm.IsMapReady && !ToARMSubcatchments)
+                    mainForm.SetShapeAttribute(shp, s, dat.Width, true, fields, false);
                 else
-                    mainForm.method_470(shp, s, dat.Length, true, fields, false);
+                    mainForm.SetShapeAttribute(shp, s, dat.Length, true, fields, false);
             }
-            mainForm.method_773();
-            mainForm.method_467(lyrSub, s);
+            mainForm.RefreshStableView();
+            mainForm.AddFieldExpression(lyrSub, s);
         }
     }
 

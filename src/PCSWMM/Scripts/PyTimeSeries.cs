@@ -59,7 +59,7 @@ namespace PCSWMM.Scripts
             
             // If the file is already open, its scenario flag is carried into the reload. A file
             // that cannot be loaded is left alone.
-            var file = formMain.GetContext().method_3(filepath);
+            var file = formMain.GetContext().FindByPath(filepath);
             bool isScenario = false;
             if (file != null)
             {
@@ -82,7 +82,7 @@ namespace PCSWMM.Scripts
         public PyTimeSeriesFile add_file(string filePath)
         {
             var formMain = AppContext.MainForm;
-            var file = formMain.GetContext().method_3(filePath);
+            var file = formMain.GetContext().FindByPath(filePath);
             // Adding a path that is already open is refused, so no file is listed twice.
             if (file != null)
                 throw new Exception("File already opened: " + filePath);

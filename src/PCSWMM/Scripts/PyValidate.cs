@@ -14,7 +14,7 @@ namespace PCSWMM.Scripts
 		{
 			if (shape != null)
 			{
-				LyrProp.TField tfield = LyrProp.TField.smethod_0(shape.Layer, fieldName);
+				LyrProp.TField tfield = LyrProp.TField.FindField(shape.Layer, fieldName);
 				if (tfield != null)
 				{
 					tfield.EnsureEditable();

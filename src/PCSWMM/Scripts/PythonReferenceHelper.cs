@@ -180,7 +180,7 @@ namespace PCSWMM.Scripts
                 {
                     return getSetting(ARM);
                 }
-                return AppContext.MainForm.method_11().IsEnabled();
+                return AppContext.MainForm.GetRunoffSettings().IsEnabled();
             }
         }
 
@@ -192,7 +192,7 @@ namespace PCSWMM.Scripts
                 {
                     return getSetting(T2D);
                 }
-                return AppContext.MainForm.method_10().bool_4;
+                return AppContext.MainForm.GetMeshBuilder().bool_4;
             }
         }
 
@@ -204,7 +204,7 @@ namespace PCSWMM.Scripts
                 {
                     return getSetting(Erosion);
                 }
-                return AppContext.MainForm.method_12().enabled;
+                return AppContext.MainForm.GetErosionLabels().enabled;
             }
         }
 
@@ -216,7 +216,7 @@ namespace PCSWMM.Scripts
                 {
                     return getSetting(Flood);
                 }
-                return AppContext.MainForm.method_7().bool_0;
+                return AppContext.MainForm.GetTransectManager().bool_0;
             }
         }
 

@@ -27,7 +27,7 @@ namespace PCSWMM.Scripts
 				{
 					// A null result, or one with no functions, means nothing in the file matched
 					// the function name.
-					FileType fileType = Series.method_4(this.regex, this.fileName, this.functionName);
+					FileType fileType = Series.CollectMatchingFunctions(this.regex, this.fileName, this.functionName);
 					if (fileType != null && fileType.Fns != null && fileType.Fns.Count != 0)
 					{
 						System.Text.StringBuilder errors = new System.Text.StringBuilder();
@@ -69,7 +69,7 @@ namespace PCSWMM.Scripts
 			if (formMain != null)
 			{
 				formMain.RefreshStatusSafe(true);
-				formMain.ProjectCtrl.method_36();
+				formMain.ProjectCtrl.RefreshGallery();
 			}
 		}
 

@@ -172,7 +172,7 @@ namespace PCSWMM.Scripts {
 
       // Applied to the target field when the wrapper finds it; an unknown field is passed over
       // here and reported later in getExpression.
-      TField.smethod_0(tgis_LayerVector, dstField)?.EnsureEditable();
+      TField.FindField(tgis_LayerVector, dstField)?.EnsureEditable();
       return true;
     }
 

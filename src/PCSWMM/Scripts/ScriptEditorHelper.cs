@@ -21,7 +21,7 @@ namespace PCSWMM.Scripts
 
         #region internal constant
 
-        internal static readonly Color RunColour = AppContext.MainForm != null ? AppContext.MainForm.color_6 : Color.FromArgb(144, 238, 144);
+        internal static readonly Color RunColour = AppContext.MainForm != null ? AppContext.MainForm.okColor : Color.FromArgb(144, 238, 144);
         internal static readonly Color PauseColour = Color.FromArgb(255, 215, 60);
 
         internal static readonly int[] BREAKMARKS = new[] { 1 };

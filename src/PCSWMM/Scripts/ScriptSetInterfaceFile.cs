@@ -128,7 +128,7 @@ namespace PCSWMM.Scripts
 			FormMain formMain = AppContext.MainForm;
 			if (formMain != null && formMain.GetProject() == project)
 			{
-				formMain.DetailsPanel.method_7(true);
+				formMain.DetailsPanel.SetPendingRefresh(true);
 			}
 		}
 

@@ -54,7 +54,7 @@ namespace PCSWMM.Scripts
             Instance = this;
             InitializeComponent();
 
-            lblHeader.ForeColor = FormMain.color_7;
+            lblHeader.ForeColor = FormMain.darkGrayColor;
             BackColor = NUIManager.Palette.Window;
 
             variables = new Dictionary<string, VariableNode>();

@@ -104,7 +104,7 @@ using Properties = PCSWMM.Properties;
             string message = null;
             ShapeAttributeValidator validator = new ShapeAttributeValidator(mainForm, layer.Name);
             int layerIndex = mainForm.GetLayerNameIndex(layer.Name);
-            bool isArmLayer = mainForm.method_11().method_3(layer);
+            bool isArmLayer = mainForm.GetRunoffSettings().IsSubcatchmentLayer(layer);
             int errorCount = 0;
             for (int row = 0; row < rows.Length; ++row) {
                 // Parses the shape, not the row. Each row is looked up again by its Handle.
@@ -119,7 +119,7 @@ using Properties = PCSWMM.Properties;
                     // Text is set before validation, so a row that fails still shows the name the
                     // expression produced.
                     rows[row].Text = newName;
-                    if (isArmLayer && !mainForm.method_11().ValidateFieldValue(shape, "Name", ref newName, out message)) {
+                    if (isArmLayer && !mainForm.GetRunoffSettings().ValidateFieldValue(shape, "Name", ref newName, out message)) {
                         errorCount++;
                         rows[row].Tag = message;
                     } else if (!validator.ValidateAttribute(layerIndex, rows[row].Key, "Name", 0, ref newName, true)) {
@@ -171,8 +171,8 @@ using Properties = PCSWMM.Properties;
         Dictionary<string, int> LoadExistingNames(TGIS_LayerVector layer) {
             int layerType;
             Dictionary<string, int> names = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-            if (mainForm.method_11().method_3(layer)) {
-                foreach (string key in mainForm.method_11().GetShapeIds().Keys) {
+            if (mainForm.GetRunoffSettings().IsSubcatchmentLayer(layer)) {
+                foreach (string key in mainForm.GetRunoffSettings().GetShapeIds().Keys) {
                     names.Add(key, -1);
                 }
             } else {
@@ -287,8 +287,8 @@ using Properties = PCSWMM.Properties;
             }
             // Some layers hand the whole batch to their own handler. All others go through
             // ApplyRenames.
-            if (mainForm.method_7().method_16(tgis_LayerVector_0) || mainForm.method_7().method_17(tgis_LayerVector_0)) {
-                mainForm.method_7().method_15(tgis_LayerVector_0.Name)?.ApplyRenames(tgis_LayerVector_0, rows);
+            if (mainForm.GetTransectManager().method_16(tgis_LayerVector_0) || mainForm.GetTransectManager().method_17(tgis_LayerVector_0)) {
+                mainForm.GetTransectManager().GetTransectStateForLayer(tgis_LayerVector_0.Name)?.ApplyRenames(tgis_LayerVector_0, rows);
             } else {
                 ApplyRenames(rows);
             }
@@ -307,11 +307,11 @@ using Properties = PCSWMM.Properties;
             int layerIndex = mainForm.GetLayerNameIndex(tgis_LayerVector_0.Name);
             bool isNodeLayer, isLinkLayer;
             int listIndex = ResolveLayerIndex(layerIndex, out isNodeLayer, out isLinkLayer);
-            bool isCustomLayer = mainForm.method_11().method_3(tgis_LayerVector_0);
+            bool isCustomLayer = mainForm.GetRunoffSettings().IsSubcatchmentLayer(tgis_LayerVector_0);
             for (int i = 0; i < rows.Length; i++) {
                 if (rows[i].Text != rows[i].Key) {
                     if (isCustomLayer) {
-                        mainForm.method_11().RenameShape(tgis_LayerVector_0, rows[i], fields);
+                        mainForm.GetRunoffSettings().RenameShape(tgis_LayerVector_0, rows[i], fields);
                     } else {
                         RenameSingleRow(rows[i], layerIndex, listIndex, fields);
                     }
@@ -327,7 +327,7 @@ using Properties = PCSWMM.Properties;
                         mainForm.HydraulicPanel.method_125(rows[i].Key, rows[i].Text);
                         // List 8 under SWMM also gets an extra rename call.
                         if (mainForm.IsSwmmEngine() && listIndex == 8) {
-                            mainForm.method_7()?.method_63(rows[i].Key, rows[i].Text);
+                            mainForm.GetTransectManager()?.method_63(rows[i].Key, rows[i].Text);
                         }
                         renames.AddLabel(rows[i].Key, rows[i].Text);
                     } else if (isCustomLayer) {
@@ -358,10 +358,10 @@ using Properties = PCSWMM.Properties;
             mainForm.SetShapeAttribute(shape, "Name", row.Text, false, fields, false);
             // Updates the existing entry when the old name is present. Otherwise it adds an entry
             // for the shape.
-            if (mainForm.struct37_0[layerIndex].method_13(row.Key)) {
-                mainForm.struct37_0[layerIndex].method_8(row.Key, row.Text);
+            if (mainForm.shapeNameIndexes[layerIndex].Contains(row.Key)) {
+                mainForm.shapeNameIndexes[layerIndex].Rename(row.Key, row.Text);
             } else {
-                mainForm.struct37_0[layerIndex].method_7(shape, row.Text);
+                mainForm.shapeNameIndexes[layerIndex].Register(shape, row.Text);
             }
         }
         /// <summary>
@@ -485,8 +485,8 @@ using Properties = PCSWMM.Properties;
             control4_0.SelectedTabChanged += new EventHandler(tabControl_SelectedTabChanged);
 
             gcontrol12_0 = new SeparatorLine();
-            gcontrol12_0.method_5(System.Drawing.Drawing2D.DashStyle.Solid);
-            gcontrol12_0.method_3(ToggleState.Value0);
+            gcontrol12_0.LineStyle = System.Drawing.Drawing2D.DashStyle.Solid;
+            gcontrol12_0.Direction = ToggleState.Value0;
             lstFavorites.Controls.Add(gcontrol12_0);
             gcontrol12_0.Location = new Point(0, 88);
             gcontrol12_0.Width = lstFavorites.Width;
