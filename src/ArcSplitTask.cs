@@ -138,7 +138,7 @@ internal class ArcSplitTask
 							{
 								ShapeExtensions.GetName(shape);
 							}
-							this.formMain.gclass27_0.method_53(shape);
+							this.formMain.gclass27_0.DeleteShape(shape);
 						}
 						else if (isManagedLayer)
 						{

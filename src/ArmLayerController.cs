@@ -72,8 +72,8 @@ public class ArmLayerController
 		if (mainForm.GetContext().method_12(mainForm.gclass1_0.string_114, true, false, out var fileType))
 		{
 			mainForm.Graph.method_96(mainForm.Graph.class194_0, fileType, true);
-			mainForm.Graph.method_279(fileType);
-			mainForm.Graph.method_102(true);
+			mainForm.Graph.SyncFunctionTreeWithFile(fileType);
+			mainForm.Graph.RefreshView(true);
 		}
 	}
 
@@ -119,7 +119,7 @@ public class ArmLayerController
 	{
 		if (mainForm.GetRunoffSettings().IsEnabled())
 		{
-			mainForm.gclass1_0.method_116();
+			mainForm.gclass1_0.ShowLayerSelection();
 			// Style is applied before the layer is moved, and the move is only done when the check
 			// above passes.
 			RunoffOptions.ApplyLayerStyle((TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get("ARM Subcatchments"));

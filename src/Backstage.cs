@@ -1985,7 +1985,7 @@ public partial class Backstage : UserControl
             scenario.DisplayName = description;
             if (mainForm.Graph.Visible)
             {
-                mainForm.Graph.method_102(true);
+                mainForm.Graph.RefreshView(true);
             }
             return true;
         }

@@ -349,7 +349,7 @@ internal partial class BaseFavoriteManager : MyPopup, IViewHost
 					flag = true;
 				}
 				galleryPanel.Items.RemoveAt(num);
-				favoriteControl.items.method_12(num);
+				favoriteControl.items.RemoveAt(num);
 			}
 			// Clears the owner's selection, because any index it held may now point at a different
 			// favourite or past the end of the list.
@@ -476,7 +476,7 @@ internal partial class BaseFavoriteManager : MyPopup, IViewHost
 			galleryPanel.Items.Add(item);
 			ListItem listItem = new ListItem(favorite);
 			listItem.SetText(favorite.GetDisplayName());
-			favoriteControl.items.method_6(listItem);
+			favoriteControl.items.AddItem(listItem);
 			item.Selected = true;
 			favoriteControl.Caption(favoriteControl.GetSubtitle());
 			favoriteControl.Refresh();

@@ -28,7 +28,7 @@ public partial class BaseLayerProperties : UserControl
 		while (index < enumList.Items.Count)
 		{
 			string styleName = enumList.Items[index].Text;
-			cmbSubOutlineStyle.items.method_5(styleName);
+			cmbSubOutlineStyle.items.AddText(styleName);
 			index++;
 		}
 		cmbSubOutlineStyle.BringToFront();
@@ -43,7 +43,7 @@ public partial class BaseLayerProperties : UserControl
 		while (index < enumList.Items.Count)
 		{
 			string styleName = enumList.Items[index].Text;
-			cmbSubFillStyle.items.method_5(styleName);
+			cmbSubFillStyle.items.AddText(styleName);
 			index++;
 		}
 		cmbSubFillStyle.BringToFront();
@@ -250,7 +250,7 @@ public partial class BaseLayerProperties : UserControl
 			fieldAliases.Clear();
 		}
 		cell.Items.Clear();
-		cmbChartAttribute.items.method_11();
+		cmbChartAttribute.items.Clear();
 		cell.Items.Add(string.Empty);
 		int index = 0;
 		while (index < chartFields.Count)
@@ -265,7 +265,7 @@ public partial class BaseLayerProperties : UserControl
 				{
 					fieldAliases.Add(chartFields[index].name, fieldCaption);
 				}
-				cmbChartAttribute.items.method_5(chartFields[index].name);
+				cmbChartAttribute.items.AddText(chartFields[index].name);
 			}
 			index++;
 		}
@@ -312,8 +312,8 @@ public partial class BaseLayerProperties : UserControl
 	private void ShowLayerCommandText()
 	{
 		barCommands.Visible = true;
-		cmbAlignment.items.method_11();
-		cmbAlignment.items.method_8(alignmentItems);
+		cmbAlignment.items.Clear();
+		cmbAlignment.items.AddItems(alignmentItems);
 		if (currentLayer != null)
 		{
 			if (currentLayer.tgis_ShapeType_0 == TatukGIS.NDK.TGIS_ShapeType.Arc)
@@ -328,8 +328,8 @@ public partial class BaseLayerProperties : UserControl
 			// every vector layer gets; both items use the Follow value under different texts.
 			if (currentLayer.tgis_ShapeType_0 == TatukGIS.NDK.TGIS_ShapeType.Arc)
 			{
-				cmbAlignment.items.method_6(followItem);
-				cmbAlignment.items.method_6(alternateFollowItem);
+				cmbAlignment.items.AddItem(followItem);
+				cmbAlignment.items.AddItem(alternateFollowItem);
 			}
 		}
 		headerCommand.Properties.Text = HeadingText();
@@ -731,8 +731,8 @@ public partial class BaseLayerProperties : UserControl
 
 	private void InitializeChartStyleCombo(bool advanced)
 	{
-		cmbChartStyle.items.method_11();
-		cmbChartStyle.items.method_7(new string[3]
+		cmbChartStyle.items.Clear();
+		cmbChartStyle.items.AddTexts(new string[3]
 		{
 			Localizer2.GetLocalizedString("202"),
 			Localizer2.GetLocalizedString("9283"),

@@ -305,14 +305,14 @@ public partial class BaseLayerProperties : UserControl
 	/// </summary>
 	private void FillPointStyles()
 	{
-		this.cmbPointStyle.items.method_11();
+		this.cmbPointStyle.items.Clear();
 		ComboBoxWithDefaultText enumCombo = new ComboBoxWithDefaultText();
 		enumCombo.FillFromEnum(typeof(TGIS_MarkerStyle));
 		for (int i = 0; i < enumCombo.Items.Count; i++)
 		{
 			ListItem item = new ListItem(enumCombo.Items[i].Text);
 			item.Value = enumCombo.Items[i].Tag;
-			this.cmbPointStyle.items.method_6(item);
+			this.cmbPointStyle.items.AddItem(item);
 		}
 		((Component)enumCombo).Dispose();
 	}

@@ -412,7 +412,7 @@ public partial class BaseLayerProperties : UserControl
   /// </summary>
   internal static void PopulatePenStyles(string selected, ItemGridControl combo)
   {
-    combo.items.method_11();
+    combo.items.Clear();
     TGIS_PenStyle penStyle;
     ListItem item;
     ComboBoxWithDefaultText styles = new ComboBoxWithDefaultText();
@@ -422,7 +422,7 @@ public partial class BaseLayerProperties : UserControl
       penStyle = (TGIS_PenStyle)Enum.Parse(typeof(TGIS_PenStyle), styles.Items[i].Text);
       item = new ListItem(styles.Items[i].Text);
       item.Value = penStyle;
-      combo.items.method_6(item);
+      combo.items.AddItem(item);
       if (AppHelpers.EqualsIgnoreCaseTrimmed(selected, styles.Items[i].Text))
       {
         combo.SelectedIndex(combo.items.method_2() - 1);

@@ -476,7 +476,7 @@ internal class CellOverlayPanel : Panel
                 }
                 if (AppContext.MainForm.ModelBridge.SixthStyle.IsEnabled)
                 {
-                    AppContext.MainForm.GetMeshBuilder().method_152(AppContext.MainForm.MapPanel.AnimateControl.GetCurrentValue(), graphics, true);
+                    AppContext.MainForm.GetMeshBuilder().DrawArrows(AppContext.MainForm.MapPanel.AnimateControl.GetCurrentValue(), graphics, true);
                 }
                 // The foreground snapshot goes on last, so upper layers cover the cells.
                 if (hasForeground)

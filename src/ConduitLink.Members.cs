@@ -41,7 +41,6 @@ public partial class ConduitLink
 	internal LineSeries class156_1 { get { return SampledProfile; } set { SampledProfile = value; } }
 	internal bool vmethod_0() { return IsLabelHidden(); }
 	internal bool method_7() { return IsIrregularOrStreet(); }
-	internal void method_10(ConduitLink other) { CopyFrom(other); }
 	internal float method_27() { return GetGeometryDepth(); }
 	internal float method_28(string fieldName) { return ReadFieldValue(fieldName); }
 

@@ -214,7 +214,7 @@ public partial class Configure : UserControl
             // mouse-up to start it again.
             if (mapControl.bool_1)
             {
-                mapControl.method_152();
+                mapControl.ToggleAnimation();
                 resumePlayback = true;
                 return;
             }
@@ -265,7 +265,7 @@ public partial class Configure : UserControl
                 if (mapControl.dateTime_0 != null && index < mapControl.dateTime_0.Length)
                 {
                     dateText = AppHelpers.FormatDateTime(mapControl.dateTime_0[index]);
-                    mapControl.method_202(dateText, point.X + 10);
+                    mapControl.ShowLocation(dateText, point.X + 10);
                 }
             }
             else
@@ -327,7 +327,7 @@ public partial class Configure : UserControl
 
                 if (isRainfall)
                 {
-                    mapControl.method_202("", 0);
+                    mapControl.ShowLocation("", 0);
                     if (RangeStart < mapControl.dateTime_0.Length)
                     {
                         // The map timeline gets the dates at both range ends, with the same
@@ -351,7 +351,7 @@ public partial class Configure : UserControl
                         }
                         if (num3 > num)
                         {
-                            profileView.mainForm.MapPanel.method_206(profileView.gclass93_0.Timestamps[num], profileView.gclass93_0.Timestamps[num3]);
+                            profileView.mainForm.MapPanel.ApplyDateRange(profileView.gclass93_0.Timestamps[num], profileView.gclass93_0.Timestamps[num3]);
                         }
                     }
                 }
@@ -368,7 +368,7 @@ public partial class Configure : UserControl
             {
                 if (isRainfall)
                 {
-                    mapControl.method_152();
+                    mapControl.ToggleAnimation();
                 }
                 else
                 {
@@ -382,7 +382,7 @@ public partial class Configure : UserControl
             {
                 if (isRainfall)
                 {
-                    mapControl.method_171();
+                    mapControl.ApplyFrame();
                     return;
                 }
                 if (valueMoved)
@@ -405,7 +405,7 @@ public partial class Configure : UserControl
         {
             if (mapControl.bool_1)
             {
-                mapControl.method_152();
+                mapControl.ToggleAnimation();
                 resumePlayback = true;
                 return;
             }
@@ -450,7 +450,7 @@ public partial class Configure : UserControl
                 if (mapControl.dateTime_0 != null && index < mapControl.dateTime_0.Length)
                 {
                     dateText = AppHelpers.FormatDateTime(mapControl.dateTime_0[index]);
-                    mapControl.method_202(dateText, point.X + 10);
+                    mapControl.ShowLocation(dateText, point.X + 10);
                     return;
                 }
             }
@@ -509,7 +509,7 @@ public partial class Configure : UserControl
 
                 if (isRainfall)
                 {
-                    mapControl.method_202("", 0);
+                    mapControl.ShowLocation("", 0);
                     if (RangeEnd < mapControl.dateTime_0.Length)
                     {
                         mapControl.method_9().SetTimelineRange(mapControl.dateTime_0[RangeStart], mapControl.dateTime_0[RangeEnd]);
@@ -524,7 +524,7 @@ public partial class Configure : UserControl
                     int num3 = RangeStart + 1;
                     if (profileView.gclass93_0.Timestamps != null && num < profileView.gclass93_0.Timestamps.Length)
                     {
-                        profileView.mainForm.MapPanel.method_206(profileView.gclass93_0.Timestamps[num3], profileView.gclass93_0.Timestamps[num]);
+                        profileView.mainForm.MapPanel.ApplyDateRange(profileView.gclass93_0.Timestamps[num3], profileView.gclass93_0.Timestamps[num]);
                     }
                 }
             }
@@ -535,7 +535,7 @@ public partial class Configure : UserControl
             {
                 if (isRainfall)
                 {
-                    mapControl.method_152();
+                    mapControl.ToggleAnimation();
                 }
                 else
                 {
@@ -549,7 +549,7 @@ public partial class Configure : UserControl
             {
                 if (isRainfall)
                 {
-                    mapControl.method_171();
+                    mapControl.ApplyFrame();
                     return;
                 }
                 if (valueMoved)
@@ -590,7 +590,7 @@ public partial class Configure : UserControl
             {
                 dateText = AppHelpers.FormatDateTime(mapControl.dateTime_0[index]);
                 // The label sits just right of the thumb, scaled for display DPI.
-                mapControl.method_202(dateText, tpoint.Location.X + AppHelpers.ScaleHorizontal(10));
+                mapControl.ShowLocation(dateText, tpoint.Location.X + AppHelpers.ScaleHorizontal(10));
                 return;
             }
         }
@@ -614,7 +614,7 @@ public partial class Configure : UserControl
         tpoint.Refresh();
         if (isRainfall)
         {
-            mapControl.method_202("", 0);
+            mapControl.ShowLocation("", 0);
             return;
         }
         profileView.ShowLocation("", 0);
@@ -666,7 +666,7 @@ public partial class Configure : UserControl
             ((Control)bar).Refresh();
             if (isRainfall)
             {
-                mapControl.method_171();
+                mapControl.ApplyFrame();
                 return;
             }
                 

@@ -1231,7 +1231,7 @@ public class CreateTimeSeriesForm : Form
 				if (loader.LoadTimeseries(selectedLink, fileType))
 				{
 					formMain.GetContext().ReplaceFile(fileType);
-					formMain.Graph.method_102(true);
+					formMain.Graph.RefreshView(true);
 					formMain.radarDataManager.RequestProjectRefresh();
 				}
 			}

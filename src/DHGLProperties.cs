@@ -579,7 +579,7 @@ public class DHGLProperties : MyPopup
     private void LoadDemLayers()
     {
         FormMain formMain = AppContext.MainForm;
-        cmbDEM.items.method_5(FormMain.InfoCaption());
+        cmbDEM.items.AddText(FormMain.InfoCaption());
         ViewerExtensions.RegisterFileLayerNames(cmbDEM, formMain.tgis_ViewerWnd_0);
         cmbDEM.DisplayText(properties.DEMLayer);
         if (cmbDEM.SelectedIndex() < 0)
@@ -650,8 +650,8 @@ public class DHGLProperties : MyPopup
         LoadLinkLabelFields();
         // Position item order is fixed: index 0 is the default position and index 1 means
         // LinkLabelGround.
-        cmbPosition.items.method_5(Localizer2.GetLocalizedString("5947"));
-        cmbPosition.items.method_5(Localizer2.GetLocalizedString("1023"));
+        cmbPosition.items.AddText(Localizer2.GetLocalizedString("5947"));
+        cmbPosition.items.AddText(Localizer2.GetLocalizedString("1023"));
         if (properties.LinkLabelGround)
         {
             cmbPosition.SelectedIndex(1);
@@ -1030,9 +1030,9 @@ public class DHGLProperties : MyPopup
     /// </summary>
     private void LoadLinkLabelFields()
     {
-        cmbLinkLabel.items.method_11();
-        cmbLinkLabel.items.method_5("NONE");
-        cmbLinkLabel.items.method_5("TAG");
+        cmbLinkLabel.items.Clear();
+        cmbLinkLabel.items.AddText("NONE");
+        cmbLinkLabel.items.AddText("TAG");
         try
         {
             FormMain formMain = AppContext.MainForm;
@@ -1063,7 +1063,7 @@ public class DHGLProperties : MyPopup
             }
             foreach (string item in labelFields.Keys)
             {
-                cmbLinkLabel.items.method_5(item);
+                cmbLinkLabel.items.AddText(item);
             }
             int index;
             for (index = 0; index < cmbLinkLabel.items.method_2(); index++)

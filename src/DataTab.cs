@@ -62,7 +62,7 @@ public class DataTab : UserControl {
 	}
 
 	public void ClearSeries() {
-		this.cmbList.items.method_11();
+		this.cmbList.items.Clear();
 		this.grid.Rows.Clear();
 		this.grid.Visible = false;
 	}
@@ -75,10 +75,10 @@ public class DataTab : UserControl {
 			this.isLoading = true;
 			int tmp1;
             string previousText = this.cmbList.Text;
-            this.cmbList.items.method_11();
+            this.cmbList.items.Clear();
 			// The list stays empty unless the context has entries and items is non-empty.
 			if (this.formMain.GetContext() != null && this.formMain.GetContext().list_0.Count > 0 && items != null && items.Count > 0) {
-				this.cmbList.items.method_8(items.ToArray());
+				this.cmbList.items.AddItems(items.ToArray());
 				if (!string.IsNullOrEmpty(previousText)) {
 					for (tmp1 = 0; tmp1 < this.cmbList.items.method_2(); tmp1++) {
 						if (this.cmbList.items.method_10(tmp1).GetText() == previousText) {
@@ -144,7 +144,7 @@ public class DataTab : UserControl {
 								if (tmp1 >= this.cmbList.items.method_2()) {
 									ListItem newItem = this.formMain.Graph.method_65();
 									if (newItem != null) {
-										this.cmbList.items.method_6(newItem);
+										this.cmbList.items.AddItem(newItem);
 										this.cmbList.SelectedIndex(this.cmbList.items.method_2() - 1);
 									}
 									else {
@@ -230,7 +230,7 @@ public class DataTab : UserControl {
 						this.AddOutputColumns();
 						this.grid.ClearSelection();
 					}
-					this.formMain.Graph.method_359(this.grid, true);
+					this.formMain.Graph.UpdateSelectionAnnotation(this.grid, true);
 				}
 			}
 		}
@@ -240,7 +240,7 @@ public class DataTab : UserControl {
 	}
 
 	private void FormatGrid() {
-		this.formMain.Graph.method_109(this.grid);
+		this.formMain.Graph.ConfigureGrid(this.grid);
 		this.grid.ScrollBars = ScrollBars.Vertical;
 		if (this.grid.Columns.Count > 1) {
 			this.grid.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.DisplayedCells);
@@ -257,7 +257,7 @@ public class DataTab : UserControl {
 
 	public void ApplyTheme() {
 		AppHelpers.ApplyGridStyle(this.grid, false, 23, false);
-		this.formMain.Graph.method_109(this.grid);
+		this.formMain.Graph.ConfigureGrid(this.grid);
 		this.grid.ScrollBars = ScrollBars.Vertical;
 
         NUIManager.ApplyPalette(this);
@@ -282,7 +282,7 @@ public class DataTab : UserControl {
 		Point tmp1 = Control.MousePosition;
 		tmp1 = this.grid.PointToClient(tmp1);
 		if (this.grid.Bounds.Contains(tmp1) || this.grid.Focused) {
-			this.formMain.Graph.method_359(this.grid, true);
+			this.formMain.Graph.UpdateSelectionAnnotation(this.grid, true);
 		}
 	}
 
@@ -292,7 +292,7 @@ public class DataTab : UserControl {
 			// TimeSeriesType.
 			int tmp1 = this.grid.SelectedRows[0].Index;
 			TimeSeriesType series = (TimeSeriesType)this.cmbList.items.method_10(this.cmbList.SelectedIndex()).Value;
-			this.formMain.Graph.method_313(series, tmp1);
+			this.formMain.Graph.ZoomToTimeIndex(series, tmp1);
 		}
 	}
 

@@ -279,14 +279,14 @@ public class DataTreatment : UserControl
         // Populate the treatment type combo box (cmbItem)
         ListItem e = new ListItem(TreatmentType.Global);
         e.SetText(Localizer2.GetLocalizedString("4575"));
-        this.cmbItem.items.method_6(e);
+        this.cmbItem.items.AddItem(e);
         
         int num = 0;
         while (num < FormDataTreatment.GetCheckLabels().Length)
         {
             e = new ListItem(FormDataTreatment.treatmentTypes[num]);
             e.SetText(FormDataTreatment.GetCheckLabels()[num]);
-            this.cmbItem.items.method_6(e);
+            this.cmbItem.items.AddItem(e);
             num++;
         }
 
@@ -305,19 +305,19 @@ public class DataTreatment : UserControl
         // Populate the data type combo box (cmbType)
         e = new ListItem(DataType.A);
         e.SetText(Localizer2.GetLocalizedString("2048"));
-        this.cmbType.items.method_6(e);
+        this.cmbType.items.AddItem(e);
 
         e = new ListItem(DataType.B);
         e.SetText(DataTreatment.GetTypeBLabel());
-        this.cmbType.items.method_6(e);
+        this.cmbType.items.AddItem(e);
 
         e = new ListItem(DataType.C);
         e.SetText(DataTreatment.GetTypeCLabel());
-        this.cmbType.items.method_6(e);
+        this.cmbType.items.AddItem(e);
 
         e = new ListItem(DataType.Missing);
         e.SetText(DataTreatment.GetMissingLabel());
-        this.cmbType.items.method_6(e);
+        this.cmbType.items.AddItem(e);
 
         this.cmbType.SelectedIndex(0);
         this.cmbType.SelectedIndexChanged(new EventHandler(this.OnTypeChanged));
@@ -929,13 +929,13 @@ public class DataTreatment : UserControl
             int i;
             string currentText = this.cmbList.Text;
 
-            this.cmbList.items.method_11();
+            this.cmbList.items.Clear();
 
             // The items are cleared above even when this condition fails, so an empty context
             // leaves an empty list.
             if (this.formMain.GetContext() != null && this.formMain.GetContext().list_0.Count != 0 && seriesItems != null)
             {
-                this.cmbList.items.method_8(seriesItems.ToArray());
+                this.cmbList.items.AddItems(seriesItems.ToArray());
 
                 if (!string.IsNullOrEmpty(currentText))
                 {
@@ -1007,7 +1007,7 @@ public class DataTreatment : UserControl
 
                             if (newItem != null)
                             {
-                                this.cmbList.items.method_6(newItem);
+                                this.cmbList.items.AddItem(newItem);
                                 this.cmbList.SelectedIndex(this.cmbList.items.method_2() - 1);
                             }
                             else
@@ -1337,7 +1337,7 @@ public class DataTreatment : UserControl
     /// </summary>
     internal void ClearEventData()
     {
-        this.cmbList.items.method_11();
+        this.cmbList.items.Clear();
         this.summaryGrid.DataSource = null;
     }
 

@@ -314,7 +314,7 @@ public class Derive : UserControl
 		{
 			if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.GetRealtimeRunManager().method_40();
+				formMain.GetRealtimeRunManager().ShowHelp();
 			}
 			else
 			{
@@ -346,7 +346,7 @@ public class Derive : UserControl
 		{
 			if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.GetRealtimeRunManager().method_40();
+				formMain.GetRealtimeRunManager().ShowHelp();
 			}
 			else
 			{
@@ -618,17 +618,17 @@ public class Derive : UserControl
 		// The index is kept across the rebuild so the same slot stays selected; after an engine
 		// switch that slot may name a different category.
 		int num = cmbCategory.SelectedIndex();
-		cmbCategory.items.method_11();
+		cmbCategory.items.Clear();
 		if (formMain.IsEpanetEngine())
 		{
-			cmbCategory.items.method_5(AppConstants.SaveMenuLabel);
-			cmbCategory.items.method_5(AppConstants.PrintMenuTitle);
+			cmbCategory.items.AddText(AppConstants.SaveMenuLabel);
+			cmbCategory.items.AddText(AppConstants.PrintMenuTitle);
 		}
 		else
 		{
-			cmbCategory.items.method_5(AppConstants.OpenMenuLabel);
-			cmbCategory.items.method_5(AppConstants.SaveMenuLabel);
-			cmbCategory.items.method_5(AppConstants.PrintMenuTitle);
+			cmbCategory.items.AddText(AppConstants.OpenMenuLabel);
+			cmbCategory.items.AddText(AppConstants.SaveMenuLabel);
+			cmbCategory.items.AddText(AppConstants.PrintMenuTitle);
 		}
 		cmbCategory.SelectedIndex(num);
 	}

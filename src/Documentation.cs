@@ -760,7 +760,7 @@ public class Documentation : UserControl, ITabHost, IListHost
         // The same guard is used for add, edit and add-from-file.
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
         // The POI count is taken before the delete, so the project is marked dirty only when
@@ -829,7 +829,7 @@ public class Documentation : UserControl, ITabHost, IListHost
         {
             if (this.formMain.GetRealtimeRunManager().method_0())
             {
-                this.formMain.GetRealtimeRunManager().method_40();
+                this.formMain.GetRealtimeRunManager().ShowHelp();
                 return;
             }
             if (string.IsNullOrEmpty(this.formMain.GetNotes()) || !File.Exists(this.formMain.GetNotes()))
@@ -1255,7 +1255,7 @@ public class Documentation : UserControl, ITabHost, IListHost
         {
             if (this.formMain.GetRealtimeRunManager().method_0())
             {
-                this.formMain.GetRealtimeRunManager().method_40();
+                this.formMain.GetRealtimeRunManager().ShowHelp();
             }
             else
             {
@@ -1427,7 +1427,7 @@ public class Documentation : UserControl, ITabHost, IListHost
     {
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
         if (string.IsNullOrEmpty(this.formMain.GetNotes()) || !File.Exists(this.formMain.GetNotes()))

@@ -488,8 +488,8 @@ public class EditStyle : HelpAwareForm
         this.isLoading = true;
         try
         {
-            this.cmbBorderStyle.items.method_11();
-            this.cmbBorderStyle.items.method_7(Enum.GetNames(typeof(TBorderStyle)));
+            this.cmbBorderStyle.items.Clear();
+            this.cmbBorderStyle.items.AddTexts(Enum.GetNames(typeof(TBorderStyle)));
             this.cmbBorderStyle.DisplayText(this.style.borderStyle.ToString());
             this.btnLabelStyle.Tag = this.style.GetShape();
             this.btnLabelStyle.Text = this.style.GetDisplayName();

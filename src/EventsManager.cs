@@ -829,7 +829,7 @@ public partial class EventsManager : UserControl
 		{
 			if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.GetRealtimeRunManager().method_40();
+				formMain.GetRealtimeRunManager().ShowHelp();
 				return false;
 			}
 			if (events.Count == 0)
@@ -3041,7 +3041,7 @@ public partial class EventsManager : UserControl
 		{
 			string previousText = cmbList.Text;
 			cmbList.Text = null;
-			cmbList.items.method_11();
+			cmbList.items.Clear();
 			if (formMain.GetContext() != null && formMain.GetContext().list_0.Count != 0 && seriesItems != null)
 			{
 				if (isGraphMode)
@@ -3052,11 +3052,11 @@ public partial class EventsManager : UserControl
 						{
 							ListItem item = new ListItem(formMain.Graph.functionTypes[i]);
 							item.SetText(string.Format(Localizer2.GetLocalizedString("4651"), formMain.Graph.functionTypes[i].Name));
-							cmbList.items.method_6(item);
+							cmbList.items.AddItem(item);
 						}
 					}
 				}
-				cmbList.items.method_8(seriesItems.ToArray());
+				cmbList.items.AddItems(seriesItems.ToArray());
 				if (!string.IsNullOrEmpty(previousText))
 				{
 					for (int j = 0; j < cmbList.items.method_2(); j++)
@@ -3125,7 +3125,7 @@ public partial class EventsManager : UserControl
 					suppressSelection = true;
 					if (titleItem != null)
 					{
-						cmbList.items.method_6(titleItem);
+						cmbList.items.AddItem(titleItem);
 						cmbList.SelectedIndex(cmbList.items.method_2() - 1);
 					}
 					else

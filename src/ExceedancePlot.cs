@@ -294,9 +294,9 @@ public partial class ExceedancePlot : UserControl
 		label.Text = text;
 		// The event types are rebuilt in the current language, and the selection index is kept.
 		int num = Math.Max(0, cmbEventType.SelectedIndex());
-		cmbEventType.items.method_11();
-		cmbEventType.items.method_5(Localizer2.GetLocalizedString("8934"));
-		cmbEventType.items.method_5(Localizer2.GetLocalizedString("10348"));
+		cmbEventType.items.Clear();
+		cmbEventType.items.AddText(Localizer2.GetLocalizedString("8934"));
+		cmbEventType.items.AddText(Localizer2.GetLocalizedString("10348"));
 		cmbEventType.SelectedIndex(num);
 		if (cmbGroup.Items.Count > 0)
 		{
@@ -357,9 +357,9 @@ public partial class ExceedancePlot : UserControl
 		// Unless there is exactly one function type, the scenario lists are emptied, because the
 		// analysis is only run for a single function.
 		suppressEvents = true;
-		cmbBaseline.items.method_11();
-		cmbFullControl.items.method_11();
-		cmbNoControl.items.method_11();
+		cmbBaseline.items.Clear();
+		cmbFullControl.items.Clear();
+		cmbNoControl.items.Clear();
 		suppressEvents = false;
 	}
 
@@ -371,10 +371,10 @@ public partial class ExceedancePlot : UserControl
 			// when it matches an item again.
 			suppressEvents = true;
 			string text = combo.Text;
-			combo.items.method_11();
+			combo.items.Clear();
 			if (formMain.GetContext() != null && formMain.GetContext().list_0.Count != 0 && choices != null)
 			{
-				combo.items.method_8(choices.ToArray());
+				combo.items.AddItems(choices.ToArray());
 				if (!string.IsNullOrEmpty(text))
 				{
 					int num = 0;

@@ -81,7 +81,7 @@ public class FavoriteControl : PopupListControl
 	/// </summary>
 	internal void RebuildFavorites(Dictionary<string, BaseFavorite> source, Dictionary<string, int> filter)
 	{
-		this.items.method_11();
+		this.items.Clear();
 		if (source != null && source.Count > 0)
 		{
 			foreach (BaseFavorite baseFavorite in source.Values)
@@ -90,7 +90,7 @@ public class FavoriteControl : PopupListControl
 				{
 					ListItem item = new ListItem(baseFavorite);
 					item.SetText(baseFavorite.GetDisplayName());
-					this.items.method_6(item);
+					this.items.AddItem(item);
 				}
 			}
 		}

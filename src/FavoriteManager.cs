@@ -637,7 +637,7 @@ public class FavoriteManager : MyPopup, IViewHost
         {
             if (formMain.GetRealtimeRunManager().method_0())
             {
-                formMain.GetRealtimeRunManager().method_40();
+                formMain.GetRealtimeRunManager().ShowHelp();
                 return;
             }
             BaseFavorite baseFavorite = GetStore().GetSelected();

@@ -152,7 +152,7 @@ public sealed partial class FileRegistry
 			{
 				formMain.ApplyLayerOnUiThread(fileType.tgis_LayerVector_0);
 			}
-			formMain.Graph.method_183(fileType);
+			formMain.Graph.RemoveFileNode(fileType);
 		}
 	}
 

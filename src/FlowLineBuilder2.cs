@@ -558,7 +558,7 @@ internal class FlowLineBuilder2
         {
             TGIS_Shape shape = centerlineLayer.GetShape(ids[i]);
             shape = shape.MakeEditable();
-            formMain.gclass27_0.method_7(shape);
+            formMain.gclass27_0.OrientLinkShape(shape);
 
             // The Name field is what the path groups from FlowPathBuilder are matched against.
             string name = AppHelpers.GetShapeFieldString(shape, "Name");

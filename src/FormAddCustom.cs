@@ -90,7 +90,7 @@ public class FormAddCustom : HelpAwareForm
         btnOK.Click += new EventHandler(btnOK_Click);
 
         //Load the layer names into the combo box
-        cmbLayer.items.method_7(AppConstants.ToolbarLabels());
+        cmbLayer.items.AddTexts(AppConstants.ToolbarLabels());
         //Set the starting layer in the combo box
         cmbLayer.SelectedIndex(iLayer);
 

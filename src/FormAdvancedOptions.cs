@@ -75,7 +75,7 @@ public class FormAdvancedOptions : HelpAwareForm
 		base.BackColor = Nevron.UI.WinForm.Controls.NUIManager.Palette.Control;
 		Nevron.UI.WinForm.Controls.NUIManager.ApplyPalette(this);
 		// Items must exist before LoadOptions, or SelectFlowLines finds nothing to select.
-		this.cmbFlowLines.items.method_7(this.flowLineCounts);
+		this.cmbFlowLines.items.AddTexts(this.flowLineCounts);
 		this.attachEventHandlers();
 		this.LoadOptions(this.options);
 	}

@@ -316,7 +316,7 @@ public class FormAlignConduit : HelpAwareForm
         // btnReport_Click and btnOK_Click use the same guard.
         if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.GetRealtimeRunManager().method_40();
+            formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
 
@@ -381,7 +381,7 @@ public class FormAlignConduit : HelpAwareForm
     {
         if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.GetRealtimeRunManager().method_40();
+            formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
 
@@ -628,7 +628,7 @@ public class FormAlignConduit : HelpAwareForm
         progressHandler.Finish();
 
         this.formMain.RefreshStatusSafe(true);
-        this.formMain.HydraulicPanel.method_131();
+        this.formMain.HydraulicPanel.RefreshAllGroups();
 
         this.formMain.RefreshStableView();
         this.formMain.RefreshAttributesAsync();
@@ -719,7 +719,7 @@ public class FormAlignConduit : HelpAwareForm
                 return;
             }
 
-            formMain.GetRealtimeRunManager().method_40();
+            formMain.GetRealtimeRunManager().ShowHelp();
         }
         else
         {
@@ -1638,7 +1638,7 @@ public class FormAlignConduit : HelpAwareForm
                         this.formMain.SetShapeAttribute(shape, text2, text3, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, text2), false);
                     }
                 }
-                this.formMain.HydraulicPanel.method_132();
+                this.formMain.HydraulicPanel.ResetAllGroups();
                 return;
             }
         }

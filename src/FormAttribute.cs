@@ -433,8 +433,8 @@ public class FormAttribute : HelpAwareForm
 	/// </summary>
 	internal static void InitPieTypeCombo(ItemGridControl combo)
 	{
-		combo.items.method_5(Localizer2.GetLocalizedString("6520"));
-		combo.items.method_5(Localizer2.GetLocalizedString("6521"));
+		combo.items.AddText(Localizer2.GetLocalizedString("6520"));
+		combo.items.AddText(Localizer2.GetLocalizedString("6521"));
 		int pieType = AppHelpers.ToIntOrZero(AppHelpers.ReadRegistryInt(null, "General", "Pie Type", 0));
 		if (pieType > 1 || pieType < 0)
 		{
@@ -461,10 +461,10 @@ public class FormAttribute : HelpAwareForm
 
 	private void InitGraphCombo()
 	{
-		this.cmbGraph.items.method_5(Localizer2.GetLocalizedString("6518"));
-		this.cmbGraph.items.method_5(Localizer2.GetLocalizedString("868"));
-		this.cmbGraph.items.method_5(Localizer2.GetLocalizedString("6519"));
-		this.cmbGraph.items.method_5(Localizer2.GetLocalizedString("9509"));
+		this.cmbGraph.items.AddText(Localizer2.GetLocalizedString("6518"));
+		this.cmbGraph.items.AddText(Localizer2.GetLocalizedString("868"));
+		this.cmbGraph.items.AddText(Localizer2.GetLocalizedString("6519"));
+		this.cmbGraph.items.AddText(Localizer2.GetLocalizedString("9509"));
 		// A saved chart type outside 0 to 3 falls back to the histogram.
 		int typeBell = AppHelpers.ToIntOrZero(AppHelpers.ReadRegistryInt(null, "General", "Bell Type", 0));
 		if (typeBell > 3 || typeBell < 0)
@@ -1412,7 +1412,7 @@ public class FormAttribute : HelpAwareForm
 	{
 		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.GetRealtimeRunManager().method_40();
+			formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 
@@ -1496,7 +1496,7 @@ public class FormAttribute : HelpAwareForm
 		{
 			if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.GetRealtimeRunManager().method_40();
+				formMain.GetRealtimeRunManager().ShowHelp();
 				return;
 			}
 			if (!this.graph.Visible && !this.pieChart.Visible)

@@ -214,7 +214,7 @@ public class FormAutoGroup : HelpAwareForm
 					tSFile.Name
 				}));
 			}
-			this.cmbList.items.method_6(listItem);
+			this.cmbList.items.AddItem(listItem);
 		}
 		if (this.cmbList.items.method_2() > 0)
 		{

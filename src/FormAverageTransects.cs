@@ -279,7 +279,7 @@ public class FormAverageTransects : HelpAwareForm
 		}
 		else
 		{
-			formMain.GetRealtimeRunManager().method_40();
+			formMain.GetRealtimeRunManager().ShowHelp();
 			Close();
 		}
 	}

@@ -342,17 +342,17 @@ public class FormBuildQuery : HelpAwareForm
 
         this.cmbFieldValues.Text = selectForm.cmbField.Text;
 
-        this.cmbOperator.items.method_11();
-        this.cmbOperator.items.method_5("=");
-        this.cmbOperator.items.method_5("<>");
-        this.cmbOperator.items.method_5(">");
-        this.cmbOperator.items.method_5("<");
-        this.cmbOperator.items.method_5(">=");
-        this.cmbOperator.items.method_5("<=");
+        this.cmbOperator.items.Clear();
+        this.cmbOperator.items.AddText("=");
+        this.cmbOperator.items.AddText("<>");
+        this.cmbOperator.items.AddText(">");
+        this.cmbOperator.items.AddText("<");
+        this.cmbOperator.items.AddText(">=");
+        this.cmbOperator.items.AddText("<=");
         string text = FormSelect.GetSelectedAttributeName(this.cmbAttribute);
         if (this.IsStringField(text))
         {
-            this.cmbOperator.items.method_5("like");
+            this.cmbOperator.items.AddText("like");
         }
         // This assumes both forms list operators in the same order, including "like" for string
         // fields.
@@ -593,16 +593,16 @@ public class FormBuildQuery : HelpAwareForm
                 }
                 // The operator list is rebuilt for each attribute. "like" is offered only for
                 // string fields, and "=" is always selected afterwards.
-                this.cmbOperator.items.method_11();
-                this.cmbOperator.items.method_5("=");
-                this.cmbOperator.items.method_5("<>");
-                this.cmbOperator.items.method_5(">");
-                this.cmbOperator.items.method_5("<");
-                this.cmbOperator.items.method_5(">=");
-                this.cmbOperator.items.method_5("<=");
+                this.cmbOperator.items.Clear();
+                this.cmbOperator.items.AddText("=");
+                this.cmbOperator.items.AddText("<>");
+                this.cmbOperator.items.AddText(">");
+                this.cmbOperator.items.AddText("<");
+                this.cmbOperator.items.AddText(">=");
+                this.cmbOperator.items.AddText("<=");
                 if (this.IsStringField(attribute))
                 {
-                    this.cmbOperator.items.method_5("like");
+                    this.cmbOperator.items.AddText("like");
                 }
                 this.cmbOperator.SelectedIndex(0);
 

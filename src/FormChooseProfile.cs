@@ -155,7 +155,7 @@ public class FormChooseProfile : HelpAwareForm
         if (names.Count > 0)
         {
             names.Sort();
-            cmbLink.items.method_7(names.ToArray());
+            cmbLink.items.AddTexts(names.ToArray());
             cmbLink.SelectedIndex(0);
             names.Clear();
         }
@@ -168,7 +168,7 @@ public class FormChooseProfile : HelpAwareForm
         if (names.Count > 0)
         {
             names.Sort();
-            cmbNode.items.method_7(names.ToArray());
+            cmbNode.items.AddTexts(names.ToArray());
             cmbNode.SelectedIndex(0);
             names.Clear();
         }

@@ -86,7 +86,7 @@ public class FormClipDEM : HelpAwareForm
         NUIManager.ApplyPalette(this);
         BackColor = NUIManager.Palette.Control;
         ViewerExtensions.CopyFileLayerNames(this.cmbSrcDEM, formMain.tgis_ViewerWnd_0);
-        cmbKeep.items.method_7(this.itemsKeepIn);
+        cmbKeep.items.AddTexts(this.itemsKeepIn);
         LayerContext.Instance.FillLayerList(this.cmbSrcDEM, _text);
         cmbKeep.SelectedIndex(_keep);
         txtDEMPath.Text = _dem;

@@ -112,7 +112,7 @@ public class FormClipPolygon : HelpAwareForm
             }
         }
         this.topology = new TGIS_Topology();
-        this.cmbKeep.items.method_7(this.keepOptions);
+        this.cmbKeep.items.AddTexts(this.keepOptions);
         // Falls back to the first layer when the remembered name is no longer in the list.
         this.cmbClipLyr.SelectMatchingItem(FormClipPolygon.lastClipLayerName);
         if (this.cmbClipLyr.SelectedIndex < 0 && this.cmbClipLyr.Items.Count > 0)

@@ -335,7 +335,7 @@ public class FormConfigureSub : Form
 				if (loader.LoadTimeseries(link, fileType))
 				{
 					formMain.GetContext().ReplaceFile(fileType);
-					formMain.Graph.method_102(true);
+					formMain.Graph.RefreshView(true);
 					formMain.radarDataManager.RequestProjectRefresh();
 				}
 			}

@@ -513,7 +513,7 @@ public class FormCreateTS : HelpAwareForm
 	/// </summary>
 	private void cmbSrcLayer_SelectedIndexChanged(object sender, EventArgs e)
 	{
-		this.cmbSrcFn.items.method_11();
+		this.cmbSrcFn.items.Clear();
 		if (this.cmbSrcLayer.SelectedIndex < 0)
 		{
 			return;
@@ -539,7 +539,7 @@ public class FormCreateTS : HelpAwareForm
 						ListItem item = new ListItem(functionType);
 						item.SetText(functionType.Name);
 						item.Value = functionType;
-						this.cmbSrcFn.items.method_6(item);
+						this.cmbSrcFn.items.AddItem(item);
 						j++;
 					}
 				}

@@ -1187,7 +1187,7 @@ public class FormCurve : HelpAwareForm
 	{
 		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.GetRealtimeRunManager().method_40();
+			formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		SaveFileDialog saveFileDialog = CreateSaveDialog();
@@ -1321,7 +1321,7 @@ public class FormCurve : HelpAwareForm
 		}
 		else
 		{
-			formMain.GetRealtimeRunManager().method_40();
+			formMain.GetRealtimeRunManager().ShowHelp();
 		}
 	}
 
@@ -1402,7 +1402,7 @@ public class FormCurve : HelpAwareForm
 		}
 		// The method_6 checks above block editing. In that case a message is shown through
 		// method_40 and the commit counts as failed.
-		formMain.GetRealtimeRunManager().method_40();
+		formMain.GetRealtimeRunManager().ShowHelp();
 		return false;
 	}
 
@@ -1674,7 +1674,7 @@ public class FormCurve : HelpAwareForm
 		}
 		else
 		{
-			formMain.GetRealtimeRunManager().method_40();
+			formMain.GetRealtimeRunManager().ShowHelp();
 		}
 	}
 

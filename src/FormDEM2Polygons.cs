@@ -75,7 +75,7 @@ public partial class FormDEM2Polygons : HelpAwareForm
                 if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Polygon, alias, AppHelpers.StripUnitSuffix(lblPolygons.Text), out layerPolygons, true) == true)
                 {
                     addDefaultAttributes(layerPolygons);
-                    cmbPolygonsLyr.items.method_5(layerPolygons.Name);
+                    cmbPolygonsLyr.items.AddText(layerPolygons.Name);
                     // Selects the item just added, which is the last one in the list.
                     cmbPolygonsLyr.SelectedIndex(cmbPolygonsLyr.items.method_2() - 1);
                 }
@@ -173,7 +173,7 @@ public partial class FormDEM2Polygons : HelpAwareForm
                 string newDEM;
                 if (FormFloodTransect.BrowseDemLayer(out newDEM) == true)
                 {
-                    cmbDEM.items.method_5(newDEM);
+                    cmbDEM.items.AddText(newDEM);
                     cmbDEM.SelectedIndex(cmbDEM.items.method_2() - 1);
                 }
             }
@@ -235,13 +235,13 @@ public partial class FormDEM2Polygons : HelpAwareForm
                     {
                         if (vlayer.DefaultShapeType == TGIS_ShapeType.Polygon)
                         {
-                            cmbPolygonsLyr.items.method_5(vlayer.Name);
+                            cmbPolygonsLyr.items.AddText(vlayer.Name);
                         }
                     }
                     // grid layer
                     else if (TransectManager2.IsGridLayer(layer))
                     {
-                        cmbDEM.items.method_5(layer.Name);
+                        cmbDEM.items.AddText(layer.Name);
                     }
                 }
 

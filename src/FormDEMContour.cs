@@ -283,7 +283,7 @@ public class FormDEMContour : HelpAwareForm
 
 	private void FillModeList()
 	{
-		cmbMode.items.method_7(modeNames);
+		cmbMode.items.AddTexts(modeNames);
 	}
 
 	/// <summary>
@@ -324,7 +324,7 @@ public class FormDEMContour : HelpAwareForm
 		// The typed or selected text is kept so it survives the clear and refill. If that layer no
 		// longer matches the mode, it may stay as text with no selected index.
 		string text = cmbContourLyr.Text;
-		cmbContourLyr.items.method_11();
+		cmbContourLyr.items.Clear();
 		for (int i = 0; i < formMain.tgis_ViewerWnd_0.Items.Count; i++)
 		{
 			TGIS_Layer layer = (TGIS_Layer)(object)formMain.tgis_ViewerWnd_0.Items.get_Items(i);
@@ -337,7 +337,7 @@ public class FormDEMContour : HelpAwareForm
 			TGIS_LayerVector vectorLayer = (TGIS_LayerVector)(object)layer;
 			if ((lineLayers && vectorLayer.DefaultShapeType == TGIS_ShapeType.Arc) || (!lineLayers && vectorLayer.DefaultShapeType == TGIS_ShapeType.Polygon))
 			{
-				cmbContourLyr.items.method_5(((TGIS_Layer)vectorLayer).Name);
+				cmbContourLyr.items.AddText(((TGIS_Layer)vectorLayer).Name);
 			}
 		}
 		cmbContourLyr.DisplayText(text);
@@ -347,7 +347,7 @@ public class FormDEMContour : HelpAwareForm
 	{
 		if (FormFloodTransect.BrowseDemLayer(out var layerName))
 		{
-			cmbDEM.items.method_5(layerName);
+			cmbDEM.items.AddText(layerName);
 			// Selects the item just appended, which is at the last index.
 			cmbDEM.SelectedIndex(cmbDEM.items.method_2() - 1);
 		}

@@ -183,7 +183,7 @@ public class FormDEMSlope : HelpAwareForm
             }
             else if (TransectManager2.IsGridLayer(layer) && !reservedNames.ContainsKey(layer.Name))
             {
-                this.cmbDEM.items.method_5(layer.Name);
+                this.cmbDEM.items.AddText(layer.Name);
             }
             index++;
         }
@@ -226,7 +226,7 @@ public class FormDEMSlope : HelpAwareForm
 
     private void cmbPolygon_SelectedIndexChanged(object sender, EventArgs e)
     {
-        this.cmbSlopeAttr.items.method_11();
+        this.cmbSlopeAttr.items.Clear();
         if (this.cmbPolygon.SelectedIndex() >= 0)
         {
             TGIS_LayerVector vector = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(this.cmbPolygon.Text);
@@ -248,7 +248,7 @@ public class FormDEMSlope : HelpAwareForm
                     {
                         ListItem item = new ListItem(column);
                         item.SetText(column.caption);
-                        this.cmbSlopeAttr.items.method_6(item);
+                        this.cmbSlopeAttr.items.AddItem(item);
                     }
                 }
             }
@@ -259,7 +259,7 @@ public class FormDEMSlope : HelpAwareForm
     {
         if ((this.formMain.GetRealtimeRunManager().method_0() ? true : this.formMain.GetRealtimeRunManager().method_1()))
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
         }
         else
         {
@@ -418,7 +418,7 @@ public class FormDEMSlope : HelpAwareForm
         {
             if ((this.formMain.GetRealtimeRunManager().method_0() ? true : this.formMain.GetRealtimeRunManager().method_1()))
             {
-                this.formMain.GetRealtimeRunManager().method_40();
+                this.formMain.GetRealtimeRunManager().ShowHelp();
             }
             else
             {
@@ -488,7 +488,7 @@ public class FormDEMSlope : HelpAwareForm
         string text = null;
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
         }
         else
         {
@@ -535,7 +535,7 @@ public class FormDEMSlope : HelpAwareForm
     {
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
         }
         else
         {
@@ -895,7 +895,7 @@ public class FormDEMSlope : HelpAwareForm
             }
             else
             {
-                this.cmbDEM.items.method_5(layerName);
+                this.cmbDEM.items.AddText(layerName);
                 this.cmbDEM.SelectedIndex(this.cmbDEM.items.method_2() - 1);
                 this.chkSelectedOnly.Checked = false;
                 this.chkSelectedOnly.Enabled = false;

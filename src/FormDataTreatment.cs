@@ -228,8 +228,8 @@ public class FormDataTreatment : HelpAwareForm
             // the same format.
             if (this.treatment != null && item.GetText() == this.treatment.SeriesName)
                 index = index1;
-            this.cmbList.items.method_6(item);
-            this.cmbBase.items.method_6(item);
+            this.cmbList.items.AddItem(item);
+            this.cmbBase.items.AddItem(item);
         }
         this.cmbList.SelectedIndex(index);
     }

@@ -694,7 +694,7 @@ public class FormDefaults : HelpAwareForm
 	{
 		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.GetRealtimeRunManager().method_40();
+			formMain.GetRealtimeRunManager().ShowHelp();
 			Close();
 			return;
 		}

@@ -68,7 +68,7 @@ public class FormDeleteLayer : HelpAwareForm
 				// open.
 				if (formMain.GetRealtimeRunManager().method_0())
 				{
-					formMain.GetRealtimeRunManager().method_40();
+					formMain.GetRealtimeRunManager().ShowHelp();
 					return;
 				}
 				List<string> checkedFiles = GetCheckedFiles();
@@ -95,12 +95,12 @@ public class FormDeleteLayer : HelpAwareForm
 			formMain.DeleteLayerByName(layerToDelete.Name);
 			ViewerExtensions.InvalidateMapSafe(formMain.tgis_ViewerWnd_0);
 			formMain.layerCtrl.gclass283_0.RefreshGallery();
-			formMain.MapPanel.method_78();
+			formMain.MapPanel.RefreshCommandStatesFromForm();
 			if (formMain.gclass1_0 != null)
 			{
 				formMain.gclass1_0.method_115();
 				FormOpenLayer.RemoveRecentLayer(layerToDelete.Path);
-				formMain.gclass1_0.method_84(layerToDelete.Path);
+				formMain.gclass1_0.RemoveRecentLayer(layerToDelete.Path);
 			}
 			if (formMain.radarDataManager != null)
 			{

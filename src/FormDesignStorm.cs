@@ -875,7 +875,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 			AppHelpers.ShowErrorDialog(ex, null);
 		} finally {
 			btnIdfCurve.Locked = false;
-			formMain.Graph.method_153();
+			formMain.Graph.UpdateCommandStates();
 		}
 	}
 
@@ -2114,7 +2114,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 			return true;
 		}
 
-		formMain.GetRealtimeRunManager().method_40();
+		formMain.GetRealtimeRunManager().ShowHelp();
 		return false;
 	}
 

@@ -518,7 +518,7 @@ public class FormDesignStormScenario : HelpAwareForm
                 RestoreHydrographRaingages(dictionary);
             }
             formMain.ResetStatusDetails();
-            formMain.gclass1_0.method_88();
+            formMain.gclass1_0.RefreshLinkedScenarios();
             return true;
         }
         catch (Exception ex)

@@ -270,7 +270,7 @@ public class FormENDefaults : Form {
     private void btnOK_Click(object sender, EventArgs e) {
         // When this condition holds, the dialog closes without validating or saving anything.
         if (formMain.GetRealtimeRunManager().method_0()) {
-            formMain.GetRealtimeRunManager().method_40();
+            formMain.GetRealtimeRunManager().ShowHelp();
             Close();
             return;
         }

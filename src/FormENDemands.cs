@@ -149,7 +149,7 @@ public class FormENDemands : HelpAwareForm, IWorkflow {
 	}
 
 	private void FillJunctionList(List<JunctionDemands> junctions, string selectionName) {
-		lstJunction.Items.method_11();
+		lstJunction.Items.Clear();
 		if (junctions == null || junctions.Count <= 0) {
 			return;
 		}
@@ -160,7 +160,7 @@ public class FormENDemands : HelpAwareForm, IWorkflow {
 			items.Add(listItem);
 		}
 		lstJunction.SuspendLayout();
-		lstJunction.Items.method_8(items.ToArray());
+		lstJunction.Items.AddItems(items.ToArray());
 		lstJunction.ResumeLayout();
 		// The caller's list is emptied after its items are copied into the list control.
 		junctions.Clear();

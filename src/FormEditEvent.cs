@@ -244,7 +244,7 @@ public class FormEditEvent : HelpAwareForm
 		this.accepted = true;
 		base.Close();
 		// This runs after the dialog has closed and the events have been updated.
-		this.formMain.Graph.method_71(false);
+		this.formMain.Graph.Redraw(false);
 	}
 
 	#endregion

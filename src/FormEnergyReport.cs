@@ -403,7 +403,7 @@ public  class FormEnergyReport : HelpAwareForm
 			// While that state is active, Print only calls method_40 and returns.
 			if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.GetRealtimeRunManager().method_40();
+				formMain.GetRealtimeRunManager().ShowHelp();
 				return;
 			}
 			if (tabControl.SelectedTab == ntpTable)
@@ -432,7 +432,7 @@ public  class FormEnergyReport : HelpAwareForm
 		// While that state is active, Copy only calls method_40 and returns.
 		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.GetRealtimeRunManager().method_40();
+			formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		try

@@ -151,7 +151,7 @@ public class FormErosion : HelpAwareForm
 		int previousCount = cmbC.items.method_2();
 		if (previousCount > 0)
 		{
-			cmbC.items.method_11();
+			cmbC.items.Clear();
 		}
 		TGIS_LayerVector layer = formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]) as TGIS_LayerVector;
 		formMain.TryGetFileType(layer, out var layerFile);
@@ -172,7 +172,7 @@ public class FormErosion : HelpAwareForm
 		}
 		if (coverFunction != null)
 		{
-			cmbC.items.method_5(ErosionLabels.GetCoverLayerLabel());
+			cmbC.items.AddText(ErosionLabels.GetCoverLayerLabel());
 			if (formMain.GetErosionLabels().coverFilePath == ErosionLabels.GetCoverLayerLabel())
 			{
 				selected = 0;
@@ -189,7 +189,7 @@ public class FormErosion : HelpAwareForm
 				}
 				ListItem listItem = new ListItem(fileType.FilePath);
 				listItem.SetText(fileType.Name);
-				cmbC.items.method_6(listItem);
+				cmbC.items.AddItem(listItem);
 			}
 		}
 		// The list grew after the open-project command, so the newly added file, which is last, is
@@ -206,7 +206,7 @@ public class FormErosion : HelpAwareForm
 
 	private void optionsPopupCommand_Click(object sender, CommandEventArgs e)
 	{
-		formMain.Graph.method_86(true);
+		formMain.Graph.OpenFiles(true);
 		FillCoverCombo();
 	}
 
@@ -299,7 +299,7 @@ public class FormErosion : HelpAwareForm
 						if (lstScenarios.Items[i].Checked)
 						{
 							formMain.GetErosionLabels().checkedScenarios.Add(new ResultField(lstScenarios.Items[i].Text));
-							formMain.gclass27_0.method_46("ER_", lstScenarios.Items[i].Text);
+							formMain.gclass27_0.EnsureLayerField("ER_", lstScenarios.Items[i].Text);
 						}
 					}
 				}

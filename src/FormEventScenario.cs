@@ -227,13 +227,13 @@ public class FormEventScenario : HelpAwareForm
         this.txtDst.TextChanged += txtDst_TextChanged;
 
         string mainScenario = Localizer2.GetLocalizedString("2048");
-        eventGroupSelector.items.method_5(mainScenario);
+        eventGroupSelector.items.AddText(mainScenario);
         List<SeriesStyle> list = this.formMain.Graph.EventsManager.GetGroupList();
         if (list != null && list.Count > 0)
         {
             for (int i = 0; i < list.Count; i++)
             {
-                this.eventGroupSelector.items.method_5(list[i].Name);
+                this.eventGroupSelector.items.AddText(list[i].Name);
             }
         }
 
@@ -474,7 +474,7 @@ public class FormEventScenario : HelpAwareForm
             }
 
             this.formMain.ResetStatusDetails();
-            this.formMain.gclass1_0.method_88();
+            this.formMain.gclass1_0.RefreshLinkedScenarios();
 
             return true;
         }

@@ -80,8 +80,8 @@ public class FormFileSelector : Form
 	private void FormFileSelector_Load(object sender, EventArgs e)
 	{
 		NUIManager.ApplyPalette(this);
-		cmbFileType.items.method_11();
-		cmbFileType.items.method_7(FileTypeKeywords);
+		cmbFileType.items.Clear();
+		cmbFileType.items.AddTexts(FileTypeKeywords);
 		cmbFileType.SelectedIndex(0);
 		if (mode == AddMode)
 		{

@@ -255,10 +255,10 @@ public class FormFloodTransect : HelpAwareForm
         this.btnRefresh.Text = Localizer2.GetLocalizedString("9058");
         this.editShapeCommand.Properties.TooltipText = Localizer2.GetLocalizedString("7113");
         this.lblAutoShorten.Text = Localizer2.GetLocalizedString("9059");
-        this.cmbAutoLength.items.method_5(Localizer2.GetLocalizedString("202"));
-        this.cmbAutoLength.items.method_5(Localizer2.GetLocalizedString("9060"));
-        this.cmbAutoLength.items.method_5(Localizer2.GetLocalizedString("9061"));
-        this.cmbAutoLength.items.method_5(Localizer2.GetLocalizedString("10055"));
+        this.cmbAutoLength.items.AddText(Localizer2.GetLocalizedString("202"));
+        this.cmbAutoLength.items.AddText(Localizer2.GetLocalizedString("9060"));
+        this.cmbAutoLength.items.AddText(Localizer2.GetLocalizedString("9061"));
+        this.cmbAutoLength.items.AddText(Localizer2.GetLocalizedString("10055"));
         this.lblMethod.Text = Localizer2.GetLocalizedString("9062");
         this.optAverage.Text = Localizer2.GetLocalizedString("9063");
         this.optSplit.Text = Localizer2.GetLocalizedString("6663");
@@ -377,11 +377,11 @@ public class FormFloodTransect : HelpAwareForm
 
     private void FillUseFilterItems()
     {
-        this.cmbUseFilter.items.method_5(Localizer2.GetLocalizedString("10009"));
-        this.cmbUseFilter.items.method_5("0.5");
-        this.cmbUseFilter.items.method_5("1");
-        this.cmbUseFilter.items.method_5("1.5");
-        this.cmbUseFilter.items.method_5("2");
+        this.cmbUseFilter.items.AddText(Localizer2.GetLocalizedString("10009"));
+        this.cmbUseFilter.items.AddText("0.5");
+        this.cmbUseFilter.items.AddText("1");
+        this.cmbUseFilter.items.AddText("1.5");
+        this.cmbUseFilter.items.AddText("2");
     }
 
     /// <summary>
@@ -565,9 +565,9 @@ public class FormFloodTransect : HelpAwareForm
                     this.cmbCenterLine.LoadLayer(vector);
                     if (!this.formMain.IsKnownLayerName(layer.Name))
                     {
-                        this.cmbTransect.items.method_5(layer.Name);
-                        this.cmbTransect2.items.method_5(layer.Name);
-                        this.cmbOverbank.items.method_5(layer.Name);
+                        this.cmbTransect.items.AddText(layer.Name);
+                        this.cmbTransect2.items.AddText(layer.Name);
+                        this.cmbOverbank.items.AddText(layer.Name);
                     }
                     continue;
                 }
@@ -579,8 +579,8 @@ public class FormFloodTransect : HelpAwareForm
             }
             if (TransectManager2.IsGridLayer(layer))
             {
-                this.cmbDEM.items.method_5(layer.Name);
-                this.cmbDEM2.items.method_5(layer.Name);
+                this.cmbDEM.items.AddText(layer.Name);
+                this.cmbDEM2.items.AddText(layer.Name);
             }
         }
         // The center line popup shows at most 12 rows.
@@ -689,7 +689,7 @@ public class FormFloodTransect : HelpAwareForm
         if (!string.IsNullOrEmpty(layerName))
         {
             this.formMain.GetTransectManager().MoveLayerBeforeFva(layerName);
-            this.cmbTransect2.items.method_5(layerName);
+            this.cmbTransect2.items.AddText(layerName);
             this.cmbTransect2.SelectedIndex(this.cmbTransect2.items.method_2() - 1);
         }
     }
@@ -716,9 +716,9 @@ public class FormFloodTransect : HelpAwareForm
         string layerName;
         if (BrowseDemLayer(out layerName))
         {
-            this.cmbDEM.items.method_5(layerName);
+            this.cmbDEM.items.AddText(layerName);
             this.cmbDEM.SelectedIndex(this.cmbDEM.items.method_2() - 1);
-            this.cmbDEM2.items.method_5(layerName);
+            this.cmbDEM2.items.AddText(layerName);
             this.cmbDEM2.SelectedIndex(this.cmbDEM2.items.method_2() - 1);
         }
     }
@@ -878,7 +878,7 @@ public class FormFloodTransect : HelpAwareForm
             vector.Params.Line.Width = 10;
             vector.Params.Line.Color = TGIS_Color.Blue;
             vector.Params.Line.OutlineWidth = 0;
-            this.cmbOverbank.items.method_5(vector.Name);
+            this.cmbOverbank.items.AddText(vector.Name);
             this.cmbOverbank.SelectedIndex(this.cmbOverbank.items.method_2() - 1);
             this.formMain.GetTransectManager().MoveLayerBeforeFva(vector.Name);
             // Answering yes saves, closes this form and starts editing the new layer.
@@ -1788,7 +1788,7 @@ public class FormFloodTransect : HelpAwareForm
         // When method_0 of method_6 reports true, method_40 is called and analysis does not start.
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
             return false;
         }
         double spacing = Convert.ToDouble(this.txtStations.Text);
@@ -2316,7 +2316,7 @@ public class FormFloodTransect : HelpAwareForm
                                 }
                                 builder.AppendLine(string.Format("Failed spliting conduit {1} using transect line uid = {0}.", pair.Value.Uid, conduitName));
                             }
-                            this.formMain.gclass27_0.method_51(((TGIS_Layer) originalConduit.Layer).Name, conduitName, false);
+                            this.formMain.gclass27_0.DeleteObject(((TGIS_Layer) originalConduit.Layer).Name, conduitName, false);
                         }
                     }
                 }

@@ -264,7 +264,7 @@ public class FormGroundwater:HelpAwareForm
 			}
 			else
 			{
-				formMain.GetRealtimeRunManager().method_40();
+				formMain.GetRealtimeRunManager().ShowHelp();
 				return;
 			}
 			return;
@@ -503,7 +503,7 @@ public class FormGroundwater:HelpAwareForm
 
 		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.GetRealtimeRunManager().method_40();
+			formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		NListView grid;
@@ -559,7 +559,7 @@ public class FormGroundwater:HelpAwareForm
 	{
 		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.GetRealtimeRunManager().method_40();
+			formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		ShowReport();

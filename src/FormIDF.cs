@@ -391,7 +391,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			// form's graph setting.
 			this.pageCommandTwo.Commands[i].Checked = (this.pageCommandTwo.Commands[i] == sender);
 		}
-		this.formMain.Graph.method_23(this.pageCommandThree.Checked);
+		this.formMain.Graph.SetIdfActive(this.pageCommandThree.Checked);
 		this.RefreshGraph();
 	}
 
@@ -1911,7 +1911,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		}
 		else
 		{
-			this.formMain.GetRealtimeRunManager().method_40();
+			this.formMain.GetRealtimeRunManager().ShowHelp();
 		}
 		return false;
 	}
@@ -1976,7 +1976,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			}
 			return;
 		}
-		this.formMain.GetRealtimeRunManager().method_40();
+		this.formMain.GetRealtimeRunManager().ShowHelp();
 	}
 
 	private void btnCancel_Click(object sender, System.EventArgs e)
@@ -2325,7 +2325,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		}
 		else
 		{
-			this.formMain.GetRealtimeRunManager().method_40();
+			this.formMain.GetRealtimeRunManager().ShowHelp();
 		}
 		return false;
 	}

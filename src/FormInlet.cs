@@ -432,9 +432,9 @@ public class FormInlet : HelpAwareForm
         this.BackColor = NUIManager.Palette.Control;
         NUIManager.ApplyPalette(this);
         AppHelpers.ResizeCheckAndRadioButtons(this.ntpCustom);
-        this.cmbType.items.method_7(FormInlet.GetInletTypeNames());
-        this.cmbGrateType.items.method_7(FormInlet.GrateTypeOptions);
-        this.cmbCurbAngle.items.method_7(FormInlet.CurbAngleOptions);
+        this.cmbType.items.AddTexts(FormInlet.GetInletTypeNames());
+        this.cmbGrateType.items.AddTexts(FormInlet.GrateTypeOptions);
+        this.cmbCurbAngle.items.AddTexts(FormInlet.CurbAngleOptions);
     }
     private void LoadCurveList()
     {
@@ -919,7 +919,7 @@ public class FormInlet : HelpAwareForm
             this.txtName.Focus();
             return;
         }
-        this.formMain.GetRealtimeRunManager().method_40();
+        this.formMain.GetRealtimeRunManager().ShowHelp();
     }
     /// <summary>
     /// The new ID is unique against both maps and is added to each as an unrenamed entry (key
@@ -1178,7 +1178,7 @@ public class FormInlet : HelpAwareForm
             this.hasChanges = true;
             return true;
         }
-        this.formMain.GetRealtimeRunManager().method_40();
+        this.formMain.GetRealtimeRunManager().ShowHelp();
         return false;
     }
     /// <summary>

@@ -440,7 +440,7 @@ public class FormLaterals : HelpAwareForm
 		// report is not built.
 		if (this.formMain.GetRealtimeRunManager().method_0())
 		{
-			this.formMain.GetRealtimeRunManager().method_40();
+			this.formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		report.AppendLine(AppHelpers.BuildCopyrightLine(this.Text, this.formMain.gclass1_0.string_124));

@@ -250,7 +250,7 @@ public class FormLineTimeseries : HelpAwareForm
                 {
                     text = text.Replace("/L", "/s");
                 }
-                cmbFn.items.method_5(text);
+                cmbFn.items.AddText(text);
             }
         }
     }
@@ -277,7 +277,7 @@ public class FormLineTimeseries : HelpAwareForm
             // as their default shape type.
             if (layer != null && !string.IsNullOrEmpty(layer.Path) && !VectorLayerExtensions.IsCellLayerType(layer) && layer.DefaultShapeType == TGIS_ShapeType.Arc)
             {
-                cmbHydrograph.items.method_5(layer.Name);
+                cmbHydrograph.items.AddText(layer.Name);
             }
         }
     }

@@ -356,7 +356,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				if (e.Button == MouseButtons.Left)
 				{
-					MapPanel.method_343(e.Location);
+					MapPanel.ForwardPointerUp(e.Location);
 				}
 			}
 			else if (IsBusy || IsDoubleClicking)
@@ -368,7 +368,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 					IsDoubleClicking = false;
 					if (MapPanel.method_20())
 					{
-						MapPanel.method_321(new System.Drawing.Point(e.X, e.Y));
+						MapPanel.RefreshPendingEdit(new System.Drawing.Point(e.X, e.Y));
 					}
 				}
 			}
@@ -433,7 +433,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 							{
 								tgis_ViewerWnd_0.Mode = TGIS_ViewerMode.Edit;
 							}
-							MapPanel.method_53();
+							MapPanel.UpdateCommandStates2();
 						}
 						else if (MapPanel.method_24() == MapControl.EditModes.Split)
 						{
@@ -448,7 +448,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 					{
 						SaveDraggedPointPositions(mapPoint);
 						HandleSnapEditClick(ref mapPoint);
-						MapPanel.method_53();
+						MapPanel.UpdateCommandStates2();
 					}
 					else if (MapPanel.ncommand_18.Checked)
 					{
@@ -622,7 +622,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			ToggleMeasureMode(false);
 		}
 		CleanupMeasureLayer();
-		MapPanel.method_327(editMode);
+		MapPanel.ChangeEditMode(editMode);
 	}
 
 	internal void ShowEditPartsDialog()
@@ -788,7 +788,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			}
 		}
 		ExtentHistoryIndex = ExtentHistory.Count - 1;
-		MapPanel.method_181();
+		MapPanel.RefreshCommandStatesFromForm();
 	}
 
 	/// <summary>
@@ -979,7 +979,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 						CompleteEditedShape(shape);
 						return;
 					}
-					MapPanel.method_334(tgis_LayerVector_0, point);
+					MapPanel.CreateShapeAtPoint(tgis_LayerVector_0, point);
 					attrCtrl.ShowShapeFields(null);
 					tgis_LayerVector_0.DeselectAll();
 					tgis_LayerVector_0 = null;

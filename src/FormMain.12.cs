@@ -680,7 +680,7 @@ public partial class FormMain
             MapPanel.method_104();
             return;
         }
-        GetRealtimeRunManager().method_40();
+        GetRealtimeRunManager().ShowHelp();
     }
 
     internal void MarkDirty()
@@ -815,7 +815,7 @@ public partial class FormMain
                 messages.AppendLine(message);
             return false;
         }
-        GetRealtimeRunManager().method_40();
+        GetRealtimeRunManager().ShowHelp();
         return false;
     }
 
@@ -1058,7 +1058,7 @@ public partial class FormMain
             }
             return;
         }
-        GetRealtimeRunManager().method_40();
+        GetRealtimeRunManager().ShowHelp();
     }
 
     /// <summary>

@@ -113,7 +113,7 @@ public partial class FormMain {
           message = message + "\r\n\r\n" + Localizer2.GetLocalizedString("743");
           // Silent runs write the failure to the log panel instead of showing a message box.
           if (handler.context.silent)
-            GetRealtimeRunManager().method_38(message);
+            GetRealtimeRunManager().AppendToRunLog(message);
           else
             FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
 
@@ -141,7 +141,7 @@ public partial class FormMain {
         // they are only written to the console.
         Console.Write(ex.Message);
         if (context.silent)
-          GetRealtimeRunManager().method_38(Localizer2.GetLocalizedString("742") + "\r\n" + ex.Message + ex.StackTrace);
+          GetRealtimeRunManager().AppendToRunLog(Localizer2.GetLocalizedString("742") + "\r\n" + ex.Message + ex.StackTrace);
       } finally {
         // The context's finish step is called here for modal runs and for non-modal runs that end
         // before the run form is shown; otherwise the form-closed handler calls it.
@@ -158,13 +158,13 @@ public partial class FormMain {
   internal void RunSuccessful(bool silent) {
     try {
       if (silent)
-        GetRealtimeRunManager().method_37(ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("744"), false));
+        GetRealtimeRunManager().WriteLog(ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("744"), false));
 
       ResetMessageBuffer();
       GetContext().method_12(gclass1_0.OutputFilePath, true, false, out _);
       GetMeshBuilder().bool_5 = true;
       if (HasResults && GetMeshBuilder().bool_4)
-        GetMeshBuilder().method_153(false);
+        GetMeshBuilder().RebuildCells(false);
 
       var fileType = GetContext().FindByPath(gclass1_0.ReportFilePath);
       GetContext().method_6(fileType, true);
@@ -186,7 +186,7 @@ public partial class FormMain {
       Graph.GetDeriveTool().ApplyFileChanges();
       HydraulicPanel.StartRender(false, true, null);
       ConduitProfileBuilder.GetInstance().ClearCache();
-      MapPanel.method_126();
+      MapPanel.ApplyLayerChanges();
       ResetTimeRange();
       RightStatus.SetPendingRefresh(true);
       if (draggableTab8.Visible)
@@ -216,8 +216,7 @@ public partial class FormMain {
       GetReportManager().WriteAllLogs(false);
     } catch (Exception ex) {
       if (silent)
-        GetRealtimeRunManager().method_37(
-          "\r\nError in mainForm.RunSuccessful(): " + ex.Message + "\r\n" + ex.StackTrace);
+        GetRealtimeRunManager().WriteLog("\r\nError in mainForm.RunSuccessful(): " + ex.Message + "\r\n" + ex.StackTrace);
       else
         AppHelpers.ShowErrorDialog(ex, null);
     }
@@ -241,7 +240,7 @@ public partial class FormMain {
       var importer = new SwmmReportImporter(this);
 
       if (HasResults && GetMeshBuilder().bool_4)
-        GetMeshBuilder().method_254();
+        GetMeshBuilder().RemoveTempLayer();
 
       if (GetRunoffSettings().IsEnabled())
         GetRunoffSettings().ProcessLayer();
@@ -271,9 +270,9 @@ public partial class FormMain {
 
     GetContext().int_0 = -1;
     if (silent) {
-      GetRealtimeRunManager().method_37(ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("745"), false));
+      GetRealtimeRunManager().WriteLog(ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("745"), false));
       var title = SwmmReportImporter.ReadReportFileTitle(this);
-      if (!string.IsNullOrEmpty(title)) GetRealtimeRunManager().method_37(title);
+      if (!string.IsNullOrEmpty(title)) GetRealtimeRunManager().WriteLog(title);
     }
 
     RefreshStableView();
@@ -492,7 +491,7 @@ public partial class FormMain {
     // While method_0 or method_1 of the log panel is true, the lookup is refused and method_40 is
     // called instead.
     if (GetRealtimeRunManager().method_0() || GetRealtimeRunManager().method_1()) {
-      GetRealtimeRunManager().method_40();
+      GetRealtimeRunManager().ShowHelp();
       return false;
     }
 
@@ -509,7 +508,7 @@ public partial class FormMain {
   private bool TryGetTargetLayer(int type, out TGIS_LayerVector layer) {
     layer = null;
     if (GetRealtimeRunManager().method_0() || GetRealtimeRunManager().method_1()) {
-      GetRealtimeRunManager().method_40();
+      GetRealtimeRunManager().ShowHelp();
       return false;
     }
 

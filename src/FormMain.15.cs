@@ -814,7 +814,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         DateTime selectedDate = DateTime.FromOADate(oleDate);
         HydraulicPanel.SetTimelinePosition(selectedDate);
         HydraulicPanel.RefreshProfilePanel();
-        MapPanel.method_207(selectedDate);
+        MapPanel.SelectDate(selectedDate);
     }
 
     internal void SetTimeRange(double start, double end)
@@ -826,7 +826,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             DateTime dateTime = DateTime.FromOADate(start);
             DateTime dateTime2 = DateTime.FromOADate(end);
             HydraulicPanel.SetTimelineRange(dateTime, dateTime2);
-            MapPanel.method_206(dateTime, dateTime2);
+            MapPanel.ApplyDateRange(dateTime, dateTime2);
             HydraulicPanel.RefreshProfilePanel();
         }
         else
@@ -838,7 +838,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     internal void ResetTimeRange()
     {
         HydraulicPanel.ResetTimeline();
-        MapPanel.method_209();
+        MapPanel.ResetTimeline();
     }
 
     private void ShowSetSlopeDialog()

@@ -95,7 +95,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             choice = dialog.ShowDialog();
             if (choice == 1)
             {
-                MapPanel.method_90();
+                MapPanel.ShowCoordinateSystemDialog();
                 if (CoordinateHelper.IsProjectedOrGeographic(tgis_ViewerWnd_0.CS))
                 {
                     return true;
@@ -303,7 +303,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                 tabStrip2.ApplyIconSize();
                 if (draggableTab3.gcontrol11_0.genum4_0 == FormMain.ExportMode.Alternate)
                 {
-                    Graph.method_115();
+                    Graph.LayoutCommands();
                 }
                 size_1 = new Size(Width, Height);
             }
@@ -328,7 +328,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         {
             if (draggableTab1 != null && MapPanel != null && MapPanel.TopLevelControl == this)
             {
-                MapPanel.method_158();
+                MapPanel.UpdateAnimationState();
             }
         }
     }
@@ -348,7 +348,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             {
                 if (draggableTab1.gcontrol11_0 == tabStrip2)
                 {
-                    MapPanel.method_108(size_1.Width < Width);
+                    MapPanel.UpdateToolbarLayout(size_1.Width < Width);
                 }
                 if (draggableTab6.gcontrol11_0 == tabStrip2)
                 {
@@ -356,7 +356,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                 }
                 if (draggableTab3.gcontrol11_0 == tabStrip2)
                 {
-                    Graph.method_115();
+                    Graph.LayoutCommands();
                 }
                 if (draggableTab4.gcontrol11_0 == tabStrip2)
                 {

@@ -356,7 +356,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 			RefreshStatusSafe(true);
 
-			this.MapPanel.method_120();
+			this.MapPanel.RebuildParameterLists();
 
 			GIStable.ClearLayerViewStates();
 			GIStable.RefreshGallery(GIStable.IsFiltered());
@@ -890,7 +890,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			this.StatusButton.Text = DefaultFolder + nccmdSWMMMapOptions.Properties.Text;
 
 			RefreshAttributesAsync();
-			this.HydraulicPanel.method_131();
+			this.HydraulicPanel.RefreshAllGroups();
 
 			this.DetailsPanel.RefreshAsync(false, false);
 
@@ -1067,7 +1067,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	{
 		this.csStatusButton.Locked = true;
 
-		this.MapPanel.method_90();
+		this.MapPanel.ShowCoordinateSystemDialog();
 
 		this.csStatusButton.Locked = false;
 	}
@@ -1318,7 +1318,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				objEditorMapUnitsRefObj.Undo();
 			}
 
-            gclass27_0.method_71();
+            gclass27_0.UpdateSubcatchmentShapes();
 
 			RefreshStatusSafe(true);
 			RefreshAttributesAsync();

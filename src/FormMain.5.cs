@@ -38,7 +38,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                             PCSWMM.TObject transectObject;
                             GetProject().Lists[24].TryGetValue(transectName, out transectObject);
                             PCSWMM.TTransect transect = (PCSWMM.TTransect)transectObject;
-                            MapPanel.method_229(renderer, shape, transect);
+                            MapPanel.DrawTransect(renderer, shape, transect);
                         }
                     }
                 }
@@ -763,7 +763,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                     }
                     if (GetRealtimeRunManager().method_0())
                     {
-                        GetRealtimeRunManager().method_40();
+                        GetRealtimeRunManager().ShowHelp();
                         return false;
                     }
                     if (gclass1_0 != null && gclass1_0.swmmVersion != SwmmVersions.SwmmVersion.SWMM5_2_4 && IsSwmmEngine() && !TryApplySwmmVersion(gclass1_0.swmmVersion))

@@ -56,9 +56,9 @@ public partial class FormMain {
 			if (shape != null) {
 				this.ProcessMultiPartShape(shape);
 				if (this.GetMeshBuilder().bool_4 && shape.Layer.Name == this.GetMeshBuilder().string_54) {
-					this.GetMeshBuilder().method_246(shape);
+					this.GetMeshBuilder().UpdateShapeAttributes(shape);
 				}
-				this.MapPanel.method_294(shape);
+				this.MapPanel.RegisterSnapShape(shape);
 			}
 			if (this.GetCurrentLayer() is TatukGIS.NDK.TGIS_LayerVector && this.MapPanel.ncommand_17.Checked) {
 				this.CaptureVectorLayer();
@@ -75,7 +75,7 @@ public partial class FormMain {
 				this.tgis_ViewerWnd_0.InvalidateSelection();
 			}
 			if (this.MapPanel.ncommand_17.Checked || this.MapPanel.ncommand_16.Checked) {
-				this.MapPanel.method_53();
+				this.MapPanel.UpdateCommandStates2();
 			}
 			if (!this.MapPanel.method_22() && this.tgis_ViewerWnd_0 != null) {
 				PolygonVolumeTool volumeTool = this.tgis_ViewerWnd_0.Tag as PolygonVolumeTool;
@@ -100,7 +100,7 @@ public partial class FormMain {
 		if (layer != null && layer.DefaultShapeType == TatukGIS.NDK.TGIS_ShapeType.Polygon) {
 			TatukGIS.NDK.TGIS_Shape shape = new TatukGIS.NDK.TGIS_ShapePolygon();
 			this.ShapeEditor.RestorePoints(shape);
-			this.MapPanel.method_295(shape);
+			this.MapPanel.UnregisterSnapShape(shape);
 		}
 	}
 
@@ -839,7 +839,7 @@ public partial class FormMain {
 				return this.SaveProjectToNewFile();
 			}
 		} else {
-			this.GetRealtimeRunManager().method_40();
+			this.GetRealtimeRunManager().ShowHelp();
 		}
 		return false;
 	}

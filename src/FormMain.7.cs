@@ -161,12 +161,12 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 									MapPanel.ncommand_37.Checked = isChecked;
 									if (isChecked)
 									{
-												MapPanel.method_306();
+												MapPanel.StartEditSession();
 												GetTransectManager().RefreshTransectLayers(isChecked);
 									}
 									else
 									{
-												MapPanel.method_304();
+												MapPanel.ExitEditMode();
 												gclass1_0.RequestRefresh();
 									}
 									RefreshAttributesAsync();
@@ -540,7 +540,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 									{
 												CloseBar();
 									}
-									MapPanel.method_78();
+									MapPanel.RefreshCommandStatesFromForm();
 									ResetViewer();
 									attrCtrl.ShowShapeFields(null);
 									if (zoomToLayer && GetCurrentLayer() != null)

@@ -128,7 +128,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				ShapeArrowRenderer.GetInstance().DrawInletArrows(e.Renderer);
 			}
-			GetMeshBuilder().method_172(e.Renderer);
+			GetMeshBuilder().PaintSelectedShapes(e.Renderer);
 		}
 	}
 
@@ -152,8 +152,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				DrawPoiPointer(graphics);
 			}
-			MapPanel.method_248();
-			MapPanel.method_58(graphics);
+			MapPanel.UpdateOverviewRectangle();
+			MapPanel.DrawEditOverlay(graphics);
 			if (HasGeoreferenceOwner())
 			{
 				FormGeoreference.Instance.DrawOverlay(graphics);
@@ -666,7 +666,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		else if (MapPanel.method_14())
 		{
-			MapPanel.method_341();
+			MapPanel.HideOutletPanel();
 		}
 		else if (!HydraulicPanel.ContainsFocus && !draggableTab2.IsSelected)
 		{

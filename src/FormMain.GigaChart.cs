@@ -791,17 +791,17 @@ public partial class GigaChart : UserControl
         {
             int index = 0;
             string text = this.cmbScatter.Text;
-            this.cmbScatter.items.method_11();
+            this.cmbScatter.items.Clear();
             if (this.mainForm.GetContext() != null && this.mainForm.GetContext().list_0.Count != 0 && options != null)
             {
-                this.cmbScatter.items.method_8(options.ToArray());
+                this.cmbScatter.items.AddItems(options.ToArray());
                 ListItem item = new ListItem(null);
                 item.SetText(Localizer2.GetLocalizedString("5310"));
                 // The extra localized entry takes the value options.Count, which is one past the
                 // indices of the supplied options.
                 item.Value = options.Count;
                 ListItem item2 = item;
-                this.cmbScatter.items.method_6(item2);
+                this.cmbScatter.items.AddItem(item2);
                 if (!string.IsNullOrEmpty(text))
                 {
                     // The previous text is reselected after the list is refilled.

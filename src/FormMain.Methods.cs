@@ -54,7 +54,7 @@ public partial class FormMain
 		}
 		this.ResetViewer();
 		this.RefreshCurrentView();
-		this.MapPanel.method_94();
+		this.MapPanel.ResetEditModes();
 		this.StartEditing();
 		for (int i = 0; i < this.OwnedForms.Length; i++)
 		{
@@ -122,10 +122,10 @@ public partial class FormMain
 		this.tgis_ViewerWnd_0.Mode = this.GetViewerMode();
 		if (!this.MapPanel.ncommand_16.Checked && !this.MapPanel.ncommand_17.Checked)
 		{
-			this.MapPanel.method_52();
+			this.MapPanel.CloseSplitPanel();
 		}
 		this.tgis_ShapeArc_0 = null;
-		this.MapPanel.method_64();
+		this.MapPanel.HideSplitPanel();
 		this.RefreshViewer();
 		this.RefreshMapState();
 	}
@@ -482,7 +482,7 @@ public partial class FormMain
 			}
 			return false;
 		}
-		this.GetRealtimeRunManager().method_40();
+		this.GetRealtimeRunManager().ShowHelp();
 		return false;
 	}
 
@@ -867,7 +867,7 @@ public partial class FormMain
 		layer.RecalcExtent();
 		if (this.IsSwmmEngine() && this.GetMeshBuilder().bool_4)
 		{
-			this.GetMeshBuilder().method_275(layer);
+			this.GetMeshBuilder().OnLayerOpened(layer);
 		}
 		this.layerCtrl.gclass283_0.RefreshGallery();
 		this.RefreshStatusSafe(isNetworkLayer);

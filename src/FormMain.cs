@@ -974,7 +974,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			GISTable.ResetCachedStrings();
 			EventAnalysis2.ResetCache();
 			SwmmReportImporter.ResetCaches();
-			MapControl.smethod_0();
+			MapControl.ResetStaticState();
 			FormTools.ResetEntries();
 			ObjFunction.ResetCaches();
 			StatusDetail.ResetCaches();

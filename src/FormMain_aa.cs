@@ -514,7 +514,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         // Table-originated edits notify GetMeshBuilder after the write has been made.
         if (fromTable)
         {
-            GetMeshBuilder().method_273(layer, fieldName);
+            GetMeshBuilder().OnLayerFieldChanged(layer, fieldName);
         }
         return true;
     }
@@ -684,7 +684,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             }
             else
             {
-                GetRealtimeRunManager().method_40();
+                GetRealtimeRunManager().ShowHelp();
             }
         }
         catch (Exception ex)
@@ -1092,8 +1092,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         attrCtrl.OnLanguageOrUnitsChanged();
         NotesPanel.ApplyCommandText();
         GIStable.ReloadView(true);
-        MapPanel.method_120();
-        MapPanel.method_32(true);
+        MapPanel.RebuildParameterLists();
+        MapPanel.RefreshLocalizedUi(true);
         DetailsPanel.ApplyLocalizedText();
         RightStatus.ApplyLocalizedText();
         Graph.RefreshChartUi(true);
@@ -1171,7 +1171,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             if (GetRealtimeRunManager().method_0())
             {
-                GetRealtimeRunManager().method_40();
+                GetRealtimeRunManager().ShowHelp();
             }
             else
             {
@@ -1196,7 +1196,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             if (GetRealtimeRunManager().method_0())
             {
-                GetRealtimeRunManager().method_40();
+                GetRealtimeRunManager().ShowHelp();
             }
             else
             {
@@ -1225,7 +1225,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             if (GetRealtimeRunManager().method_0())
             {
-                GetRealtimeRunManager().method_40();
+                GetRealtimeRunManager().ShowHelp();
             }
             else
             {
@@ -1253,7 +1253,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             if (GetRealtimeRunManager().method_0())
             {
-                GetRealtimeRunManager().method_40();
+                GetRealtimeRunManager().ShowHelp();
                 return;
             }
             if (!CanEditNetwork())

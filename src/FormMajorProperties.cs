@@ -105,7 +105,7 @@ public class FormMajorProperties : Form
     /// </summary>
     private void btnDefault_Click(object sender, EventArgs e)
     {
-        formMain.gclass1_0.method_121();
+        formMain.gclass1_0.ResetDefaults();
         LoadSettings();
         formMain.gclass1_0.method_115();
     }
@@ -149,7 +149,7 @@ public class FormMajorProperties : Form
                 formMain.gclass1_0.method_115();
             }
             ApplyLayerStyle(isStreet);
-            formMain.MapPanel.method_78();
+            formMain.MapPanel.RefreshCommandStatesFromForm();
             formMain.RefreshViewer();
             Close();
         }

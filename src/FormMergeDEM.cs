@@ -222,7 +222,7 @@ public class FormMergeDEM : HelpAwareForm
         }
         chkAll.Checked = true;
         SetOutputCS(formMain.tgis_ViewerWnd_0.CS);
-        cmbSnapLayer.items.method_5(FormMain.InfoCaption());
+        cmbSnapLayer.items.AddText(FormMain.InfoCaption());
         ViewerExtensions.RegisterFileLayerNames(cmbSnapLayer, AppContext.MainForm.tgis_ViewerWnd_0);
         cmbSnapLayer.SelectedIndex(savedSnapLayerIndex);
         extentCommands.SetCommandsEnabled(cmbSnapLayer.SelectedIndex() > 0);

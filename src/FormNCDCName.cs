@@ -36,7 +36,7 @@ public class FormNCDCName : Form
         Text = Localizer2.GetLocalizedString("4939");
         grid.Columns.Add("col1", Localizer2.GetLocalizedString("4940"));
         grid.Columns.Add("col2", Localizer2.GetLocalizedString("4941"));
-        formMain.Graph.method_109(grid);
+        formMain.Graph.ConfigureGrid(grid);
         grid.AllowUserToResizeColumns = false;
         // The read-only channel column borrows the header style so it looks distinct from the
         // editable name column.

@@ -165,7 +165,7 @@ public class FormNewProject : System.Windows.Forms.Form
 		// validating or building a path.
 		if (this.formMain.GetRealtimeRunManager().method_0())
 		{
-			this.formMain.GetRealtimeRunManager().method_40();
+			this.formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		if (!this.ValidateInput())

@@ -169,7 +169,7 @@ public class FormNewScenario : Form
         // happens; the dialog stays open.
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
         }
         else if (this.ValidateInputs())
         {

@@ -109,9 +109,9 @@ public class FormOpenSQL : HelpAwareForm
         // The order of these three items fixes the index mapping used throughout: 0 = CHI_SQL, 1 =
         // IXRARIX_SQL, 2 = generic SQL. Reordering them breaks the switch in Shown, btnOK_Click
         // and ValidateInput.
-        this.cmbType.items.method_5("Vendor");
-        this.cmbType.items.method_5("IXRARIX");
-        this.cmbType.items.method_5(Localizer2.GetLocalizedString("998"));
+        this.cmbType.items.AddText("Vendor");
+        this.cmbType.items.AddText("IXRARIX");
+        this.cmbType.items.AddText(Localizer2.GetLocalizedString("998"));
         // The handler is attached before the index is set, so the remembered type immediately
         // enables or disables the generic-SQL controls.
         this.cmbType.SelectedIndexChanged(new EventHandler(this.cmbType_SelectedIndexChanged));
@@ -542,9 +542,9 @@ public class FormOpenSQL : HelpAwareForm
     /// </summary>
     private void lstTables_SelectedIndexChanged(object sender, EventArgs e)
     {
-        this.cmbID.items.method_11();
-        this.cmbTime.items.method_11();
-        this.cmbValue.items.method_11();
+        this.cmbID.items.Clear();
+        this.cmbTime.items.Clear();
+        this.cmbValue.items.Clear();
         if (this.lstTables.SelectedIndex < 0)
         {
             return;
@@ -566,9 +566,9 @@ public class FormOpenSQL : HelpAwareForm
                     dictionary.TryGetValue(this.currentLink.TableName, out string schemaName);
                     string[] items = (from x in TimeseriesLink.GetColumnTypes(connection, this.currentLink.Database, this.currentLink.TableName, schemaName).Keys
                                       select x).ToArray<string>();
-                    this.cmbID.items.method_7(items);
-                    this.cmbTime.items.method_7(items);
-                    this.cmbValue.items.method_7(items);
+                    this.cmbID.items.AddTexts(items);
+                    this.cmbTime.items.AddTexts(items);
+                    this.cmbValue.items.AddTexts(items);
                 }
             }
         }

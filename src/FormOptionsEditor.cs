@@ -266,14 +266,14 @@ public partial class FormOptionsEditor : HelpAwareForm
 
                 if (pondingChanged)
                 {
-                    mainForm.HydraulicPanel.method_45();
+                    mainForm.HydraulicPanel.RefreshProfilePanel();
                 }
 
                 Close();
             }
             else
             {
-                mainForm.GetRealtimeRunManager().method_40();
+                mainForm.GetRealtimeRunManager().ShowHelp();
                 Close();
             }
         }

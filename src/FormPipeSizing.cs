@@ -245,7 +245,7 @@ public class FormPipeSizing : HelpAwareForm
             lblUnit.Text = lengthUnit;
             for (int i = 0; i < diameters.Length; i++)
             {
-                cmbMinDia.items.method_5(diameters[i].ToString());
+                cmbMinDia.items.AddText(diameters[i].ToString());
             }
 
             // This is the default minimum diameter (DefaultMinDiameterIndex), 1 ft or 0.3 m
@@ -593,7 +593,7 @@ public class FormPipeSizing : HelpAwareForm
         // nothing is copied.
         if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.GetRealtimeRunManager().method_40();
+            formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
 
@@ -651,7 +651,7 @@ public class FormPipeSizing : HelpAwareForm
         int x = 12;
         if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.GetRealtimeRunManager().method_40();
+            formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
 
@@ -860,7 +860,7 @@ public class FormPipeSizing : HelpAwareForm
             return;
         }
 
-        formMain.GetRealtimeRunManager().method_40();
+        formMain.GetRealtimeRunManager().ShowHelp();
     }
 
     private void FormPipeSizing_FormClosing(object sender, FormClosingEventArgs e)

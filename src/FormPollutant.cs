@@ -302,7 +302,7 @@ public class FormPollutant : HelpAwareForm
 				ApplyRenamedPollutants(pollutantsById);
 				FormAquifer.SaveAquifers(lstPollutant, 26);
 				formMain.gclass27_0.RebuildFieldDefinitions();
-				formMain.MapPanel.method_120();
+				formMain.MapPanel.RebuildParameterLists();
 				for (int j = 0; j < AppConstants.ObjectTypeNames.Length; j++)
 				{
 					formMain.GIStable.RemoveViewState(AppConstants.ObjectTypeNames[j]);
@@ -343,7 +343,7 @@ public class FormPollutant : HelpAwareForm
 		// instead.
 		if (formMain.GetRealtimeRunManager().method_0() || formMain.GetRealtimeRunManager().method_1())
 		{
-			formMain.GetRealtimeRunManager().method_40();
+			formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		AddPollutant();

@@ -226,7 +226,7 @@ public class FormReactionReport : HelpAwareForm
             // its own handling.
             if (formMain.GetRealtimeRunManager().method_0())
             {
-                formMain.GetRealtimeRunManager().method_40();
+                formMain.GetRealtimeRunManager().ShowHelp();
                 return;
             }
             if (printDialog == null)
@@ -254,7 +254,7 @@ public class FormReactionReport : HelpAwareForm
     {
         if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.GetRealtimeRunManager().method_40();
+            formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
         try

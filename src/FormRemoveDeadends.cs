@@ -329,7 +329,7 @@ public class FormRemoveDeadends : HelpAwareForm
 		// In either of these main-form states nothing is deleted and method_40 is called instead.
 		if (this.formMain.GetRealtimeRunManager().method_0() || this.formMain.GetRealtimeRunManager().method_1())
 		{
-			this.formMain.GetRealtimeRunManager().method_40();
+			this.formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		// Any answer other than Yes leaves the model unchanged.
@@ -346,7 +346,7 @@ public class FormRemoveDeadends : HelpAwareForm
 			for (int i = 0; i < list.Count; i++)
 			{
 				string text2 = list[i].SubItems[0].Text;
-				this.formMain.gclass27_0.method_51(text, text2, true);
+				this.formMain.gclass27_0.DeleteObject(text, text2, true);
 				flag = true;
 			}
 			// Walks backwards so that removing an item does not shift the indices still to be

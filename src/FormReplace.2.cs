@@ -797,7 +797,7 @@ public partial class FormReplace : HelpAwareForm
         // When that mode is active its action runs instead of the text report.
         if (mainForm.GetRealtimeRunManager().method_0())
         {
-            mainForm.GetRealtimeRunManager().method_40();
+            mainForm.GetRealtimeRunManager().ShowHelp();
             return;
         }
         ShowGridAsText();
@@ -845,7 +845,7 @@ public partial class FormReplace : HelpAwareForm
                     if ((mainForm.IsSwmmEngine() || mainForm.IsEpanetEngine()) && mainForm.gclass1_0 != null)
                     {
                         mainForm.gclass1_0.method_115();
-                        mainForm.HydraulicPanel.method_55();
+                        mainForm.HydraulicPanel.RefreshProfilePanel();
                     }
                 }
                 else if (!ValidateSpecialAction(selectedField.Expression.ExprType))

@@ -224,7 +224,7 @@ public partial class FormReplace : HelpAwareForm
 
 			else
 			{
-				mainForm.GetRealtimeRunManager().method_40();
+				mainForm.GetRealtimeRunManager().ShowHelp();
 			}
 			return;
 		}
@@ -651,7 +651,7 @@ public partial class FormReplace : HelpAwareForm
 			}
 			return true;
 		}
-		mainForm.GetRealtimeRunManager().method_40();
+		mainForm.GetRealtimeRunManager().ShowHelp();
 		return false;
 	}
 
@@ -810,8 +810,8 @@ public partial class FormReplace : HelpAwareForm
 		{
 			if (main.IsLayerTypeExtended(layerIndex) || main.IsLayerTypeEnabled(layerIndex))
 			{
-				main.HydraulicPanel.method_132();
-				main.HydraulicPanel.method_131();
+				main.HydraulicPanel.ResetAllGroups();
+				main.HydraulicPanel.RefreshAllGroups();
 			}
 			if (main.tgis_ViewerWnd_0.IsLocked)
 			{

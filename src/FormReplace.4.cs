@@ -82,7 +82,7 @@ public partial class FormReplace : HelpAwareForm
 					}
 					if (confirmed)
 					{
-						formMain.gclass27_0.method_69(shape, false);
+						formMain.gclass27_0.ClearLidFields(shape, false);
 					}
 				}
 			}

@@ -478,7 +478,7 @@ public partial class FormReplace : HelpAwareForm
 			this.editorHost.Location = this.cmbAttribute.Location;
 			// Only the current layer is added and then selected at index 0. This assumes
 			// mainForm.GetCurrentLayer() is not null.
-			this.cmbLayers.items.method_5(this.mainForm.GetCurrentLayer().Name);
+			this.cmbLayers.items.AddText(this.mainForm.GetCurrentLayer().Name);
 			this.cmbLayers.SelectedIndex(0);
 			this.lblFavorites.Text = Localizer2.GetLocalizedString("4407");
 			this.btnApply.SetHighlighted(true);

@@ -127,7 +127,7 @@ public class FormReplaceInTable : HelpAwareForm
 	{
 		isUpdating = true;
 		HideChangedInfo();
-		cmbAttribute.items.method_11();
+		cmbAttribute.items.Clear();
 		if (grid == null)
 		{
 			return;
@@ -144,7 +144,7 @@ public class FormReplaceInTable : HelpAwareForm
 			// The default-name column and read-only columns can't be chosen for editing.
 			if (!(column.HeaderText == GISTable.GetDefaultName()) && !column.ReadOnly)
 			{
-				cmbAttribute.items.method_5(column.Name);
+				cmbAttribute.items.AddText(column.Name);
 			}
 		}
 		// The GIS table's own current attribute takes priority over the one remembered from the
@@ -193,7 +193,7 @@ public class FormReplaceInTable : HelpAwareForm
 			// handler runs instead.
 			if (formMain.GetRealtimeRunManager().method_0() || formMain.GetRealtimeRunManager().method_1())
 			{
-				formMain.GetRealtimeRunManager().method_40();
+				formMain.GetRealtimeRunManager().ShowHelp();
 				return;
 			}
 			// A visible changed-count label means this dialog has already applied once, so the
@@ -552,27 +552,27 @@ public class FormReplaceInTable : HelpAwareForm
 			isUpdating = true;
 			if (IsStringColumn())
 			{
-				cmbOperator.items.method_11();
+				cmbOperator.items.Clear();
 				if (cmbAttribute.Text == GISTable.GetTableName())
 				{
-					cmbOperator.items.method_5(opFormat);
+					cmbOperator.items.AddText(opFormat);
 				}
 				else
 				{
-					cmbOperator.items.method_5(opReplace);
-					cmbOperator.items.method_5(opFormat);
+					cmbOperator.items.AddText(opReplace);
+					cmbOperator.items.AddText(opFormat);
 				}
 				cmbOperator.SelectedIndex(0);
 			}
 			else
 			{
-				cmbOperator.items.method_11();
-				cmbOperator.items.method_5(opReplace);
-				cmbOperator.items.method_5(opAdd);
-				cmbOperator.items.method_5(opSubtract);
-				cmbOperator.items.method_5(opMultiply);
-				cmbOperator.items.method_5(opDivide);
-				cmbOperator.items.method_5(opRound);
+				cmbOperator.items.Clear();
+				cmbOperator.items.AddText(opReplace);
+				cmbOperator.items.AddText(opAdd);
+				cmbOperator.items.AddText(opSubtract);
+				cmbOperator.items.AddText(opMultiply);
+				cmbOperator.items.AddText(opDivide);
+				cmbOperator.items.AddText(opRound);
 				cmbOperator.SelectedIndex(0);
 			}
 			if (!string.IsNullOrEmpty(text))

@@ -226,7 +226,7 @@ public class FormRestructure : HelpAwareForm
 		this.btnImport.Text = Localizer2.GetLocalizedString("1160");
 		this.btnCancel.Text = Localizer2.GetLocalizedString("3");
 		this.label2.Text = Localizer2.GetLocalizedString("477") + AppConstants.ColonSeparator();
-		this.cmbDataType.items.method_7(FormRestructure.dataTypeNames);
+		this.cmbDataType.items.AddTexts(FormRestructure.dataTypeNames);
 		this.btnOK.Text = Localizer2.GetLocalizedString("1163");
 		// OK stays off until something is edited. AcceptButton is cleared so Enter in an editor
 		// does not trigger OK.
@@ -925,13 +925,13 @@ public class FormRestructure : HelpAwareForm
 	/// </summary>
 	private void LoadDataEntryOptions(LyrProp.TField field)
 	{
-		this.cmbDataEntry.items.method_11();
-		this.cmbDataEntry.items.method_5(this.manualEntryText);
+		this.cmbDataEntry.items.Clear();
+		this.cmbDataEntry.items.AddText(this.manualEntryText);
 		bool existingField = !field.IsNew && this.fieldConfig.HasField(field.Name);
 		if (field.IsResults)
 		{
-			this.cmbDataEntry.items.method_11();
-			this.cmbDataEntry.items.method_5(this.flagSettingKey);
+			this.cmbDataEntry.items.Clear();
+			this.cmbDataEntry.items.AddText(this.flagSettingKey);
 			this.cmbDataEntry.SelectedIndex(0);
 			// Results fields are forced to manual entry.
 			if (field.DataEntryType != 0)
@@ -944,7 +944,7 @@ public class FormRestructure : HelpAwareForm
 		}
 		if (existingField && field.DataEntryType == 1)
 		{
-			this.cmbDataEntry.items.method_5(this.valueListText);
+			this.cmbDataEntry.items.AddText(this.valueListText);
 			this.cmbDataEntry.SelectedIndex(field.DataEntryType);
 			this.lblDataEntry.Enabled = (this.cmbDataEntry.Enabled = (this.horizontalPanelsCommand.Enabled = (this.expressionToolbar.Enabled = (this.expressionEditor.Enabled = false))));
 			return;
@@ -959,7 +959,7 @@ public class FormRestructure : HelpAwareForm
 			}
 			else
 			{
-				this.cmbDataEntry.items.method_5(this.expressionText);
+				this.cmbDataEntry.items.AddText(this.expressionText);
 				if (field.DataEntryType == 2)
 				{
 					this.cmbDataEntry.SelectedIndex(1);
@@ -989,9 +989,9 @@ public class FormRestructure : HelpAwareForm
 		}
 		else
 		{
-			this.cmbDataEntry.items.method_5(this.valueListText);
-			this.cmbDataEntry.items.method_5(this.expressionText);
-			this.cmbDataEntry.items.method_5(this.flagSettingKey);
+			this.cmbDataEntry.items.AddText(this.valueListText);
+			this.cmbDataEntry.items.AddText(this.expressionText);
+			this.cmbDataEntry.items.AddText(this.flagSettingKey);
 			this.cmbDataEntry.SelectedIndex(field.DataEntryType);
 		}
 		this.lblDataEntry.Enabled = (this.cmbDataEntry.Enabled = !locked);
@@ -1209,8 +1209,8 @@ public class FormRestructure : HelpAwareForm
 		}
 		if (flag)
 		{
-			this.cmbCategory.items.method_11();
-			this.cmbCategory.items.method_7(list.ToArray());
+			this.cmbCategory.items.Clear();
+			this.cmbCategory.items.AddTexts(list.ToArray());
 		}
 		this.cmbCategory.ApplyText(category);
 	}
@@ -1239,7 +1239,7 @@ public class FormRestructure : HelpAwareForm
 			// The dialog stays open.
 			if (this.formMain.GetRealtimeRunManager().method_0())
 			{
-				this.formMain.GetRealtimeRunManager().method_40();
+				this.formMain.GetRealtimeRunManager().ShowHelp();
 				return;
 			}
 			// The cache is reset before the HasField lookups made during validation and applying.

@@ -98,7 +98,7 @@ public class FormRiskmap : HelpAwareForm
             // offered.
             if (vectorLayer != null && !string.IsNullOrEmpty(vectorLayer.Path) && !VectorLayerExtensions.IsCellLayerType(vectorLayer) && vectorLayer.DefaultShapeType == TatukGIS.NDK.TGIS_ShapeType.Polygon)
             {
-                this.cmbRiskmap.items.method_5(vectorLayer.Name);
+                this.cmbRiskmap.items.AddText(vectorLayer.Name);
             }
         }
         this.cmbRiskmap.ApplyText(FormRiskmap.lastRiskmapName);
@@ -273,7 +273,7 @@ public class FormRiskmap : HelpAwareForm
         // The new layer is added to the combo only when the prompt returns true.
         if (MeshBuilder.PromptNewLayer(TatukGIS.NDK.TGIS_ShapeType.Polygon, layerName, Localizer2.GetLocalizedString("1814"), out newLayer, true))
         {
-            this.cmbRiskmap.items.method_5(newLayer.Name);
+            this.cmbRiskmap.items.AddText(newLayer.Name);
             this.cmbRiskmap.SelectedIndex(this.cmbRiskmap.items.method_2() - 1);
         }
     }

@@ -244,7 +244,7 @@ public class FormSelect : HelpAwareForm
         TGIS_LayerVector item;
         try
         {
-            layerList.items.method_11();
+            layerList.items.Clear();
             layerList.SelectedItemIndex = -1;
             FormMain mainForm = AppContext.MainForm;
             if (!mainForm.IsSwmmEngine() && !mainForm.IsEpanetEngine())
@@ -254,7 +254,7 @@ public class FormSelect : HelpAwareForm
                     TGIS_LayerVector tGIS_LayerVector = mainForm.tgis_ViewerWnd_0.Items[i] as TGIS_LayerVector;
                     if (tGIS_LayerVector != null && !string.IsNullOrEmpty(tGIS_LayerVector.Path) && (!requireFields || tGIS_LayerVector.Fields.Count != 0))
                     {
-                        layerList.items.method_5(tGIS_LayerVector.Name);
+                        layerList.items.AddText(tGIS_LayerVector.Name);
                     }
                 }
             }
@@ -285,7 +285,7 @@ public class FormSelect : HelpAwareForm
                     layerList.SelectedItemIndex = layerList.items.method_2() - 1;
                     for (int j = 0; j < list.Count; j++)
                     {
-                        layerList.items.method_5(list[j]);
+                        layerList.items.AddText(list[j]);
                     }
                 }
             }
@@ -334,7 +334,7 @@ public class FormSelect : HelpAwareForm
             }
             foreach (string key in savedQueries.Keys)
             {
-                cmbSavedQuery.items.method_5(key);
+                cmbSavedQuery.items.AddText(key);
             }
             if (!string.IsNullOrEmpty(preloadedQuery))
             {
@@ -387,10 +387,10 @@ public class FormSelect : HelpAwareForm
                 savedQueries.Add(queryName, txtQuery.Text);
                 new IniFile(ProjectFile.GetIniFilePath()).WriteSetting("Saved Queries", queryName, txtQuery.Text);
                 isUpdating = true;
-                cmbSavedQuery.items.method_11();
+                cmbSavedQuery.items.Clear();
                 foreach (string key in savedQueries.Keys)
                 {
-                    cmbSavedQuery.items.method_5(key);
+                    cmbSavedQuery.items.AddText(key);
                 }
                 cmbSavedQuery.DisplayText(queryName);
                 isUpdating = false;
@@ -452,7 +452,7 @@ public class FormSelect : HelpAwareForm
                 {
                     savedQueries.Remove(text);
                     cmbSavedQuery.SelectedIndex(-1);
-                    cmbSavedQuery.items.method_13(text);
+                    cmbSavedQuery.items.RemoveText(text);
                     IniFile iniFile = new IniFile(ProjectFile.GetIniFilePath());
                     iniFile.DeleteSection("Saved Queries");
                     foreach (KeyValuePair<string, string> item in savedQueries)
@@ -606,17 +606,17 @@ public class FormSelect : HelpAwareForm
             {
                 cmbField.SelectedIndex = 0;
             }
-            cmbOperator.items.method_11();
-            cmbOperator.items.method_5("=");
-            cmbOperator.items.method_5("<>");
-            cmbOperator.items.method_5(">");
-            cmbOperator.items.method_5("<");
-            cmbOperator.items.method_5(">=");
-            cmbOperator.items.method_5("<=");
+            cmbOperator.items.Clear();
+            cmbOperator.items.AddText("=");
+            cmbOperator.items.AddText("<>");
+            cmbOperator.items.AddText(">");
+            cmbOperator.items.AddText("<");
+            cmbOperator.items.AddText(">=");
+            cmbOperator.items.AddText("<=");
             // "like" is offered only for string fields.
             if (attributeName != "" && IsStringField(attributeName))
             {
-                cmbOperator.items.method_5("like");
+                cmbOperator.items.AddText("like");
             }
             cmbOperator.SelectedIndex(0);
             if (!isUpdating)
@@ -1209,12 +1209,12 @@ public class FormSelect : HelpAwareForm
 
     internal static void FillAttributeCombo(ItemGridControl combo, System.Collections.Generic.List<ColumnInfo2> columns)
     {
-        combo.items.method_11();
+        combo.items.Clear();
         for (int i = 0; i < columns.Count; i++)
         {
             ListItem listItem = new ListItem(columns[i]);
             listItem.SetText(columns[i].caption);
-            combo.items.method_6(listItem);
+            combo.items.AddItem(listItem);
         }
     }
 

@@ -336,7 +336,7 @@ public class FormSelectByAngle : HelpAwareForm
           // method_7 and is re-read, and it is measured only if the check below then passes.
           if (TGIS_Utils.GisPoint2Point(pOther, pNode) > 1e-06)
           {
-            formMain.gclass27_0.method_7(shpConduct);
+            formMain.gclass27_0.OrientLinkShape(shpConduct);
             pOther = shpConduct.GetPoint(0, iPoints - 1);
           }
           if (TGIS_Utils.GisPoint2Point(pOther, pNode) < 1e-06)

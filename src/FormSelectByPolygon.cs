@@ -95,7 +95,7 @@ public class FormSelectByPolygon : HelpAwareForm
             int num = 0;
             string item = ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("1326"), false);
             // The first entry stands for every layer. SelectFeatures treats index 0 that way.
-            this.cmbLayer.items.method_5(item);
+            this.cmbLayer.items.AddText(item);
             for (int i = 0; i < this.formMain.tgis_ViewerWnd_0.Items.Count; i++)
             {
                 layer = (TGIS_Layer)this.formMain.tgis_ViewerWnd_0.Items[i];
@@ -109,7 +109,7 @@ public class FormSelectByPolygon : HelpAwareForm
                     {
                         num = this.cmbLayer.items.method_2();
                     }
-                    this.cmbLayer.items.method_5(layer.Name);
+                    this.cmbLayer.items.AddText(layer.Name);
                 }
             }
             this.cmbLayer.SelectedIndex(num);

@@ -433,7 +433,7 @@ public class FormSelectNegativeSlope : HelpAwareForm
 		// printed; btnReverse makes the same check before editing.
 		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.GetRealtimeRunManager().method_40();
+			formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		stringBuilder.AppendLine(AppHelpers.BuildCopyrightLine(Localizer2.GetLocalizedString("6862"), formMain.gclass1_0.string_124));
@@ -590,7 +590,7 @@ public class FormSelectNegativeSlope : HelpAwareForm
 		}
 		else
 		{
-			formMain.GetRealtimeRunManager().method_40();
+			formMain.GetRealtimeRunManager().ShowHelp();
 		}
 	}
 
@@ -651,7 +651,7 @@ public class FormSelectNegativeSlope : HelpAwareForm
 		{
 			string id = grid.SelectedItems[0].SubItems[0].Text;
 			TLink link = formMain.GetProject().FindLinkInList(8, id);
-			formMain.HydraulicPanel.method_160(link);
+			formMain.HydraulicPanel.ShowProfileForLink(link);
 		}
 	}
 

@@ -487,7 +487,7 @@ public class FormSelectOrphans : HelpAwareForm
     {
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
         string log = this.report.ToString();
@@ -864,7 +864,7 @@ public class FormSelectOrphans : HelpAwareForm
                 return;
             }
         }
-        this.formMain.GetRealtimeRunManager().method_40();
+        this.formMain.GetRealtimeRunManager().ShowHelp();
     }
     private void btnSelectAll_Click(object sender, EventArgs e)
     {

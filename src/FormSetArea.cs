@@ -452,7 +452,7 @@ public class FormSetArea : HelpAwareForm
 				this.formMain.RefreshAttributesAsync();
 				if (this.isLengthMode)
 				{
-					this.formMain.HydraulicPanel.method_131();
+					this.formMain.HydraulicPanel.RefreshAllGroups();
 				}
 				this.ShowReport();
 			}
@@ -464,7 +464,7 @@ public class FormSetArea : HelpAwareForm
 			this.Close();
 			return;
 		}
-		this.formMain.GetRealtimeRunManager().method_40();
+		this.formMain.GetRealtimeRunManager().ShowHelp();
 	}
 
 	private void btnAnalyze_Click(object sender, System.EventArgs e)
@@ -483,7 +483,7 @@ public class FormSetArea : HelpAwareForm
 				this.btnCancel.Text = AppConstants.WarningDialogTitle;
 				return;
 			}
-			this.formMain.GetRealtimeRunManager().method_40();
+			this.formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		else
@@ -759,7 +759,7 @@ public class FormSetArea : HelpAwareForm
 	/// </summary>
 	private void btnEdit_Click(object sender, System.EventArgs e)
 	{
-		this.formMain.MapPanel.method_90();
+		this.formMain.MapPanel.ShowCoordinateSystemDialog();
 		this.UpdateMapUnits(true);
 		// The label is auto-sized, so Edit is moved to stay 6 pixels after its new width.
 		int x = this.lblMapUnits.Location.X + this.lblMapUnits.Width + 6;
@@ -770,7 +770,7 @@ public class FormSetArea : HelpAwareForm
 	{
 		if (this.formMain.GetRealtimeRunManager().method_0())
 		{
-			this.formMain.GetRealtimeRunManager().method_40();
+			this.formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		StringBuilder clipboardText = new StringBuilder();
@@ -784,7 +784,7 @@ public class FormSetArea : HelpAwareForm
 	{
 		if (this.formMain.GetRealtimeRunManager().method_0())
 		{
-			this.formMain.GetRealtimeRunManager().method_40();
+			this.formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		this.ShowReport();
@@ -985,7 +985,7 @@ public class FormSetArea : HelpAwareForm
         this.formMain.RefreshAttributesAsync();
         if (this.isLengthMode)
         {
-            this.formMain.HydraulicPanel.method_131();
+            this.formMain.HydraulicPanel.RefreshAllGroups();
         }
         string logText = log.ToString();
         if (!string.IsNullOrEmpty(logText))

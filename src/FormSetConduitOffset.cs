@@ -185,8 +185,8 @@ public class FormSetConduitOffset : HelpAwareForm
             // The "none" entry goes last and both combos start on it. A run therefore requires an
             // explicit choice for at least one side.
             list.Add(this.noneText);
-            this.cmbInlet.items.method_7(list.ToArray());
-            this.cmbOutlet.items.method_7(list.ToArray());
+            this.cmbInlet.items.AddTexts(list.ToArray());
+            this.cmbOutlet.items.AddTexts(list.ToArray());
             this.cmbInlet.SelectedIndex(this.cmbInlet.items.method_2() - 1);
             this.cmbOutlet.SelectedIndex(this.cmbOutlet.items.method_2() - 1);
             if (this.formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.SI)
@@ -316,7 +316,7 @@ public class FormSetConduitOffset : HelpAwareForm
                     this.btnCancel.Text = AppConstants.WarningDialogTitle;
                     return;
                 }
-                this.formMain.GetRealtimeRunManager().method_40();
+                this.formMain.GetRealtimeRunManager().ShowHelp();
                 return;
             }
             List<long> shapeIds;
@@ -384,7 +384,7 @@ public class FormSetConduitOffset : HelpAwareForm
         string item = null;
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
         // Builds tab-separated text, with a header row followed by one row per grid item, so it
@@ -425,7 +425,7 @@ public class FormSetConduitOffset : HelpAwareForm
     {
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
         this.ShowReport();
@@ -622,7 +622,7 @@ public class FormSetConduitOffset : HelpAwareForm
         this.formMain.TryAddExpressionFields(vector, fieldNames);
         progress.Finish();
         this.formMain.RefreshStatusSafe(true);
-        this.formMain.HydraulicPanel.method_131();
+        this.formMain.HydraulicPanel.RefreshAllGroups();
         this.formMain.RefreshStableView();
         this.formMain.RefreshAttributesAsync();
         this.formMain.RefreshViewer();

@@ -123,7 +123,7 @@ public class FormSetDirection : HelpAwareForm
                 }
                 else
                 {
-                    this.formMain.GetRealtimeRunManager().method_40();
+                    this.formMain.GetRealtimeRunManager().ShowHelp();
                 }
             }
             else
@@ -178,7 +178,7 @@ public class FormSetDirection : HelpAwareForm
         // object handles the case instead.
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
         string text = null;
@@ -221,7 +221,7 @@ public class FormSetDirection : HelpAwareForm
     {
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
         this.ShowReport();
@@ -384,7 +384,7 @@ public class FormSetDirection : HelpAwareForm
                             // InletNode is set last and given both field names, so both fields are
                             // handled in that single call.
                             this.formMain.SetShapeAttribute(shape, "InletNode", text3, false, LayerFieldConfig.GetFieldsByNames(shape.Layer, array), false);
-                            this.formMain.gclass27_0.method_8(shape, text3);
+                            this.formMain.gclass27_0.OrientLinkToNode(shape, text3);
                         }
                     }
                 }

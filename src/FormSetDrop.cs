@@ -401,9 +401,9 @@ public class FormSetDrop : HelpAwareForm
         {
             grid.Columns[i].Width = num2;
         }
-        cmbOperation.items.method_5(Localizer2.GetLocalizedString("6954"));
-        cmbOperation.items.method_5(Localizer2.GetLocalizedString("2178"));
-        cmbOperation.items.method_5(Localizer2.GetLocalizedString("6955"));
+        cmbOperation.items.AddText(Localizer2.GetLocalizedString("6954"));
+        cmbOperation.items.AddText(Localizer2.GetLocalizedString("2178"));
+        cmbOperation.items.AddText(Localizer2.GetLocalizedString("6955"));
         cmbOperation.SelectedIndexChanged(new EventHandler(cmbOperation_SelectedIndexChanged));
         cmbOperation.SelectedIndex(lastOperation);
     }
@@ -491,7 +491,7 @@ public class FormSetDrop : HelpAwareForm
         string text = null;
         if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.GetRealtimeRunManager().method_40();
+            formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
         NListView nListView;
@@ -539,7 +539,7 @@ public class FormSetDrop : HelpAwareForm
     {
         if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.GetRealtimeRunManager().method_40();
+            formMain.GetRealtimeRunManager().ShowHelp();
         }
         else
         {
@@ -752,7 +752,7 @@ public class FormSetDrop : HelpAwareForm
         formMain.RefreshStatusSafe(true);
         if (calculateOffsets)
         {
-            formMain.HydraulicPanel.method_131();
+            formMain.HydraulicPanel.RefreshAllGroups();
         }
         formMain.RefreshStableView();
         formMain.RefreshAttributesAsync();
@@ -808,7 +808,7 @@ public class FormSetDrop : HelpAwareForm
         {
             if (formMain.GetRealtimeRunManager().method_0() || formMain.GetRealtimeRunManager().method_1())
             {
-                formMain.GetRealtimeRunManager().method_40();
+                formMain.GetRealtimeRunManager().ShowHelp();
                 return;
             }
             // Node fields are prepared only when rims are kept. If the prompt is declined, nothing
@@ -1583,7 +1583,7 @@ public class FormSetDrop : HelpAwareForm
             formMain.SetShapeAttribute(shape, "InvertElev", gridNodes.Items[i].SubItems[NodeInvertColumn].Text, false, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "InvertElev"), false);
             formMain.SetShapeAttribute(shape, rimField, rimValue, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, rimField), false);
         }
-        formMain.HydraulicPanel.method_132();
+        formMain.HydraulicPanel.ResetAllGroups();
     }
 
     private void grid_DataError(object sender, DataGridViewDataErrorEventArgs e)
@@ -2004,7 +2004,7 @@ public class FormSetDrop : HelpAwareForm
             TGIS_Point before = upstreamShape.GetPoint(0, count - 1);
             if (TGIS_Utils.GisPoint2Point(before, center) > 1e-06)
             {
-                formMain.gclass27_0.method_7(upstreamShape);
+                formMain.gclass27_0.OrientLinkShape(upstreamShape);
                 before = upstreamShape.GetPoint(0, count - 1);
             }
             if (!(TGIS_Utils.GisPoint2Point(before, center) < 1e-06))
@@ -2026,7 +2026,7 @@ public class FormSetDrop : HelpAwareForm
             TGIS_Point after = downstreamShape.GetPoint(0, 0);
             if (TGIS_Utils.GisPoint2Point(after, center) > 1e-06)
             {
-                formMain.gclass27_0.method_7(downstreamShape);
+                formMain.gclass27_0.OrientLinkShape(downstreamShape);
                 after = downstreamShape.GetPoint(0, 0);
             }
             if (!(TGIS_Utils.GisPoint2Point(after, center) < 1e-06))

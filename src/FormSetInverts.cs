@@ -304,7 +304,7 @@ public partial class FormSetInverts : HelpAwareForm
             }
             else
             {
-                formMain.GetRealtimeRunManager().method_40();
+                formMain.GetRealtimeRunManager().ShowHelp();
             }
             return;
         }
@@ -957,7 +957,7 @@ public partial class FormSetInverts : HelpAwareForm
         string line = null;
         if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.GetRealtimeRunManager().method_40();
+            formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
         for (int i = 0; i < grid.Columns.Count; i++)
@@ -996,7 +996,7 @@ public partial class FormSetInverts : HelpAwareForm
     {
         if (formMain.GetRealtimeRunManager().method_0())
         {
-            formMain.GetRealtimeRunManager().method_40();
+            formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
         WriteReport();
@@ -1172,7 +1172,7 @@ public partial class FormSetInverts : HelpAwareForm
             formMain.SetShapeAttribute(shape, "InvertElev", value, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "InvertElev"), false);
             if (formMain.HydraulicPanel.method_128(item.Key))
             {
-                formMain.HydraulicPanel.method_126(shape);
+                formMain.HydraulicPanel.RefreshShapeAttributes(shape);
             }
             formMain.ComputeLinkSlopes(item.Key);
         }

@@ -248,7 +248,7 @@ public class FormSetRim : HelpAwareForm
 				}
 				else
 				{
-					this.formMain.GetRealtimeRunManager().method_40();
+					this.formMain.GetRealtimeRunManager().ShowHelp();
 					return;
 				}
 			}
@@ -873,7 +873,7 @@ public class FormSetRim : HelpAwareForm
 		string str = null;
 		if (this.formMain.GetRealtimeRunManager().method_0())
 		{
-			this.formMain.GetRealtimeRunManager().method_40();
+			this.formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		for (i = 0; i < this.grid.Columns.Count; i++)
@@ -912,7 +912,7 @@ public class FormSetRim : HelpAwareForm
 	{
 		if (this.formMain.GetRealtimeRunManager().method_0())
 		{
-			this.formMain.GetRealtimeRunManager().method_40();
+			this.formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		this.ShowReport();
@@ -1005,7 +1005,7 @@ public class FormSetRim : HelpAwareForm
 				// Hydraulic data is refreshed only for nodes the hydraulic panel reports on.
 				if (this.formMain.HydraulicPanel.method_128(name))
 				{
-					this.formMain.HydraulicPanel.method_126(shape);
+					this.formMain.HydraulicPanel.RefreshShapeAttributes(shape);
 				}
 				progress.Increment(0);
 			}

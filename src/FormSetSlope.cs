@@ -187,7 +187,7 @@ public class FormSetSlope : HelpAwareForm
                 continue;
             if (oField.Deleted || asInternalFieldNames.ContainsKey(oField.Name))
                 continue;
-            this.cmbSlope.items.method_5(oField.Name);
+            this.cmbSlope.items.AddText(oField.Name);
         }
         this.chkChangeDepth.Checked = _bChangeDepth;
         this.chkFlatter.Checked = _bFlatterOnly;
@@ -266,7 +266,7 @@ public class FormSetSlope : HelpAwareForm
                 }
                 return;
             }
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
         try
@@ -341,7 +341,7 @@ public class FormSetSlope : HelpAwareForm
         String s = null;
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
         for (i = 0; i < this.grid.Columns.Count; i++)
@@ -389,7 +389,7 @@ public class FormSetSlope : HelpAwareForm
     {
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
         this.ShowReport();

@@ -155,7 +155,7 @@ public class FormShapeSplit : UserControl
     updatePreview();
     if (formMain.MapPanel != null)
     {
-      formMain.MapPanel.method_65(showLine);
+      formMain.MapPanel.SetConfirmSplitEnabled(showLine);
     }
   }
 
@@ -360,7 +360,7 @@ public class FormShapeSplit : UserControl
             cmbTextAttr.Visible = true;
           }
           updatePreview();
-          formMain.MapPanel.method_65(cmbMode.SelectedIndex != MODE_MEASURED);
+          formMain.MapPanel.SetConfirmSplitEnabled(cmbMode.SelectedIndex != MODE_MEASURED);
         }
         else
         {
@@ -412,7 +412,7 @@ public class FormShapeSplit : UserControl
         }
         Height = height;
         Width = maxWidth;
-        formMain.MapPanel.method_61(message);
+        formMain.MapPanel.SetSplitTooltip(message);
         return true;
       }
       else
@@ -785,7 +785,7 @@ public class FormShapeSplit : UserControl
       else
         initHowToDivideNewPolylines(seg, info, adjacentShapeSplitLength);
 
-      if (polylineSplit) formMain.gclass27_0.method_7(inputShape);
+      if (polylineSplit) formMain.gclass27_0.OrientLinkShape(inputShape);
 
       if (polylineSplit == false)
       {
@@ -1090,7 +1090,7 @@ public class FormShapeSplit : UserControl
         prevElev = elev;
       }
 
-      fm.gclass27_0.method_53(inputShape);
+      fm.gclass27_0.DeleteShape(inputShape);
       if (fm.IsSwmmEngine())
       {
         fm.GetTransectManager()?.method_37(splitShapesIDs);

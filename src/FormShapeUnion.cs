@@ -498,7 +498,7 @@ public class FormShapeUnion : HelpAwareForm
                 this.btnApply.Focus();
                 return;
             }
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
         }
         catch (System.Exception ex)
         {
@@ -2474,7 +2474,7 @@ public class FormShapeUnion : HelpAwareForm
             TatukGIS.NDK.TGIS_Shape selectedShape = layer.GetShape(selectedIds[i]);
             selectedShape = selectedShape.MakeEditable();
             oldNames.Add(ShapeExtensions.GetName(selectedShape));
-            this.formMain.gclass27_0.method_53(selectedShape);
+            this.formMain.gclass27_0.DeleteShape(selectedShape);
         }
         TatukGIS.NDK.TGIS_Shape resultShape = this.AddResultShape(layer);
         this.formMain.gclass27_0.method_13(resultShape, false, null, null);
@@ -2516,7 +2516,7 @@ public class FormShapeUnion : HelpAwareForm
                 TatukGIS.NDK.TGIS_Shape nodeShape = formMain.shapeNameIndexes[tbaseNode.GetShapeLayerType()].GetEditableShape(tbaseNode.ID);
                 if (nodeShape != null)
                 {
-                    this.formMain.gclass27_0.method_53(nodeShape);
+                    this.formMain.gclass27_0.DeleteShape(nodeShape);
                 }
             }
         }

@@ -965,7 +965,7 @@ public class FormSimplify : HelpAwareForm
 			}
 			if (chkShowProfile.Checked)
 			{
-				formMain.HydraulicPanel.method_160(tracker.Link);
+				formMain.HydraulicPanel.ShowProfileForLink(tracker.Link);
 			}
 			formMain.RefreshAttributesAsync();
 			// Skip is enabled only when a row after the selected one exists.
@@ -1116,7 +1116,7 @@ public class FormSimplify : HelpAwareForm
 		if (chkShowProfile.Checked && grid.SelectedItems.Count == 1)
 		{
 			SeriesLinkTracker tracker = grid.SelectedItems[0].Tag as SeriesLinkTracker;
-			formMain.HydraulicPanel.method_160(tracker.Link);
+			formMain.HydraulicPanel.ShowProfileForLink(tracker.Link);
 			formMain.RefreshAttributesAsync();
 		}
 		grid.Focus();
@@ -1472,7 +1472,7 @@ public class FormSimplify : HelpAwareForm
 			shape.AddPoint(tGIS_Shape.GetPoint(0, i));
 		}
 		shape.Unlock();
-		formMain.gclass27_0.method_8(shape, tLink.Node1);
+		formMain.gclass27_0.OrientLinkToNode(shape, tLink.Node1);
 		tLink.Node2 = link.Node2;
 		formMain.SetShapeAttribute(shape, "OutletNode", link.Node2, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "OutletNode"), false);
 		formMain.SetShapeAttribute(shape, "Length", totalLength, false, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "Length"), false);
@@ -1805,7 +1805,7 @@ public class FormSimplify : HelpAwareForm
 			TBaseNode tBaseNode = list2[num];
 			if (tBaseNode != null)
 			{
-				formMain.gclass27_0.method_51(tBaseNode.GetTableName(), tBaseNode.ID, true);
+				formMain.gclass27_0.DeleteObject(tBaseNode.GetTableName(), tBaseNode.ID, true);
 			}
 		}
 		list2.Clear();

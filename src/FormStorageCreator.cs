@@ -140,12 +140,12 @@ public class FormStorageCreator : HelpAwareForm
 		chkSelectedOnly.Text = Localizer2.GetLocalizedString("10091");
 		optAsPoint.Text = Localizer2.GetLocalizedString("10830");
 		optAsPolygon.Text = Localizer2.GetLocalizedString("10831");
-		cmbMatchBy.items.method_5(Localizer2.GetLocalizedString("119"));
-		cmbMatchBy.items.method_5(Localizer2.GetLocalizedString("10092"));
+		cmbMatchBy.items.AddText(Localizer2.GetLocalizedString("119"));
+		cmbMatchBy.items.AddText(Localizer2.GetLocalizedString("10092"));
 		lblMaxHeight.Text = Localizer2.GetLocalizedString("10372") + AppConstants.ColonSeparator();
 		lblOffset.Text = Localizer2.GetLocalizedString("8317") + AppConstants.ColonSeparator();
-		cmbMaxHeight.items.method_5(Localizer2.GetLocalizedString("10373"));
-		cmbMaxHeight.items.method_5(Localizer2.GetLocalizedString("10374"));
+		cmbMaxHeight.items.AddText(Localizer2.GetLocalizedString("10373"));
+		cmbMaxHeight.items.AddText(Localizer2.GetLocalizedString("10374"));
 	}
 
 	private void InitializeCommands()
@@ -401,15 +401,15 @@ public class FormStorageCreator : HelpAwareForm
 					// not as storage targets.
 					if (!formMain.IsKindZeroLayer(layer.Name) && !formMain.GetRunoffSettings().IsSubcatchmentLayer(layer))
 					{
-						cmbStorageLayer.items.method_5(layer.Name);
-						cmbStorageLayer2.items.method_5(layer.Name);
+						cmbStorageLayer.items.AddText(layer.Name);
+						cmbStorageLayer2.items.AddText(layer.Name);
 					}
 				}
 			}
 			else if (TransectManager2.IsGridLayer(layer))
 			{
-				cmbDEM.items.method_5(layer.Name);
-				cmbDEM2.items.method_5(layer.Name);
+				cmbDEM.items.AddText(layer.Name);
+				cmbDEM2.items.AddText(layer.Name);
 			}
 		}
 		int maxRows;

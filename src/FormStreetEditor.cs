@@ -410,7 +410,7 @@ public class FormStreetEditor : HelpAwareForm
         }
         else
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
         }
     }
 
@@ -485,7 +485,7 @@ public class FormStreetEditor : HelpAwareForm
         }
         else
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
         }
     }
 
@@ -1023,7 +1023,7 @@ public class FormStreetEditor : HelpAwareForm
             }
             return true;
         }
-        this.formMain.GetRealtimeRunManager().method_40();
+        this.formMain.GetRealtimeRunManager().ShowHelp();
         return false;
     }
 

@@ -687,7 +687,7 @@ public class FormSummary : Form
 		{
 			if (this.formMain.GetRealtimeRunManager().method_0())
 			{
-				this.formMain.GetRealtimeRunManager().method_40();
+				this.formMain.GetRealtimeRunManager().ShowHelp();
 			}
 			else
 			{
@@ -743,7 +743,7 @@ public class FormSummary : Form
 		{
 			if (this.formMain.GetRealtimeRunManager().method_0())
 			{
-				this.formMain.GetRealtimeRunManager().method_40();
+				this.formMain.GetRealtimeRunManager().ShowHelp();
 			}
 			else
 			{

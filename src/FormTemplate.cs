@@ -177,7 +177,7 @@ public partial class FormTemplate : Form, INamedForm
 		titleAttributes.UseAccentText = true;
 		titleObjects.UseAccentText = true;
 		titleTemplates.UseAccentText = true;
-		mainForm.HydraulicPanel.method_193();
+		mainForm.HydraulicPanel.SaveProfileState();
 		Owner = mainForm;
 		pnlPage.BackColor = Color.FromArgb(155, 155, 155);
 		pnlPage.MouseUp += pnlPage_MouseUp;

@@ -142,7 +142,7 @@ public class FormUserDB : HelpAwareForm
 
 	private void InitializeLevelCombo()
 	{
-		cmbRadarLevel.items.method_7(LevelNames);
+		cmbRadarLevel.items.AddTexts(LevelNames);
 		if (cmbTable.SelectedIndex() != 1)
 		{
 			cmbRadarLevel.Visible = false;
@@ -151,7 +151,7 @@ public class FormUserDB : HelpAwareForm
 
 	private void InitializeTableCombo()
 	{
-		cmbTable.items.method_7(TableNames);
+		cmbTable.items.AddTexts(TableNames);
 		if (selectedIndex >= TableNames.Length)
 		{
 			selectedIndex = 0;

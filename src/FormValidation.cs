@@ -390,15 +390,15 @@ public class FormValidation : HelpAwareForm
 			}
 			projectFlowUnits = formMain.GetProject().Options.Data[0];
 			settingsDirectory = AppHelpers.GetAppDataDirectory();
-			cmbValSrc.items.method_11();
+			cmbValSrc.items.Clear();
 			string[] files = Directory.GetFiles(settingsDirectory, "*.ini", SearchOption.TopDirectoryOnly);
-			cmbValSrc.items.method_5(DefaultSource);
+			cmbValSrc.items.AddText(DefaultSource);
 			for (int i = 0; i < files.Length; i++)
 			{
 				string name = Path.GetFileNameWithoutExtension(files[i]);
 				if (!AppHelpers.EqualsIgnoreCaseTrimmed(name, "") && !string.IsNullOrEmpty(name))
 				{
-					cmbValSrc.items.method_5(name);
+					cmbValSrc.items.AddText(name);
 				}
 			}
 			defaultRanges = new List<double[,]>
@@ -817,7 +817,7 @@ public class FormValidation : HelpAwareForm
 			}
 			else if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.GetRealtimeRunManager().method_40();
+				formMain.GetRealtimeRunManager().ShowHelp();
 			}
 			else
 			{
@@ -1252,7 +1252,7 @@ public class FormValidation : HelpAwareForm
 		{
 			if (formMain.GetRealtimeRunManager().method_0() || formMain.GetRealtimeRunManager().method_1())
 			{
-				formMain.GetRealtimeRunManager().method_40();
+				formMain.GetRealtimeRunManager().ShowHelp();
 				return;
 			}
 			if (string.IsNullOrEmpty(text) || AppHelpers.EqualsIgnoreCaseTrimmed(text, DefaultSource))
@@ -1269,7 +1269,7 @@ public class FormValidation : HelpAwareForm
 				File.Delete(path);
 			}
 			int index = cmbValSrc.SelectedIndex();
-			cmbValSrc.items.method_13(text);
+			cmbValSrc.items.RemoveText(text);
 			cmbValSrc.SelectedIndex(index - 1);
 		}
 		catch (Exception ex)
@@ -1283,7 +1283,7 @@ public class FormValidation : HelpAwareForm
 		List<string> savedNames = new List<string>();
 		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.GetRealtimeRunManager().method_40();
+			formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		for (int i = 0; i < cmbValSrc.items.method_2(); i++)
@@ -1319,7 +1319,7 @@ public class FormValidation : HelpAwareForm
 		SaveValidationFile(path);
 		if (!overwrite)
 		{
-			cmbValSrc.items.method_5(name);
+			cmbValSrc.items.AddText(name);
 		}
 		cmbValSrc.DisplayText(name);
 	}
@@ -1353,7 +1353,7 @@ public class FormValidation : HelpAwareForm
 			if (!File.Exists(path))
 			{
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("7219"), MessageBoxIcon.Hand);
-				cmbValSrc.items.method_13(text);
+				cmbValSrc.items.RemoveText(text);
 				return;
 			}
 			LoadValidationFile(path);
@@ -1608,12 +1608,12 @@ public class FormValidation : HelpAwareForm
 			if (formMain.GetProject().IsNodeList(objectType))
 			{
 				PCSWMM.TNode node = formMain.GetProject().GetNodeInList(objectType, shapeName);
-				formMain.HydraulicPanel.method_165(node);
+				formMain.HydraulicPanel.ShowProfileForNode(node);
 			}
 			else if (formMain.GetProject().IsLinkList(objectType))
 			{
 				PCSWMM.TLink link = formMain.GetProject().FindLinkInList(objectType, shapeName);
-				formMain.HydraulicPanel.method_160(link);
+				formMain.HydraulicPanel.ShowProfileForLink(link);
 			}
 		}
 	}
@@ -1632,7 +1632,7 @@ public class FormValidation : HelpAwareForm
 				return;
 			}
 		}
-		cmbValSrc.items.method_5(CustomSource);
+		cmbValSrc.items.AddText(CustomSource);
 		cmbValSrc.SelectedIndex(cmbValSrc.items.method_2() - 1);
 	}
 

@@ -116,7 +116,7 @@ public class FormVoronoi : HelpAwareForm
 		base.Resize += FormVoronoi_Resize;
 		base.FormClosing += FormVoronoi_FormClosing;
 		base.Shown += FormVoronoi_Shown;
-		cmbStripSub.items.method_7(new string[4]
+		cmbStripSub.items.AddTexts(new string[4]
 		{
 			Localizer2.GetLocalizedString("6811"),
 			Localizer2.GetLocalizedString("6812"),
@@ -232,12 +232,12 @@ public class FormVoronoi : HelpAwareForm
 		base.Text = Localizer2.GetLocalizedString("7236");
 		lblTitle.Text = Localizer2.GetLocalizedString("7237");
 		timeLabel.Text = Localizer2.GetLocalizedString("7238");
-		cmbNumAttr.items.method_5(Localizer2.GetLocalizedString("1335"));
-		cmbNumAttr.items.method_5(Localizer2.GetLocalizedString("7239"));
-		cmbNumAttr.items.method_5(Localizer2.GetLocalizedString("1337"));
+		cmbNumAttr.items.AddText(Localizer2.GetLocalizedString("1335"));
+		cmbNumAttr.items.AddText(Localizer2.GetLocalizedString("7239"));
+		cmbNumAttr.items.AddText(Localizer2.GetLocalizedString("1337"));
 		cmbNumAttr.SelectedIndex(1);
-		cmbTextAttr.items.method_5(Localizer2.GetLocalizedString("1335"));
-		cmbTextAttr.items.method_5(Localizer2.GetLocalizedString("1337"));
+		cmbTextAttr.items.AddText(Localizer2.GetLocalizedString("1335"));
+		cmbTextAttr.items.AddText(Localizer2.GetLocalizedString("1337"));
 		cmbTextAttr.SelectedIndex(0);
 		pnlNonSub.Location = pnlSub.Location;
 		sourceLayer = (TGIS_LayerVector)formMain.GetCurrentLayer();
@@ -283,9 +283,9 @@ public class FormVoronoi : HelpAwareForm
 				chkSelectedOnly.Checked = true;
 				chkSelectedOnly.Enabled = true;
 			}
-			cmbLayer.items.method_5(Localizer2.GetLocalizedString("7240"));
+			cmbLayer.items.AddText(Localizer2.GetLocalizedString("7240"));
 			string legacyTitle = ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("7241"), false);
-			cmbLayer.items.method_5(legacyTitle);
+			cmbLayer.items.AddText(legacyTitle);
 			LoadPointLayers();
 			if (pointLayerNames.Count == 0)
 			{
@@ -367,7 +367,7 @@ public class FormVoronoi : HelpAwareForm
 		}
 		if (otherNames.Count > 0)
 		{
-			cmbLayer.items.method_7(otherNames.ToArray());
+			cmbLayer.items.AddTexts(otherNames.ToArray());
 			pointLayerNames.AddRange(otherNames);
 		}
 	}
@@ -480,7 +480,7 @@ public class FormVoronoi : HelpAwareForm
 			}
 			else
 			{
-				formMain.GetRealtimeRunManager().method_40();
+				formMain.GetRealtimeRunManager().ShowHelp();
 			}
 			return;
 		}
@@ -1146,7 +1146,7 @@ public class FormVoronoi : HelpAwareForm
 			}
 			TGIS_Shape shape = sourceLayer.GetShape(processedShapes[i]);
 			shape = shape.MakeEditable();
-			formMain.gclass27_0.method_53(shape);
+			formMain.gclass27_0.DeleteShape(shape);
 		}
 	}
 

@@ -169,7 +169,7 @@ internal class FunctionEventLoader : IStateful
   private double ComputeValue(TimeSeriesType series, DisaggregationEngine.StormEvent stormEvent)
   {
     FunctionDisplayInfo info = new FunctionDisplayInfo();
-    formMain.Graph.method_361(info, series.Fn);
+    formMain.Graph.ApplyFunctionUnits(info, series.Fn);
     bool computeFlag = true;
     if (EventsManager.TryBuildFunction(series, stormEvent, out FunctionType eventFunction, ref computeFlag)
     && ObjFunction.ComputeSeries(info, eventFunction, computeFlag)

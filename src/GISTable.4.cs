@@ -58,7 +58,7 @@ public partial class GISTable : UserControl
       else
       {
         this.RestoreCellValue(rowIndex, columnIndex);
-        this.mainForm.GetRealtimeRunManager().method_40();
+        this.mainForm.GetRealtimeRunManager().ShowHelp();
       }
     }
     catch (System.Exception ex)

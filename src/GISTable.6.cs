@@ -84,7 +84,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             }
             else
             {
-                mainForm.GetRealtimeRunManager().method_40();
+                mainForm.GetRealtimeRunManager().ShowHelp();
             }
         }
         catch (Exception ex)
@@ -720,17 +720,17 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         switch (currentTableId)
         {
             case 6:
-                mainForm.gclass27_0.method_25(itemId);
+                mainForm.gclass27_0.ShowPatternForm(itemId);
                 return;
             case 7:
-                mainForm.gclass27_0.method_30(currentTableId, itemId);
+                mainForm.gclass27_0.ShowCurveFormFor(currentTableId, itemId);
                 return;
             default:
                 if (currentTableId != 13)
                 {
                     return;
                 }
-                mainForm.gclass27_0.method_27(itemId);
+                mainForm.gclass27_0.ShowDemandsForm(itemId);
                 break;
         }
     }
@@ -740,7 +740,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         switch (currentTableId)
         {
             case 2:
-                mainForm.gclass27_0.method_17(itemId);
+                mainForm.gclass27_0.ShowRaingageForm(itemId);
                 return;
             case 14:
             case 15:
@@ -750,16 +750,16 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             case 19:
             case 20:
             case 21:
-                mainForm.gclass27_0.method_30(currentTableId, itemId);
+                mainForm.gclass27_0.ShowCurveFormFor(currentTableId, itemId);
                 return;
             case 22:
-                mainForm.gclass27_0.method_28(itemId);
+                mainForm.gclass27_0.ShowTimeSeriesForm(itemId);
                 return;
             case 23:
-                mainForm.gclass27_0.method_25(itemId);
+                mainForm.gclass27_0.ShowPatternForm(itemId);
                 return;
             case 24:
-                mainForm.gclass27_0.method_22(itemId);
+                mainForm.gclass27_0.ShowTransectForm(itemId);
                 return;
             case 25:
                 {
@@ -769,17 +769,17 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                         // The tab Tag must hold a boxed int; any other type makes this cast throw.
                         tag = (int)control4_0.SelectedTab.Tag;
                     }
-                    mainForm.gclass27_0.method_31(itemId, tag);
+                    mainForm.gclass27_0.ShowHydrographForm(itemId, tag);
                     return;
                 }
             case 26:
-                mainForm.gclass27_0.method_18(itemId);
+                mainForm.gclass27_0.ShowPollutantForm(itemId);
                 return;
             case 27:
-                mainForm.gclass27_0.method_19(itemId);
+                mainForm.gclass27_0.ShowLanduseForm(itemId);
                 return;
             case 28:
-                mainForm.gclass27_0.method_20(itemId);
+                mainForm.gclass27_0.ShowAquiferForm(itemId);
                 return;
             // These table ids have no edit action and fall through without doing anything.
             case 29:
@@ -788,19 +788,19 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             case 34:
                 break;
             case 31:
-                mainForm.gclass27_0.method_21(itemId);
+                mainForm.gclass27_0.ShowSnowPackForm(itemId);
                 return;
             case 32:
-                mainForm.gclass27_0.method_32(itemId);
+                mainForm.gclass27_0.ShowLidForm(itemId);
                 return;
             default:
                 switch (currentTableId)
                 {
                     case 35:
-                        mainForm.gclass27_0.method_23(itemId);
+                        mainForm.gclass27_0.ShowStreetForm(itemId);
                         return;
                     case 36:
-                        mainForm.gclass27_0.method_24(itemId);
+                        mainForm.gclass27_0.ShowInletForm(itemId);
                         return;
                 }
                 break;

@@ -753,7 +753,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             // the grid.
             if (this.mainForm.GetRealtimeRunManager().method_0() || this.mainForm.GetRealtimeRunManager().method_1())
             {
-                this.mainForm.GetRealtimeRunManager().method_40();
+                this.mainForm.GetRealtimeRunManager().ShowHelp();
                 return;
             }
             AppHelpers.ShowWaitCursor();

@@ -909,7 +909,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         // exported.
         if (mainForm.GetRealtimeRunManager().method_0())
         {
-            mainForm.GetRealtimeRunManager().method_40();
+            mainForm.GetRealtimeRunManager().ShowHelp();
             return;
         }
         else
@@ -1008,7 +1008,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             if (fileType.ShowSaveDialog(true, out path, out copyOnly, out format))
             {
                 mainForm.locationPaths.SetPath(25, Path.GetDirectoryName(path));
-                // Saving under a different path than the current file calls method_115 on
+                // Saving under a different path than the current file calls LayoutCommands on
                 // gclass1_0.
                 if (!AppHelpers.EqualsIgnoreCaseTrimmed(path, fileType.FilePath) && mainForm.gclass1_0 != null)
                 {

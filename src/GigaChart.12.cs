@@ -190,7 +190,7 @@ public partial class GigaChart : UserControl
         {
             if (this.mainForm.GetRealtimeRunManager().method_0())
             {
-                this.mainForm.GetRealtimeRunManager().method_40();
+                this.mainForm.GetRealtimeRunManager().ShowHelp();
             }
             else
             {

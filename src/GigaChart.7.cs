@@ -279,7 +279,7 @@ public partial class GigaChart : UserControl
 		// export happens.
 		if (this.mainForm.GetRealtimeRunManager().method_0() || this.mainForm.GetRealtimeRunManager().method_1())
 		{
-			this.mainForm.GetRealtimeRunManager().method_40();
+			this.mainForm.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		if (this.mainForm.IsEpanetEngine() && this.mainForm.GetEpanetProject() != null)
@@ -384,7 +384,7 @@ public partial class GigaChart : UserControl
 			// firstName is used only when at least one pattern was written.
 			if (exported > 0)
 			{
-				this.mainForm.gclass27_0.method_25(firstName);
+				this.mainForm.gclass27_0.ShowPatternForm(firstName);
 			}
 		}
 		catch (Exception ex)

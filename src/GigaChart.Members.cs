@@ -111,35 +111,15 @@ public partial class GigaChart
 	private void PropertiesCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_14_Click(sender, e); }
 
 	internal ListItem method_65() { return CreateMainTitleItem(); }
-	internal void method_71(bool relocate) { Redraw(relocate); }
-	internal void method_86(bool getRainfall) { OpenFiles(getRainfall); }
-	internal void method_87(List<FileType> fileTypeCollection) { LoadFiles(fileTypeCollection); }
-	internal void method_88(List<string> fileNames, bool isFormatKnown) { OpenFilePaths(fileNames, isFormatKnown); }
 	internal bool method_89(string fileName, bool isFormatKnown) { return OpenFile(fileName, isFormatKnown); }
 	internal TreeNode method_95(FileType fileType) { return GetTreeNodeForFile(fileType); }
 	internal TreeNode method_96(TreeView treeView, FileType fileType, bool doAdd = true) { return AddFileNode(treeView, fileType, doAdd); }
-	internal void method_101() { RefreshOnUiThread(); }
-	internal void method_102(bool reload) { RefreshView(reload); }
 	internal LocationStyle method_107(string name) { return FindGraphItem(name); }
-	internal void method_109(DataGridView grid) { ConfigureGrid(grid); }
-	internal void method_115() { LayoutCommands(); }
 	internal int method_119() { return GetSidebarWidth(); }
-	internal void method_120(FormMain.ExportMode iconSize) { OnIconSizeChanged(iconSize); }
 	internal bool method_171(FileType fileType) { return IsFileReady(fileType); }
 	internal void method_173(TreeNode node, bool refresh = true) { SelectNode(node, refresh); }
-	internal void method_304() { ToggleComparisonMode(); }
-	internal void method_308() { MarkScenarioFilesChanged(); }
-	internal void method_309() { RebuildSeriesTree(); }
-	internal void method_313(TimeSeriesType timeSeries, int timeIndex) { ZoomToTimeIndex(timeSeries, timeIndex); }
-	internal void method_317(FormMain form, PCSWMM.Timeseries.TimeseriesLink timeseriesLink, bool fullReload) { UpdateTimeseriesLink(form, timeseriesLink, fullReload); }
-	internal void method_319(string filePath, bool force) { UpdateFileByPath(filePath, force); }
-	internal void method_324(bool enabled) { SetRefreshTimerEnabled(enabled); }
 	internal void method_330(ReportItem report, StringBuilder log, string folder, Action<string> onImageSaved, IExporter exporter = null) { ExportGraphImages(report, log, folder, onImageSaved, exporter); }
-	internal void method_335(bool refresh) { RefreshActiveSlot(refresh); }
 	internal bool method_350(TreeView treeView, TimeSeriesType series, bool selectLocation, out TreeNode selectedNode) { return TrySelectTimeSeriesNode(treeView, series, selectLocation, out selectedNode); }
-	internal void method_352() { ClearCheckedCommand(); }
-	internal void method_359(ScrollableDataGridView grid, bool refresh) { UpdateSelectionAnnotation(grid, refresh); }
-	internal void method_361(FunctionDisplayInfo displayInfo, FunctionType function) { ApplyFunctionUnits(displayInfo, function); }
 	internal bool method_362() { return IsTopLevelMainForm(); }
 
 	internal bool IsAutoRefresh() { return IsShowScenariosChecked(); }
@@ -240,33 +220,20 @@ public partial class GigaChart
 	internal bool method_2() { return IsTimeRangeSet(); }
 	internal bool method_12() { return IsAutoRefreshChecked(); }
 	internal bool method_13() { return IsShowScenariosChecked(); }
-	internal void method_14(bool value) { SetAutoRefresh(value); }
 	internal Derive method_19() { return GetDeriveTool(); }
 	internal bool method_22() { return IsIdfActive(); }
-	internal void method_23(bool value) { SetIdfActive(value); }
-	// Re-applies the palette colours after a theme change.
-	internal void method_36() { ApplyPaletteColors(); }
 	internal void AddRainfallTimeseries(TTimeseries timeseries, bool importAfterAdd, int rainFormat, string depthUnit) { AddRainfallSeries(timeseries, importAfterAdd, rainFormat, depthUnit); }
 	// Registers the storm series and its rain gauge in the model and points the subcatchments at it.
 	internal void SetupRainfallModel(TTimeseries timeseries, string rainFormat, string interval, DisaggregationEngine.StormEvent stormEvent) { RegisterTimeSeries(timeseries, rainFormat, interval, stormEvent); }
 	internal Image RenderGraphImage(string name, GraphObject graphObject, out string errorText) { return RenderChartImage(name, graphObject, out errorText); }
 	internal bool TryFindNode(TreeView treeView, TimeSeriesType series, bool selectLocation, out TreeNode node) { return TrySelectTimeSeriesNode(treeView, series, selectLocation, out node); }
-
-	// Old numbers, counted from the anchors that the files keep in declaration order.
-	internal void method_183(FileType file) { RemoveFileNode(file); }
 	internal int method_222(string path) { return GetFileTypeIndex(path); }
-	internal void method_224(FileType fileType, string path, int format) { ProcessFileOnUiThread(fileType, path, format); }
 	internal bool method_230(string fileName) { return IsDataFileExtension(fileName); }
 	internal string method_231(FileType fileType) { return ExportFileToText(fileType); }
-	internal void method_233(DataTable[] tables) { DisposeTables(tables); }
 	internal DataTable[] method_234(FileType fileType) { return BuildDataTables(fileType); }
 	internal bool method_236(FileType fileType, string path, int format) { return SaveFileByFormat(fileType, path, format); }
-	internal void method_245(string stationIndex, bool displayScatter) { SelectEventsByName(stationIndex, displayScatter); }
 	internal bool method_266() { return HasAggregateScatter(); }
 	internal bool method_270() { return IsDurationTabSelected(); }
-	internal void method_276() { ResetSelectedTab(); }
-	internal void method_279(FileType fileType) { SyncFunctionTreeWithFile(fileType); }
-	internal void method_283(List<LayerLinks> layerLinks) { RebuildGraphAsync(layerLinks); }
 	internal bool method_345(bool allowCancel) { return ConfirmPendingChanges(allowCancel); }
 	internal bool ConfirmClose(bool allowCancel) { return ConfirmPendingChanges(allowCancel); }
 	// On closing a project every tab, graph and list is reset.
@@ -283,7 +250,6 @@ public partial class GigaChart
 	internal void LoadLocationNodes(TreeNode node, bool expand) { LoadFunctionNodes(node, expand); }
 	internal void ConvertFunctionToIntensity(FileType fileType, int functionIndex) { SetRainfallUnits(fileType, functionIndex); }
 	internal void ZoomExtents() { UndoZoom2(); }
-	internal void method_153() { UpdateCommandStates(); }
 	internal FileRegistry GetSource() { return GetProjectModel(); }
 	internal void ApplyGridStyle(DataGridView grid) { ConfigureGrid(grid); }
 	internal void ApplyChartSettings(Pesgo chart) { ApplyGraphAppearance(chart); }
@@ -348,6 +314,4 @@ public partial class GigaChart
 	private void ncommand_51_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { EditEventsCommand_Click(sender, e); }
 	// Printing the graph opens the print layout, as the map's print does.
 	internal void PrintGraph() { ShowTemplateDialog(); }
-	// The scenario pop-up's apply toggles the scenario view.
-	internal void method_128() { ToggleSelectionView(); }
 }

@@ -356,7 +356,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             // they end up empty in either case.
             this.timeSeriesTypes.Clear();
             this.functionTypes.Clear();
-            this.gcontrol7_0.items.method_11();
+            this.gcontrol7_0.items.Clear();
             this.fileTree.Nodes.Clear();
             this.treatmentPanel.ClearEventData();
             this.derivePanel.ResetInputs();
@@ -369,7 +369,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             this.data.ClearSeries();
             this.idfTab.ClearSeries();
             this.graphScatter.Refresh();
-            this.cmbScatter.items.method_11();
+            this.cmbScatter.items.Clear();
             this.dgvEvents.DataSource = (object)null;
             this.dgvEvents.Columns.Clear();
             this.lblCalibration.Text = (string)null;

@@ -275,7 +275,7 @@ public class LabelFavoriteManager : MyPopup
                         anyModified = true;
                     }
                     _Galley.Items.RemoveAt(i);
-                    ctrl.items.method_12(i);
+                    ctrl.items.RemoveAt(i);
                 }
             }
 
@@ -421,7 +421,7 @@ public class LabelFavoriteManager : MyPopup
         ListItem listItem = new ListItem(entry);
         listItem.SetText(entry.Name);
 
-        ctrl.items.method_6(listItem);
+        ctrl.items.AddItem(listItem);
         item.Selected = true;
     }
 

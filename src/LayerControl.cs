@@ -612,7 +612,7 @@ public partial class LayerControl : UserControl
                 formMain.layerCtrl.layerGallery.SelectLayer(layerWebTiles);
                 LayerGalleryPanel.MoveWebTilesToTop();
                 formMain.ApplyMercatorProjection();
-                formMain.MapPanel.method_78();
+                formMain.MapPanel.RefreshCommandStatesFromForm();
                 // The non-short-circuit "|" evaluates both operands. When the tile layer is the
                 // only layer, or the map was empty before, the view zooms to full extent, because
                 // there is no earlier view worth keeping.
@@ -935,7 +935,7 @@ public partial class LayerControl : UserControl
         if (layerWebTiles != null)
         {
             formMain.DeleteLayerByName(layerWebTiles.Name);
-            formMain.MapPanel.method_78();
+            formMain.MapPanel.RefreshCommandStatesFromForm();
             if (!formMain.RestoreSavedCoordinateSystem() && formMain.tgis_ViewerWnd_0.Items.Count > 0)
             {
                 TGIS_Layer tGIS_Layer = (TGIS_Layer)formMain.tgis_ViewerWnd_0.Items.get_Items(0);

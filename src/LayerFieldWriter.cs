@@ -138,7 +138,7 @@ internal class LayerFieldWriter
         // alert the user of the current date
         if (fileType.TimeArray != null && index >= 0 && index < fileType.TimeArray.Length)
         {
-            formMain.gclass1_0.method_105(fileType.TimeArray[index]);
+            formMain.gclass1_0.SetTimestamp(fileType.TimeArray[index]);
             return true;
         }
 

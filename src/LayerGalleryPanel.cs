@@ -452,7 +452,7 @@ public partial class LayerGalleryPanel : NGalleryPanel
 		base.ScrollAmount = new NSize(0, scroll);
 		this.Refresh();
 		formMain.GIStable.ForwardListItems(layerNames, base.ItemSize.Height);
-		formMain.MapPanel.method_75();
+		formMain.MapPanel.RefreshCommandStatesFromForm();
 	}
 
 	internal static void ConfigureLabel(NLabelElement label)
@@ -1213,7 +1213,7 @@ public partial class LayerGalleryPanel : NGalleryPanel
 				{
 					item.Label.Image = this.inactiveHotImage;
 				}
-				formMain.MapPanel.method_78();
+				formMain.MapPanel.RefreshCommandStatesFromForm();
 				formMain.RefreshStatusSafe(false);
 				this.needsMapRefresh = true;
 				this.draggedItem = null;
@@ -1258,7 +1258,7 @@ public partial class LayerGalleryPanel : NGalleryPanel
 	{
 		// Bringing the layer to the front matches being dropped at the top of the list.
 		VectorLayerExtensions.BringLayerToFront(this.GetCurrentLayer());
-		AppContext.MainForm.MapPanel.method_78();
+		AppContext.MainForm.MapPanel.RefreshCommandStatesFromForm();
 		if (invalidate)
 		{
 			ViewerExtensions.InvalidateMapSafe(this.Viewer);
@@ -1310,7 +1310,7 @@ public partial class LayerGalleryPanel : NGalleryPanel
 			VectorLayerExtensions.SendLayerToBack(layer);
 		}
 		LayerGalleryPanel.MoveWebTilesToTop();
-		AppContext.MainForm.MapPanel.method_78();
+		AppContext.MainForm.MapPanel.RefreshCommandStatesFromForm();
 		if (invalidate)
 		{
 			ViewerExtensions.InvalidateMapSafe(this.Viewer);
@@ -1369,7 +1369,7 @@ public partial class LayerGalleryPanel : NGalleryPanel
 				this.Viewer.Items[j] = this.Viewer.Items[j - 1];
 			}
 			this.Viewer.Items[targetIndex] = this.GetCurrentLayer();
-			AppContext.MainForm.MapPanel.method_78();
+			AppContext.MainForm.MapPanel.RefreshCommandStatesFromForm();
 		}
 		LayerGalleryPanel.MoveWebTilesToTop();
 	}
@@ -1421,7 +1421,7 @@ public partial class LayerGalleryPanel : NGalleryPanel
 				this.Viewer.Items[j] = this.Viewer.Items[j + 1];
 			}
 			this.Viewer.Items[targetIndex] = this.GetCurrentLayer();
-			AppContext.MainForm.MapPanel.method_78();
+			AppContext.MainForm.MapPanel.RefreshCommandStatesFromForm();
 		}
 	}
 

@@ -147,7 +147,7 @@ public class Layout : UserControl, IFlushable
 		ListItem item = new ListItem(FormMain.InfoCaption());
 		// The first entry carries the caption text, which is not a skin key, so choosing it clears
 		// the skin.
-		skinControl.items.method_6(item);
+		skinControl.items.AddItem(item);
 		// Any failure while listing skins is ignored, and the list keeps at least the caption
 		// entry.
 		try
@@ -155,7 +155,7 @@ public class Layout : UserControl, IFlushable
 			foreach (string key in GetSkinNames().Keys)
 			{
 				item = new ListItem(key);
-				skinControl.items.method_6(item);
+				skinControl.items.AddItem(item);
 			}
 		}
 		catch
@@ -344,7 +344,7 @@ public class Layout : UserControl, IFlushable
 			// When method_0() is true, method_40() runs instead and nothing is saved.
 			if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.GetRealtimeRunManager().method_40();
+				formMain.GetRealtimeRunManager().ShowHelp();
 				return;
 			}
 			Dictionary<string, int> dictionary = FormMain.BuildFileIndexMap();

@@ -631,7 +631,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         TGIS_Shape editableReference = referenceShape.MakeEditable();
         string referenceName = ShapeExtensions.GetName(editableReference);
         double referenceLength = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(editableReference, "Length"));
-        mainForm.gclass27_0.method_53(editableReference);
+        mainForm.gclass27_0.DeleteShape(editableReference);
         MapControl.EditTarget handle = dragHandles[0];
 
         TGIS_Shape firstPiece = editLayer.CreateShape(TGIS_ShapeType.Arc, editLayer.DefaultDimension);
@@ -758,7 +758,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             this.lastScreenPoint = point;
             if (this.IsSlideModeActive())
             {
-                this.method_278(mapPoint);
+                this.UpdatePathHandles(mapPoint);
             }
             else if (this.IsSnapModeActive())
             {
@@ -955,7 +955,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 {
                     MapControl.EditTarget innerHandle = this.dragHandles[i];
                     double position = chainDistance / scale;
-                    this.method_279(innerHandle, position);
+                    this.PlaceHandleAtDistance(innerHandle, position);
                     chainDistance += innerHandle.Distance;
                 }
                 MapControl.EditTarget endHandle = dragHandles[lastHandle];

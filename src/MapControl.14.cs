@@ -454,7 +454,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 graphics.DrawLine(arrowPen, tailPoint, startPoint);
             }
             DrawPointMarker(graphics, endPoint);
-            method_283(tailPoint, endPoint, startPoint, graphics);
+            DrawArrowTick(tailPoint, endPoint, startPoint, graphics);
             if (distance > (screenDistance + 9))
             {
                 // The tip sits 8 px back from the end, on the rim of the 16 px end marker.

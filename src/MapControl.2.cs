@@ -503,7 +503,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		editState = new MapControl.EditState();
 		// Link, layer-visibility and transect keys are matched without regard to case.
 		editState.LinkMap = new Dictionary<string, MapControl.LinkInfo>(StringComparer.InvariantCultureIgnoreCase);
-		method_115();
+		InitOverviewViewer();
 		gclass259_0 = new LayerSettings[AppConstants.ObjectTypeNames.Length];
 		layerVisibility = new Dictionary<string, bool>(StringComparer.InvariantCultureIgnoreCase);
 		highlightedTransects = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);

@@ -415,13 +415,13 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			}
 			if (mainForm.ModelBridge.SixthStyle.IsEnabled || cellStyle.IsEnabled)
 			{
-				mainForm.GetMeshBuilder().method_153(true);
+				mainForm.GetMeshBuilder().RebuildCells(true);
 			}
 		}
 		selectedJunction = null;
 		if (cellStyle.IsEnabled)
 		{
-			mainForm.GetMeshBuilder().method_177(null);
+			mainForm.GetMeshBuilder().LoadPendingShapes(null);
 			TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)(object)GisViewer.Get("2D cells");
 			// A selected junction is looked up only when "2D cells" is the current layer, matched
 			// by shape Uid.
@@ -1034,7 +1034,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		}
 		else
 		{
-			mainForm.gclass1_0.method_105(TimeSteps[AnimateControl.GetCurrentValue()]);
+			mainForm.gclass1_0.SetTimestamp(TimeSteps[AnimateControl.GetCurrentValue()]);
 		}
 		if (ShouldRedrawMap())
 		{

@@ -617,7 +617,7 @@ public partial class MapControl
 					}
 					else
 					{
-						mainForm.GetRealtimeRunManager().method_40();
+						mainForm.GetRealtimeRunManager().ShowHelp();
 					}
 				}
 			}

@@ -301,8 +301,6 @@ public partial class MapControl
 	internal static StyledToolbar smethod_16(int imageSize, Control parent) { return CreateCommandToolbar(imageSize, parent); }
 	internal static Panel smethod_17(Control parent) { return CreatePanel(parent); }
 	internal static SplitterBar smethod_18(Panel panel, Control parent) { return CreateSplitter(panel, parent); }
-	internal static void smethod_0() { ResetStaticState(); }
-	internal static void smethod_21(Control owner, NCommand command) { ShowAnimatePopup(owner, command); }
 	internal static Color smethod_22() { return GetRenderColor(); }
 	internal static bool smethod_25(string fieldName, int groupIndex) { return ContainsFieldName(fieldName, groupIndex); }
 	internal static FieldCatalog.FieldDefinition[] smethod_26(int groupIndex) { return GetFieldSet(groupIndex); }
@@ -322,33 +320,20 @@ public partial class MapControl
 
 	internal ProfileView method_9() { return GetProfileHost(); }
 	internal MapControl.EditModes method_24() { return GetEditMode(); }
-	internal void method_34(NCommand parentCommand, bool includeDefault) { PopulateCommandGroup(parentCommand, includeDefault); }
 	internal int method_46() { return SnapDistance(); }
-	internal void method_58(Graphics graphics) { DrawEditOverlay(graphics); }
-	internal void method_61(string tooltip) { SetSplitTooltip(tooltip); }
-	internal void method_62(string layerName) { CheckSplitLayer(layerName); }
 	internal int method_68() { return GetToolbarImageSize(); }
-	internal void method_115() { InitOverviewViewer(); }
 	internal string method_125(string defaultName, string alternateName, int kind, int layerType, FieldCatalog.FieldDefinition[] items) { return GetLabelForItem(defaultName, alternateName, kind, layerType, items); }
-	internal void method_147(NCommand command) { ShowTimeSeriesPopup(command); }
 	internal FunctionType method_160() { return GetActiveFunction(); }
 	internal bool method_169(out DateTime start, out DateTime end) { return GetCurrentTimeRange(out start, out end); }
-	internal void method_182(bool hasSelection) { UpdateCommandStates(hasSelection); }
 	internal LayerStyle method_189(TGIS_LayerVector layer, TGIS_ShapeType shapeType) { return CreateLayerStyle(layer, shapeType); }
 	internal List<LayerLegendItem> method_204() { return GetLegendItems(); }
-	internal void method_205(List<LayerLegendItem> items) { SetLegendItems(items); }
-	internal void method_206(DateTime start, DateTime end) { ApplyDateRange(start, end); }
 	internal Dictionary<string, string> method_211() { return GetAllFieldMap(); }
-	internal void method_212(TGIS_Shape shape) { UpdateShapeName(shape); }
 	internal string method_213(TGIS_LayerVector layer, TGIS_Shape shape) { return FindShapeName(layer, shape); }
 	internal TGIS_Shape method_225(TGIS_Shape shape, int sourceType, TGIS_LayerVector targetLayer, int targetType, bool keepSource) { return ConvertShapeToObject(shape, sourceType, targetLayer, targetType, keepSource); }
-	internal void method_229(TGIS_RendererAbstract renderer, TGIS_Shape shape, PCSWMM.TTransect transect) { DrawTransect(renderer, shape, transect); }
 	internal double method_231(TGIS_Point fromPoint, TGIS_Point toPoint) { return GetBearing(fromPoint, toPoint); }
 	internal TGIS_Point method_232(TGIS_Point startPoint, double angle, double distance, bool reverse, bool inMapUnits) { return ComputeDestinationPoint(startPoint, angle, distance, reverse, inMapUnits); }
 	internal Point method_237(Form form) { return GetCenteredScreenLocation(form); }
 	internal bool method_254(TGIS_LayerVector sourceLayer, TGIS_Extent extent, string filter, bool selectedOnly, bool addToMap, out string exportPath) { return TryExportLayer(sourceLayer, extent, filter, selectedOnly, addToMap, out exportPath); }
-	internal void method_327(MapControl.EditModes mode) { ChangeEditMode(mode); }
-	internal void method_335(TGIS_Shape shape, int part) { EditExistingShape(shape, part); }
 
 	internal NCommand command53 { get { return legendCommand; } set { legendCommand = value; } }
 	internal NCommand EditCommand { get { return editCommand; } set { editCommand = value; } }
@@ -365,52 +350,25 @@ public partial class MapControl
 	// Caption of the details text; set by the localizing code.
 	private string detailsHeader;
 	private void LoadFileAsync(string path) { LoadOverview(path); }
-	internal void method_52() { CloseSplitPanel(); }
-	internal void method_53() { UpdateCommandStates2(); }
-	internal void method_78() { RefreshCommandStatesFromForm(); }
-	internal void method_120() { RebuildParameterLists(); }
-	internal void method_152() { ToggleAnimation(); }
-	internal void method_171() { ApplyFrame(); }
-	internal void method_202(string text, int offset) { ShowLocation(text, offset); }
 	internal bool method_63() { return IsSplitModeActive(); }
-	internal void method_64() { HideSplitPanel(); }
-	internal void method_65(bool enabled) { SetConfirmSplitEnabled(enabled); }
-	internal void method_69(FormMain.ExportMode mode) { ApplyToolbarSize(mode); }
-	internal void method_90() { ShowCoordinateSystemDialog(); }
 	internal bool method_91(bool isLayerRequest, out TGIS_CSCoordinateSystem coordinateSystem) { return ApplyCoordinateSystem(isLayerRequest, out coordinateSystem); }
-	internal void method_126() { ApplyLayerChanges(); }
 	internal List<string> method_137() { return GetLayerNames(); }
 	internal List<int> method_138() { return GetLayerIndices(); }
 	internal List<int> method_139() { return GetSecondaryLayerIndices(); }
 	internal List<string> method_140() { return GetChemicalLayerNames(); }
 	internal List<int> method_141() { return GetChemicalLayerIndices(); }
 	internal List<int> method_142() { return GetCellLayerIndices(); }
-	internal void method_158() { UpdateAnimationState(); }
 	internal float method_177(TimeSeriesType series, int frameIndex, DateTime[] times) { return GetSeriesValue(series, frameIndex, times); }
-	internal void method_181() { RefreshCommandStatesFromForm(); }
-	internal void method_203() { ApplyTheme(); }
-	internal void method_207(DateTime date) { SelectDate(date); }
-	internal void method_209() { ResetTimeline(); }
 	internal Dictionary<string, string> method_210(TGIS_LayerVector layer) { return GetLayerFieldMap(layer); }
 	internal bool method_214() { return IsPoiActive(); }
 	internal bool method_242() { return HasClipboardShapes(); }
 	internal TGIS_LayerVector method_243() { return GetClipboardLayer(); }
 	private TGIS_Point method_271(TGIS_Point[] path, TGIS_Point point, out int nextIndex, out int segmentIndex, out double distance, out int position) { return FindNearestPointOnPath(path, point, out nextIndex, out segmentIndex, out distance, out position); }
 	private bool method_275(PCSWMM.TLink link, out LinkInfo linkInfo) { return TryGetLinkInfo(link, out linkInfo); }
-	private void method_279(EditTarget handle, double distance) { PlaceHandleAtDistance(handle, distance); }
-	private void method_283(Point tail, Point head, Point center, Graphics graphics) { DrawArrowTick(tail, head, center, graphics); }
 	private string method_286(double value) { return FormatCoordinate(value); }
 	internal TGIS_Point method_292(TGIS_LayerVector layer, TGIS_Point point, int margin, out bool snapped) { return FindSnapPointOnLayer(layer, point, margin, out snapped); }
 	internal void method_293(ref TGIS_Point point) { SnapPoint(ref point); }
-	internal void method_294(TGIS_Shape shape) { RegisterSnapShape(shape); }
-	internal void method_295(TGIS_Shape shape) { UnregisterSnapShape(shape); }
-	internal void method_321(Point screenPoint) { RefreshPendingEdit(screenPoint); }
-	internal void method_330() { ShowSnapLabel(); }
-	internal void method_331() { ClearSnapLabel(); }
 	internal double method_332() { return GetDefaultSnapTolerance(); }
-	internal void method_334(TGIS_LayerVector layer, TGIS_Point mapPoint) { CreateShapeAtPoint(layer, mapPoint); }
-	internal void method_340(ShapePickTool pickTool) { ShowOutletPanel(pickTool); }
-	internal void method_341() { HideOutletPanel(); }
 	internal Control11 overlayControl { get { return polygonOverlay; } set { polygonOverlay = value; } }
 	internal Control11 control11_0 { get { return polygonOverlay; } set { polygonOverlay = value; } }
 	internal NCommand layerViewCommand { get { return command20; } set { command20 = value; } }
@@ -435,23 +393,15 @@ public partial class MapControl
 	internal bool method_20() { return IsAdjustModeActive(); }
 	internal bool method_22() { return IsVideoRecording(); }
 	internal bool method_23() { return IsAnimatePanelOpen(); }
-	// Old numbers of the methods declared after ApplyCoordinateSystem (91).
-	internal void method_94() { ResetEditModes(); }
-	internal void method_96() { ApplyFirstStyle(); }
 	// Node layers are object types 1 to 4 (EPANET 0 to 2), link layers 5 to 9 (EPANET 3 to 5).
 	internal List<string> GetNodeLayerNames() { return GetLayerNames(); }
 	internal List<string> GetLinkLayerNames() { return GetChemicalLayerNames(); }
 	internal List<int> GetLinkLayerIndices() { return GetChemicalLayerIndices(); }
-	internal void method_278(TGIS_Point point) { UpdatePathHandles(point); }
-	internal void method_343(Point screenPoint) { ForwardPointerUp(screenPoint); }
 	internal bool method_165(int frame) { return SeekToFrame(frame); }
 	// The map animation: running while its play timer runs.
 	internal bool IsRunning() { return playTimer != null && playTimer.Enabled; }
 	internal void Stop() { StopAnimation(); }
-	internal void method_304() { ExitEditMode(); }
-	internal void method_306() { StartEditSession(); }
 	internal void AddExtraProperties(CustomProperty customProperty, TGIS_Shape shape, Dictionary<string, int> fieldIndex) { AddCustomProperties(customProperty, shape, fieldIndex); }
-	internal void method_32(bool reloadChildren) { RefreshLocalizedUi(reloadChildren); }
 
 	// The edit tools as the main form's mouse handlers ask for them: the line tool is the Translate
 	// pick, the polygon tool the Rotate pick, the polyline tool the Adjust drag, adding a node the
@@ -528,7 +478,6 @@ public partial class MapControl
 	}
 	// Only the docked (Alternate) toolbar follows the width; ApplyToolbarSize skips an unchanged size.
 	internal void UpdateToolbarLayout(bool widened) { ApplyToolbarSize(FormMain.ExportMode.Alternate); }
-	internal void method_108(bool widened) { UpdateToolbarLayout(widened); }
 	internal void RefreshLayers() { ApplyLayerChanges(); }
 	internal string FormatResultUnits(string units, string suffix, int index, int layerType, FieldCatalog.FieldDefinition[] items) { return GetLabelForItem(units, suffix, index, layerType, items); }
 	internal void BuildResultFields() { RebuildParameterLists(); }
@@ -537,7 +486,6 @@ public partial class MapControl
 		LoadSettings(readSetting);
 		LoadArrowSettings(readArrowSetting);
 	}
-	internal void method_76(MapLegend legend) { ApplyLegendToLayer(legend); }
 	internal BaseFavorite imethod_9() { return ((IFavoriteStore)this).GetSelected(); }
 
 	// The translate and rotate boxes of the edit panel back at their start.
@@ -755,7 +703,6 @@ public partial class MapControl
 	private void DrawRotateHandle(Graphics graphics) { DrawRotationHandles(graphics); }
 	// The legend entries stored in the project, and the legend menu's hide command.
 	internal void LoadLegendEntries(List<string> legendLines) { legend.LoadEntries(legendLines); }
-	internal void method_1() { HideMapLegend(); }
 
 	// The tools as the main form's mouse handlers ask for them: the zoom tool keeps the extent a
 	// zoom starts from, and the measure tool draws an area while it shows the polygon image.
@@ -767,8 +714,6 @@ public partial class MapControl
 	internal NCommand mapImageCommand { get { return command45; } set { command45 = value; } }
 	internal NCommand reservedCommand { get { return command46; } set { command46 = value; } }
 	internal bool method_0() { return IsListDocked(); }
-	internal void method_74() { ShowQuickLabelsDialog(); }
-	internal void method_248() { UpdateOverviewRectangle(); }
 
 	// The map option that the display options of the main window keep.
 	private const string DisplayOptionKey = "Display Option";

@@ -143,7 +143,7 @@ internal class MapMenuController
 
     private void pageCommandTwo_Click(object sender, CommandEventArgs e)
     {
-        this.formMain.MapPanel.method_74();
+        this.formMain.MapPanel.ShowQuickLabelsDialog();
     }
 
     /// <summary>
@@ -208,7 +208,7 @@ internal class MapMenuController
         this.optionsPopupCommand.Enabled = ((isEnabledType ? true : isExtendedType) ? true : isPolygonShape) & hasSingleShape;
         this.pageCommandOne.Enabled = this.formMain.attrCtrl.IsShowingShape();
         this.pageCommandThree.Enabled = hasSingleShape & isExtendedType;
-        this.formMain.MapPanel.method_34(this.editShapeCommand, false);
+        this.formMain.MapPanel.PopulateCommandGroup(this.editShapeCommand, false);
         this.zoomInCommand.Enabled = isPolygonLayer & hasSelection & !isProjectLayer;
         // The label is chosen only while the command is enabled; a disabled command keeps whatever
         // text it last had.
@@ -390,8 +390,8 @@ internal class MapMenuController
             {
                 this.formMain.draggableTab3.Activate();
             }
-            this.formMain.Graph.method_276();
-            this.formMain.Graph.method_283(layerLinks);
+            this.formMain.Graph.ResetSelectedTab();
+            this.formMain.Graph.RebuildGraphAsync(layerLinks);
         }
         catch (Exception exception)
         {

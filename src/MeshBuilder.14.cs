@@ -734,7 +734,7 @@ internal partial class MeshBuilder
 			// finally only if it was on before, even if an exception is thrown.
 			if (graphWasOn = mainForm.Graph.method_13())
 			{
-				mainForm.Graph.method_324(false);
+				mainForm.Graph.SetRefreshTimerEnabled(false);
 			}
 			string settingsPath = GetSettingsFilePath(layerVector);
 			FileType fileType = mainForm.GetContext().FindByPath(settingsPath);
@@ -745,7 +745,7 @@ internal partial class MeshBuilder
 				fileType.tgis_LayerVector_0 = null;
 			}
 			mainForm.GetContext().RemoveByPath(settingsPath);
-			mainForm.Graph.method_183(fileType);
+			mainForm.Graph.RemoveFileNode(fileType);
 			if (File.Exists(settingsPath))
 			{
 				File.Delete(settingsPath);
@@ -759,7 +759,7 @@ internal partial class MeshBuilder
 		{
 			if (graphWasOn)
 			{
-				mainForm.Graph.method_324(true);
+				mainForm.Graph.SetRefreshTimerEnabled(true);
 			}
 		}
 	}

@@ -47,25 +47,12 @@ internal partial class MeshBuilder
 	internal bool method_30(out TGIS_LayerVector tgis_LayerVector_0) { return TryGetObstructionLayer(out tgis_LayerVector_0); }
 	internal bool method_41(string string_68) { return IsSettingsFileMatch(string_68); }
 	internal bool method_43(out TGIS_LayerVector tgis_LayerVector_0) { return TryGetCellLayer(out tgis_LayerVector_0); }
-	internal void method_152(int timeIndex, Graphics graphics, bool useScreenPoints) { DrawArrows(timeIndex, graphics, useScreenPoints); }
-	internal void method_153(bool updateScreen) { RebuildCells(updateScreen); }
-	internal void method_155() { UpdateMaxValues(); }
-	internal void method_172(TatukGIS.NDK.TGIS_RendererAbstract renderer) { PaintSelectedShapes(renderer); }
-	internal void method_177(List<TGIS_Layer> layers) { LoadPendingShapes(layers); }
 	internal float method_236(string junctionName, double elevation, float value) { return AdjustForJunctionElevation(junctionName, elevation, value); }
 	internal FileType method_239() { return GetSelectedFileType(); }
 	internal bool method_242(out TGIS_LayerVector layer, out string error) { return TryGetNodeLayer(out layer, out error); }
-	internal void method_246(TGIS_Shape shape) { UpdateShapeAttributes(shape); }
 	internal void method_253(TGIS_LayerVector layer, string fieldName, ref string value, out string error) { ValidateEditValue(layer, fieldName, ref value, out error); }
-	internal void method_254() { RemoveTempLayer(); }
 	internal void method_257(bool applySettings = true) { BuildFieldDefinitions(applySettings); }
-	internal void method_258(string pollutantId) { ClearPollutantFields(pollutantId); }
-	internal void method_259(string oldLabel, string newLabel) { ApplyLabelSettings(oldLabel, newLabel); }
 	internal bool method_270(string layerName) { return IsManagedLayerName(layerName); }
-	internal void method_271(TGIS_LayerVector layer) { InitializeLayer(layer); }
-	internal void method_273(TGIS_LayerVector layer, string fieldName) { OnLayerFieldChanged(layer, fieldName); }
-	internal void method_274(TGIS_Shape shape) { OnShapeAdded(shape); }
-	internal void method_275(TGIS_LayerVector layer) { OnLayerOpened(layer); }
 
 	internal FormMain formMain { get { return mainForm; } set { mainForm = value; } }
 	internal Py2DCreateMesh createMeshTool { get { return createMeshScript; } set { createMeshScript = value; } }
@@ -74,7 +61,6 @@ internal partial class MeshBuilder
 	internal FieldCatalog.FieldDefinition[] MeshCellFields { get { return FieldDefinitions; } set { FieldDefinitions = value; } }
 	internal FieldCatalog.FieldDefinition[] ExtraWseFields { get { return AuxFieldDefinitions; } set { AuxFieldDefinitions = value; } }
 	internal FieldCatalog.FieldDefinition[] MeshNodeFields { get { return AuxFieldDefinitions; } set { AuxFieldDefinitions = value; } }
-	internal void method_19(Func<string, string, string> readValue) { LoadLayerNames(readValue); }
 
 	internal partial class CellShape
 	{

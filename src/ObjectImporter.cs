@@ -224,8 +224,8 @@ internal class ObjectImporter
 	{
 		if (mainForm.IsSwmmEngine() && SectionIndex == 27)
 		{
-			mainForm.gclass27_0.method_46("LU_", id);
-			mainForm.gclass27_0.method_4();
+			mainForm.gclass27_0.EnsureLayerField("LU_", id);
+			mainForm.gclass27_0.RebuildFieldDefinitions();
 		}
 	}
 
@@ -233,8 +233,8 @@ internal class ObjectImporter
 	{
 		if (mainForm.IsSwmmEngine() && SectionIndex == 26)
 		{
-			mainForm.gclass27_0.method_46("IB_", id);
-			mainForm.gclass27_0.method_4();
+			mainForm.gclass27_0.EnsureLayerField("IB_", id);
+			mainForm.gclass27_0.RebuildFieldDefinitions();
 		}
 	}
 }

@@ -436,11 +436,11 @@ public class POIControl : MyPopup
 		// of files.
 		if (selectedPois.Count == 1 && selectedPois[0].IsEventFile)
 		{
-			formMain.Graph.method_245(list[0], true);
+			formMain.Graph.SelectEventsByName(list[0], true);
 		}
 		else
 		{
-			formMain.Graph.method_88(list, false);
+			formMain.Graph.OpenFilePaths(list, false);
 		}
 	}
 
@@ -2728,7 +2728,7 @@ public class POIControl : MyPopup
 			// added here.
 			if (formMain.GetRealtimeRunManager().method_0())
 			{
-				formMain.GetRealtimeRunManager().method_40();
+				formMain.GetRealtimeRunManager().ShowHelp();
 				return;
 			}
 			// A project notes file must exist before documents can be added. If it is missing, the

@@ -1227,7 +1227,7 @@ public class PanelPOI : UserControl
         // is taken and the change is skipped.
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
         }
         else
         {
@@ -1407,7 +1407,7 @@ public class PanelPOI : UserControl
         }
         else
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
         }
     }
 
@@ -1415,7 +1415,7 @@ public class PanelPOI : UserControl
     {
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
         }
         else
         {
@@ -1807,7 +1807,7 @@ public class PanelPOI : UserControl
         {
             if (this.formMain.GetRealtimeRunManager().method_0())
             {
-                this.formMain.GetRealtimeRunManager().method_40();
+                this.formMain.GetRealtimeRunManager().ShowHelp();
             }
             else if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
@@ -2000,7 +2000,7 @@ public class PanelPOI : UserControl
     {
         if (this.formMain.GetRealtimeRunManager().method_0())
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
         }
         else
         {

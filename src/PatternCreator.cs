@@ -328,7 +328,7 @@ public class PatternCreator : UserControl
         }
         else
         {
-            formMain.GetRealtimeRunManager().method_40();
+            formMain.GetRealtimeRunManager().ShowHelp();
         }
     }//-------
 
@@ -1960,7 +1960,7 @@ public class PatternCreator : UserControl
         try
         {
             string strTmp = cmbList.Text;
-            cmbList.items.method_11();
+            cmbList.items.Clear();
 
             if (formMain.GetContext() != null && formMain.GetContext().FileTypes.Count != 0)
             {
@@ -1981,7 +1981,7 @@ public class PatternCreator : UserControl
                         {
                             var compTS = new ListItem(formMain.Graph.functionTypes[ii]);
                             compTS.SetText(string.Format(Localizer2.GetLocalizedString("4651"), formMain.Graph.functionTypes[ii].Name));
-                            cmbList.items.method_6(compTS);
+                            cmbList.items.AddItem(compTS);
                         }
 
                         // ii is reused here; the break right after this loop ends the outer loop,
@@ -1997,7 +1997,7 @@ public class PatternCreator : UserControl
                         } // End for
 
                         tsList.Sort();
-                        cmbList.items.method_8(tsList.ToArray());
+                        cmbList.items.AddItems(tsList.ToArray());
                         break;
                     }
                 }

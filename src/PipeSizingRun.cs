@@ -1032,8 +1032,8 @@ internal class PipeSizingRun
 		}
 		this.WriteConduits();
 		this.formMain.ComputeAllSlopes();
-		this.formMain.HydraulicPanel.method_68();
-		this.formMain.HydraulicPanel.method_55();
+		this.formMain.HydraulicPanel.ResetLayout();
+		this.formMain.HydraulicPanel.RefreshProfilePanel();
 		this.formMain.RefreshAttributesAsync();
 		this.formMain.GetProject()?.SetHasChanged(false);
 		this.formMain.RefreshStatusSafe(true);
@@ -1110,7 +1110,7 @@ internal class PipeSizingRun
 					this.formMain.SetShapeAttribute(shape, "Geom1", conduit.Diameter2(), false, null, false);
 					this.formMain.SetShapeAttribute(shape, "InOffset", conduit.InletOffset2(), false, null, false);
 					this.formMain.SetShapeAttribute(shape, "OutOffset", conduit.OutletOffset2(), false, fields, false);
-					this.formMain.HydraulicPanel.method_130(shape, false);
+					this.formMain.HydraulicPanel.UpdateLinkShape(shape, false);
 				}
 			}
 		}
@@ -1160,7 +1160,7 @@ internal class PipeSizingRun
 					}
 					this.formMain.SetShapeAttribute(shape, "InvertElev", node.InvertElevation2(), false, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "InvertElev"), false);
 					this.formMain.SetShapeAttribute(shape, fieldName, value, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, fieldName), false);
-					this.formMain.HydraulicPanel.method_127(shape, false);
+					this.formMain.HydraulicPanel.UpdateNodeShape(shape, false);
 				}
 			}
 		}

@@ -664,7 +664,7 @@ public partial class PrintPage : TPrintObject
 			legend.MapName = map.Name;
 			this.Controls.Add(legend);
 			legend.BringToFront();
-			AppContext.MainForm.MapPanel.method_76(legend);
+			AppContext.MainForm.MapPanel.ApplyLegendToLayer(legend);
 			CompassObject compass = new CompassObject(this);
 			// Compass: 0.65 in square on a 9 in width, centred over the legend, with its top at
 			// 5.36 in on a 6.5 in height.

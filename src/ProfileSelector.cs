@@ -63,7 +63,7 @@ public partial class ProfileSelector : PopupListControl
 
 	internal void LoadFavorites(List<BaseFavorite> favorites)
 	{
-		this.items.method_11();
+		this.items.Clear();
 		if (favorites == null || favorites.Count == 0)
 		{
 			return;
@@ -71,7 +71,7 @@ public partial class ProfileSelector : PopupListControl
 		for (int i = 0; i < favorites.Count; i++)
 		{
 			BaseFavorite favorite = favorites[i];
-			this.items.method_6(new ListItem(favorite));
+			this.items.AddItem(new ListItem(favorite));
 		}
 		this.ComputePreferredWidth();
 	}
@@ -223,7 +223,7 @@ public partial class ProfileSelector : PopupListControl
 			// Only the first item with exactly matching text is used.
 			if (this.items.method_10(i).GetText() == name)
 			{
-				this.items.method_12(i);
+				this.items.RemoveAt(i);
 				return;
 			}
 		}

@@ -343,7 +343,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 								{
 									this.mainForm.GetActiveProject().Profiles.Remove(profileName);
 								}
-								this.gcontrol7_0.items.method_13(this.gcontrol7_0.Text);
+								this.gcontrol7_0.items.RemoveText(this.gcontrol7_0.Text);
 								this.mainForm.RefreshStatusSafe(false);
 								this.mainForm.DetailsPanel.SetPendingRefresh(true);
 								this.gcontrol7_0.SelectedIndex(-1);
@@ -565,7 +565,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 			this.gclass94_0.gclass87_0 = new ConduitLink();
 			if (conduit != null)
 			{
-				this.gclass94_0.gclass87_0.method_10(conduit);
+				this.gclass94_0.gclass87_0.CopyFrom(conduit);
 			}
 			else
 			{

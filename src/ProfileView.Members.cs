@@ -92,34 +92,13 @@ public partial class ProfileView
 
   internal ProfileRenderer method_0() { return this.GetCurrentProfile(); }
   internal int method_32() { return this.GetPanelImageSize(); }
-  internal void method_33(FormMain.ExportMode iconSize) { this.ApplyIconSize(iconSize); }
-  internal void method_55() { this.RefreshProfilePanel(); }
-  internal void method_68() { this.ResetLayout(); }
-  internal void method_109() { this.UpdateCommandStates(); }
-  internal void method_114(string name) { this.SetProfileName(name); }
   internal string method_115() { return this.CurrentProfileText(); }
-  internal void method_116() { this.RefreshAllProfileViews(); }
-  internal void method_117() { this.CommitAllProfileViews(); }
   internal bool method_119(List<ConduitLink> links, List<NodeElevationData> nodes, List<int> indices, bool canRender, List<ProfileObject> objects, ProfileProperties properties = null, string exportName = null) { return this.LoadProfile(links, nodes, indices, canRender, objects, properties, exportName); }
-  internal void method_124(string oldName, string newName) { this.RenameNodeOrProfile(oldName, newName); }
-  internal void method_125(string oldName, string newName) { this.RenameConduitOrProfile(oldName, newName); }
-  internal void method_126(TGIS_Shape shape) { this.RefreshShapeAttributes(shape); }
-  internal void method_127(TGIS_Shape shape, bool redraw) { this.UpdateNodeShape(shape, redraw); }
   internal bool method_128(string name) { return this.ContainsProfileName(name); }
-  internal void method_129(TGIS_Shape shape) { this.RefreshLinkShape(shape); }
-  internal void method_130(TGIS_Shape shape, bool redraw) { this.UpdateLinkShape(shape, redraw); }
-  internal void method_131() { this.RefreshAllGroups(); }
-  internal void method_132() { this.ResetAllGroups(); }
   internal double method_133() { return this.GetCurrentTimeOADate(); }
   internal string method_138() { return this.GetResultUnits(); }
-  internal void method_160(TLink link) { this.ShowProfileForLink(link); }
-  internal void method_165(TBaseNode node) { this.ShowProfileForNode(node); }
   internal bool method_166(string name, out float depth) { return this.TryGetLinkDepth(name, out depth); }
-  internal void method_172() { this.RefreshAnimationData(); }
-  internal void method_184() { this.ApplyTheme(); }
-  internal void method_186(string name) { this.RemoveFromPanels(name); }
   internal void method_189(ReportItem report, StringBuilder log, string folder, Action<string> onFileSaved, IExporter exporter = null) { this.ExportPanelImages(report, log, folder, onFileSaved, exporter); }
-  internal void method_193() { this.SaveProfileState(); }
 
   // Sizes the renderers draw with, set by the layout from the DPI and scale.
   internal float NodeWidth { get { return this.axisMax; } }
@@ -245,8 +224,4 @@ public partial class ProfileView
   internal StyleInfo[] GetSections() { return this.GetStyles(); }
   // The units the results are shown in.
   internal string GetTimeUnits() { return this.GetResultUnits(); }
-  // The scenario pop-up's apply toggles the scenario overview.
-  internal void method_12() { this.ToggleMainPanel(); }
-  // A changed ponding option redraws the profiles.
-  internal void method_45() { this.RefreshProfilePanel(); }
 }

@@ -223,78 +223,78 @@ public partial class ProjectControl : UserControl, ITabHost
 					{
 						if (key == ProjectControl.KeyNone)
 						{
-							this.mainForm.gclass27_0.method_34(-1, false);
+							this.mainForm.gclass27_0.ShowOptionsEditor(-1, false);
 						}
 						else if (key == ProjectControl.KeyReset)
 						{
-							this.mainForm.gclass27_0.method_35();
+							this.mainForm.gclass27_0.ShowClimatologyForm();
 						}
 						else if (key == ProjectControl.FileExtension)
 						{
 							// Counts taken before and after opening the editor let UpdateItemState
 							// see whether the category became empty or non-empty.
 							before = this.mainForm.GetProject().Lists[2].Count;
-							this.mainForm.gclass27_0.method_17(string.Empty);
+							this.mainForm.gclass27_0.ShowRaingageForm(string.Empty);
 							after = this.mainForm.GetProject().Lists[2].Count;
 						}
 						else if (key == ProjectControl.FileNameColumn)
 						{
 							before = this.mainForm.GetProject().Lists[28].Count;
-							this.mainForm.gclass27_0.method_20(string.Empty);
+							this.mainForm.gclass27_0.ShowAquiferForm(string.Empty);
 							after = this.mainForm.GetProject().Lists[28].Count;
 						}
 						else if (key == ProjectControl.DateColumn)
 						{
 							before = this.mainForm.GetProject().Lists[31].Count;
-							this.mainForm.gclass27_0.method_21(string.Empty);
+							this.mainForm.gclass27_0.ShowSnowPackForm(string.Empty);
 							after = this.mainForm.GetProject().Lists[31].Count;
 						}
 						else if (key == ProjectControl.KeyJunctions)
 						{
 							before = this.mainForm.GetProject().Lists[25].Count;
-							this.mainForm.gclass27_0.method_31(string.Empty, 0);
+							this.mainForm.gclass27_0.ShowHydrographForm(string.Empty, 0);
 							after = this.mainForm.GetProject().Lists[25].Count;
 						}
 						else if (key == ProjectControl.DurationColumn)
 						{
 							before = this.mainForm.GetProject().Lists[32].Count;
-							this.mainForm.gclass27_0.method_32(string.Empty);
+							this.mainForm.gclass27_0.ShowLidForm(string.Empty);
 							after = this.mainForm.GetProject().Lists[32].Count;
 						}
 						else if (key == ProjectControl.KeyStorage)
 						{
 							before = this.mainForm.GetProject().Lists[24].Count;
-							this.mainForm.gclass27_0.method_22(string.Empty);
+							this.mainForm.gclass27_0.ShowTransectForm(string.Empty);
 							after = this.mainForm.GetProject().Lists[24].Count;
 						}
 						else if (key == ProjectControl.ExportFileFilter)
 						{
 							before = this.mainForm.GetProject().Lists[35].Count;
-							this.mainForm.gclass27_0.method_23(string.Empty);
+							this.mainForm.gclass27_0.ShowStreetForm(string.Empty);
 							after = this.mainForm.GetProject().Lists[35].Count;
 						}
 						else if (key == ProjectControl.ExportFolderLabel)
 						{
 							before = this.mainForm.GetProject().Lists[36].Count;
-							this.mainForm.gclass27_0.method_24(string.Empty);
+							this.mainForm.gclass27_0.ShowInletForm(string.Empty);
 							after = this.mainForm.GetProject().Lists[36].Count;
 						}
 						else if (key == ProjectControl.DataFolderPath)
 						{
 							// This editor reports back through the callback, so before and after
 							// stay 0 here and UpdateItemState only refreshes the view.
-							this.mainForm.gclass27_0.method_33(onCompleted);
+							this.mainForm.gclass27_0.ShowControlRulesForm(onCompleted);
 						}
 						else if (key == ProjectControl.KeyPatterns)
 						{
 							before = this.mainForm.GetProject().Lists[26].Count;
-							this.mainForm.gclass27_0.method_18(string.Empty);
+							this.mainForm.gclass27_0.ShowPollutantForm(string.Empty);
 							after = this.mainForm.GetProject().Lists[26].Count;
 						}
 						else if (key == ProjectControl.EndDateLabel)
 						{
 							before = this.mainForm.GetProject().Lists[27].Count;
-							this.mainForm.gclass27_0.method_19(string.Empty);
+							this.mainForm.gclass27_0.ShowLanduseForm(string.Empty);
 							after = this.mainForm.GetProject().Lists[27].Count;
 						}
 						else if (key == ProjectControl.KeyCalibration)
@@ -302,19 +302,19 @@ public partial class ProjectControl : UserControl, ITabHost
 							// Calibration uses a project-level total instead of a single list
 							// count, to match the compact filter in BuildGalleryEntries.
 							before = this.mainForm.GetProject().CountCurveEntries();
-							this.mainForm.gclass27_0.method_29();
+							this.mainForm.gclass27_0.ShowCurveForm();
 							after = this.mainForm.GetProject().CountCurveEntries();
 						}
 						else if (key == ProjectControl.KeyRainGages)
 						{
 							before = this.mainForm.GetProject().Lists[22].Count;
-							this.mainForm.gclass27_0.method_28(string.Empty);
+							this.mainForm.gclass27_0.ShowTimeSeriesForm(string.Empty);
 							after = this.mainForm.GetProject().Lists[22].Count;
 						}
 						else if (key == ProjectControl.KeyMapBackdrop)
 						{
 							before = this.mainForm.GetProject().Lists[23].Count;
-							this.mainForm.gclass27_0.method_25(string.Empty);
+							this.mainForm.gclass27_0.ShowPatternForm(string.Empty);
 							after = this.mainForm.GetProject().Lists[23].Count;
 						}
 						this.UpdateItemState(item, key, before, after);
@@ -339,12 +339,12 @@ public partial class ProjectControl : UserControl, ITabHost
 	{
 		if (key == ProjectControl.KeyDefault)
 		{
-			this.mainForm.gclass27_0.method_11();
+			this.mainForm.gclass27_0.EditProjectTitle();
 			return;
 		}
 		if (key == ProjectControl.KeyNone)
 		{
-			this.mainForm.gclass27_0.method_34(-1, false);
+			this.mainForm.gclass27_0.ShowOptionsEditor(-1, false);
 			return;
 		}
 		if (key == ProjectControl.KeySimpleControls)
@@ -354,22 +354,22 @@ public partial class ProjectControl : UserControl, ITabHost
 		}
 		if (key == ProjectControl.DataFolderPath)
 		{
-			this.mainForm.gclass27_0.method_33(onCompleted);
+			this.mainForm.gclass27_0.ShowControlRulesForm(onCompleted);
 			return;
 		}
 		if (key == ProjectControl.KeyCalibration)
 		{
-			this.mainForm.gclass27_0.method_29();
+			this.mainForm.gclass27_0.ShowCurveForm();
 			return;
 		}
 		if (key == ProjectControl.KeyLegend)
 		{
-			this.mainForm.gclass27_0.method_25(string.Empty);
+			this.mainForm.gclass27_0.ShowPatternForm(string.Empty);
 			return;
 		}
 		if (key == ProjectControl.KeyAdvanced)
 		{
-			this.mainForm.gclass27_0.method_27(string.Empty);
+			this.mainForm.gclass27_0.ShowDemandsForm(string.Empty);
 		}
 	}
 

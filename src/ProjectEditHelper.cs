@@ -179,16 +179,16 @@ internal class ProjectEditHelper
         if (layer.DefaultShapeType == TGIS_ShapeType.Point)
         {
             if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Name"))
-                mainForm.HydraulicPanel.method_124(nodeId, value);
+                mainForm.HydraulicPanel.RenameNodeOrProfile(nodeId, value);
             else
-                mainForm.HydraulicPanel.method_126(tgisShapeEditable);
+                mainForm.HydraulicPanel.RefreshShapeAttributes(tgisShapeEditable);
         }
         else if (layer.DefaultShapeType == TGIS_ShapeType.Arc)
         {
             if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Name"))
-                mainForm.HydraulicPanel.method_125(nodeId, value);
+                mainForm.HydraulicPanel.RenameConduitOrProfile(nodeId, value);
             else
-                mainForm.HydraulicPanel.method_129(tgisShapeEditable);
+                mainForm.HydraulicPanel.RefreshLinkShape(tgisShapeEditable);
         }
         // A full refresh rewrites every related field in the table and then reloads attributes
         // asynchronously. Without related fields, nothing is refreshed here.
@@ -319,9 +319,9 @@ internal class ProjectEditHelper
                     if (isModelField)
                     {
                         if (mainForm.IsLayerTypeExtended(index1))
-                            mainForm.HydraulicPanel.method_131();
+                            mainForm.HydraulicPanel.RefreshAllGroups();
                         else if (mainForm.IsLayerTypeEnabled(index1))
-                            mainForm.HydraulicPanel.method_132();
+                            mainForm.HydraulicPanel.ResetAllGroups();
                     }
                     return true;
                 }

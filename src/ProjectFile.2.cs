@@ -448,7 +448,7 @@ public partial class ProjectFile
 				{
 					return false;
 				}
-				mainForm.MapPanel.method_120();
+				mainForm.MapPanel.RebuildParameterLists();
 			}
 			if (mainForm.IsEpanetEngine())
 			{
@@ -638,7 +638,7 @@ public partial class ProjectFile
 			mainForm.Enabled = true;
 			mainForm.tgis_ViewerWnd_0 = viewer;
 			mainForm.ModelBridge = bridge;
-			mainForm.MapPanel.method_205(legendItems);
+			mainForm.MapPanel.SetLegendItems(legendItems);
 			mainForm.layerCtrl.gclass283_0.RefreshGallery();
 		}
 	}
@@ -681,7 +681,7 @@ public partial class ProjectFile
 			}
 			if (FormMain.HasResults)
 			{
-				mainForm.GetMeshBuilder().method_19((string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
+				mainForm.GetMeshBuilder().LoadLayerNames((string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
 			}
 			mainForm.GetRunoffSettings().ApplySettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty), (string section, string key) => iniFile.ReadSetting(section, key, string.Empty));
 			mainForm.GetTransectManager().LoadSettings((string section, string key) => iniFile.ReadSetting(section, key, string.Empty));

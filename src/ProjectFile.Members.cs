@@ -73,25 +73,16 @@ public partial class ProjectFile
 	internal PCSWMM.EPANET.VEPANET vepanet_0 { get { return epanetVersion; } set { epanetVersion = value; } }
 
 	internal bool method_6(string text) { return TrySetStartDate(text); }
-	internal void method_18() { MarkCurrentResultsHidden(); }
 	internal bool method_19() { return HasValidResults(); }
-	internal void method_22(DateTime date) { SetLastReportDate(date); }
-	internal void method_84(string path) { RemoveRecentLayer(path); }
-	internal void method_88() { RefreshLinkedScenarios(); }
 	internal string method_92(string path) { return GetScenarioBaseName(path); }
 	internal string method_93(string path) { return GetScenarioSuffix(path); }
 	internal string method_94() { return GetCurrentScenarioName(); }
 	internal string method_95(string path) { return GetScenarioNameForFile(path); }
 	internal DateTime method_104() { return GetTimestamp(); }
-	internal void method_105(DateTime value) { SetTimestamp(value); }
 	internal bool method_106(string path, out ProjectScenario scenario) { return TryGetScenarioByPath(path, out scenario); }
 	internal bool method_107(string name, out ProjectScenario scenario) { return TryGetScenarioByName(name, out scenario); }
 	internal bool method_114(bool checkFooter) { return HasActiveScenario(checkFooter); }
 	internal void method_115() { RequestRefresh(); }
-	internal void method_116() { ShowLayerSelection(); }
-	internal void method_121() { ResetDefaults(); }
-	internal void method_135(TGIS_LayerVector layer) { SaveLayerTable(layer); }
-	internal void method_140() { RebuildDatabase(); }
 	internal List<string> method_148(bool includeAll = false) { return GetLayerNames(includeAll); }
 
 	internal SwmmVersions.SwmmVersion tswmm_0 { get { return swmmVersion; } set { swmmVersion = value; } }
@@ -245,7 +236,7 @@ public partial class ProjectFile
 			}
 			if (FormMain.HasResults)
 			{
-				this.mainForm.GetMeshBuilder().method_19(this.LookupSetting2);
+				this.mainForm.GetMeshBuilder().LoadLayerNames(this.LookupSetting2);
 			}
 			this.mainForm.GetRunoffSettings().ApplySettings(this.ReadRunoffSetting, this.ReadRunoffSetting);
 			this.mainForm.GetTransectManager().LoadSettings(this.LookupSetting3);
@@ -750,7 +741,7 @@ public partial class ProjectFile
 	// Model data cannot be edited while a real-time run is active.
 	internal bool IsReadOnly() { return mainForm.GetRealtimeRunManager().method_0(); }
 	internal bool IsLocked() { return mainForm.GetRealtimeRunManager().method_1(); }
-	internal void ShowDeniedMessage() { mainForm.GetRealtimeRunManager().method_40(); }
+	internal void ShowDeniedMessage() { mainForm.GetRealtimeRunManager().ShowHelp(); }
 	// The database counterpart of LoadSettings2: the settings stored in the project database,
 	// once the project's layers are open.
 	private bool LoadDatabaseSettings()

@@ -29,42 +29,13 @@ public partial class ProjectLayerSync
 	internal TatukGIS.NDK.TGIS_Shape method_63(string objectId) { return FindShapeInLinkLayers(objectId); }
 	internal TatukGIS.NDK.TGIS_Shape method_64(string objectId) { return FindShapeInLayerByMode(objectId); }
 	internal bool method_0(string prefix, string objectName) { return RemoveFieldFromLayer(prefix, objectName); }
-	internal void method_3(string prefix, string oldName, string newName) { UpdateFieldDefinition(prefix, oldName, newName); }
-	internal void method_4() { RebuildFieldDefinitions(); }
 	internal TLink method_6(TatukGIS.NDK.TGIS_Shape shape, int objectType, bool overwrite, StringBuilder log, List<TField> fields = null) { return CreateLink(shape, objectType, overwrite, log, fields); }
-	internal void method_7(TatukGIS.NDK.TGIS_Shape shape) { OrientLinkShape(shape); }
-	internal void method_8(TatukGIS.NDK.TGIS_Shape shape, string nodeId) { OrientLinkToNode(shape, nodeId); }
 	internal TBaseNode method_10(TatukGIS.NDK.TGIS_Shape shape, int objectType, bool skipIndex, bool overwrite) { return CreateNode(shape, objectType, skipIndex, overwrite); }
-	internal void method_11() { EditProjectTitle(); }
 	internal void method_13(TatukGIS.NDK.TGIS_Shape shape, bool overwrite, StringBuilder log, List<TField> fields = null) { ProcessNewShape(shape, overwrite, log, fields); }
 	internal TSubcatch method_14(TatukGIS.NDK.TGIS_Shape shape, bool overwrite) { return CreateSubcatchmentShape(shape, overwrite); }
-	internal void method_17(string selectedId) { ShowRaingageForm(selectedId); }
-	internal void method_18(string selectedId) { ShowPollutantForm(selectedId); }
-	internal void method_19(string selectedId) { ShowLanduseForm(selectedId); }
-	internal void method_20(string selectedId) { ShowAquiferForm(selectedId); }
-	internal void method_21(string selectedId) { ShowSnowPackForm(selectedId); }
-	internal void method_22(string selectedId) { ShowTransectForm(selectedId); }
-	internal void method_23(string selectedId) { ShowStreetForm(selectedId); }
-	internal void method_24(string selectedId) { ShowInletForm(selectedId); }
-	internal void method_25(string selectedId) { ShowPatternForm(selectedId); }
-	internal void method_27(string selectedId) { ShowDemandsForm(selectedId); }
-	internal void method_28(string selectedId) { ShowTimeSeriesForm(selectedId); }
-	internal void method_29() { ShowCurveForm(); }
-	internal void method_30(int objectType, string selectedId) { ShowCurveFormFor(objectType, selectedId); }
-	internal void method_31(string selectedId, int objectType) { ShowHydrographForm(selectedId, objectType); }
-	internal void method_32(string selectedId) { ShowLidForm(selectedId); }
-	internal void method_33(Action<int, int> rulesChanged) { ShowControlRulesForm(rulesChanged); }
-	internal void method_34(int pageIndex, bool flag) { ShowOptionsEditor(pageIndex, flag); }
-	internal void method_35() { ShowClimatologyForm(); }
-	internal void method_46(string prefix, string name) { EnsureLayerField(prefix, name); }
 	internal bool method_47(TatukGIS.NDK.TGIS_LayerVector layer, string objectId, out string layerName) { return ResolveLayerTarget(layer, objectId, out layerName); }
-	internal void method_51(string layerName, string objectId, bool deleteLinks) { DeleteObject(layerName, objectId, deleteLinks); }
-	internal void method_53(TatukGIS.NDK.TGIS_Shape shape) { DeleteShape(shape); }
 	internal FieldCatalog.FieldDefinition method_57(string name) { return FindInitialBuildupDefinition(name); }
 	internal FieldCatalog.FieldDefinition method_58(string name) { return FindLandUseDefinition(name); }
-	internal void method_67(TatukGIS.NDK.TGIS_Shape shape, double offsetX, double offsetY) { OffsetShapeGeometry(shape, offsetX, offsetY); }
-	internal void method_69(TatukGIS.NDK.TGIS_Shape shape, bool refresh) { ClearLidFields(shape, refresh); }
-	internal void method_71() { UpdateSubcatchmentShapes(); }
 
 	internal FieldCatalog.FieldDefinition[] LidUsageFields { get { return PollutantLoadDefinitions; } set { PollutantLoadDefinitions = value; } }
 	internal FieldCatalog.FieldDefinition[] LidFieldDefinitions { get { return PollutantLoadDefinitions; } set { PollutantLoadDefinitions = value; } }

@@ -2114,7 +2114,7 @@ public partial class ProjectLayerSync
 				}
 				if (this.formMain.IsLayerTypeExtended(layerIndex))
 				{
-					this.formMain.HydraulicPanel.method_186(objectId);
+					this.formMain.HydraulicPanel.RemoveFromPanels(objectId);
 					TLink tlink = tbaseProject.FindAnyLink(objectId);
 					if (tlink != null)
 					{

@@ -658,7 +658,7 @@ internal class ProjectPackager
       {
         this.mainForm.ModelBridge = savedState;
         this.mainForm.SetProjectAndNotifyLayers(savedProject);
-        this.mainForm.MapPanel.method_205(savedLegend);
+        this.mainForm.MapPanel.SetLegendItems(savedLegend);
         this.mainForm.ModelBridge.PointsOfInterest = savedPois;
       }
     }

@@ -313,7 +313,7 @@ public partial class RadarDataManager
                     SmoothTimeSeries(iFileType, smoothingSteps, log);
                 }
             }
-            MainForm.Graph.method_102(true);
+            MainForm.Graph.RefreshView(true);
             if (writeFields)
             {
                 WriteRainfallFields(areaLayer, iFileType);
@@ -761,7 +761,7 @@ public partial class RadarDataManager
                 {
                     if (graphWasShown = MainForm.Graph.method_13())
                     {
-                        MainForm.Graph.method_324(false);
+                        MainForm.Graph.SetRefreshTimerEnabled(false);
                     }
                 }
                 MainForm.SetProgressBar(string.Format(Localizer2.GetLocalizedString("3344"), folder), files.Length);
@@ -781,11 +781,11 @@ public partial class RadarDataManager
                 {
                     if (DatabaseKind == DatabaseType.SQL)
                     {
-                        MainForm.Graph.method_317(MainForm, MainForm.radarDataManager.PrimaryTimeseriesLink, false);
+                        MainForm.Graph.UpdateTimeseriesLink(MainForm, MainForm.radarDataManager.PrimaryTimeseriesLink, false);
                     }
                     else if (DatabaseKind == DatabaseType.Access)
                     {
-                        MainForm.Graph.method_319(AccessDatabasePath, false);
+                        MainForm.Graph.UpdateFileByPath(AccessDatabasePath, false);
                     }
                 }
             }
@@ -803,7 +803,7 @@ public partial class RadarDataManager
                 MainForm.HideRadarWait();
                 if (graphWasShown)
                 {
-                    MainForm.Graph.method_324(true);
+                    MainForm.Graph.SetRefreshTimerEnabled(true);
                 }
                 if (archiveLog.Length > 0)
                 {

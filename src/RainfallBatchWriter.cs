@@ -41,7 +41,7 @@ class RainfallBatchWriter
       // in ApplyToGraph or when loading fails.
       if (this.graphWasEnabled)
       {
-        this.formMain.Graph.method_324(false);
+        this.formMain.Graph.SetRefreshTimerEnabled(false);
       }
       TGIS_LayerVector radarLayer;
       RadarRainfall.TryGetRadarLayer(out radarLayer);
@@ -52,7 +52,7 @@ class RainfallBatchWriter
         this.dataLoaded = false;
         if (this.graphWasEnabled)
         {
-          this.formMain.Graph.method_324(true);
+          this.formMain.Graph.SetRefreshTimerEnabled(true);
         }
       }
       if (!RadarRainfall.CalculateAreaWeights(radarLayer, subcatchmentLayer, this.shapes, "ID", stringBuilder))
@@ -60,7 +60,7 @@ class RainfallBatchWriter
         this.dataLoaded = false;
         if (this.graphWasEnabled && radarLayer != null)
         {
-          this.formMain.Graph.method_324(true);
+          this.formMain.Graph.SetRefreshTimerEnabled(true);
         }
         // Errors are shown only when asked; otherwise the collected text is thrown away.
         if (showErrors)
@@ -80,19 +80,19 @@ class RainfallBatchWriter
     {
       if (this.radarManager.DatabaseKind == RadarDataManager.DatabaseType.SQL)
       {
-        this.formMain.Graph.method_317(this.formMain, this.formMain.radarDataManager.PrimaryTimeseriesLink, refresh);
+        this.formMain.Graph.UpdateTimeseriesLink(this.formMain, this.formMain.radarDataManager.PrimaryTimeseriesLink, refresh);
       }
       else
       {
         if (this.radarManager.DatabaseKind == RadarDataManager.DatabaseType.Access)
         {
-          this.formMain.Graph.method_319(this.radarManager.AccessDatabasePath, refresh);
+          this.formMain.Graph.UpdateFileByPath(this.radarManager.AccessDatabasePath, refresh);
         }
       }
       // Restores the graph state saved in LoadRecords.
       if (this.graphWasEnabled)
       {
-        this.formMain.Graph.method_324(true);
+        this.formMain.Graph.SetRefreshTimerEnabled(true);
       }
     }
   }

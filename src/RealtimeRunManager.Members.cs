@@ -28,9 +28,6 @@ public partial class RealtimeRunManager
 	internal bool method_0() { return IsDisabled(); }
 	internal bool method_1() { return IsRunning(); }
 	internal string method_27(DateTime now) { return GetNextRunMessage(now); }
-	internal void method_37(string message) { WriteLog(message); }
-	internal void method_38(string message) { AppendToRunLog(message); }
-	internal void method_40() { ShowHelp(); }
 
 	internal bool IsBusy() { return IsDisabled(); }
 	internal bool IsQueued() { return IsDisabled(); }

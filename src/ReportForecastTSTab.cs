@@ -253,7 +253,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 			// The order here sets which names each type lists in typeCombo_SelectedIndexChanged:
 			// the first gives subNames, the second nodeNames, the third linkNames, anything else a
 			// single System entry.
-			typeCombo.items.method_7(new string[4]
+			typeCombo.items.AddTexts(new string[4]
 			{
 				AppConstants.OpenMenuLabel,
 				AppConstants.SaveMenuLabel,
@@ -340,7 +340,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 	{
 		try
 		{
-			variableCombo.items.method_11();
+			variableCombo.items.Clear();
 			nameList.Items.Clear();
 			ItemGridControl combo = (ItemGridControl)sender;
 			FileType fileType = (FileType)combo.Tag;
@@ -348,7 +348,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 			{
 				if (fileType.Fns[i].CategoryIs(combo.Text))
 				{
-					variableCombo.items.method_5(fileType.Fns[i].Type);
+					variableCombo.items.AddText(fileType.Fns[i].Type);
 				}
 			}
 			// Assumes at least one variable matched the type; with none, index 0 does not exist.
@@ -443,9 +443,9 @@ public class ReportForecastTSTab : UserControl, IReportHost
 
 	private void FillDestinations()
 	{
-		cmbDest.items.method_11();
-		cmbDest.items.method_5(Localizer2.GetLocalizedString("6149"));
-		cmbDest.items.method_5(Localizer2.GetLocalizedString("6091"));
+		cmbDest.items.Clear();
+		cmbDest.items.AddText(Localizer2.GetLocalizedString("6149"));
+		cmbDest.items.AddText(Localizer2.GetLocalizedString("6091"));
 		cmbDest.SelectedIndex(0);
 	}
 

@@ -65,7 +65,7 @@ public partial class ReportManager
             }
             else if (form.GetRealtimeRunManager() != null && form.GetRealtimeRunManager().bool_0)
             {
-                form.GetRealtimeRunManager().method_37("\r\n" + Localizer2.GetLocalizedString("6207") + "\r\n" + stringBuilder.ToString());
+                form.GetRealtimeRunManager().WriteLog("\r\n" + Localizer2.GetLocalizedString("6207") + "\r\n" + stringBuilder.ToString());
             }
         }
     }

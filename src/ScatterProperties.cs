@@ -117,7 +117,7 @@ public class ScatterProperties : MyPopup
 		// state, so the graph is not rebuilt mid-construction.
 		if (formMain != null && !isUpdating)
 		{
-			formMain.Graph.method_304();
+			formMain.Graph.ToggleComparisonMode();
 		}
 	}
 
@@ -140,8 +140,8 @@ public class ScatterProperties : MyPopup
 			}
 			isUpdating = false;
 			formMain.Graph.EventsManager.MarkChanged();
-			formMain.Graph.method_352();
-			formMain.Graph.method_102(true);
+			formMain.Graph.ClearCheckedCommand();
+			formMain.Graph.RefreshView(true);
 		}
 	}
 
@@ -392,7 +392,7 @@ public class ScatterProperties : MyPopup
 				galleryPopup = null;
 			}
 			formMain.Graph.EventsManager.MarkChanged();
-			formMain.Graph.method_102(true);
+			formMain.Graph.RefreshView(true);
 		}
 		catch (Exception ex)
 		{
@@ -410,7 +410,7 @@ public class ScatterProperties : MyPopup
 			pointTypeButtons[row].Image = ScenarioProperties.CreatePointTypeIcon(seriesStyles[row].PointType, nColorButton.Color, 20);
 			seriesStyles[row].Color = nColorButton.Color;
 			formMain.Graph.EventsManager.MarkChanged();
-			formMain.Graph.method_102(true);
+			formMain.Graph.RefreshView(true);
 		}
 		catch (Exception ex)
 		{
@@ -434,8 +434,8 @@ public class ScatterProperties : MyPopup
 			colorButtons[row].Enabled = nCheckBox.Checked;
 			pointTypeButtons[row].Enabled = nCheckBox.Checked;
 			formMain.Graph.EventsManager.MarkChanged();
-			formMain.Graph.method_352();
-			formMain.Graph.method_102(true);
+			formMain.Graph.ClearCheckedCommand();
+			formMain.Graph.RefreshView(true);
 		}
 		catch (Exception ex)
 		{
@@ -567,7 +567,7 @@ public class ScatterProperties : MyPopup
 		{
 			locationStyles[styleIndex].SaveStyle();
 		}
-		formMain.Graph.method_102(true);
+		formMain.Graph.RefreshView(true);
 		e.GetPropertyItem().SetCurrentValue(e.GetChangedValue());
 		propGrid.Refresh();
 	}

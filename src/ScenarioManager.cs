@@ -1612,7 +1612,7 @@ public class ScenarioManager : MyPopup
             }
             else
             {
-                this.formMain.GetRealtimeRunManager().method_40();
+                this.formMain.GetRealtimeRunManager().ShowHelp();
                 return;
             }
         }
@@ -1645,7 +1645,7 @@ public class ScenarioManager : MyPopup
             }
             else
             {
-                this.formMain.GetRealtimeRunManager().method_40();
+                this.formMain.GetRealtimeRunManager().ShowHelp();
                 return;
             }
         }
@@ -1672,7 +1672,7 @@ public class ScenarioManager : MyPopup
         }
         else
         {
-            this.formMain.GetRealtimeRunManager().method_40();
+            this.formMain.GetRealtimeRunManager().ShowHelp();
             return;
         }
     }

@@ -291,7 +291,7 @@ public class ScenarioProperties : MyPopup
                         {
                             this.formMain.Graph.Graph.PeData.Subsets = subsets + 1;
                         }
-                        this.formMain.Graph.method_102(true);
+                        this.formMain.Graph.RefreshView(true);
                     }
                 }
                 else
@@ -350,12 +350,12 @@ public class ScenarioProperties : MyPopup
                                         this.grid.Rows[e.RowIndex].Cells[1].Tag = null;
                                         this.grid.InvalidateCell(1, e.RowIndex);
                                     }
-                                    this.formMain.Graph.method_102(true);
+                                    this.formMain.Graph.RefreshView(true);
                                 }
                                 else if (this.fillStyle == ScenarioFillStyle.Value1)
                                 {
-                                    this.formMain.HydraulicPanel.method_68();
-                                    this.formMain.HydraulicPanel.method_55();
+                                    this.formMain.HydraulicPanel.ResetLayout();
+                                    this.formMain.HydraulicPanel.RefreshProfilePanel();
                                 }
                             }
                         }
@@ -558,7 +558,7 @@ public class ScenarioProperties : MyPopup
     private void optionCheckBox_CheckedChanged(object sender, EventArgs e)
     {
         this.formMain.HydraulicPanel.bool_22 = this.optionCheckBox.Checked;
-        this.formMain.HydraulicPanel.method_55();
+        this.formMain.HydraulicPanel.RefreshProfilePanel();
     }
 
     /// <summary>
@@ -702,7 +702,7 @@ public class ScenarioProperties : MyPopup
                 this.grid.Rows[index].Cells[1].Value = pointType;
                 if (this.fillStyle == ScenarioFillStyle.Value2)
                 {
-                    this.formMain.Graph.method_102(true);
+                    this.formMain.Graph.RefreshView(true);
                 }
             }
             if (this.pointTypePopup != null)
@@ -1004,19 +1004,19 @@ public class ScenarioProperties : MyPopup
         {
             if (shownCount > 0)
             {
-                this.formMain.Graph.method_309();
+                this.formMain.Graph.RebuildSeriesTree();
             }
             else
             {
-                this.formMain.Graph.method_308();
+                this.formMain.Graph.MarkScenarioFilesChanged();
             }
-            this.formMain.Graph.method_102(true);
+            this.formMain.Graph.RefreshView(true);
         }
         else if (this.fillStyle == ScenarioFillStyle.Value1)
         {
-            this.formMain.HydraulicPanel.method_172();
-            this.formMain.HydraulicPanel.method_68();
-            this.formMain.HydraulicPanel.method_55();
+            this.formMain.HydraulicPanel.RefreshAnimationData();
+            this.formMain.HydraulicPanel.ResetLayout();
+            this.formMain.HydraulicPanel.RefreshProfilePanel();
         }
     }
 
@@ -1125,12 +1125,12 @@ public class ScenarioProperties : MyPopup
         this.ClosePopup();
         if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
         {
-            this.formMain.Graph.method_128();
+            this.formMain.Graph.ToggleSelectionView();
             return;
         }
         if (this.fillStyle == ScenarioFillStyle.Value1)
         {
-            this.formMain.HydraulicPanel.method_12();
+            this.formMain.HydraulicPanel.ToggleMainPanel();
             return;
         }
         if (this.fillStyle == ScenarioFillStyle.Value3)

@@ -51,7 +51,7 @@ class ShapePickTool
 			}
 			mainForm.draggableTab1.Activate();
 			BuildKeyIndex();
-			mainForm.MapPanel.method_340(this);
+			mainForm.MapPanel.ShowOutletPanel(this);
 			// The cursor in use is saved so RestoreCursor can put it back. If picking never
 			// started, RestoreCursor does nothing.
 			previousCursor = mainForm.tgis_ViewerWnd_0.Cursor;
@@ -111,7 +111,7 @@ class ShapePickTool
 		if (FindHit(mapPoint, out shapeName))
 		{
 			mainForm.ApplyFieldValue(layer, shapeUids, fieldName, ref shapeName);
-			mainForm.MapPanel.method_341();
+			mainForm.MapPanel.HideOutletPanel();
 			mainForm.RefreshStatusSafe(true);
 			mainForm.RefreshAttributesAsync();
 			mainForm.RefreshViewer();

@@ -129,7 +129,7 @@ internal class SeriesEventLoader : IStateful
     object[] ret = new object[table.Columns.Count];
     // A new FunctionDisplayInfo per row, so parallel workers share none.
     FunctionDisplayInfo func = new FunctionDisplayInfo();
-    formMain.Graph.method_361(func, series.Fn);
+    formMain.Graph.ApplyFunctionUnits(func, series.Fn);
     ret[0] = stormEvent.GetNumericId();
     ret[1] = stormEvent.Group;
     ret[2] = stormEvent.StartTime;

@@ -418,7 +418,7 @@ public partial class ShapeAttributeValidator
 			deltaY = num - point.Y;
 			deltaX = 0.0;
 		}
-		mainForm.gclass27_0.method_67(shape, deltaX, deltaY);
+		mainForm.gclass27_0.OffsetShapeGeometry(shape, deltaX, deltaY);
 	}
 
 	/// <summary>

@@ -34,9 +34,9 @@ partial class ShapeEditHelper
         // answer restores the points as they were at commit time.
         this.StoreOriginalPoints(shape);
 
-        this.formMain.MapPanel.method_335(shape, 0);
+        this.formMain.MapPanel.EditExistingShape(shape, 0);
         this.formMain.ResetPartIndex();
-        this.formMain.MapPanel.method_53();
+        this.formMain.MapPanel.UpdateCommandStates2();
     }
     private void StoreOriginalPoints(TGIS_Shape shape)
     {
@@ -108,7 +108,7 @@ partial class ShapeEditHelper
                 }
 
 
-                formMain.GetMeshBuilder().method_274(shape);
+                formMain.GetMeshBuilder().OnShapeAdded(shape);
             }
 
 
@@ -291,7 +291,7 @@ partial class ShapeEditHelper
                     AppHelpers.EqualsIgnoreCaseTrimmed(shape.Layer.Name, formMain.gclass1_0.string_131) &&
                     formMain.IsSwmmEngine())
                 {
-                    formMain.MapPanel.method_212(shape);
+                    formMain.MapPanel.UpdateShapeName(shape);
                 }
             }
 
@@ -435,7 +435,7 @@ partial class ShapeEditHelper
     {
         if (result == Utility.DlgResult.Cancel)
         {
-            formMain.gclass27_0.method_53(shape);
+            formMain.gclass27_0.DeleteShape(shape);
             formMain.RefreshStatusSafe(formMain.IsKnownLayerName(shape.Layer.Name));
 
             ((TGIS_Layer) shape.Layer)?.RecalcExtent();

@@ -23,21 +23,6 @@ internal partial class ShapeList
         return this.Count;
     }
 
-    internal void method_3(int index, string text)
-    {
-        this.InsertTextAt(index, text);
-    }
-
-    internal void method_4(int index, ListItem item)
-    {
-        this.InsertAt(index, item);
-    }
-
-    internal void method_5(string text)
-    {
-        this.AddText(text);
-    }
-
     internal void Add(string text)
     {
         this.AddText(text);
@@ -48,19 +33,9 @@ internal partial class ShapeList
         this.AddText(text);
     }
 
-    internal void method_6(ListItem item)
-    {
-        this.AddItem(item);
-    }
-
     internal void Add(ListItem item)
     {
         this.AddItem(item);
-    }
-
-    internal void method_7(string[] texts)
-    {
-        this.AddTexts(texts);
     }
 
     internal void AddRange(string[] texts)
@@ -68,19 +43,9 @@ internal partial class ShapeList
         this.AddTexts(texts);
     }
 
-    internal void method_8(ListItem[] newItems)
-    {
-        this.AddItems(newItems);
-    }
-
     internal void AddRange(ListItem[] newItems)
     {
         this.AddItems(newItems);
-    }
-
-    internal void method_9(int index)
-    {
-        this.RefreshRow(index);
     }
 
     internal void SetSelected(int index)
@@ -116,21 +81,6 @@ internal partial class ShapeList
         {
             this.sorted = value;
         }
-    }
-
-    internal void method_11()
-    {
-        this.Clear();
-    }
-
-    internal void method_12(int index)
-    {
-        this.RemoveAt(index);
-    }
-
-    internal void method_13(string text)
-    {
-        this.RemoveText(text);
     }
 
     internal bool method_14(string text)

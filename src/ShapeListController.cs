@@ -94,7 +94,7 @@ internal class ShapeListController
 		// shown.
 		if (formMain.GetRealtimeRunManager().method_0())
 		{
-			formMain.GetRealtimeRunManager().method_40();
+			formMain.GetRealtimeRunManager().ShowHelp();
 			return;
 		}
 		report.AppendLine(title);
@@ -268,12 +268,12 @@ internal class ShapeListController
 		if (formMain.IsLayerTypeExtended(layerIndex))
 		{
 			TLink value = (formMain.GetActiveProject())?.FindLinkInList(key, objectId);
-			formMain.HydraulicPanel.method_160(value);
+			formMain.HydraulicPanel.ShowProfileForLink(value);
 		}
 		else if (formMain.IsLayerTypeEnabled(layerIndex))
 		{
 			TBaseNode value2 = (formMain.GetActiveProject())?.LookupNode(key, objectId);
-			formMain.HydraulicPanel.method_165(value2);
+			formMain.HydraulicPanel.ShowProfileForNode(value2);
 		}
 	}
 

@@ -504,7 +504,7 @@ public class ShapeMeasures
 				RecalculateAreas();
 			}
 			RecalculateLengths();
-			formMain.HydraulicPanel.method_131();
+			formMain.HydraulicPanel.RefreshAllGroups();
 			formMain.RefreshAttributesAsync();
 			formMain.RefreshStatusSafe(true);
 		}

@@ -316,7 +316,7 @@ internal class ShapePaster
             }
             else
             {
-                formMain.gclass27_0.method_51(name, shapeName, false);
+                formMain.gclass27_0.DeleteObject(name, shapeName, false);
             }
         }
         return result;
@@ -327,7 +327,7 @@ internal class ShapePaster
         targetLayer.RecalcExtent();
         if (formMain.GetMeshBuilder().method_270(targetLayer.Name))
         {
-            formMain.GetMeshBuilder().method_271(targetLayer);
+            formMain.GetMeshBuilder().InitializeLayer(targetLayer);
         }
         if (wasEmpty)
         {
@@ -338,7 +338,7 @@ internal class ShapePaster
         formMain.tgis_ViewerWnd_0.RecalcExtent();
         formMain.RefreshViewer();
         formMain.RefreshStatusSafe(isModelLayer);
-        formMain.MapPanel.method_181();
+        formMain.MapPanel.RefreshCommandStatesFromForm();
         if (renameLog.Length > 0)
         {
             formMain.WriteLogMessage(renameLog.ToString(), AppConstants.ApplicationTitle);

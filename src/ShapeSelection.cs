@@ -115,7 +115,7 @@ class ShapeSelection
       }
       string nodeName = listView.SelectedItems[0].SubItems[0].Text;
       TNode node = formMain.GetProject().GetNodeById(nodeName);
-      formMain.HydraulicPanel.method_165(node);
+      formMain.HydraulicPanel.ShowProfileForNode(node);
    }
 
    internal void SelectLink()
@@ -126,6 +126,6 @@ class ShapeSelection
       }
       string linkName = listView.SelectedItems[0].SubItems[0].Text;
       TLink link = formMain.GetProject().FindLinkInAnyList(linkName);
-      formMain.HydraulicPanel.method_160(link);
+      formMain.HydraulicPanel.ShowProfileForLink(link);
    }
 }

@@ -26,6 +26,6 @@ internal class ShapeStorageWriter : PcswmmVectorLayer
 
     public override void SaveData()
     {
-      this.GetStorage().method_135((PcswmmVectorLayer) this);
+      this.GetStorage().SaveLayerTable((PcswmmVectorLayer) this);
     }
 }

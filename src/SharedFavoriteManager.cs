@@ -242,7 +242,7 @@ internal class SharedFavoriteManager
             this.MergeIntoLocal();
             // After the merge, each view reloads whatever it is currently showing, so edits from
             // the shared file appear right away.
-            this.formMain.HydraulicPanel.method_114(this.formMain.HydraulicPanel.method_115());
+            this.formMain.HydraulicPanel.SetProfileName(this.formMain.HydraulicPanel.method_115());
             this.formMain.GIStable.SelectFavorite(this.formMain.GIStable.SelectedFavoriteName);
             this.formMain.Graph.LoadFavoriteByName(this.formMain.Graph.GetControlText());
             this.formMain.Graph.gclass69_0.Reset();

@@ -45,7 +45,7 @@ public class SnapControl : UserControl
         this.snapDistance = value;
         // The distance is stored before the margin is recomputed, because
         // UpdateSnapMarginFromDistance reads it back through GetSnapDistance.
-        this.formMain.MapPanel.method_330();
+        this.formMain.MapPanel.ShowSnapLabel();
         this.UpdateSnapMarginFromDistance();
     }
     public SnapControl(TGIS_ViewerWnd viewerWnd)

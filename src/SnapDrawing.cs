@@ -109,7 +109,7 @@ internal class SnapDrawing
             this.snapControl.RefreshSnapValue();
             if (!this.IsSnapActive)
             {
-                formMain.MapPanel.method_331();
+                formMain.MapPanel.ClearSnapLabel();
             }
             else if (this.IsMarkerMode)
             {

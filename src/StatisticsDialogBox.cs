@@ -773,7 +773,7 @@ public class BinaryFileStore
 			AppHelpers.ShowWaitCursor();
 			if (graphWasEnabled = mainForm.Graph.method_13())
 			{
-				mainForm.Graph.method_324(false);
+				mainForm.Graph.SetRefreshTimerEnabled(false);
 			}
 			file.LoadAllSeries();
 			int progressInterval = file.CountLocations();
@@ -931,7 +931,7 @@ public class BinaryFileStore
 			AppHelpers.ResetCursor();
 			if (graphWasEnabled)
 			{
-				mainForm.Graph.method_324(true);
+				mainForm.Graph.SetRefreshTimerEnabled(true);
 			}
 		}
 		return false;

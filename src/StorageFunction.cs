@@ -615,10 +615,10 @@ public partial class StorageFunction : UserControl
         try
         {
             string text = this.cmbList.Text;
-            this.cmbList.items.method_11();
+            this.cmbList.items.Clear();
             if (this.formMain.GetContext() != null && this.formMain.GetContext().list_0.Count != 0 && seriesItems != null)
             {
-                this.cmbList.items.method_8(seriesItems.ToArray());
+                this.cmbList.items.AddItems(seriesItems.ToArray());
                 if (!string.IsNullOrEmpty(text))
                 {
                     for (int i = 0; i < this.cmbList.items.method_2(); i++)
@@ -679,7 +679,7 @@ public partial class StorageFunction : UserControl
                             this.suppressSelectionEvents = true;
                             if (titleItem != null)
                             {
-                                this.cmbList.items.method_6(titleItem);
+                                this.cmbList.items.AddItem(titleItem);
                                 this.cmbList.SelectedIndex(this.cmbList.items.method_2() - 1);
                             }
                             else

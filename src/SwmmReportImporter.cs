@@ -919,10 +919,10 @@ public class SwmmReportImporter {
 					// Quiet mode removes the HTML line breaks, logs the message and imports
 					// nothing.
 					message = message.Replace("<br/>", "");
-					formMain.GetRealtimeRunManager().method_38(message);
+					formMain.GetRealtimeRunManager().AppendToRunLog(message);
 					return;
 				}
-				formMain.gclass1_0.method_18();
+				formMain.gclass1_0.MarkCurrentResultsHidden();
 				if (!SuppressVersionPrompt) {
 					TaskDialog dialog = new TaskDialog(null);
 					string optionText = Localizer2.GetLocalizedString("9106");
@@ -1171,7 +1171,7 @@ public class SwmmReportImporter {
 		}
 		string text = stringBuilder.ToString();
 		if (quiet) {
-			formMain.GetRealtimeRunManager().method_38(caption + "\r\n\r\n" + text);
+			formMain.GetRealtimeRunManager().AppendToRunLog(caption + "\r\n\r\n" + text);
 		} else {
 			formMain.WriteLogMessage(text, caption);
 		}
@@ -1834,7 +1834,7 @@ public class SwmmReportImporter {
 				ApplyLayer(layer, i, calculator.ApplyConservedAreas);
 			}
 			if (formMain.GetMeshBuilder().bool_4) {
-				formMain.GetMeshBuilder().method_155();
+				formMain.GetMeshBuilder().UpdateMaxValues();
 			}
 			if (formMain.GetTransectManager().bool_0) {
 				formMain.GetTransectManager().ApplyTransectResults();
@@ -1842,11 +1842,11 @@ public class SwmmReportImporter {
 			if (warnings.Count > 0) {
 				ReportWarnings(quiet);
 			}
-			formMain.gclass1_0.method_140();
+			formMain.gclass1_0.RebuildDatabase();
 			// Records the report file's write time once results are applied.
 			FileInfo fileInfo = new FileInfo(formMain.gclass1_0.string_111);
 			DateTime lastUpdateTime = fileInfo.LastWriteTime;
-			formMain.gclass1_0.method_22(lastUpdateTime);
+			formMain.gclass1_0.SetLastReportDate(lastUpdateTime);
 		} catch (Exception ex) {
 			AppHelpers.ShowErrorDialog(ex, null);
 		} finally {
@@ -2206,9 +2206,9 @@ public class SwmmReportImporter {
 				importer.ApplyLayerSectionSingle(layer, i);
 			}
 			if (formMain.GetMeshBuilder().bool_4) {
-				formMain.GetMeshBuilder().method_155();
+				formMain.GetMeshBuilder().UpdateMaxValues();
 			}
-			formMain.gclass1_0.method_140();
+			formMain.gclass1_0.RebuildDatabase();
 		} finally {
 			AppHelpers.ResetCursor();
 			((Control)formMain.tgis_ViewerWnd_0).Enabled = true;

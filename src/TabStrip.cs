@@ -1684,11 +1684,11 @@ public partial class TabStrip : System.Windows.Forms.Control
             this.IconMode = this.ComputeIconSize();
             if (mainForm.draggableTab2.gcontrol11_0 == this)
             {
-                mainForm.HydraulicPanel.method_33(this.IconMode);
+                mainForm.HydraulicPanel.ApplyIconSize(this.IconMode);
             }
             if (mainForm.draggableTab3.gcontrol11_0 == this)
             {
-                mainForm.Graph.method_120(this.IconMode);
+                mainForm.Graph.OnIconSizeChanged(this.IconMode);
             }
             if (mainForm.draggableTab4.gcontrol11_0 == this)
             {
@@ -1696,7 +1696,7 @@ public partial class TabStrip : System.Windows.Forms.Control
             }
             if (mainForm.draggableTab1.gcontrol11_0 == this)
             {
-                mainForm.MapPanel.method_69(this.IconMode);
+                mainForm.MapPanel.ApplyToolbarSize(this.IconMode);
             }
             if (mainForm.draggableTab5.gcontrol11_0 == this)
             {

@@ -985,7 +985,7 @@ public class toolsBrowser : MyPopup
                 //copy to clipboard
                 if (mainForm != null  && mainForm.GetRealtimeRunManager().method_0() )
                 {
-                    mainForm.GetRealtimeRunManager().method_40() ;
+                    mainForm.GetRealtimeRunManager().ShowHelp() ;
                     return;
                 }
 

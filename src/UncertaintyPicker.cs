@@ -324,7 +324,7 @@ public class UncertaintyPicker : MyPopup
 			}
 			else
 			{
-				AppContext.MainForm.GetRealtimeRunManager().method_40();
+				AppContext.MainForm.GetRealtimeRunManager().ShowHelp();
 				ClosePopup();
 			}
 		}

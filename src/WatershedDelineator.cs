@@ -5176,7 +5176,7 @@ internal class WatershedDelineator
             formMain.RefreshViewer();
             formMain.layerCtrl.gclass283_0.RefreshGallery();
             formMain.DetailsPanel.SetLoading(false);
-            formMain.MapPanel.method_78();
+            formMain.MapPanel.RefreshCommandStatesFromForm();
             AppHelpers.ResetCursor();
         }
         catch

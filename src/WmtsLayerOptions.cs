@@ -73,10 +73,10 @@ class WmtsLayerOptions
     // The earlier selection is kept across refills when it is still in range, and is 0 when
     // nothing was selected.
     int previousIndex = control.SelectedIndex();
-    control.items.method_11();
+    control.items.Clear();
     foreach (string name in names)
     {
-      control.items.method_5(name);
+      control.items.AddText(name);
     }
     if (previousIndex < 0)
     {

@@ -56,7 +56,7 @@ public static class ViewerExtensions
       // Only layers backed by a file path that also pass the grid check are listed; in-memory
       // layers are skipped.
       if (!string.IsNullOrEmpty(items.Path) && TransectManager2.IsGridLayer(items))
-        itemGrid.items.method_5(items.Name);
+        itemGrid.items.AddText(items.Name);
     }
   }
 

@@ -886,7 +886,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             try
             {
                 IsSelectionSuppressed = true;
-                gcontrol7_0.items.method_11();
+                gcontrol7_0.items.Clear();
                 lastSelectedIndex = -1;
                 if (mainForm.GetGraphFavorites() != null)
                 {

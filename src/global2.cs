@@ -762,14 +762,14 @@ internal class ReadingsXmlFile : FileType
 			writer = null;
 			// The tables are handed back after a successful write. On an exception, the catch
 			// hands them back and closes the writer.
-			formMain.Graph.method_233(tables);
+			formMain.Graph.DisposeTables(tables);
 			return true;
 		}
 		catch (Exception ex)
 		{
 			if (tables != null)
 			{
-				formMain.Graph.method_233(tables);
+				formMain.Graph.DisposeTables(tables);
 			}
 			if (writer != null)
 			{

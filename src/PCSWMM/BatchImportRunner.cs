@@ -46,7 +46,7 @@ namespace PCSWMM
                     // finally turns them back on.
                     if (flag2 && (flag = formMain.Graph.method_13()))
                     {
-                        formMain.Graph.method_324(false);
+                        formMain.Graph.SetRefreshTimerEnabled(false);
                     }
 
                     formMain.ShowRadarProgress(progressCaption, files.Length);
@@ -80,11 +80,11 @@ namespace PCSWMM
                     {
                         if (radarDataManager.DatabaseKind == RadarDataManager.DatabaseType.SQL)
                         {
-                            formMain.Graph.method_317(formMain, formMain.radarDataManager.PrimaryTimeseriesLink, false);
+                            formMain.Graph.UpdateTimeseriesLink(formMain, formMain.radarDataManager.PrimaryTimeseriesLink, false);
                         }
                         else if (radarDataManager.DatabaseKind == RadarDataManager.DatabaseType.Access)
                         {
-                            formMain.Graph.method_319(radarDataManager.AccessDatabasePath, false);
+                            formMain.Graph.UpdateFileByPath(radarDataManager.AccessDatabasePath, false);
                         }
                     }
                 }
@@ -103,7 +103,7 @@ namespace PCSWMM
                 {
                     if (flag)
                     {
-                        formMain.Graph.method_324(true);
+                        formMain.Graph.SetRefreshTimerEnabled(true);
                     }
                 }
 

@@ -276,8 +276,8 @@ public class FormDEM2Points : HelpAwareForm
     {
         NUIManager.ApplyPalette(this);
         BackColor = NUIManager.Palette.Control;
-        cmbPointsLyr.items.method_5(Localizer2.GetLocalizedString("9926"));
-        cmbPointsLyr.items.method_5(Localizer2.GetLocalizedString("9927"));
+        cmbPointsLyr.items.AddText(Localizer2.GetLocalizedString("9926"));
+        cmbPointsLyr.items.AddText(Localizer2.GetLocalizedString("9927"));
         for (int i = 0; i < formMain.tgis_ViewerWnd_0.Items.Count; i++)
         {
             TGIS_Layer layer = (TGIS_Layer)formMain.tgis_ViewerWnd_0.Items.get_Items(i);
@@ -293,12 +293,12 @@ public class FormDEM2Points : HelpAwareForm
                 TGIS_LayerVector vectorLayer = (TGIS_LayerVector)layer;
                 if (vectorLayer.DefaultShapeType == TGIS_ShapeType.Point)
                 {
-                    cmbPointsLyr.items.method_5(((TGIS_Layer)vectorLayer).Name);
+                    cmbPointsLyr.items.AddText(((TGIS_Layer)vectorLayer).Name);
                 }
             }
             else if (TransectManager2.IsGridLayer(layer))
             {
-                cmbDEM.items.method_5(layer.Name);
+                cmbDEM.items.AddText(layer.Name);
             }
         }
 
@@ -673,7 +673,7 @@ public class FormDEM2Points : HelpAwareForm
     {
         if (FormFloodTransect.BrowseDemLayer(out var layerName))
         {
-            cmbDEM.items.method_5(layerName);
+            cmbDEM.items.AddText(layerName);
             cmbDEM.SelectedIndex(cmbDEM.items.method_2() - 1);
         }
     }
@@ -693,7 +693,7 @@ public class FormDEM2Points : HelpAwareForm
         {
             ApplyPointStyle(newLayer);
             EnsureElevationField(newLayer);
-            cmbPointsLyr.items.method_5(((TGIS_Layer)newLayer).Name);
+            cmbPointsLyr.items.AddText(((TGIS_Layer)newLayer).Name);
             cmbPointsLyr.SelectedIndex(cmbPointsLyr.items.method_2() - 1);
         }
     }

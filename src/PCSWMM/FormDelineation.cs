@@ -216,7 +216,7 @@ namespace PCSWMM
                         if (Interp2DTypes.ContainsKey(tgis_Layer.Name))
                             continue;
 
-                        else cmbDEM.items.method_5(tgis_Layer.Name);
+                        else cmbDEM.items.AddText(tgis_Layer.Name);
                     }
                     else
                     {

@@ -882,7 +882,7 @@ namespace PCSWMM
 			// notified instead.
 			if (this.formMain.GetRealtimeRunManager().method_0() || this.formMain.GetRealtimeRunManager().method_1())
 			{
-				this.formMain.GetRealtimeRunManager().method_40();
+				this.formMain.GetRealtimeRunManager().ShowHelp();
 				return;
 			}
 			this.AddLanduse();

@@ -96,7 +96,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			tgis_ViewerWnd_0.Delete(layer.Name);
 			GIStable.ResetGrid(false);
 			DetachLayerFromFileType(layer);
-			MapPanel.method_78();
+			MapPanel.RefreshCommandStatesFromForm();
 			layerCtrl.OnLayerChanged(layer);
 			// If the removed layer was the project backdrop, the backdrop is cleared so it does
 			// not name a file that is no longer loaded.
@@ -484,7 +484,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 					LayerOps.RegisterLayer(sourceLayer, true);
 					layerCtrl.gclass283_0.RefreshGallery();
 				}
-				MapPanel.method_78();
+				MapPanel.RefreshCommandStatesFromForm();
 				tgis_ViewerWnd_0.Reposition();
 				RefreshViewer();
 				RefreshCurrentView();
@@ -522,7 +522,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				TatukGIS.NDK.TGIS_Layer layer = tgis_ViewerWnd_0.Items[i] as TatukGIS.NDK.TGIS_Layer;
 				tgis_ViewerWnd_0.Items[i] = tgis_ViewerWnd_0.Items[i + 1];
 				tgis_ViewerWnd_0.Items[i + 1] = layer;
-				MapPanel.method_78();
+				MapPanel.RefreshCommandStatesFromForm();
 				if (refresh)
 				{
 					RefreshViewer();
@@ -566,7 +566,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			}
 			layer = tgis_ViewerWnd_0.Items[target] as TatukGIS.NDK.TGIS_Layer;
 		}
-		MapPanel.method_78();
+		MapPanel.RefreshCommandStatesFromForm();
 		layer = tgis_ViewerWnd_0.Items[i] as TatukGIS.NDK.TGIS_Layer;
 		tgis_ViewerWnd_0.Items[i] = tgis_ViewerWnd_0.Items[target];
 		tgis_ViewerWnd_0.Items[target] = layer;
@@ -769,7 +769,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			// When GetRealtimeRunManager reports true, the export stops after calling method_40.
 			if (GetRealtimeRunManager().method_0())
 			{
-				GetRealtimeRunManager().method_40();
+				GetRealtimeRunManager().ShowHelp();
 				return;
 			}
 			// Every other layer is hidden so that the image shows only this raster. The previous

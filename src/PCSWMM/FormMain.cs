@@ -284,12 +284,12 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			control.SetLineColor(color);
 			ProjectCtrl.ApplyTheme();
 			layerCtrl.ApplyTheme();
-			Graph.method_36();
+			Graph.ApplyPaletteColors();
 			attrCtrl.ApplyPalette();
 			NotesPanel.ApplyColorScheme();
 			GIStable.ReloadView(true);
-			MapPanel.method_203();
-			HydraulicPanel.method_184();
+			MapPanel.ApplyTheme();
+			HydraulicPanel.ApplyTheme();
 			Documentation.ApplyTheme();
 			scriptsForm.ApplyColorScheme();
 			DetailsPanel?.method_95();
@@ -365,7 +365,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			return;
 		}
-		HydraulicPanel.method_109();
+		HydraulicPanel.UpdateCommandStates();
 		MapPanel.ncommand_45.Enabled = IsSelectionCleared;
 		MapPanel.ncommand_46.Enabled = IsGeometryChanged;
 		Documentation.UpdateCommandStates();
@@ -383,8 +383,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			layer = GetCurrentLayer();
 			hasCurrentLayer = true;
 		}
-		MapPanel.method_182(hasSelection);
-		MapPanel.method_62(layer.Name);
+		MapPanel.UpdateCommandStates(hasSelection);
+		MapPanel.CheckSplitLayer(layer.Name);
 		try
 		{
 			GetLayerTypeIndex(layer);
@@ -416,7 +416,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			GIStable.UpdateCommandStates();
 			if (graphDock.Visible)
 			{
-				Graph.method_153();
+				Graph.UpdateCommandStates();
 			}
 		}
 		catch (Exception ex)
@@ -586,7 +586,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				return;
 			}
-			HydraulicPanel.method_116();
+			HydraulicPanel.RefreshAllProfileViews();
 			if (!CloseProjectInternal(true, true, true, true, true, null))
 			{
 				return;
@@ -622,7 +622,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				InitializeProjectState();
 				RefreshViewer();
-				HydraulicPanel.method_117();
+				HydraulicPanel.CommitAllProfileViews();
 				OpenExercisePage();
 			}
 		}
@@ -1007,12 +1007,12 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		FormTemplate.LoadSessionFile(this, projectPath);
 		if (mainDock.gcontrol11_0.genum4_0 == ExportMode.Alternate)
 		{
-			MapPanel.method_108(false);
+			MapPanel.UpdateToolbarLayout(false);
 		}
 		ProcessLayers();
 		if (graphDock.Visible)
 		{
-			Graph.method_102(true);
+			Graph.RefreshView(true);
 		}
 		if (projectLoader.TryGetGridProcessor(out var importFormat))
 		{

@@ -81,7 +81,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		else
 		{
-			MapPanel.method_147(MapPanel.ncommand_35);
+			MapPanel.ShowTimeSeriesPopup(MapPanel.ncommand_35);
 		}
 	}
 
@@ -552,7 +552,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			if (GetRealtimeRunManager().method_0())
 			{
-				GetRealtimeRunManager().method_40();
+				GetRealtimeRunManager().ShowHelp();
 				return;
 			}
 			T val = GetOwnedForm<T>();
@@ -587,7 +587,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			if (GetRealtimeRunManager().method_0())
 			{
-				GetRealtimeRunManager().method_40();
+				GetRealtimeRunManager().ShowHelp();
 			}
 			else if (IsNetworkLoaded)
 			{

@@ -2369,7 +2369,7 @@ public class FormOpenDatabase : HelpAwareForm
                 cmbConfig.SelectedIndex = -1;
                 return;
             }
-            mainForm.GetRealtimeRunManager().method_40();
+            mainForm.GetRealtimeRunManager().ShowHelp();
         }
         catch (Exception ex)
         {
@@ -2384,7 +2384,7 @@ public class FormOpenDatabase : HelpAwareForm
     {
         if (mainForm.GetRealtimeRunManager().method_0())
         {
-            mainForm.GetRealtimeRunManager().method_40();
+            mainForm.GetRealtimeRunManager().ShowHelp();
             return;
         }
         // Ending the pending edit first puts text still being typed into a header cell into the

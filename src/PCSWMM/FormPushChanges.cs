@@ -1824,7 +1824,7 @@ namespace PCSWMM
                 project.CreateInputWriter(scenario.gclass1_0.tswmm_0).ShouldSkipLine(scenario.InputPath);
 
                 // Copy the changes to the instance of this scenario if necessary
-                scenario.gclass1_0.method_18();
+                scenario.gclass1_0.MarkCurrentResultsHidden();
 
                 // Update the status details for this pushed changes
                 formMain.DetailsPanel.OnScenarioChanged(scenario.InputPath);

@@ -43,7 +43,7 @@ using PCSWMM;
 		{
 			if (!this.cmbLayers.items.method_14(layerName))
 			{
-				this.cmbLayers.items.method_5(layerName);
+				this.cmbLayers.items.AddText(layerName);
 			}
 			this.cmbLayers.DisplayText(layerName);
 		}
@@ -641,7 +641,7 @@ using PCSWMM;
 									if ((this.mainForm.IsSwmmEngine() || this.mainForm.IsEpanetEngine()) && this.mainForm.gclass1_0 != null)
 									{
 										this.mainForm.gclass1_0.method_115();
-										this.mainForm.HydraulicPanel.method_55();
+										this.mainForm.HydraulicPanel.RefreshProfilePanel();
 									}
 								}
 								else
@@ -840,7 +840,7 @@ using PCSWMM;
 			// refill skip the full reload.
 			this.isDirty = true;
 			this.HideChangedIndicator();
-			this.cmbAttribute.items.method_11();
+			this.cmbAttribute.items.Clear();
 			if (this.layer != null && this.cmbLayers.SelectedIndex() >= 0)
 			{
 				// Selected and all-feature ids are cached per layer index on first use, so the
@@ -879,7 +879,7 @@ using PCSWMM;
 						ListItem item = new ListItem(column);
 						// A field whose caption text is absent goes by its name.
 						item.SetText(string.IsNullOrEmpty(column.caption) ? column.name : column.caption);
-						this.cmbAttribute.items.method_6(item);
+						this.cmbAttribute.items.AddItem(item);
 					}
 				}
 				this.isDirty = false;

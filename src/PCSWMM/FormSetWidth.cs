@@ -204,7 +204,7 @@ namespace PCSWMM
                 // Only polygon vector layers qualify, and only those past the first ten name
                 // indexes.
                 if (layer != null && mainForm.GetLayerNameIndex(layer.Name) > 9 && layer.DefaultShapeType == TGIS_ShapeType.Polygon)
-                    layerList.items.method_5(layer.Name);
+                    layerList.items.AddText(layer.Name);
             }
         }
 
@@ -238,7 +238,7 @@ namespace PCSWMM
             // nothing is computed or written.
             if (this.formMain.GetRealtimeRunManager().method_0() || this.formMain.GetRealtimeRunManager().method_1())
             {
-                this.formMain.GetRealtimeRunManager().method_40();
+                this.formMain.GetRealtimeRunManager().ShowHelp();
             }
             else
             {
@@ -374,7 +374,7 @@ namespace PCSWMM
                 foreach (long uid in AppHelpers.GetAllShapeIds(layer))
                 {
                     TGIS_Shape shape = layer.GetShape(uid).MakeEditable();
-                    this.formMain.MapPanel.method_212(shape);
+                    this.formMain.MapPanel.UpdateShapeName(shape);
                 }
             }
             catch
@@ -400,7 +400,7 @@ namespace PCSWMM
             {
                 if (this.formMain.GetRealtimeRunManager().method_0() || this.formMain.GetRealtimeRunManager().method_1())
                 {
-                    this.formMain.GetRealtimeRunManager().method_40();
+                    this.formMain.GetRealtimeRunManager().ShowHelp();
                 }
                 else
                 {
@@ -504,7 +504,7 @@ namespace PCSWMM
             // when only method_1 holds.
             if (this.formMain.GetRealtimeRunManager().method_0())
             {
-                this.formMain.GetRealtimeRunManager().method_40();
+                this.formMain.GetRealtimeRunManager().ShowHelp();
             }
             else
             {
@@ -520,7 +520,7 @@ namespace PCSWMM
         {
             if (this.formMain.GetRealtimeRunManager().method_0())
             {
-                this.formMain.GetRealtimeRunManager().method_40();
+                this.formMain.GetRealtimeRunManager().ShowHelp();
             }
             else
             {

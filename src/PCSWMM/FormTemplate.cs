@@ -88,7 +88,7 @@ using PCSWMM;
 						// satisfy it, and the second aborts if that did not happen.
 						if (!this.mainForm.ModelBridge.IsModified())
 						{
-							MapControl.smethod_21(this, this.CdCommand);
+							MapControl.ShowAnimatePopup(this, this.CdCommand);
 						}
 						if (!this.mainForm.ModelBridge.IsModified())
 						{
@@ -873,7 +873,7 @@ using PCSWMM;
 				AppHelpers.ShowWaitCursor();
 				base.Enabled = false;
 				ExtentSelectorEditor.Populate(this.propGrid.Width, this.propGrid.Width * 3 / 2);
-				this.mainForm.Graph.method_335(false);
+				this.mainForm.Graph.RefreshActiveSlot(false);
 				this.printDocument = new PrintDocument();
 				this.printDocument.PrintPage += new PrintPageEventHandler(this.printDocument_PrintPage);
 				this.printDialog = new CopyPrintPreviewDialog(false);

@@ -647,7 +647,7 @@ namespace PCSWMM
                 newLayer.Params.Line.Color = TGIS_Color.Blue;
                 newLayer.Params.Line.OutlineWidth = 0;
                 newLayer.Params.Line.Style = TGIS_PenStyle.Solid;
-                cmbLineLayer.items.method_5(newLayer.Name);
+                cmbLineLayer.items.AddText(newLayer.Name);
                 cmbLineLayer.SelectedIndex(cmbLineLayer.items.method_2() - 1);
             }
         }
@@ -677,7 +677,7 @@ namespace PCSWMM
             // user can draw the guide line.
             if (optMeasureLine.Checked == true && formMain.MapPanel.ncommand_21.Checked == false)
             {
-                formMain.MapPanel.method_96();
+                formMain.MapPanel.ApplyFirstStyle();
             }
         }
 

@@ -145,7 +145,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
         /// Returns silently when GIStable.method_53() is false or MyPopup cannot activate. While
         /// the animation control is visible, the active layer is checked against method_236 and
         /// against the 2D cells layer. If either matches, a No answer cancels the popup, and a Yes
-        /// calls method_295(true) before the popup is built.
+        /// calls UnregisterSnapShape(true) before the popup is built.
         /// </summary>
         private void ShowLayerPropertiesPopup()
         {

@@ -105,10 +105,10 @@ namespace PCSWMM
         /// </summary>
         internal static void PopulateDestinations(ItemGridControl destinationCombo)
         {
-            destinationCombo.items.method_11();
-            destinationCombo.items.method_5(Localizer2.GetLocalizedString("6144"));
-            destinationCombo.items.method_5(Localizer2.GetLocalizedString("6091"));
-            destinationCombo.items.method_5(Localizer2.GetLocalizedString("6141"));
+            destinationCombo.items.Clear();
+            destinationCombo.items.AddText(Localizer2.GetLocalizedString("6144"));
+            destinationCombo.items.AddText(Localizer2.GetLocalizedString("6091"));
+            destinationCombo.items.AddText(Localizer2.GetLocalizedString("6141"));
             destinationCombo.SelectedIndex(0);
         }
 

@@ -309,16 +309,16 @@ namespace PCSWMM
                     {
                         mainForm.gclass27_0.method_0("IB_", oldName);
                         mainForm.GetErosionLabels().RemoveScenario(oldName);
-                        mainForm.GetMeshBuilder().method_258(oldName);
+                        mainForm.GetMeshBuilder().ClearPollutantFields(oldName);
                     }
                     else
                     {
-                        mainForm.gclass27_0.method_3("IB_", oldName, newName);
+                        mainForm.gclass27_0.UpdateFieldDefinition("IB_", oldName, newName);
                         mainForm.GetErosionLabels().RenameScenario(oldName, newName);
-                        mainForm.GetMeshBuilder().method_259(oldName, newName);
+                        mainForm.GetMeshBuilder().ApplyLabelSettings(oldName, newName);
                     }
 
-                    if (refreshFields) mainForm.gclass27_0.method_4();
+                    if (refreshFields) mainForm.gclass27_0.RebuildFieldDefinitions();
                 }
 
                 foreach (KeyValuePair<string, TObject> entry in pollutants)
@@ -488,8 +488,8 @@ namespace PCSWMM
                 if (updateShapes)
                 {
                     if (isCleared) mainForm.gclass27_0.method_0("LU_", oldName);
-                    else mainForm.gclass27_0.method_3("LU_", oldName, newName);
-                    if (refreshFields) mainForm.gclass27_0.method_4();
+                    else mainForm.gclass27_0.UpdateFieldDefinition("LU_", oldName, newName);
+                    if (refreshFields) mainForm.gclass27_0.RebuildFieldDefinitions();
                 }
 
                 foreach (KeyValuePair<string, TObject> entry in Lists[3])
@@ -2583,7 +2583,7 @@ namespace PCSWMM
                         message = message + "\r\n" + String.Format(Localizer2.GetLocalizedString("5275"), addedCount) + "\r\n" + addedNames.ToString();
                     }
 
-                    mainForm.GetRealtimeRunManager().method_37(message);
+                    mainForm.GetRealtimeRunManager().WriteLog(message);
                 }
             }
 

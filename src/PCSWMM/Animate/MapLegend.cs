@@ -275,7 +275,7 @@ namespace PCSWMM.Animate
 
         private void PageCommandThree_Click(object sender, CommandEventArgs e)
         {
-            formMain.MapPanel.method_1();
+            formMain.MapPanel.HideMapLegend();
         }
 
         private void OptionsPopupCommand_Click(object sender, CommandEventArgs e)

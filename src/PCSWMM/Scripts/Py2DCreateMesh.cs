@@ -430,7 +430,7 @@ namespace PCSWMM.Scripts
 
             if (done && !mainForm.InvokeRequired)
             {
-                mainForm.MapPanel.method_78();
+                mainForm.MapPanel.RefreshCommandStatesFromForm();
             }
         }
 

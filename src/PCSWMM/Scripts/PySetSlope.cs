@@ -228,8 +228,8 @@ namespace PCSWMM.Scripts
                     mainForm.SetShapeAttribute(shp, newProp2, val2, true, LayerFieldConfig.GetFieldsByAttribute(shp.Layer, newProp2), false);
                     pgBar.Increment(0);
                 }
-                mainForm.HydraulicPanel.method_132();
-                mainForm.HydraulicPanel.method_131();
+                mainForm.HydraulicPanel.ResetAllGroups();
+                mainForm.HydraulicPanel.RefreshAllGroups();
                 // Runs once per changed node after all invert and rim values are written.
                 foreach (string name2 in nodes.Keys)
                     mainForm.ComputeLinkSlopes(name2);

@@ -18,7 +18,7 @@ namespace PCSWMM.Scripts
         {
             // AutoRefresh is passed straight through to the graph's own refresh flag.
             get { return AppContext.MainForm.Graph.method_13(); }
-            set { AppContext.MainForm.Graph.method_14(value); }
+            set { AppContext.MainForm.Graph.SetAutoRefresh(value); }
         }
 
         public PyTimeseries(PCSWMMpy pcpy)
@@ -91,13 +91,13 @@ namespace PCSWMM.Scripts
             formMain.GetContext().list_0.Add(file);
             // The graph is updated through Invoke, which marshals the call onto the UI thread for
             // a caller on a script thread.
-            formMain.Invoke(new Action<List<FileType>>(formMain.Graph.method_87), new List<FileType>() {file});
+            formMain.Invoke(new Action<List<FileType>>(formMain.Graph.LoadFiles), new List<FileType>() {file});
             return new PyTimeSeriesFile(file);
         }
 
         public void refresh()
         {
-            AppContext.MainForm.Graph.method_101();
+            AppContext.MainForm.Graph.RefreshOnUiThread();
         }
     }
 
@@ -241,9 +241,9 @@ namespace PCSWMM.Scripts
             // The extension is lower-cased before the check, so ".TSF" picks the same writer as
             // ".tsf".
             if(ext == ".tsf")
-                AppContext.MainForm.Graph.method_224(file, newFilePath, 2);
+                AppContext.MainForm.Graph.ProcessFileOnUiThread(file, newFilePath, 2);
             else if(ext == ".tsb")
-                AppContext.MainForm.Graph.method_224(file, newFilePath, 1);
+                AppContext.MainForm.Graph.ProcessFileOnUiThread(file, newFilePath, 1);
             else
                 throw new Exception("Invalid file type: " + Path.GetFileName(newFilePath));
         }

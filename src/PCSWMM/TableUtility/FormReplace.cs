@@ -320,11 +320,11 @@ using Properties = PCSWMM.Properties;
                     if (isNodeLayer) {
                         if (rows[i].Target != null) {
                             ((TBaseNode)rows[i].Target).ReconnectLinks(rows[i].Key, true);
-                            mainForm.HydraulicPanel.method_124(rows[i].Key, rows[i].Text);
+                            mainForm.HydraulicPanel.RenameNodeOrProfile(rows[i].Key, rows[i].Text);
                             renames.AddTranslation(rows[i].Key, rows[i].Text);
                         }
                     } else if (isLinkLayer) {
-                        mainForm.HydraulicPanel.method_125(rows[i].Key, rows[i].Text);
+                        mainForm.HydraulicPanel.RenameConduitOrProfile(rows[i].Key, rows[i].Text);
                         // List 8 under SWMM also gets an extra rename call.
                         if (mainForm.IsSwmmEngine() && listIndex == 8) {
                             mainForm.GetTransectManager()?.method_63(rows[i].Key, rows[i].Text);
