@@ -24,7 +24,7 @@ internal partial class LayerGallery : CollapsiblePanel
     // Methods
     internal LayerGallery()
     {
-        this.layersPanel.ItemClick += (new NGalleryItemEventHandler(this.formMain.GIStable.ngalleryPanel_0_ItemClick));
+        this.layersPanel.ItemClick += (new NGalleryItemEventHandler(this.formMain.GIStable.galleryPanel_ItemClick));
         this.layersPanel.MouseMove += (new MouseEventHandler(this.layersPanel_MouseMove));
         base.SetContent(this.layersPanel);
         this.scenarioGalleryPanel.SelectionMode = GalleryPanelSelectionMode.None;

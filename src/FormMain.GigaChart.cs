@@ -738,10 +738,10 @@ public partial class GigaChart : UserControl
         }
         catch (Exception ex)
         {
-            // The count is taken before ncommand_16_Click runs, so the error report reflects the
+            // The count is taken before CommandHelp_Click runs, so the error report reflects the
             // state at the time of failure.
             int seriesCount = this.timeSeriesTypes.Count;
-            this.ncommand_16_Click(null, null);
+            this.CommandHelp_Click(null, null);
             this.ReportError(ex, seriesCount);
         }
         finally

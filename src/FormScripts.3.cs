@@ -431,7 +431,7 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 				case Keys.P:
 					if (context.KeyArgs.Alt)
 					{
-						ncommand_35_Click(null, null);
+						closeCommand_Click(null, null);
 					}
 					break;
 				case Keys.F6:
@@ -657,7 +657,7 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 		}
 	}
 
-	private void ncommand_31_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+	private void newScriptCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
 	{
 		NewProjectContext context = new NewProjectContext();
 		context.Owner = this;
@@ -825,7 +825,7 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 		return new Regex("#\\s*\\bfile\\b\\s*[:=]\\s*", RegexOptions.IgnoreCase);
 	}
 
-	private void ncommand_22_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+	private void duplicateFileCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
 	{
 		try
 		{
@@ -848,7 +848,7 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 		}
 	}
 
-	private void ncommand_43_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+	private void renameCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
 	{
 		// When the explorer has focus and a project is selected, the project is renamed instead of
 		// a file.

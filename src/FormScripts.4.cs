@@ -377,7 +377,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         return true;
     }
 
-    private void ncommand_33_Click(object sender, CommandEventArgs e)
+    private void saveCommand_Click(object sender, CommandEventArgs e)
     {
         this.SaveScriptEditor(this.CurrentEditor);
     }
@@ -393,7 +393,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.saveAllCommand.Enabled = false;
     }
 
-    private void ncommand_41_Click(object sender, CommandEventArgs e)
+    private void deleteCommand_Click(object sender, CommandEventArgs e)
     {
         this.DeleteSelectedFile();
     }
@@ -501,7 +501,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         }
     }
 
-    private void ncommand_35_Click(object sender, CommandEventArgs e)
+    private void closeCommand_Click(object sender, CommandEventArgs e)
     {
         try
         {
@@ -675,7 +675,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         }
     }
 
-    private void ncommand_39_Click(object sender, CommandEventArgs e)
+    private void copyCommand_Click(object sender, CommandEventArgs e)
     {
         this.ShowFindReplace(-1);
     }

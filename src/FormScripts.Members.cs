@@ -61,22 +61,6 @@ public partial class FormScripts
 
     private void SetDebugModeAsync(bool debugMode) => RunCurrentScript(debugMode);
 
-    private void newScriptCommand_Click(object sender, CommandEventArgs e) => ncommand_31_Click(sender, e);
-
-    private void duplicateFileCommand_Click(object sender, CommandEventArgs e) => ncommand_22_Click(sender, e);
-
-    private void renameCommand_Click(object sender, CommandEventArgs e) => ncommand_43_Click(sender, e);
-
-    private void saveCommand_Click(object sender, CommandEventArgs e) => ncommand_33_Click(sender, e);
-
-    private void deleteCommand_Click(object sender, CommandEventArgs e) => ncommand_41_Click(sender, e);
-
-    /// <summary>The print command (text 2242, as the other panels' print commands).</summary>
-    private void closeCommand_Click(object sender, CommandEventArgs e) => ncommand_35_Click(sender, e);
-
-    /// <summary>The find command (text 2052, as the other find buttons).</summary>
-    private void copyCommand_Click(object sender, CommandEventArgs e) => ncommand_39_Click(sender, e);
-
     /// <summary>As the map panel: only the docked (Alternate) toolbar follows the width.</summary>
     internal void method_19(bool widened) => ApplyIconSize(FormMain.ExportMode.Alternate);
 

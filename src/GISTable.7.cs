@@ -579,20 +579,20 @@ public partial class GISTable : UserControl
 		this.cellAlignCommand = new NCommand();
 		this.cellAlignCommand.Properties.TooltipHeading = false;
 		this.cellAlignCommand.Properties.BeginGroup = true;
-		this.cellAlignCommand.Click += ncommand_14_Click;
+		this.cellAlignCommand.Click += cellAlignCommand_Click;
 		this.commandSynchronize = new NCommand();
 		this.commandSynchronize.Properties.TooltipHeading = false;
-		this.commandSynchronize.Click += ncommand_15_Click;
+		this.commandSynchronize.Click += commandSynchronize_Click;
 		this.commandOpen = new NCommand();
 		this.commandOpen.Properties.TooltipHeading = false;
-		this.commandOpen.Click += ncommand_20_Click;
+		this.commandOpen.Click += copySelectionCommand_Click;
 		this.commandOpen.Properties.BeginGroup = true;
 		this.commandSave = new NCommand();
 		this.commandSave.Properties.TooltipHeading = false;
-		this.commandSave.Click += ncommand_21_Click;
+		this.commandSave.Click += pasteCommand_Click;
 		this.commandClose = new NCommand();
 		this.commandClose.Properties.TooltipHeading = false;
-		this.commandClose.Click += ncommand_22_Click;
+		this.commandClose.Click += deleteRowsCommand_Click;
 		this.beginGroupCommand = new NCommand();
 		this.beginGroupCommand.Properties.TooltipHeading = false;
 		this.beginGroupCommand.Properties.BeginGroup = true;
@@ -630,8 +630,8 @@ public partial class GISTable : UserControl
 		this.commandSort.Click += commandSort_Click;
 		this.beginGroupCommand.Click += beginGroupCommand_Click;
 		this.commandDeleteRow.Click += SelectShapesCommand_Click;
-		this.commandMoveDown.Click += ncommand_9_Click;
-		this.commandPaste.Click += ncommand_11_Click;
+		this.commandMoveDown.Click += searchCommand_Click;
+		this.commandPaste.Click += commandPaste_Click;
 		ListBoxExtensions.AddCommands(this.commandMenu.Commands, new NCommand[]
 		{
 			this.commandPanelRight,
@@ -651,12 +651,12 @@ public partial class GISTable : UserControl
 		this.commandAddFavorite.Click += SelectShapesCommand_Click;
 		this.commandRemoveFavorite = new NCommand();
 		this.commandRemoveFavorite.Properties.BeginGroup = true;
-		this.commandRemoveFavorite.Click += ncommand_20_Click;
+		this.commandRemoveFavorite.Click += copySelectionCommand_Click;
 		this.commandRenameFavorite = new NCommand();
-		this.commandRenameFavorite.Click += ncommand_21_Click;
+		this.commandRenameFavorite.Click += pasteCommand_Click;
 		this.centerViewCommand = new NCommand();
 		this.centerViewCommand.Properties.BeginGroup = true;
-		this.centerViewCommand.Click += ncommand_22_Click;
+		this.centerViewCommand.Click += deleteRowsCommand_Click;
 		ListBoxExtensions.AddCommands(this.gclass84_0.Commands, new NCommand[]
 		{
 			this.commandAddFavorite,

@@ -393,14 +393,6 @@ public partial class GISTable
 
     private void ApplyFilter(string rowFilter) => this.ApplyRowFilter(rowFilter);
 
-    private void ncommand_14_Click(object sender, CommandEventArgs e) => this.cellAlignCommand_Click(sender, e);
-
-    private void ncommand_15_Click(object sender, CommandEventArgs e) => this.commandSynchronize_Click(sender, e);
-
-    private void ncommand_11_Click(object sender, CommandEventArgs e) => this.commandPaste_Click(sender, e);
-
-    internal void ngalleryPanel_0_ItemClick(object sender, NGalleryItemEventArgs e) => this.galleryPanel_ItemClick(sender, e);
-
     internal void RefreshTable(bool fullReset) => this.ReloadView(fullReset);
 
     internal void RefreshData() => this.ReloadView(true);

@@ -11,12 +11,4 @@ public partial class GISTable
     private void BuildStructureColumnList(TGIS_LayerVector layer, ref List<ColumnInfo2> columns, bool excludeFields) => this.CollectLayerColumns(layer, ref columns, excludeFields);
 
     internal static Dictionary<string, ColumnInfo2> GetRadarFieldMap(TGIS_LayerVector layer) => GetRadarColumns(layer);
-
-    private void ncommand_9_Click(object sender, CommandEventArgs e) => this.searchCommand_Click(sender, e);
-
-    private void ncommand_20_Click(object sender, CommandEventArgs e) => this.copySelectionCommand_Click(sender, e);
-
-    private void ncommand_21_Click(object sender, CommandEventArgs e) => this.pasteCommand_Click(sender, e);
-
-    private void ncommand_22_Click(object sender, CommandEventArgs e) => this.deleteRowsCommand_Click(sender, e);
 }

@@ -45,7 +45,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         try
         {
-            fileTree.MouseUp += class194_0_MouseUp;
+            fileTree.MouseUp += fileTree_MouseUp;
 
             ClearChartData();
 
@@ -161,7 +161,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
             CommandFavoriteHelp = new NCommand();
             CommandFavoriteHelp.Properties.BeginGroup = true;
-            CommandFavoriteHelp.Click += ncommand_72_Click;
+            CommandFavoriteHelp.Click += CommandFavoriteHelp_Click;
 
             ListBoxExtensions.AddCommands(CommandSrtcRun.Commands, new NCommand[] { CommandFavoriteNew, CommandFavoriteOpen, CommandFavoriteExport, CommandFavoriteGroup, CommandFavoriteHelp });
 
@@ -846,7 +846,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         isPlaying = suppress;
     }
 
-    private void ncommand_33_Click(object sender, CommandEventArgs e)
+    private void CommandUngroup_Click(object sender, CommandEventArgs e)
     {
         try
         {
@@ -858,7 +858,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
     }
 
-    private void ncommand_34_Click(object sender, CommandEventArgs e)
+    private void CommandLock_Click(object sender, CommandEventArgs e)
     {
         try
         {
@@ -898,7 +898,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     }
 
     //Save button.
-    private void ncommand_18_Click(object sender, CommandEventArgs e)
+    private void CommandAddFunction_Click(object sender, CommandEventArgs e)
     {
         ShowExportOptions();
     }
@@ -1136,7 +1136,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         AddFileNode(fileTree, fileType, true);
     }
 
-    private void ncommand_22_Click(object sender, CommandEventArgs e)
+    private void CommandShowAll_Click(object sender, CommandEventArgs e)
     {
         ExportImage();
     }

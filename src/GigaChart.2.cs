@@ -47,13 +47,13 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 Enabled = true,
                 Interval = 2000
             };
-            refreshTimer.Tick += new EventHandler(timer_0_Tick);
+            refreshTimer.Tick += new EventHandler(refreshTimer_Tick);
             delayTimer = new Timer
             {
                 Interval = 100,
                 Enabled = false
             };
-            delayTimer.Tick += new EventHandler(timer_1_Tick);
+            delayTimer.Tick += new EventHandler(delayTimer_Tick);
             this.ChartBackColor = Color.White;
             // The designer controls must exist before anything below touches Graph, dgvEvents or
             // the panels, so this call must stay ahead of them.
@@ -108,8 +108,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             SecondaryChart = new Gigasoft.ProEssentials.Pesgo();
             pnlMain.Controls.Add(SecondaryChart);
             SecondaryChart.Dock = DockStyle.Fill;
-            SecondaryChart.MouseDown += new MouseEventHandler(pesgo_0_MouseDown);
-            SecondaryChart.MouseUp += new MouseEventHandler(pesgo_0_MouseUp);
+            SecondaryChart.MouseDown += new MouseEventHandler(SecondaryChart_MouseDown);
+            SecondaryChart.MouseUp += new MouseEventHandler(SecondaryChart_MouseUp);
             exceedancePlot = new ExceedancePlot(SecondaryChart);
             this.ntpDuration.Controls.Add(exceedancePlot);
             exceedancePlot.Dock = DockStyle.Fill;
@@ -125,21 +125,21 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 Size = new Size(88, AppHelpers.ScaleVertical(21))
             };
             cmbScatter.Parent.Controls.Add(gclass199_0);
-            gclass199_0.SelectedIndexChanged += new EventHandler(gclass199_0_SelectedIndexChanged);
+            gclass199_0.SelectedIndexChanged += new EventHandler(eventGroupComboBox_SelectedIndexChanged);
 
             CommandDataImport = new NCommand();
             CommandDataImport.Properties.BeginGroup = true;
             CommandDataImport.Properties.ImageInfo.Image = Resources._16_openProject;
-            CommandDataImport.Click += new CommandEventHandler(ncommand_48_Click);
+            CommandDataImport.Click += new CommandEventHandler(OpenEventsCommand_Click);
             CommandDataExport = new NCommand();
             CommandDataExport.Properties.ImageInfo.Image = Resources._16_save;
-            CommandDataExport.Click += new CommandEventHandler(ncommand_49_Click);
+            CommandDataExport.Click += new CommandEventHandler(SaveEventsCommand_Click);
             CommandDataClear = new NCommand();
             CommandDataClear.Properties.ImageInfo.Image = Resources._16_deleteShape;
-            CommandDataClear.Click += new CommandEventHandler(ncommand_50_Click);
+            CommandDataClear.Click += new CommandEventHandler(DeleteEventsCommand_Click);
             CommandDataRefresh = new NCommand();
             CommandDataRefresh.Properties.ImageInfo.Image = Resources.edit16;
-            CommandDataRefresh.Click += new CommandEventHandler(ncommand_51_Click);
+            CommandDataRefresh.Click += new CommandEventHandler(EditEventsCommand_Click);
             barSRTC.Commands.Clear();
             // Command order matters: OnScatterTypeChanged toggles every command from index 2
             // onward, which is Clear, Refresh and Run here, and leaves Import and Export always
@@ -204,9 +204,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
     private void WireProjectTreeEvents()
     {
-        fileTree.KeyUp += new KeyEventHandler(class194_0_KeyUp);
+        fileTree.KeyUp += new KeyEventHandler(fileTree_KeyUp);
         fileTree.MouseDown += new MouseEventHandler(fileTree_MouseDown);
-        fileTree.NodeMouseClick += new TreeNodeMouseClickEventHandler(class194_0_NodeMouseClick);
+        fileTree.NodeMouseClick += new TreeNodeMouseClickEventHandler(fileTree_NodeMouseClick);
         fileTree.BeforeLabelEdit += new NodeLabelEditEventHandler (fileTree_BeforeLabelEdit);
         fileTree.AfterLabelEdit += new NodeLabelEditEventHandler (fileTree_AfterLabelEdit);
         fileTree.AfterCollapse += new TreeViewEventHandler (fileTree_AfterCollapse);

@@ -594,7 +594,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
     }
 
-    private void ncommand_3_Click(Object sender, CommandEventArgs e)
+    private void CommandClose_Click(Object sender, CommandEventArgs e)
     {
         OpenFiles(false);
     }

@@ -145,7 +145,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         mainForm.RefreshStatusSafe(true);
     }
 
-    private void class520_0_Paint(object sender, PaintEventArgs e)
+    private void headerPanel_Paint(object sender, PaintEventArgs e)
     {
         if (gclass280_0.gcontrol11_0 == null)
         {
@@ -171,7 +171,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
     }
 
-    private void ncommand_14_Click(object sender, CommandEventArgs e)
+    private void PropertiesCommand_Click(object sender, CommandEventArgs e)
     {
         try
         {
@@ -257,7 +257,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         return false;
     }
 
-    private void ncommand_15_Click(object sender, CommandEventArgs e)
+    private void CommandOptions_Click(object sender, CommandEventArgs e)
     {
         try
         {
@@ -305,11 +305,11 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         CommandForward = new NCommand();
         CommandForward.Click += CommandForward_Click;
         CommandCalibrate = new NCommand();
-        CommandCalibrate.Click += ncommand_41_Click;
+        CommandCalibrate.Click += CommandCalibrate_Click;
         CommandAnalyze = new NCommand();
-        CommandAnalyze.Click += ncommand_42_Click;
+        CommandAnalyze.Click += CommandAnalyze_Click;
         CommandCompare = new NCommand();
-        CommandCompare.Click += ncommand_43_Click;
+        CommandCompare.Click += CommandCompare_Click;
         CommandRestore = new NCommand();
         CommandRestore.Click += CommandRestore_Click;
         CommandValidate = new NCommand();
@@ -322,7 +322,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         ListBoxExtensions.AddCommands(CommandPrint.Commands, new NCommand[] { CommandPause, CommandStop, CommandRewind, CommandForward, CommandCalibrate, CommandAnalyze, CommandCompare, CommandRestore, CommandValidate, CommandReport, CommandArchive });
         CommandPrint.Properties.ShowArrowStyle = ShowArrowStyle.Always;
         CommandPrint.Properties.DropDownBehavior = DropDownBehavior.Stretched;
-        CommandPrint.Popup += ncommand_6_Popup;
+        CommandPrint.Popup += CommandPrint_Popup;
     }
 
     private void CommandValidate_Click(object sender, CommandEventArgs e)

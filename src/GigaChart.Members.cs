@@ -79,36 +79,12 @@ public partial class GigaChart
 	internal ProfileSelector profileSelector { get { return favoriteSelector; } set { favoriteSelector = value; } }
 	private ChartStatus chartStatus { get { return status; } set { status = value; } }
 	private ChartStatus enum3_0 { get { return status; } set { status = value; } }
-
-	private void class194_0_MouseUp(object sender, MouseEventArgs e) { fileTree_MouseUp(sender, e); }
-	private void class194_0_KeyUp(object sender, KeyEventArgs e) { fileTree_KeyUp(sender, e); }
-	private void class194_0_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e) { fileTree_NodeMouseClick(sender, e); }
-	private void timer_0_Tick(object sender, EventArgs e) { refreshTimer_Tick(sender, e); }
-	private void timer_1_Tick(object sender, EventArgs e) { delayTimer_Tick(sender, e); }
-	private void pesgo_0_MouseDown(object sender, MouseEventArgs e) { SecondaryChart_MouseDown(sender, e); }
-	private void pesgo_0_MouseUp(object sender, MouseEventArgs e) { SecondaryChart_MouseUp(sender, e); }
-	private void gclass199_0_SelectedIndexChanged(object sender, EventArgs e) { eventGroupComboBox_SelectedIndexChanged(sender, e); }
-	private void ncommand_6_Popup(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { CommandPrint_Popup(sender, e); }
-	private void ncommand_41_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { CommandCalibrate_Click(sender, e); }
-	private void ncommand_42_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { CommandAnalyze_Click(sender, e); }
-	private void ncommand_43_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { CommandCompare_Click(sender, e); }
-	private void ncommand_72_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { CommandFavoriteHelp_Click(sender, e); }
-
-	private void CommandAddFunction_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_18_Click(sender, e); }
-	private void CommandClose_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_3_Click(sender, e); }
 	private void CommandFilter_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnLoadFunctionData(sender, e); }
 	private void CommandGroup_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnRemoveSelectedNode(sender, e); }
-	private void CommandHelp_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_16_Click(sender, e); }
-	private void CommandLock_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_34_Click(sender, e); }
 	private void CommandMoveDown_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnRemoveLayers(sender, e); }
-	private void CommandOpen_Popup(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_0_Popup(sender, e); }
-	private void CommandOptions_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_15_Click(sender, e); }
 	private void CommandPlay_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnSetDataPeriod(sender, e); }
 	private void CommandRemoveFunction_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnCloseSelectedFile(sender, e); }
-	private void CommandShowAll_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_22_Click(sender, e); }
 	private void CommandSort_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnClearMarks(sender, e); }
-	private void CommandUngroup_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_33_Click(sender, e); }
-	private void PropertiesCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_14_Click(sender, e); }
 
 	internal ListItem method_65() { return CreateMainTitleItem(); }
 	internal bool method_89(string fileName, bool isFormatKnown) { return OpenFile(fileName, isFormatKnown); }
@@ -142,7 +118,6 @@ public partial class GigaChart
 	// The separator line that is shown beside the collapsed list.
 	internal SeparatorLine gcontrol12_0 { get { return listSeparator; } set { listSeparator = value; } }
 	private void tabControl_SelectedTabChanged(object sender, EventArgs e) { functionTabs_SelectedTabChanged(sender, e); }
-	private void headerPanel_Paint(object sender, System.Windows.Forms.PaintEventArgs e) { class520_0_Paint(sender, e); }
 
 	// The chart provides the project of its main form.
 	PCSWMM.TProject IProjectProvider.GetProject() { return ((IProjectProvider)mainForm).GetProject(); }
@@ -307,11 +282,6 @@ public partial class GigaChart
 	private ProfileSelector titleControl { get { return favoriteSelector; } }
 	private ProfileSelector favoriteCombo { get { return favoriteSelector; } }
 	private GraphStyleSet functionLibrary { get { return graphStyles; } }
-	// The events bar's open, save, delete and edit commands.
-	private void ncommand_48_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OpenEventsCommand_Click(sender, e); }
-	private void ncommand_49_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { SaveEventsCommand_Click(sender, e); }
-	private void ncommand_50_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { DeleteEventsCommand_Click(sender, e); }
-	private void ncommand_51_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { EditEventsCommand_Click(sender, e); }
 	// Printing the graph opens the print layout, as the map's print does.
 	internal void PrintGraph() { ShowTemplateDialog(); }
 }

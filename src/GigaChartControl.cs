@@ -52,7 +52,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
         }
     }
 
-    private void ncommand_0_Popup(object sender, CommandEventArgs e)
+    private void CommandOpen_Popup(object sender, CommandEventArgs e)
     {
         try
         {
@@ -94,7 +94,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
     /// Clears the selection in every file, then resets the chart selection index to -1. A null
     /// sender skips the view refresh, so this can be called programmatically without redrawing.
     /// </summary>
-    private void ncommand_16_Click(object sender, CommandEventArgs e)
+    private void CommandHelp_Click(object sender, CommandEventArgs e)
     {
         try
         {

@@ -519,19 +519,19 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			Interval = 50
 		};
-		playTimer.Tick += new EventHandler(timer_0_Tick);
+		playTimer.Tick += new EventHandler(playTimer_Tick);
 		((Control)pnlAnimate).Visible = false;
 		GisViewer.BorderStyle = BorderStyle.None;
 		stepBackCommand.Properties.TooltipHeading = false;
-		stepBackCommand.Click += new CommandEventHandler(ncommand_106_Click);
+		stepBackCommand.Click += new CommandEventHandler(stepBackCommand_Click);
 		moveCommand.Properties.TooltipHeading = false;
-		moveCommand.Click += new CommandEventHandler(ncommand_107_Click);
+		moveCommand.Click += new CommandEventHandler(moveCommand_Click);
 		stepForwardCommand.Properties.TooltipHeading = false;
-		stepForwardCommand.Click += new CommandEventHandler(ncommand_108_Click);
+		stepForwardCommand.Click += new CommandEventHandler(stepForwardCommand_Click);
 		rewindCommand = new NCommand();
 		rewindCommand.Properties.ImageInfo.Image = Resources.Stop24;
 		rewindCommand.Properties.TooltipHeading = false;
-		rewindCommand.Click += new CommandEventHandler(ncommand_90_Click);
+		rewindCommand.Click += new CommandEventHandler(rewindCommand_Click);
 		barAnimate.Commands.Add(rewindCommand);
 		loopCommand = new NCommand();
 		loopCommand.Properties.ImageInfo.Image = Resources.record24;
@@ -540,7 +540,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		// network is loaded.
 		if (FormMain.IsNetworkLoaded)
 		{
-			loopCommand.Click += new CommandEventHandler(ncommand_91_Click);
+			loopCommand.Click += new CommandEventHandler(loopCommand_Click);
 			barAnimate.Commands.Add(loopCommand);
 		}
 		GisMiniViewer.MouseMove += new MouseEventHandler(GISm_MouseMove);

@@ -22,47 +22,47 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         // Every mode command from here through Slide shares one click handler. The handler can
         // only tell them apart by the EditModes value in Tag, so each Tag must be distinct. Split
         // and Union have their own handlers.
-        this.ncommand_93.Click += new CommandEventHandler(this.ncommand_103_Click);
+        this.ncommand_93.Click += new CommandEventHandler(this.editModeCommand_Click);
         this.ncommand_94 = new NCommand();
         this.ncommand_94.Properties.Tag = EditModes.Translate;
         this.ncommand_94.Properties.ImageInfo.Image = Resources.translate16;
-        this.ncommand_94.Click += new CommandEventHandler(this.ncommand_103_Click);
+        this.ncommand_94.Click += new CommandEventHandler(this.editModeCommand_Click);
         this.ncommand_95 = new NCommand();
         this.ncommand_95.Properties.Tag = EditModes.Rotate;
         this.ncommand_95.Properties.ImageInfo.Image = Resources.rotate16;
-        this.ncommand_95.Click += new CommandEventHandler(this.ncommand_103_Click);
+        this.ncommand_95.Click += new CommandEventHandler(this.editModeCommand_Click);
         this.ncommand_96 = new NCommand();
         this.ncommand_96.Properties.Tag = EditModes.Adjust;
         this.ncommand_96.Properties.ImageInfo.Image = Resources.adjust16;
-        this.ncommand_96.Click += new CommandEventHandler(this.ncommand_103_Click);
+        this.ncommand_96.Click += new CommandEventHandler(this.editModeCommand_Click);
         this.ncommand_97 = new NCommand();
         this.ncommand_97.Properties.Tag = EditModes.Snap;
         this.ncommand_97.Properties.ImageInfo.Image = Resources.snap16;
-        this.ncommand_97.Click += new CommandEventHandler(this.ncommand_103_Click);
+        this.ncommand_97.Click += new CommandEventHandler(this.editModeCommand_Click);
         this.ncommand_98 = new NCommand();
         this.ncommand_98.Properties.Tag = EditModes.Relocate;
         this.ncommand_98.Properties.ImageInfo.Image = Resources.relocate16;
-        this.ncommand_98.Click += new CommandEventHandler(this.ncommand_103_Click);
+        this.ncommand_98.Click += new CommandEventHandler(this.editModeCommand_Click);
         this.ncommand_99 = new NCommand();
         this.ncommand_99.Properties.Tag = EditModes.Insert;
         this.ncommand_99.Properties.ImageInfo.Image = Resources.insert16;
-        this.ncommand_99.Click += new CommandEventHandler(this.ncommand_103_Click);
+        this.ncommand_99.Click += new CommandEventHandler(this.editModeCommand_Click);
         this.ncommand_100 = new NCommand();
         this.ncommand_100.Properties.Tag = EditModes.Straighten;
         this.ncommand_100.Properties.ImageInfo.Image = Resources.straighten16;
-        this.ncommand_100.Click += new CommandEventHandler(this.ncommand_103_Click);
+        this.ncommand_100.Click += new CommandEventHandler(this.editModeCommand_Click);
         this.ncommand_101 = new NCommand();
         this.ncommand_101.Properties.Tag = EditModes.Simplify;
         this.ncommand_101.Properties.ImageInfo.Image = Resources.simplify16;
-        this.ncommand_101.Click += new CommandEventHandler(this.ncommand_103_Click);
+        this.ncommand_101.Click += new CommandEventHandler(this.editModeCommand_Click);
         this.ncommand_102 = new NCommand();
         this.ncommand_102.Properties.Tag = EditModes.Densify;
         this.ncommand_102.Properties.ImageInfo.Image = Resources.densify16;
-        this.ncommand_102.Click += new CommandEventHandler(this.ncommand_103_Click);
+        this.ncommand_102.Click += new CommandEventHandler(this.editModeCommand_Click);
         this.ncommand_103 = new NCommand();
         this.ncommand_103.Properties.Tag = EditModes.Slide;
         this.ncommand_103.Properties.ImageInfo.Image = Resources.slide16;
-        this.ncommand_103.Click += new CommandEventHandler(this.ncommand_103_Click);
+        this.ncommand_103.Click += new CommandEventHandler(this.editModeCommand_Click);
         this.closeSplitCommand = new NCommand();
         this.closeSplitCommand.Properties.Tag = EditModes.Split;
         this.closeSplitCommand.Properties.ImageInfo.Image = Resources._16_split;
@@ -71,7 +71,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         this.ncommand_105.Properties.Tag = EditModes.Union;
         this.ncommand_105.Properties.ImageInfo.Image = Resources._16_union;
         this.ncommand_105.Click += new CommandEventHandler(this.OnShapeUnionClick);
-        this.editCommand.Popup += new CommandEventHandler(this.ncommand_16_Popup);
+        this.editCommand.Popup += new CommandEventHandler(this.editCommand_Popup);
         // A registry flag, defaulting to true, decides whether clicking the edit button executes
         // directly or only opens its drop-down. The choice persists across sessions.
         if (AppHelpers.ReadRegistryBool(null, "General", this.string_33, true))
@@ -141,20 +141,20 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         this.gclass113_8.Location = new System.Drawing.Point(-1, -1);
         this.navigateCommand = new NCommand();
         this.navigateCommand.Properties.Style = CommandStyle.ImageAndText;
-        this.navigateCommand.Click += new CommandEventHandler(this.ncommand_82_Click);
+        this.navigateCommand.Click += new CommandEventHandler(this.navigateToolCommand_Click);
         this.digitizeCommand = new NCommand();
         this.digitizeCommand.Properties.Style = CommandStyle.ImageAndText;
-        this.digitizeCommand.Click += new CommandEventHandler(this.ncommand_83_Click);
+        this.digitizeCommand.Click += new CommandEventHandler(this.digitizeToolCommand_Click);
         this.finishShapeCommand = new NCommand();
         this.finishShapeCommand.Properties.BeginGroup = true;
         this.finishShapeCommand.Properties.Style = CommandStyle.ImageAndText;
-        this.finishShapeCommand.Click += new CommandEventHandler(this.ncommand_76_Click);
+        this.finishShapeCommand.Click += new CommandEventHandler(this.finishShapeCommand_Click);
         this.cancelShapeCommand = new NCommand();
         this.cancelShapeCommand.Properties.Style = CommandStyle.ImageAndText;
-        this.cancelShapeCommand.Click += new CommandEventHandler(this.ncommand_77_Click);
+        this.cancelShapeCommand.Click += new CommandEventHandler(this.cancelShapeCommand_Click);
         this.undoCommand = new NCommand();
         this.undoCommand.Properties.Style = CommandStyle.ImageAndText;
-        this.undoCommand.Click += new CommandEventHandler(this.ncommand_78_Click);
+        this.undoCommand.Click += new CommandEventHandler(this.undoCommand_Click);
         this.popupButtonCommand = this.CreateSplitGroupCommand();
         this.showPointNumbersCommand = new NCommand();
         this.showPointNumbersCommand.Properties.Style = CommandStyle.Text;
@@ -247,18 +247,18 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         this.gclass113_9.Location = new System.Drawing.Point(-1, -1);
         this.navigateToolCommand = new NCommand();
         this.navigateToolCommand.Properties.Style = CommandStyle.ImageAndText;
-        this.navigateToolCommand.Click += new CommandEventHandler(this.ncommand_82_Click);
+        this.navigateToolCommand.Click += new CommandEventHandler(this.navigateToolCommand_Click);
         this.digitizeToolCommand = new NCommand();
         this.digitizeToolCommand.Properties.Style = CommandStyle.ImageAndText;
-        this.digitizeToolCommand.Click += new CommandEventHandler(this.ncommand_83_Click);
+        this.digitizeToolCommand.Click += new CommandEventHandler(this.digitizeToolCommand_Click);
         this.confirmSplitCommand = new NCommand();
         this.confirmSplitCommand.Properties.BeginGroup = true;
         this.confirmSplitCommand.Properties.TooltipHeading = false;
         this.confirmSplitCommand.Properties.Style = CommandStyle.ImageAndText;
-        this.confirmSplitCommand.Click += new CommandEventHandler(this.ncommand_84_Click);
+        this.confirmSplitCommand.Click += new CommandEventHandler(this.confirmSplitCommand_Click);
         this.cancelSplitCommand = new NCommand();
         this.cancelSplitCommand.Properties.Style = CommandStyle.ImageAndText;
-        this.cancelSplitCommand.Click += new CommandEventHandler(this.ncommand_85_Click);
+        this.cancelSplitCommand.Click += new CommandEventHandler(this.cancelSplitCommand_Click);
         this.splitLayerCheckBox = new NCheckBox();
         this.splitLayerCheckBox.BackColor = Color.Transparent;
         this.splitPanel.Controls.Add(this.splitLayerCheckBox);
@@ -303,7 +303,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         this.barCenter.BackgroundType = BackgroundType.GradientSkinnedNormal;
         this.pickRotateCommand = new NCommand();
         this.pickRotateCommand.Properties.ImageInfo.Image = Resources._16_selectMode;
-        this.pickRotateCommand.Click += this.ncommand_88_Click;
+        this.pickRotateCommand.Click += this.pickRotateCommand_Click;
         this.barCenter.Commands.Add(this.pickRotateCommand);
         this.btnTranslate.Click += this.btnTranslate_Click;
         var panel = this.pnlTranslate;
@@ -323,11 +323,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         this.barTarget.BackgroundType = BackgroundType.GradientSkinnedNormal;
         this.pickOriginCommand = new NCommand();
         this.pickOriginCommand.Properties.ImageInfo.Image = Resources._16_selectMode;
-        this.pickOriginCommand.Click += this.ncommand_86_Click;
+        this.pickOriginCommand.Click += this.pickOriginCommand_Click;
         this.barBase.Commands.Add(this.pickOriginCommand);
         this.lineSnapCommand = new NCommand();
         this.lineSnapCommand.Properties.ImageInfo.Image = Resources._16_selectMode;
-        this.lineSnapCommand.Click += this.ncommand_87_Click;
+        this.lineSnapCommand.Click += this.lineSnapCommand_Click;
         this.barTarget.Commands.Add(this.lineSnapCommand);
         this.txtBaseX.KeyPress += AppHelpers.HandleNumericKeyPress;
         this.txtBaseY.KeyPress += AppHelpers.HandleNumericKeyPress;
@@ -361,7 +361,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         this.applyEditCommand = new NCommand();
         this.applyEditCommand.Properties.ImageInfo.Image = Resources.undo24;
         this.applyEditCommand.Properties.Style = CommandStyle.ImageAndText;
-        this.applyEditCommand.Click += this.ncommand_92_Click;
+        this.applyEditCommand.Click += this.applyEditCommand_Click;
         this.gclass113_10.Commands.Add(this.applyEditCommand);
     }
 

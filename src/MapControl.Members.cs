@@ -198,11 +198,6 @@ public partial class MapControl
 	private void fitCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnLayerToolsClick(sender, e); }
 	private void clearSelectionCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnGeoreferenceClick(sender, e); }
 	private void zoomInCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnDeleteLayerClick(sender, e); }
-	private void defaultProfileCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_21_Click(sender, e); }
-	private void profileGroupCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_22_Click(sender, e); }
-	private void resetFlagCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_23_Click(sender, e); }
-	private void profileOneCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_24_Click(sender, e); }
-	private void profileTwoCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_25_Click(sender, e); }
 	private void profileFourCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnPreviousExtentClick(sender, e); }
 	private void recordCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnNextExtentClick(sender, e); }
 	private void playCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnExtentsClick(sender, e); }
@@ -219,24 +214,6 @@ public partial class MapControl
 	private void labelOptionOneCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnOpenOverviewLayerClick(sender, e); }
 	private void labelOptionTwoCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnReloadLayerClick(sender, e); }
 	private void labelOptionThreeCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnCloseOverviewClick(sender, e); }
-	private void ncommand_16_Popup(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { editCommand_Popup(sender, e); }
-	private void ncommand_76_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { finishShapeCommand_Click(sender, e); }
-	private void ncommand_77_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { cancelShapeCommand_Click(sender, e); }
-	private void ncommand_78_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { undoCommand_Click(sender, e); }
-	private void ncommand_82_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { navigateToolCommand_Click(sender, e); }
-	private void ncommand_83_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { digitizeToolCommand_Click(sender, e); }
-	private void ncommand_84_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { confirmSplitCommand_Click(sender, e); }
-	private void ncommand_85_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { cancelSplitCommand_Click(sender, e); }
-	private void ncommand_86_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { pickOriginCommand_Click(sender, e); }
-	private void ncommand_87_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { lineSnapCommand_Click(sender, e); }
-	private void ncommand_88_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { pickRotateCommand_Click(sender, e); }
-	private void ncommand_90_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { rewindCommand_Click(sender, e); }
-	private void ncommand_91_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { loopCommand_Click(sender, e); }
-	private void ncommand_92_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { applyEditCommand_Click(sender, e); }
-	private void ncommand_103_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { editModeCommand_Click(sender, e); }
-	private void ncommand_106_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { stepBackCommand_Click(sender, e); }
-	private void ncommand_107_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { moveCommand_Click(sender, e); }
-	private void ncommand_108_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { stepForwardCommand_Click(sender, e); }
 
 	// Parts that other code reaches under a second name.
 	internal ProfileSelector profileSelector { get { return favoriteSelector; } set { favoriteSelector = value; } }
@@ -345,7 +322,6 @@ public partial class MapControl
 	internal bool IsEmpty { get { return GisViewer.IsEmpty; } }
 	internal double GetSegmentAngle(TGIS_Point fromPoint, TGIS_Point toPoint) { return GetBearing(fromPoint, toPoint); }
 	internal bool ExportLayer(TGIS_LayerVector sourceLayer, TGIS_Extent extent, string filter, bool selectedOnly, bool addToMap, out string exportPath) { return TryExportLayer(sourceLayer, extent, filter, selectedOnly, addToMap, out exportPath); }
-	private void timer_0_Tick(object sender, EventArgs e) { playTimer_Tick(sender, e); }
 
 	// Caption of the details text; set by the localizing code.
 	private string detailsHeader;

@@ -184,8 +184,8 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 					if (this.CommandShare.Checked)
 					{
 						this.PlaybackTimer.Enabled = false;
-						this.ncommand_28_Click(null, null);
-						this.ncommand_30_Click(null, null);
+						this.CommandShare_Click(null, null);
+						this.AnimateStopCommand_Click(null, null);
 						// return is used here so the finished recording does not capture an extra
 						// frame.
 						return;
@@ -196,7 +196,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 					}
 					else
 					{
-						this.ncommand_30_Click(null, null);
+						this.AnimateStopCommand_Click(null, null);
 						return;
 					}
 				}
@@ -234,7 +234,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 	/// <summary>
 	/// Stop differs from pause: it also rewinds the slider to the start of its range.
 	/// </summary>
-	private void ncommand_30_Click(object sender, CommandEventArgs e)
+	private void AnimateStopCommand_Click(object sender, CommandEventArgs e)
 	{
 		this.PlaybackTimer.Enabled = false;
 		this.IsPlaying = false;

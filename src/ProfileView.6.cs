@@ -1045,7 +1045,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         GetCurrentProfile().ReservedIndex = 0;
         GetCurrentProfile().ExportName = exportName;
         int validIndex = AnimateControl.GetFrameIndex() - 1;
-        AnimateStopCommand_Click(null, null);
+        this.AnimateStopCommand_Click(null, null);
         AnimateControl.SetFrameIndex(validIndex);
         isDirty = false;
         GetCurrentProfile().ResetChart();

@@ -79,17 +79,6 @@ public partial class ProfileView
   internal StyleInfo[] gclass222_0 { get { return this.styles; } set { this.styles = value; } }
   internal ProfileRenderer[] Profiles { get { return this.profileRenderers; } set { this.profileRenderers = value; } }
 
-  private void ncommand_0_Popup(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.CommandInfo_Popup(sender, e); }
-  private void ncommand_2_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.CommandRefresh_Click(sender, e); }
-  private void ncommand_3_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.CommandDescribe_Click(sender, e); }
-  private void ncommand_12_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.ExportCommand_Click(sender, e); }
-  private void ncommand_14_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.ChangeStepToggle_Click(sender, e); }
-  private void ncommand_37_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.CommandPreview_Click(sender, e); }
-  private void ncommand_15_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.PropertiesCommand_Click(sender, e); }
-  private void ncommand_16_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.OnePanelCommand_Click(sender, e); }
-  private void ncommand_17_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.TwoPanelCommand_Click(sender, e); }
-  private void ncommand_18_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.HorizontalPanelCommand_Click(sender, e); }
-
   internal ProfileRenderer method_0() { return this.GetCurrentProfile(); }
   internal int method_32() { return this.GetPanelImageSize(); }
   internal string method_115() { return this.CurrentProfileText(); }
@@ -139,9 +128,6 @@ public partial class ProfileView
     level -= shift;
     return level >= 0;
   }
-
-  // Stops a running recording (the record command's own click) and plays or pauses.
-  private void ncommand_28_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.CommandShare_Click(sender, e); }
   private void AnimatePlayCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.TogglePlayback(); }
 
   internal bool ShowProfile(List<ConduitLink> links, List<NodeElevationData> nodes, List<int> indices, bool canRender, List<ProfileObject> objects, ProfileProperties properties = null, string exportName = null) { return this.LoadProfile(links, nodes, indices, canRender, objects, properties, exportName); }
@@ -177,8 +163,6 @@ public partial class ProfileView
   // The form's load and resize handlers under the names the designer wires.
   private void DHGL_Load(object sender, EventArgs e) { this.ProfileView_Load(sender, e); }
   private void DHGL_Resize(object sender, EventArgs e) { this.ProfileView_Resize(sender, e); }
-  // The open command chooses the profile to show.
-  private void ncommand_10_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.ChooseProfileCommand_Click(sender, e); }
   // The shapes of the layer that the current profile runs through.
   internal List<long> GetFilteredShapeIds(int layerIndex) { return this.GetLayerIds(layerIndex); }
 
@@ -193,9 +177,6 @@ public partial class ProfileView
     }
     this.Show();
   }
-  private void AnimateStopCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.ncommand_30_Click(sender, e); }
-  // Import is enabled while a sub-range of the profile is shown, and goes back to the full range.
-  private void ncommand_13_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.ResetViewCommand_Click(sender, e); }
   internal void ZoomExtents()
   {
     if (this.GetCurrentProfile() != null)
@@ -213,13 +194,7 @@ public partial class ProfileView
   private DraggableTab toolbarHost => this.Tab;
   // The close command drops the current profile.
   private void ClearCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.CommandClose_Click(sender, e); }
-  // The print command opens the print layout, as the map's print does.
-  private void ncommand_36_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.TemplateCommand_Click(sender, e); }
   internal void PrintProfile() { this.ShowTemplateDialog(); }
-  // The copy command (copy image) shows the copy pop-up under its button.
-  private void ncommand_35_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.RefreshDataCommand_Click(sender, e); }
-  // The full-extent command shows the whole profile again, as the reset-view command does.
-  private void ncommand_1_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.ResetViewCommand_Click(sender, e); }
   // The label styles, saved with the project from index 8 on (the custom ones).
   internal StyleInfo[] GetSections() { return this.GetStyles(); }
   // The units the results are shown in.

@@ -585,7 +585,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       AnimateStopCommand.Properties.Text = CaptionLoop;
       AnimateStopCommand.Properties.TooltipHeading = false;
       AnimateStopCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", AnimateStopCommand.Properties.Text) + GetTooltipHints()[3];
-      AnimateStopCommand.Click += new CommandEventHandler(ncommand_30_Click);
+      AnimateStopCommand.Click += new CommandEventHandler(AnimateStopCommand_Click);
 
       CommandSpeed = new NCommand();
       CommandSpeed.Properties.Text = Localizer2.GetLocalizedString("6329");

@@ -904,7 +904,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             this.mainForm.DecrementBusyDepth();
             this.RefreshCommandStatesFromForm();
         }
-        private void ncommand_21_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void defaultProfileCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             mainForm.RunPeriodicUpdate();
          
@@ -940,7 +940,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             this.ActiveControl = this.GisViewer;
             this.editState.ClearCandidateGroups();
         }
-        private void ncommand_22_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void profileGroupCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             ApplyFirstStyle();
         }
@@ -958,7 +958,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             this.ncommand_25.Checked = false;
             this.mainForm.RunPeriodicUpdate();
         }
-        private void ncommand_23_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void resetFlagCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             this.ncommand_21.Properties.ImageInfo.Image = this.ncommand_23.Properties.ImageInfo.Image;
             this.ncommand_22.Checked = false;
@@ -967,7 +967,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             this.ncommand_25.Checked = false;
             this.mainForm.RunPeriodicUpdate();
         }
-        private void ncommand_24_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void profileOneCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             this.ncommand_21.Properties.ImageInfo.Image = this.ncommand_24.Properties.ImageInfo.Image;
             this.ncommand_22.Checked = false;
@@ -976,7 +976,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             this.ncommand_25.Checked = false;
             this.mainForm.RunPeriodicUpdate();
         }
-        private void ncommand_25_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void profileTwoCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             this.ncommand_21.Properties.ImageInfo.Image = this.ncommand_25.Properties.ImageInfo.Image;
             this.ncommand_22.Checked = false;

@@ -79,7 +79,7 @@ public class AnimationTests
             var c1 = main.gclass27_0.FindShapeInLayer(5, "C1").MakeEditable();
             j1.SetField("TSDepth", -1);
             c1.SetField("TSFlow", -1);
-            MainWindow.Call(map, "ncommand_108_Click", null, null);
+            MainWindow.Call(map, "stepForwardCommand_Click", null, null);
             Assert.Equal(1, map.AnimateControl.GetPosition());
             Assert.Equal(0.0, Convert.ToDouble(main.gclass27_0.FindShapeInLayer(1, "J1").GetField("TSDepth")));
             Assert.Equal(0.0, Convert.ToDouble(main.gclass27_0.FindShapeInLayer(5, "C1").GetField("TSFlow")));

@@ -41,9 +41,9 @@ public class PrintLayoutTests
             // A new script, printed with its preview's Print button (the script window's print command).
             main.scriptsTab.Activate();
             var scripts = (FormScripts)MainWindow.Field(main, "scriptsForm");
-            MainWindow.Call(scripts, "ncommand_31_Click", null, null);
+            MainWindow.Call(scripts, "newScriptCommand_Click", null, null);
             for (var clock = Stopwatch.StartNew(); scripts.CurrentEditor == null && clock.Elapsed.TotalSeconds < 3; MainWindow.Pump(100)) { }
-            MainWindow.Call(scripts, "ncommand_35_Click", null, null);
+            MainWindow.Call(scripts, "closeCommand_Click", null, null);
             for (var clock = Stopwatch.StartNew(); scriptPdf == null && clock.Elapsed.TotalSeconds < 30; MainWindow.Pump(200))
                 scriptPdf = Directory.Exists(folder) ? new DirectoryInfo(folder).GetFiles("*.pdf").FirstOrDefault(f => f.LastWriteTime >= start && f.Name != pdf?.Name) : null;
             File.Delete(ScriptBase.GetScriptPath(script));

@@ -43,7 +43,7 @@ public class ScriptWindowTests
             MainWindow.Call(find, "btnReplaceAll_Click", null, null);
             typed.Add(editor.Editor.Text);
             find.Close();
-            MainWindow.Call(Scripts(main), "ncommand_33_Click", null, null); // saved, else closing asks
+            MainWindow.Call(Scripts(main), "saveCommand_Click", null, null); // saved, else closing asks
             File.Delete(ScriptBase.GetScriptPath(name));
         }, onDialog: TakeNewScriptName);
         Directory.Delete(Path.GetDirectoryName(inp), true);
@@ -176,7 +176,7 @@ public class ScriptWindowTests
         MainWindow.Pump(500);
         FormScripts scripts = Scripts(main);
         name = pendingName = "t25_" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        MainWindow.Call(scripts, "ncommand_31_Click", null, null);
+        MainWindow.Call(scripts, "newScriptCommand_Click", null, null);
         for (int i = 0; i < 30 && scripts.CurrentEditor == null; i++) MainWindow.Pump(100);
         return scripts.CurrentEditor;
     }
