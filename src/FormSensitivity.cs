@@ -11,7 +11,7 @@ using PCSWMM;
 
 public partial class FormSensitivity : Form
 {
-#if REPEAT_HELD_OUT // repeat of FormSensitivity.PanelLayout in FormSensitivity.9.cs (built: it has Error, which FormSensitivity.2.cs and .8.cs use)
+#if REPEAT_HELD_OUT // repeat of FormSensitivity.PanelLayout in FormSensitivity.Designer.cs (built: it has Error, which FormSensitivity.Setup.cs and .Panels.cs use)
 	private enum PanelLayout
 	{
 		Observed,

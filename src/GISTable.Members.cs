@@ -1176,7 +1176,7 @@ public partial class GISTable
     }
 
     // The old layout code names the toolbars by their contents: open/close, delete row,
-    // group/move down (see the fitting in GISTable.10.cs) and copy/paste.
+    // group/move down (see the fitting in GISTable.Toolbar.cs) and copy/paste.
     private StyledToolbar clipboardToolbar => secondToolbar;
 
     private StyledToolbar selectToolbar => thirdToolbar;

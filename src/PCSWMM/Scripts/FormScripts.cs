@@ -999,7 +999,7 @@ using PCSWMM.Scripts;
 
     
 
-#if REPEAT_HELD_OUT // repeat of FormScripts.LineOutputHandler in FormScripts.6.cs (built)
+#if REPEAT_HELD_OUT // repeat of FormScripts.LineOutputHandler in FormScripts.Jupyter.cs (built)
         private delegate void LineOutputHandler(string rtfText);
 #endif
 

@@ -607,7 +607,7 @@ public partial class ProfileView : UserControl, IListHost, ITabHost, IFavoriteSt
         }
     }
 
-#if REPEAT_HELD_OUT // repeat of ProfileView.ResetViewCommand_Click in ProfileView.7.cs (built, fuller)
+#if REPEAT_HELD_OUT // repeat of ProfileView.ResetViewCommand_Click in ProfileView.Navigation.cs (built, fuller)
     private void ResetViewCommand_Click(object sender, CommandEventArgs e)
     {
         ResetAndRefresh();
