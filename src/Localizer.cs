@@ -21,6 +21,7 @@ internal class Localizer
     private Thread renderThread;
     private CultureInfo culture;
     private Dictionary<string, string> keysByText;
+    private readonly object keysLock = new object();
     private bool isLoaded;
 
     private Localizer()
@@ -100,8 +101,14 @@ internal class Localizer
         }
         string result = text;
         found = false;
-        string key;
-        if (!string.IsNullOrEmpty(text) && keysByText.TryGetValue(text, out key))
+        string key = null;
+        bool known;
+        // The loader may not have made the dictionary yet, or may still be adding to it.
+        lock (keysLock)
+        {
+            known = !string.IsNullOrEmpty(text) && keysByText != null && keysByText.TryGetValue(text, out key);
+        }
+        if (known)
         {
             string translated = Localizer2.GetLocalizedString(key);
             if (!string.IsNullOrEmpty(translated))
@@ -129,11 +136,14 @@ internal class Localizer
         if (!string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(key))
         {
             // Matching ignores case, and on duplicate text the first (lowest) key wins.
-            if (keysByText.ContainsKey(text))
+            lock (keysLock)
             {
-                return;
+                if (keysByText.ContainsKey(text))
+                {
+                    return;
+                }
+                keysByText.Add(text, key);
             }
-            keysByText.Add(text, key);
         }
     }
 }
