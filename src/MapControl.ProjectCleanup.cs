@@ -524,9 +524,6 @@ public partial class MapControl
             }
             else
             {
-                // As in PurgeUnusedObjects, list 14 is cleared when there are no control rules.
-                project.Lists[14].Clear();
-
                 this.reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2346"), num2));
             }
         }

@@ -431,6 +431,31 @@ public class ModelJobTests
         Assert.Matches(@"\n;wet well\r?\nSC2 ", saved);
     }
 
+    [Fact]
+    public void SplitModelKeepsControlCurvesWhenUnusedObjectsAreKept()
+    {
+        string inp = WriteModel();
+        File.WriteAllText(inp, Model.Replace("[CURVES]\r\n", "[CURVES]\r\nCC1 Control 0 0\r\nCC1 1 1\r\n"));
+        string part = Path.Combine(Path.GetDirectoryName(inp), "part.inp");
+        var failures = new List<Exception>();
+        // J1 split off with "remove unused objects" unticked: the control curve stays, though there are no rules.
+        MainWindow.Run(Job(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            ShapeExtensions.Select(main.gclass27_0.FindShapeInLayer(1, "J1"));
+            main.MapPanel.ShowSplitModelDialog();
+        }), null, OnForm<FormSplitModel>(form =>
+        {
+            Field<Control>(form, "txtPath").Text = part;
+            MainWindow.Call(form, "btnCreate_Click", null, EventArgs.Empty);
+        }, failures));
+        string saved = File.ReadAllText(part);
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Empty(failures);
+        Assert.Matches(@"\nCC1\s+Control\s", saved);
+    }
+
     /// <summary>Types a value into a cell of a grid as a user does, ending the edit.</summary>
     private static void Type(DataGridView grid, int row, int column, string text)
     {
