@@ -745,17 +745,18 @@ namespace PCSWMM
             double leftBank = AppHelpers.ParseDoubleOrZero(Data[3]);
             double rightBank = AppHelpers.ParseDoubleOrZero(Data[4]);
             // The banks trade slots after mirroring, so the new left bank comes from the old right
-            // bank. A bank that isn't set (zero or below) is left in its old slot as it was.
+            // bank. A bank that isn't set (zero or below) is not mirrored and moves to the other
+            // slot unset.
             if (rightBank > 0.0)
             {
                 rightBank = Math.Round(length - rightBank, 6);
-                Data[3] = rightBank.ToString();
             }
+            Data[3] = rightBank.ToString();
             if (leftBank > 0.0)
             {
                 leftBank = Math.Round(length - leftBank, 6);
-                Data[4] = leftBank.ToString();
             }
+            Data[4] = leftBank.ToString();
             if (Original != null)
             {
                 leftBank = LeftEncroach;
@@ -763,13 +764,13 @@ namespace PCSWMM
                 if (rightBank > 0.0)
                 {
                     rightBank = Math.Round(length - rightBank, 6);
-                    LeftEncroach = rightBank;
                 }
+                LeftEncroach = rightBank;
                 if (leftBank > 0.0)
                 {
                     leftBank = Math.Round(length - leftBank, 6);
-                    RightEncroach = leftBank;
                 }
+                RightEncroach = leftBank;
                 // The flipped encroachments are recorded in the comment of the source points.
                 source.Comment = string.Format("[LE: {0}][RE: {1}]", LeftEncroach, RightEncroach);
             }

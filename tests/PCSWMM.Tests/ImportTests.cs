@@ -72,7 +72,7 @@ public class ImportTests
         File.WriteAllText(geometry, string.Join("\r\n", "Geom Title=Creek", "River Reach=Creek,Main", "Reach XY= 2",
             Row(16, 100, 200, 300, 200), "Rch Text X Y=200,200", Section(200, 150, 12, 10), Section(100, 250, 11, 9)) + "\r\n");
         string[] seen = null;
-        string saved = null, reopened = null;
+        string saved = null, reopened = null, flippedBanks = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -88,6 +88,11 @@ public class ImportTests
             main.OpenProject(inp);
             MainWindow.Pump(500);
             reopened = string.Join(" ", main.GetProject().Lists[24].Values.Cast<TTransect>().Select(t => t.ID + ":" + t.Xdata.Count + ":" + t.Data[3] + "," + t.Data[4]));
+            // Flipped with its left bank unset, transect 100's right bank at 20 becomes a left bank at 10 and no right bank.
+            var flipped = (TTransect)main.GetProject().Lists[24]["100"];
+            flipped.Data[3] = "0";
+            flipped.FlipOrientation();
+            flippedBanks = flipped.Data[3] + "," + flipped.Data[4];
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form => TickAndImport(form, geometry, "8323", "8324", "6418", "287"));
         Directory.Delete(Path.GetDirectoryName(inp), true);
@@ -95,6 +100,7 @@ public class ImportTests
         // Each transect's roughness: left and right overbank, then channel.
         Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(saved, @"\nNC\s+0\.06\s+0\.05\s+0\.035\s").Count);
         Assert.Equal("100:4:10,20 200:4:10,20", reopened);
+        Assert.Equal("10,0", flippedBanks);
     }
 
     [Fact]
