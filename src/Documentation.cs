@@ -1134,7 +1134,6 @@ public class Documentation : UserControl, ITabHost, IListHost
                 // it.
                 if (saveFileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    this.formMain.GetPOIs().Clear();
                     startFolder = saveFileDialog.FileName;
                     if (File.Exists(startFolder))
                     {
@@ -1143,6 +1142,7 @@ public class Documentation : UserControl, ITabHost, IListHost
                             return;
                         }
                     }
+                    this.formMain.GetPOIs().Clear();
                     // The chosen folder is remembered under slot 41, the same slot every project
                     // dialog here starts from.
                     this.formMain.locationPaths.SetPath(41, Path.GetDirectoryName(startFolder));

@@ -91,6 +91,26 @@ public class MainWindowTests
         Assert.True(failed.Count == 0, string.Join("\n", failed));
     }
 
+    [Fact]
+    public void DocumentationNewProjectOnAnExistingFileAnsweredNoKeepsThePoints()
+    {
+        // The documentation panel's new project: an existing file chosen, its overwrite question answered No.
+        string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "poi-" + Guid.NewGuid().ToString("N"))).FullName;
+        string existing = Path.Combine(folder, "kept.pdb");
+        File.WriteAllText(existing, "x");
+        int kept = -1;
+        MainWindow.Run(main =>
+        {
+            main.GetPOIs().Add(new PoiEntry(Path.Combine(folder, "a.txt"), "", "a"));
+            MainWindow.Call(main.Documentation, "newProjectCommand_Click", null, null);
+            kept = main.GetPOIs().Count;
+            main.GetPOIs().Clear();
+        }, onDialog: form => MainWindow.ChooseFile(form, existing) || (form is FormMessage && CommandTests.AcceptLater(form,
+            form.Controls.OfType<Nevron.UI.WinForm.Controls.NButton>().First(b => b.Visible && Equals(b.Tag, PCSWMM.Utility.DlgResult.No)))));
+        Directory.Delete(folder, true);
+        Assert.Equal(1, kept);
+    }
+
     /// <summary>The model objects the project's map layers hold, found as the program finds them.</summary>
     private static string Shapes(FormMain main) =>
         $"{main.gclass27_0.FindShapeInLayer(1, "J1")?.GetName()} {main.gclass27_0.FindShapeInLayer(2, "O1")?.GetName()} {main.gclass27_0.FindShapeInLayer(5, "C1")?.GetName()}";
