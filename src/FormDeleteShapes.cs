@@ -91,12 +91,15 @@ public class FormDeleteShapes : HelpAwareForm
                 return false;
             }
             // Every listed layer whose name is still registered is re-registered with false.
-            // Layers that were never registered are left alone.
+            // Layers that were never registered are left alone. A compound's active sub-layer is
+            // locked under the compound's name (see CollectVectorLayers), so the compound is the
+            // one unlocked.
             for (int i = 0; i < layers.Count; i++)
             {
-                if (mainForm.ContainsLayerName(layers[i].Name))
+                TGIS_Layer layer = (TGIS_Layer)(layers[i].ParentLayer as TGIS_LayerCompoundVector) ?? layers[i];
+                if (mainForm.ContainsLayerName(layer.Name))
                 {
-                    mainForm.RegisterLayer(layers[i], false);
+                    mainForm.RegisterLayer(layer, false);
                 }
             }
         }
