@@ -510,11 +510,7 @@ public class FormStorageCreator : HelpAwareForm
 	{
 		string title = string.Format(Localizer2.GetLocalizedString("6035"), maskName);
 		string prompt = string.Format(Localizer2.GetLocalizedString("6036"), maskName);
-		string layerName = Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Polygon, title, prompt, cmbStorageLayer2);
-		if (!string.IsNullOrEmpty(layerName))
-		{
-			cmbMask.AddItem(layerName);
-		}
+		Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Polygon, title, prompt, cmbMask);
 	}
 
 	private void newMaskCommand_Click(object sender, CommandEventArgs e)

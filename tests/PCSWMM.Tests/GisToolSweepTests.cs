@@ -279,6 +279,41 @@ public class GisToolSweepTests
         Assert.All(lines, l => Assert.Equal("100.5", l.Split(' ')[2]));
     }
 
+    [Fact]
+    public void StorageCreatorsOpenedMaskLayerJoinsTheMaskList()
+    {
+        // On the polygon tab, the mask's open command with a polygon shapefile chosen.
+        string inp = MainWindow.WriteInput("mask");
+        string area = WriteShp(Path.GetDirectoryName(inp), "area", TGIS_ShapeType.Polygon, 0, 0, 0, 50, 50, 50, 0, 0);
+        string lists = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            main.RunTool(TToolsType.StorageCreator);
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form =>
+        {
+            if (MainWindow.ChooseFile(form, area))
+                return true;
+            if (!(form is FormStorageCreator) || form.Tag != null)
+                return form is FormStorageCreator;
+            form.Tag = "opened";
+            form.BeginInvoke((Action)(() =>
+            {
+                MainWindow.Call(form, "openMaskLayer_Click", null, null);
+                var mask = (ItemGridControl)MainWindow.Field(form, "cmbMask");
+                var curves = (ItemGridControl)MainWindow.Field(form, "cmbStorageLayer2");
+                lists = mask.Text + " " + mask.Items.Count + " " + curves.Items.Count;
+                form.Close();
+            }));
+            return true;
+        });
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        // The mask list (its subcatchments and the layer) shows it; the storage-curves list stays empty.
+        Assert.Equal("area 2 0", lists);
+    }
+
     private static IEnumerable<Control> Controls(Control control) =>
         control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
 
