@@ -400,9 +400,8 @@ using Properties = PCSWMM.Properties;
 		}
 
 		internal void AddLegendItem(LayerLegendItem legendItem) {
-			// A null or empty item list leaves the legend as it is, so items are only added to a
-			// legend that already holds some.
-			if (legend.legendItems == null || legend.legendItems.Count == 0) {
+			// A null item list leaves the legend as it is; an empty one gains its first item.
+			if (legend.legendItems == null) {
 				return;
 			}
 

@@ -18,7 +18,7 @@ public class CommandTests
         string inp = MainWindow.WriteInput("commands-map");
         string image = Path.Combine(Path.GetDirectoryName(inp), "map.png");
         bool legendShown = false;
-        int legendItems = 0;
+        int legendItems = 0, refilled = 0;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp); // no .ini beside it: a new project, with its layers
@@ -31,9 +31,14 @@ public class CommandTests
             legendShown = legend.Checked && shown.Visible;
             legendItems = shown.legendItems.Count;
             map.exportImageCommand.PerformClick();
+            // A legend emptied (as a favorite's selection leaves it) takes a first item again.
+            shown.legendItems.Clear();
+            map.AddLegendItem(new LayerLegendItem((TGIS_LayerVector)main.GisViewer.Get("Junctions"), StageKind.Option0));
+            refilled = shown.legendItems.Count;
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, onDialog: form => MainWindow.ChooseFile(form, image) || Accept(form, "FormExportImage"));
         Assert.True(legendShown && legendItems > 0, $"shown={legendShown} items={legendItems}");
+        Assert.Equal(1, refilled);
         Assert.True(File.Exists(image) && new FileInfo(image).Length > 0, "no image written");
         Directory.Delete(Path.GetDirectoryName(inp), true);
     }
