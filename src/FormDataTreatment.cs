@@ -340,7 +340,8 @@ public class FormDataTreatment : HelpAwareForm
             this.lblMinCUnits.Text = units;
             this.lblMaxCUnits.Text = units;
             this.lblMaxRateUnits.Text = str;
-            this.treatment = auditTreatment;
+            // A series without a file has no stored audit, so the current treatment is kept.
+            this.treatment = auditTreatment ?? this.treatment;
             if (auditTreatment != null)
                 this.settings = auditTreatment.Settings;
             this.LoadSettings();

@@ -81,6 +81,8 @@ public class GraphTests
     {
         int previewButtons = -1, treatmentRows = -1;
         TimeSeriesTreatment treatment = null;
+        Form fileless = null;
+        bool stayed = false;
         MainWindow.Run(main =>
         {
             GigaChart graph = OpenRainfall(main, "R1", "R2");
@@ -106,6 +108,7 @@ public class GraphTests
             // 2:00 and 3:00 each day) gives its records, 1:30 to 3:30 each day, to the panel's treatment and grid.
             graph.ShowGraphTool(GraphToolsTypes.Audit);
             var panel = (DataTreatment)typeof(GigaChart).GetField("treatmentPanel", Any).GetValue(graph);
+            MainWindow.Call(panel, "optionsPopupCommand_Click", null, null); // first the series without a file, below
             MainWindow.Call(panel, "optionsPopupCommand_Click", null, null);
             treatment = (TimeSeriesTreatment)typeof(DataTreatment).GetField("currentTreatment", Any).GetValue(panel);
             treatmentRows = ((System.Data.DataTable)((DataGridView)typeof(DataTreatment).GetField("summaryGrid", Any).GetValue(panel)).DataSource)?.Rows.Count ?? -1;
@@ -120,6 +123,26 @@ public class GraphTests
                 form.Close(); // Mono's page settings on a machine without a printer: the page isn't laid out here
                 return true;
             }
+            if (form is FormDataTreatment && form.Visible && fileless == null)
+            {
+                // A series without a file chosen in the dialog and OK pressed with no check on: the
+                // dialog asks for a check and stays open; it is then cancelled.
+                fileless = form;
+                form.BeginInvoke((Action)(() =>
+                {
+                    try
+                    {
+                        var list = (ItemGridControl)MainWindow.Field(form, "cmbList");
+                        list.items.AddItem(new ListItem(new TimeSeriesType { ID = "N1", Fn = new FunctionType() }));
+                        list.SelectedIndex(list.items.method_2() - 1);
+                        MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
+                        stayed = form.Visible;
+                    }
+                    finally { form.Close(); }
+                }));
+                return true;
+            }
+            if (form == fileless) return true;
             if (form is FormDataTreatment && form.Visible)
             {
                 ((NCheckBox)MainWindow.Field(form, "chk2")).Checked = true;
@@ -134,6 +157,7 @@ public class GraphTests
             form.Close();
             return true;
         });
+        Assert.True(stayed);
         Assert.Equal(4, previewButtons);
         Assert.StartsWith("R2 Rainfall", treatment.SeriesName);
         Assert.Equal(3, treatment.Records.Count(r => r.Treatment == TreatmentType.SensorRange && r.StartTime.Hour == 1 && r.EndTime.Hour == 3));
