@@ -1419,7 +1419,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		}
 	}
 
-	private async void grid_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+	private void grid_CellEndEdit(object sender, DataGridViewCellEventArgs e)
 	{
 		// Column 2 is the visibility checkbox. Toggling it does not mark the curve dirty or refit,
 		// because the click handlers refresh the graph for it.
@@ -1444,12 +1444,9 @@ public class FormIDF : HelpAwareForm, IWorkflow
 						editedRow.Cells[idf.FixedColumnCount + 1].Value = 0;
 						editedRow.Cells[idf.FixedColumnCount + 2].Value = 0;
 						editedRow.Cells[idf.FixedColumnCount + 3].Value = 0;
-						// The row fit runs off the UI thread. Control comes back here and the
-						// graph refreshes only after the fit has written its four cells.
-						await Task.Run(delegate
-						{
-							this.FitRow(editedRow, idf);
-						});
+						// The row fit runs on the UI thread, which owns the grid, so the graph
+						// refreshes only after the fit has written its four cells.
+						this.FitRow(editedRow, idf);
 					}
 				}
 				else

@@ -21,6 +21,7 @@ public class DesignStormTests
         string inp = MainWindow.WriteInput("design-storm");
         string kinds = null, tree = null, idfName = null, removable = null, scs48 = null;
         bool started = false;
+        object fitted = null;
         var handled = new HashSet<Form>();
         MainWindow.Run(main =>
         {
@@ -50,6 +51,13 @@ public class DesignStormTests
                         // A new tabular curve (standard durations 5 min to 24 hr), a 90-minute
                         // duration added, two durations ticked and removed, then OK, which saves it.
                         MainWindow.Call(form, "addTabular_Click", null, null);
+                        // 30 typed in the first row's first duration: its curve is fitted as the edit ends.
+                        var grid = (DataGridView)MainWindow.Field(form, "grid");
+                        grid.CurrentCell = grid.Rows[0].Cells[3];
+                        grid.BeginEdit(true);
+                        grid.EditingControl.Text = "30";
+                        grid.EndEdit();
+                        fitted = grid.Rows[0].Cells[grid.ColumnCount - 4].Value;
                         MainWindow.Call(form, "addDuration_Click", null, null);
                         MainWindow.Call(form, "removeDurations_Click", null, null);
                         idfName = ((Control)MainWindow.Field(form, "txtName")).Text;
@@ -110,6 +118,7 @@ public class DesignStormTests
         File.Delete(idfFile);
         // Each duration's header reads back to its minutes, so the 90 minutes go in and the ticked
         // 10 and 30 minutes come out of the saved file.
+        Assert.Equal(16.855, Convert.ToDouble(fitted));
         Assert.Equal(11, removable.Split(',').Distinct().Count());
         Assert.Contains("Intervals (min)=5\t15\t60\t90\t120\t180\t360\t720\t1440", idf);
         Assert.Equal("Custom,SCS,AES,Chicago,Huff,Hurricane Hazel,Timmins,SCS-SA,Calgary,Edmonton,Symmetric,NOAA TP-30,NRCC,MSE,California,Nevada,Florida Type II", kinds);
