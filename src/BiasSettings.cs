@@ -152,7 +152,7 @@ public class BiasSettings
 							}
 							for (int j = 0; j < matcher.Matches.Count; j++)
 							{
-								if (dictionary.ContainsKey(matcher.Matches[j].ShapeUid))
+								if (dictionary.ContainsKey(matcher.Matches[j].ShapeUid) && matcher.Matches[j].LocationIndex >= 0)
 								{
 									TimeSeriesType timeSeriesType = matcher.SourceFunction.Locations[matcher.Matches[j].LocationIndex];
 									if (!timeSeriesType.IsLoaded)
