@@ -274,6 +274,9 @@ public class FormBatchRun : Form
 		}
 		for (int i = 0; i < list.Count; i++)
 		{
+			// The batch runs on the UI thread, so the Cancel click and a close of the dialog are
+			// handled here, between events.
+			Application.DoEvents();
 			if (this.cancelRequested)
 			{
 				break;
@@ -510,6 +513,7 @@ public class FormBatchRun : Form
 				e.Cancel = true;
 				return;
 			}
+			this.cancelRequested = true;
 			this.backgroundWorker.CancelAsync();
 		}
 	}

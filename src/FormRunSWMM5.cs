@@ -346,6 +346,10 @@ public class FormRunSWMM5 : Form
 				mainForm.Graph.SetRefreshTimerEnabled(false);
 			}
 			ReadSimulationDuration();
+			if (ExitCode == -1L)
+			{
+				return;
+			}
 			if (mainForm.IsEpanetEngine())
 			{
 				RunEpanet();
@@ -692,7 +696,7 @@ public class FormRunSWMM5 : Form
 		simulationSeconds = 0.0;
 		try
 		{
-			simulationSeconds = project.GetSimulationHours();
+			simulationSeconds = project.GetSimulationHours() * 3600.0;
 		}
 		catch
 		{
@@ -700,8 +704,8 @@ public class FormRunSWMM5 : Form
 		if (simulationSeconds == 0.0 && mainForm.IsSwmmEngine())
 		{
 			FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("1232"), MessageButtons.const_0, MessageBoxIcon.Hand);
-			Close();
 			ExitCode = -1L;
+			Close();
 		}
 		if (simulationSeconds > 600.0)
 		{

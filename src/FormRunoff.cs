@@ -117,6 +117,7 @@ public class FormRunoff : HelpAwareForm
         double num = 0.0;
         double num2 = 0.0;
         bool result = false;
+        bool factorsChanged = false;
         if (FormMain.IsRegistrationChecked)
         {
             num = AppHelpers.ParseDoubleOrZero(txtAbatt.Text);
@@ -129,9 +130,7 @@ public class FormRunoff : HelpAwareForm
                     // dialog does not mark the project as modified.
                     if (num != formMain.GetRunoffSettings().GetOpacity() || num2 != formMain.GetRunoffSettings().GetScale())
                     {
-                        result = true;
-                        formMain.GetRunoffSettings().SetOpacity(num);
-                        formMain.GetRunoffSettings().SetScale(num2);
+                        result = factorsChanged = true;
                     }
                 }
                 else
@@ -163,9 +162,15 @@ public class FormRunoff : HelpAwareForm
             result = true;
             formMain.GetRunoffSettings().SetEnabled(chkRunoff.Checked);
         }
-        // The refresh runs once for either kind of change, whether factors or the toggle.
+        // The factors are stored only once the toggle can no longer keep the dialog open, so a
+        // later Cancel leaves them as they were. The refresh runs once for either kind of change.
         if (result)
         {
+            if (factorsChanged)
+            {
+                formMain.GetRunoffSettings().SetOpacity(num);
+                formMain.GetRunoffSettings().SetScale(num2);
+            }
             formMain.gclass1_0.method_115();
         }
         // Projection or removal of inflow references runs on every OK, even when nothing changed,

@@ -1086,7 +1086,7 @@ public partial class FormSensitivity : Form
     {
         // While the option flag is set, only unchecking is allowed; a null sender bypasses the
         // block for calls from code.
-        if (ChartOptions.isDirty && sender != null && FilterTreeCommand.Checked) //block except when de-selecting
+        if (ChartOptions.isDirty && sender != null && !FilterTreeCommand.Checked) //block except when de-selecting
         {
             FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("6298"), Localizer2.GetLocalizedString("6231"), MessageBoxIcon.Hand);
             return;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
 using Xunit;
@@ -17,9 +18,10 @@ public class RadarProjectTests
         // A saved radar project with its data folder and station (NEXRAD KBUF).
         string rap = Path.Combine(folder, "kbuf.rap");
         File.WriteAllText(rap, "[General]\r\nRadar Type=NEXRAD\r\n\r\n[Download]\r\nLocation=" + Path.Combine(folder, "data") +
-            "\r\nState=New York\r\nStation=kbuf\r\n");
+            "\r\nState=New York\r\nStation=kbuf\r\n\r\n[Visualize]\r\nAnimate Product=Digital instantaneous precipitation rate\r\n");
         string inp = MainWindow.WriteInput("radar-after");
-        bool newOptions = false, galleryAfterInput = false, radarPanelAfterInput = true;
+        bool newOptions = false, galleryAfterInput = false, radarPanelAfterInput = true, batchStarted = false;
+        string batchLog = null;
         var messages = new List<string>();
         var imports = new List<string>();
         MainWindow.Run(main =>
@@ -42,6 +44,10 @@ public class RadarProjectTests
                 main.OpenProject(rap);
                 MainWindow.Pump(300);
                 import.PerformClick();
+                // Two saved events run as a batch (the date picker's batch dialog), cancelled while it runs.
+                for (int i = 1; i <= 2; i++)
+                    main.radarDataManager.AddOrReplaceEvent(new RadarDataManager.ImportedSeries("storm" + i, new DateTime(2024, 1, i), new DateTime(2024, 1, i, 6, 0, 0)));
+                using (var batch = new FormBatchRun(main)) batch.ShowDialog();
                 Assert.True(main.CloseProjectInternal(false, false, true, true, false, inp));
                 main.OpenProject(inp);
                 MainWindow.Pump(300);
@@ -62,6 +68,29 @@ public class RadarProjectTests
                 }));
                 return true;
             }
+            if (form is FormBatchRun && !batchStarted)
+            {
+                batchStarted = true;
+                form.BeginInvoke(new Action(() =>
+                {
+                    MainWindow.Call(form, "btnSelectAll_Click", null, EventArgs.Empty);
+                    ((RadioButton)MainWindow.Field(form, "optDisplayLast")).Checked = true;
+                    ((Control)MainWindow.Field(form, "btnRun")).Text = "Run"; // its caption, which the absent texts leave empty
+                    var context = SynchronizationContext.Current;
+                    SynchronizationContext.SetSynchronizationContext(new ControlContext(form)); // the batch's end is reported to this thread
+                    MainWindow.Call(form, "btnRun_Click", null, EventArgs.Empty);
+                    SynchronizationContext.SetSynchronizationContext(context);
+                    Thread.Sleep(300);
+                    form.BeginInvoke(new Action(() => MainWindow.Call(form, "btnRun_Click", null, EventArgs.Empty))); // Cancel
+                }));
+                return true;
+            }
+            if (form is FormBatchRun)
+            {
+                if (((System.ComponentModel.BackgroundWorker)MainWindow.Field(form, "backgroundWorker")).IsBusy) return true;
+                batchLog = MainWindow.Field(form, "log").ToString();
+                return false;
+            }
             if (form is FormImportRadarFiles)
                 imports.Add(((Control)MainWindow.Field(form, "txtDst")).Text);
             else if (form is FormMessage)
@@ -72,6 +101,7 @@ public class RadarProjectTests
             return true;
         });
         Assert.True(newOptions);
+        Assert.NotEmpty(batchLog); // the cancel is noted: the batch saw it while running
         Assert.Equal(2, messages.Count);
         Assert.DoesNotContain(messages, m => m.Contains("Error occurred"));
         Assert.Equal(new[] { Path.Combine(folder, "data") }, imports);
@@ -79,5 +109,18 @@ public class RadarProjectTests
         Assert.False(radarPanelAfterInput);
         Directory.Delete(folder, true);
         Directory.Delete(Path.GetDirectoryName(inp), true);
+    }
+
+    /// <summary>
+    /// Posts to a control's thread. Mono's WindowsFormsSynchronizationContext posts to the first UI
+    /// thread of the process, which is an earlier test's.
+    /// </summary>
+    private sealed class ControlContext : SynchronizationContext
+    {
+        private readonly Control control;
+
+        internal ControlContext(Control control) { this.control = control; }
+
+        public override void Post(SendOrPostCallback d, object state) => control.BeginInvoke(d, state);
     }
 }

@@ -68,11 +68,16 @@ public class RunTests
     public void RunCommandRunsTheProjectThroughTheRunnerAndLoadsItsResults()
     {
         string folder = NewFolder(), input = WriteProject(folder, "run"), copy = Path.Combine(folder, "copy", "adjusted.inp");
-        bool sensitivity = false, chosen = false, saved = false;
+        string zero = Path.Combine(folder, "zero.inp"), observed = Path.Combine(folder, "observed.tsf");
+        bool sensitivity = false, chosen = false, saved = false, filterOff = false, refused = false;
+        double axisDays = 0;
+        // J1's observed depth, for the sensitivity's observed-only option.
+        File.WriteAllText(observed, "IDs:\tJ1\r\nDate/Time\t" + AppConstants.ConnectionLabel + "\r\nM/d/yyyy H:mm\tm\r\n1/1/2024 0:00\t0.1\r\n1/1/2024 6:00\t0.1\r\n");
         MainWindow.Run(main =>
         {
             main.OpenProject(input);
             MainWindow.Pump(1500);
+            main.Graph.OpenFilePaths(new List<string> { observed }, false);
             MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
             Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is FormRunSWMM5);
             FileType output = Registered(main, Path.ChangeExtension(input, ".out"));
@@ -85,18 +90,42 @@ public class RunTests
             foreach (string id in new[] { "C1", "C2" })
                 ((TLink)main.GetProject().FindAnyLink(id)).UncertainData[Array.IndexOf(IndexSetHelper.ConduitValues, 6)] = 10;
             main.ShowSensitivityDialog();
+
+            // A project whose simulation ends as it starts: the run window refuses it and runs nothing.
+            File.WriteAllText(zero, Input.Replace("END_TIME 06:00:00", "END_TIME 00:00:00"));
+            Assert.True(main.CloseProjectInternal(false, false, false, false, true, null));
+            main.OpenProject(zero);
+            MainWindow.Pump(1500);
+            MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
+            Assert.True(refused);
+            Assert.False(File.Exists(Path.ChangeExtension(zero, ".rpt")));
         }, null, dialog =>
         {
+            if (dialog is FormRunSWMM5 && axisDays == 0)
+            {
+                var axis = ((Gigasoft.ProEssentials.Pesgo)MainWindow.Field(dialog, "graph")).PeGrid.Configure;
+                axisDays = axis.ManualMaxX - axis.ManualMinX;
+            }
+            if (dialog is FormMessage && Environment.StackTrace.Contains("ReadSimulationDuration"))
+            {
+                refused = true;
+                return CommandTests.AcceptLater(dialog);
+            }
             if (dialog is FormSensitivity && dialog.Visible && !sensitivity)
             {
                 sensitivity = true;
                 dialog.BeginInvoke((Action)(() =>
                 {
                     ((TreeView)MainWindow.Field(dialog, "lstAttributes")).Nodes[0].Nodes[0].Checked = true;
+                    ((CheckBox)MainWindow.Field(dialog, "chkObservedOnly")).Checked = true;
                     MainWindow.Call(dialog, "btnNext_Click", null, EventArgs.Empty);
                     ((Nevron.UI.NRangeElement)((ClickJumpTrackBar[])MainWindow.Field(dialog, "trackBars"))[0].TrackBarElement).Value = 50;
                     MainWindow.Call(dialog, "RunCommand_Click", null, null);
                     MainWindow.Call(dialog, "SaveResultsCommand_Click", null, null);
+                    // The tree filter, turned on by observed-only, clicked off.
+                    var filter = (NCommand)MainWindow.Field(dialog, "FilterTreeCommand");
+                    filter.PerformClick();
+                    filterOff = !filter.Checked;
                     dialog.Close();
                 }));
             }
@@ -116,6 +145,8 @@ public class RunTests
         });
         // The copy holds the adjusted roughness: 0.013 × (1 + 10 % × 50 %).
         Assert.Equal(2, File.ReadAllLines(copy).Count(line => System.Text.RegularExpressions.Regex.IsMatch(line, @"^C\d +J\d +\w+ +50 +0\.01365 ")));
+        Assert.True(filterOff);
+        Assert.Equal(0.25, axisDays, 6); // the run window's time axis spans the 6 hours
     }
 
     [Fact]

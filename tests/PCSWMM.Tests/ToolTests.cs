@@ -56,7 +56,8 @@ public class ToolTests
         string inp = MainWindow.WriteInput("runoff");
         string folder = Path.GetDirectoryName(inp);
         string[] inflows = null;
-        double[] factors = null;
+        double[] factors = null, kept = null;
+        int opened = 0;
         AfterLicenceCheck(() => MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -68,21 +69,30 @@ public class ToolTests
             main.OpenProject(inp);
             MainWindow.Pump(300);
             factors = new[] { main.GetRunoffSettings().GetOpacity(), main.GetRunoffSettings().GetScale() };
+            main.RunRunoff();
+            kept = new[] { main.GetRunoffSettings().GetOpacity(), main.GetRunoffSettings().GetScale() };
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form =>
         {
             if (!(form is FormRunoff) || form.Tag != null)
                 return form is FormRunoff;
             form.Tag = "set";
-            Field<Control>(form, "txtAbatt").Text = "0.65";
-            Field<Control>(form, "txtXlagFactor").Text = "0.7";
-            Field<CheckBox>(form, "chkRunoff").Checked = true;
-            form.BeginInvoke((Action)(() => MainWindow.Call(form, "btnOK_Click", form, EventArgs.Empty)));
+            // The second time: other factors, runoff unchecked, OK, its confirmation cancelled (closed), then Cancel.
+            bool again = ++opened == 2;
+            Field<Control>(form, "txtAbatt").Text = again ? "0.5" : "0.65";
+            Field<Control>(form, "txtXlagFactor").Text = again ? "0.4" : "0.7";
+            Field<CheckBox>(form, "chkRunoff").Checked = !again;
+            form.BeginInvoke((Action)(() =>
+            {
+                MainWindow.Call(form, "btnOK_Click", form, EventArgs.Empty);
+                if (again) MainWindow.Call(form, "btnCancel_Click", form, EventArgs.Empty);
+            }));
             return true;
         }));
         Directory.Delete(folder, true);
         Assert.Equal(new[] { "USE INFLOWS \"" + Path.Combine(folder, "runoff.arm.txt") + "\"" }, inflows);
         Assert.Equal(new[] { 0.65, 0.7 }, factors);
+        Assert.Equal(factors, kept);
     }
 
     [Fact]
