@@ -902,9 +902,8 @@ public class ArmInterfaceExporter
     private bool ConfirmLongTimeStep()
     {
       double durationHours = this.project.GetDurationHours();
-      // GetDurationHours is divided by 3600 again. A returned 432000 gives 120, which triggers the
-      // confirmation prompt.
-      double scaledDuration = durationHours / 60.0 / 60.0;
+      // GetDurationHours gives hours; a run of 120 hours or more triggers the confirmation prompt.
+      double scaledDuration = durationHours;
       if (scaledDuration >= 120.0)
       {
         TaskDialog oformMessage0 = new TaskDialog(AppContext.MainForm);
