@@ -371,12 +371,13 @@ public class FormDisaggregation : HelpAwareForm
             this.formMain.Graph.LoadFile(this.formMain.Graph.FileTree, fileType3, true);
             this.formMain.Graph.Redraw(true);
             base.Close();
-            for (i = 0; i < this.formMain.OwnedForms.Length; i++)
+            Form[] ownedForms = this.formMain.OwnedForms;
+            for (i = 0; i < ownedForms.Length; i++)
             {
-                if (this.formMain.OwnedForms[i] is FormDisaggregationReport && !this.formMain.OwnedForms[i].IsDisposed)
+                if (ownedForms[i] is FormDisaggregationReport && !ownedForms[i].IsDisposed)
                 {
-                    this.formMain.OwnedForms[i].Close();
-                    this.formMain.OwnedForms[i].Dispose();
+                    ownedForms[i].Close();
+                    ownedForms[i].Dispose();
                 }
             }
             FormDisaggregationReport formDisaggregationReport = new FormDisaggregationReport(engine, this.formMain, timeSeriesType2.ID);

@@ -875,6 +875,7 @@ public class TimeSeriesTreatment : IGrid
 							list[overlapIndex].ExpandTo(record);
 							if (firstOutside < 0)
 							{
+								list[overlapIndex].ExpandTo(list[list.Count - 1]);
 								for (int l = list.Count - 1; l > overlapIndex; l--)
 								{
 									list.RemoveAt(l);

@@ -46,7 +46,7 @@ internal class VideoRegionEditor : IRendererHost, IBounds
 
 	internal VideoRegionEditor(FormVideoSetup form)
 	{
-		playbackMode = setupForm == null;
+		playbackMode = form == null;
 		setupForm = form;
 		ViewerWnd = AppContext.MainForm.tgis_ViewerWnd_0;
 		// Registers this editor on the viewer so the viewer's paint and mouse events reach it.

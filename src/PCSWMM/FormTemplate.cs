@@ -226,8 +226,10 @@ using PCSWMM;
 				// Toggles are reset before grabbing the canvas so transient UI state is not
 				// captured in the frame.
 				this.pageCanvas.ResetToggles();
-				Graphics graphics = Graphics.FromHwnd(this.pageCanvas.Handle);
-				this.videoPlayer.DrawRegionFrame(graphics);
+				using (Graphics graphics = Graphics.FromHwnd(this.pageCanvas.Handle))
+				{
+					this.videoPlayer.DrawRegionFrame(graphics);
+				}
 				// A frame is appended only while the record command is checked. After a stop, a
 				// pending tick still draws but adds nothing.
 				if (this.CdCommand.Checked)

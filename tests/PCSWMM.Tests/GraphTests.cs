@@ -79,7 +79,9 @@ public class GraphTests
     [Fact]
     public void TickedSeriesFillTheChartItsStatisticsAndPrint()
     {
-        int previewButtons = -1, treatmentRows = -1;
+        int previewButtons = -1, treatmentRows = -1, rangeRecords = -1;
+        string events = Path.Combine(Path.GetTempPath(), "faults-" + Guid.NewGuid().ToString("N") + ".evt");
+        var globalRanges = new List<(TimeSpan, TimeSpan)>();
         TimeSeriesTreatment treatment = null;
         Form fileless = null;
         bool stayed = false;
@@ -112,6 +114,15 @@ public class GraphTests
             MainWindow.Call(panel, "optionsPopupCommand_Click", null, null);
             treatment = (TimeSeriesTreatment)typeof(DataTreatment).GetField("currentTreatment", Any).GetValue(panel);
             treatmentRows = ((System.Data.DataTable)((DataGridView)typeof(DataTreatment).GetField("summaryGrid", Any).GetValue(panel)).DataSource)?.Rows.Count ?? -1;
+            rangeRecords = treatment.Records.Count(r => r.Treatment == TreatmentType.SensorRange && r.StartTime.Hour == 1 && r.EndTime.Hour == 3);
+
+            // The same checks with an events file of sensor faults, 1:00 to 2:00 and 3:00 to 5:00 on the first
+            // day (0:30 to 1:30 and 2:30 to 4:30 on the hourly series): the first day's range record, 1:30 to
+            // 3:30, joins both, so the global range covers 0:30 to 4:30.
+            File.WriteAllText(events, $"[Event0]\r\nName =1\r\nStart ={new DateTime(2020, 1, 1, 1, 0, 0).ToOADate()}\r\nEnd ={new DateTime(2020, 1, 1, 2, 0, 0).ToOADate()}\r\n\r\n" +
+                $"[Event1]\r\nName =2\r\nStart ={new DateTime(2020, 1, 1, 3, 0, 0).ToOADate()}\r\nEnd ={new DateTime(2020, 1, 1, 5, 0, 0).ToOADate()}\r\n");
+            MainWindow.Call(panel, "optionsPopupCommand_Click", null, null);
+            globalRanges.AddRange(treatment.Records.Where(r => r.Treatment == TreatmentType.Global && r.StartTime.Day == 1).Select(r => (r.StartTime.TimeOfDay, r.EndTime.TimeOfDay)));
 
             // Print: the page layout window opens with its print preview built, whose tool strip has
             // the program's print, page setup and copy buttons.
@@ -146,6 +157,11 @@ public class GraphTests
             if (form is FormDataTreatment && form.Visible)
             {
                 ((NCheckBox)MainWindow.Field(form, "chk2")).Checked = true;
+                if (File.Exists(events))
+                {
+                    ((NCheckBox)MainWindow.Field(form, "chk1")).Checked = true;
+                    ((Control)MainWindow.Field(form, "txtFile")).Text = events;
+                }
                 ((Control)MainWindow.Field(form, "txtMinC")).Text = "0";
                 ((Control)MainWindow.Field(form, "txtMaxC")).Text = "5";
                 MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
@@ -160,8 +176,10 @@ public class GraphTests
         Assert.True(stayed);
         Assert.Equal(4, previewButtons);
         Assert.StartsWith("R2 Rainfall", treatment.SeriesName);
-        Assert.Equal(3, treatment.Records.Count(r => r.Treatment == TreatmentType.SensorRange && r.StartTime.Hour == 1 && r.EndTime.Hour == 3));
+        Assert.Equal(3, rangeRecords);
         Assert.Equal(3, treatmentRows);
+        File.Delete(events);
+        Assert.Equal(new[] { (TimeSpan.FromMinutes(30), TimeSpan.FromHours(4.5)) }, globalRanges);
     }
 
     [Fact]
@@ -169,7 +187,9 @@ public class GraphTests
     {
         var events = new List<DisaggregationEngine.StormEvent>();
         FileType result = null;
-        bool asked = false;
+        int asked = 0, reports = -1;
+        bool otherKept = false;
+        Form other = null;
         float[] celsius = null;
         DisaggregationEngine.TimeSeriesSummary sparse = null;
         MainWindow.Run(main =>
@@ -190,6 +210,15 @@ public class GraphTests
             graph.ShowGraphTool(GraphToolsTypes.RainfallDisaggregation);
             result = main.GetContext().Files.FirstOrDefault(f => f.Name.StartsWith("R1-"));
 
+            // Run again with its report and, after it, another window of the main window open: the old
+            // report is replaced and the other window stays.
+            other = new Form { Owner = main, ShowInTaskbar = false };
+            other.Show();
+            graph.ShowGraphTool(GraphToolsTypes.RainfallDisaggregation);
+            reports = main.OwnedForms.Count(f => f is FormDisaggregationReport && !f.IsDisposed);
+            otherKept = !other.IsDisposed;
+            other.Dispose();
+
             // A temperature series in Fahrenheit (32, 50 and 212 F) converted to metric units by the graph's edit panel.
             string temperature = Path.Combine(Path.GetTempPath(), "temperature-" + Guid.NewGuid().ToString("N") + ".tsf");
             File.WriteAllText(temperature, "IDs:\tT1\r\nDate/Time\tTemperature\r\nM/d/yyyy H:mm\t\u00b0F\r\n1/1/2020 0:00\t32\r\n1/1/2020 1:00\t50\r\n1/1/2020 2:00\t212\r\n", AppHelpers.DefaultEncoding());
@@ -205,9 +234,9 @@ public class GraphTests
             {
                 MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
             }
-            else if (form is FormDisaggregation && form.Visible && !asked)
+            else if (form is FormDisaggregation && form.Visible && form.Tag == null)
             {
-                asked = true;
+                form.Tag = ++asked;
                 var target = (ItemGridControl)typeof(FormDisaggregation).GetField("cmbTarget", Any).GetValue(form);
                 target.ApplyText("R1 (rain.tsf)");
                 var sources = (ThemedListBox)typeof(FormDisaggregation).GetField("lstSource", Any).GetValue(form);
@@ -225,6 +254,9 @@ public class GraphTests
         Assert.Equal(new[] { TimeSpan.FromHours(2), TimeSpan.FromHours(1) }, sparse.Events.Select(e => e.Duration));
         Assert.Equal(new[] { 3f, 4f }, sparse.Events.Select(e => e.PeakIntensity));
         Assert.NotNull(result);
+        Assert.Equal(2, asked);
+        Assert.Equal(1, reports);
+        Assert.True(otherKept);
         TimeSeriesType disaggregated = result.Fns[0].Locations[0];
         Assert.Equal(TimeSpan.FromMinutes(15), disaggregated.Time[1] - disaggregated.Time[0]);
         Assert.Equal(new[] { 0.0, 10.0, 100.0 }, celsius.Select(c => Math.Round(c, 1)));
