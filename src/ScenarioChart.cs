@@ -353,7 +353,9 @@ internal class ScenarioChart : LayerStyle
 				// declare new percentages
                 double num = 100.0;
 
-				for (int j = 0; j < 8; j++)
+				// The first seven scenarios take their own fields; the eighth field is Other, the
+				// remainder, which holds any further scenarios.
+				for (int j = 0; j < 7; j++)
                 {
                     if (j >= this.Scenarios.Count)
                     {

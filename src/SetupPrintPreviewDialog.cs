@@ -43,12 +43,13 @@ public class SetupPrintPreviewDialog : PrintPreviewDialog
         custom_print_button.Click += (s, e) =>
         {
             // Opening a PrintDialog lets the user pick a printer before printing, which the
-            // built-in button does not offer.
+            // built-in button does not offer. Nothing is printed when no document was assigned to
+            // the preview.
             var print_dialog = new PrintDialog();
             print_dialog.Document = Document;
-            if (print_dialog.ShowDialog() == DialogResult.OK)
+            if (print_dialog.ShowDialog() == DialogResult.OK && Document != null)
             {
-                // This is necessary when the document has become nulled, we need to reset it.
+                // The document is taken back from the dialog, carrying the printer settings chosen there.
                 Document = print_dialog.Document;
                 // Mono's preview leaves its preview controller on the document: printing takes a standard one.
                 Document.PrintController = new System.Drawing.Printing.StandardPrintController();

@@ -25,6 +25,7 @@ public class PrintLayoutTests
         bool started = false, styleArmed = false;
         int styleItems = 0;
         FileInfo pdf = null, scriptPdf = null;
+        Exception noDocumentPrint = null;
         string script = "print_" + Guid.NewGuid().ToString("N").Substring(0, 8);
         MainWindow.Run(main =>
         {
@@ -84,7 +85,17 @@ public class PrintLayoutTests
             if (form.Text == "Print" && form.AcceptButton != null) // Mono's print dialog, on the default printer
                 form.BeginInvoke((Action)(() => form.AcceptButton.PerformClick()));
             else if (form is SetupPrintPreviewDialog preview)
-                form.BeginInvoke((Action)(() => { preview.Controls.OfType<ToolStrip>().Single().Items[0].PerformClick(); preview.Close(); }));
+                form.BeginInvoke((Action)(() =>
+                {
+                    ToolStripItem print = preview.Controls.OfType<ToolStrip>().Single().Items[0];
+                    // First with no document in the preview: its print dialog confirmed prints nothing.
+                    var document = preview.Document;
+                    preview.Document = null;
+                    try { print.PerformClick(); } catch (Exception ex) { noDocumentPrint = ex; }
+                    preview.Document = document;
+                    print.PerformClick();
+                    preview.Close();
+                }));
             else if (Find<FormStyleSelector>(form) is FormStyleSelector styles) // the style picker's popup
             {
                 var gallery = (NGalleryPanel)MainWindow.Field(styles, "lstIcons");
@@ -115,6 +126,7 @@ public class PrintLayoutTests
         Assert.True(styleArmed);
         Assert.True(pdf != null, "no PDF in " + folder);
         Assert.True(scriptPdf != null, "no script PDF in " + folder);
+        Assert.Null(noDocumentPrint);
         scriptPdf.Delete();
         // The Letter landscape page at 20 dpi (220 x 170): the map's and legend's frames on its 1-inch margins.
         string image = Path.Combine(Path.GetDirectoryName(inp), "page");
