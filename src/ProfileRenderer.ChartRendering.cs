@@ -159,12 +159,12 @@ public partial class ProfileRenderer
 					if (gclass91_0[prev].MinA > gclass91_0[prev].MinB)
 					{
 						gclass91_0[prev].MinOffset = gclass91_0[prev].MinA;
-						gclass91_0[prev].Slope = gclass91_0[prev].Length;
+						gclass91_0[prev].Slope = gclass91_0[prev].Distance;
 					}
 					else
 					{
 						gclass91_0[prev].MinOffset = gclass91_0[prev].MinB;
-						gclass91_0[prev].Slope = gclass91_0[prev].Distance;
+						gclass91_0[prev].Slope = gclass91_0[prev].Length;
 					}
 					// The smaller Y is the higher invert on screen.
 					if (gclass91_0[prev].TargetY < gclass91_0[prev].OriginY)

@@ -49,6 +49,7 @@ public partial class ProfileRenderer
             }
 
             pen.Color = MainForm.Project.Scenarios[i].TabColor;
+            pen.Width = Host.markerSize;
             if (GetProfile().UseHGLThickLine)
             {
                 pen.Width = Host.markerOffset;

@@ -177,13 +177,13 @@ public partial class ProjectLayerSync
 
 	/// <summary>
 	/// Shrinks the four pollutant-load arrays together so that entry i still refers to the same pollutant in each of
-	/// them. The index range is the same as in RemoveFieldDefinitionAt.
+	/// them. Indices from 0 to Length-1 are removed; any other index leaves the arrays unchanged.
 	/// </summary>
 	private void RemovePollutantDefinitionAt(int index)
 	{
 		try
 		{
-			if (index > 0 && index < this.PollutantLoadDefinitions.Length)
+			if (index >= 0 && index < this.PollutantLoadDefinitions.Length)
 			{
 				int newLength = this.PollutantLoadDefinitions.Length - 1;
 				FieldCatalog.FieldDefinition[] definitions = new FieldCatalog.FieldDefinition[newLength];

@@ -411,6 +411,9 @@ public class ModelJobTests
             main.gclass27_0.ShowLanduseForm("Residential");
             main.gclass27_0.ShowPollutantForm("TSS");
             Assert.True(main.SaveProject());
+            // TSS removed as the pollutant editor removes one: its drain definition, the first, goes with it.
+            main.GetProject().RenamePollutant("TSS", string.Empty, true, false, main.GetProject().Lists[26]);
+            seen.Add("drains " + main.gclass27_0.LidFieldDefinitions.Length);
             // A project with a land use and no pollutant: its land use editor edits it all the same.
             Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
             bare = WriteModel();
@@ -424,7 +427,7 @@ public class ModelJobTests
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Directory.Delete(Path.GetDirectoryName(bare), true);
         Assert.Empty(failures);
-        Assert.Equal(new[] { "SC2 SC2", "IN1 True", "0:00 2:00 | 3.5 4.0 | True", "pattern PAT2", "FormAquifer closed True", "FormLanduse closed True", "FormPollutant closed True", "FormLanduse closed True" }, seen);
+        Assert.Equal(new[] { "SC2 SC2", "IN1 True", "0:00 2:00 | 3.5 4.0 | True", "pattern PAT2", "FormAquifer closed True", "FormLanduse closed True", "FormPollutant closed True", "drains 0", "FormLanduse closed True" }, seen);
         Assert.Matches(@"\nBare\s+7\s+0\s+0\s", savedBare);
         Assert.Matches(@"\nA1\s+0.42\s+0.15\s.*\sPAT1\s", saved);
         Assert.Matches(@"\nResidential\s+7\s+0\s+0\s", saved);

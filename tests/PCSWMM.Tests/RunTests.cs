@@ -154,8 +154,12 @@ public class RunTests
     {
         string folder = NewFolder();
         string input = WriteProject(folder, "results");
+        // C2 leaves J2 0.3 above its invert, so J2's crowns differ: C1's 10.5, C2's 10.8.
+        File.WriteAllText(input, File.ReadAllText(input).Replace("C2 J2 O1 50 0.013 0 0", "C2 J2 O1 50 0.013 0.3 0"));
         string csv = Path.Combine(folder, "graph.csv");
         var attached = new List<bool>();
+        double crown = 0;
+        var legendPixels = new int[3]; // lime, cyan, in between
         int labelStyles = 0;
         string styleCounts = null, frames = null;
         MainWindow.Run(main =>
@@ -180,6 +184,7 @@ public class RunTests
             main.HydraulicPanel.StartRender(true, true, null);
             ProfileRenderer profile = main.HydraulicPanel.GetCurrentProfile();
             attached.AddRange(profile.Nodes.Select(n => n.HasResults).Concat(profile.Conduits.Select(c => c.HasHeadResults)));
+            crown = profile.Sections[1].Slope; // J2's, the elevation of the lower crown its offset takes
             labelStyles = main.HydraulicPanel.GetStyles()?.Length ?? 0; // the label style gallery's, given on opening
             // The gallery as the profile's property grid drops it down: a style added, then deleted.
             var selector = new StyleSelectorForm(null, null, null, 0, false, profile.GetProfile()) { TopLevel = false };
@@ -196,6 +201,30 @@ public class RunTests
             view.gclass93_0 = new SeriesData2 { Timestamps = Enumerable.Range(0, 5).Select(i => t0.AddMinutes(15 * i)).ToArray() };
             frames = string.Join(" ", (int[])MainWindow.Call(view, "MapFrameIndexes", new[] { t0, t0.AddMinutes(30), t0.AddMinutes(60) }, 5));
             view.gclass93_0 = kept;
+            // Two more scenarios shown in the profile's scenario view, and the profile drawn as a
+            // print layout draws it: each scenario's legend line is as thick as the other's.
+            main.gclass1_0.AddScenarioFiles(new[] { WriteProject(folder, "second"), WriteProject(folder, "third") }, false);
+            main.gclass1_0.Scenarios[1].ChangeTabColor(Color.Lime);
+            main.gclass1_0.Scenarios[2].ChangeTabColor(Color.Cyan);
+            main.gclass1_0.Scenarios.ForEach(s => s.ShowHeader = true);
+            view.ToggleMainPanel();
+            view.SaveProfileState();
+            using (var page = new Bitmap(1600, 1000))
+            using (Graphics graphics = Graphics.FromImage(page))
+            {
+                graphics.Clear(Color.White);
+                var printed = new ProfileObject(null, "printed");
+                printed.SetProfileSource(view.GetActivePanel());
+                view.PrintProfile(graphics, printed, new RectangleF(0, 0, 1600, 1000), out string error);
+                Assert.Null(error);
+                for (int y = 0; y < page.Height; y++)
+                    for (int x = 0; x < page.Width; x++)
+                    {
+                        Color pixel = page.GetPixel(x, y);
+                        if (pixel.R < 150 && pixel.G > 200)
+                            legendPixels[pixel.B > 200 ? 1 : pixel.B < 150 ? 0 : 2]++;
+                    }
+            }
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, dialog => KeepRunWindows(dialog) || ((dialog is EditStyle || dialog is FormMessage && Environment.StackTrace.Contains("deleteCommand_Click")) && CommandTests.AcceptLater(dialog)));
         string[] lines = File.ReadAllLines(csv);
@@ -206,6 +235,9 @@ public class RunTests
         Assert.Equal(8, labelStyles); // the built-in ones
         Assert.Equal("9 8", styleCounts); // one added, then deleted
         Assert.Equal("0 0 1 1 2", frames);
+        Assert.Equal(10.5, crown, 3);
+        Assert.InRange(legendPixels[0], 20, 1000);
+        Assert.InRange(legendPixels[1], legendPixels[0] * 2 / 3, legendPixels[0] * 3 / 2);
     }
 
     [Fact]
