@@ -60,10 +60,14 @@ public class ScriptWindowTests
         // Union into the first of two adjacent unit squares (not a new geometry) merges the second in.
         string union = "a = pcpy.Polygon([pcpy.Vertex(0, 0), pcpy.Vertex(0, 1), pcpy.Vertex(1, 1), pcpy.Vertex(1, 0)])\r\n" +
             "a.union(pcpy.Polygon([pcpy.Vertex(1, 0), pcpy.Vertex(1, 1), pcpy.Vertex(2, 1), pcpy.Vertex(2, 0)]), False)\r\nprint('area is', a.Area)\r\n";
+        // A multiplier list with a non-number after numbers is refused whole: an EPANET and a SWMM pattern keep their multipliers.
+        string patterns = "e = pcpy.create_epanet_input('e.inp').add_pattern('P1')\r\ne.Multipliers = [1, 2]\r\ntry:\r\n    e.Multipliers = [3, 'x']\r\nexcept Exception:\r\n    pass\r\n" +
+            "s = pcpy.create_swmm_input('s.inp').add_pattern('P2')\r\ns.Type = 'DAILY'\r\ns.Multipliers = (1, 1, 1, 1, 1, 1, 1)\r\ntry:\r\n    s.Multipliers = (3, 'x', 3, 3, 3, 3, 3)\r\nexcept Exception:\r\n    pass\r\n" +
+            "print('patterns', list(e.Multipliers), list(s.Multipliers))\r\n";
         MainWindow.Run(main =>
         {
             ScriptEditor editor = NewScript(main, inp, out string name);
-            editor.Editor.Text = "# name: " + name + "\r\n# description: Old\r\n# tags: one\r\n" + PyInterpreter.IronPython.ToTagLine() + "print('sum is', 6 * 7)\r\n" + union + "raise ValueError('boom')\r\n";
+            editor.Editor.Text = "# name: " + name + "\r\n# description: Old\r\n# tags: one\r\n" + PyInterpreter.IronPython.ToTagLine() + "print('sum is', 6 * 7)\r\n" + union + patterns + "raise ValueError('boom')\r\n";
             FormScripts scripts = Scripts(main);
             // Properties…: a new description and tags change only those header lines.
             MainWindow.Call(scripts, "undoCommand_Click", null, null);
@@ -89,9 +93,10 @@ public class ScriptWindowTests
         });
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Equal("# name: NAME\n# description: New text\n# tags: alpha, beta\n" + PyInterpreter.IronPython.ToTagLine().Replace("\r", "") +
-            "print('sum is', 6 * 7)\n" + union.Replace("\r", "") + "raise ValueError('boom')\n", header);
+            "print('sum is', 6 * 7)\n" + union.Replace("\r", "") + patterns.Replace("\r", "") + "raise ValueError('boom')\n", header);
         Assert.Contains("sum is 42", output);
         Assert.Contains("area is 2.0", output);
+        Assert.Contains("patterns [1.0, 2.0] ['1', '1', '1', '1', '1', '1', '1']", output);
         Assert.Contains(messages, m => m.Contains("ValueError") && m.Contains("boom"));
     }
 

@@ -38,13 +38,14 @@ namespace PCSWMM.Scripts
         }
         void setData(object data)
         {
-            // The list is cleared before validating, so a non-number partway through leaves only
-            // the values added so far, and no change is flagged.
+            // Every entry is validated before the list is cleared, so a non-number anywhere
+            // leaves the pattern's multipliers as they were.
             List<object> lstPairs = PCSWMMpy.GetArray<object>(data);
+            foreach (object value in lstPairs)
+                PyValidate.CheckNumber(value);
             pattern.Multipliers.Clear();
             for (int i = 0; i < lstPairs.Count; i++)
             {
-                PyValidate.CheckNumber(lstPairs[i]);
                 pattern.Multipliers.Add(lstPairs[i].ToString());
             }
             Changed();

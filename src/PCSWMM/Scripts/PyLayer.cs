@@ -454,7 +454,7 @@ namespace PCSWMM.Scripts {
     public void save() {
       // Only writes when the layer reports unsaved edits.
       if (tgis_LayerVector != null && tgis_LayerVector.MustSave()) {
-        if (mainForm.IsSwmmEngine() || mainForm.IsEpanetEngine()) {
+        if (mainForm != null && (mainForm.IsSwmmEngine() || mainForm.IsEpanetEngine())) {
           // Under the SWMM or EPANET engine, model layers must be saved with the whole project.
           if (tgis_LayerVector is PcswmmVectorLayer)
             throw new Exception("Cannot save system layer '" + tgis_LayerVector.Name + "' without saving the project.");

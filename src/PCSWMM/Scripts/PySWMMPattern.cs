@@ -90,12 +90,13 @@ namespace PCSWMM.Scripts
                 throw new Exception(Type + string.Format(" patterns requires {0} multipliers, but {1} is given.", count, value.Length));
             }
 
+            // Every entry is validated before any is written, so a bad entry part way through
+            // leaves the pattern as it was.
+            foreach (object entry in value)
+                PyValidate.CheckNumber(entry);
+
             for (int i = 0; i < count; i++)
             {
-                // Entries are validated one at a time, so a bad entry part way through leaves the
-                // earlier entries already written and no refresh.
-                PyValidate.CheckNumber(value[i]);
-
                 pattern.Data[i] = value[i].ToString();
             }
 
