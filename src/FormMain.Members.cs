@@ -569,7 +569,7 @@ public partial class FormMain
 		set => textValue3 = value;
 	}
 
-	private string pixelFileFilter;
+	internal string pixelFileFilter;
 
 	internal string LayerFileFilter => OpenFileFilter;
 

@@ -60,10 +60,17 @@ public class ScriptWindowTests
         // Union into the first of two adjacent unit squares (not a new geometry) merges the second in.
         string union = "a = pcpy.Polygon([pcpy.Vertex(0, 0), pcpy.Vertex(0, 1), pcpy.Vertex(1, 1), pcpy.Vertex(1, 0)])\r\n" +
             "a.union(pcpy.Polygon([pcpy.Vertex(1, 0), pcpy.Vertex(1, 1), pcpy.Vertex(2, 1), pcpy.Vertex(2, 0)]), False)\r\nprint('area is', a.Area)\r\n";
+        // A form's open-file box for image layers lists an image file of its folder (the folder Mono's dialogs start in).
+        string picker = "f = pcpy.Form('Pick an image')\r\nf.add_textbox_with_button('Image', 'open', None, 'image_layer')\r\nf.show()\r\n";
+        var listed = new List<string>();
+        int picks = 0;
         MainWindow.Run(main =>
         {
+            string dialogs = (string)typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig").GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static)
+                .Invoke(null, new object[] { "FileDialog", "LastFolder" });
+            File.WriteAllText(Path.Combine(dialogs, "aerial.png"), "");
             ScriptEditor editor = NewScript(main, inp, out string name);
-            editor.Editor.Text = "# name: " + name + "\r\n# description: Old\r\n# tags: one\r\n" + PyInterpreter.IronPython.ToTagLine() + "print('sum is', 6 * 7)\r\n" + union + "raise ValueError('boom')\r\n";
+            editor.Editor.Text = "# name: " + name + "\r\n# description: Old\r\n# tags: one\r\n" + PyInterpreter.IronPython.ToTagLine() + "print('sum is', 6 * 7)\r\n" + union + picker + "raise ValueError('boom')\r\n";
             FormScripts scripts = Scripts(main);
             // Properties…: a new description and tags change only those header lines.
             MainWindow.Call(scripts, "undoCommand_Click", null, null);
@@ -76,6 +83,22 @@ public class ScriptWindowTests
         {
             // The IronPython notice and the script's error box, each closed as read.
             if (form is FormMessage) { messages.Add(MainWindow.Texts(form)); form.Close(); return true; }
+            // The picker's button opens the file box, whose listed files are read before it closes.
+            if (form.Text == "Pick an image" && form.Tag == null)
+            {
+                form.Tag = "picking";
+                CaptionTextBox box = Descendants(form).OfType<CaptionTextBox>().First();
+                HighlightableButton browse = Descendants(form).OfType<HighlightableButton>().First(b => b.Parent == box.Parent && b.Left >= box.Right);
+                form.BeginInvoke(new Action(() => MainWindow.Call(browse, "OnClick", EventArgs.Empty)));
+                return true;
+            }
+            if (form.GetType().FullName.Contains("CommonDialog") && Descendants(form).OfType<ListView>().Any())
+            {
+                listed.AddRange(Descendants(form).OfType<ListView>().SelectMany(v => v.Items.Cast<ListViewItem>()).Select(i => i.Text));
+                return false;
+            }
+            // Left open until its file box has been read (or for five seconds), then closed.
+            if (form.Text == "Pick an image") return picks++ < 25 && listed.Count == 0;
             if (form is FormProperties)
             {
                 if (header != null) return true;
@@ -89,16 +112,18 @@ public class ScriptWindowTests
         });
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Equal("# name: NAME\n# description: New text\n# tags: alpha, beta\n" + PyInterpreter.IronPython.ToTagLine().Replace("\r", "") +
-            "print('sum is', 6 * 7)\n" + union.Replace("\r", "") + "raise ValueError('boom')\n", header);
+            "print('sum is', 6 * 7)\n" + union.Replace("\r", "") + picker.Replace("\r", "") + "raise ValueError('boom')\n", header);
         Assert.Contains("sum is 42", output);
         Assert.Contains("area is 2.0", output);
         Assert.Contains(messages, m => m.Contains("ValueError") && m.Contains("boom"));
+        Assert.Contains("aerial.png", listed);
     }
 
     [Fact]
     public void PackagedScriptProjectImportsBackListedOnce()
     {
         var listed = new List<string>();
+        int closes = 0;
         bool named = false, packing = false;
         string name = "t40_" + Guid.NewGuid().ToString("N").Substring(0, 8);
         string pyi = Path.Combine(Path.GetTempPath(), name + ".pyi");
@@ -115,6 +140,16 @@ public class ScriptWindowTests
             MainWindow.Call(scripts, "newCommand_Click", null, null);
             tree.SelectedNode = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == name);
             MainWindow.Call(scripts, "redoCommand_Click", null, null);
+            // A script of its own: the package command on its editor, with the project's scripts added
+            // from the dialog's explorer, twice (the second time they are listed as saved, with .py).
+            tree.SelectedNode = null;
+            pendingName = name + "s";
+            MainWindow.Call(scripts, "newScriptCommand_Click", null, null);
+            for (int i = 0; i < 30 && scripts.CurrentEditor?.File?.Name != name + "s"; i++) MainWindow.Pump(100);
+            tree.SelectedNode = null;
+            MainWindow.Call(scripts, "redoCommand_Click", null, null);
+            MainWindow.Call(scripts, "redoCommand_Click", null, null);
+            File.Delete(ScriptBase.GetScriptPath(name + "s"));
             // Removed from disk, then imported back from the package by the import command.
             string folder = Path.Combine(ScriptBase.ScriptFolder, name);
             Directory.Delete(folder, true);
@@ -138,7 +173,23 @@ public class ScriptWindowTests
                 form.BeginInvoke(new Action(() => MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty)));
                 return true;
             }
+            if (TakeNewScriptName(form)) return true;
             if (!(form is FormCreatePYI)) return false;
+            if (((FormCreatePYI)form).Project == null)
+            {
+                var explorer = typeof(FormCreatePYI).GetField("codeExplorer", Any).GetValue(form);
+                var files = (TreeView)typeof(CodeExplorer).GetField("treeFiles", Any).GetValue(explorer);
+                TreeNode project = files.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == name);
+                if (!form.Visible || project == null) return true;
+                // Closing keeps the lists (an error box fails the test); a dialog its close left open is emptied and closed.
+                if (form.Tag != null) { ((ThemedListBox)typeof(FormCreatePYI).GetField("lstScripts", Any).GetValue(form)).Items.Clear(); form.BeginInvoke(new Action(form.Close)); return true; }
+                form.Tag = "added";
+                files.SelectedNode = project;
+                MainWindow.Call(form, "btnAddScript_Click", null, EventArgs.Empty);
+                form.BeginInvoke(new Action(form.Close));
+                closes++;
+                return true;
+            }
             if (form.Visible && !packing)
             {
                 packing = true;
@@ -149,6 +200,7 @@ public class ScriptWindowTests
         });
         foreach (string file in new[] { pyi, pyi.Replace(".pyi", "a.py"), pyi.Replace(".pyi", "b.py") }) File.Delete(file);
         Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal(2, closes);
         Assert.Equal(new[] { name + "(__init__," + name + "," + name + "a," + name + "b)" }, listed.Where(n => n.Contains(name) || n.StartsWith("__init__")));
     }
 
@@ -186,6 +238,9 @@ public class ScriptWindowTests
 
     private static Control Output(FormScripts scripts) =>
         ((PanelOutput)typeof(FormScripts).GetField("pnlOutputHeader", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scripts)).Output;
+
+    private static IEnumerable<Control> Descendants(Control control) =>
+        control.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Descendants(child)));
 
     private static T First<T>(Control control) where T : Control
     {

@@ -176,13 +176,12 @@ namespace PCSWMM.Scripts
                 for (int i = 0; i < lstScripts.Items.Count; i++)
                 {
                     string filename = lstScripts.Items[i].Text;
+                    // List entries may lack the extension, e.g. "proj\calc" from a project
+                    // node becomes key "proj\calc.py" with path ScriptFolder\proj\calc.py.
+                    if (!filename.EndsWith(".py"))
+                        filename += ".py";
                     if (!pyProject.PyFiles.ContainsKey( filename))
                     {
-                        // List entries may lack the extension, e.g. "proj\calc" from a project
-                        // node becomes key "proj\calc.py" with path ScriptFolder\proj\calc.py.
-                        if (!filename.EndsWith(".py"))
-                            filename += ".py";
-
                         pyProject.PyFiles.Add( filename, new ScriptFile(System.IO.Path.Combine(ScriptBase.ScriptFolder,  filename), null));
                     }
                 }

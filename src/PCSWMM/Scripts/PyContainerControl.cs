@@ -836,7 +836,7 @@ namespace PCSWMM.Scripts
                         {
                             if (isSave)
                                 return "Windows Bitmap(*.bmp)|*.BMP|JPEG File Interchange Format (*.jpg)|*.JPG|Portable Network Graphic (*.png)|*.PNG|Tag Image File Format (*.tiff)|*.TIF";
-                            return AppHelpers.GetVectorFilter();
+                            return mainForm.pixelFileFilter;
                         }
                     case "vector_layer":
                     case "vector":
