@@ -66,6 +66,8 @@ public class ScriptWindowTests
             "print('patterns', list(e.Multipliers), list(s.Multipliers))\r\n";
         // A form's open-file box for image layers lists an image file of its folder (the folder Mono's dialogs start in).
         string picker = "f = pcpy.Form('Pick an image')\r\nf.add_textbox_with_button('Image', 'open', None, 'image_layer')\r\nf.show()\r\n";
+        // An orifice a script adds between two nodes is exported with its kind's default properties.
+        string exported = Path.Combine(Path.GetDirectoryName(inp), "exported.inp"), orifice = "pcpy.SWMM.add_orifice('OR1', 'J1', 'O1')\r\npcpy.SWMM.export_input_file(r'" + exported + "')\r\n";
         var listed = new List<string>();
         int picks = 0;
         MainWindow.Run(main =>
@@ -74,7 +76,7 @@ public class ScriptWindowTests
                 .Invoke(null, new object[] { "FileDialog", "LastFolder" });
             File.WriteAllText(Path.Combine(dialogs, "aerial.png"), "");
             ScriptEditor editor = NewScript(main, inp, out string name);
-            editor.Editor.Text = "# name: " + name + "\r\n# description: Old\r\n# tags: one\r\n" + PyInterpreter.IronPython.ToTagLine() + "print('sum is', 6 * 7)\r\n" + union + patterns + picker + "raise ValueError('boom')\r\n";
+            editor.Editor.Text = "# name: " + name + "\r\n# description: Old\r\n# tags: one\r\n" + PyInterpreter.IronPython.ToTagLine() + "print('sum is', 6 * 7)\r\n" + union + patterns + picker + orifice + "raise ValueError('boom')\r\n";
             FormScripts scripts = Scripts(main);
             // Properties…: a new description and tags change only those header lines.
             MainWindow.Call(scripts, "undoCommand_Click", null, null);
@@ -82,6 +84,8 @@ public class ScriptWindowTests
             MainWindow.Call(scripts, "runCommand_Click", null, null);
             for (int i = 0; i < 100 && messages.Count < 2; i++) MainWindow.Pump(100);
             output = Output(scripts).Text;
+            exported = File.Exists(exported) ? File.ReadAllText(exported) : null;
+            main.SaveProject(); // saved, else closing asks
             File.Delete(ScriptBase.GetScriptPath(name));
         }, onDialog: form =>
         {
@@ -116,12 +120,13 @@ public class ScriptWindowTests
         });
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Equal("# name: NAME\n# description: New text\n# tags: alpha, beta\n" + PyInterpreter.IronPython.ToTagLine().Replace("\r", "") +
-            "print('sum is', 6 * 7)\n" + union.Replace("\r", "") + patterns.Replace("\r", "") + picker.Replace("\r", "") + "raise ValueError('boom')\n", header);
+            "print('sum is', 6 * 7)\n" + union.Replace("\r", "") + patterns.Replace("\r", "") + picker.Replace("\r", "") + orifice.Replace("\r", "") + "raise ValueError('boom')\n", header);
         Assert.Contains("sum is 42", output);
         Assert.Contains("area is 2.0", output);
         Assert.Contains("patterns [1.0, 2.0] ['1', '1', '1', '1', '1', '1', '1']", output);
         Assert.Contains(messages, m => m.Contains("ValueError") && m.Contains("boom"));
         Assert.Contains("aerial.png", listed);
+        Assert.Matches(@"OR1\s+J1\s+O1\s+SIDE", exported);
     }
 
     [Fact]

@@ -285,6 +285,7 @@ namespace PCSWMM.Scripts
                 }
             }
             node.SetObjType(nodeType);
+            project.ApplyNodeDefaults(node);
             project.AddNode(node);
             this.addEntityToGIS(node, lyrIndex);
             return node;
@@ -294,6 +295,7 @@ namespace PCSWMM.Scripts
             if (project.LinkExists(name)) { throw new Exception(string.Format("Link '{0}' alread exists.", name)); }
             var link = project.CreateObject<T>(linkType, "Link", name);
             link.SetObjType(linkType);
+            project.AddObject(link);
             project.AddLink(link);
             this.addEntityToGIS(link, lyrIndex);
             return link;
@@ -304,6 +306,7 @@ namespace PCSWMM.Scripts
             if (project.LinkExists(name)) { throw new Exception(string.Format("Link '{0}' alread exists.", name)); }
             var link = project.CreateObject<T>(linkType, "Link", name);
             link.SetObjType(linkType);
+            project.AddObject(link);
             // The link is added to the project before its end nodes are set, and is pushed to the
             // GIS only after both are set.
             project.AddLink(link);
