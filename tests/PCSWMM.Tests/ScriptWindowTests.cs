@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using PCSWMM.Scripts;
 using Xunit;
@@ -133,7 +134,8 @@ public class ScriptWindowTests
     public void PackagedScriptProjectImportsBackListedOnce()
     {
         var listed = new List<string>();
-        int closes = 0;
+        int closes = 0, waits = 0;
+        string unlisted = null;
         bool named = false, packing = false;
         string name = "t40_" + Guid.NewGuid().ToString("N").Substring(0, 8);
         string pyi = Path.Combine(Path.GetTempPath(), name + ".pyi");
@@ -155,10 +157,26 @@ public class ScriptWindowTests
             tree.SelectedNode = null;
             pendingName = name + "s";
             MainWindow.Call(scripts, "newScriptCommand_Click", null, null);
-            for (int i = 0; i < 30 && scripts.CurrentEditor?.File?.Name != name + "s"; i++) MainWindow.Pump(100);
+            for (int i = 0; i < 100 && scripts.CurrentEditor?.File?.Name != name + "s"; i++) MainWindow.Pump(100);
+            Assert.Equal(name + "s", scripts.CurrentEditor?.File?.Name);
             tree.SelectedNode = null;
-            MainWindow.Call(scripts, "redoCommand_Click", null, null);
-            MainWindow.Call(scripts, "redoCommand_Click", null, null);
+            // The dialog's explorer fills in after an await, whose rest Mono's WindowsFormsSynchronizationContext
+            // posts to the process's first UI thread (an earlier test's, gone): it is posted to this one, and no
+            // control made meanwhile puts Mono's context back.
+            SynchronizationContext context = SynchronizationContext.Current;
+            bool autoInstall = WindowsFormsSynchronizationContext.AutoInstall;
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            SynchronizationContext.SetSynchronizationContext(new ControlContext(main));
+            try
+            {
+                MainWindow.Call(scripts, "redoCommand_Click", null, null);
+                MainWindow.Call(scripts, "redoCommand_Click", null, null);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+                WindowsFormsSynchronizationContext.AutoInstall = autoInstall;
+            }
             File.Delete(ScriptBase.GetScriptPath(name + "s"));
             // Removed from disk, then imported back from the package by the import command.
             string folder = Path.Combine(ScriptBase.ScriptFolder, name);
@@ -190,7 +208,15 @@ public class ScriptWindowTests
                 var explorer = typeof(FormCreatePYI).GetField("codeExplorer", Any).GetValue(form);
                 var files = (TreeView)typeof(CodeExplorer).GetField("treeFiles", Any).GetValue(explorer);
                 TreeNode project = files.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == name);
-                if (!form.Visible || project == null) return true;
+                // Waited for while its explorer fills in, for at most 15 seconds each; then closed, failing the test.
+                if (!form.Visible || project == null)
+                {
+                    if (unlisted == null && ++waits < 75) return true;
+                    unlisted = unlisted ?? "the package dialog's explorer did not list the project " + name + " within 15 s; it lists: " +
+                        string.Join(", ", files.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                    return false;
+                }
+                waits = 0;
                 // Closing keeps the lists (an error box fails the test); a dialog its close left open is emptied and closed.
                 if (form.Tag != null) { ((ThemedListBox)typeof(FormCreatePYI).GetField("lstScripts", Any).GetValue(form)).Items.Clear(); form.BeginInvoke(new Action(form.Close)); return true; }
                 form.Tag = "added";
@@ -210,6 +236,7 @@ public class ScriptWindowTests
         });
         foreach (string file in new[] { pyi, pyi.Replace(".pyi", "a.py"), pyi.Replace(".pyi", "b.py") }) File.Delete(file);
         Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.True(unlisted == null, unlisted);
         Assert.Equal(2, closes);
         Assert.Equal(new[] { name + "(__init__," + name + "," + name + "a," + name + "b)" }, listed.Where(n => n.Contains(name) || n.StartsWith("__init__")));
     }
@@ -248,6 +275,19 @@ public class ScriptWindowTests
 
     private static Control Output(FormScripts scripts) =>
         ((PanelOutput)typeof(FormScripts).GetField("pnlOutputHeader", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scripts)).Output;
+
+    /// <summary>
+    /// Posts to a control's thread. Mono's WindowsFormsSynchronizationContext posts to the first UI
+    /// thread of the process, which is an earlier test's.
+    /// </summary>
+    private sealed class ControlContext : SynchronizationContext
+    {
+        private readonly Control control;
+
+        internal ControlContext(Control control) { this.control = control; }
+
+        public override void Post(SendOrPostCallback d, object state) => control.BeginInvoke(d, state);
+    }
 
     private static IEnumerable<Control> Descendants(Control control) =>
         control.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Descendants(child)));
