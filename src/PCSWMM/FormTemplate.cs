@@ -406,6 +406,7 @@ using PCSWMM;
 				if (this.printPage != null && !this.printPage.ConfirmClose())
 				{
 					e.Cancel = true;
+					return;
 				}
 				Cursor cursor = this.ScaleCommand.Properties.Tag as Cursor;
 				if (cursor != null)
@@ -423,7 +424,7 @@ using PCSWMM;
 				{
 					this.mainForm.GetRecentFiles().Remove(this.currentTemplateName);
 				}
-				// The gallery order is written even when closing is cancelled above.
+				// The gallery order is written once closing goes ahead.
 				FormTemplate.WriteFileNames(this.fileItems, new Func<string>(this.GetOrderFilePath));
 				List<string> openedPaths = FormTemplate.GetOpenedFilePaths();
 				for (int i = 0; i < openedPaths.Count; i++)

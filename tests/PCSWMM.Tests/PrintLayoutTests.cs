@@ -21,7 +21,7 @@ public class PrintLayoutTests
         string folder = Path.Combine(home, "PDF");
         DateTime start = DateTime.Now.AddSeconds(-1);
         string[] mapPage = null, systemPage = null;
-        string mapSize = null, mapSizeAgain = null;
+        string mapSize = null, mapSizeAgain = null, declined = null;
         bool started = false, styleArmed = false;
         int styleItems = 0;
         FileInfo pdf = null, scriptPdf = null;
@@ -74,6 +74,12 @@ public class PrintLayoutTests
                             MainWindow.Call(layout, "ShowStyleSelector", 0); // and the same style picked again, twice
                             MainWindow.Call(layout, "ShowStyleSelector", 0);
                             styleArmed = ((NCommand)MainWindow.Field(layout, "ReportCommand")).Checked;
+                            // Closing a changed page with its save question closed (declined): the page stays open and in the recent list.
+                            string pageName = (string)MainWindow.Field(layout, "currentTemplateName");
+                            page.MarkDirty();
+                            layout.Close();
+                            declined = layout.Visible + " " + AppContext.MainForm.GetRecentFiles().Contains(pageName);
+                            typeof(PrintPage).GetField("isDirty", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(page, false);
                         }
                         finally { layout.Close(); } // also when the page wasn't made (no printer)
                     }));
@@ -124,6 +130,7 @@ public class PrintLayoutTests
         Assert.Equal(mapSize, mapSizeAgain);
         Assert.Equal(8, styleItems); // each built-in style with its thumbnail, in a shown popup
         Assert.True(styleArmed);
+        Assert.Equal("True True", declined);
         Assert.True(pdf != null, "no PDF in " + folder);
         Assert.True(scriptPdf != null, "no script PDF in " + folder);
         Assert.Null(noDocumentPrint);
