@@ -264,8 +264,8 @@ public partial class ProfileRenderer
             else
             {
                 // Position 0 reaches here only when the line is at or below the first top point,
-                // and reading position - 1 then fails.
-                if (AppHelpers.IntersectSegments(topPoints[position - 1], topPoints[position], start, end, out intersection))
+                // which has no segment before it to cross.
+                if (position > 0 && AppHelpers.IntersectSegments(topPoints[position - 1], topPoints[position], start, end, out intersection))
                 {
                     points.Add(intersection);
                 }
