@@ -1213,7 +1213,9 @@ public class POIControl : MyPopup
 	internal void ReselectPois(List<PoiEntry> pois)
 	{
 		// Selecting rows one by one would raise SelectionChanged for each row. The flag mutes
-		// those events, and a single call at the end refreshes the details once.
+		// those events, and a single call at the end refreshes the details once, unless the
+		// caller had muted them itself.
+		bool callerMuted = suppressSelectionChanged;
 		suppressSelectionChanged = true;
 		grid.ClearSelection();
 		for (int i = 0; i < grid.Rows.Count; i++)
@@ -1228,9 +1230,9 @@ public class POIControl : MyPopup
 				}
 			}
 		}
-		suppressSelectionChanged = false;
-		// This is raised by hand after the flag is cleared. grid_SelectionChanged marks it as a
-		// user change, so unsaved edits can still prompt here.
+		suppressSelectionChanged = callerMuted;
+		// This is raised by hand after the flag is restored. grid_SelectionChanged marks it as a
+		// user change, so unsaved edits can still prompt here; a muted caller gets no call.
 		grid_SelectionChanged(grid, null);
 	}
 
@@ -1610,15 +1612,15 @@ public class POIControl : MyPopup
 				PoiEntry.MediaKind mediaKind;
 				if (selectionFilter == SelectionFilter.Photos)
 				{
-					mediaKind = PoiEntry.MediaKind.Unknown;
+					mediaKind = PoiEntry.MediaKind.Image;
 				}
 				else if (selectionFilter == SelectionFilter.Videos)
 				{
-					mediaKind = PoiEntry.MediaKind.Image;
+					mediaKind = PoiEntry.MediaKind.Video;
 				}
 				else if (selectionFilter == SelectionFilter.Documents)
 				{
-					mediaKind = PoiEntry.MediaKind.Video;
+					mediaKind = PoiEntry.MediaKind.Unknown;
 				}
 				else
 				{

@@ -138,8 +138,9 @@ public class NevronJobTests
     public void NoteAddedToAJunctionIsSaved()
     {
         string inp = MainWindow.WriteInput("nevron-note");
-        string notes = null, kept = null;
-        int added = 0;
+        string notes = null, kept = null, nameKept = null;
+        int added = 0, asked = 0;
+        var listed = new List<string>();
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -161,12 +162,48 @@ public class NevronJobTests
             MainWindow.Call(find, "btnDelete_Click", null, EventArgs.Empty);
             kept = ((TObject)MainWindow.Call(main.NotesPanel, "FindObject", shape)).UserNotes;
             find.Close();
+            // The documentation panel, on a new POI file (as its New command makes one), with an
+            // image, a video and a PDF added: the Photos, Videos and Documents kinds clicked.
+            string folder = Path.GetDirectoryName(inp), db = Path.Combine(folder, "docs.poi");
+            File.CreateText(db).Dispose();
+            main.SetNotes(db);
+            main.Documentation.RefreshAfterOpen();
+            foreach (string name in new[] { "site.jpg", "flow.mp4", "report.pdf" })
+            {
+                File.WriteAllText(Path.Combine(folder, name), "x");
+                MainWindow.Call(main.Documentation, "AddPoiFromFile", Path.Combine(folder, name));
+            }
+            object pois = MainWindow.Field(main.Documentation, "poiControl");
+            var grid = (DataGridView)MainWindow.Field(pois, "grid");
+            var types = (NGalleryPanel)MainWindow.Field(main.Documentation.GetDocumentList(), "lstTypes");
+            foreach (NGalleryItem kind in types.Items.Cast<NGalleryItem>().Take(3).ToList())
+            {
+                types.DeselectAllButOne(kind);
+                kind.Selected = true;
+                listed.Add(string.Join(",", grid.Rows.Cast<DataGridViewRow>().Select(r => ((PoiEntry)r.Cells[0].Value).Name)));
+            }
+            // The listed PDF's name cleared, and Yes to the discard prompt: its save fails.
+            ((Control)MainWindow.Field(pois, "txtName")).Text = "";
+            MainWindow.Call(pois, "ConfirmDiscardChanges");
+            MainWindow.Pump(300);
+            nameKept = ((Control)MainWindow.Field(pois, "txtName")).Text;
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, onDialog: form =>
         {
-            // The delete-all choice: its first command, which deletes the notes.
+            if (form is FormMessage && nameKept == null && listed.Count == 3)
+            {
+                // The discard prompt and the save's message: accepted; a question after them counted and answered No.
+                var no = (Control)MainWindow.Field(form, "btnNo");
+                if (!no.Visible && ((Control)MainWindow.Field(form, "btnCancel")).Visible && form.Tag == null)
+                    asked++;
+                if (form.Tag == null)
+                    form.BeginInvoke((Action)((IButtonControl)(no.Visible || asked == 0 ? form.AcceptButton : form.CancelButton)).PerformClick);
+                form.Tag = "pressed";
+                return true;
+            }
+            // The delete-all choice: its first command, which deletes the notes (not the start's Python install).
             FlowLayoutPanel choices = form.Controls.OfType<FlowLayoutPanel>().FirstOrDefault(p => p.FlowDirection == FlowDirection.TopDown);
-            if (choices != null && choices.Controls.Count > 0)
+            if (choices != null && choices.Controls.Count > 0 && Application.OpenForms.OfType<FormFindNotes>().Any())
             {
                 if (!"pressed".Equals(form.Tag))
                     form.BeginInvoke((Action)((Button)choices.Controls[0]).PerformClick);
@@ -185,6 +222,8 @@ public class NevronJobTests
         Assert.Contains("Inspect the manhole", notes);
         Assert.Contains("Paint the cover", kept);
         Assert.DoesNotContain("Inspect the manhole", kept);
+        Assert.Equal(new[] { "site", "flow", "report" }, listed);
+        Assert.Equal((0, ""), (asked, nameKept));
     }
 
     [Fact]
