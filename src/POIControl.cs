@@ -1232,7 +1232,7 @@ public class POIControl : MyPopup
 		}
 		suppressSelectionChanged = callerMuted;
 		// This is raised by hand after the flag is restored. grid_SelectionChanged marks it as a
-		// user change, so unsaved edits can still prompt here; a muted caller gets no call.
+		// user change, so unsaved edits can still prompt here, unless the caller had muted it.
 		grid_SelectionChanged(grid, null);
 	}
 
