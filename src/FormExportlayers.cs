@@ -460,13 +460,14 @@ public class FormExportLayers : MyPopup
 
     private void chkSelectAllLayers_CheckedChanged(object sender, EventArgs e)
     {
-        CheckAllLayers(chkSelectAllLayers.Checked);
-        // Unchecking select all clears every item. Checking it clears the other two modes.
+        // Unchecking select all clears every item. Checking it clears the other two modes first,
+        // since unchecking system layers clears every item.
         if (chkSelectAllLayers.Checked)
         {
             chkAllSysemLayers.Checked = false;
             chkCurrentLayer.Checked = false;
         }
+        CheckAllLayers(chkSelectAllLayers.Checked);
     }
 
     private void CheckAllLayers(bool check)

@@ -644,7 +644,7 @@ public class FormFloodTransect : HelpAwareForm
         if (!this.ValidateInput(false))
         {
             // Spacing is stored even when validation fails.
-            this.formMain.GetTransectManager().SpacingValue = Convert.ToDouble(this.txtStations.Text);
+            this.formMain.GetTransectManager().SpacingValue = AppHelpers.ParseDoubleOrZero(this.txtStations.Text);
             return;
         }
         try
@@ -671,13 +671,13 @@ public class FormFloodTransect : HelpAwareForm
         this.formMain.GetTransectManager().SwmmTransectLayerName = this.cmbTransect.Text;
         this.formMain.GetTransectManager().DemLayerName = this.cmbDEM.Text;
         this.formMain.GetTransectManager().CenterLineLayerName = this.cmbCenterLine.Text;
-        this.formMain.GetTransectManager().IntervalValue = Convert.ToDouble(this.txtTransectInterval.Text);
-        this.formMain.GetTransectManager().LengthValue = Convert.ToDouble(this.txtMaxTransectLength.Text);
-        this.formMain.GetTransectManager().MinLengthValue = Convert.ToDouble(this.txtMinTransectLength.Text);
-        this.formMain.GetTransectManager().SpacingValue = Convert.ToDouble(this.txtStations.Text);
+        this.formMain.GetTransectManager().IntervalValue = AppHelpers.ParseDoubleOrZero(this.txtTransectInterval.Text);
+        this.formMain.GetTransectManager().LengthValue = AppHelpers.ParseDoubleOrZero(this.txtMaxTransectLength.Text);
+        this.formMain.GetTransectManager().MinLengthValue = AppHelpers.ParseDoubleOrZero(this.txtMinTransectLength.Text);
+        this.formMain.GetTransectManager().SpacingValue = AppHelpers.ParseDoubleOrZero(this.txtStations.Text);
         this.formMain.GetTransectManager().ArcDirection = this.cmbAutoLength.SelectedIndex();
         this.formMain.GetTransectManager().ApplyToSelection = this.chkKeepInvalidLines.Checked;
-        this.formMain.GetTransectManager().FixedDepth = Convert.ToDouble(this.txtFixedDepth.Text);
+        this.formMain.GetTransectManager().FixedDepth = AppHelpers.ParseDoubleOrZero(this.txtFixedDepth.Text);
         this.formMain.GetTransectManager().FilterCount = this.cmbUseFilter.SelectedIndex();
     }
 
@@ -1791,7 +1791,7 @@ public class FormFloodTransect : HelpAwareForm
             this.formMain.GetRealtimeRunManager().ShowHelp();
             return false;
         }
-        double spacing = Convert.ToDouble(this.txtStations.Text);
+        double spacing = AppHelpers.ParseDoubleOrZero(this.txtStations.Text);
         if (spacing <= 0.0)
         {
             this.tabControl.SelectedTab = this.ntpFlood;

@@ -183,7 +183,12 @@ public class FormPolygon2Raster : HelpAwareForm
 		// snap layer.
 		cmbSnapLayer.Items.Add(FormMain.InfoCaption());
 		ViewerExtensions.CopyFileLayerNames(cmbSnapLayer, AppContext.MainForm.tgis_ViewerWnd_0);
-		cmbSnapLayer.SelectedIndex = FormPolygon2Raster.lastSnapLayerIndex;
+		// The stored snap index is set only when the list still holds it; a raster removed since
+		// leaves it shorter.
+		if (FormPolygon2Raster.lastSnapLayerIndex < cmbSnapLayer.Items.Count)
+		{
+			cmbSnapLayer.SelectedIndex = FormPolygon2Raster.lastSnapLayerIndex;
+		}
 		setOperationCommands.SetCommandsEnabled(cmbSnapLayer.SelectedIndex > 0);
 		// 0 selects the snap raster extent, 1 the overlap, and anything else the union. These
 		// codes must match those written in SaveSettings.

@@ -268,12 +268,14 @@ public class GisShapeTests
     public void FloodAnalysisIsBackWithItsTransectLayerWhenTheProjectIsReopened()
     {
         string inp = WriteModel(out string folder);
-        string seen = null, maps = null, other = null, arm = null;
+        string seen = null, maps = null, other = null, arm = null, createError = "not run";
         bool shown = false;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
             MainWindow.Pump(300);
+            // The transect tool's Create with the length box cleared is refused with a message, no error.
+            main.RunTool(TToolsType.FloodTransect);
             var transects = new TGIS_LayerVector { Path = Path.Combine(folder, "transects.shp"), Name = "transects" };
             Assert.True(main.ImportLayerFile(transects, transects.Path, TGIS_ShapeType.Arc, true, true));
             // File > Flood analysis: its dialog turns the analysis on with the transect layer.
@@ -316,6 +318,24 @@ public class GisShapeTests
             // The question to add the transect fields to the layer: Yes.
             if (dialog is FormMessage && Environment.StackTrace.Contains("AddMissingFieldsWithPrompt"))
                 return AcceptLater(dialog);
+            if (dialog is FormMessage && Environment.StackTrace.Contains("ValidateInput"))
+                return AcceptLater(dialog);
+            if (dialog is FormFloodTransect tool)
+            {
+                if (tool.Tag != null) return true;
+                tool.Tag = tool;
+                var length = Field<Control>(tool, "txtMaxTransectLength");
+                string kept = length.Text;
+                length.Text = "";
+                tool.BeginInvoke(new Action(() =>
+                {
+                    try { MainWindow.Call(tool, "btnCreate_Click", null, EventArgs.Empty); createError = null; }
+                    catch (Exception e) { createError = e.Message; }
+                    length.Text = kept;
+                    tool.Close();
+                }));
+                return true;
+            }
             // The question to turn ARM on for the conversion: its first choice.
             if (dialog.GetType() == typeof(Form))
             {
@@ -336,6 +356,7 @@ public class GisShapeTests
         });
         Directory.Delete(folder, true);
         Directory.Delete(other, true);
+        Assert.Null(createError);
         Assert.Equal("True transects True", seen);
         Assert.Equal("North South East|", maps);
         Assert.Equal("S1 S2", arm);

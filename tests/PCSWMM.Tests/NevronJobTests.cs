@@ -193,7 +193,7 @@ public class NevronJobTests
         string inp = MainWindow.WriteInput("nevron-export");
         string folder = Path.Combine(Path.GetDirectoryName(inp), "exported");
         Directory.CreateDirectory(folder);
-        bool filled = false;
+        bool filled = false, allTicked = false;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -207,6 +207,11 @@ public class NevronJobTests
                 return export != null;
             filled = true;
             var layers = ((NListBox)MainWindow.Field(export, "lstLayers")).Items;
+            // Select all ticked while System layers is ticked leaves every layer ticked.
+            ((CheckBox)MainWindow.Field(export, "chkAllSysemLayers")).Checked = true;
+            ((CheckBox)MainWindow.Field(export, "chkSelectAllLayers")).Checked = true;
+            allTicked = layers.Count > 0 && Enumerable.Range(0, layers.Count).All(i => layers[i].Checked);
+            ((CheckBox)MainWindow.Field(export, "chkSelectAllLayers")).Checked = false;
             for (int i = 0; i < layers.Count; i++)
                 layers[i].Checked = layers[i].Text == "Junctions" || layers[i].Text == "Conduits";
             ((Control)MainWindow.Field(export, "txtFolder")).Text = folder;
@@ -215,6 +220,7 @@ public class NevronJobTests
         });
         string[] written = Directory.GetFiles(folder).Select(f => Path.GetFileName(f).Split('.')[0]).Distinct().OrderBy(n => n).ToArray();
         Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.True(allTicked);
         Assert.Equal(new[] { "Conduits", "Junctions" }, written);
     }
 }

@@ -99,16 +99,32 @@ public class ToolTests
     public void PolygonToRasterOpensTheFirstTime()
     {
         string inp = MainWindow.WriteInput("polygon");
-        bool opened = false;
+        string asc = Path.Combine(Path.GetDirectoryName(inp), "ground.asc");
+        File.WriteAllText(asc, "ncols 2\nnrows 2\nxllcorner 0\nyllcorner 0\ncellsize 50\nNODATA_value -9999\n1 2\n3 4\n");
+        int opened = 0;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
             MainWindow.Pump(300);
             main.RunTool(TToolsType.Polygon2DEM);
+            // A snap raster picked, then removed from the map: the tool opens again.
+            main.AddLayerFromPath(asc, true);
+            main.RunTool(TToolsType.Polygon2DEM);
+            main.DeleteLayerByName("ground");
+            main.RunTool(TToolsType.Polygon2DEM);
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, null, form => { opened |= form is FormPolygon2Raster; return false; });
+        }, null, form =>
+        {
+            if (form is FormPolygon2Raster tool)
+            {
+                opened++;
+                var snap = (ComboBox)MainWindow.Field(tool, "cmbSnapLayer");
+                snap.SelectedIndex = snap.Items.Count - 1;
+            }
+            return false;
+        });
         Directory.Delete(Path.GetDirectoryName(inp), true);
-        Assert.True(opened);
+        Assert.Equal(3, opened);
     }
 
     [Fact]
