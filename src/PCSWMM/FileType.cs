@@ -2476,8 +2476,17 @@ namespace PCSWMM
                 if (!hasUnits)
                 {
                     FormInput input = new FormInput(formMain, Localizer2.GetLocalizedString("6341"), Localizer2.GetLocalizedString("6342") + "\r\n\r\n" + Path.GetFileName(path) + "\r\n\r\n" + Localizer2.GetLocalizedString("3191") + AppConstants.ColonSeparator()) { AllowEmpty = false };
-                    input.ShowDialog();
+                    DialogResult answer = input.ShowDialog();
                     input.Dispose();
+                    // A cancelled prompt leaves the file as it is and loads nothing.
+                    if (answer != DialogResult.OK)
+                    {
+                        if (formMain != null)
+                        {
+                            formMain.CloseBar();
+                        }
+                        return false;
+                    }
                     fn.DataUnits = input.InputText;
 
                     reader.Close();

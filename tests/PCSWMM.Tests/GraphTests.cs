@@ -192,6 +192,8 @@ public class GraphTests
         Form other = null;
         float[] celsius = null;
         DisaggregationEngine.TimeSeriesSummary sparse = null;
+        string cancelled = null;
+        int prompts = 0;
         MainWindow.Run(main =>
         {
             GigaChart graph = OpenRainfall(main, "R1");
@@ -228,6 +230,13 @@ public class GraphTests
             MainWindow.Call(graph.editControl, "ApplySeriesChanges", new List<TimeSeriesType> { t1 }, false);
             celsius = t1.Value.ToArray();
             File.Delete(temperature);
+
+            // A rainfall text file with no units header, its units prompt cancelled, is left as it was and not loaded.
+            string rainfall = Path.Combine(Path.GetTempPath(), "rainfall-" + Guid.NewGuid().ToString("N") + ".dat");
+            File.WriteAllText(rainfall, "STA 2020 1 1 0 0 1.5\r\nSTA 2020 1 1 1 0 2.5\r\n");
+            graph.OpenFilePaths(new List<string> { rainfall }, false);
+            cancelled = prompts + " " + File.ReadAllText(rainfall) + main.GetContext().Files.Count(f => f.FilePath != null && f.FilePath.EndsWith(Path.GetFileName(rainfall)));
+            File.Delete(rainfall);
         }, onDialog: form =>
         {
             if (form is FormSelectEvents)
@@ -242,6 +251,11 @@ public class GraphTests
                 var sources = (ThemedListBox)typeof(FormDisaggregation).GetField("lstSource", Any).GetValue(form);
                 sources.Items.Add(new NListBoxItem { Text = "S1 (rain.tsf)" });
                 MainWindow.Call(form, "btnDisaggregation_Click", null, EventArgs.Empty);
+            }
+            else if (form is FormInput)
+            {
+                prompts++;
+                form.Close();
             }
             else return Passing(form);
             return true;
@@ -260,6 +274,7 @@ public class GraphTests
         TimeSeriesType disaggregated = result.Fns[0].Locations[0];
         Assert.Equal(TimeSpan.FromMinutes(15), disaggregated.Time[1] - disaggregated.Time[0]);
         Assert.Equal(new[] { 0.0, 10.0, 100.0 }, celsius.Select(c => Math.Round(c, 1)));
+        Assert.Equal("1 STA 2020 1 1 0 0 1.5\r\nSTA 2020 1 1 1 0 2.5\r\n0", cancelled);
     }
 
     [Fact]
