@@ -2423,8 +2423,9 @@ public class ProjectInputReader : InpReaderBase
         string date = "";
         string time = date;
         string value = date;
-        // Fields are read in a cycle of date, time, value. With exactly three fields there is no
-        // date: the line is ID, time, value. Only the last triple read on a line is added.
+        // Fields are read in a cycle of date, time, value, and each triple read is added. Only a
+        // line with an odd number of fields after the ID starts with a date: ID, time, value (and
+        // more time, value pairs) has none.
         while (field < this.lineFieldCount)
         {
             switch (slot)
@@ -2435,7 +2436,7 @@ public class ProjectInputReader : InpReaderBase
                         {
                             // The date slot is filled only from the first field positions; later
                             // cycles keep the earlier date.
-                            if (this.lineFields.Count != 3 && field <= 3)
+                            if (this.lineFields.Count % 2 == 0 && field <= 3)
                             {
                                 date = this.lineFields[field];
                                 field++;
@@ -2460,13 +2461,15 @@ public class ProjectInputReader : InpReaderBase
                     }
                     break;
                 case 3:
-                    // A value that is not a number rejects the whole line; nothing from it is
-                    // added.
+                    // A value that is not a number rejects the rest of the line.
                     if (!AppHelpers.TryParseDouble(this.lineFields[field], out double number))
                     {
                         return this.AddError(1, "");
                     }
                     value = this.lineFields[field];
+                    ttimeseries.Dates.Add(date);
+                    ttimeseries.Times.Add(time);
+                    ttimeseries.Values.Add(value);
                     num = 0;
                     slot = 1;
                     field++;
@@ -2477,12 +2480,6 @@ public class ProjectInputReader : InpReaderBase
         if (num == -1)
         {
             num = this.AddError(1, "");
-        }
-        else
-        {
-            ttimeseries.Dates.Add(date);
-            ttimeseries.Times.Add(time);
-            ttimeseries.Values.Add(value);
         }
         return num;
     }

@@ -130,6 +130,15 @@ O1  50  21
             finally { CultureInfo.CurrentCulture = culture; CultureInfo.DefaultThreadCurrentCulture = null; }
             var removals = Sections(File.ReadAllLines(german))["[LID_CONTROLS]"].Single(row => row.Count > 1 && row[1] == "REMOVALS");
             Assert.Equal(new[] { "BC1", "REMOVALS", "TSS", "85.5" }, removals);
+
+            // Time series lines of several time/value pairs, after a date or with none, keep every pair.
+            File.WriteAllText(source, Model.Replace("TS1  01/01/2020  02:00  3", "TS1  01/01/2020  02:00  3  03:00  4\nTS2  0:00 1  1:00 2"));
+            reader = new ProjectInputReader(main);
+            Assert.True(reader.LoadFile(source, errors), errors.ToString());
+            var ts1 = (PCSWMM.TTimeseries)reader.Project().Lists[22]["TS1"];
+            var ts2 = (PCSWMM.TTimeseries)reader.Project().Lists[22]["TS2"];
+            Assert.Equal("0 12.5 3 4 | 01/01/2020 03:00", string.Join(" ", ts1.Values) + " | " + ts1.Dates[3] + " " + ts1.Times[3]);
+            Assert.Equal("1 2 | 0:00 1:00 | ", string.Join(" ", ts2.Values) + " | " + string.Join(" ", ts2.Times) + " | " + string.Join("", ts2.Dates));
         }
         finally
         {
