@@ -102,6 +102,10 @@ internal class StartupArguments
                             Console.WriteLine("\r\nSimulation complete");
                         }
                         SetDone(false);
+                        if (owner.consoleAttached)
+                        {
+                            NativeMethods.FreeConsole();
+                        }
                     });
                     break;
                 case CommandKind.Exit:
@@ -415,8 +419,9 @@ internal class StartupArguments
         }
         finally
         {
-            // The console is freed even if a command throws.
-            if (consoleAttached)
+            // The console is freed even if a command throws; a run still in progress frees it when
+            // it completes, so its output and completion message still reach the console.
+            if (consoleAttached && (runCommand == null || !runCommand.IsDone()))
             {
                 NativeMethods.FreeConsole();
             }
