@@ -104,8 +104,8 @@ internal class WebTileLayerInfo
         layerWebTiles.Path = Source;
         layerWebTiles.Name = LayerName;
         // Transparency is set only for opacities strictly between 0 and 100, so the default of 100
-        // leaves the layer's own setting untouched. A custom description also suppresses it.
-        if (!UseCustomDescription && Opacity > 0 && Opacity < 100)
+        // leaves the layer's own setting untouched.
+        if (Opacity > 0 && Opacity < 100)
             layerWebTiles.Transparency = Opacity;
         return layerWebTiles;
     }
