@@ -81,11 +81,11 @@ internal class ColorListParser : TGIS_Object
 	}
 
 	/// <summary>
-	/// Rebuilds the packed value from the A, R, G and B components, alpha in the top byte.
+	/// Rebuilds the packed value with the red and blue components swapped, alpha in the top byte.
 	/// </summary>
 	internal static void PackArgb(ref ColorBox colorBox)
 	{
-		colorBox.Value.ARGB = (uint)((colorBox.Value.A << 24) | (colorBox.Value.R << 16) | (colorBox.Value.G << 8) | colorBox.Value.B);
+		colorBox.Value.ARGB = (uint)((colorBox.Value.A << 24) | (colorBox.Value.B << 16) | (colorBox.Value.G << 8) | colorBox.Value.R);
 	}
 
 	internal struct ColorBox
