@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
@@ -105,8 +106,8 @@ public partial class RunoffSettings : ArmLayerController, ILayerPainter
 		{
 			return;
 		}
-		// Each raingage's stored value is "startOA,duration", matching what WriteSettings writes.
-		// Entries without exactly two parts are ignored.
+		// Each raingage's stored value is "startOA,duration" with decimal points, matching what
+		// WriteSettings writes. Entries without exactly two parts are ignored.
 		foreach (TRaingage raingage in project.Lists[2].Values)
 		{
 			string text = readRaingage(raingage.ID, string.Empty);
@@ -115,10 +116,11 @@ public partial class RunoffSettings : ArmLayerController, ILayerPainter
 				string[] parts = text.Split(separators);
 				if (parts.Length == 2)
 				{
-					value = AppHelpers.ParseDoubleOrZero(parts[0]);
+					double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 					// StartTime round-trips through an OLE Automation date double.
 					raingage.StartTime = DateTime.FromOADate(value);
-					raingage.Duration = AppHelpers.ParseDoubleOrZero(parts[1]);
+					double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+					raingage.Duration = value;
 				}
 			}
 		}
@@ -270,7 +272,7 @@ public partial class RunoffSettings : ArmLayerController, ILayerPainter
 				{
 					// Only gages with a positive duration are saved, and only when the
 					// registration check has passed.
-					projectFile.AddRecord(section, raingage.ID, string.Format("{0},{1}", raingage.StartTime.ToOADate(), raingage.Duration));
+					projectFile.AddRecord(section, raingage.ID, string.Format(CultureInfo.InvariantCulture, "{0},{1}", raingage.StartTime.ToOADate(), raingage.Duration));
 				}
 			}
 		}

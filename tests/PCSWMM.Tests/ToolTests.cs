@@ -54,9 +54,11 @@ public class ToolTests
     public void RunoffModuleSavesItsFactorsAndThisMachinesInflowPath()
     {
         string inp = MainWindow.WriteInput("runoff");
+        File.AppendAllText(inp, "\r\n[RAINGAGES]\r\nG1 INTENSITY 0:15 1.0 TIMESERIES TS1\r\n\r\n[TIMESERIES]\r\nTS1 0:00 1.0\r\n");
         string folder = Path.GetDirectoryName(inp);
         string[] inflows = null;
         double[] factors = null, kept = null;
+        TRaingage gage = null;
         int opened = 0;
         AfterLicenceCheck(() => MainWindow.Run(main =>
         {
@@ -64,11 +66,20 @@ public class ToolTests
             MainWindow.Pump(300);
             main.RunRunoff();
             inflows = main.GetProject().IfaceFiles.ToArray();
+            // The gage's start and duration (as its table sets them) saved and read back under a decimal-comma culture.
+            gage = (TRaingage)main.GetProject().Lists[2].Values.First();
+            gage.StartTime = new DateTime(2024, 5, 1, 12, 0, 0);
+            gage.Duration = 1.5;
+            typeof(FormMain).GetField("ForceSave", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(main, true);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             Assert.True(main.SaveProject());
             Assert.True(main.CloseProjectInternal(false, false, false, false, true, null));
             main.OpenProject(inp);
             MainWindow.Pump(300);
             factors = new[] { main.GetRunoffSettings().GetOpacity(), main.GetRunoffSettings().GetScale() };
+            gage = (TRaingage)main.GetProject().Lists[2].Values.First();
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             main.RunRunoff();
             kept = new[] { main.GetRunoffSettings().GetOpacity(), main.GetRunoffSettings().GetScale() };
             main.CloseProjectInternal(false, false, false, false, true, null);
@@ -93,6 +104,7 @@ public class ToolTests
         Assert.Equal(new[] { "USE INFLOWS \"" + Path.Combine(folder, "runoff.arm.txt") + "\"" }, inflows);
         Assert.Equal(new[] { 0.65, 0.7 }, factors);
         Assert.Equal(factors, kept);
+        Assert.Equal((new DateTime(2024, 5, 1, 12, 0, 0), 1.5), (gage.StartTime, gage.Duration));
     }
 
     [Fact]
