@@ -638,15 +638,12 @@ public class FormImportRadarFiles : Form
 
     /// <summary>
     /// Runs on the UI thread after DoWork ends, whether finished, cancelled or failed; the wait
-    /// display is hidden only for the repository source, matching where it was shown on Stop.
+    /// display is hidden for every source, matching where it was shown on Stop.
     /// </summary>
     private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
         btnImport.Text = importText;
-        if (optRepository.Checked)
-        {
-            formMain.HideRadarWait();
-        }
+        formMain.HideRadarWait();
         // The project table is reloaded after every run, including a cancelled one, so partially
         // imported data becomes visible.
         formMain.ProjectCtrl.FillFileTable(formMain.radarDataManager.LoadTable(), true);

@@ -149,6 +149,7 @@ internal class RadarStation
 			GridHelper.ShapeEntry entry = shapes[index];
 			entry.isVisible = false;
 			entry.isSelected = false;
+			entry.brush = default(System.Runtime.InteropServices.HandleRef);
 			// Cells below 0.01 are left hidden, so near-zero rainfall is not shaded.
 			if (values[entry.cell] >= 0.01f)
 			{

@@ -20,7 +20,10 @@ public class RadarProjectTests
         File.WriteAllText(rap, "[General]\r\nRadar Type=NEXRAD\r\n\r\n[Download]\r\nLocation=" + Path.Combine(folder, "data") +
             "\r\nState=New York\r\nStation=kbuf\r\n\r\n[Visualize]\r\nAnimate Product=Digital instantaneous precipitation rate\r\n");
         string inp = MainWindow.WriteInput("radar-after");
-        bool newOptions = false, galleryAfterInput = false, radarPanelAfterInput = true, batchStarted = false;
+        bool newOptions = false, galleryAfterInput = false, radarPanelAfterInput = true, batchStarted = false, stoppedBusy = false, waitAfterStop = true;
+        int[] kmlStyles = null;
+        string junk = Directory.CreateDirectory(Path.Combine(folder, "junk")).FullName;
+        for (int i = 0; i < 10000; i++) File.WriteAllText(Path.Combine(junk, "KBUFN1P" + i + ".dat"), "not radar");
         string batchLog = null;
         var messages = new List<string>();
         var imports = new List<string>();
@@ -43,6 +46,24 @@ public class RadarProjectTests
                 Assert.True(main.CloseProjectInternal(false, false, true, true, false, rap));
                 main.OpenProject(rap);
                 MainWindow.Pump(300);
+                // A radar cell coloured and then dry gives no KML style any more.
+                var cells = new TatukGIS.NDK.TGIS_LayerVector { DefaultShapeType = TatukGIS.NDK.TGIS_ShapeType.Polygon };
+                var cell = cells.CreateShape(TatukGIS.NDK.TGIS_ShapeType.Polygon);
+                cell.AddPart();
+                foreach (var (x, y) in new[] { (10, 10), (300, 10), (300, 300), (10, 300) })
+                    cell.AddPoint(main.tgis_ViewerWnd_0.ScreenToMap(new System.Drawing.Point(x, y)));
+                var station = new RadarStation();
+                station.AddShape(cell, 0);
+                var brushes = new BrushCache();
+                brushes.Build(255, main.radarDataManager.RainfallStyle, false);
+                kmlStyles = new[] { 5f, 0f }.Select(rain =>
+                {
+                    station.values = new[] { rain };
+                    station.SelectShapes(cells, brushes);
+                    var styles = new Dictionary<long, KmlExporter.ShapeStyle>();
+                    station.FillBrushMap(styles, cells.Params);
+                    return styles.Count;
+                }).ToArray();
                 import.PerformClick();
                 // Two saved events run as a batch (the date picker's batch dialog), cancelled while it runs.
                 for (int i = 1; i <= 2; i++)
@@ -92,7 +113,28 @@ public class RadarProjectTests
                 return false;
             }
             if (form is FormImportRadarFiles)
+            {
+                if (form.Tag != null) return true;
+                form.Tag = "stop";
                 imports.Add(((Control)MainWindow.Field(form, "txtDst")).Text);
+                // A folder import stopped while it runs hides the wait display shown on Stop once it ends.
+                form.BeginInvoke(new Action(() =>
+                {
+                    ((RadioButton)MainWindow.Field(form, "optFolder")).Checked = true;
+                    ((Control)MainWindow.Field(form, "txtFolder")).Text = junk;
+                    var worker = (System.ComponentModel.BackgroundWorker)MainWindow.Field(form, "backgroundWorker");
+                    var progress = (NStatusBarPanel)MainWindow.Field(AppContext.MainForm, "staRadarProgress");
+                    MainWindow.Call(form, "btnImport_Click", null, EventArgs.Empty);
+                    while (worker.IsBusy && progress.Control == null) MainWindow.Pump(5);
+                    stoppedBusy = worker.IsBusy;
+                    if (stoppedBusy) MainWindow.Call(form, "btnImport_Click", null, EventArgs.Empty); // Stop
+                    while (worker.IsBusy) MainWindow.Pump(5);
+                    MainWindow.Pump(300);
+                    waitAfterStop = AppContext.MainForm.staRadarWait.Control != null;
+                    form.Close();
+                }));
+                return true;
+            }
             else if (form is FormMessage)
                 messages.Add(MainWindow.Texts(form));
             else
@@ -105,6 +147,9 @@ public class RadarProjectTests
         Assert.Equal(2, messages.Count);
         Assert.DoesNotContain(messages, m => m.Contains("Error occurred"));
         Assert.Equal(new[] { Path.Combine(folder, "data") }, imports);
+        Assert.True(stoppedBusy);
+        Assert.False(waitAfterStop);
+        Assert.Equal(new[] { 1, 0 }, kmlStyles);
         Assert.True(galleryAfterInput);
         Assert.False(radarPanelAfterInput);
         Directory.Delete(folder, true);
