@@ -361,12 +361,13 @@ public class BiasSettings
 			radarFunction = formMain.radarDataManager.ExportFileType.Fns[0];
 			for (int i = 0; i < formMain.radarDataManager.RadarRecords.Count; i++)
 			{
-				// If the cell has no entry, TryGetValue leaves index at 0, so the first entry's
-				// series is used.
-				usedCells.TryGetValue(formMain.radarDataManager.RadarRecords[i].LastShapeId, out index);
-				TimeSeriesType source = usedEntries[index].Series;
-				series = radarFunction.Locations[formMain.radarDataManager.RadarRecords[i].Row];
-				series.CopyDataFrom(source);
+				// A record whose cell has no entry gets no series copied.
+				if (usedCells.TryGetValue(formMain.radarDataManager.RadarRecords[i].LastShapeId, out index))
+				{
+					TimeSeriesType source = usedEntries[index].Series;
+					series = radarFunction.Locations[formMain.radarDataManager.RadarRecords[i].Row];
+					series.CopyDataFrom(source);
+				}
 			}
 		}
 		for (int i = 0; i < areas.Count; i++)
@@ -439,10 +440,8 @@ public class BiasSettings
 					double sum = 0.0;
 					for (int j = 0; j < areas[i].Parts.Count; j++)
 					{
-						// A part whose cell has no entry also falls back to index 0 here, as
-						// TryGetValue leaves index at 0.
-						usedCells.TryGetValue(areas[i].Parts[j].ShapeUid, out index);
-						TimeSeriesType gage = usedEntries[index].Series;
+						// A part whose cell has no entry adds no rainfall.
+						TimeSeriesType gage = usedCells.TryGetValue(areas[i].Parts[j].ShapeUid, out index) ? usedEntries[index].Series : null;
 						if (gage != null && gage.Value != null)
 						{
 							sum += areas[i].Parts[j].Share * gage.Value[t];
