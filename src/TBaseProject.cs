@@ -1772,8 +1772,10 @@ namespace PCSWMM
 				foreach (TObject item in Lists[linkList].Values)
 				{
 					if (!(item is TLink link)) continue;
-					if (link.Node1 != null && renames.TryGetTranslation(link.Node1, out string node1)) link.Node1 = node1;
-					if (link.Node2 != null && renames.TryGetTranslation(link.Node2, out string node2)) link.Node2 = node2;
+					// An end already moved to its node's new name (which a later node may have given
+					// up, as J1 to J2 while J2 becomes J3) names a node and is left as it is.
+					if (link.Node1 != null && FindNode(link.Node1) == null && renames.TryGetTranslation(link.Node1, out string node1)) link.Node1 = node1;
+					if (link.Node2 != null && FindNode(link.Node2) == null && renames.TryGetTranslation(link.Node2, out string node2)) link.Node2 = node2;
 				}
 			}
 			foreach (TMapLabel label in Labels)

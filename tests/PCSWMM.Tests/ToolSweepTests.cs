@@ -89,7 +89,8 @@ public class ToolSweepTests
 
     /// <summary>
     /// On C1 J1→J2 and C2 J2→O1: set surcharge elevation with no user field on the junctions refuses (the inflow fields
-    /// are model fields), and with one offers and writes only it; find and replace sets Roughness (a field whose caption
+    /// are model fields), and with one offers and writes only it; find and replace renumbers the junctions up (J1 to J2
+    /// while J2 becomes J3) and back, C1 between them each time; find and replace sets Roughness (a field whose caption
     /// text is absent); simplify merges the two conduits in series into C1 J1→O1 and removes J2; then find and replace's
     /// Auto-expression makes Roughness [Length] / 1000 (through the field's expression editor), 0.09 as saved; set slope
     /// to 3 % with rims kept raises J1 and saves depth = rim 12 − new invert, asking nothing (Depth is the typed field).
@@ -104,6 +105,7 @@ public class ToolSweepTests
         var seen = new System.Collections.Generic.HashSet<Form>();
         var found = new System.Collections.Generic.List<string>();
         bool replaced = false;
+        string rename = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -114,6 +116,15 @@ public class ToolSweepTests
             junctions.AddField("SurEl", TGIS_FieldType.Float, 10, 3);
             main.RunTool(TToolsType.SetSurchargeEl);
             found.Add($"J1 {Value(main, 1, "J1", "SurEl")} {Value(main, 1, "J1", "BaseFlow")}");
+            // Junctions renumbered up (J1 takes the name J2 gives up) and back: C1 follows both times.
+            foreach (string expression in new[] { "Replace(Replace([Name], \"2\", \"3\"), \"1\", \"2\")", "Replace(Replace([Name], \"2\", \"1\"), \"3\", \"2\")" })
+            {
+                rename = expression;
+                main.RunTool(TToolsType.Replace);
+                PCSWMM.TLink c1 = main.GetActiveProject().FindLink("C1");
+                found.Add($"C1 {c1?.Node1}-{c1?.Node2} {Value(main, 5, "C1", "InletNode")}-{Value(main, 5, "C1", "OutletNode")}");
+            }
+            rename = null;
             main.SetCurrentLayer(main.gclass27_0.FindShapeInLayer(5, "C1").Layer);
             main.RunTool(TToolsType.Replace);
             main.RunTool(TToolsType.Simplify);
@@ -152,11 +163,11 @@ public class ToolSweepTests
                 else if (form is FormReplace)
                 {
                     var attribute = Field<ItemGridControl>(form, "cmbAttribute");
-                    attribute.SelectedIndex(Enumerable.Range(0, attribute.items.method_2()).First(i => ((ColumnInfo2)attribute.items.method_10(i).Value).name == "Roughness"));
-                    Field<RichTextBox>(form, "txtExpression").Text = replaced ? "[Length] / 1000" : "0.02";
-                    foreach (string handler in replaced ? new[] { "btnAutoExpr_Click" } : new[] { "btnAnalyze_Click", "btnAnalyze_Click" })
+                    attribute.SelectedIndex(Enumerable.Range(0, attribute.items.method_2()).First(i => ((ColumnInfo2)attribute.items.method_10(i).Value).name == (rename == null ? "Roughness" : "Name")));
+                    Field<RichTextBox>(form, "txtExpression").Text = rename ?? (replaced ? "[Length] / 1000" : "0.02");
+                    foreach (string handler in replaced && rename == null ? new[] { "btnAutoExpr_Click" } : new[] { "btnAnalyze_Click", "btnAnalyze_Click" })
                         MainWindow.Call(form, handler, form, EventArgs.Empty);
-                    replaced = true;
+                    replaced |= rename == null;
                 }
                 else if (form is FormSimplify)
                     MainWindow.Call(form, "btnSimplify_Click", form, EventArgs.Empty);
@@ -174,7 +185,7 @@ public class ToolSweepTests
         string[] lines = File.ReadAllLines(inp).Select(l => string.Join(" ", l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))).ToArray();
         Func<string, string[]> section = name => lines.SkipWhile(l => l != name).Skip(1).TakeWhile(l => l.Length > 0).Where(l => !l.StartsWith(";")).ToArray();
         Directory.Delete(Path.GetDirectoryName(inp), true);
-        Assert.Equal(new[] { "message", "SurEl", "J1 10.5 0", "C1 0.02", "[Length] / 1000", "J1 10.698786 1.301214 12" }, found);
+        Assert.Equal(new[] { "message", "SurEl", "J1 10.5 0", "C1 J2-J3 J2-J3", "C1 J1-J2 J1-J2", "C1 0.02", "[Length] / 1000", "J1 10.698786 1.301214 12" }, found);
         Assert.Equal(new[] { "C1 J1 O1 90 0.09 0 0 0 0" }, section("[CONDUITS]"));
         Assert.Equal(new[] { "J1 10.698786 1.301214 0 0 0" }, section("[JUNCTIONS]"));
         Assert.Empty(section("[INFLOWS]"));

@@ -143,6 +143,24 @@ using Properties = PCSWMM.Properties;
                     }
                 }
             }
+            // Names passed round (J1 to J2 while J2 becomes J1) cannot be given in any order, as
+            // each is held until the other is renamed, so such rows are refused.
+            Dictionary<string, ObjectEntry> givenUp = new Dictionary<string, ObjectEntry>(StringComparer.OrdinalIgnoreCase);
+            foreach (ObjectEntry entry in rows) {
+                if (string.IsNullOrEmpty(entry.Tag) && entry.Text != entry.Key) {
+                    givenUp[entry.Key] = entry;
+                }
+            }
+            foreach (ObjectEntry entry in givenUp.Values) {
+                ObjectEntry next = entry;
+                int steps = 0;
+                while (givenUp.TryGetValue(next.Text, out next) && next != entry && ++steps < rows.Length) {
+                }
+                if (next == entry) {
+                    errorCount++;
+                    entry.Tag = string.Format(Localizer2.GetLocalizedString("1124") + " (" + Localizer2.GetLocalizedString("1125").ToLower() + ": {0}, " + Localizer2.GetLocalizedString("65").ToLower() + ": {1})", entry.Key, entry.Text);
+                }
+            }
             return errorCount;
         }
         /// <summary>
@@ -285,6 +303,22 @@ using Properties = PCSWMM.Properties;
             if (ReportInvalidRows(rows)) {
                 return;
             }
+            // A row may take the name another row gives up (J1 to J2 while J2 becomes J3), so that
+            // row is renamed first and every name is free before it is taken.
+            Dictionary<string, ObjectEntry> givenUp = new Dictionary<string, ObjectEntry>(StringComparer.OrdinalIgnoreCase);
+            foreach (ObjectEntry row in rows) {
+                if (row.Text != row.Key) {
+                    givenUp[row.Key] = row;
+                }
+            }
+            List<ObjectEntry> ordered = new List<ObjectEntry>();
+            foreach (ObjectEntry row in rows) {
+                int first = ordered.Count;
+                for (ObjectEntry next = row; next != null && !ordered.Contains(next); givenUp.TryGetValue(next.Text, out next)) {
+                    ordered.Insert(first, next);
+                }
+            }
+            rows = ordered.ToArray();
             // Some layers hand the whole batch to their own handler. All others go through
             // ApplyRenames.
             if (mainForm.GetTransectManager().method_16(tgis_LayerVector_0) || mainForm.GetTransectManager().method_17(tgis_LayerVector_0)) {
