@@ -503,8 +503,18 @@ namespace PCSWMM.Scripts
                         else
                             l = 0;
                         t = dt / l;
+                        // With slopes from the attribute each conduit has its own target (in
+                        // percent); one with no valid slope there has none to miss.
+                        double target = slope;
+                        if (SlopeFromAttribute)
+                        {
+                            target = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(mainForm.gclass27_0.FindShapeInLayer(5, link.ID), SlopeAttribute));
+                            if (target == 0 || Math.Abs(target) > 100)
+                                continue;
+                            target = target / 100.0;
+                        }
                         // Slopes within 0.00005 of the target are not reported.
-                        if (Math.Abs(t - slope) > 0.00005)
+                        if (Math.Abs(t - target) > 0.00005)
                         {
                             if (tg == string.Empty)
                                 tg = string.Format(" {0}: {1}%", link.ID, Math.Round(t * 100, 2));
