@@ -124,7 +124,10 @@ public class RadarProjectTests
                     ((Control)MainWindow.Field(form, "txtFolder")).Text = junk;
                     var worker = (System.ComponentModel.BackgroundWorker)MainWindow.Field(form, "backgroundWorker");
                     var progress = (NStatusBarPanel)MainWindow.Field(AppContext.MainForm, "staRadarProgress");
+                    var context = SynchronizationContext.Current;
+                    SynchronizationContext.SetSynchronizationContext(new ControlContext(form)); // the import's end is reported to this thread
                     MainWindow.Call(form, "btnImport_Click", null, EventArgs.Empty);
+                    SynchronizationContext.SetSynchronizationContext(context);
                     while (worker.IsBusy && progress.Control == null) MainWindow.Pump(5);
                     stoppedBusy = worker.IsBusy;
                     if (stoppedBusy) MainWindow.Call(form, "btnImport_Click", null, EventArgs.Empty); // Stop
