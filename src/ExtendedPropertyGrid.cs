@@ -193,6 +193,12 @@ public class ExtendedPropertyGrid : PropertyGrid
 
 	private void GridView_SizeChanged(object sender, EventArgs e)
 	{
+		// A docked control is placed by its parent's layout: resizing it here only makes that layout
+		// size it back, which raises this event again without end.
+		if (gridView.Dock != DockStyle.None)
+		{
+			return;
+		}
 		if (gridView.Bounds.Bottom < docComment.Location.Y)
 		{
 			gridView.Height = docComment.Location.Y - gridView.Location.Y + 1;

@@ -31,10 +31,14 @@ public class MainWindowTests
         File.WriteAllText(inp, "[TITLE]\r\nOpened\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[JUNCTIONS]\r\nJ1 10 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO1 8 FREE NO\r\n\r\n" +
             "[CONDUITS]\r\nC1 J1 O1 50 0.013 0 0 0 0\r\n\r\n[XSECTIONS]\r\nC1 CIRCULAR 0.5 0 0 0 1\r\n\r\n[COORDINATES]\r\nJ1 100 200\r\nO1 130 240\r\n");
         var seen = new List<string>();
+        int resized = 0;
         MainWindow.Run(main =>
         {
             // First as the start opens a file named on the command line (nothing closed before),
             // then again as File > Open does with the chosen file: close the current project, open it.
+            // The attributes panel's grid is laid out once, not resized over and over while the project opens.
+            foreach (Control part in main.attrCtrl.propGrid.Controls)
+                part.SizeChanged += (s, e) => resized++;
             main.OpenProject(inp);
             MainWindow.Pump(500);
             seen.Add(Shapes(main) + " | " + main.Text);
@@ -53,6 +57,7 @@ public class MainWindowTests
         Assert.All(seen.Take(2), text => Assert.StartsWith("J1 O1 C1 | ", text));
         Assert.All(seen.Take(2), text => Assert.EndsWith(" opened", text));
         Assert.DoesNotContain("opened", seen[2]);
+        Assert.InRange(resized, 0, 10);
     }
 
     [Fact]
