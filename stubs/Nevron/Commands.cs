@@ -247,7 +247,7 @@ namespace Nevron.UI.WinForm.Controls
 				command.Parent = Owner as NCommandParent;
 				command.ParentCommand = Owner as NCommand;
 			}
-			(Owner as NCommandParent)?.OnCommandsChanged();
+			(Owner as NCommandParent)?.OnCommandInserted(index);
 		}
 
 		protected override void OnRemoveComplete(int index, object value)
@@ -299,6 +299,8 @@ namespace Nevron.UI.WinForm.Controls
 		protected virtual NCommandCollection CreateCommandsCore() => new NCommandCollection(this);
 
 		internal virtual void OnCommandsChanged() { }
+
+		internal virtual void OnCommandInserted(int index) => OnCommandsChanged();
 
 		/// <summary>Takes the items off and disposes them with their drop-downs: under Mono each
 		/// drop-down is a top-level window from its creation, which would stay with the X server.</summary>
@@ -448,12 +450,55 @@ namespace Nevron.UI.WinForm.Controls
 
 		internal override void OnCommandsChanged() => RebuildStrip();
 
+		/// <summary>
+		/// A command added at the end takes one more item when the items shown still fit the commands
+		/// before it (the earlier items take their commands' current texts and images, as a rebuild
+		/// would give them); any other change builds the strip again. Under Mono each drop-down is a
+		/// top-level window, so rebuilding for every added command made a long toolbar slow to fill.
+		/// </summary>
+		internal override void OnCommandInserted(int index)
+		{
+			if (index != Commands.Count - 1 || shown.Count != index)
+			{
+				RebuildStrip();
+				return;
+			}
+			bool anyBefore = false;
+			for (int i = 0; i < index; i++)
+			{
+				NCommand command = ((IList)Commands)[i] as NCommand;
+				if (command == null || shown[i].Command != command || shown[i].Item is ToolStripDropDownButton != command.Commands.Count > 0
+					|| shown[i].Separated != (command.Properties.BeginGroup && anyBefore))
+				{
+					RebuildStrip();
+					return;
+				}
+				anyBefore = true;
+			}
+			strip.ShowItemToolTips = ShowTooltips;
+			strip.ImageScalingSize = ImageSize;
+			foreach (ShownCommand entry in shown)
+				ApplyProperties(entry.Item, entry.Command);
+			if (((IList)Commands)[index] is NCommand added)
+				Append(added);
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 				DisposeItems(strip.Items);
 			base.Dispose(disposing);
 		}
+
+		/// <summary>A command shown on the strip, its item and whether a separator goes before it.</summary>
+		private struct ShownCommand
+		{
+			public NCommand Command;
+			public ToolStripItem Item;
+			public bool Separated;
+		}
+
+		private readonly List<ShownCommand> shown = new List<ShownCommand>();
 
 		private void RebuildStrip()
 		{
@@ -463,44 +508,63 @@ namespace Nevron.UI.WinForm.Controls
 					command.Views.Remove(item);
 			}
 			DisposeItems(strip.Items);
+			shown.Clear();
 			strip.ShowItemToolTips = ShowTooltips;
 			strip.ImageScalingSize = ImageSize;
 			foreach (object entry in Commands)
 			{
-				if (!(entry is NCommand command))
-					continue;
-				if (command.Properties.BeginGroup && strip.Items.Count > 0)
-					strip.Items.Add(new ToolStripSeparator());
-				ToolStripItem item;
-				if (command.Commands.Count > 0)
-				{
-					var dropDown = new ToolStripDropDownButton();
-					dropDown.DropDownItems.Add(new ToolStripMenuItem());
-					dropDown.DropDownOpening += (s, e) =>
-					{
-						command.RaisePopup();
-						DisposeItems(dropDown.DropDownItems);
-						dropDown.DropDownItems.AddRange(BuildMenuItems(command.Commands, null));
-					};
-					item = dropDown;
-				}
-				else
-				{
-					var button = new ToolStripButton { Checked = command.Checked };
-					button.Click += (s, e) => command.PerformClick();
-					item = button;
-				}
-				item.Text = command.Properties.Text;
-				item.Image = command.Properties.ImageInfo.Image;
-				item.Enabled = command.Enabled;
-				item.ToolTipText = command.Properties.TooltipText ?? command.Properties.Text;
-				CommandStyle style = command.Properties.Style;
-				item.DisplayStyle = item.Image == null || style == CommandStyle.Text ? ToolStripItemDisplayStyle.Text
-					: style == CommandStyle.Image || style == CommandStyle.Icon ? ToolStripItemDisplayStyle.Image
-					: ToolStripItemDisplayStyle.ImageAndText;
-				command.Views.Add(item);
-				strip.Items.Add(item);
+				if (entry is NCommand command)
+					Append(command);
 			}
+		}
+
+		private void Append(NCommand command)
+		{
+			bool separated = command.Properties.BeginGroup && strip.Items.Count > 0;
+			if (separated)
+				strip.Items.Add(new ToolStripSeparator());
+			ToolStripItem item;
+			if (command.Commands.Count > 0)
+			{
+				var dropDown = new ToolStripDropDownButton();
+				dropDown.DropDownItems.Add(new ToolStripMenuItem());
+				dropDown.DropDownOpening += (s, e) =>
+				{
+					command.RaisePopup();
+					DisposeItems(dropDown.DropDownItems);
+					dropDown.DropDownItems.AddRange(BuildMenuItems(command.Commands, null));
+				};
+				item = dropDown;
+			}
+			else
+			{
+				var button = new ToolStripButton { Checked = command.Checked };
+				button.Click += (s, e) => command.PerformClick();
+				item = button;
+			}
+			ApplyProperties(item, command);
+			command.Views.Add(item);
+			strip.Items.Add(item);
+			shown.Add(new ShownCommand { Command = command, Item = item, Separated = separated });
+		}
+
+		/// <summary>Gives an item its command's text, image, state and tooltip (each set only when it differs).</summary>
+		private static void ApplyProperties(ToolStripItem item, NCommand command)
+		{
+			if (item.Text != command.Properties.Text)
+				item.Text = command.Properties.Text;
+			if (item.Image != command.Properties.ImageInfo.Image)
+				item.Image = command.Properties.ImageInfo.Image;
+			item.Enabled = command.Enabled;
+			string tooltip = command.Properties.TooltipText ?? command.Properties.Text;
+			if (item.ToolTipText != tooltip)
+				item.ToolTipText = tooltip;
+			CommandStyle style = command.Properties.Style;
+			ToolStripItemDisplayStyle display = item.Image == null || style == CommandStyle.Text ? ToolStripItemDisplayStyle.Text
+				: style == CommandStyle.Image || style == CommandStyle.Icon ? ToolStripItemDisplayStyle.Image
+				: ToolStripItemDisplayStyle.ImageAndText;
+			if (item.DisplayStyle != display)
+				item.DisplayStyle = display;
 		}
 
 		public NCommandRenderer Renderer { get; set; }
