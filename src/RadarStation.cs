@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -49,6 +50,7 @@ internal class RadarStation
 	public void SetHeight(int value)
 	{
 		height = value;
+		cellCount = height * width;
 	}
 
 	public int GetWidth()
@@ -59,6 +61,7 @@ internal class RadarStation
 	public void SetWidth(int value)
 	{
 		width = value;
+		cellCount = height * width;
 	}
 
 	public int GetCellCount()
@@ -67,8 +70,7 @@ internal class RadarStation
 	}
 
 	/// <summary>
-	/// Defaults give a 480 by 480 grid; cellCount is set only here, so later height or width
-	/// changes do not update it.
+	/// Defaults give a 480 by 480 grid; SetHeight and SetWidth keep cellCount in step.
 	/// </summary>
 	public RadarStation()
 	{
@@ -253,8 +255,8 @@ internal class RadarStation
 	}
 
 	/// <summary>
-	/// Builds height+1 and width+1 cell edges, starting half a cell plus 240 cells before the
-	/// centre.
+	/// Builds height+1 and width+1 cell edges, starting half a cell plus half the grid (240 cells
+	/// for the 480 default) before the centre.
 	/// </summary>
 	private void BuildAxes()
 	{
@@ -267,10 +269,8 @@ internal class RadarStation
 		double longitudeStep = LongitudeIncrement;
 		longitude -= longitudeStep / 2.0;
 		latitude -= latitudeStep / 2.0;
-		// The 240-cell offset matches the 480 default only. Other sizes keep the same start, so
-		// the centre is no longer in the middle.
-		longitude -= longitudeStep * 240.0;
-		latitude -= latitudeStep * 240.0;
+		longitude -= longitudeStep * (double)(width / 2);
+		latitude -= latitudeStep * (double)(height / 2);
 		extent.XMin = longitude;
 		extent.YMin = latitude;
 		for (int i = 0; i < latitudes.Length; i++)
@@ -299,8 +299,8 @@ internal class RadarStation
 		double longitudeStep = LongitudeIncrement;
 		longitude -= longitudeStep / 2.0;
 		latitude -= latitudeStep / 2.0;
-		longitude -= longitudeStep * 240.0;
-		latitude -= latitudeStep * 240.0;
+		longitude -= longitudeStep * (double)(width / 2);
+		latitude -= latitudeStep * (double)(height / 2);
 		extent.XMin = longitude;
 		extent.YMin = latitude;
 		extent.XMax = longitude + longitudeStep * (double)width;
@@ -349,32 +349,32 @@ internal class RadarStation
 						}
 						else if (line.StartsWith(latCentreKey))
 						{
-							station.CentreLatitude = Convert.ToDouble(line.Substring(latCentreKey.Length));
+							station.CentreLatitude = Convert.ToDouble(line.Substring(latCentreKey.Length), CultureInfo.InvariantCulture);
 							keysFound[2] = true;
 						}
 						else if (line.StartsWith(lonCentreKey))
 						{
-							station.CentreLongitude = Convert.ToDouble(line.Substring(lonCentreKey.Length));
+							station.CentreLongitude = Convert.ToDouble(line.Substring(lonCentreKey.Length), CultureInfo.InvariantCulture);
 							keysFound[3] = true;
 						}
 						else if (line.StartsWith(latIncrementKey))
 						{
-							station.LatitudeIncrement = Convert.ToDouble(line.Substring(latIncrementKey.Length));
+							station.LatitudeIncrement = Convert.ToDouble(line.Substring(latIncrementKey.Length), CultureInfo.InvariantCulture);
 							keysFound[4] = true;
 						}
 						else if (line.StartsWith(lonIncrementKey))
 						{
-							station.LongitudeIncrement = Convert.ToDouble(line.Substring(lonIncrementKey.Length));
+							station.LongitudeIncrement = Convert.ToDouble(line.Substring(lonIncrementKey.Length), CultureInfo.InvariantCulture);
 							keysFound[5] = true;
 						}
 						else if (line.StartsWith(heightKey))
 						{
-							station.height = Convert.ToInt32(line.Substring(heightKey.Length));
+							station.SetHeight(Convert.ToInt32(line.Substring(heightKey.Length)));
 							keysFound[6] = true;
 						}
 						else if (line.StartsWith(widthKey))
 						{
-							station.width = Convert.ToInt32(line.Substring(widthKey.Length));
+							station.SetWidth(Convert.ToInt32(line.Substring(widthKey.Length)));
 							keysFound[7] = true;
 						}
 						else if (line.StartsWith("Data "))

@@ -21,7 +21,7 @@ public class RadarProjectTests
             "\r\nState=New York\r\nStation=kbuf\r\n\r\n[Visualize]\r\nAnimate Product=Digital instantaneous precipitation rate\r\n");
         string inp = MainWindow.WriteInput("radar-after");
         bool newOptions = false, galleryAfterInput = false, radarPanelAfterInput = true, batchStarted = false, stoppedBusy = false, waitAfterStop = true;
-        int[] kmlStyles = null;
+        int[] kmlStyles = null, stationGrid = null;
         string junk = Directory.CreateDirectory(Path.Combine(folder, "junk")).FullName;
         for (int i = 0; i < 10000; i++) File.WriteAllText(Path.Combine(junk, "KBUFN1P" + i + ".dat"), "not radar");
         string batchLog = null;
@@ -64,6 +64,17 @@ public class RadarProjectTests
                     station.FillBrushMap(styles, cells.Params);
                     return styles.Count;
                 }).ToArray();
+                // A 10 by 20 station file with dot decimals, read under a comma-decimal culture: its cell count and centre cell.
+                string stationFile = Path.Combine(folder, "station.txt");
+                File.WriteAllText(stationFile, "SiteID XAB\nSiteName Test\nLatCentre 45.5\nLonCentre -63.5\nLatitudeIncrement 0.01\nLongitudeIncrement 0.02\nHeight 10\nWidth 20\nData \n");
+                var (culture, kept) = (Thread.CurrentThread.CurrentCulture, main.radarDataManager.LayerStyleInstance);
+                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                try { new RadarStation().LoadFromFile(stationFile); } finally { Thread.CurrentThread.CurrentCulture = culture; }
+                var loaded = main.radarDataManager.LayerStyleInstance;
+                main.radarDataManager.LayerStyleInstance = kept;
+                int centre = -1;
+                try { centre = loaded.GetIndex(45.5, -63.5); } catch (ArgumentOutOfRangeException) { }
+                stationGrid = new[] { loaded.GetCellCount(), centre };
                 import.PerformClick();
                 // Two saved events run as a batch (the date picker's batch dialog), cancelled while it runs.
                 for (int i = 1; i <= 2; i++)
@@ -153,6 +164,7 @@ public class RadarProjectTests
         Assert.True(stoppedBusy);
         Assert.False(waitAfterStop);
         Assert.Equal(new[] { 1, 0 }, kmlStyles);
+        Assert.Equal(new[] { 200, 110 }, stationGrid);
         Assert.True(galleryAfterInput);
         Assert.False(radarPanelAfterInput);
         Directory.Delete(folder, true);
