@@ -1016,8 +1016,9 @@ public partial class RadarDataManager
 				AccessDatabase.EnsureReadingsTable(this.AccessDatabasePath);
 			}
 		}
-		catch
+		catch (Exception ex)
 		{
+			this.MainForm.ShowError(ex.Message);
 		}
 	}
 }
