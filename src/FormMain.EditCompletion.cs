@@ -678,10 +678,9 @@ public partial class FormMain {
 	}
 
 	/// <summary>
-	/// Writes the current project out under filePath. The copy step is best effort: if it fails,
-	/// only the message is written to the console and the save still goes ahead. Any later failure
-	/// is either appended to errors (when errors is not null) or shown in a dialog, and the method
-	/// returns false.
+	/// Writes the current project out under filePath. A failure, the copy of the project's files
+	/// included, is either appended to errors (when errors is not null) or shown in a dialog, and
+	/// the method returns false.
 	/// </summary>
 	internal bool OpenProjectFile(string filePath, DisaggregationEngine.StormEvent stormEvent, double eventValue, bool copyAll, bool replaceNotes, string notes, StringBuilder errors) {
 		bool result;
@@ -692,6 +691,7 @@ public partial class FormMain {
 				this.gclass1_0.CopyProjectFiles(projectFile, copyAll);
 			} catch (Exception ex) {
 				Console.Write(ex.Message);
+				throw;
 			}
 			TBaseProject tbaseProject = this.GetActiveProject();
 			if (stormEvent != null && this.IsSwmmEngine()) {

@@ -787,13 +787,14 @@ public partial class ProjectFile
 			{
 				File.Copy(sources[i], targets[i], true);
 			}
-			// Only the project's temporary files are removed after copying. Copy errors are
-			// written to the console and the remaining files are not copied.
+			// Only the project's temporary files are removed after copying. A copy error is
+			// written to the console and passed on to the caller; the remaining files are not copied.
 			DeleteTempFiles(true);
 		}
 		catch (Exception ex)
 		{
 			Console.Write(ex.Message);
+			throw;
 		}
 	}
 

@@ -298,7 +298,7 @@ public class RunTests
         string folder = NewFolder();
         string input = WriteProject(folder, "base");
         int made = 0;
-        string offered = null;
+        string offered = null, copyError = null;
         bool stormsMade = false;
         MainWindow.Run(main =>
         {
@@ -316,6 +316,13 @@ public class RunTests
             MainWindow.Call(manager, "renameCommand_Click", null, null);
             Assert.Equal("A2", offered);
             Assert.Equal(new[] { "base", "R2", "A1" }, main.gclass1_0.Scenarios.Select(s => s.DisplayName));
+            // A third, with a run's report to copy onto a file another program holds: the failure is shown, no scenario added.
+            File.WriteAllText(Path.Combine(folder, "base.rpt"), "report");
+            using (new FileStream(Path.Combine(folder, "scen", "alt3.rpt"), FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+                MainWindow.Call(manager, "newScenarioCommand_Click", null, null);
+            File.Delete(Path.Combine(folder, "base.rpt"));
+            Assert.Equal(3, main.gclass1_0.Scenarios.Count);
+            Assert.Contains("alt3.rpt", copyError);
 
             // Two design storms ticked in the graph made into scenarios in a folder: stored with the
             // system's separator, the second moved up and given a new abbreviation.
@@ -356,6 +363,12 @@ public class RunTests
                 ((Control)MainWindow.Field(dialog, "txtName")).Text = "alt" + made;
                 ((Control)MainWindow.Field(dialog, "txtAbbr")).Text = "A" + made;
                 MainWindow.Call(dialog, "btnCreate_Click", null, EventArgs.Empty);
+                return true;
+            }
+            if (dialog is FormMessage && made == 3 && copyError == null)
+            {
+                copyError = MainWindow.Texts(dialog);
+                dialog.Close();
                 return true;
             }
             if (!(dialog is FormRename)) return false;
