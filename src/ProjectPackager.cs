@@ -247,7 +247,7 @@ internal class ProjectPackager
               }
               catch
               {
-                report.AppendLine(string.Format(Localizer2.GetLocalizedString("2816"), (object) relationship.TargetUri.ToString()));
+                this.AppendLog(string.Format(Localizer2.GetLocalizedString("2816"), (object) relationship.TargetUri.ToString()));
               }
             }
             PoiLayerManager.LoadPoiCsvFile(catalogName);
@@ -1738,7 +1738,7 @@ internal class ProjectPackager
           }
           catch (Exception ex)
           {
-            context.Log.AppendLine(string.Format(Localizer2.GetLocalizedString("2816"), (object) relationship.TargetUri.ToString()) + AppConstants.ColonSeparator() + ex.Message);
+            this.AppendLog(string.Format(Localizer2.GetLocalizedString("2816"), (object) relationship.TargetUri.ToString()) + AppConstants.ColonSeparator() + ex.Message);
           }
         }
         this.ImportPageTemplates(ref context);

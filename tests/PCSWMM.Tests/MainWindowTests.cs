@@ -50,9 +50,35 @@ public class MainWindowTests
             Assert.True(main.CloseProjectInternal(false, false, false, false, true, null));
             seen.Add(Shapes(main) + " | " + main.Text);
         });
-        // Named on the command line with -f, as the start applies it.
-        MainWindow.Run(main => { MainWindow.Pump(500); seen.Add(Shapes(main) + " | " + main.Text); }, new[] { "-f", inp });
+        // Named on the command line with -f, as the start applies it. Then packaged (File > Package) and the package
+        // opened into a folder where its database cannot be written: the failure is shown.
+        string unpacked = Path.Combine(folder, "unpacked"), pcz = Path.Combine(folder, "opened.pcz"), loadLog = null;
+        bool packing = true;
+        MainWindow.Run(main =>
+        {
+            MainWindow.Pump(500);
+            seen.Add(Shapes(main) + " | " + main.Text);
+            var packager = new ProjectPackager(main, pcz);
+            packager.InitializeProjectName();
+            packager.SaveWithScenarios(new PCSWMM.ExportJob(main.CurrentProject, packager), null);
+            packing = false;
+            Directory.CreateDirectory(Path.Combine(unpacked, "opened.db"));
+            main.OpenProject(pcz);
+        }, new[] { "-f", inp }, dialog =>
+        {
+            if (dialog is FormUnpackageProject)
+            {
+                if (dialog.Visible) ((Control)MainWindow.Field(dialog, "txtLocation")).Text = unpacked;
+                if (dialog.Visible) MainWindow.Call(dialog, "btnUnpackage_Click", null, EventArgs.Empty);
+                return true;
+            }
+            if (dialog is FormTextEditor && !packing) loadLog = MainWindow.Texts(dialog);
+            else if (!(packing && dialog is FormMessage)) return false;
+            dialog.Close();
+            return true;
+        });
         Directory.Delete(folder, true);
+        Assert.Contains("opened.db", loadLog);
         Assert.StartsWith("J1 O1 C1 | ", seen[3]);
         Assert.All(seen.Take(2), text => Assert.StartsWith("J1 O1 C1 | ", text));
         Assert.All(seen.Take(2), text => Assert.EndsWith(" opened", text));
