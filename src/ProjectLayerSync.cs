@@ -2630,8 +2630,8 @@ public partial class ProjectLayerSync
 	}
 
 	/// <summary>
-	/// The name is trimmed before the lookup, and a null shape makes Trim throw. Types 3 to 5 call
-	/// into the link without a null check.
+	/// The name is trimmed before the lookup, and a null shape makes Trim throw. A node or link
+	/// that isn't found is left alone.
 	/// </summary>
 	internal bool ApplyNodeValues(TatukGIS.NDK.TGIS_Shape shape, int objectType)
 	{
@@ -2662,19 +2662,19 @@ public partial class ProjectLayerSync
 		case 3:
 		{
 			TLink tlink = tbaseProject.FindLink(3, tid);
-			applied = tlink.LoadFromShapeWithFields(shape, ModelConstants.PipeColumnList());
+			applied = tlink != null && tlink.LoadFromShapeWithFields(shape, ModelConstants.PipeColumnList());
 			break;
 		}
 		case 4:
 		{
 			TLink tlink = tbaseProject.FindLink(4, tid);
-			applied = tlink.LoadFromShapeWithFields(shape, ModelConstants.PumpColumnList());
+			applied = tlink != null && tlink.LoadFromShapeWithFields(shape, ModelConstants.PumpColumnList());
 			break;
 		}
 		case 5:
 		{
 			TLink tlink = tbaseProject.FindLink(5, tid);
-			applied = tlink.LoadFromShapeWithFields(shape, ModelConstants.ValveColumnList());
+			applied = tlink != null && tlink.LoadFromShapeWithFields(shape, ModelConstants.ValveColumnList());
 			break;
 		}
 		}

@@ -100,6 +100,10 @@ public class WaterDistributionTests
             seen.Add(main.IsEpanetEngine() + " " + string.Join(",", Enumerable.Range(0, 5).Select(i => main.GetEpanetProject()?.Lists[i].Count)));
             seen.Add(string.Join(" | ", main.GetEpanetProject().Lists[6].Values.Select(p => p.ID + " " + string.Join(" ", ((TPattern)p).Multipliers))));
             seen.Add("J2 " + main.GetEpanetProject().FindJunction("J2").Data[6] + " refused " + refused);
+            // A shape on the pipe layer with no pipe of its name in the model is left alone when its values are taken in.
+            var pipe = ((TatukGIS.NDK.TGIS_LayerVector)main.gclass27_0.FindShapeInLayer(3, "P2").Layer).CreateShape(TatukGIS.NDK.TGIS_ShapeType.Arc);
+            pipe.SetField("Name", "P9");
+            main.gclass27_0.AssignShapeToObject(3, pipe);
         }, dialog =>
         {
             if (!(dialog is FormMessage) || !Environment.StackTrace.Contains("grid_DataError")) return patterns(dialog) || demands(dialog) || demand(dialog);
