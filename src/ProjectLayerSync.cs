@@ -262,12 +262,11 @@ public partial class ProjectLayerSync
 		longFieldName = ProjectLayerSync.SanitizeFieldName(longFieldName);
 		string shortKey = ProjectLayerSync.BuildShortFieldKey(prefix, newName);
 		// The short key has not changed, for example when only characters after the tenth one
-		// differ. The layer is left alone, and the definitions are not updated either.
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(shortKey, fieldName))
+		// differ. The layer field is left alone, but the definitions are still updated.
+		if (!AppHelpers.EqualsIgnoreCaseTrimmed(shortKey, fieldName))
 		{
-			return;
+			ProjectLayerSync.RenameOrAddField(layer, fieldName, shortKey, width, decimals);
 		}
-		ProjectLayerSync.RenameOrAddField(layer, fieldName, shortKey, width, decimals);
 		try
 		{
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(prefix, ProjectLayerSync.InitialBuildupPrefix))
@@ -426,7 +425,8 @@ public partial class ProjectLayerSync
 					fieldInfo.Deleted = false;
 				}
 				fieldIndex = layer.FindFieldInternal(oldName);
-				if (fieldIndex >= 0)
+				// A field brought to its own name is kept, not deleted.
+				if (fieldIndex >= 0 && !AppHelpers.EqualsIgnoreCaseTrimmed(oldName, newName))
 				{
 					layer.DeleteField(oldName);
 				}

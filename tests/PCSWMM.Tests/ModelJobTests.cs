@@ -410,6 +410,9 @@ public class ModelJobTests
             main.gclass27_0.ShowAquiferForm("A1");
             main.gclass27_0.ShowLanduseForm("Residential");
             main.gclass27_0.ShowPollutantForm("TSS");
+            // Residential renamed as the land-use editor renames one, to a name of the same layer field: the field catalog finds it by its new name.
+            main.GetProject().RenameLanduse("Residential", "Residential2", true, false);
+            seen.Add("landuse " + main.gclass27_0.FindLandUseDefinition("Residential2")?.ShortName);
             Assert.True(main.SaveProject());
             // TSS removed as the pollutant editor removes one: its drain definition, the first, goes with it.
             main.GetProject().RenamePollutant("TSS", string.Empty, true, false, main.GetProject().Lists[26]);
@@ -427,7 +430,7 @@ public class ModelJobTests
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Directory.Delete(Path.GetDirectoryName(bare), true);
         Assert.Empty(failures);
-        Assert.Equal(new[] { "SC2 SC2", "IN1 True", "0:00 2:00 | 3.5 4.0 | True", "pattern PAT2", "FormAquifer closed True", "FormLanduse closed True", "FormPollutant closed True", "drains 0", "FormLanduse closed True" }, seen);
+        Assert.Equal(new[] { "SC2 SC2", "IN1 True", "0:00 2:00 | 3.5 4.0 | True", "pattern PAT2", "FormAquifer closed True", "FormLanduse closed True", "FormPollutant closed True", "landuse LU_Residen", "drains 0", "FormLanduse closed True" }, seen);
         Assert.Matches(@"\nBare\s+7\s+0\s+0\s", savedBare);
         Assert.Matches(@"\nA1\s+0.42\s+0.15\s.*\sPAT1\s", saved);
         Assert.Matches(@"\nResidential\s+7\s+0\s+0\s", saved);
