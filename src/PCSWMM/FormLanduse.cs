@@ -1002,17 +1002,17 @@ namespace PCSWMM
 			TGIS_LayerVector subcatchLayer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
 			Dictionary<string, int> fieldIndexes = LayerUtils.GetFieldIndexMap(subcatchLayer);
 			// For each current ID: a renamed entry (key differs from value) renames the project's
-			// field from the original ID to the new one. An entry that was not renamed gets a
-			// field added if it is missing. The map is updated after a rename so that a later
-			// entry with the same key is not renamed twice.
+			// field from the original ID to the new one, even when both IDs shorten to the same
+			// key. An entry that was not renamed gets a field added if it is missing. The map is
+			// updated after a rename so that a later entry with the same key adds no field.
 			foreach (System.Collections.Generic.KeyValuePair<string, string> current in this.originalIdsByCurrent)
 			{
 				string fieldKey = ProjectLayerSync.BuildShortFieldKey("LU_", current.Key);
 				if (!current.Key.Equals(current.Value))
 				{
+					this.formMain.GetProject().RenameLanduse(current.Value, current.Key, true, false);
 					if (!fieldIndexes.ContainsKey(fieldKey))
 					{
-						this.formMain.GetProject().RenameLanduse(current.Value, current.Key, true, false);
 						fieldIndexes.Add(fieldKey, 0);
 					}
 				}
