@@ -183,12 +183,12 @@ internal class GpkgExportLayer : TGIS_LayerSqlGpkgSqlite
     {
         // Column order here must match the @f index order used in BindShapeParameters. Both
         // iterate exportFields in the same order.
-        string text = string.Format("INSERT INTO {0} (UID, GEOM", base.TableGeometry);
+        string text = string.Format("INSERT INTO {0} (UID, GEOM", base.safeName(base.TableGeometry));
         string values = "@uid, @geom";
         for (int i = 0; i < exportFields.Count; i++)
         {
             // Field names are bracket-quoted so that names with reserved words or spaces still
-            // parse. The table name is inserted unquoted.
+            // parse. The table name is quoted with safeName above.
             text = text + ", [" + exportFields[i].Name + "]";
             values = values + ", @f" + i.ToString();
         }
@@ -279,7 +279,7 @@ internal class GpkgExportLayer : TGIS_LayerSqlGpkgSqlite
                 continue;
             }
             TGIS_FieldType fldType = fieldInfo.FieldType;
-            string item = string.Format("ALTER TABLE {0} ADD {1} {2};", base.TableGeometry, base.safeName(text), ViewerExtensions.GetFieldTypeName(fldType, fieldInfo.NewDecimal));
+            string item = string.Format("ALTER TABLE {0} ADD {1} {2};", base.safeName(base.TableGeometry), base.safeName(text), ViewerExtensions.GetFieldTypeName(fldType, fieldInfo.NewDecimal));
             list.Add(item);
             fieldInfo.Saved = true;
             // After the column is added, the field is renamed to its export name so later lookups
